@@ -1,0 +1,9 @@
+namespace Lornetec.Dms.Imanage.Auth {
+    /// <summary>
+    /// Runs the interactive sign-in step in a browser.
+    /// </summary>
+    public interface IImanageAuthBrowser {
+        // Runs the browser-based OAuth flow and returns (authorizationCode, redirectUri, codeVerifier)
+        (string authCode, string redirectUri, string codeVerifier) Run(string endpointUrl, string clientId);
+    }
+}

@@ -1,0 +1,16 @@
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
+    internal sealed class RefSafetyRulesAttribute : Attribute
+    {
+        /// <summary>
+        /// Ref safety rules version the module was compiled under.
+        /// </summary>
+        public readonly int Version;
+
+        public RefSafetyRulesAttribute(int i)
+        {
+            this.Version = i;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using Lornetec.Docx.Schema;
+
+namespace Lornetec.Docx.Format.Styles;
+
+public class StyleDefinitionProperties : StyleProperty
+{
+}

@@ -1,0 +1,16 @@
+namespace Lornetec.Licensing.Activation.Activator;
+
+public enum LicenseRenewalOutcome
+{
+    /// <summary>
+    /// Starts at 1, so a default-initialised value of 0 matches no named outcome.
+    /// </summary>
+    Licensed = 1,
+    NoCachedLicense,
+    AirGapped,
+    ExpiredServerCurrent,
+    ExpiredServerUnreachable,
+    Unlicensed,
+    LapsedServerUnreachable,
+    StoreUnreadable
+}

@@ -1,0 +1,16 @@
+namespace Lornetec.Licensing.Activation.Activator;
+
+/// <summary>
+/// Members have implicit values from 0, with Startup as the default value.
+/// </summary>
+public enum LicenseRenewalTrigger
+{
+    /// <summary>Host process startup.</summary>
+    Startup,
+    /// <summary>Periodic timer (default 24h).</summary>
+    DailyTimer,
+    /// <summary>User clicked a "validate license" affordance.</summary>
+    ManualRefresh,
+    /// <summary>Subscription lapsed mid-session — typed refund / cancel path.</summary>
+    UserAction
+}

@@ -1,0 +1,10 @@
+namespace Lornetec.CompareTool.Activation
+{
+    public enum PolicyType
+    {
+        None,
+        Manual,
+        CurrentUser,
+        LocalMachine
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lornetec.CompareTool.BackgroundWorker.JobManagement;
+
+/// <summary>
+/// Information about image changes
+/// </summary>
+public record ImageChanges(int Inserted, int Deleted);

@@ -1,0 +1,6 @@
+namespace Lornetec.CompareTool.BackgroundWorker.JobManagement;
+
+/// <summary>
+/// Information about word changes
+/// </summary>
+public record WordChanges(int Inserted, int Deleted);

@@ -1,0 +1,19 @@
+using Lornetec.CompareRunner;
+
+namespace Lornetec.CompareTool.ComparisonDisplay
+{
+    public static class TabKinds
+    {
+        public static TabKind ForOutput(ComparisonOutput output)
+        {
+            switch (output)
+            {
+                case ComparisonOutput.SideBySide: return TabKind.SideBySide;
+                case ComparisonOutput.CombinedTable: return TabKind.CombinedTable;
+                // Any output other than SideBySide or CombinedTable, including values added to the
+                // enum later, opens a Redline tab.
+                default: return TabKind.Redline;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+#nullable enable
+
+
+namespace Lornetec.CompareTool.ComparisonInputValidation;
+
+/// <summary>
+/// Base of the bulk outcomes: empty, valid, or invalid with row indices.
+/// </summary>
+public abstract record BulkInputValidationResult;

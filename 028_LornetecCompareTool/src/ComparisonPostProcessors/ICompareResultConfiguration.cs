@@ -1,0 +1,12 @@
+using Lornetec.CompareTool.CompareSelector;
+using ElraVan.WebHost.ComparisonViewer;
+using Lornetec.Utilities.NetStandard.Files;
+
+namespace Lornetec.CompareTool.ComparisonPostProcessors;
+
+/// <summary>
+/// Result that is only a file path, with no viewer configuration or temp file set attached.
+/// </summary>
+public record DirectCompareResultConfiguration(FilePath ResultFilePath) : ICompareResultConfiguration;
+
+public record CompareResultConfiguration(CompareWindowTempFilesSetBase ComparisonTempFilesSet, ComparisonViewerConfig Config) : ICompareResultConfiguration;

@@ -1,0 +1,35 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+
+namespace Lornetec.CompareTool.CustomControls;
+
+public class WindowMinimizeCommand : ICommand
+{
+    public WindowMinimizeCommand()
+    {
+        CanExecuteChanged += WindowMaximizeCommand_CanExecuteChanged;
+    }
+
+    private void WindowMaximizeCommand_CanExecuteChanged(object? sender, EventArgs e)
+    {
+    }
+
+    public bool CanExecute(object? parameter)
+    {
+        return true;
+    }
+
+    public event EventHandler? CanExecuteChanged;
+
+    /// <summary>
+    /// Only a Window parameter is minimized; null or any other value does nothing.
+    /// </summary>
+    public void Execute(object? parameter)
+    {
+        if (parameter is Window window)
+        {
+            window.WindowState = WindowState.Minimized;
+        }
+    }
+}

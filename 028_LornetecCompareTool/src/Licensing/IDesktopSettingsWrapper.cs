@@ -1,0 +1,8 @@
+namespace Lornetec.CompareTool.Licensing
+{
+    public interface IDesktopSettingsWrapper
+    {
+        string GetTrialSettingForProductId(string productId);
+        void SetTrialSettingForProductId(string productId, string value);
+    }
+}

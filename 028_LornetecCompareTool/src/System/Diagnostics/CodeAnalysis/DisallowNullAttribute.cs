@@ -1,0 +1,17 @@
+using System;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+
+namespace System.Diagnostics.CodeAnalysis
+{
+    /// <summary>
+    /// Specifies that <see langword="null"/> is disallowed as an input even if the
+    /// corresponding type allows it.
+    /// </summary>
+    [DebuggerNonUserCode, ExcludeFromCodeCoverage]
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter, Inherited = false)]
+    internal sealed class DisallowNullAttribute : Attribute
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using Lornetec.CompareTool.Configuration;
+
+namespace Lornetec.CompareTool.TermsAndConditions;
+
+internal class SettingsFacade : ISettingsFacade
+{
+    /// <summary>
+    /// Reads the persisted setting on every access, so changes elsewhere are seen at once.
+    /// </summary>
+    public bool WasTcAccepted => Settings.WereTermsAndConditionsAccepted.Value;
+}

@@ -1,0 +1,170 @@
+using Lornetec.Docx.Layout.Model;
+
+namespace Lornetec.Docx.Layout.Engine;
+
+internal static class ContextualSpacingCollapser
+{
+	public static IReadOnlyList<DocumentBlock> Collapse(IReadOnlyList<DocumentBlock> blocks, NumberingDefinitions? numbering = null, bool htmlParagraphAutoSpacing = true)
+	{
+		bool flag = false;
+		for (int i = 0; i < blocks.Count; i++)
+		{
+			ParagraphModel paragraphModel = blocks[i] as ParagraphModel;
+			if (paragraphModel == null)
+			{
+				continue;
+			}
+			ParagraphProperties properties = paragraphModel.Properties;
+			if (properties == null)
+			{
+				continue;
+			}
+			if (!properties.ContextualSpacing)
+			{
+				if (!htmlParagraphAutoSpacing)
+				{
+					continue;
+				}
+				if (!properties.Numbering.HasValue || (!properties.BeforeAutospacing && !properties.AfterAutospacing))
+				{
+					continue;
+				}
+			}
+			flag = true;
+			break;
+		}
+		if (!flag)
+		{
+			return blocks;
+		}
+		DocumentBlock[] array = new DocumentBlock[blocks.Count];
+		for (int j = 0; j < blocks.Count; j++)
+		{
+			// Non-paragraph blocks are copied through unchanged; only paragraphs are rewritten.
+			if (!(blocks[j] is ParagraphModel paragraphModel2))
+			{
+				array[j] = blocks[j];
+				continue;
+			}
+			ParagraphProperties properties2 = paragraphModel2.Properties;
+			if (properties2.ContextualSpacing)
+			{
+				if (j > 0 && SameStyle(blocks[j - 1], paragraphModel2))
+				{
+					// Properties are cloned before editing so the input blocks are never mutated;
+					// a paragraph is replaced only when a clone was made.
+					ParagraphProperties paragraphProperties = properties2.CloneView();
+					paragraphProperties.SpacingBefore = 0.0;
+					paragraphProperties.BeforeAutospacing = false;
+					properties2 = paragraphProperties;
+				}
+				// A following table counts as the same style when its first cell starts with a
+				// paragraph of that style.
+				if (j + 1 < blocks.Count && SameStyleAsNext(blocks[j + 1], paragraphModel2))
+				{
+					ParagraphProperties paragraphProperties2 = properties2.CloneView();
+					paragraphProperties2.SpacingAfter = 0.0;
+					paragraphProperties2.AfterAutospacing = false;
+					properties2 = paragraphProperties2;
+				}
+			}
+			// Autospacing between items of one list collapses even without contextual spacing, but
+			// only the side flagged as autospaced.
+			if (htmlParagraphAutoSpacing && properties2.Numbering.HasValue)
+			{
+				if (properties2.BeforeAutospacing && j > 0 && SameNumbering(blocks[j - 1], paragraphModel2, numbering))
+				{
+					ParagraphProperties paragraphProperties3 = properties2.CloneView();
+					paragraphProperties3.SpacingBefore = 0.0;
+					paragraphProperties3.BeforeAutospacing = false;
+					properties2 = paragraphProperties3;
+				}
+				if (properties2.AfterAutospacing && j + 1 < blocks.Count && SameNumbering(blocks[j + 1], paragraphModel2, numbering))
+				{
+					ParagraphProperties paragraphProperties4 = properties2.CloneView();
+					paragraphProperties4.SpacingAfter = 0.0;
+					paragraphProperties4.AfterAutospacing = false;
+					properties2 = paragraphProperties4;
+				}
+			}
+			array[j] = ((properties2 != paragraphModel2.Properties) ? (paragraphModel2 with
+			{
+				Properties = properties2
+			}) : paragraphModel2);
+		}
+		return array;
+	}
+
+	private static bool SameStyle(DocumentBlock neighbour, ParagraphModel paragraph)
+	{
+		ParagraphModel paragraphModel = neighbour as ParagraphModel;
+		return paragraphModel != null && string.Equals(paragraphModel.Properties.StyleId, paragraph.Properties.StyleId, StringComparison.Ordinal);
+	}
+
+	private static bool SameStyleAsNext(DocumentBlock next, ParagraphModel paragraph)
+	{
+		if (!(next is TableModel tableModel))
+		{
+			return SameStyle(next, paragraph);
+		}
+		ParagraphModel leadingParagraph = LeadingParagraph(tableModel);
+		return leadingParagraph != null && SameStyle(leadingParagraph, paragraph);
+	}
+
+	private static ParagraphModel? LeadingParagraph(TableModel table)
+	{
+		if (!(table.Rows?.Count >= 1))
+		{
+			return null;
+		}
+		TableRow firstRow = table.Rows[0];
+		if (!(firstRow?.Cells?.Count >= 1))
+		{
+			return null;
+		}
+		TableCell firstCell = firstRow.Cells[0];
+		if (!(firstCell?.Blocks?.Count >= 1))
+		{
+			return null;
+		}
+		if (!(firstCell.Blocks[0] is ParagraphModel result))
+		{
+			return null;
+		}
+		return result;
+	}
+
+	private static bool SameNumbering(DocumentBlock sibling, ParagraphModel paragraph, NumberingDefinitions? numbering)
+	{
+		NumberingReference? numbering2 = paragraph.Properties.Numbering;
+		if (numbering2.HasValue)
+		{
+			NumberingReference valueOrDefault = numbering2.GetValueOrDefault();
+			if (sibling is ParagraphModel paragraphModel && paragraphModel.Properties != null)
+			{
+				numbering2 = paragraphModel.Properties.Numbering;
+				if (numbering2.HasValue)
+				{
+					NumberingReference valueOrDefault2 = numbering2.GetValueOrDefault();
+					// Two numbering ids that resolve to the same abstract definition count as one
+					// list; unresolved ids compare by raw id, and the Dangling flag keeps them
+					// from matching a resolved abstract id of equal value.
+					return KeyFor(valueOrDefault.NumId, numbering) == KeyFor(valueOrDefault2.NumId, numbering);
+				}
+			}
+		}
+		return false;
+	}
+
+	private static ListIdentityKey KeyFor(int numId, NumberingDefinitions? numbering)
+	{
+		int? num = numbering?.GetAbstractNumId(numId);
+		if (!num.HasValue)
+		{
+			return new ListIdentityKey(Dangling: true, numId);
+		}
+		return new ListIdentityKey(Dangling: false, num.Value);
+	}
+
+	private readonly record struct ListIdentityKey(bool Dangling, int Id);
+}

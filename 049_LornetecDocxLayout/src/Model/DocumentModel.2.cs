@@ -1,0 +1,1 @@
+namespace Lornetec.Docx.Layout.Model;

@@ -1,0 +1,8 @@
+namespace ElraVan.WebHost;
+
+public interface ILogViewerApi
+{
+	void Mount();
+
+	void Unmount();
+}

@@ -1,0 +1,25 @@
+namespace Lornetec.CDiff
+{
+    /// <summary>
+    /// Describes one change between the two sides. Every field is set once in the constructor and
+    /// never changed afterwards.
+    /// </summary>
+    internal readonly struct Change
+    {
+        public readonly ChangeType Type;
+        public readonly int LeftPos;
+        public readonly int RightPos;
+        public readonly int Length;
+        public readonly int MoveId;
+
+        public Change(ChangeType type, int leftPos, int rightPos, int length,
+                             int moveId)
+        {
+            this.Type = type;
+            this.LeftPos = leftPos;
+            this.RightPos = rightPos;
+            this.Length = length;
+            this.MoveId = moveId;
+        }
+    }
+}

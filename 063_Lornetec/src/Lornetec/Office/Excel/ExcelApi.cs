@@ -1,0 +1,14 @@
+using Lornetec.Utilities.NetFramework.Web;
+
+namespace Lornetec.Office.Excel
+{
+    public class ExcelApi : OfficeInteropApiBase
+    {
+        /// <summary>
+        /// Declared but not referenced in this class.
+        /// </summary>
+        static readonly InteropOperationMode MAIN_OPERATION_MODE = InteropOperationMode.Sequential;
+
+        internal override Lornetec.Docx.Common.IOfficeInteropConverter CreateOfficeInstance() => ExcelApplication.Create();
+    }
+}

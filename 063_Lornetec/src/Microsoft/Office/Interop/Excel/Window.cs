@@ -1,0 +1,53 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Microsoft.Office.Interop.Excel;
+/// <summary>
+/// Represents a window.
+/// </summary>
+[ComImport]
+[Guid("00020893-0000-0000-C000-000000000046")]
+[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+[TypeIdentifier]
+public interface Window
+{
+
+    /// <summary>
+    /// dispid 558
+    /// Returns or sets a <see cref="T:System.Boolean" /> value that represents whether the window is visible.
+    /// </summary>
+    [DispId(558)]
+    bool Visible
+    {
+        // The getter and setter share DISPID 558, so both read and write the same member of the
+        // window.
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+        [DispId(558)]
+        get;
+        // The value is passed in only; with PreserveSig the setter returns no status to managed
+        // code.
+        [param: In]
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+        [DispId(558)]
+        set;
+    }
+
+    /// <summary>
+    /// dispid 148
+    /// Returns an <see cref="T:Microsoft.Office.Interop.Excel.Application" /> object that represents the Microsoft Excel application.
+    /// </summary>
+    /// <remarks>
+    /// <para>The equivalent method in VBA is Application property.</para>
+    /// <para>Version policy: It is best to declare an object as the type returned by this method. Doing that and using the property on objects of the returned type is the best way to ensure robust, version-safe code. If that is not possible, applications or solutions that run on .NET can dynamically access properties on objects returned by this method. This is especially beneficial when the property is dependent on a specific version of the object library or where the object to be accessed does not support early binding. Finally, Add-Ins and smart tags typically need to use late binding in .NET to avoid assembly loading issues.</para>
+    /// </remarks>
+    [DispId(148)]
+    Application Application
+    {
+        // Returned as a COM interface; this declaration and the dual declaration of the same
+        // interface marshal the same member differently, interface here and IDispatch there.
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+        [DispId(148)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get;
+    }
+}

@@ -1,0 +1,13 @@
+using Lornetec.Utilities.NetStandard.Ioc;
+
+namespace Lornetec.HttpListener.Sweeper;
+
+public class SweeperListenerModule : BaseIocModule
+{
+  public override void Register(IocContainer container)
+  {
+    // A single listener instance means its _isRunning guard covers all resolutions from the
+    // container.
+    container.RegisterSingleton<SweeperListener>();
+  }
+}

@@ -1,0 +1,14 @@
+#nullable enable
+using System.Diagnostics.CodeAnalysis;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
+
+namespace Lornetec.Bind.Types;
+
+/// <summary>
+/// Explicit "no watermark" variant.
+/// </summary>
+public sealed record class WatermarkNoneDto : WatermarkDto
+{
+}

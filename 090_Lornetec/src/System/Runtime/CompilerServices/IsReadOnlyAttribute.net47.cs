@@ -1,0 +1,5 @@
+#if !NET5_0_OR_GREATER
+namespace System.Runtime.CompilerServices;
+
+internal sealed class IsReadOnlyAttribute : Attribute;
+#endif

@@ -1,0 +1,12 @@
+namespace Lornetec.Docx.Model.Styles.Properties;
+
+/// <summary><see href="http://www.datypic.com/sc/ooxml/e-w_collapsed.html"/></summary>
+public sealed record Collapsed : ToggleProperty
+{
+	/// <summary>
+	/// Reads the element as an on/off value; the result must not be null, since Value is taken
+	/// directly.
+	/// </summary>
+	public static Collapsed From(IReadOnlyXElement element) =>
+		new(element.CtOnOffToBool().Value);
+}

@@ -1,0 +1,22 @@
+using Autofac;
+using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Utilities.NetStandard.NativeLibraries;
+using System.Collections.Generic;
+namespace Lornetec.BipartiteMatching
+{
+    public sealed class BipartiteMatchingModule : BaseIocModule
+    {
+        readonly IReadOnlyCollection<BaseIocModule> dependencies;
+        public override IReadOnlyCollection<BaseIocModule> Dependencies => dependencies;
+        public override void Register(IocContainer container)
+        {
+            // Deferred to container build so the native libraries load before anything resolves
+            // the matching component.
+            container.RegisterBuilderCallback(scope =>
+            {
+                // Initializing the loader pulls the native libraries into the process.
+                scope.Resolve<INativeLibraryLoader>().Initialize();
+            });
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Lornetec.Collections;
+
+namespace Lornetec.Docx.Compare.Diff.SpecialHandling;
+
+internal class AggregateCharacterFilter : IDelInsFilter
+{
+    private readonly CharSet _targets;
+
+    public AggregateCharacterFilter(IEnumerable<CharacterTagger> taggers)
+    {
+        // The filter's target set is the union of the target characters of every tagger; no
+        // taggers gives an empty set.
+        _targets = [];
+        foreach (var tagger in taggers)
+        {
+            _targets.UnionWith(tagger.GetTargetChars());
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+// ReSharper disable once CheckNamespace
+namespace Microsoft.CodeAnalysis
+{
+    /// <summary>
+    /// Internal copy of a compiler-recognised attribute so the compiler can emit it on a target
+    /// that lacks it.
+    /// </summary>
+    internal sealed class EmbeddedAttribute : Attribute
+    {
+    }
+}

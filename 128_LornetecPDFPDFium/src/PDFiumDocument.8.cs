@@ -1,0 +1,531 @@
+using System;
+using System.Buffers;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Drawing.Imaging;
+using System.Linq;
+using Lornetec.PDF.Common;
+using Lornetec.PDF.Common.Images;
+using Lornetec.PDF.PDFium.Annotations;
+using Lornetec.PDF.PDFium.Annotations.Collections;
+using Lornetec.PDF.PDFium.Content;
+using Lornetec.PDF.PDFium.Forms;
+using Lornetec.Utilities.NetStandard.Concurrency.ResourceManager;
+using Lornetec.Utilities.NetStandard.Disposable;
+using Size = Lornetec.PDF.Common.Primitives.Size;
+using Primitives = Lornetec.PDF.Common.Primitives;
+using static Lornetec.PDF.PDFium.PDFiumDocument.API;
+
+
+namespace Lornetec.PDF.PDFium;
+
+
+/// <summary>
+/// Represents a PDF document using the PDFium library.
+/// </summary>
+public partial class PDFiumDocument : LockableDisposableBase
+{
+    private partial class TFPsaeeH19vPaG3CUdUC : LockableDisposableBase
+    {
+        private partial class YFABDmeqYMi5a1pDZoo5 : PageObjectsCollection
+        {
+            private YFABDmeqYMi5a1pDZoo5(TFPsaeeH19vPaG3CUdUC page, List<A51Lu6eq3P28oxEt0jlk> paths, List<X6eUSveq4Fa1W4FrpNBB> images, List<jvuDpkeqf3XfroGHhXEb> texts, List<W3HguueqcOrALGKxIWDP> others)
+            {
+                CmWe3L0GKC8 = page;
+                eqke378nrN5 = paths;
+                tGue39r1MqU = images;
+                zOZe3eZVw9K = texts;
+                Kjje3hcO1oa = others;
+            }
+
+
+            private static Primitives.Rectangle GetBounds(HFPDFPageObject pageObject, Primitives.AffineTransform pageTransform)
+            {
+                return FPDFPageObj_GetBounds(pageObject).AsRectangle(pageTransform);
+            }
+
+
+            private static Primitives.AffineTransform GetPathMatrix(HFPDFPageObject.Path path, Primitives.AffineTransform pageTransform)
+            {
+                return FPDFPath_GetMatrix(path).AsAffineTransform(pageTransform, true);
+            }
+
+            private static Primitives.AffineTransform GetImageMatrix(HFPDFPageObject.Image image, Primitives.AffineTransform pageTransform)
+            {
+                return FPDFImageObj_GetMatrix(image).AsAffineTransform(pageTransform, true);
+            }
+
+            private static Primitives.AffineTransform GetTextMatrix(HFPDFPageObject.Text text, Primitives.AffineTransform pageTransform)
+            {
+                return FPDFText_GetMatrix(text).AsAffineTransform(pageTransform, true);
+            }
+
+            private static void SetText(HFPDFPageObject.Text text, string value)
+            {
+                FPDFText_SetText(text, value);
+            }
+
+
+            public override PathObjectCollection PathObjects
+            {
+                get { return RAse3lUEynM ??= new PagePathObjectCollection(this); }
+            }
+
+            public override ImageObjectCollection ImageObjects
+            {
+                get { return yVMe3TiU6Mh ??= new PageImageObjectCollection(this); }
+            }
+
+            public override TextElementCollection TextElements
+            {
+                get { return l4ie35nb0mO ??= new PageTextElementCollection(this); }
+            }
+
+            public override OtherPageObjectsCollection OtherPageObjects
+            {
+                get { return neQe3y4UkFk ??= new PageOtherObjectsCollection(this); }
+            }
+
+
+            /// <summary>
+            /// Builds a snapshot of everything drawn on the page, sorted into paths, images, text
+            /// and other items. Objects inside form objects are flattened into the same lists, so
+            /// the counts can exceed FPDFPage_CountObjects.
+            /// </summary>
+            public static YFABDmeqYMi5a1pDZoo5 elUe3jvPteD(TFPsaeeH19vPaG3CUdUC page)
+            {
+                // Keeps the page from being disposed while its native handle and transform are in
+                // use below.
+                using (page.PreventDispose())
+                {
+                    var pdfPage = page.zX7eXO356bp();
+                    var pageTransform = page.gLgeXPulGWi();
+
+                    // The library-wide write lock is taken before the page-level locks. Every
+                    // method here that touches PDFium keeps that order.
+                    using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
+                    {
+                        using (page.pZ6eXbc2H08()
+                                   .WtNeWwcxSed()
+                                   .Bl8eHkcu3B2()
+                                   .Write.And(page.vR7eXvMBOca().z2deqHUWweW.Read, page.vR7eXvMBOca().nggeqXP0PCk.Write)
+                                   .Acquire())
+                        {
+                            var paths = new List<A51Lu6eq3P28oxEt0jlk>();
+                            var images = new List<X6eUSveq4Fa1W4FrpNBB>();
+                            var texts = new List<jvuDpkeqf3XfroGHhXEb>();
+                            var others = new List<W3HguueqcOrALGKxIWDP>();
+                            // Only top-level objects are counted here. Form contents are reached
+                            // through the recursion in CollectPageObject.
+                            int count = FPDFPage_CountObjects(pdfPage);
+                            for (int index = 0; index < count; index++)
+                            {
+                                // Top-level object handles are not wrapped in using, unlike the
+                                // form children below.
+                                CollectPageObject(FPDFPage_GetObject(pdfPage, index), page, paths, images, texts, others, pageTransform);
+                            }
+
+                            // The lists are handed over as they are, not copied. Later additions
+                            // through PathObjects go into this same path list.
+                            return new YFABDmeqYMi5a1pDZoo5(page, paths, images, texts, others);
+                        }
+                    }
+                }
+            }
+
+
+            /// <summary>
+            /// Sorts one page object into the matching list, recursing into form objects.
+            /// baseTransform is passed unchanged to every level. formMatrix is the product of the
+            /// matrices of all enclosing forms, or null at top level.
+            /// </summary>
+            private static void CollectPageObject(HFPDFPageObject pageObject, TFPsaeeH19vPaG3CUdUC page, ICollection<A51Lu6eq3P28oxEt0jlk> paths, ICollection<X6eUSveq4Fa1W4FrpNBB> images, ICollection<jvuDpkeqf3XfroGHhXEb> texts, ICollection<W3HguueqcOrALGKxIWDP> others, Primitives.AffineTransform pageTransform, Primitives.AffineTransform? baseTransform = null, Primitives.AffineTransform? formMatrix = null)
+            {
+                var baseMatrix = baseTransform ?? Primitives.AffineTransform.Identity;
+                // This is the transform of the enclosing forms, applied in front of each object's
+                // own matrix. At top level both parts are identity, so the object's own matrix is
+                // used alone.
+                var transform = baseMatrix * (formMatrix ?? Primitives.AffineTransform.Identity);
+
+                switch (pageObject)
+                {
+                    case HFPDFPageObject.Form:
+                        // The form is recorded as an "other" item with its own bounds, as well as
+                        // having its children collected.
+                        others.Add(new W3HguueqcOrALGKxIWDP(GetBounds(pageObject, pageTransform)));
+
+                        int count = FPDFFormObj_CountObjects(pageObject);
+                        // A top-level form starts from identity. Its matrix is then multiplied on,
+                        // so two nested forms with matrices A and B give children the matrix
+                        // Identity * A * B.
+                        formMatrix ??= Primitives.AffineTransform.Identity;
+                        formMatrix *= FPDFFormObj_GetMatrix(pageObject).AsAffineTransform(pageTransform, true);
+
+                        for (int index = 0; index < count; index++)
+                        {
+                            // Child handles are released as soon as that child, and any
+                            // grandchildren, have been collected.
+                            using (var child = FPDFFormObj_GetObject(pageObject, index))
+                            {
+                                CollectPageObject(child, page, paths, images, texts, others, pageTransform, baseTransform, formMatrix);
+                            }
+                        }
+
+                        break;
+
+                    case HFPDFPageObject.Path path:
+                        paths.Add(new A51Lu6eq3P28oxEt0jlk(GetBounds(path, pageTransform), FPDFPath_GetPath(path, pageTransform), transform * GetPathMatrix(path, pageTransform)));
+                        break;
+
+                    case HFPDFPageObject.Image image:
+                        // An image inside a form gets only the accumulated form transform, with
+                        // its own image matrix left out. Paths and text always include their own
+                        // matrix.
+                        var matrix = formMatrix == null ? GetImageMatrix(image, pageTransform) : Primitives.AffineTransform.Identity;
+                        images.Add(new X6eUSveq4Fa1W4FrpNBB(page, image, GetBounds(image, pageTransform), transform * matrix, FPDFPageObj_GetBlendMode(image)));
+                        break;
+
+                    case HFPDFPageObject.Text text:
+                        texts.Add(new jvuDpkeqf3XfroGHhXEb(GetBounds(pageObject, pageTransform), transform * GetTextMatrix(text, pageTransform), FPDFPageObj_GetBlendMode(text)));
+                        break;
+
+                    // Anything that is not a form, path, image or text keeps only its bounds.
+                    default:
+                        others.Add(new W3HguueqcOrALGKxIWDP(GetBounds(pageObject, pageTransform)));
+                        break;
+                }
+            }
+
+
+            private class PagePathObjectCollection : PathObjectCollection
+            {
+                private readonly YFABDmeqYMi5a1pDZoo5 _pageObjects;
+
+
+                public PagePathObjectCollection(YFABDmeqYMi5a1pDZoo5 pageObjects)
+                {
+                    _pageObjects = pageObjects;
+                }
+
+
+                public override int Count
+                {
+                    get { return _pageObjects.eqke378nrN5.Count; }
+                }
+
+                public override Content.PathObject this[int index]
+                {
+                    get { return _pageObjects.eqke378nrN5[index]; }
+                }
+
+
+                /// <summary>
+                /// The index loop re-reads Count on each step. Paths added to the list during
+                /// enumeration are therefore still reached, and no modified-collection exception is
+                /// raised.
+                /// </summary>
+                public override IEnumerator<Content.PathObject> GetEnumerator()
+                {
+                    int index = 0;
+
+                    while (index < _pageObjects.eqke378nrN5.Count)
+                    {
+                        yield return _pageObjects.eqke378nrN5[index];
+                        index++;
+                    }
+                }
+
+                /// <summary>
+                /// Inserts the path into the PDF page and also records it in the cached list, so
+                /// the list stays in step with the page. A null transform is stored as identity.
+                /// </summary>
+                public override Content.PathObject Add(Common.Drawing.Path path, Primitives.AffineTransform? transform = null)
+                {
+                    using (_pageObjects.CmWe3L0GKC8.PreventDispose())
+                    {
+                        var pdfPage = _pageObjects.CmWe3L0GKC8.zX7eXO356bp();
+                        // This transform comes from a different accessor than the one used when
+                        // the page was read. It is used both to insert the path and to measure its
+                        // bounds.
+                        var pageTransform = _pageObjects.CmWe3L0GKC8.oxQeXIkSJ9B();
+
+                        using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
+                        {
+                            // Only the lock on the page content is taken here, unlike the wider
+                            // lock set used when reading.
+                            using (_pageObjects.CmWe3L0GKC8.vR7eXvMBOca().z2deqHUWweW.Write.Acquire())
+                            {
+                                var pathObject = new A51Lu6eq3P28oxEt0jlk(GetBounds(FPDFPage_InsertPath(pdfPage, path, transform, pageTransform), pageTransform), path, transform ?? Primitives.AffineTransform.Identity);
+
+                                _pageObjects.eqke378nrN5.Add(pathObject);
+                                // Called after every insert, before the new object is returned.
+                                _pageObjects.CmWe3L0GKC8.QKEeHSmeDwo();
+
+                                return pathObject;
+                            }
+                        }
+                    }
+                }
+
+                /// <summary>
+                /// Each path is added with no transform, which is stored as identity.
+                /// </summary>
+                public override IEnumerable<Content.PathObject> Add(IEnumerable<Common.Drawing.Path> paths)
+                {
+                    return Add(paths.Select(path => new Content.PathAndTransform(path)));
+                }
+
+                /// <summary>
+                /// Inserts all the paths under a single pair of lock acquisitions.
+                /// </summary>
+                public override IEnumerable<Content.PathObject> Add(IEnumerable<Content.PathAndTransform> pathsAndTransforms)
+                {
+                    using (_pageObjects.CmWe3L0GKC8.PreventDispose())
+                    {
+                        var pdfPage = _pageObjects.CmWe3L0GKC8.zX7eXO356bp();
+                        var pageTransform = _pageObjects.CmWe3L0GKC8.oxQeXIkSJ9B();
+                        var added = new List<A51Lu6eq3P28oxEt0jlk>();
+
+                        try
+                        {
+                            using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
+                            {
+                                using (_pageObjects.CmWe3L0GKC8.vR7eXvMBOca().z2deqHUWweW.Write.Acquire())
+                                {
+                                    // The sequence is enumerated while the locks are held, so a
+                                    // lazy source runs its code under the library-wide write lock.
+                                    foreach (var item in pathsAndTransforms)
+                                    {
+                                        var pathObject = new A51Lu6eq3P28oxEt0jlk(GetBounds(FPDFPage_InsertPath(pdfPage, item.Path, item.Transform, pageTransform), pageTransform), item.Path, item.Transform ?? Primitives.AffineTransform.Identity);
+                                        added.Add(pathObject);
+                                    }
+                                }
+                            }
+                        }
+                        finally
+                        {
+                            // Runs even when an insert throws part way. Paths already placed on
+                            // the page are then still added to the cached list, and the page
+                            // notification still fires, before the exception propagates.
+                            _pageObjects.eqke378nrN5.AddRange(added);
+                            _pageObjects.CmWe3L0GKC8.QKEeHSmeDwo();
+                        }
+
+                        // Only the paths that were actually inserted are returned.
+                        return added;
+                    }
+                }
+            }
+
+
+            private class PageImageObjectCollection : ImageObjectCollection
+            {
+                private readonly YFABDmeqYMi5a1pDZoo5 _pageObjects;
+
+
+                public PageImageObjectCollection(YFABDmeqYMi5a1pDZoo5 pageObjects)
+                {
+                    _pageObjects = pageObjects;
+                }
+
+
+                public override int Count
+                {
+                    get { return _pageObjects.tGue39r1MqU.Count; }
+                }
+
+                public override Content.ImageObject this[int index]
+                {
+                    get { return _pageObjects.tGue39r1MqU[index]; }
+                }
+
+
+                public override IEnumerator<Content.ImageObject> GetEnumerator()
+                {
+                    // Unlike path enumeration, this uses the list enumerator, so changing the list
+                    // while enumerating throws.
+                    return _pageObjects.tGue39r1MqU.GetEnumerator();
+                }
+            }
+
+
+            private class PageTextElementCollection : TextElementCollection
+            {
+                private readonly YFABDmeqYMi5a1pDZoo5 _pageObjects;
+
+
+                public PageTextElementCollection(YFABDmeqYMi5a1pDZoo5 pageObjects)
+                {
+                    _pageObjects = pageObjects;
+                }
+
+
+                public override int Count
+                {
+                    get { return _pageObjects.zOZe3eZVw9K.Count; }
+                }
+
+                public override Content.TextElement this[int index]
+                {
+                    get { return _pageObjects.zOZe3eZVw9K[index]; }
+                }
+
+
+                public override IEnumerator<Content.TextElement> GetEnumerator()
+                {
+                    return _pageObjects.zOZe3eZVw9K.GetEnumerator();
+                }
+            }
+
+
+            private class PageOtherObjectsCollection : OtherPageObjectsCollection
+            {
+                private readonly YFABDmeqYMi5a1pDZoo5 _pageObjects;
+
+
+                public PageOtherObjectsCollection(YFABDmeqYMi5a1pDZoo5 pageObjects)
+                {
+                    _pageObjects = pageObjects;
+                }
+
+
+                public override int Count
+                {
+                    get { return _pageObjects.Kjje3hcO1oa.Count; }
+                }
+
+                public override Content.PageObject this[int index]
+                {
+                    get { return _pageObjects.Kjje3hcO1oa[index]; }
+                }
+
+
+                public override IEnumerator<Content.PageObject> GetEnumerator()
+                {
+                    return _pageObjects.Kjje3hcO1oa.GetEnumerator();
+                }
+            }
+        }
+    }
+
+    private partial class al0BAwecy2TQtpdWY94e : PageCollection
+    {
+        private readonly PDFiumDocument _document;
+
+        public al0BAwecy2TQtpdWY94e(PDFiumDocument document)
+        {
+            _document = document;
+        }
+
+
+        public override int Count
+        {
+            // Counts come from the document's page list on each call. Nothing is cached here.
+            get { return _document.eQZeWQ2qv49().Count; }
+        }
+
+        public override Page this[int index]
+        {
+            // Each indexer call creates a new wrapper around the page at that index, so two reads
+            // of the same index give different objects.
+            get { return new TQnsLjecwJUTaEb3PLJd(_document.eQZeWQ2qv49()[index]); }
+        }
+
+
+        /// <summary>
+        /// Failures while creating a blank page are reported as UnknownErrorException. Failures
+        /// while copying pages from another source are reported as ContentUnreadableException.
+        /// </summary>
+        public override AddedPageInformation Add(Size size)
+        {
+            try
+            {
+                return new oySvfVe3BQRIEXOcetsd(_document.eQZeWQ2qv49().OWZeHWD93v3(size));
+            }
+            catch (PDFiumMethodFailedException e)
+            {
+                throw new UnknownErrorException(e);
+            }
+        }
+
+        public override AddedPageInformation Add(Page page)
+        {
+            try
+            {
+                return new oySvfVe3BQRIEXOcetsd(_document.eQZeWQ2qv49().CopyAtEnd(page));
+            }
+            catch (PDFiumMethodFailedException e)
+            {
+                throw new ContentUnreadableException(e);
+            }
+        }
+
+        public override IEnumerable<AddedPageInformation> Add(IEnumerable<Page> pages)
+        {
+            try
+            {
+                // Only the call to CopyAtEnd runs inside the try. The Select that wraps each
+                // result is deferred until the caller enumerates it.
+                return _document.eQZeWQ2qv49().CopyAtEnd(pages).Select(added => new oySvfVe3BQRIEXOcetsd(added));
+            }
+            catch (PDFiumMethodFailedException e)
+            {
+                throw new ContentUnreadableException(e);
+            }
+        }
+
+        public override IEnumerable<AddedPageInformation> Add(PDFiumDocument document)
+        {
+            try
+            {
+                // Appends the pages of another document, with failures mapped the same way as for
+                // page copies.
+                return _document.eQZeWQ2qv49().TI8eHcM8qlm(document).Select(added => new oySvfVe3BQRIEXOcetsd(added));
+            }
+            catch (PDFiumMethodFailedException e)
+            {
+                throw new ContentUnreadableException(e);
+            }
+        }
+
+        /// <summary>
+        /// The index is passed straight to the page list. Its valid range is decided there.
+        /// </summary>
+        public override AddedPageInformation InsertAt(int index, Size size)
+        {
+            try
+            {
+                return new oySvfVe3BQRIEXOcetsd(_document.eQZeWQ2qv49().G37eHCAiCM9(index, size));
+            }
+            catch (PDFiumMethodFailedException e)
+            {
+                throw new UnknownErrorException(e);
+            }
+        }
+
+        public override AddedPageInformation InsertAt(int index, Page page)
+        {
+            try
+            {
+                return new oySvfVe3BQRIEXOcetsd(_document.eQZeWQ2qv49().CopyAt(index, page));
+            }
+            catch (PDFiumMethodFailedException e)
+            {
+                throw new ContentUnreadableException(e);
+            }
+        }
+
+        public override IEnumerable<AddedPageInformation> InsertAt(int index, IEnumerable<Page> pages)
+        {
+            try
+            {
+                return _document.eQZeWQ2qv49().CopyAt(index, pages).Select(added => new oySvfVe3BQRIEXOcetsd(added));
+            }
+            catch (PDFiumMethodFailedException e)
+            {
+                throw new ContentUnreadableException(e);
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using Lornetec.Dms.Imanage.Config;
+using Lornetec.Settings;
+
+namespace Lornetec.HttpListener.Config
+{
+    public class HttpListenerConfig
+    {
+        public string CommunicationPort => HttpListenerConfigurationRegistry.CommunicationPort.Value != HttpListenerConfigurationRegistry.CommunicationPort.DefaultValue
+            ? HttpListenerConfigurationRegistry.CommunicationPort.Value
+            : ImanageConfigurationRegistry.ImanageCommunicationPort.Value;
+        public bool PerUserCommunicationEnabled => HttpListenerConfigurationRegistry.CommunicationEnabled.Value != HttpListenerConfigurationRegistry.CommunicationEnabled.DefaultValue
+            ? HttpListenerConfigurationRegistry.CommunicationEnabled.Value
+            : ImanageConfigurationRegistry.ImanageCommunicationEnabled.Value;
+    }
+
+    public class HttpListenerConfigurationRegistry
+    {
+        private static readonly SettingsNamespace Ns = new(nameof(HttpListener));
+
+        public static readonly BooleanSetting CommunicationEnabled = Ns.Bool(
+            name: nameof(CommunicationEnabled),
+            defaultValue: true,
+            requestedFor: new[] { SettingsType.USER, SettingsType.COMPUTER, SettingsType.DEPARTMENT }
+        );
+
+        public static readonly StringSetting CommunicationPort = Ns.LoadString(
+            name: nameof(CommunicationPort),
+            defaultValue: "4764",
+            requestedFor: new[] { SettingsType.USER, SettingsType.COMPUTER, SettingsType.DEPARTMENT }
+        );
+    }
+}

@@ -1,0 +1,20 @@
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Web.Http;
+using System.Web.Http.Cors;
+
+namespace Lornetec.HttpListener.HttpListener;
+
+[EnableCors("*", "*", "*")]
+public class FallbackController : ApiController
+{
+  [HttpGet] [HttpPut] [HttpPost] [HttpOptions] [HttpPatch] [HttpDelete]
+  public static HttpResponseMessage HandleUnmatchedRoute() => new(HttpStatusCode.NotFound)
+  {
+    Content = new StringContent(
+      content: "The requested resource was not found.",
+      encoding: Encoding.UTF8,
+      mediaType: "text/plain")
+  };
+}

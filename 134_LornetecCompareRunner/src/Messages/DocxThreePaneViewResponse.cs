@@ -1,0 +1,34 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
+using Lornetec.DesktopCommunicationUtils;
+using Lornetec.DesktopCommunicationUtils.Messages;
+using Lornetec.Utilities.NetStandard.Files;
+using Newtonsoft.Json;
+
+namespace Lornetec.CompareRunner.Messages
+{
+    /// <summary>
+    /// Lists the files behind the three-pane review: one PDF per pane plus two scroll maps.
+    /// </summary>
+    [SuppressMessage("MicrosoftCodeAnalysisCorrectness",
+        "RS0016:Add public types and members to the declared API",
+        Justification = "Versioned separately")]
+    [DataContract, Serializable]
+    public record DocxThreePaneViewResponse : ResponseBase
+    {
+        [DataMember]
+        public required FilePath OriginalPdf { get; init; }
+        [DataMember]
+        public required FilePath ModifiedPdf { get; init; }
+        [DataMember]
+        public required FilePath RevisionPdf { get; init; }
+        /// <summary>
+        /// Each scroll map links one source pane to the revision pane.
+        /// </summary>
+        [DataMember]
+        public required FilePath OriginalToRevisionScrollMap { get; init; }
+        [DataMember]
+        public required FilePath ModifiedToRevisionScrollMap { get; init; }
+    }
+}

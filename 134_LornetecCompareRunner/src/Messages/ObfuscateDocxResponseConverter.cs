@@ -1,0 +1,7 @@
+using Orleans;
+using Orleans.Serialization;
+
+namespace Lornetec.CompareRunner.Messages;
+
+[RegisterConverter]
+public sealed class ObfuscateDocxResponseConverter : JsonConverterBase<ObfuscateDocxResponse> {}

@@ -1,0 +1,11 @@
+using Orleans;
+using Orleans.Serialization;
+
+namespace Lornetec.CompareRunner.Messages;
+
+/// <summary>
+/// RegisterConverter lets the runtime serialize PptxViewerPdfResponse through the shared JSON
+/// converter base; without it, this message cannot cross the grain boundary.
+/// </summary>
+[RegisterConverter]
+public sealed class PptxViewerPdfResponseConverter : JsonConverterBase<PptxViewerPdfResponse> {}

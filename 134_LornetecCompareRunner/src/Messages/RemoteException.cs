@@ -1,0 +1,56 @@
+using System;
+
+namespace Lornetec.CompareRunner.Messages;
+
+/// <summary>
+///     Represents an error returned by the CompareRunner as a <see cref="RemoteException" />.
+/// </summary>
+public sealed class RemoteException : Exception
+{
+	#region Fields
+	/// <summary>
+	/// These hold values from the remote side. StackTrace returns the remote trace, not the local
+	/// throw site.
+	/// </summary>
+	private readonly string m_originalTypeName;
+	private readonly string m_stackTrace;
+
+
+	#endregion
+	#region Properties
+
+
+	/// <summary>
+	/// Gets the original type of the <see cref="Exception"/> that was sent back from the <see cref="CompareRunner"/>.
+	/// </summary>
+	public string OriginalTypeName => m_originalTypeName;
+
+	/// <summary>
+	/// Gets a string representation of the immediate frame on the call stack.
+	/// </summary>
+	public override string StackTrace => m_stackTrace;
+	#endregion
+
+
+	#region Methods
+	
+	/// <inheritdoc/>
+	public override string ToString()
+	{
+		// Follows the built-in layout but begins with Message alone, with no type name.
+		var message = Message;
+
+		if (InnerException != null)
+		{
+			message += $" ---> {InnerException}" + Environment.NewLine +
+			           "   --- End of inner exception stack trace ---";
+		}
+
+		if (StackTrace != null)
+			message += Environment.NewLine + StackTrace;
+
+		return message;
+	}
+	#endregion
+
+}

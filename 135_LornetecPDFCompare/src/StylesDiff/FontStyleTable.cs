@@ -1,0 +1,81 @@
+using System.Buffers;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
+using Lornetec.Compare;
+using Lornetec.Compare.LineDiffs;
+using Lornetec.Compare.MyersDiff;
+using Lornetec.Compare.Options;
+using Lornetec.Config;
+using Lornetec.Logging;
+using Lornetec.PDF.Common;
+using Lornetec.PDF.Common.Documents;
+using Lornetec.PDF.Common.Pages;
+using Lornetec.PDF.Common.Pages.PageModels;
+using Lornetec.PDF.Common.Text.TextIndex;
+using Lornetec.PDF.Compare.Blocks;
+using Lornetec.PDF.Compare.Extensions;
+using Lornetec.PDF.Compare.Graphics;
+using Lornetec.PDF.Compare.ImageDiff;
+using Lornetec.PDF.Compare.Integration;
+using Lornetec.PDF.Compare.Lines;
+using Lornetec.PDF.Compare.Moves;
+using Lornetec.PDF.Compare.StylesDiff;
+using Lornetec.PDF.Compare.Utilities;
+using Lornetec.PDF.Compare.Utilities.Constrained;
+using Lornetec.PDF.PDFiumTextExtraction;
+using Lornetec.PDF.TablesApi;
+using Lornetec.Utilities;
+using JetBrains.Annotations;
+using log4net;
+
+namespace Lornetec.PDF.Compare.StylesDiff;
+
+/// <summary>
+/// Holder for font style data shared by the comparison steps. The fields are readonly, but every
+/// getter hands out the live dictionary or array, so a caller that edits one changes it for every
+/// other reader.
+/// </summary>
+internal sealed class FontStyleTable
+{
+    private readonly Dictionary<FontDataLite, StyleRange> styleRanges;
+
+    private readonly FontDataLite[] fonts;
+
+    private readonly Dictionary<FontDataLite, int> fontIndices;
+
+    private readonly string[] labels;
+
+    public Dictionary<FontDataLite, StyleRange> GetStyleRanges()
+    {
+        return styleRanges;
+    }
+
+    public FontDataLite[] GetFonts()
+    {
+        return fonts;
+    }
+
+    public Dictionary<FontDataLite, int> GetFontIndices()
+    {
+        return fontIndices;
+    }
+
+    public string[] GetLabels()
+    {
+        return labels;
+    }
+
+    /// <summary>
+    /// Stores the four references as given, with no copy and no check. The caller must keep
+    /// fontIndices consistent with fonts (each index pointing at its own font's slot) and the
+    /// collections non-null, as nothing here enforces either.
+    /// </summary>
+    public FontStyleTable(Dictionary<FontDataLite, StyleRange> styleRanges, FontDataLite[] fonts, Dictionary<FontDataLite, int> fontIndices, string[] labels)
+    {
+        this.styleRanges = styleRanges;
+        this.fonts = fonts;
+        this.fontIndices = fontIndices;
+        this.labels = labels;
+    }
+}
