@@ -5,6 +5,8 @@ using RegionConversion;
 using D = Lornetec.ComparisonData.Converters.Docx;
 using I = Lornetec.ComparisonData.Converters.Ideal;
 
+namespace TokenConversion;
+
 /**
  * DocxParserのツリー構造をWUD IDEALトークン列に変換するモジュール。
  */

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using System.Text;
-using Lornetec.ComparisonData.Converters;
 using Lornetec.ComparisonData.Reporting.Model;
 
 namespace Lornetec.ComparisonData.Reporting {

@@ -245,7 +245,7 @@ namespace Lornetec.ComparisonData.Reporting
         {
             // Unchanged bookmarks are dropped so only bookmarks carried into a change appear, as
             // the legend promises.
-            return scope.Role != RenderRole.Unchanged && !string.IsNullOrEmpty(token.Label)
+            return scope.Role != RenderRole.Matched && !string.IsNullOrEmpty(token.Label)
                 ? "[bookmark: " + MarkerEscape.EscapeBracketPayload(token.Label, scope.InCell) + "] "
                 : null;
         }

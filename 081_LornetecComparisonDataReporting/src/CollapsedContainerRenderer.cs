@@ -223,9 +223,9 @@ namespace Lornetec.ComparisonData.Reporting
                 sink.NoteCellChange(container.ColumnIndex, isDeletion);
             }
 
-            var role = isFiltered ? RenderRole.Original
-                : isDeletion ? RenderRole.ProposedDeleted
-                : RenderRole.ProposedInserted;
+            var role = isFiltered ? RenderRole.Matched
+                : isDeletion ? RenderRole.Deleted
+                : RenderRole.Inserted;
             var isToc = AiRedlineTokenMarkers.IsTocContainer(container);
             // A table of contents is written on its own line even though it is an inline container
             // kind; cells are always inline.
@@ -238,7 +238,7 @@ namespace Lornetec.ComparisonData.Reporting
                 "table" => BuildTableText(container, context, visited, role),
                 "table-row" => RenderRow(container, context, visited, role),
                 "table-cell" => RenderCell(container, context, visited, role),
-                _ => RenderCellToken(container, context, visited, new RenderScope(context, sink.InCell, role, insideHyperlink: sink.InLinkText || AiRedlineTokenMarkers.IsHyperlink(container))),
+                _ => RenderCellToken(container, context, visited, new RenderScope(context, sink.InCell, role, inLinkText: sink.InLinkText || AiRedlineTokenMarkers.IsHyperlink(container))),
             };
 
             if (isFiltered)
@@ -291,7 +291,7 @@ namespace Lornetec.ComparisonData.Reporting
             {
                 return text;
             }
-            var skeleton = AiRedlineTokenMarkers.ContentControlMarker(container.Label, skeleton: true, inCell);
+            var skeleton = AiRedlineTokenMarkers.ContentControlMarker(container.Label, isPlaceholder: true, inCell);
             // An empty placeholder keeps its skeleton marker so its position stays visible.
             return text.Length == 0 ? skeleton : skeleton + " " + text;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Lornetec.ComparisonData.Converters;
 using Lornetec.ComparisonData.Reporting.Model;
 
 namespace Lornetec.ComparisonData.Reporting

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json.Serialization;
-using Lornetec.Bind.Types.Collections;
-using Lornetec.Bind.Types.Json;
 
 namespace Lornetec.Bind.Types;
 

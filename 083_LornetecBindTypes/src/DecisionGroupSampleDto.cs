@@ -1,8 +1,6 @@
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json.Serialization;
-using Lornetec.Bind.Types.Collections;
-using Lornetec.Bind.Types.Json;
 
 namespace Lornetec.Bind.Types;
 

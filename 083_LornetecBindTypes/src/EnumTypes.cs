@@ -137,15 +137,6 @@ public enum DetailsProblemKey
     StartReused
 }
 
-[JsonConverter(typeof(JsonStringEnumConverter<DetailsSource>))]
-public enum DetailsSource
-{
-    [JsonStringEnumMemberName("bundle")]
-    Bundle,
-    [JsonStringEnumMemberName("matter")]
-    Matter
-}
-
 [JsonConverter(typeof(JsonStringEnumConverter<DmsSystem>))]
 public enum DmsSystem
 {

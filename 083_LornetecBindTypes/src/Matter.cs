@@ -1,6 +1,4 @@
 using System.Text.Json.Serialization;
-using Lornetec.Bind.Api.Types.Common;
-using Lornetec.Bind.Api.Types.MatterEntities;
 
 namespace Lornetec.Bind.Types;
 

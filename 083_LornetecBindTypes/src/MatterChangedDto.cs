@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using Lornetec.Bind.Api.Types.Matters;
 
 namespace Lornetec.Bind.Types;
 

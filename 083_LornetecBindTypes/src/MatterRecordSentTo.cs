@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using Lornetec.Bind.Types.Enums.Matters;
 
 namespace Lornetec.Bind.Types;
 

@@ -3,7 +3,6 @@ using System.Text;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Lornetec.Bind.Types.Ksuids;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 

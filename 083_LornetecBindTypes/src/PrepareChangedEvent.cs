@@ -3,22 +3,6 @@ using System.Text.Json.Serialization;
 namespace Lornetec.Bind.Types;
 
 /// <summary>
-/// Reason codes that explain why an Auto-preparation failed.
-/// </summary>
-public enum PrepareFailureReason
-{
-    /// <summary>
-    /// No converter is declared here, so under System.Text.Json defaults these members are written
-    /// as numbers, and reordering them changes the values on the wire.
-    /// </summary>
-    Encrypted,
-    FormsPresent,
-    ScannedUnsupported,
-    LowQuality,
-    ParseFailed
-}
-
-/// <summary>
 /// A preparation state change emitted during Auto-preparation.
 /// </summary>
 public sealed record PrepareChangedEvent

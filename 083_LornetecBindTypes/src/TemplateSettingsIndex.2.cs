@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Tabular-index configuration.
 /// </summary>
-public sealed record TemplateSettingsIndex
+public sealed partial record TemplateSettingsIndex
 {
     /// <summary>
     /// The only optional member: null omits the key when writing. All other keys are required, so

@@ -5,7 +5,7 @@ namespace Lornetec.Bind.Types;
 /// <summary>
 /// Where the index pages start in the PDF.
 /// </summary>
-public sealed record TemplateSettingsIndex
+public sealed partial record TemplateSettingsIndex
 {
     /// <summary>How to place the index and where it starts when it shares a page.</summary>
     [JsonPropertyName("placement")]

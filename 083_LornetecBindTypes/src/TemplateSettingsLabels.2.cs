@@ -7,7 +7,7 @@ namespace Lornetec.Bind.Types;
 /// Columns and Removed records. Each required property must be present in the JSON, or
 /// deserialization throws.
 /// </summary>
-public sealed record TemplateSettingsLabels
+public sealed partial record TemplateSettingsLabels
 {
     [JsonPropertyName("indexHeading")]
     public required string IndexHeading { get; init; }

@@ -6,7 +6,7 @@ namespace Lornetec.Bind.Types;
 /// The words printed on the PDF pages — the cover title, the designations beside the index
 /// values, and the page-header and page-number labels.
 /// </summary>
-public sealed record TemplateSettingsLabels
+public sealed partial record TemplateSettingsLabels
 {
     /// <summary>The cover-page title line 1, before the crest.</summary>
     [JsonPropertyName("coverLine1")]

@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using Lornetec.Bind.Common.TypeGeneration;
 
 namespace Lornetec.Bind.Types;
 

@@ -22,7 +22,6 @@ public sealed record class VersionOfferDto
     /// User-assigned title for this version.
     /// </summary>
     [JsonPropertyName("title")]
-    [global::System.Diagnostics.CodeAnalysis.SetsRequiredMembersAttribute]
     [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("ApiDesign", "RS0016:Add public types and members to the declared API", Justification = "Functionally public record member initializer")]
     public required string Title { get; init; }
     /// <summary>

@@ -23,15 +23,3 @@ public sealed record TemplateSettingsCover
     [JsonPropertyName("crest")]
     public required bool Crest { get; init; }
 }
-
-/// <summary>One cover-page field: whether it is shown, and its ODS boundary tag.</summary>
-public sealed record CoverFieldUse
-{
-    /// <summary>Whether the field is printed on the cover page.</summary>
-    [JsonPropertyName("show")]
-    public required bool Show { get; init; }
-
-    /// <summary>The ODS boundary tag this field is matched with — stable across renames.</summary>
-    [JsonPropertyName("tag")]
-    public required string Tag { get; init; }
-}

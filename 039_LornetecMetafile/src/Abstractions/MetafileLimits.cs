@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Lornetec.Metafile.Dib;
-using Lornetec.Metafile.Records;
 using SkiaSharp;
 
 namespace Lornetec.Metafile.Abstractions;

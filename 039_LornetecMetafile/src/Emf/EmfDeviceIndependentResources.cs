@@ -11,6 +11,7 @@ namespace Lornetec.Metafile.Emf;
 /// <summary>An EMR_POLYLINE / POLYGON / POLYBEZIER record of 32-bit or 16-bit points.</summary>
 internal readonly ref struct EmfPolyRecord(ReadOnlySpan<byte> b, bool points16)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     public static string? Validate(ReadOnlySpan<byte> b, bool points16, MetafileLimits limits)
     {
         if (b.Length < 28) return "record-too-short";
@@ -32,6 +33,7 @@ internal readonly ref struct EmfPolyRecord(ReadOnlySpan<byte> b, bool points16)
 /// <summary>An EMR_POLYPOLYLINE / POLYPOLYGON record of 32-bit or 16-bit points.</summary>
 internal readonly ref struct EmfPolyPolyRecord(ReadOnlySpan<byte> b, bool points16)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     public static string? Validate(ReadOnlySpan<byte> b, bool points16, MetafileLimits limits)
     {
         if (b.Length < 32) return "record-too-short";
@@ -67,6 +69,7 @@ internal readonly ref struct EmfPolyPolyRecord(ReadOnlySpan<byte> b, bool points
 /// <summary>An EMR_POLYDRAW / POLYDRAW16 record.</summary>
 internal readonly ref struct EmfPolyDrawRecord(ReadOnlySpan<byte> b, bool points16)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     public static string? Validate(ReadOnlySpan<byte> b, bool points16, MetafileLimits limits)
     {
         if (b.Length < 28) return "record-too-short";
@@ -92,6 +95,7 @@ internal readonly ref struct EmfPolyDrawRecord(ReadOnlySpan<byte> b, bool points
 /// <summary>An EMR_CREATEPEN record.</summary>
 internal readonly ref struct EmfCreatePenRecord(ReadOnlySpan<byte> b)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     public static string? Validate(ReadOnlySpan<byte> b) =>
         b.Length < 28 ? "record-too-short" : null;
 
@@ -104,6 +108,7 @@ internal readonly ref struct EmfCreatePenRecord(ReadOnlySpan<byte> b)
 /// <summary>An EMR_EXTCREATEPEN record.</summary>
 internal readonly ref struct EmfExtCreatePenRecord(ReadOnlySpan<byte> b)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     public static string? Validate(ReadOnlySpan<byte> b, MetafileLimits limits)
     {
         if (b.Length < 52) return "record-too-short";
@@ -132,6 +137,7 @@ internal readonly ref struct EmfExtCreatePenRecord(ReadOnlySpan<byte> b)
 /// <summary>An EMR_CREATEBRUSHINDIRECT record.</summary>
 internal readonly ref struct EmfCreateBrushRecord(ReadOnlySpan<byte> b)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     public static string? Validate(ReadOnlySpan<byte> b) =>
         b.Length < 24 ? "record-too-short" : null;
 
@@ -144,6 +150,7 @@ internal readonly ref struct EmfCreateBrushRecord(ReadOnlySpan<byte> b)
 /// <summary>An EMR_CREATEDIBPATTERNBRUSHPT record.</summary>
 internal readonly ref struct EmfDibBrushRecord(ReadOnlySpan<byte> b)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     public static string? Validate(ReadOnlySpan<byte> b, MetafileLimits limits) =>
         b.Length < 32
             ? "record-too-short"
@@ -157,6 +164,7 @@ internal readonly ref struct EmfDibBrushRecord(ReadOnlySpan<byte> b)
 /// <summary>An EMR_EXTCREATEFONTINDIRECTW record.</summary>
 internal readonly ref struct EmfFontRecord(ReadOnlySpan<byte> b)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     /// <summary>Smallest valid record: 12-byte header + LOGFONTW.</summary>
     public const int MinSize = 104;
 
@@ -194,6 +202,7 @@ internal readonly ref struct EmfFontRecord(ReadOnlySpan<byte> b)
 /// <summary>An EMR_CREATEPALETTE / SETPALETTEENTRIES record.</summary>
 internal readonly ref struct EmfPaletteRecord(ReadOnlySpan<byte> b, bool setEntries)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     public static string? Validate(ReadOnlySpan<byte> b, bool setEntries)
     {
         int hdr = setEntries ? 20 : 16;
@@ -215,6 +224,7 @@ internal readonly ref struct EmfPaletteRecord(ReadOnlySpan<byte> b, bool setEntr
 /// cannot wedge on them.</summary>
 internal readonly ref struct EmfCommentRecord(ReadOnlySpan<byte> b)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     public const uint EmfPlusId = 0x2B464D45;   // "EMF+"
     public const uint PublicId = 0x43494447;    // "GDIC"
     /// <summary>
@@ -263,6 +273,7 @@ internal readonly ref struct EmfCommentRecord(ReadOnlySpan<byte> b)
 /// extselect/fillrgn/frameregion/paint records).</summary>
 internal readonly ref struct EmfRegionData(ReadOnlySpan<byte> rgn)
 {
+    private readonly ReadOnlySpan<byte> rgn = rgn;
     /// <summary>Size of the RGNDATAHEADER; also the minimal region size.</summary>
     public const int HeaderSize = 32;
 
@@ -294,6 +305,7 @@ internal readonly ref struct EmfRegionData(ReadOnlySpan<byte> rgn)
 /// a frame size before it.</summary>
 internal readonly ref struct EmfRegionRecord(ReadOnlySpan<byte> b, EmfRecordType type)
 {
+    private readonly ReadOnlySpan<byte> b = b;
     /// <summary>
     /// OffRgnAt is where the region byte count sits and Rgn is where region data starts, which is
     /// also the minimum record length. FrameRgn is 8 bytes further than FillRgn because of its
@@ -343,6 +355,8 @@ internal readonly ref struct EmfRegionRecord(ReadOnlySpan<byte> b, EmfRecordType
 /// by the EMF bitmap records and pattern brushes.</summary>
 internal readonly ref struct EmfDib(ReadOnlySpan<byte> info, ReadOnlySpan<byte> bits, DibColorUsage usage)
 {
+    private readonly ReadOnlySpan<byte> info = info;
+    private readonly ReadOnlySpan<byte> bits = bits;
     public ReadOnlySpan<byte> Info => info;
     public ReadOnlySpan<byte> Bits => bits;
     public DibColorUsage Usage => usage;

@@ -47,6 +47,8 @@ internal readonly ref struct EmfRecord {
 /// </remarks>
 /// <param name="maxRecords">Stop after this many records. The records it read were sound.</param>
 internal ref struct EmfRecordReader(ReadOnlySpan<byte> data, int maxRecords) {
+    private readonly ReadOnlySpan<byte> data = data;
+
     /// <summary>Why the last walk stopped.</summary>
     public WalkStop Stop { get; private set; }
 

@@ -7,6 +7,12 @@ internal static class EmfRecordTypes
     /// <summary>The highest id that is named; ids above it are unknown.</summary>
     public const uint MaxKnown = 122;
 
+    /// <summary>EMR_HEADER.</summary>
+    public const uint Header = (uint)EmfRecordType.Header;
+
+    /// <summary>EMR_COMMENT.</summary>
+    public const uint Comment = (uint)EmfRecordType.Comment;
+
     /// <summary>
     /// Ids 69, 107 and 117 fall inside the named range but are not treated as known, so Name shows
     /// them in hex.

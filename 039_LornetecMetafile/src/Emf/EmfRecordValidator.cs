@@ -1,6 +1,5 @@
 using System;
 
-using Lornetec.Metafile.Parsing;
 
 namespace Lornetec.Metafile.Emf;
 

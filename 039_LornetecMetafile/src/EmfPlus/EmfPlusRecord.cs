@@ -89,6 +89,7 @@ internal static class EmfPlusRecordTypes
 {
     public const ushort Min = 0x4001;
     public const ushort Max = 0x403A;
+    public const ushort Object = (ushort)EmfPlusRecordType.Object;
 
     // In order of EmfPlusRecordType values 0x4001..0x403A.
     private static readonly string[] Names = ComputeNames();

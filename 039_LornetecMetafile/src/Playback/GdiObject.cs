@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using Lornetec.Metafile.Emf;
 using Lornetec.Metafile.Model;
-using Lornetec.Metafile.Parsing;
 using SkiaSharp;
 
 namespace Lornetec.Metafile.Playback;

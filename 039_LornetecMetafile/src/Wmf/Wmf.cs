@@ -466,9 +466,9 @@ internal readonly ref struct WmfFontRecord
             // Clamped to the span, so a record that stops inside the face-name field yields a
             // shorter name rather than throwing; one ending before byte 18 was already refused by
             // Validate.
-            ReadOnlySpan<byte> field = _p[18..Math.Min(_p.Length, 50)];
-            int end = field.IndexOf((byte)0);
-            return end < 0 ? field : field[..end];
+            ReadOnlySpan<byte> @field = _p[18..Math.Min(_p.Length, 50)];
+            int end = @field.IndexOf((byte)0);
+            return end < 0 ? @field : @field[..end];
         }
     }
 }
@@ -591,6 +591,7 @@ internal static class WmfBitmap16
 /// <summary>WMF record type codes, keyed with their names; anything else is META_0xNNNN.</summary>
 internal static class WmfRecordTypes
 {
+    public const ushort Escape = (ushort)WmfRecordType.Escape;
     public const ushort EscapeMfComment = 0x000F;        // MFCOMMENT
     public const uint WmfcIdentifier = 0x43464D57;  // 'W','M','F','C', little-endian
 

@@ -49,7 +49,7 @@ internal static class WmfRecordValidator
             case WmfRecordType.DibCreatePatternBrush:
             case WmfRecordType.SetDibToDev:
             case WmfRecordType.StretchDib:
-                return WmfDibRecord.Validate(content, type, source: true, limits);
+                return WmfDibRecord.Validate(content, type, hasBitmap: true, limits);
             case WmfRecordType.BitBlt:
             {
                 if (!WmfDibRecord.HasBitmap(function, record.Length))

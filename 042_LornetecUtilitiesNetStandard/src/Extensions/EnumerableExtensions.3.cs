@@ -7,7 +7,7 @@ namespace Lornetec.Utilities.NetStandard.Extensions
     /// <summary>
     /// Encapsulates extension used for handling IEnumerables and similar functionality
     /// </summary>
-    public static class EnumerableExtensions
+    public static partial class EnumerableExtensions
     {
         /// <summary>
         /// Yields sliding windows of n items. With edges on, n=3 over a,b,c,d gives [a], [a,b],

@@ -7,7 +7,7 @@ namespace Lornetec.Utilities.NetStandard.Extensions
     /// <summary>
     /// Leftover from when this was .Net 35 - replaced most with c# equivalent
     /// </summary>
-    public static class EnumerableExtensions
+    public static partial class EnumerableExtensions
     {
 		/// <summary>
 		/// Splits the specified enumerable, creating a new partition each time the predicate is true.

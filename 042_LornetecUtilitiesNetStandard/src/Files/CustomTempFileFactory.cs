@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Lornetec.Utilities.NetStandard.Files
 {
-    public class CustomTempFileFactory
+    public partial class CustomTempFileFactory
     {
         private readonly Directory tempDirectory;
 

@@ -9,7 +9,7 @@ namespace Lornetec.Utilities.NetStandard.Files
     /// each file gets its own new folder. When it is set, files share one folder and receive a
     /// random suffix.
     /// </summary>
-    public class SessionTempFileFactory
+    public partial class SessionTempFileFactory
     {
         private string sessionId;
 

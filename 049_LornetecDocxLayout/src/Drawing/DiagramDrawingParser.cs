@@ -4,7 +4,6 @@ using Lornetec.Docx.Layout.Parsing;
 namespace Lornetec.Docx.Layout.Drawing;
 using Layout.Model;
 using static Parsing.AnchoredObjectParser;
-using static Parsing.AnchoredOutlines;
 
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Lornetec.Docx.Layout.Comments;
 using Lornetec.Docx.Layout.Model;
 using SkiaSharp;
 

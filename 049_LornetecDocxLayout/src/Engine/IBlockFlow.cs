@@ -8,7 +8,7 @@ namespace Lornetec.Docx.Layout.Engine;
 /// </summary>
 internal interface IBlockFlow
 {
-    (IReadOnlyList<BlockFrame>, double) Flow(IReadOnlyList<DocumentBlock> blocks, double x, double width, double y, double defaultTabStop, LayoutOptions options, LayoutContext ctx);
+    (IReadOnlyList<BlockFrame> Frames, double Height) Flow(IReadOnlyList<DocumentBlock> blocks, double x, double width, double y, double defaultTabStop, LayoutOptions options, LayoutContext ctx);
 
     double Measure(IReadOnlyList<DocumentBlock> blocks, double width, double defaultTabStop, LayoutOptions options, LayoutContext ctx);
 }

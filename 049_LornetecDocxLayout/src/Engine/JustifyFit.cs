@@ -2,32 +2,6 @@ using Lornetec.Docx.Layout.Model;
 
 namespace Lornetec.Docx.Layout.Engine;
 
-/// <summary>Justify measure crossing: how a justified line is fitted to its measure.</summary>
-internal enum JustifyFitOutcome
-{
-	/// <summary>
-	/// Trailing whitespace is trimmed so the line fits without adjusting interior seams.
-	/// </summary>
-	TrimTrailingWhitespace,
-	/// <summary>
-	/// Overflow is absorbed by shrinking justifiable seams; C gives the shrink per seam width.
-	/// </summary>
-	CompressWhitespace,
-	/// <summary>
-	/// Shortfall is spread across whitespace seams; E gives the growth per seam width.
-	/// </summary>
-	ExpandWhitespace,
-	/// <summary>
-	/// The line stays at its natural width without stretching or shrinking.
-	/// </summary>
-	KeepNaturalWidth,
-	/// <summary>
-	/// The crossing is rejected as a fit, and the candidate text is instead treated as a break
-	/// point.
-	/// </summary>
-	BreakCandidate,
-}
-
 /// <summary>A single justify-fit crossing's inputs and verdict.</summary>
 internal readonly record struct JustifyFitDecision(
 	JustifyFitOutcome Outcome,

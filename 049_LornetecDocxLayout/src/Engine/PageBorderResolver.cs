@@ -64,3 +64,6 @@ internal static class PageBorderResolver
             edges.Add(new PageBorderEdgeLine(fromX, fromY, toX, toY, e.WidthPoints, e.ColorHex, e.Style));
     }
 }
+
+/// <summary>The vertical extent of a page's text that a page border wraps, in points from the page top.</summary>
+internal readonly record struct PageTextExtent(double Top, double Bottom);

@@ -1,5 +1,3 @@
-using Lornetec.Docx.Layout.Diagnostics;
-using Lornetec.Docx.Layout.Measurement;
 using Lornetec.Docx.Layout.Model;
 
 namespace Lornetec.Docx.Layout.Engine;

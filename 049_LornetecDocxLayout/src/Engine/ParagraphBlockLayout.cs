@@ -1,4 +1,3 @@
-using Lornetec.Docx.Layout.Compatibility;
 using Lornetec.Docx.Layout.Model;
 
 namespace Lornetec.Docx.Layout.Engine;

@@ -1,6 +1,5 @@
 using Lornetec.Docx.Layout.Fonts;
 using Lornetec.Docx.Layout.Model;
-using Lornetec.Docx.Layout.Passes;
 
 namespace Lornetec.Docx.Layout.Engine;
 

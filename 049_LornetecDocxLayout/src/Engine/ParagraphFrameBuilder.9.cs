@@ -1,5 +1,3 @@
-using Lornetec.Docx.Layout.Markdown;
-using Lornetec.Docx.Layout.Measurement;
 using Lornetec.Docx.Layout.Model;
 using Lornetec.Docx.Layout.Text;
 using Lornetec.Docx.Layout.Fonts;
@@ -202,12 +200,12 @@ internal static partial class ParagraphFrameBuilder
             if (alignment != TextAlignment.Justify || justificationSuppressed)
             {
                 outcome = fitsWithHang ? JustifyFitOutcome.FitsOutright :
-                JustifyFitOutcome.StaysLeft; return fitsWithHang;
+                JustifyFitOutcome.NotJustifyEligible; return fitsWithHang;
             }
             if (justifiableWhitespace <= .01)
             {
                 outcome = fitsWithHang ? JustifyFitOutcome.FitsOutright :
-                JustifyFitOutcome.NoSpaces; return fitsWithHang;
+                JustifyFitOutcome.WrappedNoWhitespace; return fitsWithHang;
             }
             // Under this compatibility flag, a justified line keeps content that ends within a
             // slightly widened measure, before any shrink limit is applied.
@@ -240,8 +238,8 @@ internal static partial class ParagraphFrameBuilder
             // avoids dividing by zero. Example: overflow 3, interior 20, available 400,
             // justifiable 25 gives 120 < 10000, so it fits.
             bool fitsByShrink = 2 * overflow * interiorSpace < available * justifiable; outcome = fitsByShrink ?
-            JustifyFitOutcome.FitsByShrink :
-            JustifyFitOutcome.DoesNotFitByShrink; return fitsByShrink;
+            JustifyFitOutcome.KeptByCompression :
+            JustifyFitOutcome.WrappedByComparison; return fitsByShrink;
         }
         public
         bool FitsWithin(double advance, out bool fitsNaturally, out double penalty)

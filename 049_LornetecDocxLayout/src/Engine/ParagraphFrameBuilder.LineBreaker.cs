@@ -1,6 +1,4 @@
 using Lornetec.Docx.Layout.Fonts;
-using Lornetec.Docx.Layout.Geometry;
-using Lornetec.Docx.Layout.Images;
 using Lornetec.Docx.Layout.Model;
 using Lornetec.Docx.Layout.Text;
 

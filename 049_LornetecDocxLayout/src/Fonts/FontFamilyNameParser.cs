@@ -1,3 +1,5 @@
+using SkiaSharp;
+
 namespace Lornetec.Docx.Layout.Fonts;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Lornetec.Docx.Layout.Engine;
+using SkiaSharp;
 
 namespace Lornetec.Docx.Layout.Fonts;
 

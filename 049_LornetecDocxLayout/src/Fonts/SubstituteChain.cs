@@ -88,3 +88,9 @@ internal static partial class SubstituteChain
         return null;
     }
 }
+
+/// <summary>
+/// Resolves an installed face for <paramref name="family"/> with the requested style; false when
+/// no installed face matches.
+/// </summary>
+internal delegate bool InstalledProbe(string family, bool bold, bool italic, out SKTypeface typeface);

@@ -1,4 +1,3 @@
-using Lornetec.Docx.Layout.Text.OpenType;
 
 namespace Lornetec.Docx.Layout.Model;
 

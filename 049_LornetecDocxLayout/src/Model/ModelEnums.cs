@@ -30,13 +30,6 @@ internal enum DelimiterShape
     Match,
 }
 
-public enum DiagnosticSeverity
-{
-    Info,
-    Warning,
-    Error,
-}
-
 /// <summary>
 /// Member order is part of the public contract; reordering changes stored numeric values.
 /// </summary>
@@ -155,24 +148,11 @@ internal enum FractionType
     NoBar,
 }
 
-public enum HorizontalMerge
-{
-    None,
-    Restart,
-    Continue,
-}
-
 internal enum HorizontalRuleAlignment
 {
     Left,
     Center,
     Right,
-}
-
-internal enum HorizontalRuleWidthKind
-{
-    Full,
-    Percent,
 }
 
 public enum LevelSuffix
@@ -221,13 +201,6 @@ public enum LineNumberRestart
     NewPage,
     NewSection,
     Continuous,
-}
-
-public enum LineSpacingRule
-{
-    Auto,
-    Exact,
-    AtLeast,
 }
 
 internal enum MathBreakBinary
@@ -373,12 +346,6 @@ internal enum ShapeFillKind
     Solid,
 }
 
-internal enum ShapeGeometryKind
-{
-    Preset,
-    Custom,
-}
-
 internal enum ShapePathVerb
 {
     MoveTo,
@@ -436,21 +403,6 @@ public enum TableBorderStyle
     ThinThickLargeGap,
     ThickThinLargeGap,
     ThinThickThinLargeGap,
-}
-
-public enum TableCellTextDirection
-{
-    LeftToRightTopToBottom,
-    BottomToTopLeftToRight,
-    TopToBottomRightToLeft,
-    Other,
-}
-
-public enum TableCellVerticalAlignment
-{
-    Top,
-    Center,
-    Bottom,
 }
 
 public enum TableJustification
@@ -565,13 +517,6 @@ internal enum VerticalJustification
 {
     Top,
     Bottom,
-}
-
-public enum VerticalMerge
-{
-    None,
-    Restart,
-    Continue,
 }
 
 internal enum VerticalTextAlignment

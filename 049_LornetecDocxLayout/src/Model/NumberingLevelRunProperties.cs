@@ -1,4 +1,3 @@
-using Lornetec.Docx.Layout.Serialization;
 namespace Lornetec.Docx.Layout.Model
 {
     public sealed record NumberingLevelRunProperties

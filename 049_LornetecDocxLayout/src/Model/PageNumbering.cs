@@ -1,7 +1,6 @@
 namespace Lornetec.Docx.Layout.Model;
 
 
-using Lornetec.Globalization;
 
 /// <summary>
 /// Section page-number formatting: number format and the first page number (<c>w:pgNumType</c>).

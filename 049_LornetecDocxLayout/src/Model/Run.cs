@@ -1,8 +1,3 @@
-using Lornetec.Docx.Layout.Api;
-using Lornetec.Docx.Layout.Diagnostics;
-using Lornetec.Docx.Layout.Geometry;
-using Lornetec.Docx.Layout.Model.Containers;
-using Lornetec.Docx.Layout.Render;
 using Lornetec.Docx.Layout.Text;
 
 namespace Lornetec.Docx.Layout.Model;

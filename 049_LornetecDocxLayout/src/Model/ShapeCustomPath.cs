@@ -18,11 +18,3 @@ internal sealed record ShapePathSegment(
 	ShapePathVerb Verb,
 	System.Collections.Generic.IReadOnlyList<ShapePathPoint> Points);
 
-/// <summary>How a <see cref="ShapePathSegment"/>'s points connect to the previous segment's end point.</summary>
-public enum ShapePathVerb
-{
-	/// <summary>Straight lines to the point(s) given.</summary>
-	LineTo,
-	/// <summary>Cubic Beziers, three points each (two control points, then the end point).</summary>
-	CurveTo,
-}

@@ -76,6 +76,8 @@ public enum TableCellTextDirection
     /// changes their numeric values, so any code that stores or compares those numbers would break.
     /// </summary>
     LeftToRightBottomToTop,
+    /// <summary>A direction the parser does not lay out; the cell is laid out left-to-right.</summary>
+    Other,
 }
 
 /// <summary>

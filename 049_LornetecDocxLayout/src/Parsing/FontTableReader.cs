@@ -5,6 +5,7 @@ using Lornetec.Docx.Layout.Model;
 using DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Lornetec.Docx.Layout.Parsing;
+using Fonts = DocumentFormat.OpenXml.Wordprocessing.Fonts;
 
 /// <summary>
 /// Reads the <c>w:fonts</c> part's per-font metadata blocks: the declared

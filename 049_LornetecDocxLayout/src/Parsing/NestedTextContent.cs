@@ -6,6 +6,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Lornetec.Docx.Layout.Parsing;
+using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
 
 /// <summary>
 /// Recovery for <c>w:t</c> elements whose content is run content (<c>w:r</c>/<c>w:p</c>/

@@ -9,7 +9,7 @@ namespace Lornetec.Docx.Layout.Parsing;
 /// </summary>
 internal sealed class NoteReferenceReader(
     FieldReader fieldReader,
-    RunProperties properties,
+    Model.RunProperties properties,
     string sourcePath,
     int? currentNoteId,
     List<Diagnostic> diagnostics)

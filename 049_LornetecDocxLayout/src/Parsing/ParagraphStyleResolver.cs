@@ -22,7 +22,7 @@ internal sealed record TableStyleDefinition(
     ParagraphPropertiesDelta ParagraphDelta,
     RunPropertiesDelta RunDelta,
     CellMarginOverride CellMargins,
-    TableJustification? Justification = null,
+    Model.TableJustification? Justification = null,
     double? Indent = null,
     double? CellSpacing = null);
 

@@ -19,13 +19,6 @@ internal enum RevisionKind
     MoveTo,
 }
 
-internal enum StyleKind
-{
-    Paragraph,
-    Character,
-    Table,
-}
-
 /// <summary>
 /// Whether properties are merged along the style inheritance chain or applied as direct formatting.
 /// </summary>

@@ -4,7 +4,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 
 using Lornetec.Docx.Layout.Model;
-using Lornetec.Docx.Revisions;
 
 using M = Lornetec.Docx.Layout.Model;
 using W = DocumentFormat.OpenXml.Wordprocessing;
@@ -85,7 +84,7 @@ internal abstract record RefResultFormat : IEquatable<RefResultFormat>
 
     /// <summary>Carries the cached run's formatting to its replacement.</summary>
     private static void ReplaceProperties(
-        Run run, RunProperties? properties)
+        Run run, W.RunProperties? properties)
     {
         // Existing properties are removed before the clone is prepended, so a run never ends with
         // two rPr elements.

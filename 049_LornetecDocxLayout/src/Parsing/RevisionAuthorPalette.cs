@@ -63,7 +63,7 @@ internal sealed class RevisionAuthorPalette
     private static readonly ConditionalWeakTable<OpenXmlPackage, RevisionAuthorPalette> PerPackage = new();
 
     private readonly Dictionary<string, int> slots = new();
-    private readonly Lock gate = new();
+    private readonly System.Threading.Lock gate = new();
     private readonly OpenXmlPackage package;
     private bool seeded;
 

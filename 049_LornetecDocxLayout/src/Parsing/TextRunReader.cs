@@ -3,6 +3,7 @@ using Lornetec.Docx.Layout.Model;
 using RunProperties = Lornetec.Docx.Layout.Model.RunProperties;
 
 namespace Lornetec.Docx.Layout.Parsing;
+using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
 
 /// <summary>
 /// Materializes the text-bearing elements of a run — <c>w:t</c> / <c>w:delText</c>,

@@ -15,7 +15,7 @@ using Buffer = HarfBuzzSharp.Buffer;
 /// different backend) without touching layout. Production implementation is always
 /// `HarfBuzzTextShaper`.
 /// </summary>
-internal interface ITextShaper
+internal partial interface ITextShaper
 {
     /// <summary>Shape <paramref name="text"/> in <paramref name="typeface"/> at <paramref name="fontSizePoints"/>, optionally hinting RTL.</summary>
     /// <param name="text">The run's text, exactly as it appears in the document — bidi isn't reorganised here.</param>

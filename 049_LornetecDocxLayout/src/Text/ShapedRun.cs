@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Layout.Text;
 /// </summary>
 internal sealed record ShapedRun(
     IReadOnlyList<ShapedGlyph> Glyphs,
-    double TotalWidthPoints);
+    double WidthPoints);
 
 /// <summary>
 /// One glyph from the shaper. <see cref="GlyphId"/> is the font's glyph index. The three advance

@@ -1,4 +1,3 @@
-using Lornetec.ComparisonData.Reporting;
 
 namespace Lornetec.ComparisonData.Reporting.Model
 {

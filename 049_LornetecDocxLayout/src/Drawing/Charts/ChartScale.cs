@@ -13,15 +13,6 @@ using System.Numerics;
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using Lornetec.Docx.Layout.Fonts;
-using Lornetec.Docx.Layout.Headers;
-using Lornetec.Docx.Layout.Paragraphs;
-using Lornetec.Docx.Layout.Renderers;
-using Lornetec.Docx.Layout.Shaping;
-using Lornetec.Docx.Layout.Shapes;
-using Lornetec.Docx.Layout.Sections;
-using Lornetec.Docx.Layout.Settings;
-using Lornetec.Docx.Layout.Tables;
-using Lornetec.Docx.Layout.Types;
 
 /// <summary> An axis's own resolved linear scale (DrawingML chap21 ch.21.2.2.212: <c>a:scaling/a:min</c>
 ///           and <c>a:max</c>, and <c>a:majorUnit</c>): the value range the axis spans, its tick

@@ -1,7 +1,6 @@
 namespace Lornetec.ComparisonData.Converters.Docx
 {
     using System.Collections.Generic;
-    using Ideal = Lornetec.ComparisonData.Converters.Ideal;
     using System.Text.Json.Serialization;
     using System.Text.Json;
     /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Lornetec.ComparisonData.Converters.Ideal;
 using PptxMoveOperations;
 using PptxOperationFactories;
+using PptxTokens;
 
 namespace Lornetec.ComparisonData.Converters.Pptx
 {
