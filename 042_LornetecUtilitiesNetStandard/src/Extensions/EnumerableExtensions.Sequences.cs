@@ -333,6 +333,9 @@ public static partial class EnumerableExtensions
 
     public static bool AnyTrue(this IEnumerable<bool> enumerable) => enumerable.Any(value => value);
 
+    /// <summary>True when every value is true; an empty sequence gives true.</summary>
+    public static bool All(this IEnumerable<bool> enumerable) => enumerable.All(value => value);
+
     public static void Swap<T>(this IList<T> list, int first, int second) =>
         (list[first], list[second]) = (list[second], list[first]);
 

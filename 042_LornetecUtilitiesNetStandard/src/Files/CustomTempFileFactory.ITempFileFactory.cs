@@ -30,5 +30,7 @@ namespace Lornetec.Utilities.NetStandard.Files
             => this.AsCopyOfExistingFile(filePath, newName);
 
         Directory ITempFileFactory.GetNewTempDirectory(string name) => this.GetTempDirectory(name);
+
+        Directory ITempFileFactory.TempDirectory => this.tempDirectory;
     }
 }

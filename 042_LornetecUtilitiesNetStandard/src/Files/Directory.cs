@@ -85,6 +85,12 @@ namespace Lornetec.Utilities.NetStandard.Files
             return new FilePath(Path.Combine(directory.path, fileName.ToString()));
         }
 
+        /// <summary>A file (or relative file path such as "word/document.xml") inside the directory.</summary>
+        public static FilePath operator /(Directory directory, string relativeFilePath)
+        {
+            return new FilePath(Path.Combine(directory.path, relativeFilePath));
+        }
+
         public static implicit operator string(Directory directory) => directory?.path;
 
         public static explicit operator Directory(string path) => path == null ? null : new Directory(path);

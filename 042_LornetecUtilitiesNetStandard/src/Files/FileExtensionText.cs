@@ -59,6 +59,16 @@ namespace Lornetec.Utilities.NetStandard.Files
             return TextByExtension.TryGetValue(extension, out var text) ? text : "";
         }
 
+        /// <summary>The extension text without the dot, e.g. "pdf".</summary>
+        public static string Name(this FileExtension extension) => extension.ToExtensionString();
+
+        /// <summary>The extension as written after a file name, with the dot (".pdf"); empty for None and Unknown.</summary>
+        public static string ToRepr(this FileExtension extension)
+        {
+            var text = extension.ToExtensionString();
+            return text.Length == 0 ? "" : "." + text;
+        }
+
         /// <summary>
         /// Parses the text after the dot (a leading dot is allowed). Empty text gives None, text
         /// that names no known extension gives Unknown.

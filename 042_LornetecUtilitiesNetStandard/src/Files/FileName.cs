@@ -26,6 +26,12 @@ namespace Lornetec.Utilities.NetStandard.Files
             this.extensionText = extensionText ?? "";
         }
 
+        /// <summary>Same as <see cref="Parse"/>.</summary>
+        public FileName(string fileName)
+            : this(Parse(fileName))
+        {
+        }
+
         public FileName(FileName original)
         {
             this.WithoutExt = original.WithoutExt;

@@ -106,6 +106,6 @@ namespace Lornetec.Utilities.NetStandard.Files
 
         public static implicit operator string(FilePath filePath) => filePath?.path;
 
-        public static explicit operator FilePath(string path) => path == null ? null : new FilePath(path);
+        public static implicit operator FilePath(string path) => path == null ? null : new FilePath(path);
     }
 }

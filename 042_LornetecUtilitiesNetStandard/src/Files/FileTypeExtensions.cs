@@ -112,5 +112,51 @@ namespace Lornetec.Utilities.NetStandard.Files
         public static bool IsOfficeFile(this FilePath path) => path.Extension.IsOfficeFile();
 
         public static bool IsOoxmlFile(this FilePath path) => path.Extension.IsOoxmlFile();
+
+        public static bool IsDocx(this string path) => ((FilePath)path).IsDocx();
+
+        public static bool IsPdf(this string path) => ((FilePath)path).IsPdf();
+
+        public static bool IsHtml(this string path) => ((FilePath)path).IsHtml();
+
+        public static bool IsPlainText(this string path) => ((FilePath)path).IsPlainText();
+
+        public static bool IsWordDocument(this string path) => ((FilePath)path).IsWordDocument();
+
+        public static bool IsHandledByWord(this string path) => ((FilePath)path).IsHandledByWord();
+
+        public static bool IsConvertableToWord(this string path) => ((FilePath)path).IsConvertableToWord();
+
+        public static bool IsExcelWorkbook(this string path) => ((FilePath)path).IsExcelWorkbook();
+
+        public static bool HasExcelRangeSelectionExtension(this string path) => ((FilePath)path).HasExcelRangeSelectionExtension();
+
+        public static bool IsPowerPointPresentation(this string path) => ((FilePath)path).IsPowerPointPresentation();
+
+        public static bool IsOfficeFile(this string path) => ((FilePath)path).IsOfficeFile();
+
+        public static bool IsOoxmlFile(this string path) => ((FilePath)path).IsOoxmlFile();
+
+        public static bool IsXlsx(this FileExtension extension) => extension == FileExtension.Xlsx;
+
+        public static bool IsOdt(this FileExtension extension) => extension == FileExtension.Odt;
+
+        public static bool IsXlsx(this FilePath path) => path.Extension.IsXlsx();
+
+        public static bool IsOdt(this FilePath path) => path.Extension.IsOdt();
+
+        public static bool IsExcelWorkbookExtension(this FileExtension extension) => extension.IsExcelWorkbook();
+
+        public static bool IsPowerPointExtension(this FileExtension extension) => extension.IsPowerPointPresentation();
+
+        public static bool IsExcelRangeSelectionExtension(this FileExtension extension) => extension.HasExcelRangeSelectionExtension();
+
+        /// <summary>Types that can be compared: anything Word can open or import, workbooks (and range selections), presentations and PDF.</summary>
+        public static bool IsSupportedExtension(this FileExtension extension)
+            => extension.IsConvertableToWord()
+               || extension.IsExcelWorkbook()
+               || extension.HasExcelRangeSelectionExtension()
+               || extension.IsPowerPointPresentation()
+               || extension.IsPdf();
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -32,5 +33,14 @@ namespace Lornetec.Utilities.NetStandard.Files
         Directory GetNewTempDirectory(string name = null);
 
         int GetApproxDirectoryLength();
+
+        /// <summary>The root directory all files of this factory go under.</summary>
+        Directory TempDirectory { get; }
+
+        /// <summary>Every file under <see cref="TempDirectory"/>, in all session folders.</summary>
+        IEnumerable<TempFile> EnumerateAllExistingTempFiles();
+
+        /// <summary>Every directory under <see cref="TempDirectory"/>, recursively.</summary>
+        IEnumerable<Directory> EnumerateAllExistingTempDirectories();
     }
 }

@@ -14,6 +14,8 @@ namespace Lornetec.Utilities.NetStandard.Files
 
         public FilePath FilePath { get; }
 
+        public FileName FileName => this.FilePath.Name;
+
         public DateTime DateModified { get; }
     }
 }

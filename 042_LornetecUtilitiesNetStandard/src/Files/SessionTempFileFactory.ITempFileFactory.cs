@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 
 namespace Lornetec.Utilities.NetStandard.Files
@@ -24,5 +25,11 @@ namespace Lornetec.Utilities.NetStandard.Files
         Directory ITempFileFactory.GetNewTempDirectory(string name) => this.GetTempDirectory(name);
 
         int ITempFileFactory.GetApproxDirectoryLength() => TempFileFactory.GetApproxDirectoryLength();
+
+        Directory ITempFileFactory.TempDirectory => TempFileFactory.TempDirectory;
+
+        IEnumerable<TempFile> ITempFileFactory.EnumerateAllExistingTempFiles() => TempFileFactory.EnumerateAllExistingTempFiles();
+
+        IEnumerable<Directory> ITempFileFactory.EnumerateAllExistingTempDirectories() => TempFileFactory.EnumerateAllExistingTempDirectories();
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -84,6 +85,19 @@ namespace Lornetec.Utilities.NetStandard.Files
         public static Directory GetTempDirectory(string name = null)
         {
             return Root.GetTempDirectory(name);
+        }
+
+        /// <summary>The root folder of all temp files.</summary>
+        public static Directory TempDirectory => ((ITempFileFactory)Root).TempDirectory;
+
+        public static IEnumerable<TempFile> EnumerateAllExistingTempFiles()
+        {
+            return Root.EnumerateAllExistingTempFiles();
+        }
+
+        public static IEnumerable<Directory> EnumerateAllExistingTempDirectories()
+        {
+            return Root.EnumerateAllExistingTempDirectories();
         }
 
         public static int GetApproxDirectoryLength()

@@ -3,7 +3,6 @@ namespace Lornetec.Bind.Text;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Bind.Text.Embedded;
 
 /// <summary>
 /// Case-folding classes loaded from embedded data, for both the UTF-16 unit and the Unicode
@@ -53,5 +52,5 @@ internal static class CaseFolding
             .ToDictionary(x => x.cp, x => x.g);
 
     /// <summary>Loads the embedded case-folding data on first use.</summary>
-    private static Table LoadTable() => JsonEmbeds.EmbeddedJson<Table>("Find.CaseFolding.json");
+    private static Table LoadTable() => EmbeddedJson.Load<Table>("Find.CaseFolding.json");
 }

@@ -1,4 +1,3 @@
-using Lornetec.Text;
 
 namespace Lornetec.Bind.Text;
 

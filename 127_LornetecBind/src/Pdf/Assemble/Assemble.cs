@@ -1,6 +1,4 @@
 using System.Text.Json.Serialization;
-using Lornetec.Bind.Docx;
-using Lornetec.Bind.Json;
 using Lornetec.Bind.Pdf;
 using Lornetec.Bind.Text;
 

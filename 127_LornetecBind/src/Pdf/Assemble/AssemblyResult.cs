@@ -1,4 +1,3 @@
-using static Lornetec.Bind.Pdf.Assemble.ShelfAssembler;
 
 namespace Lornetec.Bind.Pdf.Assemble;
 
