@@ -68,7 +68,7 @@ namespace Lornetec.ExceptionHandling
                     // then 10:40, or when the user has not chosen to send.
                     if ((!triggered && lastOccurredAt != default &&
                         DateTime.UtcNow - lastOccurredAt < new TimeSpan(1, 0, 0))
-                        || _sendBehaviour() != SendExceptionSetting.SendExceptionBehaviour.Sent)
+                        || _sendBehaviour() != SendExceptionSetting.SendExceptionBehaviour.AlwaysSend)
                     {
                         return;
                     }
@@ -95,7 +95,7 @@ namespace Lornetec.ExceptionHandling
             {
                 Log.Error("Caught AccessViolationException", exception);
 
-                if (_sendBehaviour() == SendExceptionSetting.SendExceptionBehaviour.Sent)
+                if (_sendBehaviour() == SendExceptionSetting.SendExceptionBehaviour.AlwaysSend)
                 {
                     // The send runs on its own thread so a hung upload can delay shutdown by no
                     // more than 2 seconds.

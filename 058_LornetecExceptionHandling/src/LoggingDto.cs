@@ -15,10 +15,10 @@ namespace Lornetec.ExceptionHandling
         private readonly IDictionary<string, double> _metrics;
         private readonly string _friendlyMessage;
 
-        public LoggingDto(string title, IDictionary<string, string> properties = null,
+        public LoggingDto(string analyticName, IDictionary<string, string> properties = null,
             IDictionary<string, double> metrics = null, string friendlyMessage = null)
         {
-            _title = title;
+            _title = analyticName;
             // Null collections become empty ones, so Properties and Metrics are never null.
             _properties = properties ?? new Dictionary<string, string>();
             _metrics = metrics ?? new Dictionary<string, double>();

@@ -21,5 +21,13 @@ namespace Lornetec.CDiff
             this.Length = length;
             this.MoveId = moveId;
         }
+
+        /// <summary>
+        /// A change that belongs to no move, such as the Match anchors handed to the native move finder.
+        /// </summary>
+        public Change(ChangeType type, int leftPos, int rightPos, int length)
+            : this(type, leftPos, rightPos, length, 0)
+        {
+        }
     }
 }

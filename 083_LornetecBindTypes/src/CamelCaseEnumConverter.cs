@@ -1,14 +1,21 @@
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace Lornetec.Bind.Types;
 
 /// <summary>
-/// Writes and reads every enum without its own converter as its camelCase member name.
+/// Writes and reads enums as their camelCase member names (JsonStringEnumMemberName still wins).
+/// An enum that declares its own converter keeps it: options converters otherwise take precedence
+/// over the type's attribute.
 /// </summary>
-public sealed class CamelCaseEnumConverter : JsonStringEnumConverter
+public sealed class CamelCaseEnumConverter : JsonConverterFactory
 {
-    public CamelCaseEnumConverter() : base(JsonNamingPolicy.CamelCase)
-    {
-    }
+    private static readonly JsonStringEnumConverter Inner = new(JsonNamingPolicy.CamelCase);
+
+    public override bool CanConvert(Type typeToConvert)
+        => typeToConvert.IsEnum && typeToConvert.GetCustomAttribute<JsonConverterAttribute>() is null;
+
+    public override JsonConverter? CreateConverter(Type typeToConvert, JsonSerializerOptions options)
+        => Inner.CreateConverter(typeToConvert, options);
 }

@@ -35,7 +35,7 @@ namespace Lornetec.AppInsights {
         /// messages pass through the threshold check, while exceptions and requests are always
         /// sent. Missing track data becomes empty property and metric dictionaries.
         /// </summary>
-        public void CaptureMessage(string message, Lornetec.Monitoring.MonitoringMsgLevel level = Lornetec.Monitoring.MonitoringMsgLevel.Information, Lornetec.Monitoring.TrackData trackData = null, Lornetec.Monitoring.TrackMetadata metadata = null) { if(Lornetec.Monitoring.ThresholdUtils.ShouldIgnore(_config.threshold,level)) return; System.Collections.Generic.IDictionary<string, double> metrics=trackData?.Metrics??(new System.Collections.Generic.Dictionary<string, double>()); System.Collections.Generic.Dictionary<string, string> properties=BuildProperties(level,trackData?.Properties??(new System.Collections.Generic.Dictionary<string, string>()), (System.Collections.Generic.IDictionary<string, object> )trackData?.Extra); ApplyMetadata(metadata); _telemetryClient.TrackEvent(message, properties, metrics); CountAndFlushPeriodically(); }
+        public void CaptureMessage(string message, Lornetec.Monitoring.MonitoringMsgLevel level = Lornetec.Monitoring.MonitoringMsgLevel.Info, Lornetec.Monitoring.TrackData trackData = null, Lornetec.Monitoring.TrackMetadata metadata = null) { if(Lornetec.Monitoring.ThresholdUtils.ShouldIgnore(_config.threshold,level)) return; System.Collections.Generic.IDictionary<string, double> metrics=trackData?.Metrics??(new System.Collections.Generic.Dictionary<string, double>()); System.Collections.Generic.Dictionary<string, string> properties=BuildProperties(level,trackData?.Properties??(new System.Collections.Generic.Dictionary<string, string>()), (System.Collections.Generic.IDictionary<string, object> )trackData?.Extra); ApplyMetadata(metadata); _telemetryClient.TrackEvent(message, properties, metrics); CountAndFlushPeriodically(); }
         /// <summary>
         /// Metadata is applied before the exception telemetry is built and sent, so the record
         /// carries the caller's session, user and operation. Exceptions are always tagged at Error
@@ -61,7 +61,7 @@ namespace Lornetec.AppInsights {
         /// The level tag follows IsSuccess: failed requests are tagged Error, successful ones
         /// Information. Extras are not copied onto requests.
         /// </summary>
-        public void CaptureRequest(Lornetec.Monitoring.RequestData requestData, Lornetec.Monitoring.TrackData trackData = null, Lornetec.Monitoring.TrackMetadata metadata = null) { ApplyMetadata(metadata); Microsoft.ApplicationInsights.DataContracts.RequestTelemetry telemetry=(new Microsoft.ApplicationInsights.DataContracts.RequestTelemetry(requestData.Name,requestData.StartTime,requestData.Duration,requestData.Code,requestData.IsSuccess)); Lornetec.Monitoring.MonitoringMsgLevel level=requestData.IsSuccess?Lornetec.Monitoring.MonitoringMsgLevel.Information:Lornetec.Monitoring.MonitoringMsgLevel.Error; System.Collections.Generic.IDictionary<string, string> properties=trackData?.Properties??(new System.Collections.Generic.Dictionary<string, string>()); System.Collections.Generic.IDictionary<string, double> metrics=trackData?.Metrics??(new System.Collections.Generic.Dictionary<string, double>()); Lornetec.Utilities.NetStandard.Extensions.DictionaryExtensions.With<string,string>(telemetry.Properties,BuildProperties(level,properties,null)); Lornetec.Utilities.NetStandard.Extensions.DictionaryExtensions.With<string,double>(telemetry.Metrics,metrics); _telemetryClient.TrackRequest(telemetry); CountAndFlushPeriodically(); }
+        public void CaptureRequest(Lornetec.Monitoring.RequestData requestData, Lornetec.Monitoring.TrackData trackData = null, Lornetec.Monitoring.TrackMetadata metadata = null) { ApplyMetadata(metadata); Microsoft.ApplicationInsights.DataContracts.RequestTelemetry telemetry=(new Microsoft.ApplicationInsights.DataContracts.RequestTelemetry(requestData.Name,requestData.StartTime,requestData.Duration,requestData.Code,requestData.IsSuccess)); Lornetec.Monitoring.MonitoringMsgLevel level=requestData.IsSuccess?Lornetec.Monitoring.MonitoringMsgLevel.Info:Lornetec.Monitoring.MonitoringMsgLevel.Error; System.Collections.Generic.IDictionary<string, string> properties=trackData?.Properties??(new System.Collections.Generic.Dictionary<string, string>()); System.Collections.Generic.IDictionary<string, double> metrics=trackData?.Metrics??(new System.Collections.Generic.Dictionary<string, double>()); Lornetec.Utilities.NetStandard.Extensions.DictionaryExtensions.With<string,string>(telemetry.Properties,BuildProperties(level,properties,null)); Lornetec.Utilities.NetStandard.Extensions.DictionaryExtensions.With<string,double>(telemetry.Metrics,metrics); _telemetryClient.TrackRequest(telemetry); CountAndFlushPeriodically(); }
         /// <summary>
         /// Order matters: caller properties are copied first, then the fixed tags overwrite any
         /// same-named caller keys, and finally extras overwrite everything, including the fixed
@@ -152,6 +152,7 @@ namespace Lornetec.AppInsights {
 }
 
 
+#if !NET5_0_OR_GREATER // polyfill: net10.0 has these attribute types, so they stay out of its build
 namespace System.Diagnostics.CodeAnalysis {
     [AttributeUsage(AttributeTargets.Constructor)]
     [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
@@ -167,3 +168,4 @@ namespace System.Runtime.CompilerServices {
     [AttributeUsage(AttributeTargets.Parameter)]
     internal sealed class CallerArgumentExpressionAttribute : Attribute { private readonly string _parameterName; public CallerArgumentExpressionAttribute(string parameterName) { _parameterName=parameterName; } public string ParameterName { get { return _parameterName; } } }
 }
+#endif

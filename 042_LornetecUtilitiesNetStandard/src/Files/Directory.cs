@@ -34,6 +34,9 @@ namespace Lornetec.Utilities.NetStandard.Files
 
         public bool Exists => System.IO.Directory.Exists(this.path);
 
+        /// <summary>True when the directory holds no files and no sub-directories.</summary>
+        public bool IsEmpty => !System.IO.Directory.EnumerateFileSystemEntries(this.path).Any();
+
         /// <summary>Creates the directory (and its parents) when missing.</summary>
         public Directory EnsureWritable()
         {

@@ -43,6 +43,12 @@ namespace Lornetec.Utilities.NetStandard.Files
             return parent == null ? new FilePath(fileName.ToString()) : parent / fileName;
         }
 
+        /// <summary>The same file with its name changed by <paramref name="rename"/>.</summary>
+        public FilePath WithFileName(Func<FileName, FileName> rename)
+        {
+            return this.WithFileName(rename(this.Name));
+        }
+
         public FilePath WithExtension(FileExtension extension)
         {
             return this.WithFileName(this.Name.WithExtension(extension));

@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace Lornetec.Bind.Text;
 
 /// <summary>

@@ -290,7 +290,7 @@ internal static class DotNetRegexTranslator
 		// literal; otherwise it becomes a class of the code point and its case variants.
 		private string EscapeCodePoint(int codePoint)
 		{
-			int[] variants = m_IgnoreCase ? Simple2024Fold.FoldsTo(codePoint, m_Multiline) : [codePoint];
+			int[] variants = m_IgnoreCase ? CaseFolding.Fold(codePoint, m_Multiline) : [codePoint];
 			// Code points above U+FFFF and lone surrogates always go through the set builder.
 			if (variants.Length == 1 && codePoint <= char.MaxValue && !char.IsSurrogate((char)codePoint))
 			{

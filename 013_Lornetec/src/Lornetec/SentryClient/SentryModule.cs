@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using Lornetec.Config;
 using Lornetec.Monitoring;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using Lornetec.Utilities.NetStandard.Extensions;
 using log4net;
 using Sentry;
