@@ -11,6 +11,16 @@ namespace Lornetec.Collections
         None,
         RepeatingDots,
         RepeatingDashes,
-        RepeatingUnderscores
+        RepeatingUnderscores,
+        Default = None,
+        NONE = None,
+        ArbitraryDelIns,
+        ContentDiffDelIns,
+        Del,
+        DelWithRepeatChar,
+        LeadersAndDashes,
+        Line,
+        MultiDel,
+        SingleDel
     }
 }

@@ -8,6 +8,7 @@ namespace Microsoft.CodeAnalysis
     }
 }
 
+#if !NET // polyfill: net10.0 has it (System.Runtime.CompilerServices.IsReadOnlyAttribute)
 namespace System.Runtime.CompilerServices
 {
     /// <summary>
@@ -17,3 +18,4 @@ namespace System.Runtime.CompilerServices
     {
     }
 }
+#endif

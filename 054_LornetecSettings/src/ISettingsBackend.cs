@@ -9,17 +9,17 @@ internal interface ISettingsBackend
     /// Reads the effective boolean value for the given key within the supplied
     /// tier-read window.
     /// </summary>
-    bool TryReadBool(string keyNamespace, string key, TierScope scope, out bool value, out bool isForced);
+    bool TryReadBool(string keyNamespace, string key, TierScope scope, out bool value, out SettingTier tier);
 
     /// <summary>
     /// Reads the effective integer value for the given key.
     /// </summary>
-    bool TryReadInt(string keyNamespace, string key, TierScope scope, out int value, out bool isForced);
+    bool TryReadInt(string keyNamespace, string key, TierScope scope, out int value, out SettingTier tier);
 
     /// <summary>
     /// Reads the effective string value for the given key.
     /// </summary>
-    bool TryReadString(string keyNamespace, string key, TierScope scope, out string value, out bool isForced);
+    bool TryReadString(string keyNamespace, string key, TierScope scope, out string value, out SettingTier tier);
 
     /// <summary>
     /// Writes a boolean user value.

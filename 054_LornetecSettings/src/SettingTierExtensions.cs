@@ -6,6 +6,6 @@ public static class SettingTierExtensions
 	/// MachinePreference counts as policy, so its platform values override the user's file.
 	/// </summary>
 	public static bool IsPolicy(this SettingTier tier)
-		=> tier is SettingTier.MachinePolicy or SettingTier.MachinePreference
+		=> tier is SettingTier.MachinePolicy or SettingTier.ManagedPreference
 			or SettingTier.UserPolicy;
 }

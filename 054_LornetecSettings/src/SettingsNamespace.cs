@@ -243,9 +243,9 @@ namespace Lornetec.Settings {
                 // leaves the setting writable.
                 try {
                     if (this.backend.TryReadBool(
-                            settingNamespaceKeyForOverride, key, tierScope, out bool readValue, out bool readOnly)) {
+                            settingNamespaceKeyForOverride, key, tierScope, out bool readValue, out SettingTier readTier)) {
                         value = readValue;
-                        isReadOnly = readOnly;
+                        isReadOnly = readTier.IsPolicy();
                     }
                 } catch (SettingsBackendException ex) {
                     // We don't want the product to fail because it is unable to read a setting
@@ -326,9 +326,9 @@ namespace Lornetec.Settings {
 
                 try {
                     if (this.backend.TryReadInt(
-                            settingNamespaceKeyForOverride, key, tierScope, out int readValue, out bool readOnly)) {
+                            settingNamespaceKeyForOverride, key, tierScope, out int readValue, out SettingTier readTier)) {
                         value = readValue;
-                        isReadOnly = readOnly;
+                        isReadOnly = readTier.IsPolicy();
                     }
                 } catch (SettingsBackendException ex) {
                     // We don't want the product to fail because it is unable to read a setting
@@ -417,9 +417,9 @@ namespace Lornetec.Settings {
                 // leaves the setting writable.
                 try {
                     if (this.backend.TryReadString(
-                            settingNamespaceKeyForOverride, key, tierScope, out string readValue, out bool readOnly)) {
+                            settingNamespaceKeyForOverride, key, tierScope, out string readValue, out SettingTier readTier)) {
                         value = readValue;
-                        isReadOnly = readOnly;
+                        isReadOnly = readTier.IsPolicy();
                     }
                 } catch (SettingsBackendException ex) {
                     // We don't want the product to fail because it is unable to read a setting

@@ -19,6 +19,14 @@ public enum FeatureClickedType
     SystemVerification,
     FileObfuscation,
     CombinedDeparturesTableExport,
+    DropErrorLogsAndFile,
+    EmailLogsClicked,
+    ErrorDialog_DiagStartHyperlink,
+    ErrorDialog_ObfuscatedLogSucceed,
+    Feedback,
+    LogsSaved,
+    ObfuscateSetupDialogCancelled,
+    SystemCheckStarted
 }
 
 /// <summary>
@@ -40,6 +48,12 @@ public enum FileSelectionSource
     SwitchToSideBySide,
     ImanageIntegration,
     VersionSelect,
+    Drag,
+    FileDialog,
+    LaunchParams,
+    RecentFiles,
+    UI_FILE_SELECT,
+    VersionPicker
 }
 
 /// <summary>
@@ -75,6 +89,14 @@ public enum StartArgsType
     Worldox,
     Silent,
     OpenRedline,
+    EmptyMessage,
+    SilentStart,
+    UriSourceAsJsonQuickCompareWithResourceIds,
+    UriSourceAsJsonWithResourceIds,
+    UtilityExecutableOpenApp,
+    UtilityExecutableSilent,
+    UtilityViaCliArgs,
+    UtilityViaJsClickEvent
 }
 
 /// <summary>
@@ -90,4 +112,10 @@ public enum StartArgSource
     Cli,
     UrlScheme,
     Imanage,
+    ALPHA_SERVICE_IPC,
+    CliArgs,
+    CustomProtocol,
+    IpcPipe,
+    Reg,
+    TestHarness
 }

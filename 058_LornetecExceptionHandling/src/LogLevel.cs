@@ -7,5 +7,15 @@ public enum LogLevel
 {
     Error,
     Info,
-    Warning
+    Warning,
+    // levels the callers report with; the level only labels the report
+    Major,
+    Minor,
+    Debug,
+    Silent,
+    NonLogging,
+    UserWarning,
+    ErrorUnhandled,
+    Fatal,
+    Critical
 }

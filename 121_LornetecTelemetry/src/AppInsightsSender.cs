@@ -4,6 +4,7 @@ using log4net;
 using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.Extensibility;
+using Microsoft.ApplicationInsights.Extensibility.Implementation;
 
 /// <summary>Sends each event to Application Insights. The install id serves as the role instance
 /// and as the user, account and device identity. A failing backend must not disturb the

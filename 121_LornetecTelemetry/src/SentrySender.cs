@@ -42,13 +42,14 @@ public sealed class SentrySender : ITelemetrySender
             CacheDirectoryPath = null, // Off-line events are dropped rather than stored
             Debug = false,
             ShutdownTimeout = TimeSpan.FromSeconds(2),
-            BeforeSend = sentryEvent => Scrub(sentryEvent, installId)
         };
+        // Sentry 7 takes the before-send hook through SetBeforeSend rather than a property.
+        options.SetBeforeSend((sentryEvent, _) => Scrub(sentryEvent, installId));
 
         // Without these calls the SDK would hook process-wide handlers and report outside Send and
         // Scrub.
         options.DisableAppDomainUnhandledExceptionCapture();
-        options.DisableTaskUnobservedTaskExceptionCapture();
+        options.DisableUnobservedTaskExceptionCapture();
         options.DisableAppDomainProcessExitFlush();
         options.DisableDiagnosticSourceIntegration();
         if (transport is not null)
@@ -165,7 +166,7 @@ public sealed class SentrySender : ITelemetrySender
             Release = sentryEvent.Release,
             Environment = sentryEvent.Environment,
             ServerName = installId,
-            User = new Sentry.User { Id = installId },
+            User = new Sentry.SentryUser { Id = installId },
             SentryExceptions = sentryEvent.SentryExceptions,
             Fingerprint = sentryEvent.Fingerprint
         };

@@ -49,7 +49,7 @@ internal sealed class WindowsRegistryBackend : ISettingsBackend
     };
 
     /// <inheritdoc />
-    public bool TryReadBool(string keyNamespace, string key, TierScope scope, out bool value, out bool isForced)
+    public bool TryReadBool(string keyNamespace, string key, TierScope scope, out bool value, out SettingTier settingTier)
     {
         ReadOnlySpan<RegistryTier> tierOrder = GetTierOrder(scope);
         for (int i = 0; i < tierOrder.Length; i++)
@@ -64,19 +64,19 @@ internal sealed class WindowsRegistryBackend : ISettingsBackend
                 {
                     value = boolValue;
                     // Only the two policy tiers report the value as forced.
-                    isForced = IsAdminTier(tier);
+                    settingTier = ToSettingTier(tier);
                     return true;
                 }
             }
         }
 
         value = false;
-        isForced = false;
+        settingTier = SettingTier.Default;
         return false;
     }
 
     /// <inheritdoc />
-    public bool TryReadInt(string keyNamespace, string key, TierScope scope, out int value, out bool isForced)
+    public bool TryReadInt(string keyNamespace, string key, TierScope scope, out int value, out SettingTier settingTier)
     {
         ReadOnlySpan<RegistryTier> tierOrder = GetTierOrder(scope);
         for (int i = 0; i < tierOrder.Length; i++)
@@ -87,18 +87,18 @@ internal sealed class WindowsRegistryBackend : ISettingsBackend
             if (TryReadRawValue(tier, keyNamespace, key) is int rawValue)
             {
                 value = rawValue;
-                isForced = IsAdminTier(tier);
+                settingTier = ToSettingTier(tier);
                 return true;
             }
         }
 
         value = 0;
-        isForced = false;
+        settingTier = SettingTier.Default;
         return false;
     }
 
     /// <inheritdoc />
-    public bool TryReadString(string keyNamespace, string key, TierScope scope, out string value, out bool isForced)
+    public bool TryReadString(string keyNamespace, string key, TierScope scope, out string value, out SettingTier settingTier)
     {
         ReadOnlySpan<RegistryTier> tierOrder = GetTierOrder(scope);
         for (int i = 0; i < tierOrder.Length; i++)
@@ -107,13 +107,13 @@ internal sealed class WindowsRegistryBackend : ISettingsBackend
             if (TryReadRawValue(tier, keyNamespace, key) is string rawValue)
             {
                 value = rawValue;
-                isForced = IsAdminTier(tier);
+                settingTier = ToSettingTier(tier);
                 return true;
             }
         }
 
         value = string.Empty;
-        isForced = false;
+        settingTier = SettingTier.Default;
         return false;
     }
 
@@ -208,9 +208,14 @@ internal sealed class WindowsRegistryBackend : ISettingsBackend
         };
     }
 
-    private static bool IsAdminTier(RegistryTier tier)
+    private static SettingTier ToSettingTier(RegistryTier tier)
     {
-        return tier is RegistryTier.HKCU_Policies or RegistryTier.HKLM_Policies;
+        return tier switch
+        {
+            RegistryTier.HKCU_Policies => SettingTier.UserPolicy,
+            RegistryTier.HKLM_Policies => SettingTier.MachinePolicy,
+            _ => SettingTier.User,
+        };
     }
 
     /// <summary>
