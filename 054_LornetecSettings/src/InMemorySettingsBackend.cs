@@ -12,6 +12,8 @@ public sealed class InMemorySettingsBackend : ISettingsBackend
 
 	private InMemorySettingsBackend(Dictionary<(string Namespace, string Key), object> user) => _user = user;
 
+	public InMemorySettingsBackend() : this(new()) { }
+
 	/// <summary>
 	/// Tiers are tried in this order and the first holding a value of the requested type wins, so a
 	/// user policy beats a machine policy and both beat the user's own value.

@@ -13,15 +13,11 @@ internal static class SettingsBackendFactory
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             return new WindowsRegistryBackend();
 
-        if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
-            return new CFPreferencesBackend();
-
-        // Any platform other than Windows or macOS fails here, and every later read of Current
-        // rethrows the same exception.
-        throw new PlatformNotSupportedException(
-            "Lornetec.Settings supports Windows (registry) and macOS (CFPreferences). " +
-            "Linux is not yet implemented."
-        );
+        // Elsewhere (CFPreferencesBackend is not in this repository) the user tier is a JSON
+        // file under local app data, over an in-memory backend that holds no policy values.
+        var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Lornetec");
+        Directory.CreateDirectory(dir);
+        return new JsonFileUserTierBackend(Path.Combine(dir, "settings.json"), new InMemorySettingsBackend());
     });
 
     public static ISettingsBackend Current => Lazy.Value;

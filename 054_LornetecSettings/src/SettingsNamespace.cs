@@ -45,6 +45,9 @@ namespace Lornetec.Settings {
 
         public string KeyNamespace => keyNamespace;
 
+        public SettingsNamespace(string keyNamespace) : this(keyNamespace, SettingsBackendFactory.Current) {
+        }
+
         internal SettingsNamespace(string keyNamespace, ISettingsBackend backend) {
             booleanSettings = new ConcurrentDictionary<string, BooleanSetting>();
             integerSettings = new ConcurrentDictionary<string, IntegerSetting>();

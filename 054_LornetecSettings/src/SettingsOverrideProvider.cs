@@ -405,8 +405,7 @@ public static class SettingsOverrideProvider
         // Unquoted primitives (big integers, integers, floats, booleans) are accepted
         // in their JSON text form.
         if (
-            token.Type is JTokenType.BigInteger
-                or JTokenType.Integer
+            token.Type is JTokenType.Integer
                 or JTokenType.Float
                 or JTokenType.Boolean
         )
@@ -416,7 +415,7 @@ public static class SettingsOverrideProvider
 
             // Big integers are a normal shape for long digit strings, so they are not
             // logged as coercions.
-            if (token.Type != JTokenType.BigInteger)
+            if (token is not JValue { Value: System.Numerics.BigInteger })
             {
                 LogCoercionOnce(
                     settingNamespace,

@@ -60,6 +60,47 @@ public sealed class CollectionContent
 	}
 
 	/// <summary>
+	/// Reads a stored envelope. Blank text is an empty readable collection; text that is not a JSON
+	/// object with a readable "version" is Unreadable, and a version above the format's is Newer.
+	/// Items that fail to load become error items; other top-level properties go to Extra.
+	/// </summary>
+	public static CollectionReadResult Parse(CollectionFormat format, string? text)
+	{
+		if (string.IsNullOrWhiteSpace(text))
+			return State(format, CollectionState.Readable, null);
+
+		JsonObject? root;
+		try { root = JsonNode.Parse(text) as JsonObject; }
+		catch (System.Text.Json.JsonException ex) { return State(format, CollectionState.Unreadable, ex.Message); }
+		if (root is null)
+			return State(format, CollectionState.Unreadable, "not an object");
+
+		if ((root["version"] as JsonValue)?.TryGetValue<int>(out var version) != true)
+			return State(format, CollectionState.Unreadable, "no version");
+		if (version > format.Version)
+			return State(format, CollectionState.Newer, $"version {version} is newer than {format.Version}");
+		if (version < format.OldestReadable)
+			return State(format, CollectionState.Unreadable, $"version {version} is older than {format.OldestReadable}");
+
+		var into = new CollectionContent(format);
+		foreach (var (name, value) in root)
+		{
+			if (name == "version")
+				continue;
+			if (!format.Lists.Contains(name, StringComparer.Ordinal))
+			{
+				into.Extra[name] = value?.DeepClone();
+				continue;
+			}
+			if (value is not JsonArray items)
+				return State(format, CollectionState.Unreadable, $"{name} is not a list");
+			foreach (var item in items)
+				Load(format, version, name, item, into);
+		}
+		return new CollectionReadResult(CollectionState.Readable, into, null);
+	}
+
+	/// <summary>
 	/// Migrations[i] upgrades from version OldestReadable + i: with OldestReadable 2, stored 3 and
 	/// Version 5, Migrations[1] then Migrations[2] run. Each gets a copy, so an error item keeps
 	/// the raw input.

@@ -77,13 +77,13 @@ public sealed class CollectionStore
 			{
 				if (hidden.Contains((string)stored["id"]!))
 				{
-					setAside.Add(new SetAsideItem(list, stored, ById: true));
+					setAside.Add(new SetAsideItem(list, stored, IdTaken: true));
 					continue;
 				}
 				var row = NameOf(stored);
 				if (row != null && taken.Contains(row))
 				{
-					setAside.Add(new SetAsideItem(list, stored, ById: false));
+					setAside.Add(new SetAsideItem(list, stored, IdTaken: false));
 					continue;
 				}
 				result[list].Add(new CollectionItem(ItemOrigin.Own, Enforced(list, stored)));

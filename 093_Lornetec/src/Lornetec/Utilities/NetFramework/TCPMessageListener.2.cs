@@ -1,3 +1,4 @@
+using System;
 using JetBrains.Annotations;
 using System.Threading.Tasks;
 using Lornetec.Utilities.NetStandard.Extensions;
@@ -11,6 +12,11 @@ namespace Lornetec.Utilities.NetFramework
     [UsedImplicitly]
     public abstract class TCPMessageListener<TMessage> : TCPMessageListener
     {
+        protected TCPMessageListener(int? port, Action<string> messageReceivedCallback)
+            : base(port, messageReceivedCallback)
+        {
+        }
+
         protected static void Send(int port, TMessage message)
         {
             // Resolves to the string overload in the base class, not back to this method.

@@ -29,7 +29,7 @@ namespace Lornetec.Utilities.NetFramework
         private readonly object?                          _disposeLock;
         private          bool                                 _disposed;
 
-        private TCPMessageListener(
+        protected TCPMessageListener(
             int? port,
             [NotNull] Action<string> messageReceivedCallback
         )

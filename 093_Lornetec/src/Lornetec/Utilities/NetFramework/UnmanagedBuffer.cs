@@ -17,6 +17,14 @@ namespace Lornetec.Utilities.NetFramework
 
         public int Length => _length;
 
+        /// <summary>
+        /// Allocates room for <paramref name="length"/> elements, Length × element size bytes.
+        /// </summary>
+        public UnmanagedBuffer(int length) : base(length * Marshal.SizeOf<T>())
+        {
+            _length = length;
+        }
+
         public T[] ToArray()
         {
             var arr = new T[Length];

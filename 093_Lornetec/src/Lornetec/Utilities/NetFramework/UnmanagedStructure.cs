@@ -11,5 +11,14 @@ namespace Lornetec.Utilities.NetFramework
         private readonly T _value;
 
         public T Value => _value;
+
+        /// <summary>
+        /// Allocates a block of the struct's marshalled size and copies <paramref name="value"/> into it.
+        /// </summary>
+        public UnmanagedStructure(T value) : base(System.Runtime.InteropServices.Marshal.SizeOf<T>())
+        {
+            _value = value;
+            System.Runtime.InteropServices.Marshal.StructureToPtr(value, Handle, false);
+        }
     }
 }
