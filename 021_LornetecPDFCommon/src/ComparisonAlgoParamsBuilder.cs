@@ -1,4 +1,3 @@
-using Lornetec.Config;
 using JetBrains.Annotations;
 
 namespace Lornetec.PDF.Common

@@ -1,7 +1,6 @@
 namespace Lornetec.CompareTool.Ipc.NamedPipe;
 
 using System.IO.Pipes;
-using System.Reflection;
 using System.Security.Principal;
 
 using Lornetec.ExceptionHandling;
@@ -105,7 +104,7 @@ public class NamedPipeClient(IPipeNameProvider pipeNameProvider, INamedPipeConfi
 			Log.Debug(ex);
 			ExceptionsPubSub.Instance.RequestHandling(
 				ex,
-				LogLevel.HaltWithoutContinuing);
+				LogLevel.Error);
 
 			// Errors come back as "ERR:" text, so callers must check the reply rather than catch.
 			return $"ERR:{ex.Message}";

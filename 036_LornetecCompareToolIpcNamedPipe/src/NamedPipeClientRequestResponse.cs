@@ -69,7 +69,7 @@ namespace Lornetec.CompareTool.Ipc.NamedPipe
                 StreamString ss = new StreamString(_pipeStream);
                 // The server must send this exact token as its first string, before the request is
                 // written; a mismatch throws and the message is never sent.
-                if (ss.ReadString() != "<PIPE_AUTH_TOKEN>")
+                if (ss.ReadString() != NamedPipeServerConstants.Instance.Token)
                     throw new AuthenticationException("Server verification failed.");
 
                 // Send a request from client to server

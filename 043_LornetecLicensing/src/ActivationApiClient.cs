@@ -141,7 +141,7 @@ namespace Lornetec.Licensing
                         _log.Error("License validation response did not contain a current flag.");
                         return ValidateLicenseResult.Unreachable;
                     }
-                    return response.Value ? ValidateLicenseResult.Ok : ValidateLicenseResult.Invalid;
+                    return response.Value ? ValidateLicenseResult.Current : ValidateLicenseResult.Stale;
                 }
             }
             catch (Exception e)

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Lornetec.ExceptionHandling;
 using Lornetec.Licensing.v2;
 using Lornetec.Settings;
-using Lornetec.Utilities.Core;
+using Lornetec.Utilities.NetStandard;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using log4net;
@@ -113,7 +113,7 @@ namespace Lornetec.Licensing
             _log.InfoFormat("Activation in process...");
 
             var productInfo = ProductInfoProvider.ProductInfo;
-            var activationResponse = await _activationApiClient.ActivateProductKey(licenseKey, productInfo.ProductId);
+            var activationResponse = await _activationApiClient.ActivateProductKey(licenseKey);
             if (activationResponse.ErrorType != null) {
                 Activated = false;
                 return activationResponse;
@@ -221,7 +221,7 @@ namespace Lornetec.Licensing
 
         private StringSetting GetDefTradeTrialDatabase(string productName)
         {
-            return _settingsNamespace.String(Constants.DefTradeTrialKeyPrefix + productName, "", null);
+            return _settingsNamespace.LoadString(Constants.DefTradeTrialKeyPrefix + productName, "");
         }
 
         private void SetDeftradeTrialNameEnd(string productName, string expirationDateTime)

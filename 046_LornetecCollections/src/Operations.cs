@@ -118,6 +118,14 @@ namespace Lornetec.Collections
             Label = label;
         }
 
+        /// <summary>
+        /// A null string stands for an empty side.
+        /// </summary>
+        public DelIns(string del, string ins, DelInsLabel label = DelInsLabel.None)
+            : this(new StringBuilder(del), new StringBuilder(ins), label)
+        {
+        }
+
         public override string ToString()
         {
             return "DelIns(" + ToLiteral(Del.ToString()) + ", " + ToLiteral(Ins.ToString()) + ")";
@@ -153,6 +161,11 @@ namespace Lornetec.Collections
     {
         public Equal(StringBuilder eq)
             : base(Op.Eq, null!, null!, eq)
+        {
+        }
+
+        public Equal(string eq)
+            : this(new StringBuilder(eq))
         {
         }
 

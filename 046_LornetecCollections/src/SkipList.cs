@@ -312,6 +312,38 @@ namespace Lornetec.Collections
         }
 
         /// <summary>
+        /// Walks down from the top level to the last node whose key is no greater than key; that node
+        /// is the answer when lessThanEq is set, otherwise its level-0 successor is.
+        /// </summary>
+        /// <exception cref="KeyNotFoundException">No node lies in the requested direction.</exception>
+        protected ISkipListNode<TKey, TValue> InternalSearch(TKey key, bool lessThanEq)
+        {
+            var current = _head;
+            for (var i = _levelHint; i >= 0; i--)
+            {
+                var next = current.Nexts[i];
+
+                while (next is not null && next.Key.CompareTo(key) <= 0)
+                {
+                    current = next;
+                    next = current.Nexts[i];
+                }
+            }
+
+            if (lessThanEq)
+            {
+                if (ReferenceEquals(current, _head))
+                {
+                    throw new KeyNotFoundException($"No key <= {key}");
+                }
+
+                return current;
+            }
+
+            return current.Nexts[0] ?? throw new KeyNotFoundException($"No key > {key}");
+        }
+
+        /// <summary>
         /// Searches in the greater-than direction described above.
         /// </summary>
         public ISkipListNode<TKey, TValue> Search(TKey key)

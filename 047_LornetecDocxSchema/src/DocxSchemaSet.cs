@@ -84,6 +84,8 @@ namespace Lornetec.Docx.Schema
 		/// </summary>
 		internal ComplexTypes this[XNamespace xNamespace] => this._fileSchemas[xNamespace];		
 
+		internal DocxSchemaDefinition GetSchemaDefinition(XNamespace xNamespace) => this[xNamespace].Definition;
+
 		/// <summary>
 		/// Returns the child elements a complex type allows, keyed by name, each with its position
 		/// in the expected order.

@@ -1,4 +1,3 @@
-using Lornetec.Utilities.NetStandard;
 
 namespace Lornetec.Ipc.NamedPipe;
 

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using Lornetec.Utilities.NetStandard;
 
 namespace Lornetec.Ipc.NamedPipe;
 

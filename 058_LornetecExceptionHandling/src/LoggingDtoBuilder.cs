@@ -267,7 +267,7 @@ namespace Lornetec.ExceptionHandling
             return new LoggingDto(
                 analyticName: StatisticsEventName.LauncherFileSelected.ToString(),
                 properties: properties,
-                dimensions: dimensions);
+                metrics: dimensions);
         }
         public static LoggingDto BuildForSaveSide(string side, bool success, ComparisonId comparisonId, CompareSelectorSessionId compareSelectorSessionId)
         {
@@ -407,7 +407,7 @@ namespace Lornetec.ExceptionHandling
                     { "Identifier", comparisonId.Value },
                     { "Event.CompareSelectorSession", compareSelectorSessionId.Value }
                 },
-                dimensions: new Dictionary<string, double>
+                metrics: new Dictionary<string, double>
                 {
                     { "Event.ExecutionTime", executionTime }
                 });
@@ -499,7 +499,7 @@ namespace Lornetec.ExceptionHandling
                             {"Event.FileType", fileExtension},
                             {"Event.CompareSelectorSession", comparisonSessionId.Value}
                         },
-                        dimensions: new Dictionary<string, double>
+                        metrics: new Dictionary<string, double>
                         {
                             { "Event.ExecutionTime", time }
                         });
@@ -779,7 +779,7 @@ namespace Lornetec.ExceptionHandling
             return new LoggingDto(
                 analyticName: StatisticsEventName.DocumentMetadata.ToString(),
                 properties: properties,
-                dimensions: metaDimensions);
+                metrics: metaDimensions);
         }
 
         /// <summary>
@@ -887,7 +887,7 @@ namespace Lornetec.ExceptionHandling
             return new LoggingDto(
                 analyticName: StatisticsEventName.LoadLocalCopy.ToString(),
                 properties: properties,
-                dimensions: dimensions);
+                metrics: dimensions);
         }
     }
     // ReSharper restore UnusedMember.Global

@@ -22,12 +22,12 @@ namespace Lornetec.ExceptionHandling
     /// </summary>
     private static readonly EnumSetting<SendExceptionBehaviour> EnumSetting =
       Settings.Enum<SendExceptionBehaviour>("sendExceptionReports", SendExceptionBehaviour.AlwaysSend,
-        TierScope.Native);
+        TierScope.Standard);
 
     /// <summary>
     /// A new identifier is generated as the default and persisted, so it stays stable once saved.
     /// </summary>
-    public static readonly StringSetting UserId = Settings.LoadString("UserId", GuidExtensions.Identifier(), persist: true);
+    public static readonly StringSetting UserId = Settings.LoadString("UserId", GuidExtensions.Identifier(), persistOnInit: true);
 
     public static SendExceptionBehaviour Value
     {

@@ -1,7 +1,7 @@
 namespace Lornetec.CDiff;
 
 using Autofac;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using Lornetec.Utilities.NetStandard.NativeLibraries;
 
 

@@ -15,12 +15,12 @@ namespace Lornetec.CDiff;
 /// </summary>
 public static class SuffixAutomaton
 {
-	[DllImport("string_diff", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode,
+	[DllImport("string_diff", CallingConvention = CallingConvention.Cdecl, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
 		EntryPoint = "basic_string_diff")]
 	private static extern unsafe IntPtr basic_string_diff(char* leftStr, int leftStrLength, char* rightStr, int rightStrLength,
 		out int outStrLength);
 
-	[DllImport("string_diff", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode,
+	[DllImport("string_diff", CallingConvention = CallingConvention.Cdecl, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
 		EntryPoint = "find_moves")]
 	private static extern unsafe IntPtr find_moves(char* leftStr, int leftStrLength, char* rightStr, int rightStrLength,
 		int lowerStringLengthBound, Change[] matches, int matchesLength, out int outStrLength);
@@ -232,7 +232,7 @@ public static class SuffixAutomaton
 		string leftText,
 		string rightText,
 		char[] sentinels,
-		char[] additionalWordBoundaries,
+		char[] additionalWordBoundaries = null,
 		LocalCleanupStrategy cleanupStrategy = LocalCleanupStrategy.CharacterLevel,
 		BlockMarkers? blockMarkers = null)
 	{

@@ -149,7 +149,7 @@ public static class TocCleaner
 
       int endI;
       int endJ;
-      if (operation.Op != Op.Equal)
+      if (operation.Op != Op.Eq)
       {
         endI = startI + operation.Del.Length;
         endJ = startJ + operation.Ins.Length;
@@ -161,7 +161,7 @@ public static class TocCleaner
       }
 
       var edited = false;
-      var leftSub = (operation.Op == Op.Equal ? operation.Eq : operation.Del).ToString();
+      var leftSub = (operation.Op == Op.Eq ? operation.Eq : operation.Del).ToString();
       var offset = startI;
       while (startI <= lSubIndex && lSubIndex < endI)
       {
@@ -176,7 +176,7 @@ public static class TocCleaner
         edited = true;
       }
 
-      var rightSub = (operation.Op == Op.Equal ? operation.Eq : operation.Ins).ToString();
+      var rightSub = (operation.Op == Op.Eq ? operation.Eq : operation.Ins).ToString();
       offset = startJ;
       while (startJ <= rSubIndex && rSubIndex < endJ)
       {
@@ -205,7 +205,7 @@ public static class TocCleaner
           break;
 
         case Move move:
-          editScript.AppendMove(leftSub, rightSub, move.Id);
+          editScript.AppendMove(leftSub, rightSub, move.Id, null);
           break;
 
         default:
@@ -241,7 +241,7 @@ public static class TocCleaner
     var validationEdits = SuffixAutomaton.BasicDiffRaw(leftSub, rightSub);
     foreach (var subChange in validationEdits)
     {
-      if (subChange.Op == Op.Equal)
+      if (subChange.Op == Op.Eq)
       {
         editScript.AppendEqual(subChange.Eq);
         continue;

@@ -21,7 +21,7 @@ internal static class Validator
       var op = node.Value;
       switch (op.Op)
       {
-        case Op.Equal:
+        case Op.Eq:
           nLeft.Append(op.Eq);
           nRight.Append(op.Eq);
           break;

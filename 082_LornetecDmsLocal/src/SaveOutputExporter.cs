@@ -76,7 +76,7 @@ namespace Lornetec.Dms.Local
 
                     if (targetFolderPath != null)
                     {
-                        FileSavingHelper.CopyFiles(files, targetFolderPath, options?.OnProgress);
+                        FileSavingHelper.CopyFiles(files, (Lornetec.Utilities.NetStandard.Files.Directory)targetFolderPath, options?.OnProgress);
                         return new ExporterResult(true, Messages.Exporter_Save_Successful);
                     }
                     else
@@ -96,20 +96,20 @@ namespace Lornetec.Dms.Local
         {
             switch (policy)
             {
-                case ExportInitialDirectoryPolicy.OriginalInputFileDirectory:
+                case ExportInitialDirectoryPolicy.Older:
                     return InputFiles.OriginalInputFile switch
                            {
                                LocalInputFile original => System.IO.Path.GetDirectoryName(original.ResourcePath)
                                             , _ => System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments)
                                             };
-                case ExportInitialDirectoryPolicy.ComparedInputFileDirectory:
+                case ExportInitialDirectoryPolicy.Newer:
                     return InputFiles.ModifiedInputFile switch
                            {
                                LocalInputFile modified => System.IO.Path.GetDirectoryName(modified.ResourcePath)
                                             , _ => System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments)
                                             }; ;
                 // Passed on as is, which can be null when no earlier location is known.
-                case ExportInitialDirectoryPolicy.LastUsed:
+                case ExportInitialDirectoryPolicy.PreviousLocation:
                     return previousWindowsLocationProvider.PreviousLocation;
                 default:
                     return System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);

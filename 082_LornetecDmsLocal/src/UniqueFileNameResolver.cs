@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
+using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 
 
 namespace Lornetec.Dms.Local

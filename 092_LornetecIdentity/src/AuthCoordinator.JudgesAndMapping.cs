@@ -74,7 +74,7 @@ namespace Lornetec.Identity
                 AuthFailureReason.AccountNotInTenant => ex.Message,
                 _ => "No cached account; interactive sign-in required",
             };
-            return Result.Fail<AuthResult, AuthFailureReason>(reason, message, ex: ex);
+            return Result.Fail<AuthResult, AuthFailureReason>(reason, message, cause: ex);
         }
 
         internal static string DescribeInteractiveFailure(Exception ex)

@@ -411,7 +411,7 @@ namespace Lornetec.Identity
                     // attempted despite the error.
                     if (!ctx.AllowInteractive)
                     {
-                        return Result.Fail<AuthResult, AuthFailureReason>(reason, ex.Message, ex: ex);
+                        return Result.Fail<AuthResult, AuthFailureReason>(reason, ex.Message, cause: ex);
                     }
                 }
             }
@@ -503,7 +503,7 @@ namespace Lornetec.Identity
                         return Result.Fail<AuthResult, AuthFailureReason>(
                             primary.Exception != null ? ClassifyFailure(primary.Exception) : AuthFailureReason.InteractiveFailed,
                             primary.Exception != null ? DescribeInteractiveFailure(primary.Exception) : "Interactive sign-in failed",
-                            ex: primary.Exception);
+                            cause: primary.Exception);
                     }
 
                     // The broker did not run: retry on the system-browser app.
@@ -521,7 +521,7 @@ namespace Lornetec.Identity
                         return Result.Fail<AuthResult, AuthFailureReason>(
                             AuthFailureReason.BrokerUnavailable,
                             primary.Exception?.Message ?? "Broker unavailable and system-browser fallback could not be initialised",
-                            ex: primary.Exception);
+                            cause: primary.Exception);
                     }
 
                     RunAttempt secondary = await this.ExecuteInteractiveAttemptAsync(
@@ -570,7 +570,7 @@ namespace Lornetec.Identity
                     return Result.Fail<AuthResult, AuthFailureReason>(
                         fallbackReason,
                         secondary.Exception != null ? DescribeInteractiveFailure(secondary.Exception) : "System-browser fallback failed",
-                        ex: secondary.Exception);
+                        cause: secondary.Exception);
                 }
                 finally
                 {
@@ -607,6 +607,61 @@ namespace Lornetec.Identity
             }
 
             return (await this.pca.GetAccountsAsync().ConfigureAwait(false)).Select(ToAccountInfo).ToList();
+        }
+
+        /// <summary>
+        /// Silent acquire of <see cref="IdentityClientProfile.ValidityProbeScopes"/> for one cached
+        /// account; a failure on the broker app is re-checked on the system-browser app.
+        /// </summary>
+        public async Task<AccountValidity> CheckAccountValidityAsync(string homeAccountId, CancellationToken ct)
+        {
+            await this.EnsureInitialisedAsync(ct).ConfigureAwait(false);
+            DateTimeOffset now = DateTimeOffset.UtcNow;
+            if (this.pca == null)
+            {
+                this.profile.Counters.ValidityProbeUnknown();
+                return new AccountValidity(homeAccountId, AccountValidityStatus.Unknown, now, "AuthCoordinator failed to initialise");
+            }
+
+            IPublicClientApplication capturedPca = this.pca;
+            bool viaBroker = this.brokerSupported;
+            try
+            {
+                IAccount? account = (await capturedPca.GetAccountsAsync().ConfigureAwait(false))
+                    .FirstOrDefault(a => string.Equals(a.HomeAccountId?.Identifier, homeAccountId, StringComparison.Ordinal));
+                if (account == null)
+                {
+                    this.profile.Counters.ValidityProbeInvalid();
+                    return new AccountValidity(homeAccountId, AccountValidityStatus.Invalid, now, "Account not in cache");
+                }
+
+                await capturedPca.AcquireTokenSilent(this.profile.ValidityProbeScopes, account).ExecuteAsync(ct).ConfigureAwait(false);
+                this.profile.Counters.ValidityProbeValid();
+                return new AccountValidity(homeAccountId, AccountValidityStatus.Valid, now, null);
+            }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
+            catch (Exception ex) when (viaBroker)
+            {
+                return await this.ProbeValidityWithFallbackAsync(homeAccountId, now, ex, ct).ConfigureAwait(false);
+            }
+            catch (MsalUiRequiredException ex)
+            {
+                this.profile.Counters.ValidityProbeInvalid();
+                return new AccountValidity(homeAccountId, AccountValidityStatus.Invalid, now, ex.Message);
+            }
+            catch (Exception ex) when (IsTransient(ex))
+            {
+                this.profile.Counters.ValidityProbeUnknown();
+                return new AccountValidity(homeAccountId, AccountValidityStatus.Unknown, now, ex.Message);
+            }
+            catch (Exception ex)
+            {
+                this.profile.Counters.ValidityProbeInvalid();
+                return new AccountValidity(homeAccountId, AccountValidityStatus.Invalid, now, ex.Message);
+            }
         }
 
         /// <summary>
@@ -708,7 +763,7 @@ namespace Lornetec.Identity
             }
             catch (Exception ex)
             {
-                return Result.Fail<bool, AuthFailureReason>(AuthFailureReason.Unknown, ex.Message, ex: ex);
+                return Result.Fail<bool, AuthFailureReason>(AuthFailureReason.Unknown, ex.Message, cause: ex);
             }
         }
 

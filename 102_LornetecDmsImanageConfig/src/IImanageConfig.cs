@@ -1,5 +1,4 @@
 using Lornetec.Settings;
-using Lornetec.Utilities.NetStandard.OS;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 

@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using Lornetec.Settings;
-using Microsoft.Win32;
-using Newtonsoft.Json;
-using Lornetec.Utilities.NetStandard.OS;
 
 namespace Lornetec.Dms.Imanage.Config
 {

@@ -1,10 +1,5 @@
 using System;
-using System.Linq;
 using System.Collections.Generic;
-using Newtonsoft.Json;
-using Lornetec.Settings;
-using Microsoft.Win32;
-using Lornetec.Utilities.NetStandard.OS;
 
 namespace Lornetec.Dms.Imanage.Config
 {

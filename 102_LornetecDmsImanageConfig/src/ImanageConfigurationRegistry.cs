@@ -11,7 +11,7 @@ public class ImanageConfigurationRegistry
     /// Read from the group-policy tier only.
     /// </summary>
     public static readonly StringSetting ImanageEndpointsCsvPolicy =
-        SettingsNamespace.LoadString("ImanageEndpointsCsvPolicy", string.Empty, TierScope.GroupPolicyOnly);
+        SettingsNamespace.LoadString("ImanageEndpointsCsvPolicy", string.Empty, TierScope.AdminManaged);
 
     /// <summary>
     /// No tier scope is given, unlike most settings here. The default "[]" parses to an empty list,
@@ -28,28 +28,28 @@ public class ImanageConfigurationRegistry
         SettingsNamespace.LoadString("ImanageSelectedEndpointUrl", "https://cloudimanage.com");
 
     public static readonly BooleanSetting ImanageUseSystemBrowserForSignin =
-        SettingsNamespace.Bool("ImanageUseSystemBrowserForSignin", false, TierScope.AnyTier);
+        SettingsNamespace.Bool("ImanageUseSystemBrowserForSignin", false, TierScope.Standard);
 
     public static readonly BooleanSetting ImanageSystemBrowserSkipConfirm =
-        SettingsNamespace.Bool("ImanageSystemBrowserSkipConfirm", false, TierScope.AnyTier);
+        SettingsNamespace.Bool("ImanageSystemBrowserSkipConfirm", false, TierScope.Standard);
 
     public static readonly BooleanSetting ImanagePersistentSessionEnabled =
-        SettingsNamespace.Bool("ImanagePersistentSessionEnabled", true, TierScope.AnyTier);
+        SettingsNamespace.Bool("ImanagePersistentSessionEnabled", true, TierScope.Standard);
 
     public static readonly StringSetting ImanageOnPremisesServerUrl =
-        SettingsNamespace.LoadString("ImanageOnPremisesServerUrl", string.Empty, TierScope.AnyTier);
+        SettingsNamespace.LoadString("ImanageOnPremisesServerUrl", string.Empty, TierScope.Standard);
 
     public static readonly StringSetting ImanageOnPremisesClientId =
-        SettingsNamespace.LoadString("ImanageOnPremisesClientId", "YOUR_IMANAGE_CLIENT_ID", TierScope.AnyTier);
+        SettingsNamespace.LoadString("ImanageOnPremisesClientId", "YOUR_IMANAGE_CLIENT_ID", TierScope.Standard);
 
     /// <summary>
     /// Held as a string, so readers must parse the port themselves.
     /// </summary>
     public static readonly StringSetting ImanageCommunicationPort =
-        SettingsNamespace.LoadString("ImanageCommunicationPort", "4764", TierScope.AnyTier);
+        SettingsNamespace.LoadString("ImanageCommunicationPort", "4764", TierScope.Standard);
 
     public static readonly BooleanSetting ImanageCommunicationEnabled =
-        SettingsNamespace.Bool("ImanageCommunicationEnabled", true, TierScope.AnyTier);
+        SettingsNamespace.Bool("ImanageCommunicationEnabled", true, TierScope.Standard);
 
     /// <summary>
     /// Static initializers run in textual order. This default reads ImanageOnPremisesServerUrl,
@@ -59,10 +59,10 @@ public class ImanageConfigurationRegistry
         SettingsNamespace.Bool("ImanageOnPremisesSelected", ForceSelectOnPremWhenUrlAlreadyPresent());
 
     public static readonly BooleanSetting TrackChangesOutputUploadAsImanageNewVersionEnabled =
-        SettingsNamespace.Bool("TrackChangesOutputUploadAsImanageNewVersionEnabled", true, TierScope.AnyTier);
+        SettingsNamespace.Bool("TrackChangesOutputUploadAsImanageNewVersionEnabled", true, TierScope.Standard);
 
     public static readonly BooleanSetting SaveImanageFileWithRelatedEnabled =
-        SettingsNamespace.Bool("SaveImanageFileWithRelatedEnabled", true, TierScope.AnyTier);
+        SettingsNamespace.Bool("SaveImanageFileWithRelatedEnabled", true, TierScope.Standard);
 
     // Defaults the on-premises selection to on when an on-premises server URL
     // is already configured.

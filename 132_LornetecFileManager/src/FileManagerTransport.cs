@@ -1,4 +1,3 @@
-using Lornetec.Dms.InputFile;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Threading;
 
-using Lornetec.Utilities.NetStandard.Extensions;
 
 using log4net;
 

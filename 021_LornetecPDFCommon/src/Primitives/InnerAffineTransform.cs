@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 using System.Runtime.CompilerServices;
-using Lornetec.Utilities.Numeric;
-using Lornetec.Utilities.Numeric.Rounding;
 using Newtonsoft.Json;
 
 namespace Lornetec.PDF.Common.Primitives

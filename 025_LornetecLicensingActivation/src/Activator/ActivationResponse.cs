@@ -6,7 +6,7 @@ namespace Lornetec.Licensing.Activation.Activator
 {
     public class ActivationResponse
     {
-        private readonly ActivationErrorResponse? _errorResponse;
+        private readonly Server.ActivationErrorResponse? _errorResponse;
         private readonly LicenseActivation? _activation;
         private readonly ActivationErrorType _mappedErrorType;
 
@@ -19,13 +19,13 @@ namespace Lornetec.Licensing.Activation.Activator
             _mappedErrorType = ParseForActivationErrorType(_errorResponse);
         }
 
-        internal ActivationResponse(ActivationErrorResponse errorResponse)
+        internal ActivationResponse(Server.ActivationErrorResponse errorResponse)
         {
             _errorResponse = errorResponse;
             _mappedErrorType = ParseForActivationErrorType(_errorResponse);
         }
 
-        internal ActivationResponse(LicenseActivation activation, ActivationErrorResponse errorResponse)
+        internal ActivationResponse(LicenseActivation activation, Server.ActivationErrorResponse errorResponse)
         {
             _activation = activation;
             _errorResponse = errorResponse;
@@ -78,7 +78,7 @@ namespace Lornetec.Licensing.Activation.Activator
         }
 
         //The server provides an error field that can be mapped here as well as formatted for localization.
-        static private ActivationErrorType ParseForActivationErrorType(ActivationErrorResponse? response)
+        static private ActivationErrorType ParseForActivationErrorType(Server.ActivationErrorResponse? response)
         {
             if (response == null)
             {

@@ -14,6 +14,10 @@ using Lornetec.Utilities.NetStandard;
 
 namespace Lornetec.Licensing.Activation.Activator
 {
+    // Lornetec.Licensing (the outer namespace) has older types of the same names, which would win over the using directives.
+    using ActivationErrorResponse = Lornetec.Licensing.Activation.Server.ActivationErrorResponse;
+    using ValidateLicenseResult = Lornetec.Licensing.Activation.Server.ValidateLicenseResult;
+
     /// <summary>
     /// LicenseActivator is to be used by a higher level implementation.
     /// Checks the license, and optionally activates it.
@@ -21,8 +25,8 @@ namespace Lornetec.Licensing.Activation.Activator
     public class LicenseActivator : ILicenseActivator, ILicenseEvents
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(LicenseActivator));
-        private readonly ActivationApiClient activationApiClient;
-        private readonly IActivationVerifier activationVerifier;
+        private readonly Server.ActivationApiClient activationApiClient;
+        private readonly Validation.IActivationVerifier activationVerifier;
         private readonly ILicenseStore licenseStore;
         private readonly IOfflineLicenseValidator offlineAnalysis;
         private readonly ILicenseActivationSettings activationSettings;
@@ -54,8 +58,8 @@ namespace Lornetec.Licensing.Activation.Activator
         /// <param name="productKeyReader">The source of any product key the company preconfigured.</param>
         /// <param name="config">The runtime configuration of the activation process.</param>
         internal LicenseActivator(
-            ActivationApiClient activationApiClient,
-            IActivationVerifier activationVerifier,
+            Server.ActivationApiClient activationApiClient,
+            Validation.IActivationVerifier activationVerifier,
             ILicenseStore licenseStore,
             IOfflineLicenseValidator offlineLicenseValidator,
             ILicenseActivationSettings activationSettings,
@@ -158,7 +162,7 @@ namespace Lornetec.Licensing.Activation.Activator
             if (resp.IsSuccess)
             {
                 LicenseSnapshot snapshot = offlineAnalysis.Validate(resp.Activation);
-                if (snapshot.Status == LicenseStatus.ProductMismatch)
+                if (snapshot.Status == LicenseStatus.WrongProduct)
                 {
                     Log.Error("License information does not match current product");
                     Activated = false;
@@ -323,7 +327,7 @@ namespace Lornetec.Licensing.Activation.Activator
 
             // A tampered store is handled like an empty one: the state is cleared and recovery
             // keys may be tried.
-            if (snapshot.Status == LicenseStatus.NoLocalLicense || snapshot.Status == LicenseStatus.Tampered)
+            if (snapshot.Status == LicenseStatus.Missing || snapshot.Status == LicenseStatus.BadSignature)
             {
                 Log.Debug($"No usable persistent license ({snapshot.Status}).");
                 CleanupActivation();
@@ -331,7 +335,7 @@ namespace Lornetec.Licensing.Activation.Activator
             }
 
             // A licence for a different product is treated like no usable licence.
-            if (snapshot.Status == LicenseStatus.ProductMismatch)
+            if (snapshot.Status == LicenseStatus.WrongProduct)
             {
                 Log.Error("Persistent license does not match current product");
                 CleanupActivation();
@@ -497,7 +501,7 @@ namespace Lornetec.Licensing.Activation.Activator
             // The saturating add keeps a large check period from overflowing DateTime; for
             // example, a last validation on day 10 with a period of 7 makes the check due from day
             // 17.
-            return currentDate >= LicenseUtils.AddDaysSaturating(lastValidation.Value, cachedActivation.LicenseCheckPeriod);
+            return currentDate >= Validation.LicenseUtils.AddDaysSaturating(lastValidation.Value, cachedActivation.LicenseCheckPeriod);
         }
 
         /// <summary>Whether the licence expires within the configured near-expiry window.</summary>
@@ -807,7 +811,7 @@ namespace Lornetec.Licensing.Activation.Activator
                 LicenseSnapshot cachedLicense = offlineAnalysis.Validate();
 
                 // A tampered or expired store is still removed; only an empty store is left as is.
-                if (cachedLicense.Status != LicenseStatus.NoLocalLicense)
+                if (cachedLicense.Status != LicenseStatus.Missing)
                 {
                     var cachedActivation = cachedLicense.Activation;
                     try

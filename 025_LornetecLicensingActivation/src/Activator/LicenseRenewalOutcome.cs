@@ -12,5 +12,8 @@ public enum LicenseRenewalOutcome
     ExpiredServerUnreachable,
     Unlicensed,
     LapsedServerUnreachable,
-    StoreUnreadable
+    StoreUnreadable,
+
+    /// <summary>The licence expired and the server no longer holds it as current.</summary>
+    ExpiredServerLicenseAbsent
 }

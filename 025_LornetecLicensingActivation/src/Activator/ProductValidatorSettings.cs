@@ -25,10 +25,10 @@ namespace Lornetec.Licensing.Activation.Activator
 
         /// <returns>The trial status in case one's been reported.</returns>
         public string GetTrial(string productId) =>
-            validatorNamespace.LoadString("trial_" + productId).Value;
+            validatorNamespace.LoadString("trial_" + productId, "").Value;
 
         public void SetTrial(string productId, string value) =>
-            validatorNamespace.LoadString("trial_" + productId).Value = value;
+            validatorNamespace.LoadString("trial_" + productId, "").Value = value;
 
         /// <returns>The policy stored with the last key that was applied by
         /// the validator, or <see cref="ProductKeyOrigin.None"/> if no key
@@ -67,7 +67,7 @@ namespace Lornetec.Licensing.Activation.Activator
         private StringSetting ProductSpecific(string key)
         {
             // For key "lastValidation" and product "P" this is "lastValidation_P".
-            return validatorNamespace.LoadString(key + "_" + product);
+            return validatorNamespace.LoadString(key + "_" + product, "");
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Lornetec.Licensing.Activation.Activator
                 return item.Value;
             }
 
-            string value = validatorNamespace.LoadString(key).Value;
+            string value = validatorNamespace.LoadString(key, "").Value;
             if (value.Length > 0)
             {
                 // Copies the shared value into the product's entry so later reads stop falling

@@ -33,7 +33,7 @@ internal class ActivationApiClient
     /// Every outcome, including thrown exceptions, is returned as an ActivationResponse; callers
     /// never see an exception from this method.
     /// </summary>
-    public async Task<ActivationResponse> ActivateProductKey(string key)
+    public async Task<Activator.ActivationResponse> ActivateProductKey(string key)
     {
         try
         {
@@ -62,7 +62,7 @@ internal class ActivationApiClient
                     {
                         throw new InvalidOperationException("Activation response did not deserialize.");
                     }
-                    return new ActivationResponse(activation);
+                    return new Activator.ActivationResponse(activation);
                 }
                 // These statuses carry a JSON error body from the service, which is passed through
                 // to the caller.
@@ -82,26 +82,26 @@ internal class ActivationApiClient
                             Message = "Empty error response."
                         };
                     }
-                    return new ActivationResponse(errorResponse);
+                    return new Activator.ActivationResponse(errorResponse);
                 }
                 // Rate limiting is reported with the same Id as a network failure, so callers
                 // treat it as retryable.
                 case HttpStatusCode.TooManyRequests:
                     _log.Error("Activation failed due to Rate limited.");
-                    return new ActivationResponse(new ActivationErrorResponse()
+                    return new Activator.ActivationResponse(new ActivationErrorResponse()
                     {
                         Id = "could_not_connect",
                         Message = "Rate limited."
                     });
                 case HttpStatusCode.InternalServerError:
                     _log.Error("Activation failed due to Internal server error.");
-                    return new ActivationResponse(new ActivationErrorResponse()
+                    return new Activator.ActivationResponse(new ActivationErrorResponse()
                     {
                         Message = "Internal server error."
                     });
                 // Any other status, including other 2xx codes, becomes an error with no Id.
                 default:
-                    return new ActivationResponse(new ActivationErrorResponse()
+                    return new Activator.ActivationResponse(new ActivationErrorResponse()
                     {
                         Message = "Unknown error."
                     });
@@ -113,7 +113,7 @@ internal class ActivationApiClient
             // included in what is returned to the caller.
             var error = $"Error when trying to validate the license: got: {webException.Response}, {webException.Status}. ({webException})";
             _log.Error(error);
-            return new ActivationResponse(new ActivationErrorResponse()
+            return new Activator.ActivationResponse(new ActivationErrorResponse()
             {
                 Message = error,
                 Id = "could_not_connect"
@@ -123,7 +123,7 @@ internal class ActivationApiClient
         {
             var error = $"Error when trying to validate the license: {e}";
             _log.Error(error);
-            return new ActivationResponse(new ActivationErrorResponse()
+            return new Activator.ActivationResponse(new ActivationErrorResponse()
             {
                 Message = error,
                 Id = "could_not_connect"
@@ -163,7 +163,7 @@ internal class ActivationApiClient
                 return ValidateLicenseResult.Unreachable;
             }
 
-            return validationResponse!.Current!.Value ? ValidateLicenseResult.Valid : ValidateLicenseResult.Invalid;
+            return validationResponse!.Current!.Value ? ValidateLicenseResult.Current : ValidateLicenseResult.Stale;
         }
         catch (Exception e)
         {

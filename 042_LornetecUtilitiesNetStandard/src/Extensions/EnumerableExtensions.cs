@@ -280,7 +280,7 @@ public static partial class EnumerableExtensions
         }
     }
 
-    public delegate TResult WithPreviousSelector<in T, out TResult>(T current, T? previous);
+    public delegate TResult WithPreviousSelector<in T, out TResult>(T previous, T current);
 
     public static IEnumerable<TResult> SelectWithPrevious<T, TResult>(this IEnumerable<T> enumerable,
         WithPreviousSelector<T, TResult> selector)
@@ -289,9 +289,11 @@ public static partial class EnumerableExtensions
         T previous = default!;
         foreach (var item in enumerable)
         {
-            // The first item gets default as its previous value, so the selector cannot tell the
-            // first item from one whose real predecessor equals default.
-            yield return selector(item, first ? default : previous);
+            // Each item is paired with its predecessor, so n items give n-1 results.
+            if (!first)
+            {
+                yield return selector(previous, item);
+            }
             first = false;
             previous = item;
         }

@@ -30,7 +30,10 @@ namespace Lornetec.Licensing.Validation
         Unreadable,
 
         /// <summary>A licence could be read, but it is not one.</summary>
-        Malformed
+        Malformed,
+
+        /// <summary>The sign-in token's format was not valid, within the 24-hour allowance.</summary>
+        AuthTokenFormatInvalid24h
     }
 
     /// <summary>
@@ -42,6 +45,15 @@ namespace Lornetec.Licensing.Validation
         None,
 
         Standard,
-        Pro
+        Pro,
+
+        /// <summary>Administrator execution.</summary>
+        Admin,
+
+        /// <summary>Subscription licence.</summary>
+        Subscription,
+
+        /// <summary>One-off (perpetual) licence.</summary>
+        OneOff
     }
 }

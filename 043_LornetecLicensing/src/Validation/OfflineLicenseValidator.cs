@@ -39,7 +39,7 @@ public sealed class OfflineLicenseValidator : IOfflineLicenseValidator
 	/// <summary>
 	/// Wire build: reads the file with the given provider, verifies against the fingerprint.
 	/// </summary>
-	public static OfflineLicenseValidator Create( IPersistentLicensePathProvider pathProvider
+	public static OfflineLicenseValidator Create( Store.IPersistentLicensePathProvider pathProvider
 		, ISystemFingerprintProvider fingerprintProvider
 		, OfflineLicenseValidatorConfig config )
 	{

@@ -64,6 +64,9 @@ namespace Lornetec.Licensing.v2
         [JsonProperty("license_systemId")]
         public string LicenseSystemId { get; set; }
 
+        [JsonProperty("license_systemVendor")]
+        public string LicenseSystemVendor { get; set; }
+
         [JsonProperty("license_activationId")]
         public string LicenseActivationId { get; set; }
 

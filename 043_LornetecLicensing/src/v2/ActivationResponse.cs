@@ -1,3 +1,5 @@
+using Lornetec.Licensing.Properties;
+
 namespace Lornetec.Licensing.v2
 {
     /// <summary>

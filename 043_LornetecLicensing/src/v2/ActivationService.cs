@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Lornetec.Utilities.Core;
+using Lornetec.Utilities.NetStandard;
 using log4net;
 
 namespace Lornetec.Licensing.v2

@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using Lornetec.Licensing.Properties;
 using Org.BouncyCastle.Crypto.Digests;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Signers;
@@ -50,7 +51,7 @@ namespace Lornetec.Licensing.v2
         public static PssSigner GetPssSigner()
         {
             var myRsa = new RSACryptoServiceProvider();
-            myRsa.FromXmlString(Resources.licensing_pub);
+            myRsa.FromXmlString(Resources.pubkey_v1);
             var signer = new PssSigner(new RsaEngine(), new Sha256Digest());
             signer.Init(true, DotNetUtilities.GetRsaPublicKey(myRsa));
             return signer;
@@ -62,7 +63,7 @@ namespace Lornetec.Licensing.v2
         public static PssSigner GetPssSignerV2()
         {
             var myRsa = new RSACryptoServiceProvider();
-            myRsa.FromXmlString(Resources.licensing_v2);
+            myRsa.FromXmlString(Resources.pubkey_v2);
             var signer = new PssSigner(new RsaEngine(), new Sha256Digest());
             signer.Init(true, DotNetUtilities.GetRsaPublicKey(myRsa));
             return signer;

@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 
 namespace Lornetec.Docx.Schema.XNames;
 
-public static class CustomProperties
+public static class XP
 {
     #region Defined names
 

@@ -5,7 +5,7 @@ namespace Lornetec.Docx.Schema.XNames;
 /// <summary>
 /// Represents the namespace, "http://schemas.openxmlformats.org/drawingml/2006/main"
 /// </summary>
-public static class DrawingMLNames
+public static class A
 {
     /// <summary>
     /// The runtime runs this constructor once, on the first access to any static member of the
@@ -18,7 +18,7 @@ public static class DrawingMLNames
     /// exception. No name here depends on another, apart from the reliance on Namespace, so the
     /// remaining assignments can be reordered freely.
     /// </summary>
-    static DrawingMLNames()
+    static A()
     {
         // Namespace , "http://schemas.openxmlformats.org/drawingml/2006/main"
         Namespace = "http://schemas.openxmlformats.org/drawingml/2006/main";

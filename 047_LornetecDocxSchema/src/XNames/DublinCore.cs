@@ -2,7 +2,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Schema.XNames;
 
-public static class DublinCore
+public static class DC
 {
     /// <summary>
     /// Must stay above the names: static initializers run in textual order, so the names would
@@ -10,12 +10,12 @@ public static class DublinCore
     /// </summary>
     private static readonly XNamespace DCNamespace = "http://purl.org/dc/elements/1.1/";
 
-    public static readonly XName created = DublinCore.DCNamespace + "created";
-    public static readonly XName creator = DublinCore.DCNamespace + "creator";
-    public static readonly XName description = DublinCore.DCNamespace + "description";
-    public static readonly XName identifier = DublinCore.DCNamespace + "identifier";
-    public static readonly XName language = DublinCore.DCNamespace + "language";
-    public static readonly XName modified = DublinCore.DCNamespace + "modified";
-    public static readonly XName subject = DublinCore.DCNamespace + "subject";
-    public static readonly XName title = DublinCore.DCNamespace + "title";
+    public static readonly XName created = DC.DCNamespace + "created";
+    public static readonly XName creator = DC.DCNamespace + "creator";
+    public static readonly XName description = DC.DCNamespace + "description";
+    public static readonly XName identifier = DC.DCNamespace + "identifier";
+    public static readonly XName language = DC.DCNamespace + "language";
+    public static readonly XName modified = DC.DCNamespace + "modified";
+    public static readonly XName subject = DC.DCNamespace + "subject";
+    public static readonly XName title = DC.DCNamespace + "title";
 }

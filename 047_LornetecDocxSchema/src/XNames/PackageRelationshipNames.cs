@@ -2,7 +2,7 @@ namespace Lornetec.Docx.Schema.XNames
 {
     using Lornetec.Xml;
 
-    public static class PackageRelationshipNames
+    public static class PR
     {
         private static readonly XNamespace PackageRelationshipsNamespace = @"http://schemas.openxmlformats.org/package/2006/relationships";
         public static readonly XName Relationship = PackageRelationshipsNamespace + "Relationship";

@@ -6,7 +6,7 @@ namespace Lornetec.Docx.Schema.XNames
     /// Names in the DrawingML picture namespace. The field names keep the schema's own casing so
     /// each one reads like the markup it matches.
     /// </summary>
-    public static class PictureNames
+    public static class PIC
     {
         private static readonly XNamespace PictureNamespace = @"http://schemas.openxmlformats.org/drawingml/2006/picture";
         public static readonly XName blipFill = PictureNamespace + "blipFill";

@@ -6,7 +6,7 @@ namespace Lornetec.Docx.Schema.XNames
     /// Names in the document relationships namespace, plus the package Relationship element, which
     /// belongs to a different namespace.
     /// </summary>
-    public static class RelationshipNames
+    public static class R
     {
         private static readonly XNamespace RelationshipsNamespace
             = @"http://schemas.openxmlformats.org/officeDocument/2006/relationships";

@@ -2,7 +2,7 @@ namespace Lornetec.Docx.Schema.XNames
 {
     using Lornetec.Xml;
 
-    public static class VariantTypeNames
+    public static class VT
     {
         private static readonly XNamespace VariantTypesNamespace
             = @"http://schemas.openxmlformats.org/officeDocument/2006/docPropsVTypes";

@@ -3,7 +3,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Schema.XNames
 {
-    public static class Word2012Names
+    public static class W15
     {
         /// <summary>
         /// Declared before every name built from it. Static initializers run in text order, so a

@@ -3,7 +3,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Schema.XNames
 {
-    public static class Word2018CommentsExtensibleNames
+    public static class W16cex
     {
         /// <summary>
         /// Kept above the names built from it, because static initializers run in text order.

@@ -3,7 +3,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Schema.XNames
 {
-    public static class Word2023DurableUtcNames
+    public static class W16du
     {
         private static readonly XNamespace XmlNamespaceName =
             "http://schemas.microsoft.com/office/word/2023/wordml/word16du";

@@ -4,7 +4,7 @@ namespace Lornetec.Docx.Schema.XNames;
 
 // ReSharper disable InconsistentNaming
 #pragma warning disable SYSLIB1054
-public static class WordprocessingDrawing
+public static class WP
 {
     #region Defined names
 

@@ -4,7 +4,7 @@ using Lornetec.Xml;
 #pragma warning disable SYSLIB1054
 namespace Lornetec.Docx.Schema.XNames;
 
-public static class WordprocessingGroup
+public static class WPG
 {
     #region Defined names
 

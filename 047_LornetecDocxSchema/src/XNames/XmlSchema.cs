@@ -4,7 +4,7 @@ using Lornetec.Xml;
 #pragma warning disable SYSLIB1054
 namespace Lornetec.Docx.Schema.XNames;
 
-public static class XmlSchema
+public static class XSD
 {
     #region Defined names
 

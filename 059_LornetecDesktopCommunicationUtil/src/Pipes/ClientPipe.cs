@@ -22,6 +22,21 @@ namespace Lornetec.DesktopCommunicationUtils.Pipes
 
         private bool _connected;
 
+        /// <summary>
+        /// Creates a client for the server pipe whose <see cref="ServerPipe.ServerPipeIdentifier"/> is
+        /// given; the server's receive pipe is this client's send pipe and the server's send pipe
+        /// its receive pipe.
+        /// </summary>
+        public ClientPipe(string serverPipeIdentifier) : this(ParsePipeIdentifier(serverPipeIdentifier))
+        {
+        }
+
+        private ClientPipe(NotNullTuple<string, string> pipeIdentifiers) :
+            this(new NamedPipeClientStream(".", pipeIdentifiers.Item1, PipeDirection.Out, PipeOptions.Asynchronous),
+                new NamedPipeClientStream(".", pipeIdentifiers.Item2, PipeDirection.In, PipeOptions.Asynchronous))
+        {
+        }
+
         private ClientPipe(NamedPipeClientStream sendPipeStream,
             NamedPipeClientStream receivePipeClientStream) :
             base(sendPipeStream, receivePipeClientStream)

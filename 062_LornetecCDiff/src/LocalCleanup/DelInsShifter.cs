@@ -39,9 +39,9 @@ internal static class DelInsShifter
           string insChars = singleDeletion.Ins.ToString();
           // When the edit has an equal node before it, the rebuilt range starts at that node so
           // the left context is replaced together with the edit.
-          Key startKey = node.Prev?.Value.Op == Op.Equal ? node.Prev.Key : node.Key;
-          string leftCtx = node.Prev?.Value.Op == Op.Equal ? node.Prev.Value.Eq.ToString() : string.Empty;
-          string rightCtx = node.Next?.Value.Op == Op.Equal ? node.Next.Value.Eq.ToString() : string.Empty;
+          Key startKey = node.Prev?.Value.Op == Op.Eq ? node.Prev.Key : node.Key;
+          string leftCtx = node.Prev?.Value.Op == Op.Eq ? node.Prev.Value.Eq.ToString() : string.Empty;
+          string rightCtx = node.Next?.Value.Op == Op.Eq ? node.Next.Value.Eq.ToString() : string.Empty;
 
           // A negative result means the best position lies to the left by that many characters, a
           // positive one to the right; zero leaves the edit where it is.
@@ -296,7 +296,7 @@ internal static class DelInsShifter
     var repledChar = $"{leftCtx}{singleDeletion.Del}{rightCtx}";
     var midOffset = leftCtx.Length + offset;
     var midLength = singleDeletion.Del.Length;
-    var newScript = new EditScript(startKey);
+    var newScript = new EditScript(startKey.Left, startKey.Right);
     newScript.AppendEqual(repledChar.Substring(0, midOffset));
     newScript.AppendDelIns(repledChar.Substring(midOffset, midLength), null, singleDeletion.Label);
     newScript.AppendEqual(repledChar.Substring(midOffset + midLength));
@@ -311,7 +311,7 @@ internal static class DelInsShifter
     var replaced = $"{leftCtx}{singleDeletion.Del}";
     var newOffset = leftCtx.Length + offset;
     var len = singleDeletion.Del.Length;
-    var newScript = new EditScript(startKey);
+    var newScript = new EditScript(startKey.Left, startKey.Right);
     newScript.AppendEqual(replaced.Substring(0, newOffset));
     newScript.AppendDelIns(replaced.Substring(newOffset, len), null, singleDeletion.Label);
     newScript.AppendEqual(replaced.Substring(newOffset + len));
@@ -326,7 +326,7 @@ internal static class DelInsShifter
     Assert.That(offset > 0, "offset > 0");
     var replaced = $"{singleDeletion.Del}{rightCtx}";
     var len = singleDeletion.Del.Length;
-    var newScript = new EditScript(startKey);
+    var newScript = new EditScript(startKey.Left, startKey.Right);
     newScript.AppendDelIns(null, singleDeletion.Ins.ToString());
     newScript.AppendEqual(replaced.Substring(0, offset));
     newScript.AppendDelIns(replaced.Substring(offset, len), null, singleDeletion.Label);
@@ -350,7 +350,7 @@ internal static class DelInsShifter
     var midOffset = leftCtx.Length + offset;
     var midLength = singleDeletion.Ins.Length;
 
-    var newScript = new EditScript(startKey);
+    var newScript = new EditScript(startKey.Left, startKey.Right);
     newScript.AppendEqual(replaced.Substring(0, midOffset));
     newScript.AppendDelIns(null, replaced.Substring(midOffset, midLength), singleDeletion.Label);
     newScript.AppendEqual(replaced.Substring(midOffset + midLength));
@@ -363,7 +363,7 @@ internal static class DelInsShifter
     var replaced = $"{leftCtx}{singleDeletion.Ins}";
     var midChrStart = leftCtx.Length + offset;
     var midLength = singleDeletion.Ins.Length;
-    var newScript = new EditScript(startKey);
+    var newScript = new EditScript(startKey.Left, startKey.Right);
     newScript.AppendEqual(replaced.Substring(0, midChrStart));
     newScript.AppendDelIns(null, replaced.Substring(midChrStart, midLength), singleDeletion.Label);
     newScript.AppendEqual(replaced.Substring(midChrStart + midLength));
@@ -376,7 +376,7 @@ internal static class DelInsShifter
     Assert.That(offset > 0, "offset > 0");
     var replaced = $"{singleDeletion.Ins}{rightCtx}";
     var len = singleDeletion.Ins.Length;
-    var newScript = new EditScript(startKey);
+    var newScript = new EditScript(startKey.Left, startKey.Right);
     newScript.AppendDelIns(singleDeletion.Del.ToString(), null);
     newScript.AppendEqual(replaced.Substring(0, offset));
     newScript.AppendDelIns(null, replaced.Substring(offset, len), singleDeletion.Label);

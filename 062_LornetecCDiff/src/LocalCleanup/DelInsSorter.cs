@@ -69,7 +69,7 @@ namespace Lornetec.CDiff.LocalCleanup
                 // The new range is keyed at startNode so that it takes the place of the consumed
                 // nodes. All deletions are appended first and all insertions after them, each
                 // group keeping its relative order.
-                var range = new EditScript(startNode.Key);
+                var range = new EditScript(startNode.Key.Left, startNode.Key.Right);
                 foreach (var change in del)
                 {
                     switch (change)

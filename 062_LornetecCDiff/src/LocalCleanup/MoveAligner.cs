@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Collections;
 using Lornetec.Utilities.NetStandard;
-using Lornetec.Utilities.NetStandard.Chars;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 
 namespace Lornetec.CDiff.LocalCleanup;

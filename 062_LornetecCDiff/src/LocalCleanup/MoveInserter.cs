@@ -113,7 +113,7 @@ namespace Lornetec.CDiff.LocalCleanup
             // inside any other op it maps to the op's right start.
             var node = diff.SearchLeft(leftPos, true) ?? throw new InvalidOperationException($"No node before leftPos={leftPos}");
             var (left, right) = node.Key;
-            return right + (node.Value.Op == Op.Equal ? (leftPos - left) : 0);
+            return right + (node.Value.Op == Op.Eq ? (leftPos - left) : 0);
         }
 
         public static int GetLeftPos(EditScript diff, int rightPos)
@@ -122,7 +122,7 @@ namespace Lornetec.CDiff.LocalCleanup
             var (left, right) = node.Key;
             // Outside an Equal the whole deleted length is skipped, so the result is the left end
             // of that op.
-            return left + (node.Value.Op == Op.Equal ? (rightPos - right) : node.Value.Del.Length);
+            return left + (node.Value.Op == Op.Eq ? (rightPos - right) : node.Value.Del.Length);
         }
     }
 }

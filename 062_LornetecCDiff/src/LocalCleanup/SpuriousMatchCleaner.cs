@@ -13,7 +13,7 @@ namespace Lornetec.CDiff.LocalCleanup
 		/// Merges changes separated by short equal runs into one change when the gap is small
 		/// against the changes' sizes.
 		/// </summary>
-		public static EditScript RemoveSpuriousMatches(EditScript diff, Func<int, int> f, char[] sentinels = null)
+		public static EditScript RemoveSpuriousMatches(EditScript diff, Func<int, int> f = null, char[] sentinels = null)
 		{
 			// Default allowed gap grows with size but stays below 20, e.g. size 20 gives 10 and
 			// size 80 gives 16.
@@ -29,7 +29,7 @@ namespace Lornetec.CDiff.LocalCleanup
 			{
 				var node = node_;
 
-				if (node.Value.Op == Op.Equal)
+				if (node.Value.Op == Op.Eq)
 				{
 					if (sentinels != null
 					    && node.Value.Eq.ToString().Any(c => c.IsAnyOf(sentinels)))

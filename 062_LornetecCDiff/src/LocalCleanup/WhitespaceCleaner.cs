@@ -23,7 +23,7 @@ namespace Lornetec.CDiff.LocalCleanup
 					if (middle.Length > 0
 					    && middle == middle_)
 					{
-						var replacement = new EditScript(node.Key);
+						var replacement = new EditScript(node.Key.Left, node.Key.Right);
 						if ((leadingWhitespace.Length != 0) || (leadingWhitespace_.Length != 0))
 						{
 							replacement.AppendDelIns(leadingWhitespace, leadingWhitespace_);

@@ -422,7 +422,7 @@ namespace Lornetec.CDiff.LocalCleanup
         {
             // The replacement starts at the same key, so ReplaceRange can swap it in over exactly
             // that span.
-            var replacement = new EditScript(whereDel.Start);
+            var replacement = new EditScript(whereDel.Start.Left, whereDel.Start.Right);
             var (left, right) = whereDel.LeftAndRightText();
             replacement.AppendDelIns(left, right);
             return diff.ReplaceRange(replacement) ?? throw new InvalidOperationException(
@@ -447,7 +447,7 @@ namespace Lornetec.CDiff.LocalCleanup
 
         private static string getCharSequence(Operation op, MemberWhich which)
         {
-            if (op.Op == Op.Equal)
+            if (op.Op == Op.Eq)
             {
                 // Equal text appears on both sides, so which does not matter here.
                 return op.Eq.ToString();

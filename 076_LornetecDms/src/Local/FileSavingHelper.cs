@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Files;
+using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 
 namespace Lornetec.Dms.Local;
 

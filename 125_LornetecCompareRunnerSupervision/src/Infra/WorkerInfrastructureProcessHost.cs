@@ -1,6 +1,5 @@
 namespace Infra;
 
-using System.ComponentModel;
 using System.Diagnostics;
 using Lornetec.Utilities.NetStandard.Disposable;
 
@@ -43,6 +42,6 @@ public abstract class WorkerInfrastructureProcessHost : DisposableBase
         };
         foreach (string arg in args) psi.ArgumentList.Add(arg);
 
-        return Process.Start(psi) ?? throw new Win32Exception("Process.Start returned null for " + exePath);
+        return Process.Start(psi) ?? throw new InvalidOperationException("Process.Start returned null for " + exePath);
     }
 }

@@ -45,3 +45,21 @@ public class JsonExtensionsTests
         Assert.DoesNotContain("3.141", json);
     }
 }
+
+public class StringEnumConverterTests
+{
+    public enum Mode { FooBar }
+
+    private sealed class Holder
+    {
+        [Newtonsoft.Json.JsonConverter(typeof(CamelCaseStringEnumConverter))]
+        public Mode? Mode { get; set; }
+    }
+
+    [Fact]
+    public void NullableEnum_EmptyStringReadsAsNull()
+    {
+        Assert.Null("{\"Mode\":\"\"}".FromJson<Holder>().Mode);
+        Assert.Equal(Mode.FooBar, "{\"Mode\":\"fooBar\"}".FromJson<Holder>().Mode);
+    }
+}

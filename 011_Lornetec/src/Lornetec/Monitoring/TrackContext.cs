@@ -22,7 +22,7 @@ namespace Lornetec.Monitoring
         /// to int.
         /// </summary>
         public int CurrentAttemptNumber => Convert.ToInt32(_metrics.ValueOrDefault(
-            "AttemptNumber", defaultValue: 1));
+            "AttemptNumber", defaultValue: 1d));
         public string ComparisonId => _properties.ValueOrDefault("Identifier");
         public string AccountId => _properties.ValueOrDefault("AccountIdentifier");
 

@@ -37,13 +37,13 @@ namespace Lornetec.Dms.Worldox
             var result = fileDialogService.OpenDialog("Open Worldox");
 
             // A cancelled dialog or a missing file list yields an empty sequence, never null.
-            if (!result.Success || result.InputFiles == null)
+            if (!result.Success || result.Files == null)
             {
                 return [];
             }
             
             // Deferred, so each descriptor is created as the caller enumerates.
-            return result.InputFiles.Select(f => new WorldoxFileDescriptor(f.FilePath));
+            return result.Files.Select(f => new WorldoxFileDescriptor(f.FilePath));
         }
     }
 }

@@ -61,14 +61,14 @@ public class WorldoxOutputExporter(ILocalFileSaver localFileSaver) : IOutputExpo
 	{
 		switch (policy)
 		{
-			case ExportInitialDirectoryPolicy.InputFile1:
+			case ExportInitialDirectoryPolicy.Older:
 				if (inputFiles.Item1 is LocalInputFile localInputFile1)
 				{
 					return Path.GetDirectoryName(localInputFile1.ResourcePath);
 				}
 
 				break;
-			case ExportInitialDirectoryPolicy.InputFile2:
+			case ExportInitialDirectoryPolicy.Newer:
 				if (inputFiles.Item2 is LocalInputFile localInputFile2)
 				{
 					return Path.GetDirectoryName(localInputFile2.ResourcePath);

@@ -1,7 +1,7 @@
 using System;
 using JetBrains.Annotations;
 using System.Threading.Tasks;
-using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Json;
 
 namespace Lornetec.Utilities.NetFramework
 {

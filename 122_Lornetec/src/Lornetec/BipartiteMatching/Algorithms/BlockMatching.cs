@@ -47,7 +47,7 @@ namespace Lornetec.BipartiteMatching.Algorithms
                 // The largest cost dp[i] gives the end of the most optimal alignment
                 // so far, as at least one edge in the list must be present at alignment.
                 //
-                foreach (var ( edge, transparentIndex ) in edges.Skip(1).Zip(transparentIndices))
+                foreach (var ( edge, transparentIndex ) in EnumerableExtensions.Zip(edges.Skip(1), transparentIndices))
                 {
                     // transparentIndex is -1 when this edge extends no earlier alignment. Example:
                     // costs 5 then 3 with index 0 give node 1 cost 8; with -1 the 3 loses to 5,

@@ -125,7 +125,7 @@ namespace Lornetec.BipartiteMatching.Algorithms
             // slot where that edge itself was taken, and Previous points to the last slot that was
             // taken before it. A previousIndex of -1 means no earlier slot is compatible, so the
             // edge stands alone.
-            foreach (var (edge, previousIndex) in bipartiteEdges.Skip(1).Zip(overlapIndices))
+            foreach (var (edge, previousIndex) in EnumerableExtensions.Zip(bipartiteEdges.Skip(1), overlapIndices))
             {
                 var currentTotal = edge.Cost + (previousIndex >= 0 ? dp[previousIndex].Cost : 0);
                 // The comparison is strict, so on a tie the earlier choice is kept and the later

@@ -104,8 +104,8 @@ namespace Lornetec.Compare.Common.LocalCleanup
                 !insGrammarInfo.FirstWordChunk.IsNullOrEmpty())
             {
                 yield return new DelIns(
-                        left: delGrammarInfo.FirstWordChunk,
-                        right: insGrammarInfo.FirstWordChunk);
+                        delGrammarInfo.FirstWordChunk,
+                        insGrammarInfo.FirstWordChunk);
             }
 
             foreach (Operation operation in Sort(
@@ -151,8 +151,8 @@ namespace Lornetec.Compare.Common.LocalCleanup
                 !insGrammarInfo.LastWordChunk.IsNullOrEmpty())
             {
                 yield return new DelIns(
-                        left: delGrammarInfo.LastWordChunk,
-                        right: insGrammarInfo.LastWordChunk);
+                        delGrammarInfo.LastWordChunk,
+                        insGrammarInfo.LastWordChunk);
             }
         }
 

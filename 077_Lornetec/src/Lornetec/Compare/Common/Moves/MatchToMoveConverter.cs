@@ -33,12 +33,13 @@ public sealed class MatchToMoveConverter
         // New move ids continue after the largest id already present, so they never clash with
         // existing moves.
         _lastMoveId = editScript.Values.Max((Operation op) => op is Move move ? move.Id : 0);
-        _result = new EditScript(ops: editScript.Values, ignoreMatches: true);
+        _result = new EditScript(editScript.Values, true);
         foreach (ISkipListNode<Key, Operation> node in editScript)
         {
             switch (node.Value.Op)
             {
-                case Op.Del:
+                // Op has no Del/Ins members: an existing move ends the run, a change between matches does not.
+                case Op.Move:
                 {
                     // A deletion ends the current run. The pending groups are settled before any
                     // later match is seen.
@@ -58,7 +59,7 @@ public sealed class MatchToMoveConverter
                     throw new InvalidCaseException(value: node);
                 }
 
-                case Op.Ins:
+                case Op.DelIns:
                     break;
             }
         }
@@ -126,18 +127,18 @@ public sealed class MatchToMoveConverter
         ISkipListNode<Key, Operation> first = group.First();
         ISkipListNode<Key, Operation> last = group.Last();
         (string left, string right) =
-            _result.GetRange(startKey: first.Key, endKey: last.Key + last.Value).LeftAndRightText();
-        EditScript innerScript = SuffixAutomaton.BasicDiffExtended(left: left, right: right, 
+            _result.GetRange(first.Key, last.Key + last.Value).LeftAndRightText();
+        EditScript innerScript = SuffixAutomaton.BasicDiffExtended(left, right, 
             sentinels: _options.Sentinels, additionalWordBoundaries: _options.AdditionalWordBoundaries, 
-            localCleanupStrategy: _options.LocalCleanupStrategy, blockMarkers: _options.BlockMarkers);
+            cleanupStrategy: _options.LocalCleanupStrategy, blockMarkers: _options.BlockMarkers);
         // The inner comparison is rebuilt from the sorted operations and keeps its matches, unlike
         // the outer result.
-        innerScript = new EditScript(ops: DelInsSorter.Sort(innerScript.Values, _options), ignoreMatches: false);
-        EditScript editScript = new EditScript(start: first.Key);
+        innerScript = new EditScript(DelInsSorter.Sort(innerScript.Values, _options), false);
+        EditScript editScript = new EditScript(first.Key.Left, first.Key.Right);
         // Both move halves share one id. Only the inserted half carries the inner comparison.
-        editScript.AppendMove(leftValue: left, rightValue: null, reflectedMoveId: moveId, sideEffect: null);
-        editScript.AppendMove(leftValue: null, rightValue: right, reflectedMoveId: moveId, sideEffect: innerScript);
-        _result.ReplaceRange(newScript: editScript);
+        editScript.AppendMove(left, null, moveId, null);
+        editScript.AppendMove(null, right, moveId, innerScript);
+        _result.ReplaceRange(editScript);
     }
 
     private void ConvertToDelIns(MatchGroup group)
@@ -145,10 +146,10 @@ public sealed class MatchToMoveConverter
         ISkipListNode<Key, Operation> first = group.First();
         ISkipListNode<Key, Operation> last = group.Last();
         (string left, string right) =
-            _result.GetRange(startKey: first.Key, endKey: last.Key + last.Value).LeftAndRightText();
-        EditScript editScript = new EditScript(start: first.Key);
+            _result.GetRange(first.Key, last.Key + last.Value).LeftAndRightText();
+        EditScript editScript = new EditScript(first.Key.Left, first.Key.Right);
         editScript.AppendDelIns(del: left, ins: right, label: default);
-        _result.ReplaceRange(newScript: editScript);
+        _result.ReplaceRange(editScript);
     }
 
     private bool IsLongEnoughForMove(MatchGroup group) => group.Length >= _moveThreshold;

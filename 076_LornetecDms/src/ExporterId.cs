@@ -1,0 +1,25 @@
+namespace Lornetec.Dms;
+
+/// <summary>
+/// Identifies an output exporter.
+/// </summary>
+public enum ExporterId
+{
+    Save,
+    QuickSave,
+    Worldox,
+    ImanageFile,
+    ImanageOutputExporter,
+    ImanageOutputWithRelatedExporter,
+    Renvobex,
+    SharePoint,
+    NetDocumentsFile,
+    NetDocumentsAttachment,
+    NetDocumentsAttachmentToOlder,
+    NetDocumentsAttachmentToNewer,
+    CopyToClipboard,
+    External,
+    Email,
+    Print,
+    TempFile,
+}

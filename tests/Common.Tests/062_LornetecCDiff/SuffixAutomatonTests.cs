@@ -1,0 +1,76 @@
+using System.Linq;
+using Lornetec.BipartiteMatching;
+using Lornetec.CDiff;
+using Lornetec.Collections;
+using Lornetec.Utilities.NetCore;
+using Xunit;
+
+namespace Lornetec.Common.Tests;
+
+public class SuffixAutomatonTests
+{
+    static SuffixAutomatonTests()
+    {
+        // Same wiring as the compare modules: the native libraries are loaded from <assembly dir>/linux.
+        CompareNativeLibraries.Initialize(new NativeLibraryLoader());
+    }
+
+    [Fact]
+    public void BasicDiffRaw_EditScriptTurnsLeftIntoRight()
+    {
+        const string left = "The quick brown fox jumps";
+        const string right = "The quick fox jumps over";
+
+        var ops = SuffixAutomaton.BasicDiffRaw(left, right).ToList();
+
+        Assert.Equal(left, string.Concat(ops.Where(op => op is not DelIns || op.LeftText != null).Select(op => op.LeftText)));
+        Assert.Equal(right, string.Concat(ops.Where(op => op is not DelIns || op.RightText != null).Select(op => op.RightText)));
+        Assert.Equal(new[] { "brown " }, ops.OfType<DelIns>().Where(op => op.Del.Length > 0).Select(op => op.LeftText));
+        Assert.Equal(new[] { " over" }, ops.OfType<DelIns>().Where(op => op.Ins.Length > 0).Select(op => op.RightText));
+    }
+
+    [Fact]
+    public void BasicDiff_ReplacedWordIsOneDeleteAndOneInsert()
+    {
+        const string left = "The tenant shall pay the rent monthly.";
+        const string right = "The tenant shall pay the deposit monthly.";
+
+        var script = SuffixAutomaton.BasicDiff(left, right);
+
+        Assert.Equal(left, script.LeftText());
+        Assert.Equal(right, script.RightText());
+        var change = Assert.Single(script.Values.OfType<DelIns>());
+        Assert.Equal("rent", change.LeftText);
+        Assert.Equal("deposit", change.RightText);
+    }
+
+    [Fact]
+    public void RawMatchLength_CountsMatchedCharacters()
+    {
+        Assert.Equal(4, SuffixAutomaton.RawMatchLength("abcdXYZ".AsSpan(), "abQcd".AsSpan()));
+        Assert.Equal(0, SuffixAutomaton.RawMatchLength("".AsSpan(), "abc".AsSpan()));
+    }
+
+    [Fact]
+    public void DiffWithAdvancedMovesExtended_DetectsMovedSentence()
+    {
+        const string opening = "Alpha paragraph opens the agreement here. ";
+        const string moved = "Beta paragraph follows with different words. ";
+        const string clause = "The moved clause states payment is due within thirty days. ";
+        const string closing = "Gamma paragraph closes everything at the end.";
+        var left = opening + clause + moved + closing;
+        var right = opening + moved + clause + closing;
+
+        var script = SuffixAutomaton.DiffWithAdvancedMovesExtended(left, right, new[] { '\n' }, new char[0]);
+
+        Assert.Equal(left, script.LeftText());
+        Assert.Equal(right, script.RightText());
+        var moves = script.Values.OfType<Move>().ToList();
+        Assert.Equal(2, moves.Count);
+        Assert.Equal(moves[0].Id, moves[1].Id);
+        var cut = Assert.Single(moves, m => m.Del.Length > 0);
+        var paste = Assert.Single(moves, m => m.Ins.Length > 0);
+        Assert.Contains("Beta paragraph follows with different", cut.LeftText);
+        Assert.Equal(cut.LeftText, paste.RightText);
+    }
+}

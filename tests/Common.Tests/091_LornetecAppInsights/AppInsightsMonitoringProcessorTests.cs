@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Lornetec.AppInsights;
+using Lornetec.Monitoring;
+using Microsoft.ApplicationInsights.Channel;
+using Microsoft.ApplicationInsights.DataContracts;
+using Microsoft.ApplicationInsights.Extensibility;
+using Xunit;
+
+namespace Lornetec.Common.Tests;
+
+public class AppInsightsMonitoringProcessorTests
+{
+    private sealed class CapturingChannel : ITelemetryChannel
+    {
+        public List<ITelemetry> Items { get; } = new();
+
+        public bool? DeveloperMode { get; set; }
+
+        public string EndpointAddress { get; set; } = "";
+
+        public void Send(ITelemetry item) => Items.Add(item);
+
+        public void Flush()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    private static (AppInsightsMonitoringProcessor, CapturingChannel) Create(string threshold)
+    {
+        var processor = new AppInsightsMonitoringProcessor(new AppInsightsConfig
+        {
+            instrumentationKey = "00000000-0000-0000-0000-000000000000",
+            productName = "Compare",
+            componentName = "Worker",
+            threshold = threshold,
+        });
+        // The processor builds its own configuration; its channel is swapped for one the test can read.
+        var configuration = (TelemetryConfiguration)typeof(AppInsightsMonitoringProcessor)
+            .GetField("_telemetryConfiguration", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .GetValue(processor)!;
+        var channel = new CapturingChannel();
+        configuration.TelemetryChannel = channel;
+        return (processor, channel);
+    }
+
+    [Fact]
+    public void CaptureMessage_DropsLevelsBelowTheThreshold()
+    {
+        var (processor, channel) = Create("Warning");
+
+        processor.CaptureMessage("quiet", MonitoringMsgLevel.Info);
+
+        Assert.Empty(channel.Items);
+    }
+
+    [Fact]
+    public void CaptureMessage_FixedTagsOverrideCallerPropertiesAndExtrasOverrideEverything()
+    {
+        var (processor, channel) = Create("Info");
+        var data = new TrackData(
+            new Dictionary<string, string> { ["ProductName"] = "caller", ["Identifier"] = "cmp-1" },
+            new Dictionary<string, double> { ["PagesCountSum"] = 12 },
+            new Dictionary<string, object> { ["Environment"] = "from-extra", ["CurrentState"] = null });
+
+        processor.CaptureMessage(MonitoringEvents.ComparisonSuccess, MonitoringMsgLevel.Warning, data,
+            new TrackMetadata("cmp-1", "cmp-1-2", "acc"));
+
+        var tracked = Assert.IsType<EventTelemetry>(Assert.Single(channel.Items));
+        Assert.Equal("Compare", tracked.Properties["ProductName"]);
+        Assert.Equal("cmp-1", tracked.Properties["Identifier"]);
+        Assert.Equal("Warning", tracked.Properties["Level"]);
+        Assert.Equal("from-extra", tracked.Properties["Environment"]);
+        Assert.Equal("", tracked.Properties["CurrentState"]);
+        Assert.Equal(TrivialVersionProvider.Version, tracked.Properties["Version"]);
+        Assert.Equal(12, tracked.Metrics["PagesCountSum"]);
+        Assert.Equal("cmp-1-2", tracked.Context.Operation.Id);
+        Assert.Equal("acc", tracked.Context.User.Id);
+    }
+
+    [Fact]
+    public void CaptureExceptionAndRequest_AreSentWhateverTheThreshold()
+    {
+        var (processor, channel) = Create("Off");
+
+        processor.CaptureException(new InvalidOperationException("boom"));
+        processor.CaptureRequest(new RequestData("compare", DateTimeOffset.UtcNow, TimeSpan.FromSeconds(2), "500", false));
+
+        var exception = Assert.IsType<ExceptionTelemetry>(channel.Items[0]);
+        Assert.StartsWith("InvalidOperationException|boom|", exception.ProblemId);
+        Assert.Equal("Error", exception.Properties["Level"]);
+        var request = Assert.IsType<RequestTelemetry>(channel.Items[1]);
+        Assert.Equal("Error", request.Properties["Level"]);
+        Assert.False(request.Success);
+    }
+
+    [Fact]
+    public void TelemetryBenchmark_ReportsElapsedTimeOnlyWhileTelemetryIsActive()
+    {
+        var reported = new List<TimeSpan>();
+        var wasActive = TelemetryClientProvider.IsActive;
+        try
+        {
+            TelemetryClientProvider.IsActive = false;
+            new TelemetryBenchmark(reported.Add).Dispose();
+            Assert.Empty(reported);
+
+            TelemetryClientProvider.IsActive = true;
+            new TelemetryBenchmark(reported.Add).Dispose();
+            Assert.Single(reported);
+        }
+        finally
+        {
+            TelemetryClientProvider.IsActive = wasActive;
+        }
+    }
+
+    [Fact]
+    public void TelemetryClientProvider_AnEmptyInstallIdReportsAsAnonymous()
+    {
+        TelemetryClientProvider.UseInstallId("");
+        Assert.Equal("anonymous", TelemetryClientProvider.Current.Context.Cloud.RoleInstance);
+
+        TelemetryClientProvider.UseInstallId("install-1");
+        Assert.Equal("install-1", TelemetryClientProvider.Current.Context.Cloud.RoleInstance);
+        TelemetryClientProvider.UseInstallId(null);
+    }
+}
