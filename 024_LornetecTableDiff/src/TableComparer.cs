@@ -27,7 +27,7 @@ public static class TableComparer
             leftRowContents,
             rightRowContents,
             cellSeparators,
-            maxNumberOfGapsAllowed: 10
+            minWeightThreshold: 10
         );
 
         // Extra edges are added between the non-crossing matches; any index still unmatched after
@@ -49,7 +49,7 @@ public static class TableComparer
             leftCols,
             rightCols,
             cellSeparators,
-            maxNumberOfGapsAllowed: 10
+            minWeightThreshold: 10
         );
 
         var colMatches = StringDiffMatching.AddZeroCostEdgesBetweenMatches(initialColMatches,

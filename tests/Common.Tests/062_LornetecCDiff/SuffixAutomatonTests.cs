@@ -1,5 +1,4 @@
 using System.Linq;
-using Lornetec.BipartiteMatching;
 using Lornetec.CDiff;
 using Lornetec.Collections;
 using Lornetec.Utilities.NetCore;
@@ -11,8 +10,8 @@ public class SuffixAutomatonTests
 {
     static SuffixAutomatonTests()
     {
-        // Same wiring as the compare modules: the native libraries are loaded from <assembly dir>/linux.
-        CompareNativeLibraries.Initialize(new NativeLibraryLoader());
+        // Same wiring as CDiffModule: the native library is loaded from <assembly dir>/linux.
+        new NativeLibraryLoader().Initialize(typeof(SuffixAutomaton).Assembly);
     }
 
     [Fact]
