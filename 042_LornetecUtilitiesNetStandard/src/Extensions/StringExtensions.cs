@@ -40,4 +40,16 @@ public static class StringExtensions
     {
         return System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(value.ToLowerInvariant());
     }
+
+    /// <summary>Ordinal, case-sensitive ends-with test.</summary>
+    public static bool EndsWithMatchingCase(this string value, string suffix)
+    {
+        return value.EndsWith(suffix, StringComparison.Ordinal);
+    }
+
+    /// <summary>The file name the text names, after replacing characters Windows does not allow in file names.</summary>
+    public static Files.FileName ParseWindowsFriendly(this string fileName)
+    {
+        return Files.FileName.ParseWindowsFriendly(fileName);
+    }
 }
