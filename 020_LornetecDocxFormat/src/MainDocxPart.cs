@@ -5,7 +5,6 @@ using System.Text;
 using log4net;
 using Lornetec.Docx.Format.Ids;
 using Lornetec.Docx.Format.Numbering;
-using Lornetec.Docx.Format.Parsing;
 using Lornetec.Docx.Format.Styles;
 using Lornetec.Docx.Format.Templates;
 using Lornetec.Utilities.NetStandard.Collections;

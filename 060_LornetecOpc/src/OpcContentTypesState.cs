@@ -42,14 +42,14 @@ internal sealed class OpcContentTypesState
             ?? throw new OpcPackageException(OpcPackageError.InvalidContentTypes, "Missing content-types entry");
         var content = packageBase.ReadMetadata(entry);
         var document = OpcXml.Parse(content, OpcPackageError.InvalidContentTypes, "[Content_Types].xml");
-        return new OpcContentTypesState(new OpcMetadataDocument(document, content, isEdited: false));
+        return new OpcContentTypesState(new OpcMetadataDocument(document, content, Dirty: false));
     }
 
     internal static OpcContentTypesState Create()
     {
         var document = new XDocument(new XDeclaration("1.0", "utf-8", "yes"),
             new XElement(Namespace + "Types"));
-        return new OpcContentTypesState(new OpcMetadataDocument(document, null, isEdited: true));
+        return new OpcContentTypesState(new OpcMetadataDocument(document, null, Dirty: true));
     }
 
     internal string Resolve(OpcPartName name)

@@ -55,7 +55,7 @@ public sealed class OpcPackage : IDisposable
             packageBase.DropOrphanRelationshipEntries();
             // Relationship sets and parts start out null so that they are parsed lazily from the
             // container.
-            return new OpcPackage(packageBase, new OpcPackageState(contentTypes, relationshipSets: null, parts: null), observer);
+            return new OpcPackage(packageBase, new OpcPackageState(contentTypes, relationshipSets: null, partMutations: null), observer);
         }
         catch
         {
@@ -77,7 +77,7 @@ public sealed class OpcPackage : IDisposable
         var packageBase = OpcPackageBase.Create(normalized.Limits, observer);
         return new OpcPackage(
             packageBase,
-            new OpcPackageState(OpcContentTypesState.Create(), relationshipSets: null, parts: null),
+            new OpcPackageState(OpcContentTypesState.Create(), relationshipSets: null, partMutations: null),
             observer);
     }
 

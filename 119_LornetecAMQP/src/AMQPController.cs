@@ -8,7 +8,6 @@ using Lornetec.AMQP.Internal;
 using Lornetec.Monitoring;
 using Lornetec.Utilities.NetStandard.Disposable;
 using Lornetec.Utilities.NetStandard.Enums;
-using Lornetec.Utilities.NetStandard.Tasks;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using log4net;

@@ -9,7 +9,6 @@ using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 using Lornetec.Docx.Format.Ids;
-using Lornetec.Docx.Format.Parts;
 using Lornetec.Docx.Schema;
 
 namespace Lornetec.Docx.Format.Comments;

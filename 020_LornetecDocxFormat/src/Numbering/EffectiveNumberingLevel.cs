@@ -1,4 +1,3 @@
-using Lornetec.Docx.Format.Parts;
 using Lornetec.Docx.Format.Utils;
 using Lornetec.Docx.Schema;
 

@@ -1,4 +1,4 @@
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 using static Lornetec.Utilities.NetStandard.Extensions.MiscExtensions;
 
 using Lornetec.Docx.Schema;

@@ -7,7 +7,6 @@ using Lornetec.AMQP.Internal;
 using Lornetec.Monitoring;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Disposable;
-using Lornetec.Utilities.NetStandard.Execution;
 using Lornetec.Utilities.NetStandard.Extensions;
 using log4net;
 using RabbitMQ.Client;

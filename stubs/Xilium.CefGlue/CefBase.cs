@@ -1,0 +1,149 @@
+// Stand-in for Xilium.CefGlue (the CEF package is not served): only the members the code calls.
+namespace Xilium.CefGlue;
+
+/// <summary>Native CEF objects are disposable wrappers; the stand-in holds no native handle.</summary>
+public abstract class CefBaseObject : IDisposable
+{
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+
+    protected virtual void Dispose(bool disposing)
+    {
+    }
+}
+
+public sealed class CefBrowser : CefBaseObject
+{
+    private readonly CefBrowserHost _host = new();
+
+    public CefBrowserHost GetHost() => _host;
+}
+
+public sealed class CefBrowserHost : CefBaseObject
+{
+    public void NotifyMoveOrResizeStarted() { }
+
+    public void WasResized() { }
+
+    public void WasHidden(bool wasHidden) { }
+
+    public void Invalidate(CefPaintElementType type) { }
+}
+
+public enum CefPaintElementType
+{
+    View = 0,
+    Popup = 1,
+}
+
+public sealed class CefFrame : CefBaseObject
+{
+}
+
+public sealed class CefRequest : CefBaseObject
+{
+    public string Url { get; set; } = "";
+}
+
+public sealed class CefResponse : CefBaseObject
+{
+    public string MimeType { get; set; } = "";
+
+    public int Status { get; set; }
+
+    public string StatusText { get; set; } = "";
+}
+
+public sealed class CefCallback : CefBaseObject
+{
+}
+
+public sealed class CefResourceSkipCallback : CefBaseObject
+{
+}
+
+public sealed class CefResourceReadCallback : CefBaseObject
+{
+}
+
+public sealed class CefClient : CefBaseObject
+{
+}
+
+public sealed class CefWindowInfo : CefBaseObject
+{
+}
+
+public sealed class CefBrowserSettings
+{
+}
+
+public sealed class CefPopupFeatures
+{
+}
+
+public sealed class CefDictionaryValue : CefBaseObject
+{
+}
+
+public sealed class CefContextMenuParams : CefBaseObject
+{
+}
+
+public sealed class CefMenuModel : CefBaseObject
+{
+    private readonly List<string> _items = new();
+
+    public bool Clear()
+    {
+        _items.Clear();
+        return true;
+    }
+}
+
+public sealed class CefDragData : CefBaseObject
+{
+}
+
+public sealed class CefDraggableRegion
+{
+}
+
+public sealed class CefDownloadItem : CefBaseObject
+{
+}
+
+public sealed class CefBeforeDownloadCallback : CefBaseObject
+{
+    public void Continue(string downloadPath, bool showDialog) { }
+}
+
+public enum CefWindowOpenDisposition
+{
+    Unknown,
+    CurrentTab,
+    SingletonTab,
+    NewForegroundTab,
+    NewBackgroundTab,
+    NewPopup,
+    NewWindow,
+    SaveToDisk,
+    OffTheRecord,
+    IgnoreAction,
+}
+
+[Flags]
+public enum CefDragOperationsMask : uint
+{
+    None = 0,
+    Copy = 1,
+    Link = 2,
+    Generic = 4,
+    Private = 8,
+    Move = 16,
+    Delete = 32,
+    Every = uint.MaxValue,
+}
