@@ -1,6 +1,5 @@
 using System.Reflection;
 using Xilium.CefGlue;
-using Xilium.CefGlue.Avalonia;
 using Xilium.CefGlue.Common;
 using Xilium.CefGlue.Common.Handlers;
 using WebViewControl;

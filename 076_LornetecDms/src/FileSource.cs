@@ -18,4 +18,6 @@ public enum FileSource
     Quaritra,
     Worldox,
     OneDrive,
+    /// <summary>The file manager's own markers for a managed provider's save and folder pick.</summary>
+    Managed,
 }

@@ -6,12 +6,10 @@ namespace Lornetec.PDF.PDFium
   using System.Linq;
   using Autofac;
   using Lornetec.Utilities.NetStandard.Diagnostics;
-  using Lornetec.Utilities.NetStandard.Cleanup;
   using Lornetec.Utilities.NetStandard.Collections;
   using Lornetec.Utilities.NetStandard.Concurrency;
   using Lornetec.Utilities.NetStandard.Disposable;
   using Lornetec.Utilities.NetStandard.Extensions;
-  using Lornetec.Utilities.NetStandard.OperatingSystem;
   using Lornetec.PDF.Common;
   using Lornetec.PDF.PDFium.Dtos;
   using Lornetec.PDF.Common.Drawing;

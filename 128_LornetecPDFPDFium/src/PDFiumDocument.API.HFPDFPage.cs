@@ -1,6 +1,5 @@
 using System.Runtime.ConstrainedExecution;
 using Lornetec.Utilities.NetStandard.Disposable;
-using Lornetec.Utilities.NetStandard.FileIO;
 using Microsoft.Win32.SafeHandles;
 
 namespace Lornetec.PDF.PDFium

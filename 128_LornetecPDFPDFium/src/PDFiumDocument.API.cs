@@ -10,8 +10,6 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Annotations;
 using Lornetec.Utilities.NetStandard.Disposable;
 using Lornetec.Utilities.NetStandard.Diagnostics;
-using Lornetec.Utilities.NetStandard.FileIO;
-using Lornetec.Utilities.NetStandard.IO;
 using Lornetec.Utilities.NetStandard.Threading.Synchronization;
 using Microsoft.Win32.SafeHandles;
 using static Lornetec.PDF.PDFium.PDFiumDocument.API.PathConstants;

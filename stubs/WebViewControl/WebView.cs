@@ -20,7 +20,7 @@ public delegate void ResourceLoadFailedEventHandler(string resourceUrl);
 
 public delegate void UnhandledAsyncExceptionEventHandler(UnhandledAsyncExceptionEventArgs eventArgs);
 
-public class WebView : Control, IDisposable
+public class WebView : Control
 {
     private readonly Dictionary<string, object> _javascriptObjects = new();
     private readonly List<string> _executedScripts = new();
@@ -68,19 +68,9 @@ public class WebView : Control, IDisposable
         }
     }
 
-    public void UnregisterJavascriptObject(string name)
-    {
-        lock (_javascriptObjects)
-        {
-            _javascriptObjects.Remove(name);
-        }
-    }
-
     public void Reload() { }
 
     public void ShowDeveloperTools() { }
-
-    public void Dispose() { }
 
     // ---- Page side (stand-in only) ----
 

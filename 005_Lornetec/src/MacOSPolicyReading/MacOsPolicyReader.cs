@@ -26,7 +26,7 @@ namespace MacOSPolicyReading
             // failure degrades to "no managed key" rather than crashing the caller.
             var machineKey = ReadManagedKey(productNamespace);
             if (!string.IsNullOrWhiteSpace(machineKey))
-                pairs.Add(new ProductKeyPair(PolicyType.MachineKey, machineKey.ToUpperInvariant()));
+                pairs.Add(new ProductKeyPair(PolicyType.LocalMachine, machineKey.ToUpperInvariant()));
 
             return pairs;
         }

@@ -21,11 +21,11 @@ namespace WindowsPolicyReading
 
             var hkcuKey = TryReadKey(Registry.CurrentUser, productNamespace);
             if (!string.IsNullOrWhiteSpace(hkcuKey))
-                pairs.Add(new ProductKeyPair(PolicyType.UserKey, hkcuKey.ToUpperInvariant()));
+                pairs.Add(new ProductKeyPair(PolicyType.CurrentUser, hkcuKey.ToUpperInvariant()));
 
             var hklmKey = TryReadKey(Registry.LocalMachine, productNamespace);
             if (!string.IsNullOrWhiteSpace(hklmKey))
-                pairs.Add(new ProductKeyPair(PolicyType.MachineKey, hklmKey.ToUpperInvariant()));
+                pairs.Add(new ProductKeyPair(PolicyType.LocalMachine, hklmKey.ToUpperInvariant()));
 
             return pairs;
         }

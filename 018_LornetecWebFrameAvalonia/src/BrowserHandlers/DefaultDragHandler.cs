@@ -1,5 +1,4 @@
 using Xilium.CefGlue;
-using Xilium.CefGlue.Common.Handlers;
 
 namespace Lornetec.WebFrame.Avalonia.BrowserHandlers;
 

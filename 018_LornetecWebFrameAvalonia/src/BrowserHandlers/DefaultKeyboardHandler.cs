@@ -1,6 +1,5 @@
 using System;
 using Xilium.CefGlue;
-using Xilium.CefGlue.Common.Handlers;
 
 namespace Lornetec.WebFrame.Avalonia.BrowserHandlers;
 

@@ -11,6 +11,7 @@ using Lornetec.Docx.Model.Runners;
 using Lornetec.Docx.Model.Styles;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
 using Lornetec.Utilities.NetStandard.Enums;
+using Lornetec.Docx.Model.Packaging;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Content
@@ -195,7 +196,7 @@ namespace Lornetec.Docx.Model.Content
         /// Can yield more than one element, so a single content item may serialise to several XML
         /// elements; part is passed in for resolving relationships.
         /// </summary>
-        IEnumerable<XElement> ToXElement(OpenXmlPart part);
+        IEnumerable<XElement> ToXElement(IModelPartContext part);
 
         /// <summary>
         /// Only siblings after this item, in document order; an item with no parent has none.

@@ -5,6 +5,7 @@ using Lornetec.Docx.Model.Extensions;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Extensions.Collections;
+using Lornetec.Docx.Model.Packaging;
 using Lornetec.Xml;
 using JetBrains.Annotations;
 using DocumentFormat.OpenXml.Packaging;
@@ -68,7 +69,7 @@ namespace Lornetec.Docx.Model.Content
         /// Emits one run holding the drawing, with each w:txbxContent swapped for the current
         /// text-box content, wrapped in the revision if there is one.
         /// </summary>
-        public override IEnumerable<XElement> ToXElement(OpenXmlPart part)
+        public override IEnumerable<XElement> ToXElement(IModelPartContext part)
         {
             XElement runElement = new XElement(XNames.W.r);
 

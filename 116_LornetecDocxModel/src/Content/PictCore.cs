@@ -5,6 +5,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 
 using Lornetec.Docx.Model.Extensions;
+using Lornetec.Docx.Model.Packaging;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Content
@@ -41,7 +42,7 @@ namespace Lornetec.Docx.Model.Content
         /// <summary>
         /// Produces exactly one element: the picture inside a styled run, wrapped for its revision.
         /// </summary>
-        public override IEnumerable<XElement> ToXElement(OpenXmlPart part)
+        public override IEnumerable<XElement> ToXElement(IModelPartContext part)
         {
             // The picture element is built first so it can be placed inside the run rather than
             // emitted alone.

@@ -381,7 +381,7 @@ namespace Lornetec.AMQP.Connections
                         exchange: message.RoutingInformation.Exchange,
                         routingKey: message.RoutingInformation.RoutingKey,
                         mandatory: expectMessageToBeDelivered,
-                        basicProperties: message.Properties.ToBasicProperties(),
+                        basicProperties: message.Properties.AsBasicProperties(),
                         body: message.Body);
                 }
             }
@@ -602,7 +602,7 @@ namespace Lornetec.AMQP.Connections
                 {
                     return;
                 }
-                handler.SafeInvoke(this, new ClosingEventArgs(this, closeEventFromConnectionClosing ? ClosingEventArgs.CloseReason.ConnectionClosed : ClosingEventArgs.CloseReason.Unspecified), e => Track.Instance.CaptureException(e));
+                handler.SafeInvoke(this, new ClosingEventArgs(this, closeEventFromConnectionClosing ? ClosingEventArgs.CloseReason.ConnectionDisposed : ClosingEventArgs.CloseReason.ChannelDisposed), e => Track.Instance.CaptureException(e));
             }
 
             private void raiseClosedEvent()

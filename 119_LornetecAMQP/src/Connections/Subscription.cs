@@ -287,12 +287,12 @@ namespace Lornetec.AMQP.Connections
 
 		private void NotifyCanceledSubscribers(bool connectionDropped)
 		{
-			_canceled?.SafeInvoke(this, new CanceledEventArgs(this, connectionDropped ? CanceledEventArgs.CancelReason.ConnectionDropped : CanceledEventArgs.CancelReason.CanceledByUser), errorContext: ex => Track.Instance.CaptureException(ex));
+			_canceled?.SafeInvoke(this, new CanceledEventArgs(this, connectionDropped ? CanceledEventArgs.CancelReason.ChannelIsClosing : CanceledEventArgs.CancelReason.SubscriptionIsDisposed), ex => Track.Instance.CaptureException(ex));
 		}
 
 		private void NotifyCanceledSubscribersOnQueueDeleted()
 		{
-			_canceled?.SafeInvoke(this, new CanceledEventArgs(this, CanceledEventArgs.CancelReason.QueueWasDeleted), errorContext: ex => Track.Instance.CaptureException(ex));
+			_canceled?.SafeInvoke(this, new CanceledEventArgs(this, CanceledEventArgs.CancelReason.QueueWasDeleted), ex => Track.Instance.CaptureException(ex));
 		}
 
 		private bool Cancel()

@@ -23,7 +23,7 @@ namespace Lornetec.AMQP.Consumers
         /// sequence of channel actions.
         /// </summary>
         public Response Then(ChannelAction channelAction)
-            => new Response(ChannelActionSequence.Concat(channelAction), ConsumerAction);
+            => new Response(ChannelActionSequence.Append(channelAction), ConsumerAction);
 
 
         /// <summary>
@@ -207,6 +207,15 @@ namespace Lornetec.AMQP.Consumers
         #endregion
 
         #region Constructor/Fields
+
+        /// <summary>
+        /// An empty response: no channel actions and no consumer action, the start of every
+        /// fluent chain.
+        /// </summary>
+        public Response()
+            : this(Enumerable.Empty<ChannelAction>(), null)
+        {
+        }
 
         /// <summary>
         /// Intended only to be called by <see cref="Response"/> itself.

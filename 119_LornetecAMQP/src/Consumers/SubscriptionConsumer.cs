@@ -35,6 +35,19 @@ namespace Lornetec.AMQP.Consumers
         public bool RecoversWhenQueueDeleted => this._recoversWhenQueueCanceled;
         public int? ConcurrentMessageProcessingLimit => this._concurrentMessageProcessingLimit;
 
+        /// <summary>
+        /// An exclusive subscription gets a private queue; a durable one redeclares its queue
+        /// after the queue has been deleted.
+        /// </summary>
+        protected SubscriptionConsumer(string exchange, string routingKey, bool exclusive, bool durable, int? concurrentMessageProcessingLimit)
+        {
+            this._exchange = exchange;
+            this._routingKey = routingKey;
+            this._queueIsShared = !exclusive;
+            this._recoversWhenQueueCanceled = durable;
+            this._concurrentMessageProcessingLimit = concurrentMessageProcessingLimit;
+        }
+
         public event EventHandler Connected;
         public event EventHandler Disconnected;
 
@@ -106,8 +119,8 @@ namespace Lornetec.AMQP.Consumers
             var argsNotNull = args.AssertNotNull();
             switch (argsNotNull.Reason)
             {
-                case CanceledEventArgs.CancelReason.ChannelClosed:
-                case CanceledEventArgs.CancelReason.SubscriptionClosed:
+                case CanceledEventArgs.CancelReason.ChannelIsClosing:
+                case CanceledEventArgs.CancelReason.SubscriptionIsDisposed:
                     SubscriptionConsumer.Logger.Debug(
                         $"Consumer subscribed via {(this.QueueIsShared ? "shared" : "exclusive")} queue \"{subscription.Queue}\" has been canceled. The subscription has been closed, and the consumer is cleaning up...");
                     break;

@@ -8,7 +8,7 @@ namespace Lornetec.Docx.Model.Content.Math
 	/// </summary>
 	internal class MathNumeratorCore : MathNumerator, IReadOnlyMathNumerator, IReadOnlyMathArgument, IReadOnlyDocxContentContainer, IReadOnlyDocxContent
 	{
-		public MathNumeratorCore(System.Collections.Generic.IEnumerable<Lornetec.Docx.Model.Content.Custom.IDocxContent> content) : base(content)
+		public MathNumeratorCore(System.Collections.Generic.IEnumerable<Lornetec.Docx.Model.Content.IDocxContent> content) : base(content)
 		{}
 
 		public MathNumeratorCore(MathNumerator other) : base((MathArgument)other)

@@ -8,7 +8,7 @@ namespace Lornetec.Docx.Model.Content.Math
 	/// </summary>
 	internal class MathSubCore : MathSub, IReadOnlyMathSub, IReadOnlyMathArgument, IReadOnlyDocxContentContainer, IReadOnlyDocxContent
 	{
-		public MathSubCore(System.Collections.Generic.IEnumerable<Lornetec.Docx.Model.Content.Custom.IDocxContent> content) : base(content)
+		public MathSubCore(System.Collections.Generic.IEnumerable<Lornetec.Docx.Model.Content.IDocxContent> content) : base(content)
 		{}
 
 		public MathSubCore(MathSub other) : base((MathArgument)other)

@@ -8,7 +8,7 @@ namespace Lornetec.Docx.Model.Content.Math
 	/// </summary>
 	internal class MathSupCore : MathSup, IReadOnlyMathSup, IReadOnlyMathArgument, IReadOnlyDocxContentContainer, IReadOnlyDocxContent
 	{
-		public MathSupCore(System.Collections.Generic.IEnumerable<Lornetec.Docx.Model.Content.Custom.IDocxContent> content) : base(content)
+		public MathSupCore(System.Collections.Generic.IEnumerable<Lornetec.Docx.Model.Content.IDocxContent> content) : base(content)
 		{}
 
 		public MathSupCore(MathSup other) : base((MathArgument)other)

@@ -33,6 +33,14 @@ namespace Lornetec.AMQP.Consumers.RPC
         private readonly ITaskHandler taskHandler;
         private readonly QueueingMode mode;
 
+        public RPCConsumer(string exchange, string routingKey, ITaskHandler taskHandler, QueueingMode mode = QueueingMode.UseSharedQueueAndCompeteForMessages)
+            : base(exchange, routingKey,
+                   exclusive: mode == QueueingMode.UseExclusiveQueueAndReceiveAllMessages, durable: true, concurrentMessageProcessingLimit: null)
+        {
+            this.taskHandler = taskHandler;
+            this.mode = mode;
+        }
+
         /// <summary>
         /// Gets the TaskHandler that we use to process Messages.
         /// </summary>

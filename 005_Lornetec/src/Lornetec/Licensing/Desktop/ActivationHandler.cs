@@ -181,7 +181,7 @@ namespace Lornetec.Licensing.Desktop
                     // A connection failure ends the whole attempt, since the remaining keys would
                     // hit the same unreachable server.
                     if (available != null
-                        && available.ErrorType is ActivationErrorType.ServerConnectionFailed)
+                        && available.ErrorType is ActivationErrorType.CouldNotConnect)
                     {
                         Log.Warn($"Could not connect to activation server for key from {policyType}");
                         return false;

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using Lornetec.Utilities.NetStandard;
+using Lornetec.Settings;
 
 namespace Lornetec.Licensing.Desktop
 {
@@ -11,7 +11,7 @@ namespace Lornetec.Licensing.Desktop
         /// </summary>
         [SuppressMessage("Security", "S1075", Justification = "Local file path for license storage")]
         public static string GetMetaCleanLicenseDirectory() {
-            return Directories.ZaldeRexAppData;
+            return ProductDirectories.ZaldeRexAppData;
         }
 
 

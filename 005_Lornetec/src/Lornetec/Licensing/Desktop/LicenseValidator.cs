@@ -110,7 +110,7 @@ namespace Lornetec.Licensing.Desktop
         /// Passed on with the <see cref="ActivateChanged"/> event raised after a successful activation.
         /// </param>
         /// <param name="policyType">Activation policy recorded in the settings after a successful activation.</param>
-        public async Task<ActivationResponse> Activate(string licenseKey, bool isSilent = false, PolicyType policyType = PolicyType.Interactive)
+        public async Task<ActivationResponse> Activate(string licenseKey, bool isSilent = false, PolicyType policyType = PolicyType.Manual)
         {
             // If we already have an open action with the Activation API, wait for it.
             await _apiActionLock.WaitAsync().ConfigureAwait(false);
@@ -354,15 +354,15 @@ namespace Lornetec.Licensing.Desktop
             if (_activationService.IsExpired(cached, now) && cached.LicenseCheckPeriod != AirGappedLicenseCheckPeriod)
             {
                 var validateLicenseResult = await _apiClient.ValidateCachedActivation(cached).ConfigureAwait(false);
-                if (validateLicenseResult != ValidateLicenseResult.Valid)
+                if (validateLicenseResult != ValidateLicenseResult.Current)
                 {
                     Log.Debug($"Expired license validation returned {validateLicenseResult}.");
                     CleanupActivationState();
                     // Any result other than Valid or Invalid is reported as Unreachable, so the
                     // caller can tell a rejected license from a failed call.
-                    return validateLicenseResult == ValidateLicenseResult.Invalid
-                        ? LicenseCheckOutcome.Invalid
-                        : LicenseCheckOutcome.Unreachable;
+                    return validateLicenseResult == ValidateLicenseResult.Stale
+                        ? LicenseCheckOutcome.ExpiredServerCurrent
+                        : LicenseCheckOutcome.ExpiredServerUnreachable;
                 }
 
                 await ReactivateCachedActivation(cached).ConfigureAwait(false);
@@ -524,7 +524,7 @@ namespace Lornetec.Licensing.Desktop
                 _desktopSettings.SetLastLicenseValidation(DateTimeProvider.UtcNow);
             }
 
-            if (validateLicenseResult == ValidateLicenseResult.Valid)
+            if (validateLicenseResult == ValidateLicenseResult.Current)
             {
                 await ReactivateCachedActivation(cached).ConfigureAwait(false);
             }
@@ -548,7 +548,7 @@ namespace Lornetec.Licensing.Desktop
                 // _apiActionLock. SemaphoreSlim is not reentrant, so calling Activate would wait
                 // forever. recordPolicyUsed is false so a refresh keeps the policy recorded by the
                 // user's own activation.
-                var reactivation = await ActivateCore(cached.ProductKey, true, PolicyType.Interactive, recordPolicyUsed: false).ConfigureAwait(false);
+                var reactivation = await ActivateCore(cached.ProductKey, true, PolicyType.Manual, recordPolicyUsed: false).ConfigureAwait(false);
                 if (reactivation is null || !reactivation.IsSuccess)
                 {
                     // Failed to (re)activate, for any reason, so fall back to the cached activation.

@@ -39,7 +39,7 @@ namespace Lornetec.Licensing.Desktop
 			{
 				var activatedProductKey = GetActivatedProductKey();
 				if (!string.IsNullOrWhiteSpace(activatedProductKey))
-					keys.Add(new ProductKeyPair(PolicyType.ActivatedKey, activatedProductKey));
+					keys.Add(new ProductKeyPair(PolicyType.None, activatedProductKey));
 			}
 			catch (Exception ex)
 			{
