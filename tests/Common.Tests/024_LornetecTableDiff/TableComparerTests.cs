@@ -1,14 +1,22 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Lornetec.BipartiteMatching;
 using Lornetec.TableDiff;
 using Lornetec.TableDiff.Interfaces;
+using Lornetec.Utilities.NetCore;
 using Xunit;
 
 namespace Lornetec.Common.Tests;
 
 public class TableComparerTests
 {
+    static TableComparerTests()
+    {
+        // Row and column matching diffs the cell text through the CDiff native library.
+        CompareNativeLibraries.Initialize(new NativeLibraryLoader());
+    }
+
     private sealed class Cell : ICell
     {
         public Cell(int row, int col, string content) => (RowIndex, ColIndex, Content) = (row, col, content);
@@ -24,7 +32,7 @@ public class TableComparerTests
         public int RowIndex { get; }
         public int ColIndex { get; }
         public int ColSpan => 1;
-        public string Content => "ignored blank text";
+        public string Content => "Shipping terms and conditions apply";
     }
 
     private sealed class Row : IDimension
@@ -105,18 +113,19 @@ public class TableComparerTests
     [Fact]
     public void CompareTables_BlankCellTextIsIgnoredWhenMatchingRows()
     {
-        // The blank cell reports text, but blank cells are skipped, so the rows still match in full.
+        // Counting the blank cell's text, left row 0 would share the most with the right row; blank
+        // cells are skipped, so left row 1 matches it and row 0 is the deleted one.
         var left = new Table(
-            new[] { "Quarterly revenue report", "Region east" },
-            new[] { "Total for the year", null });
+            new[] { "Delivery schedule", null },
+            new[] { "Shipping terms", "Net thirty days" });
         var right = new Table(
-            new[] { "Quarterly revenue report", "Region east" },
-            new[] { "Total for the year", null });
+            new[] { "Shipping terms and conditions apply", "Net thirty days" });
 
         var result = TableComparer.CompareTables(left, right);
 
+        Assert.Equal(new[] { 0 }, result.DeletedRowIndices);
         Assert.Empty(result.InsertedRowIndices);
-        Assert.Empty(result.DeletedRowIndices);
-        Assert.Equal(2, result.RowCount);
+        Assert.Equal(1, result.RevisionToLeftRowMap[1]);
+        Assert.Equal(0, result.RevisionToRightRowMap[1]);
     }
 }
