@@ -22,6 +22,9 @@ namespace Lornetec.Docx.Format
         private XDocument? _xDocument;
         private XElement? _xRoot;
         private bool _dirty;
+        // Lornetec.Xml raises no change events: an edit is found by comparing the document's deep
+        // hash with the one taken when it was loaded or last flushed.
+        private int _cleanHash;
         protected readonly Dictionary<Uri, DocxPart> Parts = new();
 
         protected DocxPart(OpcPackage package, OpcPartName partName, bool isEditable, bool isAltChunk = false)
@@ -51,7 +54,7 @@ namespace Lornetec.Docx.Format
                 // the next access retries the load.
                 _xDocument = PartToXDocument(PackagePart);
                 if (_xDocument is not null)
-                    _xDocument.Changed += XDocumentOnChanged;
+                    _cleanHash = XNode.EqualityComparer.GetHashCode(_xDocument);
 
                 _xRoot = _xDocument?.Root;
                 return _xRoot;
@@ -69,15 +72,16 @@ namespace Lornetec.Docx.Format
 
         IReadOnlyXElement? IReadOnlyDocxPart.XRoot => XRoot;
 
-        private void XDocumentOnChanged(object? sender, XObjectChangeEventArgs e)
+        private void XDocumentOnChanged()
         {
-            // Throwing from the Changed event aborts the edit of a read-only part before it is
-            // applied.
+            if (_dirty || _xDocument is null || XNode.EqualityComparer.GetHashCode(_xDocument) == _cleanHash)
+                return;
+
+            // An edited read-only part is refused when it would be written back.
             if (!IsEditable)
                 throw new DocxDocumentException("Document is not editable");
 
             _dirty = true;
-            _xDocument!.AssertNotNull().Changed -= XDocumentOnChanged;
         }
 
         protected static XDocument? PartToXDocument(OpcPart? part)
@@ -102,6 +106,7 @@ namespace Lornetec.Docx.Format
         /// </summary>
         public virtual bool Flush()
         {
+            XDocumentOnChanged();
             if (!_dirty)
                 return false;
 
@@ -113,8 +118,8 @@ namespace Lornetec.Docx.Format
             ms.Position = 0;
             Package.ReplacePart(PartName, ms);
             _dirty = false;
-            // Re-subscribe after saving so the next edit marks the part dirty again.
-            _xDocument!.Changed += XDocumentOnChanged;
+            // Taken again after saving so the next edit marks the part dirty again.
+            _cleanHash = XNode.EqualityComparer.GetHashCode(_xDocument!);
             return true;
         }
 

@@ -1,13 +1,13 @@
 using Autofac;
 using Lornetec.Ioc;
 using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.Server;
 
 namespace Lornetec.Licensing.Activation;
 
 public class LicenseActivationModule : BaseIocModule
 {
-    private readonly IReadOnlyCollection<BaseIocModule> _dependencies;
+    // No module dependencies; an empty list, since the container walks Dependencies of every module.
+    private readonly IReadOnlyCollection<BaseIocModule> _dependencies = Array.Empty<BaseIocModule>();
     public override IReadOnlyCollection<BaseIocModule> Dependencies
     {
         get { return _dependencies; }
@@ -15,9 +15,11 @@ public class LicenseActivationModule : BaseIocModule
 
     public override void Register(IocContainer container)
     {
-        container.RegisterSingleton<ActivationApiClient>();
-        container.RegisterSingleton<IHttpClientProvider, HttpClientProvider>();
-        container.RegisterSingleton<ActivationRequestBuilder>();
+        // Qualified: Lornetec.Licensing (the outer namespace) has older types of the same names,
+        // which would win over the using directive.
+        container.RegisterSingleton<Server.ActivationApiClient>();
+        container.RegisterSingleton<Server.IHttpClientProvider, Server.HttpClientProvider>();
+        container.RegisterSingleton<Server.ActivationRequestBuilder>();
 
         // LicenseActivator's constructors are not public, so Autofac is told to look at non-public
         // instance constructors; one singleton instance serves both ILicenseActivator and

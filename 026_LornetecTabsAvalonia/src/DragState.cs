@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Media;
 using Lornetec.Tabs.Avalonia.Controls;
-using Lornetec.Tabs.Avalonia.Internal;
 
 namespace Lornetec.Tabs.Avalonia
 {

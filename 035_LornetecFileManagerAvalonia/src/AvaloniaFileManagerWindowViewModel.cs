@@ -6,10 +6,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
-using Lornetec.Utilities.NetStandard.Disposable;
 using Lornetec.WebFrame.Avalonia;
 using Lornetec.Dms.InputFile;
-using Lornetec.WebFrame.Abstractions;
 using WebViewControl;
 
 namespace Lornetec.FileManager.Avalonia;

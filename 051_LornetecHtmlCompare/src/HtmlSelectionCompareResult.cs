@@ -1,7 +1,6 @@
 using System.Linq;
 using Lornetec.BipartiteMatching;
 using Lornetec.Html.Model.Elements;
-using Lornetec.Html.Model.Nodes;
 using Lornetec.Json;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -1,4 +1,3 @@
-using Lornetec.Html.Compare.Utility.DocumentComparison.Default;
 using Lornetec.Html.Model;
 
 namespace Lornetec.Html.Compare;

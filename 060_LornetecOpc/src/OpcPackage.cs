@@ -373,7 +373,7 @@ public sealed class OpcPackage : IDisposable
     }
 
     /// <exception cref="ArgumentOutOfRangeException"><paramref name="mode"/> is not a defined <see cref="OpcTargetMode"/>.</exception>
-    public OpcRelationship AddRelationship(OpcRelationshipSource source, string id, string type, string target, OpcTargetMode mode)
+    public OpcRelationship AddRelationship(OpcRelationshipSource source, string id, string type, string target, OpcTargetMode mode = OpcTargetMode.Internal)
     {
         ArgumentNullException.ThrowIfNull(id);
         ArgumentNullException.ThrowIfNull(type);

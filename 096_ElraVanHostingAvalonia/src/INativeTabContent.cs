@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using Avalonia.Controls;
 
-using Lornetec.Tabs.Avalonia;
 
 namespace ElraVan.Hosting.Avalonia;
 

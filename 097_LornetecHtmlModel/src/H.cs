@@ -84,6 +84,9 @@ public static class H
 
     public const string hr = "hr";
 
+    /// <summary>Word's empty-paragraph placeholder element.</summary>
+    public const string o_p = "o:p";
+
     public const string script = "script";
     public const string style = "style";
 

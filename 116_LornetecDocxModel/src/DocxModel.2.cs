@@ -5,7 +5,6 @@ using Lornetec.Docx.Model.Notes;
 using Lornetec.Docx.Model.Numbering;
 using Lornetec.Docx.Model.Runners;
 using Lornetec.Docx.Model.Styles;
-using Lornetec.Utilities.NetStandard.Exceptions;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.Xml;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Lornetec.Utilities.NetStandard.Exceptions;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model

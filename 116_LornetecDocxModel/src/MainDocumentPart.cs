@@ -8,7 +8,7 @@ using Lornetec.Docx.Model.Runners;
 using Lornetec.Docx.Model.Styles;
 using Lornetec.Opc;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model
 {

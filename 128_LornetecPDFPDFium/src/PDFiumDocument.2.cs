@@ -15,12 +15,10 @@ namespace Lornetec.PDF.PDFium
         internal static partial class API
         {
             private static readonly ILog Log;
-            private static readonly ExceptionHandlerManager ExceptionManager;
             /// <summary>
             /// Concurrent because entries may be added and removed from more than one thread.
             /// </summary>
             private static readonly ConcurrentDictionary<IntPtr, Exception> Exceptions;
-            private static readonly DuplicateTracker DlsDupes;
             /// <summary>
             /// Property selectors passed to FPDFText_GetFontStringProperty. They must stay in step
             /// with the native definitions.
@@ -29,7 +27,6 @@ namespace Lornetec.PDF.PDFium
             public const int FPDFTEXT_FONT_PROPERTY_FAMILY_NAME = 2;
             public const int FPDFTEXT_FONT_PROPERTY_FACE_NAME = 3;
             public const int FPDFTEXT_FONT_PROPERTY_PDF_FONT_NAME = 4;
-            private static readonly QScope QScopeState;
 
             /// <summary>
             /// The object passes to the annotation on success and must not be destroyed afterwards.
@@ -206,7 +203,7 @@ namespace Lornetec.PDF.PDFium
             /// </summary>
             [DllImport("pdfium", EntryPoint = "FPDF_LoadCustomDocument", CharSet = CharSet.Ansi, SetLastError = true, ThrowOnUnmappableChar = false)]
             private static extern HFPDFDocument FPDF_LoadCustomDocumentNative(
-              [MarshalAs(UnmanagedType.LPStruct)] CustomFileAccess fileAccess,
+              [MarshalAs(UnmanagedType.LPStruct)] FPDF_FILEACCESS fileAccess,
               [MarshalAs(UnmanagedType.LPStr)] string password);
             
             /// <summary>
@@ -243,12 +240,6 @@ namespace Lornetec.PDF.PDFium
             /// Returns false for an index outside the page count. The outputs are then not
             /// meaningful.
             /// </summary>
-            [DllImport("pdfium", SetLastError = true)]
-            private static extern bool FPDF_GetPageSizeByIndex(
-              HFPDFDocument hFPDFDocument,
-              int pageIndex,
-              out double pageWidth,
-              out double pageHeight);
 
             [DllImport("pdfium", EntryPoint = "FPDF_SetCatalogEntry", SetLastError = true)]
             private static extern int FPDF_SetCatalogEntryNative(
@@ -270,11 +261,7 @@ namespace Lornetec.PDF.PDFium
             [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
             private static extern void FPDF_ClosePageNative(IntPtr page);
             
-            [DllImport("pdfium")]
-            public static extern double FPDF_GetPageWidth(HFPDFPage hFPDFPage);
             
-            [DllImport("pdfium")]
-            public static extern double FPDF_GetPageHeight(HFPDFPage hFPDFPage);
             
             /// <summary>
             /// With alpha false, pixels are 4-byte BGRx; with alpha true, 4-byte BGRA. A
@@ -433,21 +420,7 @@ namespace Lornetec.PDF.PDFium
             /// The output order here is left, right, bottom, top. FPDFText_GetRect uses left, top,
             /// right, bottom, so the arguments are not interchangeable.
             /// </summary>
-            [DllImport("pdfium")]
-            public static extern void FPDFText_GetCharBox(
-              HFPDFTextPage hFPDFTextPage,
-              int characterIndex,
-              out double left,
-              out double right,
-              out double bottom,
-              out double top);
             
-            [DllImport("pdfium")]
-            public static extern void FPDFText_GetCharOrigin(
-              HFPDFTextPage hFPDFTextPage,
-              int characterIndex,
-              out double x,
-              out double y);
 
             /// <summary>
             /// Returns -1 when no character lies within the tolerance.
@@ -483,14 +456,6 @@ namespace Lornetec.PDF.PDFium
             /// Valid only for indices below the count from the most recent FPDFText_CountRects on
             /// the same text page.
             /// </summary>
-            [DllImport("pdfium")]
-            public static extern void FPDFText_GetRect(
-              HFPDFTextPage hFPDFTextPage,
-              int rectangleIndex,
-              out double left,
-              out double top,
-              out double right,
-              out double bottom);
 
             /// <summary>
             /// With a null buffer, this returns the character count needed. bufferLength is in
@@ -562,44 +527,17 @@ namespace Lornetec.PDF.PDFium
             /// The six values form the matrix [a b c d e f]: x' = a*x + c*y + e, y' = b*x + d*y +
             /// f. For example, (1,0,0,1,10,20) shifts by 10 right and 20 up.
             /// </summary>
-            [DllImport("pdfium")]
-            public static extern void FPDFPage_TransformAnnots(
-              HFPDFPage hFPDFPage,
-              double a,
-              double b,
-              double c,
-              double d,
-              double e,
-              double f);
             
             /// <summary>
             /// Same a to f layout as FPDFPage_TransformAnnots. The change reaches the saved file
             /// only after FPDFPage_GenerateContent.
             /// </summary>
-            [DllImport("pdfium")]
-            public static extern void FPDFPageObj_Transform(
-              HFPDFPageObject hFPDFPageObject,
-              double a,
-              double b,
-              double c,
-              double d,
-              double e,
-              double f);
 
-            [DllImport("pdfium", SetLastError = true)]
-            private static extern bool FPDFPageObj_GetBounds(
-              HFPDFPageObject hFPDFPageObject,
-              out float left,
-              out float bottom,
-              out float right,
-              out float top);
             
             /// <summary>
             /// Unlike the other string bindings, ThrowOnUnmappableChar = true makes an unmappable
             /// blend mode name throw instead of reaching PDFium as '?'.
             /// </summary>
-            [DllImport("pdfium", ThrowOnUnmappableChar = true)]
-            private static extern void FPDFPageObj_SetBlendMode(HFPDFPageObject hFPDFPageObject, [MarshalAs(UnmanagedType.LPStr)] string blendModeName);
 
             [DllImport("pdfium", EntryPoint = "FPDFPageObj_NewImageObj", SetLastError = true)]
             private static extern HFPDFPageObject.Image FPDFPageObj_NewImageObjNative(HFPDFDocument document);
@@ -798,7 +736,7 @@ namespace Lornetec.PDF.PDFium
             [DllImport("pdfium", SetLastError = true)]
             private static extern bool FPDF_SaveAsCopy(
               HFPDFDocument hFPDFDocument,
-              [MarshalAs(UnmanagedType.LPStruct)] CustomFileWrite fileWrite,
+              [MarshalAs(UnmanagedType.LPStruct)] FileWrite fileWrite,
               SaveOptions saveOptions);
             
             /// <summary>
@@ -807,7 +745,7 @@ namespace Lornetec.PDF.PDFium
             [DllImport("pdfium", SetLastError = true)]
             private static extern bool FPDF_SaveWithVersion(
               HFPDFDocument hFPDFDocument,
-              [MarshalAs(UnmanagedType.LPStruct)] CustomFileWrite fileWrite,
+              [MarshalAs(UnmanagedType.LPStruct)] FileWrite fileWrite,
               SaveOptions saveOptions,
               int pdfFileVersion);
 
@@ -880,7 +818,7 @@ namespace Lornetec.PDF.PDFium
             private static extern int FPDFPath_GetPointCountNative(HFPDFPageObject.Path path);
             
             [DllImport("pdfium", EntryPoint = "FPDFPath_GetPoints", SetLastError = true)]
-            private static extern bool FPDFPath_GetPointsNative(HFPDFPageObject.Path path, [Out] PathPoint[] points);
+            private static extern bool FPDFPath_GetPointsNative(HFPDFPageObject.Path path, [Out] FPDF_PATH_POINT[] points);
 
             [DllImport("pdfium", EntryPoint = "FPDFPath_GetFillMode")]
             private static extern PathConstants.FillMode FPDFPath_GetFillModeNative(HFPDFPageObject.Path path);

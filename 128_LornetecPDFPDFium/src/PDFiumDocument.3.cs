@@ -737,7 +737,7 @@ namespace Lornetec.PDF.PDFium
                 [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
                 protected override bool ReleaseHandle()
                 {
-                    FPDF_ClosePage(handle);
+                    FPDF_ClosePageNative(handle);
                     return true;
                 }
             }
@@ -756,7 +756,7 @@ namespace Lornetec.PDF.PDFium
                 [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
                 protected override bool ReleaseHandle()
                 {
-                    FPDFBitmap_Destroy(handle);
+                    FPDFBitmap_DestroyNative(handle);
                     return true;
                 }
             }
@@ -772,7 +772,7 @@ namespace Lornetec.PDF.PDFium
                 [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
                 protected override bool ReleaseHandle()
                 {
-                    FPDFText_ClosePage(handle);
+                    FPDFText_ClosePageNative(handle);
                     return true;
                 }
             }
@@ -849,7 +849,7 @@ namespace Lornetec.PDF.PDFium
                     // or is set to 1 and is never destroyed here.
                     if (Interlocked.Exchange(ref _released, 1) == 0)
                     {
-                        FPDFPageObj_Destroy(handle);
+                        FPDFPageObj_DestroyNative(handle);
                     }
                     return true;
                 }
@@ -865,7 +865,7 @@ namespace Lornetec.PDF.PDFium
                         ((hFPDFPageObject != IntPtr.Zero) && (hFPDFPageObject.ToInt64() != -1)),
                         "Invalid hFPDFPageObject handle given to HFPDFPageObject.Create(...)");
 
-                    PageObjectType type = FPDFPageObj_GetType(hFPDFPageObject);
+                    PageObjectType type = FPDFPageObj_GetTypeNative(hFPDFPageObject);
 
                     switch (type)
                     {

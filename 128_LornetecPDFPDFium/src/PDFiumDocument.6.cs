@@ -12,7 +12,6 @@ using Lornetec.Utilities.NetStandard.Caching;
 using Lornetec.Utilities.NetStandard.Concurrency;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Disposable;
-using Lornetec.Utilities.NetStandard.SmartEnums;
 
 namespace Lornetec.PDF.PDFium
 {
@@ -625,7 +624,7 @@ namespace Lornetec.PDF.PDFium
                         {
                             // The rotation is cached the first time it is read; from then on only
                             // SetRotation changes it.
-                            _desiredRotation = PDFiumDocument.FromPdfiumRotation(API.FPDFPage_GetRotation(page));
+                            _desiredRotation = PDFiumDocument.FromApiPageRotation(API.FPDFPage_GetRotation(page));
                             return _desiredRotation.Value;
                         }
                     }
@@ -659,7 +658,7 @@ namespace Lornetec.PDF.PDFium
                             // The cached size is cleared whenever the rotation is set, forcing the
                             // next size request to read the page size again.
                             _cachedInitialPageSize = null;
-                            API.FPDFPage_SetRotation(page, PDFiumDocument.ToPdfiumRotation(value));
+                            API.FPDFPage_SetRotation(page, PDFiumDocument.ToApiPageRotation(value));
                             MarkContentToBeGenerated();
                         }
                     }

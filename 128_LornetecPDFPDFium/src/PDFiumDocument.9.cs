@@ -24,7 +24,7 @@ namespace Lornetec.PDF.PDFium
                     // Select is lazy, so the wrapper objects are created only when the caller
                     // enumerates the result. The conversion of PDFium failures inside this try
                     // covers only the InsertAt call itself.
-                    return sNvecB7wBQ1.PageManager.InsertAt(index, insertedDocument)
+                    return document.PageManagers.InsertAt(index, insertedDocument)
                         .Select(
                             pageInformation => (AddedPageInformation)new AddedPageInformationImpl(
                                 pageInformation));
@@ -39,14 +39,14 @@ namespace Lornetec.PDF.PDFium
 
             public override void RemoveAt(int index)
             {
-                sNvecB7wBQ1.PageManager.RemoveAt(index);
+                document.PageManagers.RemoveAt(index);
             }
 
             public override IEnumerator<Page> GetEnumerator()
             {
                 // A new PageImpl is created for each item on every enumeration. Each one loads its
                 // page, and each one must be disposed separately.
-                foreach (var pageManager in sNvecB7wBQ1.PageManager)
+                foreach (var pageManager in document.PageManagers)
                 {
                     yield return new PageImpl(pageManager);
                 }
@@ -65,7 +65,7 @@ namespace Lornetec.PDF.PDFium
                 /// The index is looked up again on each read. It can change if pages before this
                 /// one are inserted or removed later.
                 /// </summary>
-                public override int AddedPageIndex => pageManager.GetIndex();
+                public override int AddedPageIndex => pageManager.GetPageIndex();
 
                 public override Page AddedPage
                 {
@@ -99,7 +99,7 @@ namespace Lornetec.PDF.PDFium
                 this.useRawUnrotatedPageSizes = useRawUnrotatedPageSizes;
             }
 
-            public override int Count => pdfiumDocument.PageManager.Count;
+            public override int Count => pdfiumDocument.PageManagers.Count;
             
             public override Size this[int index]
             {
@@ -109,7 +109,7 @@ namespace Lornetec.PDF.PDFium
                     {
                         // When useRawUnrotatedPageSizes is set, sizes are reported without
                         // applying the page rotation.
-                        return pdfiumDocument.PageManager.GetPageSize(index, useRawUnrotatedPageSizes);
+                        return pdfiumDocument.PageManagers.GetPageSize(index, useRawUnrotatedPageSizes);
                     }
                     catch (PDFiumMethodFailedException ex)
                     {
@@ -151,7 +151,7 @@ namespace Lornetec.PDF.PDFium
                 : base(pageManager)
             {
                 this.pageManager = pageManager;
-                owningDocument = this.pageManager.OwningDocument;
+                owningDocument = this.pageManager.GetOwningDocument();
 
                 try
                 {
@@ -186,7 +186,7 @@ namespace Lornetec.PDF.PDFium
                 {
                     ThrowIfDisposalStarted();
                     
-                    return pageManager!.GetIndex();
+                    return pageManager!.GetPageIndex();
                 }
             }
 
@@ -214,7 +214,7 @@ namespace Lornetec.PDF.PDFium
                                 PageRotation.NoRotation,
                                 PageRotation.Clockwise180Degrees
                             )
-                            != pageManager!.PageRotation.IsAnyOf(
+                            != pageManager!.GetRotation().IsAnyOf(
                                 PageRotation.NoRotation,
                                 PageRotation.Clockwise180Degrees
                             )
@@ -225,14 +225,14 @@ namespace Lornetec.PDF.PDFium
                             // with no rotation and Clockwise90Degrees is pending.
                             // PageManager.PageSize still reports 600 x 800, so this returns 800 x
                             // 600 to match the rotation callers will see.
-                            Size nativeSize = pageManager!.PageSize;
+                            Size nativeSize = pageManager!.GetPageSize();
                             return new Size(nativeSize.Height, nativeSize.Width);
                         }
 
                         // Reached when no rotation is pending or both rotations share an
                         // orientation. A 0 versus 180 pair counts as matching, so the stored size
                         // is returned unchanged.
-                        return pageManager!.PageSize;
+                        return pageManager!.GetPageSize();
                     }
                     catch (PDFiumMethodFailedException ex)
                     {
@@ -249,7 +249,7 @@ namespace Lornetec.PDF.PDFium
                     
                     try
                     {
-                        return pageManager!.GetRawUnrotatedPageSize();
+                        return pageManager!.GetInitialPageSize();
                     }
                     catch (PDFiumMethodFailedException ex)
                     {
@@ -286,7 +286,7 @@ namespace Lornetec.PDF.PDFium
                     
                     try
                     {
-                        return pageManager!.PageRotation;
+                        return pageManager!.GetRotation();
                     }
                     catch (PDFiumMethodFailedException ex)
                     {
@@ -320,7 +320,7 @@ namespace Lornetec.PDF.PDFium
                         // The pending value is cleared only after the native write succeeds. If
                         // the write fails, the edit stays pending, so a later Flush will try it
                         // again.
-                        pageManager!.PageRotation = customRotation.Value;
+                        pageManager!.SetRotation(customRotation.Value);
                     }
                     catch (PDFiumMethodFailedException ex)
                     {
@@ -392,7 +392,7 @@ namespace Lornetec.PDF.PDFium
                         {
                             try
                             {
-                                return pageManager!.MediaBox;
+                                return pageManager!.GetMediaBox();
                             }
                             catch (PDFiumMethodFailedException ex)
                             {
@@ -433,7 +433,7 @@ namespace Lornetec.PDF.PDFium
                 {
                     try
                     {
-                        pageManager!.MediaBox = mediaBox;
+                        pageManager!.SetMediaBox(mediaBox);
                     }
                     catch (PDFiumMethodFailedException ex)
                     {
@@ -460,7 +460,7 @@ namespace Lornetec.PDF.PDFium
                         {
                             try
                             {
-                                return pageManager!.CropBox;
+                                return pageManager!.GetCropBox();
                             }
                             catch (PDFiumMethodFailedException ex)
                             {
@@ -498,7 +498,7 @@ namespace Lornetec.PDF.PDFium
                 {
                     try
                     {
-                        pageManager!.CropBox = cropBox;
+                        pageManager!.SetCropBox(cropBox);
                     }
                     catch (PDFiumMethodFailedException ex)
                     {

@@ -21,7 +21,7 @@ namespace Lornetec.PDF.PDFium
                 {
                     // The return value of the close call is not used, so release always reports
                     // success and the finalizer never raises a release failure for fonts.
-                    FPDFFont_Close(handle);
+                    FPDFFont_CloseNative(handle);
                     return true;
                 }
             }

@@ -5,12 +5,9 @@ using System.Runtime.InteropServices;
 using Lornetec.PDF.Common;
 using Lornetec.PDF.Common.Drawing;
 using Lornetec.PDF.Common.Primitives;
-using Lornetec.PDF.PDFium.Portable;
 using Lornetec.Utilities.NetStandard;
-using Lornetec.Utilities.NetStandard.Annotations;
 using Lornetec.Utilities.NetStandard.Disposable;
 using Lornetec.Utilities.NetStandard.Diagnostics;
-using Lornetec.Utilities.NetStandard.Threading.Synchronization;
 using Microsoft.Win32.SafeHandles;
 using static Lornetec.PDF.PDFium.PDFiumDocument.API.PathConstants;
 

@@ -99,7 +99,7 @@ namespace Lornetec.PDF.PDFium
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
                 // The native function takes the channels in r, g, b, a order, while this wrapper
                 // takes a, r, g, b. Keep the order in this call when editing either signature.
-                if (Native_FPDFPageObj_SetFillColor(hFPDFPageObjectPath, r, g, b, a) != true)
+                if (FPDFPageObj_SetFillColorNative(hFPDFPageObjectPath, r, g, b, a) != true)
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -195,7 +195,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (Native_FPDFPath_MoveTo(hFPDFPageObjectPath, x, y) != true)
+                if (FPDFPath_MoveToNative(hFPDFPageObjectPath, x, y) != true)
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -227,7 +227,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (Native_FPDFPath_LineTo(hFPDFPageObjectPath, x, y) != true)
+                if (FPDFPath_LineToNative(hFPDFPageObjectPath, x, y) != true)
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -271,7 +271,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (Native_FPDFPath_BezierTo(
+                if (FPDFPath_BezierToNative(
                         hFPDFPageObjectPath, 
                         controlX1, 
                         controlY1, 
@@ -321,7 +321,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (Native_FPDFPath_Close(hFPDFPageObjectPath) != true)
+                if (FPDFPath_CloseNative(hFPDFPageObjectPath) != true)
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -340,7 +340,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (Native_FPDFPath_SetDrawMode(hFPDFPageObjectPath, fillMode, strokeEnabled) != true)
+                if (FPDFPath_SetDrawModeNative(hFPDFPageObjectPath, fillMode, strokeEnabled) != true)
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -393,7 +393,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                var hFPDFPageObject = Native_FPDFPageObj_NewTextObj(
+                var hFPDFPageObject = FPDFPageObj_NewTextObjNative(
                     hFPDFDocument, 
                     fontName,
                     fontSize);
@@ -420,7 +420,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                var hFPDFPageObject = Native_FPDFPageObj_CreateTextObj(
+                var hFPDFPageObject = FPDFPageObj_CreateTextObjNative(
                     hFPDFDocument, 
                     font,
                     fontSize);
@@ -443,7 +443,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (Native_FPDFText_SetText(hFPDFPageObjectText, text) != true)
+                if (FPDFText_SetTextNative(hFPDFPageObjectText, text) != true)
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -635,7 +635,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (Native_FPDF_ImportPagesInterleaved(destDoc, srcDoc, pageRanges, bsDestinations)
+                if (FPDF_ImportPagesInterleavedNative(destDoc, srcDoc, pageRanges, bsDestinations)
                         != true)
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
@@ -690,7 +690,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (Native_FPDF_CopyViewerPreferences(destinationHFPDFDocument, sourceHFPDFDocument)
+                if (FPDF_CopyViewerPreferencesNative(destinationHFPDFDocument, sourceHFPDFDocument)
                     != true)
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
@@ -1089,7 +1089,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (!Native_FPDFPath_SetMatrix(hFPDFPageObjectPath, matrix))
+                if (!FPDFPath_SetMatrixNative(hFPDFPageObjectPath, matrix))
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -1106,7 +1106,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (!Native_FPDFText_SetMatrix(hFPDFPageObjectText, matrix))
+                if (!FPDFText_SetMatrixNative(hFPDFPageObjectText, matrix))
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -1123,7 +1123,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (!Native_FPDFImageObj_SetMatrix(hFPDFPageObjectImage, matrix))
+                if (!FPDFImageObj_SetMatrixNative(hFPDFPageObjectImage, matrix))
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -1134,7 +1134,7 @@ namespace Lornetec.PDF.PDFium
             /// </summary>
             /// <param name="hFPDFPageObjectPath"></param>
             /// <returns></returns>
-            private static FPDF_PATH_POINT_TYPE[] FPDFPath_GetPoints(
+            private static FPDF_PATH_POINT[] FPDFPath_GetPoints(
                 HFPDFPageObject.Path hFPDFPageObjectPath
                 )
             {
@@ -1145,9 +1145,9 @@ namespace Lornetec.PDF.PDFium
                 {
                     // An empty path returns a shared empty array without calling the native point
                     // reader.
-                    return Array.Empty<FPDF_PATH_POINT_TYPE>();
+                    return Array.Empty<FPDF_PATH_POINT>();
                 }
-                var pathPoints = new FPDF_PATH_POINT_TYPE[segmentCount];
+                var pathPoints = new FPDF_PATH_POINT[segmentCount];
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
                 if (!FPDFPath_GetPoints(hFPDFPageObjectPath, pathPoints))
                 {

@@ -5,13 +5,11 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using Lornetec.PDF.Common;
-using Lornetec.PDF.Common.Api;
 using Lornetec.PDF.Common.Primitives;
-using Lornetec.PDF.Common.Utils;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
-using PDFiumDocument;
-using PDFiumDocument.API;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument.API;
 
 namespace Lornetec.PDF.PDFium
 {

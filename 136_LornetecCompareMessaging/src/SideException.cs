@@ -19,6 +19,12 @@ namespace Lornetec.CompareMessaging
         public bool IsLeft  => Side == Side.Left;
         public bool IsRight => Side == Side.Right;
 
+        public SideException(Side side, Exception innerException)
+            : base($"An error occurred on the {side} side: {innerException.Message}", innerException)
+        {
+            Side = side;
+        }
+
         /// <summary>
         /// Side is not read back from serialization data here, so a deserialized instance holds the
         /// default Side value.

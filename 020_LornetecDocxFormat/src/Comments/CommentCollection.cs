@@ -167,7 +167,7 @@ public sealed class CommentCollection : IEnumerable<Comment>, ICloneable
                         ParaId: ParaId.FromW15(cid),
                         Status: Utils.Conversions.StOnOffToBool(cid.Attribute(XNames.W15.done))
                             ? Comment.ThreadStatus.Resolved
-                            : Comment.ThreadStatus.Active))
+                            : Comment.ThreadStatus.Open))
                 .Where(p => p.ParaId != null)
                 .ToDictionary(p => p.ParaId!, p => p.Status);
 
@@ -489,7 +489,7 @@ public sealed class CommentCollection : IEnumerable<Comment>, ICloneable
                 var commentEx = new XElement(XNames.W15.commentEx,
                     new XAttribute(XNames.W15.paraId, comment.ParaId!),
                     parentId,
-                    new XAttribute(XNames.W15.done, comment.Status == Comment.ThreadStatus.Active ? "0" : "1"));
+                    new XAttribute(XNames.W15.done, comment.Status == Comment.ThreadStatus.Open ? "0" : "1"));
 
                 part.Add(commentEx);
             }

@@ -19,13 +19,13 @@ public sealed partial class AbstractNumberingDefinition : SequenceElement, IEqua
     /// Throws through AssertNotNull when the element has no w:abstractNumId attribute.
     /// </summary>
     public string AbstractNumId => Attributes.ValueOrDefault(XNames.W.abstractNumId).AssertNotNull().Value;
-    public string? Nsid => Children.ValueOrDefault(XNames.W.nsid).GetVal();
-    public string? StyleLink => Children.ValueOrDefault(XNames.W.numStyleLink).GetVal();
+    public string? Nsid => GetVal(Children.ValueOrDefault(XNames.W.nsid));
+    public string? StyleLink => GetVal(Children.ValueOrDefault(XNames.W.numStyleLink));
     /// <summary>
     /// Absent attribute reads as false; a present one is parsed as an on/off value.
     /// </summary>
-    public bool RestartNumberingAfterBreak => Attributes.TryGetValue(XNames.W15.restartNumberingAfterBreak, out var restartNumberingAfterBreak) && restartNumberingAfterBreak.StOnOffToBool();
-    public string? AbstractName => Children.ValueOrDefault(XNames.W.name).GetVal();
+    public bool RestartNumberingAfterBreak => Attributes.TryGetValue(XNames.W15.restartNumberingAfterBreak, out var restartNumberingAfterBreak) && Conversions.StOnOffToBool(restartNumberingAfterBreak);
+    public string? AbstractName => GetVal(Children.ValueOrDefault(XNames.W.name));
     public NumberingLevels Levels => _levels;
 
     public static AbstractNumberingDefinition From(IReadOnlyXElement abstractNum)

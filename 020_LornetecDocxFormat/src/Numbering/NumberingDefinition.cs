@@ -65,7 +65,7 @@ namespace Lornetec.Docx.Format.Numbering
             var abstractNumDef = ResolveAbstractNumbering(num, mainDocxPart, numIdToAbstractNumId);
             // lvlOverride children are kept apart from the other children so they can be looked up
             // by level and written back separately.
-            var (lvlOverrides, others) = num.Elements().Partition(static e => e.Name == W.lvlOverride);
+            var (lvlOverrides, others) = num.Elements().Partition(static e => e.Name == W.lvlOverride, static (first, second) => (first, second));
             return new NumberingDefinition(
                 num.Attributes().ToDictionary(static a => a.Name),
                 others.ToDictionary(static e => e.Name),
@@ -84,7 +84,7 @@ namespace Lornetec.Docx.Format.Numbering
 
             if (!_levelOverrides.TryGetValue(ilvl, out var lvlOverride))
             {
-                return new EffectiveNumberingLevel(defnLevel, overridden: false);
+                return new EffectiveNumberingLevel(defnLevel, ShouldOverrideStart: false);
             }
 
             var result = NumberingLevelOverride.From(lvlOverride);
@@ -93,14 +93,14 @@ namespace Lornetec.Docx.Format.Numbering
             // overridden when a start override is also present.
             if (result.Level is { } lvl)
             {
-                return new EffectiveNumberingLevel(lvl, overridden: (object)result.StartOverride is not null);
+                return new EffectiveNumberingLevel(lvl, ShouldOverrideStart: (object)result.StartOverride is not null);
             }
 
             // A bare start override keeps the definition's level but restarts its counter; an
             // override with neither part changes nothing.
             return result.StartOverride is { } so
-                 ? new EffectiveNumberingLevel(defnLevel.OverrideStart((string)so), overridden: true)
-                 : new EffectiveNumberingLevel(defnLevel, overridden: false);
+                 ? new EffectiveNumberingLevel(defnLevel.OverrideStart((string)so), ShouldOverrideStart: true)
+                 : new EffectiveNumberingLevel(defnLevel, ShouldOverrideStart: false);
         }
 
         /// <summary>

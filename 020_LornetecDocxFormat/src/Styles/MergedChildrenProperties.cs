@@ -6,16 +6,17 @@ using Lornetec.Docx.Format.Utils;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 
-using Docx = Lornetec.Docx.Schema.XNames.W;
 
 
 namespace Lornetec.Docx.Format.Styles;
+
+using Docx = Lornetec.Docx.Schema.XNames.W;
 
 /// <summary>
 /// Tab stops are keyed by their position, so two entries at the same position count as one when the
 /// children are combined.
 /// </summary>
-public sealed class Tabs : MergedChildrenProperty
+public sealed partial class Tabs : MergedChildrenProperty
 {
     protected override IDictionary<string, IReadOnlyXElement> IndexedChildren =>
         Children.ToDictionaryIgnoringDoubles(

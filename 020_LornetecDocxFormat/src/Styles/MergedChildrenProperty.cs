@@ -14,7 +14,7 @@ namespace Lornetec.Docx.Format.Styles
     {
         /// <inheritdoc />
         protected MergedChildrenProperty(IEnumerable<IReadOnlyXElement> elements, XName name)
-            : base(name: name, elements: elements)
+            : base(name: name, children: elements)
         {
         }
 

@@ -5,10 +5,11 @@ using Lornetec.Docx.Format.Elements;
 using Lornetec.Docx.Format.Utils;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Xml;
-using Docx = Lornetec.Docx.Schema.XNames.W;
 
 
 namespace Lornetec.Docx.Format.Styles;
+
+using Docx = Lornetec.Docx.Schema.XNames.W;
 
 public class ParagraphProperties : StylePropertiesContainer
 {

@@ -9,6 +9,11 @@ namespace Lornetec.Docx.Format.Styles;
 /// </summary>
 public abstract class ReplacementProperty : StyleProperty
 {
+    protected ReplacementProperty(IReadOnlyXElement element)
+        : base(element.Name, element.Attributes(), element.Elements())
+    {
+    }
+
     /// <summary>
     /// Returns the incoming property unchanged, so the later style in a merge chain fully replaces
     /// this one.

@@ -187,7 +187,7 @@ public abstract class StyleProperty : IEquatable<StyleProperty?>
             return false;
         }
 
-        return from.Zip(to)
+        return EnumerableExtensions.Zip(from, to)
             .All(
                 pair => pair.Item1.Name == pair.Item2.Name
                     && pair.Item1.Value == pair.Item2.Value);

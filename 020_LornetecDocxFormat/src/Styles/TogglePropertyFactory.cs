@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Format.Styles
 {

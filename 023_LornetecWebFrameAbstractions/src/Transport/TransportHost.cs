@@ -35,6 +35,15 @@ public class TransportHost : IWebFrameTransport, IDisposable
     public event EventHandler<string>? OnSubscribe;
     public event EventHandler<string>? OnUnsubscribe;
 
+    private readonly DateParseHandling _incomingDates = DateParseHandling.DateTime;
+
+    /// <summary>Incoming messages are parsed with <paramref name="incomingDates"/> for date strings.</summary>
+    public TransportHost(Action<string> executeScript, DateParseHandling incomingDates)
+        : this(executeScript)
+    {
+        _incomingDates = incomingDates;
+    }
+
     public TransportHost(Action<string> executeScript)
     {
         _executeScript = executeScript;
@@ -113,7 +122,8 @@ public class TransportHost : IWebFrameTransport, IDisposable
     {
         try
         {
-            var message = JObject.Parse(json);
+            using var reader = new JsonTextReader(new System.IO.StringReader(json)) { DateParseHandling = _incomingDates };
+            var message = JObject.Load(reader);
             var type = message["type"]?.ToString();
 
             // A batch is unpacked one level only; entries that are not objects are skipped

@@ -1,12 +1,10 @@
-using Lornetec.Licensing.Validation;
-
 namespace Lornetec.Licensing.Activation.Server;
 
 internal class ActivationRequestBuilder
 {
-    private ILicenseSystemInfoGenerator _licenseSystemInfoGenerator;
+    private Validation.ILicenseSystemInfoGenerator _licenseSystemInfoGenerator;
 
-    public ActivationRequestBuilder(ILicenseSystemInfoGenerator licenseSystemInfoGenerator)
+    public ActivationRequestBuilder(Validation.ILicenseSystemInfoGenerator licenseSystemInfoGenerator)
     {
         _licenseSystemInfoGenerator = licenseSystemInfoGenerator;
     }

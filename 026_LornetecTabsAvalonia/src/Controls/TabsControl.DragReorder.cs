@@ -7,7 +7,6 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
-using Lornetec.Tabs.Avalonia.Internal;
 using Lornetec.Tabs.Avalonia.Platform;
 using Lornetec.Tabs.Avalonia.Reorder;
 #if AVALONIA_WIN32 || AVALONIA_X11 || AVALONIA_MACOS || AVALONIA_BROWSER

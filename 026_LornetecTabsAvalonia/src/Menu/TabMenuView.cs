@@ -5,6 +5,7 @@ using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
+using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -23,7 +24,7 @@ namespace Lornetec.Tabs.Avalonia.Menu;
 /// card shows the aimed open tab, and an optional footer action sits at the bottom.
 /// The shared logic lives in <see cref="TabMenuState"/>.
 /// </summary>
-public sealed class TabMenuView : UserControl
+public sealed partial class TabMenuView : UserControl
 {
     /// <summary>
     /// Chevrons pointing down (expanded) and right (collapsed).

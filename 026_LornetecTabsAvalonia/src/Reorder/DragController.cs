@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Threading;
-using Lornetec.Tabs.Avalonia.Internal;
 using Lornetec.Tabs.Avalonia.Platform;
 #if AVALONIA_WIN32 || AVALONIA_X11 || AVALONIA_MACOS || AVALONIA_BROWSER
 using Lornetec.Tabs.Avalonia.Platform.Native;

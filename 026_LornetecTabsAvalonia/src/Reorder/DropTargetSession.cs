@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
-using Lornetec.Tabs.Avalonia.Internal;
 
 namespace Lornetec.Tabs.Avalonia.Reorder
 {

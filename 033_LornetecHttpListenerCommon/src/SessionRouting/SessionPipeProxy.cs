@@ -135,8 +135,8 @@ public sealed class SessionPipeProxy
 			?? throw new EndOfStreamException("The app closed the pipe without answering.");
 
 		var response = context.Response;
-		response.StatusCode = head.GetStatus();
-		PipeHttpFraming.ApplyHeaderPairs(response.Headers, head.GetHeaders());
+		response.StatusCode = head.Status;
+		PipeHttpFraming.ApplyHeaderPairs(response.Headers, head.Headers);
 
 		var relay = new NamedPipeReader(pipe);
 		var buffer = new byte[64 * 1024];

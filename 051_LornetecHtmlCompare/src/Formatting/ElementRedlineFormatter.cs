@@ -1,5 +1,4 @@
 using Lornetec.Html.Model.Elements;
-using Lornetec.Html.Model.Nodes;
 
 namespace Lornetec.Html.Compare.Formatting;
 

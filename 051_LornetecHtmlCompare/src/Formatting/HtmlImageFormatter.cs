@@ -7,7 +7,6 @@ using System.Reflection;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.Html.Compare.Utils;
 using Lornetec.Html.Model.Elements;
-using Lornetec.Html.Model.Styles;
 using Lornetec.Utilities.NetStandard.Enums;
 using Lornetec.Utilities.NetStandard.Extensions;
 using log4net;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.Html.Model.Elements;
-using Lornetec.Html.Model.Styles;
 using Lornetec.Utilities.NetStandard.Extensions;
 using log4net;
 

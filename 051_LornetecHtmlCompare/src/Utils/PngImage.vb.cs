@@ -28,7 +28,7 @@ namespace Lornetec.Html.Compare.Utils
             this.img = img;
         }
 
-        public static PngImage FromPath(Files.FilePath path)
+        public static PngImage FromPath(Utilities.NetStandard.Files.FilePath path)
         {
             return new PngImage(
                 Image.Load<Rgba32>((string)path));

@@ -9,7 +9,6 @@ using HtmlAgilityPack;
 
 using log4net;
 
-using H = HtmlTags;
 
 /// <summary>
 /// Dispatches each markup node to the converter for its kind; every child converter is given this
@@ -79,57 +78,57 @@ internal class NodeConverter : INodeConverter
 
     this.DivConverter = new(
       nodeConverter: this,
-      blockHandling: options.BlockHandling,
-      elementFactory: attrs => new HtmlDiv(attrs)
+      mode: options.BlockHandling,
+      factory: attrs => new HtmlDiv(attrs)
     );
     this.BlockQuoteConverter = new(
       nodeConverter: this,
-      blockHandling: options.BlockHandling,
-      elementFactory: attrs => new HtmlBlockQuote(attrs)
+      mode: options.BlockHandling,
+      factory: attrs => new HtmlBlockQuote(attrs)
     );
 
     this.HeadConverter = new(
       nodeConverter: this,
-      correctlyPositioned: true,
-      elementFactory: attrs => new HtmlHead(attrs) as HtmlContainer
+      normaliseBlockContent: true,
+      factory: attrs => new HtmlHead(attrs) as HtmlContainer
     );
     // Body content counts as correctly positioned only when direct body content is set to be
     // normalised.
     this.BodyConverter = new(
       nodeConverter: this,
-      correctlyPositioned: options.DirectBodyContentHandling == DirectBodyContentHandling.Normalise,
-      elementFactory: attrs => new HtmlBody(attrs)
+      normaliseBlockContent: options.DirectBodyContentHandling == DirectBodyContentHandling.Normalise,
+      factory: attrs => new HtmlBody(attrs)
     );
 
     // The tag name is forced to p on the created paragraph.
     this.ParagraphConverter = new(
       nodeConverter: this,
-      correctlyPositioned: true,
-      elementFactory: attrs => new HtmlParagraph(attrs) { TagNameOverride = H.p }
+      normaliseBlockContent: true,
+      factory: attrs => new HtmlParagraph(attrs) { TagNameOverride = H.p }
     );
     this.HyperlinkConverter = new(
       nodeConverter: this,
-      correctlyPositioned: true,
-      elementFactory: attrs => new HtmlHyperlink(attrs)
+      normaliseBlockContent: true,
+      factory: attrs => new HtmlHyperlink(attrs)
     );
     this.ImageConverter = new(
       nodeConverter: this,
-      correctlyPositioned: true,
-      elementFactory: attrs => new HtmlImage(attrs)
+      normaliseBlockContent: true,
+      factory: attrs => new HtmlImage(attrs)
     );
     this.SuperscriptConverter = new(
       nodeConverter: this,
-      correctlyPositioned: true,
-      elementFactory: attrs => new HtmlSup(attrs)
+      normaliseBlockContent: true,
+      factory: attrs => new HtmlSup(attrs)
     );
     this.SubscriptConverter = new(
       nodeConverter: this,
-      correctlyPositioned: true,
-      elementFactory: attrs => new HtmlSub(attrs)
+      normaliseBlockContent: true,
+      factory: attrs => new HtmlSub(attrs)
     );
     // Center reuses the div converter, so it follows the same block handling option.
     this.CenterConverter = new(
-      containerConverter: this.DivConverter
+      divConverter: this.DivConverter
     );
 
     this.FallthroughConverter = new(

@@ -7,7 +7,6 @@ using Lornetec.Utilities.NetStandard.Diagnostics;
 
 using HtmlAgilityPack;
 
-using H = HtmlTags;
 
 /// <summary>
 /// Turns an ol element into a list container or, when lists are unwrapped, into marked list items

@@ -6,7 +6,6 @@ using Lornetec.Utilities.NetStandard.Extensions;
 
 using HtmlAgilityPack;
 
-using H = HtmlTags;
 
 /// <summary>
 /// Builds a table from rows inside thead, tbody and tfoot, then from rows directly under the table.

@@ -6,7 +6,6 @@ using Lornetec.Utilities.NetStandard.Extensions;
 
 using HtmlAgilityPack;
 
-using H = HtmlTags;
 
 /// <summary>
 /// Converts text nodes and br elements into text elements that carry the run attributes currently

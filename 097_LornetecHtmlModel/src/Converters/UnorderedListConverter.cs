@@ -7,7 +7,6 @@ using Lornetec.Utilities.NetStandard.Diagnostics;
 
 using HtmlAgilityPack;
 
-using H = HtmlTags;
 
 /// <summary>
 /// Same as the ordered list converter, but for ul with unordered markers.

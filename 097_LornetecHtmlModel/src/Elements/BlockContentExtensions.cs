@@ -30,7 +30,7 @@ namespace Lornetec.Html.Model.Elements
                                  // are added to the paragraph.
                                  g.Remove();
                                  paragraph.Add(g);
-                                 return paragraph.ToEnumerable();
+                                 return paragraph.ToEnumerable<HtmlElement>();
                              })
                          .ToList();
 

@@ -1,5 +1,4 @@
 using System;
-using Lornetec.Html.Model.Styling;
 
 namespace Lornetec.Html.Model.Elements
 {

@@ -1,5 +1,3 @@
-using Lornetec.Html.Model.Elements.Tables;
-using Lornetec.Html.Model.Styling;
 
 namespace Lornetec.Html.Model.Elements
 {

@@ -300,6 +300,6 @@ namespace Lornetec.Html.Model.Elements
         }
 
         public override string ToString()
-            => new HtmlSerializer(indentation: 0).Serialize(this);
+            => new HtmlSerializer(capacity: 0).Serialize(this);
     }
 }

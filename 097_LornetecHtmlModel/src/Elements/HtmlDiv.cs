@@ -1,4 +1,3 @@
-using Lornetec.Html.Model.Styling;
 
 namespace Lornetec.Html.Model.Elements
 {

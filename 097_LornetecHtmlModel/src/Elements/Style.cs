@@ -237,7 +237,7 @@ public class Style : IEquatable<Style>
             return null;
         }
 
-        return value.TryParseColor(out var color) ? color : null;
+        return ColorExtensions.TryParseColor(value, out var color) ? color : null;
     }
 
     public bool PopFontColor(Color color)
@@ -263,7 +263,7 @@ public class Style : IEquatable<Style>
         return isDirty;
 
         bool PredicateAssociatedWithColor(StyleProp p)
-            => p.Key == name && p.Value.TryParseColor(out var other) && other.IsSameRgb(color);
+            => p.Key == name && ColorExtensions.TryParseColor(p.Value, out var other) && other.IsSameRgb(color);
     }
 
     #endregion
@@ -299,7 +299,7 @@ public class Style : IEquatable<Style>
             return null;
         }
 
-        return value.TryParseColor(out var color) ? color : null;
+        return ColorExtensions.TryParseColor(value, out var color) ? color : null;
     }
 
     public void AddBackgroundColor(Color color)
@@ -333,7 +333,7 @@ public class Style : IEquatable<Style>
 
         // Expects the "width style color" order that AddBorder writes; any other order or fewer
         // parts gives null.
-        return components[2].TryParseColor(out var color) ? color : null;
+        return ColorExtensions.TryParseColor(components[2], out var color) ? color : null;
     }
 
     public void AddBorder(int size = 1, string style = "solid", Color? color = null)

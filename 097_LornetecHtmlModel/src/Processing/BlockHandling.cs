@@ -52,5 +52,23 @@ public enum BlockHandling
   /// rendered as a DOCX paragraph of a single run of text, with styling added on top.”
   /// </para>
   /// </remarks>
-  ConvertOrPreserve
+  ConvertOrPreserve,
+
+  /// <summary>
+  /// Block elements are converted as they are, and no block container processing step runs on
+  /// the parsed document.
+  /// </summary>
+  Off,
+
+  /// <summary>
+  /// Each block element becomes one element from the converter's factory (e.g. a paragraph) with
+  /// all of its content converted into it.
+  /// </summary>
+  ConvertToParagraph,
+
+  /// <summary>
+  /// Block elements are converted as in <see cref="ConvertOrPreserve"/>, keeping the nesting of
+  /// their content, but without start and end markers around them.
+  /// </summary>
+  ConvertPreserveHierarchy
 }

@@ -1,6 +1,5 @@
 namespace Lornetec.Html.Model.Processing;
 
-using HtmlAgilityPack;
 
 /// <summary>
 /// A step that works on the parsed markup document both before and after conversion.

@@ -13,6 +13,7 @@ namespace Lornetec.Docx.Model.Content
     internal class ComplexFieldCore
         : ComplexField
         , IReadOnlyComplexField
+        , IReadOnlyDocxContentContainer
     {
         public ComplexFieldCore(
             IEnumerable<IDocxContent>? instructions,

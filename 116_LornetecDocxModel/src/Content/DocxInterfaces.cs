@@ -404,7 +404,7 @@ namespace Lornetec.Docx.Model.Content
         : IReadOnlyDocxContentContainer, IReadOnlyParagraphContent
     {
         /// <inheritdoc cref="DocxHyperlinkExternal.Relationship" />
-        HyperlinkRelationship Relationship { get; }
+        ModelRelationship Relationship { get; }
 
         /// <inheritdoc cref="DocxHyperlinkExternal.History" />
         bool? History { get; }

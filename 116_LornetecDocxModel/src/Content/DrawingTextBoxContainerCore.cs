@@ -4,12 +4,10 @@ using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Extensions;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Utilities.NetStandard.Extensions.Collections;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Xml;
 using JetBrains.Annotations;
 using DocumentFormat.OpenXml.Packaging;
-using Lornetec.Docx.Model.RunStyles;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 
 namespace Lornetec.Docx.Model.Content

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Ids;
-using Lornetec.Docx.Model.Properties;
-using Lornetec.Docx.Model.Properties.Custom;
 using Lornetec.Docx.Schema;
-using Lornetec.Utilities.NetStandard.Extensions.Collections;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Content

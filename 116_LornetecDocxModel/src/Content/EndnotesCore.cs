@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Ids;
-using Lornetec.Utilities.NetStandard.Extensions.Collections;
 using Lornetec.Xml;
 using XNames = Lornetec.Docx.Schema.XNames;
 using Lornetec.Docx.Model.Notes;

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Model.Content.Custom;
-using Lornetec.Docx.Model.Properties;
-using Lornetec.Docx.Model.Properties.Custom;
-using Lornetec.Docx.Model.RunStyles;
 using Lornetec.Docx.Schema;
-using Lornetec.Utilities.NetStandard.Extensions.Collections;
-using Lornetec.Utilities.NetStandard.Extensions.String;
 using Lornetec.Xml;
 using XNames = Lornetec.Docx.Schema.XNames;
 

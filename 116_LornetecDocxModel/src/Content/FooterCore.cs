@@ -3,7 +3,6 @@ using System.Linq;
 using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Notes;
 using Lornetec.Docx.Schema;
-using Lornetec.Utilities.NetStandard.Extensions.Collections;
 using Lornetec.Xml;
 using XNames = Lornetec.Docx.Schema.XNames;
 

@@ -4,7 +4,6 @@ using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Ids;
 using Lornetec.Docx.Model.Notes;
 using Lornetec.Docx.Schema;
-using Lornetec.Utilities.NetStandard.Extensions.Collections;
 using Lornetec.Xml;
 using XNames = Lornetec.Docx.Schema.XNames;
 

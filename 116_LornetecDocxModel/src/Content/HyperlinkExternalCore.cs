@@ -19,7 +19,7 @@ namespace Lornetec.Docx.Model.Content
         /// <param name="history">Specifies whether hyperlink has been visited.</param>
         /// <param name="content">Contents of the element.</param>
         public HyperlinkExternalCore(
-            DocumentFormat.OpenXml.Packaging.HyperlinkRelationship relationship,
+            Packaging.ModelRelationship relationship,
             string targetFrame,
             string toolTip,
             bool? history,

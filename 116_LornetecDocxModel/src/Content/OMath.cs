@@ -9,7 +9,7 @@ namespace Lornetec.Docx.Model.Content
     /// <summary>
     /// Math.
     /// </summary>
-    public class OMath : DocxContentContainer, IParagraphContent
+    public class OMath : DocxContentContainer, IParagraphContent, IRevisionPropagator
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="OMath"/> class.

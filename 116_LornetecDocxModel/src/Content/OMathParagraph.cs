@@ -10,7 +10,7 @@ namespace Lornetec.Docx.Model.Content
     /// <summary>
     /// Math paragraph.
     /// </summary>
-    public class OMathParagraph : DocxContentContainer, IParagraphContent
+    public class OMathParagraph : DocxContentContainer, IParagraphContent, IRevisionPropagator
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="OMathParagraph"/> class.

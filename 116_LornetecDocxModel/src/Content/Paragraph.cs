@@ -12,7 +12,7 @@ namespace Lornetec.Docx.Model.Content
     /// <summary>
     /// Paragraph element.
     /// </summary>
-    public class Paragraph : DocxContentContainer, IBlockContent
+    public class Paragraph : DocxContentContainer, IBlockContent, IRevisionPropagator
     {
         private Style<ParagraphProperties> style;
         private Style<RunProperties> paragraphMarkerStyle;

@@ -11,7 +11,8 @@ namespace Lornetec.Docx.Model.Content
     /// </summary>
     internal sealed class PictTextBoxContainerCore : PictTextBoxContainer,
                                                      IReadOnlyTextBoxContainer,
-                                                     IReadOnlyRedlineHiddenAnnotation
+                                                     IReadOnlyRedlineHiddenAnnotation,
+                                                     IReadOnlyDocxContentContainer
     {
         #region Public constructors
 

@@ -1,3 +1,4 @@
+using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Parsers;
 using static Lornetec.Docx.Schema.XNames.W;
 using XName = Lornetec.Xml.XName;

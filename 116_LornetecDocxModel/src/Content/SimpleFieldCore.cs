@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Extensions;
-using Lornetec.Docx.Model.RunStyles;
 using Lornetec.Docx.Schema;
-using Lornetec.Utilities.NetStandard.Extensions.Collections;
 using Lornetec.Xml;
 using JetBrains.Annotations;
 

@@ -5,7 +5,6 @@ using Lornetec.Docx.Schema;
 using Lornetec.Docx.Model.Styles;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
-using Lornetec.Utilities.NetStandard.Preconditions;
 using Lornetec.Xml;
 using XNames = Lornetec.Docx.Schema.XNames;
 

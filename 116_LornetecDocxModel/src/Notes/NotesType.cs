@@ -1,11 +1,10 @@
-using Utilities = Lornetec.Utilities.NetStandard;
 
 namespace Lornetec.Docx.Model.Notes
 {
     /// <summary>
     /// Closed set of note kinds; the private constructor keeps callers to these four values.
     /// </summary>
-    public sealed class NotesType : Utilities.StringEnumeration
+    public sealed class NotesType : Utilities.NetStandard.StringEnumeration
     {
         public static readonly NotesType Normal = new NotesType("normal");
         public static readonly NotesType Separator = new NotesType("separator");

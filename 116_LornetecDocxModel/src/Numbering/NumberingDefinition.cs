@@ -2,13 +2,9 @@ using Lornetec.Docx.Model.Ids;
 
 namespace Lornetec.Docx.Model.Numbering;
 
-/// <summary>
-/// Either the <see cref="AbstractNumbering"/> or the <see cref="NumberingInstance.ConcretizedAbstractNumbering"/> used for <see cref="NumberingInstance"/>.
-/// </summary>
-/// <param name="LevelOverrides">Merge into each level with matching ilvl.</param>
-public sealed record NumberingDefinition(
-	AbstractNumberingDefinition AbstractNumbering,
-	Dictionary<int, NumberingLevelOverride>? LevelOverrides);
+// NumberingDefinition itself is built from NumberingDefinition.2.cs (the fuller copy, with the
+// NumId, DurableId and level overrides the parser fills in); the older two-field copy left here
+// was a repeat of it.
 
 /// <summary>
 /// Pairs a resolved level with a flag telling whether its start value must replace the running

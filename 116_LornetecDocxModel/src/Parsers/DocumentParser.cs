@@ -4,7 +4,7 @@ using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Parsers;
 

@@ -10,7 +10,7 @@ using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 
-using static Schema.XNames;
+using Schema.XNames;
 
 /// <summary>
 /// Parses a w:endnote into one Endnote whose children are parsed by the global parser and must all

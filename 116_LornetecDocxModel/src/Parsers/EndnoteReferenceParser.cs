@@ -7,7 +7,7 @@ using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 
-using static Schema.XNames;
+using Schema.XNames;
 
 /// <summary>
 /// Turns a w:endnoteReference into an EndnoteReference that only carries the endnote id.

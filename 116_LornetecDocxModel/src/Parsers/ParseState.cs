@@ -1,3 +1,4 @@
+using Lornetec.Docx.Model.Content.Custom;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Annotations;
 using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Docx.Schema;

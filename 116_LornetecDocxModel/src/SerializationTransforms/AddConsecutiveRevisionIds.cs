@@ -1,3 +1,4 @@
+using Lornetec.Xml;
 using System.Globalization;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -1,3 +1,4 @@
+using Lornetec.Xml;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;

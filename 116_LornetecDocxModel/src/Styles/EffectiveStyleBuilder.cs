@@ -4,7 +4,6 @@ using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Extensions;
 using Lornetec.Docx.Model.Ids;
 using Lornetec.Docx.Model.Numbering;
-using Lornetec.Docx.Model.Numbering.Definitions.LevelDefinitions;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
 using Lornetec.Docx.Model.Styles.Properties;
 using Lornetec.Utilities.NetStandard.Extensions;

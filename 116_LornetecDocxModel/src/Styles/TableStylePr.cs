@@ -1,7 +1,6 @@
 #nullable enable
 using System.Runtime.CompilerServices;
 using System.Text;
-using Lornetec.Docx.Model.Parsers.Serializable;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;

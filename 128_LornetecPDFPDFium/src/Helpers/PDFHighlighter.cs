@@ -8,6 +8,7 @@ using Lornetec.PDF.Common.Drawing;
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Color = System.Drawing.Color;
+using Path = Lornetec.PDF.Common.Drawing.Path;
 
 namespace Lornetec.PDF.PDFium.Helpers
 {
@@ -92,7 +93,7 @@ namespace Lornetec.PDF.PDFium.Helpers
         /// <param name="fillColor">Fill color, which can have transparency.</param>
         /// <param name="blendMode">Specifies what blend mode to use when drawing.</param>
         public void Add(int pageIndex, Rectangle rectangle, Color fillColor,
-            BlendMode blendMode = BlendMode.AlphaCompositing)
+            BlendMode blendMode = BlendMode.Normal)
         {
             Add(pageIndex, Path.CreateRectangle(rectangle,
                 new FillSettings(fillColor), StrokeSettings.None, blendMode));
@@ -108,7 +109,7 @@ namespace Lornetec.PDF.PDFium.Helpers
         /// <param name="lineWidth">Drawn line width, in PDF user space units.</param>
         /// <param name="blendMode">Specifies what blend mode to use when drawing.</param>
         public void Add(int pageIndex, Point lineStartPoint, Point lineEndPoint, Color strokeColor,
-            double lineWidth, BlendMode blendMode = BlendMode.AlphaCompositing)
+            double lineWidth, BlendMode blendMode = BlendMode.Normal)
         {
             Add(pageIndex, Path.CreateLine(lineStartPoint, lineEndPoint,
                 new(strokeColor, lineWidth), blendMode));

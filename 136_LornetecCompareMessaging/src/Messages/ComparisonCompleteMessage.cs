@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Data;
 using System.Dynamic;
 using Lornetec.AMQP.Consumers.RPC;
@@ -159,7 +160,7 @@ namespace Lornetec.CompareMessaging.Messages
 
         static string ServerVersion()
         {
-            var compareAssembly = FileVersionInfo.GetVersionInfo(PathExtensions.AssemblyFile);
+            var compareAssembly = FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().AssertNotNull().Location);
             return compareAssembly.FileVersion;
         }
 
@@ -240,8 +241,8 @@ namespace Lornetec.CompareMessaging.Messages
         {
             // Any side other than Left maps to the Right kind.
             var kind = side == Side.Left
-                ? ComparisonErrorKind.WrongPasswordLeft
-                : ComparisonErrorKind.WrongPasswordRight;
+                ? ComparisonErrorKind.LeftFileWrongPass
+                : ComparisonErrorKind.RightFileWrongPass;
             return ComparisonFailed(message, kind, ErrorDetails(errorMsg));
         }
 
@@ -249,8 +250,8 @@ namespace Lornetec.CompareMessaging.Messages
             ComparisonFailedInvalidUrl(CompareMessage message, Side side, string url, string errorMsg)
         {
             ComparisonErrorKind kind = side == Side.Left
-                ? ComparisonErrorKind.InvalidUrlLeft
-                : ComparisonErrorKind.InvalidUrlRight;
+                ? ComparisonErrorKind.InvalidLeftURL
+                : ComparisonErrorKind.InvalidRightURL;
             return ComparisonFailed(
                 message,
                 kind,
@@ -311,8 +312,8 @@ namespace Lornetec.CompareMessaging.Messages
                 string errorMsg)
         {
             ComparisonErrorKind kind = side == Side.Left
-                ? ComparisonErrorKind.UnableToDownloadFileFromUrlLeft
-                : ComparisonErrorKind.UnableToDownloadFileFromUrlRight;
+                ? ComparisonErrorKind.UnableToDownloadLeftFileFromURL
+                : ComparisonErrorKind.UnableToDownloadRightFileFromURL;
             return ComparisonFailed(
                 message,
                 kind,
@@ -334,8 +335,8 @@ namespace Lornetec.CompareMessaging.Messages
                 string errorMsg)
         {
             var kind = side == Side.Left
-                ? ComparisonErrorKind.FileTooLargeLeft
-                : ComparisonErrorKind.FileTooLargeRight;
+                ? ComparisonErrorKind.LeftFileTooLarge
+                : ComparisonErrorKind.RightFileTooLarge;
             return ComparisonFailed(
                 message,
                 kind,
@@ -352,8 +353,8 @@ namespace Lornetec.CompareMessaging.Messages
             ComparisonFailedUnableToReadFile(CompareMessage message, Side side, string errorMsg)
         {
             var kind = side == Side.Left
-                ? ComparisonErrorKind.UnableToReadFileLeft
-                : ComparisonErrorKind.UnableToReadFileRight;
+                ? ComparisonErrorKind.UnableToReadLeftFile
+                : ComparisonErrorKind.UnableToReadRightFile;
             return ComparisonFailed(message, kind, ErrorDetails(errorMsg));
         }
 
@@ -365,8 +366,8 @@ namespace Lornetec.CompareMessaging.Messages
             ComparisonFailedUnableToReadFile(CompareMessage message, Side side, Dictionary<string, object> errorDetails)
         {
             var kind = side == Side.Left
-                ? ComparisonErrorKind.UnableToReadFileLeft
-                : ComparisonErrorKind.UnableToReadFileRight;
+                ? ComparisonErrorKind.UnableToReadLeftFile
+                : ComparisonErrorKind.UnableToReadRightFile;
             return ComparisonFailed(message, kind, errorDetails);
         }
 
@@ -379,8 +380,8 @@ namespace Lornetec.CompareMessaging.Messages
                 string errorMsg)
         {
             var kind = side == Side.Left
-                ? ComparisonErrorKind.FileTooLongLeft
-                : ComparisonErrorKind.FileTooLongRight;
+                ? ComparisonErrorKind.LeftFileTooLong
+                : ComparisonErrorKind.RightFileTooLong;
             return ComparisonFailed(
                 message,
                 kind,

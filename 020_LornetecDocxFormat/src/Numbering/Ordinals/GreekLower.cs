@@ -2,6 +2,10 @@ namespace Lornetec.Docx.Format.Numbering.Ordinals
 {
     public class GreekLower : RepeatingArrayOrdinal
     {
+        public GreekLower() : base(OrdinalFormat.CustomGreekLower, NumberingLetters)
+        {
+        }
+
         /// <summary>
         /// The 24 lowercase Greek letters in alphabetical order, used as the repeating numbering
         /// sequence.

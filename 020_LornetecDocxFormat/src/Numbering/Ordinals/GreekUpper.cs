@@ -2,6 +2,10 @@ namespace Lornetec.Docx.Format.Numbering.Ordinals
 {
     public class GreekUpper : RepeatingArrayOrdinal
     {
+        public GreekUpper() : base(OrdinalFormat.CustomGreekUpper, NumberingLetters)
+        {
+        }
+
         /// <summary>
         /// The 24 capital Greek letters in alphabetical order, used as the repeating numbering
         /// sequence.

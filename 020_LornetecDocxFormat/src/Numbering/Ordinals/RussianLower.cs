@@ -2,6 +2,10 @@ namespace Lornetec.Docx.Format.Numbering.Ordinals
 {
     public class RussianLower : RepeatingArrayOrdinal
     {
+        public RussianLower() : base(OrdinalFormat.RussianLower, NumberingLetters)
+        {
+        }
+
         /// <summary>
         /// Letters used in order for list numbering; the base class repeats them once the index
         /// runs past the end of this array of 30.

@@ -4,6 +4,7 @@ using System.Data;
 using System.Runtime.CompilerServices;
 using Autofac;
 using Lornetec.Utilities;
+using Lornetec.Utilities.NetStandard.Disposable;
 
 using Lornetec.PDF.Qpdf;
 
@@ -36,7 +37,7 @@ namespace Lornetec.PDF
                 // pointer-sized entries, e.g. 3 handles give 24 bytes on 64-bit.
                 fixed (byte* argvPtr = GetBytes(argv))
                 {
-                    return QpdfNative.qpdf_main(argv.Length, argvPtr);
+                    return QpdfNative.qpdf_main(argv.Length, (byte**)argvPtr);
                 }
             }
         }

@@ -4,8 +4,6 @@ using Lornetec.Docx.Model.Ids;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Docx.Model.Styles;
 using Lornetec.Docx.Schema;
-using Lornetec.Utilities.Collections;
-using Lornetec.Utilities.Extensions;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Content.Custom

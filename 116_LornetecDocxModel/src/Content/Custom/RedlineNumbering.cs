@@ -3,8 +3,6 @@ using Lornetec.Docx.Model.Extensions;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Docx.Model.Styles;
 using Lornetec.Docx.Schema;
-using Lornetec.Utilities.Collections;
-using Lornetec.Utilities.Extensions;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Content.Custom

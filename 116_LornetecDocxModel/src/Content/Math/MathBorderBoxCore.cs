@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Docx.Model.Revisions;
 namespace Lornetec.Docx.Model.Content.Math
 {
     /// <inheritdoc cref="IReadOnlyMathBorderBox"/>

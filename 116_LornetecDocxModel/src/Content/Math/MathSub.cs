@@ -1,6 +1,6 @@
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Content.Math;
 

@@ -5,7 +5,7 @@ using Lornetec.Docx.Model.Styles;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Content.Math;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Lornetec.Docx.Model.Ids;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Docx.Model.Styles;
-using Lornetec.Utilities.Extensions;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Content.Math

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Annotations;
 using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Content.Math;
 using Lornetec.Docx.Model.Packaging;

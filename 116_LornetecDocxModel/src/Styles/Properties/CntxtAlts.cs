@@ -1,3 +1,5 @@
+using Lornetec.Xml;
+
 namespace Lornetec.Docx.Model.Styles.Properties;
 
 /// <summary><see href="http://www.datypic.com/sc/ooxml/e-w_cntxtAlts.html"/></summary>

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Lornetec.Xml;
 using Lornetec.Utilities;
 using Lornetec.Docx.Model.Parsers;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Styles.Properties;
 

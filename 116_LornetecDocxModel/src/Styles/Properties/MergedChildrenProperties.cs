@@ -4,7 +4,7 @@ using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Styles.Properties;
 

@@ -6,7 +6,6 @@ using Lornetec.Docx.Schema;
 using Lornetec.Docx.Model.Parsers;
 using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Docx.Model.Styles.Values;
 
 #nullable enable annotations
 
@@ -15,7 +14,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// <summary>
 /// https://c-rex.net/projects/samples/ooxml/e1/Part4/schema/CT_SdtPlaceholderData.html
 /// </summary>
-public sealed record SdtPlaceholder(ImmutableList<string>? DocParts) : StyleProperty(XNames.W.placeholder)
+public sealed record SdtPlaceholder(ImmutableList<string>? DocParts) : ReplacementProperty(XNames.W.placeholder)
 {
     public static SdtPlaceholder From(IReadOnlyXElement element)
     {
@@ -31,7 +30,7 @@ public sealed record SdtPlaceholder(ImmutableList<string>? DocParts) : StyleProp
     }
 }
 
-public sealed record SdtDataBinding(string? PrefixMappings, string XPath, string StoreItemId) : StyleProperty(XNames.W.dataBinding)
+public sealed record SdtDataBinding(string? PrefixMappings, string XPath, string StoreItemId) : ReplacementProperty(XNames.W.dataBinding)
 {
     public static SdtDataBinding From(IReadOnlyXElement element)
     {

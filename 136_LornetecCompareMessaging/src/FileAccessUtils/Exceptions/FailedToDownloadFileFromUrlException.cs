@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Net;
 
 namespace Lornetec.CompareMessaging.FileAccessUtils.Exceptions
@@ -11,6 +13,16 @@ namespace Lornetec.CompareMessaging.FileAccessUtils.Exceptions
 	{
 		private readonly string _url;
 		private readonly ReadOnlyCollection<WebException> _webExceptions;
+
+		/// <summary>
+		/// Keeps a copy of the given web errors, one per failed attempt, in attempt order.
+		/// </summary>
+		public FailedToDownloadFileFromUrlException(string url, IEnumerable<WebException> webExceptions)
+			: base("Failed to download file from URL '" + url + "'.")
+		{
+			_url = url;
+			_webExceptions = webExceptions.ToList().AsReadOnly();
+		}
 
 		public string URL
 		{

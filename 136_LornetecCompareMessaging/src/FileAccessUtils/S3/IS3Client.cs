@@ -12,8 +12,8 @@ namespace Lornetec.CompareMessaging.FileAccessUtils.S3
 		Task<byte[]> DownloadFile(
 			string bucketName,
 			string key,
-			long? fileSizeLimit,
-			CancellationToken? cancellationToken);
+			long? fileSizeLimit = null,
+			CancellationToken? cancellationToken = null);
 
 		Task UploadComparisonFile(
 			string key,

@@ -17,6 +17,8 @@ namespace System.Runtime.CompilerServices
 	[AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
 	internal sealed partial class RefSafetyRulesAttribute : Attribute
 	{
+		public readonly int Version;
+
 		/// <summary>
 		/// The compiler emits this on the module and passes the ref safety rules version as the
 		/// argument.

@@ -1,4 +1,3 @@
-using Lornetec.Html.Compare.Comparison.Cells;
 using Lornetec.Html.Model.Elements;
 using Lornetec.Utilities.NetStandard.Extensions;
 using HtmlAgilityPack;

@@ -6,7 +6,7 @@ using Lornetec.Utilities.NetStandard.Extensions;
 namespace Lornetec.PDF.Qpdf;
 
 
-internal class QPdfContext : IDisposable
+internal partial class QPdfContext : IDisposable
 {
     private readonly object _lock;
     private readonly API.HQPDFData _handle;

@@ -1,8 +1,9 @@
+extern alias activation;
 using System.Collections.Generic;
 using Autofac;
 using Lornetec.Ioc;
-using Lornetec.Licensing.Activation;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation;
+using activation::Lornetec.Licensing.Activation.Activator;
 
 namespace Lornetec.CompareTool.Licensing
 {

@@ -1,6 +1,7 @@
+extern alias activation;
 using Lornetec.ExceptionHandling;
-using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.ProductKeys;
+using activation::Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
 using Lornetec.Licensing.Validation;
 using Lornetec.Settings;
 using Lornetec.Utilities.NetStandard.Extensions;
@@ -35,7 +36,7 @@ namespace Lornetec.CompareTool.Licensing
             {
                 // Per-key: only the front-end (config file) key is
                 // suppressed; keys of every other origin keep working.
-                ManagedKeysReplace = policyUsed => policyUsed != ProductKeyOrigin.FrontEnd,
+                ManagedKeysReplace = policyUsed => policyUsed != ProductKeyOrigin.Manual,
             };
         }
     }

@@ -1,7 +1,7 @@
 using Lornetec.Licensing;
 using Lornetec.Licensing.Desktop;
 using Lornetec.ThirdParty.License;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using System.Collections.Generic;
 
 namespace Lornetec.CompareTool.Licensing

@@ -11,7 +11,7 @@ namespace Lornetec.CompareTool.Licensing
     /// <c>ProductDirectories.ElraVanLocalAppData</c>, creating
     /// the directory when it does not exist yet.
     /// </summary>
-    public class DesktopPersistentLicensePathProvider : IPersistentLicensePathProvider
+    public class DesktopPersistentLicensePathProvider : IPersistentLicensePathProvider, Lornetec.Licensing.IPersistentLicensePathProvider
     {
         public string GetPath()
         {
@@ -28,7 +28,7 @@ namespace Lornetec.CompareTool.Licensing
                 // read or write of the file may fail instead.
                 ExceptionsPubSub.Instance.RequestHandling(
                     e,
-                    LogLevel.MillocGrace);
+                    LogLevel.Minor);
             }
 
             // The file name is fixed, so every caller shares one cache file per user.

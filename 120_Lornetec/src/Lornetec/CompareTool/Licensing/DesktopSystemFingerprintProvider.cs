@@ -7,7 +7,7 @@ using Microsoft.Win32;
 
 namespace Lornetec.CompareTool.Licensing;
 
-public class DesktopSystemFingerprintProvider : ISystemFingerprintProvider
+public class DesktopSystemFingerprintProvider : ISystemFingerprintProvider, Lornetec.Licensing.Validation.ISystemFingerprintProvider
 {
     private static readonly ILog log = LogManager.GetLogger(typeof(DesktopSystemFingerprintProvider));
 

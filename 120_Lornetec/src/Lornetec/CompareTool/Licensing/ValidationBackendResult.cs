@@ -1,5 +1,6 @@
+extern alias activation;
 using System.Collections.Generic;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 
 namespace Lornetec.CompareTool.Licensing
 {

@@ -67,7 +67,7 @@ public static class PdfContentPath
     {
         var filled = path.Fill != null;
         var stroked = path.Stroke != null;
-        var evenOdd = path.Fill?.FillMode == FillMode.EvenOdd;
+        var evenOdd = path.Fill?.FillMode == FillMode.Alternate;
 
         return (filled, stroked) switch
         {

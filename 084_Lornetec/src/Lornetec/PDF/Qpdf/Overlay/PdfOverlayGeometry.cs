@@ -38,7 +38,7 @@ public readonly struct PdfOverlayGeometry
         // order.
         var pageRect = Rectangle.FromEdges(
             left: cropBox.Llx, right: cropBox.Urx, top: cropBox.Ury, bottom: cropBox.Lly,
-            normalize: true);
+            ignoreSanityChecks: true);
 
         // The change of basis maps PDF space to top-left coordinates; its inverse goes the other
         // way, as overlays need.

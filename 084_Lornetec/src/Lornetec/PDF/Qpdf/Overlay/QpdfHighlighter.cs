@@ -1,7 +1,6 @@
 using Lornetec.PDF.Common;
 using Lornetec.PDF.Common.Drawing;
 using Lornetec.PDF.Qpdf.Models;
-using Lornetec.Utilities.NetStandard.IO.Extensions;
 using Path = Lornetec.PDF.Common.Drawing.Path;
 
 namespace Lornetec.PDF.Qpdf.Overlay;
