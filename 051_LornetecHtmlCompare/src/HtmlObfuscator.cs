@@ -80,7 +80,7 @@ namespace Lornetec.Html.Compare
                 Enumerable.Range(0, stringBuilder.Length)
                     .Select(index => stringBuilder[index])
                     .Select(c => char.IsWhiteSpace(c) ? c : (char)Random.Next('a', 'z'))
-                    .ToArray(stringBuilder.Length));
+                    .ToArray());
         }
 
         private static string GetText(HtmlNode body)

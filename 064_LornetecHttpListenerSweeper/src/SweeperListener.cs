@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.Dms.Imanage.Config;
-using Lornetec.Dms.Imanage.Config.Model;
 using Lornetec.HttpListener.Common;
 using Lornetec.Sweeper.Types;
 using Lornetec.Sweeper.Types.Storage;

@@ -1,4 +1,4 @@
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 
 namespace Lornetec.HttpListener.Sweeper;
 

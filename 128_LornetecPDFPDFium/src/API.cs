@@ -317,7 +317,7 @@ namespace Lornetec.PDF.PDFium
                 var pdfFileAccess = new FPDF_FILEACCESS()
                 {
                     m_FileLength = (uint)pdfStreamLength,
-                    m_GetBlock = Marshal.GetFunctionPointerForDelegate<GetBlockDelegate>(ReadDataCallback),
+                    m_GetBlock = Marshal.GetFunctionPointerForDelegate<FileReadBlockCallback>(ReadDataCallback),
                     m_Param = gcHandleForPDFStream
                 };
 
@@ -495,10 +495,10 @@ namespace Lornetec.PDF.PDFium
             }
 
             [DllImport(LibraryName, SetLastError = true)]
-            private static extern double FPDF_GetPageWidth(HFPDFPage hFPDFPage);
+            internal static extern double FPDF_GetPageWidth(HFPDFPage hFPDFPage);
 
             [DllImport(LibraryName, SetLastError = true)]
-            private static extern double FPDF_GetPageHeight(HFPDFPage hFPDFPage);
+            internal static extern double FPDF_GetPageHeight(HFPDFPage hFPDFPage);
 
             /// <summary>
             /// Neither native call is checked for failure. The size is returned exactly as PDFium
@@ -1220,7 +1220,7 @@ namespace Lornetec.PDF.PDFium
                 // Raw pointers are passed, so the managed page handles give no lifetime protection
                 // during the call by themselves.
                 var success = FPDFImageObj_SetBitmap(
-                    pages: loadedPages.Select(x => (nint)x).ToArray(),
+                    pages: loadedPages.Select(x => (nint)x.DangerousGetHandle()).ToArray(),
                     count: loadedPages.Length,
                     imageObject: hFPDFPageObjectImage,
                     bitmap: hFPDFBitmap

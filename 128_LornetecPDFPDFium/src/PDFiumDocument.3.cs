@@ -38,15 +38,15 @@ namespace Lornetec.PDF.PDFium
                 // The static constructor sets up the logger first, because the
                 // PDFiumLibraryWrapper constructor logs with it before initialising the native
                 // library.
-                YGyerR2TpGS = LogManager.GetLogger(typeof(API));
+                Log = LogManager.GetLogger(typeof(API));
                 // The delegates are kept in static fields, so they stay alive while native code
                 // may call them back.
-                mIcertBeWDB = ReadFPDFStreamFromUnmanagedCode;
-                DyieruZ1daI = new ConcurrentDictionary<IntPtr, Exception>();
-                nV1erUfEO0s = Write;
+                ReadDataCallback = FPDF_LoadCustomDocument_ReadData;
+                _streamWriteExceptionByStreamPtr = new ConcurrentDictionary<IntPtr, Exception>();
+                WriteStreamCallbackDelegate = WriteStreamCallback;
                 // Creating the wrapper calls FPDF_InitLibrary once per process, before any other
                 // API member can be used.
-                Mx1erprHpig = new PDFiumLibraryWrapper();
+                LibraryWrapper = new PDFiumLibraryWrapper();
             }
 
             /// <summary>
@@ -557,11 +557,11 @@ namespace Lornetec.PDF.PDFium
                     // No fill gives FILLMODE_NONE. NonZero gives WINDING, and any other fill mode
                     // gives ALTERNATE (even-odd).
                     PathConstants.FillMode fillMode = path.Fill == null
-                        ? PathConstants.FillMode.FPDF_FILLMODE_NONE
-                        : path.Fill.FillMode == FillMode.NonZero
-                            ? PathConstants.FillMode.FPDF_FILLMODE_WINDING
-                            : PathConstants.FillMode.FPDF_FILLMODE_ALTERNATE;
-                    FPDFPath_SetDrawMode(hFPDFPageObjectPath, fillMode, stroke: path.Stroke != null);
+                        ? PathConstants.FillMode.NoFill
+                        : path.Fill.FillMode == FillMode.Winding
+                            ? PathConstants.FillMode.Winding
+                            : PathConstants.FillMode.Alternate;
+                    FPDFPath_SetDrawMode(hFPDFPageObjectPath, fillMode, strokeEnabled: path.Stroke != null);
 
                     if (path.Fill != null)
                     {
@@ -655,7 +655,7 @@ namespace Lornetec.PDF.PDFium
             public static Rectangle<int>? FPDF_GetGlyphCharBox(HUnownedFPDFFont hFpdfFont, char unicode)
             {
                 // A zero return means PDFium has no box for this glyph, and null is returned.
-                if (m0PerOCVI3W(hFpdfFont, unicode, out int left, out int right, out int bottom,
+                if (FPDF_GetGlyphCharBoxNative(hFpdfFont, unicode, out int left, out int bottom, out int right,
                     out int top) == 0)
                 {
                     return default(Rectangle<int>?);
@@ -1015,7 +1015,7 @@ namespace Lornetec.PDF.PDFium
                 [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
                 protected override bool ReleaseHandle()
                 {
-                    FPDF_CloseClipPath(handle);
+                    FPDF_DestroyClipPathNative(handle);
                     return true;
                 }
             }
@@ -1036,7 +1036,7 @@ namespace Lornetec.PDF.PDFium
             {
                 public PDFiumLibraryWrapper()
                 {
-                    YGyerR2TpGS.Debug("Native pdfium library file resolved to: pdfium");
+                    Log.Debug("Native pdfium library file resolved to: pdfium");
                     FPDF_InitLibrary();
                 }
 

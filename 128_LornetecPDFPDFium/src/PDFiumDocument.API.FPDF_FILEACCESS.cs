@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace Lornetec.PDF.PDFium
 {
@@ -15,7 +16,8 @@ namespace Lornetec.PDF.PDFium
                 // C "unsigned long": pointer-sized on 64-bit Unix, 4 bytes plus padding on Windows.
                 public nuint m_FileLength;
                 public IntPtr m_GetBlock;
-                public IntPtr m_Param;
+                // A GCHandle is one pointer-sized value, laid out like the native void* m_Param.
+                public GCHandle m_Param;
             }
         }
     }

@@ -28,7 +28,7 @@ namespace Lornetec.PDF.PDFium
                 {
                     // The rectangle is built in native coordinates first and only then moved by
                     // the change of basis.
-                    var rect = new Rectangle(Left, Right, Top, Bottom, intercept: true);
+                    var rect = new Rectangle(Left, Right, Top, Bottom, ignoreSanityChecks: true);
                     return changeOfBasis * rect;
                 }
 

@@ -82,7 +82,7 @@ namespace Lornetec.PDF.PDFium
                                 // We were trying to draw a subpath, but it
                                 // wasn't closed. Emit the subpath and start
                                 // anew.
-                                yield return destBuilder.Finish(closed: false);
+                                yield return destBuilder.Finish(closeSubpath: false);
                             }
 
                             destBuilder.ResetTo(convertedPoint);
@@ -97,7 +97,7 @@ namespace Lornetec.PDF.PDFium
                         // Note that this is CLOSING the subpath. Whereas other
                         // segments might not be closing the subpath if they are
                         // not closing anything themselves.
-                        yield return destBuilder.Finish(closed: true);
+                        yield return destBuilder.Finish(closeSubpath: true);
                         isOpened = false;
                     }
 
@@ -107,7 +107,7 @@ namespace Lornetec.PDF.PDFium
                 // An unclosed subpath at the end of the points is still yielded, marked open.
                 if (isOpened)
                 {
-                    yield return destBuilder.Finish(closed: false);
+                    yield return destBuilder.Finish(closeSubpath: false);
                 }
             }
         }

@@ -30,18 +30,18 @@ namespace Lornetec.PDF.PDFium
 			/// <summary>
 			///     Whether glyphs in the font are slanted.
 			/// </summary>
-			public bool IsItalic => vHBeHsY3Z6s;
+			public bool IsItalic => isItalic;
 
 			/// <summary>
 			///     Whether the font is embedded in the document.
 			/// </summary>
-			public bool IsEmbedded => PsUeHxbIh58;
+			public bool IsEmbedded => isEmbedded;
 
 			/// <summary>
 			///     Whether the font is one of the standard fonts.
 			/// https://en.wikipedia.org/wiki/Portable_Document_Format#Standard_Type_1_Fonts_(Standard_14_Fonts)
 			/// </summary>
-			public bool IsStandard => rooeHRdd00d;
+			public bool IsStandard => isStandard;
 
 			#endregion
 
@@ -51,21 +51,21 @@ namespace Lornetec.PDF.PDFium
 				int fontId, string fontName, string fontFamily, int ascent, int descent,
 				bool isBold, bool isItalic, bool isEmbedded, bool isStandard)
 			{
-				orUeHQaECqy = fontId;
-				qlueHnnpyCE = fontName;
-				i4ceHVbo9Na = fontFamily;
-				UQHeH83gtVc = ascent;
-				y2NeHONF35F = descent;
-				doUeH2eSV1K = isBold;
-				vHBeHsY3Z6s = isItalic;
-				PsUeHxbIh58 = isEmbedded;
-				rooeHRdd00d = isStandard;
+				fontId = fontId;
+				fontName = fontName;
+				fontFamily = fontFamily;
+				ascent = ascent;
+				descent = descent;
+				isBold = isBold;
+				isItalic = isItalic;
+				isEmbedded = isEmbedded;
+				isStandard = isStandard;
 			}
 
 			static FontDescriptor()
 			{
-				Mv4eHtFuZUK = new();
-				RJKeHuSA2i1 = new[] { 3, 1, 2, 4 };
+				fontNameSubstitutions = new();
+				standardFontIds = new[] { 3, 1, 2, 4 };
 			}
 
 			#endregion
@@ -165,7 +165,7 @@ namespace Lornetec.PDF.PDFium
 				// suffice and slot 0 stays empty.
 				var propertyValues = new string[5];
 				var scores = new double[5];
-				foreach (var (propertyName, index) in RJKeHuSA2i1.Select((n, i) => (n, i)))
+				foreach (var (propertyName, index) in standardFontIds.Select((n, i) => (n, i)))
 				{
 					var property = API.FPDFText_GetFontStringProperty(hFpdfTextPage, fontCharIndex, propertyName);
 					if (!HasUsableName(property))
@@ -227,7 +227,7 @@ namespace Lornetec.PDF.PDFium
 			private static string ConvertNameToFamily(string name)
 			{
 				// Results are cached per raw name, so each name is parsed only once.
-				if (Mv4eHtFuZUK.TryGetValue(name, out var familyName))
+				if (fontNameSubstitutions.TryGetValue(name, out var familyName))
 					return familyName;
 
 				var uppercasedName = name.ToUpperInvariant();
@@ -258,7 +258,7 @@ namespace Lornetec.PDF.PDFium
 					superiorFamily = superiorFamily[..lastIndex].Trim();
 				}
 
-				Mv4eHtFuZUK[name] = superiorFamily;
+				fontNameSubstitutions[name] = superiorFamily;
 				return superiorFamily;
 			}
 

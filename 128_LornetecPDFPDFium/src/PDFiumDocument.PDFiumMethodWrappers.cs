@@ -168,7 +168,7 @@ namespace Lornetec.PDF.PDFium
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
                 uint red, green, blue, alpha;
-                if (!FPDFPageObj_GetFillColor(hFPDFPageObjectPath, out red, out green, out blue, out alpha))
+                if (!FPDFPageObj_GetFillColorNative(hFPDFPageObjectPath, out red, out green, out blue, out alpha))
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -363,7 +363,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                var hFPDFFont = FPDFText_LoadFont(
+                var hFPDFFont = FPDFText_LoadFontNative(
                     hFPDFDocument,
                     fontData,
                     (uint)fontData.Length,
@@ -474,7 +474,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 var result = new FPDF_RECTF();
-                var success = FPDFPage_GetMediaBox(
+                var success = FPDFPage_GetMediaBoxNative(
                     hFPDFPage,
                     out result.Left,
                     out result.Bottom,
@@ -508,7 +508,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 var result = new FPDF_RECTF();
-                var success = FPDFPage_GetCropBox(
+                var success = FPDFPage_GetCropBoxNative(
                     hFPDFPage,
                     out result.Left,
                     out result.Bottom,
@@ -541,7 +541,7 @@ namespace Lornetec.PDF.PDFium
                 FPDF_RECTF box
                 )
             {
-                FPDFPage_SetMediaBox(hFPDFPage, box.Left, box.Bottom, box.Right, box.Top);
+                FPDFPage_SetMediaBoxNative(hFPDFPage, box.Left, box.Bottom, box.Right, box.Top);
             }
 
             public static void FPDFPage_SetCropBox(
@@ -549,7 +549,7 @@ namespace Lornetec.PDF.PDFium
                 FPDF_RECTF box
                 )
             {
-                FPDFPage_SetCropBox(hFPDFPage, box.Left, box.Bottom, box.Right, box.Top);
+                FPDFPage_SetCropBoxNative(hFPDFPage, box.Left, box.Bottom, box.Right, box.Top);
             }
             
             /// <summary>
@@ -940,7 +940,7 @@ namespace Lornetec.PDF.PDFium
                 // The first attempt uses a 40-character buffer. The native call returns the length
                 // the property needs, which may exceed what was written.
                 var buffer = new StringBuilder(40);
-                var result = FPDFText_GetFontStringProperty(
+                var result = FPDFText_GetFontStringPropertyNative(
                     hFPDFTextPage, fontId, fontProperty, buffer, 40);
 
                 // A result larger than the capacity means the value did not fit and the buffer
@@ -956,7 +956,7 @@ namespace Lornetec.PDF.PDFium
                     // gives a buffer of 58.
                     var newBufferLength = result + 1;
                     buffer = new StringBuilder((int)newBufferLength);
-                    result = FPDFText_GetFontStringProperty(
+                    result = FPDFText_GetFontStringPropertyNative(
                         hFPDFTextPage, fontId, fontProperty, buffer, newBufferLength);
                     Assert.That(result <= newBufferLength, "intResult <= bufferLength");
                 }
@@ -988,14 +988,14 @@ namespace Lornetec.PDF.PDFium
                 // actually needs, and the loop below grows the buffer to that size.
                 var buffer = new byte[16];
                 var bufferLength = buffer.Length;
-                var result = FPDFPageObj_GetBlendMode(hFPDFPageObject, bufferLength, buffer);
+                var result = FPDFPageObj_GetBlendModeNative(hFPDFPageObject, bufferLength, buffer);
                 // The loop repeats until a call's reported length fits the buffer it was given.
                 // Each retry uses exactly the reported size.
                 while (result > bufferLength)
                 {
                     bufferLength = result;
                     buffer = new byte[bufferLength];
-                    result = FPDFPageObj_GetBlendMode(hFPDFPageObject, bufferLength, buffer);
+                    result = FPDFPageObj_GetBlendModeNative(hFPDFPageObject, bufferLength, buffer);
                 }
                 // Only the reported number of bytes is decoded, read as ASCII.
                 return Encoding.ASCII.GetString(buffer, 0, result);
@@ -1035,7 +1035,7 @@ namespace Lornetec.PDF.PDFium
             {
                 var matrix = new FPDF_MATRIXF();
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (!FPDFPath_GetMatrix(hFPDFPageObjectPath, matrix))
+                if (!FPDFPath_GetMatrixNative(hFPDFPageObjectPath, matrix))
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -1053,7 +1053,7 @@ namespace Lornetec.PDF.PDFium
             {
                 var matrix = new FPDF_MATRIXF();
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (!FPDFText_GetMatrix(hFPDFPageObjectText, matrix))
+                if (!FPDFText_GetMatrixNative(hFPDFPageObjectText, matrix))
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -1071,7 +1071,7 @@ namespace Lornetec.PDF.PDFium
             {
                 var matrix = new FPDF_MATRIXF();
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (!FPDFImageObj_GetMatrix(hFPDFPageObjectImage, matrix))
+                if (!FPDFImageObj_GetMatrixNative(hFPDFPageObjectImage, matrix))
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -1123,7 +1123,7 @@ namespace Lornetec.PDF.PDFium
                 )
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (!FPDFImageObj_SetMatrixNative(hFPDFPageObjectImage, matrix))
+                if (!FPDFImageObj_SetMatrixNative(hFPDFPageObjectImage, matrix.A, matrix.B, matrix.C, matrix.D, matrix.E, matrix.F))
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
@@ -1140,7 +1140,7 @@ namespace Lornetec.PDF.PDFium
             {
                 // The segment count sizes the buffer for the point data, so both must describe the
                 // same path.
-                var segmentCount = FPDFPath_CountSegments(hFPDFPageObjectPath);
+                var segmentCount = FPDFPath_GetPointCountNative(hFPDFPageObjectPath);
                 if (segmentCount == 0)
                 {
                     // An empty path returns a shared empty array without calling the native point
@@ -1149,65 +1149,11 @@ namespace Lornetec.PDF.PDFium
                 }
                 var pathPoints = new FPDF_PATH_POINT[segmentCount];
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                if (!FPDFPath_GetPoints(hFPDFPageObjectPath, pathPoints))
+                if (!FPDFPath_GetPointsNative(hFPDFPageObjectPath, pathPoints))
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();
                 }
                 return pathPoints;
-            }
-
-            private static IEnumerable<Subpath> GetSubpaths(
-                HFPDFPageObject.Path hFPDFPageObjectPath,
-                AffineTransform changeOfBasis
-                )
-            {
-                // Subpath stays null until the first move-start point. A line, curve or close
-                // point before it fails the Assert.Known check.
-                Subpath subpath = null;
-                foreach (var point in FPDFPath_GetPoints(hFPDFPageObjectPath))
-                {
-                    var isMoveStart = (point._type & (byte)PathConstants.PointType.MoveStart) != 0;
-                    var isClose = (point._type & (byte)PathConstants.PointType.Close) != 0;
-                    var is3rdControlPoint = (point._type & (byte)PathConstants.PointType.Bezier)
-                                             != 0;
-                    var is2ndControlPoint = (point._type & (byte)PathConstants.PointType.Bezier)
-                                             != 0;
-                    var isLine = point._type == (byte)PathConstants.PointType.Line;
-
-                    // Only the point kinds that change the subpath are mapped through
-                    // changeOfBasis. The other points are only checked by the assertion in the
-                    // else branch.
-                    if (isMoveStart || isLine || is2ndControlPoint || isClose)
-                    {
-                        var (x, y) = changeOfBasis.Map(point.X, point.Y);
-                        if (isMoveStart)
-                        {
-                            // A move-start point that also carries the close flag starts a subpath
-                            // already marked closed.
-                            subpath = new Subpath(new Vector2(x, y), closed: isClose);
-                            continue;
-                        }
-                        Assert.Known(subpath);
-                        if (isLine || is2ndControlPoint)
-                        {
-                            subpath.AppendLine(new Vector2(x, y));
-                            continue;
-                        }
-                        if (isClose)
-                        {
-                            subpath.Close();
-                            // A subpath is yielded only when a close point is reached, so points
-                            // after the last close are not returned. Evaluation is lazy: the
-                            // points are read when the caller enumerates.
-                            yield return subpath;
-                            continue;
-                        }
-                    }
-                    else
-                    {
-                        Assert.That(is3rdControlPoint, "is3rdControlPoint");
-                    }
-                }
             }
 
             /// <summary>
@@ -1225,21 +1171,21 @@ namespace Lornetec.PDF.PDFium
                 AffineTransform changeOfBasis
                 )
             {
-                var fillMode = FPDFPath_GetDrawMode(hFPDFPageObjectPath);
+                var fillMode = FPDFPath_GetFillModeNative(hFPDFPageObjectPath);
                 FillSettings fillSettings = null;
                 // FillMode.None leaves fillSettings null, which marks the path as unfilled. The
                 // fill colour is read only for filled paths.
-                if (fillMode != PathConstants.FillMode.None)
+                if (fillMode != PathConstants.FillMode.NoFill)
                 {
                     // The engine's Alternate mode maps to EvenOdd, and every other non-None mode
                     // maps to NonZero.
                     fillSettings = new FillSettings(
                         FPDFPageObj_GetFillColor(hFPDFPageObjectPath),
                         fillMode == PathConstants.FillMode.Alternate
-                            ? FillMode.EvenOdd
-                            : FillMode.NonZero);
+                            ? FillMode.Alternate
+                            : FillMode.Winding);
                 }
-                var stroked = FPDFPath_IsStroked(hFPDFPageObjectPath);
+                var stroked = FPDFPath_GetStrokeEnabledNative(hFPDFPageObjectPath);
                 StrokeSettings strokeSettings = null;
                 // Stroke colour, width, join and cap are read only when the path is stroked.
                 // Otherwise strokeSettings stays null.
@@ -1247,16 +1193,16 @@ namespace Lornetec.PDF.PDFium
                 {
                     strokeSettings = new StrokeSettings(
                         FPDFPageObj_GetStrokeColor(hFPDFPageObjectPath),
-                        FPDFPageObj_GetStrokeWidth(hFPDFPageObjectPath),
-                        PathConstants.Convert(FPDFPageObj_GetLineJoin(hFPDFPageObjectPath)),
-                        PathConstants.Convert(FPDFPageObj_GetLineCap(hFPDFPageObjectPath)));
+                        FPDFPath_GetLineWidthNative(hFPDFPageObjectPath),
+                        cap: PathConstants.Convert(FPDFPath_GetLineCapNative(hFPDFPageObjectPath)),
+                        join: PathConstants.Convert(FPDFPath_GetLineJoinNative(hFPDFPageObjectPath)));
                 }
                 var blendMode = FPDFPageObj_GetBlendMode(hFPDFPageObjectPath);
                 var result = Lornetec.PDF.Common.Drawing.Path
                     .New(fillSettings, strokeSettings, blendMode);
                 // GetSubpaths is lazy, so the native points are read when Add enumerates it, while
                 // the path handle must still be valid.
-                return result.Add(GetSubpaths(hFPDFPageObjectPath, changeOfBasis));
+                return result.Add(EnumerateSubpaths(hFPDFPageObjectPath, changeOfBasis));
             }
         }
     }

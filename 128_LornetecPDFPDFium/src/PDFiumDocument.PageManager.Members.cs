@@ -18,6 +18,26 @@ namespace Lornetec.PDF.PDFium
         /// </summary>
         private partial class PageManager
         {
+            /// <summary>
+            /// True once disposal has begun (the page was removed or the document is closing);
+            /// enumerations skip such page managers.
+            /// </summary>
+            public bool DisposalStarted
+            {
+                get
+                {
+                    try
+                    {
+                        ThrowIfDisposalStarted();
+                        return false;
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        return true;
+                    }
+                }
+            }
+
             /// <summary>Loads the native page now, so load failures surface to the caller.</summary>
             public void EnsurePageIsLoadedFromNativeDocument()
             {

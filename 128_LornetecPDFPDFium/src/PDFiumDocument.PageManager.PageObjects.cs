@@ -284,7 +284,7 @@ namespace Lornetec.PDF.PDFium
 
                 public Content.PathAndTransform PathAndTransform { get; }
 
-                public override Rectangle Bounds => Path.Bounds;
+                public override Rectangle Bounds => Rectangle.BoundingRectangle(Path.Subpaths.SelectMany(subpath => subpath.Points));
                 public override Path RawUntransformedPath => PathAndTransform.Path;
                 public override Path Path => PathAndTransform.Transform * PathAndTransform.Path;
                 public override AffineTransform Transform => PathAndTransform.Transform;

@@ -612,7 +612,7 @@ namespace Lornetec.PDF.PDFium
 								// protection; in that case the save is non-incremental but keeps
 								// the security settings.
 								PDFiumDocument.API.SaveOptions flags =
-									removeProtection ? PDFiumDocument.API.SaveOptions.RemoveSecurity : PDFiumDocument.API.SaveOptions.NoIncremental;
+									removeProtection ? PDFiumDocument.API.SaveOptions.RemoveSecurity : PDFiumDocument.API.SaveOptions.DoNotIncrementalSave;
 								if (versionOverride.HasValue)
 									PDFiumDocument.API.FPDF_SaveAsCopyWithVersion(this.handle, outputStream, flags,
 										(PDFiumDocument.API.PDFFileVersion) versionOverride.Value);

@@ -52,6 +52,20 @@ namespace Lornetec.PDF.PDFium
             _pendingStreamReadError = new ThreadLocal<IOException>();
         }
 
+        /// <summary>
+        /// A stream read error registered on this thread during the failed call (see
+        /// <see cref="RegisterStreamReadError"/>) is taken over as <see cref="StreamReadError"/>.
+        /// </summary>
+        public PDFiumMethodFailedException(string methodName, PdfiumErrorKind pdfiumError, int errorCode, string description)
+            : base($"PDFium method `{methodName}` failed ({pdfiumError}, error code {errorCode}): {description}")
+        {
+            _methodName = methodName;
+            _pdfiumError = pdfiumError;
+            _errorCode = errorCode;
+            _description = description;
+            _streamReadError = TakeStreamReadError();
+        }
+
         public string MethodName => _methodName;
         private readonly string _methodName;
 

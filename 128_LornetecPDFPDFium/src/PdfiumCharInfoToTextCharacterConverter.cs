@@ -85,7 +85,7 @@ namespace Lornetec.PDF.PDFium
             foreach (int i in IterateTextIndices(charInfos))
             {
                 ref FPDF_EXT_CHARINFO ch = ref charInfos[i];
-                Debug.Assert(!(bool) ch.IsGenerated);
+                Debug.Assert(ch.IsGenerated == 0);
                 var textCharacter = TextCharacterFromCharInfo(in ch, i, pageRotation);
                 // Both line-break steps run before the new character is added, so numProcessed is
                 // its future index and textCharacters[numProcessed - 1] is the character before
@@ -354,7 +354,7 @@ namespace Lornetec.PDF.PDFium
             var textMatrix = charInfo.Matrix;
             // Fast path for an unmatrixed character on an unrotated page. Only the matrix
             // translation E and F is added before the change of basis.
-            if (charInfo.MatrixId == 0 && pageRotation == PageRotation.None)
+            if (charInfo.MatrixId == 0 && pageRotation == PageRotation.NoRotation)
             {
                 // We do not need any special processing here.
                 (charBoxLeft, charBoxBottom) = TransformXY(

@@ -327,7 +327,9 @@ namespace Lornetec.Licensing.Activation.Activator
 
             // A tampered store is handled like an empty one: the state is cleared and recovery
             // keys may be tried.
-            if (snapshot.Status == LicenseStatus.Missing || snapshot.Status == LicenseStatus.BadSignature)
+            // A damaged (Malformed) licence carries no activation, so it is handled the same way.
+            if (snapshot.Status == LicenseStatus.Missing || snapshot.Status == LicenseStatus.BadSignature
+                || snapshot.Status == LicenseStatus.Malformed)
             {
                 Log.Debug($"No usable persistent license ({snapshot.Status}).");
                 CleanupActivation();

@@ -88,7 +88,7 @@ internal static class AdjacentListInserter
                 _ => throw new InvalidCaseException(listMarker)
             };
 
-            list.Add(newList);
+            list.Add((HtmlElement)newList);
             list = newList;
             --level;
         }
@@ -132,7 +132,7 @@ internal static class AdjacentListInserter
 
             // This mirrors the preceding case at the front, so new lists and the paragraph go
             // before any existing items.
-            list.AddFirst(newList);
+            list.AddFirst((HtmlElement)newList);
             list = newList;
             --level;
         }

@@ -62,7 +62,7 @@ namespace Lornetec.Html.Compare.AcceptReject
         {
             // Only changed tables, rows and cells get a group id. Unchanged ones are left without
             // an id, so the search can go into their children.
-            if (container.ChangeType == ChangeType.None)
+            if (((IRevisable)container).ChangeType == ChangeType.None)
                 return;
 
             groupIdGenerator.Generate(container.Attributes);

@@ -155,8 +155,8 @@ namespace Lornetec.Html.Compare.Comparison
                         StringDiffMatching.GetBipartiteEdges(leftWeights, rightWeights).ToList(), leftWeights,
                         rightWeights), leftChildren, rightChildren)
                 .ToAlignmentPairs(leftWeights.Length, rightWeights.Length)
-                .GroupByConnectedComponents(leftChildren, rightChildren)
-                .ToGroups()
+                .GroupByConnectedComponents()
+                .ToGroups(leftChildren, rightChildren)
                 .ToList();
 
         }

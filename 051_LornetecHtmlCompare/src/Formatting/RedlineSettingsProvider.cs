@@ -18,25 +18,33 @@ internal static class RedlineSettingsProvider
         TextDeletion = new RedlineTextStyle
         {
             TextColor = ColorTranslator.FromHtml("#B5082E"),
-            Strikethrough = StrikethroughStyle.Character
+            Emphasis = TextEmphasis.None,
+            Underline = UnderlineStyle.None,
+            Strikethrough = StrikethroughStyle.SingleLine
         },
 
         TextInsertion = new RedlineTextStyle
         {
             TextColor = ColorTranslator.FromHtml("#376E96"),
-            Underline = UnderlineStyle.Character
+            Emphasis = TextEmphasis.None,
+            Underline = UnderlineStyle.SingleLine,
+            Strikethrough = StrikethroughStyle.None
         },
 
         TextMoveFrom = new RedlineTextStyle
         {
             TextColor = ColorTranslator.FromHtml("#008002"),
-            Strikethrough = StrikethroughStyle.Character
+            Emphasis = TextEmphasis.None,
+            Underline = UnderlineStyle.None,
+            Strikethrough = StrikethroughStyle.SingleLine
         },
 
         TextMoveTo = new RedlineTextStyle
         {
             TextColor = ColorTranslator.FromHtml("#008001"),
-            Underline = UnderlineStyle.Character
+            Emphasis = TextEmphasis.None,
+            Underline = UnderlineStyle.SingleLine,
+            Strikethrough = StrikethroughStyle.None
         }
     };
     #endregion

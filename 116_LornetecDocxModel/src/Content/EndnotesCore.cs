@@ -3,7 +3,6 @@ using System.Linq;
 using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Ids;
 using Lornetec.Xml;
-using XNames = Lornetec.Docx.Schema.XNames;
 using Lornetec.Docx.Model.Notes;
 using JetBrains.Annotations;
 

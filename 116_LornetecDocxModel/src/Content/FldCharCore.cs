@@ -3,7 +3,6 @@ using System.Linq;
 using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Content
 {

@@ -4,7 +4,6 @@ using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Notes;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Content
 {

@@ -5,7 +5,6 @@ using Lornetec.Docx.Model.Ids;
 using Lornetec.Docx.Model.Notes;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Content
 {

@@ -4,6 +4,7 @@ using static Lornetec.Docx.Schema.XNames.W;
 using XName = Lornetec.Xml.XName;
 using XElement = Lornetec.Xml.XElement;
 using XAttribute = Lornetec.Xml.XAttribute;
+using Lornetec.Xml;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using Lornetec.Utilities.NetStandard.Chars;
 using Lornetec.Xml;
 using System.Collections.Generic;
 using Lornetec.Docx.Schema;
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Content;
 

@@ -5,7 +5,6 @@ using Lornetec.Docx.Model.Styles;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
 using Lornetec.Xml;
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Content;
 

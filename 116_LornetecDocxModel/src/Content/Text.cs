@@ -4,7 +4,6 @@ using System.Text;
 using Lornetec.Docx.Model.Extensions;
 using Lornetec.Docx.Model.Parsers;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
-using XNames = Lornetec.Docx.Schema.XNames;
 using Lornetec.Xml;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Docx.Schema;

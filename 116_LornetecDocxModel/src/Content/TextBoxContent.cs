@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Content;
 

@@ -12,7 +12,7 @@ namespace Lornetec.Docx.Model.Parsers;
 
 public static class Conversions
 {
-    public static bool? StOnOffToBool(IReadOnlyXAttribute? attribute)
+    public static bool? StOnOffToBool(this IReadOnlyXAttribute? attribute)
     {
         if (attribute == null)
             return null;
@@ -31,14 +31,14 @@ public static class Conversions
     }
 
     [return: NotNullIfNotNull(nameof(element))]
-    public static bool? CtOnOffToBool(IReadOnlyXElement? element)
+    public static bool? CtOnOffToBool(this IReadOnlyXElement? element)
     {
         // An element with no val attribute means on, so a bare element gives true.
         return element == null ? null : StOnOffToBool(element.Attribute(W.val)) ?? true;
     }
 
     [return: NotNullIfNotNull(nameof(value))]
-    public static XAttribute? ToStOnOff(XName name, bool? value)
+    public static XAttribute? ToStOnOff(this XName name, bool? value)
     {
         if (value == null)
             return null;
@@ -46,7 +46,7 @@ public static class Conversions
     }
 
     [return: NotNullIfNotNull(nameof(value))]
-    public static XElement? ToCtOnOff(XName name, bool? value)
+    public static XElement? ToCtOnOff(this XName name, bool? value)
     {
         if (value == null)
             return null;
@@ -55,50 +55,50 @@ public static class Conversions
     }
 
     [return: NotNullIfNotNull(nameof(element))]
-    public static string? FromCtString(IReadOnlyXElement? element)
+    public static string? FromCtString(this IReadOnlyXElement? element)
     {
         return element?.Attribute(W.val).AssertNotNull().Value;
     }
 
     [return: NotNullIfNotNull(nameof(value))]
-    public static XElement? ToCtString(XName name, string? value)
+    public static XElement? ToCtString(this XName name, string? value)
     {
         return value == null ? null : new XElement(name, new XAttribute(W.val, value));
     }
 
     [return: NotNullIfNotNull(nameof(element))]
-    public static int? FromCtDecimal(IReadOnlyXElement? element)
+    public static int? FromCtDecimal(this IReadOnlyXElement? element)
     {
         // The value is read as a double and then cast, so "3.0" and "3.7" both give 3.
         return element == null ? null : (int)double.Parse(element.Attribute(W.val).AssertNotNull().Value, CultureInfo.InvariantCulture);
     }
 
     [return: NotNullIfNotNull(nameof(value))]
-    public static XElement? ToCtDecimal(XName name, int? value)
+    public static XElement? ToCtDecimal(this XName name, int? value)
     {
         return value == null ? null : new XElement(name, new XAttribute(W.val, value.Value.ToString(CultureInfo.InvariantCulture)));
     }
 
     [return: NotNullIfNotNull(nameof(element))]
-    public static RelationshipId? FromCtRel(IReadOnlyXElement? element)
+    public static RelationshipId? FromCtRel(this IReadOnlyXElement? element)
     {
         return element == null ? null : ParseRelationshipId(element.Attribute(R.id).AssertNotNull());
     }
 
     [return: NotNullIfNotNull(nameof(attribute))]
-    public static RelationshipId? ParseRelationshipId(IReadOnlyXAttribute? attribute)
+    public static RelationshipId? ParseRelationshipId(this IReadOnlyXAttribute? attribute)
     {
         return attribute == null ? null : RelationshipId.From(attribute.Value);
     }
 
-    public static T ParseEnum<T>(IReadOnlyXAttribute? attribute)
+    public static T ParseEnum<T>(this IReadOnlyXAttribute? attribute)
         where T : Enum
     {
         // Matching ignores case, so camel-case attribute values map onto the enum member names.
         return (T)Enum.Parse(typeof(T), attribute.AssertNotNull().Value, ignoreCase: true);
     }
 
-    public static T? ParseEnumOrNull<T>(IReadOnlyXAttribute? attribute)
+    public static T? ParseEnumOrNull<T>(this IReadOnlyXAttribute? attribute)
         where T : struct
     {
         // Both a missing attribute and an unknown name give null instead of throwing; matching
@@ -107,12 +107,12 @@ public static class Conversions
     }
 
     [return: NotNullIfNotNull(nameof(attribute))]
-    public static int? ParseIntOrNull(IReadOnlyXAttribute? attribute)
+    public static int? ParseIntOrNull(this IReadOnlyXAttribute? attribute)
     {
         return attribute == null ? null : ParseInt(attribute);
     }
 
-    public static int ParseInt(IReadOnlyXAttribute? attribute)
+    public static int ParseInt(this IReadOnlyXAttribute? attribute)
     {
         // The value is read as a double and then cast, so any fractional part is dropped rather
         // than rejected.
@@ -126,7 +126,7 @@ public static class Conversions
     }
 
     [return: NotNullIfNotNull(nameof(value))]
-    public static XElement? ToValElementIfNotNull(XName name, object? value)
+    public static XElement? ToValElementIfNotNull(this XName name, object? value)
     {
         return value == null ? null : new XElement(name, new XAttribute(W.val, Stringify(value)));
     }
@@ -143,7 +143,7 @@ public static class Conversions
     }
 
     [return: NotNullIfNotNull(nameof(attribute))]
-    public static int? ParseTwipsOrNull(IReadOnlyXAttribute? attribute)
+    public static int? ParseTwipsOrNull(this IReadOnlyXAttribute? attribute)
     {
         // A missing attribute and an empty value both give null; any other text that none of the
         // three forms reads throws FormatException.
@@ -154,7 +154,7 @@ public static class Conversions
     /// Tries a plain integer first, then a measure with units, then a decimal truncated toward
     /// zero, so "1440" stays 1440 and "12.7" becomes 12.
     /// </summary>
-    public static int ParseTwips(IReadOnlyXAttribute attribute)
+    public static int ParseTwips(this IReadOnlyXAttribute attribute)
     {
         var str = attribute.Value;
 
@@ -170,7 +170,7 @@ public static class Conversions
         throw new FormatException("cannot parse ST_TwipsMeasure: " + str);
     }
 
-    public static IMeasureOrPercent ParseMeasureOrPercent(IReadOnlyXAttribute? attribute)
+    public static IMeasureOrPercent ParseMeasureOrPercent(this IReadOnlyXAttribute? attribute)
     {
         var str = attribute.AssertNotNull().Value;
 

@@ -33,6 +33,7 @@ namespace Lornetec.Licensing.Tests
             Directory.CreateDirectory(_directory);
             _container.Load(new LicenseValidationModule(), new LicenseActivationModule());
             _container.Builder.RegisterInstance(new FixedLicensePath(LicensePath)).As<Store.IPersistentLicensePathProvider>();
+            _container.Builder.RegisterInstance(new RefusingSignatureCheck()).As<Validation.IEncryptionWrapper>();
             _container.Builder.RegisterType<Validation.DesktopSystemFingerprintProvider>().As<Validation.ISystemFingerprintProvider>();
             _container.Builder.RegisterInstance(new Validation.OfflineLicenseValidatorConfig { IsValidProduct = name => name == "lornetec-compare" });
             _container.Builder.RegisterInstance(new LicenseActivatorConfig());
@@ -88,7 +89,7 @@ namespace Lornetec.Licensing.Tests
 
             var result = await activator.RenewIfDue(LicenseRenewalTrigger.Startup);
 
-            Assert.NotEqual(LicenseRenewalOutcome.Licensed, result.Outcome);
+            Assert.Equal(LicenseRenewalOutcome.NoCachedLicense, result.Outcome);
             Assert.False(activator.Activated);
         }
 

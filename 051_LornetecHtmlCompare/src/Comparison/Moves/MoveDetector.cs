@@ -130,10 +130,11 @@ internal class MoveDetector
         var encodings = new[] {left.Padding.Encoding, right.Padding.Encoding};
         char[] specialCharactrers = m_characterManager.GetAllSpecialCharacters();
         var characterOption = new CharacterOptions(
-            whitespaceCharacters: encodings.Concat(specialCharactrers).ToArray(),
-            nullLabelBoundaries: CharSet.Empty,
-            sentinelCharacters: Array.Empty<char>(),
-            atomicCharacters: encodings);
+            AdditionalWordBoundaries: encodings.Concat(specialCharactrers).ToArray(),
+            GrammarAgnosticCharacters: Lornetec.Compare.Common.CharSet.Empty,
+            Sentinels: Array.Empty<char>(),
+            ParagraphDelimiters: encodings,
+            LocalCleanupStrategy: default(LocalCleanupStrategy));
 
         EditScript operations =
             SuffixAutomaton.DiffWithAdvancedMovesExtended(
@@ -179,7 +180,7 @@ internal class MoveDetector
 
     private static void ReplaceWithDelIns(EditScript script, ISkipListNode<Key, Operation> node)
     {
-        var replacement = new EditScript(node.Key);
+        var replacement = new EditScript(node.Key.Left, node.Key.Right);
         replacement.AppendDelIns(node.Value.Del, node.Value.Ins, default(DelInsLabel));
         script.ReplaceRange(replacement);
     }

@@ -35,8 +35,8 @@ internal class LeafCollectionBuilder
 	private LeafCollectionBuilder(UniqueCharacterManager charManager)
 	{
 		_converter = new AtomConverter(charManager);
-		_deletedLeaves = new PaddedLeafCollection(new List<IAtom>(), new List<LeafElement>(), charManager.GetSpecialCharacterFor((typeof(PaddedLeafCollection), ChangeType.Deleted)));
-		_insertedLeaves = new PaddedLeafCollection(new List<IAtom>(), new List<LeafElement>(), charManager.GetSpecialCharacterFor((typeof(PaddedLeafCollection), ChangeType.Inserted)));
+		_deletedLeaves = new PaddedLeafCollection(new List<IAtom>(), new List<LeafElement>(), new PaddingAtom(charManager.GetSpecialCharacterFor((typeof(PaddedLeafCollection), ChangeType.Deleted))));
+		_insertedLeaves = new PaddedLeafCollection(new List<IAtom>(), new List<LeafElement>(), new PaddingAtom(charManager.GetSpecialCharacterFor((typeof(PaddedLeafCollection), ChangeType.Inserted))));
 		_lastChangeType = default;
 	}
 
@@ -104,7 +104,7 @@ internal class LeafCollectionBuilder
 		switch (element)
 		{
 			case HtmlTextElement htmlTextElement:
-				Travel(htmlTextElement);
+				Travel((IRunContent)htmlTextElement);
 				return;
 			case IIndivisibleRunContent content:
 				Travel(content);

@@ -76,8 +76,8 @@ internal sealed class OperationToMoveAtomConverter {
         // this run.
         AddLandmark();
         AddInnerLandmark();
-        _result.AddRange(new ArraySegment<IAtom>(_left, _leftIndex, count)
-             .Zip(new ArraySegment<IAtom>(_right, _rightIndex, count))
+        _result.AddRange(EnumerableExtensions.Zip(new ArraySegment<IAtom>(_left, _leftIndex, count),
+             new ArraySegment<IAtom>(_right, _rightIndex, count))
              .Apply((left, right) => new MatchMoveAtom(left, right)));
         _leftIndex += count;
         _rightIndex += count;

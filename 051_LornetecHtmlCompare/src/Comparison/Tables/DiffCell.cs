@@ -30,7 +30,7 @@ namespace Lornetec.Html.Compare.Comparison.Tables
             // Slots left null here are skipped later when the rows are emitted.
             var diffCells = new DiffCell[result.RowCount, result.ColCount];
 
-            var indices = Itertools.Product(Enumerable.Range(0, result.RowCount), Enumerable.Range(0, result.ColCount));
+            var indices = Utilities.NetStandard.Extensions.EnumerableExtensions.Product(Enumerable.Range(0, result.RowCount), Enumerable.Range(0, result.ColCount));
 
             foreach (var (i, j) in indices)
             {

@@ -78,7 +78,7 @@ namespace Lornetec.Html.Compare.Comparison.Tables
             }
 
             // check whether cells are equal
-            return !left.Rows.Zip(right.Rows).Any(p =>
+            return !EnumerableExtensions.Zip(left.Rows, right.Rows).Any(p =>
                 p.Item1.Cells.ZipLongest(p.Item2.Cells).Any(q =>
                     q.Item1?.ColSpan != q.Item2?.ColSpan));
         }
@@ -89,11 +89,11 @@ namespace Lornetec.Html.Compare.Comparison.Tables
             // compared rows.
             var resultTable = (HtmlTable)right.CloneWithoutChildren();
 
-            foreach (var (leftRow, rightRow) in left.Rows.Zip(right.Rows))
+            foreach (var (leftRow, rightRow) in EnumerableExtensions.Zip(left.Rows, right.Rows))
             {
                 var diffRow = (HtmlTableRow)rightRow.CloneWithoutChildren();
 
-                foreach (var (leftCell, rightCell) in leftRow.Cells.Zip(rightRow.Cells))
+                foreach (var (leftCell, rightCell) in EnumerableExtensions.Zip(leftRow.Cells, rightRow.Cells))
                 {
                     var cell = htmlComparer.Compare(leftCell, rightCell);
                     diffRow.Add(cell);

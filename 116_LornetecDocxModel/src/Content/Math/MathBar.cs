@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Docx.Schema;
 using System.Linq;
 
 namespace Lornetec.Docx.Model.Content.Math
@@ -14,6 +16,26 @@ namespace Lornetec.Docx.Model.Content.Math
             // The revision is set again after the base copy, so the clone keeps its change mark.
             this.Revision = other.Revision;
         }
+
+        /// <summary>
+        /// Children are added in schema order (m:bar); the properties are written ahead of them.
+        /// </summary>
+        public MathBar(MathArgument argument, MathElementProperties properties)
+            : base(XNames.M.bar, properties)
+        {
+            Add(argument);
+        }
+
+        /// <summary>
+        /// Copies the name, properties and revision; the children only when withChildren is set.
+        /// </summary>
+        private MathBar(MathBar other, bool withChildren)
+            : base(other, withChildren)
+        {
+        }
+
+        public override DocxContentContainer CloneWithoutChildren() => new MathBar(this, withChildren: false);
+
         public override DocxContent Clone() => new MathBar(this);
     }
 }

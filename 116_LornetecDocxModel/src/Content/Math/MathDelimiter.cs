@@ -21,6 +21,33 @@ public class MathDelimiter : StyledMathElement
         Revision = other.Revision;
     }
 
+    /// <summary>
+    /// Children are added in schema order (m:d); the properties are written ahead of them.
+    /// </summary>
+    public MathDelimiter(IEnumerable<MathArgument> arguments, MathElementProperties properties)
+        : base(XNames.M.d, properties)
+    {
+        Add((IEnumerable<IDocxContent>)arguments);
+    }
+
+    /// <summary>
+    /// A delimiter around a single argument.
+    /// </summary>
+    public MathDelimiter(MathArgument argument, MathElementProperties properties)
+        : this(new[] { argument }, properties)
+    {
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathDelimiter(MathDelimiter other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathDelimiter(this, withChildren: false);
+
     public override DocxContent Clone()
     {
         return new MathDelimiter(this);

@@ -16,6 +16,20 @@ public abstract class MathElement : DocxContentContainer, IRevisable, IRevisionP
         Name = name;
     }
 
+    /// <summary>
+    /// Copies the name and revision, and the children when withChildren is set (children that
+    /// already have a parent are cloned as they are added).
+    /// </summary>
+    protected MathElement(MathElement other, bool withChildren = true)
+        : this(other.Name)
+    {
+        Revision = other.Revision;
+        if (withChildren)
+        {
+            Add(other.Elements());
+        }
+    }
+
     public DocxContent SetRevision(Revision tag)
     {
         Revision = tag;

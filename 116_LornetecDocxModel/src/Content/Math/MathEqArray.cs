@@ -1,3 +1,4 @@
+using Lornetec.Docx.Schema;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,6 +17,25 @@ public class MathEqArray : StyledMathElement
         // Keeps the tracked-change mark on the copy.
         Revision = other.Revision;
     }
+
+    /// <summary>
+    /// Children are added in schema order (m:eqArr); the properties are written ahead of them.
+    /// </summary>
+    public MathEqArray(IEnumerable<MathArgument> arguments, MathElementProperties properties)
+        : base(XNames.M.eqArr, properties)
+    {
+        Add((IEnumerable<IDocxContent>)arguments);
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathEqArray(MathEqArray other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathEqArray(this, withChildren: false);
 
     public override DocxContent Clone()
     {

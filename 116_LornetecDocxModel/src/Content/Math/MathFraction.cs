@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Docx.Schema;
 using System;
 using System.Linq;
 
@@ -16,6 +18,26 @@ public class MathFraction : StyledMathElement
         // The copy keeps the source's revision mark.
         Revision = other.Revision;
     }
+
+    /// <summary>
+    /// Children are added in schema order (m:f); the properties are written ahead of them.
+    /// </summary>
+    public MathFraction(MathNumerator num, MathDenominator den, MathElementProperties properties)
+        : base(XNames.M.f, properties)
+    {
+        Add(num);
+        Add(den);
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathFraction(MathFraction other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathFraction(this, withChildren: false);
 
     public override DocxContent Clone()
     {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Docx.Schema;
 using System;
 using System.Linq;
 
@@ -16,6 +18,26 @@ public class MathFunc : StyledMathElement
         // The revision mark is carried onto the clone.
         Revision = other.Revision;
     }
+
+    /// <summary>
+    /// Children are added in schema order (m:func); the properties are written ahead of them.
+    /// </summary>
+    public MathFunc(MathFuncName name, MathArgument argument, MathElementProperties properties)
+        : base(XNames.M.func, properties)
+    {
+        Add(name);
+        Add(argument);
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathFunc(MathFunc other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathFunc(this, withChildren: false);
 
     public override DocxContent Clone()
     {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Docx.Schema;
 using System;
 using System.Linq;
 
@@ -16,6 +18,26 @@ public class MathLimLow : StyledMathElement
         // The copy keeps the source's revision mark.
         Revision = other.Revision;
     }
+
+    /// <summary>
+    /// Children are added in schema order (m:limLow); the properties are written ahead of them.
+    /// </summary>
+    public MathLimLow(MathArgument argument, MathLim lim, MathElementProperties properties)
+        : base(XNames.M.limLow, properties)
+    {
+        Add(argument);
+        Add(lim);
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathLimLow(MathLimLow other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathLimLow(this, withChildren: false);
 
     public override DocxContent Clone()
     {

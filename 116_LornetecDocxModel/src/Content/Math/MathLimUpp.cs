@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Docx.Schema;
 namespace Lornetec.Docx.Model.Content.Math;
 
 public class MathLimUpp : StyledMathElement
@@ -16,6 +18,26 @@ public class MathLimUpp : StyledMathElement
     /// </summary>
     public MathArgument Argument => Elements<MathArgument>().Single();
     public MathLim Lim => Elements<MathLim>().Single();
-    
+
+    /// <summary>
+    /// Children are added in schema order (m:limUpp); the properties are written ahead of them.
+    /// </summary>
+    public MathLimUpp(MathArgument argument, MathLim lim, MathElementProperties properties)
+        : base(XNames.M.limUpp, properties)
+    {
+        Add(argument);
+        Add(lim);
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathLimUpp(MathLimUpp other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathLimUpp(this, withChildren: false);
+
     public override DocxContent Clone() => new MathLimUpp(this);
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Docx.Schema;
 namespace Lornetec.Docx.Model.Content.Math;
 
 public class MathMatrix : StyledMathElement
@@ -14,6 +16,25 @@ public class MathMatrix : StyledMathElement
     {
         Revision = other.Revision;
     }
+
+    /// <summary>
+    /// Children are added in schema order (m:m); the properties are written ahead of them.
+    /// </summary>
+    public MathMatrix(IEnumerable<MathMatrixRow> rows, MathElementProperties properties)
+        : base(XNames.M.m, properties)
+    {
+        Add((IEnumerable<IDocxContent>)rows);
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathMatrix(MathMatrix other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathMatrix(this, withChildren: false);
 
     public override DocxContent Clone() => new MathMatrix(this);
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Docx.Schema;
 namespace Lornetec.Docx.Model.Content.Math;
 
 public class MathMatrixRow : MathElement
@@ -11,6 +13,25 @@ public class MathMatrixRow : MathElement
     {
         Revision = other.Revision;
     }
+
+    /// <summary>
+    /// Children are added in schema order (m:mr); the properties are written ahead of them.
+    /// </summary>
+    public MathMatrixRow(IEnumerable<MathArgument> values)
+        : base(XNames.M.mr)
+    {
+        Add((IEnumerable<IDocxContent>)values);
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathMatrixRow(MathMatrixRow other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathMatrixRow(this, withChildren: false);
 
     public override DocxContent Clone() => new MathMatrixRow(this);
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Docx.Schema;
 namespace Lornetec.Docx.Model.Content.Math;
 
 public class MathRadical : StyledMathElement
@@ -12,6 +14,26 @@ public class MathRadical : StyledMathElement
     {
         Revision = other.Revision;
     }
+
+    /// <summary>
+    /// Children are added in schema order (m:rad); the properties are written ahead of them.
+    /// </summary>
+    public MathRadical(MathDegree deg, MathArgument argument, MathElementProperties properties)
+        : base(XNames.M.rad, properties)
+    {
+        Add(deg);
+        Add(argument);
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathRadical(MathRadical other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathRadical(this, withChildren: false);
 
     public override DocxContent Clone() => new MathRadical(this);
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Docx.Schema;
 namespace Lornetec.Docx.Model.Content.Math;
 
 public class MathSPre : StyledMathElement
@@ -17,6 +19,27 @@ public class MathSPre : StyledMathElement
     {
         Revision = other.Revision;
     }
+
+    /// <summary>
+    /// Children are added in schema order (m:sPre); the properties are written ahead of them.
+    /// </summary>
+    public MathSPre(MathSub sub, MathSup sup, MathArgument argument, MathElementProperties properties)
+        : base(XNames.M.sPre, properties)
+    {
+        Add(sub);
+        Add(sup);
+        Add(argument);
+    }
+
+    /// <summary>
+    /// Copies the name, properties and revision; the children only when withChildren is set.
+    /// </summary>
+    private MathSPre(MathSPre other, bool withChildren)
+        : base(other, withChildren)
+    {
+    }
+
+    public override DocxContentContainer CloneWithoutChildren() => new MathSPre(this, withChildren: false);
 
     public override DocxContent Clone() => new MathSPre(this);
 }

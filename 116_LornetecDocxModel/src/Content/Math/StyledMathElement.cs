@@ -18,6 +18,15 @@ namespace Lornetec.Docx.Model.Content.Math
             Properties = properties;
         }
 
+        /// <summary>
+        /// Copies the properties along with what <see cref="MathElement"/> copies.
+        /// </summary>
+        protected StyledMathElement(StyledMathElement other, bool withChildren = true)
+            : base(other, withChildren)
+        {
+            Properties = other.Properties;
+        }
+
         public MathElementProperties Properties { get; set; }
 
         public override IEnumerable<XElement> ToXElement(IModelPartContext part)

@@ -8,7 +8,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 ///     specifies whether the spacing between East Asian
 ///     text and numbers is adjusted automatically
 /// </summary>
-public sealed record AutoSpaceDn(bool Value) : OnOffReplacementProperty(Value)
+public sealed record AutoSpaceDn(bool Value) : OnOffReplacementProperty(XNames.W.autoSpaceDN, Value)
 {
     /// <summary>
     ///     Method for converting a certain element into

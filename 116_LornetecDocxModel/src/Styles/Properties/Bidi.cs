@@ -8,7 +8,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 ///     specifies whether the paragraph/run is right-to-left, paragraph progression
 ///     is right-to-left
 /// </summary>
-public sealed record Bidi(bool Value) : OnOffReplacementProperty(Value)
+public sealed record Bidi(bool Value) : OnOffReplacementProperty(XNames.W.bidi, Value)
 {
     /// <summary>
     ///     Method for converting a certain element into

@@ -22,7 +22,7 @@ public sealed record CnfStyle(
     bool? FirstRowFirstColumn,
     bool? FirstRowLastColumn,
     bool? LastRowFirstColumn,
-    bool? LastRowLastColumn) : ReplacementProperty
+    bool? LastRowLastColumn) : ReplacementProperty(XNames.W.cnfStyle)
 {
     /// <summary>
     ///     Conditional formatting code designated by a

@@ -21,7 +21,7 @@ public sealed record Cols(
 	int? Num,
 	bool? Sep,
 	ImmutableList<Column> Values
-) : ReplacementProperty
+) : ReplacementProperty(XNames.W.cols)
 {
 	/// <summary>
 	/// Absent attributes stay null so that writing back omits them. Child w:col elements are kept

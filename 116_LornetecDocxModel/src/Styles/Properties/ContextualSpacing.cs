@@ -8,7 +8,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 ///     specifies whether to ignore the spacing between paragraphs
 ///     of the same paragraph style
 /// </summary>
-public sealed record ContextualSpacing(bool Value) : OnOffReplacementProperty(Value)
+public sealed record ContextualSpacing(bool Value) : OnOffReplacementProperty(XNames.W.contextualSpacing, Value)
 {
     /// <summary>
     ///     Method for converting a certain element into

@@ -7,7 +7,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 ///     Resolved DIVID property from a style, which
 ///     specifies the HTML division with which the paragraph is associated
 /// </summary>
-public sealed record DivId(int Value) : DecimalReplacementProperty(Value)
+public sealed record DivId(int Value) : DecimalReplacementProperty(XNames.W.divId, Value)
 {
     /// <summary>
     ///     Method for converting a certain element into

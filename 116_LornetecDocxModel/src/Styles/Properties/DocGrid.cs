@@ -16,7 +16,7 @@ public sealed record DocGrid(
 	DocGridType? Type,
 	int? LinePitch,
 	int? CharSpace
-) : ReplacementProperty
+) : ReplacementProperty(XNames.W.docGrid)
 {
 	/// <summary>
 	/// Each attribute is parsed on its own, and a missing one stays null. Type must match a

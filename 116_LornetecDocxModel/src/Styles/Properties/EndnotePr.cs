@@ -14,7 +14,7 @@ public sealed record EndnotePr(
     OrdinalFormat? NumFmt,
     int? NumStart,
     NumberingRestartType? NumRestart,
-    ImmutableList<EndnoteId> Endnotes) : ReplacementProperty
+    ImmutableList<EndnoteId> Endnotes) : ReplacementProperty(XNames.W.endnotePr)
 {
     /// <summary>
     /// Reads endnote settings; each child setting element that is absent becomes null, so writing

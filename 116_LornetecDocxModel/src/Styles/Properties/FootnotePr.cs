@@ -14,7 +14,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
         int? NumStart,
         NumberingRestartType? NumRestart,
         ImmutableList<FootnoteId> Footnotes
-    ) : ReplacementProperty
+    ) : ReplacementProperty(XNames.W.footnotePr)
     {
         public static FootnotePr From(IReadOnlyXElement element)
         {

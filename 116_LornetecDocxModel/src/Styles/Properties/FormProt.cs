@@ -12,7 +12,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Description of ECMA-376 5th Edition Part 1, 17.15.2.15
 /// </remarks>
 [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
-public sealed record FormProt(bool Value) : OnOffReplacementProperty(Value)
+public sealed record FormProt(bool Value) : OnOffReplacementProperty(XNames.W.formProt, Value)
 {
 	/// <summary>
 	/// The on/off value is taken from the element itself. Any absent-value default is whatever

@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Description of ECMA-376 5th Edition Part 1, 17.4.13
 /// </remarks>
 [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
-public sealed record GridAfter(int Value) : DecimalReplacementProperty(Value)
+public sealed record GridAfter(int Value) : DecimalReplacementProperty(XNames.W.gridAfter, Value)
 {
 	/// <summary>
 	/// The count of trailing unused grid columns is read as a decimal element. The value is taken

@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Description of ECMA-376 5th Edition Part 1, 17.4.14
 /// </remarks>
 [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
-public sealed record GridBefore(int Value) : DecimalReplacementProperty(Value)
+public sealed record GridBefore(int Value) : DecimalReplacementProperty(XNames.W.gridBefore, Value)
 {
 	/// <summary>
 	/// The count of skipped grid columns is read as a decimal element. The value is taken without

@@ -6,7 +6,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Styles.Properties
 {
-    public sealed record Headers(ImmutableList<string> Values) : ReplacementProperty
+    public sealed record Headers(ImmutableList<string> Values) : ReplacementProperty(XNames.W.headers)
     {
         public static Headers From(IReadOnlyXElement element)
         {

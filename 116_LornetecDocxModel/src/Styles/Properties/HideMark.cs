@@ -6,7 +6,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// <summary>
     /// Hide-mark is an on/off flag for the cell's mark.
     /// </summary>
-    public sealed record HideMark(bool Value) : OnOffReplacementProperty(Value)
+    public sealed record HideMark(bool Value) : OnOffReplacementProperty(XNames.W.hideMark, Value)
     {
         /// <summary>
         /// Creates a new <see cref="HideMark" /> instance from an XML

@@ -23,7 +23,7 @@ public sealed record Indent(
     int? Hanging,
     int? HangingChars,
     int? FirstLine,
-    int? FirstLineChars) : StyleProperty
+    int? FirstLineChars) : StyleProperty(XNames.W.ind)
 {
     /// <summary>
     /// Specifies the indentation that shall be placed before the text of a paragraph

@@ -9,7 +9,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// <summary>
 /// Language tags for ordinary, East Asian and bidirectional text; each is optional.
 /// </summary>
-public sealed record Lang(string? Value, string? EastAsia, string? BiDi) : StyleProperty
+public sealed record Lang(string? Value, string? EastAsia, string? BiDi) : StyleProperty(XNames.W.lang)
 {
     public static Lang From(IReadOnlyXElement element)
     {

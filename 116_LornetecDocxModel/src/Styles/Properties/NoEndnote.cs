@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Description of ECMA-376 5th Edition Part 1, 17.11.17
 /// </remarks>
 [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
-public sealed record NoEndnote(bool Value) : OnOffReplacementProperty(Value)
+public sealed record NoEndnote(bool Value) : OnOffReplacementProperty(XNames.W.noEndnote, Value)
 {
 	/// <summary>
 	/// The on/off flag is read from the element. Writing back is left to the

@@ -14,7 +14,7 @@ public sealed record PBdr(
     Border? Bottom,
     Border? Right,
     Border? Between,
-    Border? Bar) : StyleProperty
+    Border? Bar) : StyleProperty(XNames.W.pBdr)
 {
     /// <summary>
     /// A side whose child element is absent is passed to Border.From as null.

@@ -17,7 +17,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Specifies the printer default tray by identifier.
 /// </param>
 // CT_PaperSrc
-public sealed record PaperSrc(int? First, int? Other) : ReplacementProperty
+public sealed record PaperSrc(int? First, int? Other) : ReplacementProperty(XNames.W.paperSrc)
 {
     /// <summary><inheritdoc cref="Types.XmlElement.From"/></summary>
     public new static PaperSrc From(IReadOnlyXElement element) => new(

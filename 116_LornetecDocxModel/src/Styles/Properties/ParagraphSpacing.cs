@@ -18,7 +18,7 @@ public sealed record ParagraphSpacing(
     int? AfterLines,
     bool? AfterAutospacing,
     int? Line,
-    LineSpacingRule? LineRule) : StyleProperty
+    LineSpacingRule? LineRule) : StyleProperty(XNames.W.spacing)
 {
     public static ParagraphSpacing From(IReadOnlyXElement element)
     {

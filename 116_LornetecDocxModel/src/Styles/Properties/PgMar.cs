@@ -26,7 +26,7 @@ public sealed record PgMar(
     int? Left,
     int? Header,
     int? Footer,
-    int? Gutter) : ReplacementProperty
+    int? Gutter) : ReplacementProperty(XNames.W.pgMar)
 {
     /// <summary><inheritdoc cref="Types.XmlElement.From"/></summary>
     public new static PgMar From(IReadOnlyXElement element) => new(

@@ -10,7 +10,7 @@ public sealed record PgSz(
     int Width,
     int Height,
     PageOrientation? Orientation,
-    int? Code) : ReplacementProperty
+    int? Code) : ReplacementProperty(XNames.W.pgSz)
 {
     /// <summary>
     /// Width and height must both be present and are asserted before parsing; orientation and code

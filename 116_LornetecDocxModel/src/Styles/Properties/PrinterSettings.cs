@@ -12,7 +12,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Description of ECMA-376 5th Edition Part 1, 17.6.11
 /// </remarks>
 [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
-public sealed record PrinterSettings(RelationshipId Id) : RelationshipReplacementProperty(Id)
+public sealed record PrinterSettings(RelationshipId Id) : RelationshipReplacementProperty(XNames.W.printerSettings, Id)
 {
 	/// <summary>
 	/// Only the relationship id is stored. The printer settings part it refers to is resolved

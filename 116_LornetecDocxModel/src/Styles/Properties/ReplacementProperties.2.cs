@@ -14,7 +14,7 @@ public sealed record Color(
     string? ThemeColor = null,
     string? ThemeTint = null,
     string? ThemeShade = null
-) : ReplacementProperty
+) : ReplacementProperty(XNames.W.color)
 {
     /// <summary>
     /// Creates a <see cref="Color"/> instance from an XML element.
@@ -64,7 +64,7 @@ public sealed record Color(
 /// <summary>
 /// Represents a replacement property for complex script.
 /// </summary>
-public sealed record ComplexScript(bool Value = true) : OnOffReplacementProperty(Value)
+public sealed record ComplexScript(bool Value = true) : OnOffReplacementProperty(XNames.W.cs, Value)
 {
     /// <summary>
     /// Creates a <see cref="ComplexScript"/> instance from an XML element.
@@ -83,7 +83,7 @@ public sealed record ComplexScript(bool Value = true) : OnOffReplacementProperty
 /// <summary>
 /// Represents a replacement property for double strikethrough.
 /// </summary>
-public sealed record Dstrike(bool Value = true) : OnOffReplacementProperty(Value)
+public sealed record Dstrike(bool Value = true) : OnOffReplacementProperty(XNames.W.dstrike, Value)
 {
     /// <summary>
     /// Creates a <see cref="Dstrike"/> instance from an XML element.
@@ -106,7 +106,7 @@ public sealed record EastAsianLayout(
     bool? Combine = null,
     string? CombineBrackets = null,
     bool? Vert = null,
-    bool? VertCompress = null) : ReplacementProperty
+    bool? VertCompress = null) : ReplacementProperty(XNames.W.eastAsianLayout)
 {
     /// <summary>
     /// Creates an <see cref="EastAsianLayout"/> instance from an XML element.
@@ -145,7 +145,7 @@ public sealed record EastAsianLayout(
 /// <summary>
 /// Represents a replacement property for text effect.
 /// </summary>
-public sealed record Effect(string Value = "none") : StringReplacementProperty(Value)
+public sealed record Effect(string Value = "none") : StringReplacementProperty(XNames.W.effect, Value)
 {
     /// <summary>
     /// Creates an <see cref="Effect"/> instance from an XML element.
@@ -181,7 +181,7 @@ public sealed record Em(EmValue Value = EmValue.None) : EnumValueReplacementProp
 /// <summary>
 /// Represents a replacement property for fit text.
 /// </summary>
-public sealed record FitText(int Value, int? Id = null) : ReplacementProperty
+public sealed record FitText(int Value, int? Id = null) : ReplacementProperty(XNames.W.fitText)
 {
     /// <summary>
     /// Creates a <see cref="FitText"/> instance from an XML element.

@@ -10,13 +10,13 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// <summary>
 /// Value holds the element's on/off state after CtOnOffToBool reads it.
 /// </summary>
-public sealed record WidowControl(bool Value) : OnOffReplacementProperty(Value), IEquatable<WidowControl>
+public sealed record WidowControl(bool Value) : OnOffReplacementProperty(XNames.W.widowControl, Value), IEquatable<WidowControl>
 {
     public static new WidowControl From(IReadOnlyXElement element) =>
         new(element.CtOnOffToBool().Value);
 }
 
-public sealed record WordWrap(bool Value) : OnOffReplacementProperty(Value), IEquatable<WordWrap>
+public sealed record WordWrap(bool Value) : OnOffReplacementProperty(XNames.W.wordWrap, Value), IEquatable<WordWrap>
 {
     public static new WordWrap From(IReadOnlyXElement element) =>
         new(element.CtOnOffToBool().Value);
@@ -32,7 +32,7 @@ public sealed record Bdr(
     int?    Space,
     bool?   Shadow,
     bool?   Frame
-) : ReplacementProperty, IEquatable<Bdr>
+) : ReplacementProperty(XNames.W.bdr), IEquatable<Bdr>
 {
     /// <summary>
     /// Throws if the w:val attribute is missing, because the border style is required. If sz or

@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Description of ECMA-376 5th Edition Part 1, 17.6.20
 /// </remarks>
 [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
-public sealed record RtlGutter(bool Value) : OnOffReplacementProperty(Value)
+public sealed record RtlGutter(bool Value) : OnOffReplacementProperty(XNames.W.rtlGutter, Value)
 {
 	/// <summary>
 	/// The value is read as an on/off element. True places the gutter on the right side.

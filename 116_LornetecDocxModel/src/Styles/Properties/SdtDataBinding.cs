@@ -9,7 +9,7 @@ namespace Lornetec.Docx.Model.Styles.Properties {
       string XPath,
       string StoreItemId
     )
-    : StyleProperty {
+    : StyleProperty(XNames.W.dataBinding) {
     /// <summary>
     /// Only prefixMappings may be absent, and then stays null; xpath and storeItemID are asserted
     /// present.

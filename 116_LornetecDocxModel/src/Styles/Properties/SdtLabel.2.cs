@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Represents an ID marker that is used to match up this content block with
 /// common or related data.
 /// </summary>
-public sealed record SdtLabel(int Value) : CtDecimal(Value)
+public sealed record SdtLabel(int Value) : CtDecimal(XNames.W.label, Value)
 {
     /// <summary>
     /// Comparing against this type keeps a SdtLabel from equaling a SdtTabIndex or another

@@ -4,7 +4,7 @@ using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Styles.Properties;
 
-public sealed record SdtLock(SdtLockType Value) : EnumValueProperty<SdtLockType>(Value)
+public sealed record SdtLock(SdtLockType Value) : EnumValueProperty<SdtLockType>(XNames.W.@lock, Value)
 {
     /// <summary>
     /// Lock mode is parsed from the w:val attribute of the element into SdtLockType via ParseEnum.

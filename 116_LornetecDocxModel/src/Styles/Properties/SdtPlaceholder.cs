@@ -5,7 +5,7 @@ using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Styles.Properties {
-  public sealed record SdtPlaceholder(ImmutableList<string> DocParts) : StyleProperty {
+  public sealed record SdtPlaceholder(ImmutableList<string> DocParts) : StyleProperty(XNames.W.placeholder) {
     /// <summary>
     /// Each docPart child becomes one entry, in document order; an element without such children
     /// yields an empty list.

@@ -10,7 +10,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// <summary>
 /// Represents whether or not the document is displaying the content of the structured document tag.
 /// </summary>
-public sealed record SdtShowingPlaceholder(bool Value) : CtOnOff(Value)
+public sealed record SdtShowingPlaceholder(bool Value) : CtOnOff(XNames.W.showingPlcHdr, Value)
 {
     /// <summary>
     /// Comparing against this type keeps a SdtShowingPlaceholder from equaling another CtOnOff

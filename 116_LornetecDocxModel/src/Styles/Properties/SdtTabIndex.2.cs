@@ -10,7 +10,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// <summary>
 /// Represents the order to tab through the content blocks in this document.
 /// </summary>
-public sealed record SdtTabIndex(int Value) : CtDecimal(Value)
+public sealed record SdtTabIndex(int Value) : CtDecimal(XNames.W.tabIndex, Value)
 {
     /// <summary>
     /// Comparing against this type keeps a SdtTabIndex from equaling a SdtLabel that holds the same

@@ -12,7 +12,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// considered a central, long lasting piece of the document, or if it is
 /// considered a temporary addition to the document.
 /// </summary>
-public sealed record SdtTemporary(bool Value) : CtOnOff(Value)
+public sealed record SdtTemporary(bool Value) : CtOnOff(XNames.W.temporary, Value)
 {
     /// <summary>
     /// Comparing against this type keeps a SdtTemporary from equaling another CtOnOff record that

@@ -4,7 +4,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Styles.Properties;
 
-public sealed record SectionType(SectionMark Value) : EnumValueReplacementProperty<SectionMark>(Value)
+public sealed record SectionType(SectionMark Value) : EnumValueReplacementProperty<SectionMark>(XNames.W.type, Value)
 {
     /// <summary>
     /// Unlike the other properties, the value is not optional here; ParseEnum is used rather than a

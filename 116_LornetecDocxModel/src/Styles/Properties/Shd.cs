@@ -18,7 +18,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
         string? Fill,
         ThemeColor? ThemeFill,
         string? ThemeFillTint,
-        string? ThemeFillShade) : ReplacementProperty
+        string? ThemeFillShade) : ReplacementProperty(XNames.W.shd)
     {
         /// <summary>
         /// Only val is parsed with ParseEnum; the two theme colours use ParseEnumOrNull. The

@@ -6,7 +6,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// <summary>
     /// A record, so two instances with the same Value compare equal.
     /// </summary>
-    public sealed record SnapToGrid(bool Value) : OnOffReplacementProperty(Value)
+    public sealed record SnapToGrid(bool Value) : OnOffReplacementProperty(XNames.W.snapToGrid, Value)
     {
         /// <summary>
         /// Reads the on/off markup of the element and keeps only the resulting bool.

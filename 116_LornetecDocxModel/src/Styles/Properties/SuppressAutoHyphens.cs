@@ -6,7 +6,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// <summary>
     /// A record, so two instances with the same Value compare equal by value.
     /// </summary>
-    public sealed record SuppressAutoHyphens(bool Value) : OnOffReplacementProperty(Value)
+    public sealed record SuppressAutoHyphens(bool Value) : OnOffReplacementProperty(XNames.W.suppressAutoHyphens, Value)
     {
         /// <summary>
         /// Reads the on/off markup of the element and keeps only the resulting bool.

@@ -6,7 +6,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// <summary>
 /// On/off setting; From takes Value directly from the conversion result.
 /// </summary>
-public sealed record TblHeader(bool Value) : OnOffReplacementProperty(Value)
+public sealed record TblHeader(bool Value) : OnOffReplacementProperty(XNames.W.tblHeader, Value)
 {
     public static TblHeader From(IReadOnlyXElement element) =>
         new(Conversions.CtOnOffToBool(element).Value);

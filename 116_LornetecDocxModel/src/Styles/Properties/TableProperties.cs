@@ -4,7 +4,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Styles.Properties;
 
-public sealed record TblJustification(TblJustificationValue Value) : EnumValueReplacementProperty<TblJustificationValue>(Value)
+public sealed record TblJustification(TblJustificationValue Value) : EnumValueReplacementProperty<TblJustificationValue>(XNames.W.jc, Value)
 {
     public static TblJustification From(IReadOnlyXElement element)
     {
@@ -27,7 +27,7 @@ public sealed record TblPPr(
     XAlign? TblpXSpec,
     int? TblpX,
     YAlign? TblpYSpec,
-    int? TblpY) : ReplacementProperty
+    int? TblpY) : ReplacementProperty(XNames.W.tblpPr)
 {
     public static TblPPr From(IReadOnlyXElement element)
     {
@@ -64,7 +64,7 @@ public sealed record TblPPr(
     }
 }
 
-public sealed record TblOverlap(TableOverlap Value) : EnumValueReplacementProperty<TableOverlap>(Value)
+public sealed record TblOverlap(TableOverlap Value) : EnumValueReplacementProperty<TableOverlap>(XNames.W.tblOverlap, Value)
 {
     public static TblOverlap From(IReadOnlyXElement element)
     {
@@ -73,7 +73,7 @@ public sealed record TblOverlap(TableOverlap Value) : EnumValueReplacementProper
     }
 }
 
-public sealed record BidiVisual(bool Value) : OnOffReplacementProperty(Value)
+public sealed record BidiVisual(bool Value) : OnOffReplacementProperty(XNames.W.bidiVisual, Value)
 {
     public static BidiVisual From(IReadOnlyXElement element) =>
         new(Conversions.CtOnOffToBool(element).Value);

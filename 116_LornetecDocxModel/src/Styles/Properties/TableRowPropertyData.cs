@@ -4,7 +4,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Styles.Properties;
 
-public sealed record CantSplit(bool Value) : OnOffReplacementProperty(Value)
+public sealed record CantSplit(bool Value) : OnOffReplacementProperty(XNames.W.cantSplit, Value)
 {
     /// <summary>
     /// Reads the on/off element; Value is taken directly, so the conversion must yield a value for
@@ -17,7 +17,7 @@ public sealed record CantSplit(bool Value) : OnOffReplacementProperty(Value)
 /// <summary>
 /// Both attributes are optional; either may be null, and a null one is left out when written back.
 /// </summary>
-public sealed record TrHeight(int? Value, HeightRule? HRule) : ReplacementProperty
+public sealed record TrHeight(int? Value, HeightRule? HRule) : ReplacementProperty(XNames.W.trHeight)
 {
     public static TrHeight From(IReadOnlyXElement element)
     {

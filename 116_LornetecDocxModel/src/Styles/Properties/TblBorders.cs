@@ -14,7 +14,7 @@ public sealed record TblBorders(
 	Border? Right,
 	Border? InsideH,
 	Border? InsideV
-) : ReplacementProperty
+) : ReplacementProperty(XNames.W.tblBorders)
 {
 	/// <summary>Creates a new instance of <see cref="TblBorders"/> from the XML element.</summary>
 	/// <param name="element">The element representing the <see cref="TblBorders"/>.</param>

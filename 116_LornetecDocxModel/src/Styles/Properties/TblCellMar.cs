@@ -12,7 +12,7 @@ public sealed record TblCellMar(
 	TableWidth? Bottom,
 	TableWidth? End,
 	TableWidth? Right
-) : ReplacementProperty
+) : ReplacementProperty(XNames.W.tblCellMar)
 {
 	/// <summary>Creates a new instance of <see cref="TblCellMar"/> from the XML element.</summary>
 	/// <param name="element">The element representing the <see cref="TblCellMar"/>.</param>

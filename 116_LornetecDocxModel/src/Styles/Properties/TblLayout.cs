@@ -9,7 +9,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 ///   Specifies the table layout type which the generating application uses to determine the layout
 ///   for the current table.
 /// </summary>
-public sealed record TblLayout(TableLayoutType Type) : ReplacementProperty
+public sealed record TblLayout(TableLayoutType Type) : ReplacementProperty(XNames.W.tblLayout)
 {
 	/// <summary>Creates a new instance of <see cref="TblLayout"/> from the XML element.</summary>
 	/// <param name="element">The element representing the <see cref="TblLayout"/>.</param>

@@ -8,7 +8,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 ///   bands.
 /// </summary>
 /// <param name="Value">The number of adjacent table columns over which to apply conditional formatting for first/last column bands.</param>
-public sealed record TblStyleColBandSize(int Value) : DecimalReplacementProperty(Value)
+public sealed record TblStyleColBandSize(int Value) : DecimalReplacementProperty(XNames.W.tblStyleColBandSize, Value)
 {
 	/// <summary>Creates a new instance of <see cref="TblStyleColBandSize"/> from the XML element.</summary>
 	/// <param name="element">The element representing the <see cref="TblStyleColBandSize"/>.</param>

@@ -6,7 +6,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// <summary>
     /// Fit-text is an on/off flag, read from the element's toggle value.
     /// </summary>
-    public sealed record TcFitText(bool Value) : OnOffReplacementProperty(Value)
+    public sealed record TcFitText(bool Value) : OnOffReplacementProperty(XNames.W.tcFitText, Value)
     {
         /// <summary>
         /// Creates a new <see cref="TcFitText" /> instance from an XML

@@ -14,7 +14,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
         TableWidth? Bottom,
         TableWidth? End,
         TableWidth? Right
-    ) : ReplacementProperty
+    ) : ReplacementProperty(XNames.W.tcMar)
     {
         public static TcMar From(IReadOnlyXElement element)
         {

@@ -7,7 +7,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// <summary>
     /// Holds a single enum value, and instances with the same value compare equal.
     /// </summary>
-    public sealed record TextAlignment(TextAlignmentValue Value) : EnumValueReplacementProperty<TextAlignmentValue>(Value)
+    public sealed record TextAlignment(TextAlignmentValue Value) : EnumValueReplacementProperty<TextAlignmentValue>(XNames.W.textAlignment, Value)
     {
         /// <summary>
         /// The val attribute goes through ParseEnum, not ParseEnumOrNull, so it is treated as

@@ -7,7 +7,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// <summary>
     /// Holds a single enum value, and instances with the same value compare equal.
     /// </summary>
-    public sealed record TextDirection(TextDirectionValue Value) : EnumValueReplacementProperty<TextDirectionValue>(Value)
+    public sealed record TextDirection(TextDirectionValue Value) : EnumValueReplacementProperty<TextDirectionValue>(XNames.W.textDirection, Value)
     {
         /// <summary>
         /// The val attribute goes through ParseEnum, not ParseEnumOrNull, so it is treated as

@@ -7,7 +7,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// <summary>
     /// Holds a single enum value, and instances with the same value compare equal.
     /// </summary>
-    public sealed record TextboxTightWrap(TextboxTightWrapValue Value) : EnumValueReplacementProperty<TextboxTightWrapValue>(Value)
+    public sealed record TextboxTightWrap(TextboxTightWrapValue Value) : EnumValueReplacementProperty<TextboxTightWrapValue>(XNames.W.textboxTightWrap, Value)
     {
         /// <summary>
         /// The val attribute goes through ParseEnum, not ParseEnumOrNull, so it is treated as

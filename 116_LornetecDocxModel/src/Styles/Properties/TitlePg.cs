@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Description of ECMA-376 5th Edition Part 1, 17.10.6
 /// </remarks>
 [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
-public sealed record TitlePg(bool Value) : OnOffReplacementProperty(Value)
+public sealed record TitlePg(bool Value) : OnOffReplacementProperty(XNames.W.titlePg, Value)
 {
 	/// <summary>
 	/// The value is read as an on/off element. True selects the separate first-page header and

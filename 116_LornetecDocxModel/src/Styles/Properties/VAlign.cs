@@ -3,7 +3,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Model.Styles.Properties
 {
-    public sealed record VAlign(string Value) : StringReplacementProperty(Value)
+    public sealed record VAlign(string Value) : StringReplacementProperty(XNames.W.vAlign, Value)
     {
         /// <summary>
         /// Creates a new <see cref="VAlign" /> instance from an XML

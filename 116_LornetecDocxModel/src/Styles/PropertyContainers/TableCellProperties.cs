@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text;
 using Lornetec.Docx.Model.Styles.Properties;
 using Lornetec.Xml;
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Model.Styles.PropertyContainers;
 

@@ -35,7 +35,7 @@ namespace Lornetec.AMQP.Consumers.RPC
 
         public RPCConsumer(string exchange, string routingKey, ITaskHandler taskHandler, QueueingMode mode = QueueingMode.UseSharedQueueAndCompeteForMessages)
             : base(exchange, routingKey,
-                   exclusive: mode == QueueingMode.UseExclusiveQueueAndReceiveAllMessages, durable: true, concurrentMessageProcessingLimit: null)
+                   exclusive: mode == QueueingMode.UseExclusiveQueueAndReceiveAllMessages, durable: true, concurrentMessageProcessingLimit: taskHandler.ConcurrentTaskLimit)
         {
             this.taskHandler = taskHandler;
             this.mode = mode;

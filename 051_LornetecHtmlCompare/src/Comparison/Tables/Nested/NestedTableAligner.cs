@@ -52,6 +52,6 @@ internal static class NestedTableAligner
 
         // Map leaf-list positions back to indices in the full node lists.
         return matchingEdges.Select(m =>
-            new BipartiteEdge(leftLeafIndices[m.LeftIndex], rightLeafIndices[m.RightIndex]));
+            new BipartiteEdge(leftLeafIndices[m.LeftIndex], rightLeafIndices[m.RightIndex], m.MatchingTextLen));
     }
 }

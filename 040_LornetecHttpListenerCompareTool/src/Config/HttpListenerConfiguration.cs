@@ -1,7 +1,7 @@
 using Lornetec.Dms.Imanage.Config;
 using Lornetec.Settings;
 
-namespace Lornetec.HttpListener.Config
+namespace Lornetec.HttpListener.CompareTool.Config
 {
     public class HttpListenerConfig
     {
@@ -18,15 +18,15 @@ namespace Lornetec.HttpListener.Config
         private static readonly SettingsNamespace Ns = new(nameof(HttpListener));
 
         public static readonly BooleanSetting CommunicationEnabled = Ns.Bool(
-            name: nameof(CommunicationEnabled),
+            key: nameof(CommunicationEnabled),
             defaultValue: true,
-            requestedFor: new[] { SettingsType.USER, SettingsType.COMPUTER, SettingsType.DEPARTMENT }
+            tierScope: TierScope.Standard
         );
 
         public static readonly StringSetting CommunicationPort = Ns.LoadString(
-            name: nameof(CommunicationPort),
+            key: nameof(CommunicationPort),
             defaultValue: "4764",
-            requestedFor: new[] { SettingsType.USER, SettingsType.COMPUTER, SettingsType.DEPARTMENT }
+            tierScope: TierScope.Standard
         );
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 
-namespace Lornetec.HttpListener.Services
+namespace Lornetec.HttpListener.CompareTool.Services
 {
     /// <summary>
     /// Interface for temporarily storing uploaded files with associated tokens.
@@ -50,7 +50,7 @@ namespace Lornetec.HttpListener.Services
         /// </summary>
         /// <param name="token">The token returned from StoreFileAsync</param>
         /// <returns>File bytes and original filename if found, null if token not found</returns>
-        Task<(byte[] fileBytes, string originalFileName)?> RetrieveFileBytesAsync(string token);
+        Task<(byte[] content, string originalFileName)?> RetrieveFileBytesAsync(string token);
 
         /// <summary>
         /// Removes expired tokens and their associated files.
@@ -77,6 +77,7 @@ namespace Lornetec.HttpListener.Services
         Export,
         ViewerOpening,
         BackgroundJob,
-        DmsPicker
+        DmsPicker,
+        DmsQuery
     }
 }
