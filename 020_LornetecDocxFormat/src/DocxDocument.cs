@@ -618,8 +618,7 @@ namespace Lornetec.Docx.Format
                 .Select(relationship => DocxPart.From(
                     opcPackage,
                     relationship.ResolvedPartName,
-                    IsEditable,
-                    isToplevel: false))
+                    IsEditable))
                 .WhereNotNull()
                 .ToList();
         }
@@ -766,8 +765,7 @@ namespace Lornetec.Docx.Format
                 ? DocxPart.From(
                     opcPackage,
                     partName,
-                    IsEditable,
-                    isToplevel: false)
+                    IsEditable)
                 : null;
         }
 

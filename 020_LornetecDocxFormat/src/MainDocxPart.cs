@@ -664,7 +664,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
         origStream.CopyTo(ms);
         try
         {
-            using var doc = DocxDocument.Open(ms.ToArray());
+            using var doc = DocxDocument.Open(ms.ToArray(), isEditable: false);
             // The root is cloned so the result stays usable after the embedded document is
             // disposed at the end of this block.
             return (IReadOnlyXElement)doc.MainDocxPart.XRoot.Clone();

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
 
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using System.Linq;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
 
 namespace Lornetec.PDF.PDFiumTextExtraction
 {

@@ -5,7 +5,7 @@ using System.Linq;
 
 using Lornetec.PDF.Common;
 using Lornetec.PDF.PDFium;
-using Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
 using Lornetec.PDF.PDFiumTextExtraction.Fragments;
 using Lornetec.Utilities.NetStandard.Chars;
 using Lornetec.Utilities.NetStandard.Diagnostics;

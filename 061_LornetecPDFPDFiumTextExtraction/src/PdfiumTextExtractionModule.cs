@@ -5,7 +5,6 @@ using Lornetec.PDF.PDFiumTextExtraction.ReadingOrder.Metrics;
 using Lornetec.PDF.PDFiumTextExtraction.TablesInfo;
 using Lornetec.PDF.PDFiumTextExtraction.TextExtraction.WhitespaceReconstruction;
 using Lornetec.Ioc;
-using Lornetec.PDF.PDFium.Layout;
 
 using static Lornetec.Ioc.IocContainerExtensions;
 

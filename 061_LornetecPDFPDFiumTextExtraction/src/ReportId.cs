@@ -1,5 +1,4 @@
 using Lornetec.PDF.PDFiumTextExtraction.Classification;
-using Lornetec.PDF.PDFiumTextExtraction.Debugging;
 
 namespace Lornetec.PDF.PDFiumTextExtraction
 {

@@ -1,8 +1,6 @@
 using System;
 using Lornetec.PDF.PDFiumTextExtraction.TextExtraction.Highlights;
 using Newtonsoft.Json;
-using Line = Lornetec.PDF.PDFiumTextExtraction.PlainText.Line;
-using Paragraph = Lornetec.PDF.PDFiumTextExtraction.PlainText.Paragraph;
 
 namespace Lornetec.PDF.PDFiumTextExtraction;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.PDF.PDFium;
-using Lornetec.PDF.PDFium.Native;
 using Lornetec.PDF.PDFiumTextExtraction.Classification;
 using Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter;
 using Lornetec.PDF.PDFiumTextExtraction.Fragments;
@@ -11,7 +10,6 @@ using Lornetec.PDF.PDFiumTextExtraction.Obstacles;
 using Lornetec.PDF.PDFiumTextExtraction.ParagraphBuckets;
 using Lornetec.PDF.PDFiumTextExtraction.ReadingOrder;
 using Lornetec.PDF.PDFiumTextExtraction.TextExtraction.WhitespaceReconstruction;
-using Lornetec.PDF.PDFiumTextExtraction.TextExtraction.WordSegmentation;
 
 namespace Lornetec.PDF.PDFiumTextExtraction;
 

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.PDF.Common.Drawing;
 using Lornetec.PDF.Common.Primitives;
-using Lornetec.PDF.PDFium.PDFiumDocument;
-using Lornetec.PDF.PDFium.PDFiumDocument.Content;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument.Content;
 
 using log4net;
 

@@ -1,12 +1,8 @@
 using Lornetec.PDF.PDFiumTextExtraction.Classification;
-using Lornetec.PDF.PDFiumTextExtraction.ContentSplitter;
-using Lornetec.PDF.PDFiumTextExtraction.Flow;
-using Lornetec.PDF.PDFiumTextExtraction.RTree;
 using Lornetec.PDF.PDFiumTextExtraction.TextExtraction;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Unidecode.NET;
 
 namespace Lornetec.PDF.PDFiumTextExtraction
 {

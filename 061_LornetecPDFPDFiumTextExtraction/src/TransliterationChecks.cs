@@ -1,5 +1,5 @@
 using System.Linq;
-using Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
 using Lornetec.Utilities.NetStandard.Extensions;
 
 namespace Lornetec.PDF.PDFiumTextExtraction

@@ -1,6 +1,6 @@
 using System;
 using Lornetec.PDF.Common.Primitives;
-using Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
 using Lornetec.PDF.PDFiumTextExtraction.Fragments;
 using Lornetec.PDF.PDFiumTextExtraction.Obstacles;
 using Lornetec.Utilities.NetStandard;

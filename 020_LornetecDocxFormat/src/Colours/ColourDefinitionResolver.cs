@@ -13,7 +13,7 @@ internal static class ColourDefinitionResolver
     /// https://lgl-docs.liquid-technologies.com/liquidxml-studio/2019/codegen_and_schema/generated/c_sharp_net_framework_dom_and_xmlserialization/dom_elements/dm_l_fill_properties.htm
     /// https://docs.microsoft.com/en-us/office/open-xml/word-processing?redirectedfrom=MSDN#extensions
     /// </summary>
-    internal static Color ExtractColour(IReadOnlyXElement colourDef, ThemeCache? theme = null)
+    internal static Color ExtractColour(this IReadOnlyXElement colourDef, ThemeCache? theme = null)
     {
         // Only the first child is the colour specification; its own children are the transforms
         // applied in document order.

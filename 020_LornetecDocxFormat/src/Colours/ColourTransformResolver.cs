@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
+using static Lornetec.Docx.Format.Colours.ColourDefinitionResolver;
 
 namespace Lornetec.Docx.Format.Colours
 {
@@ -48,7 +49,7 @@ namespace Lornetec.Docx.Format.Colours
 
 				return HslColour.From(source)
 					.WithHue(hue)
-					.ToSRGB();
+					.ToSrgb();
 			} },
 
 			{ XNames.A.hueMod, (source, element) => {
@@ -63,7 +64,7 @@ namespace Lornetec.Docx.Format.Colours
 
 				// Scales the current hue, so a value of 0.5 turns 120 degrees into 60.
 				return hsl.WithHue(hsl.Hue * value)
-					.ToSRGB();
+					.ToSrgb();
 			} },
 
 			{ XNames.A.hueOff, (source, element) => {
@@ -75,7 +76,7 @@ namespace Lornetec.Docx.Format.Colours
 				var hsl = HslColour.From(source);
 
 				// The offset is a fraction of a full turn: 0.25 adds 90 degrees.
-				return hsl.WithHue(hsl.Hue + 360 * value).ToSRGB();
+				return hsl.WithHue(hsl.Hue + 360 * value).ToSrgb();
 			} },
 
 			{ XNames.A.lum, (source, element) => {
@@ -86,7 +87,7 @@ namespace Lornetec.Docx.Format.Colours
 
 				return HslColour.From(source)
 					.WithLum(value)
-					.ToSRGB();
+					.ToSrgb();
 			} },
 
 			{ XNames.A.lumMod, (source, element) => {
@@ -97,7 +98,7 @@ namespace Lornetec.Docx.Format.Colours
 
 				var hsl = HslColour.From(source);
 				return hsl.WithLum(hsl.Lum * value)
-					.ToSRGB();
+					.ToSrgb();
 			} },
 
 			{ XNames.A.lumOff, (source, element) => {
@@ -110,7 +111,7 @@ namespace Lornetec.Docx.Format.Colours
 
 				var hsl = HslColour.From(source);
 				return hsl.WithLum(hsl.Lum + value)
-					.ToSRGB();
+					.ToSrgb();
 
 			} },
 

@@ -78,7 +78,7 @@ namespace Lornetec.Docx.Format.Colours
 					return colour;
 				}
 
-				if (value.TryParseColor(ref colour))
+				if (ColorExtensions.TryParseColor(value, out colour))
 				{
 					return colour;
 				}

@@ -285,7 +285,7 @@ public sealed class CommentCollection : IEnumerable<Comment>, ICloneable
                 .Descendants(XNames.W.commentReference)
                 .Select(CommentId.From)
                 .SelectWithIndex()
-                .ToDictionary(p => p.Value, p => p.Index);
+                .ToDictionary(p => p.value, p => p.index);
 
         // Comments with no w:commentReference in the main part sort after all referenced ones.
         // OrderBy is stable, so those ties keep their order from the comments part.

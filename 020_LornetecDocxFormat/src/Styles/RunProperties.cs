@@ -186,7 +186,7 @@ public class RunProperties : StylePropertiesContainer
     {
         // The merged result is rebuilt through the ordering constructor so its children stay in
         // schema order; any earlier revision on the inputs is not carried over.
-        var mergedProperties = left.Merge(right, docDefaults, mergingMethod);
+        var mergedProperties = StylePropertyMergingExtensions.Merge(left, right, docDefaults, mergingMethod);
 
         return new RunProperties(mergedProperties);
     }

@@ -33,8 +33,8 @@ public sealed class StyleDefinition
     /// </summary>
     private static readonly Ordering Ordering = new()
     {
-        typeof(Schema.Elements.Name),
-        typeof(Schema.Elements.Aliases),
+        typeof(Name),
+        typeof(Aliases),
         typeof(BasedOn),
         typeof(Next),
         typeof(Link),

@@ -35,8 +35,8 @@ namespace Lornetec.Html.Compare.Formatting
                 case LayoutOptimisation.EmailBodyClassic:
                     ApplyRedlineFormattingToAttributes(image);
                     break;
-                case LayoutOptimisation.EmailBodyOptimalLayout:
-                case LayoutOptimisation.EmailBodySemanticLayout:
+                case LayoutOptimisation.TaskPane:
+                case LayoutOptimisation.EmailBodyNew:
                     ApplyRedlineFormattingToImage(image);
                     break;
             }
@@ -159,7 +159,7 @@ namespace Lornetec.Html.Compare.Formatting
             var variants = cache?.GetOrCreate(srcData.Base64);
             // The Unchanged variant is stored without a width, so it matches however the image is
             // sized.
-            var resized = variants?.Get(ChangeType.Unchanged);
+            var resized = variants?.Get(ChangeType.Unchanged, null);
             if (resized is not null)
             {
                 image.Src = new SrcData("image/png", resized).ToString();

@@ -160,7 +160,7 @@ internal static class SelectionRangeFinder
         {
             var op = entry.Value;
             // Only Match operations add to the score.
-            if (op.Op != Match)
+            if (op.Op != Eq)
             {
                 continue;
             }

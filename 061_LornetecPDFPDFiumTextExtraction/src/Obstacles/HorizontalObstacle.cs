@@ -1,4 +1,3 @@
-using Lornetec.PDF.Common.Datastructures;
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.PDF.PDFium;
 using Lornetec.Utilities.NetStandard.Diagnostics;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using log4net;
 using Lornetec.PDF.Common.Drawing;
-using Lornetec.PDF.Common.Extensions;
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.PDF.PDFium;
 using Lornetec.Utilities.NetStandard;

@@ -4,7 +4,6 @@ using System.Linq;
 using Lornetec.PDF.PDFium;
 using Lornetec.PDF.PDFiumTextExtraction.Fragments;
 using Lornetec.PDF.PDFiumTextExtraction.Obstacles;
-using Lornetec.PDF.PDFiumTextExtraction.TextBuckets.Word;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 

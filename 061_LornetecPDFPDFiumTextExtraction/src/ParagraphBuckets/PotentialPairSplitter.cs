@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.PDF.Common.Extensions;
-using Lornetec.PDF.PDFiumTextExtraction.Extensions;
 using Lornetec.PDF.PDFiumTextExtraction.Obstacles;
 using Lornetec.Utilities.NetStandard.Collections;
 

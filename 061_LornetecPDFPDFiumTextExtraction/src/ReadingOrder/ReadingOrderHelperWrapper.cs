@@ -4,7 +4,6 @@ using System.Linq;
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.PDF.PDFiumTextExtraction.ReadingOrder.Metrics;
 using log4net;
-using Lornetec.Utilities.NetStandard.Collection;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 

@@ -1,7 +1,7 @@
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.PDF.PDFiumTextExtraction.Obstacles;
 using System.Collections.Generic;
-using Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
 using Lornetec.PDF.PDFiumTextExtraction.TextExtraction.Segmentation;
 using Lornetec.Utilities.NetStandard;
 

@@ -5,8 +5,8 @@ using Lornetec.PDF.Common.Primitives;
 using Lornetec.PDF.PDFiumTextExtraction.Obstacles;
 using Lornetec.PDF.PDFiumTextExtraction.TablesInfo;
 using Lornetec.PDF.PDFiumTextExtraction.TextExtraction.Segmentation;
-using Lornetec.PDF.PDFium.PDFiumDocument;
-using Lornetec.PDF.PDFium.PDFiumDocument.Content;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument.Content;
 using Lornetec.Utilities.NetStandard;
 
 namespace Lornetec.PDF.PDFiumTextExtraction.ReadingOrder

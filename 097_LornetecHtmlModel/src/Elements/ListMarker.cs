@@ -10,7 +10,7 @@ public abstract record ListMarker(int Level, int Index, string Value, string Mar
 /// </summary>
 public sealed record NullListMarker() : ListMarker(0, 0, "", "");
 
-public sealed record UnorderedListMarker(int Level, int Index, string Value, string MarkerFormat)
+public sealed record UnorderedListMarker(int Level, int Index = 0, string Value = "", string MarkerFormat = "")
     : ListMarker(Level, Index, Value, MarkerFormat)
 {
     /// <summary>
@@ -19,7 +19,7 @@ public sealed record UnorderedListMarker(int Level, int Index, string Value, str
     internal ListLevelContext? Context { get; init; }
 }
 
-public sealed record OrderedListMarker(int Level, int Index, string Value, string MarkerFormat)
+public sealed record OrderedListMarker(int Level, int Index = 0, string Value = "", string MarkerFormat = "")
     : ListMarker(Level, Index, Value, MarkerFormat)
 {
     internal ListLevelContext? Context { get; init; }

@@ -1,7 +1,6 @@
 using Lornetec.PDF.Common;
 using Lornetec.PDF.PDFium;
 using Lornetec.PDF.PDFiumTextExtraction.ReadingOrder.Metrics;
-using Lornetec.PDF.TablesApi.Segmentation;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using static Lornetec.PDF.PDFiumTextExtraction.Regions;
 

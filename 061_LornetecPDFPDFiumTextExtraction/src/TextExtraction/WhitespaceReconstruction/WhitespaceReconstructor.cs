@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Lornetec.PDF.Common.Primitives;
-using Lornetec.PDF.PDFium.PDFiumDocument;
+using static Lornetec.PDF.PDFium.PDFiumDocument;
 using Lornetec.PDF.PDFiumTextExtraction.Fragments;
 using Lornetec.PDF.PDFiumTextExtraction.ParagraphBuckets;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -1,7 +1,6 @@
 #nullable enable
 
 using Lornetec.ThirdParty.License;
-using Lornetec.Utilities.NetStandard.Ext;
 using log4net;
 using pdftron;
 using pdftron.PDF;

@@ -1,5 +1,4 @@
 using Lornetec.Ioc;
-using Lornetec.Ioc.Bootstrap;
 
 namespace Lornetec.PDF.Tuner;
 

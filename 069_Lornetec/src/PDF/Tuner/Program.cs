@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using System;
 using Lornetec.Pdf.Output;
 using Autofac;
-using PDFTron;
 using System.Threading.Tasks;
 
 namespace Lornetec.Pdf.Tuner

@@ -10,6 +10,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 public sealed partial record GridSpan : DecimalReplacementProperty, IEquatable<GridSpan>
 {
     /// <summary>
+    /// Builds the property for XNames.W.gridSpan.
+    /// </summary>
+    public GridSpan(int Value)
+        : base(XNames.W.gridSpan, Value)
+    {
+    }
+
+    /// <summary>
     /// Pinning the contract to GridSpan keeps a span from comparing equal to another decimal
     /// property holding the same number.
     /// </summary>

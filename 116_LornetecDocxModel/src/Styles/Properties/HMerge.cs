@@ -10,6 +10,15 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 public sealed partial record HMerge : ReplacementProperty, IEquatable<HMerge>
 {
     /// <summary>
+    /// Builds the property for XNames.W.hMerge.
+    /// </summary>
+    public HMerge(CellMergeType? Value)
+        : base(XNames.W.hMerge)
+    {
+        this.Value = Value;
+    }
+
+    /// <summary>
     ///     The merge value.
     /// </summary>
     /// <remarks>

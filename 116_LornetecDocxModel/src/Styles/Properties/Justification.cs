@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Specifies the justification that is applied to the content within a
 /// Paragraph, Table Cell, or Page.
 /// </summary>
-public sealed record class Justification(Jc Value) : EnumValueReplacementProperty<Jc>(Value)
+public sealed record class Justification(Jc Value) : EnumValueReplacementProperty<Jc>(XNames.W.jc, Value)
 {
     /// <summary>
     /// Parses an element into the properties.

@@ -10,7 +10,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Specifies that all lines of the paragraph are to be kept on a single
 /// page whenever possible.
 /// </summary>
-public sealed record class KeepLines(bool Value) : OnOffReplacementProperty(Value)
+public sealed record class KeepLines(bool Value) : OnOffReplacementProperty(XNames.W.keepLines, Value)
 {
     /// <summary>
     /// Parses an element into the properties.

@@ -10,7 +10,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Specifies that a given paragraph is to be kept together on a single page
 /// with the paragraph which follows it when rendered if at all possible.
 /// </summary>
-public sealed record class KeepNext(bool Value) : OnOffReplacementProperty(Value)
+public sealed record class KeepNext(bool Value) : OnOffReplacementProperty(XNames.W.keepNext, Value)
 {
     /// <summary>
     /// Parses an element into the properties.

@@ -10,7 +10,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Specifies whether East Asian kinsoku line breaking rules should be
 /// applied to the text of the paragraph.
 /// </summary>
-public sealed record class Kinsoku(bool Value) : OnOffReplacementProperty(Value)
+public sealed record class Kinsoku(bool Value) : OnOffReplacementProperty(XNames.W.kinsoku, Value)
 {
     /// <summary>
     /// Parses an element into the properties.

@@ -10,6 +10,18 @@ using Lornetec.Xml;
 
 public sealed partial record LnNumType : ReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.lnNumType.
+    /// </summary>
+    public LnNumType(int? CountBy, int? Start, int? Distance, LineNumberRestart? Restart)
+        : base(XNames.W.lnNumType)
+    {
+        this.CountBy = CountBy;
+        this.Start = Start;
+        this.Distance = Distance;
+        this.Restart = Restart;
+    }
+
     public int? CountBy { get; init; }
     public int? Start { get; init; }
     public int? Distance { get; init; }

@@ -192,6 +192,15 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// </summary>
     public sealed partial record Tabs : StyleProperty, IEquatable<Tabs>
     {
+        /// <summary>
+        /// Builds the property for XNames.W.tabs.
+        /// </summary>
+        public Tabs(ImmutableList<TabStop> Values)
+            : base(XNames.W.tabs)
+        {
+            this.Values = Values;
+        }
+
         private readonly ImmutableList<TabStop> _values;
 
         protected override System.Type EqualityContract
@@ -321,6 +330,16 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// </summary>
     public sealed partial record NumPr : StyleProperty, IEquatable<NumPr>
     {
+        /// <summary>
+        /// Builds the property for XNames.W.numPr.
+        /// </summary>
+        public NumPr(NumId? NumId, Int32? ILvl)
+            : base(XNames.W.numPr)
+        {
+            this.NumId = NumId;
+            this.ILvl = ILvl;
+        }
+
         private readonly NumId? _numId;
         private readonly Int32? _iLvl;
 
@@ -854,6 +873,14 @@ namespace Lornetec.Docx.Model.Styles.Properties
     /// </remarks>
     public sealed partial record Aliases : CtString, IEquatable<Aliases>
     {
+        /// <summary>
+        /// Builds the property for XNames.W.aliases.
+        /// </summary>
+        public Aliases(String Value)
+            : base(XNames.W.aliases, Value)
+        {
+        }
+
         /// <summary>
         /// Overriding the contract keeps Aliases unequal to any other CtString-derived record that
         /// carries the same name and value.

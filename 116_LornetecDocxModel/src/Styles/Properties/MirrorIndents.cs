@@ -9,7 +9,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// <summary>
 /// Specifies whether the inside and outside indents should be mirrored.
 /// </summary>
-public sealed record class MirrorIndents(bool Value) : OnOffReplacementProperty(Value)
+public sealed record class MirrorIndents(bool Value) : OnOffReplacementProperty(XNames.W.mirrorIndents, Value)
 {
     /// <summary>
     /// Parses an element into the properties.

@@ -11,6 +11,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 public sealed partial record NoWrap : OnOffReplacementProperty, IEquatable<NoWrap>
 {
     /// <summary>
+    /// Builds the property for XNames.W.noWrap.
+    /// </summary>
+    public NoWrap(bool Value)
+        : base(XNames.W.noWrap, Value)
+    {
+    }
+
+    /// <summary>
     /// Pinning the contract to NoWrap keeps it from comparing equal to WebHidden or any other
     /// on/off property with the same flag.
     /// </summary>

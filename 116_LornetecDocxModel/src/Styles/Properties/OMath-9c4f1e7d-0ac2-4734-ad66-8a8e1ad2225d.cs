@@ -7,6 +7,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// </summary>
 public sealed partial record OMath : OnOffReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.oMath.
+    /// </summary>
+    public OMath(bool val)
+        : base(XNames.W.oMath, val)
+    {
+    }
+
     /// <inheritdoc/>
     protected override Type EqualityContract => typeof(OMath);
 

@@ -14,7 +14,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// shall override the outline level, if any, applied via the style hierarchy as defined in §17.7.2.
 /// The outline level is used to structure a document outline.
 /// </remarks>
-public sealed record class OutlineLvl(int Value) : DecimalReplacementProperty(Value)
+public sealed record class OutlineLvl(int Value) : DecimalReplacementProperty(XNames.W.outlineLvl, Value)
 {
     /// <summary>
     /// Parses an element into the properties.

@@ -10,6 +10,18 @@ using Lornetec.Xml;
 
 public sealed partial record PgBorders : ReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.pgBorders.
+    /// </summary>
+    public PgBorders(TopPageBorder? Top, PageBorder? Left, BottomPageBorder? Bottom, PageBorder? Right)
+        : base(XNames.W.pgBorders)
+    {
+        this.Top = Top;
+        this.Left = Left;
+        this.Bottom = Bottom;
+        this.Right = Right;
+    }
+
     public TopPageBorder? Top { get; init; }
     public PageBorder? Left { get; init; }
     public BottomPageBorder? Bottom { get; init; }

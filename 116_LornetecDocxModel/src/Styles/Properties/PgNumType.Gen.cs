@@ -11,6 +11,18 @@ using Lornetec.Xml;
 
 public sealed partial record PgNumType : ReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.pgNumType.
+    /// </summary>
+    public PgNumType(OrdinalFormat? Fmt, int? Start, int? ChapStyle, ChapterSep? ChapSep)
+        : base(XNames.W.pgNumType)
+    {
+        this.Fmt = Fmt;
+        this.Start = Start;
+        this.ChapStyle = ChapStyle;
+        this.ChapSep = ChapSep;
+    }
+
     public OrdinalFormat? Fmt { get; init; }
     public int? Start { get; init; }
     public int? ChapStyle { get; init; }

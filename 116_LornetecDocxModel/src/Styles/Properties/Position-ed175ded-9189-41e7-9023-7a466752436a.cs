@@ -7,6 +7,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// </summary>
 public sealed partial record Position : DecimalReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.position.
+    /// </summary>
+    public Position(int val)
+        : base(XNames.W.position, val)
+    {
+    }
+
     /// <inheritdoc/>
     protected override Type EqualityContract => typeof(Position);
 

@@ -10,6 +10,23 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// </summary>
 public sealed partial record RFonts : ReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.rFonts.
+    /// </summary>
+    public RFonts(Hint? hint, string? ascii, string? eastAsia, string? hAnsi, string? cs, string? asciiTheme, string? eashAsiaTheme, string? hAnsiTheme, string? cstheme)
+        : base(XNames.W.rFonts)
+    {
+        this.Hint = hint;
+        this.Ascii = ascii;
+        this.EastAsia = eastAsia;
+        this.HAnsi = hAnsi;
+        this.Cs = cs;
+        this.AsciiTheme = asciiTheme;
+        this.EashAsiaTheme = eashAsiaTheme;
+        this.HAnsiTheme = hAnsiTheme;
+        this.CsTheme = cstheme;
+    }
+
     /// <inheritdoc/>
     protected override Type EqualityContract => typeof(RFonts);
 

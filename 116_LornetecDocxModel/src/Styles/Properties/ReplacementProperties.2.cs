@@ -164,7 +164,7 @@ public sealed record Effect(string Value = "none") : StringReplacementProperty(X
 /// <summary>
 /// Represents a replacement property for emphasis mark.
 /// </summary>
-public sealed record Em(EmValue Value = EmValue.None) : EnumValueReplacementProperty<EmValue>(Value)
+public sealed record Em(EmValue Value = EmValue.None) : EnumValueReplacementProperty<EmValue>(XNames.W.em, Value)
 {
     /// <summary>
     /// Creates an <see cref="Em"/> instance from an XML element.
@@ -212,7 +212,7 @@ public sealed record FitText(int Value, int? Id = null) : ReplacementProperty(XN
 /// <summary>
 /// Represents a replacement property for highlight.
 /// </summary>
-public sealed record Highlight(string Value = "none") : StringReplacementProperty(Value)
+public sealed record Highlight(string Value = "none") : StringReplacementProperty(XNames.W.highlight, Value)
 {
     /// <summary>
     /// Creates a <see cref="Highlight"/> instance from an XML element.
@@ -231,7 +231,7 @@ public sealed record Highlight(string Value = "none") : StringReplacementPropert
 /// <summary>
 /// Represents a replacement property for kerning.
 /// </summary>
-public sealed record Kern(int Value) : DecimalReplacementProperty(Value)
+public sealed record Kern(int Value) : DecimalReplacementProperty(XNames.W.kern, Value)
 {
     /// <summary>
     /// Creates a <see cref="Kern"/> instance from an XML element.
@@ -249,7 +249,7 @@ public sealed record Kern(int Value) : DecimalReplacementProperty(Value)
 /// <summary>
 /// Represents a replacement property for no proof.
 /// </summary>
-public sealed record NoProof(bool Value = true) : OnOffReplacementProperty(Value)
+public sealed record NoProof(bool Value = true) : OnOffReplacementProperty(XNames.W.noProof, Value)
 {
     /// <summary>
     /// Creates a <see cref="NoProof"/> instance from an XML element.

@@ -62,6 +62,14 @@ public abstract record ToggleProperty : StyleProperty
 public sealed partial record Bold : ToggleProperty
 {
     /// <summary>
+    /// Builds the property for XNames.W.b.
+    /// </summary>
+    public Bold(bool IsActive)
+        : base(XNames.W.b, IsActive)
+    {
+    }
+
+    /// <summary>
     /// The on/off state comes from the element's val as read by CtOnOffToBool. The constructed
     /// value takes the element name from its own declaration, not from the element passed in.
     /// </summary>
@@ -75,6 +83,14 @@ public sealed partial record Bold : ToggleProperty
 
 public sealed partial record BoldComplexScript : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.bCs.
+    /// </summary>
+    public BoldComplexScript(bool IsActive)
+        : base(XNames.W.bCs, IsActive)
+    {
+    }
+
     public static BoldComplexScript From(IReadOnlyXElement element) =>
         new BoldComplexScript(element.CtOnOffToBool().Value);
 
@@ -86,6 +102,14 @@ public sealed partial record BoldComplexScript : ToggleProperty
 
 public sealed partial record Caps : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.caps.
+    /// </summary>
+    public Caps(bool IsActive)
+        : base(XNames.W.caps, IsActive)
+    {
+    }
+
     public static Caps From(IReadOnlyXElement element) => new Caps(element.CtOnOffToBool().Value);
 
     public void Deconstruct(out bool IsActive)
@@ -96,6 +120,14 @@ public sealed partial record Caps : ToggleProperty
 
 public sealed partial record Emboss : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.emboss.
+    /// </summary>
+    public Emboss(bool IsActive)
+        : base(XNames.W.emboss, IsActive)
+    {
+    }
+
     public static Emboss From(IReadOnlyXElement element) => new Emboss(element.CtOnOffToBool().Value);
 
     public void Deconstruct(out bool IsActive)
@@ -106,6 +138,14 @@ public sealed partial record Emboss : ToggleProperty
 
 public sealed partial record Italic : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.i.
+    /// </summary>
+    public Italic(bool IsActive)
+        : base(XNames.W.i, IsActive)
+    {
+    }
+
     public static Italic From(IReadOnlyXElement element) => new Italic(element.CtOnOffToBool().Value);
 
     public void Deconstruct(out bool IsActive)
@@ -116,6 +156,14 @@ public sealed partial record Italic : ToggleProperty
 
 public sealed partial record ItalicComplexScript : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.iCs.
+    /// </summary>
+    public ItalicComplexScript(bool IsActive)
+        : base(XNames.W.iCs, IsActive)
+    {
+    }
+
     public static ItalicComplexScript From(IReadOnlyXElement element) =>
         new ItalicComplexScript(element.CtOnOffToBool().Value);
 
@@ -127,6 +175,14 @@ public sealed partial record ItalicComplexScript : ToggleProperty
 
 public sealed partial record Imprint : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.imprint.
+    /// </summary>
+    public Imprint(bool IsActive)
+        : base(XNames.W.imprint, IsActive)
+    {
+    }
+
     public static Imprint From(IReadOnlyXElement element) => new Imprint(element.CtOnOffToBool().Value);
 
     public void Deconstruct(out bool IsActive)
@@ -137,6 +193,14 @@ public sealed partial record Imprint : ToggleProperty
 
 public sealed partial record Outline : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.outline.
+    /// </summary>
+    public Outline(bool IsActive)
+        : base(XNames.W.outline, IsActive)
+    {
+    }
+
     public static Outline From(IReadOnlyXElement element) => new Outline(element.CtOnOffToBool().Value);
 
     public void Deconstruct(out bool IsActive)
@@ -147,6 +211,14 @@ public sealed partial record Outline : ToggleProperty
 
 public sealed partial record Shadow : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.shadow.
+    /// </summary>
+    public Shadow(bool IsActive)
+        : base(XNames.W.shadow, IsActive)
+    {
+    }
+
     public static Shadow From(IReadOnlyXElement element) => new Shadow(element.CtOnOffToBool().Value);
 
     public void Deconstruct(out bool IsActive)
@@ -157,6 +229,14 @@ public sealed partial record Shadow : ToggleProperty
 
 public sealed partial record SmallCaps : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.smallCaps.
+    /// </summary>
+    public SmallCaps(bool IsActive)
+        : base(XNames.W.smallCaps, IsActive)
+    {
+    }
+
     public static SmallCaps From(IReadOnlyXElement element) => new SmallCaps(element.CtOnOffToBool().Value);
 
     public void Deconstruct(out bool IsActive)
@@ -167,6 +247,14 @@ public sealed partial record SmallCaps : ToggleProperty
 
 public sealed partial record Strike : ToggleProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.strike.
+    /// </summary>
+    public Strike(bool IsActive)
+        : base(XNames.W.strike, IsActive)
+    {
+    }
+
     public static Strike From(IReadOnlyXElement element) => new Strike(element.CtOnOffToBool().Value);
 
     public void Deconstruct(out bool IsActive)
@@ -181,6 +269,14 @@ public sealed partial record Strike : ToggleProperty
 /// </summary>
 public sealed partial record NumSpacing : W14StringReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W14.numSpacing.
+    /// </summary>
+    public NumSpacing(string Value)
+        : base(XNames.W14.numSpacing, Value)
+    {
+    }
+
     protected override Type EqualityContract => typeof(NumSpacing);
 
     /// <summary>
@@ -210,6 +306,14 @@ public sealed partial record NumSpacing : W14StringReplacementProperty
 /// </summary>
 public sealed partial record StylisticSets : LazyHack
 {
+    /// <summary>
+    /// Builds the property for XNames.W14.stylisticSets.
+    /// </summary>
+    public StylisticSets(IReadOnlyXElement Element)
+        : base(XNames.W14.stylisticSets, Element)
+    {
+    }
+
     protected override Type EqualityContract => typeof(StylisticSets);
 
     /// <summary>
@@ -237,6 +341,14 @@ public sealed partial record StylisticSets : LazyHack
 /// </summary>
 public sealed partial record Glow : LazyHack
 {
+    /// <summary>
+    /// Builds the property for XNames.W14.glow.
+    /// </summary>
+    public Glow(IReadOnlyXElement Element)
+        : base(XNames.W14.glow, Element)
+    {
+    }
+
     protected override Type EqualityContract => typeof(Glow);
 
     public static Glow From(IReadOnlyXElement element) => new Glow(element);
@@ -257,6 +369,14 @@ public sealed partial record Glow : LazyHack
 /// </summary>
 public sealed partial record Reflection : LazyHack
 {
+    /// <summary>
+    /// Builds the property for XNames.W14.reflection.
+    /// </summary>
+    public Reflection(IReadOnlyXElement Element)
+        : base(XNames.W14.reflection, Element)
+    {
+    }
+
     protected override Type EqualityContract => typeof(Reflection);
 
     public static Reflection From(IReadOnlyXElement element) => new Reflection(element);
@@ -277,6 +397,14 @@ public sealed partial record Reflection : LazyHack
 /// </summary>
 public sealed partial record Props3d : LazyHack
 {
+    /// <summary>
+    /// Builds the property for XNames.W14.props3d.
+    /// </summary>
+    public Props3d(IReadOnlyXElement Element)
+        : base(XNames.W14.props3d, Element)
+    {
+    }
+
     protected override Type EqualityContract => typeof(Props3d);
 
     public static Props3d From(IReadOnlyXElement element) => new Props3d(element);

@@ -7,6 +7,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// </summary>
 public sealed partial record Rtl : OnOffReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.rtl.
+    /// </summary>
+    public Rtl(bool val)
+        : base(XNames.W.rtl, val)
+    {
+    }
+
     /// <inheritdoc/>
     protected override Type EqualityContract => typeof(Rtl);
 

@@ -7,6 +7,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// </summary>
 public sealed partial record RunSpacing : DecimalReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.spacing.
+    /// </summary>
+    public RunSpacing(int val)
+        : base(XNames.W.spacing, val)
+    {
+    }
+
     /// <inheritdoc/>
     protected override Type EqualityContract => typeof(RunSpacing);
 

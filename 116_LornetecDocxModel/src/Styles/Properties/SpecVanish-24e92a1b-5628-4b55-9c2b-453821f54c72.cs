@@ -7,6 +7,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// </summary>
 public sealed partial record SpecVanish : OnOffReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.specVanish.
+    /// </summary>
+    public SpecVanish(bool val)
+        : base(XNames.W.specVanish, val)
+    {
+    }
+
     /// <inheritdoc/>
     protected override Type EqualityContract => typeof(SpecVanish);
 

@@ -7,6 +7,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// </summary>
 public sealed partial record Sz : DecimalReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.sz.
+    /// </summary>
+    public Sz(int val)
+        : base(XNames.W.sz, val)
+    {
+    }
+
     /// <inheritdoc/>
     protected override Type EqualityContract => typeof(Sz);
 

@@ -7,6 +7,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// </summary>
 public sealed partial record SzCs : DecimalReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.szCs.
+    /// </summary>
+    public SzCs(int val)
+        : base(XNames.W.szCs, val)
+    {
+    }
+
     /// <inheritdoc/>
     protected override Type EqualityContract => typeof(SzCs);
 

@@ -15,7 +15,7 @@ public sealed record TblHeader(bool Value) : OnOffReplacementProperty(XNames.W.t
 /// <summary>
 /// Holds its width as a TableWidth read from the same element.
 /// </summary>
-public sealed record TblCellSpacing(TableWidth Width) : TableWidthReplacementProperty(Width)
+public sealed record TblCellSpacing(TableWidth Width) : TableWidthReplacementProperty(XNames.W.tblCellSpacing, Width)
 {
     public static TblCellSpacing From(IReadOnlyXElement element) =>
         new(TableWidth.From(element));

@@ -7,7 +7,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 ///   location of table edges.
 /// </summary>
 /// <param name="Width">The <see cref="TableWidth"/> preferred by the generating application for this table style.</param>
-public sealed record TblInd(TableWidth Width) : TableWidthReplacementProperty(Width)
+public sealed record TblInd(TableWidth Width) : TableWidthReplacementProperty(XNames.W.tblInd, Width)
 {
 	/// <summary>Creates a new instance of <see cref="TblInd"/> from the XML element.</summary>
 	/// <param name="element">The element representing the <see cref="TblInd"/>.</param>

@@ -8,6 +8,24 @@ public sealed partial record TcBorders
       IEquatable<TcBorders>
 {
     /// <summary>
+    /// Builds the property for XNames.W.tcBorders.
+    /// </summary>
+    public TcBorders(Border? Top, Border? Start, Border? Left, Border? Bottom, Border? End, Border? Right, Border? InsideH, Border? InsideV, Border? Tl2Br, Border? Tr2Bl)
+        : base(XNames.W.tcBorders)
+    {
+        this.Top = Top;
+        this.Start = Start;
+        this.Left = Left;
+        this.Bottom = Bottom;
+        this.End = End;
+        this.Right = Right;
+        this.InsideH = InsideH;
+        this.InsideV = InsideV;
+        this.Tl2Br = Tl2Br;
+        this.Tr2Bl = Tr2Bl;
+    }
+
+    /// <summary>
     /// Pinning the contract to TcBorders keeps it from comparing equal to any other
     /// ReplacementProperty subtype.
     /// </summary>

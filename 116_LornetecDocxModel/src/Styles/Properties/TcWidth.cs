@@ -10,6 +10,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 public sealed partial record TcWidth : TableWidthReplacementProperty, IEquatable<TcWidth>
 {
     /// <summary>
+    /// Builds the property for XNames.W.tcW.
+    /// </summary>
+    public TcWidth(TableWidth Width)
+        : base(XNames.W.tcW, Width)
+    {
+    }
+
+    /// <summary>
     /// Pinning the contract to TcWidth keeps a TcWidth from comparing equal to another
     /// TableWidthReplacementProperty with the same width.
     /// </summary>

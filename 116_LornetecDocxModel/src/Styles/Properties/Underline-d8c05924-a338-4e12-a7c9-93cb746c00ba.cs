@@ -10,6 +10,19 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// </summary>
 public sealed partial record Underline : ReplacementProperty
 {
+    /// <summary>
+    /// Builds the property for XNames.W.u.
+    /// </summary>
+    public Underline(string? val, string? color, string? themeColor, string? themeTint, string? themeShade)
+        : base(XNames.W.u)
+    {
+        this.Value = val;
+        this.Color = color;
+        this.ThemeColor = themeColor;
+        this.ThemeTint = themeTint;
+        this.ThemeShade = themeShade;
+    }
+
     /// <inheritdoc/>
     protected override Type EqualityContract => typeof(Underline);
 

@@ -10,6 +10,15 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 public sealed partial record VMerge : ReplacementProperty, IEquatable<VMerge>
 {
     /// <summary>
+    /// Builds the property for XNames.W.vMerge.
+    /// </summary>
+    public VMerge(CellMergeType? Value)
+        : base(XNames.W.vMerge)
+    {
+        this.Value = Value;
+    }
+
+    /// <summary>
     ///     The merge value.
     /// </summary>
     /// <remarks>

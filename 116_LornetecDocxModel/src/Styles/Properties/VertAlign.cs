@@ -11,6 +11,14 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 public sealed partial record VertAlign : StringReplacementProperty, IEquatable<VertAlign>
 {
     /// <summary>
+    /// Builds the property for XNames.W.vertAlign.
+    /// </summary>
+    public VertAlign(string Value)
+        : base(XNames.W.vertAlign, Value)
+    {
+    }
+
+    /// <summary>
     /// Parsing is delegated to the shared CT_String reader, so the stored value is whatever text
     /// that reader returns; no check against ST_VerticalAlignRun happens here.
     /// </summary>

@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Description of ECMA-376 5th Edition Part 1, 17.4.86
 /// </remarks>
 [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
-public sealed record WAfter(TableWidth Width) : TableWidthReplacementProperty(Width)
+public sealed record WAfter(TableWidth Width) : TableWidthReplacementProperty(XNames.W.wAfter, Width)
 {
 	/// <summary>
 	/// The whole element is parsed as a table width. Its type and value attributes together give

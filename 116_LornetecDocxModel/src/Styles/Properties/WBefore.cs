@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Styles.Properties;
 /// Description of ECMA-376 5th Edition Part 1, 17.4.87
 /// </remarks>
 [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
-public sealed record WBefore(TableWidth Width) : TableWidthReplacementProperty(Width)
+public sealed record WBefore(TableWidth Width) : TableWidthReplacementProperty(XNames.W.wBefore, Width)
 {
 	/// <summary>
 	/// The whole element is parsed as a table width. Its type and value attributes together give

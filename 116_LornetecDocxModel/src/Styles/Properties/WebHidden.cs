@@ -17,6 +17,14 @@ public sealed partial record WebHidden
       IEquatable<WebHidden>
 {
     /// <summary>
+    /// Builds the property for XNames.W.webHidden.
+    /// </summary>
+    public WebHidden(bool Value)
+        : base(XNames.W.webHidden, Value)
+    {
+    }
+
+    /// <summary>
     /// The null-forgiving access makes a CT_OnOff that yields no boolean fail here instead of
     /// producing a property with an unknown state.
     /// </summary>

@@ -12,6 +12,15 @@ public sealed partial record Width
       IEquatable<Width>
 {
     /// <summary>
+    /// Builds the property for XNames.W.w.
+    /// </summary>
+    public Width(IMeasureOrPercent Value)
+        : base(XNames.W.w)
+    {
+        this.Value = Value;
+    }
+
+    /// <summary>
     ///     The width of the element.
     /// </summary>
     public IMeasureOrPercent Value { get; init; }

@@ -1,4 +1,4 @@
-namespace Lornetec.HttpListener.Services.V2
+namespace Lornetec.HttpListener.CompareTool.Services.V2
 {
     /// <summary>
     /// Comparison request with v2 navigation metadata support

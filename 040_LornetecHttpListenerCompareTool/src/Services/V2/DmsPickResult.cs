@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-namespace Lornetec.HttpListener.Services.V2
+namespace Lornetec.HttpListener.CompareTool.Services.V2
 {
     public class PickFromDmsQueryResponse
     {

@@ -1,4 +1,4 @@
-namespace Lornetec.HttpListener.Services.V2
+namespace Lornetec.HttpListener.CompareTool.Services.V2
 {
     /// <summary>
     /// Version comparison request (V2 API)

@@ -1,4 +1,4 @@
-namespace Lornetec.HttpListener.Services.V2
+namespace Lornetec.HttpListener.CompareTool.Services.V2
 {
     /// <summary>
     /// All members start null; only the ones relevant to the document type are expected to be set,

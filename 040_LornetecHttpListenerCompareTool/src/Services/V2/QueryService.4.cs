@@ -9,13 +9,13 @@ using System.IO;
 using System.Linq;
 using System.Diagnostics;
 using Lornetec.CompareTool.Ipc.NamedPipe;
-using Lornetec.HttpListener.Exceptions;
-using Lornetec.HttpListener.Models;
+using Lornetec.HttpListener.CompareTool.Exceptions;
+using Lornetec.HttpListener.CompareTool.Models;
 using Lornetec.Utilities.NetStandard.Base64;
 using Lornetec.Utilities.NetStandard.Logging;
 using log4net;
 
-namespace Lornetec.HttpListener.Services.V2
+namespace Lornetec.HttpListener.CompareTool.Services.V2
 {
     /// <summary>
     /// Modern V2 query service that handles all communication with the Lornetec Desktop app.
@@ -30,7 +30,7 @@ namespace Lornetec.HttpListener.Services.V2
     /// - Open file heartbeats
     /// - File and text uploads
     /// </summary>
-    public class QueryService : IDisposable
+    public partial class QueryService : IDisposable
     {
         private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         private readonly NamedPipeClient _client;

@@ -1,7 +1,7 @@
 using System;
-using Lornetec.HttpListener.Models;
+using Lornetec.HttpListener.CompareTool.Models;
 
-namespace Lornetec.HttpListener.Services.V2
+namespace Lornetec.HttpListener.CompareTool.Services.V2
 {
     public class CompareResult
     {

@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
-namespace Lornetec.HttpListener.Models;
+namespace Lornetec.HttpListener.CompareTool.Models;
 
 /// <summary>
 /// Source information for API requests

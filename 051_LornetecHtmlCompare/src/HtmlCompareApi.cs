@@ -1,0 +1,140 @@
+using System;
+using System.Threading.Tasks;
+using Lornetec.Html.Compare.AcceptReject;
+using Lornetec.Html.Compare.Comparison;
+using Lornetec.Html.Compare.Formatting;
+using Lornetec.Html.Compare.Utils;
+using Lornetec.Html.Model;
+using Lornetec.Html.Model.Processing;
+
+namespace Lornetec.Html.Compare;
+
+/// <summary>
+/// Entry points of the HTML compare used by the redline-in-email feature. A compare returns a
+/// redline whose changes are carried by redline formatting; annotating adds a revision id to each
+/// revision group, by which single revisions are then accepted or rejected.
+/// </summary>
+public static class HtmlCompareApi
+{
+    /// <summary>
+    /// Compares the original with the modified HTML and returns the formatted redline with its
+    /// change counts.
+    /// </summary>
+    public static Task<HtmlCompareResponse> Compare(HtmlCompareData data, ImageVariantCache cache)
+    {
+        var layoutOptimisation = Enum.Parse<LayoutOptimisation>(data.LayoutOptimisation);
+        var options = new HtmlCompareOptions
+        {
+            LayoutOptimisation = layoutOptimisation,
+            CompareImages = data.CompareImages
+        };
+
+        var leftProcessor = new DocumentProcessor(ProcessingOptions.CompareLeftOptions);
+        var rightProcessor = new DocumentProcessor(ProcessingOptions.CompareRightOptions);
+        var leftDocument = leftProcessor.ParseAndPreprocess(data.Original);
+        var rightDocument = rightProcessor.ParseAndPreprocess(data.Modified);
+
+        using var characterManager = UniqueCharacterManager.FromCharactersInUse(data.Original, data.Modified);
+        var result = HtmlComparer.Compare(leftDocument, rightDocument, characterManager, options);
+        if (!data.CompareImages)
+        {
+            ImageCompareNormalizer.IgnoreImageChanges(result);
+        }
+
+        // The result is built from the right document, so the right side's processing is undone.
+        rightProcessor.Postprocess(result);
+
+        var redlineFormatter = new RedlineFormatter(RedlineSettingsProvider.Settings, layoutOptimisation, cache);
+        redlineFormatter.ApplyRedlineFormatting(result);
+        var redline = Serialize(result);
+
+        return Task.FromResult(new HtmlCompareResponse(redline, RevisionChangeCounter.Count(redline, redlineFormatter)));
+    }
+
+    /// <summary>
+    /// Marks every revision group of the redline with a revision id.
+    /// </summary>
+    public static HtmlDocumentResponse AnnotateRevisions(HtmlAnnotationData data, ImageVariantCache cache) =>
+        Edit(data.Redline, cache, (document, redlineFormatter) =>
+            new RevisionGroupAnnotator(redlineFormatter).AnnotateRevisionGroups(document));
+
+    /// <summary>
+    /// Accepts the revision group with the given id: inserted content stays as plain content and
+    /// deleted content goes.
+    /// </summary>
+    public static HtmlDocumentResponse AcceptRevision(HtmlAcceptData data, ImageVariantCache cache) =>
+        Edit(data.AnnotatedRedline, cache, (document, redlineFormatter) =>
+            new RevisionGroupAcceptor(redlineFormatter).AcceptRevision(document, data.RevisionId));
+
+    /// <summary>
+    /// Rejects the revision group with the given id: inserted content goes and deleted content is
+    /// restored.
+    /// </summary>
+    public static HtmlDocumentResponse RejectRevision(HtmlAcceptData data, ImageVariantCache cache) =>
+        Edit(data.AnnotatedRedline, cache, (document, redlineFormatter) =>
+            new RevisionGroupAcceptor(redlineFormatter).RejectRevision(document, data.RevisionId));
+
+    public static HtmlDocumentResponse AcceptAll(HtmlAcceptAllData data, ImageVariantCache cache) =>
+        Edit(data.AnnotatedRedline, cache, (document, redlineFormatter) =>
+        {
+            var acceptor = new RevisionGroupAcceptor(redlineFormatter);
+            foreach (var revisionGroup in RevisionGroupAnnotator.FindChildRevisionGroups(document))
+            {
+                acceptor.AcceptRevision(revisionGroup);
+            }
+        });
+
+    public static HtmlDocumentResponse RejectAll(HtmlAcceptAllData data, ImageVariantCache cache) =>
+        Edit(data.AnnotatedRedline, cache, (document, redlineFormatter) =>
+        {
+            var acceptor = new RevisionGroupAcceptor(redlineFormatter);
+            foreach (var revisionGroup in RevisionGroupAnnotator.FindChildRevisionGroups(document))
+            {
+                acceptor.RejectRevision(revisionGroup);
+            }
+        });
+
+    /// <summary>
+    /// Removes the revision annotations, leaving the redline formatting in place.
+    /// </summary>
+    public static HtmlDocumentResponse ClearAnnotations(HtmlAnnotationData data) =>
+        ClearAnnotations(data.Redline, ProcessingOptions.AnnotationClearOptions);
+
+    /// <summary>
+    /// As ClearAnnotations, for a fragment whose content sits directly in the body.
+    /// </summary>
+    public static HtmlDocumentResponse ClearFragmentAnnotations(HtmlAnnotationData data) =>
+        ClearAnnotations(data.Redline, ProcessingOptions.FragmentAnnotationClearOptions);
+
+    private static HtmlDocumentResponse ClearAnnotations(string redline, ProcessingOptions options)
+    {
+        var processor = new DocumentProcessor(options);
+        var document = processor.ParseAndPreprocess(redline);
+        foreach (var revisionGroup in RevisionGroupAnnotator.FindChildRevisionGroups(document))
+        {
+            RevisionGroupAnnotator.RemoveAnnotation(revisionGroup);
+        }
+
+        processor.Postprocess(document);
+        return new HtmlDocumentResponse(Serialize(document));
+    }
+
+    /// <summary>
+    /// Parses the redline for accept/reject, reads the change types back from its redline
+    /// formatting, applies the edit and returns the serialized result.
+    /// </summary>
+    private static HtmlDocumentResponse Edit(string redline, ImageVariantCache cache, Action<HtmlDocument, RedlineFormatter> edit)
+    {
+        var processor = new DocumentProcessor(ProcessingOptions.AcceptRejectOptions);
+        var document = processor.ParseAndPreprocess(redline);
+        var redlineFormatter = new RedlineFormatter(RedlineSettingsProvider.Settings, default(LayoutOptimisation), cache);
+        redlineFormatter.RestoreChangeTypes(document);
+
+        edit(document, redlineFormatter);
+
+        processor.Postprocess(document);
+        return new HtmlDocumentResponse(Serialize(document));
+    }
+
+    private static string Serialize(HtmlDocument document) => new HtmlSerializer().Serialize(document);
+}
