@@ -57,7 +57,7 @@ namespace Lornetec.OfficePdfConversion
                     break;
                 // Built by hand because the wrapper needs the concrete AsposeDocxConverter, not
                 // whatever IDocxToPdfConverter resolves to.
-                case DocxToPdfConversionEngine.AsposeWithLayoutWrapper:
+                case DocxToPdfConversionEngine.DocxLayout:
                     container
                         .Builder
                         .Register<IDocxToPdfConverter>(
@@ -86,7 +86,7 @@ namespace Lornetec.OfficePdfConversion
         {
             switch (engine)
             {
-                case PdfToDocxConversionEngine.Tuner:
+                case PdfToDocxConversionEngine.Apryse:
                     // A new tuner with a fresh config is built on each resolve.
                     builder.Register<IPdfToDocxConverter>(context => context.Resolve<PdfTuner.Factory>().Invoke(new TunerConfig()));
                     break;

@@ -26,7 +26,7 @@ public class PerRequestPipeNameProvider : IPipeNameProvider
     {
         // A fresh provider per request keeps one user's selection from leaking into another
         // concurrent request.
-        var provider = new ManualPipeNameProvider();
+        var provider = new ManualPipeNameProvider(NamedPipeServerConstants.Instance);
         provider.SetCurrentUser(username);
         _current.Value = provider;
     }

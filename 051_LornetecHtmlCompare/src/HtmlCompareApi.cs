@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Lornetec.Html.Compare.AcceptReject;
 using Lornetec.Html.Compare.Comparison;
 using Lornetec.Html.Compare.Formatting;
+using Lornetec.Html.Compare.Selection;
 using Lornetec.Html.Compare.Utils;
 using Lornetec.Html.Model;
 using Lornetec.Html.Model.Processing;
@@ -49,6 +50,75 @@ public static class HtmlCompareApi
         var redline = Serialize(result);
 
         return Task.FromResult(new HtmlCompareResponse(redline, RevisionChangeCounter.Count(redline, redlineFormatter)));
+    }
+
+    /// <summary>
+    /// Compares two plain texts, each line a paragraph, for the text-only preview.
+    /// </summary>
+    public static Task<HtmlCompareResponse> ComparePlainText(string original, string modified) =>
+        Compare(
+            new HtmlCompareData(
+                PlainTextToHtmlConverter.Convert(original),
+                PlainTextToHtmlConverter.Convert(modified),
+                nameof(LayoutOptimisation.TaskPane)),
+            null);
+
+    /// <summary>
+    /// Compares the part of the modified HTML the selection was taken from against the original,
+    /// returning the redlined selection and the whole modified document with the redlined part
+    /// in place. A selection that cannot be placed throws <see cref="HtmlSelectionCompareException"/>.
+    /// </summary>
+    public static Task<HtmlSelectionCompareResponse> CompareSelection(HtmlSelectionCompareData data, ImageVariantCache cache)
+    {
+        var layoutOptimisation = Enum.Parse<LayoutOptimisation>(data.LayoutOptimisation);
+        var options = new HtmlCompareOptions
+        {
+            LayoutOptimisation = layoutOptimisation,
+            CompareImages = data.CompareImages
+        };
+
+        var leftProcessor = new DocumentProcessor(ProcessingOptions.CompareLeftOptions);
+        var rightProcessor = new DocumentProcessor(ProcessingOptions.CompareRightOptions);
+        var leftDocument = leftProcessor.ParseAndPreprocess(data.Original);
+        var rightDocument = rightProcessor.ParseAndPreprocess(data.Modified);
+        var selectionDocument = new DocumentProcessor(ProcessingOptions.CompareRightOptions).ParseAndPreprocess(data.Selection);
+
+        using var characterManager = UniqueCharacterManager.FromCharactersInUse(data.Original, data.Modified, data.Selection);
+        var annotator = new SelectionAnnotator(characterManager);
+        var result = HtmlSelectionComparer.CompareSelection(leftDocument, rightDocument, selectionDocument, annotator, characterManager, options);
+        if (!data.CompareImages)
+        {
+            ImageCompareNormalizer.IgnoreImageChanges(result);
+        }
+
+        rightProcessor.Postprocess(result);
+        var redlineFormatter = new RedlineFormatter(RedlineSettingsProvider.Settings, layoutOptimisation, cache);
+        redlineFormatter.ApplyRedlineFormatting(result);
+
+        // The selection is cut out between the sentinels, which then leave the whole document.
+        var selectionHtml = Serialize(annotator.ExtractSelection(result));
+        annotator.RemoveSentinels(result);
+
+        return Task.FromResult(new HtmlSelectionCompareResponse(
+            HtmlSelectionCompareStatus.Success,
+            SelectionHtml: selectionHtml,
+            RightHtml: Serialize(result),
+            ChangeCounts: RevisionChangeCounter.Count(selectionHtml, redlineFormatter)));
+    }
+
+    public static HtmlSelectionCompareResponse CreateSelectionErrorResponse(HtmlSelectionCompareException exception) =>
+        new(HtmlSelectionCompareStatus.SelectionError, ErrorCode: exception.ErrorCode, ErrorMessage: exception.Message);
+
+    public static HtmlSelectionCompareResponse CreateUnexpectedErrorResponse(Exception exception) =>
+        new(HtmlSelectionCompareStatus.Error, ErrorMessage: exception.Message, Stack: exception.StackTrace);
+
+    /// <summary>
+    /// Masks the text of both e-mail bodies, keeping the markup.
+    /// </summary>
+    public static HtmlObfuscateResponse ObfuscateEmails(HtmlObfuscateData data)
+    {
+        var (original, modified) = HtmlObfuscator.Run(data.Original, data.Modified);
+        return new HtmlObfuscateResponse(original, modified);
     }
 
     /// <summary>

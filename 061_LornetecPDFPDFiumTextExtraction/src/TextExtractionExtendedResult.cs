@@ -10,6 +10,7 @@ using Lornetec.PDF.PDFiumTextExtraction.Obstacles;
 using Lornetec.PDF.PDFiumTextExtraction.ParagraphBuckets;
 using Lornetec.PDF.PDFiumTextExtraction.ReadingOrder;
 using Lornetec.PDF.PDFiumTextExtraction.TextExtraction.WhitespaceReconstruction;
+using PageState = Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter.PageState;
 
 namespace Lornetec.PDF.PDFiumTextExtraction;
 

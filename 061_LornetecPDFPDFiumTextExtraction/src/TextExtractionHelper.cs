@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.PDF.Common.Drawing;
 using Lornetec.PDF.Common.Primitives;
+using Lornetec.PDF.PDFium;
+using Path = Lornetec.PDF.Common.Drawing.Path;
 using static Lornetec.PDF.PDFium.PDFiumDocument;
 using static Lornetec.PDF.PDFium.PDFiumDocument.Content;
 

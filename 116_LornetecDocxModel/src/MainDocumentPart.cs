@@ -81,25 +81,25 @@ namespace Lornetec.Docx.Model
 
       // Needs Root, so it must come after the body has been parsed.
       Comments = new CommentParts(
-        comments: ModelPackage.GetOrAddRelatedPart(
+        commentsPart: ModelPackage.GetOrAddRelatedPart(
           part,
           relationshipType: "http://schemas.openxmlformats.org/officeDocument/2006/relationships/comments",
           partName: "/word/comments.xml",
           contentType: "application/vnd.openxmlformats-officedocument.wordprocessingml.comments+xml",
           partElement: new XElement(W.comments)).Part,
-        commentsIds: ModelPackage.GetOrAddRelatedPart(
+        commentsIdsPart: ModelPackage.GetOrAddRelatedPart(
           part,
           relationshipType: "http://schemas.microsoft.com/office/2016/09/relationships/commentsIds",
           partName: "/word/commentsIds.xml",
           contentType: "application/vnd.openxmlformats-officedocument.wordprocessingml.commentsIds+xml",
           partElement: new XElement(W16cid.commentsIds)).Part,
-        commentsEx: ModelPackage.GetOrAddRelatedPart(
+        commentsExPart: ModelPackage.GetOrAddRelatedPart(
           part,
           relationshipType: "http://schemas.microsoft.com/office/2011/relationships/commentsExtended",
           partName: "/word/commentsExtended.xml",
           contentType: "application/vnd.openxmlformats-officedocument.wordprocessingml.commentsExtended+xml",
           partElement: new XElement(W15.commentsEx)).Part,
-        root: Root);
+        mainDocumentPart: Root);
 
       // Must be created last since it depends on both the styles and numbering parts.
       EffectiveStyleCache = new EffectiveStyleCache(StylesPart, NumberingPart);

@@ -1,3 +1,4 @@
+using Lornetec.Utilities.NetStandard.Extensions;
 using System.Diagnostics.CodeAnalysis;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;
@@ -13,8 +14,12 @@ namespace Lornetec.Docx.Model;
 /// Note that most namespace declarations appear in each Word document, with one or two outliers.  Some of the
 /// less-common namespaces are w18, which was added in 2010, and w16cid, which was added in 2016.
 /// </summary>
-public class NamespaceDeclarations
+public class NamespaceDeclarations : IReadOnlyNamespaceDeclarations
 {
+    IReadOnlyList<NamespaceDeclaration> IReadOnlyNamespaceDeclarations.Declarations => Declarations;
+
+    IReadOnlyList<XNamespace> IReadOnlyNamespaceDeclarations.IgnoredNamespaces => IgnoredNamespaces;
+
     /// <summary>
     /// Order is kept as read and is the order in which ToXAttributes writes the declarations back.
     /// </summary>

@@ -1,3 +1,4 @@
+using Lornetec.Utilities.NetStandard.Extensions;
 using System.Text.RegularExpressions;
 
 namespace Lornetec.Docx.Model;

@@ -1,13 +1,6 @@
-using System.Net;
-using System.Net.Http;
-using System.Web.Http;
-using Autofac;
-using Lornetec.CompareTool.Ipc.NamedPipe;
-using Lornetec.HttpListener.Common;
 using Newtonsoft.Json;
-using Lornetec.HttpListener.CompareTool.Models;
 
-namespace Lornetec.HttpListener.CompareTool.Controllers
+namespace Lornetec.HttpListener.CompareTool.Models
 {
     /// <summary>
     /// Camel-case naming binds JSON keys such as oldFileToken to these properties.

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.Utilities.NetStandard.Logging;
+using Directory = System.IO.Directory;
 
 namespace Lornetec.HttpListener.CompareTool.Services;
 

@@ -1,5 +1,7 @@
+extern alias activation;
+
 using Lornetec.HttpListener.CompareTool.Services;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Licensing.Validation;
 using Lornetec.Utilities.NetStandard;
 using log4net;

@@ -644,8 +644,8 @@ public static partial class EnumerableExtensions
         foreach (var t in enumerable)
         {
             // Each item is compared with the last item of the current group, not the first, so
-            // chains join up: with |a-b|<=1 the input 1,2,3 forms one group. An empty input still
-            // yields one empty list.
+            // chains join up: with |a-b|<=1 the input 1,2,3 forms one group. An empty input yields
+            // no group.
             if (group.Count == 0 || isEqual(group[^1], t))
             {
                 group.Add(t);
@@ -659,7 +659,10 @@ public static partial class EnumerableExtensions
             }
         }
 
-        yield return group;
+        if (group.Count > 0)
+        {
+            yield return group;
+        }
     }
 
     public static IEnumerable<IGrouping<TU, T>> GroupAdjacent<T, TU>(this IEnumerable<T> enumerable,

@@ -9,7 +9,7 @@ using Lornetec.Xml;
 
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Processor.AcceptorSteps
 {

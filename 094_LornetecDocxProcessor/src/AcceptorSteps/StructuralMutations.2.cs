@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Processor.Utility;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 

@@ -6,7 +6,7 @@ using Lornetec.Docx.Processor.Utility;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 static class RevisionAccepterNames
 {

@@ -3,7 +3,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Processor.Utility;
 
-using static XNames;
+using Lornetec.Docx.Schema.XNames;
 
 internal static class ContentClasses
 {

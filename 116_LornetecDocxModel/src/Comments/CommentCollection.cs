@@ -125,7 +125,7 @@ public sealed class CommentCollection : IEnumerable<IComment>, ICloneable
                 parent is not null ? new XAttribute(XNames.W15.paraIdParent, parent.ParaId) : null,
                 new XAttribute(
                     XNames.W15.done,
-                    cmt.Status is CommentThreadStatus.Active ? "0" : "1"));
+                    cmt.Status is ThreadStatus.Active ? "0" : "1"));
             root.Add(comment);
         }
 

@@ -27,6 +27,6 @@ public interface IComment
 /// </summary>
 public enum ThreadStatus
 {
-    Open,
+    Active,
     Resolved
 }

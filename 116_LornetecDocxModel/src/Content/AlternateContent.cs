@@ -14,6 +14,16 @@ public abstract partial class AlternateContent : RevisableDocxContentContainer<A
 	/// <summary>
 	/// Properties are set before the children are added.
 	/// </summary>
+	/// <summary>
+	/// Copies the compatibility attributes, the revision and the branches
+	/// (branches that already have a parent are cloned as they are added).
+	/// </summary>
+	protected AlternateContent(AlternateContent other)
+		: this(other.Elements(), other.Ignorable, other.MustUnderstand, other.ProcessContent)
+	{
+		Revision = other.Revision;
+	}
+
 	protected AlternateContent(
 		IEnumerable<IDocxContent> content,
 		string? ignorable,

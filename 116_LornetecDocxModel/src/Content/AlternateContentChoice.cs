@@ -26,6 +26,14 @@ namespace Lornetec.Docx.Model.Content
         /// Holds one mc:Choice branch; the four strings are kept as given and written back
         /// unchanged, so null means the attribute is left out (except Requires).
         /// </summary>
+        /// <summary>
+        /// Copies the four attributes and the content.
+        /// </summary>
+        protected AlternateContentChoice(AlternateContentChoice other)
+            : this(other.Elements(), other.Requires, other.Ignorable, other.MustUnderstand, other.ProcessContent)
+        {
+        }
+
         public AlternateContentChoice(
                 IEnumerable<IDocxContent> content,
                 string requires, string ignorable, string mustUnderstand, string processContent)

@@ -14,6 +14,14 @@ namespace Lornetec.Docx.Model.Content
         /// Holds the mc:Fallback branch that readers use when no choice's Requires is met. It has
         /// no attributes, so only children are kept.
         /// </summary>
+        /// <summary>
+        /// Copies the content (content that already has a parent is cloned as it is added).
+        /// </summary>
+        protected AlternateContentFallback(AlternateContentFallback other)
+            : this(other.Elements())
+        {
+        }
+
         public AlternateContentFallback(IEnumerable<IDocxContent> content)
         {
             Add(content);

@@ -49,6 +49,17 @@ public abstract class Drawing : RevisableDocxContentContainer<Drawing>
 
     protected abstract Drawing WithDrawing(IReadOnlyXElement newDrawing);
 
+    /// <summary>
+    /// Copies the drawing XML, type, related parts and revision; subclasses copy their children.
+    /// </summary>
+    protected Drawing(Drawing other)
+        : base(other)
+    {
+        DrawingElement = other.DrawingElement;
+        _type = other._type;
+        RelatedParts = other.RelatedParts;
+    }
+
     protected Drawing(IReadOnlyXElement drawingElement, DrawingType type, Dictionary<string, ModelRelationship> relatedParts)
     {
         Assert.That(drawingElement.Name == XNames.W.drawing, $"{nameof(drawingElement)}.{nameof(drawingElement.Name)} == {nameof(XNames.W)}.{nameof(XNames.W.drawing)}");

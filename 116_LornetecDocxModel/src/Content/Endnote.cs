@@ -20,6 +20,15 @@ namespace Lornetec.Docx.Model.Content
 
         public NotesType Type => this.type;
 
+        /// <summary>
+        /// Copies the id, the type and the block content (content that already has a parent is cloned
+        /// as it is added).
+        /// </summary>
+        protected Endnote(Endnote other)
+            : this(other.Contents, other.Id, other.Type)
+        {
+        }
+
         public Endnote(IEnumerable<IBlockContent> content, EndnoteId id, NotesType type)
         {
             this.Add(content);

@@ -18,6 +18,15 @@ namespace Lornetec.Docx.Model.Content
             this.NamespaceDeclarations = namespaceDeclarations;
         }
 
+        /// <summary>
+        /// An empty endnotes part root that declares the default WordprocessingML namespaces, for a part that is
+        /// missing or parses to nothing.
+        /// </summary>
+        public Endnotes()
+            : this(System.Array.Empty<Endnote>(), NamespaceDeclarations.Default)
+        {
+        }
+
         public Endnotes(IEnumerable<Endnote> content, NamespaceDeclarations declarations)
             : this(declarations)
         {

@@ -30,6 +30,15 @@ namespace Lornetec.Docx.Model.Content
         /// </summary>
         /// <param name="content">The content.</param>
         /// <param name="declarations">The namespace declarations.</param>
+        /// <summary>
+        /// An empty footer that declares the default WordprocessingML namespaces, for a part that is
+        /// missing or parses to nothing.
+        /// </summary>
+        public Footer()
+            : this(System.Array.Empty<IBlockContent>(), NamespaceDeclarations.Default)
+        {
+        }
+
         public Footer([NotNull] IEnumerable<IBlockContent> content, [NotNull] NamespaceDeclarations declarations)
             : this(declarations)
         {

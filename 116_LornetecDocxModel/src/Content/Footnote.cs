@@ -23,6 +23,15 @@ namespace Lornetec.Docx.Model.Content
         /// <param name="content">The content.</param>
         /// <param name="id">The identifier.</param>
         /// <param name="type">The type.</param>
+        /// <summary>
+        /// Copies the id, the type and the block content (content that already has a parent is cloned
+        /// as it is added).
+        /// </summary>
+        protected Footnote(Footnote other)
+            : this(other.Contents, other.Id, other.Type)
+        {
+        }
+
         public Footnote([NotNull] IEnumerable<IBlockContent> content, FootnoteId id, NotesType type)
         {
             // Content is added before Id and Type are set. None of the three inputs is checked

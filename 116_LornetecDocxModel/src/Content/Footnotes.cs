@@ -22,6 +22,15 @@ public class Footnotes : DocxContentContainer
         this.namespaceDeclarations = namespaceDeclarations;
     }
 
+    /// <summary>
+    /// An empty footnotes part root that declares the default WordprocessingML namespaces, for a part that is
+    /// missing or parses to nothing.
+    /// </summary>
+    public Footnotes()
+        : this(System.Array.Empty<Footnote>(), NamespaceDeclarations.Default)
+    {
+    }
+
     public Footnotes(IEnumerable<Footnote> content, NamespaceDeclarations declarations)
         : this(declarations)
     {

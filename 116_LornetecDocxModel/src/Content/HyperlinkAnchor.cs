@@ -22,6 +22,14 @@ public class HyperlinkAnchor
     public string? ToolTip { get; }
     public bool? History { get; }
 
+    /// <summary>
+    /// Copies the target bookmark, tooltip, history flag and content.
+    /// </summary>
+    protected HyperlinkAnchor(HyperlinkAnchor other)
+        : this(other.BookmarkName, other.ToolTip, other.History, other.Content)
+    {
+    }
+
     public HyperlinkAnchor(
         string bookmarkName,
         string? toolTip,

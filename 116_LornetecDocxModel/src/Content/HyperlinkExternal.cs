@@ -23,6 +23,14 @@ public class HyperlinkExternal
     public string? ToolTip { get; }
     public bool? History { get; }
 
+    /// <summary>
+    /// Copies the relationship (the same instance), target frame, tooltip, history flag and content.
+    /// </summary>
+    protected HyperlinkExternal(HyperlinkExternal other)
+        : this(other.Relationship, other.TargetFrame, other.ToolTip, other.History, other.Content)
+    {
+    }
+
     public HyperlinkExternal(
         ModelRelationship? relationship,
         string? targetFrame,

@@ -15,6 +15,14 @@ namespace Lornetec.Docx.Model.Content
         /// Initializes a new instance of the <see cref="OMath"/> class.
         /// </summary>
         /// <param name="content"><see cref="IDocxContent"/> collection with content.</param>
+        /// <summary>
+        /// Copies the children (children that already have a parent are cloned as they are added).
+        /// </summary>
+        protected OMath(OMath other)
+            : this(other.Elements())
+        {
+        }
+
         public OMath(IEnumerable<IDocxContent> content)
         {
             this.Add(content);
@@ -31,7 +39,7 @@ namespace Lornetec.Docx.Model.Content
         public override DocxContent Clone() => new OMath(this);
 
         /// <inheritdoc />
-        public override DocxContentContainer CloneWithoutChildren() => new OMath(this);
+        public override DocxContentContainer CloneWithoutChildren() => new OMath(System.Array.Empty<IDocxContent>());
 
         /// <summary>
         /// The explicit interface member forwards to the public virtual method, so an override in a

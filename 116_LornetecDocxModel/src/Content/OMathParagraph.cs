@@ -17,6 +17,14 @@ namespace Lornetec.Docx.Model.Content
         /// </summary>
         /// <param name="content"><see cref="IDocxContent"/> collection with content.</param>
         /// <param name="mathParaPr"><c>MathParaPr</c> configuration.</param>
+        /// <summary>
+        /// Copies the math paragraph properties and the math zones.
+        /// </summary>
+        protected OMathParagraph(OMathParagraph other)
+            : this(other.Elements<OMath>(), other.MathParaPr)
+        {
+        }
+
         public OMathParagraph(IEnumerable<OMath> content, MathElementProperties mathParaPr)
         {
             // MathParaPr has no setter, so it is fixed here; it may be null, and serialization

@@ -1,3 +1,4 @@
+using Lornetec.Docx.Schema.XNames;
 using System.Collections.Generic;
 using Lornetec.Docx.Model.Extensions;
 using Lornetec.Docx.Model.Packaging;

@@ -50,6 +50,29 @@ namespace Lornetec.Docx.Model.Content
         {
         }
 
+        /// <summary>
+        /// Copies the paragraph's settings and its children (children that already have a parent
+        /// are cloned as they are added).
+        /// </summary>
+        protected Paragraph(Paragraph other)
+            : this(other.Content)
+        {
+            this.style = other.style;
+            this.sectionStyle = other.sectionStyle;
+            this.paragraphMarkerRevision = other.paragraphMarkerRevision;
+            this.paragraphMarkerStyle = other.paragraphMarkerStyle;
+            this.PreviousNumberingValue = other.PreviousNumberingValue;
+            this.CurrentNumberingValue = other.CurrentNumberingValue;
+            this.PreviousAbstractNumId = other.PreviousAbstractNumId;
+            this.CurrentAbstractNumId = other.CurrentAbstractNumId;
+            this.PreviousNumPath = other.PreviousNumPath;
+            this.CurrentNumPath = other.CurrentNumPath;
+            this.OriginalParagraphIndex = other.OriginalParagraphIndex;
+            this.CurrentParagraphIndex = other.CurrentParagraphIndex;
+            this.RevisionParaId = other.RevisionParaId;
+            this.MarkRevisionParaId = other.MarkRevisionParaId;
+        }
+
         /// <inheritdoc/>
         public IEnumerable<IParagraphContent> Content => this.Elements().Cast<IParagraphContent>();
 

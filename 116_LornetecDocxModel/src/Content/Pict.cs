@@ -1,3 +1,4 @@
+using Lornetec.Docx.Schema.XNames;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -86,7 +87,7 @@ namespace Lornetec.Docx.Model.Content
             foreach (var shape in xml.Descendants(VML.shape).ToArray())
             {
                 // The colour is written without the leading hash, e.g. red becomes "FF0000".
-                SetSolidFill(shape, fill.ToHexRgb(includeHash: true).Substring(1));
+                SetSolidFill(shape, fill.ToHexRgb(leadingHash: true).Substring(1));
             }
         }
         

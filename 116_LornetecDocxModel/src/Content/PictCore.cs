@@ -22,7 +22,7 @@ namespace Lornetec.Docx.Model.Content
         /// <summary>
         /// <paramref name="obj"/> MUST be a w:pict element.
         /// </summary>
-        public PictCore(IReadOnlyXElement obj, PictType type, Dictionary<string, OpenXmlPart> relatedParts)
+        public PictCore(IReadOnlyXElement obj, PictType type, Dictionary<string, Packaging.ModelRelationship> relatedParts)
             : base(obj, type, relatedParts)
         {
         }

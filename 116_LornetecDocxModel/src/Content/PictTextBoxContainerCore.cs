@@ -19,7 +19,7 @@ namespace Lornetec.Docx.Model.Content
         public PictTextBoxContainerCore(
             IReadOnlyXElement pictElement,
             IEnumerable<TextBoxContent> textBoxContents,
-            Dictionary<string, DocumentFormat.OpenXml.Packaging.OpenXmlPart> relatedParts)
+            Dictionary<string, Packaging.ModelRelationship> relatedParts)
             : base(pictElement, textBoxContents, relatedParts)
         {
         }

@@ -1,3 +1,4 @@
+using Lornetec.Docx.Schema.XNames;
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Model.Packaging;

@@ -35,7 +35,7 @@ public class Text : StyledDocxRunContent<Text>
     /**
      * Copies all properties from the <code>other</code>.
      */
-    private Text(Text other) : base(other)
+    protected Text(Text other) : base(other)
     {
         this.value = other.Value;
     }
@@ -43,7 +43,7 @@ public class Text : StyledDocxRunContent<Text>
     /// <summary>
     /// Copies formatting and revision from the template but takes a new string.
     /// </summary>
-    private Text(Text other, string value) : base(other)
+    protected Text(Text other, string value) : base(other)
     {
         this.value = value;
     }

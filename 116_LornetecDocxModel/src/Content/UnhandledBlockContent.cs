@@ -17,6 +17,14 @@ namespace Lornetec.Docx.Model.Content
         private readonly IReadOnlyXElement xml;
         private Revision revision;
 
+        /// <summary>
+        /// Shares the read-only XML with the source.
+        /// </summary>
+        protected UnhandledBlockContent(UnhandledBlockContent other)
+            : this(other.Xml)
+        {
+        }
+
         public UnhandledBlockContent(IReadOnlyXElement xml)
         {
             this.xml = xml;

@@ -26,7 +26,7 @@ namespace Lornetec.Docx.Model.Content
         /// </param>
         public UnhandledBlockContentCore(UnhandledBlockContent other) : base(other) {}
             
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
 
         /// <summary>
         /// Cast is deferred and checks each item only as it is enumerated, so a following sibling

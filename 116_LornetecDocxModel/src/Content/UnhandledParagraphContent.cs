@@ -15,6 +15,14 @@ namespace Lornetec.Docx.Model.Content
 
         private readonly IReadOnlyXElement xml;
 
+        /// <summary>
+        /// Shares the read-only XML with the source.
+        /// </summary>
+        protected UnhandledParagraphContent(UnhandledParagraphContent other)
+            : this(other.Xml)
+        {
+        }
+
         public UnhandledParagraphContent(IReadOnlyXElement xml)
         {
             this.xml = xml;

@@ -30,7 +30,7 @@ namespace Lornetec.Docx.Model.Content
         /// Explicit implementation keeps the read-only Parent separate from the inherited mutable
         /// one. Callers holding only the interface see the container through its read-only type.
         /// </summary>
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
 
         /// <summary>
         /// Deferred Cast means siblings are read when enumerated, not when called. Any sibling

@@ -31,7 +31,7 @@ namespace Lornetec.Docx.Model.Content
         /// Only the explicit interface member is exposed to read-only callers. The inherited Parent
         /// remains reachable through the concrete type inside this assembly.
         /// </summary>
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
 
         /// <summary>
         /// Cast is lazy. A following sibling that is not IReadOnlyDocxContent throws

@@ -20,7 +20,7 @@ namespace Lornetec.Docx.Model.Content
         /// The read only OpenXml parts related to the document this object is derived from.
         /// </param>
         public WObjectCore(IReadOnlyXElement obj, WObjectType type,
-            Dictionary<string, OpenXmlPart> relatedParts) : base(obj, type, relatedParts) {}
+            Dictionary<string, Packaging.ModelRelationship> relatedParts) : base(obj, type, relatedParts) {}
 
         /// <summary>
         /// Cloning constructor.
@@ -32,7 +32,7 @@ namespace Lornetec.Docx.Model.Content
         /// Explicit implementation hides the mutable Parent behind the read-only container
         /// interface for callers using IReadOnlyWObject.
         /// </summary>
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
 
         /// <summary>
         /// Deferred Cast means every following sibling must implement IReadOnlyDocxContent.

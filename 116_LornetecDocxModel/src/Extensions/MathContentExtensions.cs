@@ -70,7 +70,7 @@ namespace Lornetec.Docx.Model.Extensions
                 mathText.Remove();
             }
 
-            return container;
+            return (IParagraphContent)container;
         }
 
         private static IEnumerable<IRunContent> MergeConsecutiveMathTextWithSameStyleAndRevision(

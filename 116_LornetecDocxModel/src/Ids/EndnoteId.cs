@@ -1,14 +1,17 @@
 #nullable enable
 
+using System.Globalization;
+
 namespace Lornetec.Docx.Model.Ids
 {
     /// <summary>
-    /// Record gives value equality on the text, so equal strings make equal ids.
+    /// The numeric w:id of a endnote; record gives value equality, so equal numbers make equal
+    /// ids, and the part hands out the next free id as one past the highest.
     /// </summary>
-    public sealed record EndnoteId(string Id)
+    public sealed record EndnoteId(int Id)
     {
-        public static EndnoteId From(string id) => new EndnoteId(id);
+        public static EndnoteId From(int id) => new EndnoteId(id);
 
-        public override string ToString() => Id;
+        public override string ToString() => Id.ToString(CultureInfo.InvariantCulture);
     }
 }

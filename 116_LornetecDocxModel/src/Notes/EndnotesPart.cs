@@ -65,7 +65,7 @@ public class EndnotesPart : IEnumerable<Endnote>
     {
         // Overwrites the part's XML with the current endnotes; changes stay in memory until this
         // is called.
-        this.part.ReplaceXml(ContentPartParser.Serialize(this.endnotes, this.context));
+        ModelPackage.ReplaceXml(this.part, ContentPartParser.Serialize(this.endnotes, this.context));
     }
 
     #region IEnumerable implementation

@@ -46,9 +46,9 @@ internal static class ModelPackage
 
   /// <summary>
   /// Returns the first related part of the given type that resolves, otherwise creates one from
-  /// initialRoot and links it from source.
+  /// partElement and links it from source.
   /// </summary>
-  internal static RelatedPart GetOrAddRelatedPart(OpcPart source, string relationshipType, string preferredName, string contentType, XElement initialRoot)
+  internal static RelatedPart GetOrAddRelatedPart(OpcPart source, string relationshipType, string partName, string contentType, XElement partElement)
   {
       var ownerSource = OpcRelationshipSource.ForPart(source.Name);
       foreach (var relationship in source.Owner.GetRelationships(ownerSource))
@@ -65,8 +65,8 @@ internal static class ModelPackage
         }
       }
 
-      var newName = source.Owner.AllocatePartName(OpcPartName.Parse(preferredName), null);
-      var newPart = AddXmlPart(source.Owner, newName, contentType, initialRoot);
+      var newName = source.Owner.AllocatePartName(OpcPartName.Parse(partName), null);
+      var newPart = AddXmlPart(source.Owner, newName, contentType, partElement);
       // The target is made relative to the source part, unlike the package-level link, which uses
       // the zip entry name.
       var target = ownerSource.MakeRelativeTarget(newPart.Name);

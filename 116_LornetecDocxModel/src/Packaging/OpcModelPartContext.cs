@@ -9,6 +9,9 @@ namespace Lornetec.Docx.Model.Packaging;
 /// </summary>
 internal sealed class OpcModelPartContext(OpcPart part) : IModelPartContext
 {
+	// Kept as a field so another context's part can be compared and copied from.
+	private readonly OpcPart part = part;
+
 	public Uri Uri => part.Uri;
 
 	public string ContentType => part.ContentType;

@@ -61,11 +61,11 @@ internal static class CommentPartsParser
             if (paraId is null || durableId is null || !commentIds.Add(durableId))
             {
                 comments.Add(new CommentLegacyCore(
-                    commentId: id,
-                    author: author,
-                    dateString: date,
-                    initials: initials,
-                    content: content));
+                    CommentId: id,
+                    Author: author,
+                    DateUtc: date,
+                    Initials: initials,
+                    Content: content));
             }
             else
             {
@@ -76,19 +76,19 @@ internal static class CommentPartsParser
                 var status = statusLookup.ValueOrDefault(paraId);
 
                 comments.Add(new CommentModernCore(
-                    commentId: id,
-                    paraId: paraId,
-                    durableId: durableId,
-                    parentDurableId: parentDurableId,
-                    status: status,
-                    author: author,
-                    dateString: date,
-                    initials: initials,
-                    content: content));
+                    CommentId: id,
+                    ParaId: paraId,
+                    DurableId: durableId,
+                    RootId: parentDurableId,
+                    Status: status,
+                    Author: author,
+                    DateUtc: date,
+                    Initials: initials,
+                    Content: content));
             }
         }
 
-        IDictionary<DurableId, CommentThread> threadLookup = MakeThreads(comments, mainDocumentPart);
+        Dictionary<DurableId, CommentThread> threadLookup = MakeThreads(comments, mainDocumentPart);
 
         return new CommentCollection(comments, threadLookup);
     }

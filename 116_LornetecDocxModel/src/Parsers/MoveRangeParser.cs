@@ -1,3 +1,4 @@
+using Lornetec.Docx.Model.Content.Custom;
 using System.Collections.Generic;
 using Lornetec.Docx.Schema;
 using Lornetec.Docx.Model.Content;

@@ -40,7 +40,7 @@ internal class RunParser : IParser
 
         var hiddenText = element.Attribute(DR.hiddenText) != null;
 
-        var provenance = Custom.RunProvenance.Read(element);
+        var provenance = Content.Custom.RunProvenance.Read(element);
 
         return ParseContent(element, part)
             .Select(e =>

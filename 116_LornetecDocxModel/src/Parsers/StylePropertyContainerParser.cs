@@ -702,15 +702,15 @@ internal static class StylePropertyContainerParser
         var latentStyles = root.Element(XNames.W.latentStyles);
 
         return new StylesRoot(
-            NamespaceDeclarations: rootNamespaceDeclarations,
-            DocumentDefaultRunProperties: documentDefaultRunProperties,
-            DocumentDefaultParagraphProperties: documentDefaultParagraphProperties,
-            StyleDefinitions: styleDefinitions,
+            namespaceDeclarations: rootNamespaceDeclarations,
+            docDefaultRunProperties: documentDefaultRunProperties,
+            docDefaultParagraphProperties: documentDefaultParagraphProperties,
+            styleDefinitions: styleDefinitions,
 
-            DefaultRunStyle: defaultRunStyle,
-            DefaultParagraphStyle: defaultParagraphStyle,
-            DefaultTableStyle: defaultTableStyle,
-            LatentStyles: latentStyles
+            defaultCharacterStyle: defaultRunStyle,
+            defaultParagraphStyle: defaultParagraphStyle,
+            defaultTableStyle: defaultTableStyle,
+            latentStyles: latentStyles
         );
     }
 

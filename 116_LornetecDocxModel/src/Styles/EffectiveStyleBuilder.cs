@@ -56,7 +56,7 @@ public static class EffectiveStyleBuilder
         Merge<ParagraphProperties> merge = ParagraphProperties.GetMergeDelegate(MergeMethod.AcrossStyleChain, stylesPart!);
 
         // The array always holds three non-null layers, so Aggregate never sees an empty sequence.
-        return paragraphPropertyLayers.Aggregate(merge);
+        return paragraphPropertyLayers.Aggregate(merge.Invoke);
     }
 
 
@@ -149,7 +149,7 @@ public static class EffectiveStyleBuilder
                         style.ParagraphStyle.Properties
                     })
                 .WhereNotNull()
-                .Aggregate(ParagraphProperties.Empty, merge);
+                .Aggregate(ParagraphProperties.Empty, merge.Invoke);
     }
 
 
@@ -196,7 +196,7 @@ public static class EffectiveStyleBuilder
 
         Merge<RunProperties> merge = RunProperties.GetMergeDelegate(MergeMethod.AcrossStyleChain, stylesPart);
 
-        return runLayers.Aggregate(merge);
+        return runLayers.Aggregate(merge.Invoke);
     }
 
     public static RunProperties GetEffectiveRunPropertiesBeforeDirectStyling(Paragraph paragraph, StylesPart stylesPart)
@@ -211,7 +211,7 @@ public static class EffectiveStyleBuilder
 
         Merge<RunProperties> merge = RunProperties.GetMergeDelegate(MergeMethod.AcrossStyleChain, stylesPart);
 
-        return runLayers.Aggregate(merge);
+        return runLayers.Aggregate(merge.Invoke);
     }
 
     public static RunProperties ApplyDirectStyling(RunProperties properties, RunProperties directStyles, StylesPart? stylesPart)
@@ -235,7 +235,7 @@ public static class EffectiveStyleBuilder
         // properties are skipped.
         return effectiveStyle.AncestorsAndSelf(stylesPart).Reverse()
             .Select(def => def.RunStyle.Properties).WhereNotNull()
-            .Aggregate(RunProperties.Empty, merge);
+            .Aggregate(RunProperties.Empty, merge.Invoke);
     }
 
 
@@ -277,7 +277,7 @@ public static class EffectiveStyleBuilder
         return effectiveTableStyle
             .AncestorsAndSelf(stylesPart).Reverse()
             .Select(def => def.ParagraphStyle.Properties).WhereNotNull()
-            .Aggregate(ParagraphProperties.Empty, merge);
+            .Aggregate(ParagraphProperties.Empty, merge.Invoke);
     }
 
     private static ParagraphProperties GetEffectiveNumberingParagraphPropertiesIfRelevant(
@@ -327,7 +327,7 @@ public static class EffectiveStyleBuilder
         return effectiveTableStyle
             .AncestorsAndSelf(stylesPart).Reverse()
             .Select(def => def.RunStyle.Properties).WhereNotNull()
-            .Aggregate(RunProperties.Empty, merge);
+            .Aggregate(RunProperties.Empty, merge.Invoke);
     }
 
     private static RunProperties GetParagraphEffectiveRunPropertiesIfRelevant(Paragraph? paragraph, StylesPart? stylesPart)
@@ -351,7 +351,7 @@ public static class EffectiveStyleBuilder
         return paragraphStyle
             .AncestorsAndSelf(stylesPart).Reverse()
             .Select(def => def.RunStyle.Properties).WhereNotNull()
-            .Aggregate(RunProperties.Empty, merge);
+            .Aggregate(RunProperties.Empty, merge.Invoke);
     }
 
     private static RunProperties GetRunEffectiveRunpropertiesIfRelevant(IStyledRunContent runContent, StylesPart? stylesPart)
@@ -370,7 +370,7 @@ public static class EffectiveStyleBuilder
         return runStyle
             .AncestorsAndSelf(stylesPart).Reverse()
             .Select(def => def.RunStyle.Properties).WhereNotNull()
-            .Aggregate(RunProperties.Empty, merge);
+            .Aggregate(RunProperties.Empty, merge.Invoke);
     }
 
 

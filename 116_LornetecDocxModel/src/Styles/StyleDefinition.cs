@@ -20,6 +20,15 @@ namespace Lornetec.Docx.Model.Styles;
 public sealed record StyleDefinition : StylePropertyContainer
 {
     /// <summary>
+    /// Keeps the style's properties in the style element's ordering; the id, type and the
+    /// per-kind styles are set through the init properties.
+    /// </summary>
+    public StyleDefinition(IEnumerable<StyleProperty> properties)
+        : base(_elementOrdering, properties)
+    {
+    }
+
+    /// <summary>
     /// The ID of this style.
     /// </summary>
     public required string StyleId { get; init; }

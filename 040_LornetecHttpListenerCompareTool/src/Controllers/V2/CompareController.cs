@@ -6,6 +6,7 @@ using Lornetec.HttpListener.CompareTool.Models;
 using Lornetec.HttpListener.CompareTool.Exceptions;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.HttpListener.CompareTool.Configuration;
+using CompareRequest = Lornetec.HttpListener.CompareTool.Services.V2.CompareRequest;
 
 namespace Lornetec.HttpListener.CompareTool.Controllers.V2;
 

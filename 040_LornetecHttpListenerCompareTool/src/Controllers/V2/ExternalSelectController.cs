@@ -20,7 +20,7 @@ namespace Lornetec.HttpListener.CompareTool.Controllers.V2
         public ExternalSelectController(IFileTokenService fileTokenService, IPipeNameProvider pipeNameProvider)
         {
             _fileTokenService = fileTokenService ?? throw new ArgumentNullException(nameof(fileTokenService));
-            _pipeClient = new NamedPipeClient(pipeNameProvider ?? throw new ArgumentNullException(nameof(pipeNameProvider)));
+            _pipeClient = new NamedPipeClient(pipeNameProvider ?? throw new ArgumentNullException(nameof(pipeNameProvider)), NamedPipeServerConstants.Instance);
         }
 
         [HttpPost("")]

@@ -147,7 +147,7 @@ namespace Lornetec.HttpListener.CompareTool.Controllers.V2
         {
             try
             {
-                var client = new NamedPipeClient(_pipeNameProvider);
+                var client = new NamedPipeClient(_pipeNameProvider, NamedPipeServerConstants.Instance);
                 return client.CanConnect();
             }
             catch

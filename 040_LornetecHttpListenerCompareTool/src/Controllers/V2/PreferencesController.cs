@@ -106,7 +106,7 @@ namespace Lornetec.HttpListener.CompareTool.Controllers.V2
                 log.Debug($"Sending IPC query: QUERY:{queryJson}");
 
                 // Connect to desktop application via IPC
-                var namedPipeClient = new NamedPipeClient(_pipeNameProvider);
+                var namedPipeClient = new NamedPipeClient(_pipeNameProvider, NamedPipeServerConstants.Instance);
                 
                 string response;
                 try
@@ -320,7 +320,7 @@ namespace Lornetec.HttpListener.CompareTool.Controllers.V2
                 log.Debug($"Received preferences to save: {newPreferencesJson.ToString(Formatting.None).Substring(0, Math.Min(200, newPreferencesJson.ToString(Formatting.None).Length))}...");
 
                 // Create IPC client
-                var namedPipeClient = new NamedPipeClient(_pipeNameProvider);
+                var namedPipeClient = new NamedPipeClient(_pipeNameProvider, NamedPipeServerConstants.Instance);
 
                 // Step 1: Read existing preferences
                 log.Debug("Fetching existing preferences for merge...");

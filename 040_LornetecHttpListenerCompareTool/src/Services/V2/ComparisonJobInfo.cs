@@ -59,6 +59,7 @@ namespace Lornetec.HttpListener.CompareTool.Services.V2
         public string JobId { get; set; } = "";
         public string ChangesJsonContent { get; set; } = "";
         public string ComparisonType { get; set; }
+        public string? DataFormat { get; set; }
     }
 
     /// <summary>

@@ -172,7 +172,7 @@ namespace Lornetec.HttpListener.CompareTool.Services.V2
         {
             // Each instance has its own pipe client. The open-file and job dictionaries are static
             // and shared by all instances.
-            _client = new NamedPipeClient(pipeNameProvider);
+            _client = new NamedPipeClient(pipeNameProvider, NamedPipeServerConstants.Instance);
             // The file token service may be null. Every member that uses it checks for null first
             // and throws InvalidOperationException.
             _fileTokenService = fileTokenService!; // Can be null for backward compatibility
@@ -2328,7 +2328,7 @@ namespace Lornetec.HttpListener.CompareTool.Services.V2
         /// <param name="jobId">The ID of the comparison job to export from</param>
         /// <param name="options">The multi-export options specifying what to export</param>
         /// <returns>The result of the multi-export operation including export details</returns>
-        public async Task<JobMultiExportResult?> ExecuteJobMultiExport(string jobId, HttpListener.V2.MultiExportOptions options)
+        public async Task<JobMultiExportResult?> ExecuteJobMultiExport(string jobId, Controllers.V2.MultiExportOptions options)
         {
             try
             {

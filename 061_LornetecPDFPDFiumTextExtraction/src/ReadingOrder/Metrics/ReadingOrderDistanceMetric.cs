@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using Lornetec.PDF.Common;
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.PDF.PDFiumTextExtraction.ReadingOrder.Penalties;
 using Lornetec.Utilities.NetStandard.Extensions;

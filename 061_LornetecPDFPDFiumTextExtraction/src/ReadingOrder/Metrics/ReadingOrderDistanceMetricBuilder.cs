@@ -2,7 +2,6 @@ using Lornetec.PDF.Common;
 using Lornetec.PDF.PDFium;
 using Lornetec.PDF.PDFiumTextExtraction.ReadingOrder.Metrics;
 using Lornetec.Utilities.NetStandard.Diagnostics;
-using static Lornetec.PDF.PDFiumTextExtraction.Regions;
 
 namespace Lornetec.PDF.PDFiumTextExtraction.ReadingOrder.Metrics;
 

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using System;
-using Lornetec.Pdf.Output;
 using Autofac;
 using System.Threading.Tasks;
 

@@ -3,7 +3,7 @@ using Lornetec.Ioc;
 using Lornetec.PDF.Tuner;
 using Lornetec.ThirdParty.License;
 
-namespace Lornetec.Pdf.Output
+namespace Lornetec.Pdf.Tuner
 {
     /// <summary>
     /// Command-line start of the tuner: converts the PDF named first to the .docx named second

@@ -30,6 +30,14 @@ namespace Lornetec.Docx.Model.Content.Math
 
         public override DocxContentContainer CloneWithoutChildren() => new MathAccent(this, withChildren: false);
 
+        /// <summary>
+        /// Copies the properties, revision and argument.
+        /// </summary>
+        public MathAccent(MathAccent other)
+            : base(other)
+        {
+        }
+
         public override DocxContent Clone() => new MathAccent(this);
     }
 }

@@ -25,8 +25,8 @@ namespace Lornetec.Docx.Model.Content.Math
         /// Exposes the argument only through its read-only interface, so callers of
         /// IReadOnlyMathAccent cannot reach the mutable MathArgument.
         /// </summary>
-        IReadOnlyMathArgument IReadOnlyMathAccent.Argument => this.Argument;
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyMathArgument IReadOnlyMathAccent.Argument => (IReadOnlyMathArgument)this.Argument;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
         /// <summary>
         /// Cast is deferred, so a sibling without the read-only interface throws
         /// InvalidCastException during iteration, not at the call.

@@ -22,6 +22,24 @@ namespace Lornetec.Docx.Model.Content.Math
             Add(content);
         }
 
+        /// <summary>
+        /// An empty argument, as Word writes for an unused slot (for example an empty m:e).
+        /// </summary>
+        public MathArgument()
+        {
+        }
+
+        /// <summary>
+        /// Copies the argument and control properties and the children (children that already
+        /// have a parent are cloned as they are added).
+        /// </summary>
+        protected MathArgument(MathArgument other)
+            : this(other.Elements())
+        {
+            ArgPr = other.ArgPr;
+            CtrlPr = other.CtrlPr;
+        }
+
         public DocxContent SetRevision(Revision tag)
         {
             // A null tag leaves every child's revision as it is.

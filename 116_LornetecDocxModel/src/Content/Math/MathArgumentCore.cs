@@ -25,7 +25,7 @@ namespace Lornetec.Docx.Model.Content.Math
         /// Explicit implementation returns the parent through the read-only container interface
         /// only.
         /// </summary>
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
         /// <summary>
         /// Deferred Cast means a non read-only sibling throws InvalidCastException when iteration
         /// reaches it.

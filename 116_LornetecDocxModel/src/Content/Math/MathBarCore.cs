@@ -24,8 +24,8 @@ namespace Lornetec.Docx.Model.Content.Math
         /// The bar's argument is returned typed as IReadOnlyMathArgument so read-only callers
         /// cannot modify its content.
         /// </summary>
-        IReadOnlyMathArgument IReadOnlyMathBar.Argument => this.Argument;
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyMathArgument IReadOnlyMathBar.Argument => (IReadOnlyMathArgument)this.Argument;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
         /// <summary>
         /// Cast is lazy, so an incompatible following sibling fails only during enumeration, with
         /// InvalidCastException.

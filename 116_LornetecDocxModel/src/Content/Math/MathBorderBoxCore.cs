@@ -26,8 +26,8 @@ namespace Lornetec.Docx.Model.Content.Math
         /// The box contents are exposed only through the read-only argument interface, hiding the
         /// mutable MathArgument from interface callers.
         /// </summary>
-        IReadOnlyMathArgument IReadOnlyMathBorderBox.Argument => this.Argument;
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyMathArgument IReadOnlyMathBorderBox.Argument => (IReadOnlyMathArgument)this.Argument;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
         /// <summary>
         /// Deferred Cast means InvalidCastException surfaces during iteration if a following
         /// sibling lacks IReadOnlyDocxContent.

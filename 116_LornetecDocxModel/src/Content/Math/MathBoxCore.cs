@@ -24,8 +24,8 @@ namespace Lornetec.Docx.Model.Content.Math
         /// Returns the box content typed read-only, so IReadOnlyMathBox callers cannot reach the
         /// mutable argument.
         /// </summary>
-        IReadOnlyMathArgument IReadOnlyMathBox.Argument => this.Argument;
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyMathArgument IReadOnlyMathBox.Argument => (IReadOnlyMathArgument)this.Argument;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
         /// <summary>
         /// Lazy Cast checks each following sibling only when enumerated. A sibling lacking
         /// IReadOnlyDocxContent throws then.

@@ -12,6 +12,14 @@ namespace Lornetec.Docx.Model.Content.Math;
 /// </summary>
 public class MathDegree : MathArgument
 {
+    /// <summary>
+    /// An empty argument, as Word writes for an unused slot.
+    /// </summary>
+    public MathDegree()
+        : base(System.Array.Empty<IDocxContent>())
+    {
+    }
+
     public MathDegree(IEnumerable<IDocxContent> content)
         : base(content)
     {

@@ -21,7 +21,7 @@ namespace Lornetec.Docx.Model.Content.Math
         /// <summary>
         /// Explicit implementation exposes the parent only as a read-only container.
         /// </summary>
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
         /// <summary>
         /// Cast is deferred. A following sibling that is not IReadOnlyDocxContent throws
         /// InvalidCastException once iteration reaches it.

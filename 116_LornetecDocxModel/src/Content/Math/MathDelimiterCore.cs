@@ -25,8 +25,8 @@ namespace Lornetec.Docx.Model.Content.Math
         /// The delimiter's content is returned as IReadOnlyMathArgument, so interface callers
         /// cannot modify it.
         /// </summary>
-        IReadOnlyMathArgument IReadOnlyMathDelimiter.Argument => this.Argument;
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyMathArgument IReadOnlyMathDelimiter.Argument => (IReadOnlyMathArgument)this.Arguments.First();
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
         /// <summary>
         /// Deferred Cast means an incompatible following sibling raises InvalidCastException during
         /// iteration rather than at this call.

@@ -12,6 +12,14 @@ namespace Lornetec.Docx.Model.Content.Math;
 /// </summary>
 public class MathDenominator : MathArgument
 {
+    /// <summary>
+    /// An empty argument, as Word writes for an unused slot.
+    /// </summary>
+    public MathDenominator()
+        : base(System.Array.Empty<IDocxContent>())
+    {
+    }
+
     public MathDenominator(IEnumerable<IDocxContent> content)
         : base(content)
     {

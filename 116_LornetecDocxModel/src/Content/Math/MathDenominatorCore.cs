@@ -24,7 +24,7 @@ namespace Lornetec.Docx.Model.Content.Math
         /// Explicit implementation returns the parent only through the read-only container
         /// interface.
         /// </summary>
-        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => this.Parent;
+        IReadOnlyDocxContentContainer IReadOnlyDocxContent.Parent => (IReadOnlyDocxContentContainer)this.Parent;
         /// <summary>
         /// Cast runs lazily, so a following sibling without IReadOnlyDocxContent throws
         /// InvalidCastException only when enumeration reaches it.

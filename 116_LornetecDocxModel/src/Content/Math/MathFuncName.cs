@@ -12,6 +12,14 @@ namespace Lornetec.Docx.Model.Content.Math;
 /// </summary>
 public class MathFuncName : MathArgument
 {
+    /// <summary>
+    /// An empty argument, as Word writes for an unused slot.
+    /// </summary>
+    public MathFuncName()
+        : base(System.Array.Empty<IDocxContent>())
+    {
+    }
+
     public MathFuncName(IEnumerable<IDocxContent> content)
         : base(content)
     {

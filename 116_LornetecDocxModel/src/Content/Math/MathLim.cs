@@ -11,6 +11,14 @@ namespace Lornetec.Docx.Model.Content.Math;
 /// </summary>
 public class MathLim : MathArgument
 {
+    /// <summary>
+    /// An empty argument, as Word writes for an unused slot.
+    /// </summary>
+    public MathLim()
+        : base(System.Array.Empty<IDocxContent>())
+    {
+    }
+
     public MathLim(IEnumerable<IDocxContent> content)
         : base(content)
     {

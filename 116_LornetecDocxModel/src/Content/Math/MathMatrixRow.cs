@@ -17,6 +17,14 @@ public class MathMatrixRow : MathElement
     /// <summary>
     /// Children are added in schema order (m:mr); the properties are written ahead of them.
     /// </summary>
+    /// <summary>
+    /// An empty matrix row.
+    /// </summary>
+    public MathMatrixRow()
+        : base(XNames.M.mr)
+    {
+    }
+
     public MathMatrixRow(IEnumerable<MathArgument> values)
         : base(XNames.M.mr)
     {

@@ -6,6 +6,14 @@ namespace Lornetec.Docx.Model.Content.Math;
 
 public class MathNumerator : MathArgument
 {    
+    /// <summary>
+    /// An empty argument, as Word writes for an unused slot.
+    /// </summary>
+    public MathNumerator()
+        : base(System.Array.Empty<IDocxContent>())
+    {
+    }
+
     public MathNumerator(IEnumerable<IDocxContent> content) : base(content)
     {
     }

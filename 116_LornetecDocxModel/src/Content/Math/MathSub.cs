@@ -6,6 +6,14 @@ namespace Lornetec.Docx.Model.Content.Math;
 
 public class MathSub : MathArgument
 {
+    /// <summary>
+    /// An empty argument, as Word writes for an unused slot.
+    /// </summary>
+    public MathSub()
+        : base(System.Array.Empty<IDocxContent>())
+    {
+    }
+
     public MathSub(IEnumerable<IDocxContent> content) : base(content)
     {
     }

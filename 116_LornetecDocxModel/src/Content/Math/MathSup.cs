@@ -6,6 +6,14 @@ namespace Lornetec.Docx.Model.Content.Math;
 
 public class MathSup : MathArgument
 {
+    /// <summary>
+    /// An empty argument, as Word writes for an unused slot.
+    /// </summary>
+    public MathSup()
+        : base(System.Array.Empty<IDocxContent>())
+    {
+    }
+
     public MathSup(IEnumerable<IDocxContent> content) : base(content)
     {
     }

@@ -22,7 +22,7 @@ public sealed record SdtProperties : StylePropertyContainer<SdtProperties>
     /// <param name="properties">
     ///     All content control properties.
     /// </param>
-    public SdtProperties(IEnumerable<StyleProperty> properties) : base(properties)
+    public SdtProperties(IEnumerable<StyleProperty> properties) : base(s_ordering, properties)
     { }
 
     /// <summary>

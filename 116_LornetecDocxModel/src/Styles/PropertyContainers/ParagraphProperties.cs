@@ -30,7 +30,7 @@ public sealed record ParagraphProperties : StylePropertyContainer<ParagraphPrope
     public ParagraphProperties(
         IEnumerable<StyleProperty> properties,
         string? pStyle
-    ) : base(properties)
+    ) : base(s_ordering, properties)
     {
         // A null style means no w:pStyle element is written; IsEmpty also treats null as absent.
         PStyle = pStyle;

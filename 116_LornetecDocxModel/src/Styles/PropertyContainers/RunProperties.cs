@@ -31,7 +31,7 @@ public sealed record RunProperties : StylePropertyContainer<RunProperties>
     public RunProperties(
         IEnumerable<StyleProperty> properties,
         string? rStyle
-    ) : base(properties)
+    ) : base(s_ordering, properties)
     {
         RStyle = rStyle;
     }

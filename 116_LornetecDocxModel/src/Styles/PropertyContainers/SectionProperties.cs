@@ -13,6 +13,14 @@ namespace Lornetec.Docx.Model.Styles.PropertyContainers;
 public sealed partial record SectionProperties : StylePropertyContainer<SectionProperties>
 {
     /// <summary>
+    /// Keeps the properties in this container's ordering.
+    /// </summary>
+    public SectionProperties(IEnumerable<StyleProperty> properties)
+        : base(sOrdering, properties)
+    {
+    }
+
+    /// <summary>
     /// Child properties are written in this order, which follows the schema sequence for section
     /// properties; a type left out of this list has no place in the order.
     /// </summary>

@@ -8,6 +8,14 @@ namespace Lornetec.Docx.Model.Styles.PropertyContainers;
 public sealed partial record TableCellProperties : StylePropertyContainer<TableCellProperties>
 {
     /// <summary>
+    /// Keeps the properties in this container's ordering.
+    /// </summary>
+    public TableCellProperties(IEnumerable<StyleProperty> properties)
+        : base(sOrdering, properties)
+    {
+    }
+
+    /// <summary>
     /// Sets the order of child elements inside tcPr, following the schema sequence for table cell
     /// properties.
     /// </summary>

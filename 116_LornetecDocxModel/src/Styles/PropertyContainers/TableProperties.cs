@@ -9,6 +9,15 @@ namespace Lornetec.Docx.Model.Styles.PropertyContainers
     public sealed partial record TableProperties : StylePropertyContainer<TableProperties>
     {
         /// <summary>
+        /// Keeps the properties in this container's ordering; the table style is held apart.
+        /// </summary>
+        public TableProperties(IEnumerable<StyleProperty> properties, string? tblStyle)
+            : base(Ordering, properties)
+        {
+            this.tblStyle = tblStyle;
+        }
+
+        /// <summary>
         /// Child elements of tblPr are written in this order; a property type missing from the list
         /// cannot be placed in schema order.
         /// </summary>

@@ -9,6 +9,14 @@ namespace Lornetec.Docx.Model.Styles.PropertyContainers
     public sealed partial record TablePropertiesExclusion : StylePropertyContainer<TablePropertiesExclusion>
     {
         /// <summary>
+        /// Keeps the properties in this container's ordering.
+        /// </summary>
+        public TablePropertiesExclusion(IEnumerable<StyleProperty> properties)
+            : base(Ordering, properties)
+        {
+        }
+
+        /// <summary>
         /// Table-level exceptions allow only this subset of table properties, in this order; style,
         /// overlap, band sizes and caption have no place here.
         /// </summary>

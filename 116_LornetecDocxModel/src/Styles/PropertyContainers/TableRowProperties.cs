@@ -9,6 +9,14 @@ using Lornetec.Xml;
 public sealed partial record TableRowProperties : StylePropertyContainer<TableRowProperties>
 {
     /// <summary>
+    /// Keeps the properties in this container's ordering.
+    /// </summary>
+    public TableRowProperties(IEnumerable<StyleProperty> properties)
+        : base(Ordering, properties)
+    {
+    }
+
+    /// <summary>
     /// Row properties are written in this order; TblCellSpacing and TblJustification are shared
     /// with table properties but sit at different positions here.
     /// </summary>

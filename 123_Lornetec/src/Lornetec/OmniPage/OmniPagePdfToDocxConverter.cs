@@ -8,7 +8,6 @@ using Lornetec.Utilities.NetStandard.Files;
 using log4net;
 using OmniPageCSDK.ArgTypes;
 using OmniPageCSDK.Objects;
-using Scope = Lornetec.Utilities.NetStandard.Diagnostics.Scope;
 
 namespace Lornetec.OmniPage
 {

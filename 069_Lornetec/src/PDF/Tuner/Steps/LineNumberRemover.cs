@@ -120,7 +120,7 @@ public static class LineNumberRemover
     // (e.g. “4” and “2” of “42”).
     private static bool AreAdjacentDigits(Rectangle a, Rectangle b) =>
         Math.Abs(b.Left - a.Right) < 1.0f 
-            && a.VerticalOverlapRatio(b, RelativeTo.Union) > 0.5f;
+            && a.VerticalOverlapRatio(b, RelativeTo.LargerEdge) > 0.5f;
 
     private static void RemoveElements(
         ElementReader elementReader, 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Lornetec.HttpListener.CompareTool.Services.V2
+namespace Lornetec.HttpListener.Services.V2
 {
     /// <summary>
     /// Structured capabilities response.

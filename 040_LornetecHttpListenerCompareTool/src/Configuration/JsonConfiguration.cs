@@ -2,7 +2,7 @@ using System;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace Lornetec.HttpListener.Configuration;
+namespace Lornetec.HttpListener.CompareTool.Configuration;
 
 /// <summary>
 /// Provides consistent JSON serialization configuration for the entire HttpListener API.

@@ -1,4 +1,4 @@
-namespace Lornetec.HttpListener.CompareTool.Services.V2
+namespace Lornetec.HttpListener.Services.V2
 {
     public class ValidationLimits
     {

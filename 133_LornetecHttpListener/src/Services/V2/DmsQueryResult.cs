@@ -1,4 +1,4 @@
-namespace Lornetec.HttpListener.CompareTool.Services.V2
+namespace Lornetec.HttpListener.Services.V2
 {
     /// <summary>
     /// Data contract for a DMS lookup. Only DmsType and Path start as empty strings; DocumentId,
