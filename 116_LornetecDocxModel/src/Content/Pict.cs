@@ -100,7 +100,7 @@ namespace Lornetec.Docx.Model.Content
             // will fully override other properties
             // like opacity, 
             // type, etc.
-            foreach (var fill in shape.Elements(VML.fill)) 
+            foreach (var fill in shape.Elements(VML.Namespace + "fill")) 
             {
                 // Only opacity and namespace declarations survive, so a fill child keeps its
                 // transparency but cannot override the new solid colour.

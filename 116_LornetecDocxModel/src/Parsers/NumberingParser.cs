@@ -251,7 +251,7 @@ internal static class NumberingParser
             Assert.That(mc.Name == MC.AlternateContent, "altContent.Name == MC.AlternateContent");
             numFmt = mc.Element(MC.Choice).AssertNotNull().Element(W.numFmt);
             Assert.That(Conversions.FromCtString(numFmt) == "custom", "Conversions.FromCtString(numFmt) == \"custom\"");
-            var format = numFmt?.Attribute(W.format)?.Value ?? "";
+            var format = numFmt?.Attribute(W.Namespace + "format")?.Value ?? "";
             // Commas, dots and spaces are stripped before matching, so "Α, Β, Γ" and "α.β.γ" both
             // reduce to the three bare letters used as case labels.
             switch (string.Join(string.Empty, format.Split([',', '.', ' '])))

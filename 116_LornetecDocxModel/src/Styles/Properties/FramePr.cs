@@ -122,25 +122,25 @@ public sealed record class FramePr(
         // Every attribute is optional, and a missing one stays null. The OrNull parsers are used
         // so an absent attribute does not fail the parse and the property keeps its "not
         // specified" meaning.
-        var dropCap = element.Attribute(W.dropCap).ParseEnumOrNull<DropCap>();
-        var lines = element.Attribute(W.lines).ParseIntOrNull();
+        var dropCap = element.Attribute((W.Namespace + "dropCap")).ParseEnumOrNull<DropCap>();
+        var lines = element.Attribute((W.Namespace + "lines")).ParseIntOrNull();
         // Width, height, spacing and position go through the twips parser, while Lines goes
         // through the plain integer parser, so the two kinds of value must not share a parser.
         var width = element.Attribute(W.w).ParseTwipsOrNull();
         var height = element.Attribute(W.h).ParseTwipsOrNull();
-        var vSpace = element.Attribute(W.vSpace).ParseTwipsOrNull();
-        var hSpace = element.Attribute(W.hSpace).ParseTwipsOrNull();
-        var wrap = element.Attribute(W.wrap).ParseEnumOrNull<Wrap>();
-        var hAnchor = element.Attribute(W.hAnchor).ParseEnumOrNull<Anchor>();
-        var vAnchor = element.Attribute(W.vAnchor).ParseEnumOrNull<Anchor>();
-        var x = element.Attribute(W.x).ParseTwipsOrNull();
-        var xAlign = element.Attribute(W.xAlign).ParseEnumOrNull<XAlign>();
-        var y = element.Attribute(W.y).ParseTwipsOrNull();
-        var yAlign = element.Attribute(W.yAlign).ParseEnumOrNull<YAlign>();
+        var vSpace = element.Attribute((W.Namespace + "vSpace")).ParseTwipsOrNull();
+        var hSpace = element.Attribute((W.Namespace + "hSpace")).ParseTwipsOrNull();
+        var wrap = element.Attribute((W.Namespace + "wrap")).ParseEnumOrNull<Wrap>();
+        var hAnchor = element.Attribute((W.Namespace + "hAnchor")).ParseEnumOrNull<Anchor>();
+        var vAnchor = element.Attribute((W.Namespace + "vAnchor")).ParseEnumOrNull<Anchor>();
+        var x = element.Attribute((W.Namespace + "x")).ParseTwipsOrNull();
+        var xAlign = element.Attribute((W.Namespace + "xAlign")).ParseEnumOrNull<XAlign>();
+        var y = element.Attribute((W.Namespace + "y")).ParseTwipsOrNull();
+        var yAlign = element.Attribute((W.Namespace + "yAlign")).ParseEnumOrNull<YAlign>();
         var heightRule = element.Attribute(W.hRule).ParseEnumOrNull<HeightRule>();
         // The anchorLock attribute is an on/off attribute, not an on/off element. A missing
         // attribute gives null rather than false, which keeps "unset" apart from "unlocked".
-        var anchorLock = element.Attribute(W.anchorLock).StOnOffToBool();
+        var anchorLock = element.Attribute((W.Namespace + "anchorLock")).StOnOffToBool();
 
         // The arguments follow the order of the primary constructor. Several of them share the
         // type int?, so swapping two of them would still compile but would put values in the wrong
@@ -159,21 +159,21 @@ public sealed record class FramePr(
         // reads.
         return new XElement(
             XName,
-            Conversions.ToAttributeIfNotNull(W.dropCap, DropCap),
-            Conversions.ToAttributeIfNotNull(W.lines, Lines),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "dropCap"), DropCap),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "lines"), Lines),
             Conversions.ToAttributeIfNotNull(W.w, Width),
             Conversions.ToAttributeIfNotNull(W.h, Height),
-            Conversions.ToAttributeIfNotNull(W.vSpace, VSpace),
-            Conversions.ToAttributeIfNotNull(W.hSpace, HSpace),
-            Conversions.ToAttributeIfNotNull(W.wrap, Wrap),
-            Conversions.ToAttributeIfNotNull(W.hAnchor, HAnchor),
-            Conversions.ToAttributeIfNotNull(W.vAnchor, VAnchor),
-            Conversions.ToAttributeIfNotNull(W.x, X),
-            Conversions.ToAttributeIfNotNull(W.xAlign, XAlign),
-            Conversions.ToAttributeIfNotNull(W.y, Y),
-            Conversions.ToAttributeIfNotNull(W.yAlign, YAlign),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "vSpace"), VSpace),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "hSpace"), HSpace),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "wrap"), Wrap),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "hAnchor"), HAnchor),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "vAnchor"), VAnchor),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "x"), X),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "xAlign"), XAlign),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "y"), Y),
+            Conversions.ToAttributeIfNotNull((W.Namespace + "yAlign"), YAlign),
             Conversions.ToAttributeIfNotNull(W.hRule, HeightRule),
-            Conversions.ToAttributeIfNotNull(W.anchorLock, AnchorLock)
+            Conversions.ToAttributeIfNotNull((W.Namespace + "anchorLock"), AnchorLock)
         );
     }
 

@@ -270,7 +270,7 @@ namespace Lornetec.Docx.Model.Styles.Properties
                 a.Values.Concat(Values).GroupBy(
                     tab => tab.Pos,
                     tab => tab
-                ).Select(g => g.First()).OrderBy(tab => (tab.Value != TabJustification.clear ? 1 : 0, tab.Pos))));
+                ).Select(g => g.First()).OrderBy(tab => (tab.Value != TabJustification.Clear ? 1 : 0, tab.Pos))));
         }
 
         public override String ToString()

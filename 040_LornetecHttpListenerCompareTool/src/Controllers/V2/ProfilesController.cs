@@ -3,20 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Net;
-using System.Web.Http;
-using System.Web.Http.Cors;
 using Lornetec.CompareTool.Ipc.NamedPipe;
-using Lornetec.HttpListener.Models;
-using Lornetec.HttpListener.Services.V2;
+using Lornetec.HttpListener.CompareTool.Models;
+using Lornetec.HttpListener.CompareTool.Services.V2;
+using Microsoft.AspNetCore.Mvc;
 
-namespace Lornetec.HttpListener.HttpListener.V2
+namespace Lornetec.HttpListener.CompareTool.Controllers.V2
 {
     /// <summary>
     /// V2 Settings controller for profile management
     /// </summary>
-    [RoutePrefix("v2/profiles")]
-    [EnableCors("*", "*", "*")]
-    public class ProfilesController : ApiController
+    [ApiController]
+    [Route("v2/profiles")]
+    public class ProfilesController : ControllerBase
     {
         private readonly QueryService _queryService;
 
@@ -28,9 +27,8 @@ namespace Lornetec.HttpListener.HttpListener.V2
         /// <summary>
         /// GET /v2/profiles - Get all available profiles and current profile
         /// </summary>
-        [Route("")]
-        [HttpGet]
-        public async Task<IHttpActionResult> GetProfiles()
+        [HttpGet("")]
+        public async Task<IActionResult> GetProfiles()
         {
             try
             {
@@ -62,7 +60,7 @@ namespace Lornetec.HttpListener.HttpListener.V2
                         }
                     }
                 };
-                return Content(HttpStatusCode.InternalServerError, errorResponse);
+                return StatusCode((int)HttpStatusCode.InternalServerError, errorResponse);
             }
             catch (Exception)
             {
@@ -77,7 +75,7 @@ namespace Lornetec.HttpListener.HttpListener.V2
                         }
                     }
                 };
-                return Content(HttpStatusCode.InternalServerError, errorResponse);
+                return StatusCode((int)HttpStatusCode.InternalServerError, errorResponse);
             }
         }
     }

@@ -3,22 +3,21 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
-using System.Web.Http;
-using System.Web.Http.Cors;
 using Lornetec.AppInsights;
 using Lornetec.CompareTool.Ipc.NamedPipe;
-using Lornetec.HttpListener.Models;
+using Lornetec.HttpListener.CompareTool.Models;
 using log4net;
+using Microsoft.AspNetCore.Mvc;
 
-namespace Lornetec.HttpListener.HttpListener.V2
+namespace Lornetec.HttpListener.CompareTool.Controllers.V2
 {
     /// <summary>
     /// Controller for receiving telemetry events from clients.
     /// Returns 200 OK for valid batches (even if telemetry is disabled) to avoid client-side errors.
     /// </summary>
-    [RoutePrefix("v2/telemetry")]
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
-    public class TelemetryController : ApiController
+    [ApiController]
+    [Route("v2/telemetry")]
+    public class TelemetryController : ControllerBase
     {
         private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private readonly NamedPipeClient pipeClient;
@@ -32,9 +31,8 @@ namespace Lornetec.HttpListener.HttpListener.V2
         /// Receive a batch of telemetry events.
         /// Returns 200 OK even if telemetry is disabled to prevent client-side errors.
         /// </summary>
-        [Route("track")]
-        [HttpPost]
-        public IHttpActionResult Track([FromBody]TelemetryBatch batch)
+        [HttpPost("track")]
+        public IActionResult Track([FromBody]TelemetryBatch batch)
         {
             // Only exceptions escaping the inner handlers reach this outer catch and become a 500.
             // Every other outcome after validation is a 200 with a status string.
@@ -192,16 +190,15 @@ namespace Lornetec.HttpListener.HttpListener.V2
             catch (Exception ex)
             {
                 logger.Error($"Unexpected exception in Track endpoint", ex);
-                return InternalServerError(ex);
+                return StatusCode(500, ex.Message);
             }
         }
 
         /// <summary>
         /// Check current telemetry status from desktop settings via IPC
         /// </summary>
-        [HttpGet]
-        [Route("status")]
-        public IHttpActionResult GetStatus()
+        [HttpGet("status")]
+        public IActionResult GetStatus()
         {
             // IsTelemetryEnabled catches all its own exceptions, so any IPC failure shows here as
             // Enabled = false.

@@ -1,25 +1,22 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
-using System.Web.Http;
-using System.Web.Http.Cors;
-using Lornetec.HttpListener.Services;
-using Lornetec.HttpListener.Services.V2;
+using Lornetec.HttpListener.CompareTool.Services;
+using Lornetec.HttpListener.CompareTool.Services.V2;
 using log4net;
+using Microsoft.AspNetCore.Mvc;
 
-namespace Lornetec.HttpListener.HttpListener;
+namespace Lornetec.HttpListener.CompareTool.Controllers;
 
 /// <summary>
 /// Handles file uploads via multipart/form-data.
 /// Implements the Lornetec file upload protocol for v1 API.
 /// </summary>
-[EnableCors("*", "*", "*")]
-[RoutePrefix("files")]
-public class FileUploadController : ApiController
+[ApiController]
+[Route("files")]
+public class FileUploadController : ControllerBase
 {
   private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
   private readonly QueryService _queryService;
@@ -35,9 +32,8 @@ public class FileUploadController : ApiController
   /// Uploads a file and returns a file token.
   /// V1 API endpoint - delegates to v2 implementation.
   /// </summary>
-  [HttpPost]
-  [Route("upload")]
-  public async Task<IHttpActionResult> UploadFile()
+  [HttpPost("upload")]
+  public async Task<IActionResult> UploadFile()
   {
     // v1 file upload - delegate to v2 implementation
     Log.Info("V1 File upload request received - delegating to v2 logic");
@@ -45,17 +41,16 @@ public class FileUploadController : ApiController
     try
     {
       // Parse multipart content
-      if (!Request.Content.IsMimeMultipartContent())
+      if (!Request.HasFormContentType)
       {
         Log.Warn("Upload request does not contain multipart content");
         return BadRequest("Multipart content required");
       }
 
-      var provider = new MultipartMemoryStreamProvider();
-      await Request.Content.ReadAsMultipartAsync(provider);
+      var form = await Request.ReadFormAsync();
 
       // Get first file content
-      var content = provider.Contents.FirstOrDefault();
+      var content = form.Files.FirstOrDefault();
 
       if (content == null)
       {
@@ -64,9 +59,11 @@ public class FileUploadController : ApiController
       }
 
       // Read file bytes
-      byte[] fileBytes = await content.ReadAsByteArrayAsync();
-      var fileName = content.Headers.ContentDisposition?.FileName?.Trim('"') ?? "upload";
-      var contentType = content.Headers.ContentType?.MediaType ?? "application/octet-stream";
+      using var stream = new System.IO.MemoryStream();
+      await content.CopyToAsync(stream);
+      byte[] fileBytes = stream.ToArray();
+      var fileName = content.FileName?.Trim('"') ?? "upload";
+      var contentType = content.ContentType ?? "application/octet-stream";
 
       Log.Debug($"Processing file upload: {fileName}, size: {fileBytes.Length} bytes");
 
@@ -88,7 +85,7 @@ public class FileUploadController : ApiController
     catch (Exception ex)
     {
       Log.Error("Error during file upload", ex);
-      return Content(HttpStatusCode.InternalServerError, new
+      return StatusCode((int)HttpStatusCode.InternalServerError, new
       {
         success = false,
         message = ex.Message
