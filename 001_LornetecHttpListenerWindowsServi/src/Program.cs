@@ -5,6 +5,7 @@ using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
 
+using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.HttpListener.CompareTool;
 using Lornetec.HttpListener.CompareTool.Config;
 
@@ -45,7 +46,9 @@ namespace Lornetec.HttpListener.WindowsService
             try
             {
                 var config = new HttpListenerConfig();
-                host = new AspNetCoreHost(config, new PerRequestPipeNameProvider());
+                // In the foreground the listener runs as the signed-in user, so requests go to that
+                // user's pipe; finding each caller's session is the service's job.
+                host = new AspNetCoreHost(config, new EnvironmentPipeNameProvider(NamedPipeServerConstants.Instance));
                 var response = host.Run();
                 if (!response.Success)
                 {

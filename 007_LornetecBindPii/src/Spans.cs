@@ -96,7 +96,7 @@ internal static class Spans
                 PiiLabel.Phone => SplitAtLines(text, span),
                 _ => [span],
             })
-            .Where(span => span.Label != PiiLabel.Location || Digits.IsMatch(text.AsSpan(span.Start, span.End - span.Start)))
+            .Where(span => span.Label != PiiLabel.Address || Digits.IsMatch(text.AsSpan(span.Start, span.End - span.Start)))
             .Where(span => span.Label != PiiLabel.Person || PersonNames.IsName(text.AsSpan(span.Start, span.End - span.Start)))
             .Select(span => new PiiSpan(page.Page, span.Start, span.End - span.Start, span.Label, span.Score))
             .ToList();
@@ -117,7 +117,7 @@ internal static class Spans
                 || Initial.IsMatch(text.AsSpan(firstEnd, nextStart - firstEnd)) && PersonName.IsMatch(text.AsSpan(firstStart, firstEnd - firstStart))
                 || PersonNames.IsTitle(text.AsSpan(firstStart, firstEnd - firstStart)) && text.AsSpan(firstEnd, nextStart - firstEnd).Trim().IsEmpty),
 
-        PiiLabel.Location => SegmentPrefix.IsMatch(text.AsSpan(firstEnd, nextStart - firstEnd)),
+        PiiLabel.Address => SegmentPrefix.IsMatch(text.AsSpan(firstEnd, nextStart - firstEnd)),
         _ => MapSegmentPrefix.IsMatch(text.AsSpan(firstEnd, nextStart - firstEnd)),
     };
 
@@ -254,12 +254,12 @@ internal static class Spans
     private static PiiLabel? Decide(string text, Entity entity) => entity.Type switch
     {
         "PERSON" => PiiLabel.Person,
-        "LOCATION" => PiiLabel.Location,
+        "LOCATION" => PiiLabel.Address,
         "EMAIL_ADDRESS" => PiiLabel.Email,
         "PHONE_NUMBER" => PiiLabel.Phone,
 
         // Only dates beside a birth word count.
-        "DATE_TIME" when BirthContext.Beside(text, entity.Start) => PiiLabel.Month,
+        "DATE_TIME" when BirthContext.Beside(text, entity.Start) => PiiLabel.DateOfBirth,
 
         _ => null,
     };

@@ -113,7 +113,7 @@ namespace Lornetec.Docx.Format
         /// <returns>The word document object</returns>
         public static DocxDocument Open(
             byte[] bytes,
-            bool isEditable,
+            bool isEditable = true,
             DocxOpenOptions? options = null)
         {
             var openOptions = options ?? new DocxOpenOptions();
@@ -134,7 +134,7 @@ namespace Lornetec.Docx.Format
         /// <returns>The word document object</returns>
         public static DocxDocument Open(
             string filename,
-            bool isEditable,
+            bool isEditable = true,
             DocxOpenOptions? options = null)
         {
             var openOptions = options ?? new DocxOpenOptions();

@@ -99,7 +99,8 @@ public sealed class AspNetCoreHost : IDisposable
             }
 
             builder.Services.AddSingleton<IRedlineInEmailConfigReader, RegistryRedlineInEmailConfigReader>();
-            builder.Services.AddSingleton<ICloudFontLibrary, CloudFontLibrary>();
+            // CloudFontLibrary takes its root folder, so it is built by a factory.
+            builder.Services.AddSingleton<ICloudFontLibrary>(_ => new CloudFontLibrary(CloudFontsRoot()));
 
             // Office add-in installation surface.
             builder.Services.AddSingleton<IOfficeAddinConfigReader, RegistryOfficeAddinConfigReader>();
@@ -190,6 +191,29 @@ public sealed class AspNetCoreHost : IDisposable
             _log.Error("Exception occurred while starting the host.", e);
             return HttpListenerServiceResponse.CreateError("Exception occurred while starting the host.");
         }
+    }
+
+    /// <summary>
+    /// Office's cloud font cache, %LOCALAPPDATA%\Microsoft\FontCache\&lt;session&gt;\CloudFonts: the first
+    /// session folder that holds a CloudFonts folder, else the path under FontCache itself (absent,
+    /// so the library lists no fonts).
+    /// </summary>
+    private static string CloudFontsRoot()
+    {
+        var cache = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "FontCache");
+        if (Directory.Exists(cache))
+        {
+            foreach (var session in Directory.GetDirectories(cache))
+            {
+                var cloud = Path.Combine(session, "CloudFonts");
+                if (Directory.Exists(cloud))
+                {
+                    return cloud;
+                }
+            }
+        }
+        return Path.Combine(cache, "CloudFonts");
     }
 
     public void Stop()

@@ -10,7 +10,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction
 		public static ParagraphBucket AdjustLineHeightsToFillingVerticalGaps(ParagraphBucket paragraphBucket)
 		{
 			// Pairs each line's Top with its Bottom. A single line is returned unchanged.
-			var topsAndBottomsZipped = paragraphBucket.Tops.Zip(paragraphBucket.Bottoms).ToArray();
+			var topsAndBottomsZipped = EnumerableExtensions.Zip(paragraphBucket.Tops, paragraphBucket.Bottoms).ToArray();
 
 			if (topsAndBottomsZipped.Length == 1)
 			{

@@ -1,3 +1,4 @@
+using Lornetec.PDF.PDFium;
 using static Lornetec.PDF.PDFium.PDFiumDocument;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;

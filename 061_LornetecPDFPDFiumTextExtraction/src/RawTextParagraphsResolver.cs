@@ -329,7 +329,7 @@ public class RawTextParagraphsResolver
             right: rectangle.Right + 0.9 * f * lastCharacter.Rectangle.Height,
             top: lastCharacter.Rectangle.Top,
             bottom: lastCharacter.Rectangle.Bottom,
-            checkInvariants: false);
+            ignoreSanityChecks: true);
 
         return new PDFiumDocument.TextCharacter(
             character: paragraphSeparator,

@@ -288,7 +288,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction
             // Characters are zipped with the document's page sizes. If the two sequences differ in
             // length, Zip stops at the shorter one, and the arrays keep null entries for the
             // missing pages.
-            foreach (var ((pageCharacters, pageSize), pageIndex) in charactersPerPage.Zip(document.PageSizes).SelectWithIndex())
+            foreach (var ((pageCharacters, pageSize), pageIndex) in EnumerableExtensions.Zip(charactersPerPage, document.PageSizes).SelectWithIndex())
             {
                 var (pageFragments, isSkewed) = Fragmentation.GroupAdjacentCharactersIntoLineFragmentsConsideringRotation(pageCharacters!, pageSize);
 

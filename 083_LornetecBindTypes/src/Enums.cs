@@ -204,6 +204,8 @@ public enum NameGroupRefType
 {
     [JsonStringEnumMemberName("address")] Address,
     [JsonStringEnumMemberName("name")] Name,
+    [JsonStringEnumMemberName("matterTerms")] MatterTerms,
+    [JsonStringEnumMemberName("nameAndMatterCards")] NameAndMatterCards,
 }
 
 /// <summary>How a new bundle is seeded: an empty bundle, or one with sections.</summary>
@@ -404,6 +406,7 @@ public enum Origin
     [JsonStringEnumMemberName("search")] Search,
     [JsonStringEnumMemberName("sourceCheck")] SourceCheck,
     [JsonStringEnumMemberName("suggestedTerm")] SuggestedTerm,
+    [JsonStringEnumMemberName("requested")] Requested,
 }
 
 /// <summary>What an export writes.</summary>
@@ -506,6 +509,10 @@ public enum PatternCheck
     /// </summary>
     [JsonStringEnumMemberName("none")] None,
     [JsonStringEnumMemberName("ukNi")] UkNi,
+    [JsonStringEnumMemberName("mediCare")] MediCare,
+    [JsonStringEnumMemberName("mediCareS")] MediCareS,
+    [JsonStringEnumMemberName("required")] Required,
+    [JsonStringEnumMemberName("letterBounded")] LetterBounded,
 }
 
 /// <summary>Whether a pattern is an address or name finder.</summary>
@@ -514,6 +521,8 @@ public enum PatternKind
 {
     [JsonStringEnumMemberName("addresses")] Addresses,
     [JsonStringEnumMemberName("names")] Names,
+    [JsonStringEnumMemberName("nameGroup")] NameGroup,
+    [JsonStringEnumMemberName("private")] Private,
 }
 
 /// <summary>A pattern's origin: set by an administrator, built in, from a rule pack, or made by the user.</summary>
@@ -527,4 +536,5 @@ public enum PatternSource
     [JsonStringEnumMemberName("builtIn")] BuiltIn,
     [JsonStringEnumMemberName("rulePack")] RulePack,
     [JsonStringEnumMemberName("user")] User,
+    [JsonStringEnumMemberName("catalogue")] Catalogue,
 }

@@ -113,7 +113,7 @@ public static class DocumentBuilder
         var runProperties = GetRunWithFont(fontName);
 
         // Each line split on '\n' becomes one w:p paragraph. The '\n' itself is not written.
-        return content.SplitOnExcluding(c => c is '\n').Select(text =>
+        return content.SplitOn(c => c is '\n').Select(text =>
         new XElement(
             XNames.W.p, RunOfText(text.StringConcat(), runProperties)));
     }

@@ -37,8 +37,8 @@ public static class DocxPageSizeNormalizer
         var existingIsLandscape = existing is not null && IsLandscape(PgSz.From(existing));
 
         return existingIsLandscape
-            ? new PgSz(longSide, shortSide, PageOrientation.Landscape)
-            : new PgSz(shortSide, longSide, PageOrientation.Portrait);
+            ? new PgSz(longSide, shortSide, PageOrientation.Landscape, null)
+            : new PgSz(shortSide, longSide, PageOrientation.Portrait, null);
     }
 
     /// <summary>Landscape when the orientation is explicit, else when width &gt; height.</summary>
@@ -54,7 +54,7 @@ public static class DocxPageSizeNormalizer
     {
         // Validates the package on load. The using statement disposes the document after SaveAs
         // has written the copy.
-        using var document = DocxDocument.Open(source, validate: true);
+        using var document = DocxDocument.Open(source, isEditable: true);
         ApplyInPlace(document, target);
         document.SaveAs(destination);
         return destination;

@@ -4,7 +4,6 @@ using Lornetec.Docx.Processor.AcceptorSteps;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using Lornetec.Xml.Extensions;
 
 namespace Lornetec.Docx.Processor;
 

@@ -75,7 +75,7 @@ public class Obfuscator
 
   private static readonly Regex NumberRegex = new Regex(@"""[-+]?[\d.]+""");
 
-  private static readonly XName[] allTextNames = { XNames.W.t, XNames.W.delText, XNames.M.t, XNames.A.t };
+  private static readonly XName[] allTextNames = { XNames.W.t, XNames.W.delText, XNames.M.t, XNames.A.Text };
 
   public Obfuscator(ITempFileFactory tempFileFactory)
   {
@@ -325,7 +325,7 @@ public class Obfuscator
   {
     // Whitespace is kept so word boundaries and line breaks survive; every other character becomes
     // a printable ASCII character from 33 to 126, and the length stays the same.
-    return new string(text.Select(c => char.IsWhiteSpace(c) ? c : (char)random.Next(33, 127)).ToArray(text.Length));
+    return new string(text.Select(c => char.IsWhiteSpace(c) ? c : (char)random.Next(33, 127)).ToArray());
   }
 
   private static string ObfuscateCharacter(string text)
@@ -348,7 +348,7 @@ public class Obfuscator
     return new string(Enumerable.Range(0, text.Length)
       .Select(index => text[index])
       .Select(c => char.IsWhiteSpace(c) ? c : (char)random.Next(33, 127))
-      .ToArray(text.Length));
+      .ToArray());
   }
 
   private static string GetText(XElement xml)
@@ -501,7 +501,7 @@ public class Obfuscator
     // The instruction is rewritten as a whole because a field code can be split across several
     // instrText elements; the split is restored afterwards by length.
     string[] values = ObfuscateFieldInstruction(instructions.Select(i => i.Value).ToArray(), obfuscate);
-    foreach ((XElement element, string value) in instructions.Zip(values))
+    foreach ((XElement element, string value) in EnumerableExtensions.Zip(instructions, values))
     {
       element.Value = value;
     }

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Format.Styles;
-using Lornetec.Docx.Model;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
@@ -29,7 +28,7 @@ public static class PreviewDocumentGenerator
         IReadOnlyDocxDocument input,
         int pageCount)
     {
-        var document = input.Clone(isReadOnly: true);
+        var document = input.Clone(isEditable: true);
 
         var elementToCut = GetElementToCut(document, pageCount);
 

@@ -64,24 +64,24 @@ public static class RedlineRunFormatter
         return new XElement(
             XNames.W.shd,
             new XAttribute(XNames.W.color, "auto"),
-            new XAttribute(XNames.W.fill, colour.ToHexRgb(isHash: false)));
+            new XAttribute(XNames.W.fill, colour.ToHexRgb(leadingHash: false)));
     }
 
     private static XElement CreateTextColorElement(Color colour)
     {
         return new XElement(
             XNames.W.color,
-            new XAttribute(XNames.W.val, colour.ToHexRgb(isHash: false)));
+            new XAttribute(XNames.W.val, colour.ToHexRgb(leadingHash: false)));
     }
 
     private static XElement CreateUnderlineElement(UnderlineStyle style)
     {
         return style switch
         {
-            UnderlineStyle.Single => new XElement(
+            UnderlineStyle.SingleLine => new XElement(
                 XNames.W.u,
                 new XAttribute(XNames.W.val, "single")),
-            UnderlineStyle.Double => new XElement(
+            UnderlineStyle.DoubleLine => new XElement(
                 XNames.W.u,
                 new XAttribute(XNames.W.val, "double")),
             UnderlineStyle.Thick => new XElement(
@@ -98,8 +98,8 @@ public static class RedlineRunFormatter
     {
         return style switch
         {
-            StrikethroughStyle.Single => new XElement(XNames.W.strike),
-            StrikethroughStyle.Double => new XElement(XNames.W.dstrike),
+            StrikethroughStyle.SingleLine => new XElement(XNames.W.strike),
+            StrikethroughStyle.DoubleLine => new XElement(XNames.W.dstrike),
             _ => throw new System.ArgumentOutOfRangeException(
                 nameof(style),
                 style,

@@ -112,7 +112,7 @@ namespace Lornetec.Aspose.Words
             this.ConvertFileToPdfInternal(originalFilePath, outputPdfFilePath, null, true, loadOptions);
         }
 
-        public void ConvertFileToPdf(string originalFilePath, string outputPdfFilePath, RedlineSettings redlineSettings, bool showComments = true, int pagesCount = 0, CancellationToken? cancellationToken = null, PdfCommentDisplayHint commentDisplayHint = PdfCommentDisplayHint.Automatic)
+        public void ConvertFileToPdf(string originalFilePath, string outputPdfFilePath, RedlineSettings redlineSettings, bool showComments = true, int pagesCount = 0, CancellationToken? cancellationToken = null, PdfCommentDisplayHint commentDisplayHint = PdfCommentDisplayHint.Default)
         {
             this.ConvertFileToPdfInternal(originalFilePath, outputPdfFilePath, redlineSettings, showComments, null, pagesCount, cancellationToken, commentDisplayHint);
         }
@@ -125,7 +125,7 @@ namespace Lornetec.Aspose.Words
             LoadOptions? loadOptions = null,
             int pagesCount = 0,
             CancellationToken? cancellationToken = null,
-            PdfCommentDisplayHint commentDisplayHint = PdfCommentDisplayHint.Automatic)
+            PdfCommentDisplayHint commentDisplayHint = PdfCommentDisplayHint.Default)
         {
             Log.Info("Converting File to Pdf using Aspose backend");
 
@@ -317,7 +317,7 @@ namespace Lornetec.Aspose.Words
             // AsInline maps to PDF annotations; Automatic and every other hint map to balloons.
             return commentDisplayHint switch
             {
-                PdfCommentDisplayHint.AsInline => CommentDisplayMode.ShowInAnnotations,
+                PdfCommentDisplayHint.ShowInAnnotations => CommentDisplayMode.ShowInAnnotations,
                 _ => CommentDisplayMode.ShowInBalloons
             };
         }
@@ -348,7 +348,7 @@ namespace Lornetec.Aspose.Words
 
             switch (color.Value.ToTextPaletteColor())
             {
-                case TextColorPalette.Automatic:
+                case TextColorPalette.Auto:
                     return RevisionColor.Auto;
                 case TextColorPalette.Black:
                     return RevisionColor.Black;
@@ -358,20 +358,10 @@ namespace Lornetec.Aspose.Words
                     return RevisionColor.White;
                 case TextColorPalette.BrightGreen:
                     return RevisionColor.BrightGreen;
-                case TextColorPalette.LightGreen:
-                    return RevisionColor.BrightGreen;
                 case TextColorPalette.Teal:
-                    return RevisionColor.Teal;
-                case TextColorPalette.DarkTeal:
                     return RevisionColor.Teal;
                 case TextColorPalette.Turquoise:
                     return RevisionColor.Turquoise;
-                case TextColorPalette.SkyBlue:
-                    return RevisionColor.ByAuthor;
-                case TextColorPalette.LightBlue:
-                    return RevisionColor.ByAuthor;
-                case TextColorPalette.Orange:
-                    return RevisionColor.NoHighlight;
                 case TextColorPalette.DarkYellow:
                     return RevisionColor.DarkYellow;
                 case TextColorPalette.Violet:
@@ -380,9 +370,9 @@ namespace Lornetec.Aspose.Words
                     return RevisionColor.Red;
                 case TextColorPalette.Yellow:
                     return RevisionColor.Yellow;
-                case TextColorPalette.Grey25:
+                case TextColorPalette.Gray25:
                     return RevisionColor.Gray25;
-                case TextColorPalette.Grey50:
+                case TextColorPalette.Gray50:
                     return RevisionColor.Gray50;
                 case TextColorPalette.Pink:
                     return RevisionColor.Pink;
@@ -392,12 +382,6 @@ namespace Lornetec.Aspose.Words
                     return RevisionColor.DarkRed;
                 case TextColorPalette.DarkBlue:
                     return RevisionColor.DarkBlue;
-                case TextColorPalette.Olive:
-                    return RevisionColor.BrightGreen;
-                case TextColorPalette.Lime:
-                    return RevisionColor.BrightGreen;
-                case TextColorPalette.YellowGreen:
-                    return RevisionColor.BrightGreen;
                 // Any palette value not listed here throws, so adding a palette entry needs a
                 // matching case.
                 default:
@@ -410,7 +394,7 @@ namespace Lornetec.Aspose.Words
             // A Highlighted style is drawn as Color, so the revision colour alone marks the text.
             switch (style.ToSimpleTextDecoration())
             {
-                case SimpleTextDecoration.Highlighted:
+                case SimpleTextDecoration.None:
                     return RevisionTextEffect.Color;
                 case SimpleTextDecoration.Bold:
                     return RevisionTextEffect.Bold;
@@ -437,7 +421,7 @@ namespace Lornetec.Aspose.Words
                     return HorizontalAlignment.None; 
                 case WordMarkupRevisedLineMark.Left:
                     return HorizontalAlignment.Left;
-                case WordMarkupRevisedLineMark.RightOutside:
+                case WordMarkupRevisedLineMark.Right:
                     return HorizontalAlignment.Right;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(wdMark), wdMark, null);

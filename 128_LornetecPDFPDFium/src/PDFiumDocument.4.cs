@@ -117,6 +117,46 @@ namespace Lornetec.PDF.PDFium
         Rectangle = Transform * UntransformedRectangle;
       }
 
+      /// <summary>
+      /// The constructor above with the origin named as the transform-aware callers name it;
+      /// isModified is the meta flag value.
+      /// </summary>
+      public TextCharacter(char character, FontSettings fontSettings, Point origin, Rectangle untransformedRectangle, AffineTransform transform, int rotationGroup, int index, int isModified)
+        : this(character, fontSettings, origin, untransformedRectangle, transform, rotationGroup, index, (ushort)isModified)
+      {
+      }
+
+      /// <summary>
+      /// A character made from raw page text: rawPoint is the origin and rectangle the box before
+      /// charAffineTransform. The map index and render mode of raw text are not kept.
+      /// </summary>
+      public TextCharacter(char character, FontSettings fontSettings, Point rawPoint, Rectangle rectangle, AffineTransform charAffineTransform, int index, int mapIndex, TextRenderMode renderMode)
+        : this(character, fontSettings, rawPoint, rectangle, charAffineTransform, 0, index)
+      {
+      }
+
+      /// <summary>
+      /// A synthetic character (e.g. a reconstructed space): tctOrder is its index; the stroke width
+      /// and character code are not kept.
+      /// </summary>
+      public TextCharacter(char character, FontSettings fontSettings, Point locationBeforeTransformation, Rectangle rectangle, AffineTransform transformation, float strokeWidth, int tctOrder, int charCode)
+        : this(character, fontSettings, locationBeforeTransformation, rectangle, transformation, 0, tctOrder)
+      {
+      }
+
+      /// <summary>PDF text rendering modes (ISO 32000-1, 9.3.6, Tr operator).</summary>
+      public enum TextRenderMode
+      {
+          Fill = 0,
+          Stroke = 1,
+          FillStroke = 2,
+          Invisible = 3,
+          FillClip = 4,
+          StrokeClip = 5,
+          FillStrokeClip = 6,
+          Clip = 7,
+      }
+
       public override string ToString()
       {
         return $"TextCharacter {{'{Character}' {Rectangle}}}";
@@ -208,6 +248,11 @@ namespace Lornetec.PDF.PDFium
           ExtendedToRight = 0x20,       // Bit 6 
           IsIgnoredWhitespace = 0x40,   // Bit 7 
           IsBulletPoint = 0x80,         // Bit 8
+          IsTrailingWhitespace = 0x100, // Bit 9
+          IsAddedTab = 0x200,           // Bit 10
+          IsIsolatedHyphen = 0x400,     // Bit 11
+          IsAddedWhitespace = 0x800,    // Bit 12
+          Incorrect = 0x1000,           // Bit 13
       }
     }
 

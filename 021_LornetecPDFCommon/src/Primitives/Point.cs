@@ -8,7 +8,7 @@ namespace Lornetec.PDF.Common.Primitives;
 /// added to a Point moves it.
 /// </summary>
 [Serializable]
-public class Point : IEquatable<Point>
+public class Point : IEquatable<Point>, IComparable<Point>
 {
     public readonly float X;
     public readonly float Y;
@@ -28,6 +28,14 @@ public class Point : IEquatable<Point>
     private static readonly Point _zero = new Point(0, 0);
 
     public static Point Zero => _zero;
+
+    /// <summary>Orders points by Y, then by X.</summary>
+    public int CompareTo(Point other)
+    {
+        if (other is null) return 1;
+        var byY = Y.CompareTo(other.Y);
+        return byY != 0 ? byY : X.CompareTo(other.X);
+    }
 
     public void Deconstruct(out float x, out float y)
     {

@@ -30,6 +30,7 @@ public class Rectangle : IEquatable<Rectangle>
     public Point TopLeftCorner => new Point(Left, Top);
     public Point TopRightCorner => new Point(Right, Top);
     public Point BottomLeftCorner => new Point(Left, Bottom);
+    public Point BottomLeft => BottomLeftCorner;
     public Point BottomRightCorner => new Point(Right, Bottom);
 
     /// <summary>

@@ -29,6 +29,18 @@ public class Size : IEquatable<Size>
     /// </summary>
     public Rectangle ToRectangle() => Rectangle.FromCornerAndWidthHeight(0, 0, Width, Height);
 
+    /// <summary>A4 page width in points (210 mm).</summary>
+    public const float A4Width = 595.276f;
+
+    /// <summary>A4 page height in points (297 mm).</summary>
+    public const float A4Height = 841.89f;
+
+    /// <summary>
+    /// How many times smaller than A4 this size is, by the square root of the areas: 1 for A4, 2
+    /// for a page half as wide and half as high (A6), 0.5 for A2.
+    /// </summary>
+    public double A4PageSizeRatio() => Math.Sqrt((double) A4Width * A4Height / ((double) Width * Height));
+
     public override string ToString()
     {
         return $"Size(width: {Width}, height: {Height})";

@@ -12,5 +12,7 @@ public enum LicenseRenewalTrigger
     /// <summary>User clicked a "validate license" affordance.</summary>
     ManualRefresh,
     /// <summary>Subscription lapsed mid-session — typed refund / cancel path.</summary>
-    UserAction
+    UserAction,
+    /// <summary>A client asked for the licence while the desktop was connected (Redline in Email query).</summary>
+    TriedLicenseWhenConnected
 }

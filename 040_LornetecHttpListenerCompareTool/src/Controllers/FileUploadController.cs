@@ -23,7 +23,7 @@ public class FileUploadController : ControllerBase
 
   public FileUploadController(
     IFileTokenService tokenService,
-    CompareTool.Ipc.NamedPipe.IPipeNameProvider pipeNameProvider)
+    Lornetec.CompareTool.Ipc.NamedPipe.IPipeNameProvider pipeNameProvider)
   {
     _queryService = new QueryService(pipeNameProvider, tokenService);
   }

@@ -50,7 +50,7 @@ namespace Lornetec.HttpListener.CompareTool.Controllers
 
         public HtmlCompareController(IPipeNameProvider pipeNameProvider)
         {
-            _namedPipeClient = new NamedPipeClient(pipeNameProvider);
+            _namedPipeClient = new NamedPipeClient(pipeNameProvider, NamedPipeServerConstants.Instance);
         }
 
         [HttpGet("version")]

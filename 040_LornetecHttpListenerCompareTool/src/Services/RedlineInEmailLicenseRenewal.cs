@@ -82,15 +82,15 @@ public sealed class RedlineInEmailLicenseRenewal
         // A key-required outcome whose key attempt could not reach the server counts as
         // unreachable, not as an invalid licence.
         if (result is null or { ServerUnreachable: true } or
-            { Outcome: LicenseRenewalOutcome.ServerUnreachable } or
-            { Outcome: LicenseRenewalOutcome.KeyRequired, KeyAttempt.UnreachableKey: not null })
+            { Outcome: LicenseRenewalOutcome.ExpiredServerUnreachable } or
+            { Outcome: LicenseRenewalOutcome.NoCachedLicense, KeyAttempt.UnreachableKey: not null })
         {
             return RedlineInEmailDesktopLicenseQueryResult.CreateErrorResult(
                 "license_renewal_unreachable",
                 "Lornetec Desktop could not reach the license server to renew its license.");
         }
 
-        if (result.Outcome == LicenseRenewalOutcome.KeyRequired)
+        if (result.Outcome == LicenseRenewalOutcome.NoCachedLicense)
             return RedlineInEmailDesktopLicenseQueryResult.CreateErrorResult(
                 "license_invalid",
                 "Lornetec Desktop could not renew its license.");

@@ -64,7 +64,7 @@ namespace Lornetec.HttpListener.CompareTool.Services
                 case LicenseStatus.Unreadable:
                     error = new RedlineInEmailDesktopLicenseErrorResponse("license_unreadable", $"Lornetec Desktop license could not be read: {licenseSnapshot.ReadError}");
                     return false;
-                case LicenseStatus.Invalid:
+                case LicenseStatus.Malformed:
                     error = new RedlineInEmailDesktopLicenseErrorResponse("license_invalid", "Lornetec Desktop license is malformed.");
                     return false;
             }

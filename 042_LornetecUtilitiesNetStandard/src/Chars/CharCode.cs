@@ -18,4 +18,8 @@ public static class CharCode
 
     /// <summary>Closing quotation marks.</summary>
     public static readonly char[] CloseQuotation = { '"', '\u201D', '\u00BB', '\u203A', '\u300D', '\u300F' };
+
+    /// <summary>The Unicode text for a character of the Windows Symbol font, when it has one.</summary>
+    public static bool TryGetUnicodeFromWindowSymbol(string symbol, [System.Diagnostics.CodeAnalysis.NotNullWhen(true)] out string? unicode)
+        => WindowsSymbolFont.TryGetUnicode(symbol, out unicode);
 }

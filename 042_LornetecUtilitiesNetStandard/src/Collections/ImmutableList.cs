@@ -6,7 +6,7 @@ namespace Lornetec.Utilities.NetStandard.Collections;
 /// A read-only list with value equality: two lists are equal when they hold equal items in the
 /// same order. This lets records that carry lists compare by content.
 /// </summary>
-public sealed class ImmutableList<T> : IReadOnlyList<T>, IEquatable<ImmutableList<T>>
+public class ImmutableList<T> : IReadOnlyList<T>, IEquatable<ImmutableList<T>>
 {
     public static ImmutableList<T> Empty { get; } = new();
 

@@ -26,7 +26,7 @@ public class HorizontalObstacle : IObstacle
 		EndX,
 		Y,
 		Y,
-		normalize: false
+		ignoreSanityChecks: false
 	);
 
 	public HorizontalObstacle(

@@ -91,7 +91,7 @@ public static class SentenceAnalyser
         // The first word will always starts with the first character, regardless of how far away it
         // is from the left edge.
         var currentWord = new List<TextCharacter> { textCharacters.First() };
-        var zipped = textCharacters.Skip(1).Zip(wordBoundaries);
+        var zipped = EnumerableExtensions.Zip(textCharacters.Skip(1), wordBoundaries);
         
         foreach (var (tc, isWordBoundary) in zipped)
         {

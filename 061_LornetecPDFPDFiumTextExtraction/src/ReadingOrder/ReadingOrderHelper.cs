@@ -710,6 +710,27 @@ namespace Lornetec.PDF.PDFiumTextExtraction.ReadingOrder
             AssertTotalOrderIsConsistent();
         }
 
+        /// <summary>Blocks placed from the start, in reading order.</summary>
+        internal IReadOnlyList<int> PresentBlocks => BeginningOfTotalOrder;
+
+        /// <summary>Blocks placed from the end, last-read first; read them reversed.</summary>
+        internal IReadOnlyList<int> AbsentBlocks => EndOfTotalOrder;
+
+        /// <summary>Blocks beyond the orderable ones (none are passed in without text here).</summary>
+        internal IEnumerable<int> NonTextInterleavedBlocks => Enumerable.Range(OrderableBounds, _bounds.Length - OrderableBounds);
+
+        /// <summary>Orders every block, using minimum-weight matching between greedy steps.</summary>
+        internal void Solve() => OrderUsingMatching();
+
+        /// <summary>Orders the blocks still unordered one greedy step at a time.</summary>
+        internal void UseGreedySolution() => OrderGreedily();
+
+        /// <summary>Keeps the blocks in the order they were drawn (their input order).</summary>
+        internal void UseRenderingOrder() => UseInputOrder();
+
+        /// <summary>The itemised reading-order penalty of reading current right after previous.</summary>
+        internal Dictionary<string, int> ComputePenaltiesBetween(int previous, int current) => ExtendedDistanceBetween(previous, current);
+
         internal void UseInputOrder() {
             // Every block is placed at the start in index order and the degree lists are not
             // updated, so this should not be combined with the other ordering methods.

@@ -19,7 +19,7 @@ namespace Lornetec.WPF.Converters
 				// skipped.
 				foreach (var cmd in values!.OfType<ICommand>().Where(command => command.CanExecute(obj)))
 					cmd.Execute(obj);
-			});
+			}, _ => true);
 		}
 
 		public object?[] ConvertBack(object? value, Type[] targetTypes, object? parameter, CultureInfo culture)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Docx.Model;
 using Lornetec.Docx.Schema;
 using Lornetec.Docx.Processor.Utility;
 using Lornetec.Xml;

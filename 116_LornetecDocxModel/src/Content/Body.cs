@@ -25,6 +25,12 @@ namespace Lornetec.Docx.Model.Content
 
         #region DocxContent
 
+        /// <summary>
+        /// The read-only view of this body: the body itself when it already is one (as in a parsed
+        /// document), otherwise a read-only copy holding the same block content.
+        /// </summary>
+        public IReadOnlyBody AsReadOnly() => this as IReadOnlyBody ?? new BodyCore(Elements().Cast<IBlockContent>());
+
         public override DocxContent Clone()
         {
             // Rebuilds from the same child instances rather than cloning each child.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using DocumentFormat.OpenXml.Packaging;
 using Lornetec.Docx.Model.Comments;
 using Lornetec.Docx.Model.Content.Custom;
 using Lornetec.Docx.Model.Ids;

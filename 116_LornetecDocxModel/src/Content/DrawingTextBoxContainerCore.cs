@@ -7,7 +7,6 @@ using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Xml;
 using JetBrains.Annotations;
-using DocumentFormat.OpenXml.Packaging;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 
 namespace Lornetec.Docx.Model.Content
@@ -23,7 +22,7 @@ namespace Lornetec.Docx.Model.Content
         IReadOnlyDrawing,
         IReadOnlyDocxContentContainer
     {
-        public DrawingTextBoxContainerCore([NotNull] IReadOnlyXElement drawingElement, [NotNull] [ItemNotNull] IEnumerable<TextBoxContent> textBoxContents, [NotNull] Dictionary<string, OpenXmlPart> relatedParts) : 
+        public DrawingTextBoxContainerCore([NotNull] IReadOnlyXElement drawingElement, [NotNull] [ItemNotNull] IEnumerable<TextBoxContent> textBoxContents, [NotNull] Dictionary<string, Packaging.ModelRelationship> relatedParts) : 
             base(drawingElement, textBoxContents, relatedParts)
         {
         }
@@ -90,7 +89,7 @@ namespace Lornetec.Docx.Model.Content
             Assert.That(initialTxbxContents.Count == currTxbxContents.Count, "prevTxbxContents.Count == currTxbxContents.Count");
 
             // replace each text box content in the drawing with its current content
-            foreach (var (prevTxbxContent, currTxbxContent) in initialTxbxContents.Zip(currTxbxContents))
+            foreach (var (prevTxbxContent, currTxbxContent) in EnumerableExtensions.Zip(initialTxbxContents, currTxbxContents))
             {
                 // Safe while looping because the list was materialised before any replacement.
                 prevTxbxContent.ReplaceWith(currTxbxContent);

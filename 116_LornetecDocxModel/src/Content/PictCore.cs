@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
 
 using Lornetec.Docx.Model.Extensions;
 using Lornetec.Docx.Model.Packaging;

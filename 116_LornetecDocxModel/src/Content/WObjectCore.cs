@@ -1,4 +1,3 @@
-using DocumentFormat.OpenXml.Packaging;
 using Lornetec.Xml;
 using System.Collections.Generic;
 using System.Linq;

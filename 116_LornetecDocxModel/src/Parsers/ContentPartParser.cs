@@ -73,7 +73,7 @@ internal static class ContentPartParser
 	}
 
 	private static XElement TransformXml(IReadOnlyXElement element) {
-		var result = (XElement)((ICloneable)element).Clone();
+		var result = element.Clone();
 		foreach (var transform in xmlTransforms) {
 			transform.Preprocess(result);
 		}
@@ -86,7 +86,7 @@ internal static class ContentPartParser
 	/// must not depend on each other's output.
 	/// </summary>
 	private static XElement ReverseTransformXml(IReadOnlyXElement element) {
-		var result = (XElement)((ICloneable)element).Clone();
+		var result = element.Clone();
 		foreach (var transform in xmlTransforms) {
 			transform.Postprocess(result);
 		}

@@ -21,7 +21,7 @@ namespace Lornetec.Docx.Model.Parsers
             Assert.That(element.Name == XNames.W.footnoteReference, "element.Name == W.footnoteReference");
             // A missing or non-numeric id fails here, because nothing falls back to a default.
             var id = int.Parse(element.Attribute(XNames.W.id).AssertNotNull().Value, CultureInfo.InvariantCulture);
-            yield return new FootnoteReference(FootnoteId.From(id));
+            yield return new FootnoteReference(FootnoteId.From(id), null);
         }
 
         #region Parsing custom footnote marks

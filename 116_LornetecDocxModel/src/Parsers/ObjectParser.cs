@@ -23,7 +23,7 @@ internal class ObjectParser : IParser
 		Assert.That(element.Name == XNames.W.@object, "element.Name == W.@object");
 		WObjectType objectType = GetObjectType(element);
 		Dictionary<string, ModelRelationship> parts = GetRelatedParts(element, part);
-		yield return new WObject(element: element, objectType: objectType, relatedParts: parts);
+		yield return new WObject(obj: element, type: objectType, relatedParts: parts);
 	}
 
 	/// <summary>

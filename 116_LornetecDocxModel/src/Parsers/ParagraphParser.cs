@@ -124,7 +124,7 @@ internal class ParagraphParser : IParser
 
         // The clone is edited, not the source element, so the parsed document tree keeps its
         // revision element; the cast assumes the clone is an XElement.
-        var originalElement = (XElement)((ICloneable)element!).Clone();
+        var originalElement = element!.Clone();
         var revisionElement = originalElement
             .Element(XNames.W.rPr)!
             .Elements()

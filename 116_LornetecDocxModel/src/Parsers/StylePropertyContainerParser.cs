@@ -41,7 +41,7 @@ internal static class StylePropertyContainerParser
         // the paragraph mark run properties, section properties and the paragraph property change are removed
         // from a clone before the remaining children are parsed into `StyleProperty` instances
         
-        var pPrClone = (XElement)((ICloneable)pPr).Clone();
+        var pPrClone = pPr.Clone();
 
         // The whole element is cloned so that removing the rPr, sectPr and pPrChange children
         // below never changes the caller's tree. Those three are taken out before
@@ -122,7 +122,7 @@ internal static class StylePropertyContainerParser
 
         // The clone keeps the caller's element intact while rPrChange is removed before the core
         // parse.
-        var rPrClone = (XElement)((ICloneable)rPr).Clone();
+        var rPrClone = rPr.Clone();
 
         var runPropertiesChange = rPrClone.Element(XNames.W.rPrChange);
         runPropertiesChange?.Remove();
@@ -192,7 +192,7 @@ internal static class StylePropertyContainerParser
 
         // The clone keeps the caller's element intact while tcPrChange is removed before the core
         // parse.
-        var tcPrClone = (XElement)((ICloneable)tcPr).Clone();
+        var tcPrClone = tcPr.Clone();
 
         var tableCellPropertiesChange = tcPrClone.Element(XNames.W.tcPrChange);
         tableCellPropertiesChange?.Remove();
@@ -243,7 +243,7 @@ internal static class StylePropertyContainerParser
 
         // The clone keeps the caller's element intact while trPrChange is removed before the core
         // parse.
-        var trPrClone = (XElement)((ICloneable)trPr).Clone();
+        var trPrClone = trPr.Clone();
 
         var trPrChange = trPrClone.Element(XNames.W.trPrChange);
         trPrChange?.Remove();
@@ -292,7 +292,7 @@ internal static class StylePropertyContainerParser
 
         // The clone keeps the caller's element intact while tblPrChange is removed before the core
         // parse.
-        var tblPrClone = (XElement)((ICloneable)tblPr).Clone();
+        var tblPrClone = tblPr.Clone();
 
         var tblPrChange = tblPrClone.Element(XNames.W.tblPrChange);
         tblPrChange?.Remove();
@@ -349,7 +349,7 @@ internal static class StylePropertyContainerParser
 
         // The clone keeps the caller's element intact while tblPrExChange is removed before the
         // core parse.
-        var tcPrClone = (XElement)((ICloneable)tblPrEx).Clone();
+        var tcPrClone = tblPrEx.Clone();
 
         var tableCellPropertiesChange = tcPrClone.Element(XNames.W.tblPrExChange);
         tableCellPropertiesChange?.Remove();
@@ -429,7 +429,7 @@ internal static class StylePropertyContainerParser
         Assert.That(sectPr.Name == XNames.W.sectPr, $"{nameof(sectPr)}.{nameof(sectPr.Name)} == {nameof(XNames.W)}.{nameof(XNames.W.sectPr)}");
 
         // `sectPrChange` isn't handled by ParseSectionPropertiesCore(), so remove it before parsing
-        var sectPrClone = (XElement)((ICloneable)sectPr).Clone();
+        var sectPrClone = sectPr.Clone();
         var sectPrChange = sectPrClone.Element(XNames.W.sectPrChange);
         sectPrChange?.Remove();
 

@@ -284,7 +284,7 @@ internal class TransformComplexFields: IDocxContentTransform {
 
     private static Paragraph CreateUnnumberedParagraphFrom(Paragraph a) {
         Paragraph obj = (Paragraph)a.CloneWithoutChildren();
-        obj.Style = obj.Style.WithProperty(new NumPr(new NumId("0")));
+        obj.Style = obj.Style.WithProperty(new NumPr(new NumId("0"), null));
         obj.PreviousNumberingValue = null;
         obj.CurrentNumberingValue = null;
         obj.PreviousAbstractNumId = null;

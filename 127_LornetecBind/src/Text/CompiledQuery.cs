@@ -16,8 +16,7 @@ public sealed record CompiledQuery(
     /// <summary>Pattern ids the query requested that no criterion of this lexicon covers.</summary>
     public IReadOnlyList<string> PatternsNotSearched(FindRequestDto request) =>
     [
-        .. request.PatternIds
-            .Unalias()
+        .. SuggestCoverage.Unalias(request.PatternIds)
             .Where(id => Criteria.All(c => c.Id != id))
     ];
 }

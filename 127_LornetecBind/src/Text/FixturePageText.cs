@@ -22,10 +22,10 @@ public static class FixturePageText
 		// 10-character letterhead starts the text at index 12.
 		Lay(glyphs, text, index: letterhead == null ? 0 : letterhead.Length + BlockBreak.Length, top: 600f);
 		return new PageText(page, new PageSize(595, 842), 0,
-			ocrConfidence == null ? TextOrigin.Digital : TextOrigin.RecognizedText,
+			ocrConfidence == null ? TextOrigin.Own : TextOrigin.Ocr,
 			null, ocrConfidence,
 			Text: letterhead == null ? text : letterhead + BlockBreak + text,
-			Glyphs: glyphs, SpaceAfter: []);
+			Glyphs: glyphs, WordStarts: []);
 	}
 
 	/// <summary>Lays each non-whitespace character on a fixed grid with an advance of 2.5 and a
@@ -46,7 +46,7 @@ public static class FixturePageText
 			}
 			if (!char.IsWhiteSpace(text[charIndex]))
 			{
-				glyphs.Add(new Glyph(index + charIndex, 1, Quad.FromRect(36f + col * 2.5f, top - row * 14f, 2.5f, 10f)));
+				glyphs.Add(new Glyph(index + charIndex, 1, Quad.FromRect(36f + col * 2.5f, top - row * 14f, 2.5f, 10f), 0, GlyphFlags.None, null));
 			}
 			col++;
 		}

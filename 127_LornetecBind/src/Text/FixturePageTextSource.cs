@@ -18,14 +18,14 @@ public sealed class FixturePageTextSource(IReadOnlyDictionary<string, DocumentTe
 				[.. node!["pages"]!.AsArray().Select(ParsePage)],
 				[]);
 			// A missing links or bookmarks array yields an empty list, never null.
-			doc.Links = [.. node["links"]?.AsArray()
+			doc = doc with { Links = [.. node["links"]?.AsArray()
 				.Select(l => new DocumentLink((int)l!["page"]!,(int)l["target"]!)) ??
-				Enumerable.Empty<DocumentLink>()];
-			doc.Bookmarks = [.. node["bookmarks"]?.AsArray()
+				Enumerable.Empty<DocumentLink>()] };
+			doc = doc with { Bookmarks = [.. node["bookmarks"]?.AsArray()
 				.Select(b => new DocumentBookmark((string)b!["title"]!,(int)b["page"]!)) ??
-				Enumerable.Empty<DocumentBookmark>()];
+				Enumerable.Empty<DocumentBookmark>()] };
 			// A missing language stays null.
-			doc.Language = (string?)node?["language"];
+			doc = doc with { Language = (string?)node?["language"] };
 			docs[key] = doc;
 		}
 		return new FixturePageTextSource(docs);

@@ -46,7 +46,7 @@ public static class Furniture
         // furniture.
         return lined.Where(c => count[c.Shape] >= 2)
                     .ToDictionary(c => (c.Page, c.Line),
-                                  c => c.Band == 'T' ? HitPosition.Top : HitPosition.Bottom);
+                                  c => c.Band == 'T' ? HitPosition.Header : HitPosition.Footer);
     }
 
     private static IEnumerable<(int Line, string Text, char Band)> Lines(PageText page)

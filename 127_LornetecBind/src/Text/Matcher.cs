@@ -53,7 +53,7 @@ public static class Matcher
             {
                 Glyphs = HitGeometry.Identity(page.Glyphs, s.Spans),
             };
-            segment.Boxes = [.. s.Spans.SelectMany(span => HitGeometry.Boxes(page.Glyphs, span))];
+            segment = segment with { Boxes = [.. s.Spans.SelectMany(span => HitGeometry.Boxes(page.Glyphs, span))] };
             return segment;
         }
     }

@@ -8,5 +8,5 @@ public static class Nfd
     /// <summary>
     /// Returns the input string unchanged when the decomposition call yields null.
     /// </summary>
-    public static string Of(string text) => seYLTcfOGQWxiC106VWx.unLOJAfPzNSC1AC7iHry.B2yfOf6YFDO(text, seYLTcfOGQWxiC106VWx.unLOJAfPzNSC1AC7iHry.V6wfOkrNHhg().rx2HMDYTEwl())?.Item1 ?? text;
+    public static string Of(string text) => Normalization.Decompose(text, Normalization.Tables.Canonical)?.Item1 ?? text;
 }

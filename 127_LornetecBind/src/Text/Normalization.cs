@@ -21,7 +21,7 @@ static class Normalization
 
     private static Data Load()
     {
-        var data = pVE7snfOVwPvkumUBpOp.RmVhcEfODwQJRYCSKjhY.VBRfOQ8Kt45<Table>("Normalization.json");
+        var data = EmbeddedJson.Load<Table>("Normalization.json");
         // Each row holds its key first and its value after it. ToDictionary throws on a duplicate
         // key, so a repeated row fails the load.
         return new

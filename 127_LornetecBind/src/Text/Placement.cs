@@ -17,5 +17,5 @@ public abstract record Placement
     }
 
     /// <summary>Not placed; the reason, and a proposed range where there is one.</summary>
-    public sealed record NeedsPlacement(PlacementReason Reason, TextRange? Proposed) : Placement;
+    public sealed record NeedsPlacement(PlacementReason Reason, TextRange? Proposed = null) : Placement;
 }

@@ -73,10 +73,10 @@ public static class QueryCompiler
                 // stays enabled with a criterion that never matches, and its names follow as terms.
                 if (backgroundRuleStages.Contains(nameStage))
                 {
-                    criteria.Add(new Criterion.Pattern(id, Origin.Catalogue, "(?!)", PatternCheck.Required));
+                    criteria.Add(new Criterion.Pattern(id, Origin.Pattern, "(?!)", PatternCheck.Required));
                     criteria.AddRange(backgroundNameTerms
                         .Where(n => n.Group.Type == nameStage)
-                        .Select(n => new Criterion.Term($"\"{n.Text}\"", Origin.Suggested, n.Text) { Group = n.Group }));
+                        .Select(n => new Criterion.Term($"\"{n.Text}\"", Origin.SuggestedTerm, n.Text) { Group = n.Group }));
                 }
 
                 // With no names supplied, a name-group pattern produces no criterion at all.
@@ -92,7 +92,7 @@ public static class QueryCompiler
             {
                 criteria.Add(new Criterion.Pattern(
                     id,
-                    Origin.Catalogue,
+                    Origin.Pattern,
                     net,
                     pattern.Check ?? PatternCheck.Required));
             }
@@ -109,7 +109,7 @@ public static class QueryCompiler
                 // term the caller wrote.
                 criteria.Add(new Criterion.Term(
                     $"\"{phrase}\"",
-                    suggestedSet.Contains(phrase) ? Origin.Suggested : Origin.Requested,
+                    suggestedSet.Contains(phrase) ? Origin.SuggestedTerm : Origin.Requested,
                     phrase));
             }
         }

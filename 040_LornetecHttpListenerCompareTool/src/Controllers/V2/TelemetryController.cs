@@ -24,7 +24,7 @@ namespace Lornetec.HttpListener.CompareTool.Controllers.V2
 
         public TelemetryController(IPipeNameProvider pipeNameProvider)
         {
-            pipeClient = new NamedPipeClient(pipeNameProvider);
+            pipeClient = new NamedPipeClient(pipeNameProvider, NamedPipeServerConstants.Instance);
         }
 
         /// <summary>

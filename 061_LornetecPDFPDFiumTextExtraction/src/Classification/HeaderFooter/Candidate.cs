@@ -68,7 +68,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
         /// is kept, so the clone still identifies the same candidate. DepthScore is not passed on
         /// and starts at zero in the clone.
         /// </summary>
-        public Candidate Clone(bool markAsStrongest = false)
+        public Candidate Clone(bool isStrongest = false)
         {
             var clone = new Candidate(
                 Type,
@@ -79,7 +79,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
                 GlobalScore,
                 RunScore);
 
-            if (markAsStrongest)
+            if (isStrongest)
                 clone.IsStrongest = true;
 
             return clone;

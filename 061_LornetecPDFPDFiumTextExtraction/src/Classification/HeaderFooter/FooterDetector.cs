@@ -27,7 +27,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
 
             // Zip pairs each page with the candidate picked for it, relying on
             // FindGlobalCandidates adding exactly one entry per page.
-            foreach (var (pageState, candidate) in states.Zip(perPageCandidates))
+            foreach (var (pageState, candidate) in EnumerableExtensions.Zip(states, perPageCandidates))
             {
                 var finalCandidates = FindMatchingFooters(pageState, distinctCandidates).ToList();
                 finalCandidates = FilterFooterCandidates(pageState, finalCandidates, hasOddEvenPages).ToList();
@@ -349,7 +349,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
             // Runs are counted forward and backward, so a candidate in the middle of a run gets
             // both sides added.
             PopulateRunScoresHelper(states);
-            PopulateRunScoresHelper(states.EnumerateReversed());
+            PopulateRunScoresHelper(states.Reverse());
             
             var coefficient = hasOddEvenPages ? 8 : 4;
 

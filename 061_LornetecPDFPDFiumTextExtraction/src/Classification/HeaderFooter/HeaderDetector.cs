@@ -21,7 +21,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
         private static void ExtractHeaderCandidates(IList<PageState> states)
         {
             var (candidates, candidatesPerState) = NearestHeaderCandidatesPerState(states);
-            foreach (var (state, headerCandidate) in states.Zip(candidatesPerState))
+            foreach (var (state, headerCandidate) in EnumerableExtensions.Zip(states, candidatesPerState))
             {
                 var newCandidates = DocStructureHeaderCandidates(state, candidates).ToList();
                 newCandidates = AbsoluteHeaderCandidates(state, newCandidates).ToList();
@@ -264,7 +264,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
         private static void RunScoreHeaderCandidates(IList<PageState> states, bool hasStructure)
         {
             ScoreRunHeaderCandidates(states);
-            ScoreRunHeaderCandidates(states.EnumerateReversed());
+            ScoreRunHeaderCandidates(states.Reverse());
 
             var candidateBonus = hasStructure ? 8 : 4;
             foreach (var state in states)

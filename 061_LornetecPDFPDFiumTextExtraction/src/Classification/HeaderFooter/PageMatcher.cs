@@ -99,7 +99,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
                 : state1.FooterLineGroups;
 
             int numMatches = 0;
-            foreach ((LineGroup group0, LineGroup group1) in groups0.Zip(groups1))
+            foreach ((LineGroup group0, LineGroup group1) in EnumerableExtensions.Zip(groups0, groups1))
             {
                 if (!IsTextMatch(group0, group1))
                 {

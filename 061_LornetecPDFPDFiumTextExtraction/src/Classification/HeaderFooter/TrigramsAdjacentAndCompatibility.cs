@@ -87,7 +87,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
             var lineGroupsB = lineGroupType == ClassType.Header ? b.HeaderLineGroups : b.FooterLineGroups;
 
             var matches = 0;
-            foreach (var (lineGroupA, lineGroupB) in lineGroupsA.Zip(lineGroupsB))
+            foreach (var (lineGroupA, lineGroupB) in EnumerableExtensions.Zip(lineGroupsA, lineGroupsB))
             {
                 if (!CompatibleTrigramFrequencies(lineGroupA, lineGroupB)) break;
                 // Alignment is only checked when fragment counts agree; differing counts pass on
@@ -110,6 +110,6 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
             return alignmentsA.SequenceEqual(alignmentsB);
         }
 
-        private static bool CompatibleFontKeys(LineGroup a, LineGroup b) => a.FontKeys.Zip(b.FontKeys).All(_ => FontKey.IsSimilarTo(_.First, _.Second));
+        private static bool CompatibleFontKeys(LineGroup a, LineGroup b) => Enumerable.Zip(a.FontKeys, b.FontKeys).All(_ => FontKey.IsSimilarTo(_.First, _.Second));
     }
 }

@@ -25,7 +25,7 @@ public class MathElementProperties
         }
 
         // Cloning keeps the stored element unchanged, so each call returns its own copy.
-        var element = (XElement)((ICloneable)_properties).Clone();
+        var element = _properties.Clone();
         if (revision is null)
         {
             return element;

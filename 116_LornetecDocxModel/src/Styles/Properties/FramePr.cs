@@ -1,7 +1,6 @@
 using System.Text;
 using System.Runtime.CompilerServices;
 using Lornetec.Xml;
-using Lornetec.Utilities;
 using Lornetec.Docx.Model.Parsers;
 using Lornetec.Docx.Schema.XNames;
 
@@ -26,7 +25,7 @@ public sealed record class FramePr(
     YAlign? YAlign,
     HeightRule? HeightRule,
     bool? AnchorLock
-) : ReplacementProperty
+) : ReplacementProperty(W.framePr)
 {
     /// <summary>
     /// Specifies how the paragraph should be formatted as a drop cap letter.

@@ -1,7 +1,6 @@
 using System.Text;
 using System.Runtime.CompilerServices;
 using Lornetec.Docx.Model.Parsers;
-using Lornetec.Utilities;
 using Lornetec.Xml;
 using Lornetec.Docx.Schema.XNames;
 

@@ -1,7 +1,6 @@
 using System.Text;
 using System.Runtime.CompilerServices;
 using Lornetec.Xml;
-using Lornetec.Utilities;
 using Lornetec.Docx.Model.Parsers;
 
 namespace Lornetec.Docx.Model.Styles.Properties;

@@ -25,7 +25,7 @@ public sealed record AssemblyEntry(
     /// <summary>
     /// Starts as IndexMark.Default unless an initializer sets another mark.
     /// </summary>
-    public IndexMark Mark { get; init; } = IndexMark.Default;
+    public IndexMark Mark { get; init; } = IndexMark.None;
 
     /// <summary>
     /// Null when the host attaches no external note to this entry.

@@ -28,7 +28,7 @@ public sealed record CoverDetails(
     /// caller can list fewer.
     /// </summary>
     public IReadOnlyList<CoverField> Fields { get; init; } =
-        [.. CoverField.All];
+        [.. Enum.GetValues<CoverField>()];
 
     /// <summary>
     /// Additional caller-supplied wording, carried for the renderer and not one

@@ -7,4 +7,5 @@ public enum IndexStruckOut
 {
     LineThrough = 0,
     Note = 1,
+    Dim = 2,
 }

@@ -58,7 +58,7 @@ internal static class CanonicalComposer
 
     private static string? ComposeSegment(ReadOnlySpan<char> segment)
     {
-        seYLTcfOGQWxiC106VWx.unLOJAfPzNSC1AC7iHry.V6wfOkrNHhg().pG1HMYkh1VI(out Dictionary<int, int[]> decompositions, out _, out Dictionary<int, int> combiningClasses, out Dictionary<(int, int), int> compositions);
+        Normalization.Tables.Deconstruct(out Dictionary<int, int[]> decompositions, out _, out Dictionary<int, int> combiningClasses, out Dictionary<(int, int), int> compositions);
         var codePoints = new List<int>(segment.Length);
         bool changed = false;
         for (int i = 0; i < segment.Length;)

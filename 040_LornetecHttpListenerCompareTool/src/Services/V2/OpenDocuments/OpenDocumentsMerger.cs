@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Lornetec.HttpListener.CompareTool.Models;
 using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Utilities.NetStandard.Files;
 
 namespace Lornetec.HttpListener.CompareTool.Services.V2.OpenDocuments;
 
@@ -194,9 +195,9 @@ public static class OpenDocumentsMerger
     /// <summary>The host for a path by its file type, or null when none applies.</summary>
     private static string HostForPath(string path)
     {
-        if (FileExtensionsUtils.IsWordDocument(path)) return "Word";
-        if (FileExtensionsUtils.IsExcelWorkbook(path)) return "Excel";
-        if (FileExtensionsUtils.IsPowerPointPresentation(path)) return "PowerPoint";
+        if (FileTypeExtensions.IsWordDocument(path)) return "Word";
+        if (FileTypeExtensions.IsExcelWorkbook(path)) return "Excel";
+        if (FileTypeExtensions.IsPowerPointPresentation(path)) return "PowerPoint";
         return null;
     }
 }

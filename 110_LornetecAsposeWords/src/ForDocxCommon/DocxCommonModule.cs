@@ -1,0 +1,17 @@
+// Belongs to 022 (Lornetec.Docx.Common), which AsposeWordsModule names as a dependency: kept here only
+// until it is moved there (022 would then need a reference to 057, Lornetec.Ioc).
+using Lornetec.Ioc;
+
+namespace Lornetec.Docx.Common
+{
+    /// <summary>
+    /// Lornetec.Docx.Common holds only interfaces, settings and static helpers, so there is nothing
+    /// to register; the module exists so dependants can list it.
+    /// </summary>
+    public class DocxCommonModule : BaseIocModule
+    {
+        public override void Register(IocContainer container)
+        {
+        }
+    }
+}

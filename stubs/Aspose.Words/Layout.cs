@@ -1,0 +1,236 @@
+// Stand-in for Aspose.Words (package not served): layout options and page lookups. The stand-in has
+// no layout engine: a node's page comes from the page breaks the document itself records (explicit
+// page breaks, Word's last-rendered page breaks, page-break-before paragraphs and new-page section
+// breaks), counted in document order from page 1.
+using DocumentFormat.OpenXml;
+using W = DocumentFormat.OpenXml.Wordprocessing;
+
+namespace Aspose.Words.Layout
+{
+    public enum RevisionColor
+    {
+        Auto,
+        Black,
+        Blue,
+        Turquoise,
+        BrightGreen,
+        Pink,
+        Red,
+        Yellow,
+        White,
+        DarkBlue,
+        Teal,
+        Green,
+        Violet,
+        DarkRed,
+        DarkYellow,
+        Gray50,
+        Gray25,
+        ClassicRed,
+        ClassicBlue,
+        ByAuthor,
+        NoHighlight,
+    }
+
+    public enum RevisionTextEffect
+    {
+        None,
+        Color,
+        Bold,
+        Italic,
+        Underline,
+        DoubleUnderline,
+        StrikeThrough,
+        DoubleStrikeThrough,
+        Hidden,
+    }
+
+    public enum CommentDisplayMode
+    {
+        Hide,
+        ShowInBalloons,
+        ShowInAnnotations,
+    }
+
+    /// <summary>Kept with the document; LibreOffice draws revisions and comments as the document's own settings say.</summary>
+    public class RevisionOptions
+    {
+        public bool ShowRevisionMarks { get; set; } = true;
+
+        public bool ShowRevisionBars { get; set; } = true;
+
+        public RevisionColor InsertedTextColor { get; set; } = RevisionColor.ByAuthor;
+
+        public RevisionColor DeletedTextColor { get; set; } = RevisionColor.ByAuthor;
+
+        public RevisionColor MovedFromTextColor { get; set; } = RevisionColor.ByAuthor;
+
+        public RevisionColor MovedToTextColor { get; set; } = RevisionColor.ByAuthor;
+
+        public RevisionTextEffect InsertedTextEffect { get; set; } = RevisionTextEffect.Underline;
+
+        public RevisionTextEffect DeletedTextEffect { get; set; } = RevisionTextEffect.StrikeThrough;
+
+        public RevisionTextEffect MovedFromTextEffect { get; set; } = RevisionTextEffect.DoubleStrikeThrough;
+
+        public RevisionTextEffect MovedToTextEffect { get; set; } = RevisionTextEffect.DoubleUnderline;
+
+        public RevisionColor RevisionBarsColor { get; set; } = RevisionColor.Red;
+
+        public Aspose.Words.Drawing.HorizontalAlignment RevisionBarsPosition { get; set; } = Aspose.Words.Drawing.HorizontalAlignment.Outside;
+    }
+
+    public class LayoutOptions
+    {
+        public RevisionOptions RevisionOptions { get; } = new();
+
+        public CommentDisplayMode CommentDisplayMode { get; set; } = CommentDisplayMode.ShowInBalloons;
+
+        public IPageLayoutCallback? Callback { get; set; }
+    }
+
+    public enum PageLayoutEvent
+    {
+        None,
+        WatchDog,
+        PartReflowStarted,
+        PartReflowFinished,
+        PartRenderingStarted,
+        PartRenderingFinished,
+        ConversionFinished,
+    }
+
+    public interface IPageLayoutCallback
+    {
+        void Notify(PageLayoutCallbackArgs args);
+    }
+
+    public class PageLayoutCallbackArgs
+    {
+        internal PageLayoutCallbackArgs(PageLayoutEvent @event, Document document)
+        {
+            this.Event = @event;
+            this.Document = document;
+        }
+
+        public PageLayoutEvent Event { get; }
+
+        public Document Document { get; }
+
+        public int PageIndex => 0;
+    }
+
+    /// <summary>One-based page indexes; 0 for a node the layout does not hold (e.g. added after it was built).</summary>
+    public class LayoutCollector
+    {
+        private readonly Document doc;
+
+        public LayoutCollector(Document doc)
+        {
+            this.doc = doc;
+        }
+
+        public Document Document => this.doc;
+
+        private PageLayout Layout => this.doc.Layout ??= PageLayout.Build(this.doc);
+
+        public int GetStartPageIndex(Node node) => this.Layout.Pages.TryGetValue(node, out var pages) ? pages.Start : 0;
+
+        public int GetEndPageIndex(Node node) => this.Layout.Pages.TryGetValue(node, out var pages) ? pages.End : 0;
+
+        public int GetNumPagesSpanned(Node node) => this.Layout.Pages.TryGetValue(node, out var pages) ? pages.End - pages.Start : 0;
+
+        public void Clear() => this.doc.Layout = null;
+    }
+}
+
+namespace Aspose.Words
+{
+    internal sealed class PageLayout
+    {
+        internal readonly Dictionary<Node, (int Start, int End)> Pages = new(ReferenceEqualityComparer.Instance);
+
+        private int page = 1;
+
+        /// <summary>Whether anything has been placed on the current page since it began.</summary>
+        private bool content;
+
+        internal int PageCount => this.page;
+
+        internal static PageLayout Build(Document doc)
+        {
+            var layout = new PageLayout();
+            int start = layout.page;
+            bool first = true;
+            foreach (var section in doc.Sections)
+            {
+                var kind = section.SectPr.GetFirstChild<W.SectionType>()?.Val?.Value;
+                if (!first && kind != W.SectionMarkValues.Continuous && kind != W.SectionMarkValues.NextColumn) layout.NewPage(false);
+                first = false;
+                int sectionStart = layout.page;
+                layout.Visit(section.Body);
+                layout.Pages[section] = (sectionStart, layout.page);
+            }
+
+            layout.Pages[doc] = (start, layout.page);
+            return layout;
+        }
+
+        private void NewPage(bool explicitBreak)
+        {
+            if (explicitBreak || this.content) this.page++;
+            this.content = false;
+        }
+
+        private void Visit(Node node)
+        {
+            if (node is Paragraph paragraph)
+            {
+                var pageBreakBefore = ((W.Paragraph)paragraph.Shell!).ParagraphProperties?.PageBreakBefore;
+                if (pageBreakBefore != null && (pageBreakBefore.Val == null || pageBreakBefore.Val.Value)) this.NewPage(false);
+            }
+
+            int start = this.page;
+            switch (node)
+            {
+                case CompositeNode composite:
+                    // A note's body sits on the page of its reference.
+                    foreach (var child in composite.Children) this.Visit(child);
+                    if (node is Paragraph) this.content = true;
+                    break;
+                case LeafNode leaf:
+                    start = this.VisitLeaf(leaf.Element, start);
+                    break;
+            }
+
+            this.Pages[node] = (start, this.page);
+        }
+
+        private int VisitLeaf(OpenXmlElement element, int start)
+        {
+            bool before = true;
+            foreach (var e in element.Descendants())
+            {
+                switch (e)
+                {
+                    case W.LastRenderedPageBreak:
+                        this.NewPage(false);
+                        if (before) start = this.page;
+                        break;
+                    case W.Break br when br.Type?.Value == W.BreakValues.Page:
+                        this.NewPage(true);
+                        break;
+                    case W.Text t when t.Text.Length > 0:
+                    case W.TabChar:
+                    case W.Drawing:
+                    case W.Picture:
+                        this.content = true;
+                        before = false;
+                        break;
+                }
+            }
+
+            return start;
+        }
+    }
+}

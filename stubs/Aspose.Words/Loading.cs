@@ -1,0 +1,51 @@
+// Stand-in for Aspose.Words (package not served): load options and loading progress.
+namespace Aspose.Words
+{
+    public enum LoadFormat
+    {
+        Auto,
+        Doc,
+        Docx,
+        Docm,
+        Rtf,
+        Odt,
+        Html,
+        Pdf,
+        Text,
+    }
+}
+
+namespace Aspose.Words.Loading
+{
+    public class LoadOptions
+    {
+        public LoadOptions()
+        {
+        }
+
+        public string? Password { get; set; }
+
+        public LoadFormat LoadFormat { get; set; } = LoadFormat.Auto;
+
+        public IDocumentLoadingCallback? ProgressCallback { get; set; }
+
+        /// <summary>The stand-in raises no warnings, so this is never called.</summary>
+        public IWarningCallback? WarningCallback { get; set; }
+    }
+
+    public interface IDocumentLoadingCallback
+    {
+        void Notify(DocumentLoadingArgs args);
+    }
+
+    public class DocumentLoadingArgs
+    {
+        internal DocumentLoadingArgs(double estimatedProgress)
+        {
+            this.EstimatedProgress = estimatedProgress;
+        }
+
+        /// <summary>0 when loading starts, 1 when it ends.</summary>
+        public double EstimatedProgress { get; }
+    }
+}
