@@ -14,6 +14,6 @@ namespace Lornetec.PDF.PDFiumTextExtraction
 		/// </summary>
 		public static NotNullTuple<int[], int[]> FindIndicesOfUpperAndLowerNearestNeighbours(
 			IReadOnlyList<Fragment> fragments
-		) => BlockFragmentation.FindIndicesOfUpperAndLowerNearestNeighbours(fragments.Select(fragment => fragment.Rectangle).ToList());
+		) => BlockFragmentation.CreateClusterEdgeAssociations(fragments.Select(fragment => fragment.Rectangle).ToList());
 	}
 }

@@ -255,7 +255,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction
                     && IsDifferenceBigEnoughForSpaceChar(lastWordFragment, b))
                 {
                     Rectangle whitespaceRect = WhitespaceReconstructionUtils
-                        .WhitespaceRectangleBetween(lastWordFragment, b);
+                        .WhitespaceRectangleBetween(lastWordFragment, b, WhitespaceReconstructionUtils.BaseSpaceSize);
                     return new PDFiumDocument.TextCharacter(
                         ' ',
                         lastWordFragment.TextCharacters.LastItem().FontSettings,
@@ -290,7 +290,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction
             // Rotated text measures the gap rectangle after applying the character's transform,
             // because a plain left-to-right difference would not follow the rotated baseline.
             bool isBigEnough = rotated
-                ? (rotationMatrix * WhitespaceReconstructionUtils.WhitespaceRectangleBetween(a, b)).Width > threshold
+                ? (rotationMatrix * WhitespaceReconstructionUtils.WhitespaceRectangleBetween(a, b, WhitespaceReconstructionUtils.BaseSpaceSize)).Width > threshold
                 : b.Rectangle.Left - a.Rectangle.Right > threshold;
             return isBigEnough;
         }

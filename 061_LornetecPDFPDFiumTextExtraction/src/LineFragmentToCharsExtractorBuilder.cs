@@ -30,7 +30,7 @@ public class LineFragmentToCharsExtractorBuilder
     {
         return new LineFragmentToCharsExtractor(
             textExtractionConfig: textExtractionConfig,
-            extractionEventsPubSub: extractionEventsPubSub,
+            textExtractionEventsPubSub: extractionEventsPubSub,
             currentLineFragment,
             nextLineFrag,
             pageData);

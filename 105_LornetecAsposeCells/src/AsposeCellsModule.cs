@@ -1,4 +1,3 @@
-using Lornetec.Docx.Common;
 using Lornetec.Ioc;
 using Lornetec.ThirdParty.License;
 
@@ -6,7 +5,7 @@ namespace Lornetec.Aspose.Cells;
 
 public class AsposeCellsModule : BaseIocModule
 {
-    private readonly IReadOnlyCollection<BaseIocModule> _dependencies = [new LicenseModule()];
+    private readonly IReadOnlyCollection<BaseIocModule> _dependencies = [new ThirdPartyLicenseModule()];
 
     public override IReadOnlyCollection<BaseIocModule> Dependencies => _dependencies;
 

@@ -290,11 +290,11 @@ namespace Aspose.Cells
         {
             var ws = new X.Worksheet();
             if (!sheet.TabColor.IsEmpty) ws.AppendChild(new X.SheetProperties(new X.TabColor { Rgb = Hex(sheet.TabColor) }));
-            ws.AppendChild(new X.SheetViews(new X.SheetView
+            ws.AppendChild(new X.SheetViews(new X.SheetView(
+                new X.Selection { ActiveCell = sheet.ActiveCell, SequenceOfReferences = new ListValue<StringValue> { InnerText = sheet.ActiveCell } })
             {
                 WorkbookViewId = 0,
-                TopLeftCell = CellsHelper.CellIndexToName(sheet.FirstVisibleRow, sheet.FirstVisibleColumn),
-                Selection = { new X.Selection { ActiveCell = sheet.ActiveCell, SequenceOfReferences = new ListValue<StringValue> { InnerText = sheet.ActiveCell } } }
+                TopLeftCell = CellsHelper.CellIndexToName(sheet.FirstVisibleRow, sheet.FirstVisibleColumn)
             }));
             ws.AppendChild(new X.SheetFormatProperties { DefaultRowHeight = sheet.Cells.StandardHeight });
 

@@ -34,9 +34,9 @@ public class BarriersBuilder
                     obstacle => new VerticalBarrier(
                         weights.ForVerticalObstacle(obstacle),
                         x: obstacle.X,
-                        startY: obstacle.StartY,
-                        endY: obstacle.EndY,
-                        type: BarrierType.Obstacle
+                        yMin: obstacle.StartY,
+                        yMax: obstacle.EndY,
+                        source: BarrierType.Obstacle
                     )
                 ),
             obstacles.HorizontalObstacles
@@ -44,9 +44,9 @@ public class BarriersBuilder
                     obstacle => new HorizontalBarrier(
                         weights.ForHorizontalObstacle(obstacle),
                         y: obstacle.Y,
-                        startX: obstacle.StartX,
-                        endX: obstacle.EndX,
-                        type: BarrierType.Obstacle
+                        xMin: obstacle.StartX,
+                        xMax: obstacle.EndX,
+                        source: BarrierType.Obstacle
                     )
                 )
         );
@@ -65,9 +65,9 @@ public class BarriersBuilder
                     gutter => new VerticalBarrier(
                         weights.ForVerticalGutter(gutter),
                         x: (gutter.Left + gutter.Right) / 2,
-                        startY: gutter.Top,
-                        endY: gutter.Bottom,
-                        type: BarrierType.Gutter
+                        yMin: gutter.Top,
+                        yMax: gutter.Bottom,
+                        source: BarrierType.Gutter
                     )
                 ),
             Enumerable.Empty<HorizontalBarrier>()
@@ -90,9 +90,9 @@ public class BarriersBuilder
                     bounds => new VerticalBarrier(
                         weights.ForVerticalXYCutBounds(bounds),
                         x: (bounds.Left + bounds.Right) / 2,
-                        startY: bounds.Top,
-                        endY: bounds.Bottom,
-                        type: BarrierType.XyCut
+                        yMin: bounds.Top,
+                        yMax: bounds.Bottom,
+                        source: BarrierType.XyCut
                     )
                 ),
             horizontalBarriers: cuts
@@ -102,9 +102,9 @@ public class BarriersBuilder
                     bounds => new HorizontalBarrier(
                         weights.ForHorizontalXYCutBounds(bounds),
                         y: (bounds.Top + bounds.Bottom) / 2,
-                        startX: bounds.Left,
-                        endX: bounds.Right,
-                        type: BarrierType.XyCut
+                        xMin: bounds.Left,
+                        xMax: bounds.Right,
+                        source: BarrierType.XyCut
                     )
                 )
         );

@@ -4,7 +4,6 @@ using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Extensions;
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Docx.Extensions;
 
 namespace Lornetec.Docx.Compare.TextOnly.Transform
 {

@@ -5,7 +5,6 @@ using Aspose.Words.Loading;
 using Aspose.Words.Saving;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Document = Aspose.Words.Document;
-using Lornetec.Docx.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.Utilities.NetStandard.Logging;
 using FilePath = Lornetec.Utilities.NetStandard.Files.FilePath;

@@ -3,6 +3,7 @@
 // script objects; script run in it is recorded. It draws no page and no Chromium ever starts, so it
 // never initialises by itself. The members under "Page side" belong to the stand-in only: they do
 // what Chromium and a loaded page would, so the C# side of a host runs.
+using System.ComponentModel;
 using CefSharp.Event;
 
 namespace CefSharp.WinForms;
@@ -21,20 +22,28 @@ public class ChromiumWebBrowser : Control, IWebBrowser
 
     public string Address { get; private set; }
 
+    [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public IContextMenuHandler MenuHandler { get; set; }
 
+    [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public IDragHandler DragHandler { get; set; }
 
+    [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public ILifeSpanHandler LifeSpanHandler { get; set; }
 
+    [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public IKeyboardHandler KeyboardHandler { get; set; }
 
+    [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public IDownloadHandler DownloadHandler { get; set; }
 
+    [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public IDialogHandler DialogHandler { get; set; }
 
+    [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public IResourceRequestHandlerFactory ResourceRequestHandlerFactory { get; set; } = new ResourceRequestHandlerFactory();
 
+    [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public IBrowserSettings BrowserSettings { get; set; } = new BrowserSettings();
 
     public IJavascriptObjectRepository JavascriptObjectRepository => javascriptObjectRepository;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using Lornetec.PDF.Common.Primitives;
+using System.Linq;
+using Lornetec.PDF.PDFium;
 using Lornetec.PDF.PDFiumTextExtraction.Fragments;
 
 namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
@@ -22,7 +23,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
         public static IEnumerable<Line> GroupIntoLines(this IReadOnlyList<Fragment> sortedFragments) => FragmentGrouper.GroupIntoLines(sortedFragments);
 
         /// <summary>Consecutive lines grouped into line groups.</summary>
-        public static IEnumerable<LineGroup> GroupIntoLines(this IList<Line> lines, float pageWidth) => FragmentGrouper.GroupIntoLineGroups(lines, pageWidth);
+        public static IReadOnlyList<LineGroup> GroupIntoLines(this IList<Line> lines, float pageWidth) => FragmentGrouper.GroupIntoLineGroups(lines, pageWidth).ToList();
 
         /// <summary>The font most of the fragment's characters use.</summary>
         public static FontSettings FontSettings(this Fragment fragment) => fragment.GetCommonFontSettings();
