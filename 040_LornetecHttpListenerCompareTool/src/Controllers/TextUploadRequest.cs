@@ -6,6 +6,6 @@ namespace Lornetec.HttpListener.CompareTool.Controllers
         /// Defaults to an empty string, so a body without content binds as empty text, not null.
         /// </summary>
         public string Content { get; set; } = "";
-        public string FileName { get; set; }
+        public string? FileName { get; set; }
     }
 }

@@ -34,3 +34,19 @@ public static partial class EnumerableExtensions
         return value.CompareTo(min) >= 0 && value.CompareTo(max) < 0;
     }
 }
+
+public static partial class EnumerableExtensions
+{
+    /// <summary>Splits a sequence of pairs into the list of first items and the list of second items.</summary>
+    public static (List<T1> first, List<T2> second) Unzip<T1, T2>(this IEnumerable<(T1, T2)> pairs)
+    {
+        var first = new List<T1>();
+        var second = new List<T2>();
+        foreach (var (a, b) in pairs)
+        {
+            first.Add(a);
+            second.Add(b);
+        }
+        return (first, second);
+    }
+}
