@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Lornetec.CDiff;
 using Lornetec.Collections;
 using Lornetec.Docx.Common.Settings;
-using Lornetec.Docx.Common.Utils;
 using Lornetec.Xlsx.ChangeList.DTO;
 using Lornetec.Utilities.NetStandard.Extensions;
 
@@ -126,7 +125,7 @@ namespace Lornetec.Xlsx.ChangeList
             // At most one decoration is added; any other value leaves only the colour rule.
             switch (settings.TextDecoration)
             {
-                case CellTextDecoration.Strikethrough:
+                case CellTextDecoration.StrikeThrough:
                     css.Add("text-decoration: line-through;");
                     break;
                 case CellTextDecoration.Underline:

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Lornetec.Xlsx.ChangeList.Events;
-using Lornetec.Xlsx.ChangeList.Events.EditScope;
+using static Lornetec.Xlsx.ChangeList.Events.EditScope;
 namespace Lornetec.Xlsx.ChangeList;
 
 #region interface

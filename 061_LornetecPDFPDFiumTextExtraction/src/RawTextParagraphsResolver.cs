@@ -189,7 +189,7 @@ public class RawTextParagraphsResolver
                 // position in _internalBuffer, which FlushWordsAndSeparatorsToLine ensures.
                 var (top, bottom) = adjusted[l.ParagraphLineIndex];
                 return new Line(
-                    index: l.ParagraphLineIndex,
+                    paragraphLineIndex: l.ParagraphLineIndex,
                     textElements: l.TextElements.ToArray(),
                     top: top,
                     bottom: bottom);

@@ -64,7 +64,7 @@ public class TextExtractionExtendedResult
     public List<Paragraph[]> Paragraphs { get; private set; }
     public List<List<PDFiumDocument.TextCharacter[]>> FinalChars { get; private set; }
 
-    public List<List<Word>> WordsX { get; private set; }
+    public List<List<ParagraphBuckets.Word>> WordsX { get; private set; }
 
     public List<PageState> PageStates { get; private set; }
 
@@ -107,7 +107,7 @@ public class TextExtractionExtendedResult
     /// </summary>
     public void OnWordsXPrepared(object sender, WordsXPreparedEventArgs args)
     {
-        WordsX ??= new List<List<Word>>();
+        WordsX ??= new List<List<ParagraphBuckets.Word>>();
         WordsX.Add(args.Words.ToList());
     }
 

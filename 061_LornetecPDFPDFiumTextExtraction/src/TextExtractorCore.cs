@@ -434,8 +434,8 @@ namespace Lornetec.PDF.PDFiumTextExtraction
         /// A new instance with empty arrays is returned on each call, so no page shares mutable
         /// state with another.
         /// </summary>
-        private static Page.FloatingParagraphs PageFloatingParagraphs() => new(pageHeaders: Array.Empty<Paragraph>(),
-            pageFooters: Array.Empty<Paragraph>(), pageWatermarks: Array.Empty<Paragraph>());
+        private static Page.FloatingParagraphs PageFloatingParagraphs() => new(headerParagraphs: Array.Empty<Paragraph>(),
+            footerParagraphs: Array.Empty<Paragraph>(), watermarkParagraphs: Array.Empty<Paragraph>());
 
 
         /// <summary>

@@ -127,34 +127,34 @@ namespace Lornetec.FrontendBundle
 
             switch( culture )
             {
-                case Lornetec.Culture.SupportedCulture.EnglishUS:
+                case Lornetec.Culture.SupportedCulture.EnUS:
                     locale = Lornetec.FrontendBundle.ELocale.EnUS;
                     break;
-                case Lornetec.Culture.SupportedCulture.GermanDE:
+                case Lornetec.Culture.SupportedCulture.DeDE:
                     locale = Lornetec.FrontendBundle.ELocale.DeDE;
                     break;
-                case Lornetec.Culture.SupportedCulture.FrenchFR:
+                case Lornetec.Culture.SupportedCulture.FrFR:
                     locale = Lornetec.FrontendBundle.ELocale.FrFR;
                     break;
-                case Lornetec.Culture.SupportedCulture.PolishPL:
+                case Lornetec.Culture.SupportedCulture.PlPL:
                     locale = Lornetec.FrontendBundle.ELocale.PlPL;
                     break;
-                case Lornetec.Culture.SupportedCulture.FilipinoPH:
+                case Lornetec.Culture.SupportedCulture.FilPH:
                     locale = Lornetec.FrontendBundle.ELocale.FilPH;
                     break;
-                case Lornetec.Culture.SupportedCulture.SpanishES:
+                case Lornetec.Culture.SupportedCulture.EsES:
                     locale = Lornetec.FrontendBundle.ELocale.EsES;
                     break;
-                case Lornetec.Culture.SupportedCulture.JapaneseJP:
+                case Lornetec.Culture.SupportedCulture.JaJP:
                     locale = Lornetec.FrontendBundle.ELocale.JaJP;
                     break;
-                case Lornetec.Culture.SupportedCulture.DutchNL:
+                case Lornetec.Culture.SupportedCulture.NlNL:
                     locale = Lornetec.FrontendBundle.ELocale.NlNL;
                     break;
-                case Lornetec.Culture.SupportedCulture.PortugueseBR:
+                case Lornetec.Culture.SupportedCulture.PtBR:
                     locale = Lornetec.FrontendBundle.ELocale.PtBR;
                     break;
-                case Lornetec.Culture.SupportedCulture.SwedishSE:
+                case Lornetec.Culture.SupportedCulture.SvSE:
                     locale = Lornetec.FrontendBundle.ELocale.SvSE;
                     break;
                 default:

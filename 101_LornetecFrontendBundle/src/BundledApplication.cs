@@ -75,10 +75,10 @@ namespace Lornetec.FrontendBundle
                     _browser = new ChromiumWebBrowser(bundleAddress)
                     {
                         Dock = DockStyle.Fill,
-                        MenuHandler = new CustomContextMenuHandler(),
+                        MenuHandler = new ContextMenuHandler(),
                         DragHandler = new DefaultDragHandler(),
                         LifeSpanHandler = new DefaultLifeSpanHandler(),
-                        KeyboardHandler = new FullscreenKeyboardHandler(toggleDevtools, ShowBrowserDevTools),
+                        KeyboardHandler = new DefaultKeyboardHandler(toggleDevtools, ShowBrowserDevTools),
                     };
 
                     // 0xFF for alpha and each channel gives opaque white behind the page while it
@@ -176,7 +176,7 @@ namespace Lornetec.FrontendBundle
                 // The page asks CefSharp to bind the bridge by name. That request raises
                 // ResolveObject, where the object is actually registered, so the name has to match
                 // on both sides.
-                var javascriptToBindBridge = $"CefSharp.BindObjectAsync({BundleResources.FromBundleBridgeName.Stringify()});";
+                var javascriptToBindBridge = $"CefSharp.BindObjectAsync({BundleUtils.Stringify(BundleResources.FromBundleBridgeName)});";
                 BrowserExecuteScript(javascriptToBindBridge);
                 Log.Info("Bridge binding script executed successfully");
             }

@@ -262,7 +262,10 @@ namespace Aspose.Words
             byte[] docx = this.ToDocxBytes(saveOptions.SaveFormat == SaveFormat.Docm);
             byte[] result = saveOptions.SaveFormat is SaveFormat.Docx or SaveFormat.Docm
                 ? docx
-                : LibreOffice.Convert(docx, ".docx", saveOptions.LibreOfficeTarget());
+                : LibreOffice.Convert(
+                    this.LayoutOptions.RevisionOptions.ShowRevisionMarks ? docx : TrackedChanges.AcceptAll(docx),
+                    ".docx",
+                    saveOptions.LibreOfficeTarget(this.LayoutOptions));
             stream.Write(result, 0, result.Length);
             saveOptions.ProgressCallback?.Notify(new DocumentSavingArgs(1));
         }

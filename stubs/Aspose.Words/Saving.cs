@@ -52,7 +52,7 @@ namespace Aspose.Words.Saving
         };
 
         /// <summary>The LibreOffice --convert-to target for this format.</summary>
-        internal virtual string LibreOfficeTarget() => this.SaveFormat switch
+        internal virtual string LibreOfficeTarget(Aspose.Words.Layout.LayoutOptions layout) => this.SaveFormat switch
         {
             SaveFormat.Doc => "doc:MS Word 97",
             SaveFormat.Rtf => "rtf:Rich Text Format",
@@ -196,12 +196,25 @@ namespace Aspose.Words.Saving
 
         public PageSet PageSet { get; set; } = PageSet.All;
 
-        /// <summary>The page set (zero-based) becomes LibreOffice's one-based PageRange filter option.</summary>
-        internal override string LibreOfficeTarget()
+        /// <summary>
+        /// The page set (zero-based) becomes LibreOffice's one-based PageRange; comments shown as
+        /// annotations or balloons become ExportNotes / ExportNotesInMargin.
+        /// </summary>
+        internal override string LibreOfficeTarget(Aspose.Words.Layout.LayoutOptions layout)
         {
-            if (this.PageSet.Ranges.Count == 0) return "pdf:writer_pdf_Export";
-            string range = string.Join(",", this.PageSet.Ranges.Select(r => $"{r.From + 1}-{r.To + 1}"));
-            return "pdf:writer_pdf_Export:{\"PageRange\":{\"type\":\"string\",\"value\":\"" + range + "\"}}";
+            var options = new List<string>
+            {
+                "\"ExportNotes\":{\"type\":\"boolean\",\"value\":\"" + (layout.CommentDisplayMode == Aspose.Words.Layout.CommentDisplayMode.ShowInAnnotations ? "true" : "false") + "\"}",
+                "\"ExportNotesInMargin\":{\"type\":\"boolean\",\"value\":\"" + (layout.CommentDisplayMode == Aspose.Words.Layout.CommentDisplayMode.ShowInBalloons ? "true" : "false") + "\"}",
+                "\"ExportBookmarks\":{\"type\":\"boolean\",\"value\":\"" + (this.PageMode == PdfPageMode.UseOutlines ? "true" : "false") + "\"}",
+            };
+            if (this.PageSet.Ranges.Count > 0)
+            {
+                string range = string.Join(",", this.PageSet.Ranges.Select(r => $"{r.From + 1}-{r.To + 1}"));
+                options.Add("\"PageRange\":{\"type\":\"string\",\"value\":\"" + range + "\"}");
+            }
+
+            return "pdf:writer_pdf_Export:{" + string.Join(",", options) + "}";
         }
     }
 

@@ -72,7 +72,7 @@ public class WebFrameHostControl : UserControl, IDisposable
 
         // A true result from the host marks the event handled, which stops WPF routing and skips
         // the KeyUp forward to CEF; a null HandleKey counts as not handled.
-        if (_host.HandleKey?.Invoke(key, isControl, isAlt, isShift) == true)
+        if (_host.HandleKey?.Invoke(key, isControl, isAlt, isShift, false) == true)
         {
             e.Handled = true;
             return;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 
-using Lornetec.Collections.Immutable;
 
 namespace Lornetec.Xlsx.ChangeList.Events;
 

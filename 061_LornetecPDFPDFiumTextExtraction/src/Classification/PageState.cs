@@ -213,11 +213,9 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification
                     || isFooterInconclusive))
             { // then all safely body
                 return new PageHeaderFooterClassification(
-                    headerFragments: new List<Fragment>(),
-                    footerFragments: new List<Fragment>(),
-                    bodyFragments:   PageFragments.ToList(),
-                    floatingFragments: null,
-                    headerFooterIsWatermark: null);
+                    header: new List<Fragment>(),
+                    footer: new List<Fragment>(),
+                    body:   PageFragments.ToList());
             }
             HashSet<int> headerFragmentIndicesSet  = isHeaderInconclusive ? new HashSet<int>(HeaderCandidateFragmentIndicesOrdered.Take(  HeaderMatchRegionCandidateCount)) : null;
             HashSet<int> footerFragmentIndicesSet  = isFooterInconclusive ? new HashSet<int>(FooterCandidateFragmentIndicesOrdered.Take(  FooterMatchRegionCandidateCount)) : null;
@@ -251,7 +249,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification
             Assert.That(headerFragments.Count == (headerFragmentIndicesSet?.Count ?? 0), "headerFragments.Count == (headerFragmentIndicesSet?.Count ?? 0)");
             Assert.That(footerFragments.Count == (footerFragmentIndicesSet?.Count ?? 0), "footerFragments.Count == (footerFragmentIndicesSet?.Count ?? 0)");
             Assert.That(headerFragments.Count + footerFragments.Count + bodyFragments.Count == this.PageFragments.Count, "headerFragments.Count + footerFragments.Count + bodyFragments.Count == PageFragments.Count");
-            return new PageHeaderFooterClassification(headerFragments: headerFragments, footerFragments: footerFragments, bodyFragments: bodyFragments, floatingFragments: null, headerFooterIsWatermark: null);
+            return new PageHeaderFooterClassification(header: headerFragments, footer: footerFragments, body: bodyFragments);
         }
     }
 }

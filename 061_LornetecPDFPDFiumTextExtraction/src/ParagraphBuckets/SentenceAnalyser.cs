@@ -64,7 +64,7 @@ public static class SentenceAnalyser
 
         // The bandwidth scales with the mean gap, so the estimate is independent of the units of
         // the page.
-        var magicValue = CharacterGapAnalyser.GetKdeEstimate(gaps.ToList(), 1.5 * gaps.Average());
+        var magicValue = CharacterGapAnalyser.GetKdeEstimate(gaps.Select(gap => (double)gap).ToList(), 1.5 * gaps.Average());
         if (magicValue == null)
         {
             yield return Word.FromTextCharacters(textChars);

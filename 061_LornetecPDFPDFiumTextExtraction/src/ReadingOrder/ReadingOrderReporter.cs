@@ -16,7 +16,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.ReadingOrder
 		/// <summary>
 		/// Emitted when a report is specified.
 		/// </summary>
-		internal event EventHandler<ReadingOrderReportEventArgs>? ReadingOrderReported;
+		internal event EventHandler<ReadingOrderReportEventArgs>? ReadingOrderReportPrepared;
 
 		private static readonly ILog _log = LogManager.GetLogger(typeof(ReadingOrderReporter));
 
@@ -80,7 +80,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.ReadingOrder
 				// The event fires before the JSON is written, while the file is still open.
 				if (_textExtractionConfig.IncludeReadingOrderReport)
 				{
-					ReadingOrderReported?.Invoke(this, new ReadingOrderReportEventArgs(json, reportId.PageIndex));
+					ReadingOrderReportPrepared?.Invoke(this, new ReadingOrderReportEventArgs(json, reportId.PageIndex));
 				}
 
 				sw.Write(json);

@@ -1,7 +1,7 @@
 namespace Lornetec.Xlsx.Redline.Comparison;
 
 
-using Aspose.Cells;
+using global::Aspose.Cells;
 
 using Lornetec.BipartiteMatching.Algorithms;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -10,7 +10,7 @@ internal static class SettingsExtensions
     /// </summary>
     public static TextStrikeType ToTextStrikeType(this ExcelCellTextStyle textStyle)
     {
-        return textStyle.TextDecoration.HasFlag(CellTextDecoration.Strikethrough)
+        return textStyle.TextDecoration.HasFlag(CellTextDecoration.StrikeThrough)
             ? TextStrikeType.Single
             : TextStrikeType.None;
     }
@@ -29,14 +29,14 @@ internal static class SettingsExtensions
     public static bool ShouldCompareCellValues(this ExcelRedlineCompareType type)
     {
         return type
-            is ExcelRedlineCompareType.StrictValueCompare
-            or ExcelRedlineCompareType.ValueCompare;
+            is ExcelRedlineCompareType.ValuesAndFormulas
+            or ExcelRedlineCompareType.ValuesOnly;
     }
 
     public static bool ShouldCompareCellFormulas(this ExcelRedlineCompareType type)
     {
         return type
-            is ExcelRedlineCompareType.StrictValueCompare
-            or ExcelRedlineCompareType.FormulaCompare;
+            is ExcelRedlineCompareType.ValuesAndFormulas
+            or ExcelRedlineCompareType.FormulasOnly;
     }
 }

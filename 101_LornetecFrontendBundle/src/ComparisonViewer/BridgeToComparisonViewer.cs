@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lornetec.WPF.Internal;
 
 namespace Lornetec.FrontendBundle.ComparisonViewer
 {

@@ -110,9 +110,9 @@ namespace Lornetec.FrontendBundle.ComparisonViewer {
 
             // The locale is captured from the current culture at construction time and is not
             // updated if the culture changes afterwards.
-            this.DefaultLocale = CultureManager.CurrentCulture.ToELocale();
+            this.DefaultLocale = CultureManager.CurrentCulture.ToLocale();
 
-            if (mode == ComparisonViewerConfigMode.Simple) {
+            if (mode == ComparisonViewerConfigMode.Inline) {
                 this.DefaultOpenedSidePanel = ESidePanel.OperationList;
 
                 // The per-document-type inline view applies only in Simple mode; other modes keep

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Dms.InputFile;
-using Lornetec.FrontendBundle.Util;
 using log4net;
 
 namespace Lornetec.FrontendBundle.FileManager

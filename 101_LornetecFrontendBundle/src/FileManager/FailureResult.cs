@@ -1,3 +1,5 @@
+using Lornetec.FileManager;
+
 namespace Lornetec.FrontendBundle.FileManager
 {
     /// <summary>

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Lornetec.Dms.InputFile;
+using Lornetec.FileManager;
 
 namespace Lornetec.FrontendBundle.FileManager
 {

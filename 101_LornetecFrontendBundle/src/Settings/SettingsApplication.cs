@@ -66,12 +66,12 @@ namespace Lornetec.FrontendBundle.Settings
                 browser = new ChromiumWebBrowser(bundleAddress)
                 {
                     Dock = DockStyle.Fill,
-                    MenuHandler = new CefDefaultContextMenuHandler(),
+                    MenuHandler = new ContextMenuHandler(),
                     DragHandler = new DefaultDragHandler(),
                     LifeSpanHandler = new DefaultLifeSpanHandler(),
-                    KeyboardHandler = new TransparentKeyboardHandler(
-                        toggleDevtoolsCommand: toggleDevtoolsCommand,
-                        onOpenDevTools: ShowDevTools
+                    KeyboardHandler = new DefaultKeyboardHandler(
+                        toggleDevtools: toggleDevtoolsCommand,
+                        showBrowserDevTools: ShowDevTools
                     )
                 };
 

@@ -6,7 +6,7 @@ using Lornetec.Docx.Format;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;

@@ -4,7 +4,7 @@ using Lornetec.Docx.Compare.DiffElements;
 using Lornetec.Docx.Format;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using Lornetec.Docx.Compare.Diff.Atom;
 using Lornetec.Docx.Compare.DiffElements;
 using Lornetec.Docx.Compare.Utils;
-using Lornetec.Docx.Compare.Xml;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Diagnostics;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Compare.Diff.Atom;
 using Lornetec.Docx.Compare.DiffElements;
-using Lornetec.Docx.Compare.DocBuilder;
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Docx.Compare.Compare;
 using Lornetec.Docx.Compare.Diff.Atom;
 using Lornetec.Docx.Compare.DiffElements;
 using Lornetec.Docx.Compare.Utils;

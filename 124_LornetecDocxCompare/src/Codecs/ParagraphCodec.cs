@@ -10,7 +10,7 @@ using Lornetec.Xml;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 using SysL = System.Linq;
 
 namespace Lornetec.Docx.Compare.Codecs

@@ -2,7 +2,7 @@ using Lornetec.Docx.Compare.Diff.Atom;
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Xml;
 using System.Linq;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.Codecs
 {

@@ -6,7 +6,7 @@ using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Xml;
 using System.Collections.Generic;
 using System.Linq;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.Codecs
 {

@@ -1,4 +1,3 @@
-using Lornetec.Docx.Compare.Codecs.Numbering;
 using Lornetec.Docx.Compare.Config;
 using Lornetec.Docx.Compare.Diff.Atom;
 using Lornetec.Docx.Compare.DiffElements;

@@ -3,7 +3,7 @@ using Lornetec.Docx.Format.Styles;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Xml;
-using static Lornetec.Docx.Format.Ids;
+using Lornetec.Docx.Format.Ids;
 
 namespace Lornetec.Docx.Compare.Config;
 

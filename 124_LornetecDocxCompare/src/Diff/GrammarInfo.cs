@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using JetBrains.Annotations;
 using System.Linq;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Chars;

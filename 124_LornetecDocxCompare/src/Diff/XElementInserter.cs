@@ -3,7 +3,6 @@ using System.Linq;
 using Lornetec.Docx.Compare.State;
 using Lornetec.Docx.Format;
 using Lornetec.Xml;
-using Lornetec.Xml.Sax;
 
 namespace Lornetec.Docx.Compare.Diff;
 

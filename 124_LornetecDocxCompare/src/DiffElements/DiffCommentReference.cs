@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Lornetec.Docx.Compare.Diff.Atom;
 using Lornetec.Docx.Compare.State;
-using Lornetec.Docx.Compare.Utilities;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;

@@ -3,7 +3,6 @@ using System.Linq;
 using Lornetec.Docx.Compare.Diff;
 using Lornetec.Docx.Compare.Preprocessing;
 using Lornetec.Docx.Compare.State;
-using Lornetec.Docx.Compare.Utilities;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Diagnostics;
@@ -11,7 +10,7 @@ using Lornetec.Utilities.NetStandard.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.DiffElements
 {

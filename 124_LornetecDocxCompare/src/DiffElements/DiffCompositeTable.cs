@@ -8,7 +8,6 @@ using Lornetec.Docx.Compare.Tables.Composite;
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard;
-using Lornetec.Utilities.NetStandard.Debug;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Extensions;

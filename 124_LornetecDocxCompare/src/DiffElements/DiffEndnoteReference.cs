@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lornetec.Docx.Compare.Diff.Atom;
-using Lornetec.Docx.Compare.State.EndnoteState;
 using Lornetec.Docx.Format.Ids;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;

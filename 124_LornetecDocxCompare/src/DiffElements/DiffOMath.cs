@@ -8,7 +8,6 @@ using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Model;
 using Lornetec.Docx.Model.Content;
-using Lornetec.Docx.Model.Content.Revision;
 using Lornetec.Docx.Model.Packaging;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;

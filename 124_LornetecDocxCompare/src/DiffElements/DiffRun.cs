@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Compare.Diff.Atom;
-using Lornetec.Docx.Compare.Diff.Document;
 using Lornetec.Docx.Compare.State;
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Schema;

@@ -5,7 +5,6 @@ using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Format.Styles;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard;
-using Lornetec.Utilities.NetStandard.IO;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Compare.DiffElements

@@ -3,7 +3,6 @@ using Lornetec.Docx.Compare.Diff.Atom;
 using Lornetec.Docx.Compare.State;
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Schema;
-using Lornetec.Docx.Schema.Utils;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;

@@ -15,7 +15,7 @@ using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;
 
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 /// <summary>
 /// Builds a whole inserted or deleted table row, marking the row and each of its cells with a

@@ -9,7 +9,7 @@ using Lornetec.Xml;
 
 using System.Collections.Generic;
 
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.DiffElements;
 

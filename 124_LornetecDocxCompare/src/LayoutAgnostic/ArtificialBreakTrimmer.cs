@@ -1,11 +1,10 @@
-using Lornetec.Docx.Compare.LayoutAgnostic.Pass;
 using Lornetec.Docx.Compare.LayoutAgnostic.Runners;
 using Lornetec.Docx.Compare.Preprocessing.Steps;
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.LayoutAgnostic;
 

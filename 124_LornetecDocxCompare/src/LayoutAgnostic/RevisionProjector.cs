@@ -5,7 +5,7 @@ using Lornetec.Docx.Model;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.LayoutAgnostic;
 

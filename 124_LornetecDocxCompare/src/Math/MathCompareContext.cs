@@ -2,13 +2,10 @@ using System;
 using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Content.Math;
 using Lornetec.Docx.Compare.Diff;
-using Lornetec.Docx.Compare.Exceptions;
 using Lornetec.Docx.Compare.Utils;
-using Lornetec.Docx.Compare.Events;
 using Lornetec.Docx.Model;
 using Lornetec.Collections;
 using Lornetec.CDiff;
-using Lornetec.Docx.Compare.Math.Translator;
 
 namespace Lornetec.Docx.Compare.Math;
 

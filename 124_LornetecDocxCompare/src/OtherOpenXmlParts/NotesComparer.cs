@@ -2,7 +2,6 @@ using System.Linq;
 using Lornetec.Docx.Compare.Diff;
 using Lornetec.Docx.Compare.State;
 using Lornetec.Docx.Compare.Utils;
-using Lornetec.Docx.Format.Extensions;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;

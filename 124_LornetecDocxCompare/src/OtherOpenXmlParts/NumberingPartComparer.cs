@@ -13,7 +13,7 @@ using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Compare.OtherOpenXmlParts;
-using static XNames;
+using Lornetec.Docx.Schema.XNames;
 
 internal static class NumberingPartComparer
 {
@@ -137,10 +137,10 @@ internal static class NumberingPartComparer
         var rightNums = rightDocument.MainDocxPart.AbstractNumberingDefinitions.AssertNotNull().Values.ToList();
         var newRightNums = rightNums.ToList();
 
-        var rightNumIds = new StringIdManager(string.Empty, StringIdFormat.Integer);
+        var rightNumIds = new StringIdManager(string.Empty, StringIdFormat.Standard);
         rightNumIds.AddRange(newRightNums.Select(num => num.AbstractNumId));
 
-        var newIdRightNumas = new StringIdManager(string.Empty, StringIdFormat.HexString);
+        var newIdRightNumas = new StringIdManager(string.Empty, StringIdFormat.Hexadecimal);
         newIdRightNumas.AddRange(
             newRightNums
                 .Select(num => num.Nsid)
@@ -217,7 +217,7 @@ internal static class NumberingPartComparer
 
         var commonNumPicBullets = rightNumPicBullets.Values.ToList();
 
-        var numPicBulletsIdManager = new StringIdManager(string.Empty, StringIdFormat.Integer);
+        var numPicBulletsIdManager = new StringIdManager(string.Empty, StringIdFormat.Standard);
         numPicBulletsIdManager.AddRange(rightNumPicBullets.Keys);
 
         var numPicBulletsIdMap = new Dictionary<string, string>();
@@ -353,7 +353,7 @@ internal static class NumberingPartComparer
             .ToDictionary(p => p.Key, p => p.ToList()
             );
 
-        var numberingIdManager = new StringIdManager(string.Empty, StringIdFormat.Integer);
+        var numberingIdManager = new StringIdManager(string.Empty, StringIdFormat.Standard);
         numberingIdManager.AddRange(rightNumberingDefinitions.Select(num => num.NumId));
 
         var numberingIdMap = new Dictionary<string, string>();

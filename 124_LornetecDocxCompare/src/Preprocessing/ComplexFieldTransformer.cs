@@ -6,7 +6,7 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 using FieldTuple = System.ValueTuple<Lornetec.Xml.XElement, Lornetec.Xml.XElement, Lornetec.Xml.XElement>;
 
 namespace Lornetec.Docx.Compare.Preprocessing

@@ -9,7 +9,7 @@ using Lornetec.Docx.Format;
 using Lornetec.Docx.Format.Ids;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Chars;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.State;
 

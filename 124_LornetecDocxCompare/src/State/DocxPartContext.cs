@@ -1,5 +1,5 @@
 using Lornetec.Docx.Format;
-using Lornetec.Utilities.NetStandard.Extensions.MiscExtensions;
+using static Lornetec.Utilities.NetStandard.Extensions.MiscExtensions;
 
 namespace Lornetec.Docx.Compare.State;
 

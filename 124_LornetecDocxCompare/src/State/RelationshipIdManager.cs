@@ -15,7 +15,7 @@ internal sealed class RelationshipIdManager<T> where T : IRelationshipId
     private readonly Func<string, T> _idFactory;
     private readonly StringIdManager m_IdManager;
 
-    public RelationshipIdManager(Func<string, T> idFactory, string prefix = "", StringIdFormat format = StringIdFormat.Integer)
+    public RelationshipIdManager(Func<string, T> idFactory, string prefix = "", StringIdFormat format = StringIdFormat.Standard)
     {
         _idFactory = idFactory;
         m_IdManager = new StringIdManager(prefix, format);

@@ -40,6 +40,6 @@ internal class UniqueIdManager
         _drawings = new RelationshipIdManager<DrawingId>(DrawingId.From);
         // Paragraph ids are written as hex numbers with an empty prefix, unlike the other kinds,
         // which use the default format.
-        _paraIds = new RelationshipIdManager<ParaId>(ParaId.From, "", StringIdFormat.HexNumber);
+        _paraIds = new RelationshipIdManager<ParaId>(ParaId.From, "", StringIdFormat.Hexadecimal);
     }
 }

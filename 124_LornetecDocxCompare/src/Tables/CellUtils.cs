@@ -10,7 +10,7 @@ using Lornetec.Docx.Schema;
 using Lornetec.TableDiff.Interfaces;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.Tables
 {

@@ -6,7 +6,6 @@ using Lornetec.Utilities.NetStandard.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.Tables;
 

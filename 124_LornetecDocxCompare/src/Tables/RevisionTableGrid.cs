@@ -1,7 +1,5 @@
 using Lornetec.Xml;
 using DocumentFormat.OpenXml.Wordprocessing;
-using Lornetec.Docx.Format.Wordprocessing;
-using Lornetec.Docx.Format.OpenXml;
 using Lornetec.Docx.Format;
 
 namespace Lornetec.Docx.Compare.Tables;

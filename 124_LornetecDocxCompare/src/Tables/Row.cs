@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Docx.Compare.Tables.Matching;
 using Lornetec.Docx.Schema;
 using Lornetec.TableDiff.Interfaces;
 using Lornetec.Utilities.NetStandard.Diagnostics;

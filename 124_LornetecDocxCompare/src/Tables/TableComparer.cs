@@ -5,7 +5,6 @@ using System.Linq;
 using Lornetec.CDiff;
 using Lornetec.Collections;
 using Lornetec.Docx.Compare.Codecs;
-using Lornetec.Docx.Compare.Resources;
 using Lornetec.Docx.Compare.State;
 using Lornetec.Docx.Compare.Tables.Composite;
 using Lornetec.Docx.Compare.Utils;
@@ -18,7 +17,7 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using Extensions = Lornetec.Xml.Extensions;
+using Extensions = Lornetec.Xml.XLinqExtensions;
 using XElement = Lornetec.Xml.XElement;
 
 namespace Lornetec.Docx.Compare.Tables;

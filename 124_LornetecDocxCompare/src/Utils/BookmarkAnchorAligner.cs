@@ -54,7 +54,7 @@ namespace Lornetec.Docx.Compare.Utils
                 StringDiffMatching.FindMaximalNonCrossingMatching(stringifyLeft, stringifyRight);
 
             // Generate new anchor labels for corresponding anchors
-            var newAnchorId = new StringIdManager("_Toc" + RandomUtils.RandomAscii(8), StringIdFormat.Decimal);
+            var newAnchorId = new StringIdManager("_Toc" + RandomUtils.RandomAscii(8), StringIdFormat.Standard);
 
             var leftAnchorMap = new Dictionary<string, string>();
             var rightAnchorMap = new Dictionary<string, string>();

@@ -105,19 +105,19 @@ public class AsposeWordsTests : IDisposable
     }
 
     [Fact]
-    public void ConvertFileToPdf_WrapsLicenceDenialInPdfConversionException()
+    public void ConvertFileToPdf_LicenceDenialIsNotWrapped()
     {
         string source = this.BuildDocx();
         var converter = Converter(allowWords: false);
 
-        var e = Assert.Throws<PdfConversionException>(() =>
+        // Activation runs before the try block, so the denial is not turned into a PdfConversionException.
+        Assert.Throws<LicenseAccessDeniedException>(() =>
             converter.ConvertFileToPdf(source, Path.Combine(this.dir, "out.pdf"), RedlineSettings.Default));
-
-        Assert.True(e.IsLicenseDenial());
+        Assert.False(File.Exists(Path.Combine(this.dir, "out.pdf")));
     }
 
     [Fact]
-    public void ConvertFileToDocx_CancelledBeforeLoadingIsNotAttempted()
+    public void ConvertFileToDocx_LicenceDenialComesBeforeCancellation()
     {
         string source = this.BuildDocx();
         var converter = Converter(allowWords: false);

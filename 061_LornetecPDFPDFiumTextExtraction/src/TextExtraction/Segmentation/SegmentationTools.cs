@@ -174,7 +174,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.TextExtraction.Segmentation
                          columns.SplitAfter((group, groupIndex) =>
                              groupIndex < columnSplits.Count && columnSplits[groupIndex]))
                 {
-                    CutResult result = HorizontalCut(boundsList, paragraphGroup.Flatten(),
+                    CutResult result = HorizontalCut(boundsList, paragraphGroup.Flatten().ToList(),
                         parameters, horizontalParameters);
 
                     paragraphs.AddRange(result.Paragraphs);
@@ -316,7 +316,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.TextExtraction.Segmentation
                     // Every row group is cut vertically again with no further thresholds. The
                     // recursion keeps going only while each call gets a smaller group.
                     CutResult result =
-                        VerticalCut(boundsList, rowGroup.Flatten(),
+                        VerticalCut(boundsList, rowGroup.Flatten().ToList(),
                             verticalSepParameters ?? parameters, null);
                     paragraphs.AddRange(result.Paragraphs);
                     cuts.AddRange(result.Cuts);

@@ -75,7 +75,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.TextExtraction.WhitespaceReconstruct
             {
                 // Words are computed only when the diagnostics flag is set, and the sequence stays
                 // deferred, so handlers trigger the sentence analysis when they enumerate it.
-                IEnumerable<Word> allWords = extendedLineBuckets.SelectMany(lineBucket => SentenceAnalyser.Run(lineBucket.Words.ToList()));
+                IEnumerable<ParagraphBuckets.Word> allWords = extendedLineBuckets.SelectMany(lineBucket => SentenceAnalyser.Run(lineBucket.Words.ToList()));
 
                 WordsXPrepared?.Invoke(this, new WordsXPreparedEventArgs(allWords));
             }
@@ -221,7 +221,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.TextExtraction.WhitespaceReconstruct
                 Point leftCorner = fragment.Rectangle.BottomLeftCorner;
                 TextCharacter wordStartSpace = new TextCharacter('\t',
                     fragment.TextCharacters.LastItem().FontSettings, leftCorner, betweenRectangle,
-                    AffineTransform.Identity, 0, -1, (ushort)TextType.Trimspace);
+                    AffineTransform.Identity, 0, -1, (ushort)TextCharacter.MetaFlag.IsAddedTab);
 
                 return wordStartSpace;
             }

@@ -10,10 +10,10 @@ namespace Lornetec.PDF.PDFiumTextExtraction.TextExtraction.WhitespaceReconstruct
     /// </summary>
     public class WordsXPreparedEventArgs : EventArgs
     {
-        private readonly IEnumerable<Word> _words;
+        private readonly IEnumerable<ParagraphBuckets.Word> _words;
 
-        public IEnumerable<Word> Words => _words;
+        public IEnumerable<ParagraphBuckets.Word> Words => _words;
 
-        public WordsXPreparedEventArgs(IEnumerable<Word> words) => _words = words;
+        public WordsXPreparedEventArgs(IEnumerable<ParagraphBuckets.Word> words) => _words = words;
     }
 }

@@ -8,7 +8,6 @@ using Lornetec.Compare.Common;
 using Lornetec.Docx.Compare.Codecs;
 using Lornetec.Docx.Compare.Config;
 using Lornetec.Docx.Compare.State;
-using Lornetec.Docx.Compare.Tokenizing;
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Diagnostics;

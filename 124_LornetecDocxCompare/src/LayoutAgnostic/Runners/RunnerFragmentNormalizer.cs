@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Lornetec.Docx.Format.Numbering.Ordinals;
-using Lornetec.Docx.Parse.Raw.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 

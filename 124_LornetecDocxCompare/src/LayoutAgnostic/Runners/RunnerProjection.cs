@@ -4,7 +4,7 @@ using Lornetec.Docx.Compare.Config;
 using Lornetec.Docx.Compare.Diff.SpecialHandling;
 using Lornetec.Docx.Format;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.LayoutAgnostic.Runners;
 

@@ -7,7 +7,7 @@ using Lornetec.Docx.Compare.Config;
 using Lornetec.Docx.Format;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Docx.Schema;
 using DR = Lornetec.Docx.Schema.DR;
 

@@ -10,7 +10,7 @@ using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Comparers;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.Preprocessing.Steps;
 

@@ -5,7 +5,6 @@ using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Format.Ids;
 using Lornetec.Docx.Schema;
-using Lornetec.Docx.Schema.Generated;
 using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -3,13 +3,11 @@ using System.Globalization;
 using Lornetec.Docx.Common.Utilities;
 using Lornetec.Docx.Model;
 using Lornetec.Docx.Format.Templates;
-using Lornetec.Docx.Format.Types;
 using Lornetec.Docx.Schema;
 using Lornetec.Docx.Format;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Xml;
-using Lornetec.Xml.Reading;
 using Lornetec.Opc;
 using Lornetec.Compare.Common;
 

@@ -2,7 +2,6 @@ using Lornetec.Docx.Compare.Config;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Format.Numbering;
 using Lornetec.Docx.Format.Styles;
-using Lornetec.Docx.Format.Wml;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;

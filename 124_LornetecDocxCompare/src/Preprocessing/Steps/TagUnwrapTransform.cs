@@ -10,7 +10,7 @@ using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 using TagTupleAttrs = (string? SdtIdLeft, string? SdtIdRight);
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.Preprocessing.Steps
 {

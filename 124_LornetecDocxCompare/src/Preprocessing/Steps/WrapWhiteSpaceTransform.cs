@@ -8,7 +8,7 @@ using Lornetec.Xml;
 
 namespace Lornetec.Docx.Compare.Preprocessing.Steps;
 
-using static XNames;
+using Lornetec.Docx.Schema.XNames;
 
 /// <summary>
 /// Global fix that ensures all text compares properly even when there is both line-break (e.g. br) and run white

@@ -1,6 +1,6 @@
 using Lornetec.Xml;
 
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.Compare.Tables.Alignment;
 

@@ -1,5 +1,5 @@
 using Autofac;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using Lornetec.Utilities.NetStandard.NativeLibraries;
 
 namespace Lornetec.Office.Crypt;
