@@ -539,7 +539,7 @@ public class PDFRenderer : DisposableBase, INotifyPropertyChanged
         var height = bitmap.Height;
         try
         {
-            var bitmapData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            var bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             Assert.That(bitmapData is not null, "bitmapData != null");
             try
             {
@@ -640,13 +640,13 @@ public class PDFRenderer : DisposableBase, INotifyPropertyChanged
 
     private static BitmapSource RenderPage(PDFiumDocument.Page page, int widthPixels, int heightPixels)
     {
-        const RenderingFlags flags = RenderingFlags.Annotations;
+        const RenderingFlags flags = RenderingFlags.RenderAnnotations;
 
-        var isGray = flags.HasFlag(RenderingFlags.GrayScale);
-        var isLCD = flags.HasFlag(RenderingFlags.RenderLCDText);
+        var isGray = flags.HasFlag(RenderingFlags.Grayscale);
+        var isLCD = flags.HasFlag(RenderingFlags.OptimizeTextForLCDDisplay);
         var isGrayLCD = isGray && !isLCD;
 
-        using var renderingData = page.GetBitmapSourceRenderingData(widthPixels, heightPixels, RenderingFlags.Annotations, PageRotation.None);
+        using var renderingData = page.GetBitmapSourceRenderingData(widthPixels, heightPixels, RenderingFlags.RenderAnnotations, PageRotation.NoRotation);
         // The buffer is copied into the BitmapSource before the rendering data is disposed, and
         // freezing lets the bitmap cross to the UI thread.
         var bitmapSource = BitmapSource.Create(widthPixels, heightPixels, RenderingDpi, RenderingDpi, isGrayLCD ? PixelFormats.Gray8 : PixelFormats.Bgra32, isGrayLCD ? BitmapPalettes.Gray256 : BitmapPalettes.WebPaletteTransparent, renderingData.Buffer, renderingData.Height * renderingData.Stride, renderingData.Stride);
@@ -658,7 +658,7 @@ public class PDFRenderer : DisposableBase, INotifyPropertyChanged
         int heightPixels)
     {
         using var page = document.Pages[pageIndex];
-        const RenderingFlags flags = RenderingFlags.Annotations;
+        const RenderingFlags flags = RenderingFlags.RenderAnnotations;
         using var preventDispose = page.PreventDispose();
 
         var isGrayLCD = IsGrayLCD(flags);
@@ -689,8 +689,8 @@ public class PDFRenderer : DisposableBase, INotifyPropertyChanged
 
     private static bool IsGrayLCD(RenderingFlags flags)
     {
-        var isGray = (flags & RenderingFlags.GrayScale) != 0;
-        var isLCD = (flags & RenderingFlags.RenderLCDText) != 0;
+        var isGray = (flags & RenderingFlags.Grayscale) != 0;
+        var isLCD = (flags & RenderingFlags.OptimizeTextForLCDDisplay) != 0;
         return isGray && !isLCD;
     }
 

@@ -20,7 +20,7 @@ public sealed class FileManagerWindowViewModel : IDisposable
     /// <summary>
     /// Any mode other than OpenFiles is shown as saving.
     /// </summary>
-    public string WindowTitle => _windowContext.FileManagerConfig.Mode == EFileManagerMode.OpenFiles ? "Select" : "Save";
+    public string WindowTitle => _windowContext.FileManagerConfig.Mode == EFileManagerMode.Select ? "Select" : "Save";
 
     public event EventHandler? CloseWindow;
 

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using CefSharp;
 using CefSharp.WinForms;
-using CefSharp.WinForms.Host;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

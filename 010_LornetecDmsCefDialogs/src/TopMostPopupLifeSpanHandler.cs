@@ -37,6 +37,11 @@ namespace Lornetec.Dms.CefDialogs
 			mSetTopMost = setTopMost;
 		}
 
+		/// <summary>Uses the Win32 <c>SetWindowPos</c> toggle.</summary>
+		internal TopMostPopupLifeSpanHandler() : this(SetWindowTopMost)
+		{
+		}
+
 		public bool OnBeforePopup(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, String targetUrl, String targetFrameName,
 			WindowOpenDisposition targetDisposition, Boolean userGesture, IPopupFeatures popupFeatures, IWindowInfo windowInfo,
 			IBrowserSettings browserSettings, ref Boolean noJavascriptAccess, out IWebBrowser newBrowser)

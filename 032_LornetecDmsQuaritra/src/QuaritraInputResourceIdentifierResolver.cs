@@ -41,7 +41,7 @@ namespace Lornetec.Dms.Quaritra
 			m_lookUpMissingDownloadUrls = lookUpMissingDownloadUrls;
 		}
 
-		public FileSource Source => FileSource.SharepointOnline;
+		public FileSource Source => FileSource.Quaritra;
 
 		public bool CanHandle(string resourceIdentifier)
 		{

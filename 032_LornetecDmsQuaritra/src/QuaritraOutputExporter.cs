@@ -37,7 +37,7 @@ public sealed class QuaritraOutputExporter : IOutputExporter
     }
 
     /// <inheritdoc />
-    public ExporterId Id => ExporterId.RenvobexIntegration365;
+    public ExporterId Id => ExporterId.Quaritra;
 
     /// <inheritdoc />
     public string Label => Culture.Export.Exporter_Quaritra_Label;

@@ -43,7 +43,7 @@ public static class QuaritraResultMapper
         if (type == "error")
         {
             return new QuaritraDialogResult(
-                QuaritraDialogStatus.ReportedError,
+                QuaritraDialogStatus.Failed,
                 Files: Array.Empty<QuaritraFileDescriptor>(),
                 ErrorMessage: envelope["message"]?.Value<string>() ?? envelope["result"]?["errorMessage"]?.Value<string>());
         }

@@ -96,9 +96,9 @@ public sealed partial class QuaritraSharePointUrlResolver : IInputResourceIdenti
             document.FileName,
             document.Url,
             document.SiteUrl,
-            driveId: null,
-            sharePointHost: tenant.AbsoluteUri.TrimEnd('/'),
-            itemId: null));
+            version: null,
+            tenant: tenant.AbsoluteUri.TrimEnd('/'),
+            downloadUrl: null));
 
         // A version looked up earlier for the same document is stamped on the descriptor.
         return _prepared.TryRemove(

@@ -73,6 +73,9 @@ internal readonly record struct Affine(double A, double B, double C, double D, d
         return new PdfPoint((float)x, (float)y);
     }
 
+    /// <summary>The unit square (an image's own space) mapped through this matrix.</summary>
+    public Quad UnitSquare() => Apply(Quad.FromRect(0, 0, 1, 1));
+
     public Quad Apply(Quad q) => new(Apply(q.P0), Apply(q.P1), Apply(q.P2), Apply(q.P3));
 
     /// <summary>The largest factor by which the matrix stretches any direction (its largest singular value).</summary>

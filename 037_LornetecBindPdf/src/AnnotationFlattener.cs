@@ -173,7 +173,7 @@ static class AnnotationFlattener
     {
         var resources = page.CopyResourcesForEdit();
         var existing = resources.GetValueOrDefault<QPdfDict>("/XObject");
-        var copy = existing != null ? ((QPdfObject)existing).Clone() as QPdfDict : null;
+        var copy = existing != null ? existing.Clone() : null;
         var names = copy ?? (QPdfDict)doc.CreateDict();
         resources.ReplaceKey("/XObject", names);
         return names;

@@ -31,7 +31,7 @@ internal static class DocumentCleaner
 		{
 			acroForm.RemoveKey("/XFA");
 			doc.Root.RemoveKey("/NeedsRendering");
-			items.Add(new RemovedItem(0, RemovedKind.Xfa));
+			items.Add(new RemovedItem(0, RemovedKind.Xfa, ""));
 		}
 
 		// After annotations, so flattening never paints over an annotation that was being removed

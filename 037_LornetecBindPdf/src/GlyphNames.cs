@@ -1,5 +1,5 @@
 using System.Text.RegularExpressions;
-using UglyToad.PdfPig.Fonts.GlyphList;
+using static UglyToad.PdfPig.Fonts.GlyphList;
 
 namespace Lornetec.Bind.Pdf;
 

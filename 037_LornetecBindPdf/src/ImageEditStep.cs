@@ -162,7 +162,7 @@ public sealed class ImageEditStep : IPageEditStep
         // All letters on the page are checked. A letter whose indirect font is outside this set
         // never counts.
         var textUnderRect = context.Source.GetPage(context.Redaction.Page).Letters.Any(l =>
-            (l.FontDetails.FontDictionaryReference is { } r ? imagedRefs.Contains(r.ObjectNumber) : anyDirect)
+            (l.FontDetails.FontDictionaryReference is { } r ? imagedRefs.Contains((int)r.ObjectNumber) : anyDirect)
             && affected.Any(q => q.Overlaps(QuadOf(l.BoundingBox))));
         return textUnderRect;
     }

@@ -145,7 +145,7 @@ internal sealed class ImageRedaction(PageEditContext context, (double R, double 
 			{
 				(x, y, w, h) = keep.Keep;
 				cells = ImageEncoder.Crop(cells, samples.Width, x, y, w, h);
-				matrix = new(ImageEncoder.CropMatrix(samples.Width, samples.Height, x, y, w, h));
+				matrix = ImageEncoder.CropMatrix(samples.Width, samples.Height, x, y, w, h);
 				samples = samples.Crop(x, y, w, h);
 			}
 

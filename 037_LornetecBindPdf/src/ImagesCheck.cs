@@ -7,6 +7,7 @@ using Lornetec.Bind.Pdf.Verify;
 using Lornetec.Bind.Text;
 using Lornetec.PDF.Qpdf;
 using UglyToad.PdfPig;
+using PlacedImage = Lornetec.Bind.Pdf.Verify.PlacedImage;
 
 namespace Lornetec.Bind.Pdf;
 

@@ -1,7 +1,6 @@
 using UglyToad.PdfPig;
 using Lornetec.Bind.Text;
 using Lornetec.Bind.Pdf.Verify;
-using Lornetec.Sweeper.Engine.Cleaners.Pdf;
 
 namespace Lornetec.Bind.Pdf;
 

@@ -6,8 +6,6 @@ using System.Runtime.CompilerServices;
 using UglyToad.PdfPig;
 using Lornetec.PDF.Qpdf;
 
-using Lornetec.Docx.Layout;
-using Lornetec.Sweeper.Engine;
 
 namespace Lornetec.Bind.Pdf;
 

@@ -1,5 +1,6 @@
 using Lornetec.Bind.Text;
 using UglyToad.PdfPig.Core;
+using PdfPoint = UglyToad.PdfPig.Core.PdfPoint;
 
 namespace Lornetec.Bind.Pdf;
 

@@ -1,7 +1,6 @@
 namespace Lornetec.Bind.Pdf;
 
 using System.Text;
-using Lornetec.Docx.Layout;
 using Lornetec.PDF.Qpdf;
 using Lornetec.PDF.Qpdf.Models;
 
@@ -21,7 +20,7 @@ public sealed class MarkedContentEditStep : IPageEditStep
         // Off layers are only considered when the cleaning plan asks for them; otherwise only
         // replacement text near redactions is handled.
         var offLayers = context.Plan.Cleaning.OffLayers ? new OptionalContent(context.Doc) : null;
-        RedactionRegions regions = RedactionRegions.For(context, recoverableTextOnly: true);
+        RedactionRegions regions = RedactionRegions.For(context, cropBands: true);
         if ((offLayers == null || !offLayers.Any) && regions.IsEmpty)
             return new StepOutcome.Unchanged();
 

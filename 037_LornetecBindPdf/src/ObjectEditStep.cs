@@ -15,7 +15,7 @@ public sealed class ObjectEditStep : IPageEditStep
         if (context.Page.Annots is not { } annots)
             return new StepOutcome.Unchanged();
 
-        RedactionRegions zones = RedactionRegions.For(context, stripText: true);
+        RedactionRegions zones = RedactionRegions.For(context, cropBands: true);
         if (zones.IsEmpty)
             return new StepOutcome.Unchanged();
 
@@ -41,7 +41,7 @@ public sealed class ObjectEditStep : IPageEditStep
                 // The step returns before anything is removed, so one direct annotation in a zone
                 // leaves the whole page untouched.
                 if (!annot.IsIndirect())
-                    return new StepOutcome.Refused("directAnnotation");
+                    return new StepOutcome.Refused("directAnnotation", "");
 
                 doomed.Add(annot);
             }

@@ -50,8 +50,7 @@ public static class PageRotations
         }
 
         // The record copy keeps the original handle pointing at its own path.
-        var handle = original with { };
-        handle.Path = file;
+        var handle = original with { Path = file };
         return new RotatedCopy(handle, file);
     }
 

@@ -2,6 +2,7 @@ using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 
 using Lornetec.Bind.Text;
+using PageSize = Lornetec.Bind.Text.PageSize;
 
 namespace Lornetec.Bind.Pdf
 {

@@ -11,4 +11,11 @@ internal sealed class RefusedException : Exception
     /// </summary>
     public string Reason { get; }
     public string? Detail { get; }
+
+    public RefusedException(string reason, string? detail)
+        : base(detail is null ? reason : $"{reason}: {detail}")
+    {
+        Reason = reason;
+        Detail = detail;
+    }
 }

@@ -107,7 +107,7 @@ internal sealed class RewriteBackstop : IDisposable
         var unsafes = new List<PageOutcome.Unsafe>();
 
         // A stripped list that is still reachable, or whose marker still turns up anywhere in the document.
-        foreach (var page in _stripped.Where(s => s.Properties != null && confined.Contains(s.Properties)).Select(s => s.Page)
+        foreach (var page in _stripped.Where(s => s.Properties != null && confined.Contains(s.Properties.Value)).Select(s => s.Page)
                      .Concat(strippedPages).Distinct())
             unsafes.Add(new(page, "namedReplacementTextReachable",
                 "a stripped /Properties list or its text"));

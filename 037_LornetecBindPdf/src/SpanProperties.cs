@@ -27,7 +27,7 @@ internal sealed record SpanProperties(Operand? Inline, QPdfDict? Named)
             Operand? v = Inline?["/MCID"];
             // Only a numeric inline operand counts. Any other kind falls through to the named
             // dictionary.
-            if (v is { Kind: OpKind.Number })
+            if (v is { Kind: OperandKind.Number })
                 return (int)v.Number;
             return Named?.GetValueOrDefault<QPdfInteger>("/MCID")?.Value;
         }

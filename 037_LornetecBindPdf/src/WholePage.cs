@@ -89,7 +89,7 @@ internal static class WholePage
                 // Appearance streams without their own /Resources draw on the page's, so their
                 // names count as used. Content that cannot be parsed leaves the needed set
                 // unknown, and the page is reported unsafe.
-                var use = new ResourceUse(doc, trace: true);
+                var use = new ResourceUse(doc, pruneForms: true);
                 var used = ResourceUse.Names(ContentLexer.Parse(PageContent.Read(pages[number])))
                     .Concat(from annots in pages[number].Annots?.Items.OfType<QPdfDict>() ?? []
                             from ap in OptionalContent.Appearances(annots)
@@ -124,7 +124,7 @@ internal static class WholePage
 
     static HashSet<QPdfObjectId> SiblingScopeReferences(QPdfDoc doc, QPdfPage page, QPdfDict resources)
     {
-        ResourceUse use = new(doc, trace: false);
+        ResourceUse use = new(doc, pruneForms: false);
 
         try
         {

@@ -1,4 +1,4 @@
-using Lornetec.Utilities.NetStandard.Json;
+using Lornetec.Json;
 using Newtonsoft.Json;
 
 namespace Lornetec.Sweeper.Engine;

@@ -22,4 +22,5 @@ public enum ExporterId
     Email,
     Print,
     TempFile,
+    Quaritra,
 }

@@ -5,4 +5,11 @@ namespace Lornetec.Dms;
 /// </summary>
 /// <param name="Success">True, false, or null for cancelled.</param>
 /// <param name="ResultMsg">The message shown to the user.</param>
-public record ExporterResult(bool? Success, string ResultMsg);
+public record ExporterResult(bool? Success, string ResultMsg)
+{
+    /// <summary>The name the DMS saved the document under, when it reported one.</summary>
+    public string? SavedFileName { get; init; }
+
+    /// <summary>The version the DMS gave the saved document, when known.</summary>
+    public string? SavedVersion { get; init; }
+}

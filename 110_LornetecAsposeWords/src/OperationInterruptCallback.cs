@@ -13,24 +13,35 @@ namespace Lornetec.Aspose.Words
     {
         private readonly CancellationToken canceller;
 
+        /// <summary>Told of each stage's progress after the token is checked; null reports nothing.</summary>
+        private readonly IWordsProgress? progress;
+
         public OperationInterruptCallback(CancellationToken ct)
         {
             this.canceller = ct;
         }
 
+        public OperationInterruptCallback(IWordsProgress? progress, CancellationToken ct) : this(ct)
+        {
+            this.progress = progress;
+        }
+
         public void Notify(DocumentSavingArgs args)
         {
             this.canceller.ThrowIfCancellationRequested();
+            this.progress?.Saving(args.EstimatedProgress);
         }
 
         public void Notify(DocumentLoadingArgs args)
         {
             this.canceller.ThrowIfCancellationRequested();
+            this.progress?.Loading(args.EstimatedProgress);
         }
         
         public void Notify(PageLayoutCallbackArgs args)
         {
             this.canceller.ThrowIfCancellationRequested();
+            this.progress?.Layout(args.Event, args.PageIndex);
         }
     }
 }

@@ -114,11 +114,11 @@ internal sealed class DocxComparerCore
     private readonly ITimeService _timeService;
     private readonly DocxReporting _docxReporting;
 
-    private readonly Format.IDocxDocumentFactory _documentFactory;
+    private readonly TmpF.IDocxDocumentFactory _documentFactory;
 
     public DocxComparerCore(ITimeService timeService,
         DocxReporting docxReporting,
-        Format.IDocxDocumentFactory? documentFactory = null)
+        TmpF.IDocxDocumentFactory? documentFactory = null)
     {
         _timeService = timeService;
         _docxReporting = docxReporting;

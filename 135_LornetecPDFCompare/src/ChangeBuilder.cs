@@ -1,12 +1,8 @@
 using Lornetec.Collections;
 using Lornetec.PDF.Common;
 using Lornetec.PDF.Common.Primitives;
-using Lornetec.PDF.Compare.AlignmentChecking;
 using Lornetec.PDF.Compare.Changes;
 using Lornetec.PDF.Compare.StylesDiff;
-using Lornetec.PDF.Compare.Outlines;
-using Lornetec.PDF.Compare.StrikethroughCheck;
-using Lornetec.PDF.Compare.Scripts;
 using Lornetec.PDF.PDFiumTextExtraction;
 using Lornetec.Utilities.NetStandard.Extensions;
 

@@ -37,11 +37,11 @@ public class ChangeListGenerator
         LabeledTextElement[] left = alignmentResult.Left, right = alignmentResult.Right;
 
         // calculate changes
-        Dictionary<int, MoveSubAlignment> edits = LinkMovedParts(CalculateMoveEdits(sortedEdits, left, right));
+        Dictionary<int, MoveAlignments> edits = LinkMovedParts(CalculateMoveEdits(sortedEdits, left, right));
 
         // The edits passed here are the moves' sub-alignments, so that moved passages are also
         // broken into changes.
-        Change[] changes = new ChangeSequenceBuilder(_changeBuilder).Build(sortedEdits, left, right, edits)
+        Change[] changes = new ChangeListGeneratorCore(_changeBuilder).GetChanges(sortedEdits, left, right, edits)
             .ToArray();
 
         changes = changes.Where(c => c.IsIgnored == false).ToArray();
@@ -53,7 +53,7 @@ public class ChangeListGenerator
         LinkMovedParts(changes);
 
         Dictionary<int, List<Change[]>> alignments = edits.ToDictionary(pair => pair.Key,
-            pair => pair.Value.Changes.Select(chs => WhiteSpaceCleaner.IgnoreWhiteSpaceOnlyChanges(chs).ToArray()).ToList());
+            pair => pair.Value.Edits.Select(chs => WhiteSpaceCleaner.IgnoreWhiteSpaceOnlyChanges(chs).ToArray()).ToList());
 
         // Passing IsCut/IsPaste changes through unchanged is only correct if both halves of the
         // move survived the whitespace filtering above.
@@ -147,8 +147,8 @@ public class ChangeListGenerator
             // Move.Edits must be a SkipList here, or the cast throws.
             var moveOperationList = ((SkipList<Key, Lornetec.Collections.Operation>) moveOperations.Edits).Values.ToReadOnlyCollection();
             // A null move map is passed so that no move sub-alignments are built inside a move.
-            moveChangeRegions[moveOperations.MoveId] = new ChangeSequenceBuilder(_changeBuilder)
-                .Build(moveOperationList, moveOperations.LeftElements, moveOperations.RightElements, null)
+            moveChangeRegions[moveOperations.MoveId] = new ChangeListGeneratorCore(_changeBuilder)
+                .GetChanges(moveOperationList, moveOperations.LeftElements, moveOperations.RightElements, null)
                 .ToList();
         }
 
@@ -184,9 +184,9 @@ public class ChangeListGenerator
             .Where(group => group.Key is Move);
     }
 
-    private static Dictionary<int, MoveSubAlignment> LinkMovedParts(IDictionary<int, List<Change>> moveChangeRegions)
+    private static Dictionary<int, MoveAlignments> LinkMovedParts(IDictionary<int, List<Change>> moveChangeRegions)
     {
-        var moveRegions = new Dictionary<int, MoveSubAlignment>();
+        var moveRegions = new Dictionary<int, MoveAlignments>();
 
         foreach (var (moveId, changes) in moveChangeRegions)
             moveRegions[moveId] = CalculateLinkedChanges(changes);
@@ -199,7 +199,7 @@ public class ChangeListGenerator
     /// Rights hold the summed text length of each group. For example, left lengths of 3 and 4 in
     /// one paragraph and then 5 in another give Lefts = [7, 5]. The list must not be empty.
     /// </summary>
-    private static MoveSubAlignment CalculateLinkedChanges(IReadOnlyList<Change> changes)
+    private static MoveAlignments CalculateLinkedChanges(IReadOnlyList<Change> changes)
     {
         Assert.That(changes.Any(), "no sub-changes?");
 
@@ -273,7 +273,7 @@ public class ChangeListGenerator
         rights.Add(curRight);
         subStuffs.Add(curSubStuff);
 
-        return new MoveSubAlignment { Lefts = lefts, Rights = rights, Changes = subStuffs };
+        return new MoveAlignments { CutAlignments = lefts, PasteAlignments = rights, Edits = subStuffs };
     }
 
     private IEnumerable<Change> RemoveEqualIfDesiredOrNormalizeThem(IEnumerable<Change> changes)

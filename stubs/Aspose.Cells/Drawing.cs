@@ -7,9 +7,13 @@ using Aspose.Cells.Charts;
 using Aspose.Cells.Drawing;
 using Aspose.Cells.Rendering;
 
-namespace Aspose.Cells.Drawing
+namespace Aspose.Cells
 {
     public enum FillType { Automatic, None, Solid, Gradient, Texture, Pattern }
+}
+
+namespace Aspose.Cells.Drawing
+{
 
     public class SolidFill
     {

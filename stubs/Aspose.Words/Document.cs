@@ -17,7 +17,7 @@ namespace Aspose.Words
         }
     }
 
-    public class Document : DocumentBase
+    public partial class Document : DocumentBase
     {
         private readonly MemoryStream stream;
 
@@ -70,9 +70,17 @@ namespace Aspose.Words
             this.stream = new MemoryStream();
             this.stream.Write(docx, 0, docx.Length);
             this.stream.Position = 0;
-            this.Package = WordprocessingDocument.Open(this.stream, true);
+            try
+            {
+                this.Package = WordprocessingDocument.Open(this.stream, true);
+            }
+            catch (Exception e) when (e is OpenXmlPackageException or InvalidDataException or IOException)
+            {
+                throw new FileCorruptedException("The document appears to be corrupted and cannot be loaded.", e);
+            }
+
             this.ReadTree();
-            loadOptions?.ProgressCallback?.Notify(new DocumentLoadingArgs(1));
+            loadOptions?.ProgressCallback?.Notify(new DocumentLoadingArgs(100));
         }
 
         public override NodeType NodeType => NodeType.Document;
@@ -88,6 +96,8 @@ namespace Aspose.Words
         public EndnoteOptions EndnoteOptions => new(this);
 
         public StyleCollection Styles => new(this);
+
+        public RevisionCollection Revisions => new(this);
 
         public int PageCount => (this.Layout ??= PageLayout.Build(this)).PageCount;
 
@@ -118,7 +128,17 @@ namespace Aspose.Words
 
             if (StartsWith(content, 0x50, 0x4B) && format is LoadFormat.Auto or LoadFormat.Docx or LoadFormat.Docm)
             {
-                using var zip = new System.IO.Compression.ZipArchive(new MemoryStream(content), System.IO.Compression.ZipArchiveMode.Read);
+                System.IO.Compression.ZipArchive zip;
+                try
+                {
+                    zip = new System.IO.Compression.ZipArchive(new MemoryStream(content), System.IO.Compression.ZipArchiveMode.Read);
+                }
+                catch (InvalidDataException e)
+                {
+                    throw new FileCorruptedException("The document appears to be corrupted and cannot be loaded.", e);
+                }
+
+                using var _ = zip;
                 if (zip.GetEntry("[Content_Types].xml") != null) return content;
                 return LibreOffice.Convert(content, ".odt", "docx:MS Word 2007 XML");
             }
@@ -234,7 +254,11 @@ namespace Aspose.Words
         public void UpdatePageLayout()
         {
             this.Layout = PageLayout.Build(this);
-            this.LayoutOptions.Callback?.Notify(new PageLayoutCallbackArgs(PageLayoutEvent.ConversionFinished, this));
+            var callback = this.LayoutOptions.Callback;
+            if (callback == null) return;
+            for (int page = 0; page < this.Layout.PageCount; page++) callback.Notify(new PageLayoutCallbackArgs(PageLayoutEvent.Progress, this, page));
+            callback.Notify(new PageLayoutCallbackArgs(PageLayoutEvent.StartingPagination, this, 0));
+            for (int page = 0; page < this.Layout.PageCount; page++) callback.Notify(new PageLayoutCallbackArgs(PageLayoutEvent.PageLayoutDone, this, page));
         }
 
         public void RemoveMacros()
@@ -267,7 +291,7 @@ namespace Aspose.Words
                     ".docx",
                     saveOptions.LibreOfficeTarget(this.LayoutOptions));
             stream.Write(result, 0, result.Length);
-            saveOptions.ProgressCallback?.Notify(new DocumentSavingArgs(1));
+            saveOptions.ProgressCallback?.Notify(new DocumentSavingArgs(100));
         }
 
         private byte[] ToDocxBytes(bool macroEnabled)

@@ -92,12 +92,15 @@ namespace Aspose.Words.Layout
     public enum PageLayoutEvent
     {
         None,
-        WatchDog,
-        PartReflowStarted,
-        PartReflowFinished,
-        PartRenderingStarted,
-        PartRenderingFinished,
-        ConversionFinished,
+
+        /// <summary>A page has been laid out (PageIndex is zero-based).</summary>
+        Progress,
+
+        /// <summary>Layout is built; pagination of the pages starts.</summary>
+        StartingPagination,
+
+        /// <summary>A page is paginated (PageIndex is zero-based).</summary>
+        PageLayoutDone,
     }
 
     public interface IPageLayoutCallback
@@ -107,17 +110,18 @@ namespace Aspose.Words.Layout
 
     public class PageLayoutCallbackArgs
     {
-        internal PageLayoutCallbackArgs(PageLayoutEvent @event, Document document)
+        internal PageLayoutCallbackArgs(PageLayoutEvent @event, Document document, int pageIndex)
         {
             this.Event = @event;
             this.Document = document;
+            this.PageIndex = pageIndex;
         }
 
         public PageLayoutEvent Event { get; }
 
         public Document Document { get; }
 
-        public int PageIndex => 0;
+        public int PageIndex { get; }
     }
 
     /// <summary>One-based page indexes; 0 for a node the layout does not hold (e.g. added after it was built).</summary>
@@ -138,17 +142,108 @@ namespace Aspose.Words.Layout
 
         public int GetEndPageIndex(Node node) => this.Layout.Pages.TryGetValue(node, out var pages) ? pages.End : 0;
 
+        /// <summary>The layout entity of the node (an opaque token for <see cref="LayoutEnumerator.Current"/>), or null.</summary>
+        public object? GetEntity(Node node) => this.Layout.Entities.TryGetValue(node, out var entity) ? entity : null;
+
         public int GetNumPagesSpanned(Node node) => this.Layout.Pages.TryGetValue(node, out var pages) ? pages.End - pages.Start : 0;
 
         public void Clear() => this.doc.Layout = null;
     }
 }
 
+namespace Aspose.Words.Layout
+{
+    public enum LayoutEntityType
+    {
+        None = 0,
+        Page = 1,
+        Column = 2,
+        Row = 8,
+        Cell = 16,
+        Line = 32,
+        Span = 64,
+        Footnote = 256,
+        Endnote = 512,
+        HeaderFooter = 1024,
+        TextBox = 2048,
+        Comment = 4096,
+        Note = 8192,
+    }
+
+    /// <summary>
+    /// Walks the stand-in's layout entities in reading order: a span per inline node and a line per
+    /// paragraph end. The stand-in has no layout engine, so it knows pages but not rectangles.
+    /// </summary>
+    public class LayoutEnumerator
+    {
+        private readonly Document doc;
+        private LayoutEntity? current;
+
+        public LayoutEnumerator(Document doc)
+        {
+            this.doc = doc;
+        }
+
+        public Document Document => this.doc;
+
+        private PageLayout Layout => this.doc.Layout ??= PageLayout.Build(this.doc);
+
+        public object? Current
+        {
+            get => this.current;
+            set => this.current = value as LayoutEntity ?? throw new ArgumentException("Not a layout entity of this document.", nameof(value));
+        }
+
+        public LayoutEntityType Type => this.current?.Node is Paragraph ? LayoutEntityType.Line : LayoutEntityType.Span;
+
+        public string? Text => this.current?.Node is Run run ? run.Text : null;
+
+        public int PageIndex => this.current?.Page ?? 0;
+
+        public System.Drawing.RectangleF Rectangle =>
+            throw new NotSupportedException("The Aspose.Words stand-in has no layout engine, so entity rectangles are unknown.");
+
+        public bool MoveNext() => this.Move(1);
+
+        public bool MovePrevious() => this.Move(-1);
+
+        private bool Move(int step)
+        {
+            if (this.current == null) return false;
+            int index = this.current.Index + step;
+            if (index < 0 || index >= this.Layout.Order.Count) return false;
+            this.current = this.Layout.Order[index];
+            return true;
+        }
+    }
+}
+
 namespace Aspose.Words
 {
+    internal sealed class LayoutEntity
+    {
+        internal LayoutEntity(int index, Node node, int page)
+        {
+            this.Index = index;
+            this.Node = node;
+            this.Page = page;
+        }
+
+        internal int Index { get; }
+
+        internal Node Node { get; }
+
+        internal int Page { get; }
+    }
+
     internal sealed class PageLayout
     {
         internal readonly Dictionary<Node, (int Start, int End)> Pages = new(ReferenceEqualityComparer.Instance);
+
+        /// <summary>Inline nodes and paragraph ends in reading order.</summary>
+        internal readonly List<LayoutEntity> Order = new();
+
+        internal readonly Dictionary<Node, LayoutEntity> Entities = new(ReferenceEqualityComparer.Instance);
 
         private int page = 1;
 
@@ -204,6 +299,12 @@ namespace Aspose.Words
             }
 
             this.Pages[node] = (start, this.page);
+            if (node is LeafNode or Paragraph)
+            {
+                var entity = new LayoutEntity(this.Order.Count, node, start);
+                this.Order.Add(entity);
+                this.Entities[node] = entity;
+            }
         }
 
         private int VisitLeaf(OpenXmlElement element, int start)

@@ -45,7 +45,7 @@ namespace Aspose.Words.Loading
             this.EstimatedProgress = estimatedProgress;
         }
 
-        /// <summary>0 when loading starts, 1 when it ends.</summary>
+        /// <summary>Percent: 0 when loading starts, 100 when it ends.</summary>
         public double EstimatedProgress { get; }
     }
 }

@@ -256,7 +256,7 @@ namespace Aspose.Words.Saving
             this.EstimatedProgress = estimatedProgress;
         }
 
-        /// <summary>0 when saving starts, 1 when it ends.</summary>
+        /// <summary>Percent: 0 when saving starts, 100 when it ends.</summary>
         public double EstimatedProgress { get; }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Windows;
 using System.Windows.Controls;
 using Lornetec.PDF.Common;

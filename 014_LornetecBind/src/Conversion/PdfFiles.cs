@@ -33,7 +33,7 @@ public static class PdfFiles
         {
             return false;
         }
-        doc.Save(output, fileVersion: true, new QpdfSaveEncryption.Decrypt());
+        doc.Save(output, objectStreams: true, new QpdfSaveEncryption.Decrypt());
         return true;
     }
 
@@ -46,7 +46,7 @@ public static class PdfFiles
     {
         using var locked = GuardPdf.EnterScope();
         using var doc = OpenPdf(input, password);
-        doc.Save(output, fileVersion: true, new QpdfSaveEncryption.Decrypt());
+        doc.Save(output, objectStreams: true, new QpdfSaveEncryption.Decrypt());
     }
 
     /// <summary>
@@ -91,7 +91,7 @@ public static class PdfFiles
                 docs.Add(doc);
                 joined.AppendPagesFrom(doc, null);
             }
-            joined.Save(output, fileVersion: true, new QpdfSaveEncryption.Decrypt());
+            joined.Save(output, objectStreams: true, new QpdfSaveEncryption.Decrypt());
             return docs.Select(static d => d.PageCount).ToList();
         }
         finally

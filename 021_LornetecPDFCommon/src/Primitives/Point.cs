@@ -29,12 +29,16 @@ public class Point : IEquatable<Point>, IComparable<Point>
 
     public static Point Zero => _zero;
 
-    /// <summary>Orders points by Y, then by X.</summary>
+    /// <summary>
+    /// A point higher on the page (smaller Y, page Y grows downward) compares greater, and on the
+    /// same height the point further left does; so a descending sort (as the header/footer page
+    /// state does with -1 * CompareTo) puts points in reading order, top line first.
+    /// </summary>
     public int CompareTo(Point other)
     {
         if (other is null) return 1;
-        var byY = Y.CompareTo(other.Y);
-        return byY != 0 ? byY : X.CompareTo(other.X);
+        var byY = other.Y.CompareTo(Y);
+        return byY != 0 ? byY : other.X.CompareTo(X);
     }
 
     public void Deconstruct(out float x, out float y)

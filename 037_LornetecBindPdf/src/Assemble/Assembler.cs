@@ -1,7 +1,5 @@
 using System.Diagnostics;
-using Lornetec.Bind.Pdf.Numbering;
 using Lornetec.Bind.Text;
-using Lornetec.Docx.Layout;
 using Lornetec.PDF.Qpdf;
 using Lornetec.PDF.Qpdf.Models;
 using Lornetec.Utilities.NetStandard.Files;

@@ -40,7 +40,7 @@ internal static class BuiltInCovers
     /// </summary>
     public static byte[] Dressed(
         FrontMatterRequest request,
-        Lornetec.Docx.Layout.PaperSize paper)
+        PaperSize paper)
     {
         // Every part is copied out first so the template archive can close before the edited
         // package is written.

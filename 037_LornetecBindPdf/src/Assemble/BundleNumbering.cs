@@ -79,12 +79,12 @@ internal sealed class BundleNumbering
 	{
 		// Starting at zero numbers the front matter in Arabic numerals, continuous with
 		// the entries; otherwise the front matter gets roman numerals of its own.
-		var startAtZero = rule.Start == NumberingStart.Zero;
+		var startAtZero = rule.Start == NumberingStart.FirstPage;
 		List<OutputPage> pages = [];
 		for (var p = 0; p < frontMatterPages; p++)
 			pages.Add(startAtZero
-				? new OutputPage(p, null, 0, p + 1, Label: (p + 1).ToString(CultureInfo.InvariantCulture))
-				: new OutputPage(p, null, 0, null, Label: Roman(p + 1)));
+				? new OutputPage(p, null, 0, p + 1, Id: null, Label: (p + 1).ToString(CultureInfo.InvariantCulture))
+				: new OutputPage(p, null, 0, null, Id: null, Label: Roman(p + 1)));
 
 		List<EntryPages> entries = [];
 		// When numbering starts at zero, entries continue after the front matter: with 3
@@ -134,12 +134,12 @@ internal sealed class BundleNumbering
 		// An index/tab/image entry's own content numbers it (IndexShows=Label only) —
 		// the authored words — but only when its own page carries no printed page number
 		// (an explicit Page ID has the final say).
-		if (rule.IndexShows == IndexPagesColumn.Label && firstOut.Id is null &&
+		if (rule.IndexShows == IndexPagesColumn.Identifiers && firstOut.Id is null &&
 			(f.Entry.Label is { Length: > 0 } own))
 			return own.Replace("–", rule.RangeSeparator, StringComparison.Ordinal);
 
 		string from, to;
-		if (rule.IndexShows == IndexPagesColumn.Label && firstOut.Id is not null &&
+		if (rule.IndexShows == IndexPagesColumn.Identifiers && firstOut.Id is not null &&
 			lastOut.Id is not null)
 			(from, to) = (firstOut.Id, lastOut.Id);
 		else if (!rule.PerSection)

@@ -4,11 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Lornetec.Bind.Text;
-using Lornetec.Docx.Layout;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.Content;
-using Lornetec.Docx.Layout.Engine;
-using Lornetec.Docx.Layout.Model;
 using Lornetec.PDF.Qpdf;
 using Lornetec.Utilities.NetStandard.Files;
 

@@ -51,16 +51,16 @@ internal static class FrontMatterDocx
         }
         var (columns, widths, table) = Geometry(request, index, paper, lines, indexFont);
         // Columns always contains the description, so this index is never -1.
-        var titleWidth = widths[columns.IndexOf(IndexColumn.Description)];
+        var titleWidth = widths[columns.IndexOf(IndexColumn.Title)];
         var face = ResolveNormal(request, normal);
         // Group rows have no entry id and get no cell. A repeated entry id makes ToDictionary
         // throw.
         return lines.Where(l => l.EntryId != null)
             .ToDictionary(l => l.EntryId!,
                 l => new TitleCell(
-                    CellText(IndexColumn.Description, l, index, request.Labels),
+                    CellText(IndexColumn.Title, l, index, request.Labels),
                     titleWidth,
-                    l.Mark == IndexMark.Deletion && index.StruckOut == IndexStruckOut.Strike,
+                    l.Mark == IndexMark.Struck && index.StruckOut == IndexStruckOut.LineThrough,
                     face),
                 StringComparer.Ordinal);
     }
@@ -197,7 +197,7 @@ internal static class FrontMatterDocx
                 for (var c = 0; c < columns.Count; c++)
                 {
                     Cell(b, face, widths[c], CellText(columns[c], line, index, request.Labels),
-                        strike: line.Mark == IndexMark.Deletion && index.StruckOut == IndexStruckOut.Strike,
+                        strike: line.Mark == IndexMark.Struck && index.StruckOut == IndexStruckOut.LineThrough,
                         align: Align(columns[c]));
                 }
             }
@@ -215,11 +215,11 @@ internal static class FrontMatterDocx
     {
         // Distinct keeps each column at its first position.
         var columns = index.Columns.Distinct().ToList();
-        if (!columns.Contains(IndexColumn.Description))
+        if (!columns.Contains(IndexColumn.Title))
         {
             // The description goes second, or first when the template lists no columns: [Tab,
             // Pages] becomes [Tab, Description, Pages].
-            columns.Insert(Math.Min(1, columns.Count), IndexColumn.Description);
+            columns.Insert(Math.Min(1, columns.Count), IndexColumn.Title);
         }
         return columns;
     }
@@ -238,7 +238,7 @@ internal static class FrontMatterDocx
         // regular) and its header label (measured bold). Group rows are left out because they span
         // the whole table. The description gets null, which leaves its width to
         // IndexColumns.Widths.
-        needed.AddRange(columns.Select(c => c != IndexColumn.Description
+        needed.AddRange(columns.Select(c => c != IndexColumn.Title
             ? (double?)entries.Select(l => indexFont(CellText(c, l, index, request.Labels), false))
                 .Append(indexFont(request.Labels.Columns.GetValueOrDefault(c, ""), true)).Max()
             : null));
@@ -275,8 +275,8 @@ internal static class FrontMatterDocx
 
     private static string DescriptionText(IndexLine line, IndexTemplate index, FrontMatterLabels labels) => line.Mark switch
     {
-        IndexMark.Deletion => index.StruckOut == IndexStruckOut.Summary ? $"{line.Title} ({labels.StruckOut})" : line.Title,
-        IndexMark.Withdrawal => $"{line.Title} ({labels.Withdrawn})",
+        IndexMark.Struck => index.StruckOut == IndexStruckOut.Note ? $"{line.Title} ({labels.StruckOut})" : line.Title,
+        IndexMark.Withdrawn => $"{line.Title} ({labels.Withdrawn})",
         _ => line.Title,
     };
 
@@ -331,7 +331,7 @@ internal static class FrontMatterDocx
     /// <summary>The family a template font selects.</summary>
     internal static string FontName(TemplateFont font) => font switch
     {
-        TemplateFont.Arial => "Arial",
+        TemplateFont.Helvetica => "Arial",
         TemplateFont.Courier => "Courier New",
         _ => "Times New Roman",
     };

@@ -1,4 +1,3 @@
-using Lornetec.Bind.Normalization;
 
 namespace Lornetec.Bind.Pdf.Assemble;
 

@@ -300,7 +300,7 @@ internal static partial class Navigation
                         numbering.Pages[index], pageLabels[entry.Id].IndexLabel);
                     // The struck-out suffix needs the front-matter labels, so it is added only
                     // when front matter was requested.
-                    if (entry.Mark is IndexMark.Remove && request.FrontMatter is { } labels)
+                    if (entry.Mark is IndexMark.Struck && request.FrontMatter is { } labels)
                         { title += $" ({labels.Labels.StruckOut})";
                           bookmark += $" ({labels.Labels.StruckOut})"; }
                     bookmarks.Add(bookmark);

@@ -35,7 +35,7 @@ internal static class StampLayout
             // Stamps over output glyphs always force a shrink; stamps over source content force
             // one only when their rule says Avoid.
             if (planned.Any(s => Covers(s.Area, outputGlyphs))
-                || covering.Any(s => s.Rule.WhenCoveringContent == CoveringRule.Avoid))
+                || covering.Any(s => s.Rule.WhenCoveringContent == CoveringRule.ShrinkPage))
             {
                 overlay.Shrink = ShrinkToFit(overlay.Space, planned);
 

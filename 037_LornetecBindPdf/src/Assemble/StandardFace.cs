@@ -39,7 +39,7 @@ internal sealed class StandardFace
         // Any font other than Times or Courier falls back to Helvetica.
         string baseFont = font switch
         {
-            StampFont.TimesRoman => bold ? "Times-Bold" : "Times-Roman",
+            StampFont.Times => bold ? "Times-Bold" : "Times-Roman",
             StampFont.Courier => bold ? "Courier-Bold" : "Courier",
             _ => bold ? "Helvetica-Bold" : "Helvetica",
         };

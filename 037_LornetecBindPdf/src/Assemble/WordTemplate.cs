@@ -16,7 +16,6 @@ using Lornetec.Docx.Layout.Engine;
 using Lornetec.Docx.Layout.Fonts;
 using Lornetec.Docx.Layout.Parsing;
 using Lornetec.Utilities.NetStandard.Files;
-using Lornetec.Utilities.NetStandard.Sweep;
 
 using SkiaSharp;
 

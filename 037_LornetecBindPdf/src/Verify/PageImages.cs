@@ -29,7 +29,7 @@ internal static class PageImages
         {
             (DictionaryToken? Dict, byte[] Bytes) = Image.Inline is { } Inline
                 ? (InlineImages.Expanded(Inline.ImageDictionary,
-                    Image.InlineColorSpace is { } C ? ImageRedaction.Resolve(doc, C) : null), Inline.RawMemory.ToArray())
+                    Image.InlineColorSpace is { } C ? ImageRedaction.Resolve(doc, C, 0, false) : null), Inline.RawMemory.ToArray())
                 : Image.XObject is { } Reference
                     && doc.Structure.GetObject(Reference).Data is StreamToken Stream
                         ? (Stream.StreamDictionary, Stream.Data.ToArray())

@@ -248,7 +248,7 @@ public class ComparisonViewerConfig : IComparisonViewerConfig
     {
         EnableComparisonSummaryTopPanel = enableComparisonSummaryTopPanel;
         DefaultComparisonSummaryTopPanelExpanded = defaultComparisonSummaryTopPanelExpanded;
-        DefaultLocale = CultureManager.CurrentCulture;
+        DefaultLocale = CultureManager.CurrentCulture.ToLocale();
 
         // Only Inline mode changes the default view, opened side panel, legacy visible changes and
         // revision line position; any other mode keeps the property initialisers, so DefaultView

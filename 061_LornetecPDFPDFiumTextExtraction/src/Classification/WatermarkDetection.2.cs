@@ -174,7 +174,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification
                 // The pattern bonus needs a run of 4 to 63 characters, larger than the threshold,
                 // and a signature with fewer than 128 characters on the page. The run is
                 // lowercased before matching.
-                if (monochromeFontRuns.Count is < 64 and >= 4 &&
+                if (monochromeFontRuns.Count() is < 64 and >= 4 &&
                     signature.VerticalSize > watermarkScoreLowerBound &&
                     textCharCounts[monochromeFontRuns.Key] < 128 &&
                     !knowledgeBase.Contains(signature) &&
@@ -213,7 +213,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification
                 // A jump of more than 600 units from the end of the previous run marks both runs
                 // as isolated. Each signature receives this bonus at most once. The start sentinel
                 // at (-1000, -1000) makes the first run usually count as a jump.
-                var currentOrigin = monochromeFontRuns[0].Origin;
+                var currentOrigin = monochromeFontRuns.First().Origin;
                 if (currentOrigin.SquaredDistanceTo(previousOrigin) > 600 * 600)
                 {
                     if (onRightEdge.Add(signature))
@@ -227,7 +227,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification
                     }
                 }
 
-                previousOrigin = monochromeFontRuns[^1].Origin;
+                previousOrigin = monochromeFontRuns.Last().Origin;
                 previousSignature = signature;
             }
 

@@ -1,6 +1,6 @@
 using Lornetec.Sweeper.Engine.Policies;
 using Lornetec.Sweeper.Engine.Reports;
-using Lornetec.Sweeper.Engine.Reports.Issue;
+using static Lornetec.Sweeper.Engine.Reports.Issue;
 using log4net;
 
 using Lornetec.Sweeper.Engine.Utils;

@@ -65,7 +65,7 @@ internal sealed class OoxmlEncryption
 			package = new(officeCrypt.Decrypt(source, password), password);
 			return true;
 		}
-		catch (MsocException e) when (e.ErrorCode == MsocErrorKind.WrongPassword)
+		catch (MsocException e) when (e.ErrorCode == MsocErrorCode.MSOC_ERR_BAD_PASSWORD)
 		{
 			// A wrong-password error with no password at all means none was supplied, so it is
 			// reported as required rather than invalid.

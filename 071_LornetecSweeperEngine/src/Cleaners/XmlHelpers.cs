@@ -9,7 +9,7 @@ namespace Lornetec.Sweeper.Engine.Cleaners;
 
 internal static class XmlHelpers
 {
-    public static XDocument Load(OpenXmlPart part)
+    public static XDocument Load(this OpenXmlPart part)
     {
         // A null part yields null rather than throwing, so callers must handle a null document.
         if (part is null) return null;
@@ -18,7 +18,7 @@ internal static class XmlHelpers
         return XDocument.Load(reader);
     }
 
-    public static void Save(OpenXmlPart part, XDocument doc)
+    public static void Save(this OpenXmlPart part, XDocument doc)
     {
         // FileMode.Create truncates the part, so the saved document replaces its old content
         // entirely.

@@ -1,4 +1,5 @@
 using Lornetec.Sweeper.Engine.Reports;
+using Lornetec.Utilities.NetStandard.Extensions;
 
 namespace Lornetec.Sweeper.Engine.Policies;
 

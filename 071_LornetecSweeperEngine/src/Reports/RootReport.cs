@@ -1,6 +1,5 @@
 #region
 
-using System.Collections.Concurrent;
 
 #endregion
 

@@ -1,4 +1,3 @@
-using Lornetec.Sweeper.Engine.Policies;
 
 namespace Lornetec.Sweeper.Engine.Utils
 {

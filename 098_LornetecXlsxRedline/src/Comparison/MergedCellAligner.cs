@@ -50,26 +50,26 @@ internal class MergedCellAligner
             .ToDictionary(p => p.Left!.Value, p => p.Right);
         RowLeftToRightIndex = rowAlignments
             .SelectWithIndex()
-            .Where(p => p.Item.Left.HasValue)
-            .ToDictionary(p => p.Item.Left!.Value, p => p.Index);
+            .Where(p => p.value.Left.HasValue)
+            .ToDictionary(p => p.value.Left!.Value, p => p.index);
         RowRightToLeft = rowAlignments.Where(p => p.Right.HasValue)
             .ToDictionary(p => p.Right!.Value, p => p.Left);
         RowRightToLeftIndex = rowAlignments
             .SelectWithIndex()
-            .Where(p => p.Item.Right.HasValue)
-            .ToDictionary(p => p.Item.Right!.Value, p => p.Index);
+            .Where(p => p.value.Right.HasValue)
+            .ToDictionary(p => p.value.Right!.Value, p => p.index);
         ColLeftToRight = columnAlignments.Where(p => p.Left.HasValue)
             .ToDictionary(p => p.Left!.Value, p => p.Right);
         ColLeftToRightIndex = columnAlignments
             .SelectWithIndex()
-            .Where(p => p.Item.Left.HasValue)
-            .ToDictionary(p => p.Item.Left!.Value, p => p.Index);
+            .Where(p => p.value.Left.HasValue)
+            .ToDictionary(p => p.value.Left!.Value, p => p.index);
         ColRightToLeft = columnAlignments.Where(p => p.Right.HasValue)
             .ToDictionary(p => p.Right!.Value, p => p.Left);
         ColRightToLeftIndex = columnAlignments
             .SelectWithIndex()
-            .Where(p => p.Item.Right.HasValue)
-            .ToDictionary(p => p.Item.Right!.Value, p => p.Index);
+            .Where(p => p.value.Right.HasValue)
+            .ToDictionary(p => p.value.Right!.Value, p => p.index);
     }
 
     /// <summary>

@@ -154,7 +154,7 @@ internal static class QuickRowKeySelector
     private static string[] ReadColumnValues(Worksheet sheet, int column, int totalRows)
     {
         return Enumerable.Range(0, totalRows)
-            .Select(row => sheet.Cells[row, column].ToAlignableValue(includeColumnRange: true))
+            .Select(row => sheet.Cells[row, column].ToAlignableValue())
             .ToArray();
     }
 }

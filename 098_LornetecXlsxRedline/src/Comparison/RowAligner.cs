@@ -138,7 +138,7 @@ internal static class RowAligner
                 return builder.ToString(0, maxLen);
 
             string value = sheet.Cells[row, col]
-                .ToAlignableValue(includeColumnRange: col < 2);
+                .ToAlignableValue();
 
             builder.Append(value);
             builder.Append('⌑');

@@ -69,7 +69,7 @@ internal record class SimpleColumn(
         {
             // With a repeated formula, the header is the nearest non-empty text cell above its
             // first row, or (null, 0) if none.
-            return Enumerable.Range(0, formulaIndex).EnumerateReversed()
+            return Enumerable.Range(0, formulaIndex).Reverse()
                 .Select(r => new { r, header = cells[r].Value as string })
                 .Where(a => !a.header.IsNullOrEmpty())
                 .Select(a => (a.header!, a.r))

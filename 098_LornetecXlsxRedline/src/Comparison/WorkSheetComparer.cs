@@ -162,7 +162,7 @@ namespace Lornetec.Xlsx.Redline.Comparison
                     case (not null, not null) when CompareCellContents(leftCell, rightCell, resultCell):
                         // Only cells whose values or formulas differ are counted against the edit
                         // budget. Greyscale matches are not counted.
-                        changeLog.ModifyData(CellRef.From(resultCell));
+                        changeLog.ModifyData(EditScope.CellRef.From(resultCell));
                         maxCellEditsPerSheet--;
                         break;
                     case (not null, not null) when settings.ShowMatchesInGreyscale:
@@ -254,7 +254,7 @@ namespace Lornetec.Xlsx.Redline.Comparison
                 return;
             }
 
-            var scope = CellRef.From(result);
+            var scope = EditScope.CellRef.From(result);
             changeLog.RegisterFormula(scope, leftFormula, rightFormula);
         }
 
@@ -381,7 +381,7 @@ namespace Lornetec.Xlsx.Redline.Comparison
             
             var finalAutoFitWidths = GetColumnWidths();
 
-            var colWidths = initialWidths.Zip(finalAutoFitWidths).SelectWithIndex();
+            var colWidths = EnumerableExtensions.Zip(initialWidths, finalAutoFitWidths).SelectWithIndex();
 
             // if the translation is vaguely along the same lines, keep the autofit width,
             // but if it is way wider, set it to the original width

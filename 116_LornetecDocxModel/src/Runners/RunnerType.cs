@@ -22,4 +22,9 @@ public sealed class RunnerType : StringEnumeration
     private RunnerType(string name) : base(name)
     {
     }
+
+    /// <summary>
+    /// The w:type value of a header or footer reference, as callers write it into the markup.
+    /// </summary>
+    public static explicit operator string(RunnerType type) => type.Name;
 }

@@ -104,11 +104,11 @@ internal class AlternateContentAligner
             GetMatchingText,
             match =>
             {
-                var minTextLen = Math.Min(match.LeftTextLen, match.RightTextLen);
+                var minTextLen = System.Math.Min(match.LeftTextLen, match.RightTextLen);
                 // The bar is whichever is larger, 25 characters or 30% of the shorter text. For
                 // texts of 40 and 200 characters that is max(25, 12) = 25, so more than 25
                 // matching characters are needed. For 100 and 200 it is max(25, 30) = 30.
-                var threshold = Math.Max(25f, minTextLen * 0.3f);
+                var threshold = System.Math.Max(25f, minTextLen * 0.3f);
                 return match.MatchingTextLen > threshold;
             }
         );
@@ -137,7 +137,7 @@ internal class AlternateContentAligner
                      leftAlternateContents,
                      rightAlternateContents,
                      e => e.Hash!,
-                     match => match.MatchingTextLen == Math.Max(match.LeftTextLen, match.RightTextLen),
+                     match => match.MatchingTextLen == System.Math.Max(match.LeftTextLen, match.RightTextLen),
                      false
                  ))
         {

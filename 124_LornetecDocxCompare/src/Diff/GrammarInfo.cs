@@ -144,7 +144,7 @@ namespace Lornetec.Docx.Compare.Diff
                     // If chunk starts in a punctuation which is also a sentence break,
                     // include this punctuation mark in the chunk to obey rules that
                     // are only applicable if 'Abc.' or '.Abc' are grammar-first elements.
-                    i = Math.Max(i, length);
+                    i = System.Math.Max(i, length);
                     return _text.Substring(length, i - length);
                 }
             }

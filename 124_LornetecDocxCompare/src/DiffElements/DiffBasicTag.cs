@@ -12,6 +12,12 @@ namespace Lornetec.Docx.Compare.DiffElements
     private readonly XName xName;
     public XName XName => xName;
 
+    private DiffBasicTag(IEnumerable<IDiffElement> children, IReadOnlyXElement leftParent, IReadOnlyXElement rightParent, XName xName, ChangeType changeType)
+      : base(children, leftParent, rightParent, changeType)
+    {
+      this.xName = xName;
+    }
+
     public static DiffBasicTag From(
       IReadOnlyXElement leftParent,
       IReadOnlyXElement rightParent,
@@ -19,6 +25,15 @@ namespace Lornetec.Docx.Compare.DiffElements
       XName xName)
     {
       return new DiffBasicTag(null, leftParent, rightParent, xName, changeType);
+    }
+
+    /// <summary>
+    /// Not supported, use <see cref="ToXElements" /> instead: the change type decides whether one
+    /// element or none is written.
+    /// </summary>
+    protected override XElement ToXElement(ComparisonState state)
+    {
+      throw new System.NotSupportedException();
     }
 
     public override System.Collections.Generic.IEnumerable<XElement> ToXElements(ComparisonState state)

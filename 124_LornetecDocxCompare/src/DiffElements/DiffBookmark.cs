@@ -26,6 +26,15 @@ namespace Lornetec.Docx.Compare.DiffElements
       return new DiffBookmark(null, leftParent, rightParent, atom.ChangeType);
     }
 
+    /// <summary>
+    /// Not supported, use <see cref="ToXElements" /> instead: the change type decides whether one
+    /// element or none is written.
+    /// </summary>
+    protected override XElement ToXElement(ComparisonState state)
+    {
+      throw new System.NotSupportedException();
+    }
+
     public override System.Collections.Generic.IEnumerable<XElement> ToXElements(ComparisonState state)
     {
       // Both sides are emitted when present, left first, so a matched bookmark appears twice; a

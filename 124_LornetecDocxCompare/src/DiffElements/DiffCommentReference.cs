@@ -29,6 +29,15 @@ namespace Lornetec.Docx.Compare.DiffElements
       return new DiffCommentReference(null, left, right, atom.ChangeType);
     }
 
+    /// <summary>
+    /// Not supported, use <see cref="ToXElements" /> instead: the change type decides whether one
+    /// element or none is written.
+    /// </summary>
+    protected override XElement ToXElement(ComparisonState state)
+    {
+      throw new System.NotSupportedException();
+    }
+
     public override System.Collections.Generic.IEnumerable<XElement> ToXElements(ComparisonState state)
     {
       // Whichever single side is present is copied unchanged, with no revision markup added.

@@ -58,7 +58,7 @@ internal class DiffHyperlink : DiffElement
             ChangeType.Match => CompareHyperlink(LeftParent.AssertNotNull(), RightParent.AssertNotNull(), state),
             ChangeType.Insert => InsertHyperlink(RightParent.AssertNotNull(), state),
             ChangeType.Delete => DeleteHyperlink(LeftParent.AssertNotNull(), state),
-            _ => throw new ExceptionHandling.InvalidCaseException(ChangeType)
+            _ => throw new Utilities.NetStandard.ExceptionHandling.InvalidCaseException(ChangeType)
         };
     }
 

@@ -40,7 +40,7 @@ internal class DiffImage : DiffElement
                 return DocxUtils.CloneElementAndUpdateRelationships(LeftParent.AssertNotNull(), state.PartContext.LeftPart.AssertNotNull(),
                                                             state.PartContext.RevisionPart, true);
             default:
-                throw new ExceptionHandling.InvalidCaseException(ChangeType);
+                throw new Utilities.NetStandard.ExceptionHandling.InvalidCaseException(ChangeType);
         }
     }
 }

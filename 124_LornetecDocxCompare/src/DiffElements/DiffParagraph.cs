@@ -16,6 +16,7 @@ using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
+using Lornetec.Docx.Model.Runners;
 using DR = Lornetec.Docx.Schema.DR;
 using W = Lornetec.Docx.Schema.XNames.W;
 using SectionMark = Lornetec.Docx.Model.Styles.Properties.SectionMark;

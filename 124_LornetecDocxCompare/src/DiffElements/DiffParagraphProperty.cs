@@ -1,6 +1,7 @@
 using Lornetec.Docx.Compare.State;
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Schema;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Compare.DiffElements;

@@ -2,6 +2,7 @@ using Lornetec.Docx.Compare.State;
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Model;
 using Lornetec.Docx.Schema;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -28,6 +28,15 @@ namespace Lornetec.Docx.Compare.DiffElements
             return new DiffTable(children: null, leftParent, rightParent, changeType);
         }
 
+        /// <summary>
+        /// Not supported, use <see cref="ToXElements" /> instead: the change type decides whether one
+        /// element or none is written.
+        /// </summary>
+        protected override XElement ToXElement(ComparisonState state)
+        {
+            throw new System.NotSupportedException();
+        }
+
         public override IEnumerable<XElement> ToXElements(ComparisonState state)
         {
             // With table comparison off no delete or insert markup is emitted; the right table is

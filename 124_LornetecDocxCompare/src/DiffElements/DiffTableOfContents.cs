@@ -31,6 +31,15 @@ internal sealed class DiffTableOfContents : DiffElement
     public static DiffTableOfContents From(IDifferenceAtom differenceAtom)
         => new(null, differenceAtom.LeftAtom?.Element, differenceAtom.RightAtom?.Element, differenceAtom.ChangeType);
 
+    /// <summary>
+    /// Not supported, use <see cref="ToXElements" /> instead: the change type decides whether one
+    /// element or none is written.
+    /// </summary>
+    protected override XElement ToXElement(ComparisonState state)
+    {
+        throw new System.NotSupportedException();
+    }
+
     public override IEnumerable<XElement> ToXElements(ComparisonState state)
     {
         // With the option off, only the right side's children are cloned, so a deleted table of

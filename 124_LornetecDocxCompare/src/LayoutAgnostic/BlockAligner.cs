@@ -483,7 +483,7 @@ internal static class BlockAligner
         // The projection window is at least 8 rows wide, or a third of the target rows when there
         // are more; evidence farther from the projected position never becomes a candidate. With
         // 30 target rows the margin is 10.
-        var margin = Math.Max(8, targetCount / 3);
+        var margin = System.Math.Max(8, targetCount / 3);
         var targetToSource = new int[targetCount];
         var bestToTarget = new long[targetCount];
 
@@ -530,7 +530,7 @@ internal static class BlockAligner
 
             var projected = ProjectOntoTarget(source, sourceCount, targetCount);
 
-            if (Math.Abs(target - projected) <= margin)
+            if (System.Math.Abs(target - projected) <= margin)
             {
                 candidates.Add(new Candidate(
                     source,
@@ -577,7 +577,7 @@ internal static class BlockAligner
                     sourceCount,
                     targetCount);
 
-                if (chainScore > 0L && Math.Abs(middle - projected) <= margin)
+                if (chainScore > 0L && System.Math.Abs(middle - projected) <= margin)
                 {
                     candidates.Add(new Candidate(
                         targetToSource[target],
@@ -609,7 +609,7 @@ internal static class BlockAligner
     }
 
     private static long PositionPenalty(int start, int end, double projected) =>
-        (long)Math.Round(Math.Abs((start + end) / 2.0 - projected));
+        (long)System.Math.Round(System.Math.Abs((start + end) / 2.0 - projected));
 
     private static bool SharesCell(
         IReadOnlyList<ParagraphUnit> left,

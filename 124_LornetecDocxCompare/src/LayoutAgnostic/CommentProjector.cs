@@ -329,7 +329,7 @@ internal sealed class CommentProjector
     private static RelationshipIdManager<ParaId> MakeParaIdManager(CommentCollection comments)
     {
         // ParaIds are generated as hex strings.
-        var manager = new RelationshipIdManager<ParaId>(ParaId.From, "", StringIdFormat.Hex);
+        var manager = new RelationshipIdManager<ParaId>(ParaId.From, "", StringIdFormat.Hexadecimal);
         foreach (var comment in comments)
         {
             var paraId = comment.ParaId;

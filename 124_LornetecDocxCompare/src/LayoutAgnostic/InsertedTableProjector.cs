@@ -562,7 +562,7 @@ internal sealed class InsertedTableProjector
         // The row takes the larger of the source cell count and the anchor row's width, so it is
         // never narrower than its neighbour; for example, 2 source cells beside a 3-cell anchor
         // give 3 cells.
-        var cellCount = Math.Max(units.Max(unit => unit.TableCell!.CellCount), anchorCells.Count);
+        var cellCount = System.Math.Max(units.Max(unit => unit.TableCell!.CellCount), anchorCells.Count);
         var rowProperties = CloneProperty(
             (tablePropertySources.GetRowPropertySource(units) ?? anchorRow).Element(XNames.W.trPr),
             XNames.W.trPr);

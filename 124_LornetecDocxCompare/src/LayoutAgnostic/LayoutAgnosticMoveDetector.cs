@@ -238,8 +238,8 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 			foreach (var delNode in delHalves)
 			{
 				var insNode = insHalves[((Move)delNode.Value).Id];
-				var length = Math.Min(CoreLength(delNode.Value.Del), CoreLength(insNode.Value.Ins));
-				var distance = Math.Abs(left.Position(delNode.Key.Left) - right.Position(insNode.Key.Right));
+				var length = System.Math.Min(CoreLength(delNode.Value.Del), CoreLength(insNode.Value.Ins));
+				var distance = System.Math.Abs(left.Position(delNode.Key.Left) - right.Position(insNode.Key.Right));
 
 				if (!IsPlausibleDistance(distance, length))
 				{
@@ -278,7 +278,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 			var text = builder.ToString();
 			var leading = text.TakeWhile(IsFiller).Count();
 			var trailing = text.Reverse().TakeWhile(IsFiller).Count();
-			return Math.Max(0, text.Length - leading - trailing);
+			return System.Math.Max(0, text.Length - leading - trailing);
 		}
 
 		private static bool IsFiller(char c)
@@ -318,7 +318,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 			/// The index is clamped to the list range, so an offset at or past either end maps to
 			/// the nearest recorded position.
 			/// </summary>
-			public int Position(int id) => positions[Math.Min(Math.Max(id, 0), positions.Count - 1)];
+			public int Position(int id) => positions[System.Math.Min(System.Math.Max(id, 0), positions.Count - 1)];
 
 			public void Append(IReadOnlyList<ParagraphAtom> items, ref int abs)
 			{

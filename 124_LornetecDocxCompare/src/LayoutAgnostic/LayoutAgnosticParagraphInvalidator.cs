@@ -30,7 +30,7 @@ internal static class LayoutAgnosticParagraphInvalidator
         }
         // Below 100 characters any shared run longer than 3 disqualifies; from 100 up the cap is
         // 25 or 4% of the total, e.g. 1000 characters allow a run of 40.
-        double largestAllowed = stats.TotalLength >= 100 ? Math.Max(25, 0.04 * stats.TotalLength) : 3;
+        double largestAllowed = stats.TotalLength >= 100 ? System.Math.Max(25, 0.04 * stats.TotalLength) : 3;
         // Sharing more than a fifth of the text, or one long common run, means the paragraph was
         // edited rather than rewritten.
         if (stats.EqLength > 0.2 * stats.TotalLength || stats.LargestMatch > largestAllowed)

@@ -37,10 +37,10 @@ internal static class ParagraphSimilarity
 
         // Example: lengths 5 and 30 give overlap 5 and threshold 2; lengths 40 and 50 give 20,
         // capped at 8.
-        var overlap = Math.Min(leftLength, rightLength);
+        var overlap = System.Math.Min(leftLength, rightLength);
         // The threshold is at least 1 and at most 8, so long rows never need more than 8 matching
         // characters.
-        var threshold = Math.Min(8, Math.Max(1, overlap / 2));
+        var threshold = System.Math.Min(8, System.Math.Max(1, overlap / 2));
 
         return cost >= threshold;
     }
@@ -52,7 +52,7 @@ internal static class ParagraphSimilarity
     public static bool IsRecoverableMatch(int cost, string left, string right)
     {
         // Example: "abcd" against "abcdefgh" with cost 4 passes, since 4 * 2 >= 4.
-        var shorter = Math.Min(left.Length, right.Length);
+        var shorter = System.Math.Min(left.Length, right.Length);
 
         // Identical texts are always recoverable, however short.
         if (cost == shorter && left == right)
@@ -84,7 +84,7 @@ internal static class ParagraphSimilarity
         var cost = MatchingChars(left, right);
 
         // Example: lengths 6 and 10 with cost 5 pass, since 5 * 2 >= 10; cost 4 fails.
-        return cost > 0 && cost * 2 >= Math.Max(left.Length, right.Length);
+        return cost > 0 && cost * 2 >= System.Math.Max(left.Length, right.Length);
     }
 
     /// <summary>
@@ -100,7 +100,7 @@ internal static class ParagraphSimilarity
         var cost = MatchingChars(left, right);
 
         // Example: lengths 9 and 20 need a cost of at least 3.
-        return cost > 0 && cost * 3 >= Math.Min(left.Length, right.Length);
+        return cost > 0 && cost * 3 >= System.Math.Min(left.Length, right.Length);
     }
 
     /// <summary>

@@ -48,7 +48,7 @@ internal sealed class PerceptualImageHash
 			_bits = bits;
 			_croppedWidth = width;
 		_croppedHeight = height;
-			_croppedDiagonal = Math.Min(width, height);
+			_croppedDiagonal = System.Math.Min(width, height);
 	  }
 
 	public int CroppedWidth => _croppedWidth;
@@ -61,14 +61,14 @@ internal sealed class PerceptualImageHash
 				/// </summary>
 				public static int MatchThreshold(PerceptualImageHash a, PerceptualImageHash b)
 
-					=> Math.Min(a._croppedDiagonal, b._croppedDiagonal) < 24 ? 6 : Math.Min(a._croppedDiagonal, b._croppedDiagonal) < 40 ? 16 : 32;
+					=> System.Math.Min(a._croppedDiagonal, b._croppedDiagonal) < 24 ? 6 : System.Math.Min(a._croppedDiagonal, b._croppedDiagonal) < 40 ? 16 : 32;
 
 	/// <summary>
 	/// Uses the same shorter-side measure: 8 below 40 pixels, 20 otherwise.
 	/// </summary>
 	public static int MatchMargin(PerceptualImageHash a, PerceptualImageHash b)
 
-		=> Math.Min(a._croppedDiagonal, b._croppedDiagonal) < 40 ? 8 : 20;
+		=> System.Math.Min(a._croppedDiagonal, b._croppedDiagonal) < 40 ? 8 : 20;
 
 	public static bool TryCompute(byte[] imageBytes, out PerceptualImageHash? hash)
 		=> TryCompute(imageBytes, Color.White, out hash);
@@ -124,9 +124,9 @@ internal sealed class PerceptualImageHash
 				var p = image[x, y];
 				// A pixel is ground only when all three channels lie within 24 levels of the
 				// paper; alpha is not checked because the picture was flattened above.
-				if (Math.Abs(p.R - paper.R) <= BackgroundTolerance
-				  && Math.Abs(p.G - paper.G) <= BackgroundTolerance
-				  && Math.Abs(p.B - paper.B) <= BackgroundTolerance)
+				if (System.Math.Abs(p.R - paper.R) <= BackgroundTolerance
+				  && System.Math.Abs(p.G - paper.G) <= BackgroundTolerance
+				  && System.Math.Abs(p.B - paper.B) <= BackgroundTolerance)
 				{
 					continue;
 				}

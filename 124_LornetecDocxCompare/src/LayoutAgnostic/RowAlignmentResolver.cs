@@ -156,7 +156,7 @@ using Lornetec.Utilities.NetStandard.Extensions;
             }
 
             static void KeepFirst(Dictionary<RowKey, int> rows, RowKey row, int position)
-                => rows[row] = rows.TryGetValue(row, out var existing) ? Math.Min(existing, position) : position;
+                => rows[row] = rows.TryGetValue(row, out var existing) ? System.Math.Min(existing, position) : position;
         }
 
         private static void PlanRegion(
@@ -195,12 +195,12 @@ using Lornetec.Utilities.NetStandard.Extensions;
                         candidate,
                         structureRow,
                         fragment.Key,
-                        Math.Max(1, matching),
+                        System.Math.Max(1, matching),
                         structureRank[structureRow],
                         contentRank[fragment.Key],
                         positions.Min(),
                         positions.Max(),
-                        matching > 0 && matching * 2 >= Math.Max(structureText.Length, contentText.Length)));
+                        matching > 0 && matching * 2 >= System.Math.Max(structureText.Length, contentText.Length)));
                 }
             }
 

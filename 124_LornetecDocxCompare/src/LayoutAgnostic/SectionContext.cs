@@ -30,7 +30,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 			int tabbed = SectionWidthTwips
 				- ParseTwips(indent, XNames.W.left, XNames.W.start) - ParseTwips(indent, XNames.W.right, XNames.W.end);
 			// Indents wider than the section would give a negative width; clamped to 0.
-			return Math.Max(0, tabbed);
+			return System.Math.Max(0, tabbed);
 		}
 
 		/// <summary>
@@ -124,7 +124,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 			int marginRight = SectionContext.ParseTwips(margins?.Attribute(XNames.W.right)?.Value) ?? DefaultMargin;
 
 			// Margins wider than the page clamp the width to 0.
-			int sectionWidth = Math.Max(0, pageWidth - marginLeft - marginRight);
+			int sectionWidth = System.Math.Max(0, pageWidth - marginLeft - marginRight);
 			var pageNumberFormat = PageNumberFormat(sectPr);
 
 			var cols = sectPr?.Element(XNames.W.cols);
@@ -151,7 +151,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 				int space = SectionContext.ParseTwips(cols?.Attribute(XNames.W.space)?.Value) ?? DefaultColumnSpace;
 				// Equal columns share the width after the gaps: 9360 with 2 columns and 720 space
 				// gives (9360 - 720) / 2 = 4320.
-				int column = Math.Max(0, (sectionWidth - (explicitCount - 1) * space) / explicitCount);
+				int column = System.Math.Max(0, (sectionWidth - (explicitCount - 1) * space) / explicitCount);
 				return new SectionContext(column, column, IsMultiColumn: true, pageNumberFormat);
 			}
 

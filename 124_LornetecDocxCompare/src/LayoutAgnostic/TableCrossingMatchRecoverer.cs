@@ -145,7 +145,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
                 .ToDictionary(candidate => (candidate.Edge.Left, candidate.Edge.Right));
             var rows = cheapestByIndices.Keys.Select(key => key.Left).Distinct().OrderBy(index => index).ToList();
             var columns = cheapestByIndices.Keys.Select(key => key.Right).Distinct().OrderBy(index => index).ToList();
-            var n = Math.Max(rows.Count, columns.Count);
+            var n = System.Math.Max(rows.Count, columns.Count);
             // Assignment runs on an n-by-n square built from the distinct rows and columns, and is
             // skipped entirely above 512 to bound the n² edges.
             if (n == 0 || n > 512) return Array.Empty<RecoveryCandidate>();
@@ -196,7 +196,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
             // Rows inside the right-side table span remain eligible; matches
             // just outside the span are accepted within a margin that grows
             // with the size of the left-side table.
-            var margin = Math.Max(8, (range.MaxLeft - range.MinLeft + 1) / 3);
+            var margin = System.Math.Max(8, (range.MaxLeft - range.MinLeft + 1) / 3);
             return rightIndex >= range.MinRight - margin && rightIndex <= range.MaxRight + margin;
         }
 
@@ -274,10 +274,10 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
             /// </summary>
             public TableRightRange WithBounds(int minLeft, int maxLeft, int minRight, int maxRight)
                 => new(
-                    Math.Min(MinLeft, minLeft),
-                    Math.Max(MaxLeft, maxLeft),
-                    Math.Min(MinRight, minRight),
-                    Math.Max(MaxRight, maxRight));
+                    System.Math.Min(MinLeft, minLeft),
+                    System.Math.Max(MaxLeft, maxLeft),
+                    System.Math.Min(MinRight, minRight),
+                    System.Math.Max(MaxRight, maxRight));
         }
 
         /// <summary>

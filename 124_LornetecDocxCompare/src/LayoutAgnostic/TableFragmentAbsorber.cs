@@ -161,7 +161,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 
         private static bool IsNearbyTableRow(ParagraphUnit first, ParagraphUnit second)
         {
-            return first.TableCell is { } a && second.TableCell is { } b && Math.Abs(a.RowIndex - b.RowIndex) <= 2;
+            return first.TableCell is { } a && second.TableCell is { } b && System.Math.Abs(a.RowIndex - b.RowIndex) <= 2;
         }
 
         private static int CompareRows(ParagraphUnit first, ParagraphUnit second)

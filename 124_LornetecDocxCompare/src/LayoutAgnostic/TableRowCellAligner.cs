@@ -124,9 +124,9 @@ internal static class TableRowCellAligner
                 // A zero-weight diagonal must not count as a match, otherwise cells sharing no
                 // text could pair up and split unrelated cells.
                 lcsTable[i, j] = weights[i - 1, j - 1] > 0
-                    ? Math.Max(lcsTable[i - 1, j - 1] + weights[i - 1, j - 1],
-                        Math.Max(lcsTable[i - 1, j], lcsTable[i, j - 1]))
-                    : Math.Max(lcsTable[i - 1, j], lcsTable[i, j - 1]);
+                    ? System.Math.Max(lcsTable[i - 1, j - 1] + weights[i - 1, j - 1],
+                        System.Math.Max(lcsTable[i - 1, j], lcsTable[i, j - 1]))
+                    : System.Math.Max(lcsTable[i - 1, j], lcsTable[i, j - 1]);
             }
         }
 

@@ -6,6 +6,7 @@ using Lornetec.Compare.Common;
 using Lornetec.Docx.Model;
 using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Content.Math;
+using static Lornetec.Docx.Model.Content.Revision;
 using Lornetec.Docx.Model.Extensions;
 using Lornetec.Utilities.NetStandard.Algorithms;
 using Lornetec.Utilities.NetStandard.Diagnostics;

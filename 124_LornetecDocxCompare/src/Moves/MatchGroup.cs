@@ -98,7 +98,7 @@ namespace Lornetec.Docx.Compare.Moves
             Assert.That(xEndRight <= xStartRight, "xEndRight <= yStartRight");
             // The gap is the larger of the two sides. For example, an end of (10,12) and a later
             // start of (15,30) gives max(5,18) = 18.
-            return Math.Max(xStartLeft - xEndLeft, xStartRight - xEndRight);
+            return System.Math.Max(xStartLeft - xEndLeft, xStartRight - xEndRight);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace Lornetec.Docx.Compare.Moves
                 {
                     // An Lcs operation ends the current run. Groups collected so far are converted
                     // before it and never merge across it.
-                    case Op.Lcs:
+                    case Op.Move:
                         ConvertAll();
                         _groups.Clear();
                         break;
@@ -126,7 +126,7 @@ namespace Lornetec.Docx.Compare.Moves
 
                 // The allowed gap grows with the shorter group's length. Heuristic(20) = 50*20/40
                 // = 25, Heuristic(0) = 0, and it stays below 50. A shorter group must sit closer.
-                if (distance > maxHeuristicNormalized * Heuristic(Math.Min(group.Length, node.Length)))
+                if (distance > maxHeuristicNormalized * Heuristic(System.Math.Min(group.Length, node.Length)))
                     continue;
 
                 // Gobble up

@@ -136,7 +136,7 @@ internal sealed class MoveDetector
             ISkipListNode<Key, Operation> other = movesById[((Move)m.Value).Id];
 
             // Count ignorable content, which is content unlikely to be affected by other edits.
-            int intersection = Math.Min(GetIgnorableCount(m.Value.Del), GetIgnorableCount(other.Value.Ins));
+            int intersection = System.Math.Min(GetIgnorableCount(m.Value.Del), GetIgnorableCount(other.Value.Ins));
 
             // The source is located by its Left key and the target by its Right key, each mapped
             // back to document content positions.
@@ -144,7 +144,7 @@ internal sealed class MoveDetector
             int posModified = modifiedSegments.ApproxPositionInDocument(other.Key.Right);
 
             // Both halves are removed together so no move is left with only one side.
-            if (!DoesMoveSpanRegionsThatNeedProtection(Math.Abs(posOriginal - posModified), intersection))
+            if (!DoesMoveSpanRegionsThatNeedProtection(System.Math.Abs(posOriginal - posModified), intersection))
             {
                 RemoveMove(edits, m);
                 RemoveMove(edits, other);
@@ -318,7 +318,7 @@ internal sealed class MoveDetector
         string str = builder.ToString();
         int leadingIgnorableCount = str.TakeWhile(IsIgnorableContent).Count();
         int trailingIgnorableCount = str.Reverse().TakeWhile(IsIgnorableContent).Count();
-        return Math.Max(0, str.Length - leadingIgnorableCount - trailingIgnorableCount);
+        return System.Math.Max(0, str.Length - leadingIgnorableCount - trailingIgnorableCount);
     }
 
     public static bool IsIgnorableContent(char c)

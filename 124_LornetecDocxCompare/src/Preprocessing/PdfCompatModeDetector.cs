@@ -18,6 +18,6 @@ internal static class PdfCompatModeDetector
 
         // Heuristic: more distinct "before" spacing values than 10, or 40% of the paragraph count,
         // suggests OCR output. With 100 paragraphs the limit is 40 distinct values.
-        return beforeSpacingValues.Count > Math.Max(10, paragraphs.Count * 0.4f);
+        return beforeSpacingValues.Count > System.Math.Max(10, paragraphs.Count * 0.4f);
     }
 }

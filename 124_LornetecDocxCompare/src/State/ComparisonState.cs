@@ -144,7 +144,7 @@ internal sealed class ComparisonState : IDisposable
         // A document counts as Chinese when ideographs outnumber both 10 and half the sample. For
         // example, 1001 sampled characters need more than 500 ideographs, and 12 characters still
         // need more than 10.
-        return textBuilder.ToString().CountOfIdeographicCharacters() > Math.Max(10, textBuilder.Length / 2);
+        return textBuilder.ToString().CountOfIdeographicCharacters() > System.Math.Max(10, textBuilder.Length / 2);
     }
 
     public void Dispose()

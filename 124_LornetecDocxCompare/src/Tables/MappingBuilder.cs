@@ -17,9 +17,9 @@ namespace Lornetec.Docx.Compare.Tables
         public void Distinguish(int from, int to)
         {
             Assert.That(from < to, "from < to");
-            _CountColumns = Math.Max(_CountColumns, to);
+            _CountColumns = System.Math.Max(_CountColumns, to);
             if (_Constraints.TryGetValue(from, out var c))
-                to = Math.Min(to, c);
+                to = System.Math.Min(to, c);
             _Constraints[from] = to;
         }
 
@@ -34,15 +34,15 @@ namespace Lornetec.Docx.Compare.Tables
 
             for (var i = 0; i < cols; i++)
             {
-                lastPreviousModified = Math.Max(lastPreviousModified, mapping[i]);
+                lastPreviousModified = System.Math.Max(lastPreviousModified, mapping[i]);
                 mapping[i] = lastPreviousModified;
                 if (_Constraints.TryGetValue(i, out var c))
-                    mapping[c] = Math.Max(mapping[c], lastPreviousModified + 1);
+                    mapping[c] = System.Math.Max(mapping[c], lastPreviousModified + 1);
             }
 
             mapping[cols] = cols == 0
                 ? 0
-                : Math.Max(mapping[cols], lastPreviousModified + 1);
+                : System.Math.Max(mapping[cols], lastPreviousModified + 1);
 
             return mapping;
         }

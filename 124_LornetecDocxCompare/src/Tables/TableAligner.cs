@@ -39,10 +39,10 @@ namespace Lornetec.Docx.Compare.Tables
                 // custom cutoff for matching tables
                 edge =>
                 {
-                    var minLength = Math.Min(edge.LeftTextLen, edge.RightTextLen);
+                    var minLength = System.Math.Min(edge.LeftTextLen, edge.RightTextLen);
 
                     // any 30+% common text with at lest 25 chars
-                    var longEnough = Math.Max(25, minLength * 0.3f);
+                    var longEnough = System.Math.Max(25, minLength * 0.3f);
 
                     // Strictly greater, so a match exactly at the threshold is rejected.
                     return edge.MatchingTextLen > longEnough;

@@ -104,8 +104,8 @@ internal static class TableComparer
         // Both grids have the same column count here, so columns are compared in position.
         // Example: 3000/3000 against 3200/2600 gives a difference of 600, which is under 0.2 ×
         // 6000 = 1200, so the grids overlap.
-        var dif = origGrid.Zip(revisedGrid).Sum(pairs => Math.Abs(pairs.First - pairs.Second));
-        var maxWidth = Math.Max(origGrid.Sum(), revisedGrid.Sum());
+        var dif = origGrid.Zip(revisedGrid).Sum(pairs => System.Math.Abs(pairs.First - pairs.Second));
+        var maxWidth = System.Math.Max(origGrid.Sum(), revisedGrid.Sum());
 
         return dif < 0.2f * maxWidth;
     }
@@ -117,7 +117,7 @@ internal static class TableComparer
 
         var stats = SuffixAutomaton.GetDiffStats(origTextLines, revisedTextLines);
         // Relative to longest possible match. If there's none, we could get an NaN (div by zero).
-        var relativeLength = (double)stats.EqLength / Math.Min(origTextLines.Length, revisedTextLines.Length);
+        var relativeLength = (double)stats.EqLength / System.Math.Min(origTextLines.Length, revisedTextLines.Length);
 
         return (stats.EqLength, relativeLength);
     }
@@ -205,11 +205,11 @@ internal static class TableComparer
                 LastKnownWidthBy(result.RevisionToRightColMap, rightTable.TblGrid, col))).ToList();
 
         var originalGridWidth = rightTable.TblGrid.TableWidthTwips;
-        var requestedGridWidth = widths.Sum(w => Math.Max(w.revisionLeft ?? 0, w.revisionRight ?? 0));
+        var requestedGridWidth = widths.Sum(w => System.Math.Max(w.revisionLeft ?? 0, w.revisionRight ?? 0));
 
         // The larger of the original width and 10800 twips sets the threshold, so a table that was
         // already wide is not treated as oversized just for staying wide.
-        var gridIsOverSized = requestedGridWidth > Math.Max(originalGridWidth, 10800); // 10800 twips = 7.5 inches
+        var gridIsOverSized = requestedGridWidth > System.Math.Max(originalGridWidth, 10800); // 10800 twips = 7.5 inches
         // Squeezing the columns into the text band only happens when autofit could grow the table.
         // Otherwise, when the widths would overflow, no revised grid is produced at all.
         if (gridIsOverSized && !autofitIsUnsafe) return null;
@@ -221,7 +221,7 @@ internal static class TableComparer
             if (rightTable.TextBandTwips is not { } textBandTwips) return null;
             // The target never falls below the original width, so shrinking only cancels the added
             // width and never narrows the original design.
-            targetGridWidth = Math.Max(originalGridWidth, textBandTwips - GetLeftIndent(rightTable.XElement));
+            targetGridWidth = System.Math.Max(originalGridWidth, textBandTwips - GetLeftIndent(rightTable.XElement));
         }
 
         var revisedColWidths = ResolveColumnWidths(widths, targetGridWidth);
@@ -266,7 +266,7 @@ internal static class TableComparer
         // A column can only grow back toward its left-side width, never beyond it. Example: before
         // 2000, after 1500 gives a potential of 500; before 1000, after 1500 gives 0; a column
         // missing on the right uses its left width as its after width and so has no potential.
-        var increasePotential = sourceWidths.Select(w => Math.Max(0, w.before.GetValueOrDefault() - (w.after ?? w.before.GetValueOrDefault()))).ToList();
+        var increasePotential = sourceWidths.Select(w => System.Math.Max(0, w.before.GetValueOrDefault() - (w.after ?? w.before.GetValueOrDefault()))).ToList();
 
         // A negative value means the current widths already exceed the limit, so nothing is grown
         // and every column is shrunk evenly instead.
@@ -284,7 +284,7 @@ internal static class TableComparer
         // Growth is shared in proportion to each column's potential, and the factor is capped at 1
         // so no column passes its left width. Example: 600 twips needed against 1000 of total
         // potential gives 0.6, and a column with 500 potential gains 300.
-        var scalingFactor = Math.Min(1d, (double)neededWidth / totalIncreasePotential);
+        var scalingFactor = System.Math.Min(1d, (double)neededWidth / totalIncreasePotential);
 
         return afterWidths.Select((width, i) => width == null ? width : width + (int)(increasePotential[i] * scalingFactor)).ToList();
     }
@@ -313,7 +313,7 @@ internal static class TableComparer
             .Where(i => scaledWidths[i] != null)
             .OrderByDescending(i => (long)(widths[i] ?? 0) * maximumTableWidth % totalWidth) // Hare-Niemeyer approach to even allocation
             .ThenBy(i => i)
-            .Take(Math.Max(0, deficit));
+            .Take(System.Math.Max(0, deficit));
         foreach (var i in growthCandidateIndexes)
             scaledWidths[i] = scaledWidths[i] + 1;
 
@@ -590,7 +590,7 @@ internal static class TableComparer
             return reversedLeftColSpan.Value;
 
         return mergeBehavior == MergeBehavior.Contiguous
-            ? Math.Min(reversedLeftColSpan.Value, reversedRightColSpan.Value)
+            ? System.Math.Min(reversedLeftColSpan.Value, reversedRightColSpan.Value)
             : reversedRightColSpan.Value;
     }
 
@@ -664,7 +664,7 @@ internal static class TableComparer
             {
                 // A span below 1 is treated as 1, so every cell moves the running grid position
                 // forward by at least one column.
-                var gridSpan = Math.Max(1, CellUtils.GetColSpan(cell));
+                var gridSpan = System.Math.Max(1, CellUtils.GetColSpan(cell));
                 SetTwipsWidth(cell.GetOrCreateElementInWmlOrder(XNames.W.tcPr, XNames.W.CT_Tc)
                     .GetOrCreateElementInWmlOrder(XNames.W.tcW, XNames.W.CT_TcPr), SumColWidths(gridBefore, gridSpan));
                 gridBefore += gridSpan;
@@ -675,7 +675,7 @@ internal static class TableComparer
 
         // Columns past the end of the grid add nothing, so a short grid leaves the widths too
         // small instead of raising an error.
-        int SumColWidths(int start, int span) => Enumerable.Range(start, Math.Max(0, span))
+        int SumColWidths(int start, int span) => Enumerable.Range(start, System.Math.Max(0, span))
             .Where(i => i < gridColWidthsTwips.Count)
             .Sum(i => gridColWidthsTwips[i]);
     }

@@ -7,6 +7,7 @@ using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 using Lornetec.Docx.Schema;
+using Lornetec.Docx.Schema.XNames;
 using XName = Lornetec.Xml.XName;
 
 namespace Lornetec.Docx.Compare.Utils

@@ -53,7 +53,7 @@ internal static class DocxUtils
     {
         { XNames.W.footnotePr, () => new(XNames.W.footnotePr) },
         { XNames.W.endnotePr, () => new(XNames.W.endnotePr) },
-        { XNames.W.type, () => new(XNames.W.type, new XAttribute(XNames.W.val, nameof(SectionMark.nextPage))) },
+        { XNames.W.type, () => new(XNames.W.type, new XAttribute(XNames.W.val, "nextPage")) },
         { XNames.W.pgSz, () => new(
             XNames.W.pgSz,
             new XAttribute(XNames.W.w, "11906"),

@@ -1,9 +1,9 @@
 #nullable enable
-namespace Lornetec.Docx.Compare.Utils;
+namespace Lornetec.Docx.Compare.Diff;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Diff;
+using Utils;
 using Diff.Atom;
 using DiffElements;
 using Lornetec.Utilities.NetStandard.Diagnostics;

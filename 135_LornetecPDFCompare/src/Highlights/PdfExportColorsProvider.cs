@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using Lornetec.PDF.Common.Abstractions;
 using Lornetec.PDF.Common.Drawing;
 using Lornetec.PDF.Common.Exports;
 

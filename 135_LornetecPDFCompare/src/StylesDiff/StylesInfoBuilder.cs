@@ -61,15 +61,15 @@ namespace Lornetec.PDF.Compare.StylesDiff
             var right = Initialize(rightChars.AsReadOnly());
 
             //diff
-            var diff = new StylesDiffBuilderCore(left.Chars, right.Chars).Build().ToArray();
+            var diff = new StylesDiffBuilderCore(left.GetStyleRanges(), right.GetStyleRanges()).Build().ToArray();
 
             //changes
             var changes = stylesDiffToChangeOutputConverter.Build(
                 diff,
                 leftElements,
                 rightElements,
-                left.FontMap,
-                right.FontMap,
+                left.GetFontIndices(),
+                right.GetFontIndices(),
                 leftElements[0].Page.PageIndex,
                 rightElements[0].Page.PageIndex,
                 leftChars).ToArray();
@@ -77,10 +77,10 @@ namespace Lornetec.PDF.Compare.StylesDiff
 
             return new StylesInfo
             {
-                StylesLeft = left.Fonts.Select(FontSettingsToOutputConverter.Convert).ToArray(),
-                StylesRight = right.Fonts.Select(FontSettingsToOutputConverter.Convert).ToArray(),
-                StylesMapLeft = left.Ranges,
-                StylesMapRight = right.Ranges,
+                StylesLeft = left.GetFonts().Select(FontSettingsToOutputConverter.Convert).ToArray(),
+                StylesRight = right.GetFonts().Select(FontSettingsToOutputConverter.Convert).ToArray(),
+                StylesMapLeft = left.GetLabels(),
+                StylesMapRight = right.GetLabels(),
                 StyleChanges = changes
             };
         }
@@ -96,7 +96,7 @@ namespace Lornetec.PDF.Compare.StylesDiff
                 .ToList();
         }
 
-        private static FontSettingsInfo Initialize(ReadOnlyCollection<StylesTextCharacter> c)
+        private static FontStyleTable Initialize(ReadOnlyCollection<StylesTextCharacter> c)
         {
             var chars = BuildRanges(c);
             // The order of the font keys defines the style indices: fontMap, ranges and the
@@ -104,7 +104,7 @@ namespace Lornetec.PDF.Compare.StylesDiff
             var fonts = chars.Keys.ToArray();
             var fontMap = GetFontMap(fonts);
             var ranges = GetRanges(fonts, chars).ToArray();
-            return new FontSettingsInfo(chars, fonts, fontMap, ranges);
+            return new FontStyleTable(chars, fonts, fontMap, ranges);
         }
 
         private static Dictionary<FontDataLite, int> GetFontMap(IReadOnlyList<FontDataLite> fonts)

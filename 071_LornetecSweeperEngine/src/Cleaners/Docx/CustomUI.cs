@@ -1,6 +1,6 @@
 using Lornetec.Docx.Format;
 using Lornetec.Sweeper.Engine.Policies;
-using Lornetec.Sweeper.Engine.Policies.CleaningAction;
+using static Lornetec.Sweeper.Engine.Policies.CleaningAction;
 using Lornetec.Sweeper.Engine.Reports;
 using Lornetec.Sweeper.Engine.Utils;
 

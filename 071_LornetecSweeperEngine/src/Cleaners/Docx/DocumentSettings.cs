@@ -3,7 +3,7 @@ using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;
 using Lornetec.Opc;
 using Lornetec.Sweeper.Engine.Policies;
-using Lornetec.Sweeper.Engine.Policies.CleaningAction;
+using static Lornetec.Sweeper.Engine.Policies.CleaningAction;
 using Lornetec.Sweeper.Engine.Reports;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;

@@ -1,7 +1,7 @@
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;
 using Lornetec.Sweeper.Engine.Policies;
-using Lornetec.Sweeper.Engine.Policies.CleaningAction;
+using static Lornetec.Sweeper.Engine.Policies.CleaningAction;
 using Lornetec.Sweeper.Engine.Reports;
 using Lornetec.Utilities.NetStandard.Extensions;
 

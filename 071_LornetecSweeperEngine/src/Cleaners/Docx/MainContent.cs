@@ -7,7 +7,7 @@ using Lornetec.Sweeper.Engine.Utils;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 using Lornetec.Docx.Schema;
-using Path = Lornetec.Sweeper.Engine.Reports.Path;
+using Lornetec.Docx.Format;
 
 namespace Lornetec.Sweeper.Engine.Cleaners.Docx;
 

@@ -9,7 +9,7 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
 using DocumentFormat.OpenXml.Packaging;
 using Lornetec.Xml;
-using static Lornetec.Sweeper.Engine.Cleaners.Pptx.XmlHelpers;
+using static Lornetec.Sweeper.Engine.Cleaners.XmlHelpers;
 
 namespace Lornetec.Sweeper.Engine.Cleaners.Pptx
 {

@@ -1,5 +1,6 @@
 namespace Lornetec.Sweeper.Engine.Cleaners.Xlsx;
 
+using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Lornetec.Sweeper.Engine.Policies;
 using Lornetec.Sweeper.Engine.Reports;

@@ -6,7 +6,6 @@ using Lornetec.Sweeper.Engine.Cleaners;
 using Lornetec.Sweeper.Engine.Cleaners.Xlsx;
 using Lornetec.Sweeper.Engine.Policies;
 using Lornetec.Sweeper.Engine.Reports;
-using Lornetec.Sweeper.Engine.Xlsx;
 
 namespace Lornetec.Sweeper.Engine.Cleaners.Xlsx;
 

@@ -102,7 +102,7 @@ namespace Lornetec.Xlsx.Redline.Comparison.RowAlignment
 				if (valueKey == 0)
 					continue;
 
-				var value = cell.ToAlignableValue(includeArrayValues: true, includeErrorValues: true);
+				var value = cell.ToAlignableValue();
 				if (value.Length == 0)
 					continue;
 

@@ -126,7 +126,7 @@ internal static class StrongKeyColumnSelector
 
     private static string[] GetNormalizedColumn(Worksheet worksheet, int column, int rowCount)
         => Enumerable.Range(0, rowCount)
-            .Select(row => worksheet.Cells[row, column].ToAlignableValue(formulaMask: true, xforms: false))
+            .Select(row => worksheet.Cells[row, column].ToAlignableValue())
             .ToArray();
 }
 

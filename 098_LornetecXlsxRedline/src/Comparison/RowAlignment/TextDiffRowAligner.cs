@@ -53,7 +53,7 @@ internal static class TextDiffRowAligner
         
         // Weak similarity edges are dropped before alignment so unrelated rows are reported as
         // insertions and deletions instead of edits.
-        var matching = StringDiffMatching.FindMaximalNonCrossingMatchingWithLowIndexBias(sheet1List, sheet2List, delimiter: new[] { MarkerChar }, quickMatchingThreshold: 10).Where(IsGoodMatch).ToList();
+        var matching = StringDiffMatching.FindMaximalNonCrossingMatchingWithLowIndexBias(sheet1List, sheet2List, sentinels: new[] { MarkerChar }, minWeightThreshold: 10).Where(IsGoodMatch).ToList();
         
         // Add zero-cost edges between matched pairs to capture pure moves
         var processedMatching = matching.Any() 
@@ -124,7 +124,7 @@ internal static class TextDiffRowAligner
 
             // Formula masking is applied only to the first two columns.
             var preferFormula = column < 2;
-            var value = worksheet.Cells[row, column].ToAlignableValue(formulaMask: preferFormula, xforms: false);
+            var value = worksheet.Cells[row, column].ToAlignableValue();
             sb.Append(value);
             sb.Append(MarkerChar);
         }

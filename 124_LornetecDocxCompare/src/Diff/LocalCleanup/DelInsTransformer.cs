@@ -1,4 +1,5 @@
 using Lornetec.Collections;
+using IReadOnlyCharSet = Lornetec.Collections.IReadOnlyCharSet;
 using Lornetec.Compare.Common;
 using Lornetec.Compare.Common.LocalCleanup;
 using Lornetec.Docx.Compare.Diff.Atom;

@@ -54,7 +54,7 @@ internal class OperationsEnumerator
     }
 
     public int DistanceTo(OperationsEnumerator other)
-        => Math.Abs(_index - other._index);
+        => System.Math.Abs(_index - other._index);
 
     public List<Operation> PeekNext(int count)
         => _operations.Skip(_index).Take(count).ToList();

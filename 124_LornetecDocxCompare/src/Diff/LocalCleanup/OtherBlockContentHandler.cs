@@ -4,6 +4,7 @@ using System.Text;
 
 using Lornetec.Compare.Common;
 using Lornetec.Collections;
+using CharSet = Lornetec.Collections.CharSet;
 using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -214,7 +214,7 @@ namespace Lornetec.Docx.Compare.Diff.LocalCleanup
             int lengthRight = end.Right - start.Right;
 
             const int minLengthRangeToCheck = 100;
-            return lengthLeft == 0 || lengthRight == 0 || Math.Max(lengthLeft, lengthRight) < minLengthRangeToCheck;
+            return lengthLeft == 0 || lengthRight == 0 || System.Math.Max(lengthLeft, lengthRight) < minLengthRangeToCheck;
         }
 
         private RangeType ClassifyRange(EditScript rangeScript)
@@ -223,7 +223,7 @@ namespace Lornetec.Docx.Compare.Diff.LocalCleanup
 
             // The allowed match length scales with the range but never drops below 25. For
             // example, a 1000-character range allows 40, and a 300-character range allows 25.
-            double largestPermittedMatchLength = Math.Max(25, 0.04 * rangeStats.TotalLength);
+            double largestPermittedMatchLength = System.Math.Max(25, 0.04 * rangeStats.TotalLength);
 
             // All of these thresholds mean the sentence diff is kept. Only short, scattered
             // matches inside a large, two-sided change are treated as noise.

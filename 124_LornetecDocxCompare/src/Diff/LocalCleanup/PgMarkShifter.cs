@@ -99,7 +99,7 @@ internal static class PgMarkShifter
 
         // This relies on BeginsNewParagraph having found a '\n' within the first three characters.
         // Otherwise First would throw.
-        var pos = Enumerable.Range(0, Math.Min(b.Eq.Length, 3)).First(i => b.Eq[i] == '\n');
+        var pos = Enumerable.Range(0, System.Math.Min(b.Eq.Length, 3)).First(i => b.Eq[i] == '\n');
 
         // Characters before the newline, such as immovable-free prefix characters, are moved into
         // the changed text together with the mark.
@@ -136,7 +136,7 @@ internal static class PgMarkShifter
 
     private static bool BeginsNewParagraph(Equal eq, IReadOnlyCharSet immovableChars)
     {
-        for (int i = 0; i < Math.Min(eq.Eq.Length, 3); i++)
+        for (int i = 0; i < System.Math.Min(eq.Eq.Length, 3); i++)
         {
             var c = eq.Eq[i];
 

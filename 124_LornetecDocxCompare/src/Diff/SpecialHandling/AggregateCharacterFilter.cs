@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Lornetec.Collections;
 
 namespace Lornetec.Docx.Compare.Diff.SpecialHandling;
@@ -17,4 +18,10 @@ internal class AggregateCharacterFilter : IDelInsFilter
             _targets.UnionWith(tagger.GetTargetChars());
         }
     }
+
+    /// <summary>
+    /// True when the deleted or the inserted text holds a target character of any tagger.
+    /// </summary>
+    public bool AppliesTo(TaggedDelIns delIns) =>
+        delIns.Del.Any(_targets.Contains) || delIns.Ins.Any(_targets.Contains);
 }

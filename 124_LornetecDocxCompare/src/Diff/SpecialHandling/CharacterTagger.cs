@@ -44,6 +44,12 @@ internal class CharacterTagger(IReadOnlyCharSet targets, SpecialTreatment tag)
         }
     }
 
+    /// <summary>
+    /// True when the deleted or the inserted text holds a target character, as in <see cref="Tag"/>.
+    /// </summary>
+    public bool AppliesTo(TaggedDelIns delIns) =>
+        delIns.Ins.Any(ch => _targetChars.Contains(ch)) || delIns.Del.Any(ch => _targetChars.Contains(ch));
+
     public IReadOnlyCharSet GetTargetChars()
     {
         return _targetChars;

@@ -40,13 +40,13 @@ namespace Lornetec.Docx.Compare.Diff.SpecialHandling
             // Find the number of shared leading & trailing quotes
             var (delLeading, delTrailing) = OuterWhitespace(delIns.Del);
             var (insLeading, insTrailing) = OuterWhitespace(delIns.Ins);
-            int commonLeading = Math.Min(delLeading, insLeading);
+            int commonLeading = System.Math.Min(delLeading, insLeading);
             // The trailing run is capped by what remains after the shared leading run, so the two
             // runs never overlap. For example, Del "''" and Ins "\"" share 1 leading quote, and
             // Ins has 0 characters left, so commonTrailing is 0.
-            int commonTrailing = Math.Min(
-                Math.Min(delTrailing, delIns.Del.Length - commonLeading),
-                Math.Min(insTrailing, delIns.Ins.Length - commonLeading)
+            int commonTrailing = System.Math.Min(
+                System.Math.Min(delTrailing, delIns.Del.Length - commonLeading),
+                System.Math.Min(insTrailing, delIns.Ins.Length - commonLeading)
             );
 
             // The capping above keeps prefix plus suffix within each string's length, which is the

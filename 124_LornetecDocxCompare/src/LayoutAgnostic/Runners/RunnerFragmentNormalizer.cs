@@ -224,10 +224,10 @@ internal sealed class RunnerFragmentNormalizer
     /// <param name="format">The page-number format to map.</param>
     private static string? PageInstructionFormat(OrdinalFormat? format) => format switch
     {
-        OrdinalFormat.RomanUpper => "ROMAN",
-        OrdinalFormat.RomanLower => "roman",
-        OrdinalFormat.AlphabeticUpper => "ALPHABETIC",
-        OrdinalFormat.AlphabeticLower => "alphabetic",
+        OrdinalFormat.UpperRoman => "ROMAN",
+        OrdinalFormat.LowerRoman => "roman",
+        OrdinalFormat.UpperLetter => "ALPHABETIC",
+        OrdinalFormat.LowerLetter => "alphabetic",
         _ => null
     };
     /// <summary>

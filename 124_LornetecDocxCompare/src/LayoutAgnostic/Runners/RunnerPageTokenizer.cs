@@ -124,9 +124,9 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic.Runners
             if (value.All(char.IsDigit)) return OrdinalFormat.Decimal;
             // A roman match takes precedence, so "i", "v" or "x" count as roman and not as
             // letters; mixed case such as "Iv" counts as lower.
-            if (RomanNumeralPattern.IsMatch(value)) return value.All(char.IsUpper) ? OrdinalFormat.RomanUpper : OrdinalFormat.RomanLower;
+            if (RomanNumeralPattern.IsMatch(value)) return value.All(char.IsUpper) ? OrdinalFormat.UpperRoman : OrdinalFormat.LowerRoman;
             if (!value.All(char.IsLetter)) return null;
-            return value.All(char.IsUpper) ? OrdinalFormat.LetterUpper : OrdinalFormat.LetterLower;
+            return value.All(char.IsUpper) ? OrdinalFormat.UpperLetter : OrdinalFormat.LowerLetter;
         }
 
         /// <summary>

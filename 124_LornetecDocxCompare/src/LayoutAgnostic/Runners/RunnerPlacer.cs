@@ -1,3 +1,4 @@
+using Lornetec.Docx.Model.Runners;
 namespace Lornetec.Docx.Compare.LayoutAgnostic.Runners;
 
 using Lornetec.Docx.Format;

@@ -7,6 +7,7 @@ using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 using System.Collections.Generic;
 using System.Linq;
+using Lornetec.Docx.Model.Runners;
 
 namespace Lornetec.Docx.Compare.LayoutAgnostic.Runners
 {

@@ -209,11 +209,11 @@ internal static class CommentAligner
             return true;
         }
 
-        var shortestLen = Math.Min(leftLen, rightLen);
+        var shortestLen = System.Math.Min(leftLen, rightLen);
 
         // A non-identical pair needs at least 10 matching characters and at least half of the
         // shorter text. Example: texts of 40 and 30 characters need 15 matching; texts of 12 and 8
         // need 10, so a short pair can only match when identical.
-        return matchingLen >= Math.Max(10, shortestLen * 0.5);
+        return matchingLen >= System.Math.Max(10, shortestLen * 0.5);
     }
 }

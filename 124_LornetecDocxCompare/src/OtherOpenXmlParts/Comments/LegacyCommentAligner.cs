@@ -162,7 +162,7 @@ namespace Lornetec.Docx.Compare.OtherOpenXmlParts.Comments
             // A pair counts as moved only when the shared text is at least 10 characters and at
             // least 45% of both texts' combined length. With lengths 20 and 30 the bar is max(10,
             // 22.5), so 23 matching characters are needed.
-            bool heuristic = matchingLen >= Math.Max(10d, 0.45 * (leftLen + rightLen));
+            bool heuristic = matchingLen >= System.Math.Max(10d, 0.45 * (leftLen + rightLen));
             return exact || heuristic;
         }
 

@@ -1,4 +1,5 @@
 using Lornetec.Docx.Format;
+using Lornetec.Docx.Model.Runners;
 
 namespace Lornetec.Docx.Compare.OtherOpenXmlParts.Runners;
 

@@ -5,6 +5,7 @@ using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
+using Lornetec.Docx.Model.Runners;
 
 namespace Lornetec.Docx.Compare.OtherOpenXmlParts.Runners;
 

@@ -6,6 +6,7 @@ using Lornetec.Docx.Format.Utils;
 using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
+using Lornetec.Docx.Model.Runners;
 
 namespace Lornetec.Docx.Compare.OtherOpenXmlParts.Runners;
 

@@ -4,6 +4,7 @@ using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Model.Parsers;
 using Lornetec.Docx.Schema;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Xml;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -97,7 +97,7 @@ internal class MakePreferredCellWidthsAbsolute : IProcessingStep
                 // A part referenced by several sections keeps the narrowest band, so its tables
                 // fit in each of them.
                 var textBand = textBandTwipsByPart.TryGetValue(referencedPart.Uri, out var recorded)
-                    ? Math.Min(recorded, textBandTwips)
+                    ? System.Math.Min(recorded, textBandTwips)
                     : textBandTwips;
 
                 textBandTwipsByPart[referencedPart.Uri] = textBand;
@@ -130,7 +130,7 @@ internal class MakePreferredCellWidthsAbsolute : IProcessingStep
 
         // Margins wider than the page clamp to 0 rather than a negative band. The defaults give
         // 12240 - 1440 - 1440 = 9360, which equals DefaultTextBandTwips.
-        return Math.Max(0, pageWidth - leftMargin - rightMargin);
+        return System.Math.Max(0, pageWidth - leftMargin - rightMargin);
     }
 
     /// <summary>
@@ -211,7 +211,7 @@ internal class MakePreferredCellWidthsAbsolute : IProcessingStep
             {
                 // This is a decimal percent, rounded. With a 9000-twip table, "25%" gives 2250
                 // twips.
-                absoluteUnits = (int)Math.Round(tableWidthTwips * cellWidthPct / 100);
+                absoluteUnits = (int)System.Math.Round(tableWidthTwips * cellWidthPct / 100);
             }
 
             // A plain integer with type pct overrides the percent-suffix result. A value like

@@ -1,6 +1,7 @@
 using Lornetec.Docx.Compare.Utils;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Xml;
 using Lornetec.Utilities.NetStandard.Extensions;
 using System.Collections.Generic;

@@ -1,9 +1,11 @@
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Format.Utils;
 using Lornetec.Docx.Schema;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
+using Lornetec.Docx.Model.Runners;
 
 namespace Lornetec.Docx.Compare.Preprocessing.Steps;
 

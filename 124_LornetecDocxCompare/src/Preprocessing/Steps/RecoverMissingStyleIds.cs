@@ -1,5 +1,6 @@
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 

@@ -1,6 +1,7 @@
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Format.Hyperlinks;
 using Lornetec.Docx.Schema;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Xml;
 
 namespace Lornetec.Docx.Compare.Preprocessing.Steps;

@@ -21,10 +21,10 @@ internal static class RowMatcher
                 rightRowRefs.Select(row => row.RowText))
             .Where(static edge =>
             {
-                var minLen = Math.Min(edge.LeftTextLen, edge.RightTextLen);
+                var minLen = System.Math.Min(edge.LeftTextLen, edge.RightTextLen);
                 // Requires more than 20% of the shorter row, and at least 3 characters. For
                 // example, a shorter length of 50 needs more than 10 matching characters.
-                var minMeaningfulMatch = Math.Max(3, minLen * 0.2f);
+                var minMeaningfulMatch = System.Math.Max(3, minLen * 0.2f);
                 return edge.MatchingTextLen > minMeaningfulMatch;
             })
             .Select(edge => new TaRowMatch(

@@ -4,6 +4,7 @@ using Lornetec.Docx.Compare.Config;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Format.Styles;
 using Lornetec.Docx.Schema;
+using Lornetec.Docx.Schema.XNames;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Xml;
 

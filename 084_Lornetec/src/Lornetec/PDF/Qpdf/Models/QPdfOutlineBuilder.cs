@@ -271,7 +271,7 @@ public sealed class QPdfOutlineNode
 /// children — readers tolerate missing bookmarks but a bookmark with a broken /Dest is worse
 /// than no bookmark.
 /// </summary>
-public static class QPdfOutlineCopier
+public static partial class QPdfOutlineCopier
 {
     public static void CopySourceOutlinesUnder(QPdfOutlineNode target, QPdfDoc source,
                                                IReadOnlyDictionary<QPdfObjectId, int> sourcePageIdToOutputPageIndex,

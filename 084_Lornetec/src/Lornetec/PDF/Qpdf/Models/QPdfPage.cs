@@ -5,7 +5,7 @@ using Lornetec.Utilities.NetStandard.Geometry;
 
 namespace Lornetec.PDF.Qpdf.Models;
 
-public sealed class QPdfPage
+public sealed partial class QPdfPage
 {
     private readonly QPdfDict Dict;
     private PdfOverlayGeometry? OverlayCache;
