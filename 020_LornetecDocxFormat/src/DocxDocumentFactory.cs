@@ -7,6 +7,11 @@ namespace Lornetec.Docx.Format
         private readonly DocxOpenOptions _options;
         private readonly IOpcDiagnosticsObserver _observer;
 
+        internal DocxDocumentFactory()
+            : this(new DocxOpenOptions(), null)
+        {
+        }
+
         internal DocxDocumentFactory(DocxOpenOptions options, IOpcDiagnosticsObserver observer)
         {
             _options = options;
@@ -17,7 +22,7 @@ namespace Lornetec.Docx.Format
         /// A per-call options value wins over the factory default; the observer overload is used
         /// only when an observer was supplied.
         /// </summary>
-        public DocxDocument Open(string filename, bool isEditable, DocxOpenOptions options = null)
+        public DocxDocument Open(string filename, bool isEditable = true, DocxOpenOptions options = null)
         {
             if (_observer != null)
                 return DocxDocument.Open(filename, isEditable, options ?? _options, _observer);

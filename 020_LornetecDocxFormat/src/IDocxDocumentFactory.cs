@@ -5,5 +5,5 @@ namespace Lornetec.Docx.Format;
 /// </summary>
 internal interface IDocxDocumentFactory
 {
-    DocxDocument Open(string filename, bool isEditable, DocxOpenOptions? options = null);
+    DocxDocument Open(string filename, bool isEditable = true, DocxOpenOptions? options = null);
 }

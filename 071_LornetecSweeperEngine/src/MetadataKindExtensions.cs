@@ -12,8 +12,8 @@ public static class MetadataKindExtensions
     public static bool IsTrackedChanges(this MetadataKind kind)
     {
         return kind == MetadataKind.TrackedChanges ||
-            kind == MetadataKind.TrackedInsertions ||
-            kind == MetadataKind.TrackedDeletions;
+            kind == MetadataKind.TrackedChangesAuthor ||
+            kind == MetadataKind.TrackedChangesDate;
     }
 
     /// <summary>
@@ -25,9 +25,9 @@ public static class MetadataKindExtensions
         // Only the three Office comment kinds count; any other kind falls through to false.
         switch (kind)
         {
-            case MetadataKind.MsOfficeComments:
-            case MetadataKind.MsOfficeCommentsAuthor:
-            case MetadataKind.MsOfficeCommentsTimes:
+            case MetadataKind.Comments:
+            case MetadataKind.CommentsAuthor:
+            case MetadataKind.CommentsDate:
                 return true;
         }
         return false;

@@ -114,11 +114,11 @@ internal sealed class DocxComparerCore
     private readonly ITimeService _timeService;
     private readonly DocxReporting _docxReporting;
 
-    private readonly TmpF.IDocxDocumentFactory _documentFactory;
+    private readonly Format.IDocxDocumentFactory _documentFactory;
 
     public DocxComparerCore(ITimeService timeService,
         DocxReporting docxReporting,
-        TmpF.IDocxDocumentFactory? documentFactory = null)
+        Format.IDocxDocumentFactory? documentFactory = null)
     {
         _timeService = timeService;
         _docxReporting = docxReporting;

@@ -56,10 +56,10 @@ namespace Lornetec.PDF.Compare
                 rightTextElements
             ).ToArray();
             EditWithLabeledTextElements[] left = result.SelectMany(
-                op => InsertDeleteEquals(op, Side.LEFT)
+                op => InsertDeleteEquals(op, Side.Left)
             ).ToArray();
             EditWithLabeledTextElements[] right = result.SelectMany(
-                op => InsertDeleteEquals(op, Side.RIGHT)
+                op => InsertDeleteEquals(op, Side.Right)
             ).ToArray();
             return (left, right);
         }
@@ -71,9 +71,9 @@ namespace Lornetec.PDF.Compare
             Paragraph paragraph = null;
             bool isFirst = true;
             ReadOnlyCollection<LabeledTextElement> sideTextElements =
-                side == Side.LEFT ? operation.LeftTextElements : operation.RightTextElements;
+                side == Side.Left ? operation.LeftTextElements : operation.RightTextElements;
             ReadOnlyCollection<LabeledTextElement> otherTextElements =
-                side == Side.LEFT ? operation.RightTextElements : operation.LeftTextElements;
+                side == Side.Left ? operation.RightTextElements : operation.LeftTextElements;
 
             // A new edit starts whenever the page or paragraph object changes, compared by
             // reference. This gives one edit per contiguous page and paragraph run.
@@ -109,9 +109,9 @@ namespace Lornetec.PDF.Compare
             // Materialised so each side's grouping runs once. The merge below expects group keys
             // in ascending operation order.
             IEnumerable<IGrouping<int, LabeledTextElement>> leftGroups =
-                GetEditsByOperationIndex(operations, Side.LEFT, leftTextElements).ToArray();
+                GetEditsByOperationIndex(operations, Side.Left, leftTextElements).ToArray();
             IEnumerable<IGrouping<int, LabeledTextElement>> rightGroups =
-                GetEditsByOperationIndex(operations, Side.RIGHT, rightTextElements).ToArray();
+                GetEditsByOperationIndex(operations, Side.Right, rightTextElements).ToArray();
 
             using IEnumerator<IGrouping<int, LabeledTextElement>> leftEnumerator = leftGroups.GetEnumerator();
             using IEnumerator<IGrouping<int, LabeledTextElement>> rightEnumerator = rightGroups.GetEnumerator();
@@ -157,9 +157,9 @@ namespace Lornetec.PDF.Compare
             // otherwise Del on the left and Ins on the right. Text elements are laid end to end by
             // their text length, so both sequences cover the same span of characters.
             IEnumerable<Range<int, int>> operationGroups = operations.Indexed()
-                .ToRanges(element => element.Value.Op == Op.Equal
+                .ToRanges(element => element.Value.Op == Op.Eq
                     ? element.Value.Eq.Length
-                    : (side == Side.LEFT ? element.Value.Del : element.Value.Ins).Length,
+                    : (side == Side.Left ? element.Value.Del : element.Value.Ins).Length,
                           element => element.Index);
             IEnumerable<Range<int, LabeledTextElement>> textElementGroups = textElements.ToRanges(
                 textElement => textElement.TextElement.Length
@@ -230,9 +230,9 @@ namespace Lornetec.PDF.Compare
         /// </summary>
         private static MoveCapableEditType GetType(Op op, Side side){
             return op switch {
-                (Op.Delete) => (side == Side.LEFT ? MoveCapableEditType.Delete : MoveCapableEditType.Insert),
-                (Op.Equal) => MoveCapableEditType.Equal,
-                (Op.Move) => (side == Side.LEFT ? MoveCapableEditType.Move : MoveCapableEditType.MoveTarget),
+                (Op.DelIns) => (side == Side.Left ? MoveCapableEditType.Delete : MoveCapableEditType.Insert),
+                (Op.Eq) => MoveCapableEditType.Equal,
+                (Op.Move) => (side == Side.Left ? MoveCapableEditType.Move : MoveCapableEditType.MoveTarget),
                 _ => throw new ArgumentOutOfRangeException(nameof(op), op, null)
             };
         }

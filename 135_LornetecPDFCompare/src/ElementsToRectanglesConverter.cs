@@ -76,25 +76,25 @@ namespace Lornetec.PDF.Compare
                 .Select(lte => lte.Line?.Bottom)
                 .WhereNotNull()
                 .Cast<float>()
-                .MaxOrDefault();
+                .MaxOrDefault() ?? 0f;
 
             var minLeftEdge = block
                 .Select(lte => lte.Line?.Top)
                 .WhereNotNull()
                 .Cast<float>()
-                .MinOrDefault();
+                .MinOrDefault() ?? 0f;
 
             var minTopEdge = block
                 .Select(x => x.TextElement.HighlightRegion?.UnrotatedRectangle.Left)
                 .WhereNotNull()
                 .Cast<float>()
-                .MinOrDefault();
+                .MinOrDefault() ?? 0f;
 
             var maxBottomEdge = block
                 .Select(x => x.TextElement.HighlightRegion?.UnrotatedRectangle.Right)
                 .WhereNotNull()
                 .Cast<float>()
-                .MaxOrDefault();
+                .MaxOrDefault() ?? 0f;
 
             // Arguments are left, right, top, bottom, matching the FromEdges call in Fixup.
             var bounds = Rectangle.FromEdges(

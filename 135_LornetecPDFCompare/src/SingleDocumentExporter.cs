@@ -79,7 +79,7 @@ namespace Lornetec.PDF.Compare
                 // A move-linked edit is shown as a move only when the move has no inner edits;
                 // otherwise it falls back to a plain delete.
                 var type = c.IsMoveLinkedDelIns && !MovesUtils.CheckIfMoveHasInnerEdits(c, moves)
-                    ? MoveCapableEditType.MoveSource
+                    ? MoveCapableEditType.Move
                     : MoveCapableEditType.Delete;
                 var text = type == MoveCapableEditType.Delete ? $"DELETED: [{c.LeftText}]" : CreateMoveMarkText(c, moves);
                 var color = colorsProvider.ResolveAnnotationsColor(type);

@@ -205,7 +205,7 @@ namespace Aspose.Slides
 
         public ISlideCollection Slides => _slides;
         public IMasterSlideCollection Masters => _masters;
-        public ISlideSize SlideSize => new Size(this);
+        public ISlideSize SlideSize => new SlideSizeView(this);
         public IProtectionManager ProtectionManager { get; } = new Protection();
 
         public int FirstSlideNumber => Document is null ? 1 : Part.Presentation.FirstSlideNum?.Value ?? 1;
@@ -251,7 +251,7 @@ namespace Aspose.Slides
             _buffer?.Dispose();
         }
 
-        private sealed class Size(Presentation presentation) : ISlideSize
+        private sealed class SlideSizeView(Presentation presentation) : ISlideSize
         {
             public SizeF Size
             {

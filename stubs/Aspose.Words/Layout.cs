@@ -252,9 +252,24 @@ namespace Aspose.Words
 
         internal int PageCount => this.page;
 
+        private readonly List<Aspose.Words.Notes.Footnote> endnotes = new();
+
+        private void VisitEndnotes()
+        {
+            foreach (var endnote in this.endnotes)
+            {
+                int start = this.page;
+                foreach (var child in endnote.Children) this.Visit(child);
+                this.Pages[endnote] = (start, this.page);
+            }
+
+            this.endnotes.Clear();
+        }
+
         internal static PageLayout Build(Document doc)
         {
             var layout = new PageLayout();
+            bool endOfSection = doc.EndnoteOptions.Position == Aspose.Words.Notes.EndnotePosition.EndOfSection;
             int start = layout.page;
             bool first = true;
             foreach (var section in doc.Sections)
@@ -264,8 +279,11 @@ namespace Aspose.Words
                 first = false;
                 int sectionStart = layout.page;
                 layout.Visit(section.Body);
+                if (endOfSection) layout.VisitEndnotes();
                 layout.Pages[section] = (sectionStart, layout.page);
             }
+
+            layout.VisitEndnotes();
 
             layout.Pages[doc] = (start, layout.page);
             return layout;
@@ -288,8 +306,12 @@ namespace Aspose.Words
             int start = this.page;
             switch (node)
             {
+                case Aspose.Words.Notes.Footnote { FootnoteType: Aspose.Words.Notes.FootnoteType.Endnote } endnote:
+                    // An endnote's body sits at the end of its section or of the document.
+                    this.endnotes.Add(endnote);
+                    break;
                 case CompositeNode composite:
-                    // A note's body sits on the page of its reference.
+                    // A footnote's body sits on the page of its reference.
                     foreach (var child in composite.Children) this.Visit(child);
                     if (node is Paragraph) this.content = true;
                     break;

@@ -1,4 +1,3 @@
-using Aspose.Slides;
 
 namespace LibraryMarker
 {

@@ -80,7 +80,7 @@ internal static class RedactionBoxes{
 		// centred.
 		var baseline=(label.Y0+label.Y1)/2-metrics.CapHeight/2;
 
-		StringBuilder ops=new(Colour(style.LabelColour)).Append('\n');
+		StringBuilder ops=new StringBuilder(Colour(style.LabelColour)).Append('\n');
 		using var iterator=path.CreateRawIterator();
 		var points=new SKPoint[4];
 		var previous=new SKPoint();

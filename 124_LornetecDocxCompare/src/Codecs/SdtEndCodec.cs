@@ -35,11 +35,11 @@ namespace Lornetec.Docx.Compare.Codecs
             Stack<IReadOnlyXElement> ancestors,
             IReadOnlyDocxPart part
         ) =>
-            element.GetSdtLevel() switch
+            SdtUtils.GetSdtLevel(element) switch
             {
-                SdtLevel.RunLevel => sdtEndRunCodec.Encode(codecCore, element, ancestors, part),
-                SdtLevel.BlockLevel => sdtEndBlockCodec.Encode(codecCore, element, ancestors, part),
-                _ => throw new InvalidCaseException(element.GetSdtLevel())
+                SdtLevel.Run => sdtEndRunCodec.Encode(codecCore, element, ancestors, part),
+                SdtLevel.Block => sdtEndBlockCodec.Encode(codecCore, element, ancestors, part),
+                _ => throw new InvalidCaseException(SdtUtils.GetSdtLevel(element))
             };
 
         public IEnumerable<IDiffElement> Decode(

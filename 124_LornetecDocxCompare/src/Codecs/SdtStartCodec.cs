@@ -35,11 +35,11 @@ namespace Lornetec.Docx.Compare.Codecs
             Stack<IReadOnlyXElement> ancestors,
             IReadOnlyDocxPart part
         ) =>
-            element.GetSdtLevel() switch
+            SdtUtils.GetSdtLevel(element) switch
             {
-                SdtLevel.RunLevel => sdtStartRunCodec.Encode(codecCore, element, ancestors, part),
-                SdtLevel.BlockLevel => sdtStartBlockCodec.Encode(codecCore, element, ancestors, part),
-                _ => throw new InvalidCaseException(element.GetSdtLevel())
+                SdtLevel.Run => sdtStartRunCodec.Encode(codecCore, element, ancestors, part),
+                SdtLevel.Block => sdtStartBlockCodec.Encode(codecCore, element, ancestors, part),
+                _ => throw new InvalidCaseException(SdtUtils.GetSdtLevel(element))
             };
 
         public IEnumerable<IDiffElement> Decode(

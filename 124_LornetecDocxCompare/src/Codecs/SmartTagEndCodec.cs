@@ -15,6 +15,11 @@ namespace Lornetec.Docx.Compare.Codecs
     /// </summary>
     internal class SmartTagEndCodec : SdtMarkerCodecBase, IXElementCodec
     {
+        public SmartTagEndCodec(SpecialCharacterManager characterManager)
+            : base(characterManager, DR.smartTagEnd)
+        {
+        }
+
         public override IEnumerable<IDiffElement> Decode(
             XElementCodecCore codecCore,
             IEnumerable<IDifferenceAtom> dAtoms,

@@ -15,6 +15,11 @@ namespace Lornetec.Docx.Compare.Codecs
     /// </summary>
     internal class SmartTagStartCodec : SdtMarkerCodecBase, IXElementCodec
     {
+        public SmartTagStartCodec(SpecialCharacterManager characterManager)
+            : base(characterManager, DR.smartTagStart)
+        {
+        }
+
         public override IEnumerable<IDiffElement> Decode(
             XElementCodecCore codecCore,
             IEnumerable<IDifferenceAtom> dAtoms,

@@ -250,7 +250,7 @@ internal static class TableComparer
     {
         var compat = settings?.Element(XNames.W.compat);
         // Only growAutofit that is present and not turned off can make autofit unsafe.
-        if (compat is null || compat.Element(XNames.W.growAutofit).CtOnOffToBool() == false)
+        if (compat is null || Conversions.CtOnOffToBool(compat.Element(XNames.W.growAutofit)) == false)
             return false;
 
         // A compatibilityMode above 14 makes autofit safe. A missing or unparsable mode is treated

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.PDF.Common.Drawing;
+using Path = Lornetec.PDF.Common.Drawing.Path;
 using Lornetec.PDF.Common.Exports;
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.PDF.Compare.Changes;
@@ -81,8 +82,8 @@ namespace Lornetec.PDF.Compare.Highlights
                 // Any kind other than Delete, here only Insert, takes the inserted colour.
                 return c.Kind switch
                 {
-                    Change.ChangeKind.Delete => ExportHighlightKind.MoveDeleted,
-                    _ => ExportHighlightKind.MoveInserted
+                    Change.ChangeKind.Delete => ExportHighlightKind.MoveFrom,
+                    _ => ExportHighlightKind.MoveTo
                 };
             }
             else
@@ -97,12 +98,12 @@ namespace Lornetec.PDF.Compare.Highlights
 
         private PdfHighlightPath CreateOldPath(Change c)
         {
-            return CreatePath(c.LeftRegion, ExportHighlightKind.ReplaceDeleted);
+            return CreatePath(c.LeftRegion, ExportHighlightKind.ReplaceDelete);
         }
 
         private PdfHighlightPath CreateNewPath(Change c)
         {
-            return CreatePath(c.RightRegion, ExportHighlightKind.ReplaceInserted);
+            return CreatePath(c.RightRegion, ExportHighlightKind.ReplaceInsert);
         }
 
         private PdfHighlightPath CreatePath(

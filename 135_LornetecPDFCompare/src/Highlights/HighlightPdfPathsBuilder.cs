@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.PDF.Common.Drawing;
+using Path = Lornetec.PDF.Common.Drawing.Path;
 using Lornetec.PDF.Common.Exports;
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.PDF.Compare.Changes;
@@ -56,14 +57,14 @@ namespace Lornetec.PDF.Compare.Highlights
                     case Change.ChangeKind.Delete:
                         // Deletions exist only in the old document, so they are skipped when
                         // building the new side.
-                        if (side == Side.OldDoc)
+                        if (side == Side.Left)
                         {
                             paths.Add(BuildDeleteHighlightPath(change));
                         }
 
                         break;
                     case Change.ChangeKind.Insert:
-                        if (side == Side.NewDoc)
+                        if (side == Side.Right)
                         {
                             paths.Add(BuildInsertHighlightPath(change));
                         }
@@ -72,12 +73,12 @@ namespace Lornetec.PDF.Compare.Highlights
                     case Change.ChangeKind.Replace:
                         // A replacement is drawn on both sides, with the deleted region on the old
                         // side and the inserted region on the new side.
-                        if (side == Side.OldDoc)
+                        if (side == Side.Left)
                         {
                             var replaceDelete = BuildReplaceDeleteHighlightPath(change);
                             paths.Add(replaceDelete);
                         }
-                        else if (side == Side.NewDoc)
+                        else if (side == Side.Right)
                         {
                             var replaceInsert = BuildReplaceInsertHighlightPath(change);
                             paths.Add(replaceInsert);
@@ -135,8 +136,8 @@ namespace Lornetec.PDF.Compare.Highlights
             if (c.IsMoveLinkedDelIns && !_forceVanillaExport)
             {
                 return c.Kind == Change.ChangeKind.Delete
-                    ? ExportHighlightKind.MoveDelete
-                    : ExportHighlightKind.MoveInsert;
+                    ? ExportHighlightKind.MoveFrom
+                    : ExportHighlightKind.MoveTo;
             }
 
             return c.Kind == Change.ChangeKind.Delete ? ExportHighlightKind.Delete : ExportHighlightKind.Insert;

@@ -39,10 +39,10 @@ namespace Lornetec.PDF.Compare.Highlights
                 case ExportHighlightKind.ReplaceInsert:
                     return FillSettings(PickValue(() => _customColors?.ReplaceInsert,
                         () => PdfExportDefaultColorPalette.InsertHighlightColor));
-                case ExportHighlightKind.MoveDelete:
+                case ExportHighlightKind.MoveFrom:
                     return FillSettings(PickValue(() => _customColors?.MoveFrom,
                         () => PdfExportDefaultColorPalette.MoveHighlightColor));
-                case ExportHighlightKind.MoveInsert:
+                case ExportHighlightKind.MoveTo:
                     return FillSettings(PickValue(() => _customColors?.MoveTo,
                         () => PdfExportDefaultColorPalette.MoveHighlightColor));
                 default:

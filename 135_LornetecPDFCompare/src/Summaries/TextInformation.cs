@@ -1,4 +1,5 @@
 using System;
+using Lornetec.Utilities.NetStandard.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;

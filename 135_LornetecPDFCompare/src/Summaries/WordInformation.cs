@@ -1,4 +1,5 @@
 using System;
+using Lornetec.Utilities.NetStandard.Extensions;
 using System.Runtime.Serialization;
 using Lornetec.Json;
 using Lornetec.PDF.Compare.Changes;

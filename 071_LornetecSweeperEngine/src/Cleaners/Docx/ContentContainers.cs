@@ -6,7 +6,6 @@ using Lornetec.Sweeper.Engine.Utils;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Xml;
 using System.Diagnostics;
-using XNames = Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Sweeper.Engine.Cleaners.Docx;
 

@@ -11,11 +11,15 @@ using Lornetec.Xml;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using System.Linq;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Sweeper.Engine.Cleaners.Docx
 {
+    // The TextStyling class below is an earlier copy of TextStyling.cs and stays out of the build;
+    // this file adds TextStylingExtensions.
+#if TEXTSTYLING_EARLIER_COPY
     /// <summary>
     /// A <see cref="IStep"/> that detects information in a document that has been
     /// styled to effectively conceal it.
@@ -287,6 +291,7 @@ namespace Lornetec.Sweeper.Engine.Cleaners.Docx
             RemoveTextOnly = 2,
         }
     }
+#endif
 
     internal static class TextStylingExtensions
     {

@@ -11,6 +11,9 @@ using Lornetec.Xml;
 
 namespace Lornetec.Sweeper.Engine.Cleaners.Pdf
 {
+  // Inside the namespace block so it wins over the Lornetec.PDF namespace.
+  using PDF = Lornetec.Sweeper.Engine.Schema.Xmp.PDF;
+
   internal class XmpMetadata : IStep
   {
     static readonly MetadataEntry CorruptedMetadata = new MetadataEntry.Unclassified("XMP", "Corrupted/unreadable XMP metadata");

@@ -218,7 +218,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic.Runners
                 XElement? sectPr = sections[position].SectPr;
                 if (sectPr is not null)
                 {
-                    return sectPr.Element(XNames.W.titlePg).CtOnOffToBool();
+                    return Conversions.CtOnOffToBool(sectPr.Element(XNames.W.titlePg));
                 }
             }
 
@@ -233,7 +233,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic.Runners
         public static bool HasEvenAndOddHeaders(DocxDocument document)
         {
             // A missing settings part or root counts as no even/odd distinction.
-            return document.MainDocxPart.Settings?.XRoot?.Element(XNames.W.evenAndOddHeaders).CtOnOffToBool() ?? false;
+            return Conversions.CtOnOffToBool(document.MainDocxPart.Settings?.XRoot?.Element(XNames.W.evenAndOddHeaders));
         }
 
         /// <summary>The reference types a document distinguishes, in order.</summary>

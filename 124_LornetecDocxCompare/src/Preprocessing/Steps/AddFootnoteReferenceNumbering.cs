@@ -76,7 +76,7 @@ internal class AddFootnoteReferenceNumbering : IProcessingStep
         foreach (XElement fn in ((XContainer) part.XRoot.AssertNotNull()).Descendants(XNames.W.footnoteReference).ToList())
         {
             XAttribute? customMarkFollows = fn.Attribute(XNames.W.customMarkFollows);
-            if (customMarkFollows != null && customMarkFollows.StOnOffToBool())
+            if (customMarkFollows != null && Conversions.StOnOffToBool(customMarkFollows))
             {
                 Assert.That(fn.Parent.AssertNotNull().Name == XNames.W.r, "run.Name == W.r");
                 string userMark = "";

@@ -121,7 +121,7 @@ namespace Lornetec.Docx.Compare.Preprocessing.Steps
 
 				// W.hidden is also matched outside table row properties, so only an on/off hidden
 				// that sits directly under trPr marks a hidden row.
-				if (tr.Name != W.trPr || !vanish.CtOnOffToBool()) continue;
+				if (tr.Name != W.trPr || !Conversions.CtOnOffToBool(vanish)) continue;
 
 				var table = tr.Parent.AssertNotNull();
 				Assert.That(table.Name == W.tr, "tr.Name == W.tr");
@@ -259,7 +259,7 @@ namespace Lornetec.Docx.Compare.Preprocessing.Steps
 		private static bool IsVanishParagraph(XElement pElement)
 		{
 			var vanishElement = pElement.Element(W.pPr)?.Element(W.rPr)?.Element(W.vanish);
-			return vanishElement != null && vanishElement.CtOnOffToBool();
+			return vanishElement != null && Conversions.CtOnOffToBool(vanishElement);
 		}
 
 		private static bool IsOnlyParagraphInTableCell(XElement paragraph)

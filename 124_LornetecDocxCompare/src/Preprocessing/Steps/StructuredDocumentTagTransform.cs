@@ -49,11 +49,11 @@ namespace Lornetec.Docx.Compare.Preprocessing.Steps
             {
                 // The descendants are snapshotted into an array, so nested sdts are still visited
                 // after their parent has been replaced.
-                var sdtType = element.GetSdtType();
+                var sdtType = SdtUtils.GetSdtType(element);
 
                 // If watermark comparison is turned off, wrap them in a watermark element,
                 // so that they stay self-contained.
-                if (sdtType == SdtType.Watermark && !config.CompareWatermarks)
+                if (sdtType == SdtType.WaterMark && !config.CompareWatermarks)
                 {
                     // The element is replaced first and then added inside the wrapper, because
                     // adding it while it is still attached would place a copy inside the wrapper.

@@ -99,12 +99,12 @@ namespace Lornetec.Docx.Compare.Preprocessing.Steps
             // only wrapped.
             foreach (var tag in part.XRoot.Descendants(W.sdt).ToArray())
             {
-                switch (tag.GetSdtType())
+                switch (SdtUtils.GetSdtType(tag))
                 {
                     // An excluded watermark or cover-page control is wrapped whole in a marker
                     // element rather than unwrapped, so the comparison sees it as one unit.
                     // UnwrapTagsInWatermarksAndCoverPages removes the wrapper again.
-                    case SdtType.Watermark when !docxCompareConfig.CompareWatermarks:
+                    case SdtType.WaterMark when !docxCompareConfig.CompareWatermarks:
                         var watermarkElement = new XElement(DR.watermark);
                         tag.ReplaceWith(watermarkElement);
                         watermarkElement.Add(tag);
@@ -362,7 +362,7 @@ namespace Lornetec.Docx.Compare.Preprocessing.Steps
         {
             return children.All(e => e.Name.IsAnyOf(DR.sdtStart, DR.sdtEnd) ||
                                      e.Name.IsAnyOf(MarkupClass.ZeroWeightElements))
-                   && tag.IsBlockLevel();
+                   && SdtUtils.IsBlockLevel(tag);
         }
 
         private static bool IsPlainTextContent(IReadOnlyList<IReadOnlyXElement> children)

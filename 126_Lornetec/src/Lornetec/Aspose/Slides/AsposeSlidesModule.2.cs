@@ -12,7 +12,7 @@ public class AsposeSlidesModule : BaseIocModule
     /// The licence module is listed as a dependency because SlidesActivator needs a
     /// LicenseRepository.
     /// </summary>
-    private readonly IReadOnlyCollection<BaseIocModule> _dependencies = [new ThirdPartyLicensesModule()];
+    private readonly IReadOnlyCollection<BaseIocModule> _dependencies = [new ThirdPartyLicenseModule()];
 
     public override IReadOnlyCollection<BaseIocModule> Dependencies => _dependencies;
 

@@ -1,0 +1,577 @@
+// Stand-in for Aspose.Slides (package not served): slides, shapes, text frames, paragraphs, portions
+// and tables, each a view over the PresentationML element it was read from (DocumentFormat.OpenXml),
+// so edits land in the package. Text positions (GetRect) are estimated from font sizes, since the
+// stand-in has no text layout engine: one line per paragraph unless its text is wider than the frame,
+// characters half the font size wide, lines 1.2 times the font size high.
+using System.Collections;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using A = DocumentFormat.OpenXml.Drawing;
+using P = DocumentFormat.OpenXml.Presentation;
+
+namespace Aspose.Slides
+{
+    public enum TextCapType { None, Small, All, NotDefined }
+
+    public enum BulletType { None, Symbol, Numbered, Picture, NotDefined }
+
+    public enum TextAnchorType { Top, Center, Bottom, Justified, Distributed, NotDefined }
+
+    public interface ISlide
+    {
+        int SlideNumber { get; }
+        uint SlideId { get; }
+        IPresentation Presentation { get; }
+        ILayoutSlide LayoutSlide { get; }
+        IShapeCollection Shapes { get; }
+    }
+
+    internal sealed class Slide : ISlide
+    {
+        private static readonly ConditionalWeakTable<OpenXmlPackage, Presentation> Owners = new();
+
+        internal Slide(Presentation owner, SlidePart part, P.SlideId id)
+        {
+            Owner = owner;
+            Part = part;
+            Id = id;
+            Owners.AddOrUpdate(part.OpenXmlPackage, owner);
+        }
+
+        internal static Presentation OwnerOf(OpenXmlPart part) =>
+            Owners.TryGetValue(part.OpenXmlPackage, out var owner) ? owner : throw new PptxException("The part belongs to no open presentation.");
+
+        internal Presentation Owner { get; }
+        internal SlidePart Part { get; }
+        internal P.SlideId Id { get; }
+
+        public uint SlideId => Id.Id!.Value;
+        public IPresentation Presentation => Owner;
+        public int SlideNumber => Owner.Part.Presentation.SlideIdList!.Elements<P.SlideId>().ToList().IndexOf(Id) + Owner.FirstSlideNumber;
+        public ILayoutSlide LayoutSlide => new LayoutSlide(Part.SlideLayoutPart!);
+        public IShapeCollection Shapes => new ShapeCollection(this, Part.Slide.CommonSlideData!.ShapeTree!);
+
+        public override bool Equals(object obj) => obj is Slide s && s.Part == Part;
+        public override int GetHashCode() => Part.GetHashCode();
+    }
+
+    public interface IShapeCollection : IEnumerable<IShape>
+    {
+        int Count { get; }
+        IShape this[int index] { get; }
+    }
+
+    internal sealed class ShapeCollection(Slide slide, OpenXmlCompositeElement tree) : IShapeCollection
+    {
+        private List<IShape> Items() => tree.ChildElements.Select(e => Shape.Wrap(slide, e)).Where(s => s is not null).ToList()!;
+        public int Count => Items().Count;
+        public IShape this[int index] => Items()[index];
+        public IEnumerator<IShape> GetEnumerator() => Items().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public interface IShapeFrame
+    {
+        RectangleF Rectangle { get; }
+        float X { get; }
+        float Y { get; }
+        float Width { get; }
+        float Height { get; }
+    }
+
+    public interface IShape
+    {
+        float X { get; set; }
+        float Y { get; set; }
+        float Width { get; set; }
+        float Height { get; set; }
+        string Name { get; }
+        uint UniqueId { get; }
+        IShapeFrame Frame { get; }
+        ISlide Slide { get; }
+    }
+
+    public interface IGraphicalObject : IShape { }
+
+    public interface IAutoShape : IShape
+    {
+        ITextFrame TextFrame { get; }
+    }
+
+    internal class Shape : IShape
+    {
+        protected Shape(Slide slide, OpenXmlElement element)
+        {
+            SlideOf = slide;
+            Element = element;
+        }
+
+        internal Slide SlideOf { get; }
+        internal OpenXmlElement Element { get; }
+
+        internal static IShape Wrap(Slide slide, OpenXmlElement element) => element switch
+        {
+            P.Shape sp => new AutoShape(slide, sp),
+            P.GraphicFrame gf when gf.Descendants<A.Table>().Any() => new Table(slide, gf),
+            P.GraphicFrame gf when gf.Descendants<DocumentFormat.OpenXml.Drawing.Charts.ChartReference>().Any() => new Charts.Chart(slide, gf),
+            P.GraphicFrame gf => new Shape(slide, gf),
+            P.Picture or P.GroupShape or P.ConnectionShape => new Shape(slide, element),
+            _ => null
+        };
+
+        private OpenXmlElement Transform =>
+            (OpenXmlElement?)Element.Descendants<A.Transform2D>().FirstOrDefault()
+            ?? Element.Descendants<P.Transform>().FirstOrDefault()
+            ?? (OpenXmlElement?)Element.Descendants<A.TransformGroup>().FirstOrDefault();
+
+        private (long X, long Y, long Cx, long Cy) Xfrm()
+        {
+            var t = Transform;
+            var off = t?.GetFirstChild<A.Offset>();
+            var ext = t?.GetFirstChild<A.Extents>();
+            return (off?.X?.Value ?? 0, off?.Y?.Value ?? 0, ext?.Cx?.Value ?? 0, ext?.Cy?.Value ?? 0);
+        }
+
+        private void SetXfrm(Func<(long X, long Y, long Cx, long Cy), (long, long, long, long)> change)
+        {
+            var t = Transform ?? throw new PptxException("The shape has no position of its own.");
+            var (x, y, cx, cy) = change(Xfrm());
+            var off = t.GetFirstChild<A.Offset>() ?? t.AppendChild(new A.Offset());
+            var ext = t.GetFirstChild<A.Extents>() ?? t.AppendChild(new A.Extents());
+            off.X = x;
+            off.Y = y;
+            ext.Cx = cx;
+            ext.Cy = cy;
+        }
+
+        private static float Pt(long emu) => (float)(emu / Package.EmuPerPoint);
+        private static long Emu(float pt) => (long)Math.Round(pt * Package.EmuPerPoint);
+
+        public float X { get => Pt(Xfrm().X); set => SetXfrm(x => (Emu(value), x.Y, x.Cx, x.Cy)); }
+        public float Y { get => Pt(Xfrm().Y); set => SetXfrm(x => (x.X, Emu(value), x.Cx, x.Cy)); }
+        public float Width { get => Pt(Xfrm().Cx); set => SetXfrm(x => (x.X, x.Y, Emu(value), x.Cy)); }
+        public float Height { get => Pt(Xfrm().Cy); set => SetXfrm(x => (x.X, x.Y, x.Cx, Emu(value))); }
+
+        private P.NonVisualDrawingProperties? Nv => Element.Descendants<P.NonVisualDrawingProperties>().FirstOrDefault();
+        public string Name => Nv?.Name?.Value ?? string.Empty;
+        public uint UniqueId => Nv?.Id?.Value ?? 0;
+        public IShapeFrame Frame => new ShapeFrame(X, Y, Width, Height);
+        public ISlide Slide => SlideOf;
+
+        public override bool Equals(object obj) => obj is Shape s && ReferenceEquals(s.Element, Element);
+        public override int GetHashCode() => RuntimeHelpers.GetHashCode(Element);
+
+        private sealed record ShapeFrame(float X, float Y, float Width, float Height) : IShapeFrame
+        {
+            public RectangleF Rectangle => new(X, Y, Width, Height);
+        }
+    }
+
+    internal sealed class AutoShape(Slide slide, P.Shape shape) : Shape(slide, shape), IAutoShape
+    {
+        public ITextFrame TextFrame => shape.TextBody is null ? null : new TextFrame(shape.TextBody, this, null);
+    }
+
+    public interface ITextFrame
+    {
+        IParagraphCollection Paragraphs { get; }
+        string Text { get; }
+        IShape ParentShape { get; }
+        ICell ParentCell { get; }
+    }
+
+    internal sealed class TextFrame : ITextFrame
+    {
+        internal TextFrame(OpenXmlCompositeElement body, IShape? shape, ICell? cell)
+        {
+            Body = body;
+            ParentShape = shape;
+            ParentCell = cell;
+        }
+
+        internal OpenXmlCompositeElement Body { get; }
+        public IShape ParentShape { get; }
+        public ICell ParentCell { get; }
+        public IParagraphCollection Paragraphs => new ParagraphCollection(this);
+        public string Text => string.Join("\r", Paragraphs.Select(p => p.Text));
+
+        internal float FrameWidth => ParentShape?.Width ?? (float?)ParentCell?.Width ?? 720;
+
+        public override bool Equals(object obj) => obj is TextFrame t && ReferenceEquals(t.Body, Body);
+        public override int GetHashCode() => RuntimeHelpers.GetHashCode(Body);
+    }
+
+    public interface IParagraphCollection : IEnumerable<IParagraph>
+    {
+        int Count { get; }
+        IParagraph this[int index] { get; }
+    }
+
+    internal sealed class ParagraphCollection(TextFrame frame) : IParagraphCollection
+    {
+        private List<IParagraph> Items() => frame.Body.Elements<A.Paragraph>().Select(p => (IParagraph)new Paragraph(frame, p)).ToList();
+        public int Count => Items().Count;
+        public IParagraph this[int index] => Items()[index];
+        public IEnumerator<IParagraph> GetEnumerator() => Items().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public interface IBulletFormatEffectiveData
+    {
+        BulletType Type { get; }
+        char Char { get; }
+        string ActualBulletValue { get; }
+    }
+
+    public interface IParagraphFormatEffectiveData
+    {
+        IBulletFormatEffectiveData Bullet { get; }
+        float Indent { get; }
+    }
+
+    public interface IParagraphFormat
+    {
+        IParagraphFormatEffectiveData GetEffective();
+    }
+
+    public interface IParagraph
+    {
+        IPortionCollection Portions { get; }
+        string Text { get; }
+        IParagraphFormat ParagraphFormat { get; }
+        RectangleF GetRect();
+    }
+
+    internal sealed class Paragraph : IParagraph, IParagraphFormat
+    {
+        internal Paragraph(TextFrame frame, A.Paragraph element)
+        {
+            Frame = frame;
+            Element = element;
+        }
+
+        internal TextFrame Frame { get; }
+        internal A.Paragraph Element { get; }
+
+        public IPortionCollection Portions => new PortionCollection(this);
+        public string Text => string.Concat(Portions.Select(p => p.Text));
+        public IParagraphFormat ParagraphFormat => this;
+
+        internal float FontSize =>
+            Element.Descendants<A.RunProperties>().Select(r => r.FontSize?.Value).FirstOrDefault(v => v is not null) / 100f
+            ?? Element.ParagraphProperties?.GetFirstChild<A.DefaultRunProperties>()?.FontSize?.Value / 100f
+            ?? 18f;
+
+        /// <summary>Lines this paragraph takes in its frame at the estimated character width.</summary>
+        internal int Lines => Math.Max(1, (int)Math.Ceiling(Text.Length * FontSize * 0.5f / Math.Max(1, Frame.FrameWidth - 14.4f)));
+
+        internal float Top =>
+            3.6f + Frame.Body.Elements<A.Paragraph>().TakeWhile(p => !ReferenceEquals(p, Element))
+                .Select(p => new Paragraph(Frame, p)).Sum(p => p.Lines * p.FontSize * 1.2f);
+
+        public RectangleF GetRect() =>
+            new(7.2f, Top, Math.Min(Frame.FrameWidth - 14.4f, Text.Length * FontSize * 0.5f), Lines * FontSize * 1.2f);
+
+        public IParagraphFormatEffectiveData GetEffective() => new Effective(this);
+
+        public override bool Equals(object obj) => obj is Paragraph p && ReferenceEquals(p.Element, Element);
+        public override int GetHashCode() => RuntimeHelpers.GetHashCode(Element);
+
+        /// <summary>Bullets are read from the paragraph's own properties, then the frame's list style for its level.</summary>
+        private sealed class Effective(Paragraph paragraph) : IParagraphFormatEffectiveData, IBulletFormatEffectiveData
+        {
+            private int Level => paragraph.Element.ParagraphProperties?.Level?.Value ?? 0;
+
+            private OpenXmlElement? BulletElement(OpenXmlElement? properties) =>
+                properties?.ChildElements.FirstOrDefault(c => c is A.CharacterBullet or A.AutoNumberedBullet or A.NoBullet or A.PictureBullet);
+
+            private OpenXmlElement? Source =>
+                BulletElement(paragraph.Element.ParagraphProperties)
+                ?? BulletElement(paragraph.Frame.Body.GetFirstChild<A.ListStyle>()?.ChildElements.ElementAtOrDefault(Level + 1));
+
+            public IBulletFormatEffectiveData Bullet => this;
+            public float Indent => (paragraph.Element.ParagraphProperties?.Indent?.Value ?? 0) / (float)Package.EmuPerPoint;
+
+            public BulletType Type => Source switch
+            {
+                A.CharacterBullet => BulletType.Symbol,
+                A.AutoNumberedBullet => BulletType.Numbered,
+                A.PictureBullet => BulletType.Picture,
+                _ => BulletType.None
+            };
+
+            public char Char => Source is A.CharacterBullet c && !string.IsNullOrEmpty(c.Char?.Value) ? c.Char.Value[0] : '\0';
+
+            /// <summary>Counts the preceding paragraphs of the frame numbered at the same level.</summary>
+            public string ActualBulletValue
+            {
+                get
+                {
+                    if (Source is not A.AutoNumberedBullet auto) return null;
+                    var start = auto.StartAt?.Value ?? 1;
+                    var number = start;
+                    foreach (var p in paragraph.Frame.Body.Elements<A.Paragraph>().TakeWhile(p => !ReferenceEquals(p, paragraph.Element)).Reverse())
+                    {
+                        var other = new Paragraph(paragraph.Frame, p);
+                        var effective = new Effective(other);
+                        if (effective.Level < Level) break;
+                        if (effective.Level == Level)
+                        {
+                            if (effective.Type != BulletType.Numbered) break;
+                            number++;
+                        }
+                    }
+
+                    return Numbering.Format(auto.Type?.InnerText ?? "arabicPeriod", number);
+                }
+            }
+        }
+    }
+
+    internal static class Numbering
+    {
+        public static string Format(string scheme, int n)
+        {
+            string body = scheme.StartsWith("alphaLc") ? Alpha(n).ToLowerInvariant()
+                : scheme.StartsWith("alphaUc") ? Alpha(n)
+                : scheme.StartsWith("romanLc") ? Roman(n).ToLowerInvariant()
+                : scheme.StartsWith("romanUc") ? Roman(n)
+                : n.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return scheme.EndsWith("ParenBoth") ? $"({body})"
+                : scheme.EndsWith("ParenR") ? body + ")"
+                : scheme.EndsWith("Period") ? body + "."
+                : scheme.EndsWith("Minus") ? body + "-"
+                : body;
+        }
+
+        private static string Alpha(int n)
+        {
+            var s = "";
+            while (n > 0)
+            {
+                s = (char)('A' + (n - 1) % 26) + s;
+                n = (n - 1) / 26;
+            }
+
+            return s;
+        }
+
+        private static string Roman(int n)
+        {
+            var map = new[] { (1000, "M"), (900, "CM"), (500, "D"), (400, "CD"), (100, "C"), (90, "XC"), (50, "L"), (40, "XL"), (10, "X"), (9, "IX"), (5, "V"), (4, "IV"), (1, "I") };
+            var s = "";
+            foreach (var (v, r) in map)
+            {
+                while (n >= v)
+                {
+                    s += r;
+                    n -= v;
+                }
+            }
+
+            return s;
+        }
+    }
+
+    public interface IPortionCollection : IEnumerable<IPortion>
+    {
+        int Count { get; }
+        IPortion this[int index] { get; }
+    }
+
+    internal sealed class PortionCollection(Paragraph paragraph) : IPortionCollection
+    {
+        private List<IPortion> Items() =>
+            paragraph.Element.ChildElements.Where(e => e is A.Run or A.Field or A.Break)
+                .Select(e => (IPortion)new Portion(paragraph, e)).ToList();
+
+        public int Count => Items().Count;
+        public IPortion this[int index] => Items()[index];
+        public IEnumerator<IPortion> GetEnumerator() => Items().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public interface IFontData
+    {
+        string FontName { get; }
+    }
+
+    public interface IPortionFormatEffectiveData
+    {
+        TextCapType TextCapType { get; }
+        float FontHeight { get; }
+    }
+
+    public interface IPortionFormat
+    {
+        IFontData SymbolFont { get; }
+        IPortionFormatEffectiveData GetEffective();
+    }
+
+    public interface IPortion
+    {
+        string Text { get; set; }
+        IPortionFormat PortionFormat { get; }
+        RectangleF GetRect();
+    }
+
+    internal sealed class Portion : IPortion, IPortionFormat, IPortionFormatEffectiveData
+    {
+        private readonly Paragraph _paragraph;
+        private readonly OpenXmlElement _element;
+
+        internal Portion(Paragraph paragraph, OpenXmlElement element)
+        {
+            _paragraph = paragraph;
+            _element = element;
+        }
+
+        private A.RunProperties? Properties => _element.GetFirstChild<A.RunProperties>();
+
+        public string Text
+        {
+            get => _element is A.Break ? "\v" : _element.GetFirstChild<A.Text>()?.Text ?? string.Empty;
+            set
+            {
+                var text = _element.GetFirstChild<A.Text>() ?? _element.AppendChild(new A.Text());
+                text.Text = value ?? string.Empty;
+            }
+        }
+
+        public IPortionFormat PortionFormat => this;
+
+        public IFontData SymbolFont =>
+            Properties?.GetFirstChild<A.SymbolFont>()?.Typeface?.Value is string face ? new Font(face) : null;
+
+        public IPortionFormatEffectiveData GetEffective() => this;
+
+        public TextCapType TextCapType =>
+            Properties?.Capital?.Value == A.TextCapsValues.All ? TextCapType.All
+            : Properties?.Capital?.Value == A.TextCapsValues.Small ? TextCapType.Small
+            : TextCapType.None;
+
+        public float FontHeight => Properties?.FontSize?.Value / 100f ?? _paragraph.FontSize;
+
+        public RectangleF GetRect()
+        {
+            var before = _paragraph.Element.ChildElements.TakeWhile(e => !ReferenceEquals(e, _element))
+                .Where(e => e is A.Run or A.Field).Sum(e => e.GetFirstChild<A.Text>()?.Text?.Length ?? 0);
+            var size = FontHeight;
+            return new RectangleF(7.2f + before * size * 0.5f, _paragraph.Top, Text.Length * size * 0.5f, size * 1.2f);
+        }
+
+        public override bool Equals(object obj) => obj is Portion p && ReferenceEquals(p._element, _element);
+        public override int GetHashCode() => RuntimeHelpers.GetHashCode(_element);
+
+        private sealed record Font(string FontName) : IFontData;
+    }
+
+    public interface IRowCollection : IEnumerable
+    {
+        int Count { get; }
+    }
+
+    public interface IColumnCollection : IEnumerable
+    {
+        int Count { get; }
+    }
+
+    public interface ITable : IGraphicalObject
+    {
+        ICell this[int columnIndex, int rowIndex] { get; }
+        IRowCollection Rows { get; }
+        IColumnCollection Columns { get; }
+    }
+
+    public interface ICell
+    {
+        double OffsetX { get; }
+        double OffsetY { get; }
+        double Width { get; }
+        double Height { get; }
+        double MarginLeft { get; }
+        double MarginRight { get; }
+        double MarginTop { get; }
+        double MarginBottom { get; }
+        TextAnchorType TextAnchorType { get; }
+        int FirstRowIndex { get; }
+        int FirstColumnIndex { get; }
+        ITable Table { get; }
+        ITextFrame TextFrame { get; }
+    }
+
+    internal sealed class Table(Slide slide, P.GraphicFrame frame) : Shape(slide, frame), ITable
+    {
+        internal A.Table Model => frame.Descendants<A.Table>().First();
+        internal List<A.TableRow> RowElements => Model.Elements<A.TableRow>().ToList();
+        internal List<double> ColumnWidths =>
+            Model.TableGrid!.Elements<A.GridColumn>().Select(c => (c.Width?.Value ?? 0) / Package.EmuPerPoint).ToList();
+
+        public ICell this[int columnIndex, int rowIndex] => new TableCell(this, columnIndex, rowIndex);
+        public IRowCollection Rows => new Counted(RowElements.Count);
+        public IColumnCollection Columns => new Counted(ColumnWidths.Count);
+
+        private sealed class Counted(int count) : IRowCollection, IColumnCollection
+        {
+            public int Count => count;
+            public IEnumerator GetEnumerator() => Enumerable.Range(0, count).GetEnumerator();
+        }
+    }
+
+    internal sealed class TableCell(Table table, int column, int row) : ICell
+    {
+        private A.TableCell Element => table.RowElements[row].Elements<A.TableCell>().ElementAt(column);
+        private A.TableCellProperties? Props => Element.TableCellProperties;
+
+        public double OffsetX => table.ColumnWidths.Take(column).Sum();
+        public double OffsetY => table.RowElements.Take(row).Sum(r => (r.Height?.Value ?? 0) / Package.EmuPerPoint);
+        public double Width => table.ColumnWidths.Skip(column).Take(Math.Max(1, Element.GridSpan?.Value ?? 1)).Sum();
+        public double Height => table.RowElements.Skip(row).Take(Math.Max(1, Element.RowSpan?.Value ?? 1)).Sum(r => (r.Height?.Value ?? 0) / Package.EmuPerPoint);
+        public double MarginLeft => (Props?.LeftMargin?.Value ?? 91440) / Package.EmuPerPoint;
+        public double MarginRight => (Props?.RightMargin?.Value ?? 91440) / Package.EmuPerPoint;
+        public double MarginTop => (Props?.TopMargin?.Value ?? 45720) / Package.EmuPerPoint;
+        public double MarginBottom => (Props?.BottomMargin?.Value ?? 45720) / Package.EmuPerPoint;
+
+        public TextAnchorType TextAnchorType =>
+            Props?.Anchor?.Value == A.TextAnchoringTypeValues.Center ? TextAnchorType.Center
+            : Props?.Anchor?.Value == A.TextAnchoringTypeValues.Bottom ? TextAnchorType.Bottom
+            : TextAnchorType.Top;
+
+        /// <summary>A cell covered by a merge reports the row and column of the merge's first cell.</summary>
+        public int FirstRowIndex
+        {
+            get
+            {
+                var r = row;
+                while (r > 0 && table.RowElements[r].Elements<A.TableCell>().ElementAt(column).VerticalMerge?.Value == true) r--;
+                return r;
+            }
+        }
+
+        public int FirstColumnIndex
+        {
+            get
+            {
+                var c = column;
+                while (c > 0 && table.RowElements[row].Elements<A.TableCell>().ElementAt(c).HorizontalMerge?.Value == true) c--;
+                return c;
+            }
+        }
+
+        public ITable Table => table;
+        public ITextFrame TextFrame => new TextFrame(Element.TextBody!, null, this);
+
+        public override bool Equals(object obj) => obj is TableCell c && c.Table.Equals(table) && c.FirstRowIndex == FirstRowIndex && c.FirstColumnIndex == FirstColumnIndex;
+        public override int GetHashCode() => HashCode.Combine(table, FirstRowIndex, FirstColumnIndex);
+    }
+}
+
+namespace Aspose.Slides.Charts
+{
+    public interface IChart : IGraphicalObject { }
+
+    /// <summary>A chart frame; the stand-in exposes its place on the slide, not its data.</summary>
+    internal sealed class Chart(Slide slide, P.GraphicFrame frame) : Shape(slide, frame), IChart { }
+}
