@@ -93,7 +93,7 @@ namespace Lornetec.Sweeper.Engine
                 // page.
                 if (shift > 0)
                     outlineBuilder.PrependChild(
-                        "Index", targetPage: 0);
+                        "Index", pageIndex: 0);
             }
 
             if (options is not null && options.IncludePageNumbers)
@@ -222,11 +222,11 @@ namespace Lornetec.Sweeper.Engine
             if (appendedCount == 0)
             {
                 // Keep the file in the outline, without a target page.
-                c.AddChild(path.Name.ToString(), targetPage: null);
+                c.AddChild(path.Name.ToString(), pageIndex: null);
                 return;
             }
 
-            var fileEntry = c.AddChild(path.Name.ToString(), targetPage: offset);
+            var fileEntry = c.AddChild(path.Name.ToString(), pageIndex: offset);
 
             var unresolved = new List<string>();
             // Bookmarks whose target page is not in the map are collected in unresolved and
@@ -343,7 +343,7 @@ namespace Lornetec.Sweeper.Engine
             var folderStart = output.PageCount;
             // The folder bookmark is created before its children exist, so it has no target until
             // some entry adds pages.
-            var folderNode = c.AddChild(path.Name.ToString(), targetPage: null);
+            var folderNode = c.AddChild(path.Name.ToString(), pageIndex: null);
             var child = c.WithParent(folderNode);
             var password = passwords.GetPassword(node);
             // The second argument lets the ZipFile close the stream when it is disposed.
@@ -421,7 +421,7 @@ namespace Lornetec.Sweeper.Engine
                 return;
             }
 
-            c.AddChild(path.Name.ToString(), targetPage: pageIndex);
+            c.AddChild(path.Name.ToString(), pageIndex: pageIndex);
             // Reported even on success so the caller knows this file was not rendered.
             issues.Add(new IssueItem(node,
                 new Issue.UnsupportedFile()));

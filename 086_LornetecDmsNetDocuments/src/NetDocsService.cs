@@ -48,7 +48,8 @@ namespace Lornetec.Dms.NetDocuments
                 null, null,
                 string.Join(",", acceptedExtensions is { Count: > 0 } ? acceptedExtensions : FileExtensions.SupportedDocumentExtensions),
                 true,
-                (int)GetForegroundWindow());
+                (int)GetForegroundWindow(),
+                false);
             
             if (selectResult is null || selectResult.Count == 0)
             {
@@ -124,13 +125,13 @@ namespace Lornetec.Dms.NetDocuments
                 cabinetId,
                 string.IsNullOrEmpty(cabinetId) ? null : profileAttributes,
                 filename,
-                foreignEdit: false,
-                keepOriginal: true,
-                sessionId: string.Empty,
-                windowHandle: GetForegroundWindow().ToInt32(),
-                generateUniqueDocId: false,
-                overrideRetentionPolicy: false,
-                sendNotification: true,
+                checkin: false,
+                makeOfficial: true,
+                descr: string.Empty,
+                parentWindowHandle: GetForegroundWindow().ToInt32(),
+                useCustomSaveTargetSelectedLogic: false,
+                showBrowseLocal: false,
+                raiseEvent: true,
                 onSubmitted: onSubmitted);
 
             // Check-in runs only after a document id exists. Its result is only logged, so a
@@ -149,7 +150,7 @@ namespace Lornetec.Dms.NetDocuments
         {
             Initialize();
             var containerSelectionResult =
-                m_NetDocsComWrapper.ContainerSelectionDialogMethodsExecutor.SelectContainer(windowHandle: GetForegroundWindow().ToInt32());
+                m_NetDocsComWrapper.ContainerSelectionDialogMethodsExecutor.SelectContainer(parentWindowHandle: GetForegroundWindow().ToInt32());
 
             // A selection that lacks either the cabinet or the container id is treated the same as
             // a cancel.
@@ -170,7 +171,7 @@ namespace Lornetec.Dms.NetDocuments
         {
             Initialize();
             return m_NetDocsComWrapper.ExtensibilityService6MethodsExecutor.Import(
-                items, cabinetId, containerId, raiseEvent: true, profileAttributes, onSubmitted);
+                items, cabinetId, containerId, makeOfficial: true, profileAttributes, onSubmitted);
         }
         
         /// <summary>

@@ -50,7 +50,7 @@ public class DocxComparer
     {
         // Explicit modes are never overridden by detection, so both files are opened only in
         // Default mode.
-        if (config.DocxCompareCompatibilityMode != Config.DocxCompareCompatibilityMode.Default)
+        if (config.DocxCompareCompatibilityMode != Config.DocxCompareCompatibilityMode.None)
         {
             return false;
         }
@@ -159,7 +159,7 @@ internal sealed class DocxComparerCore
             return layoutAgnosticComparer.Compare(leftDocument, rightDocument, config, cancellationToken);
         }
 
-        if (config.DocxCompareCompatibilityMode == DocxCompareCompatibilityMode.Default
+        if (config.DocxCompareCompatibilityMode == DocxCompareCompatibilityMode.None
             && NeedsPdfCompatMode(leftDocument, rightDocument))
         {
             // The config is copied with the mode switched, so the caller's config object is left

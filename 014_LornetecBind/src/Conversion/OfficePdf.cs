@@ -4,7 +4,6 @@ using global::Aspose.Cells;
 using global::Aspose.Slides;
 using global::Aspose.Words.Drawing;
 using global::Aspose.Words.Layout;
-using global::Aspose.Words.Markup;
 using Lornetec.Aspose.Cells;
 using Lornetec.Aspose.Slides;
 using Lornetec.Aspose.Words;

@@ -1,7 +1,338 @@
+using System;
+using System.Collections;
+using System.Windows.Input;
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Lornetec.Tabs.Avalonia.Controls;
+using Lornetec.Tabs.Avalonia.Menu;
+using Lornetec.Tabs.Avalonia.Platform;
+using Lornetec.Tabs.Avalonia.Reorder;
 
 namespace Lornetec.Tabs.Avalonia;
 
-public partial class TabsControl : TemplatedControl
+/// <summary>
+/// The tab strip: a <see cref="TabStripListBox"/> over <see cref="ItemsSource"/> laid out by a
+/// <see cref="TabStripPanel"/>, with drag reordering, tear-off into host windows and docking
+/// between strips of one <see cref="Partition"/> (driven by <see cref="TabDragReorderController"/>),
+/// a floating ghost for incoming tabs, and the close/restore operations of the All tabs menu.
+/// </summary>
+public class TabsControl : TemplatedControl
 {
+    /// <summary>The template part hosting the tabs.</summary>
+    private const string StripPartName = "PART_Strip";
+
+    /// <summary>The non-hit-testable layer above the strip that carries the drop ghost.</summary>
+    private const string GhostLayerPartName = "PART_GhostLayer";
+
+    public static readonly StyledProperty<IList?> ItemsSourceProperty =
+        AvaloniaProperty.Register<TabsControl, IList?>(nameof(ItemsSource));
+
+    public static readonly StyledProperty<object?> SelectedItemProperty =
+        AvaloniaProperty.Register<TabsControl, object?>(nameof(SelectedItem), defaultBindingMode: BindingMode.TwoWay);
+
+    public static readonly StyledProperty<IDataTemplate?> HeaderTemplateProperty =
+        AvaloniaProperty.Register<TabsControl, IDataTemplate?>(nameof(HeaderTemplate));
+
+    private static readonly ITabMenuInfoProvider DefaultMenuInfoProvider = new ItemTextMenuInfoProvider();
+
+    private TabDragReorderController? _dragController;
+    private ListBox? _strip;
+    private Panel? _ghostLayer;
+    private TabGhostPresenter? _ghost;
+
+    static TabsControl()
+    {
+        // The control ships its own template; a theme may still replace it as long as it keeps the
+        // strip part.
+        TemplateProperty.OverrideDefaultValue<TabsControl>(new FuncControlTemplate<TabsControl>(BuildTemplate));
+    }
+
+    /// <summary>The tabs; the drag, dock and menu operations move items inside this list.</summary>
+    public IList? ItemsSource
+    {
+        get => GetValue(ItemsSourceProperty);
+        set => SetValue(ItemsSourceProperty, value);
+    }
+
+    public object? SelectedItem
+    {
+        get => GetValue(SelectedItemProperty);
+        set => SetValue(SelectedItemProperty, value);
+    }
+
+    /// <summary>Builds a tab's header; also carried to another strip for its drop ghost.</summary>
+    public IDataTemplate? HeaderTemplate
+    {
+        get => GetValue(HeaderTemplateProperty);
+        set => SetValue(HeaderTemplateProperty, value);
+    }
+
+    /// <summary>Only strips with the same partition (compared ordinally) exchange tabs.</summary>
+    public string? Partition { get; set; }
+
+    /// <summary>Supplies host windows for tear-off; without one, tabs cannot leave their window.</summary>
+    public ITabWindowFactory? WindowFactory { get; set; }
+
+    /// <summary>An extra drop region of this control's window that docks into this strip.</summary>
+    public Control? DockZone { get; set; }
+
+    /// <summary>Where tabs closed from this control are recorded and restored from.</summary>
+    public IRecentlyClosedTabs RecentlyClosed { get; set; } = new RecentlyClosedTabList();
+
+    /// <summary>Asked before a tab closes; setting <see cref="TabClosingEventArgs.Cancel"/> keeps it open.</summary>
+    public TabClosingCallback? ClosingItemCallback { get; set; }
+
+    /// <summary>Recreates the item a recently closed entry restores; without one the entry's own item returns.</summary>
+    public TabRestoreCallback? RestoringClosedItemCallback { get; set; }
+
+    /// <summary>Menu metadata for the tabs; null falls back to the items' text.</summary>
+    public ITabMenuInfoProvider? TabMenuInfoProvider { get; set; }
+
+    public TabMenuStrings MenuStrings { get; set; } = TabMenuStrings.Default;
+
+    /// <summary>The All tabs menu's footer action; null hides the footer.</summary>
+    public ICommand? MenuFooterCommand { get; set; }
+
+    public string? MenuFooterHeader { get; set; }
+
+    public string? MenuFooterAutomationName { get; set; }
+
+    public event EventHandler<DragStateChangedEventArgs>? DragStateChanged;
+
+    public event EventHandler<TabTornOffEventArgs>? TabTornOff;
+
+    public event EventHandler<TabDockedIntoEventArgs>? TabDockedInto;
+
+    public event EventHandler<TabsDockedIntoEventArgs>? TabsDockedInto;
+
+    /// <summary>The platform services the drag choreographies run on; replaceable for tests.</summary>
+    internal ITabDragPlatform DragPlatform { get; set; } = new DefaultTabDragPlatform();
+
+    /// <summary>The strip's items panel, once it has attached itself.</summary>
+    internal TabStripPanel? StripPanel { get; private set; }
+
+    internal ITabMenuInfoProvider EffectiveMenuInfoProvider => TabMenuInfoProvider ?? DefaultMenuInfoProvider;
+
+    /// <summary>The first tab's container, where the carrier window measures its tab origin.</summary>
+    internal Control? FirstTabContainer => _strip?.ContainerFromIndex(0);
+
+    protected override void OnApplyTemplate(TemplateAppliedEventArgs e)
+    {
+        base.OnApplyTemplate(e);
+        HideGhost();
+        _ghostLayer = e.NameScope.Find<Panel>(GhostLayerPartName);
+        var strip = e.NameScope.Find<ListBox>(StripPartName);
+        if (ReferenceEquals(strip, _strip))
+        {
+            return;
+        }
+
+        // A strip left behind by an earlier template unhooks its controller when it leaves the
+        // visual tree.
+        _strip = strip;
+        _dragController = strip is null ? null : TabDragReorderController.Attach(this, strip);
+    }
+
+    internal void AttachStripPanel(TabStripPanel panel) => StripPanel = panel;
+
+    internal void DetachStripPanel(TabStripPanel panel)
+    {
+        if (ReferenceEquals(StripPanel, panel))
+        {
+            StripPanel = null;
+        }
+    }
+
+    /// <summary>Moves a tab inside <see cref="ItemsSource"/>, keeping the selected tab selected.</summary>
+    internal void MoveItem(int fromIndex, int toIndex)
+    {
+        if (ItemsSource is not { } list)
+        {
+            return;
+        }
+
+        var selected = SelectedItem;
+        TabItemsMover.Move(list, fromIndex, toIndex);
+        if (selected is not null && !Equals(SelectedItem, selected))
+        {
+            SelectedItem = selected;
+        }
+    }
+
+    // ---- Incoming drop preview (this control as the drop target) ---------------------------
+
+    internal int BeginDropPreview(object item, IDataTemplate? header, PixelPoint screen, Point tabGrabOffset,
+        bool ghost, int incoming)
+        => _dragController is ITabDropTarget target
+            ? target.BeginPreview(item, header, screen, tabGrabOffset, ghost, incoming)
+            : ITabDropTarget.NoPreview;
+
+    internal int UpdateDropPreview(PixelPoint screen)
+        => _dragController is ITabDropTarget target ? target.UpdatePreview(screen) : ITabDropTarget.NoPreview;
+
+    internal void EndDropPreview()
+    {
+        if (_dragController is ITabDropTarget target)
+        {
+            target.EndPreview();
+        }
+    }
+
+    /// <summary>Ends the preview and returns where the tab lands; without a strip it appends.</summary>
+    internal PreviewCommit CommitDropPreview()
+        => _dragController is ITabDropTarget target
+            ? target.CommitPreview()
+            : new PreviewCommit(ItemsSource?.Count ?? 0);
+
+    // ---- Ghost ------------------------------------------------------------------------------
+
+    /// <summary>Shows a ghost of an incoming tab built from <paramref name="header"/> (or this
+    /// control's own header template); false when none can be built.</summary>
+    internal bool ShowGhost(object item, IDataTemplate? header)
+    {
+        HideGhost();
+        var template = header ?? HeaderTemplate;
+        if (_ghostLayer is null || template is null)
+        {
+            return false;
+        }
+
+        _ghost = TabGhostPresenter.TryCreate(item, template);
+        if (_ghost is null)
+        {
+            return false;
+        }
+
+        _ghostLayer.Children.Add(_ghost);
+        return true;
+    }
+
+    /// <summary>Places the ghost at a content-coordinate left edge of the strip, at the given width.</summary>
+    internal void MoveGhost(double contentLeft, double width)
+    {
+        if (_ghost is null || _ghostLayer is null)
+        {
+            return;
+        }
+
+        var origin = new Point(contentLeft, 0);
+        if (StripPanel is { } panel)
+        {
+            // Content coordinates scroll with the strip; the layer does not.
+            origin = panel.TranslatePoint(new Point(panel.ContentToViewport(contentLeft), 0), _ghostLayer)
+                     ?? origin;
+        }
+
+        _ghost.MoveTo(origin, width);
+    }
+
+    internal void HideGhost()
+    {
+        if (_ghost is null)
+        {
+            return;
+        }
+
+        _ghostLayer?.Children.Remove(_ghost);
+        _ghost = null;
+    }
+
+    // ---- Events -----------------------------------------------------------------------------
+
+    internal void RaiseDragStateChanged(DragStateChangedEventArgs args) => DragStateChanged?.Invoke(this, args);
+
+    internal void RaiseTabTornOff(TabTornOffEventArgs args) => TabTornOff?.Invoke(this, args);
+
+    internal void RaiseTabDockedInto(TabDockedIntoEventArgs args) => TabDockedInto?.Invoke(this, args);
+
+    internal void RaiseTabsDockedInto(TabsDockedIntoEventArgs args) => TabsDockedInto?.Invoke(this, args);
+
+    // ---- Menu operations --------------------------------------------------------------------
+
+    /// <summary>
+    /// Closes an open tab from the menu: the closing callback may cancel; otherwise the tab leaves
+    /// <see cref="ItemsSource"/>, its neighbour takes the selection when it was selected, and it is
+    /// recorded in <see cref="RecentlyClosed"/>.
+    /// </summary>
+    internal void CloseItemFromMenu(object item)
+    {
+        if (ItemsSource is not { } list || list.IndexOf(item) is var index and < 0)
+        {
+            return;
+        }
+
+        var args = new TabClosingEventArgs(item);
+        ClosingItemCallback?.Invoke(args);
+        if (args.Cancel)
+        {
+            return;
+        }
+
+        // The callback may have changed the list; the tab is removed where it is now.
+        index = list.IndexOf(item);
+        if (index < 0)
+        {
+            return;
+        }
+
+        var wasSelected = Equals(SelectedItem, item);
+        list.RemoveAt(index);
+        if (wasSelected)
+        {
+            SelectedItem = TabSelection.NeighborAfterRemoval(list, index);
+        }
+
+        RecentlyClosed.Record(item, index, DateTimeOffset.Now);
+    }
+
+    /// <summary>
+    /// Reopens a recently closed tab at its old position (clamped to the list) and selects it.
+    /// An entry the store no longer holds is not restored twice.
+    /// </summary>
+    internal void RestoreClosedTab(ClosedTabEntry entry)
+    {
+        if (ItemsSource is not { } list || !RecentlyClosed.Remove(entry))
+        {
+            return;
+        }
+
+        var item = RestoringClosedItemCallback is { } restore ? restore(entry) : entry.Item;
+        list.Insert(Math.Clamp(entry.Index, 0, list.Count), item);
+        SelectedItem = item;
+    }
+
+    private static Control BuildTemplate(TabsControl owner, INameScope scope)
+    {
+        var strip = new TabStripListBox
+        {
+            Name = StripPartName,
+            ItemsPanel = new FuncTemplate<Panel?>(() => new TabStripPanel()),
+        };
+        // The panel scrolls the tabs itself, so the list's own scroll viewer never scrolls.
+        ScrollViewer.SetHorizontalScrollBarVisibility(strip, ScrollBarVisibility.Disabled);
+        ScrollViewer.SetVerticalScrollBarVisibility(strip, ScrollBarVisibility.Disabled);
+        strip[!ItemsControl.ItemsSourceProperty] = owner[!ItemsSourceProperty];
+        strip[!ItemsControl.ItemTemplateProperty] = owner[!HeaderTemplateProperty];
+        strip[!!SelectingItemsControl.SelectedItemProperty] = owner[!!SelectedItemProperty];
+        strip.RegisterInNameScope(scope);
+
+        var ghostLayer = new Panel { Name = GhostLayerPartName, IsHitTestVisible = false, ClipToBounds = true };
+        ghostLayer.RegisterInNameScope(scope);
+
+        var root = new Panel();
+        root.Children.Add(strip);
+        root.Children.Add(ghostLayer);
+        return root;
+    }
+
+    /// <summary>The menu metadata used when no provider is set: the item's text as its title.</summary>
+    private sealed class ItemTextMenuInfoProvider : ITabMenuInfoProvider
+    {
+        public TabMenuItemInfo GetInfo(object item) => new(item?.ToString() ?? string.Empty);
+
+        public TabMenuPreview? GetPreview(object item) => null;
+    }
 }

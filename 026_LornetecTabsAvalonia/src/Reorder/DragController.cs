@@ -44,5 +44,9 @@ namespace Lornetec.Tabs.Avalonia.Reorder
         Escape,
         CaptureLost,
         WindowClosed,
+        /// <summary>The drag was called off by code rather than by the user's input.</summary>
+        Cancel,
+        /// <summary>A poll of the pointer found the drag can no longer go on (its button is no longer held).</summary>
+        CancelPoll,
     }
 }

@@ -99,6 +99,27 @@ internal static class TabStripLayout
         return slots;
     }
 
+    /// <summary>
+    /// The packed strip's width: the right edge of the last of <paramref name="count"/> slots,
+    /// plus the gap when it sits after the last slot (a gap before it already shifts that slot).
+    /// </summary>
+    public static double Extent(
+        ReadOnlySpan<TabSlot> slots,
+        int count,
+        int gapIndex = -1,
+        double gapWidth = 0)
+    {
+        count = Math.Min(count, slots.Length);
+        var reservedGapWidth = GapWidth(gapIndex, gapWidth);
+        if (count <= 0)
+        {
+            return reservedGapWidth;
+        }
+
+        var right = slots[count - 1].Right;
+        return reservedGapWidth > 0 && gapIndex >= count ? right + reservedGapWidth : right;
+    }
+
     private static double GapWidth(int gapIndex, double gapWidth)
     {
         // The !(x > 0) form also rejects NaN gap widths.

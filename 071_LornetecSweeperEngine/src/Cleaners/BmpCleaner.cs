@@ -100,7 +100,14 @@ internal sealed class BmpCleaner : ICleaner
 
         var cleanImage = new MemoryStream();
         using (var image = Image.Load(cleanInput))
-            image.SaveAsBmp(cleanImage, new BmpEncoder { SkipMetadata = true });
+        {
+            // ImageSharp 2.x encoders have no SkipMetadata switch: the profiles are dropped here.
+            image.Metadata.ExifProfile = null;
+            image.Metadata.IptcProfile = null;
+            image.Metadata.XmpProfile = null;
+            image.Metadata.IccProfile = null;
+            image.SaveAsBmp(cleanImage, new BmpEncoder());
+        }
         cleanImage.Position = 0;
 
         var preserved = new HashSet<MetadataKind>();

@@ -23,13 +23,13 @@ namespace Lornetec.Sweeper.Engine.Cleaners
     private readonly OoxmlEncryption encryption;
     private readonly IDispatchingCleaner cleaner;
 
-    public DocxCleaner(IDispatchingCleaner cleaner)
+    public DocxCleaner(IDispatchingCleaner cleaner, IOoxmlDecryptFallback? decryptFallback = null)
     {
       this.cleaner = cleaner;
 
       var license = new LicenseRepository(new SweeperThirdPartyLicenseAccessControl());
       this.wordsActivator = new WordsActivator(license);
-      this.encryption = new OoxmlEncryption(this.DecryptDocx);
+      this.encryption = new OoxmlEncryption(decryptFallback ?? new DelegateDecryptFallback(this.DecryptDocx));
     }
 
     private Docx.IStep[] PrepareCleaningSteps(IDateFormatter formatter, Config config) => new Docx.IStep[]

@@ -4,7 +4,6 @@ using System.IO;
 using Lornetec.Dms.InputFile;
 using Lornetec.Utilities.NetStandard.Text;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Dms.NetDocuments.IO;
 using Newtonsoft.Json.Linq;
 using Lornetec.Utilities.NetStandard.Files;
 
@@ -24,7 +23,7 @@ namespace Lornetec.Dms.NetDocuments.Adapters
 			m_NetDocsService = netDocsService;
 		}
 
-		public FileSource Source => FileSource.NetDoc;
+		public FileSource Source => FileSource.NetDocuments;
 
 		/// <summary>
 		/// Any exception during the checks is logged and treated as "not handled", so one bad path

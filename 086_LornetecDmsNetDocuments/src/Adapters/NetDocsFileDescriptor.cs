@@ -2,9 +2,7 @@ using log4net;
 using NetDocuments.Client.COM.Interfaces;
 using NetDocuments.Client.COM.Models;
 using System;
-using NetDocuments.Client.COM.Utils;
 using Lornetec.Dms.InputFile;
-using Lornetec.Utilities.NetStandard.Clients.NetDocsClient;
 using Lornetec.Dms.NetDocuments.NdItems;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
@@ -95,7 +93,7 @@ namespace Lornetec.Dms.NetDocuments.Adapters
 
 		public string DescriptionText => m_DescriptionText;
 
-		public FileSource Source => FileSource.NetDoc;
+		public FileSource Source => FileSource.NetDocuments;
 
 		public string ResourcePath => m_ResourcePath;
 

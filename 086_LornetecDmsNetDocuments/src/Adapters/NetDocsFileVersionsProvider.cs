@@ -62,12 +62,12 @@ namespace Lornetec.Dms.NetDocuments.Adapters
                 .ParseDefined<FileExtension>(ignoreCase: true);
 
             return file.With(
-                number: version.Number,
-                fileExtension: fileExtension,
+                versionNumber: version.Number,
+                extension: fileExtension,
                 version.VersionReal,
-                modified: version.Modified.ToString("o"),
-                modifiedBy: version.ModifiedBy,
-                versionDescription: version.Description
+                modifiedDateText: version.Modified.ToString("o"),
+                modifiedByText: version.ModifiedBy,
+                descriptionText: version.Description
             );
         }
     }

@@ -7,7 +7,6 @@ using Lornetec.Dms.NetDocuments.Api;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
-using Lornetec.Utilities.NetStandard.Time;
 
 
 namespace Lornetec.Dms.NetDocuments.Adapters

@@ -29,13 +29,13 @@ namespace Lornetec.Dms.NetDocuments.Adapters
             this.session = session;
         }
 
-        public FileSource Source => FileSource.NetDocs;
+        public FileSource Source => FileSource.NetDocuments;
 
         public bool CanHandle(string resourceIdentifier)
         {
             // Prefix match only; Resolve still checks the first segment exactly and returns null
             // when it differs.
-            return resourceIdentifier.StartsWith(FileSource.NetDocs.ToString(), StringComparison.InvariantCultureIgnoreCase);
+            return resourceIdentifier.StartsWith(FileSource.NetDocuments.ToString(), StringComparison.InvariantCultureIgnoreCase);
         }
 
         public IInputFile Resolve(string resourceIdentifier)
@@ -48,7 +48,7 @@ namespace Lornetec.Dms.NetDocuments.Adapters
 #pragma warning disable IDE0057 // Use range operator
 
                 var sourceType = dataSections[0];
-                if (!sourceType.EqualIgnoringCase(FileSource.NetDocs.ToString()))
+                if (!sourceType.EqualIgnoringCase(FileSource.NetDocuments.ToString()))
                 {
                     return null;
                 }
@@ -58,7 +58,7 @@ namespace Lornetec.Dms.NetDocuments.Adapters
                 // yields null rather than throwing.
                 if (dataSections.Length < 2 + offset)
                 {
-                    logger.Warn($"Invalid NetDocs ResourceIdentifier: {resourceIdentifier.ForLog()}");
+                    logger.Warn($"Invalid NetDocs ResourceIdentifier: {LinkRedaction.ForLog(resourceIdentifier)}");
                     return null;
                 }
 

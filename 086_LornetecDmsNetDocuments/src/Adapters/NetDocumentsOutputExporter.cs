@@ -79,11 +79,11 @@ namespace Lornetec.Dms.NetDocuments.Adapters
         {
             switch (policy)
             {
-                case ExportInitialDirectoryPolicy.UseLeft when InputFiles.Left is NetDocsFileDescriptor leftFile:
+                case ExportInitialDirectoryPolicy.Older when InputFiles.Left is NetDocsFileDescriptor leftFile:
                     // Blocks on the lookup because Export is synchronous.
                     return netDocsPathResolver.GetFileLocationAsync(leftFile).ConfigureAwait(false).GetAwaiter().GetResult();
 
-                case ExportInitialDirectoryPolicy.UseRight when InputFiles.Right is NetDocsFileDescriptor rightFile:
+                case ExportInitialDirectoryPolicy.Newer when InputFiles.Right is NetDocsFileDescriptor rightFile:
                     return netDocsPathResolver.GetFileLocationAsync(rightFile).ConfigureAwait(false).GetAwaiter().GetResult();
 
                 case ExportInitialDirectoryPolicy.None:

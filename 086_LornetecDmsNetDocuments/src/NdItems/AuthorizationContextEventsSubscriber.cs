@@ -1,4 +1,3 @@
-using Lornetec.Dms.DmsItems.ApplicationIntegrationArea;
 
 using NetDocuments.Client.COM;
 using NetDocuments.Client.COM.Interfaces;

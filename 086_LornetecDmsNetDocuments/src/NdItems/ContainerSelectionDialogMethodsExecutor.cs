@@ -3,8 +3,8 @@ namespace Lornetec.Dms.NetDocuments.NdItems;
 using System.Globalization;
 using System.Text;
 using log4net;
-using NetDocuments.Client.COM;
-using NetDocuments.Client.COM.Interfaces;
+using global::NetDocuments.Client.COM;
+using global::NetDocuments.Client.COM.Interfaces;
 
 public class ContainerSelectionDialogMethodsExecutor(dynamic comObject) : ExtensibilityExecutorBase
 {

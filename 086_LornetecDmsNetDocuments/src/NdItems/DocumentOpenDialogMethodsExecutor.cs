@@ -1,8 +1,6 @@
 using System.Linq;
 
 using Lornetec.Dms.NetDocuments.Adapters;
-using Lornetec.Dms.NetDocuments.Exceptions;
-using Lornetec.Dms.NetDocuments.Tools;
 
 using log4net;
 

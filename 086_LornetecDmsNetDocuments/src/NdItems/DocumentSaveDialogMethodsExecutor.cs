@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Lornetec.Dms.Common;
 using Lornetec.Utilities.NetStandard.Files;
 using log4net;
 

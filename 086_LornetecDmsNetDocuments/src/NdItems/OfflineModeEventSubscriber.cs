@@ -1,6 +1,6 @@
 namespace Lornetec.Dms.NetDocuments.NdItems
 {
-    using NetDocuments.Client.COM.Interfaces;
+    using global::NetDocuments.Client.COM.Interfaces;
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Globalization;

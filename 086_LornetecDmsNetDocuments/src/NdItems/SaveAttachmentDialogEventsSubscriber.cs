@@ -4,7 +4,7 @@ namespace Lornetec.Dms.NetDocuments.NdItems
     using System.Diagnostics.CodeAnalysis;
     using System.Globalization;
     using System.Text;
-    using NetDocuments.Client.COM.Interfaces;
+    using global::NetDocuments.Client.COM.Interfaces;
 
     [SuppressMessage(
         "StyleCop.CSharp.ReadabilityRules",
@@ -39,7 +39,7 @@ namespace Lornetec.Dms.NetDocuments.NdItems
             // value outside the enum prints as its number.
             stringBuilder.AppendLine(
                 CultureInfo.InvariantCulture,
-                $"Result - {((NetDocuments.Client.COM.ExtensibilityResult)arg.Result).ToString()}");
+                $"Result - {((global::NetDocuments.Client.COM.ExtensibilityResult)arg.Result).ToString()}");
 
             // AttachmentInfo is formatted as is; a null value yields an empty text after the dash.
             stringBuilder.AppendLine(
@@ -59,7 +59,7 @@ namespace Lornetec.Dms.NetDocuments.NdItems
 
             stringBuilder.AppendLine(
                 CultureInfo.InvariantCulture,
-                $"Result - {((NetDocuments.Client.COM.ExtensibilityResult)arg.Result).ToString()}");
+                $"Result - {((global::NetDocuments.Client.COM.ExtensibilityResult)arg.Result).ToString()}");
 
             stringBuilder.AppendLine(
                 CultureInfo.InvariantCulture,

@@ -4,7 +4,6 @@ using global::NetDocuments.Client.COM;
 using global::NetDocuments.Client.COM.Interfaces;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.Protocol.Integrations.Essentials;
-using Lornetec.Protocol.Integrations.New.Attachments;
 using System.Globalization;
 using System.Text;
 

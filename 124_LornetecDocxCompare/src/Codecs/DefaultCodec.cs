@@ -53,7 +53,7 @@ internal class DefaultCodec : IXElementCodec
     {
         // Keyed on the normalized XML, so equal content in either document maps to the same symbol
         // and differing content gets a new one.
-        var normalizedXml = element.GetNormalizedXml();
+        var normalizedXml = ElementNormaliser.GetNormalizedXml(element);
         if (catchAllMap.TryGetValue(normalizedXml, out var specialChar))
         {
             return specialChar;

@@ -68,7 +68,7 @@ namespace Lornetec.Docx.Compare.Codecs
             // Each group ends at a '\n' or '\f' marker, so every paragraph is decoded with its own
             // marker. Trailing atoms with no marker form a final group.
             var result = differenceAtoms.SelectWithIndex()
-                .SplitAfter(t => IsParagraphMarker(t.element.Value))
+                .SplitAfter(t => IsParagraphMarker(t.value.Value))
                 .Select(group =>
                 {
                     var minIndex = group[0].index;
@@ -76,7 +76,7 @@ namespace Lornetec.Docx.Compare.Codecs
 
                     var side = SelectSide(floatingShapesLeft, floatingShapesRight, minIndex, maxIndex);
 
-                    var atoms = group.Select(p => p.element).ToList();
+                    var atoms = group.Select(p => p.value).ToList();
                     return DiffParagraph.From(codecCore.Decode(atoms, depth + 1),atoms, side, depth
                         );
                 });
@@ -89,7 +89,7 @@ namespace Lornetec.Docx.Compare.Codecs
             // Records the index where each run of atoms with the same ancestor element begins,
             // skipping atoms missing on that side. For ancestors [P1, P1, null, P2], it yields [0,
             // 3].
-            return elements.SelectWithIndex().Where(p => p.element != null).GroupAdjacentBy(p => p.element).Select(group => group.Representative.index).ToList();
+            return elements.SelectWithIndex().Where(p => p.value != null).GroupAdjacentBy(p => p.value).Select(group => group.First().index).ToList();
         }
 
         private static ParagraphSide SelectSide(List<int> floatingShapesLeft, List<int> floatingShapesRight, int minIndex, int maxIndex)

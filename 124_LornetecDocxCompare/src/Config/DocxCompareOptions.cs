@@ -108,7 +108,17 @@ namespace Lornetec.Docx.Compare.Config {
         ///     Formatting will be ignored from the document and the text will just be compared with all the
         ///     results being tracked direct the specifically added comparison.
         /// </summary>
-        TextOnly
+        TextOnly,
+
+        /// <summary>
+        ///     Keeps the older preprocessing: whitespace is not wrapped into markers.
+        /// </summary>
+        Legacy,
+
+        /// <summary>
+        ///     Enables the newest preprocessing, such as marking headings.
+        /// </summary>
+        Latest
     }
 
     /// <summary>

@@ -61,7 +61,7 @@ namespace Lornetec.Docx.Compare.Diff
                 options.Sentinels,
                 options.AdditionalWordBoundaries,
                 options.LocalCleanupStrategy,
-                blockMarkerSet: options.BlockMarkers
+                blockMarkers: options.BlockMarkers
             );
             
             // Alignment is fixed while the script still refers to inflated text, before deflating

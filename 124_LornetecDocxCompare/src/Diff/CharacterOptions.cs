@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Compare.Diff
     /// Record equality compares the array members by reference, so two option sets with equal
     /// contents but separate arrays are unequal.
     /// </summary>
-    internal record CharacterOptions(char[] AdditionalWordBoundaries, IReadOnlyCollection<char> GrammarAgnosticCharacters, char[] Sentinels, char[] ParagraphDelimiters, LocalCleanupStrategy LocalCleanupStrategy)
+    internal record CharacterOptions(char[] AdditionalWordBoundaries, IReadOnlyCollection<char> GrammarAgnosticCharacters, char[] Sentinels, char[] ParagraphDelimiters, LocalCleanupStrategy LocalCleanupStrategy, BlockMarkers BlockMarkers = null)
     {
         public static CharacterOptions FromState(ComparisonState state)
         {

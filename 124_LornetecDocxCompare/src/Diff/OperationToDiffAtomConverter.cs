@@ -117,8 +117,8 @@ internal sealed class OperationToDiffAtomConverter
     {
         var count = scriptEq.Text.Length;
         this.distAtoms.AddRange(
-            this.atomsLeft.Skip(this.atomsLeftIndex).Take(count)
-                .Zip(this.atomsRight.Skip(this.atomsRightIndex).Take(count))
+            EnumerableExtensions.Zip(this.atomsLeft.Skip(this.atomsLeftIndex).Take(count),
+                this.atomsRight.Skip(this.atomsRightIndex).Take(count))
                 .Apply((atomLeft, atomRight) => DifferenceAtomFactory.FromMatch(atomLeft, atomRight, this.caseSensitivity)));
         this.atomsLeftIndex += count;
         this.atomsRightIndex += count;
@@ -172,9 +172,9 @@ internal sealed class OperationToDiffAtomConverter
             this.atomsLeft[this.atomsLeftIndex],
             this.moveIdPool[scriptMove.Id],
             this.revisionIdPool[scriptMove.Id]));
-        this.distAtoms.AddRange(this.atomsLeft
-            .Skip(this.atomsLeftIndex).Take(length)
-            .Zip(Enumerable.Repeat(this.revisionIdPool[scriptMove.Id], length))
+        this.distAtoms.AddRange(EnumerableExtensions.Zip(this.atomsLeft
+            .Skip(this.atomsLeftIndex).Take(length),
+            Enumerable.Repeat(this.revisionIdPool[scriptMove.Id], length))
             .Apply(DifferenceAtomFactory.FromCut));
         this.atomsLeftIndex += length;
         // The end marker is anchored to the last cut atom, which is at the advanced index minus
@@ -211,10 +211,10 @@ internal sealed class OperationToDiffAtomConverter
                     // A move can only contain equal entries if the case was altered.
                     var count = tagEq.Text.Length;
                     this.distAtoms.AddRange(
-                        this.atomsRight
+                        EnumerableExtensions.Zip(this.atomsRight
                             .Skip(this.atomsRightIndex)
-                            .Take(count)
-                            .Zip(Enumerable.Repeat(this.revisionIdPool[mv.Id], count))
+                            .Take(count),
+                            Enumerable.Repeat(this.revisionIdPool[mv.Id], count))
                             .Apply(DifferenceAtomFactory.FromPaste));
                     // Equal entries cover the same number of atoms on both sides, so the left copy
                     // advances by the same count.

@@ -74,24 +74,24 @@ namespace Lornetec.Docx.Compare.DiffElements
 		/// </summary>
 		private static IEnumerable<XElement> DeleteTable(IReadOnlyXElement leftParent, ComparisonState state)
 		{
-			return CompositeTable.From(sourceElement: leftParent)
+			return CompositeTable.From(element: leftParent)
 				.Tables.Select(selector: table => DiffTable.DeleteTable(table: table, state: state));
 		}
 
 		private static IEnumerable<XElement> InsertTable(IReadOnlyXElement rightParent, ComparisonState state)
 		{
-			var tables = CompositeTable.From(sourceElement: rightParent).Tables;
+			var tables = CompositeTable.From(element: rightParent).Tables;
 
 			// The right side must hold exactly one table; zero or several fail the comparison
 			// rather than being merged.
 			if (tables.Count != 1)
 			{
-				throw new DocxCompareException(messageText: $"Expected right composite table to be a single table");
+				throw new DocxCompareException(message: $"Expected right composite table to be a single table");
 			}
 
 			// As an iterator, the count check runs only when the result is enumerated, not when
 			// the method is called.
-			yield return DiffTable.InsertTable(tableCollection: tables.Single(), state: state);
+			yield return DiffTable.InsertTable(table: tables.Single(), state: state);
 		}
 
 
@@ -102,8 +102,8 @@ namespace Lornetec.Docx.Compare.DiffElements
 			Assert.That(predicate: rightParent.Name == DR.compositeTable,
 				message: "rightParent.Name == DR.compositeTable");
 
-			var left = CompositeTable.From(sourceElement: leftParent);
-			var right = CompositeTable.From(sourceElement: rightParent);
+			var left = CompositeTable.From(element: leftParent);
+			var right = CompositeTable.From(element: rightParent);
 
 			// Rows held in structured content controls are not compared cell by cell: the change
 			// is reported and the whole table is shown as deleted, then inserted.
@@ -119,10 +119,10 @@ namespace Lornetec.Docx.Compare.DiffElements
 			// right count is an error.
 			if (right.Tables.Count != 1)
 			{
-				throw new DocxCompareException(messageText: $"Expected right composite table to be a single table");
+				throw new DocxCompareException(message: $"Expected right composite table to be a single table");
 			}
 			
-			var rightTable = Table.From(tableCollection: right.Tables.Single(), codec: state.XElementCodec,
+			var rightTable = Table.From(element: right.Tables.Single(), codec: state.XElementCodec,
 					part: rightPart)
 				.AssertNotNull();
 

@@ -57,7 +57,7 @@ internal sealed class DiffOMath : DiffElement
     private static List<XElement> DeleteXElements(IRevisionPropagator math, ComparisonState state)
     {
         var (date, author) = SelectRevisionAttrs(state);
-        var revision = new Delete(date, author);
+        var revision = new Revision.Delete(author, date);
         math.SetRevision(revision);
         return ToXElements(math, state);
     }
@@ -65,7 +65,7 @@ internal sealed class DiffOMath : DiffElement
     private static List<XElement> InsertXElements(IRevisionPropagator math, ComparisonState state)
     {
         var (date, author) = SelectRevisionAttrs(state);
-        var revision = new Insert(date, author);
+        var revision = new Revision.Insert(author, date);
         math.SetRevision(revision);
         return ToXElements(math, state);
     }
@@ -157,7 +157,7 @@ internal sealed class DiffOMath : DiffElement
 
     private static List<XElement> ToXElements(IDocxContent content, ComparisonState state)
     {
-        var xml = content.ToXElement().ToList();
+        var xml = content.ToXElement(null).ToList();
 
         // grouped del/ins are not always valid [CT_RevRange]
         foreach (var decendant in xml.SelectMany(e => e.Descendants([XNames.W.del, XNames.W.ins])).ToArray())

@@ -279,20 +279,20 @@ namespace Lornetec.Docx.Compare.DiffElements
 
                 //If we are comparing headers and footers we drop the section type to
                 //ephemeral changes depending on which section has been removed/added.
-                XElement newSectPr = right?.Clone() as XElement ?? original?.Clone() as XElement;
+                XElement newSectPrCopy = right?.Clone() as XElement ?? original?.Clone() as XElement;
 
                 // We will assign the header and footer tags after sorting so that they are put in the correct order
-                newSectPr?.Elements(W.headerReference).Remove();
-                newSectPr?.Elements(W.footerReference).Remove();
+                newSectPrCopy?.Elements(W.headerReference).Remove();
+                newSectPrCopy?.Elements(W.footerReference).Remove();
                 // References and type are stripped here and re-added below so that they land in
                 // schema order rather than in source order.
-                newSectPr?.Elements(W.type).Remove();
+                newSectPrCopy?.Elements(W.type).Remove();
 
-                AddComparedHeaderFooterReferences(right, original, state, newSectPr);
+                AddComparedHeaderFooterReferences(right, original, state, newSectPrCopy);
 
-                InsertSourceSectionTypes(newSectPr, pendingSourceSectionTypes);
+                InsertSourceSectionTypes(newSectPrCopy, pendingSourceSectionTypes);
 
-                return newSectPr;
+                return newSectPrCopy;
             }
 
             // The union of child names from both sides, minus references and type, gives each
@@ -401,7 +401,7 @@ namespace Lornetec.Docx.Compare.DiffElements
 
             // A first-page reference only shows when titlePg is on, so the element is created and
             // its val removed, which means true.
-            if (orderedRefs.Any(r => r.Attribute(W.type).AssertNotNull().Value == RunnerType.First))
+            if (orderedRefs.Any(r => r.Attribute(W.type).AssertNotNull().Value == (string)RunnerType.First))
             {
                 newSectPr.GetOrCreateElementInWmlOrder(W.titlePg, W.CT_SectPr).Attribute(W.val)?.Remove();
             }

@@ -190,7 +190,7 @@ namespace Lornetec.Docx.Compare.DiffElements
             if (leftParagraphs.Length != rightParagraphs.Length)
                 return leftTable;
 
-            foreach (var (leftP, rightP) in leftParagraphs.Zip(rightParagraphs))
+            foreach (var (leftP, rightP) in EnumerableExtensions.Zip(leftParagraphs, rightParagraphs))
             {
                 var paragraphId = leftP.Attribute(DR.paragraphIndex)?.Value;
                 // An empty string is written when the left paragraph has no index, so the

@@ -23,7 +23,7 @@ internal static class FullRewriteSplitter
             // rewritten pair.
             if (segment.Key && segment.Any(IsPairedFullRewrite))
             {
-                SplitRewriteSegment(segment, orientation, result);
+                SplitRewriteSegment(segment.ToList(), orientation, result);
                 continue;
             }
 

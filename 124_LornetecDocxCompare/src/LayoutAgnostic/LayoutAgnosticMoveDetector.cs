@@ -4,6 +4,8 @@ using System.Linq;
 using System.Text;
 using Lornetec.Collections;
 using Lornetec.Compare.Common;
+using CharacterOptions = Lornetec.Docx.Compare.Diff.CharacterOptions;
+using CharSet = Lornetec.Collections.CharSet;
 using Lornetec.Compare.Common.Moves;
 using Lornetec.CDiff;
 using Lornetec.Docx.Compare.Diff.SpecialHandling;
@@ -66,7 +68,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 				CharSet.Empty,
 				Array.Empty<char>(),
 				sentinels,
-				LocalCleanupStrategy.None,
+				LocalCleanupStrategy.CharacterLevel,
 				null);
 
 			var script = SuffixAutomaton.DiffWithAdvancedMovesExtended(
@@ -74,7 +76,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 				right.Corpus,
 				options.Sentinels,
 				options.AdditionalWordBoundaries,
-				LocalCleanupStrategy.None,
+				LocalCleanupStrategy.CharacterLevel,
 				MinMoveLength,
 				null);
 
@@ -265,7 +267,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
 
 		private static void Demote(EditScript script, ISkipListNode<Key, Operation> node)
 		{
-			var replacement = new EditScript(node.Key);
+			var replacement = new EditScript(node.Key.Left, node.Key.Right);
 			replacement.AppendDelIns(node.Value.Del, node.Value.Ins, default(DelInsLabel));
 			script.ReplaceRange(replacement);
 		}

@@ -82,14 +82,14 @@ internal static class LayoutAgnosticParagraphInvalidator
     private static EditScript FullRewrite(EditScript a)
     {
         (string left, string right) = a.LeftAndRightText();
-        EditScript result = new(a.Start);
+        EditScript result = new(a.Start.Left, a.Start.Right);
         result.AppendDelIns(left, right);
         return result;
     }
 
     private static EditScript KeepTermPrefix(EditScript a)
     {
-        EditScript edits = new(a.Start);
+        EditScript edits = new(a.Start.Left, a.Start.Right);
         Key l = a.Start;
         Key r = a.End;
         Equal? e = a.FirstOrDefault()?.Value as Equal;

@@ -6,6 +6,8 @@ using System.Text;
 using Lornetec.CDiff;
 using Lornetec.Collections;
 using Lornetec.Compare.Common;
+using CharacterOptions = Lornetec.Docx.Compare.Diff.CharacterOptions;
+using CharSet = Lornetec.Collections.CharSet;
 using Lornetec.Compare.Common.LocalCleanup;
 using Lornetec.Docx.Compare.Config;
 using Lornetec.Docx.Compare.Diff.SpecialHandling;
@@ -24,7 +26,7 @@ internal sealed class RevisionMarkupFactory
     /// Character options used for the local-cleanup sorter.
     private static readonly CharacterOptions CleanupOptions = new(
         Array.Empty<char>(), CharSet.Empty, Array.Empty<char>(), Array.Empty<char>(),
-        LocalCleanupStrategy.Default, null
+        LocalCleanupStrategy.CharacterLevel, null
     );
 
     private readonly DocxCompareConfigHelper _configHelper;
@@ -233,7 +235,7 @@ internal sealed class RevisionMarkupFactory
         var rightCmp = DiffableIndices(right);
 
         var editScript = SuffixAutomaton.BasicDiffExtended(
-            DiffString(left, leftCmp), DiffString(right, rightCmp), null, null, LocalCleanupStrategy.Default, null
+            DiffString(left, leftCmp), DiffString(right, rightCmp), null, null, LocalCleanupStrategy.CharacterLevel, null
         );
         // Paragraph invalidation runs only for a single paragraph comparison; with separators
         // present the edit script is used as produced so the separator positions stay aligned.

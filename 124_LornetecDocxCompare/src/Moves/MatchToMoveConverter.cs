@@ -181,14 +181,14 @@ namespace Lornetec.Docx.Compare.Moves
             var diff = SuffixAutomaton.BasicDiffExtended(leftText, rightText, _options.Sentinels, _options.AdditionalWordBoundaries, _options.LocalCleanupStrategy);
 
             // sort the edit script, it won't be sorted due to Move Span not knowing there are sentinels in it
-            diff = new EditScript(DelInsSorter.Sort(diff.Values, _options), sort: false);
+            diff = new EditScript(DelInsSorter.Sort(diff.Values, _options), mergeAdjacentOperations: false);
 
             // For backtrack I have to use even more complicated constructor
-            var move = new EditScript(first.Key);
+            var move = new EditScript(first.Key.Left, first.Key.Right);
 
             // Append the text to the complicated constructor
-            move.AppendMove(deletedText: leftText, insertedText: null, moveId: moveId);
-            move.AppendMove(deletedText: null, insertedText: rightText, moveId: moveId, diff);
+            move.AppendMove(del: leftText, ins: null, moveId: moveId, edits: null);
+            move.AppendMove(del: null, ins: rightText, moveId: moveId, diff);
             // Both halves share one id, which pairs the deleted source with the inserted
             // destination.
             _result.ReplaceRange(move);
@@ -203,7 +203,7 @@ namespace Lornetec.Docx.Compare.Moves
             var (leftText, rightText) = _result.GetRange(first.Key, last.Key + last.Value).LeftAndRightText();
 
             // For backtrack I have to use even more complicated constructor
-            var delIns = new EditScript(first.Key);
+            var delIns = new EditScript(first.Key.Left, first.Key.Right);
 
             // Append the text to the complicated constructor
             delIns.AppendDelIns(leftText, rightText, DelInsLabel.Del);

@@ -2,6 +2,7 @@ using Lornetec.BipartiteMatching;
 using Lornetec.CDiff;
 using Lornetec.Collections;
 using Lornetec.Compare.Common;
+using CharacterOptions = Lornetec.Docx.Compare.Diff.CharacterOptions;
 using Lornetec.Compare.Common.Moves;
 using Lornetec.Docx.Compare.Config;
 using Lornetec.Docx.Compare.Diff;
@@ -105,7 +106,7 @@ internal sealed class MoveDetector
             b.AsString(),
             characterOptions.Sentinels,
             characterOptions.AdditionalWordBoundaries,
-            LocalCleanupStrategy.Disable,
+            LocalCleanupStrategy.CharacterLevel,
             20, // Avoid small unimportant changes counted as moves.
             characterOptions.BlockMarkers);
 
@@ -304,7 +305,7 @@ internal sealed class MoveDetector
     {
         // The replacement keeps the node's key, so the move becomes a plain delete/insert at the
         // same place.
-        EditScript replacement = new(n.Key);
+        EditScript replacement = new(n.Key.Left, n.Key.Right);
         replacement.AppendDelIns(n.Value.Del, n.Value.Ins, DelInsLabel.None);
         edits.ReplaceRange(replacement);
     }

@@ -114,12 +114,12 @@ internal sealed class ComparisonState : IDisposable
     public LocalCleanupStrategy ResolveLocalCleanUpStrategyForDiff()
     {
         if (IsLeftDocumentChinese && IsRightDocumentChinese)
-            return LocalCleanupStrategy.GroupPunctuationSeparately;
+            return LocalCleanupStrategy.IdeographicLanguage;
 
         return Config.ComparisonResolution switch
         {
-            ComparisonResolution.CharacterLevel => LocalCleanupStrategy.None,
-            ComparisonResolution.WordLevel => LocalCleanupStrategy.TokenExpansionForCharacterLevel,
+            ComparisonResolution.CharacterLevel => LocalCleanupStrategy.CharacterLevel,
+            ComparisonResolution.WordLevel => LocalCleanupStrategy.InvalidateWords,
             _ => throw new InvalidOperationException("unknown resolution")
         };
     }

@@ -104,7 +104,7 @@ internal static class TableComparer
         // Both grids have the same column count here, so columns are compared in position.
         // Example: 3000/3000 against 3200/2600 gives a difference of 600, which is under 0.2 ×
         // 6000 = 1200, so the grids overlap.
-        var dif = origGrid.Zip(revisedGrid).Sum(pairs => System.Math.Abs(pairs.First - pairs.Second));
+        var dif = Enumerable.Zip(origGrid, revisedGrid).Sum(pairs => System.Math.Abs(pairs.First - pairs.Second));
         var maxWidth = System.Math.Max(origGrid.Sum(), revisedGrid.Sum());
 
         return dif < 0.2f * maxWidth;

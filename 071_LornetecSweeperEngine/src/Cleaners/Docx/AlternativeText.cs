@@ -41,7 +41,7 @@ internal sealed class AlternativeText : IStep
 
     private static IEnumerable<(XAttribute, MetadataEntry)> GetAlternativeTexts(
         DocxDocument doc) => 
-        doc.ContentParts.Concat([doc.MainDocxPart.CommentsPart])
+        doc.ContentParts.Concat([(DocxPart)doc.MainDocxPart.CommentsPart])
             .Select(p => new { Part = p, root = p?.XRoot })
             .Where(a => a.root is not null)
             .SelectMany(a => a.root!.Descendants(),

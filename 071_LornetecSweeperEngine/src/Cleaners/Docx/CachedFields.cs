@@ -72,7 +72,7 @@ internal class CachedFields : IStep
     private static IEnumerable<XElement> GetRoots(DocxDocument doc)
     {
         // The comments part is optional; a missing one is dropped by WhereNotNull.
-        return doc.ContentParts.Select(static p => p.XRoot).Concat(new[] { doc.MainDocxPart.CommentsPart?.XRoot }).WhereNotNull();
+        return doc.ContentParts.Select(static p => p.XRoot).Concat(new[] { ((DocxPart)doc.MainDocxPart.CommentsPart)?.XRoot }).WhereNotNull();
     }
 
     private static void CleanSimpleFields(IPolicy policy, XElement root, FileCleaningBuilder report)

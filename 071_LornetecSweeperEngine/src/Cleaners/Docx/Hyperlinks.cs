@@ -109,7 +109,7 @@ internal sealed class Hyperlinks : IStep
         // before the walk.
         var parts = doc
             .ContentParts.Concat(
-                new DocxPart[] { doc.MainDocxPart.CommentsPart }
+                new DocxPart[] { (DocxPart)doc.MainDocxPart.CommentsPart }
             )
             .Select(part => (part, root: part?.XRoot))
             .Where(item => item.root is not null)

@@ -223,6 +223,23 @@ internal partial class ImproperRedactions : IPdfPigScanStep
     }
 
     /// <summary>
+    /// The axis-aligned box around the quadrilateral's four corners.
+    /// </summary>
+    private static PdfRectangle GetBoundingBox(QuadPointsQuadrilateral quadPoint)
+    {
+        double left = double.MaxValue, bottom = double.MaxValue, right = double.MinValue, top = double.MinValue;
+        foreach (var point in quadPoint.Points)
+        {
+            left = Math.Min(left, point.X);
+            bottom = Math.Min(bottom, point.Y);
+            right = Math.Max(right, point.X);
+            top = Math.Max(top, point.Y);
+        }
+
+        return new PdfRectangle(left, bottom, right, top);
+    }
+
+    /// <summary>
     /// Whether the annotation is shown and visibly fills its area.
     /// </summary>
     /// <remarks>

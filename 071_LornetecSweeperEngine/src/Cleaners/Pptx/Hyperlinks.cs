@@ -57,7 +57,7 @@ namespace Lornetec.Sweeper.Engine.Cleaners.Pptx
         {
             foreach (var slidePart in doc.PresentationPart?.SlideParts ?? Enumerable.Empty<SlidePart>())
             {
-                var xml = Load(slidePart);
+                var xml = XmlHelpers.Load(slidePart);
                 if (xml?.Root == null)
                     continue;
 
@@ -105,7 +105,7 @@ namespace Lornetec.Sweeper.Engine.Cleaners.Pptx
             // rest still runs, so the element is always removed and the slide saved.
             XmlHelpers.TryDeleteReferenceRelationship(part, relationshipId);
             element.Remove();
-            Save(part, xml);
+            XmlHelpers.Save(part, xml);
         }
 
         private sealed record HyperlinkInfo(SlidePart Part, XDocument Xml, XElement Element, string RelationshipId, string Label);

@@ -32,7 +32,7 @@ namespace Lornetec.Docx.Compare.Diff.Atom
 
         public MoveRangeAtom(XName name, Lornetec.Docx.Compare.Diff.Atom.Atom neighbourAtom, string moveName, RevisionId moveId)
         {
-            Assert.That(name.IsAnyOf(MarkupClass.MoveRangeElements), $"{nameof(name)}.{nameof(MiscExtensions.IsAnyOf)}({nameof(MarkupClass)}.{nameof(MarkupClass.MoveRangeElements)})");
+            Assert.That(name.IsAnyOf(MarkupClass.MoveRangeElements), $"{nameof(name)}.{nameof(EnumerableExtensions.IsAnyOf)}({nameof(MarkupClass)}.{nameof(MarkupClass.MoveRangeElements)})");
             this.XName = name;
             this.Ancestors = GetAncestorsFromNeighbour(neighbourAtom, name);
             this.MoveName = moveName;
@@ -49,7 +49,7 @@ namespace Lornetec.Docx.Compare.Diff.Atom
             var p = xNames.LastIndexOf(XNames.W.p);
 
             // If the neighbour has no w:p, p is -1 and the result holds only the range element.
-            return xNames.Take(p + 1).Concat(name).ToList();
+            return xNames.Take(p + 1).Append(name).ToList();
         }
 
         public override string ToString() => XName.LocalName;

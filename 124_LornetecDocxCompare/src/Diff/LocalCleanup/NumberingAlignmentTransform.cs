@@ -295,6 +295,10 @@ internal partial class NumberingAlignmentTransform
     /// indexFunc chooses which newline is examined, first or last, which is how the First and Last
     /// variants differ.
     /// </summary>
+    private HereStatus IncludesListNumberFirst(StringBuilder text) => IncludesListNumberFirst(text, text.IndexOf);
+
+    private HereStatus IncludesListNumberLast(StringBuilder text) => IncludesListNumberFirst(text, text.LastIndexOf);
+
     private HereStatus IncludesListNumberFirst(StringBuilder text, Func<char, int> indexFunc)
     {
         int ix = indexFunc.Invoke('\n');

@@ -310,7 +310,7 @@ namespace Lornetec.Docx.Compare.Diff.LocalCleanup
         /// </summary>
         private static ISkipListNode<Key, Operation> InvalidateRange(EditScript edits, EditScript range)
         {
-            EditScript rangeReplacement = new EditScript(range.Start);
+            EditScript rangeReplacement = new EditScript(range.Start.Left, range.Start.Right);
 
             var (left, right) = range.LeftAndRightText();
 
@@ -372,7 +372,7 @@ namespace Lornetec.Docx.Compare.Diff.LocalCleanup
                 return current;
             }
 
-            EditScript shiftedEquals = new EditScript(range.Last().Key);
+            EditScript shiftedEquals = new EditScript(range.Last().Key.Left, range.Last().Key.Right);
 
             // A DelIns that is only "\n" on each side collapses to a single Equal newline.
             // Otherwise the text before the newline remains as a DelIns.

@@ -250,7 +250,7 @@ namespace Lornetec.Docx.Compare.Diff.LocalCleanup
                 if (!containsInflatedChar)
                     continue;
 
-                var modified = new EditScript(node.Key);
+                var modified = new EditScript(node.Key.Left, node.Key.Right);
 
                 // An Equal counts as the same text on both sides, so merged ranges stay
                 // comparable.

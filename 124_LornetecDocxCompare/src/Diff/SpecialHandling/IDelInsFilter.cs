@@ -41,6 +41,10 @@ namespace Lornetec.Docx.Compare.Diff.SpecialHandling {
         /// stay distinct.
         /// </summary>
         IgnoredAffixEdit,
-        IgnoredAffixDelete
+        IgnoredAffixDelete,
+        /// <summary>
+        /// An edit that only swaps one quotation mark for another.
+        /// </summary>
+        QuotationMarkEdit
     }
 }

@@ -26,6 +26,7 @@ namespace Lornetec.Docx.Compare.Diff.SpecialHandling
                 SpecialTreatment.SdtMarkers => DifferenceAtomFactory.FromDeleteAsMatched,
                 SpecialTreatment.SoftHyphen => DifferenceAtomFactory.FromDeleteAsNull,
                 SpecialTreatment.IgnoredAffixEdit => DifferenceAtomFactory.FromDeleteAsNull,
+                SpecialTreatment.QuotationMarkEdit => DifferenceAtomFactory.FromDeleteAsNull,
                 SpecialTreatment.IgnoredAffixDelete => DifferenceAtomFactory.FromDeleteAsMatched,
                 _ => throw new InvalidCaseException(tag)
             };
@@ -47,6 +48,7 @@ namespace Lornetec.Docx.Compare.Diff.SpecialHandling
                 SpecialTreatment.SdtMarkers => DifferenceAtomFactory.FromInsertAsMatched,
                 SpecialTreatment.SoftHyphen => DifferenceAtomFactory.FromInsertAsMatched,
                 SpecialTreatment.IgnoredAffixEdit => DifferenceAtomFactory.FromInsertAsMatched,
+                SpecialTreatment.QuotationMarkEdit => DifferenceAtomFactory.FromInsertAsMatched,
                 _ => throw new InvalidCaseException(tag)
             };
         }

@@ -162,7 +162,7 @@ internal class EnsureUniqueIds(PreprocessingContext context)
         // map from old to new ids.
         var (regexMatchedParaIds, paraIdLookup) = idManager.ParaIds.RegisterAll([.. paras.Select(static p => p.paraId)]);
 
-        foreach (var ((para, _), paraId) in paras.Zip(regexMatchedParaIds))
+        foreach (var ((para, _), paraId) in EnumerableExtensions.Zip(paras, regexMatchedParaIds))
         {
             para.GetOrCreateAttribute(XNames.W14.paraId).attribute.SetValue(paraId);
         }

@@ -1,5 +1,3 @@
-// Belongs to 022 (Lornetec.Docx.Common), where callers look for it (105, 110): kept here only until it
-// is moved there; declared nowhere in the repository.
 using System;
 
 namespace Lornetec.Docx.Common

@@ -1,5 +1,3 @@
-// Belongs to 022 (Lornetec.Docx.Common), which AsposeWordsModule names as a dependency: kept here only
-// until it is moved there (022 would then need a reference to 057, Lornetec.Ioc).
 using Lornetec.Ioc;
 
 namespace Lornetec.Docx.Common
