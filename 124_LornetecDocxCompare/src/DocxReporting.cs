@@ -42,7 +42,7 @@ public class DocxReporting
 
         _trackMessageUtils.WriteInfo(
             message,
-            parameters: new Dictionary<string, string>
+            propertiesOverwrite: new Dictionary<string, string>
             {
                 { "Event.ValidationError.Detail", result.ValidationErrors.Select(e => e.Description).Distinct().StringJoin("|") }
             });
@@ -55,7 +55,7 @@ public class DocxReporting
         {
             _trackMessageUtils.WriteError(
                 message,
-                parameters: getParameter(error.Description));
+                propertiesOverwrite: getParameter(error.Description));
         }
     }
 

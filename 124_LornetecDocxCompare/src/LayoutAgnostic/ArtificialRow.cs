@@ -113,13 +113,15 @@ internal static class ArtificialRow
 	/// <summary>A copy of <paramref name="source"/> carrying only the given atoms.</summary>
 	private static ParagraphUnit WithAtoms(ParagraphUnit source, IReadOnlyList<ParagraphAtom> atoms)
 	{
-		var unit = source.MakeCopy();
-		unit.Text = atoms.Where(atom => atom.IsDiffable).Select(atom => atom.DiffChar).StringConcat();
-		// A row piece has no single cell, so the inherited cell location is cleared.
-		unit.TableCell = null;
-		unit.OriginParagraphs = source.OriginParagraphs;
-		unit.SourceParagraph = null;
-		unit.Atoms = atoms;
+		var unit = source with
+		{
+			Text = atoms.Where(atom => atom.IsDiffable).Select(atom => atom.DiffChar).StringConcat(),
+			// A row piece has no single cell, so the inherited cell location is cleared.
+			TableCell = null,
+			OriginParagraphs = source.OriginParagraphs,
+			SourceParagraph = null,
+			Atoms = atoms,
+		};
 		return unit;
 	}
 
@@ -154,12 +156,14 @@ internal static class ArtificialRow
 	/// <summary>A copy of <paramref name="source"/> carrying the given atoms and table cell location.</summary>
 	private static ParagraphUnit WithTableCell(ParagraphUnit source, IReadOnlyList<ParagraphAtom> atoms, string tableKey, int rowIndex, int columnIndex, int columnCount)
 	{
-		var unit = source.MakeCopy();
-		unit.Text = atoms.Where(atom => atom.IsDiffable).Select(atom => atom.DiffChar).StringConcat();
-		unit.TableCell = new TableCellLocation(tableKey, rowIndex, columnIndex, columnCount);
-		unit.OriginParagraphs = source.OriginParagraphs;
-		unit.SourceParagraph = null;
-		unit.Atoms = atoms;
+		var unit = source with
+		{
+			Text = atoms.Where(atom => atom.IsDiffable).Select(atom => atom.DiffChar).StringConcat(),
+			TableCell = new TableCellLocation(tableKey, rowIndex, columnIndex, columnCount),
+			OriginParagraphs = source.OriginParagraphs,
+			SourceParagraph = null,
+			Atoms = atoms,
+		};
 
 		return unit;
 	}

@@ -10,4 +10,4 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic;
 internal sealed record BreakAtom(
     char Char, char DiffChar,
     XElement RunProperties, XElement Break) :
-    ParagraphAtom(Char, DiffChar, RunProperties, isTextAtom: true);
+    ParagraphAtom(Char, DiffChar, RunProperties, IsDiffable: true);

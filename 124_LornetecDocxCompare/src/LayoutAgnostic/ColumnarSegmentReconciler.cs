@@ -52,7 +52,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic {
                     replacements.Add(replacement.Value);
 
                     LaAlignmentDiagnostics.Observer?
-                        .ColumnarSegmentReplaced(cellCount: segment.Count);
+                        .ColumnarSegmentReplaced(groupCount: segment.Count);
                 }
             }
 

@@ -296,7 +296,7 @@ internal sealed class CommentProjector
                 paraId: paraId,
                 durableId: durableId,
                 parentDurableId: mappedParentDurableId,
-                status: incomingComment?.Status ?? Comment.ThreadStatus.Active,
+                status: incomingComment?.Status ?? Comment.ThreadStatus.Open,
                 date: incomingComment?.DateUtc,
                 author: incomingComment?.Author,
                 initials: incomingComment?.Initials,

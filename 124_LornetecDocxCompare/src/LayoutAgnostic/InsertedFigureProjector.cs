@@ -65,7 +65,7 @@ internal sealed class InsertedFigureProjector
 			host,
 			styleSource,
 			_structureFromPdf,
-			keepFirstLastVisual: true);
+			preserveParagraphSpacing: true);
 		if (paragraphProperties is not null)
 			paragraph.Add(paragraphProperties);
 

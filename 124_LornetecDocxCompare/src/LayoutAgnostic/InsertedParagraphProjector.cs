@@ -185,7 +185,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic
                 return;
             // Both widths are the target section width, so the effective width is that width less
             // this paragraph's own indents.
-            var effectiveWidth = new SectionContext(targetSectionWidthTwips, targetSectionWidthTwips)
+            var effectiveWidth = new SectionContext(targetSectionWidthTwips, targetSectionWidthTwips, IsMultiColumn: false)
                 .EffectiveWidthFor(paragraph);
             // With a 5000-twip source line, indents are kept while at least 3000 twips remain.
             if (effectiveWidth >= 0.6 * sourceWidthTwips)

@@ -18,4 +18,4 @@ internal sealed record MathAtom(
     char Char, char DiffChar, XElement RunProperties,
     XElement Equation,
     int GroupId) :
-    ParagraphAtom(Char, DiffChar, RunProperties, isTextAtom: true);
+    ParagraphAtom(Char, DiffChar, RunProperties, IsDiffable: true);

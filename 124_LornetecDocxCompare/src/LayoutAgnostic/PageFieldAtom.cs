@@ -15,7 +15,7 @@ internal sealed record PageFieldAtom(
     char Char, char DiffChar,
     XElement RunProperties,
     PageFieldValue Field) :
-    ParagraphAtom(Char, DiffChar, RunProperties, isTextAtom: true);
+    ParagraphAtom(Char, DiffChar, RunProperties, IsDiffable: true);
 
 /// <summary>
 /// The normalized form of a Word page field used for layout-agnostic comparison.

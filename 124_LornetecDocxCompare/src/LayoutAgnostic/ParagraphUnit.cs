@@ -39,7 +39,7 @@ internal sealed record ParagraphUnit(string Text, string ParentKey, TableCellLoc
 	public OutOfLineKind Kind { get; init; }
 
 	/// <summary>True when the unit was harvested from one of the notes parts rather than the body.</summary>
-	public bool IsOutOfLine => Kind != OutOfLineKind.None;
+	public bool IsOutOfLine => Kind != OutOfLineKind.Body;
 
 	/// <summary>The mark Word wrote into the source part: the number for an endnote, the character for a comment.</summary>
 	public string? NoteMark { get; init; }

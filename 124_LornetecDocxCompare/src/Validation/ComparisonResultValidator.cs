@@ -27,6 +27,14 @@ namespace Lornetec.Docx.Compare.Validation
       mDocxReporting = docxReporting;
     }
 
+    /// <summary>
+    /// Validates both inputs and the revision; the result holds only the errors new to the revision.
+    /// </summary>
+    public ValidationResult ValidateAndReport()
+    {
+      return ValidateTrackChangesComparisonResults(DocxValidator.Run(LeftPath), DocxValidator.Run(RightPath));
+    }
+
     private ValidationResult ValidateTrackChangesComparisonResults(ValidationResult inputValidation, ValidationResult comparisonResultValidation)
     {
       // Descriptions alone are compared, not XPath or part, so an error already seen in either

@@ -3,6 +3,7 @@ using DocumentFormat.OpenXml.Validation;
 using Lornetec.Utilities.NetStandard;
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Lornetec.Docx.Compare.Validation
 {
@@ -23,7 +24,7 @@ namespace Lornetec.Docx.Compare.Validation
       var bytes = FileUtils.ReadBytesOfFileWithoutLock(filePath);
       if (bytes.Length == 0)
       {
-        return new ValidationResult(Array.Empty<ValidationErrorInfo>());
+        return new ValidationResult(Array.Empty<ValidationErrorInfoLite>());
       }
       // The package is opened editable over a growable memory copy, so AutoSave off keeps the file
       // on disk untouched.
@@ -34,7 +35,7 @@ namespace Lornetec.Docx.Compare.Validation
         // Zero removes the cap on collected errors, so every error is reported.
         var validator = new OpenXmlValidator() { MaxNumberOfErrors = 0 };
         var errors = validator.Validate(doc);
-        return new ValidationResult(errors);
+        return new ValidationResult(errors.Select(ValidationErrorInfoLite.From));
       }
     }
   }
