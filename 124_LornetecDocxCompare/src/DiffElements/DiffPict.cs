@@ -66,7 +66,7 @@ internal class DiffPict : DiffElement
         {
             // Without textbox content, the left pict is cloned into the revision part with its
             // relationships carried over from the left part.
-            yield return DocxUtils.CloneElementAndUpdateRelationships(pict, state.PartContext.LeftPart.AssertNotNull(), state.PartContext.RevisionPart, clearRelationships: true);
+            yield return DocxUtils.CloneElementAndUpdateRelationships(pict, state.PartContext.LeftPart.AssertNotNull(), state.PartContext.RevisionPart, failSilently: true);
         }
     }
 

@@ -38,14 +38,14 @@ internal static class UuidUtils
         document.ContentParts.ForEach(RemoveUuidFromAllElements);
     }
 
-    public static void AddUuidsToMarkupInElement(XElement element)
+    public static void AddUuidsToMarkupInElement(this XElement element)
     {
         // Existing uuid attributes are overwritten, so re-running this renumbers the elements
         // rather than keeping their old ids.
         element.DescendantsAndSelf().ForEach(a => a.GetOrCreateAttribute(DR.uuid).Item1.Value = Interlocked.Increment(ref iUid).ToString(CultureInfo.InvariantCulture));
     }
 
-    public static void RemoveUuidsFromMarkupInElement(XElement element)
+    public static void RemoveUuidsFromMarkupInElement(this XElement element)
     {
         // Elements without a uuid are skipped, so removing twice or from untagged markup does
         // nothing.

@@ -9,7 +9,7 @@ namespace Lornetec.Docx.Compare.Utils;
 
 internal static class DocxUtils
 {
-    public static bool IsEqualUpToNormalisation(IReadOnlyXElement left, IReadOnlyXElement right)
+    public static bool IsEqualUpToNormalisation(this IReadOnlyXElement left, IReadOnlyXElement right)
     {
         var xleft = ElementNormaliser.NormaliseElement(left);
         var xright = ElementNormaliser.NormaliseElement(right);
@@ -24,7 +24,7 @@ internal static class DocxUtils
     /// those other relationship parts, create new relationship entries and ensure the reference in the cloned element
     /// is updated to point to the new relationship ID.
     /// </remarks>
-    public static XElement CloneElementAndUpdateRelationships(IReadOnlyXElement element, IReadOnlyDocxPart srcPart, DocxPart destPart, bool failSilently = true)
+    public static XElement CloneElementAndUpdateRelationships(this IReadOnlyXElement element, IReadOnlyDocxPart srcPart, DocxPart destPart, bool failSilently = true)
     {
         var cloned = (XElement)element.Clone();
         // Attributes are collected once from the whole subtree, so each relationship attribute is

@@ -124,7 +124,7 @@ internal static class RunnerReferenceAligner
                 rightRunner.XRoot!.AssertNotNull(),
                 rightRunner,
                 revisionRunner,
-                forceCopyReferences: true);
+                failSilently: true);
         }
 
         return revisionId;
