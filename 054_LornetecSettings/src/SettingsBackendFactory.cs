@@ -13,8 +13,11 @@ internal static class SettingsBackendFactory
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             return new WindowsRegistryBackend();
 
-        // Elsewhere (CFPreferencesBackend is not in this repository) the user tier is a JSON
-        // file under local app data, over an in-memory backend that holds no policy values.
+        if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+            return new CFPreferencesBackend();
+
+        // Any other platform (no registry, no CFPreferences) keeps the user tier in a JSON file
+        // under local app data, over an in-memory backend that holds no policy values.
         var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Lornetec");
         Directory.CreateDirectory(dir);
         return new JsonFileUserTierBackend(Path.Combine(dir, "settings.json"), new InMemorySettingsBackend());

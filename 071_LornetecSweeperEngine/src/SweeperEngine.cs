@@ -107,7 +107,7 @@ internal sealed class SweeperEngine : ISweeperEngine
         }
 
         var image = ImageFormatSniffer.Detect(bytes);
-        if (image == default || image == path.Extension || (image == FileExtension.Jpeg && path.Extension == FileExtension.Jpg))
+        if (image == FileExtension.Unknown || image == path.Extension || (image == FileExtension.Jpeg && path.Extension == FileExtension.Jpg))
         {
             return path.Extension;
         }

@@ -1,4 +1,6 @@
-using Lornetec.Licensing.Activation.Activator;
+extern alias activation;
+
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Licensing.Validation;
 
 namespace Lornetec.Sweeper.Types;

@@ -1,5 +1,5 @@
 using System;
-using Lornetec.Utilities.NetStandard.Json;
+using Lornetec.Json;
 using Newtonsoft.Json;
 
 namespace Lornetec.Sweeper.Types;

@@ -68,7 +68,7 @@ namespace Lornetec.PDF.Compare
             var moveInfo = $"{moveId}-{moveSubId}";
 
             var detectedChange = new Change(
-                Change.ChangeKind.Delete, cutText, leftRegionInfo: regionInfo, rightRegionInfo: null, moveInfoStr: moveInfo);
+                Change.ChangeKind.Delete, cutText, rightText: null, leftRegion: regionInfo, rightRegion: null, moveId: moveInfo);
             return ChangeSanityChecks.HasMalformedRegion(detectedChange) ? detectedChange.AsIgnored() : detectedChange;
         }
 
@@ -89,7 +89,7 @@ namespace Lornetec.PDF.Compare
             var moveInfo = $"{moveId}-{moveSubId}";
 
             var detectedChange = new Change(
-                Change.ChangeKind.Insert, leftText: null, pasteText, leftRegionInfo: null, rightRegionInfo: regionInfo, moveInfoStr: moveInfo);
+                Change.ChangeKind.Insert, leftText: null, pasteText, leftRegion: null, rightRegion: regionInfo, moveId: moveInfo);
             return ChangeSanityChecks.HasMalformedRegion(detectedChange) ? detectedChange.AsIgnored() : detectedChange;
         }
 
@@ -105,7 +105,7 @@ namespace Lornetec.PDF.Compare
             var textElementsList = textElements.ToList();
             // Edits that should not be highlighted return early as ignored changes, before any
             // region is built, so no outline work is done for them.
-            if (!IgnoreEditCheck.ShouldUseEditForHighlight(Op.DELETE, textElementsList.ToList(), []))
+            if (!IgnoreEditCheck.ShouldUseEditForHighlight(Op.DelIns, textElementsList.ToList(), []))
             {
                 // The deleted text is kept on the left side so adjacent warnings can still use it.
                 return BuildIgnoredChange(deletedText, null);
@@ -116,15 +116,15 @@ namespace Lornetec.PDF.Compare
             // None.
             var repeatingChars = label switch
             {
-                DelInsLabel.SingleDel => RepeatingChars.SingleChar,
-                DelInsLabel.MultiDel => RepeatingChars.MultiChar,
-                DelInsLabel.DelWithRepeatChar => RepeatingChars.RepeatedChar,
+                DelInsLabel.RepeatingDots => RepeatingChars.Dots,
+                DelInsLabel.RepeatingDashes => RepeatingChars.Dashes,
+                DelInsLabel.RepeatingUnderscores => RepeatingChars.Underscores,
                 _ => RepeatingChars.None,
             };
             var viewerProperties = new ViewerProperties(repeatingChars);
             
             var detectedChange = new Change(
-                Change.ChangeKind.Delete, deletedText, leftRegionInfo: regionInfo, rightRegionInfo: null, stylesInfo, viewerProperties: viewerProperties);
+                Change.ChangeKind.Delete, deletedText, null, leftRegion: regionInfo, rightRegion: null, stylesInfo, viewerProperties: viewerProperties);
             return ChangeSanityChecks.HasMalformedRegion(detectedChange) ? detectedChange.AsIgnored() : detectedChange;
         }
 
@@ -140,7 +140,7 @@ namespace Lornetec.PDF.Compare
             var textElementsList = textElements.ToList();
             // The insert path passes the same operation value as the delete path to the highlight
             // check.
-            if (!IgnoreEditCheck.ShouldUseEditForHighlight(Op.DELETE, textElementsList.ToList(), []))
+            if (!IgnoreEditCheck.ShouldUseEditForHighlight(Op.DelIns, textElementsList.ToList(), []))
             {
                 return BuildIgnoredChange(null, insertedText);
             }
@@ -150,15 +150,15 @@ namespace Lornetec.PDF.Compare
             // None.
             var repeatingChars = label switch
             {
-                DelInsLabel.SingleDel => RepeatingChars.SingleChar,
-                DelInsLabel.MultiDel => RepeatingChars.MultiChar,
-                DelInsLabel.DelWithRepeatChar => RepeatingChars.RepeatedChar,
+                DelInsLabel.RepeatingDots => RepeatingChars.Dots,
+                DelInsLabel.RepeatingDashes => RepeatingChars.Dashes,
+                DelInsLabel.RepeatingUnderscores => RepeatingChars.Underscores,
                 _ => RepeatingChars.None,
             };
             var viewerProperties = new ViewerProperties(repeatingChars);
 
             var detectedChange = new Change(
-                Change.ChangeKind.Insert, null, insertedText, leftRegionInfo: null, rightRegionInfo: regionInfo, stylesInfo, viewerProperties: viewerProperties);
+                Change.ChangeKind.Insert, null, insertedText, leftRegion: null, rightRegion: regionInfo, stylesInfo, viewerProperties: viewerProperties);
             return ChangeSanityChecks.HasMalformedRegion(detectedChange) ? detectedChange.AsIgnored() : detectedChange;
         }
         
@@ -230,7 +230,7 @@ namespace Lornetec.PDF.Compare
 
             // Split elements act only as separators and are left out of the groups. Elements
             // marked to be ignored for highlights are then removed from each group.
-            foreach (var splitByIgnoreChars in textElements.SplitOnExcluding(e => e.ShouldUseToSplitHighlight()))
+            foreach (var splitByIgnoreChars in textElements.SplitOn(e => e.ShouldUseToSplitHighlight()))
             {
                 var filteredTextElements = splitByIgnoreChars
                     .Where(e => !e.ShouldIgnoreForHighlights())

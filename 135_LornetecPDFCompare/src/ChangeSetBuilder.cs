@@ -106,10 +106,10 @@ namespace Lornetec.PDF.Compare
             // still gets empty text and regions from the default dictionaries.
             return subChangeMap.Keys.Select(moveId => new SerializedMove(
                 moveId: moveId, 
-                originalText: cutTexts[moveId].ToString(), 
-                newText: pasteTexts[moveId].ToString(), 
-                originalRegions: cutRegions[moveId].ToArray(),
-                newRegions: pasteRegions[moveId].ToArray(), 
+                leftText: cutTexts[moveId].ToString(), 
+                rightText: pasteTexts[moveId].ToString(), 
+                leftRegions: cutRegions[moveId].ToArray(),
+                rightRegions: pasteRegions[moveId].ToArray(), 
                 subChanges: boundaries[moveId]
               )
             );

@@ -191,7 +191,7 @@ namespace Lornetec.PDF.Compare
                 // Pieces are cut at split markers, and the markers themselves are dropped.
                 // Elements ignored for highlights are then removed, and pieces left empty are
                 // skipped.
-                foreach (List<LabeledTextElement> item in LabeledTextElements.SplitOnExcluding(
+                foreach (List<LabeledTextElement> item in LabeledTextElements.SplitOn(
                     static x=>x.ShouldUseToSplitHighlight()
                 ).ToArray())  {
                     var nonEmpty = item.Where(x=>!x.ShouldIgnoreForHighlights()).ToList().AsReadOnly();

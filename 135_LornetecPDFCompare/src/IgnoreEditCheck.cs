@@ -23,8 +23,9 @@ namespace Lornetec.PDF.Compare
             IReadOnlyList<LabeledTextElement> ourElements,
             IReadOnlyList<LabeledTextElement> otherElements)
         {
-            // Inserts never get an edit highlight here, whatever their content.
-            if (op == Op.Insert) return false;
+            // Inserts never get an edit highlight here, whatever their content. An insert is a
+            // DelIns with nothing on our (deleted) side.
+            if (op == Op.DelIns && ourElements.Count == 0) return false;
 
             // Pairs with equal text once ignorable edge elements are trimmed, or whitespace runs
             // of similar width, are skipped.
@@ -179,7 +180,7 @@ namespace Lornetec.PDF.Compare
                                            && otherElements.All(e => e.NeedsWhitespaceAreaComparison());
             var needsAreaComparison = ourNeedsAreaComparison || otherNeedsAreaComparison;
 
-            if (ourElements.AreWhitespaces() && otherElements.AreWhitespaces() && needsAreaComparison)
+            if (LabeledTextElementExtensions.AreWhitespaces(ourElements) && LabeledTextElementExtensions.AreWhitespaces(otherElements) && needsAreaComparison)
             {
                 var ourWidth = ourElements[0].TextElement.HighlightRegion.UnrotatedRectangle.Width;
                 var otherWidth = otherElements[0].TextElement.HighlightRegion.UnrotatedRectangle.Width;

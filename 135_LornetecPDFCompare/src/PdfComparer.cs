@@ -98,7 +98,7 @@ namespace Lornetec.PDF.Compare
 
                 // Changes of kind None are kept in the full list for the change set and output,
                 // but left out of the scroll map.
-                var changesForScroll = changes.Where(ch => ch.Kind != Change.ChangeKind.None).ToArray();
+                var changesForScroll = changes.Where(ch => ch.Kind != Change.ChangeKind.IgnoredChange).ToArray();
                 ScrollMap scrollMap = ScrollMapGenerator.GetScrollMap(
                     changesForScroll,
                     extractAndAlign.PageSizesLeft,

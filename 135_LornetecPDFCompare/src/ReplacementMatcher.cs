@@ -699,7 +699,7 @@ namespace Lornetec.PDF.Compare
                 style,
                 change.DeletionMark,
                 other.InsertionMark,
-                properties: new ViewerProperties(change.ViewerProperties.RepeatingChars));
+                viewerProperties: new ViewerProperties(change.ViewerProperties.RepeatingChars));
         }
 
         private static (string, string) Combine(IEnumerable<Change> c)

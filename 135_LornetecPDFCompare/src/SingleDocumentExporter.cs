@@ -24,16 +24,14 @@ namespace Lornetec.PDF.Compare
             var rightChanges = changeSet.Changes
                     .Where(ch => ch.IsDelete || ch.IsInsert || ch.IsReplace)
                     .Where(ch => ch.RightRegion != null)
-                    .Select(ch => ch.RightRegion.PageIndex)
-                    .GroupBy(ch => ch)
+                    .GroupBy(ch => ch.RightRegion.PageIndex)
                     .ToDictionary(g => g.Key, g => g);
 
             // Deleted text has no place in the right document, so its marker position comes from
             // the deletion mark, grouped by its own page index.
             var leftChanges = changeSet.Changes
                 .Where(ch => ch.DeletionMark != null)
-                .Select(ch => ch.DeletionMark.PageIndex)
-                .GroupBy(ch => ch)
+                .GroupBy(ch => ch.DeletionMark.PageIndex)
                 .ToDictionary(g => g.Key, g => g);
 
             // Union of both key sets, so a page with only deletion marks or only underlines is

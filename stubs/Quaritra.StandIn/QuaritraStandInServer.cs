@@ -58,9 +58,10 @@ public sealed class QuaritraStandInServer : IAsyncDisposable
             }));
         var app = builder.Build();
         var server = new QuaritraStandInServer(rootFolder, app, certificate);
-        app.MapPost("/api/document-versions", server.ListVersionsAsync);
-        app.MapPost("/api/document-versions/download-url", server.DownloadUrlAsync);
-        app.MapGet(ContentPath, server.ContentAsync);
+        // Plain request delegates: each handler's IResult is written out explicitly.
+        app.MapPost("/api/document-versions", async context => await (await server.ListVersionsAsync(context)).ExecuteAsync(context));
+        app.MapPost("/api/document-versions/download-url", async context => await (await server.DownloadUrlAsync(context)).ExecuteAsync(context));
+        app.MapGet(ContentPath, context => server.ContentAsync(context).ExecuteAsync(context));
         await app.StartAsync().ConfigureAwait(false);
         server.TenantUrl = new Uri(app.Urls.First(u => u.StartsWith("https://", StringComparison.Ordinal)).Replace("[::1]", "127.0.0.1"));
         return server;

@@ -90,11 +90,11 @@ public static class EmailReader
             From: message.From.ToString(),
             To: message.To.ToString(),
             Cc: NullIfBlank(message.Cc.ToString()),
-            Date: message.Date == DateTimeOffset.MinValue ? null : message.Date,
-            BodyText: plain?.Text,
-            BodyHtml: body,
+            Sent: message.Date == DateTimeOffset.MinValue ? null : message.Date,
+            TextBody: plain?.Text,
+            HtmlBody: body,
             Attachments: attachments,
-            Rtf: null);
+            RtfBody: null);
     }
 
     private static Email ReadMsg(string path, string workDir)
@@ -175,11 +175,11 @@ public static class EmailReader
             To: StringProperty(root, 0x0E04, encoding)!,
             Cc: NullIfBlank(StringProperty(root, 0x0E03, encoding)),
             // PidTagClientSubmitTime, else PidTagMessageDeliveryTime.
-            Date: TimeProperty(root, 0x0039) ?? TimeProperty(root, 0x0E06),
-            BodyText: text,
-            BodyHtml: html,
+            Sent: TimeProperty(root, 0x0039) ?? TimeProperty(root, 0x0E06),
+            TextBody: text,
+            HtmlBody: html,
             Attachments: attachments,
-            Rtf: html == null && text == null ? ReadRtf(root) : null);
+            RtfBody: html == null && text == null ? ReadRtf(root) : null);
     }
 
     /// <summary>PidTagRtfCompressed, decompressed; null when absent or undecodable.</summary>

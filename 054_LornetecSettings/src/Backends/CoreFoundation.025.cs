@@ -4,13 +4,30 @@ using System.Runtime.Versioning;
 namespace Lornetec.Settings.Backends;
 
 /// <summary>
-/// The few CoreFoundation calls the macOS preferences readers use (CFString creation,
-/// CFPreferences reads and string extraction), with owned references released on dispose.
+/// The few CoreFoundation calls the macOS preferences readers and the settings backend use
+/// (CFString, CFNumber and CFBoolean conversions, CFPreferences reads and writes), with owned
+/// references released on dispose.
 /// </summary>
 [SupportedOSPlatform("macos")]
 public static class CoreFoundation
 {
     private const string Library = "/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation";
+
+    /// <summary>
+    /// CFNumberType of a 32-bit signed integer.
+    /// </summary>
+    private const nint kCFNumberSInt32Type = 3;
+
+    /// <summary>
+    /// The shared kCFBooleanTrue / kCFBooleanFalse constants, read once from the library's exports;
+    /// they are never released.
+    /// </summary>
+    private static readonly Lazy<(nint True, nint False)> Booleans = new(() =>
+    {
+        var library = NativeLibrary.Load(Library);
+        return (Marshal.ReadIntPtr(NativeLibrary.GetExport(library, "kCFBooleanTrue")),
+                Marshal.ReadIntPtr(NativeLibrary.GetExport(library, "kCFBooleanFalse")));
+    });
 
     /// <summary>
     /// An owned CoreFoundation reference (one obtained from a Create or Copy call); disposing it
@@ -64,6 +81,25 @@ public static class CoreFoundation
     }
 
     /// <summary>
+    /// Creates a CFNumber holding <paramref name="value"/>.
+    /// </summary>
+    public static unsafe CFRef CFNumber(int value)
+    {
+        var handle = CFNumberCreate(0, kCFNumberSInt32Type, &value);
+        if (handle == 0)
+        {
+            throw new CFPreferencesIoException($"Unable to create a CFNumber for {value}");
+        }
+
+        return new CFRef(handle);
+    }
+
+    /// <summary>
+    /// The shared CFBoolean for <paramref name="value"/>; borrowed, so it is not to be released.
+    /// </summary>
+    public static nint CFBoolean(bool value) => value ? Booleans.Value.True : Booleans.Value.False;
+
+    /// <summary>
     /// The value of <paramref name="key"/> in the application domain <paramref name="applicationId"/>,
     /// searched through all of that domain's preference levels (forced ones included); a null
     /// reference when there is no value.
@@ -77,6 +113,58 @@ public static class CoreFoundation
     /// </summary>
     public static bool IsForced(nint key, nint applicationId) =>
         CFPreferencesAppValueIsForced(key, applicationId) != 0;
+
+    /// <summary>
+    /// Sets <paramref name="key"/> to <paramref name="value"/> in the current user's preferences of
+    /// the application domain <paramref name="applicationId"/> (any host); a null value removes it.
+    /// The change is only cached until <see cref="AppSynchronize"/>.
+    /// </summary>
+    public static void SetAppValue(nint key, nint value, nint applicationId) =>
+        CFPreferencesSetAppValue(key, value, applicationId);
+
+    /// <summary>
+    /// Writes the cached changes of the application domain <paramref name="applicationId"/> to
+    /// permanent storage; false when that fails.
+    /// </summary>
+    public static bool AppSynchronize(nint applicationId) =>
+        CFPreferencesAppSynchronize(applicationId) != 0;
+
+    /// <summary>
+    /// Reads <paramref name="value"/> as a boolean; false when it is null or not a CFBoolean.
+    /// </summary>
+    public static bool TryGetBool(nint value, out bool flag)
+    {
+        flag = false;
+        if (value == 0 || CFGetTypeID(value) != CFBooleanGetTypeID())
+        {
+            return false;
+        }
+
+        flag = CFBooleanGetValue(value) != 0;
+        return true;
+    }
+
+    /// <summary>
+    /// Reads <paramref name="value"/> as a 32-bit integer; false when it is null, not a CFNumber,
+    /// or a number that does not convert to one without loss.
+    /// </summary>
+    public static unsafe bool TryGetInt(nint value, out int number)
+    {
+        number = 0;
+        if (value == 0 || CFGetTypeID(value) != CFNumberGetTypeID())
+        {
+            return false;
+        }
+
+        int converted;
+        if (CFNumberGetValue(value, kCFNumberSInt32Type, &converted) == 0)
+        {
+            return false;
+        }
+
+        number = converted;
+        return true;
+    }
 
     /// <summary>
     /// Reads <paramref name="value"/> as a string; false (and null) when it is null or not a CFString.
@@ -120,6 +208,27 @@ public static class CoreFoundation
 
     [DllImport(Library)]
     private static extern byte CFPreferencesAppValueIsForced(nint key, nint applicationId);
+
+    [DllImport(Library)]
+    private static extern void CFPreferencesSetAppValue(nint key, nint value, nint applicationId);
+
+    [DllImport(Library)]
+    private static extern byte CFPreferencesAppSynchronize(nint applicationId);
+
+    [DllImport(Library)]
+    private static extern unsafe nint CFNumberCreate(nint allocator, nint theType, void* valuePtr);
+
+    [DllImport(Library)]
+    private static extern unsafe byte CFNumberGetValue(nint number, nint theType, void* valuePtr);
+
+    [DllImport(Library)]
+    private static extern nuint CFNumberGetTypeID();
+
+    [DllImport(Library)]
+    private static extern byte CFBooleanGetValue(nint boolean);
+
+    [DllImport(Library)]
+    private static extern nuint CFBooleanGetTypeID();
 
     [DllImport(Library)]
     private static extern void CFRelease(nint cf);

@@ -348,7 +348,7 @@ internal sealed class ImageCleaner : ICleaner
         FileExtension detected = ImageFormatSniffer.Detect(bytes.AsSpan(0, Math.Min(8, bytes.Length)));
 
         // An unrecognised header keeps the original name.
-        if (detected == default)
+        if (detected == FileExtension.Unknown)
         {
             return name;
         }

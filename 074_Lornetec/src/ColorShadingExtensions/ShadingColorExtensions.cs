@@ -1,4 +1,5 @@
 using System.Drawing;
+using Color = System.Drawing.Color;
 using Lornetec.Docx.Model.Styles.Properties;
 using Lornetec.Utilities.NetStandard.Extensions;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.Docx.Model.Content;
-using Lornetec.Docx.Model.Content.Content;
 using Lornetec.Docx.Model.Styles.Properties;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;

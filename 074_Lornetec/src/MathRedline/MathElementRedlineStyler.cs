@@ -3,7 +3,6 @@ using Lornetec.Docx.Common.Settings;
 using Lornetec.Docx.Model;
 using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Content.Math;
-using Lornetec.Docx.Model.Content.Math.MathInfo;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
 using Lornetec.Docx.Model.Styles.Properties;
 using Lornetec.Docx.Schema;

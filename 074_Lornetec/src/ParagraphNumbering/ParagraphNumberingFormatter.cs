@@ -8,7 +8,6 @@ using Lornetec.Docx.Model.Numbering;
 using Lornetec.Docx.Model.Styles;
 using Lornetec.Docx.Model.Styles.Properties;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
-using Lornetec.Docx.Model.XmlContent;
 using Lornetec.Docx.Redline;
 using Lornetec.Utilities.NetStandard.Extensions;
 using RunPropertyMapper;

@@ -19,7 +19,7 @@ namespace ParagraphRedline
 
 		public void ApplyParagraphPilcrow(Paragraph paragraph)
 		{
-			if (_settings.ParagraphMarkerOptions == ParagraphMarkerRevisionOptions.None)
+			if (_settings.ParagraphMarkerOptions == ParagraphMarkerRevisionOptions.NoMarkup)
 				return;
 			
 			var revision = paragraph.ParagraphMarkerRevision;

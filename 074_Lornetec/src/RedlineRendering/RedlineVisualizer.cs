@@ -75,7 +75,7 @@ namespace RedlineRendering
         /// </summary>
         private static bool ChangePictColour(XElement vml, Color colour, bool isStrikethrough)
         {
-            var cssColour = colour.ToHexRgb(hash: true);
+            var cssColour = colour.ToHexRgb(leadingHash: true);
             // Update the fill and stroke of every text path shape to the intended colour.
             var elements = vml.Descendants(XNames.VML.shape)
                             .Where(RedlineVisualizer.IsTextPathShape).ToList();

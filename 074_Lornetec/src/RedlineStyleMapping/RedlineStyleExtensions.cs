@@ -54,12 +54,12 @@ internal static class RedlineStyleExtensions
     {
         if (emphasis.HasFlag(TextEmphasis.Bold))
         {
-            yield return new Bold(isEnabled: true);
+            yield return new Bold(IsActive: true);
         }
 
         if (emphasis.HasFlag(TextEmphasis.Italic))
         {
-            yield return new Italic(isEnabled: true);
+            yield return new Italic(IsActive: true);
         }
     }
 
@@ -101,9 +101,9 @@ internal static class RedlineStyleExtensions
 
         underline = style.Underline switch
         {
-            UnderlineStyle.Single => new Underline("single"),
-            UnderlineStyle.Double => new Underline("double"),
-            UnderlineStyle.Thick => new Underline("thick"),
+            UnderlineStyle.SingleLine => new Underline("single", null, null, null, null),
+            UnderlineStyle.DoubleLine => new Underline("double", null, null, null, null),
+            UnderlineStyle.Thick => new Underline("thick", null, null, null, null),
             _ => throw new ArgumentOutOfRangeException(nameof(style), style, "unhandled underline style"),
         };
 
@@ -121,8 +121,8 @@ internal static class RedlineStyleExtensions
 
         strikeThrough = style.Strikethrough switch
         {
-            StrikethroughStyle.Single => new Strike(true),
-            StrikethroughStyle.Double => new Dstrike(isEnabled: true),
+            StrikethroughStyle.SingleLine => new Strike(true),
+            StrikethroughStyle.DoubleLine => new Dstrike(true),
             _ => throw new ArgumentOutOfRangeException(nameof(style), style, "unhandled strike though style"),
         };
 

@@ -1,5 +1,4 @@
 using Lornetec.Utilities.NetStandard.Chars;
-using Lornetec.Utilities.NetStandard.Exceptions;
 using Aspose.Words;
 using Aspose.Words.Layout;
 using System;

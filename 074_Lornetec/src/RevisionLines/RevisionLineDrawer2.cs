@@ -1,8 +1,8 @@
 using Aspose.Words;
 using Aspose.Words.Drawing;
-using Acme.Docx.Common.Settings;
-using Acme.Utilities.NetStandard.Extensions;
-using Acme.Utilities.NetStandard.Files;
+using Lornetec.Docx.Common.Settings;
+using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Utilities.NetStandard.Files;
 using CompatibilityModeReading;
 using DocumentExtensions;
 using JetBrains.Annotations;
@@ -12,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Diagnostics = Acme.Utilities.NetStandard.Diagnostics;
+using Diagnostics = Lornetec.Utilities.NetStandard.Diagnostics;
 
 namespace RevisionLines
 {

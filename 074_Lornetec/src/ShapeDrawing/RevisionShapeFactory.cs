@@ -1,6 +1,6 @@
 using Aspose.Words;
 using Aspose.Words.Drawing;
-using Acme.Docx.Common.Settings;
+using Lornetec.Docx.Common.Settings;
 using JetBrains.Annotations;
 using System.Drawing;
 

@@ -121,18 +121,18 @@ internal class DiffRow
         TableComparer.AddStyleChange(
             LeftParent.XElement,
             parent,
-            elementName: XNames.W.trPr,
-            changeElementName: XNames.W.trPrChange,
-            parentName: XNames.W.CT_Row,
+            name: XNames.W.trPr,
+            changeName: XNames.W.trPrChange,
+            parentComplexType: XNames.W.CT_Row,
             state
         );
 
         TableComparer.AddStyleChange(
             LeftParent.XElement,
             parent,
-            elementName: XNames.W.tblPrEx,
-            changeElementName: XNames.W.tblPrExChange,
-            parentName: XNames.W.CT_Row,
+            name: XNames.W.tblPrEx,
+            changeName: XNames.W.tblPrExChange,
+            parentComplexType: XNames.W.CT_Row,
             state
         );
 

@@ -69,9 +69,9 @@ internal class DiffTable
             TableComparer.AddStyleChange(
                 TableStyleSource,
                 table,
-                elementName: XNames.W.tblPr,
-                changeElementName: XNames.W.tblPrChange,
-                parentName: XNames.W.CT_Tbl,
+                name: XNames.W.tblPr,
+                changeName: XNames.W.tblPrChange,
+                parentComplexType: XNames.W.CT_Tbl,
                 state
             );
         }
@@ -94,9 +94,9 @@ internal class DiffTable
                 TableComparer.AddStyleChange(
                     TableStyleSource,
                     table,
-                    elementName: XNames.W.tblGrid,
-                    changeElementName: XNames.W.tblGridChange,
-                    parentName: XNames.W.CT_Tbl,
+                    name: XNames.W.tblGrid,
+                    changeName: XNames.W.tblGridChange,
+                    parentComplexType: XNames.W.CT_Tbl,
                     state
                 );
             }

@@ -449,8 +449,8 @@ internal static class TableComparer
                     Assert.That(leftIsBlank || result.InsertedColIndices.Contains(c), "leftIsBlank || result.InsertedColIndices.Contains(cIx)");
 
                     var operation = rightCell!.ColSpan > 1
-                        ? CellOperation.ColInsertMultiplied
-                        : CellOperation.ColInsert;
+                        ? CellOperation.CellInsert
+                        : CellOperation.CellInsert;
                     cells[r, c] = DiffCell.From(null, rightCell, operation, revisedColSpan);
                 }
 
@@ -483,8 +483,8 @@ internal static class TableComparer
                     Assert.That(rightIsBlank || result.DeletedColIndices.Contains(c), "rightIsBlank || result.DeletedColIndices.Contains(cIx)");
 
                     var operation = leftCell!.ColSpan > 1
-                        ? CellOperation.ColDeleteMultiplied
-                        : CellOperation.ColDelete;
+                        ? CellOperation.CellDelete
+                        : CellOperation.CellDelete;
                     cells[r, c] = DiffCell.From(leftCell, null, operation, revisedColSpan);
                 }
             }

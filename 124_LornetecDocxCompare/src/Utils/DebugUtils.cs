@@ -20,7 +20,7 @@ public static class DebugUtils
 	public static void AcceptRevisions(string file)
 	{
 		using var document = Format.DocxDocument.Open(file);
-		RevisionAcceptor.AcceptRevisions(document);
+		InPlaceRevisionAcceptor.AcceptRevisionsInPlace(document, preserveAcceptedComments: false);
 	}
 	
 	public static IEnumerable<(string description, string partUri)> Validate(string filePath)

@@ -87,7 +87,7 @@ namespace Lornetec.Docx.Compare.Utils
             XElement[] dummies = [.. textboxClone2.Descendants(DR.dummy)];
 
             // Replace each dummy element with the content
-            foreach ((XElement boxContent, XElement dummyContent) in Itertools.Zip(textBoxContents, dummies))
+            foreach ((XElement boxContent, XElement dummyContent) in EnumerableExtensions.Zip(textBoxContents, dummies))
             {
                 IEnumerable<XElement> deleteChildren
                     = XElementDeleter.DeleteChildren(boxContent, state.PartContext.LeftPart.AssertNotNull(), state.PartContext.RevisionPart, state);
@@ -142,7 +142,7 @@ namespace Lornetec.Docx.Compare.Utils
             // enumerated.
             foreach (XElement nestedMovedElement in nestedMovedElements.ToList())
             {
-                PreAlignedElements.Alignment? alignment = state.PreAlignedElements.GetAlignment(nestedMovedElement);
+                PreAlignedElements.Alignment alignment = state.PreAlignedElements.GetAlignment(nestedMovedElement);
 
                 // ... and match any pre-aligned tables
                 if (nestedMovedElement.Name == XNames.W.tbl)

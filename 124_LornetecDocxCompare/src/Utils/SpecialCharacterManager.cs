@@ -245,7 +245,7 @@ internal sealed class SpecialCharacterManager : IDisposable
         var alreadyUsed = new CharSet();
         // Includes the main part itself so that body text and related parts such as headers and
         // footnotes are both scanned; non-XML parts such as images are skipped.
-        foreach (var part in document.MainDocxPart.RelatedParts.Concat(document.MainDocxPart))
+        foreach (var part in document.MainDocxPart.RelatedParts.Append(document.MainDocxPart))
         {
             if (!part.IsXml)
                 continue;

@@ -3,6 +3,7 @@ using Lornetec.Sweeper.Engine.Policies;
 using Lornetec.Sweeper.Engine.Reports;
 using Lornetec.Sweeper.Types.Storage;
 using Lornetec.Sweeper.Types.Transport;
+using Profile = Lornetec.Sweeper.Types.Storage.Profile;
 using Lornetec.Metadata.WebHost;
 
 namespace Lornetec.Sweeper.Types.Extensions;

@@ -5,6 +5,7 @@ using Lornetec.Sweeper.Engine;
 using Lornetec.Sweeper.Engine.Policies;
 using Lornetec.Sweeper.Engine.Reports;
 using Lornetec.Sweeper.Types.Transport;
+using CleaningActionDto = Lornetec.Sweeper.Types.Transport.CleaningActionDto;
 
 namespace Lornetec.Sweeper.Types.Extensions;
 

@@ -98,7 +98,7 @@ namespace Lornetec.PDF.Compare.Internal
     public static class BlockEnumerator
     {
         public static BlockEnumerator<T> Create<T>(IEnumerable<IEnumerable<T>> blockEnumerable) =>
-            new BlockEnumerator<T>(blockEnumerable);
+            new BlockEnumerator<T>(blockEnumerable.GetEnumerator());
 
         public static BlockEnumerator<T> Create<T>(IEnumerator<IEnumerable<T>> blockEnumerator) => 
             new BlockEnumerator<T>(blockEnumerator);

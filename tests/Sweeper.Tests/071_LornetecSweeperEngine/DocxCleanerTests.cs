@@ -50,6 +50,7 @@ public class DocxCleanerTests
 
         var report = CreateEngine().Scan(ConfigWith(Removing()), (FilePath)"report.docx", docx);
 
+        Assert.Empty(report.Issues);
         var entries = report.Entries.Select(e => e.Entry).ToList();
         Assert.Contains(new MetadataEntry.Author("Alice Author"), entries);
         Assert.Contains(new MetadataEntry.CustomProperty("Client", "Acme Corp"), entries);

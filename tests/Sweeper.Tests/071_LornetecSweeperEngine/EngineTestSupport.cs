@@ -21,7 +21,7 @@ internal static class EngineTestSupport
         return container.Get<ISweeperEngine>();
     }
 
-    public static Config ConfigWith(IPolicy policy) =>
+    public static Engine.Policies.Config ConfigWith(IPolicy policy) =>
         new(policy, NullPasswordResolver.Instance, CultureInfo.InvariantCulture, TimeZoneInfo.Utc);
 
     /// <summary>Removes the listed kinds, keeps everything else.</summary>

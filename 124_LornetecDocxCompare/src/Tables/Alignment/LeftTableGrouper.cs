@@ -225,7 +225,7 @@ internal static class LeftTableGrouper
     private static List<XElement> GetElementsBetween(TaBodyTable a, TaBodyTable b)
     {
         // This assumes a and b share the same parent and that a comes before b.
-        return XElementExtensions.ChildrenBetweenExclusive(a.Table.Parent, a.Table, b.Table).ToList();
+        return XNodeExtensions.ChildrenBetweenExclusive(a.Table.Parent, a.Table, b.Table).ToList();
     }
 
     /// <summary>

@@ -42,8 +42,8 @@ namespace Lornetec.Dms.Renvobex
                 // previousLocation, which is null until a file has been selected or downloaded.
                 initialFolder = policy switch
                 {
-                    ExportInitialDirectoryPolicy.PrimaryDirectory => optionsInputFiles.HasValue ? GetInitialFolderUrl(optionsInputFiles.Value.documentOne) : null,
-                    ExportInitialDirectoryPolicy.SecondaryDirectory => optionsInputFiles.HasValue ? GetInitialFolderUrl(optionsInputFiles.Value.documentTwo) : null,
+                    ExportInitialDirectoryPolicy.Older => optionsInputFiles.HasValue ? GetInitialFolderUrl(optionsInputFiles.Value.documentOne) : null,
+                    ExportInitialDirectoryPolicy.Newer => optionsInputFiles.HasValue ? GetInitialFolderUrl(optionsInputFiles.Value.documentTwo) : null,
                     _ => previousLocation,
                 };
             }

@@ -66,16 +66,16 @@ internal static class RedlineTextStyleExtensions
         underline = null;
         // "Unchanged" leaves the run's own underline as it is; any other value outside the three
         // known styles throws.
-        if (style.Underline == UnderlineStyle.Unchanged)
+        if (style.Underline == UnderlineStyle.None)
         {
             return false;
         }
 
         underline = style.Underline switch
         {
-            UnderlineStyle.Single => new Underline("single"),
-            UnderlineStyle.Double => new Underline("double"),
-            UnderlineStyle.Thick => new Underline("thick"),
+            UnderlineStyle.SingleLine => new Underline("single", null, null, null, null),
+            UnderlineStyle.DoubleLine => new Underline("double", null, null, null, null),
+            UnderlineStyle.Thick => new Underline("thick", null, null, null, null),
             _ => throw new ArgumentOutOfRangeException(nameof(style), style, "unhandled underline style"),
         };
 
@@ -87,15 +87,15 @@ internal static class RedlineTextStyleExtensions
         strikeThrough = null;
         // "Inherit" adds no strike property at all; single and double map to separate elements, so
         // only one of them is ever produced.
-        if (style.Strikethrough == StrikethroughStyle.Inherit)
+        if (style.Strikethrough == StrikethroughStyle.None)
         {
             return false;
         }
 
         strikeThrough = style.Strikethrough switch
         {
-            StrikethroughStyle.Single => new Strike(true),
-            StrikethroughStyle.Double => new Dstrike(true),
+            StrikethroughStyle.SingleLine => new Strike(true),
+            StrikethroughStyle.DoubleLine => new Dstrike(true),
             _ => throw new ArgumentOutOfRangeException(
                 nameof(style),
                 style,
