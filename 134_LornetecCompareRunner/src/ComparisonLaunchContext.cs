@@ -1,4 +1,5 @@
 using Lornetec.Dms.InputFile;
+using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
 using log4net;

@@ -1,3 +1,4 @@
+using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetStandard;
 
 namespace Lornetec.CompareRunner

@@ -8,4 +8,26 @@ public static partial class EnumerableExtensions
         var set = allowed as ISet<T> ?? new HashSet<T>(allowed);
         return source.All(set.Contains);
     }
+
+    /// <summary>
+    /// Concatenates the sequences with <paramref name="separator"/> between each two of them (not
+    /// before the first or after the last). The same separator instance is yielded each time.
+    /// </summary>
+    public static IEnumerable<T> Join<T>(this IEnumerable<IEnumerable<T>> sequences, T separator)
+    {
+        var first = true;
+        foreach (var sequence in sequences)
+        {
+            if (!first)
+            {
+                yield return separator;
+            }
+
+            first = false;
+            foreach (var item in sequence)
+            {
+                yield return item;
+            }
+        }
+    }
 }

@@ -109,4 +109,18 @@ public static class XElementCloneWalkExtensions
         placeholder.ReplaceWith(result);
         return result;
     }
+
+    /// <summary>
+    /// Descendants of a container (a document or an element) named <paramref name="name"/> (all when
+    /// null), entering only the children for which <paramref name="descend"/> is true.
+    /// </summary>
+    public static IEnumerable<XElement> Descendants(this XContainer container, XName? name, Func<XElement, bool> descend)
+    {
+        foreach (var child in container.Elements())
+        {
+            if (name == null || child.Name == name) yield return child;
+            if (!descend(child)) continue;
+            foreach (var d in child.Descendants(name, descend)) yield return d;
+        }
+    }
 }

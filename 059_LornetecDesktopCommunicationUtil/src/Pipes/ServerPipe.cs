@@ -14,7 +14,7 @@ namespace Lornetec.DesktopCommunicationUtils.Pipes
     public class ServerPipe : Pipe
     {
         /// <summary>
-        /// Never assigned in the shown code, so it stays null and the connection wait has no time
+        /// Set only by the receiveTimeout constructor; null means the connection wait has no time
         /// limit.
         /// </summary>
         private readonly TimeSpan? timeout;
@@ -109,6 +109,23 @@ namespace Lornetec.DesktopCommunicationUtils.Pipes
             receiveServerStream = CreateNamedPipeServerStream(receiveIdentifier, PipeDirection.In);
 
             return new ServerPipe(sendIdentifier, receiveIdentifier, sendServerStream, receiveServerStream);
+        }
+
+        /// <summary>
+        /// Creates a new <see cref="ServerPipe"/> with random pipe names, whose wait for a client
+        /// connection gives up after <paramref name="receiveTimeout"/> with a TimeoutException.
+        /// </summary>
+        public ServerPipe(TimeSpan? receiveTimeout)
+            : this(CreateSendReceiveIdentifier(), CreateSendReceiveIdentifier(), receiveTimeout)
+        {
+        }
+
+        private ServerPipe(string sendIdentifier, string receiveIdentifier, TimeSpan? receiveTimeout)
+            : this(sendIdentifier, receiveIdentifier,
+                CreateNamedPipeServerStream(sendIdentifier, PipeDirection.Out),
+                CreateNamedPipeServerStream(receiveIdentifier, PipeDirection.In))
+        {
+            timeout = receiveTimeout;
         }
 
         private ServerPipe(

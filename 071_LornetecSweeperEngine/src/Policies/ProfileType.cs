@@ -28,5 +28,10 @@ namespace Lornetec.Sweeper.Engine.Policies
         Slides,
         Excel,
         Image,
+        /// <summary>
+        /// A stored rule whose family text names none of the above (read by 131's profile storage);
+        /// no file belongs to it.
+        /// </summary>
+        Unknown,
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Aspose.Words;
 
 namespace DocumentExtensions
@@ -21,6 +22,12 @@ namespace DocumentExtensions
     {
       // The result is true only when some ancestor has the given type.
       return node.GetAncestor(nodeType) is not null;
+    }
+
+    public static bool IsDescendantOfAny(this Node node, params NodeType[] nodeTypes)
+    {
+      // True when the node has an ancestor of at least one of the given types.
+      return nodeTypes.Any(node.HasAncestorOfType);
     }
   }
 }

@@ -41,6 +41,14 @@ namespace RegionMapping
     /// </summary>
     public sealed record LayoutRegion(RectangleF BBox, int PageIndex)
     {
+      public RectangleF BBox { get; private set; } = BBox;
+
+      public RectangleF GetBounds() => BBox;
+
+      public void SetBounds(RectangleF bounds) => BBox = bounds;
+
+      public int GetPageIndex() => PageIndex;
+
       /// <inheritdoc />
       public override string ToString()
       {

@@ -45,8 +45,7 @@ namespace RevisionLines
          _builder = new DocumentBuilder(_document);
 
          //Note that Legal markups are only used for facility reasons. The actual revised lines will never show this kind of line.
-         if (style.Mark == WordMarkupRevisedLineMark.Legal)
-            style = style with { Mark = WordMarkupRevisedLineMark.Preferred };
+         //(WordMarkupRevisedLineMark has no Legal member here: None, Left and Right only.)
          _style = style;
          // The compatibility mode decides whether shapes in table cells are positioned relative to
          // the character or to the page.

@@ -15,9 +15,4 @@ internal static class TextStyleConverter
     {
         return style.StyleProperties();
     }
-
-    public static IEnumerable<StyleProperty> ToRun(this RedlineTextStyle style)
-    {
-        return ToRunProperties(style);
-    }
 }

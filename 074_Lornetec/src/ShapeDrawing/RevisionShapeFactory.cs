@@ -73,7 +73,7 @@ namespace ShapeDrawing
       {
          // Preferred puts the bar 30 points into the left margin, and any other mark puts it 30
          // points back from the right margin.
-         var reversed = _style.Mark == WordMarkupRevisedLineMark.Preferred;
+         var reversed = _style.Mark == WordMarkupRevisedLineMark.Left;
          shape.Left = reversed ? 30 : -30;
          shape.RelativeHorizontalPosition = reversed ? RelativeHorizontalPosition.LeftMargin : RelativeHorizontalPosition.RightMargin;
          return shape;

@@ -292,12 +292,12 @@ internal sealed class CommentProjector
                 : null;
 
             comments.Add(Comment.CreateModernComment(
-                id: CommentId.From(newId),
+                commentId: CommentId.From(newId),
                 paraId: paraId,
                 durableId: durableId,
-                parentDurableId: mappedParentDurableId,
+                rootId: mappedParentDurableId,
                 status: incomingComment?.Status ?? Comment.ThreadStatus.Open,
-                date: incomingComment?.DateUtc,
+                dateUtc: incomingComment?.DateUtc,
                 author: incomingComment?.Author,
                 initials: incomingComment?.Initials,
                 content: clone));

@@ -52,11 +52,11 @@ internal sealed class LayoutAgnosticDocxComparer
         var contentSide = mOrientation.ContentSide.Select(leftDocument, rightDocument);
         // Output starts as a clone of the structure side, so its layout survives and revisions are
         // written onto it.
-        var output = structureSide.Clone(cloneParts: true).ToTransitionalSchema();
+        var output = structureSide.Clone(isEditable: true).ToTransitionalSchema();
 
         // The content-side clone is only a source; it is disposed when Compare returns, after the
         // output has copied what it needs.
-        using var derived = contentSide.Clone(cloneParts: true).ToTransitionalSchema();
+        using var derived = contentSide.Clone(isEditable: true).ToTransitionalSchema();
 
         var preprocessingContext = new PreprocessingContext
         {
@@ -96,8 +96,8 @@ internal sealed class LayoutAgnosticDocxComparer
 
         var imageSentinels = new ImageSentinelAllocator(
             specialCharacterManager,
-            contentOnly: true,
-            backgroundColor: ResolveDocumentBackground(output));
+            usePerceptualMatching: true,
+            background: ResolveDocumentBackground(output));
 
         var pageFieldSentinels = new PageFieldSentinelAllocator(specialCharacterManager);
 
@@ -106,28 +106,26 @@ internal sealed class LayoutAgnosticDocxComparer
         // Only the structure extractor gets note sentinels; its footnote and endnote marks are
         // reused by NoteRevisionCleaner.
         var structureExtractor = new ParagraphExtractor(
-                extractBodyText: true,
-                extractHeaderFooterText: true,
-                extractInTreeOrder: false,
-                imageSentinelAllocator: imageSentinels,
-                noteReferenceSentinelAllocator: noteSentinels,
-                pageFieldSentinelAllocator: pageFieldSentinels,
-                extractImages: config.CompareImages,
-                extractMath: config.CompareMathEquations,
-                isCaseInsensitive: isCaseInsensitive);
+                includeSources: true,
+                foldCaps: true,
+                embedSentinels: imageSentinels,
+                noteRefSentinels: noteSentinels,
+                pageFieldSentinels: pageFieldSentinels,
+                compareImages: config.CompareImages,
+                compareMathEquations: config.CompareMathEquations,
+                ignoreCase: isCaseInsensitive);
 
         // The content side is read in tree order and the structure side not, so the two runner
         // stores below must keep these same orders.
         var contentExtractor = new ParagraphExtractor(
-                extractBodyText: true,
-                extractHeaderFooterText: true,
-                extractInTreeOrder: true,
-                imageSentinelAllocator: imageSentinels,
-                noteReferenceSentinelAllocator: null,
-                pageFieldSentinelAllocator: pageFieldSentinels,
-                extractImages: config.CompareImages,
-                extractMath: config.CompareMathEquations,
-                isCaseInsensitive: isCaseInsensitive);
+                includeSources: true,
+                foldCaps: true,
+                embedSentinels: imageSentinels,
+                noteRefSentinels: null,
+                pageFieldSentinels: pageFieldSentinels,
+                compareImages: config.CompareImages,
+                compareMathEquations: config.CompareMathEquations,
+                ignoreCase: isCaseInsensitive);
 
         var structureParagraphs = structureExtractor.ExtractFlat(output);
         var contentParagraphs = contentExtractor.ExtractFlat(derived);
@@ -156,25 +154,23 @@ internal sealed class LayoutAgnosticDocxComparer
 
         // Each runner store covers its own side's document.
         var structureRunnerStore = new RunnerUnitStore(output, () => new ParagraphExtractor(
-            extractBodyText: true,
-            extractHeaderFooterText: true,
-            extractInTreeOrder: false,
-            imageSentinelAllocator: imageSentinels,
-            noteReferenceSentinelAllocator: null,
-            pageFieldSentinelAllocator: pageFieldSentinels,
-            extractImages: config.CompareImages,
-            extractMath: config.CompareMathEquations,
-            isCaseInsensitive: isCaseInsensitive));
+            includeSources: true,
+                foldCaps: true,
+            embedSentinels: imageSentinels,
+            noteRefSentinels: null,
+            pageFieldSentinels: pageFieldSentinels,
+            compareImages: config.CompareImages,
+            compareMathEquations: config.CompareMathEquations,
+            ignoreCase: isCaseInsensitive));
         var contentRunnerStore = new RunnerUnitStore(derived, () => new ParagraphExtractor(
-            extractBodyText: true,
-            extractHeaderFooterText: true,
-            extractInTreeOrder: true,
-            imageSentinelAllocator: imageSentinels,
-            noteReferenceSentinelAllocator: null,
-            pageFieldSentinelAllocator: pageFieldSentinels,
-            extractImages: config.CompareImages,
-            extractMath: config.CompareMathEquations,
-            isCaseInsensitive: isCaseInsensitive));
+            includeSources: true,
+                foldCaps: true,
+            embedSentinels: imageSentinels,
+            noteRefSentinels: null,
+            pageFieldSentinels: pageFieldSentinels,
+            compareImages: config.CompareImages,
+            compareMathEquations: config.CompareMathEquations,
+            ignoreCase: isCaseInsensitive));
         // Precompute must run before HeaderFooterComparer, which takes both stores.
         structureRunnerStore.Precompute(RunnerSectionModel.Sections(output));
         contentRunnerStore.Precompute(RunnerSectionModel.Sections(derived));

@@ -258,7 +258,7 @@ internal sealed class ParagraphExtractor
 
             foreach (var text in root.Descendants(XNames.DGM.t))
             {
-                foreach (var drawingParagraph in text.Elements(XNames.A.p))
+                foreach (var drawingParagraph in text.Elements(XNames.A.accent1.Namespace + "p"))
                 {
                     var unit = ExtractDiagramParagraph(drawingParagraph, relIds, paragraphIndex);
                     if (unit != null)
@@ -304,14 +304,14 @@ internal sealed class ParagraphExtractor
     private List<ParagraphAtom> ExtractDrawingParagraphAtoms(IReadOnlyXElement drawingParagraph)
     {
         var atoms = new List<ParagraphAtom>();
-        foreach (var run in drawingParagraph.Elements(XNames.A.r))
+        foreach (var run in drawingParagraph.Elements(XNames.A.accent1.Namespace + "r"))
         {
             var cap = run.Element(XNames.A.rPr)?.Attribute((XName)"cap")?.Value;
             // With ignoreCase every character is uppercased; with foldCaps only runs whose cap
             // attribute is "all" or "small".
             var caps = ignoreCase || foldCaps && (cap == "all" || cap == "small");
 
-            foreach (var t in run.Elements(XNames.A.t))
+            foreach (var t in run.Elements(XNames.A.accent1.Namespace + "t"))
             {
                 var value = t.Value;
                 for (var i = 0; i < value.Length; i++)

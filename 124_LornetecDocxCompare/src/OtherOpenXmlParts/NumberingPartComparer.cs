@@ -96,9 +96,9 @@ internal static class NumberingPartComparer
         var leftRootNumbering = leftDocument.MainDocxPart.NumberingDefinitionsPart.XRoot;
         var rightRootNumbering = rightDocument.MainDocxPart.NumberingDefinitionsPart.XRoot;
         DocxUtils.MergeNamespaceDeclarations(
-            xElement: leftRootNumbering,
-            otherXElement: rightRootNumbering,
-            mergedDocument: newRightRootNumbering);
+            leftElement: leftRootNumbering,
+            rightElement: rightRootNumbering,
+            revisedElement: newRightRootNumbering);
 
         // Children are added in the order picture bullets, abstract numberings, nums, matching the
         // order the numbering schema requires.
@@ -455,7 +455,7 @@ internal static class NumberingPartComparer
         foreach (var abstractNumId in root.Elements(XNames.W.abstractNum))
         {
             var xAttribute =
-                abstractNumId.GetOrCreateAttribute(XNames.W.abstractNumId).element;
+                abstractNumId.GetOrCreateAttribute(XNames.W.abstractNumId).attribute;
 
             var nsidElement =
                 abstractNumId.Element(XNames.W.nsid);
@@ -469,7 +469,7 @@ internal static class NumberingPartComparer
                 {
                     nsidElement
                         .GetOrCreateAttribute(XNames.W.val)
-                        .element.SetValue(value.newNSID.AssertNotNull());
+                        .attribute.SetValue(value.newNSID.AssertNotNull());
                 }
             }
         }

@@ -87,7 +87,7 @@ namespace Lornetec.Docx.Compare.Preprocessing
 					.Where(e => e.Name == W.instrText);
 		}
 
-		public static int ParagraphSpan(IReadOnlyXElement complexField)
+		public static int ParagraphSpan(this IReadOnlyXElement complexField)
 		{
 			Assert.That(complexField.Name == DR.complexField, "complexField.Name == DR.complexField");
 			var instructionParts = complexField.Element(DR.complexFieldInstructions).AssertNotNull().Elements();
@@ -97,7 +97,7 @@ namespace Lornetec.Docx.Compare.Preprocessing
 			return instructionParts.Count() + fieldParts.Count() - 1;
 		}
 
-		public static string GetInstructionText(IReadOnlyXElement complexField)
+		public static string GetInstructionText(this IReadOnlyXElement complexField)
 		{
 			Assert.That(complexField.Name == DR.complexField, "complexField.Name == DR.complexField");
 			var elements = complexField.Element(DR.complexFieldInstructions).AssertNotNull().Descendants(W.instrText);
@@ -120,7 +120,7 @@ namespace Lornetec.Docx.Compare.Preprocessing
 			}
 		}
 
-		public static bool IsTableOfContents(IReadOnlyXElement complexField)
+		public static bool IsTableOfContents(this IReadOnlyXElement complexField)
 		{
 			Assert.That(complexField.Name == DR.complexField, "complexField.Name == DR.complexField");
 			string instructionCode = GetInstructionText(complexField);
@@ -428,7 +428,7 @@ namespace Lornetec.Docx.Compare.Preprocessing
 			}
 		}
 
-		public static FieldTuple UnwrapComplexField(XElement field)
+		public static FieldTuple UnwrapComplexField(this XElement field)
 		{
 			// This must run before the begin, separate and end runs are taken out, and before the
 			// instruction and content paragraphs leave the field, since it reads their pPr.

@@ -48,7 +48,7 @@ namespace Lornetec.Docx.Compare.Preprocessing
 
         public static void SimplifyMarkupInPlace(DocxDocument source, PreprocessingContext context)
         {
-            if (source.HasTrackedRevisions())
+            if (TrackedRevisionHelper.HasTrackedRevisions(source))
             {
                 InPlaceRevisionAcceptor.AcceptRevisionsInPlace(source, context.DocxCompareConfig.PreserveAcceptedComments);
             }
@@ -60,7 +60,7 @@ namespace Lornetec.Docx.Compare.Preprocessing
 
         private static DocxDocument CloneWithAcceptedRevisions(IReadOnlyDocxDocument source, PreprocessingContext context)
         {
-            if (!source.HasTrackedRevisions())
+            if (!TrackedRevisionHelper.HasTrackedRevisions(source))
             {
                 return source.Clone(true);
             }

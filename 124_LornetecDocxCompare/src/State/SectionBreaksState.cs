@@ -13,7 +13,7 @@ namespace Lornetec.Docx.Compare.State;
 /// </summary>
 internal class SectionBreaksState
 {
-    private static readonly SectionType ContinuousSectionBreakType = new SectionType(SectionMark.None);
+    private static readonly SectionType ContinuousSectionBreakType = new SectionType(SectionMark.Continuous);
     private static readonly SectionType NextPageSectionBreakType = new SectionType(SectionMark.NextPage);
     private readonly DictList<string, SectionType> _leftBreaks;
     private readonly DictList<string, SectionType> _rightBreaks;

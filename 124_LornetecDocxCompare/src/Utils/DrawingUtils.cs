@@ -41,7 +41,7 @@ namespace Lornetec.Docx.Compare.Utils
             return DrawingContentType.Other;
         }
 
-        public static bool IsImage(IReadOnlyXElement element)
+        public static bool IsImage(this IReadOnlyXElement element)
         {
             // Only the first blip is inspected; a blip with neither an embed nor a link attribute
             // does not count as an image.

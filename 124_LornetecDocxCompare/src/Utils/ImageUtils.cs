@@ -22,7 +22,7 @@ namespace Lornetec.Docx.Compare.Utils
         /// Embed is preferred over link when both are present. First throws when the element has no
         /// blip.
         /// </summary>
-        public static (string relationshipId, bool isEmbedded) GetRelationShipId(IReadOnlyXElement element)
+        public static (string relationshipId, bool isEmbedded) GetRelationShipId(this IReadOnlyXElement element)
         {
             IReadOnlyXElement blip = element.Descendants(XNames.A.blip).First();
 
@@ -46,7 +46,7 @@ namespace Lornetec.Docx.Compare.Utils
         /// For embedded images this is a hash of the image bytes, or null if the part is not found.
         /// For linked images it is the external target text.
         /// </summary>
-        public static string? GetImageHash(IReadOnlyDocxPart part, string relationshipId, bool isEmbedded)
+        public static string? GetImageHash(this IReadOnlyDocxPart part, string relationshipId, bool isEmbedded)
         {
             if (isEmbedded)
             {
@@ -93,7 +93,7 @@ namespace Lornetec.Docx.Compare.Utils
             return ret;
         }
 
-        public static void EnsureUniqueDrawingIds(XElement root, UniqueIdManager idManager)
+        public static void EnsureUniqueDrawingIds(this XElement root, UniqueIdManager idManager)
         {
             // Reverse order with a snapshot array: each drawing is swapped for a new element, so
             // the live Descendants sequence cannot be used while the tree changes.

@@ -106,7 +106,7 @@ internal sealed class SpecialCharacterManager : IDisposable
     ///     If the end of the Basic Multilingual Plane is reached before an unused
     ///     character is found.
     /// </exception>
-    public char GetNextSpecialCharacter(Type type)
+    public char GetNextSpecialCharacter(Type type = null)
     {
         // Resumes from where the last call stopped; a character rejected here because it is in use
         // is consumed and will not be tried again.

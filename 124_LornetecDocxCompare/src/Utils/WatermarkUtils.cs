@@ -7,7 +7,7 @@ namespace Lornetec.Docx.Compare.Utils;
 
 internal static class WatermarkUtils
 {
-    public static bool IsWatermarkPict(IReadOnlyXElement pict, IReadOnlyDocxPart part)
+    public static bool IsWatermarkPict(this IReadOnlyXElement pict, IReadOnlyDocxPart part)
     {
         // By definition, watermarks in Word are <v:shape> or <v:shaperect> in the Header part
         var isInHeader = part.XRoot?.Name == XNames.W.hdr;

@@ -189,8 +189,8 @@ public static class ProfileExtensions
         {
             DocumentFamily.Word => EDocumentFamily.Word,
             DocumentFamily.Excel => EDocumentFamily.Excel,
-            DocumentFamily.PowerPoint => EDocumentFamily.PowerPoint,
-            DocumentFamily.OpenDocument => EDocumentFamily.OpenDocument,
+            DocumentFamily.Slides => EDocumentFamily.Slides,
+            DocumentFamily.Image => EDocumentFamily.Image,
             DocumentFamily.Pdf => EDocumentFamily.Pdf,
             _ => throw new ArgumentException($"Unknown DocumentFamily: {family}", nameof(family)),
         };
@@ -207,8 +207,8 @@ public static class ProfileExtensions
         {
             EDocumentFamily.Word => DocumentFamily.Word,
             EDocumentFamily.Excel => DocumentFamily.Excel,
-            EDocumentFamily.PowerPoint => DocumentFamily.PowerPoint,
-            EDocumentFamily.OpenDocument => DocumentFamily.OpenDocument,
+            EDocumentFamily.Slides => DocumentFamily.Slides,
+            EDocumentFamily.Image => DocumentFamily.Image,
             EDocumentFamily.Pdf => DocumentFamily.Pdf,
             _ => throw new ArgumentException($"Unknown EDocumentFamily: {family}", nameof(family)),
         };

@@ -34,9 +34,9 @@ public static class ReportExtensions
 				new CleaningActionDto { Action = ECleaningActionKind.Remove },
 			CleaningAction.StringReplace(var value) =>
 				new CleaningActionDto
-					{ Action = ECleaningActionKind.Replace, Value = value },
+					{ Action = ECleaningActionKind.StringReplace, Value = value },
 			CleaningAction.ImageReplace =>
-				new CleaningActionDto { Action = ECleaningActionKind.Image },
+				new CleaningActionDto { Action = ECleaningActionKind.ImageReplace },
 			CleaningAction.Flatten =>
 				new CleaningActionDto { Action = ECleaningActionKind.Flatten},
 			var other => throw new ArgumentOutOfRangeException(
@@ -54,9 +54,9 @@ public static class ReportExtensions
 		{
 			ECleaningActionKind.Preserve => new CleaningAction.Preserve(),
 			ECleaningActionKind.Remove => new CleaningAction.Remove(),
-			ECleaningActionKind.Replace =>
+			ECleaningActionKind.StringReplace =>
 				new CleaningAction.StringReplace(cleaningActionDto.Value ?? ""),
-			ECleaningActionKind.Image => new CleaningAction.ImageReplace(),
+			ECleaningActionKind.ImageReplace => new CleaningAction.ImageReplace(),
 			ECleaningActionKind.Flatten => new CleaningAction.Flatten(),
 			_ => throw new ArgumentOutOfRangeException(
 				nameof(cleaningActionDto),
@@ -122,12 +122,12 @@ public static class ReportExtensions
 				IssueDto.From(issue.Resource.ToDto(), EIssueKind.PasswordInvalid),
 			Issue.LoadFailure p => IssueDto.From(
 				issue.Resource.ToDto(),
-				EIssueKind.LoadFailure,
+				EIssueKind.LoadError,
 				p.Message),
 			Issue.UnsupportedFile =>
 				IssueDto.From(issue.Resource.ToDto(), EIssueKind.UnsupportedFile),
 			Issue.IsSignedPdf =>
-				IssueDto.From(issue.Resource.ToDto(), EIssueKind.IsSignedPdf),
+				IssueDto.From(issue.Resource.ToDto(), EIssueKind.SignedDocument),
 			Issue.ImproperRedaction =>
 				IssueDto.From(issue.Resource.ToDto(), EIssueKind.ImproperRedaction),
 			Issue.IncompleteCheck p => IssueDto.From(
@@ -140,7 +140,7 @@ public static class ReportExtensions
 				p.ToMessage()),
 			Issue.EngineFailure p =>IssueDto.From(
 				issue.Resource.ToDto(),
-				EIssueKind.EngineFailure,
+				EIssueKind.EngineError,
 				p.Message),
 			Issue.MipUnavailable =>
 				IssueDto.From(issue.Resource.ToDto(), EIssueKind.MipUnavailable),

@@ -24,6 +24,6 @@ internal static class DomainRulesRegistry {
         SupportedOn = "ZaldeRex_1_0",
         PolicyClass = Lornetec.Settings.Policy.PolicyClass.Both,
         IsLargeText = true)]
-    public static readonly StringSetting DomainRulesJson = ns.LoadString("DomainRulesJson");
+    public static readonly StringSetting DomainRulesJson = ns.LoadString("DomainRulesJson", "");
 }
 }

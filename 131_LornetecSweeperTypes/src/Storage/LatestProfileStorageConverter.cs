@@ -25,11 +25,11 @@ internal static class LatestProfileStorageConverter
             ? null
             : DateTime.Parse(dto.Updated, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind),
         Rules = dto.Rules.Select(d => new PolicyRule(
-            family: Enum.TryParse<DocumentFamily>(d.Family, ignoreCase: true, out var fam)
+            Family: Enum.TryParse<DocumentFamily>(d.Family, ignoreCase: true, out var fam)
                 ? fam
                 : DocumentFamily.Unknown,
-            kind: ParseMetadataKind(d.Kind),
-            action: FromStorageDto(d.Action)
+            Kind: ParseMetadataKind(d.Kind),
+            Action: FromStorageDto(d.Action)
         )).ToList()
     };
 

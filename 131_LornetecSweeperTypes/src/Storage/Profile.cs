@@ -37,7 +37,7 @@ public class ErrorProfile
 /// </summary>
 public class ProfileCollection : ICollection<Profile>
 {
-    public required string DefaultProfileId { get; init; } = "";
+    public string DefaultProfileId { get; init; } = "";
 
     public List<Profile> Profiles { get; init; } = [];
     public List<ErrorProfile> ErrorProfiles { get; init; } = [];
@@ -57,4 +57,10 @@ public class ProfileCollection : ICollection<Profile>
 public class ProfileNotFoundException : Exception
 {
     public string ProfileName { get; }
+
+    public ProfileNotFoundException(string profileName)
+        : base($"Profile '{profileName}' was not found.")
+    {
+        ProfileName = profileName;
+    }
 }

@@ -25,7 +25,7 @@ public static class ProfileRegistry
         PolicyClass = PolicyClass.User,
         IsLargeText = true)]
     public static readonly StringSetting AdminProfileCollection =
-        Clean.LoadString("AdminProfileCollection", "", TierScope.Enterprise);
+        Clean.LoadString("AdminProfileCollection", "", TierScope.AdminManaged);
 
     /// <summary>
     /// Raw JSON that EnforcedCleaningRulesStore reads. An empty string means no rules are enforced.
@@ -38,7 +38,7 @@ public static class ProfileRegistry
         PolicyClass = PolicyClass.User,
         IsLargeText = true)]
     public static readonly StringSetting EnforcedCleaningRules =
-        Clean.LoadString("EnforcedCleaningRules", "", TierScope.Enterprise);
+        Clean.LoadString("EnforcedCleaningRules", "", TierScope.AdminManaged);
 
     public static IDictionary<string, object> Export() => Clean.Export();
 

@@ -12,7 +12,7 @@ public record IssueDto : IIssueDto
     /// <summary>
     /// EXMLInvalid is the default kind when Issue is never set.
     /// </summary>
-    private EIssueKind issue = EIssueKind.EXMLInvalid;
+    private EIssueKind issue = EIssueKind.LoadError;
     private string? message;
     private string? owner;
 

@@ -73,7 +73,7 @@ public static class LicenseStatusDtoBuilder
 
         // Only the Active status counts as activated; any other status leaves LicenseRemaining
         // null while the expiry date is still reported.
-        var activated = licence.Status == LicenseStatus.Active;
+        var activated = licence.Status == LicenseStatus.Valid;
 
         return new LicenseStatusDto
         {

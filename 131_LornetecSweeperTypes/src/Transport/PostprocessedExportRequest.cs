@@ -63,7 +63,7 @@ public record PostprocessedExportRequest
     /// <summary>
     /// Position for page numbers (default is BottomCenter)
     /// </summary>
-    public EPageNumberPosition PageNumberPosition { get; set; } = EPageNumberPosition.BottomCenter;
+    public EPageNumberPosition PageNumberPosition { get; set; } = EPageNumberPosition.Center;
 
     /// <summary>
     /// Stored credentials

@@ -79,5 +79,5 @@ public record ProfileDto: IProfileDto
     /// Unlike the list members, this interface property can be set, and the value goes through to
     /// Type.
     /// </summary>
-    EProfileType IProfileDto.Type { get => Type; set => Type = value; }
+    EProfileType IProfileDto.Type { get => (EProfileType)Type; set => Type = (ProfileType)value; }
 }

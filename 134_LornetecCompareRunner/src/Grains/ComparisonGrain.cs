@@ -1,10 +1,10 @@
 using Lornetec.CompareRunner.Grains.Contracts;
 using Lornetec.DesktopCommunicationUtils;
-using Lornetec.DesktopCommunicationUtils.Exceptions;
 using Lornetec.DesktopCommunicationUtils.Messages;
 using Lornetec.ExceptionHandling;
 using Orleans;
 using Orleans.Runtime;
+using RequestBase = Lornetec.DesktopCommunicationUtils.Messages.RequestBase;
 using log4net;
 
 namespace Lornetec.CompareRunner.Grains;

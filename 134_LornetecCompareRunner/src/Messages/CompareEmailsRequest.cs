@@ -1,5 +1,6 @@
 namespace Lornetec.CompareRunner.Messages;
 
+using Lornetec.DesktopCommunicationUtils;
 using Lornetec.DesktopCommunicationUtils.Messages;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.Utilities.NetStandard;

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Lornetec.DesktopCommunicationUtils;
 using Lornetec.DesktopCommunicationUtils.Messages;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;

@@ -11,7 +11,6 @@ using Lornetec.Docx.Redline;
 using Lornetec.Docx.RedlineSideBySide;
 using Lornetec.ExceptionHandling;
 using Lornetec.ExportComparisonAsPdf;
-using Lornetec.OfficeFileConversions;
 using Lornetec.Monitoring;
 using Lornetec.Office;
 using Lornetec.Pptx.Redline;
@@ -92,6 +91,7 @@ namespace Lornetec.CompareRunner.PDFCompare
             // registrations must stay together.
             container.RegisterPerLifetime<XlsxCombinedDeparturesRenderer>();
             container.RegisterPerLifetime<DocxRedlineRequestHandler>();
+            container.RegisterPerLifetime<CompareEmailsHandler>();
             container.RegisterPerLifetime<SlicingPdfToDocxConverter>();
             container.RegisterPerLifetime<TextOnlyDocxComparer>();
             container.RegisterPerLifetime<PdfStructureAnalyzer>();

@@ -8,7 +8,7 @@ using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Docx.Model.Styles.Properties;
 using Lornetec.Xml;
 using Lornetec.Docx.Schema;
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.CompareRunner.PDFCompare
 {

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Lornetec.CompareRunner.Grains.Contracts;
+using Lornetec.CompareRunner.Lifecycle;
 using Lornetec.CompareRunner.Messages;
 using Lornetec.CompareRunner.Power;
 using Lornetec.CompareRunner.Supervision;
@@ -24,6 +25,7 @@ using Orleans;
 using Orleans.Hosting;
 using Orleans.Metadata;
 using Orleans.Runtime;
+using RequestBase = Lornetec.DesktopCommunicationUtils.Messages.RequestBase;
 
 namespace Lornetec.CompareRunner.PDFCompare
 {
@@ -785,9 +787,9 @@ namespace Lornetec.CompareRunner.PDFCompare
         /// Dispatches a comparison request. The client host follows the primary silo's
         /// gateway, so this needs no redirect handling and no per-request silo port.
         /// </summary>
-        private async Task<TResponse> RunAsyncInternal<TResponse>(
+        public async Task<TResponse> RunAsync<TResponse>(
             RequestBase request,
-            CancellationToken cancellationToken) where TResponse : ResponseBase
+            CancellationToken cancellationToken = default) where TResponse : ResponseBase
         {
             Exception startFailure = this.startupFailure;
             if (startFailure != null)

@@ -46,6 +46,7 @@ namespace Lornetec.CompareRunner.PDFCompare
         private readonly PptxComparer _pptxComparer;
         private readonly Lornetec.Docx.Compare.TextOnly.TextOnlyDocxComparer _textOnlyDocxComparer;
         private readonly PdfStructureRequestHandler _pdfStructureRequestHandler;
+        private readonly CompareEmailsHandler _compareEmailsHandler;
 
         public RequestHandler(
             ComparisonExecutor comparisonExecutor,
@@ -69,7 +70,8 @@ namespace Lornetec.CompareRunner.PDFCompare
             XlsxComparer xlsxComparer,
             PptxComparer pptxComparer,
             Lornetec.Docx.Compare.TextOnly.TextOnlyDocxComparer textOnlyDocxComparer,
-            PdfStructureRequestHandler pdfStructureRequestHandler)
+            PdfStructureRequestHandler pdfStructureRequestHandler,
+            CompareEmailsHandler compareEmailsHandler)
         {
             _comparisonExecutor = comparisonExecutor;
             _exportRequestHandler = exportRequestHandler;
@@ -93,6 +95,7 @@ namespace Lornetec.CompareRunner.PDFCompare
             _pptxComparer = pptxComparer;
             _textOnlyDocxComparer = textOnlyDocxComparer;
             _pdfStructureRequestHandler = pdfStructureRequestHandler;
+            _compareEmailsHandler = compareEmailsHandler;
         }
 
         public ResponseBase Handle(RequestBase requestObj, CancellationToken? cancellationToken = null)
@@ -108,6 +111,8 @@ namespace Lornetec.CompareRunner.PDFCompare
                     return HandleRequest(conversionRequest, cancellationToken, _conversionRequestHandler.HandleConversion);
                 case DocxRedlineToPdfRequest docxRedlineToPdfRequest:
                     return HandleRequest(docxRedlineToPdfRequest, cancellationToken, _docxRedlineToPdfConversionHandler.HandleConversion);
+                case PdfConversionRequest pdfConversionRequest:
+                    return HandleRequest(pdfConversionRequest, cancellationToken, HandlePdfConversion);
                 case ValidatedDocumentRequest validatedDocumentRequest:
                     return HandleRequest(validatedDocumentRequest, cancellationToken, _conversionRequestHandler.HandleValidatedDocumentRequest);
                 case PdfCompareRequest pdfCompareRequest:
@@ -116,6 +121,8 @@ namespace Lornetec.CompareRunner.PDFCompare
                     return HandleRequest(docxCompareRequest, cancellationToken, ExecuteDocxCompare);
                 case DocxTextOnlyCompareRequest textOnlyRequest:
                     return HandleRequest(textOnlyRequest, cancellationToken, ExecuteDocxTextOnlyCompare);
+                case CompareEmailsRequest compareEmailsRequest:
+                    return HandleRequest(compareEmailsRequest, cancellationToken, _compareEmailsHandler.Handle);
                 case DocxRedlineRequest redlineRequest:
                     return HandleRequest(redlineRequest, cancellationToken, _docxRedlineRequestHandler.HandleDocxRedlineRequest);
                 case DocxRedlineBaseRequest baseRequest:
@@ -224,6 +231,28 @@ namespace Lornetec.CompareRunner.PDFCompare
             where TRequest : RequestBase
         {
             return HandleRequest<TRequest>(request, cancellationToken, r => process(r, cancellationToken));
+        }
+
+        /// <summary>
+        /// A PdfConversionRequest is the redline-to-PDF conversion in its shorter form: it runs
+        /// through the DocxRedlineToPdfRequest handler under the same request id, and the PDF path
+        /// comes back as a PdfConversionResponse; an error response is passed on as it is.
+        /// </summary>
+        private ResponseBase HandlePdfConversion(PdfConversionRequest request, CancellationToken? cancellationToken)
+        {
+            var redlineToPdfRequest = new DocxRedlineToPdfRequest(request.ContextId)
+            {
+                Id = request.Id,
+                DocxRedlineFilePath = request.SourceFilePath,
+                OutputPdfPath = request.OutputPdfPath,
+                RedlineSettings = request.RedlineSettings,
+                ShowComments = request.ShowComments,
+                PageCount = request.PagesCount,
+            };
+            var response = _docxRedlineToPdfConversionHandler.HandleConversion(redlineToPdfRequest, cancellationToken);
+            return response is DocxRedlineToPdfResponse pdfResponse
+                ? new PdfConversionResponse(request) { OutputPdfPath = pdfResponse.PdfFilePath }
+                : response;
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ public class RunnerConfig
         ComparisonTimeout = comparisonTimeout;
         FilesLoadTimeout = loadTimeout;
         WordInteropInstancePolicy = wordInteropInstancePolicy;
-        DocxToPdfConversionEngine = DocxToPdfConversionEngine.DocxToPdfWithOffice;
+        DocxToPdfConversionEngine = DocxToPdfConversionEngine.Office;
     }
 
     public TimeSpan ComparisonLaunchTimeout { get; init; }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Lornetec.CompareRunner.Messages;
+using Lornetec.DesktopCommunicationUtils;
 using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;

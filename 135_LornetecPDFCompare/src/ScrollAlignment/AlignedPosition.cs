@@ -40,6 +40,15 @@ namespace Lornetec.PDF.Compare.ScrollAlignment
             V = v;
         }
 
+        /// <summary>
+        /// The position where the left document is at <paramref name="left"/> and the right one at
+        /// <paramref name="right"/>: the inverse of LeftDocumentPosition and RightDocumentPosition.
+        /// </summary>
+        public AlignedPosition(DocumentPosition left, DocumentPosition right)
+            : this(left.PositionInPoints + right.PositionInPoints, left.PositionInPoints - right.PositionInPoints)
+        {
+        }
+
         public override string ToString()
         {
             return $"AlignedPosition(u: {U}, v: {V})";

@@ -1,4 +1,5 @@
 using System;
+using Lornetec.PDF.Common.Primitives;
 
 namespace Lornetec.PDF.Compare.ScrollAlignment
 {
@@ -19,6 +20,28 @@ namespace Lornetec.PDF.Compare.ScrollAlignment
             End = end;
             Length = End - Start;
             AlignmentWeight = alignmentWeight;
+        }
+
+        /// <summary>
+        /// The segment running through a left document stretch and a right one together, start to
+        /// start and end to end.
+        /// </summary>
+        public AlignedSegment(DocumentSegment left, DocumentSegment right, double alignmentWeight)
+            : this(new AlignedPosition(left.Start, right.Start), new AlignedPosition(left.End, right.End), alignmentWeight)
+        {
+        }
+
+        /// <summary>
+        /// The segment of a pair of equal rectangles (in document coordinates), running from their
+        /// tops to their bottoms. It weighs by the share of the document width the rectangles
+        /// cover, averaged over both sides, so full-width text weighs like the full document (1).
+        /// </summary>
+        public AlignedSegment(Rectangle left, Rectangle right, double leftDocumentWidth, double rightDocumentWidth)
+            : this(
+                new DocumentSegment(new DocumentPosition(left.Top), new DocumentPosition(left.Bottom)),
+                new DocumentSegment(new DocumentPosition(right.Top), new DocumentPosition(right.Bottom)),
+                (left.Width / leftDocumentWidth + right.Width / rightDocumentWidth) / 2)
+        {
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using Lornetec.PDF.Common.Exports;
-using Lornetec.Utilities.NetStandard.Linq;
 
 namespace Lornetec.ExportComparisonAsPdf;
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Lornetec.PDF.Compare.Optimization;
 using Lornetec.Utilities.NetStandard.Diagnostics;
-using Lornetec.Utilities.NetStandard.Exceptions;
 using Lornetec.Utilities.NetStandard.Files;
 
 namespace Lornetec.ExportComparisonAsPdf;

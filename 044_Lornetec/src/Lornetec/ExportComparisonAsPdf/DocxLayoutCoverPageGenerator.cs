@@ -12,7 +12,6 @@ using Lornetec.Docx.Schema;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
-using Lornetec.Utilities.NetStandard.IO;
 using Lornetec.Xml;
 using PdfRendering;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using Lornetec.Utilities.NetStandard.Exceptions;
 
 namespace Lornetec.ExportComparisonAsPdf;
 

@@ -54,10 +54,10 @@ public static class PdfChangeAnnotator
     {
         string annotationType = anchor.ExportKind switch
         {
-            ExportHighlightKind.Deletion => "Del",
-            ExportHighlightKind.Insertion => "Ins",
-            ExportHighlightKind.MoveSource => "MoveFrom",
-            ExportHighlightKind.MoveDestination => "MoveTo",
+            ExportHighlightKind.Delete => "Del",
+            ExportHighlightKind.Insert => "Ins",
+            ExportHighlightKind.MoveFrom => "MoveFrom",
+            ExportHighlightKind.MoveTo => "MoveTo",
             _ => throw new InvalidCaseException(anchor.ExportKind),
         };
         return $"{annotationType}: {EnquotedAndCroppedText(anchor.Text)}";

@@ -49,7 +49,7 @@ public class SideBySideExportDataBuilder
         // changes, in this order.
         var allChanges = changeSet.Changes
             .Concat(changeSet.Moves.SelectMany(move => move.SubChanges.Values.SelectMany(v => v)))
-            .Where(ch => (ch.Kind != Change.ChangeKind.Unchanged) && (ch.Kind != Change.ChangeKind.MoveLink))
+            .Where(ch => (ch.Kind != Change.ChangeKind.Match) && (ch.Kind != Change.ChangeKind.Move))
             .SelectWithIndex();
 
         foreach (var (change, index) in allChanges)
@@ -58,26 +58,26 @@ public class SideBySideExportDataBuilder
 
             switch (change.Kind)
             {
-                case Change.ChangeKind.Removed:
+                case Change.ChangeKind.Delete:
                     leftPaths.Add(ToPdfPath(change));
                     leftAnchors.Add(CreateAnchor(index, change.LeftRegion, highlightKind, change.EffectiveLeftText));
                     break;
 
-                case Change.ChangeKind.Inserted:
+                case Change.ChangeKind.Insert:
                     rightPaths.Add(ToRightPdfPath(change));
                     rightAnchors.Add(CreateAnchor(index, change.RightRegion, highlightKind, change.EffectiveRightText));
                     break;
 
                 // A modification is highlighted on both sides, and both anchors share one index,
                 // so the left and right anchors of one change can be paired.
-                case Change.ChangeKind.Modified:
+                case Change.ChangeKind.Replace:
                     var leftModified = ToLeftModifiedPdfPath(change);
                     leftPaths.Add(leftModified);
-                    leftAnchors.Add(CreateAnchor(index, change.LeftRegion, ExportHighlightKind.Deletion, change.EffectiveLeftText));
+                    leftAnchors.Add(CreateAnchor(index, change.LeftRegion, ExportHighlightKind.Delete, change.EffectiveLeftText));
 
                     var rightModified = ToRightModifiedPdfPath(change);
                     rightPaths.Add(rightModified); 
-                    rightAnchors.Add(CreateAnchor(index, change.RightRegion, ExportHighlightKind.Insertion, change.EffectiveRightText));
+                    rightAnchors.Add(CreateAnchor(index, change.RightRegion, ExportHighlightKind.Insert, change.EffectiveRightText));
                     break;
 
                 // Any kind other than Removed, Inserted or Modified that survives the filter above
@@ -129,7 +129,7 @@ public class SideBySideExportDataBuilder
 
     private PdfHighlightPath ToRightModifiedPdfPath(Change change)
     {
-        return CreateSimpleHighlightPath(change.RightRegion, ExportHighlightKind.ModificationRight);
+        return CreateSimpleHighlightPath(change.RightRegion, ExportHighlightKind.ReplaceInsert);
     }
     
     /// <summary>
@@ -140,19 +140,19 @@ public class SideBySideExportDataBuilder
     {
         if (change.IsMoveLinkedDelIns && !_forceVanillaExport)
         {
-            return change.Kind == Change.ChangeKind.Removed
-                ? ExportHighlightKind.MovedLeftDeletion
-                : ExportHighlightKind.MovedRightInsertion;
+            return change.Kind == Change.ChangeKind.Delete
+                ? ExportHighlightKind.MoveFrom
+                : ExportHighlightKind.MoveTo;
         }
 
-        return change.Kind == Change.ChangeKind.Removed
-            ? ExportHighlightKind.Deletion
-            : ExportHighlightKind.Insertion;
+        return change.Kind == Change.ChangeKind.Delete
+            ? ExportHighlightKind.Delete
+            : ExportHighlightKind.Insert;
     }
 
     private PdfHighlightPath ToLeftModifiedPdfPath(Change change)
     {
-        return CreateSimpleHighlightPath(change.LeftRegion, ExportHighlightKind.ModificationLeft);
+        return CreateSimpleHighlightPath(change.LeftRegion, ExportHighlightKind.ReplaceDelete);
     }
 
     private PdfHighlightPath CreateSimpleHighlightPath(RegionInformation regionInfo, ExportHighlightKind exportHighlightKind)
@@ -190,7 +190,7 @@ public class SideBySideExportDataBuilder
     {
         var rects = region.Rectangles.Select(r => r.ToRectangle()).ToArray();
         if (rects.Length == 0)
-            return new ChangeAnchor(changeIndex, region.PageIndex, Y: 0, kind, text);
+            return new ChangeAnchor(changeIndex, region.PageIndex, Top: 0, kind, text);
 
         var minY = rects.Min(r => r.Top);
         return new ChangeAnchor(changeIndex, region.PageIndex, minY, kind, text);

@@ -192,18 +192,18 @@ internal sealed class RunnerFragmentNormalizer
         List<ParagraphUnit> units = new List<ParagraphUnit>(original);
         // Tokens are grouped by the paragraph of their first atom, so the atoms of one token are
         // all replaced within that paragraph.
-        foreach (IGrouping<int, RunnerPageTokenizer.Token> sentinel in changed.Where(token => !token.IsPageField && token.Positions.Count > 0).GroupBy(token => token.Positions[0].paragraph))
+        foreach (IGrouping<int, RunnerPageTokenizer.Token> sentinel in changed.Where(token => !token.IsPageField && token.Positions.Count > 0).GroupBy(token => token.Positions[0].Unit))
         {
             List<ParagraphAtom> atoms = units[sentinel.Key].Atoms.ToList();
             // Replacing from the highest index down means each removal and insertion leaves the
             // indices of tokens earlier in the paragraph unchanged.
-            foreach (RunnerPageTokenizer.Token token in sentinel.OrderByDescending(t => t.Positions[0].index))// last-to-first: earlier indices stay valid
+            foreach (RunnerPageTokenizer.Token token in sentinel.OrderByDescending(t => t.Positions[0].Atom))// last-to-first: earlier indices stay valid
             {
                 // A format from the section takes precedence; otherwise each token's own text
                 // decides, so tokens in one part may get different formats.
                 OrdinalFormat? tokenFormat = format ?? RunnerPageTokenizer.ClassifyNumberFormat(token.Text);
                 char c = pageFieldSentinels.SentinelFor(" PAGE ", tokenFormat);
-                int index = token.Positions[0].index;
+                int index = token.Positions[0].Atom;
                 XElement runProperties = atoms[index].RunProperties;
                 // A token's atoms are taken to be contiguous starting at its first position, so
                 // its whole span is replaced by one field atom that keeps the first atom's run

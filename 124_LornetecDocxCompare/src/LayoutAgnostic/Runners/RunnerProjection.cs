@@ -193,8 +193,8 @@ internal sealed class RunnerProjection
             this.configHelper,
             this.orientation,
             media,
-            synthesizeStructuralBounds: this.structureFromPdf,
-            verbalizer: null,
+            structureFromPdf: this.structureFromPdf,
+            moveMap: null,
             this.affixTagger);
         paragraphs.Project(sequence, root);
     }

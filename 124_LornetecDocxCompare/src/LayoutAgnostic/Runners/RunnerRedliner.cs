@@ -311,7 +311,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic.Runners
 				int contentParagraph = g.Right.Select(unit => RunnerSectionModel.IndexOf(unit, contentIndex)).FirstOrDefault(i => i >= 0, -1);
 				// The last real source paragraph on the structure side represents the group in the
 				// ranges.
-				XElement? paragraph = g.Left.Where(unit => unit.Kind == ParagraphUnitKind.Paragraph && unit.SourceParagraph != null).Select(u => u.SourceParagraph.AssertNotNull()).LastOrDefault();
+				XElement? paragraph = g.Left.Where(unit => unit.Kind == OutOfLineKind.Body && unit.SourceParagraph != null).Select(u => u.SourceParagraph.AssertNotNull()).LastOrDefault();
 				if (paragraphIndex >= 0 && contentParagraph >= 0 && paragraph != null)
 					groups.Add((paragraphIndex, contentParagraph, paragraph));
 			}

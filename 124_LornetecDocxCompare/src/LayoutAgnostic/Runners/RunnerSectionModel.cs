@@ -281,7 +281,7 @@ namespace Lornetec.Docx.Compare.LayoutAgnostic.Runners
         {
             // Cover units, non-body units, units without a source paragraph and paragraphs not
             // indexed all map to -1.
-            return unit.Kind == ContentKind.Body && unit.SourceParagraph is { } paragraph && sectionOf.TryGetValue(paragraph, out int index)
+            return unit.Kind == OutOfLineKind.Body && unit.SourceParagraph is { } paragraph && sectionOf.TryGetValue(paragraph, out int index)
                 ? index
                 : -1;
         }

@@ -45,7 +45,7 @@ internal class CommentContentComparer
             return DocxUtils.CloneElementAndUpdateRelationships(
                 left.AssertNotNull().Content,
                 _state.LeftDocument.MainDocxPart.CommentsPart,
-                _state.RevisionDocument.MainDocxPart.CommentsPart);
+                (Format.DocxPart)_state.RevisionDocument.MainDocxPart.CommentsPart);
         }
 
         var leftContent = left?.Content;
@@ -92,7 +92,7 @@ internal class CommentContentComparer
             var childrenA = XElementInserter.InsertChildren(
                 leftUnwrapped,
                 _state.RightDocument.MainDocxPart.CommentsPart.AssertNotNull(),
-                _state.RevisionDocument.MainDocxPart.CommentsPart,
+                (Format.DocxPart)_state.RevisionDocument.MainDocxPart.CommentsPart,
                 _state);
 
             resultA.Add(childrenA);
@@ -110,7 +110,7 @@ internal class CommentContentComparer
             var childrenA = XElementDeleter.DeleteChildren(
                 leftUnwrapped,
                 _state.LeftDocument.MainDocxPart.CommentsPart.AssertNotNull(),
-                _state.RevisionDocument.MainDocxPart.CommentsPart,
+                (Format.DocxPart)_state.RevisionDocument.MainDocxPart.CommentsPart,
                 _state);
 
             resultA.Add(childrenA);
@@ -131,7 +131,7 @@ internal class CommentContentComparer
             rightClone,
             _state.LeftDocument.MainDocxPart.CommentsPart.AssertNotNull(),
             _state.RightDocument.MainDocxPart.CommentsPart.AssertNotNull(),
-            _state.RevisionDocument.MainDocxPart.CommentsPart,
+            (Format.DocxPart)_state.RevisionDocument.MainDocxPart.CommentsPart,
             _state);
     }
 }

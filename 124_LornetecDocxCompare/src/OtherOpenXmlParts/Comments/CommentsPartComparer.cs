@@ -224,7 +224,7 @@ internal static class CommentsPartComparer
 
             // Replies go in reverse because each one is inserted directly after the anchor, so the
             // first reply ends up nearest to it.
-            foreach (var reply in thread.Skip(1).EnumerateReversed())
+            foreach (var reply in thread.Skip(1).ToList().EnumerateReversed())
             {
                 var replyComment = commentCollection.Find(reply);
                 if (!commentMap.TryGetValue(replyComment.CommentId, out var replyElement))

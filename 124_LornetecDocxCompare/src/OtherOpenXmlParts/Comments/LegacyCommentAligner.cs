@@ -171,7 +171,7 @@ namespace Lornetec.Docx.Compare.OtherOpenXmlParts.Comments
             // Writing is skipped when the comment is absent or already has this durable id.
             if (!comments.TryFind(commentId, out Comment comment) || Equals(comment.DurableId, durableId))
                 return;
-            comments.Replace(comment.With(durableId));
+            comments.Replace(comment.WithIds(durableId, comment.RootId));
         }
 
         /// <summary>

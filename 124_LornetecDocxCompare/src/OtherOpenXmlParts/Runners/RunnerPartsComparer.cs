@@ -86,7 +86,7 @@ internal static class RunnerPartsComparer
             }
 
             var rightRunner = state.RightDocument.MainDocxPart.GetPartById(rightId!);
-            var insertedChildren = rightRoot.InsertChildren(rightRunner, revisionRunner, state);
+            var insertedChildren = XElementInserter.InsertChildren(rightRoot, rightRunner, revisionRunner, state);
             // The root keeps the new version's attributes and namespaces, while every child is
             // marked as inserted.
             revisionRoot = rightRoot.CloneWithoutChildren().Also(it => it.Add(insertedChildren));
@@ -103,7 +103,7 @@ internal static class RunnerPartsComparer
             }
 
             var leftRunner = state.LeftDocument.MainDocxPart.GetPartById(leftId);
-            var deletedChildren = leftRoot.DeleteChildren(leftRunner, revisionRunner, state);
+            var deletedChildren = XElementDeleter.DeleteChildren(leftRoot, leftRunner, revisionRunner, state);
             revisionRoot = leftRoot.CloneWithoutChildren().Also(it => it.Add(deletedChildren));
         }
         else

@@ -34,7 +34,7 @@ internal sealed class RunnerReferenceSetCollection {
             .Descendants(XNames.W.sectPr)
             .ToDictList(
                 keySelector: UuidUtils.GetUuid,
-                elementSelector: sectPr => RunnerReferenceSet.From(sectPr, type));
+                valueSelector: sectPr => RunnerReferenceSet.From(sectPr, type));
     }
 
     public static RunnerReferenceSetCollection From(IReadOnlyDocxDocument document, XName type)

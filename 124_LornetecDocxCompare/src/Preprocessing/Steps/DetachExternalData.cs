@@ -21,7 +21,7 @@ internal class DetachExternalData : IProcessingStep
     public void Preprocess(DocxDocument document) =>
         document.MainDocxPart.ChartParts
             .SelectMany(chart =>
-                chart.XRoot.AssertNotNull().Descendants(C.externalData))
+                chart.XRoot.AssertNotNull().Descendants(C.Namespace + "externalData"))
             .Remove();
 
     public void Postprocess(DocxDocument document)

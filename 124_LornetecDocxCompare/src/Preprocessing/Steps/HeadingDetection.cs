@@ -22,7 +22,7 @@ internal class HeadingDetection(PreprocessingContext context) : IProcessingStep
 
         var headingStartParagraphs = HeadingDetector.FindHeadingParagraphs(document);
 
-        foreach (var paragraph in headingStartParagraphs)
+        foreach (XElement paragraph in headingStartParagraphs)
         {
             Assert.That(paragraph.Name == XNames.W.p, "expected a paragraph");
 

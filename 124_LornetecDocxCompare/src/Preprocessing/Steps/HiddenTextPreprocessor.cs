@@ -75,7 +75,7 @@ namespace Lornetec.Docx.Compare.Preprocessing.Steps
 			var props = new[] { W.vanish, W.hidden };
 
 			return !document.ContentParts
-				.Concat(document.MainDocxPart.StylesPart)
+				.Append(document.MainDocxPart.StylesPart)
 				.Where(part => part?.XRoot is not null)
 				.SelectMany(part => part.AssertNotNull().XRoot
 					.Descendants()

@@ -97,13 +97,13 @@ internal class ImplicitNumberingDefinitions
         // Make sure that these new numIds don't conflict
         var maxAbstractNumId = document.MainDocxPart.AbstractNumberingDefinitions.Keys
             .Select(s => int.Parse(s, CultureInfo.InvariantCulture))
-            .MaxOrDefault();
+            .MaxOrDefault() ?? 0;
         // The new abstract id is one above the highest existing key. For example, keys 0, 3 and 7
         // give 8. A key that is not an integer makes int.Parse throw.
         _newAbstractNumId = (maxAbstractNumId + 1).ToString(CultureInfo.InvariantCulture);
         _numIdEnumerator = document.MainDocxPart.NumberingDefinitions.Keys
             .Select(s => int.Parse(s, CultureInfo.InvariantCulture))
-            .MaxOrDefault();
+            .MaxOrDefault() ?? 0;
         // The three fixed numIds come right after the highest existing numId. For example, a
         // highest numId of 12 gives 13, 14 and 15, and later calls to GetNextNumIdForAbstractNumId
         // continue from 16.

@@ -138,6 +138,16 @@ internal partial class ListNumTransform : IProcessingStep
     }
 
     /// <summary>
+    /// Every field of the sub paragraph whose num id was resolved is converted (the caller converts
+    /// all line numbers of the sub paragraph), in document order.
+    /// </summary>
+    private static IEnumerable<Conversion> SelectConversionsToApply(
+        IReadOnlyList<Conversion> converted,
+        XElement paragraph,
+        DocxDocument document) =>
+        converted.Where(conversion => conversion.NumPr.NumId is not null);
+
+    /// <summary>
     /// The cached value joins every w:t of the field result. Formatting comes from the first result
     /// run, then the first instruction run, and is omitted when neither has rPr.
     /// </summary>

@@ -61,7 +61,7 @@ internal class NumberingTransform : IProcessingStep {
     DocxDocument document) {
 
     var styleCache = document.MainDocxPart.EffectiveStyleDefinitionsCache;
-    var numberingEvents = docxPart.GetNumberingEvents(document).ToList();
+    var numberingEvents = NumberingUtils.GetNumberingEvents(docxPart, document).ToList();
     // Keyed by element identity; ToDictionary throws if one paragraph has two non-inline events.
     Dictionary<IReadOnlyXElement, NumberingInstance> valueByParagraph = numberingEvents
       .Where(e => !e.IsInline)
@@ -357,7 +357,7 @@ internal class NumberingTransform : IProcessingStep {
   private static bool IsHidden(XElement p) {
     // Hidden means no displayable leaf, inline numbering or inline drawing; anchored drawings do
     // not count.
-    return !p.Descendants(predicate: m => DisplayableOrCouldContainIt(m)).Any(IsDisplayable);
+    return !p.Descendants(null, m => DisplayableOrCouldContainIt(m)).Any(IsDisplayable);
 
     static bool IsDisplayable(XElement elem) {
       if (elem.Name.IsAnyOf(MarkupClass.DisplayableLeafElements)) {

@@ -186,7 +186,7 @@ internal class PreprocessVml : IProcessingStep
         {
             { O.OLEObject, VMLUnprefixed.ShapeID },
             { W.control, W.shapeid },
-            { W.objectEmbed, W.shapeId },
+            { W.Namespace + "objectEmbed", W.shapeId },
         };
 
         // Each element type keeps its shape id in a different attribute, looked up by element
@@ -207,7 +207,7 @@ internal class PreprocessVml : IProcessingStep
 
         // Since signature lines aren't in the mc:Fallback and only have one ID,
         // we can simply update them here.
-        foreach (var sigLine in part.XRoot.AssertNotNull().Descendants(O.signatureline))
+        foreach (var sigLine in part.XRoot.AssertNotNull().Descendants(O.Namespace + "signatureline"))
         {
             // Signature lines get a braced upper-case GUID rather than the plain hex id used
             // elsewhere.

@@ -96,7 +96,7 @@ internal class ProcessEvenRunners : IProcessingStep
         // the settings.
         var evenAndOddHeaders = document
             .MainDocxPart.Settings?.XRoot?
-            .GetOrCreateElementInWmlOrder(W.evenAndOddHeaders, W.CT_Settings);
+            .GetOrCreateElementInWmlOrder(W.evenAndOddHeaders, W.Namespace + "CT_Settings");
         // Removing w:val leaves the on-off element turned on, whatever value it had before.
         evenAndOddHeaders?.Attribute(W.val)?.Remove();
     }

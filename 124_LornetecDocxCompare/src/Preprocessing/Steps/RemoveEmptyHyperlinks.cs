@@ -40,7 +40,7 @@ internal class RemoveEmptyHyperlinks : IProcessingStep
         // A link is removed only when it has neither a relationship nor an anchor; one of them is
         // enough to keep it.
         body.Descendants(W.hyperlink)
-            .Where(l => l.GetRelationship(part) is null && l.GetAnchor() is null)
+            .Where(l => HyperlinkUtils.GetRelationship(l, part) is null && HyperlinkUtils.GetAnchor(l) is null)
             .Remove();
     }
 

@@ -21,7 +21,7 @@ namespace Lornetec.Docx.Compare.Preprocessing.Steps
         {
             // Runs only for case-insensitive comparison; in any other mode caps styling is left as
             // it is.
-            if (_config.CaseSensitivity != DocxCompareCaseSensitivity.Insensitive) return;
+            if (_config.CaseSensitivity != CaseSensitivity.IgnoreCase) return;
             
             StyleUtils.ReplaceCapsStyleWithUpperCaseLetters(document);
         }

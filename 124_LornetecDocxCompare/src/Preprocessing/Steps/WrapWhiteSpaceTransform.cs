@@ -172,7 +172,7 @@ internal class WrapWhiteSpaceTransform : IProcessingStep
         /// </summary>
         static IEnumerable<List<XElement>> tearLinesFromRuns(IEnumerable<XElement> elements)
             => elements.SelectMany(breakLines)
-                       .SplitOnExcluding(elt => elt.Name == W.br)
+                       .SplitOn(elt => elt.Name == W.br)
                        .Select(group => group.ToList());
 
         static IEnumerable<XElement> breakLines(XElement run)
@@ -234,7 +234,7 @@ internal class WrapWhiteSpaceTransform : IProcessingStep
 
             // Reversed so that runs added by AddAfterSelf land after the current position and are
             // never visited or split again.
-            foreach (var element in e.Descendants(W.r).EnumerateReversed())
+            foreach (var element in e.Descendants(W.r).ToList().EnumerateReversed())
                 PartitionElement(element);
         }
 

@@ -32,14 +32,14 @@ internal sealed class WordApplicationUpdateSettings
       // assumes Word's updating behaviour rather than suppressing it.
       Options defaultSettings = application.GetApplication().Options;
       return new WordApplicationUpdateSettings {
-         StoreRSIDOnSave = Get<Options,bool>(defaultSettings, "StoreRSIDOnSave", @default: true),
-         UpdateFieldsAtPrint = Get<Options,bool>(defaultSettings, "UpdateFieldsAtPrint", @default: true),
+         StoreRSIDOnSave = Get<Options,bool>(defaultSettings, "StoreRSIDOnSave", defaultValue: true),
+         UpdateFieldsAtPrint = Get<Options,bool>(defaultSettings, "UpdateFieldsAtPrint", defaultValue: true),
          UpdateFieldsWithTrackedChangesAtPrint = Get<Options,bool>(defaultSettings,
             "UpdateFieldsWithTrackedChangesAtPrint",
-            @default: true
+            defaultValue: true
          ),
-         UpdateLinksAtOpen = Get<Options,bool>(defaultSettings, "UpdateLinksAtOpen", @default: true),
-         UpdateLinksAtPrint = Get<Options,bool>(defaultSettings, "UpdateLinksAtPrint", @default: true),
+         UpdateLinksAtOpen = Get<Options,bool>(defaultSettings, "UpdateLinksAtOpen", defaultValue: true),
+         UpdateLinksAtPrint = Get<Options,bool>(defaultSettings, "UpdateLinksAtPrint", defaultValue: true),
       };
    }
    /// <summary>

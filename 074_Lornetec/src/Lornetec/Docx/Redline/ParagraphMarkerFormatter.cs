@@ -23,7 +23,7 @@ namespace Lornetec.Docx.Redline
         public void Format(Paragraph paragraph)
         {
             // If we're not supposed to show, hide the pilcrow
-            if (_redlineSettings.ParagraphMarkerOptions == ParagraphMarkerRevisionOptions.None)
+            if (_redlineSettings.ParagraphMarkerOptions == ParagraphMarkerRevisionOptions.NoMarkup)
             {
                 return;
             }
@@ -41,7 +41,7 @@ namespace Lornetec.Docx.Redline
                 return;
             }
 
-            var pilcrow = RedlinePilcrow.Create().SetRevision(revision);
+            var pilcrow = new RedlinePilcrow().SetRevision(revision);
             _runContentFormatter.Format(pilcrow);
 
             // The pilcrow is styled before being added, so it goes in already carrying the

@@ -61,7 +61,7 @@ public class RevisionFormatter
     {
         // Walked in reverse, children before parents, and snapshotted because each node may be
         // replaced while the walk is in progress.
-        foreach (var docxContent in contentContainer.DescendantsAndSelf().EnumerateReversed().ToArray())
+        foreach (var docxContent in contentContainer.DescendantsAndSelf().ToList().EnumerateReversed().ToArray())
         {
             // Skips nodes detached by an earlier replacement of an ancestor.
             if (docxContent.Parent is null)

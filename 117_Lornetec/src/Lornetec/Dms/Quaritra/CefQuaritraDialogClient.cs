@@ -41,7 +41,7 @@ public sealed class CefQuaritraDialogClient : IQuaritraDialogClient
         // so two saves never share a URL.
         var outputOrigin = new Uri(GetTenantOrigin(tenant), "/__lornetec-quaritra-output/" + Guid.NewGuid().ToString("N"));
         // The whole file is read into memory before the dialog opens.
-        var outputResource = new CefDialogResource(outputOrigin, File.ReadAllBytes(filePath), "application/octet-stream", allowUnauthenticatedDownload: true);
+        var outputResource = new CefDialogResource(outputOrigin, File.ReadAllBytes(filePath), "application/octet-stream");
         string bootstrapHtml = QuaritraBootstrapBuilder.BuildSave(
             tenant,
             Shared.Quaritra_Dialog_SaveTitle,

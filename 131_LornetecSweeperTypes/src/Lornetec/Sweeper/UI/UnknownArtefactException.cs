@@ -7,4 +7,10 @@ public sealed class UnknownArtefactException : Exception
 {
   /// <summary>The offending artefact handle.</summary>
   public ArtefactHandle Handle { get; }
+
+  public UnknownArtefactException(ArtefactHandle handle)
+    : base($"Unknown artefact handle: {handle}")
+  {
+    Handle = handle;
+  }
 }

@@ -72,7 +72,7 @@ namespace Lornetec.Docx.Redline.RevisionLines
         /// Deleted revisions are skipped, and so are revisions whose parent is not a Run.
         /// </summary>
         private IEnumerable<string> InsertBookmarksBeforeRevisedRuns()
-            => _document.Revisions.Where(rev => rev.RevisionType != RevisionType.Deleted)
+            => _document.Revisions.Where(rev => rev.RevisionType != RevisionType.Deletion)
                         .Select(rev => rev.ParentNode)
                         .OfType<Run>()
                         .Select(TryInsertBookmarkAroundRun)

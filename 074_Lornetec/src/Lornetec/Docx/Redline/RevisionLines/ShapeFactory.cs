@@ -85,7 +85,7 @@ namespace Lornetec.Docx.Redline.RevisionLines
         {
             // The Below mark puts the line 30 pt inside the left margin; any other mark puts it 30
             // pt into the right margin.
-            var lineInMarginVertical = _style.Mark == WordMarkupRevisedLineMark.Below;
+            var lineInMarginVertical = _style.Mark == WordMarkupRevisedLineMark.Left;
 
             line.Left = lineInMarginVertical ? MarginOffset : -MarginOffset;
 

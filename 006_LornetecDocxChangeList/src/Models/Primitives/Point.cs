@@ -1,0 +1,6 @@
+namespace Lornetec.Docx.ChangeList.Models.Primitives;
+
+/// <summary>
+/// A position on a page, in page coordinates (Y grows downward).
+/// </summary>
+public sealed record Point(double X, double Y);
