@@ -1,6 +1,6 @@
 using Lornetec.Docx.ChangeList.Models.Operations;
 using Lornetec.Docx.ChangeList.Models.Tokens;
-using Lornetec.Docx.Model.Content.Revision;
+using static Lornetec.Docx.Model.Content.Revision;
 using Lornetec.Utilities.NetStandard.Collections;
 
 namespace Lornetec.Docx.ChangeList;

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
+using Color = System.Drawing.Color;
+using OMath = Lornetec.Docx.Model.Content.OMath;
 using Lornetec.Docx.ChangeList.Models.Tokens;
 using Lornetec.Docx.ChangeList.Provenance;
 using Lornetec.Docx.Model;

@@ -1,5 +1,6 @@
 using System;
 using Lornetec.Utilities.NetStandard.Files;
+using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 using JetBrains.Annotations;
 
 namespace Lornetec.Office.Mip;

@@ -54,11 +54,11 @@ public sealed class MipProtectedFileOpener
         try
         {
             var result = MipSniffer.Classify(source.ToString());
-            return new MipClassification(result.Class, result.Evidence, Readable: true);
+            return new MipClassification(result.Class, result.Evidence, SniffCompleted: true);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            return new MipClassification(MipFileClass.Unknown, ex.Message, Readable: false);
+            return new MipClassification(MipFileClass.Unknown, ex.Message, SniffCompleted: false);
         }
     }
 

@@ -155,7 +155,7 @@ internal static class MipSignIn
                 // Closing the picker rethrows the original wrong-tenant error rather than a
                 // sign-in error, so the caller sees that the file belongs to another tenant.
                 if (acquired is Result<AuthResult, AuthFailureReason>.CancelledResult ||
-                    (acquired is Result<AuthResult, AuthFailureReason>.Failure { Reason: AuthFailureReason.Cancelled }))
+                    (acquired is Result<AuthResult, AuthFailureReason>.Failure { Reason: AuthFailureReason.InteractiveFailed }))
                 {
                     throw wrongTenant;
                 }
@@ -182,7 +182,7 @@ internal static class MipSignIn
 
             // Only the last transient failure is kept. Other failure reasons are dropped and the
             // walk simply continues.
-            if (acquired is Result<AuthResult, AuthFailureReason>.Failure { Reason: AuthFailureReason.TransientError })
+            if (acquired is Result<AuthResult, AuthFailureReason>.Failure { Reason: AuthFailureReason.NetworkError })
             {
                 transientFailure = acquired;
             }
@@ -205,7 +205,7 @@ internal static class MipSignIn
     public static MipException Describe(Result<AuthResult, AuthFailureReason> result) => result switch {
         Result<AuthResult, AuthFailureReason>.CancelledResult =>
             new MipAuthRequiredException("Microsoft sign-in was cancelled."),
-        Result<AuthResult, AuthFailureReason>.Failure { Reason: AuthFailureReason.TransientError } failure =>
+        Result<AuthResult, AuthFailureReason>.Failure { Reason: AuthFailureReason.NetworkError } failure =>
             new MipTransientException("Microsoft sign-in could not reach the service: " + failure.Message, failure.Cause),
         Result<AuthResult, AuthFailureReason>.Failure { Reason: AuthFailureReason.ConsentRequired } failure =>
             new MipConsentRequiredException(
@@ -216,7 +216,7 @@ internal static class MipSignIn
         Result<AuthResult, AuthFailureReason>.Failure failure => new MipAuthRequiredException(
             $"Microsoft sign-in failed ({failure.Reason}): {failure.Message}", failure.Cause)
         {
-            IsUnclassified = failure.Reason == AuthFailureReason.Unclassified,
+            IsUnclassified = failure.Reason == AuthFailureReason.Unknown,
         },
         Result<AuthResult, AuthFailureReason>.Success =>
             throw new InvalidOperationException("Describe describes failed sign-ins; this one succeeded."),

@@ -1,5 +1,6 @@
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
+using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 namespace Lornetec.Office.Mip;
 
 /// <summary>

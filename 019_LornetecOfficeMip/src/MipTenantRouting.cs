@@ -30,7 +30,7 @@ internal static class MipTenantRouting
     /// account. Every other failure reason is tenant-independent and stays terminal.
     /// </summary>
     public static bool AnotherAccountMayFix(AuthFailureReason reason) =>
-        reason is AuthFailureReason.Unknown or AuthFailureReason.TenantMismatch or AuthFailureReason.Unhandled;
+        reason is AuthFailureReason.Unknown or AuthFailureReason.AccountNotInTenant;
 
     /// <summary>
     /// Plans the ladder: one attempt per candidate account against the file's tenant, then the picker pass if

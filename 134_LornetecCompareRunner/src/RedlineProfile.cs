@@ -9,7 +9,7 @@ namespace Lornetec.CompareRunner
     /// <summary>
     /// Options for the redline report.
     /// </summary>
-    [GenerateSerializer]
+    [GenerateSerializer(GenerateFieldIds = GenerateFieldIds.PublicProperties)]
     [AutoProperties]
     public partial record RedlineProfile
     {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Lornetec.Docx.ChangeList.Images;
 using Lornetec.Docx.ChangeList.Models.Operations;
 using Lornetec.Docx.ChangeList.Models.Tokens;
 using Lornetec.Docx.Model.Content;

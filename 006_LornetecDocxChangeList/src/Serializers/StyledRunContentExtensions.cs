@@ -1,7 +1,6 @@
 using Lornetec.Docx.ChangeList.Models.Tokens;
 using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Styles.Properties;
-using Lornetec.Utilities.Extensions;
 
 namespace Lornetec.Docx.ChangeList.Serializers;
 

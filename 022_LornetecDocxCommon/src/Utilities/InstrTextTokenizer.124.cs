@@ -21,8 +21,8 @@ public abstract record InstrTextToken
 
 /// <summary>
 /// Breaks a field instruction (the joined w:instrText of a complex field) into tokens. Tokens are
-/// separated by whitespace; a double-quoted string is one token, in which a backslash escapes the
-/// next character; a backslash outside quotes starts a switch whose flag is the next character.
+/// separated by whitespace; a double-quoted string is one token, in which <c>\"</c> and <c>\\</c> stand
+/// for a quote and a backslash; a backslash outside quotes starts a switch whose flag is the next character.
 /// </summary>
 public sealed class InstrTextTokenizer : IEnumerator<InstrTextToken>
 {
@@ -106,7 +106,8 @@ public sealed class InstrTextTokenizer : IEnumerator<InstrTextToken>
             _position++;
             while (_position < _instrText.Length && _instrText[_position] != '"')
             {
-                if (_instrText[_position] == '\\' && _position + 1 < _instrText.Length)
+                if (_instrText[_position] == '\\' && _position + 1 < _instrText.Length
+                    && (_instrText[_position + 1] == '"' || _instrText[_position + 1] == '\\'))
                 {
                     _position++;
                 }

@@ -10,6 +10,13 @@ namespace Lornetec.DesktopCommunicationUtils.Messages
     public abstract record ResponseBase(string RequestId, ContextId RequestContextId)
     {
         /// <summary>
+        /// Answers <paramref name="request"/>: takes its id and context id.
+        /// </summary>
+        protected ResponseBase(RequestBase request) : this(request.Id, request.ContextId)
+        {
+        }
+
+        /// <summary>
         /// RequestId and RequestContextId tie a response to the request it answers.
         /// </summary>
         [DataMember, Id(0)]

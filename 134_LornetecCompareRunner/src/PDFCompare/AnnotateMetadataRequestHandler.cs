@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Xml;
 using Lornetec.Docx.Schema;
+using XNames = Lornetec.Docx.Schema.XNames;
 using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Files;

@@ -92,7 +92,8 @@ public class PdfCompareTests
         Assert.Equal(96, rectangle.Left, 3);
         Assert.Equal(126, rectangle.Right, 3);
         Assert.Equal(0, replace.LeftRegion.PageIndex);
-        Assert.Equal(new[] { "the ", " fox" }, changes.Where(c => c.IsMatch).Select(c => c.Text));
+        // Matches are left out unless the algorithm settings ask for them (IncludeMatches).
+        Assert.DoesNotContain(changes, c => c.IsMatch);
     }
 
     [Fact]
@@ -118,7 +119,7 @@ public class PdfCompareTests
             Align(MakePage("same text"), MakePage("same text"), new Equal("same text")));
 
         Assert.Equal(CompareResult.ResultKind.DocumentsHaveEntirelyEqualText, kind);
-        Assert.All(changes, c => Assert.True(c.IsMatch));
+        Assert.Empty(changes);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Lornetec.Docx.ChangeList.DeparturesTable.Models;
 using ClauseId = System.Int32;
 
 

@@ -1,10 +1,7 @@
 using System.Runtime.CompilerServices;
-using Lornetec.Docx.ChangeList.DeparturesTable.Extraction.ContentPages;
 using Lornetec.Docx.ChangeList.DeparturesTable.Models;
 using Lornetec.Docx.Model;
 using Lornetec.Docx.Model.Content;
-using Lornetec.Docx.Model.Traversing;
-using Lornetec.Docx.Model.BaseTypes;
 using Lornetec.Docx.Redline;
 
 namespace Lornetec.Docx.ChangeList.DeparturesTable.Extraction;

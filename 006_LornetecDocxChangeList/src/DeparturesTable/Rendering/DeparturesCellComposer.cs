@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Docx.ChangeList.ClauseMapping;
 using Lornetec.Docx.ChangeList.DeparturesTable.Models;
 using Lornetec.Docx.Model.Content;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 
-using Lornetec.Docx.ChangeList.ClauseMapping;
 using Lornetec.Docx.ChangeList.DeparturesTable.Models;
 using Lornetec.Utilities.NetStandard.Text;
 

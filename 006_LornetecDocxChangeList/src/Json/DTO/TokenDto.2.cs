@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Drawing;
+using Region = Lornetec.Docx.ChangeList.Models.Primitives.Region;
 using System.Linq;
 using Lornetec.Docx.ChangeList.Json.DTO.MarkupScheme;
 using Lornetec.Docx.ChangeList.Models.Primitives;

@@ -19,4 +19,6 @@ public sealed record Rectangle(Point TopLeft, Point BottomRight)
 
     public static Rectangle FromPdfPrimitive(PdfPrimitive.Rectangle rectangle) =>
         new(new Point(rectangle.Left, rectangle.Top), new Point(rectangle.Right, rectangle.Bottom));
+
+    public PdfPrimitive.Rectangle ToPdfPrimitive() => new(Left, Right, Top, Bottom);
 }

@@ -7,7 +7,7 @@ using Lornetec.Dms.Imanage.Models;
 using Lornetec.Utilities.NetStandard.Files;
 
 namespace Lornetec.Dms.Imanage {
-	public interface ImanageResponse<T> {
+	public partial interface ImanageResponse<T> {
 		bool Succeeded { get; }
 	}
 

@@ -1,4 +1,3 @@
-using Lornetec.Utilities.NetFramework.Web;
 
 namespace Lornetec.Office.Excel
 {

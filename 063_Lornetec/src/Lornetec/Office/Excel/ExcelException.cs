@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
-using Lornetec.Office.ApisWrappedByAssembly;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;
 
 namespace Lornetec.Office.Excel

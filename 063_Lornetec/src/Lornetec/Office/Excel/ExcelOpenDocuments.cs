@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
-using Lornetec.Office.ApisWrappedByAssembly;
 using Lornetec.Office.OpenDocuments;
 
 namespace Lornetec.Office.Excel

@@ -54,7 +54,7 @@ namespace Lornetec.Office.Word
       bool showComments = true,
       int pagesCount = 0,
       CancellationToken? cancellationToken = null,
-      PdfCommentDisplayHint commentDisplayHint = PdfCommentDisplayHint.TabularView)
+      PdfCommentDisplayHint commentDisplayHint = PdfCommentDisplayHint.Default)
     {
       log.Info("Converting File to Pdf using MS Word backend");
       AssertWordIsInstalled();

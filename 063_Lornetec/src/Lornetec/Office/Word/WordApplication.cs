@@ -26,7 +26,7 @@ namespace Lornetec.Office.Word;
 /// Provides encapsulation and lifetime management for Word Interop instances
 /// (<seealso cref="Application"/>).
 /// </summary>
-internal class WordApplication : Disposable.DisposableBase, IOfficeInteropConverter
+internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase, IOfficeInteropConverter
 {
     private static readonly ILog s_log = LogManager.GetLogger(typeof(WordApplication));
 

@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using Lornetec.Docx.Compare;
+using Lornetec.Docx.Compare.Config;
+using Lornetec.Monitoring;
+using Lornetec.Monitoring.Metadata;
+using Lornetec.Utilities.NetStandard;
+using Lornetec.Utilities.NetStandard.Files;
+using Xunit;
+using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
+
+namespace Lornetec.Word.Tests;
+
+public sealed class DocxComparerTests : IDisposable
+{
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "docxcompare-" + Guid.NewGuid().ToString("N"));
+
+    public DocxComparerTests() => System.IO.Directory.CreateDirectory(_folder);
+
+    public void Dispose() => System.IO.Directory.Delete(_folder, recursive: true);
+
+    private string WriteDocx(string name, params string[] paragraphs)
+    {
+        var path = Path.Combine(_folder, name);
+        using (var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
+        {
+            var main = doc.AddMainDocumentPart();
+            main.Document = new Document(new Body(paragraphs.Select(text =>
+                new Paragraph(new Run(new Text(text) { Space = SpaceProcessingModeValues.Preserve })))));
+            // The notes, comments and styles parts Word writes into every document, so the
+            // comparer finds them and adds none of its own.
+            main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(
+                new Style(new StyleName { Val = "Normal" }) { Type = StyleValues.Paragraph, StyleId = "Normal", Default = true });
+            main.AddNewPart<FootnotesPart>().Footnotes = new Footnotes(
+                new Footnote(new Paragraph(new Run(new SeparatorMark()))) { Type = FootnoteEndnoteValues.Separator, Id = -1 },
+                new Footnote(new Paragraph(new Run(new ContinuationSeparatorMark()))) { Type = FootnoteEndnoteValues.ContinuationSeparator, Id = 0 });
+            main.AddNewPart<EndnotesPart>().Endnotes = new Endnotes(
+                new Endnote(new Paragraph(new Run(new SeparatorMark()))) { Type = FootnoteEndnoteValues.Separator, Id = -1 },
+                new Endnote(new Paragraph(new Run(new ContinuationSeparatorMark()))) { Type = FootnoteEndnoteValues.ContinuationSeparator, Id = 0 });
+            main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments();
+        }
+
+        return path;
+    }
+
+    private DocxComparer NewComparer()
+    {
+        var context = new TrackContext();
+        var reporting = new DocxReporting(new TrackMessageUtils(context, new DeleteTrackMetadataResolver(context)));
+        return new DocxComparer(new CurrentTimeService(), reporting, new CustomTempFileFactory(new Directory(_folder)));
+    }
+
+    private DocxCompareResult Compare(string left, string right) =>
+        NewComparer().Compare(left, right, new DocxCompareConfig
+        {
+            Output = new DocxOutputOptions { RevisionFilePath = Path.Combine(_folder, "revision.docx"), RunValidation = false },
+        });
+
+    private static (string inserted, string deleted, string body) ReadRevisions(string path)
+    {
+        using var doc = WordprocessingDocument.Open(path, false);
+        var body = doc.MainDocumentPart!.Document.Body!;
+        var inserted = string.Concat(body.Descendants<InsertedRun>().SelectMany(r => r.Descendants<Text>()).Select(t => t.Text));
+        var deleted = string.Concat(body.Descendants<DeletedRun>().SelectMany(r => r.Descendants<DeletedText>()).Select(t => t.Text));
+        return (inserted, deleted, body.InnerText);
+    }
+
+    [Fact]
+    public void Compare_ChangedWord_WritesDeletionAndInsertion()
+    {
+        var left = WriteDocx("left.docx", "The quick brown fox jumps over the lazy dog.");
+        var right = WriteDocx("right.docx", "The quick red fox jumps over the lazy dog.");
+
+        var result = Compare(left, right);
+
+        var (inserted, deleted, _) = ReadRevisions(result.RevisionDocxFilePath);
+        Assert.Contains("red", inserted);
+        Assert.Contains("brown", deleted);
+        Assert.DoesNotContain("quick", inserted + deleted);
+    }
+
+    [Fact]
+    public void Compare_IdenticalDocuments_WritesNoRevisions()
+    {
+        var left = WriteDocx("left.docx", "Nothing changes here.");
+        var right = WriteDocx("right.docx", "Nothing changes here.");
+
+        var result = Compare(left, right);
+
+        var (inserted, deleted, body) = ReadRevisions(result.RevisionDocxFilePath);
+        Assert.Equal(string.Empty, inserted + deleted);
+        Assert.Contains("Nothing changes here.", body);
+    }
+
+    [Fact]
+    public void Compare_AddedParagraph_IsInsertedWhole()
+    {
+        var left = WriteDocx("left.docx", "First paragraph.");
+        var right = WriteDocx("right.docx", "First paragraph.", "Second paragraph added.");
+
+        var result = Compare(left, right);
+
+        var (inserted, deleted, _) = ReadRevisions(result.RevisionDocxFilePath);
+        Assert.Contains("Second paragraph added.", inserted);
+        Assert.Equal(string.Empty, deleted);
+    }
+}
