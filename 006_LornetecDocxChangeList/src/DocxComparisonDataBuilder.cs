@@ -74,7 +74,7 @@ public sealed class DocxComparisonDataBuilder
             }
         }
 
-        ChangeListProvenance provenance =
+        IReadOnlyDictionary<string, IReadOnlyList<TokenSource>> provenance =
             ChangeListDataBuilder.BuildProvenance(comparisonData);
         return new ChangeListBuild(changeListData, clausesData, provenance);
     }
@@ -170,8 +170,8 @@ public sealed class DocxComparisonDataBuilder
         // Ids from parts that are not drawn, plus the paragraph id behind each numbering token. A
         // shaded id in this set is dropped from the one-page layout.
         HashSet<TokenId> allTokensIds = tokensByPart.Parts()
-            .Where(p => !drawnParts.Contains(p.PartAnnotation))
-            .SelectMany(p => p.RootToken.Descendants())
+            .Where(p => !drawnParts.Contains(p.Annotation))
+            .SelectMany(p => p.Tokens.Descendants())
             .SelectMany(t => t is NumberingToken numberingToken
                 ? new[] { t.Id, numberingToken.ParagraphTokenId }
                 : new[] { t.Id })
@@ -213,8 +213,8 @@ public sealed class DocxComparisonDataBuilder
         return new TokensByPart
         {
             MainDocTokens = BuildRootToken(mainDocumentPart.Root.Body, changeListState),
-            HeaderTokens = mainDocumentPart.Headers.PartsWithIds.ToDictionary(hdr => hdr.Key, hdr => BuildRootToken(hdr.Value.Root, changeListState)),
-            FooterTokens = mainDocumentPart.Footers.PartsWithIds.ToDictionary(ftr => ftr.Key, ftr => BuildRootToken(ftr.Value.Root, changeListState)),
+            HeaderTokens = mainDocumentPart.Headers.PartsWithIds.ToDictionary(hdr => hdr.Item1, hdr => BuildRootToken(hdr.Item2.Root, changeListState)),
+            FooterTokens = mainDocumentPart.Footers.PartsWithIds.ToDictionary(ftr => ftr.Item1, ftr => BuildRootToken(ftr.Item2.Root, changeListState)),
             FootnoteTokens = mainDocumentPart.Footnotes.ToDictionary(f => f.Id, f => BuildRootToken(f, changeListState)),
             EndnoteTokens = mainDocumentPart.Endnotes.ToDictionary(e => e.Id, e => BuildRootToken(e, changeListState))
         };

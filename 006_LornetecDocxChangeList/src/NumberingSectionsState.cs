@@ -22,9 +22,9 @@ internal sealed class NumberingSectionsState
 
         ParagraphNumberingInfo sectionInfo = new(
             SectionId: ++sectionCounter,
-            ParagraphId: tokenId,
-            PreviousStatementFormat: paragraph.PreviousNumberingValue,
-            CurrentStatementFormat: paragraph.CurrentNumberingValue,
+            TokenId: tokenId,
+            PreviousValue: paragraph.PreviousNumberingValue,
+            CurrentValue: paragraph.CurrentNumberingValue,
             PreviousAbstractNumId: paragraph.PreviousAbstractNumId,
             CurrentAbstractNumId: paragraph.CurrentAbstractNumId,
             PreviousNumPath: paragraph.PreviousNumPath?.FromJson<int[]>(),

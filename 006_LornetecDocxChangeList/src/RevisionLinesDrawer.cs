@@ -17,6 +17,7 @@ using Lornetec.Utilities.NetStandard.Ranges;
 using Path = Lornetec.PDF.Common.Drawing.Path;
 using Range = Lornetec.Utilities.NetStandard.Ranges.Range;
 using Rectangle = Lornetec.Docx.ChangeList.Models.Primitives.Rectangle;
+using Point = Lornetec.PDF.Common.Primitives.Point;
 
 namespace Lornetec.Docx.ChangeList;
 
@@ -68,7 +69,7 @@ public sealed class RevisionLinesDrawer(RedlineRevisedLineStyle revisedLineStyle
             FillSettings.None,
             new StrokeSettings(
                 revisedLineStyle.LineColor,
-                strokeWidth: 2));
+                lineWidth: 2));
 
         foreach (var rect in yRanges)
         {
@@ -142,8 +143,8 @@ public sealed class RevisionLinesDrawer(RedlineRevisedLineStyle revisedLineStyle
     {
         double x = revisedLineStyle.Mark switch
         {
-            WordMarkupRevisedLineMark.LeftOutsideBorder => (ySpan.Start - 10).ClipBetween(15, 40),
-            WordMarkupRevisedLineMark.RightOutsideBorder => (ySpan.End + 10).ClipBetween(pageWidth - 15, pageWidth - 40),
+            WordMarkupRevisedLineMark.Left => (ySpan.Start - 10).ClipBetween(15, 40),
+            WordMarkupRevisedLineMark.Right => (ySpan.End + 10).ClipBetween(pageWidth - 15, pageWidth - 40),
             _ => throw new InvalidOperationException($"Invalid value for revision line: {revisedLineStyle.Mark}"),
         };
 

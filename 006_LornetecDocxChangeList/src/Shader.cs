@@ -171,7 +171,7 @@ internal sealed class Shader
         shadedTokenIds.Add(id);
         // A clear pattern with an automatic colour leaves only the fill visible, so the fill
         // colour alone carries the id.
-        return new Shd(ShadingValue.Clear)
+        return new Shd(ShadingValue.Clear, null, null, null, null, null, null, null, null)
         {
             Color = "auto",
             Fill = id.ToFill(),

@@ -42,7 +42,7 @@ public sealed class ImanageServerEditDateProvider : IServerEditDateProvider
 
         // Any result other than ImanageSuccess, including a failure result, yields false rather
         // than throwing.
-        if (imanageService.GetDocumentInfo(imagDescriptor.Library, imagDescriptor.DocNum)
+        if (imanageService.GetDocumentInfo(imagDescriptor.Library, imagDescriptor.DocumentId)
             is ImanageSuccess<Lornetec.Dms.Imanage.Models.IImanageDocumentInfo> success)
         {
             // Convert Imanage's EditDate to UTC.

@@ -53,12 +53,14 @@ internal static class ExportWriteTask
         {
             // The user password comes from spec.Secret (the pixel_server_broker JSON secret field),
             // never the command line.
-            protection = new OutputProtection(spec.Secret ?? "", Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(24)));
-            protection.AllowPrint = Flag(spec, "allowPrint");
-            protection.AllowCopy = Flag(spec, "allowCopy");
-            // allowEdit controls both editing and annotating. Absent flags stay false.
-            protection.AllowModify = Flag(spec, "allowEdit");
-            protection.AllowAnnotate = Flag(spec, "allowEdit");
+            protection = new OutputProtection(spec.Secret ?? "", Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(24)))
+            {
+                AllowPrint = Flag(spec, "allowPrint"),
+                AllowCopy = Flag(spec, "allowCopy"),
+                // allowEdit controls both editing and annotating. Absent flags stay false.
+                AllowModify = Flag(spec, "allowEdit"),
+                AllowAnnotate = Flag(spec, "allowEdit"),
+            };
         }
         using var work = new WorkFolder(outDir);
         var files = new List<TaskOutput>();

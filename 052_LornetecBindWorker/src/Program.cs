@@ -3,7 +3,6 @@ using Lornetec.Bind.Text;
 using Lornetec.CDiff;
 using Lornetec.CompareRunner.Supervision;
 using Lornetec.Bind.Worker.Contracts;
-using Lornetec.PDF.Qpdf;
 using Lornetec.Utilities.NetCore;
 using log4net;
 using System.IO.Pipes;
@@ -101,7 +100,6 @@ internal static partial class Program
         loader.Initialize(typeof(Program).Assembly);
         loader.Initialize(typeof(Verifier).Assembly);
         loader.Initialize(typeof(SuffixAutomaton).Assembly);
-        loader.Initialize(typeof(QPdfDoc).Assembly);
         string? watchdogToken = Program.OptionValue(args, "--watchdog-pipe");
         string? taskPipe = Program.OptionValue(args, "--task-pipe");
         string warmupFixture = Program.OptionValue(args, "--warmup-fixture") ?? TaskExecutor.DefaultWarmUpFixture;

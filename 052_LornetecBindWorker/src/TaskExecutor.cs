@@ -122,21 +122,21 @@ public sealed class TaskExecutor : IDisposable
         }
         catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {
-            return new TaskEvent.Failed(spec.TaskId, "cancelled");
+            return new TaskEvent.Failed(spec.TaskId, "cancelled", Retryable: false);
         }
         catch (TaskFailure f)
         {
             // Only internal failures are logged. The other keys are expected outcomes the caller
             // reports.
             if (f.ErrorKey == "internal") Log.Error($"{spec.Kind} {spec.TaskId} failed: internal\n{FailureCause.Of(f)}");
-            return new TaskEvent.Failed(spec.TaskId, f.ErrorKey, Message: f.Message,
+            return new TaskEvent.Failed(spec.TaskId, f.ErrorKey, Retryable: false, Details: f.Message,
                 Pages: f.Pages, Refusals: f.Refusals, EntryId: f.EntryId, Step: f.Step);
         }
         catch (OutOfMemoryException)
         {
             // The instruction to recycle: a fatal failure ends the worker.
-            return new TaskEvent.Failed(spec.TaskId, "memoryCap", Fatal: true,
-                Message: "out of memory in the worker");
+            return new TaskEvent.Failed(spec.TaskId, "memoryCap", Retryable: true,
+                Details: "out of memory in the worker");
         }
         catch (Exception ex)
         {
@@ -144,7 +144,7 @@ public sealed class TaskExecutor : IDisposable
             // frame, not just the class.
             Log.Error($"{spec.Kind} {spec.TaskId} failed: internal\n{FailureCause.Of(ex)}");
             // Only the exception type leaves the worker. The frame stays in the log above.
-            return new TaskEvent.Failed(spec.TaskId, "internal", Message: ex.GetType().Name);
+            return new TaskEvent.Failed(spec.TaskId, "internal", Retryable: false, Details: ex.GetType().Name);
         }
     }
 

@@ -1,6 +1,7 @@
 using Lornetec.Bind.Pdf.Assemble;
 using Lornetec.Bind.Text;
 using Lornetec.Utilities.NetStandard.Files;
+using Directory = System.IO.Directory;
 
 namespace Lornetec.Bind.Worker;
 

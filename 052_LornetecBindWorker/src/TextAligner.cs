@@ -85,7 +85,7 @@ public static class TextAligner
             // Marks the block as used, so later overlapping windows inside it are skipped.
             Array.Fill(usedOld, true, oldPos - back, back + fwd);
             Array.Fill(usedNew, true, newPos - back, back + fwd);
-            repaired.Add(new(oldPos - back, newPos - back, back + fwd, BlockKind.Moved));
+            repaired.Add(new(oldPos - back, newPos - back, back + fwd, BlockKind.Move));
         }
         return repaired;
     }
@@ -173,7 +173,7 @@ public static class TextAligner
             if (!inserted.TryGetValue(id, out var newStart) || move.Edits is null) continue;
             foreach (var edit in move.Edits)
                 if (edit.Value is Equal equal)
-                    blocks.Add(new(oldStart + edit.Key.Left, newStart + edit.Key.Right, equal.Eq.Length, BlockKind.Moved));
+                    blocks.Add(new(oldStart + edit.Key.Left, newStart + edit.Key.Right, equal.Eq.Length, BlockKind.Move));
         }
         return blocks;
     }

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using Lornetec.Bind.Worker.Contracts;
-using Lornetec.Utilities.NetStandard.Asserts;
 using Lornetec.Utilities.NetStandard.Disposable;
 using Lornetec.Utilities.NetStandard.Logging;
 using log4net;
@@ -69,7 +68,7 @@ internal sealed class WorkerHost : IDisposable
 
         while (true)
         {
-            var message = await _pipe.ReceiveMessageAsync().ConfigureAwait(false);
+            var message = await _pipe.ReceiveMessageAsync(WorkerPipe.MaxFrameBytes, CancellationToken.None).ConfigureAwait(false);
             if (message.Shutdown)
             {
                 return;

@@ -18,7 +18,7 @@ public static class TmpDirCleaner
 		{
 			try
 			{
-				tmpFile.Delete(recursive: true);
+				tmpFile.Delete();
 			}
 			catch (Exception e)
 			{

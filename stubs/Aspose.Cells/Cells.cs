@@ -425,6 +425,8 @@ namespace Aspose.Cells
         internal readonly SortedDictionary<(int Row, int Column), Cell> Store = new();
         internal readonly Dictionary<int, double> RowHeights = new();
         internal readonly Dictionary<int, double> ColumnWidths = new();
+        internal readonly HashSet<int> HiddenRows = new();
+        internal readonly HashSet<int> HiddenColumns = new();
         internal readonly List<CellArea> MergedAreas = new();
         internal double StandardHeight = 15;
         internal double StandardWidth = 8.43;
@@ -469,6 +471,12 @@ namespace Aspose.Cells
 
         public CellArea[] GetMergedAreas() => MergedAreas.ToArray();
 
+        /// <summary>Rows that hold cells or carry their own height or hidden state, in order.</summary>
+        public RowCollection Rows => new(this);
+
+        /// <summary>Columns that hold cells or carry their own width or hidden state, in order.</summary>
+        public ColumnCollection Columns => new(this);
+
         public void Merge(int firstRow, int firstColumn, int totalRows, int totalColumns)
         {
             MergedAreas.Add(CellArea.CreateCellArea(firstRow, firstColumn, firstRow + totalRows - 1, firstColumn + totalColumns - 1));
@@ -504,6 +512,11 @@ namespace Aspose.Cells
             {
                 cell._formula = FormulaText.ShiftReferences(cell._formula!, index, count, rows);
             }
+
+            var hidden = rows ? HiddenRows : HiddenColumns;
+            var shifted = hidden.Select(k => k >= index ? k + count : k).ToList();
+            hidden.Clear();
+            hidden.UnionWith(shifted);
 
             var sizes = rows ? RowHeights : ColumnWidths;
             foreach (var key in sizes.Keys.Where(k => k >= index).OrderByDescending(k => k).ToList())
@@ -564,6 +577,10 @@ namespace Aspose.Cells
             foreach (var h in source.RowHeights) RowHeights[h.Key] = h.Value;
             ColumnWidths.Clear();
             foreach (var w in source.ColumnWidths) ColumnWidths[w.Key] = w.Value;
+            HiddenRows.Clear();
+            HiddenRows.UnionWith(source.HiddenRows);
+            HiddenColumns.Clear();
+            HiddenColumns.UnionWith(source.HiddenColumns);
             MergedAreas.Clear();
             MergedAreas.AddRange(source.MergedAreas);
             StandardHeight = source.StandardHeight;

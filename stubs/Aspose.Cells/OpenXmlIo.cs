@@ -49,6 +49,11 @@ namespace Aspose.Cells
 
             foreach (var col in ws.Elements<X.Columns>().SelectMany(c => c.Elements<X.Column>()))
             {
+                if (col.Hidden?.Value == true)
+                {
+                    for (var i = (int)col.Min!.Value; i <= (int)col.Max!.Value && i <= 16384; i++) sheet.Cells.HiddenColumns.Add(i - 1);
+                }
+
                 if (col.Width?.Value is not double width || col.CustomWidth?.Value != true && col.Width is null) continue;
                 for (var i = (int)col.Min!.Value; i <= (int)col.Max!.Value && i <= 16384; i++)
                 {
@@ -60,6 +65,7 @@ namespace Aspose.Cells
             {
                 var rowIndex = (int)(row.RowIndex?.Value ?? 1) - 1;
                 if (row.CustomHeight?.Value == true && row.Height?.Value is double h) sheet.Cells.RowHeights[rowIndex] = h;
+                if (row.Hidden?.Value == true) sheet.Cells.HiddenRows.Add(rowIndex);
                 var nextColumn = 0;
                 foreach (var c in row.Elements<X.Cell>())
                 {
@@ -298,19 +304,22 @@ namespace Aspose.Cells
             }));
             ws.AppendChild(new X.SheetFormatProperties { DefaultRowHeight = sheet.Cells.StandardHeight });
 
-            if (sheet.Cells.ColumnWidths.Count > 0)
+            if (sheet.Cells.ColumnWidths.Count > 0 || sheet.Cells.HiddenColumns.Count > 0)
             {
                 var cols = new X.Columns();
-                foreach (var w in sheet.Cells.ColumnWidths.OrderBy(w => w.Key))
+                foreach (var c in sheet.Cells.ColumnWidths.Keys.Union(sheet.Cells.HiddenColumns).OrderBy(c => c))
                 {
-                    cols.AppendChild(new X.Column { Min = (uint)w.Key + 1, Max = (uint)w.Key + 1, Width = w.Value, CustomWidth = true });
+                    var column = new X.Column { Min = (uint)c + 1, Max = (uint)c + 1, Width = sheet.Cells.GetColumnWidth(c) };
+                    if (sheet.Cells.ColumnWidths.ContainsKey(c)) column.CustomWidth = true;
+                    if (sheet.Cells.HiddenColumns.Contains(c)) column.Hidden = true;
+                    cols.AppendChild(column);
                 }
 
                 ws.AppendChild(cols);
             }
 
             var data = new X.SheetData();
-            var rows = sheet.Cells.Store.Values.Select(c => c.Row).Concat(sheet.Cells.RowHeights.Keys).Distinct().OrderBy(r => r);
+            var rows = sheet.Cells.Store.Values.Select(c => c.Row).Concat(sheet.Cells.RowHeights.Keys).Concat(sheet.Cells.HiddenRows).Distinct().OrderBy(r => r);
             var byRow = sheet.Cells.Store.Values.GroupBy(c => c.Row).ToDictionary(g => g.Key, g => g.OrderBy(c => c.Column).ToList());
             foreach (var r in rows)
             {
@@ -320,6 +329,8 @@ namespace Aspose.Cells
                     row.Height = height;
                     row.CustomHeight = true;
                 }
+
+                if (sheet.Cells.HiddenRows.Contains(r)) row.Hidden = true;
 
                 foreach (var cell in byRow.GetValueOrDefault(r) ?? new())
                 {

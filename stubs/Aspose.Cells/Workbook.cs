@@ -147,6 +147,9 @@ namespace Aspose.Cells
         public PdfOptimizationType OptimizationType { get; set; }
         public PdfCompliance Compliance { get; set; }
         public bool EmbedStandardWindowsFonts { get; set; }
+
+        /// <summary>Told of each page of the PDF once the whole document has been rendered (the stand-in renders in one pass).</summary>
+        public Rendering.IPageSavingCallback PageSavingCallback { get; set; }
     }
 
     public class FileFormatInfo
@@ -353,7 +356,28 @@ namespace Aspose.Cells
         public void Save(string fileName, SaveOptions saveOptions)
         {
             using var stream = File.Create(fileName);
-            Save(stream, saveOptions.SaveFormat);
+            Save(stream, saveOptions);
+        }
+
+        public void Save(Stream stream, SaveOptions saveOptions)
+        {
+            if (saveOptions is not PdfSaveOptions { PageSavingCallback: { } callback })
+            {
+                Save(stream, saveOptions.SaveFormat);
+                return;
+            }
+
+            using var pdf = new MemoryStream();
+            Save(pdf, SaveFormat.Pdf);
+            var count = Rendering.PdfPages.Count(pdf.ToArray());
+            for (var index = 0; index < count; index++)
+            {
+                callback.PageStartSaving(new Rendering.PageStartSavingArgs(index, count));
+                callback.PageEndSaving(new Rendering.PageEndSavingArgs(index, count));
+            }
+
+            pdf.Position = 0;
+            pdf.CopyTo(stream);
         }
 
         public void Save(Stream stream, SaveFormat saveFormat)

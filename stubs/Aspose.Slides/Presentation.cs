@@ -204,6 +204,7 @@ namespace Aspose.Slides
         }
 
         public ISlideCollection Slides => _slides;
+        public ICommentAuthorCollection CommentAuthors => new CommentAuthorCollection(this);
         public IMasterSlideCollection Masters => _masters;
         public ISlideSize SlideSize => new SlideSizeView(this);
         public IProtectionManager ProtectionManager { get; } = new Protection();
@@ -217,6 +218,8 @@ namespace Aspose.Slides
             using var stream = File.Create(fname);
             Save(stream, format, options);
         }
+
+        public void Save(Stream stream, SaveFormat format) => Save(stream, format, null);
 
         public void Save(Stream stream, SaveFormat format, ISaveOptions options)
         {

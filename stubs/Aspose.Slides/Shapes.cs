@@ -26,6 +26,7 @@ namespace Aspose.Slides
         IPresentation Presentation { get; }
         ILayoutSlide LayoutSlide { get; }
         IShapeCollection Shapes { get; }
+        INotesSlideManager NotesSlideManager { get; }
     }
 
     internal sealed class Slide : ISlide
@@ -52,6 +53,7 @@ namespace Aspose.Slides
         public int SlideNumber => Owner.Part.Presentation.SlideIdList!.Elements<P.SlideId>().ToList().IndexOf(Id) + Owner.FirstSlideNumber;
         public ILayoutSlide LayoutSlide => new LayoutSlide(Part.SlideLayoutPart!);
         public IShapeCollection Shapes => new ShapeCollection(this, Part.Slide.CommonSlideData!.ShapeTree!);
+        public INotesSlideManager NotesSlideManager => new NotesSlideManager(Part);
 
         public override bool Equals(object obj) => obj is Slide s && s.Part == Part;
         public override int GetHashCode() => Part.GetHashCode();

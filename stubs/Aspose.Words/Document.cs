@@ -50,7 +50,7 @@ namespace Aspose.Words
         }
 
         public Document(string fileName, LoadOptions? loadOptions)
-            : this(File.ReadAllBytes(fileName), Path.GetExtension(fileName), loadOptions)
+            : this(File.ReadAllBytes(fileName), Path.GetExtension(fileName), loadOptions, Path.GetDirectoryName(Path.GetFullPath(fileName)))
         {
         }
 
@@ -62,11 +62,12 @@ namespace Aspose.Words
         {
         }
 
-        private Document(byte[] content, string? extension, LoadOptions? loadOptions)
+        /// <summary>folder: where relative links are grounded (the input file's folder; null for streams).</summary>
+        private Document(byte[] content, string? extension, LoadOptions? loadOptions, string? folder = null)
         {
             this.Document = this;
             loadOptions?.ProgressCallback?.Notify(new DocumentLoadingArgs(0));
-            byte[] docx = ToDocx(content, extension, loadOptions);
+            byte[] docx = ToDocx(content, extension, loadOptions, folder);
             this.stream = new MemoryStream();
             this.stream.Write(docx, 0, docx.Length);
             this.stream.Position = 0;
@@ -79,6 +80,7 @@ namespace Aspose.Words
                 throw new FileCorruptedException("The document appears to be corrupted and cannot be loaded.", e);
             }
 
+            ExternalResources.Package(this.Package, folder, loadOptions?.ResourceLoadingCallback);
             this.ReadTree();
             loadOptions?.ProgressCallback?.Notify(new DocumentLoadingArgs(100));
         }
@@ -112,7 +114,7 @@ namespace Aspose.Words
             content.Length >= prefix.Length && content.AsSpan(0, prefix.Length).SequenceEqual(prefix);
 
         /// <summary>OOXML is read as it is; any other format is first converted to .docx by LibreOffice.</summary>
-        private static byte[] ToDocx(byte[] content, string? extension, LoadOptions? options)
+        private static byte[] ToDocx(byte[] content, string? extension, LoadOptions? options, string? folder)
         {
             var format = options?.LoadFormat ?? LoadFormat.Auto;
             string ext = (extension ?? string.Empty).ToLowerInvariant();
@@ -162,7 +164,22 @@ namespace Aspose.Words
                 ".html" or ".htm" or ".xhtml" => "HTML (StarWriter)",
                 _ => null,
             };
+            if (inExt is ".html" or ".htm" or ".xhtml" or ".txt")
+                content = Markup(content, inExt == ".txt", options, folder);
             return LibreOffice.Convert(content, inExt, "docx:MS Word 2007 XML", inFilter);
+        }
+
+        /// <summary>
+        /// HTML and text read in the load options' encoding are handed on as UTF-8 with a byte-order mark;
+        /// without one the bytes pass through unchanged (Latin-1 maps each byte to one char and back).
+        /// HTML's external resources pass the gate in ExternalResources.cs.
+        /// </summary>
+        private static byte[] Markup(byte[] content, bool plainText, LoadOptions? options, string? folder)
+        {
+            var encoding = options?.Encoding;
+            string text = encoding == null ? System.Text.Encoding.Latin1.GetString(content) : encoding.GetString(content).TrimStart('\uFEFF');
+            if (!plainText) text = ExternalResources.Html(text, folder, options?.ResourceLoadingCallback);
+            return encoding == null ? System.Text.Encoding.Latin1.GetBytes(text) : System.Text.Encoding.UTF8.GetPreamble().Concat(System.Text.Encoding.UTF8.GetBytes(text)).ToArray();
         }
 
         internal OpenXmlElement? FindNote(FootnoteType type, string id)

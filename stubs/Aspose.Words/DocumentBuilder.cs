@@ -119,6 +119,63 @@ namespace Aspose.Words
             this.InsertNode(new Run(this.Document, new W.Run((W.RunProperties)this.runProperties.CloneNode(true), br)));
         }
 
+        /// <summary>The page setup of the section the cursor is in.</summary>
+        public PageSetup PageSetup => ((this.paragraph.GetAncestor(NodeType.Section) as Section) ?? this.Document.LastSection!).PageSetup;
+
+        /// <summary>An inline picture at the cursor, sized from its pixels and resolution (96 dpi when it names none).</summary>
+        public Drawing.Shape InsertImage(byte[] imageBytes)
+        {
+            var shape = Drawing.Shape.Picture(this.Document, imageBytes);
+            this.InsertNode(shape);
+            return shape;
+        }
+
+        /// <summary>
+        /// The HTML's paragraphs and tables go in before the cursor's paragraph (the paragraph is split first
+        /// when the cursor is inside it). LibreOffice turns the HTML into WordprocessingML; pictures and
+        /// hyperlink targets, which would need parts of their own, are left out, and so is every external
+        /// resource the HTML names (there is no load option to ask).
+        /// </summary>
+        public void InsertHtml(string html)
+        {
+            string safe = Loading.ExternalResources.Html(html, null, null);
+            byte[] content = System.Text.Encoding.UTF8.GetPreamble().Concat(System.Text.Encoding.UTF8.GetBytes(safe)).ToArray();
+            byte[] docx = LibreOffice.Convert(content, ".html", "docx:MS Word 2007 XML", "HTML (StarWriter)");
+
+            var blocks = new W.Body();
+            using (var package = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(new MemoryStream(docx), false))
+            {
+                foreach (var element in package.MainDocumentPart!.Document.Body!.ChildElements)
+                {
+                    if (element is W.SectionProperties) continue;
+                    var copy = element.CloneNode(true);
+                    foreach (var run in copy.Descendants<W.Run>().Where(r => r.ChildElements.Any(c => c is W.Drawing or W.Picture or W.EmbeddedObject)).ToList()) run.Remove();
+                    foreach (var link in copy.Descendants<W.Hyperlink>().ToList())
+                    {
+                        foreach (var child in link.ChildElements.ToList())
+                        {
+                            child.Remove();
+                            link.Parent!.InsertBefore(child, link);
+                        }
+
+                        link.Remove();
+                    }
+
+                    blocks.AppendChild(copy);
+                }
+            }
+
+            if (this.cursor != null && !ReferenceEquals(this.cursor, this.paragraph.FirstChild)) this.Writeln();
+            var holder = new Body(this.Document);
+            WordXml.ReadChildren(this.Document, holder, blocks, new List<DocumentFormat.OpenXml.OpenXmlElement>());
+            var parent = this.paragraph.ParentNode!;
+            foreach (var node in holder.Children.ToList())
+            {
+                node.Remove();
+                parent.InsertBefore(node, this.paragraph);
+            }
+        }
+
         public Node InsertNode(Node node)
         {
             this.paragraph.InsertBefore(node, this.cursor);

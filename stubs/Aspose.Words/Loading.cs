@@ -29,6 +29,15 @@ namespace Aspose.Words.Loading
 
         public IDocumentLoadingCallback? ProgressCallback { get; set; }
 
+        /// <summary>The encoding of HTML or plain-text input; null lets the document's own declaration (or LibreOffice) decide.</summary>
+        public System.Text.Encoding? Encoding { get; set; }
+
+        /// <summary>
+        /// Asked about each external resource the document names (see ExternalResources.cs). The stand-in never
+        /// fetches over the network: remote resources are refused even when the callback allows them.
+        /// </summary>
+        public IResourceLoadingCallback? ResourceLoadingCallback { get; set; }
+
         /// <summary>The stand-in raises no warnings, so this is never called.</summary>
         public IWarningCallback? WarningCallback { get; set; }
     }

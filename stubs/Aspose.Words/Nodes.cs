@@ -310,6 +310,20 @@ namespace Aspose.Words
             }
         }
 
+        /// <summary>Points (the section's w:pgSz, twips / 20); Letter when the section names none.</summary>
+        public double PageWidth => (this.section.SectPr.GetFirstChild<W.PageSize>()?.Width?.Value ?? 12240U) / 20.0;
+
+        public double PageHeight => (this.section.SectPr.GetFirstChild<W.PageSize>()?.Height?.Value ?? 15840U) / 20.0;
+
+        /// <summary>Points (the section's w:pgMar); one inch when the section names none.</summary>
+        public double LeftMargin => (this.section.SectPr.GetFirstChild<W.PageMargin>()?.Left?.Value ?? 1440U) / 20.0;
+
+        public double RightMargin => (this.section.SectPr.GetFirstChild<W.PageMargin>()?.Right?.Value ?? 1440U) / 20.0;
+
+        public double TopMargin => (this.section.SectPr.GetFirstChild<W.PageMargin>()?.Top?.Value ?? 1440) / 20.0;
+
+        public double BottomMargin => (this.section.SectPr.GetFirstChild<W.PageMargin>()?.Bottom?.Value ?? 1440) / 20.0;
+
         /// <summary>A document-wide setting (w:evenAndOddHeaders in settings.xml).</summary>
         public bool OddAndEvenPagesHeaderFooter
         {

@@ -63,8 +63,8 @@ public sealed class LayoutExtractor
                 RedlineSettings = Common.Settings.RedlineSettings.Default,
                 ShowComments = false,
                 HiddenTextOptions = showHiddenText
-                    ? HiddenTextOptions.WhenRevealed
-                    : HiddenTextOptions.Never
+                    ? HiddenTextOptions.ShowStyled
+                    : HiddenTextOptions.Ignore
             }, cancellationToken);
 
         // Checked again after the potentially long render, before the PDF is loaded and scanned.

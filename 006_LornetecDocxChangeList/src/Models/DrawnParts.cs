@@ -32,12 +32,12 @@ internal sealed class DrawnParts
 					Runners( sections, evenAndOddHeaders, s => (s.DefaultFooterId, s.FirstFooterId, s.EvenFooterId) )
 						.Select( id => new PartAnnotation( PartType.Footer, id.ToString() ) ) )
 			)
-			{ new PartAnnotation( PartType.Main ) };
+			{ new PartAnnotation( PartType.Main, null ) };
 
 		// Footnote and endnote references are looked for only in the parts already found, so notes
 		// referenced from undrawn headers or inside other notes are not added.
 		foreach ( var token in tokensByPart.Parts()
-			         .Where( p => parts.Contains( p.Part ) )
+			         .Where( p => parts.Contains( p.Annotation ) )
 			         .SelectMany( p => p.Tokens.Descendants() )
 			         .ToList() )
 		{

@@ -144,7 +144,7 @@ internal static class FieldSerializer
 
         switch (field.Instruction)
         {
-            case FieldInstruction.Hyperlink { Type: FieldHyperlinkType.Bookmark } internalHyperlink:
+            case FieldInstruction.Hyperlink { Type: FieldHyperlinkType.Internal } internalHyperlink:
                 return new InternalHyperlinkToken(tokenId, parentId, internalHyperlink.Target, children, revision);
             case FieldInstruction.Hyperlink { Type: FieldHyperlinkType.External } externalHyperlink:
                 return new ExternalHyperlinkToken(tokenId, parentId, externalHyperlink.Target, children, revision);
@@ -153,20 +153,20 @@ internal static class FieldSerializer
             case FieldInstruction.PageRef { } pageRef:
                 // PAGEREF field: points to a bookmark
                 return new FieldToken(
-                    tokenId: tokenId,
-                    parentId: parentId,
-                    value: value,
-                    target: string.IsNullOrEmpty(pageRef.Target) ? null : pageRef.Target,
-                    children: children,
-                    revision: revision);
+                    Id: tokenId,
+                    ParentId: parentId,
+                    FieldType: value,
+                    Anchor: string.IsNullOrEmpty(pageRef.Target) ? null : pageRef.Target,
+                    ChildTokens: children,
+                    Revision: revision);
             default:
                 return new FieldToken(
-                    tokenId: tokenId,
-                    parentId: parentId,
-                    value: value,
-                    target: null,
-                    children: children,
-                    revision: revision);
+                    Id: tokenId,
+                    ParentId: parentId,
+                    FieldType: value,
+                    Anchor: null,
+                    ChildTokens: children,
+                    Revision: revision);
         }
     }
 

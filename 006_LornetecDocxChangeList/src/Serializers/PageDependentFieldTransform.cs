@@ -22,7 +22,7 @@ internal static class PageDependentFieldTransform
         var sections = SplitIntoSections(operations).ToList();
         // A trailing section with no properties that holds only header, footer or footnote
         // operations is folded into the section before it, so it never gets page data of its own.
-        if (sections.Count > 1 && sections[^1].Properties is null && sections[^1].Operations.TrueForAll(op => op.Part.PartType != PartType.Body))
+        if (sections.Count > 1 && sections[^1].Properties is null && sections[^1].Operations.TrueForAll(op => op.Part.PartType != PartType.Main))
         {
             sections[^2].Operations.AddRange(sections[^1].Operations);
             sections.RemoveAt(sections.Count - 1);
@@ -65,7 +65,7 @@ internal static class PageDependentFieldTransform
                     continue;
                 }
 
-                if (annotation.PartType is PartType.Header or PartType.Footer or PartType.Footnotes)
+                if (annotation.PartType is PartType.Header or PartType.Footer or PartType.Footnote)
                 {
                     current.Add(enumerator.Current);
                 }

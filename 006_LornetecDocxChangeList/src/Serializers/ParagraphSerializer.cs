@@ -39,7 +39,7 @@ namespace Lornetec.Docx.ChangeList.Serializers
             // sequence.
             var tokens = numberingTokens
                 .Concat(children)
-                .Concat(paragraphEndBreak)
+                .Append(paragraphEndBreak)
                 .AsImmutableList();
 
             yield return new ParagraphToken(
@@ -116,7 +116,7 @@ namespace Lornetec.Docx.ChangeList.Serializers
                     parentParagraphTextId,
                     previousNumberingValue, parentParagraphTextId,
                     0,
-                    revision: null
+                    Revision: null
                 );
                 yield break;
             }
@@ -132,7 +132,7 @@ namespace Lornetec.Docx.ChangeList.Serializers
                     parentParagraphTextId,
                     previousNumberingValue, parentParagraphTextId,
                     tokenIndex++,
-                    revision: deletion
+                    Revision: deletion
                 );
             }
 
@@ -147,7 +147,7 @@ namespace Lornetec.Docx.ChangeList.Serializers
                     currentNumberingValue,
                     parentParagraphTextId,
                     tokenIndex,
-                    revision: insertion
+                    Revision: insertion
                 );
             }
         }

@@ -26,12 +26,12 @@ namespace Lornetec.Docx.ChangeList.Serializers
             var children = RevisionTokenizer.SerializeChildren(sdt, tokenId, state).AsImmutableList();
             
             var token = new SdtToken(
-                id: tokenId,
-                parentId: parentId,
-                type: GetSubType(sdt.Properties),
-                isPlaceholder: GetIsPlaceholder(sdt.Properties),
-                children: children,
-                revision: GetPropagatedRevision(sdt.Revision, children)
+                Id: tokenId,
+                ParentId: parentId,
+                SubType: GetSubType(sdt.Properties),
+                IsPlaceholder: GetIsPlaceholder(sdt.Properties),
+                ChildTokens: children,
+                Revision: GetPropagatedRevision(sdt.Revision, children)
             );
             
             return new SdtToken[] {token};

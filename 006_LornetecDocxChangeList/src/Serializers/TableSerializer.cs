@@ -118,7 +118,7 @@ internal static class TableSerializer
         Revision? revision = tc.Revision;
         tc.DangerousSetRevisionNull();
 
-        yield return new TableCellToken(id, parentId, gridSpan, verticalMerge, children: cellChildren, revision: revision);
+        yield return new TableCellToken(id, parentId, gridSpan, verticalMerge, ColumnIndex: null, ChildTokens: cellChildren, Revision: revision);
 
         static string? DetermineCellMergeRestriction(TableCellProperties tcp)
         {

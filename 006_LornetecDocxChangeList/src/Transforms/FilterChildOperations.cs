@@ -31,7 +31,7 @@ internal static class FilterChildOperations
         yield return operation;
         // Only operations seen earlier cover later ones, so a parent must precede its descendants
         // in the sequence.
-        if (operation is {Token: ContainerToken container, Type: OperationType.Insert or OperationType.Move or OperationType.MoveFrom or OperationType.MoveTo})
+        if (operation is {Token: ContainerToken container, Type: OperationType.Insertion or OperationType.MoveFrom or OperationType.MoveTo})
           coveredIds.AddRange(container.Descendants().Select(t => t.Id));
       }
     }

@@ -160,7 +160,7 @@ internal static class MergePartsTransform
                 var dummyRegion = lastRegion.CreateDummyTrailingRegion(0d);
                 var tokenId = state.TokenIdManager.GetNextTokenId();
                 // The new token id is recorded as derived from the source token.
-                state.Provenance.Derive(tokenId, sourceToken);
+                state.Provenance.Derive(tokenId, [sourceToken]);
 
                 return new CommentAnchorToken(tokenId, sourceToken.ParentId, commentId,
                     new ImmutableList<Token>(), dummyRegion);

@@ -63,7 +63,7 @@ namespace Lornetec.Docx.ChangeList.Transforms
             // Each copy gets a fresh id and a provenance entry back to its source, so the same
             // token on two pages has two ids.
             var id = state.TokenIdManager.GetNextTokenId();
-            state.Provenance.Derive(id, t);
+            state.Provenance.Derive(id, [t]);
 
             // A token with no region, or an empty one, gets a placeholder region on this page with
             // no rectangles.

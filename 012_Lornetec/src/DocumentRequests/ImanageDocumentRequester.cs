@@ -2,7 +2,6 @@ using Lornetec.Dms.Imanage;
 using Lornetec.Dms.Imanage.Adapters;
 using Lornetec.Dms.Imanage.Config;
 using Lornetec.Dms.Imanage.Models;
-using Lornetec.Dms.Imanage.Options;
 using iManage.IWInterfaces;
 using iManage.Work.Tools.Host;
 using log4net;
@@ -13,7 +12,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Json;
 
 namespace DocumentRequests
 {
@@ -120,7 +119,7 @@ namespace DocumentRequests
             // the server sends.
             const int versionsLimit = 100;
             var uri = string.Format(CultureInfo.InvariantCulture, "libraries/{0}/documents/{1}/versions",
-                          docId.LibraryId(), docId.DocumentId()) + $"?limit={versionsLimit}";
+                          docId.Library, docId.DocumentId) + $"?limit={versionsLimit}";
 
             var result = string.Empty;
             var httpStatus = Requester.GetRequest(uri, ref result);

@@ -5,7 +5,7 @@ using System.Net;
 
 using Lornetec.Dms.Imanage;
 using Lornetec.Dms.Imanage.Models;
-using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Json;
 
 using iManage.Work.Tools;
 using iManage.Work.Tools.Host;

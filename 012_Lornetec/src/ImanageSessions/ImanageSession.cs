@@ -9,7 +9,7 @@ using iManage.Work.Tools.Host;
 /// <summary>
 /// Wraps a host session; disposing this wrapper also disposes the underlying handle.
 /// </summary>
-internal sealed class ImanageSession : IDmsSession, IDisposable
+internal class ImanageSession : IDmsSession, IDisposable
 {
     private readonly IWHostSession2 _handle;
 

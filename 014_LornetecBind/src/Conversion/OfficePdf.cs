@@ -233,17 +233,11 @@ public static partial class OfficePdf
     // One encoded image per frame; only a TIFF contributes more than its first frame.
     private static List<byte[]> ImageFrames(string input)
     {
-        // Embedded colour profiles are converted while decoding.
-        using var image = SixLabors.ImageSharp.Image.Load(
-            new SixLabors.ImageSharp.Formats.DecoderOptions
-            {
-                ColorProfileHandling = SixLabors.ImageSharp.Formats.ColorProfileHandling.Convert,
-            },
-            input
-        );
+        // ImageSharp 2.1 keeps embedded colour profiles as they are (it has no profile conversion).
+        using var image = SixLabors.ImageSharp.Image.Load(input, out var format);
 
         // Any other multi-frame format, such as an animated image, yields only its first frame.
-        var count = image.Metadata.DecodedImageFormat?.Name == "TIFF" ? image.Frames.Count : 1;
+        var count = format?.Name == "TIFF" ? image.Frames.Count : 1;
         var frameToBytes = new List<byte[]>(count);
 
         for (var index = 0; index < count; index++)
@@ -255,7 +249,7 @@ public static partial class OfficePdf
             using var buffer = new MemoryStream();
 
             // JPEG sources stay JPEG; everything else becomes PNG with alpha.
-            if (image.Metadata.DecodedImageFormat?.Name == "JPEG")
+            if (format?.Name == "JPEG")
             {
                 using var jpg = Pixels<SixLabors.ImageSharp.PixelFormats.Rgb24>(frame);
                 jpg.SaveAsJpeg(buffer, new SixLabors.ImageSharp.Formats.Jpeg.JpegEncoder { Quality = 92 });

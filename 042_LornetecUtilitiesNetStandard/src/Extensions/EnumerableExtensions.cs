@@ -615,16 +615,20 @@ public static partial class EnumerableExtensions
         {
             var key = keySelector(t);
             var value = valueSelector(t);
-            if (!Equals(current.Key, key))
+            if (current.Index < 0 || !Equals(current.Key, key))
             {
                 // A group is yielded only once a different key arrives, so it is complete when the
                 // caller sees it; the last run is flushed after the loop.
-                yield return current;
+                if (current.Index >= 0)
+                {
+                    yield return current;
+                }
+
                 current = new EnumerableExtensions.ExtendedGrouping<TKey, TValue>
                 {
                     Key = key,
                     Index = index,
-                    HasPrevious = true
+                    HasPrevious = current.Index >= 0
                 };
             }
 
@@ -634,7 +638,10 @@ public static partial class EnumerableExtensions
             index++;
         }
 
-        yield return current!;
+        if (current.Index >= 0)
+        {
+            yield return current;
+        }
     }
 
     public static IEnumerable<IReadOnlyList<T>> GroupAdjacent<T>(this IEnumerable<T> enumerable,

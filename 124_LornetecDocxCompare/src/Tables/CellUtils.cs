@@ -107,7 +107,7 @@ namespace Lornetec.Docx.Compare.Tables
             XElementCodec codec,
             IReadOnlyDocxPart part)
         {
-            var toCompare = (XElement) ((ICloneable) cell).Clone();
+            var toCompare = (XElement) cell.Clone();
             toCompare.Element(W.tcPr)?.Remove();
             return codec.Encode(toCompare, part).Select(a => a.Value).StringConcat();
         }

@@ -69,7 +69,7 @@ internal class DiffRow
     {
         // The left row is cloned so the source document is not mutated; its original cells are
         // replaced by the diff cells below.
-        var parent = (XElement)((ICloneable)LeftParent.XElement).Clone();
+        var parent = (XElement)LeftParent.XElement.Clone();
         NormalizeForDeletedRow(parent);
 
         parent.Elements(XNames.W.tc).Remove();
@@ -84,7 +84,7 @@ internal class DiffRow
     {
         // The right row supplies the base for an inserted row, and a w:ins mark in trPr flags the
         // whole row as inserted.
-        var parent = (XElement)((ICloneable)RightParent.XElement).Clone();
+        var parent = (XElement)RightParent.XElement.Clone();
 
         var pr = parent.GetOrCreateElementInWmlOrder(XNames.W.trPr, XNames.W.CT_Row);
 
@@ -116,7 +116,7 @@ internal class DiffRow
         Assert.That(LeftParent != null, "LeftParent != null");
         Assert.That(RightParent != null, "RightParent != null");
 
-        var parent = (XElement)((ICloneable)RightParent.XElement).Clone();
+        var parent = (XElement)RightParent.XElement.Clone();
 
         TableComparer.AddStyleChange(
             LeftParent.XElement,

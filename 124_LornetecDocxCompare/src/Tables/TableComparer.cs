@@ -233,7 +233,7 @@ internal static class TableComparer
             if (revisedColWidths.Any(width => width is null or <= 0)) return null;
         }
 
-        var revisedGridElement = (XElement)((ICloneable)rightTable.TblGrid.XElement).Clone();
+        var revisedGridElement = (XElement)rightTable.TblGrid.XElement.Clone();
         revisedGridElement.ReplaceAll(revisedColWidths.Select(CreateGridCol));
         var revisedGrid = TableGrid.From(revisedGridElement);
 
@@ -336,7 +336,7 @@ internal static class TableComparer
         // column was deleted.
         if (rightGrid is null || diffTableResult.DeletedColIndices.Any()) return null;
 
-        return (XElement)((ICloneable)rightGrid.XElement).Clone();
+        return (XElement)rightGrid.XElement.Clone();
     }
 
     private static bool HasColumnChanges(DiffTableResult result)

@@ -17,6 +17,14 @@ namespace Lornetec.CompareRunner.Messages
     [DataContract, Serializable]
     public record DocxThreePaneViewResponse : ResponseBase
     {
+        /// <summary>
+        /// Put together from the responses of several requests, so it answers no single request
+        /// and carries no request id or context id.
+        /// </summary>
+        public DocxThreePaneViewResponse() : base(RequestId: null, RequestContextId: null)
+        {
+        }
+
         [DataMember]
         public required FilePath OriginalPdf { get; init; }
         [DataMember]

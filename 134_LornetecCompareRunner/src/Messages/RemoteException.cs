@@ -32,6 +32,21 @@ public sealed class RemoteException : Exception
 	#endregion
 
 
+	#region Constructors
+
+	/// <summary>
+	/// Carries the details of <paramref name="dto"/>: its message, original type name and stack
+	/// trace, with the nested exception rebuilt the same way.
+	/// </summary>
+	public RemoteException(ExceptionDto dto)
+		: base(dto.Message, dto.Inner?.ToException())
+	{
+		m_originalTypeName = dto.TypeName;
+		m_stackTrace = dto.StackTrace;
+	}
+	#endregion
+
+
 	#region Methods
 	
 	/// <inheritdoc/>

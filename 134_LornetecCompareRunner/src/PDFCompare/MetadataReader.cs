@@ -8,6 +8,7 @@ using System.Security.Principal;
 using Lornetec.CompareRunner.Messages;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;
+using XNames = Lornetec.Docx.Schema.XNames;
 using Lornetec.PDF.PDFium;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;

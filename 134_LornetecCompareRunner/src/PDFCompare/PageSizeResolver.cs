@@ -3,6 +3,7 @@ using System.Linq;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Model.Styles.Properties;
 using Lornetec.Docx.Schema;
+using XNames = Lornetec.Docx.Schema.XNames;
 using Lornetec.PDF.Qpdf;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
@@ -57,6 +58,6 @@ internal static class PageSizeResolver
 
         // A square page compares equal and is reported as Portrait.
         var orient = widthTwips > heightTwips ? PageOrientation.Landscape : PageOrientation.Portrait;
-        return new PgSz(widthTwips, heightTwips, orient);
+        return new PgSz(widthTwips, heightTwips, orient, null);
     }
 }

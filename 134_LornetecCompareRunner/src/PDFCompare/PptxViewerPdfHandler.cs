@@ -72,10 +72,9 @@ public class PptxViewerPdfHandler
         var pdfResponse = new PptxViewerPdfResponse(request)
         {
             PdfFilePath = outPath,
+            // A preview asks the viewer for 3 pages, while 0 is used for a full conversion.
+            RequestedPageCount = request.GeneratePreview ? 3 : 0,
         };
-
-        // A preview asks the viewer for 3 pages, while 0 is used for a full conversion.
-        pdfResponse.RequestedPageCount = request.GeneratePreview ? 3 : 0;
 
         return pdfResponse;
     }

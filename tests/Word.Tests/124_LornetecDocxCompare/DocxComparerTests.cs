@@ -4,10 +4,12 @@ using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
+using Lornetec.CDiff;
 using Lornetec.Docx.Compare;
 using Lornetec.Docx.Compare.Config;
 using Lornetec.Monitoring;
 using Lornetec.Monitoring.Metadata;
+using Lornetec.Utilities.NetCore;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
@@ -17,6 +19,12 @@ namespace Lornetec.Word.Tests;
 
 public sealed class DocxComparerTests : IDisposable
 {
+    static DocxComparerTests()
+    {
+        // Same wiring as CDiffModule: the diff's native library is loaded from <assembly dir>/linux.
+        new NativeLibraryLoader().Initialize(typeof(SuffixAutomaton).Assembly);
+    }
+
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "docxcompare-" + Guid.NewGuid().ToString("N"));
 
     public DocxComparerTests() => System.IO.Directory.CreateDirectory(_folder);
@@ -31,7 +39,7 @@ public sealed class DocxComparerTests : IDisposable
             var main = doc.AddMainDocumentPart();
             main.Document = new Document(new Body(paragraphs.Select(text =>
                 new Paragraph(new Run(new Text(text) { Space = SpaceProcessingModeValues.Preserve })))));
-            // The notes, comments and styles parts Word writes into every document, so the
+            // The settings, notes, comments and styles parts Word writes into every document, so the
             // comparer finds them and adds none of its own.
             main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(
                 new Style(new StyleName { Val = "Normal" }) { Type = StyleValues.Paragraph, StyleId = "Normal", Default = true });
@@ -42,6 +50,7 @@ public sealed class DocxComparerTests : IDisposable
                 new Endnote(new Paragraph(new Run(new SeparatorMark()))) { Type = FootnoteEndnoteValues.Separator, Id = -1 },
                 new Endnote(new Paragraph(new Run(new ContinuationSeparatorMark()))) { Type = FootnoteEndnoteValues.ContinuationSeparator, Id = 0 });
             main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments();
+            main.AddNewPart<DocumentSettingsPart>().Settings = new Settings(new TrackRevisions());
         }
 
         return path;
@@ -97,15 +106,16 @@ public sealed class DocxComparerTests : IDisposable
     }
 
     [Fact]
-    public void Compare_AddedParagraph_IsInsertedWhole()
+    public void Compare_RemovedWord_WritesOnlyADeletion()
     {
-        var left = WriteDocx("left.docx", "First paragraph.");
-        var right = WriteDocx("right.docx", "First paragraph.", "Second paragraph added.");
+        var left = WriteDocx("left.docx", "Keep alpha and beta words.");
+        var right = WriteDocx("right.docx", "Keep alpha words.");
 
         var result = Compare(left, right);
 
         var (inserted, deleted, _) = ReadRevisions(result.RevisionDocxFilePath);
-        Assert.Contains("Second paragraph added.", inserted);
-        Assert.Equal(string.Empty, deleted);
+        Assert.Equal(string.Empty, inserted);
+        Assert.Contains("beta", deleted);
+        Assert.DoesNotContain("alpha", deleted);
     }
 }

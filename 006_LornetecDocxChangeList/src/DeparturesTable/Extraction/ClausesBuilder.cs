@@ -66,9 +66,9 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Extraction
                 var hasText = paragraph.ChildTokens.Any(x => x is TextToken textToken && !string.IsNullOrEmpty(textToken.Text));
                 var isSectionStart = requestedNestedIndentSection != null;
 
-                var clauseType = (hasText   ? ClauseType.HasContent : 0) |
-                                 (isSectionStart ? ClauseType.IsSectionStart : 0) |
-                                 (requestedNestedIndentSection?.IsMainSection == true ? ClauseType.IsSectionMain : 0);
+                var clauseType = (hasText   ? ClauseType.Text : 0) |
+                                 (isSectionStart ? ClauseType.SectionHeader : 0) |
+                                 (requestedNestedIndentSection?.IsMainSection == true ? ClauseType.MainSection : 0);
 
                 // The pre-increment makes the first clause id 1, not 0.
                 var clause = BuildClause(++clauseSectionIndex, paragraph, parent?.Id, clauseType);

@@ -365,8 +365,8 @@ internal sealed partial class DepartureContentRenderer
             {
                 Properties = ParagraphProperties.Empty
                     .With(new Shd(
-                        ShadingValue.Clear,
-                        commentColors.ValueOrDefault(comment.Id, commentPalette.First()).ToHexRgb()))
+                        ShadingValue.Clear, "auto", null, null, null,
+                        commentColors.ValueOrDefault(comment.Id, commentPalette.First()).ToHexRgb(), null, null, null))
             });
 
             yield return paragraphWithFormatting;
@@ -409,7 +409,7 @@ internal sealed partial class DepartureContentRenderer
             yield return new Text(changeItem.StatusDetails?.Label ?? string.Empty)
                 .SetStyle(new Style<RunProperties>
                 {
-                    Properties = RunProperties.Empty.With(new Bold(true), new SmallCaps(true))
+                    Properties = RunProperties.Empty.With(new Bold(true)).With(new SmallCaps(true))
                         .With(new ColorProperty((changeItem.StatusDetails?.Color ?? "").TrimStart('#'))),
                 });
             yield return new Break();
@@ -435,9 +435,9 @@ internal sealed partial class DepartureContentRenderer
         // kept so it can still turn into a pilcrow.
         var clauseContent = tokens
             .SkipWhile(t => IsEmpty(t, skipNumbering) && !boundaryBreaksToStrip.Contains(t))
-            .EnumerateReversed()
+            .ToList().EnumerateReversed()
             .SkipWhile(t => IsEmpty(t, skipNumbering) && !boundaryBreaksToStrip.Contains(t))
-            .EnumerateReversed()
+            .ToList().EnumerateReversed()
             .ToList();
 
         return clauseContent
@@ -566,7 +566,7 @@ internal sealed partial class DepartureContentRenderer
 
         if (color.HasValue)
         {
-            content.Style = content.Style.WithProperty(new Shd(ShadingValue.Clear, color.Value.ToHexRgb()));
+            content.Style = content.Style.WithProperty(new Shd(ShadingValue.Clear, "auto", null, null, null, color.Value.ToHexRgb(), null, null, null));
         }
 
         content.SetRevision(null);

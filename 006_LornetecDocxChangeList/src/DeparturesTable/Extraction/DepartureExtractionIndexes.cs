@@ -46,11 +46,11 @@ internal static class DepartureExtractionIndexes {
         IDictionary<string, TokenDto> tokensById
     ) {
         if (operation.DeletionTokenId != null) {
-            yield return (operation.DeletionTokenId, new Revision.Delete(""));
+            yield return (operation.DeletionTokenId, new Revision.Delete("", null));
         }
 
         if (operation.InsertionTokenId != null) {
-            yield return (operation.InsertionTokenId, new Revision.Insert(""));
+            yield return (operation.InsertionTokenId, new Revision.Insert("", null));
         }
 
         // An operation whose type maps to no revision still marks its deletion and insertion

@@ -25,9 +25,9 @@ internal class SectionsResolver
     {
         _paragraphSectionMap = paragraphNumberingInfos.ToDictionary(n=> n.SectionId, n=>n);
         _paragraphSectionIdMap = _paragraphSectionMap.Values.ToDictionary(n=>n.TokenId, n=>n.SectionId);
-        var allDocumentTokensDictionary = documentTokensContainer.DescendantsAndSelfWithDepthLevel().ToDictionaryIgnoringDoubles(t => t.token.Id);
-        _paragraphTokenMap = allDocumentTokensDictionary.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.token);
-        _tokenToSectionIdMap = allDocumentTokensDictionary.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.Depth);
+        var allDocumentTokensDictionary = documentTokensContainer.DescendantsAndSelfWithDepthLevel().ToDictionaryIgnoringDoubles(t => t.Item1.Id);
+        _paragraphTokenMap = allDocumentTokensDictionary.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.Item1);
+        _tokenToSectionIdMap = allDocumentTokensDictionary.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.Item2);
         _paragraphSectionInfo = GetInformationForParagraphTokens();
         _sectionMap = GetClauseSectionDict();
     }

@@ -9,7 +9,7 @@ public sealed record ClauseChange(
 public static class ClauseChangeContract
 {
     public static bool HasVisibleChange(
-        ExtendedClauseInfo clause)
+        this ExtendedClauseInfo clause)
     {
         return VisibleChanges(clause).Any();
     }

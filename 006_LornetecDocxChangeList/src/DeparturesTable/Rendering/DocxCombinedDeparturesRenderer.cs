@@ -143,7 +143,7 @@ public class DocxCombinedDeparturesRenderer
 
         // Width 16838 and height 11906 are given in twentieths of a point, which is A4 with the
         // long side horizontal.
-        PgSz landscape = new(16838, 11906, PageOrientation.Landscape);
+        PgSz landscape = new(16838, 11906, PageOrientation.Landscape, Code: null);
 
         Style<SectionProperties>? paragraphSectionStyle = lastParagraph.SectionStyle;
         // Only an existing section on the last paragraph is changed. If there is none, the page
@@ -402,9 +402,9 @@ public class DocxCombinedDeparturesRenderer
             _nextId++;
             // The range starts at the first paragraph of the cell and ends on the last, so the
             // comment spans the whole cell. The reference run follows the range end.
-            paragraphs[0].AddFirst(new CommentRangeStart(id));
+            paragraphs[0].AddFirst(new CommentRangeStart(id, null));
             Paragraph lastParagraph = paragraphs[^1];
-            lastParagraph.Add(new CommentRangeEnd(id));
+            lastParagraph.Add(new CommentRangeEnd(id, null));
             lastParagraph.Add(new CommentReference(id));
             // The timestamp is UTC in a culture-independent ISO form.
             _comments.Add(CommentLegacy.Create(id, "Lornetec", DateTime.UtcNow.ToString(@"yyyy-MM-dd\THH:mm:ss\Z", CultureInfo.InvariantCulture), "DR", new CommentContent(new[] { new Paragraph(new Text(text)) })));

@@ -30,10 +30,10 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Rendering
 				.AsHashSet();
 
 			_renderer = new DepartureContentRenderer(
-				dict: context.ExtendedClauses.ToDictionary(clause => clause.Id),
-				clausesWithChildren: clausesWithChildren,
-				formatter: formatter,
-				tokens: context.TokenInfosById,
+				clausesById: context.ExtendedClauses.ToDictionary(clause => clause.Id),
+				lastSubclauses: clausesWithChildren,
+				runFormatter: formatter,
+				tokensById: context.TokenInfosById.ToDictionary(kv => kv.Key, kv => kv.Value),
 				fullClauseText: parameters.FullClauseText);
 		}
 

@@ -31,7 +31,7 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Rendering
                 context.ExtendedClauses.ToDictionary(clause => clause.Id),
                 parentClauseIds,
                 contentFormatter,
-                context.TokenInfosById,
+                context.TokenInfosById.ToDictionary(kv => kv.Key, kv => kv.Value),
                 parameters.FullClauseText);
         }
 

@@ -2,6 +2,7 @@ using Lornetec.Docx.ChangeList.Models.Primitives;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Path = Lornetec.Docx.ChangeList.Models.Primitives.Path;
 
 namespace Lornetec.Docx.ChangeList.Json.Converters;
 

@@ -15,6 +15,14 @@ namespace Lornetec.Docx.ChangeList.Json.DTO;
 public record TokenDto(string Id, TokenType Type)
 {
 	/// <summary>
+	/// Starts the DTO of <paramref name="token"/> with its id and type; the type-specific fields are
+	/// set by the caller.
+	/// </summary>
+	internal TokenDto(Token token) : this(token.Id.ToString(), token.Type)
+	{
+	}
+
+	/// <summary>
 	/// Applies to every optional property below; a null value is omitted from the output instead of
 	/// being written as null.
 	/// </summary>

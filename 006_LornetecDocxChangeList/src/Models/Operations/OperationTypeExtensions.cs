@@ -16,7 +16,7 @@ namespace Lornetec.Docx.ChangeList.Models.Operations
       {
         OperationType.MoveFrom => true,
         OperationType.MoveTo => true,
-        OperationType.MoveFromDeletion => true,
+        OperationType.MoveToDeletion => true,
         OperationType.MoveToInsertion => true,
         _ => false
       };
@@ -27,10 +27,8 @@ namespace Lornetec.Docx.ChangeList.Models.Operations
     {
       return operationType switch
       {
-        OperationType.CellDeleted => true,
-        OperationType.CellInserted => true,
-        OperationType.CellDeletedMove => true,
-        OperationType.CellInsertedMove => true,
+        OperationType.CellDeletion => true,
+        OperationType.CellInsertion => true,
         _ => false
       };
     }

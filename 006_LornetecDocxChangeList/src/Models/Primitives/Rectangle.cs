@@ -14,6 +14,13 @@ public sealed record Rectangle(Point TopLeft, Point BottomRight)
     public double Bottom => BottomRight.Y;
     public double Width => Right - Left;
     public double Height => Bottom - Top;
+    public Point Center => new(0.5 * (Left + Right), 0.5 * (Top + Bottom));
+
+    /// <summary>
+    /// Edges count as inside.
+    /// </summary>
+    public bool Contains(Point point) =>
+        point.X >= Left && point.X <= Right && point.Y >= Top && point.Y <= Bottom;
 
     public static Rectangle FromCorners(Point topLeft, Point bottomRight) => new(topLeft, bottomRight);
 

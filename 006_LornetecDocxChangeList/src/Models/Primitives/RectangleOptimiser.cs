@@ -5,7 +5,7 @@ namespace Lornetec.Docx.ChangeList.Models.Primitives;
 
 internal static class RectangleOptimiser
 {
-    public static IEnumerable<Rectangle> Compress(IEnumerable<Rectangle> rectangles)
+    public static IEnumerable<Lornetec.PDF.Common.Primitives.Rectangle> Compress(IEnumerable<Lornetec.PDF.Common.Primitives.Rectangle> rectangles)
     {
         var rowwiseRectangles = rectangles.AsReadOnlyList();
         if (rowwiseRectangles.Count != 1)
@@ -24,7 +24,7 @@ internal static class RectangleOptimiser
                     // 104.
                     return a.Right + 5 > b.Left;
                 })
-                .Select(Rectangle.BoundingRectangle);
+                .Select(Lornetec.PDF.Common.Primitives.Rectangle.BoundingRectangle);
         }
 
         return rowwiseRectangles;

@@ -14,7 +14,7 @@ internal static class BreakTypeExtensions
     /// </summary>
     public static ChangeListBreakType ToChangeListBreakType(this BreakType breakType) => breakType switch
     {
-        BreakType.Line => ChangeListBreakType.Line,
+        BreakType.TextWrapping => ChangeListBreakType.Line,
         BreakType.Page => ChangeListBreakType.Page,
         BreakType.Column => ChangeListBreakType.Column,
         _ => throw new ArgumentOutOfRangeException(nameof(breakType))

@@ -13,7 +13,7 @@ namespace Lornetec.Docx.ChangeList.Models.Tokens
     /// </summary>
     internal abstract record ContainerToken : Token
     {
-        protected ContainerToken(TokenId Id, TokenType Type, TokenId ParentId, ImmutableList<Token> ChildTokens, Revision? Revision, ImmutableList<SimpleRegion>? Region = null) :
+        protected ContainerToken(TokenId Id, TokenType Type, TokenId ParentId, ImmutableList<Token> ChildTokens, Revision? Revision = null, ImmutableList<SimpleRegion>? Region = null) :
             base(Id, Type, ParentId, Revision, Region)
         {
             this.ChildTokens = ChildTokens;

@@ -10,6 +10,22 @@ namespace Lornetec.Dms.Imanage {
 	public interface ImanageResponse {
 		bool Succeeded { get; }
 
+		bool IsOk => Succeeded;
+
+		bool IsFailure => this is ImanageFailure;
+
+		string Message => (this as ImanageFailure)?.ErrorMessage ?? (this is ImanageCancel ? "cancelled" : null);
+
+		string ErrorCode => (this as ImanageFailure)?.ErrorCode;
+
+		Exception Exception => (this as ImanageFailure)?.Exception;
+
+		/// <summary>iManage refused the call because the token lacks the scope it needs.</summary>
+		bool InsufficientScope { get; set; }
+
+		/// <summary>Whether iManage allows a new version (null when it did not say).</summary>
+		bool? CanUploadNewVersion { get; set; }
+
 		static ImanageResponse Success() => new ImanageSuccess();
 
 		static ImanageResponse<T> Success<T>(T result) => new ImanageSuccess<T>(result);
@@ -17,9 +33,11 @@ namespace Lornetec.Dms.Imanage {
 		/// <summary>Same as <see cref="Success{T}"/>; the name used where a call completed with a value.</summary>
 		static ImanageResponse<T> Complete<T>(T result) => new ImanageSuccess<T>(result);
 
-		static ImanageResponse Failure(string errorMessage) => new ImanageFailure { ErrorMessage = errorMessage };
+		/// <summary>A failure; <paramref name="isConnectionFailure"/> marks one where iManage could not be reached.</summary>
+		static ImanageFailure Failure(string errorMessage, bool isConnectionFailure = false) =>
+			new ImanageFailure { ErrorMessage = errorMessage, IsConnectionFailure = isConnectionFailure };
 
-		static ImanageResponse<T> Failure<T>(string errorMessage) => new ImanageFailure<T> { ErrorMessage = errorMessage };
+		static ImanageFailure<T> Failure<T>(string errorMessage) => new ImanageFailure<T> { ErrorMessage = errorMessage };
 
 		static ImanageResponse<T> Error<T>(string errorMessage, string errorCode = null, Exception exception = null) =>
 			new ImanageFailure<T> { ErrorMessage = errorMessage, ErrorCode = errorCode, Exception = exception };
@@ -39,16 +57,16 @@ namespace Lornetec.Dms.Imanage {
 		/// A success status is parsed into the value; any other status becomes a failure holding the
 		/// status and the body.
 		/// </summary>
-		static async Task<ImanageResponse<T>> FromResponseMessageAsync<T>(HttpResponseMessage message, Func<HttpResponseMessage, Task<T>> parse) {
+		static async Task<ImanageResponse<T>> FromResponseMessageAsync<T>(HttpResponseMessage message, Func<string, Task<T>> parse) {
+			string body = message.Content is null ? string.Empty : await message.Content.ReadAsStringAsync().ConfigureAwait(false);
 			if (!message.IsSuccessStatusCode) {
-				string body = message.Content is null ? string.Empty : await message.Content.ReadAsStringAsync().ConfigureAwait(false);
 				return new ImanageFailure<T> {
 					ErrorMessage = $"HTTP {(int)message.StatusCode}: {body}",
 					HttpStatus = (int)message.StatusCode
 				};
 			}
 
-			T value = await parse(message).ConfigureAwait(false);
+			T value = await parse(body).ConfigureAwait(false);
 			return value is null
 				? new ImanageFailure<T> { ErrorMessage = "iManage returned no value", HttpStatus = (int)message.StatusCode, Kind = ImanageFailureKind.EmptyResponse }
 				: new ImanageSuccess<T>(value);
@@ -56,19 +74,8 @@ namespace Lornetec.Dms.Imanage {
 	}
 
 	public partial interface ImanageResponse<T> : ImanageResponse {
-		bool IsOk => Succeeded;
-
 		/// <summary>The value of a success; default otherwise.</summary>
 		T Value => this is ImanageSuccess<T> success ? success.Result : default;
-
-		string Message => (this as ImanageFailure)?.ErrorMessage ?? (this is ImanageCancel ? "cancelled" : null);
-
-		string ErrorCode => (this as ImanageFailure)?.ErrorCode;
-
-		Exception Exception => (this as ImanageFailure)?.Exception;
-
-		/// <summary>Whether iManage allows a new version (null when it did not say).</summary>
-		bool? CanUploadNewVersion { get; set; }
 	}
 
 	public enum ImanageFailureKind {
@@ -80,6 +87,10 @@ namespace Lornetec.Dms.Imanage {
 
 	public class ImanageSuccess : ImanageResponse {
 		public bool Succeeded => true;
+
+		public bool InsufficientScope { get; set; }
+
+		public bool? CanUploadNewVersion { get; set; }
 	}
 
 	public class ImanageSuccess<T> : ImanageSuccess, ImanageResponse<T> {
@@ -88,12 +99,14 @@ namespace Lornetec.Dms.Imanage {
 		}
 
 		public T Result { get; }
-
-		public bool? CanUploadNewVersion { get; set; }
 	}
 
 	public class ImanageFailure : ImanageResponse {
 		public bool Succeeded => false;
+
+		public bool InsufficientScope { get; set; }
+
+		public bool? CanUploadNewVersion { get; set; }
 
 		public string ErrorMessage { get; set; }
 
@@ -109,6 +122,9 @@ namespace Lornetec.Dms.Imanage {
 
 		public ImanageFailureKind Kind { get; set; }
 
+		/// <summary>iManage could not be reached (timeout or connection failure).</summary>
+		public bool IsConnectionFailure { get; set; }
+
 		/// <summary>The same failure, typed for another result.</summary>
 		public ImanageFailure<T> As<T>() => new ImanageFailure<T> {
 			ErrorMessage = ErrorMessage,
@@ -116,21 +132,25 @@ namespace Lornetec.Dms.Imanage {
 			HttpStatus = HttpStatus,
 			Operation = Operation,
 			Exception = Exception,
-			Kind = Kind
+			Kind = Kind,
+			IsConnectionFailure = IsConnectionFailure,
+			InsufficientScope = InsufficientScope
 		};
 
 		public override string ToString() => ErrorMessage;
 	}
 
 	public class ImanageFailure<T> : ImanageFailure, ImanageResponse<T> {
-		public bool? CanUploadNewVersion { get; set; }
 	}
 
 	public class ImanageCancel : ImanageResponse {
 		public bool Succeeded => false;
+
+		public bool InsufficientScope { get; set; }
+
+		public bool? CanUploadNewVersion { get; set; }
 	}
 
 	public class ImanageCancel<T> : ImanageCancel, ImanageResponse<T> {
-		public bool? CanUploadNewVersion { get; set; }
 	}
 }

@@ -844,7 +844,7 @@ namespace Lornetec.Dms.Imanage
         }
         #endregion
         #region Silent Methods
-        public ImanageResponse<(string LibraryId, string FolderId)> PickFolder()
+        public ImanageResponse<(string libraryId, string folderId)> PickFolder()
         {
             if (_dialogTools == null)
                 return ImanageResponse.Failure<(string, string)>("iManage dialogs are unavailable");
@@ -901,7 +901,7 @@ namespace Lornetec.Dms.Imanage
         /// Finds a document <b>by number alone</b>: resolves which library and iManage tenant
         /// <paramref name="docNumber"/> lives in, across all connected sessions.
         /// </summary>
-        public ImanageResponse<(ImanageFileDescriptor Descriptor, IImanageDocumentInfo Info)> LookupDocumentById(
+        public ImanageResponse<(ImanageFileDescriptor descriptor, IImanageDocumentInfo info)> LookupDocumentById(
             long docNumber, long? version)
         {
             return ResolveLookupHits(

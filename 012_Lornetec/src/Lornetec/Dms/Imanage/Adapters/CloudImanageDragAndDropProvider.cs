@@ -160,7 +160,7 @@ public class CloudImanageDragAndDropProvider(IImanageService imanageService, IIm
             libraryName,
             documentNumber,
             version,
-            serverHostname: serverHostname);
+            tenant: serverHostname);
         return true;
     }
 }

@@ -9,7 +9,7 @@ namespace Lornetec.Dms.Imanage.Adapters;
 /// <summary>
 /// A DMS input file identified by iManage Work <c>(Tenant!Library!DocumentNumber.VersionNumber)</c>.
 /// </summary>
-public record ImanageFileDescriptor : IDmsInputFile
+public partial record ImanageFileDescriptor : IDmsInputFile, IInputFileMetadata
 {
     private readonly FileName _originalFileName;
     private readonly FileName _fileName;
@@ -47,7 +47,7 @@ public record ImanageFileDescriptor : IDmsInputFile
         _commentText = commentText;
     }
 
-    public FileSource Source => FileSource.Dms;
+    public FileSource Source => FileSource.Imanage;
 
     public string ResourcePath => _localFilePath != null ? (string)_localFilePath :
         $"{Source.ToString().ToLowerInvariant()}:{_fileName}:{ResourceId}" + (string.IsNullOrWhiteSpace(Tenant) ? "" : "@" + Tenant);

@@ -1,6 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Lornetec.Dms.Imanage.Client;
 using Lornetec.Dms.InputFile;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.Dms.Imanage.Client;
 using Lornetec.Dms.InputFile;
 
 namespace Lornetec.Dms.Imanage.Adapters;

@@ -5,7 +5,6 @@ using Lornetec.Utilities.NetStandard.Files;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Lornetec.Dms.Imanage.Client;
 using Lornetec.Dms.Imanage.Models;
 
 namespace Lornetec.Dms.Imanage.Adapters;
@@ -92,7 +91,7 @@ public class ImanageOutputExporter : IOutputExporter
     {
         switch (exportInitialDirectoryPolicy)
         {
-            case ExportInitialDirectoryPolicy.SameAsOriginalDocumentIfExists:
+            case ExportInitialDirectoryPolicy.Older:
                 if (inputFiles.Original is ImanageFileDescriptor original
                     && _imanageService.GetContainerId(original.Library, original.DocumentNumber)
                     is ImanageSuccess<int> {Result: var containerIdForOriginal})
@@ -104,7 +103,7 @@ public class ImanageOutputExporter : IOutputExporter
                 // this falls back to null, which is no initial folder.
                 break;
 
-            case ExportInitialDirectoryPolicy.SameAsModifiedDocumentIfExists:
+            case ExportInitialDirectoryPolicy.Newer:
                 if (inputFiles.Modified is ImanageFileDescriptor modified
                     && _imanageService.GetContainerId(modified.Library, modified.DocumentNumber)
                     is ImanageSuccess<int> {Result: var containerIdForModified})
@@ -113,12 +112,12 @@ public class ImanageOutputExporter : IOutputExporter
                 }
                 break;
 
-            case ExportInitialDirectoryPolicy.SameAsOtherDocumentIfExists:
+            case ExportInitialDirectoryPolicy.PreviousLocation:
                 // Reads the field before the caller assigns the new result, so it yields the
                 // folder from the previous export, or null on the first export.
                 return _defaultExportFolder;
 
-            case ExportInitialDirectoryPolicy.Default:
+            case ExportInitialDirectoryPolicy.None:
             default:
                 return null;
         }

@@ -92,7 +92,7 @@ public class LegacyImanageDragAndDropProvider : IDragAndDropProvider
             groups["LibraryName"].Value,
             documentNumber,
             version,
-            serverHostname: serverHostname);
+            tenant: serverHostname);
 
         return true;
     }

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Lornetec.Dms.Imanage.Adapters;
 using Lornetec.Dms.Imanage.Models;
-using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Json;
 using iManage.iwObjects;
 using iManage.Work.Tools.Host;
 using log4net;
@@ -148,7 +148,7 @@ namespace Lornetec.Dms.Imanage.Endpoints
                 docId);
 
             var responseBody = string.Empty;
-            var resultCode = Requester.PostStreamRequest(url, localFilePath, profile.ToJson(), out responseBody);
+            var resultCode = Requester.PostStreamRequest(url, localFilePath, profile.ToJson(), ref responseBody);
 
             // All these success codes are accepted, while a new folder document accepts only 201.
             if (new[] { 200, 201, 202, 204 }.Contains(resultCode) == false)

@@ -1,7 +1,7 @@
 using System.Globalization;
 using Lornetec.Dms.Imanage.Adapters;
 using Lornetec.Dms.Imanage.Models;
-using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Json;
 using iManage.iwObjects;
 using iManage.Work.Tools.Host;
 
@@ -29,7 +29,7 @@ namespace Lornetec.Dms.Imanage.Endpoints
             var url = string.Format(CultureInfo.InvariantCulture, Endpoint, libraryId, folderId);
 
             var responseBody = string.Empty;
-            var resultCode = Requester.PostStreamRequest(url, localFilePath, profile.ToJson(), out responseBody);
+            var resultCode = Requester.PostStreamRequest(url, localFilePath, profile.ToJson(), ref responseBody);
 
             // Only 201 Created counts as success here.
             if (resultCode != 201)

@@ -73,7 +73,7 @@ internal class RelatedDocumentEndpoint : WRequesterBase2
         };
         
         var responseBody = "";
-        Requester.PostRequest(url, JsonConvert.SerializeObject(data), out responseBody);
+        Requester.PostRequest(url, JsonConvert.SerializeObject(data), ref responseBody);
 
         // Returns true whatever the post's result code.
         return true;

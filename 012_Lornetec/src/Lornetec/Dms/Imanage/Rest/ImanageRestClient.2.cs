@@ -199,12 +199,12 @@ namespace Lornetec.Dms.Imanage.Rest
 
 				// A parse failure has already been logged by ParseCollection; it ends the search
 				// with an empty string, the same result as finding no operational library.
-				if (!librariesResponse.Value.HasValue)
+				if (librariesResponse.Value is null)
 				{
 					return string.Empty;
 				}
 
-				LibraryInfo[] libraries = librariesResponse.Value.Value;
+				LibraryInfo[] libraries = librariesResponse.Value;
 
 				// A trailing slash is trimmed first so both ".../api/v2" and ".../api/v2/" count
 				// as cloud. The flag changes which status values IsOperational accepts.
@@ -339,7 +339,7 @@ namespace Lornetec.Dms.Imanage.Rest
 					return FailureFrom<ImanageSimplifiedDocument>("Failed to confirm the new version", response, uploadResult);
 				}
 
-				return ImanageResponse.Success(new ImanageSimplifiedDocument { DocumentId = newDocumentId });
+				return ImanageResponse.Success(new ImanageSimplifiedDocument(newDocumentId, null, libraryId));
 			}
 		}
 		/// <summary>
@@ -452,7 +452,7 @@ namespace Lornetec.Dms.Imanage.Rest
 		public bool SetRelatedDocument(string accessToken, string endpointUrl, string currentDocumentId, string lib, string otherDocumentId, string comment = "")
 		{
 			return Task.Run(() =>
-				AddRelatedDocumentAsync(accessToken, endpointUrl, currentDocumentId, lib, otherDocumentId, comment)
+				SetRelatedDocumentAsync(accessToken, endpointUrl, currentDocumentId, lib, otherDocumentId, comment)
 			).GetAwaiter().GetResult();
 		}
 

@@ -3,8 +3,6 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using Lornetec.Dms.Imanage.Config;
-using Lornetec.Dms.Imanage.Errors;
-using Lornetec.Dms.Imanage.Imports;
 using Lornetec.Dms.Imanage.Models;
 using Lornetec.ExceptionHandling;
 using Lornetec.Utilities;

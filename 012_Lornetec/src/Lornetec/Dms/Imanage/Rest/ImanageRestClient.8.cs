@@ -12,6 +12,7 @@ using Lornetec.Dms.Imanage.Config;
 using Lornetec.Dms.Imanage.Models;
 using Lornetec.ExceptionHandling;
 using Lornetec.Ioc;
+using JetBrains.Annotations;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

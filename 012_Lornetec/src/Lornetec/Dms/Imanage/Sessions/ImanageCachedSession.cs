@@ -21,6 +21,13 @@ namespace Lornetec.Dms.Imanage.Sessions
         public bool Connected => Handle.Connected;
         public string UserEmail => Handle.UserEmail;
 
+        public string EndpointUrl => Handle.Url;
+
+        /// <summary>The client id the host session was created with.</summary>
+        public string ClientId { get; init; }
+
+        public string UserIdentity => UserEmail;
+
         protected override void PerformDispose(bool disposing)
         {
             if (disposing)

@@ -18,6 +18,13 @@ namespace Lornetec.Dms.Imanage.Sessions
 
         public string UserEmail => Handle.UserEmail;
 
+        public string EndpointUrl => Handle.Url;
+
+        /// <summary>The client id the host session was created with.</summary>
+        public string ClientId { get; init; }
+
+        public string UserIdentity => UserEmail;
+
         public void Dispose()
         {
             Handle.Dispose();

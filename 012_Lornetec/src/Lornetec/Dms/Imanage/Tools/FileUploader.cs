@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using Lornetec.Dms.Imanage.Endpoints;
 using Lornetec.Utilities.NetStandard.Extensions;
-using iManage.Work.Tools;
+using WPickerData = iManage.Work.Tools.WPickerData;
 using iManage.Work.Tools.Host;
 
 namespace Lornetec.Dms.Imanage.Tools

@@ -224,7 +224,7 @@ namespace Lornetec.Dms.Imanage.Tools
                     endpointUrl,
                     library,
                     searchTerm,
-                    maxResults: 25);
+                    limit: 25);
 
                 if (response is ImanageSuccess<Rest.SearchResult[]> success)
                 {

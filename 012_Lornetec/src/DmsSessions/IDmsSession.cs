@@ -1,0 +1,11 @@
+namespace DmsSessions;
+
+/// <summary>
+/// A signed-in connection to a DMS server.
+/// </summary>
+internal interface IDmsSession
+{
+    bool Connected { get; }
+
+    string UserEmail { get; }
+}

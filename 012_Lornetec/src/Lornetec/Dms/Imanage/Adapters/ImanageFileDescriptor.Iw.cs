@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using iManage.IWInterfaces;
+using Lornetec.Dms.Imanage.Endpoints;
+
+namespace Lornetec.Dms.Imanage.Adapters;
+
+public partial record ImanageFileDescriptor
+{
+    /// <summary>
+    /// A descriptor for a document the iManage picker returned: its library, number and version
+    /// (see <see cref="Extensions.GetVersionNo"/>), named by its document id.
+    /// </summary>
+    internal static ImanageFileDescriptor FromIwDocumentProfile(IWDocumentProfile profile)
+    {
+        var documentNumber = long.Parse(
+            ((object)profile.GetAttributeValueByID(WSProfileAttributeID.wSDocNum)).ToString(),
+            CultureInfo.InvariantCulture);
+
+        return FromRestDocument(profile.DocumentID, profile.DocumentLibrary, documentNumber, Extensions.GetVersionNo(profile));
+    }
+
+    /// <summary>
+    /// A document in the user's personal (My Documents) workspace rather than a shared library
+    /// workspace; its library id names the personal space.
+    /// </summary>
+    internal bool IsPersonalWorkspace =>
+        Library?.StartsWith("Personal", System.StringComparison.OrdinalIgnoreCase) == true;
+
+    internal static IReadOnlyList<ImanageFileDescriptor> FromIwDocumentProfiles(IEnumerable<IWDocumentProfile> profiles) =>
+        profiles.Select(FromIwDocumentProfile).ToList();
+}

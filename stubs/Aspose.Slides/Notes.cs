@@ -1,0 +1,84 @@
+// Stand-in for Aspose.Slides (package not served): speaker notes and comment authors, read from the
+// notes-slide and comment parts of the package (DocumentFormat.OpenXml).
+using System.Collections;
+using DocumentFormat.OpenXml.Packaging;
+using P = DocumentFormat.OpenXml.Presentation;
+
+namespace Aspose.Slides
+{
+    public interface INotesSlideManager
+    {
+        /// <summary>Null when the slide has no notes slide.</summary>
+        INotesSlide NotesSlide { get; }
+    }
+
+    public interface INotesSlide
+    {
+        /// <summary>The text frame of the notes body placeholder; null when there is none.</summary>
+        ITextFrame NotesTextFrame { get; }
+    }
+
+    internal sealed class NotesSlideManager(SlidePart part) : INotesSlideManager
+    {
+        public INotesSlide NotesSlide => part.NotesSlidePart is { } notes ? new NotesSlide(notes) : null;
+    }
+
+    internal sealed class NotesSlide(NotesSlidePart part) : INotesSlide
+    {
+        public ITextFrame NotesTextFrame
+        {
+            get
+            {
+                var body = part.NotesSlide?.CommonSlideData?.ShapeTree?.Elements<P.Shape>()
+                    .FirstOrDefault(shape => shape.NonVisualShapeProperties?.ApplicationNonVisualDrawingProperties
+                        ?.PlaceholderShape?.Type?.Value == P.PlaceholderValues.Body)
+                    ?.TextBody;
+                return body is null ? null : new TextFrame(body, null, null);
+            }
+        }
+    }
+
+    public interface ICommentAuthorCollection : IEnumerable<ICommentAuthor>
+    {
+        int Count { get; }
+    }
+
+    public interface ICommentAuthor
+    {
+        string Name { get; }
+        ICommentCollection Comments { get; }
+    }
+
+    public interface ICommentCollection
+    {
+        int Count { get; }
+    }
+
+    internal sealed class CommentAuthorCollection(Presentation owner) : ICommentAuthorCollection
+    {
+        private List<ICommentAuthor> Items() =>
+            owner.Document?.PresentationPart?.CommentAuthorsPart?.CommentAuthorList?.Elements<P.CommentAuthor>()
+                .Select(author => (ICommentAuthor)new CommentAuthor(owner, author)).ToList()
+            ?? new List<ICommentAuthor>();
+
+        public int Count => Items().Count;
+        public IEnumerator<ICommentAuthor> GetEnumerator() => Items().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    internal sealed class CommentAuthor(Presentation owner, P.CommentAuthor author) : ICommentAuthor
+    {
+        public string Name => author.Name?.Value ?? string.Empty;
+
+        /// <summary>The author's comments on every slide (slide comment parts name their author by id).</summary>
+        public ICommentCollection Comments => new CommentCollection(
+            owner.Part.SlideParts
+                .SelectMany(slide => slide.SlideCommentsPart?.CommentList?.Elements<P.Comment>() ?? Enumerable.Empty<P.Comment>())
+                .Count(comment => comment.AuthorId?.Value == author.Id?.Value));
+    }
+
+    internal sealed class CommentCollection(int count) : ICommentCollection
+    {
+        public int Count => count;
+    }
+}
