@@ -1,3 +1,4 @@
+using LicenseServer.StandIn;
 using System;
 using System.Collections.Generic;
 using System.IO;

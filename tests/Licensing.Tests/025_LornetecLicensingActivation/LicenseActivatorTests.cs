@@ -1,4 +1,5 @@
 extern alias activation;
+using LicenseServer.StandIn;
 using System;
 using System.Collections.Generic;
 using System.IO;

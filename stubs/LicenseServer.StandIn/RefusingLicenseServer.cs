@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Lornetec.Licensing.Tests
+namespace LicenseServer.StandIn
 {
     /// <summary>
     /// Stand-in for the licence server, which tests cannot reach: a TCP endpoint on 127.0.0.1 that
