@@ -74,12 +74,12 @@ internal static class RevisionTokenizer
             case WObject { Type: WObjectType.Image } o:
                 return ImageSerializer.HandleImage(o, parentId, state);
 
-            case Drawing { Type: DrawingType.Inline } d:
+            case Drawing { Type: DrawingType.Image } d:
                 return ImageSerializer.HandleImage(d, parentId, state);
 
             // Must stay ahead of the IStyledRunContent case so that generated numbering never
             // becomes tokens.
-            case Custom.RedlineNumbering:
+            case RedlineNumbering:
                 return Enumerable.Empty<Token>();
 
             // Catch-all for run content, so the more specific run-level types above have to be
@@ -155,5 +155,14 @@ internal static class RevisionTokenizer
         Log.Warn($"unhandled element in changelist: {content.GetType()}");
 
         return Enumerable.Empty<Token>();
+    }
+
+    /// <summary>
+    /// The shading that carries <paramref name="tokenId"/>: a clear pattern with an automatic colour,
+    /// so only the fill, the id's colour, shows.
+    /// </summary>
+    public static Lornetec.Docx.Model.Styles.Properties.Shd GetShadingElement(TokenId tokenId)
+    {
+        return new Lornetec.Docx.Model.Styles.Properties.Shd(Lornetec.Docx.Model.Styles.Properties.ShadingValue.Clear, "auto", null, null, null, tokenId.ToFill(), null, null, null);
     }
 }

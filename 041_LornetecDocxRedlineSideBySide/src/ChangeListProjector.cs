@@ -1,3 +1,4 @@
+using Ideal = Lornetec.ComparisonData.Converters.Ideal;
 using System.Text.Json.Nodes;
 using JsonSerializer = System.Text.Json.JsonSerializer;
 using Lornetec.ComparisonData.Converters.Ideal;
@@ -20,12 +21,12 @@ internal static class ChangeListProjector
         RedlineSideBySideProjection result,
         SideGeometry left,
         SideGeometry right,
-        ComparisonData redline,
+        Ideal.ComparisonData redline,
         IReadOnlyDictionary<string, IReadOnlyList<Docx.ChangeList.Provenance.TokenSource>> provenance)
     {
         var measure = new TokenMeasure(result, left, right, provenance, redline.MoveOperationDetails.Inline);
 
-        var sides = new ComparisonData();
+        var sides = new Ideal.ComparisonData();
 
         // Every redline token is measured once per side, so both side lists stay the same length
         // and in the same order.

@@ -3,7 +3,6 @@ using Lornetec.Docx.ChangeList.Models.Primitives;
 using Lornetec.Docx.ChangeList.Models.Tokens;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Schema;
-using Lornetec.Docx.Schema.Parts;
 using Lornetec.Utilities.NetStandard.Collections;
 using System;
 using System.Collections.Generic;
@@ -64,7 +63,7 @@ namespace Lornetec.Docx.RedlineSideBySide
                     if (ids.Count == 0) continue;
                     // Each slice gets a fresh colour even when several comments share it. Those
                     // comments then share one region rather than painting over each other.
-                    spans[new ProjectedSpan(group.Key, start, end, SpanKind.Column, text[start..end])] = (nextColour(), ids);
+                    spans[new ProjectedSpan(group.Key, start, end, SpanKind.Column, text[start..end], 0)] = (nextColour(), ids);
                 }
             }
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using Lornetec.Docx.ChangeList.Layout;
 using Lornetec.Docx.ChangeList.Models.Primitives;
-using Lornetec.Docx.ChangeList.Models.Spans;
 using Lornetec.Docx.ChangeList.Models.Tokens;
 using Lornetec.Docx.Common;
 using Lornetec.Docx.Processor;
@@ -202,7 +201,7 @@ internal sealed class DocxRevisionGeometryExtractor
             showComments: showComments,
             timeoutExit: 0,
             cancellationToken: cancellationToken,
-            commentDisplayHint: PdfCommentDisplayHint.Unknown
+            commentDisplayHint: PdfCommentDisplayHint.Default
         );
     }
 

@@ -266,7 +266,7 @@ internal sealed class FormattingSpans(
         // fallback when the theme part is not present.
         System.Drawing.Color rgb = default;
         if (element.Attribute(XNames.W.themeColor) is not null &&
-            scheme.TryResolveThemeColor(element, ref rgb))
+            scheme.TryResolveThemeColor(element, out rgb))
         {
             // Theme colours come out as six uppercase hex digits with a leading hash, the same
             // form as the literal value below.

@@ -12,7 +12,7 @@ internal static class NumberingShader
 
     public static void Shade(string sourcePath, string fill, string outputPath)
     {
-        using var doc = DocxDocument.Open(sourcePath, readOnly: true);
+        using var doc = DocxDocument.Open(sourcePath, isEditable: false);
 
         IReadOnlyXElement? numbering = doc.MainDocxPart.NumberingDefinitionsPart?.XRoot;
         if (numbering is not null)

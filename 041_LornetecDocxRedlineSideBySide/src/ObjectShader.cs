@@ -1,7 +1,7 @@
 using Lornetec.Docx.Format;
 using Lornetec.Xml;
 
-using static Lornetec.Docx.Schema.XNames;
+using Lornetec.Docx.Schema.XNames;
 
 namespace Lornetec.Docx.RedlineSideBySide;
 

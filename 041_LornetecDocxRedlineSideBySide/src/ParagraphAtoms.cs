@@ -121,7 +121,7 @@ internal static class ParagraphAtoms
 
 	/// <summary>Whether a span of this kind shows on the given side: inserts are hidden on the old side, deletes on the new side.</summary>
 
-	public static bool IsVisibleOn(this SpanKind kind, Side side) => side == Side.Old
+	public static bool IsVisibleOn(this SpanKind kind, Side side) => side == Side.Left
 
 		? kind is not (SpanKind.Insert or SpanKind.MoveTo)
 
@@ -263,7 +263,7 @@ internal static class ParagraphAtoms
 
 		{
 
-			atoms.Add(new Atom(ObjectChar, kind, element));
+			atoms.Add(new Atom(ObjectChar, kind, element, 0));
 
 			return;
 
@@ -299,7 +299,7 @@ internal static class ParagraphAtoms
 
 		{
 
-			atoms.Add(new Atom(literal, kind, element));
+			atoms.Add(new Atom(literal, kind, element, 0));
 
 			return;
 

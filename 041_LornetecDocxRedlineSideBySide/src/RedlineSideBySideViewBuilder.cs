@@ -1,4 +1,4 @@
-using Lornetec.ComparisonData.Converters;
+using Ideal = Lornetec.ComparisonData.Converters.Ideal;
 using Lornetec.Docx.ChangeList.Provenance;
 using Lornetec.Docx.Common;
 using Lornetec.Docx.Compare.Config;

@@ -1,3 +1,5 @@
+using Lornetec.ComparisonData.Converters.Ideal;
+
 namespace Lornetec.Docx.RedlineSideBySide;
 
 /// <summary>

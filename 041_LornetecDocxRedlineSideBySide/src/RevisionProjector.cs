@@ -430,15 +430,15 @@ namespace Lornetec.Docx.RedlineSideBySide
             // Approximate and 17 give Dropped. A length of 0 happens only when both texts are
             // blank. That case is Dropped unless the raw lengths match and every position mapped.
             if (string.Equals(revisionText, sourceText, StringComparison.Ordinal))
-                outcome = AlignmentOutcome.Identical;
+                outcome = AlignmentOutcome.Exact;
             else if (aligned == length && revisionText.Length == sourceText.Length)
-                outcome = AlignmentOutcome.Equivalent;
+                outcome = AlignmentOutcome.CaseInsensitive;
             else if (length != 0)
-                outcome = aligned >= 0.9 * length ? AlignmentOutcome.Approximate : AlignmentOutcome.Dropped;
+                outcome = aligned >= 0.9 * length ? AlignmentOutcome.Aligned : AlignmentOutcome.Dropped;
             else if (revisionText.Length != sourceText.Length || !map.All(i => i >= 0))
                 outcome = AlignmentOutcome.Dropped;
             else
-                outcome = AlignmentOutcome.Approximate;
+                outcome = AlignmentOutcome.Aligned;
 
             var changed = atoms.Count(IsChange);
             var alignedChanges = outcome == AlignmentOutcome.Dropped

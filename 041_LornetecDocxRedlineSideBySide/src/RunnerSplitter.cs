@@ -44,7 +44,7 @@ internal static class RunnerSplitter
 			// nothing there.
 			foreach (var attribute in root.DescendantsAndSelf().Attributes().Where(a => a.Name.Namespace == XNames.R.id.Namespace).ToArray())
 			{
-				attribute.Value = part.CopyRelationshipAndAssociatedData(source, attribute.Value);
+				attribute.Value = part.CopyRelationshipAndAssociatedData(source, attribute.Value, failSilently: false);
 			}
 			// The copy's paragraphs take the identities the split assigned them.
 			foreach (var paragraph in root.Descendants(XNames.W.p))

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ComparisonData = Lornetec.ComparisonData.Converters.Ideal.ComparisonData;
+using Ideal = Lornetec.ComparisonData.Converters.Ideal;
 using IdealRegion = Lornetec.ComparisonData.Converters.Ideal.Region;
 using PdfRectangle = Lornetec.PDF.Common.Primitives.Rectangle;
 
@@ -18,7 +18,7 @@ internal static class ScrollMapBuilder
         RedlineSideBySideProjection result,
         SideGeometry left,
         SideGeometry right,
-        ComparisonData data)
+        Ideal.ComparisonData data)
     {
         // Match and inline sub-match operations are left out; a token is kept when either side of
         // a change or move part names it, and null ids are dropped.
@@ -33,7 +33,7 @@ internal static class ScrollMapBuilder
 
         // The copy carries only the tokens of changes and moves, so unchanged text never becomes a
         // highlight region.
-        var filtered = new ComparisonData();
+        var filtered = new Ideal.ComparisonData();
         filtered.DocumentTokens.Original.AddRange(
             data.DocumentTokens.Original.Where(t => involvedIds.Contains(t.Id)));
         filtered.DocumentTokens.Modified.AddRange(
@@ -45,7 +45,7 @@ internal static class ScrollMapBuilder
         RedlineSideBySideProjection result,
         SideGeometry left,
         SideGeometry right,
-        ComparisonData data)
+        Ideal.ComparisonData data)
     {
         // Only groups that record a containing paragraph on both sides get an anchor.
         var equalRegions = result.Groups.Values

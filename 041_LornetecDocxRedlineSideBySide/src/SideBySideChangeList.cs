@@ -1,3 +1,4 @@
+using Ideal = Lornetec.ComparisonData.Converters.Ideal;
 using Lornetec.ComparisonData.Converters.Ideal;
 using Lornetec.PDF.Compare.ScrollAlignment;
 
@@ -11,4 +12,4 @@ namespace Lornetec.Docx.RedlineSideBySide;
 /// (<c>o:</c>) or modified (<c>m:</c>) page tokens independently.
 /// </para>
 /// </summary>
-public sealed record SideBySideChangeList(ComparisonData Data, ScrollMap ScrollMap);
+public sealed record SideBySideChangeList(Ideal.ComparisonData Data, ScrollMap ScrollMap);

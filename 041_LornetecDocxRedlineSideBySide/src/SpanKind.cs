@@ -11,4 +11,14 @@ internal enum SpanKind
     MoveFrom = 3,
     MoveTo = 4,
     Restyle = 5,
+
+    /// <summary>
+    /// An atom that belongs to no change; numbering never picks it as a candidate.
+    /// </summary>
+    None = 6,
+
+    /// <summary>
+    /// A slice of text under one or more comment anchors, shaded only to measure comment geometry.
+    /// </summary>
+    Column = 7,
 }

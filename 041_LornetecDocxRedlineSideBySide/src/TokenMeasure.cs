@@ -6,6 +6,7 @@ using Lornetec.Docx.ChangeList.Models.Primitives;
 using Lornetec.Docx.ChangeList.Provenance;
 using Lornetec.Utilities.NetStandard.Collections;
 using IdealRectangle = Lornetec.ComparisonData.Converters.Ideal.Rectangle;
+using Region = Lornetec.ComparisonData.Converters.Ideal.Region;
 
 namespace Lornetec.Docx.RedlineSideBySide;
 
@@ -149,11 +150,11 @@ internal sealed class TokenMeasure
         var geometry = side == Side.Left ? _left : _right;
         // Only sources that cover the token both ways are measured here; before or after sources
         // feed AnchorRegions instead.
-        var sources = Sources(key).Where(s => s.Point == TokenSourcePoint.Both).ToArray();
+        var sources = Sources(key).Where(s => s.Point == TokenSourcePoint.None).ToArray();
         var direct = sources.Where(s => s.Kind == TokenSourceKind.Run).SelectMany(s => SpansOf(s.Id, side))
             .Concat(sources.Where(s => s.Kind == TokenSourceKind.ParagraphMark)
                 .SelectMany(s => (IEnumerable<SpanGeometry>?)_spansByOrigin.GetValueOrDefault((side, ProjectedSpan.NumberOrigin(s.Id))) ?? Enumerable.Empty<SpanGeometry>()));
-        var spans = sources.Where(s => s.Kind == TokenSourceKind.Paragraph)
+        var spans = sources.Where(s => s.Kind == TokenSourceKind.ParagraphMark)
             .Select(s => _result.RevisionParagraphs.GetValueOrDefault(s.Id))
             .Select(p => side == Side.Left ? p.Item1 : p.Item2)
             .OfType<string>().Distinct()
@@ -219,7 +220,7 @@ internal sealed class TokenMeasure
         if (markGroup is not null)
             return ViewRegions.MarkAt(geometry, side == Side.Left ? markGroup.LeftParaId : markGroup.RightParaId, markGroup);
         // The end-of-deleted-block ¶: a deleted block ending mid-document.
-        var modID = Sources(tokenId).Where(s => s.Kind == TokenSourceKind.Paragraph)
+        var modID = Sources(tokenId).Where(s => s.Kind == TokenSourceKind.ParagraphMark)
             .Select(s => _result.RevisionParagraphs.GetValueOrDefault(s.Id)).Select(p => side == Side.Left ? p.Item1 : p.Item2)
             .FirstOrDefault(p => p is not null);
         // With no revised paragraph on this side, the band lookup gets null and the token may get
@@ -279,7 +280,7 @@ internal sealed class TokenMeasure
     /// <summary>A view-only token's anchor: a thin bar at the leading or trailing edge of its run.</summary>
     private List<Region> AnchorRegions(string key, Side side)
     {
-        var source = Sources(key).FirstOrDefault(s => s.Point != TokenSourcePoint.Both && s.Kind == TokenSourceKind.Run);
+        var source = Sources(key).FirstOrDefault(s => s.Point != TokenSourcePoint.None && s.Kind == TokenSourceKind.Run);
         var spans = source is null ? null : _spansByOrigin.GetValueOrDefault((side, source.Id));
         if (spans is null || spans.Count == 0) return new List<Region>();
         // Only a source that sits before or after its run (not both ways) gets an anchor; with no

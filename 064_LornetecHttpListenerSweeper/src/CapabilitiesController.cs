@@ -56,7 +56,7 @@ namespace Lornetec.HttpListener.Sweeper
             // Only Word, Excel and PowerPoint formats are listed for tracked-changes detection, a
             // subset of supportedFormats.
             var subDetectionExts = Lornetec.Sweeper.Engine.SupportedFormats.All
-                .Where(ext => FileExtensionExtensions.IsWordDocument(ext) || FileExtensionExtensions.IsExcelWorkbook(ext) || FileExtensionExtensions.IsPowerPointPresentation(ext))
+                .Where(ext => FileTypeExtensions.IsWordDocument(ext) || FileTypeExtensions.IsExcelWorkbook(ext) || FileTypeExtensions.IsPowerPointPresentation(ext))
                 .Select(ext => ext.ToString().ToLowerInvariant().TrimStart('.'))
                 .Select(s => s)
                 .OrderBy(s => s, System.StringComparer.Ordinal)

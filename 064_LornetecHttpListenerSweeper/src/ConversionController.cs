@@ -30,7 +30,7 @@ namespace Lornetec.HttpListener.Sweeper
             // settings, not the client's original text.
             string bodyJson = JsonConvert.SerializeObject(request);
             // streamResponse passes the downstream response through instead of buffering it.
-            return await ForwardRequest("CONVERT_TO_PDF", bodyJson, streamResponse: true, cancellationToken);
+            return await ForwardRequest("CONVERT_TO_PDF", bodyJson, retryOnTransportError: false, cancellationToken);
         }
     }
 }

@@ -46,7 +46,7 @@ public class DmsExportController : SweeperControllerBase
         return await ForwardRequest(
                 "DMS_EXPORT",
                 Newtonsoft.Json.JsonConvert.SerializeObject(request),
-                wrapAsJsonWithMeta: false,
+                retryOnTransportError: false,
                 cancellationToken)
             .ConfigureAwait(false);
     }

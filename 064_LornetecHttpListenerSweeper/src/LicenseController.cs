@@ -1,4 +1,6 @@
-using Lornetec.Licensing.Activation.Activator;
+extern alias activation;
+
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Sweeper.Types;
 using Lornetec.Sweeper.Types.Transport;
 using Microsoft.AspNetCore.Mvc;
@@ -45,7 +47,7 @@ public class LicenseController : ControllerBase
         {
             ActivationResponse? response = await activator.Activate(
                 productKey,
-                Lornetec.Licensing.Activation.ProductKeys.ProductKeyOrigin.cliArg
+                activation::Lornetec.Licensing.Activation.ProductKeys.ProductKeyOrigin.Manual
             ).ConfigureAwait(false);
 
             // A null response is reported as a plain failure rather than an exception.

@@ -17,7 +17,7 @@ internal sealed class RegistryImanageEndpointProvider : IImanageEndpointProvider
     private static readonly StringSetting ServerUrlSetting = Namespace.LoadString(
         "ServerUrl",
         "https://cloudimanage.com",
-        TierScope.ByMachine,
+        TierScope.AdminManaged,
         false);
 
     /// <summary>

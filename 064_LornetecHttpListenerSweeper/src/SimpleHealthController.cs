@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 using Microsoft.AspNetCore.Mvc;
-using Lornetec.Licensing.Activation;
-using Lornetec.Licensing;
 using Microsoft.AspNetCore.Http;
 
 namespace Lornetec.HttpListener.Sweeper;

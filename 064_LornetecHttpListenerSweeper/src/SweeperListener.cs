@@ -6,6 +6,7 @@ using Lornetec.HttpListener.Common;
 using Lornetec.Sweeper.Types;
 using Lornetec.Sweeper.Types.Storage;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;

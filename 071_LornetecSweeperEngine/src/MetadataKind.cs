@@ -135,5 +135,13 @@ public enum MetadataKind
     /// <summary>
     /// This is the last member. Appending after it keeps existing integer values stable.
     /// </summary>
-    CreateDocumentData
+    CreateDocumentData,
+
+    // Named by 131's built-in profiles (preserve named regions / tables) and by its profile store,
+    // where DocumentProperties is split into DocumentPropertiesFilename and DocumentPropertiesUserName.
+    NamedRegions,
+    TableData,
+    DocumentProperties,
+    DocumentPropertiesFilename,
+    DocumentPropertiesUserName
 }

@@ -37,7 +37,7 @@ public class TextOnlyDocxComparer
         // caller cannot re-enable headers, tables or images.
         var compareConfig = (docxCompareConfigOverwrite ?? new DocxCompareConfig()) with
         {
-            DocxCompareCompatibilityMode = DocxCompareCompatibilityMode.LatestMicrosoftWord,
+            DocxCompareCompatibilityMode = DocxCompareCompatibilityMode.Latest,
             CompareHiddenText = true,
             CompareBulletsAndNumbering = false,
             CompareHeaders = false,

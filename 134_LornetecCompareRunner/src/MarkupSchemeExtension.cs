@@ -49,8 +49,10 @@ public static class MarkupSchemeExtension
         {
             HighlightColour = style.HighlightColour,
             TextColor = style.TextColor,
-            Underline = style.Underline,
-            Strikethrough = style.Strikethrough
+            // The scheme has no emphasis, and an unset underline or strikethrough means none.
+            Emphasis = TextEmphasis.None,
+            Underline = style.Underline ?? UnderlineStyle.None,
+            Strikethrough = style.Strikethrough ?? StrikethroughStyle.None
         };
     }
 }

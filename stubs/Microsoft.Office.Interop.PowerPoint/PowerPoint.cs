@@ -45,6 +45,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         string FullName { get; }
         MsoTriState ReadOnly { get; }
         MsoTriState Saved { get; set; }
+        string Password { get; set; }
+        void Merge(string Path);
         Slides Slides { get; }
         DocumentWindows Windows { get; }
         void SaveAs(string FileName, PpSaveAsFileType FileFormat = PpSaveAsFileType.ppSaveAsDefault,

@@ -20,6 +20,8 @@ namespace Microsoft.Office.Interop.Word
         FileConverters FileConverters { get; }
         Template NormalTemplate { get; }
         Window ActiveWindow { get; }
+        Document ActiveDocument { get; }
+        bool IsSandboxed { get; }
         ProtectedViewWindows ProtectedViewWindows { get; }
         void Quit([Optional] ref object SaveChanges, [Optional] ref object OriginalFormat, [Optional] ref object RouteDocument);
     }

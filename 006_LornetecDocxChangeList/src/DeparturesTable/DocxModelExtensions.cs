@@ -28,7 +28,7 @@ internal static class DocxModelExtensions
     var defaultTabCount = tabCount * DefaultTabWidth;
     return paragraph.SetStyle(
       paragraph.Style.WithProperty(
-        new Indent(left: defaultTabCount, firstLine: hanging)));
+        new Indent(null, null, null, null, Left: defaultTabCount, null, null, null, null, null, FirstLine: hanging, null)));
   }
 
   public static IEnumerable<Text> TruncateWords(this IList<Text> text, int maxWords = 6)

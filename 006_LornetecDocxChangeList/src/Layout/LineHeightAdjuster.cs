@@ -1,6 +1,7 @@
 using Lornetec.Docx.ChangeList.Models.Tokens;
 using Lornetec.PDF.Common.Primitives;
 using Lornetec.Utilities.NetStandard;
+using Lornetec.Utilities.NetStandard.Extensions;
 
 namespace Lornetec.Docx.ChangeList.Layout
 {

@@ -177,7 +177,7 @@ internal static class PageDependentFieldTransform
         {
             // Only the first region's page is used. A token without regions gets a null page
             // number.
-            t2.PageNumber = t2.Region?.Count > 0 ? t2.Region[0].PageIndex + data.PageOffset : null;
+            newToken = t2 with { PageNumber = t2.Region?.Count > 0 ? t2.Region[0].PageIndex + data.PageOffset : null };
         }
 
         return newToken;

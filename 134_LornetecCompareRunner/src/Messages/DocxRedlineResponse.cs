@@ -28,12 +28,12 @@ namespace Lornetec.CompareRunner.Messages
             string requestId,
             ContextId requestContextId) : base(requestId, requestContextId)
         {
-            RevisedLineStatus = RevisedLineStatus.Deleted;
+            RevisedLineStatus = RevisedLineStatus.NotApplicable;
         }
 
         public DocxRedlineResponse(DocxRedlineRequest request) : base(request)
         {
-            RevisedLineStatus = RevisedLineStatus.Deleted;
+            RevisedLineStatus = RevisedLineStatus.NotApplicable;
         }
         
         /// <summary>
@@ -42,7 +42,7 @@ namespace Lornetec.CompareRunner.Messages
         /// </summary>
         public DocxRedlineResponse(DocxRedlineFromBaseRequest request) : base(request)
         {
-            RevisedLineStatus = RevisedLineStatus.Deleted;
+            RevisedLineStatus = RevisedLineStatus.NotApplicable;
             RedlineBaseFilePath = request.DocxRedlineBase;
         }
 

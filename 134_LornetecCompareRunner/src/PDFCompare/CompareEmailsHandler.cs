@@ -12,9 +12,9 @@ public class CompareEmailsHandler
     private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod()?.DeclaringType);
 
     private readonly DocxComparer _docxComparer;
-    private readonly SessionTempFileFactory _tempFileFactory;
+    private readonly ITempFileFactory _tempFileFactory;
 
-    public CompareEmailsHandler(DocxComparer docxComparer, SessionTempFileFactory tempFileFactory)
+    public CompareEmailsHandler(DocxComparer docxComparer, ITempFileFactory tempFileFactory)
     {
         _docxComparer = docxComparer;
         _tempFileFactory = tempFileFactory;

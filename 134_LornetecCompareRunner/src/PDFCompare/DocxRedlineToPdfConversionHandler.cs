@@ -59,7 +59,7 @@ public class DocxRedlineToPdfConversionHandler {
 				new Lornetec.Docx.Redline.Pdf.DocxRedlinePdfOptions {
 					RedlineSettings = request.RedlineSettings,
 					ShowComments = request.ShowComments,
-					HiddenTextOptions = request.ShowHiddenText ? Lornetec.Docx.Redline.Pdf.HiddenTextOptions.Show : Lornetec.Docx.Redline.Pdf.HiddenTextOptions.Hide,
+					HiddenTextOptions = request.ShowHiddenText ? Lornetec.Docx.Redline.Pdf.HiddenTextOptions.ShowStyled : Lornetec.Docx.Redline.Pdf.HiddenTextOptions.Ignore,
 					PageCount = request.PageCount
 				},
 				cancellationToken
@@ -108,7 +108,7 @@ public class DocxRedlineToPdfConversionHandler {
 	static bool ShouldDrawRevisionLines( Lornetec.CompareRunner.Messages.DocxRedlineToPdfRequest request ) {
 		return request.ChangeListPath is not null &&
 			   request.RedlineSettings is not null &&
-			   request.RedlineSettings.RevisedLine.Mark is not Lornetec.Docx.Common.Settings.RevisedLineData.MarkType.None;
+			   request.RedlineSettings.RevisedLine.Mark is not Lornetec.Docx.Common.Settings.WordMarkupRevisedLineMark.None;
 	}
 }
 

@@ -12,6 +12,13 @@ namespace Lornetec.CompareRunner.PDFCompare
         private readonly FileExtension? from;
         private readonly FileExtension? to;
 
+        public InvalidConversionException(FileExtension? from, FileExtension? to)
+            : base($"Cannot convert from {from?.ToString() ?? "unknown"} to {to?.ToString() ?? "unknown"}.")
+        {
+            this.from = from;
+            this.to = to;
+        }
+
         public FileExtension? From => from;
         public FileExtension? To => to;
     }

@@ -269,6 +269,7 @@ namespace Lornetec.CompareRunner.PDFCompare
                 typeof(MergeDocumentsRequest),
                 typeof(DocxCompareRequest),
                 typeof(DocxTextOnlyCompareRequest),
+                typeof(CompareEmailsRequest),
                 typeof(DocxRedlineRequest),
                 typeof(DocxRedlineBaseRequest),
                 typeof(DocxRedlineFromBaseRequest),

@@ -365,7 +365,7 @@ public static class TimelineDeparturesAligner
                         return new MissingColumn(i, MissingColumnReason.NotYetAdded, firstPresent);
                     if (i > lastPresent)
                         return new MissingColumn(i, MissingColumnReason.Removed, lastPresent);
-                    return new MissingColumn(i, MissingColumnReason.Unknown);
+                    return new MissingColumn(i, MissingColumnReason.Absent);
                 }).ToList();
 
             rows.Add(new AlignedDepartureEntryRow(

@@ -38,7 +38,7 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Rendering
 				.Select((column, i) => new CombinedDeparturesColumnDto(
 					Index: column.Index,
 					Header: column.Header.ToString(),
-					Date: ColumnDate(mode, leftFileDisplayName, columns, i)))
+					LeftHeader: ColumnDate(mode, leftFileDisplayName, columns, i)))
 				.ToList();
 
 			// Rows pair by position: xlsxRows[i] must match semanticRows[i], and xlsxRows must
@@ -89,12 +89,12 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Rendering
 				.ToList();
 
 			return new CombinedDeparturesRowDto(
-				Para: semanticRow.OriginalParagraphIndex,
-				Section: xlsxRow.SectionReferenceText,
+				OriginalParagraphIndex: semanticRow.OriginalParagraphIndex,
+				Reference: xlsxRow.SectionReferenceText,
 				Cells: cells,
-				Missing: missing,
+				MissingColumns: missing,
 				RowKey: semanticRow.RowKey,
-				Title: ClauseTitleSuggester.Suggest(semanticRow));
+				SuggestedTitle: ClauseTitleSuggester.Suggest(semanticRow));
 		}
 
 		private static string MissingReasonString(MissingColumnReason reason)
@@ -124,7 +124,7 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Rendering
 					.Select(run => new CombinedDeparturesSegmentDto(
 						Text: run.Text,
 						Bold: run.IsBold,
-						Strike: run.IsStrikethrough,
+						Strikethrough: run.IsStrikethrough,
 						Underline: run.IsUnderline,
 						Color: ColorHex(run.Color)))
 					.ToList();
@@ -136,13 +136,13 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Rendering
 			var (wordsInsertedOut, wordsDeletedOut) = hasChange ? ChangeWordCounts(entry) : (0, 0);
 
 			return new CombinedDeparturesCellDto(
-				HasChange: hasChange,
+				HasChanges: hasChange,
 				ChangeCount: changes.Count,
-				Segments: segments,
+				Preview: segments,
 				Changes: changes,
 				Page: entry.Page > 0 ? entry.Page : null,
-				WordsInserted: wordsInsertedOut,
-				WordsDeleted: wordsDeletedOut,
+				WordsAdded: wordsInsertedOut,
+				WordsRemoved: wordsDeletedOut,
 				Comments: entry.ClauseComments.Count == 0 ? null : entry.ClauseComments);
 		}
 

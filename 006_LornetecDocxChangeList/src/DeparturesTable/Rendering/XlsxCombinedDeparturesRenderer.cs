@@ -23,7 +23,7 @@ public class XlsxCombinedDeparturesRenderer
 {
     private readonly CellsActivator _cellsActivator;
     private static readonly XlsxDeparture Blank =
-        new(string.Empty, XlsxRichText.Empty, paragraphs: null, index: 0);
+        new(string.Empty, XlsxRichText.Empty, Comments: null, Page: 0);
 
     public XlsxCombinedDeparturesRenderer(CellsActivator cellsActivator)
     {
@@ -112,10 +112,9 @@ public class XlsxCombinedDeparturesRenderer
         // reference and the row's annotation text as its paragraphs, so template cells bound to
         // those columns show them.
         var emptyRow = new XlsxDeparture(
-            paragraphReference: TruncatedForCell(row.SectionReferenceText),
-            section: XlsxRichText.Empty,
-            paragraphs: XlsxRichText.Plain(CommentText(annotations, columns)),
-            index: 0);
+            SectionReferenceText: TruncatedForCell(row.SectionReferenceText),
+            Paragraphs: XlsxRichText.Plain(CommentText(annotations, columns)),
+            Page: 0);
 
         for (var c = 0; c < plan.Count; c++)
         {

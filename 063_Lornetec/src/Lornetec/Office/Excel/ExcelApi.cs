@@ -8,6 +8,8 @@ namespace Lornetec.Office.Excel
         /// </summary>
         static readonly InteropOperationMode MAIN_OPERATION_MODE = InteropOperationMode.Sequential;
 
+        public ExcelApi() : base(MAIN_OPERATION_MODE) { }
+
         internal override Lornetec.Docx.Common.IOfficeInteropConverter CreateOfficeInstance() => ExcelApplication.Create();
     }
 }

@@ -21,7 +21,7 @@ namespace Lornetec.Office.OpenDocuments
         /// Runs a COM property read and returns fallback on the listed interop failures, marking
         /// the current thread's result incomplete. Other exceptions propagate.
         /// </summary>
-        internal static T Read<T>(Func<T> read, T fallback,
+        internal static T Read<T>(Func<T> read, T fallback = default,
             [CallerArgumentExpression("read")] string operation = null)
         {
             try

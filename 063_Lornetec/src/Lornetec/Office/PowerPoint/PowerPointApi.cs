@@ -8,6 +8,10 @@ public class PowerPointApi : OfficeInteropApiBase
 {
 	private const InteropOperationMode s_operationMode = InteropOperationMode.Sequential;
 
+	public PowerPointApi() : base(s_operationMode)
+	{
+	}
+
 	/// <summary>
 	/// Starts the PowerPoint comparison between the two given files.
 	/// </summary>

@@ -60,17 +60,17 @@ namespace Lornetec.Office.Word
           return WdColorIndex.wdTurquoise;
         case TextColorPalette.BrightGreen:
           return WdColorIndex.wdBrightGreen;
-        case TextColorPalette.BrightGreen2:
+        case TextColorPalette.BrightMint:
           return WdColorIndex.wdBrightGreen;
         case TextColorPalette.Pink:
           return WdColorIndex.wdPink;
-        case TextColorPalette.Pink2:
+        case TextColorPalette.PastelIndigo:
           return WdColorIndex.wdPink;
         case TextColorPalette.Red:
           return WdColorIndex.wdRed;
         case TextColorPalette.Yellow:
           return WdColorIndex.wdYellow;
-        case TextColorPalette.Yellow2:
+        case TextColorPalette.BrightYellow:
           return WdColorIndex.wdYellow;
         case TextColorPalette.White:
           return WdColorIndex.wdWhite;
@@ -87,19 +87,19 @@ namespace Lornetec.Office.Word
         case TextColorPalette.DarkYellow:
           return WdColorIndex.wdDarkYellow;
         // Gray becomes the darker wdGray50 and Gray2 the lighter wdGray25.
-        case TextColorPalette.Gray:
+        case TextColorPalette.Gray50:
           return WdColorIndex.wdGray50;
-        case TextColorPalette.Gray2:
+        case TextColorPalette.Gray25:
           return WdColorIndex.wdGray25;
-        case TextColorPalette.Blue2:
+        case TextColorPalette.ClassicBlue:
           return WdColorIndex.wdBlue;
-        case TextColorPalette.Red2:
+        case TextColorPalette.ClassicRed:
           return WdColorIndex.wdRed;
-        case TextColorPalette.TealGreen:
+        case TextColorPalette.ClassicGreen:
           return WdColorIndex.wdBrightGreen;
-        case TextColorPalette.TurquoiseBlue:
+        case TextColorPalette.LeafGreen:
           return WdColorIndex.wdBrightGreen;
-        case TextColorPalette.LimeGreen:
+        case TextColorPalette.VintageGreen:
           return WdColorIndex.wdBrightGreen;
       }
       // Reached only for a palette value with no case above, so adding a TextColorPalette member
@@ -124,7 +124,7 @@ namespace Lornetec.Office.Word
     /// </summary>
     private static WdCellColor ToCellColor(this RedlineHighlightStyle m) {
       switch (m.HighlightColor.ToTablePaletteColor()) {
-        case TableCellColorPalette.None:
+        case TableCellColorPalette.NoHighlight:
           return WdCellColor.wdCellColorNoHighlight;
         case TableCellColorPalette.Pink:
           return WdCellColor.wdCellColorPink;
@@ -138,7 +138,7 @@ namespace Lornetec.Office.Word
           return WdCellColor.wdCellColorLightOrange;
         case TableCellColorPalette.LightGreen:
           return WdCellColor.wdCellColorLightGreen;
-        case TableCellColorPalette.LightGray:
+        case TableCellColorPalette.Grey:
           return WdCellColor.wdCellColorLightGray;
         default:
           throw new ArgumentOutOfRangeException("style", m, "");
@@ -151,7 +151,7 @@ namespace Lornetec.Office.Word
     /// </summary>
     private static WdInsertedTextMark ToInsertedTextMark(this RedlineTextStyle m) {
       switch (m.ToSimpleTextDecoration()) {
-        case SimpleTextDecoration.ColorOnly:
+        case SimpleTextDecoration.None:
           return WdInsertedTextMark.wdInsertedTextMarkColorOnly;
         case SimpleTextDecoration.Bold:
           return WdInsertedTextMark.wdInsertedTextMarkBold;
@@ -159,9 +159,9 @@ namespace Lornetec.Office.Word
           return WdInsertedTextMark.wdInsertedTextMarkItalic;
         case SimpleTextDecoration.Underline:
           return WdInsertedTextMark.wdInsertedTextMarkUnderline;
-        case SimpleTextDecoration.StrikeThrough:
+        case SimpleTextDecoration.Strikethrough:
           return WdInsertedTextMark.wdInsertedTextMarkStrikeThrough;
-        case SimpleTextDecoration.DoubleStrikeThrough:
+        case SimpleTextDecoration.DoubleStrikethrough:
           return WdInsertedTextMark.wdInsertedTextMarkDoubleStrikeThrough;
         case SimpleTextDecoration.DoubleUnderline:
           return WdInsertedTextMark.wdInsertedTextMarkDoubleUnderline;
@@ -172,7 +172,7 @@ namespace Lornetec.Office.Word
 
     private static WdDeletedTextMark ToDeletedTextMark(this RedlineTextStyle m) {
       switch (m.ToSimpleTextDecoration()) {
-        case SimpleTextDecoration.ColorOnly:
+        case SimpleTextDecoration.None:
           return WdDeletedTextMark.wdDeletedTextMarkColorOnly;
         case SimpleTextDecoration.Bold:
           return WdDeletedTextMark.wdDeletedTextMarkBold;
@@ -180,9 +180,9 @@ namespace Lornetec.Office.Word
           return WdDeletedTextMark.wdDeletedTextMarkItalic;
         case SimpleTextDecoration.Underline:
           return WdDeletedTextMark.wdDeletedTextMarkUnderline;
-        case SimpleTextDecoration.StrikeThrough:
+        case SimpleTextDecoration.Strikethrough:
           return WdDeletedTextMark.wdDeletedTextMarkStrikeThrough;
-        case SimpleTextDecoration.DoubleStrikeThrough:
+        case SimpleTextDecoration.DoubleStrikethrough:
           return WdDeletedTextMark.wdDeletedTextMarkDoubleStrikeThrough;
         case SimpleTextDecoration.DoubleUnderline:
           return WdDeletedTextMark.wdDeletedTextMarkDoubleUnderline;
@@ -199,15 +199,15 @@ namespace Lornetec.Office.Word
       switch (m.ToSimpleTextDecoration()) {
         case SimpleTextDecoration.Bold:
           return WdMoveFromTextMark.wdMoveFromTextMarkBold;
-        case SimpleTextDecoration.ColorOnly:
+        case SimpleTextDecoration.None:
           return WdMoveFromTextMark.wdMoveFromTextMarkColorOnly;
-        case SimpleTextDecoration.DoubleStrikeThrough:
+        case SimpleTextDecoration.DoubleStrikethrough:
           return WdMoveFromTextMark.wdMoveFromTextMarkDoubleStrikeThrough;
         case SimpleTextDecoration.DoubleUnderline:
           return WdMoveFromTextMark.wdMoveFromTextMarkDoubleUnderline;
         case SimpleTextDecoration.Italic:
           return WdMoveFromTextMark.wdMoveFromTextMarkItalic;
-        case SimpleTextDecoration.StrikeThrough:
+        case SimpleTextDecoration.Strikethrough:
           return WdMoveFromTextMark.wdMoveFromTextMarkStrikeThrough;
         case SimpleTextDecoration.Underline:
           return WdMoveFromTextMark.wdMoveFromTextMarkUnderline;
@@ -220,15 +220,15 @@ namespace Lornetec.Office.Word
       switch (m.ToSimpleTextDecoration()) {
         case SimpleTextDecoration.Bold:
           return WdMoveToTextMark.wdMoveToTextMarkBold;
-        case SimpleTextDecoration.ColorOnly:
+        case SimpleTextDecoration.None:
           return WdMoveToTextMark.wdMoveToTextMarkColorOnly;
-        case SimpleTextDecoration.DoubleStrikeThrough:
+        case SimpleTextDecoration.DoubleStrikethrough:
           return WdMoveToTextMark.wdMoveToTextMarkDoubleStrikeThrough;
         case SimpleTextDecoration.DoubleUnderline:
           return WdMoveToTextMark.wdMoveToTextMarkDoubleUnderline;
         case SimpleTextDecoration.Italic:
           return WdMoveToTextMark.wdMoveToTextMarkItalic;
-        case SimpleTextDecoration.StrikeThrough:
+        case SimpleTextDecoration.Strikethrough:
           return WdMoveToTextMark.wdMoveToTextMarkStrikeThrough;
         case SimpleTextDecoration.Underline:
           return WdMoveToTextMark.wdMoveToTextMarkUnderline;

@@ -4,6 +4,7 @@ using Lornetec.Ioc;
 using Lornetec.Office.InstallationInfo;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Utilities.NetStandard.Files;
 using log4net;
 using System.Threading;
 
@@ -20,6 +21,18 @@ namespace Lornetec.Office.Word
     private readonly IOfficeInstallationFinder _officeInstallationFinder;
 
     private WordInteropInstancePolicy WordInteropInstancePolicy { get; set; }
+
+    /// <summary>
+    /// A single shared Word instance runs operations one at a time; separate instances run in parallel.
+    /// </summary>
+    public WordApi(WordInteropPolicy interopPolicy, IOfficeInstallationFinder officeInstallationFinder)
+      : base(interopPolicy.InstancePolicy == WordInteropInstancePolicy.SingleInstance
+          ? InteropOperationMode.Sequential
+          : InteropOperationMode.Parallel)
+    {
+      WordInteropInstancePolicy = interopPolicy.InstancePolicy;
+      _officeInstallationFinder = officeInstallationFinder;
+    }
 
     /// <summary>
     /// Checked before any Word instance is created, so a missing installation fails with

@@ -68,8 +68,8 @@ internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase
                 typeof(WordException),
             },
             action: () => new WordApplication(GetApplication(instancePolicy), instancePolicy),
-            numberOfTries: 1,
-            sleepInBetweenMilliseconds: 500);
+            maxRetries: 1,
+            delay: 500);
 
     private static Application GetApplication(WordInteropInstancePolicy instancePolicy)
     {
@@ -437,10 +437,10 @@ internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase
                 {
                     // A legacy DOC is first saved as a DOCX next to the source before export. Any
                     // existing file with that name is overwritten.
-                    if (originalPath.IsDoc())
+                    if (((FilePath)originalPath).Extension == FileExtension.Doc)
                     {
                         s_log.Debug("Converting DOC to DOCX");
-                        document.SaveAs(FileName: originalPath.WithExtension("docx"),
+                        document.SaveAs(FileName: (string)((FilePath)originalPath).WithExtension(FileExtension.Docx),
                             FileFormat: WdSaveFormat.wdFormatDocumentDefault);
                     }
 
@@ -601,8 +601,8 @@ internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase
                 HandleComExceptions(action);
                 return true;
             },
-            numberOfTries: 1,
-            sleepInBetweenMilliseconds: 500,
+            maxRetries: 1,
+            delay: 500,
             () => RestartWord());
 
     private static void HandleComExceptions(Action action)
@@ -681,7 +681,7 @@ internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase
         var overriddenSettings = WordApplicationSettings.NoAlertsOrUpdates();
         // The body is empty on purpose: constructing and disposing the override is the whole
         // probe.
-        using (new WordApplicationSettingsOverride(this, overriddenSettings, throwExceptionOnSetErrors: true))
+        using (new WordApplicationSettingsOverride(this, overriddenSettings, failOnErrors: true))
         {
         }
     }

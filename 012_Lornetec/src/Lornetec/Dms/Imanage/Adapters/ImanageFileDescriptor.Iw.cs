@@ -21,13 +21,6 @@ public partial record ImanageFileDescriptor
         return FromRestDocument(profile.DocumentID, profile.DocumentLibrary, documentNumber, Extensions.GetVersionNo(profile));
     }
 
-    /// <summary>
-    /// A document in the user's personal (My Documents) workspace rather than a shared library
-    /// workspace; its library id names the personal space.
-    /// </summary>
-    internal bool IsPersonalWorkspace =>
-        Library?.StartsWith("Personal", System.StringComparison.OrdinalIgnoreCase) == true;
-
     internal static IReadOnlyList<ImanageFileDescriptor> FromIwDocumentProfiles(IEnumerable<IWDocumentProfile> profiles) =>
         profiles.Select(FromIwDocumentProfile).ToList();
 }

@@ -4,6 +4,6 @@ namespace Lornetec.Dms.Imanage.Auth {
     /// </summary>
     public interface IImanageAuthBrowser {
         // Runs the browser-based OAuth flow and returns (authorizationCode, redirectUri, codeVerifier)
-        (string authCode, string redirectUri, string codeVerifier) Run(string endpointUrl, string clientId);
+        (string code, string codeVerifier, string redirectUri) Run(string endpointUrl, string clientId);
     }
 }

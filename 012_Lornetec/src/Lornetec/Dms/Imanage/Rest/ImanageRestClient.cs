@@ -352,7 +352,7 @@ namespace Lornetec.Dms.Imanage.Rest
             var response = await SearchMetadataAsync(accessToken, endpointUrl, library, "name", searchTerm, limit, failFast: false, ct: ct);
 
             ImanageResponse<SearchResult[]> final = response.IsOk
-                ? ImanageResponse.Success(response.Value?.Select(r => new SearchResult(r.Item1, r.Item2)).ToArray())
+                ? ImanageResponse.Success(response.Value?.Select(r => new SearchResult { Name = r.Item1, Id = r.Item2 }).ToArray())
                 : ImanageResponse.Error<SearchResult[]>(response.Message, response.ErrorCode, response.Exception);
 
             final.InsufficientScope = response.InsufficientScope;
@@ -431,11 +431,9 @@ namespace Lornetec.Dms.Imanage.Rest
                         (JToken.Parse(json)["data"] as JObject)?["results"] as JArray ??
                         [];
 
-                    return new WorkspaceChanges
-                    {
-                        Workspaces = results.OfType<JObject>().Select(ImanageWorkspaceInfo.Parse).ToArray(),
-                        ReachedApiCap = results.Count >= limit
-                    };
+                    return new WorkspaceChanges(
+                        Workspaces: results.OfType<JObject>().Select(ImanageWorkspaceInfo.Parse).ToArray(),
+                        Overflow: results.Count >= limit);
                 });
         }
 
@@ -515,7 +513,7 @@ namespace Lornetec.Dms.Imanage.Rest
                         map[entry.Name] = value;
                     }
 
-                    return map;
+                    return (IReadOnlyDictionary<string, string>)map;
                 });
         }
 

@@ -9,7 +9,6 @@ using Lornetec.Docx.ChangeList.Models.Primitives;
 using Lornetec.Pptx.ChangeList.Events;
 using Lornetec.Utilities.NetStandard.Extensions;
 
-using SerializationExtensions = Lornetec.Utilities.NetStandard.Extensions.SerializationExtensions;
 
 namespace Lornetec.Pptx.ChangeList.DTO;
 
@@ -75,7 +74,7 @@ internal class ChangeListDtoBuilder
     void Process(PresentationEvent evt)
     {
         var tokenId = MakeToken(contentType: evt.ToContentType(), regions: evt.ToRegions(), text: null, font: null);
-        var operation = new OperationDto(type: evt.Change.ToOperationType(), slide: "")
+        var operation = new OperationDto(Type: evt.Change.ToOperationType(), Author: "")
         {
             TokenId = tokenId
         };
@@ -84,7 +83,7 @@ internal class ChangeListDtoBuilder
 
     void Process(SlideId slide, SlideEvent evt)
     {
-        var operation = new OperationDto(type: evt.Change.ToOperationType(), slide: "")
+        var operation = new OperationDto(Type: evt.Change.ToOperationType(), Author: "")
         {
             TokenId = MakeTokenId(slide: slide, evt: evt),
             DeletionTokenId = MakeDeletionTokenId(slide: slide, evt: evt),
@@ -103,9 +102,9 @@ internal class ChangeListDtoBuilder
         var id = MakeTokenId(slide: slide, evt: evt);
         var moveName = GetFullId(evt);
                 
-        var op = new OperationDto(type: evtType, slide: "") { TokenId = id, MoveName = moveName };
+        var op = new OperationDto(Type: evtType, Author: "") { TokenId = id, MoveName = moveName };
             
-        var move = new OperationDto(type: evtType, slide: "") { MoveName = moveName, SubOperations = [op] };
+        var move = new OperationDto(Type: evtType, Author: "") { MoveName = moveName, SubOperations = [op] };
             
         operations.Add(move);
     }
@@ -123,7 +122,7 @@ internal class ChangeListDtoBuilder
             foreach (var textOp in paragraph.Content)
             {
                 var tokenId = MakeToken(contentType: ContentType.Text, regions: null, text: textOp.Text, font: null);
-                yield return new OperationDto(type: textOp.Change.ToOperationType(), slide: "")
+                yield return new OperationDto(Type: textOp.Change.ToOperationType(), Author: "")
                 {
                     TokenId = tokenId
                 };
@@ -141,7 +140,7 @@ internal class ChangeListDtoBuilder
     OperationDto RevisionOp(EditEvent.Revision paragraphMarkerChange)
     {
         var type = paragraphMarkerChange.ToOperationType();
-        return new OperationDto(type: type, slide: "")
+        return new OperationDto(Type: type, Author: "")
         {
             TokenId = MakeToken(contentType: ContentType.Break, regions: null, text: null, font: null)
         };
@@ -181,8 +180,8 @@ internal class ChangeListDtoBuilder
     static string GetFullId(SlideEvent.MoveEvent evt)
         => evt switch
         {
-            SlideEvent.ShapeMoveFrom from => "mov" + SerializationExtensions.IntToShortHexString(from.MoveId),
-            SlideEvent.ShapeMoveTo to => "mov" + SerializationExtensions.IntToShortHexString(to.MoveId),
+            SlideEvent.ShapeMoveFrom from => "mov" + from.MoveId.IntToShortHexString(),
+            SlideEvent.ShapeMoveTo to => "mov" + to.MoveId.IntToShortHexString(),
             _ => null
         };
     
@@ -242,7 +241,7 @@ internal class ChangeListDtoBuilder
         var tokenId = MakeNextId();
         var info    = buildInfo(tokenId);
 
-        var token = new PptxTokenDto(Info: info, Regions: regions);
+        var token = new PptxTokenDto(Token: info, Regions: regions);
         documentTokens.Add(token);
         return tokenId;
     }

@@ -7,7 +7,6 @@ using System.Drawing;
 using Aspose.Slides.Export;
 using Lornetec.Docx.ChangeList.Models.Operations;
 using Lornetec.Docx.ChangeList.Models.Primitives;
-using Shape = Lornetec.Docx.ChangeList.Models.Primitives.Shape;
 using Lornetec.Utilities.NetStandard.Chars.Alphabets;
 using Region = Lornetec.Docx.ChangeList.Models.Primitives.Region;
 
@@ -30,9 +29,9 @@ namespace Lornetec.Pptx.ChangeList.DTO
                 case EditEvent.Revision.Match:
                     return OperationType.Match;
                 case EditEvent.Revision.Insert:
-                    return OperationType.Insert;
+                    return OperationType.Insertion;
                 case EditEvent.Revision.Delete:
-                    return OperationType.Delete;
+                    return OperationType.Deletion;
                 case EditEvent.Revision.Replacement:
                     return OperationType.Replacement;
                 case EditEvent.Revision.MoveFrom:

@@ -22,9 +22,17 @@ public interface Application
     /// True to disable animation help.
     ///
     /// </summary>
-    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
     [DispId(1571)]
-    void set_ShowStartupDialog([In][MarshalAs(UnmanagedType.Struct)] object pRHS);
+    bool ShowStartupDialog
+    {
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+        [DispId(1571)]
+        get;
+        [param: In]
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+        [DispId(1571)]
+        set;
+    }
 
     /// <summary>
     /// dispid 918
@@ -34,10 +42,14 @@ public interface Application
     /// <para>The equivalent method in VBA is ProtectedViewWindows property.</para>
     /// <para>Version policy: It is best to declare an object as the type returned by this method. Doing that and using the property on objects of the returned type is the best way to ensure robust, version-safe code. If that is not possible, applications or solutions that run on .NET can dynamically access properties on objects returned by this method. This is especially beneficial when the property is dependent on a specific version of the object library or where the object to be accessed does not support early binding. Finally, Add-Ins and smart tags typically need to use late binding in .NET to avoid assembly loading issues.</para>
     /// </remarks>
-    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
-    [return: MarshalAs(UnmanagedType.Interface)]
     [DispId(918)]
-    ProtectedViewWindows get_ProtectedViewWindows();
+    ProtectedViewWindows ProtectedViewWindows
+    {
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+        [DispId(918)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get;
+    }
 
     /// <summary>
     /// dispid 558
@@ -66,10 +78,14 @@ public interface Application
     /// <para>The equivalent method in VBA is Workbooks property.</para>
     /// <para>Version policy: It is best to declare an object as the type returned by this method. Doing that and using the property on objects of the returned type is the best way to ensure robust, version-safe code. If that is not possible, applications or solutions that run on .NET can dynamically access properties on objects returned by this method. This is especially beneficial when the property is dependent on a specific version of the object library or where the object to be accessed does not support early binding. Finally, Add-Ins and smart tags typically need to use late binding in .NET to avoid assembly loading issues.</para>
     /// </remarks>
-    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
     [DispId(489)]
-    [return: MarshalAs(UnmanagedType.Interface)]
-    Workbooks get_Workbooks();
+    Workbooks Workbooks
+    {
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+        [DispId(489)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get;
+    }
 
     /// <summary>
     /// dispid 557
@@ -113,4 +129,31 @@ public interface Application
         [DispId(181)]
         set;
     }
+
+    // Members read and set by Lornetec.Office.Excel (settings for a hidden automation instance,
+    // the open workbooks and the owning window); declared as the Excel object model names them.
+
+    /// <summary>Whether Excel asks before overwriting non-blank cells during a drag-and-drop edit.</summary>
+    bool AlertBeforeOverwriting { get; set; }
+
+    /// <summary>Whether events (and so workbook macros) fire.</summary>
+    bool EnableEvents { get; set; }
+
+    /// <summary>True when this instance only hosts Protected View windows.</summary>
+    bool IsSandboxed { get; }
+
+    /// <summary>The top-level window handle of the Excel instance.</summary>
+    int Hwnd { get; }
+
+    /// <summary>The Excel version number, for example "16.0".</summary>
+    string Version { get; }
+
+    /// <summary>The workbook in the active window; null when there is none.</summary>
+    Workbook ActiveWorkbook { get; }
+
+    /// <summary>The active Protected View window; null when there is none.</summary>
+    ProtectedViewWindow ActiveProtectedViewWindow { get; }
+
+    /// <summary>Quits Excel.</summary>
+    void Quit();
 }

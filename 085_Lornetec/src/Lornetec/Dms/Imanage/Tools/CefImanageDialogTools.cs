@@ -89,7 +89,7 @@ namespace Lornetec.Dms.Imanage.Tools
     /// Shows the native iManage Documents picker in folder-only mode and returns
     /// the selected folder name and id.
     /// </summary>
-    public ImanageResponse<(string FolderName, string FolderId)> PickFolder(
+    public ImanageResponse<(string libraryId, string folderId)> PickFolder(
       ImanageRestClient restClient,
       string accessToken,
       string endpointUrl,

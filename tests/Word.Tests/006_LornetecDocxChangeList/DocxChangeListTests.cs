@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using Lornetec.Docx.ChangeList;
+using Lornetec.Docx.ChangeList.Json.DTO;
+using Lornetec.Docx.ChangeList.Layout;
+using Lornetec.Docx.ChangeList.Models.Operations;
+using Lornetec.Docx.Common.Settings;
+using Lornetec.Docx.Model;
+using Lornetec.Utilities.NetStandard.Files;
+using Xunit;
+using W = DocumentFormat.OpenXml.Wordprocessing;
+
+namespace Lornetec.Word.Tests;
+
+public class DocxChangeListTests : IDisposable
+{
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "changelist-tests-" + Guid.NewGuid().ToString("N"));
+
+    public DocxChangeListTests() => System.IO.Directory.CreateDirectory(this.dir);
+
+    public void Dispose() => System.IO.Directory.Delete(this.dir, true);
+
+    /// <summary>Paragraphs of runs; a run written "+x" is a tracked insertion, "-x" a tracked deletion.</summary>
+    private string BuildTrackedDocx(params string[][] paragraphs)
+    {
+        string path = Path.Combine(this.dir, "tracked.docx");
+        using var doc = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document);
+        var main = doc.AddMainDocumentPart();
+        main.AddNewPart<DocumentSettingsPart>().Settings = new W.Settings();
+        var body = new W.Body();
+        int id = 1;
+        foreach (string[] runs in paragraphs)
+        {
+            var paragraph = new W.Paragraph();
+            foreach (string run in runs)
+            {
+                string text = run.Substring(1);
+                paragraph.AppendChild<DocumentFormat.OpenXml.OpenXmlElement>(run[0] switch
+                {
+                    '+' => new W.InsertedRun(new W.Run(new W.Text(text) { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve }))
+                        { Id = (id++).ToString(), Author = "Ann", Date = new DateTime(2024, 1, 1) },
+                    '-' => new W.DeletedRun(new W.Run(new W.DeletedText(text) { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve }))
+                        { Id = (id++).ToString(), Author = "Bob", Date = new DateTime(2024, 1, 1) },
+                    _ => new W.Run(new W.Text(text) { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve }),
+                });
+            }
+
+            body.AppendChild(paragraph);
+        }
+
+        main.Document = new W.Document(body);
+        return path;
+    }
+
+    private static (ChangeListData Data, Lornetec.Docx.ChangeList.Models.ClausesData? Clauses) Build(string path)
+    {
+        using var model = DocxModel.Open(new FilePath(path));
+        // No rendered layout: the change list is built on one page, so no PDF renderer is needed.
+        var builder = new DocxComparisonDataBuilder(new Lazy<LayoutExtractor>(() => throw new InvalidOperationException("layout not expected")));
+        return builder.Build(model, RedlineSettings.Default, layout: ChangeListLayout.None);
+    }
+
+    private static string TokenText(ChangeListData data, string? tokenId) =>
+        data.DocumentTokens.Single(t => t.Token.Id == tokenId).Token.Text;
+
+    [Fact]
+    public void ChangeListHasAnInsertionAndADeletionWithTheirText()
+    {
+        var (data, _) = Build(this.BuildTrackedDocx(new[] { " Kept ", "+Added", "-Removed" }));
+
+        var operations = data.Operations.Select(o => o.Operation).ToList();
+        var insertion = operations.Single(o => o.Type == OperationType.Insertion);
+        var deletion = operations.Single(o => o.Type == OperationType.Deletion);
+
+        Assert.Equal("Added", TokenText(data, insertion.TokenId));
+        Assert.Equal("Removed", TokenText(data, deletion.TokenId));
+        Assert.Equal("Ann", insertion.Author);
+        Assert.Equal("Bob", deletion.Author);
+        Assert.All(data.Operations, o => Assert.Equal(PartType.Main, o.Part.PartType));
+    }
+
+    [Fact]
+    public void UnrevisedDocumentHasNoChanges()
+    {
+        var (data, _) = Build(this.BuildTrackedDocx(new[] { " Nothing changed here." }));
+
+        Assert.DoesNotContain(data.Operations, o => o.Operation.Type is OperationType.Insertion or OperationType.Deletion);
+        Assert.Contains(data.DocumentTokens, t => t.Token.Text == "Nothing changed here.");
+    }
+
+    [Fact]
+    public void ClausesMarkOnlyTheChangedParagraph()
+    {
+        var (_, clauses) = Build(this.BuildTrackedDocx(
+            new[] { " First clause stays." },
+            new[] { " Second clause ", "+gains words", "." }));
+
+        Assert.NotNull(clauses);
+        Assert.Equal(new[] { false, true }, clauses!.Clauses.Select(c => c.HasChanges).ToArray());
+    }
+}
