@@ -197,9 +197,9 @@ internal sealed class DocxRevisionGeometryExtractor
         _converter.ConvertFileToPdf(
             docxPath,
             pdfPath,
-            settings: null,
+            redlineSettings: null,
             showComments: showComments,
-            timeoutExit: 0,
+            pagesCount: 0,
             cancellationToken: cancellationToken,
             commentDisplayHint: PdfCommentDisplayHint.Default
         );

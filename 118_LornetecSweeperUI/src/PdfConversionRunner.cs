@@ -9,7 +9,6 @@ using Lornetec.Sweeper.Engine.Policies;
 using Lornetec.Sweeper.Engine.Reports;
 using Lornetec.Sweeper.Types.Extensions;
 using Lornetec.Sweeper.Types.Transport;
-using Lornetec.Sweeper.UI.Logging;
 using Lornetec.Utilities.NetStandard.Files;
 
 using ILog = log4net.ILog;

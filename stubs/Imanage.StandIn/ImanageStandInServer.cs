@@ -3,6 +3,8 @@
 // identity call of Lornetec.Dms.Imanage.Auth.ImanageOAuthClient, from a local folder.
 using System.Globalization;
 using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -12,7 +14,9 @@ using Microsoft.Extensions.Logging;
 namespace Imanage.StandIn;
 
 /// <summary>
-/// An iManage Work server on http://127.0.0.1:&lt;free port&gt;. The root folder holds one folder per
+/// An iManage Work server on https://127.0.0.1:&lt;free port&gt; (the client accepts https endpoints
+/// only). Its certificate is a throwaway self-signed one for 127.0.0.1, trusted for the current user
+/// while the server runs and removed again when it stops. The root folder holds one folder per
 /// library; each library holds one folder per iManage folder id; each of those holds one folder per
 /// document number with a "name" file (the file name with extension) and one file per version
 /// number ("1", "2", ...), the highest number being the latest.
@@ -24,15 +28,18 @@ public sealed class ImanageStandInServer : IAsyncDisposable
     private readonly object gate = new();
     private int nextToken;
 
-    private ImanageStandInServer(string rootFolder, WebApplication app)
+    private readonly X509Certificate2 certificate;
+
+    private ImanageStandInServer(string rootFolder, WebApplication app, X509Certificate2 certificate)
     {
         RootFolder = rootFolder;
         this.app = app;
+        this.certificate = certificate;
     }
 
     public string RootFolder { get; }
 
-    /// <summary>The stand-in's own address, e.g. http://127.0.0.1:54321.</summary>
+    /// <summary>The stand-in's own address, e.g. https://127.0.0.1:54321.</summary>
     public Uri BaseUrl { get; private set; } = null!;
 
     /// <summary>Requests received as "METHOD path?query", in order (stand-in side, for checks).</summary>
@@ -41,11 +48,14 @@ public sealed class ImanageStandInServer : IAsyncDisposable
     public static async Task<ImanageStandInServer> StartAsync(string rootFolder)
     {
         Directory.CreateDirectory(rootFolder);
+        X509Certificate2 certificate = CreateCertificate();
+        Trust(certificate, add: true);
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
-        builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, 0));
+        builder.WebHost.UseKestrelHttpsConfiguration();
+        builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, 0, listen => listen.UseHttps(certificate)));
         var app = builder.Build();
-        var server = new ImanageStandInServer(rootFolder, app);
+        var server = new ImanageStandInServer(rootFolder, app, certificate);
 
         app.Use(async (context, next) =>
         {
@@ -71,7 +81,7 @@ public sealed class ImanageStandInServer : IAsyncDisposable
         app.MapPost("/work/api/v2/documents/{docId}/versions", server.PostVersion);
 
         await app.StartAsync().ConfigureAwait(false);
-        server.BaseUrl = new Uri(app.Urls.First());
+        server.BaseUrl = new Uri(app.Urls.First(u => u.StartsWith("https:", StringComparison.Ordinal)));
         return server;
     }
 
@@ -100,6 +110,33 @@ public sealed class ImanageStandInServer : IAsyncDisposable
     {
         await app.StopAsync().ConfigureAwait(false);
         await app.DisposeAsync().ConfigureAwait(false);
+        Trust(certificate, add: false);
+        certificate.Dispose();
+    }
+
+    private static X509Certificate2 CreateCertificate()
+    {
+        using RSA key = RSA.Create(2048);
+        var request = new CertificateRequest("CN=127.0.0.1 (iManage stand-in)", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var names = new SubjectAlternativeNameBuilder();
+        names.AddIpAddress(IPAddress.Loopback);
+        request.CertificateExtensions.Add(names.Build());
+        request.CertificateExtensions.Add(new X509BasicConstraintsExtension(false, false, 0, false));
+        request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
+        using X509Certificate2 created = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(1));
+        return X509CertificateLoader.LoadPkcs12(created.Export(X509ContentType.Pfx), null);
+    }
+
+    /// <summary>Adds the certificate to (or removes it from) the current user's trusted roots.</summary>
+    private static void Trust(X509Certificate2 certificate, bool add)
+    {
+        using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+        store.Open(OpenFlags.ReadWrite);
+        using X509Certificate2 publicPart = X509CertificateLoader.LoadCertificate(certificate.RawData);
+        if (add)
+            store.Add(publicPart);
+        else
+            store.Remove(publicPart);
     }
 
     private bool IsSignedIn(HttpRequest request)

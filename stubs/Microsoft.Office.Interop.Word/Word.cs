@@ -23,12 +23,19 @@ namespace Microsoft.Office.Interop.Word
         Document ActiveDocument { get; }
         bool IsSandboxed { get; }
         ProtectedViewWindows ProtectedViewWindows { get; }
+        Selection Selection { get; }
         void Quit([Optional] ref object SaveChanges, [Optional] ref object OriginalFormat, [Optional] ref object RouteDocument);
     }
 
     [ComImport, Guid("00020970-0000-0000-C000-000000000046")]
     public interface Application : _Application
     {
+    }
+
+    [ComImport, Guid("00020975-0000-0000-C000-000000000046")]
+    public interface Selection
+    {
+        string Text { get; set; }
     }
 
     [ComImport, Guid("0002096C-0000-0000-C000-000000000046")]

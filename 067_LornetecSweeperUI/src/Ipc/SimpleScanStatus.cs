@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using Lornetec.Utilities.NetStandard.Json;
+using Lornetec.Json;
 
 namespace Lornetec.Sweeper.UI.Ipc;
 

@@ -1,5 +1,5 @@
 using Lornetec.Office.Mip;
-using Lornetec.Sweeper.Engine.Reports.Issue;
+using static Lornetec.Sweeper.Engine.Reports.Issue;
 using Lornetec.Utilities.NetStandard.Files;
 
 namespace Lornetec.Sweeper.UI.Mip;

@@ -30,7 +30,7 @@ namespace Lornetec.Sweeper.UI.Setup
             {
                 case Scope.User:
                     return Install(InstallScope.User);
-                case Scope.Machine:
+                case Scope.System:
                     return Install(InstallScope.Machine);
             }
 
@@ -38,7 +38,7 @@ namespace Lornetec.Sweeper.UI.Setup
             {
                 case Scope.User:
                     return Uninstall(InstallScope.User);
-                case Scope.Machine:
+                case Scope.System:
                     return Uninstall(InstallScope.Machine);
             }
 

@@ -46,7 +46,7 @@ namespace Lornetec.CompareRunner.PDFCompare
          
          // Keep 2 runners warm - there are compare requests made ~8s before a compare call is
          // made so this provides minimum overhead for repeated requests
-         _availableRunnersPool = RunnerPool.Create(runnerFactory, maxConcurrentRunners, minRunners: 2);
+         _availableRunnersPool = RunnerPool.Create(runnerFactory, maxConcurrentRunners, warmSize: 2);
       }
 
       public void Reload(RunnerConfig config)

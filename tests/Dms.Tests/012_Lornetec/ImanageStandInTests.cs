@@ -14,6 +14,7 @@ using Lornetec.Dms.Imanage.Sessions;
 using Lornetec.Utilities.NetStandard.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
+using Directory = System.IO.Directory;
 
 namespace Lornetec.Dms.Tests;
 

@@ -92,7 +92,7 @@ internal sealed class NetdocsFileDownloader : INetdocsFileDownloader
             var content = await File.ReadAllBytesAsync(tempFilePath, ct).ConfigureAwait(false);
             // The whole document is held in memory; the temp file cannot be relied on after this
             // method returns.
-            return new DownloadedFile(fileName, content, ProductIdentifierHex: null, RealVersionLabel: realLabel);
+            return new DownloadedFile(fileName, content, Version: null, DisplayVersion: realLabel);
         }
         finally
         {

@@ -18,7 +18,7 @@ internal interface IImanageFileDownloader
     ///     Downloads the document / version and returns the local path + filename, or null when the
     ///     download was cancelled.
     /// </summary>
-    Task<DownloadedFile?> DownloadAsync(
+    Task<DownloadedFile> DownloadAsync(
         string library,
         long documentNumber,
         long? versionNumber,

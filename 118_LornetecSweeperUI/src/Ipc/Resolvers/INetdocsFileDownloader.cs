@@ -18,7 +18,7 @@ internal interface INetdocsFileDownloader
     ///     Downloads the document/version and returns the local path + filename, or null when the
     ///     download was cancelled.
     /// </summary>
-    Task<DownloadedFile?> DownloadAsync(
+    Task<DownloadedFile> DownloadAsync(
         string documentId,
         int? versionNumber,
         string? versionRealHint,

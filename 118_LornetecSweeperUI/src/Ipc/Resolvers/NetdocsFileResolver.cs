@@ -1,5 +1,4 @@
 using System.Globalization;
-using Lornetec.Sweeper.Types.Artifacts;
 using Lornetec.Sweeper.Types.Transport;
 using Lornetec.Utilities.NetStandard.Extensions;
 using log4net;
