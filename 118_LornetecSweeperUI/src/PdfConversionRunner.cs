@@ -67,7 +67,7 @@ namespace Lornetec.Sweeper.UI
                 {
                     Content    = "",
                     OutputPath = "",
-                    Issues     = new List<IssueDto> { IssueDto.From(new[] { request.Path }, EIssueKind.Error, e.Message) },
+                    Issues     = new List<IssueDto> { IssueDto.From(new[] { request.Path }, EIssueKind.EngineError, e.Message) },
                 };
             }
         }
@@ -111,16 +111,16 @@ namespace Lornetec.Sweeper.UI
                 Log.Warn($"Convert to PDF: stale handle {ex.Handle}");
                 journal_.Append(new ActivityRecordDto
                 {
-                    Kind    = EActivityKind.Convert,
+                    Kind    = EActivityKind.Converted,
                     Handles = new List<string> { request.Handle.ToString() },
-                    Status  = EActivityStatus.Error,
+                    Status  = EActivityStatus.Failed,
                     Reason  = "Source artefact has expired. Please re-clean and try again.",
                 });
                 return new ConvertToPdfResponse
                 {
                     Handle = ArtefactHandle.None,
                     OutputPath = "",
-                    Issues = new List<IssueDto> { IssueDto.From(Array.Empty<string>(), EIssueKind.Error,
+                    Issues = new List<IssueDto> { IssueDto.From(Array.Empty<string>(), EIssueKind.EngineError,
                         "Source artefact has expired. Please re-clean and try again.") },
                 };
             }
@@ -149,16 +149,16 @@ namespace Lornetec.Sweeper.UI
                 // The output is registered as derived from the source handle before the source is
                 // abandoned, so the result has a handle before the source is dropped.
                 var handle = artefactRegistry_.RegisterDerived(temp.FilePath, fileName, temp,
-                    request.Handle, EArtefactKind.Output);
+                    request.Handle, EArtefactKind.Converted);
 
                 journal_.Append(new ActivityRecordDto
                 {
-                    Kind           = EActivityKind.Convert,
+                    Kind           = EActivityKind.Converted,
                     Handles        = new List<string> { handle.ToString() },
                     RelatedHandles = new List<string> { request.Handle.ToString() },
                     FileName       = originalPath,
                     OutputFileName = fileName.ToString(),
-                    Status         = EActivityStatus.Succeeded,
+                    Status         = EActivityStatus.Success,
                 });
 
                 // Once the PDF is safely in the registry, drop the source handle.
@@ -176,17 +176,17 @@ namespace Lornetec.Sweeper.UI
                 Log.Error($"Convert to PDF (temp-file path) failed for {originalPath}", e);
                 journal_.Append(new ActivityRecordDto
                 {
-                    Kind     = EActivityKind.Convert,
+                    Kind     = EActivityKind.Converted,
                     Handles  = new List<string> { request.Handle.ToString() },
                     FileName = originalPath,
-                    Status   = EActivityStatus.Error,
+                    Status   = EActivityStatus.Failed,
                     Reason   = e.Message,
                 });
                 return new ConvertToPdfResponse
                 {
                     Handle     = ArtefactHandle.None,
                     OutputPath = "",
-                    Issues     = new List<IssueDto> { IssueDto.From(new[] { originalPath }, EIssueKind.Error, e.Message) },
+                    Issues     = new List<IssueDto> { IssueDto.From(new[] { originalPath }, EIssueKind.EngineError, e.Message) },
                 };
             }
         }

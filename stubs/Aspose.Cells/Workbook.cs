@@ -494,6 +494,19 @@ namespace Aspose.Cells
                 Cells.SetColumnWidth(column.Key, Math.Min(255, Math.Max(Cells.StandardWidth, longest * 1.1 + 1)));
             }
         }
+
+        /// <summary>Widens one column to fit its longest displayed text, as <see cref="AutoFitColumns"/> does for all.</summary>
+        public void AutoFitColumn(int columnIndex)
+        {
+            var cells = Cells.Store.Values.Where(c => c._value is not null && c.Column == columnIndex).ToList();
+            if (cells.Count == 0)
+            {
+                return;
+            }
+
+            var longest = cells.Max(c => c.DisplayStringValue.Split('\n').Max(l => l.Length * (c.GetStyle().Font.Size / 11d)));
+            Cells.SetColumnWidth(columnIndex, Math.Min(255, Math.Max(Cells.StandardWidth, longest * 1.1 + 1)));
+        }
     }
 
     public class Comment

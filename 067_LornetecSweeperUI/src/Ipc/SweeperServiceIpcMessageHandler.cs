@@ -159,7 +159,7 @@ internal sealed class SweeperServiceIpcMessageHandler : IIpcMessageHandler
 			{
 				Report = RefusedReports.Scan(new[]
 				{
-					IssueDto.From(new[] { request.Path }, EIssueKind.UnknownError, ex.Message),
+					IssueDto.From(new[] { request.Path }, EIssueKind.EngineError, ex.Message),
 				}),
 			};
 			return (200, Serialize(response));
@@ -313,7 +313,7 @@ internal sealed class SweeperServiceIpcMessageHandler : IIpcMessageHandler
 		try
 		{
 			var policy = this.profileStore.ResolvePolicy(target.ProfileId, request.Overrides?.FromDto());
-			var config = new Config(policy, password);
+			var config = new Engine.Policies.Config(policy, password, System.Globalization.CultureInfo.CurrentCulture, TimeZoneInfo.Local);
 
 			// The engine is created and disposed inside Task.Run for each call through Owned<>.
 			// The result stream is disposed only after it has been copied, further below.

@@ -72,9 +72,13 @@ internal sealed class MipBytesGate(MipDocumentGate documentGate, Func<MipSaveBeh
                     return new MipBytesOutcome.Refused([new IssueItem(new[] { path }.ToPath(), blocked.Issue).ToDto()]);
                 case MipGateOutcome.Decrypted decrypted:
                     byte[] plaintext;
-                    using (decrypted.Owner)
+                    try
                     {
                         plaintext = await File.ReadAllBytesAsync(decrypted.Plaintext).ConfigureAwait(false);
+                    }
+                    finally
+                    {
+                        decrypted.Owner.Delete(ignoreErrors: true);
                     }
 
                     var warning = IssueDto.From(

@@ -106,13 +106,13 @@ public sealed class MipDocumentGate(
             { Kind: MipFailureKind.AccessDenied, Cause: MipAccessDeniedException denied } =>
                 ((Failure)new MipAccessDenied(denied.Owner),
                     $"Insufficient rights (owner: {denied.Owner}, missing: {denied.MissingRight}, can view: {denied.CanView})"),
-            { Kind: MipFailureKind.SignIn } =>
+            { Kind: MipFailureKind.SignInRequired } =>
                 ((Failure)new MipSignInRequired(), "Sign-in required to decrypt"),
-            { Kind: MipFailureKind.ConsentPending } =>
+            { Kind: MipFailureKind.ConsentRequired } =>
                 ((Failure)new MipConsentRequired(), "Tenant has not consented to Azure Rights Management"),
             { Kind: MipFailureKind.Unsupported } =>
                 ((Failure)new MipUnsupported(), "The Purview SDK declined the file"),
-            { Kind: MipFailureKind.Infrastructure } =>
+            { Kind: MipFailureKind.Staging } =>
                 ((Failure)new EngineFailure($"Could not write the decrypted copy: {failed.Cause.Message}"), "Could not stage a decrypt target"),
             { Kind: MipFailureKind.Transient } =>
                 ((Failure)new MipTransient(), "Protection service unreachable"),

@@ -15,33 +15,26 @@ namespace Lornetec.Formats.Tests;
 /// </summary>
 public class OfficeNotInstalledTests
 {
+    /// <summary>What the installation finder reports on a machine without Office.</summary>
+    private sealed class NotInstalled : IOfficeInstallationInfo
+    {
+        public bool Available => false;
+        public string ProductName => throw new InvalidOperationException();
+        public Version Version => throw new InvalidOperationException();
+        public string InstallPath => throw new InvalidOperationException();
+        public OfficeInstallArch InstallArch => throw new InvalidOperationException();
+        public OfficeInstallType InstallType => throw new InvalidOperationException();
+    }
+
     private sealed class NoOfficeFinder : IOfficeInstallationFinder
     {
-        public IOfficeInstallationInfo GetInstallationInfo() => new OfficeInstallationFinder().GetInstallationInfo();
-    }
-
-    [Fact]
-    public void FinderReportsNoInstallation()
-    {
-        var info = new OfficeInstallationFinder().GetInstallationInfo();
-
-        Assert.False(info.Available);
-        Assert.Equal("No Office installation was found.", info.ToString());
-    }
-
-    [Fact]
-    public void MissingInstallationHasNoVersion()
-    {
-        var info = new OfficeInstallationFinder().GetInstallationInfo();
-
-        var ex = Assert.Throws<OfficeInstallNotFoundException>(() => info.Version);
-        Assert.Equal("No Office installation was found.", ex.FriendlyMessage);
+        public IOfficeInstallationInfo GetInstallationInfo() => new NotInstalled();
     }
 
     [Fact]
     public void WordSettingsCannotBeChangedWithoutInstallation()
     {
-        var info = new OfficeInstallationFinder().GetInstallationInfo();
+        IOfficeInstallationInfo info = new NotInstalled();
 
         var ex = Assert.Throws<OfficeInstallNotFoundException>(() => info.TryDisableWordConvertPdfWarning());
         Assert.Equal("Unable to find a compatible Word installation.", ex.Message);

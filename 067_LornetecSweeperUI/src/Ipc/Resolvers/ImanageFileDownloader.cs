@@ -68,11 +68,10 @@ internal sealed class ImanageFileDownloader : IImanageFileDownloader
         long effectiveVersion = versionNumber ?? infoOk.Result.Version;
 
         var fd = ImanageFileDescriptor.FromRestDocument(
-            filename: filename,
+            fileName: filename,
             library: library,
-            documentId: documentNumber,
-            version: effectiveVersion,
-            path: null);
+            documentNumber: documentNumber,
+            versionNumber: effectiveVersion);
 
         // The GUID keeps concurrent downloads of the same file name apart, and putting the file
         // name last keeps its extension.

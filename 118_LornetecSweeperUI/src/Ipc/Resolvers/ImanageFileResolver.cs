@@ -94,7 +94,7 @@ internal sealed class ImanageFileResolver : ICleanFileResolver
                 // The origin records the version the download actually returned.
                 var origin = new DmsFileOriginDto
                 {
-                    Dms = Lornetec.Metadata.WebHost.EFilesSource.IManage,
+                    Dms = Lornetec.Metadata.WebHost.EFilesSource.Imanage,
                     Library = library,
                     DocumentNumber = docNumber.ToString(CultureInfo.InvariantCulture),
                     VersionNumber = file.Version?.ToString(CultureInfo.InvariantCulture),

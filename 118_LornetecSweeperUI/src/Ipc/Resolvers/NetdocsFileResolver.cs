@@ -131,7 +131,7 @@ internal sealed class NetdocsFileResolver : ICleanFileResolver
                     : (string.IsNullOrEmpty(file.DisplayVersion) ? version?.ToString(CultureInfo.InvariantCulture) : file.DisplayVersion);
                 var origin = DmsFileOriginDto.ForNetDocuments(docId, originVersion);
                 // StagedFileDto.Path keeps the raw file name while staging uses the parsed form.
-                var handle = _artefacts.StageBytes(file.FileName.ParseWindowsFriendly(), file.Content, origin, expectClean: false);
+                var handle = _artefacts.StageBytes(file.FileName.ParseWindowsFriendly(), file.Content, origin);
 
                 resolved.Add(new StagedFileDto
                 {
