@@ -79,21 +79,26 @@ namespace Lornetec.Formats.Tests
             var slide = presentation.Slides[0];
             var shape = (IAutoShape)slide.Shapes[0];
             var registry = new EventRegistry(new RedlineSettings());
-            var slideRegistry = registry.GetSlideEventRegistry(SlideId.From(slide));
+            var text = registry.GetSlideEventRegistry(SlideId.From(slide)).StartParagraph();
 
             var anchor = Anchor.From(shape.TextFrame);
             var inserted = shape.TextFrame.Paragraphs[0].Portions[1];
-            slideRegistry.Add(new SlideEvent.TextChange(new PortionRef(anchor, inserted), EditEvent.Revision.Insert));
+            text.Add(new SlideEvent.TextChange(new PortionRef(anchor, inserted), EditEvent.Revision.Insert));
             // Unchanged runs carry no event of their own.
-            slideRegistry.Add(new SlideEvent.TextChange(new PortionRef(anchor, shape.TextFrame.Paragraphs[0].Portions[0]), EditEvent.Revision.Match));
+            text.Add(new SlideEvent.TextChange(new PortionRef(anchor, shape.TextFrame.Paragraphs[0].Portions[0]), EditEvent.Revision.Match));
 
             var json = Build(registry);
-            File.WriteAllText("/tmp/s027/out.json", json.ToString());
 
             var token = Assert.Single((JArray)json["documentTokens"]!);
             Assert.Equal("world", (string)token["token"]!["text"]!);
             var operation = Assert.Single((JArray)json["operations"]!);
             Assert.Equal((string)token["token"]!["tokenId"]!, (string)operation["tokenId"]!);
+            Assert.Equal("insertion", (string)operation["type"]!);
+            // The run is placed on the slide: inside the shape, after the unchanged "Hello " run.
+            var rectangle = token["regions"]![0]!["rectangles"]![0]!;
+            Assert.Equal(0, (int)token["regions"]![0]!["pageIndex"]!);
+            Assert.InRange((double)rectangle["left"]!, 72 + 6 * 9, 472);
+            Assert.InRange((double)rectangle["top"]!, 36, 96);
             Assert.NotNull(json["inlineMarkupScheme"]);
         }
 

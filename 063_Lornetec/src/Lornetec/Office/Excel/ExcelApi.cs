@@ -4,7 +4,7 @@ namespace Lornetec.Office.Excel
     public class ExcelApi : OfficeInteropApiBase
     {
         /// <summary>
-        /// Declared but not referenced in this class.
+        /// The interop operation mode the constructor passes to the base class.
         /// </summary>
         static readonly InteropOperationMode MAIN_OPERATION_MODE = InteropOperationMode.Sequential;
 
