@@ -5,3 +5,8 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Lornetec.Dms.Tests")]
 // The Windows drag-and-drop providers (034) build file descriptors through the internal constructor.
 [assembly: InternalsVisibleTo("Lornetec.Dms.Windows")]
+// The Avalonia dialogs and shells (089, 079, 004) use the dialog parsers, dialog URLs, loopback
+// sign-in and the token manager the same way the dialog tools do.
+[assembly: InternalsVisibleTo("Lornetec.Dms.Avalonia")]
+[assembly: InternalsVisibleTo("Lornetec.Sweeper.UI.Shell.Dms")]
+[assembly: InternalsVisibleTo("Lornetec.Bind.UI.Shell")]

@@ -100,7 +100,7 @@ namespace Lornetec.Pptx.Redline.Comparison
         {
             rightShape.FormatText(config.MarkupSettings.TextInsertion);
             rightShape.Colourize(config.MarkupSettings.TextInsertion.TextColor);
-            registry.Add(rightShape, EditEvent.Revision.Inserted);
+            registry.Add(rightShape, EditEvent.Revision.Insert);
         }
 
         private void AppendShape(IShapeCollection resultCollection, IShape leftShape, int index, ISlideEventRegistry registry)
@@ -128,7 +128,7 @@ namespace Lornetec.Pptx.Redline.Comparison
             // the insertion markup.
             deletedShape.Colourize(config.MarkupSettings.TextDeletion.TextColor);
             deletedShape.FormatText(config.MarkupSettings.TextDeletion);
-            registry.Add(deletedShape, EditEvent.Revision.Deleted);
+            registry.Add(deletedShape, EditEvent.Revision.Delete);
         }
 
         private void AlignShapes(IShape left, IShape right, ISlideEventRegistry registry)

@@ -78,7 +78,7 @@ namespace Lornetec.Pptx.Redline.Comparison
 
                     var slide = slides.InsertClone(index, slideLeft);
 
-                    eventRegistry.Add(slide, EditEvent.Revision.Deletion);
+                    eventRegistry.Add(slide, EditEvent.Revision.Delete);
 
                     MarkSlide(slide, _config.MarkupSettings.TextDeletion);
 
@@ -99,7 +99,7 @@ namespace Lornetec.Pptx.Redline.Comparison
                 {
                     // Slide will be inserted.
 
-                    eventRegistry.Add(slideRight, EditEvent.Revision.Insertion);
+                    eventRegistry.Add(slideRight, EditEvent.Revision.Insert);
 
                     MarkSlide(slideRight, _config.MarkupSettings.TextInsertion);
 

@@ -220,7 +220,7 @@ namespace Lornetec.Pptx.Redline.Comparison
             var result = new Paragraph((Paragraph)paragraph);
 
             // The event is registered before the deletion styling is applied.
-            registry.Add(anchor, numbering.Marker, result, EditEvent.Revision.Deleted);
+            registry.Add(anchor, numbering.Marker, result, EditEvent.Revision.Delete);
             result.FormatText(Config.MarkupSettings.TextDeletion);
 
             // The numbering start is pinned to the paragraph's own number, so the inserted and
@@ -245,7 +245,7 @@ namespace Lornetec.Pptx.Redline.Comparison
             var result = new Paragraph((Paragraph)paragraph);
 
             // The event is registered before the insertion styling is applied.
-            registry.Add(anchor, numbering.Marker, result, EditEvent.Revision.Inserted);
+            registry.Add(anchor, numbering.Marker, result, EditEvent.Revision.Insert);
             result.FormatText(Config.MarkupSettings.TextInsertion);
 
             // The numbering start is pinned here too, for the same reason as in Delete.
@@ -342,7 +342,7 @@ namespace Lornetec.Pptx.Redline.Comparison
                             result.Portions.Add(portion);
 
                             // Record Event in Model.
-                            registry.Add(anchor, portion, EditEvent.Revision.Equal);
+                            registry.Add(anchor, portion, EditEvent.Revision.Match);
                         }
                         break;
 
@@ -427,14 +427,14 @@ namespace Lornetec.Pptx.Redline.Comparison
                 // The markers are compared with case taken into account, so two markers that
                 // differ only in case count as a change.
                 case var (x, y) when x != null && y != null && x.EqualMatchingCase(y):
-                    registry.Add(anchor, SlideEvent.ListMarker.From(y, result), EditEvent.Revision.Equal);
+                    registry.Add(anchor, SlideEvent.ListMarker.From(y, result), EditEvent.Revision.Match);
                     break;
 
                 // An added marker is already drawn by the right paragraph's own bullet, so only an
                 // event is recorded and no portion is added.
                 case (null, { } ms):
 
-                    registry.Add(anchor, SlideEvent.ListMarker.From(ms, result), EditEvent.Revision.Inserted);
+                    registry.Add(anchor, SlideEvent.ListMarker.From(ms, result), EditEvent.Revision.Insert);
                     break;
 
 
@@ -448,7 +448,7 @@ namespace Lornetec.Pptx.Redline.Comparison
                     // bullet indent automatically adds an additional tab (outside bullet). Respect it.
                     result.Portions.Add(new Portion(defaultPortion) { Text = " " });
 
-                    registry.Add(anchor, SlideEvent.ListMarker.From(leftMarkerPortion), EditEvent.Revision.Deleted);
+                    registry.Add(anchor, SlideEvent.ListMarker.From(leftMarkerPortion), EditEvent.Revision.Delete);
 
                     break;
 

@@ -95,9 +95,9 @@ namespace Lornetec.Pptx.Redline.Extensions {
         (not null, not null) =>
           new SlideEvent.TextDelIns(new PortionRef(anchor, del), new PortionRef(anchor, ins)),
         (not null, null) =>
-          new SlideEvent.TextChange(new PortionRef(anchor, del), EditEvent.Revision.Deletion),
+          new SlideEvent.TextChange(new PortionRef(anchor, del), EditEvent.Revision.Delete),
         (null, not null) =>
-          new SlideEvent.TextChange(new PortionRef(anchor, ins), EditEvent.Revision.Insertion),
+          new SlideEvent.TextChange(new PortionRef(anchor, ins), EditEvent.Revision.Insert),
         _ => throw new System.InvalidOperationException("Expected non-null Portion in text replacement")
       });
     }

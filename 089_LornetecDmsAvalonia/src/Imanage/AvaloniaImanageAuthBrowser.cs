@@ -37,7 +37,7 @@ internal sealed class AvaloniaImanageAuthBrowser : IImanageAuthBrowser
         _browserSetup = browserSetup;
     }
 
-    public (string AuthorizationCode, string CodeVerifier, string RedirectUri) Run(
+    public (string code, string codeVerifier, string redirectUri) Run(
         string endpointUrl,
         string clientId)
     {

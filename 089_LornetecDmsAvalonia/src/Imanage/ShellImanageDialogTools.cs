@@ -65,7 +65,7 @@ internal sealed class ShellImanageDialogTools : IImanageDialogTools
         => NewUploader(restClient, accessToken, endpointUrl, appId)
             .UploadFileAsNewVersion(localFilePath);
 
-    public ImanageResponse<(string Library, string FolderId)> PickFolder(
+    public ImanageResponse<(string libraryId, string folderId)> PickFolder(
         ImanageRestClient restClient,
         string accessToken,
         string endpointUrl,

@@ -85,11 +85,11 @@ public class TableComparer
 
 					newCol.Width = colFormatPrototype.Width;
 
-					registry.AddCol(rightResultTable, index, EditEvent.Revision.DELETED);
+					registry.AddCol(rightResultTable, index, EditEvent.Revision.Delete);
 					break;
 				}
 				case (null, not null): // ADDED
-					registry.AddCol(rightResultTable, index, EditEvent.Revision.ADDED);
+					registry.AddCol(rightResultTable, index, EditEvent.Revision.Insert);
 					break;
 			}
 		}
@@ -106,11 +106,11 @@ public class TableComparer
 						rightResultTable.Rows
 							.InsertClone(index, rightResultTable.Rows[^1], cloneCols: false);
 
-						registry.AddRow(rightResultTable, index, EditEvent.Revision.DELETED);
+						registry.AddRow(rightResultTable, index, EditEvent.Revision.Delete);
 						break;
 					}
 				case (null, not null): // ADDED
-					registry.AddRow(rightResultTable, index, EditEvent.Revision.ADDED);
+					registry.AddRow(rightResultTable, index, EditEvent.Revision.Insert);
 					break;
 			}
 		}
