@@ -16,7 +16,7 @@ namespace Lornetec.Utilities.NetFramework.Extensions
         {
             try
             {
-                subKey = key.OpenSubKey(name, writable);
+                subKey = key?.OpenSubKey(name, writable);
             }
             catch (Exception e) when (IsAccessFailure(e))
             {
