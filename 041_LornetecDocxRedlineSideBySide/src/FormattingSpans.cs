@@ -58,7 +58,7 @@ internal sealed class FormattingSpans(
         // Only characters inside a text element of a run, in a paragraph marked with both a left
         // and a right paragraph id, are compared.
         if (
-            atom.Kind is AtomKind.Characters &&
+            atom.Kind is SpanKind.Match &&
             atom.Source.Name == XNames.W.t &&
             paragraph.Attribute(DR.leftParaId) is not null &&
             paragraph.Attribute(DR.rightParaId) is not null &&

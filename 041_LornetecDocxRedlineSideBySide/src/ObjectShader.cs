@@ -36,11 +36,11 @@ internal static class ObjectShader
         VML.rect,
         VML.roundrect,
         VML.oval,
-        VML.arc,
-        VML.curve,
-        VML.polyline,
-        VML.line,
-        VML.image,
+        VML.Namespace + "arc",
+        VML.Namespace + "curve",
+        VML.Namespace + "polyline",
+        VML.Namespace + "line",
+        VML.Namespace + "image",
     ];
 
     public static void Shade(XElement obj, DocxPart part, string fill)
@@ -56,7 +56,7 @@ internal static class ObjectShader
 
         foreach (XElement e in descendants.Where(e => m_vmlShapes.Contains(e.Name)))
         {
-            e.Elements(VML.fill).Remove();
+            e.Elements(VML.Namespace + "fill").Remove();
             e.SetAttributeValue("filled", "t");
             e.SetAttributeValue("fillcolor", $"#{fill}");
 
@@ -135,15 +135,15 @@ internal static class ObjectShader
 
     private static void ShadeChart(XElement chartSpace, string fill)
     {
-        chartSpace.Element(C.roundedCorners)?.Remove();
+        chartSpace.Element(C.Namespace + "roundedCorners")?.Remove();
 
         // val 0 is written explicitly so the chart shows square corners, like the other shaded
         // objects.
-        var roundedCorners = new XElement(C.roundedCorners, new XAttribute("val", "0"));
+        var roundedCorners = new XElement(C.Namespace + "roundedCorners", new XAttribute("val", "0"));
 
         // roundedCorners follows date1904 and lang in chartSpace, so it goes after whichever of
         // those comes last, or first when neither exists.
-        XElement last = chartSpace.Elements().LastOrDefault(e => e.Name == C.date1904 || e.Name == C.lang);
+        XElement last = chartSpace.Elements().LastOrDefault(e => e.Name == (C.Namespace + "date1904") || e.Name == (C.Namespace + "lang"));
         if (last != null)
         {
             last.AddAfterSelf(roundedCorners);
@@ -153,11 +153,11 @@ internal static class ObjectShader
             chartSpace.AddFirst(roundedCorners);
         }
 
-        XElement spPr = chartSpace.Element(C.spPr);
+        XElement spPr = chartSpace.Element(C.Namespace + "spPr");
         if (spPr == null)
         {
             // The <c:spPr> must be after the <c:chart>
-            spPr = new XElement(C.spPr);
+            spPr = new XElement(C.Namespace + "spPr");
             // Without a c:chart there is nowhere valid to place spPr, so the chart stays unshaded.
             if (chartSpace.Element(C.chart) is not XElement chart)
             {

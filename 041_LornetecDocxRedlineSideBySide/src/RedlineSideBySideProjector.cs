@@ -44,7 +44,7 @@ public sealed class RedlineSideBySideProjector
         CancellationToken cancellationToken = default)
     {
         // These modes are refused before any temp files are stamped.
-        if (config.DocxCompareCompatibilityMode is DocxCompareCompatibilityMode.Pdf
+        if (config.DocxCompareCompatibilityMode is DocxCompareCompatibilityMode.FromPdf
             or DocxCompareCompatibilityMode.PreserveFormatting)
         {
             throw new NotSupportedException(
@@ -93,16 +93,16 @@ public sealed class RedlineSideBySideProjector
         var stampedLeft = (string)tempFileFactory.FromFileName("left-source.docx").FilePath;
         var stampedRight = (string)tempFileFactory.FromFileName("right-source.docx").FilePath;
 
-        bool layoutAgnosticMode = config.DocxCompareCompatibilityMode == DocxCompareCompatibilityMode.LayoutAgnostic;
+        bool layoutAgnosticMode = config.DocxCompareCompatibilityMode == DocxCompareCompatibilityMode.LayoutAgnosticFromPdf;
         // In layout-agnostic mode exactly one side is layout-aware: left when configured,
         // otherwise right. In other modes neither is.
-        bool useLayoutAwareLeft = layoutAgnosticMode && config.LayoutAgnosticStructureSide == Side.Left;
+        bool useLayoutAwareLeft = layoutAgnosticMode && config.LayoutAgnosticStructureSide == Lornetec.Utilities.NetStandard.Side.Left;
 
         StampedSource.Build(leftPath, stampedLeft,
-            isLayoutAwareSide: useLayoutAwareLeft,
+            hardCodeNumbering: useLayoutAwareLeft,
             preserveAcceptedComments: config.PreserveAcceptedComments);
         StampedSource.Build(rightPath, stampedRight,
-            isLayoutAwareSide: layoutAgnosticMode && !useLayoutAwareLeft,
+            hardCodeNumbering: layoutAgnosticMode && !useLayoutAwareLeft,
             preserveAcceptedComments: config.PreserveAcceptedComments);
         // Checked after both files are written, so a cancel never leaves one side stamped alone.
         cancellationToken.ThrowIfCancellationRequested();

@@ -13,7 +13,7 @@ internal static class SbsComments
 {
     public static CommentProjection Project(string revisionPath, string leftSourcePath, string rightSourcePath, CommentOptions options)
     {
-        if (options == CommentOptions.None) return CommentProjection.Empty;
+        if (options == CommentOptions.HideAll) return CommentProjection.Empty;
 
         (IReadOnlyList<SourceComment> leftComments, IReadOnlyList<SourceCommentAnchor> leftAnchors) = SourceComments.Read(leftSourcePath);
         (IReadOnlyList<SourceComment> rightComments, IReadOnlyList<SourceCommentAnchor> rightAnchors) = SourceComments.Read(rightSourcePath);
@@ -57,11 +57,11 @@ internal static class SbsComments
 
             // Under All an unmatched side counts on its own, so a comment expected on both sides
             // and matched on neither adds 2; other modes add at most 1 per comment.
-            bool countEachSide = options == CommentOptions.All;
+            bool countEachSide = options == CommentOptions.CompareComments;
             // Mode filtering happens after side detection, so a Right-only setup never matches
             // against left comments even when the revision shows the comment on the left.
-            inLeft &= options != CommentOptions.Right;
-            inRight &= options != CommentOptions.Left;
+            inLeft &= options != CommentOptions.ShowModified;
+            inRight &= options != CommentOptions.ShowOriginal;
             (HashSet<string> Left, HashSet<string> Right) anchorSlots = anchorParas.GetValueOrDefault(revisionId);
             string? leftId = inLeft ? leftSide.Match(leftParaIds, anchorSlots.Left, SideText(content, Side.Left)) : null;
             string? rightId = inRight ? rightSide.Match(rightParaIds, anchorSlots.Right, SideText(content, Side.Right)) : null;
@@ -73,9 +73,9 @@ internal static class SbsComments
 
             (string? Left, string? Right, IReadOnlyList<CommentContent> Content) display = options switch
             {
-                CommentOptions.Left => (leftId, null, WalkInert(leftComments, leftId)),
-                CommentOptions.Right => (null, rightId, WalkInert(rightComments, rightId)),
-                CommentOptions.Match => (leftId, rightId, rightId is not null ? WalkInert(rightComments, rightId) : WalkInert(leftComments, leftId)),
+                CommentOptions.ShowOriginal => (leftId, null, WalkInert(leftComments, leftId)),
+                CommentOptions.ShowModified => (null, rightId, WalkInert(rightComments, rightId)),
+                CommentOptions.ShowModifiedAndOriginal => (leftId, rightId, rightId is not null ? WalkInert(rightComments, rightId) : WalkInert(leftComments, leftId)),
                 _ => (leftId, rightId, WalkConverted(content)),
             };
             leftId = display.Left;
@@ -97,7 +97,7 @@ internal static class SbsComments
                     ? SbsComments.ViewerId(root.CommentId.Id) : null;
                 // Only Left mode takes author, date and initials from the left source comment;
                 // every other mode keeps the revision's attributes.
-                SourceComment? displayLeft = options is CommentOptions.Left
+                SourceComment? displayLeft = options is CommentOptions.ShowOriginal
                     ? leftComments.FirstOrDefault(source => source.Id == leftId) : null;
                 comments.Add(new SbsComment(SbsComments.ViewerId(revisionId),
                     displayLeft is null ? revisionComment.Attribute(XNames.W.author)?.Value : displayLeft.Author,

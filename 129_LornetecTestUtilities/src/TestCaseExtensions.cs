@@ -3,6 +3,7 @@ using System.Linq;
 
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
+using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 using System.Reflection;
 
 namespace Lornetec.TestUtilities

@@ -118,7 +118,12 @@ namespace Lornetec.Docx.Compare.Config {
         /// <summary>
         ///     Enables the newest preprocessing, such as marking headings.
         /// </summary>
-        Latest
+        Latest,
+
+        /// <summary>
+        ///     Keeps the documents' formatting through the comparison; redline side-by-side refuses this mode.
+        /// </summary>
+        PreserveFormatting
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using Lornetec.Utilities.NetStandard.Files;
+using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 
 namespace Lornetec.TestUtilities.VisualTests
 {
