@@ -8,7 +8,7 @@ using Lornetec.Sweeper.UI.Shell.Licensing;
 using Lornetec.Sweeper.UI.Shell.Metadata;
 using Lornetec.Sweeper.UI.Shell.Settings;
 using Lornetec.Sweeper.UI.Shell.Telemetry;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 
 namespace Lornetec.Sweeper.UI.Shell
 {

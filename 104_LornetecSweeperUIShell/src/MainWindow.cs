@@ -1,3 +1,4 @@
+extern alias activation;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -11,7 +12,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Autofac;
-using Lornetec.Licensing.Activation;
+using activation::Lornetec.Licensing.Activation;
 using Lornetec.Sweeper.Types;
 using Lornetec.Sweeper.UI.Shell.Chrome;
 using Lornetec.Sweeper.UI.Shell.Metadata;

@@ -17,7 +17,7 @@ namespace Lornetec.TestUtilities
         public static IEnumerable<string> GetTestCaseNames(this Directory directory) =>
             directory
                 .Glob("*-left.*")
-                .Where(filePath => !filePath.Name.StartsWithIgnoringCase("~"))
+                .Where(filePath => !filePath.Name.ToString().StartsWithIgnoringCase("~"))
                 .Select(filePath => filePath.Name.WithoutExt.Replace("-left", ""))
                 .Distinct();
         

@@ -3,6 +3,7 @@ using Lornetec.Office.Excel;
 using Lornetec.Office.PowerPoint;
 using Lornetec.Office.Word;
 using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Utilities.NetStandard.Files;
 using LornetecDiagnostics = Lornetec.Utilities.NetStandard.Diagnostics;
 
 namespace Lornetec.CompareRunner

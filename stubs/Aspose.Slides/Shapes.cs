@@ -19,7 +19,7 @@ namespace Aspose.Slides
 
     public enum TextAnchorType { Top, Center, Bottom, Justified, Distributed, NotDefined }
 
-    public interface ISlide
+    public interface ISlide : ISlideComponent
     {
         int SlideNumber { get; }
         uint SlideId { get; }
@@ -83,7 +83,7 @@ namespace Aspose.Slides
         float Height { get; }
     }
 
-    public interface IShape
+    public interface IShape : ISlideComponent
     {
         float X { get; set; }
         float Y { get; set; }
@@ -209,6 +209,10 @@ namespace Aspose.Slides
     {
         int Count { get; }
         IParagraph this[int index] { get; }
+        int Add(IParagraph value);
+        void Add(IParagraphCollection value);
+        void Insert(int index, IParagraph value);
+        void Clear();
     }
 
     internal sealed class ParagraphCollection(TextFrame frame) : IParagraphCollection
@@ -218,10 +222,46 @@ namespace Aspose.Slides
         public IParagraph this[int index] => Items()[index];
         public IEnumerator<IParagraph> GetEnumerator() => Items().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        /// <summary>A paragraph not yet in any frame joins this one; one already in a frame is copied.</summary>
+        private A.Paragraph Take(IParagraph value)
+        {
+            var paragraph = (Paragraph)value;
+            var element = paragraph.Element.Parent is null ? paragraph.Element : (A.Paragraph)paragraph.Element.CloneNode(true);
+            if (ReferenceEquals(element, paragraph.Element)) paragraph.Frame = frame;
+            return element;
+        }
+
+        public int Add(IParagraph value)
+        {
+            var last = frame.Body.Elements<A.Paragraph>().LastOrDefault();
+            var element = Take(value);
+            if (last is null) frame.Body.AppendChild(element);
+            else last.InsertAfterSelf(element);
+            return Count - 1;
+        }
+
+        public void Add(IParagraphCollection value)
+        {
+            foreach (var paragraph in value.ToList()) Add(paragraph);
+        }
+
+        public void Insert(int index, IParagraph value)
+        {
+            var items = frame.Body.Elements<A.Paragraph>().ToList();
+            if (index >= items.Count) Add(value);
+            else items[index].InsertBeforeSelf(Take(value));
+        }
+
+        public void Clear()
+        {
+            foreach (var p in frame.Body.Elements<A.Paragraph>().ToList()) p.Remove();
+        }
     }
 
     public interface IBulletFormatEffectiveData
     {
+        NumberedBulletStyle NumberedBulletStyle { get; }
         BulletType Type { get; }
         char Char { get; }
         string ActualBulletValue { get; }
@@ -231,10 +271,13 @@ namespace Aspose.Slides
     {
         IBulletFormatEffectiveData Bullet { get; }
         float Indent { get; }
+        float Depth { get; }
     }
 
     public interface IParagraphFormat
     {
+        IPortionFormat DefaultPortionFormat { get; }
+        IBulletFormat Bullet { get; }
         IParagraphFormatEffectiveData GetEffective();
     }
 
@@ -246,7 +289,7 @@ namespace Aspose.Slides
         RectangleF GetRect();
     }
 
-    internal sealed class Paragraph : IParagraph, IParagraphFormat
+    public sealed class Paragraph : IParagraph, IParagraphFormat
     {
         internal Paragraph(TextFrame frame, A.Paragraph element)
         {
@@ -254,12 +297,25 @@ namespace Aspose.Slides
             Element = element;
         }
 
-        internal TextFrame Frame { get; }
+        /// <summary>A copy of <paramref name="source"/> (a cloned a:p) that joins a frame when added to its paragraphs.</summary>
+        public Paragraph(Paragraph source) : this(source.Frame, (A.Paragraph)source.Element.CloneNode(true))
+        {
+        }
+
+        internal TextFrame Frame { get; set; }
         internal A.Paragraph Element { get; }
 
         public IPortionCollection Portions => new PortionCollection(this);
         public string Text => string.Concat(Portions.Select(p => p.Text));
         public IParagraphFormat ParagraphFormat => this;
+
+        private A.ParagraphProperties Properties(bool create) =>
+            Element.ParagraphProperties ?? (create ? Element.PrependChild(new A.ParagraphProperties()) : null);
+
+        public IPortionFormat DefaultPortionFormat =>
+            new PortionFormat(create => Properties(create) is { } p ? p.GetFirstChild<A.DefaultRunProperties>() ?? (create ? p.AppendChild(new A.DefaultRunProperties()) : null) : null, () => FontSize);
+
+        public IBulletFormat Bullet => new BulletFormat(Properties);
 
         internal float FontSize =>
             Element.Descendants<A.RunProperties>().Select(r => r.FontSize?.Value).FirstOrDefault(v => v is not null) / 100f
@@ -294,6 +350,12 @@ namespace Aspose.Slides
                 ?? BulletElement(paragraph.Frame.Body.GetFirstChild<A.ListStyle>()?.ChildElements.ElementAtOrDefault(Level + 1));
 
             public IBulletFormatEffectiveData Bullet => this;
+            public float Depth => Level;
+
+            public NumberedBulletStyle NumberedBulletStyle =>
+                Source is A.AutoNumberedBullet auto && auto.Type?.InnerText is { } scheme
+                    ? Enum.TryParse<NumberedBulletStyle>("Bullet" + scheme.Replace("Lc", "LC").Replace("Uc", "UC").Replace("ParenR", "ParenRight"), out var style) ? style : NumberedBulletStyle.Other
+                    : NumberedBulletStyle.NotDefined;
             public float Indent => (paragraph.Element.ParagraphProperties?.Indent?.Value ?? 0) / (float)Package.EmuPerPoint;
 
             public BulletType Type => Source switch
@@ -381,6 +443,9 @@ namespace Aspose.Slides
     {
         int Count { get; }
         IPortion this[int index] { get; }
+        void Add(IPortion value);
+        void Insert(int index, IPortion value);
+        void Clear();
     }
 
     internal sealed class PortionCollection(Paragraph paragraph) : IPortionCollection
@@ -393,6 +458,36 @@ namespace Aspose.Slides
         public IPortion this[int index] => Items()[index];
         public IEnumerator<IPortion> GetEnumerator() => Items().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        /// <summary>A portion not yet in any paragraph joins this one; one already in a paragraph is copied.</summary>
+        private OpenXmlElement Take(IPortion value)
+        {
+            var portion = (Portion)value;
+            if (portion.Element.Parent is not null) return portion.Element.CloneNode(true);
+            portion.Paragraph = paragraph;
+            return portion.Element;
+        }
+
+        /// <summary>Runs go before the paragraph's end-of-paragraph run properties.</summary>
+        public void Add(IPortion value)
+        {
+            var element = Take(value);
+            var end = paragraph.Element.GetFirstChild<A.EndParagraphRunProperties>();
+            if (end is null) paragraph.Element.AppendChild(element);
+            else end.InsertBeforeSelf(element);
+        }
+
+        public void Insert(int index, IPortion value)
+        {
+            var items = Items();
+            if (index >= items.Count) Add(value);
+            else ((Portion)items[index]).Element.InsertBeforeSelf(Take(value));
+        }
+
+        public void Clear()
+        {
+            foreach (var e in paragraph.Element.ChildElements.Where(e => e is A.Run or A.Field or A.Break).ToList()) e.Remove();
+        }
     }
 
     public interface IFontData
@@ -410,6 +505,15 @@ namespace Aspose.Slides
     {
         IFontData SymbolFont { get; }
         IPortionFormatEffectiveData GetEffective();
+        float FontHeight { get; set; }
+        NullableBool FontBold { get; set; }
+        NullableBool FontItalic { get; set; }
+        TextUnderlineType FontUnderline { get; set; }
+        TextStrikethroughType StrikethroughType { get; set; }
+        IColorFormat HighlightColor { get; }
+        IFillFormat FillFormat { get; }
+        IFillFormat UnderlineFillFormat { get; }
+        ILineFormat LineFormat { get; }
     }
 
     public interface IPortion
@@ -419,10 +523,10 @@ namespace Aspose.Slides
         RectangleF GetRect();
     }
 
-    internal sealed class Portion : IPortion, IPortionFormat, IPortionFormatEffectiveData
+    public sealed class Portion : IPortion, IPortionFormatEffectiveData
     {
-        private readonly Paragraph _paragraph;
-        private readonly OpenXmlElement _element;
+        private Paragraph _paragraph;
+        private OpenXmlElement _element;
 
         internal Portion(Paragraph paragraph, OpenXmlElement element)
         {
@@ -430,7 +534,29 @@ namespace Aspose.Slides
             _element = element;
         }
 
+        /// <summary>A copy of <paramref name="source"/> (a cloned a:r) that joins a paragraph when added to its portions.</summary>
+        public Portion(Portion source) : this(source._paragraph, source._element.CloneNode(true))
+        {
+        }
+
+        internal OpenXmlElement Element => _element;
+        internal Paragraph Paragraph { get => _paragraph; set => _paragraph = value; }
+
         private A.RunProperties? Properties => _element.GetFirstChild<A.RunProperties>();
+
+        private A.TextCharacterPropertiesType RunProperties(bool create) =>
+            Properties ?? (create && _element is A.Run or A.Field ? _element.PrependChild(new A.RunProperties()) : null);
+
+        /// <summary>Turns a field (slide number, date) into a plain run holding the field's current text.</summary>
+        public void RemoveField()
+        {
+            if (_element is not A.Field field) return;
+            var run = new A.Run();
+            foreach (var child in field.ChildElements.Where(c => c is A.RunProperties or A.Text)) run.AppendChild(child.CloneNode(true));
+            field.InsertBeforeSelf(run);
+            field.Remove();
+            _element = run;
+        }
 
         public string Text
         {
@@ -442,12 +568,10 @@ namespace Aspose.Slides
             }
         }
 
-        public IPortionFormat PortionFormat => this;
+        public IPortionFormat PortionFormat => new PortionFormat(RunProperties, () => _paragraph.FontSize, this);
 
-        public IFontData SymbolFont =>
+        internal IFontData SymbolFont =>
             Properties?.GetFirstChild<A.SymbolFont>()?.Typeface?.Value is string face ? new Font(face) : null;
-
-        public IPortionFormatEffectiveData GetEffective() => this;
 
         public TextCapType TextCapType =>
             Properties?.Capital?.Value == A.TextCapsValues.All ? TextCapType.All
@@ -467,17 +591,19 @@ namespace Aspose.Slides
         public override bool Equals(object obj) => obj is Portion p && ReferenceEquals(p._element, _element);
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(_element);
 
-        private sealed record Font(string FontName) : IFontData;
+        internal sealed record Font(string FontName) : IFontData;
     }
 
-    public interface IRowCollection : IEnumerable
+    public interface IRowCollection : IEnumerable<IRow>
     {
         int Count { get; }
+        IRow this[int index] { get; }
     }
 
-    public interface IColumnCollection : IEnumerable
+    public interface IColumnCollection : IEnumerable<IColumn>
     {
         int Count { get; }
+        IColumn this[int index] { get; }
     }
 
     public interface ITable : IGraphicalObject
@@ -512,13 +638,30 @@ namespace Aspose.Slides
             Model.TableGrid!.Elements<A.GridColumn>().Select(c => (c.Width?.Value ?? 0) / Package.EmuPerPoint).ToList();
 
         public ICell this[int columnIndex, int rowIndex] => new TableCell(this, columnIndex, rowIndex);
-        public IRowCollection Rows => new Counted(RowElements.Count);
-        public IColumnCollection Columns => new Counted(ColumnWidths.Count);
+        public IRowCollection Rows => new RowCollection(this);
+        public IColumnCollection Columns => new ColumnCollection(this);
 
-        private sealed class Counted(int count) : IRowCollection, IColumnCollection
+        /// <summary>A row is the cells of one table row, left to right.</summary>
+        private sealed class Line(IEnumerable<ICell> cells) : IRow, IColumn
         {
-            public int Count => count;
-            public IEnumerator GetEnumerator() => Enumerable.Range(0, count).GetEnumerator();
+            public IEnumerator<ICell> GetEnumerator() => cells.GetEnumerator();
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        }
+
+        private sealed class RowCollection(Table table) : IRowCollection
+        {
+            public int Count => table.RowElements.Count;
+            public IRow this[int index] => new Line(Enumerable.Range(0, table.ColumnWidths.Count).Select(c => (ICell)new TableCell(table, c, index)).ToList());
+            public IEnumerator<IRow> GetEnumerator() => Enumerable.Range(0, Count).Select(i => this[i]).GetEnumerator();
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        }
+
+        private sealed class ColumnCollection(Table table) : IColumnCollection
+        {
+            public int Count => table.ColumnWidths.Count;
+            public IColumn this[int index] => new Line(Enumerable.Range(0, table.RowElements.Count).Select(r => (ICell)new TableCell(table, index, r)).ToList());
+            public IEnumerator<IColumn> GetEnumerator() => Enumerable.Range(0, Count).Select(i => this[i]).GetEnumerator();
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         }
     }
 

@@ -147,3 +147,23 @@ public enum CefDragOperationsMask : uint
     Delete = 32,
     Every = uint.MaxValue,
 }
+
+public enum CefFileDialogMode
+{
+    Open,
+    OpenMultiple,
+    OpenFolder,
+    Save,
+}
+
+/// <summary>Settles a file dialog request; the stand-in has no browser waiting on it.</summary>
+public sealed class CefFileDialogCallback : CefBaseObject
+{
+    public void Continue(string[] filePaths)
+    {
+    }
+
+    public void Cancel()
+    {
+    }
+}

@@ -1,7 +1,6 @@
 using Aspose.Slides;
 using Aspose.Slides.Charts;
 using Aspose.Slides.SmartArt;
-using Lornetec.Pptx.Redline.Models;
 
 namespace Lornetec.Pptx.Redline.Comparison
 {

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using Aspose.Slides;
 using Lornetec.Pptx.ChangeList.Events;
 using Lornetec.Pptx.Redline.Extensions;
-using Lornetec.Pptx.Redline.Models;
 using Lornetec.Pptx.ChangeList;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.Utilities.NetStandard.Extensions;

@@ -4,13 +4,13 @@ using System;
 
 namespace Lornetec.Pptx.Redline.Extensions {
   public static class ShapeExtensions {
-    public static Rectangle UnrotatedRectangle(this Aspose.Slides.IShape shape) =>
+    public static Rectangle UnrotatedRectangle(this global::Aspose.Slides.IShape shape) =>
       Rectangle.FromCornerAndWidthHeight(shape.X, shape.Y, shape.Width, shape.Height);
     /// <summary>
     /// Rotates the unrotated box about its own centre: shift the centre to the origin, rotate with
     /// degrees turned into radians, then shift back.
     /// </summary>
-    public static Rectangle BoundingBox(this Aspose.Slides.IShape shape) {
+    public static Rectangle BoundingBox(this global::Aspose.Slides.IShape shape) {
       var rect = shape.UnrotatedRectangle();
       var c = rect.Center;
       rect = rect.TranslateBy(Point.Zero - c);
@@ -24,7 +24,7 @@ namespace Lornetec.Pptx.Redline.Extensions {
     /// Replacing the frame with one built only from coordinates would reset the flips and rotation,
     /// so those are copied from the current frame.
     /// </summary>
-    public static void SetGeometryPreservingFlip(this Aspose.Slides.IShape shape, float x, float y, float width, float height) {
+    public static void SetGeometryPreservingFlip(this global::Aspose.Slides.IShape shape, float x, float y, float width, float height) {
       var originalFrame = shape.Frame;
       shape.Frame = new Aspose.Slides.ShapeFrame(
         x,
@@ -36,11 +36,11 @@ namespace Lornetec.Pptx.Redline.Extensions {
         originalFrame.Rotation);
     }
 
-    public static void SetXPreservingFlip(this Aspose.Slides.IShape shape, float x) {
+    public static void SetXPreservingFlip(this global::Aspose.Slides.IShape shape, float x) {
       shape.SetGeometryPreservingFlip(x, shape.Y, shape.Width, shape.Height);
     }
 
-    public static void SetYPreservingFlip(this Aspose.Slides.IShape shape, float y) {
+    public static void SetYPreservingFlip(this global::Aspose.Slides.IShape shape, float y) {
       shape.SetGeometryPreservingFlip(shape.X, y, shape.Width, shape.Height);
     }
   }

@@ -1,8 +1,9 @@
+extern alias activation;
 using System;
 using System.Globalization;
-using Lornetec.Licensing.Activation;
-using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.ProductKeys;
+using activation::Lornetec.Licensing.Activation;
+using activation::Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
 using Lornetec.Sweeper.UI.Shell.Settings;
 using Lornetec.Settings;
 

@@ -1,16 +1,18 @@
+extern alias activation;
 using System;
 using System.IO;
 using Autofac;
 using Lornetec.ExceptionHandling;
 using Lornetec.Licensing;
-using Lornetec.Licensing.Activation;
-using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.ProductKeys;
+using activation::Lornetec.Licensing.Activation;
+using activation::Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
 using Lornetec.Licensing.Store;
+using IPersistentLicensePathProvider = Lornetec.Licensing.Store.IPersistentLicensePathProvider;
 using Lornetec.Licensing.Validation;
 using Lornetec.Sweeper.UI.Shell.Settings;
 using Lornetec.Utilities.NetStandard;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using Lornetec.Utilities.NetStandard.Extensions;
 
 namespace Lornetec.Sweeper.UI.Shell.Licensing;

@@ -1,6 +1,4 @@
 using System;
-using System.ComponentModel.Design;
-using Lornetec.Sweeper.Config;
 using Lornetec.Sweeper.UI.Shell;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;

@@ -1,10 +1,11 @@
+extern alias activation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.ProductKeys;
+using activation::Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
 using Lornetec.Sweeper.Types;
 using Lornetec.Sweeper.Types.Transport;
 using Lornetec.Sweeper.UI.Shell.Platform;

@@ -11,7 +11,7 @@ using Lornetec.Sweeper.Types.Transport;
 using Lornetec.Sweeper.UI.Shell.Settings;
 using Lornetec.Sweeper.UI.Shell.Updater;
 using Lornetec.Metadata.WebHost;
-using Lornetec.Utilities.NetStandard.Json;
+using Lornetec.Json;
 
 namespace Lornetec.Sweeper.UI.Shell.Metadata;
 

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lornetec.Platform.DocumentManagement;
-using Lornetec.Sweeper.Types.IManage;
-using Lornetec.Sweeper.Types.PlatformConfig.Dto.Io;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 

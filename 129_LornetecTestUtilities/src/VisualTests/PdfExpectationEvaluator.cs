@@ -33,10 +33,10 @@ public sealed class PdfExpectationEvaluator
 
         container.RegisterSingleton(() => new ComparisonAlgoConfig()
         {
-            outputChangesV2Plus = Enabled.enabled,
-            includeStyleChanges = Enabled.enabled,
-            includeMatches = Enabled.enabled,
-            enableMoves = Enabled.disabled,
+            outputChangesV2Plus = Enabled.Enabled,
+            includeStyleChanges = Enabled.Enabled,
+            includeMatches = Enabled.Enabled,
+            enableMoves = Enabled.Default,
         });
     }
 
@@ -83,8 +83,8 @@ public sealed class PdfExpectationEvaluator
         // not ignored. Every other kind is always reported.
         return c.Kind switch
         {
-            Change.ChangeKind.MODIFY => !ignoreStyling && IsStylingChange(c),
-            Change.ChangeKind.DELETE => false,
+            Change.ChangeKind.Match => !ignoreStyling && IsStylingChange(c),
+            Change.ChangeKind.Delete => false,
             _ => true,
         };
     }

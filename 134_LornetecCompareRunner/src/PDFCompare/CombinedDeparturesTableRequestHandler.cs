@@ -44,8 +44,8 @@ namespace Lornetec.CompareRunner.PDFCompare
                 req,
                 new CombinedDeparturesExportParameters(
                     CombinedDeparturesExportMode.OneToMany,
-                    Data: MakeArrayOfComparisons(req),
-                    TemplateDocxPath: req.DeparturesTableTemplateDocx,
+                    Comparisons: MakeArrayOfComparisons(req),
+                    DocxTemplateFilePath: req.DeparturesTableTemplateDocx,
                     LeftFileDisplayName: req.LeftFileDisplayName,
                     Annotations: ConvertAnnotations(req.Annotations)));
         }
@@ -58,8 +58,8 @@ namespace Lornetec.CompareRunner.PDFCompare
                 req,
                 new CombinedDeparturesExportParameters(
                     CombinedDeparturesExportMode.Timeline,
-                    Data: MakeArrayOfComparisons(req),
-                    TemplateDocxPath: req.DeparturesTableTemplateDocx,
+                    Comparisons: MakeArrayOfComparisons(req),
+                    DocxTemplateFilePath: req.DeparturesTableTemplateDocx,
                     LeftFileDisplayName: req.LeftFileDisplayName,
                     Annotations: ConvertAnnotations(req.Annotations)));
         }

@@ -33,6 +33,11 @@ namespace Lornetec.CompareRunner.PDFCompare
 {
     public class CompareRunnerModule : BaseIocModule
     {
+        public CompareRunnerModule(WordInteropPolicy word, DocxToPdfConversionEngine docxToPdfConversion)
+            : base(GetModules(word, docxToPdfConversion))
+        {
+        }
+
         /// <summary>
         /// Feature modules that this runner needs alongside its own registrations. The Word interop
         /// policy and the DOCX-to-PDF engine are the only settings passed in.

@@ -158,7 +158,7 @@ namespace Lornetec.CompareRunner.PDFCompare
                             // second conversion.
                             cancellationToken?.ThrowIfCancellationRequested();
 
-                            docxToPdfConverter.ConvertFileToPdf(intermediateFilePath.FilePath, outputDocumentPath, cancellationToken: cancellationToken);
+                            docxToPdfConverter.ConvertFileToPdf(intermediateFilePath.FilePath, outputDocumentPath, redlineSettings: null, cancellationToken: cancellationToken);
                         }
 
                         break;
@@ -180,9 +180,10 @@ namespace Lornetec.CompareRunner.PDFCompare
                         docxToPdfConverter.ConvertFileToPdf(
                             inputDocumentPath,
                             outputDocumentPath,
-                            preserveWordComments: request.PreserveWordCommentsInPdfConversion,
+                            redlineSettings: null,
+                            showComments: request.PreserveWordCommentsInPdfConversion,
                             cancellationToken: cancellationToken,
-                            pdfCommentDisplayHint: request.PdfCommentDisplayHint);
+                            commentDisplayHint: request.PdfCommentDisplayHint);
                         break;
                     }
                     // Reached when no source type matched for PDF output.
@@ -191,7 +192,7 @@ namespace Lornetec.CompareRunner.PDFCompare
                     if (inputDocumentPath.IsPdf())
                     {
                         // Line numbers are removed only when the request asks for it.
-                        pdfToDocxConverter.ConvertFileToDocx(request.OriginalFilePath, outputDocumentPath, removeLineNumbers: request.StripPdfLineNumbers, cancellationToken ?? CancellationToken.None);
+                        pdfToDocxConverter.ConvertFileToDocx(request.OriginalFilePath, outputDocumentPath, stripLineNumbers: request.StripPdfLineNumbers, cancellationToken ?? CancellationToken.None);
                         break;
                     }
                     // HTML reaching this branch is converted straight to .docx, with no
@@ -206,9 +207,9 @@ namespace Lornetec.CompareRunner.PDFCompare
                         // Reads the whole file into memory at once.
                         var plainText = File.ReadAllText(inputDocumentPath);
                         DocumentBuilder.CreateDocxFromText(
-                            docxPath: outputDocumentPath,
-                            text: plainText,
-                            fontFamily: request.PlainTextFontFamily ?? "Calibri"
+                            destination: outputDocumentPath,
+                            content: plainText,
+                            fontName: request.PlainTextFontFamily ?? "Calibri"
                         );
                         break;
                     }

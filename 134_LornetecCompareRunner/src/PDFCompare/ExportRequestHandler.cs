@@ -31,7 +31,7 @@ public class ExportRequestHandler {
 		// scrollAware is false, so the export data is built without scroll alignment, and it
 		// supplies the highlights, anchors and page alignment used below.
 		var exportData = Lornetec.ExportComparisonAsPdf.SideBySideExportDataBuilder
-				.From( ecSideBySideRequest.Colors, scrollAware: false )
+				.From( ecSideBySideRequest.Colors )
 				.BuildExportData( changeSet, scrollMap );
 
 		if (cancellationToken.HasValue)
@@ -61,7 +61,7 @@ public class ExportRequestHandler {
 			rightHighlightedPdfBytes,
 			exportData.PageAlignment,
 			ecSideBySideRequest.IncludeCoverPageOption,
-			outputDirectory: null,
+			workingDir: null,
 			cancellationToken
 		);
 
@@ -102,7 +102,7 @@ public class ExportRequestHandler {
 
 		var docBytes = System.IO.File.ReadAllBytes( singleDocumentRequest.OriginalRightFile );
 
-		var outputBytes = _singleDocumentExporter.Generate( changeSet, docBytes, cancellationToken: cancellationToken );
+		var outputBytes = _singleDocumentExporter.Generate( changeSet, docBytes, customColors: null, cancellationToken: cancellationToken );
 
 		var outputFile = _tempFileFactory.FromBytes( fileName, outputBytes ).FilePath;
 		s_logger.Info( $"Single document export succeeded, returning the result" );
@@ -122,7 +122,7 @@ public class ExportRequestHandler {
 				highlightRequest.ChangesFile,
 				highlightRequest.OriginalPdf,
 				side,
-				colors: null,
+				customColors: null,
 				cancellationToken
 		);
 		var tempFile = _tempFileFactory.FromBytes( outputFileName, highlightedPdfBytes );

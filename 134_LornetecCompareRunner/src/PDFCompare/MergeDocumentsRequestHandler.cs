@@ -290,7 +290,7 @@ namespace Lornetec.CompareRunner.PDFCompare
 
                         foreach (var node in pre)
                         {
-                            await node.WriteToAsync(writer, CancellationToken.None);
+                            node.WriteTo(writer);
                         }
 
                         // The original body children are copied verbatim between the prepended and
@@ -301,7 +301,7 @@ namespace Lornetec.CompareRunner.PDFCompare
 
                         foreach (var node in post)
                         {
-                            await node.WriteToAsync(writer, CancellationToken.None);
+                            node.WriteTo(writer);
                         }
 
                         await writer.WriteEndElementAsync();
@@ -378,7 +378,7 @@ namespace Lornetec.CompareRunner.PDFCompare
             using var stream = archive.GetEntry("word/_rels/document.xml.rels").AssertNotNull().Open();
             var document = XDocument.Load(stream);
 
-            var pathFactory = new IdFactory(document, R.Relationship, W.target, "/word/afchunk", ".docx");
+            var pathFactory = new IdFactory(document, R.Relationship, R.Unprefixed.Target, "/word/afchunk", ".docx");
             var relFactory = new IdFactory(document, R.Relationship, W.id);
             var result = Enumerable.Range(0, count).Select(i => new Binding(pathFactory.Next(), relFactory.Next())).ToList();
 

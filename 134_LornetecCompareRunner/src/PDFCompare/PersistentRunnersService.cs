@@ -155,8 +155,7 @@ public class PersistentRunnersService : DisposableBase, IRunnersService
     /// <returns>A loaded and started container.</returns>
     private static IocContainer CreateCompareContainer(RunnerConfig runnerConfig)
     {
-        var wordInteropPolicy = new Office.Word.WordInteropPolicy();
-        wordInteropPolicy.InstancePolicy = runnerConfig.WordInteropInstancePolicy;
+        var wordInteropPolicy = new Office.Word.WordInteropPolicy { InstancePolicy = runnerConfig.WordInteropInstancePolicy };
 
         var compareModule = new CompareRunnerModule(
             wordInteropPolicy,

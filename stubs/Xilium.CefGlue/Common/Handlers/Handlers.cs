@@ -4,6 +4,8 @@ namespace Xilium.CefGlue.Common.Handlers;
 
 public abstract class DialogHandler
 {
+    protected virtual bool OnFileDialog(CefBrowser browser, CefFileDialogMode mode, string title, string defaultFilePath,
+        string[] acceptFilters, CefFileDialogCallback callback) => false;
 }
 
 public abstract class DragHandler
