@@ -1,4 +1,5 @@
 using System;
+using Autofac;
 
 using Lornetec.Sweeper.Engine;
 using Lornetec.Sweeper.Types.Dms;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lornetec.AMQP;
 using Lornetec.AMQP.Connections;
 using RabbitMQ.Client;
 using System.Reactive.Linq;

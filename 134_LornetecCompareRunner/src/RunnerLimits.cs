@@ -47,7 +47,7 @@ namespace Lornetec.CompareRunner
             // On Windows this is installed RAM; elsewhere it is the GC's view of available memory,
             // which can be a container limit.
             ulong totalPhysicalMemory = OperatingSystem.IsWindows()
-                ? new Microsoft.VisualBasic.Devices.ComputerInfo().TotalPhysicalMemory
+                ? (ulong)GC.GetGCMemoryInfo().TotalAvailableMemoryBytes
                 : (ulong)GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
 
             return ResolveMemoryLimit(totalPhysicalMemory);

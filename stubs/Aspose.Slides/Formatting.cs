@@ -27,7 +27,7 @@ namespace Aspose.Slides
 
     public enum NumberedBulletStyle { NotDefined, BulletAlphaLCPeriod, BulletAlphaUCPeriod, BulletArabicParenRight, BulletArabicPeriod, BulletRomanLCParenBoth, BulletRomanLCParenRight, BulletRomanLCPeriod, BulletRomanUCPeriod, BulletAlphaLCParenBoth, BulletAlphaLCParenRight, BulletAlphaUCParenBoth, BulletAlphaUCParenRight, BulletArabicParenBoth, BulletArabicPlain, BulletRomanUCParenBoth, BulletRomanUCParenRight, Other }
 
-    public enum ShapeType { NotDefined, Custom, Line, Rectangle, RoundCornerRectangle, Ellipse, Triangle, RightTriangle, Diamond, Other }
+    public enum ShapeType { NotDefined, Custom, Line, StraightConnector1, Rectangle, RoundCornerRectangle, Ellipse, Triangle, RightTriangle, Diamond, Other }
 
     public enum PlaceholderType { Title, Body, CenteredTitle, Subtitle, DateAndTime, SlideNumber, Footer, Header, Object, Chart, Table, ClipArt, Diagram, Media, SlideImage, Picture }
 
@@ -36,9 +36,6 @@ namespace Aspose.Slides
     public interface IGroupShape : IShape
     {
         IShapeCollection Shapes { get; }
-    }
-
-        uint Index { get; }
     }
 
     public enum LineArrowheadStyle { NotDefined, None, Triangle, Stealth, Diamond, Oval, Open }
@@ -595,6 +592,7 @@ namespace Aspose.Slides
 
     public interface IPictureFrame : IGraphicalObject
     {
+        void RemovePlaceholder();
         IPictureFillFormat PictureFormat { get; }
     }
 

@@ -122,6 +122,7 @@ namespace Aspose.Slides
         }
 
         public const double EmuPerPoint = 12700d;
+        public const string RelationshipsNamespace = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
     }
 
     public class Presentation : IPresentation, IDisposable

@@ -63,6 +63,18 @@ namespace Aspose.Slides
     {
         int Count { get; }
         IShape this[int index] { get; }
+        void Remove(IShape shape);
+        void Reorder(int index, IShape shape);
+        IShape InsertClone(int index, IShape sourceShape, float x, float y, float width, float height);
+        IAutoShape AddAutoShape(ShapeType shapeType, float x, float y, float width, float height);
+        IAutoShape InsertAutoShape(int index, ShapeType shapeType, float x, float y, float width, float height);
+        IConnector AddConnector(ShapeType shapeType, float x, float y, float width, float height);
+    }
+
+    public interface IConnector : IShape
+    {
+        IShape StartShapeConnectedTo { get; set; }
+        IShape EndShapeConnectedTo { get; set; }
     }
 
     internal sealed class ShapeCollection(Slide slide, OpenXmlCompositeElement tree) : IShapeCollection
@@ -72,6 +84,92 @@ namespace Aspose.Slides
         public IShape this[int index] => Items()[index];
         public IEnumerator<IShape> GetEnumerator() => Items().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public void Remove(IShape shape) => ((Shape)shape).Element.Remove();
+
+        /// <summary>Puts the element before the shape now at <paramref name="index"/>, or last.</summary>
+        private void Place(int index, OpenXmlElement element)
+        {
+            var items = Items();
+            if (index < items.Count) ((Shape)items[index]).Element.InsertBeforeSelf(element);
+            else if (tree.GetFirstChild<P.ExtensionListWithModification>() is { } ext) ext.InsertBeforeSelf(element);
+            else tree.AppendChild(element);
+        }
+
+        public void Reorder(int index, IShape shape)
+        {
+            var element = ((Shape)shape).Element;
+            element.Remove();
+            Place(index, element);
+        }
+
+        private uint NextId() =>
+            slide.Part.Slide.Descendants<P.NonVisualDrawingProperties>().Select(p => p.Id?.Value ?? 0).DefaultIfEmpty(1u).Max() + 1;
+
+        /// <summary>
+        /// Copies the shape's XML under a new id; pictures and charts it links to are linked (or, from another
+        /// presentation, copied) into this slide's part.
+        /// </summary>
+        public IShape InsertClone(int index, IShape sourceShape, float x, float y, float width, float height)
+        {
+            var source = (Shape)sourceShape;
+            var clone = source.Element.CloneNode(true);
+            foreach (var nv in clone.Descendants<P.NonVisualDrawingProperties>()) nv.Id = NextId() + (uint)clone.Descendants<P.NonVisualDrawingProperties>().ToList().IndexOf(nv);
+            if (!ReferenceEquals(source.SlideOf.Part, slide.Part))
+            {
+                foreach (var element in clone.Descendants().ToList())
+                {
+                    foreach (var attribute in element.GetAttributes().Where(a => a.NamespaceUri == Package.RelationshipsNamespace).ToList())
+                    {
+                        if (!source.SlideOf.Part.TryGetPartById(attribute.Value!, out var linked)) continue;
+                        var added = slide.Part.AddPart(linked);
+                        element.SetAttribute(new OpenXmlAttribute(attribute.Prefix, attribute.LocalName, attribute.NamespaceUri, slide.Part.GetIdOfPart(added)));
+                    }
+                }
+            }
+
+            Place(index, clone);
+            var shape = Shape.Wrap(slide, clone);
+            if (shape is Shape own && own.HasTransform)
+            {
+                shape.X = x;
+                shape.Y = y;
+                shape.Width = width;
+                shape.Height = height;
+            }
+
+            return shape;
+        }
+
+        public IAutoShape AddAutoShape(ShapeType shapeType, float x, float y, float width, float height) =>
+            InsertAutoShape(Count, shapeType, x, y, width, height);
+
+        public IAutoShape InsertAutoShape(int index, ShapeType shapeType, float x, float y, float width, float height)
+        {
+            var id = NextId();
+            var shape = new P.Shape(
+                new P.NonVisualShapeProperties(
+                    new P.NonVisualDrawingProperties { Id = id, Name = $"{shapeType} {id}" },
+                    new P.NonVisualShapeDrawingProperties(),
+                    new P.ApplicationNonVisualDrawingProperties()),
+                new P.ShapeProperties(Shape.NewTransform(x, y, width, height), Shape.Geometry(shapeType)),
+                new P.TextBody(new A.BodyProperties { Anchor = A.TextAnchoringTypeValues.Center }, new A.ListStyle(), new A.Paragraph()));
+            Place(index, shape);
+            return (IAutoShape)Shape.Wrap(slide, shape);
+        }
+
+        public IConnector AddConnector(ShapeType shapeType, float x, float y, float width, float height)
+        {
+            var id = NextId();
+            var connector = new P.ConnectionShape(
+                new P.NonVisualConnectionShapeProperties(
+                    new P.NonVisualDrawingProperties { Id = id, Name = $"Connector {id}" },
+                    new P.NonVisualConnectorShapeDrawingProperties(),
+                    new P.ApplicationNonVisualDrawingProperties()),
+                new P.ShapeProperties(Shape.NewTransform(x, y, width, height), Shape.Geometry(shapeType)));
+            Place(Count, connector);
+            return (IConnector)Shape.Wrap(slide, connector);
+        }
     }
 
     public interface IShapeFrame
@@ -81,6 +179,32 @@ namespace Aspose.Slides
         float Y { get; }
         float Width { get; }
         float Height { get; }
+        NullableBool FlipH { get; }
+        NullableBool FlipV { get; }
+        float Rotation { get; }
+    }
+
+    public class ShapeFrame : IShapeFrame
+    {
+        public ShapeFrame(float x, float y, float width, float height, NullableBool flipH, NullableBool flipV, float rotation)
+        {
+            X = x;
+            Y = y;
+            Width = width;
+            Height = height;
+            FlipH = flipH;
+            FlipV = flipV;
+            Rotation = rotation;
+        }
+
+        public RectangleF Rectangle => new(X, Y, Width, Height);
+        public float X { get; }
+        public float Y { get; }
+        public float Width { get; }
+        public float Height { get; }
+        public NullableBool FlipH { get; }
+        public NullableBool FlipV { get; }
+        public float Rotation { get; }
     }
 
     public interface IShape : ISlideComponent
@@ -91,8 +215,14 @@ namespace Aspose.Slides
         float Height { get; set; }
         string Name { get; }
         uint UniqueId { get; }
-        IShapeFrame Frame { get; }
+        IShapeFrame Frame { get; set; }
+        bool Hidden { get; set; }
         ISlide Slide { get; }
+        float Rotation { get; set; }
+        int ZOrderPosition { get; }
+        IPlaceholder Placeholder { get; }
+        IFillFormat FillFormat { get; }
+        ILineFormat LineFormat { get; }
     }
 
     public interface IGraphicalObject : IShape { }
@@ -119,7 +249,9 @@ namespace Aspose.Slides
             P.GraphicFrame gf when gf.Descendants<A.Table>().Any() => new Table(slide, gf),
             P.GraphicFrame gf when gf.Descendants<DocumentFormat.OpenXml.Drawing.Charts.ChartReference>().Any() => new Charts.Chart(slide, gf),
             P.GraphicFrame gf => new Shape(slide, gf),
-            P.Picture or P.GroupShape or P.ConnectionShape => new Shape(slide, element),
+            P.Picture pic => new PictureFrame(slide, pic),
+            P.GroupShape grp => new GroupShape(slide, grp),
+            P.ConnectionShape cxn => new Connector(slide, cxn),
             _ => null
         };
 
@@ -148,6 +280,33 @@ namespace Aspose.Slides
             ext.Cy = cy;
         }
 
+        internal bool HasTransform => Transform is not null;
+
+        internal static A.Transform2D NewTransform(float x, float y, float width, float height) =>
+            new(new A.Offset { X = Emu(x), Y = Emu(y) }, new A.Extents { Cx = Emu(width), Cy = Emu(height) });
+
+        internal static A.PresetGeometry Geometry(ShapeType type) => new(new A.AdjustValueList())
+        {
+            Preset = type switch
+            {
+                ShapeType.Line => A.ShapeTypeValues.Line,
+                ShapeType.StraightConnector1 => A.ShapeTypeValues.StraightConnector1,
+                ShapeType.RoundCornerRectangle => A.ShapeTypeValues.RoundRectangle,
+                ShapeType.Ellipse => A.ShapeTypeValues.Ellipse,
+                ShapeType.Triangle => A.ShapeTypeValues.Triangle,
+                ShapeType.RightTriangle => A.ShapeTypeValues.RightTriangle,
+                ShapeType.Diamond => A.ShapeTypeValues.Diamond,
+                _ => A.ShapeTypeValues.Rectangle
+            }
+        };
+
+        /// <summary>Hidden shapes carry hidden="1" on their p:cNvPr.</summary>
+        public bool Hidden
+        {
+            get => Nv?.Hidden?.Value == true;
+            set => Nv!.Hidden = value ? true : null;
+        }
+
         private static float Pt(long emu) => (float)(emu / Package.EmuPerPoint);
         private static long Emu(float pt) => (long)Math.Round(pt * Package.EmuPerPoint);
 
@@ -159,16 +318,107 @@ namespace Aspose.Slides
         private P.NonVisualDrawingProperties? Nv => Element.Descendants<P.NonVisualDrawingProperties>().FirstOrDefault();
         public string Name => Nv?.Name?.Value ?? string.Empty;
         public uint UniqueId => Nv?.Id?.Value ?? 0;
-        public IShapeFrame Frame => new ShapeFrame(X, Y, Width, Height);
         public ISlide Slide => SlideOf;
+
+        private static NullableBool Flag(BooleanValue value) => value?.Value == true ? NullableBool.True : NullableBool.False;
+
+        /// <summary>Setting the frame writes position, size, flips and rotation to the shape's a:xfrm.</summary>
+        public IShapeFrame Frame
+        {
+            get
+            {
+                var t = Transform;
+                return new ShapeFrame(X, Y, Width, Height, Flag(t?.GetAttributes().Any(a => a.LocalName == "flipH" && a.Value is "1" or "true") == true),
+                    Flag(t?.GetAttributes().Any(a => a.LocalName == "flipV" && a.Value is "1" or "true") == true), Rotation);
+            }
+            set
+            {
+                SetXfrm(_ => (Emu(value.X), Emu(value.Y), Emu(value.Width), Emu(value.Height)));
+                var t = Transform;
+                foreach (var (name, flag) in new[] { ("flipH", value.FlipH), ("flipV", value.FlipV) })
+                {
+                    if (flag == NullableBool.NotDefined) continue;
+                    if (flag == NullableBool.True) t.SetAttribute(new OpenXmlAttribute(name, string.Empty, "1"));
+                    else if (t.GetAttributes().Any(a => a.LocalName == name)) t.RemoveAttribute(name, string.Empty);
+                }
+
+                Rotation = value.Rotation;
+            }
+        }
+
+        /// <summary>Degrees clockwise; a:xfrm stores 60000ths of a degree.</summary>
+        public float Rotation
+        {
+            get => Transform?.GetAttributes().FirstOrDefault(a => a.LocalName == "rot").Value is { } rot ? int.Parse(rot) / 60000f : 0f;
+            set
+            {
+                var t = Transform ?? throw new PptxException("The shape has no position of its own.");
+                if (value == 0) { if (t.GetAttributes().Any(a => a.LocalName == "rot")) t.RemoveAttribute("rot", string.Empty); }
+                else t.SetAttribute(new OpenXmlAttribute("rot", string.Empty, ((int)Math.Round(value * 60000)).ToString()));
+            }
+        }
+
+        /// <summary>Position among the shapes of the tree the shape sits in, back to front.</summary>
+        public int ZOrderPosition => Element.Parent?.ChildElements.Where(e => e is P.Shape or P.GraphicFrame or P.Picture or P.GroupShape or P.ConnectionShape).ToList().IndexOf(Element) ?? -1;
+
+        public IPlaceholder Placeholder =>
+            Element.Descendants<P.PlaceholderShape>().FirstOrDefault() is { } ph ? new Placeholder(ph) : null;
+
+        /// <summary>p:spPr (p:grpSpPr for groups); graphic frames have none and report no fill or line.</summary>
+        internal OpenXmlCompositeElement ShapeProperties =>
+            Element.ChildElements.FirstOrDefault(c => c is P.ShapeProperties or P.GroupShapeProperties) as OpenXmlCompositeElement;
+
+        public IFillFormat FillFormat => ShapeProperties is null ? null : new FillFormat(_ => ShapeProperties);
+        public ILineFormat LineFormat => ShapeProperties is null || Element is P.GroupShape ? null : new LineFormat(_ => ShapeProperties);
 
         public override bool Equals(object obj) => obj is Shape s && ReferenceEquals(s.Element, Element);
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(Element);
 
-        private sealed record ShapeFrame(float X, float Y, float Width, float Height) : IShapeFrame
+    }
+
+    internal sealed class Connector(Slide slide, P.ConnectionShape connector) : Shape(slide, connector), IConnector
+    {
+        private P.NonVisualConnectorShapeDrawingProperties Ends =>
+            connector.NonVisualConnectionShapeProperties!.NonVisualConnectorShapeDrawingProperties!;
+
+        /// <summary>Ends are glued to connection site 0 of the target shape (a:stCxn / a:endCxn).</summary>
+        public IShape StartShapeConnectedTo
         {
-            public RectangleF Rectangle => new(X, Y, Width, Height);
+            get => Ends.StartConnection?.Id?.Value is uint id ? Slide.Shapes.FirstOrDefault(s => s.UniqueId == id) : null;
+            set
+            {
+                Ends.StartConnection?.Remove();
+                if (value is not null) Ends.PrependChild(new A.StartConnection { Id = value.UniqueId, Index = 0 });
+            }
         }
+
+        public IShape EndShapeConnectedTo
+        {
+            get => Ends.EndConnection?.Id?.Value is uint id ? Slide.Shapes.FirstOrDefault(s => s.UniqueId == id) : null;
+            set
+            {
+                Ends.EndConnection?.Remove();
+                if (value is not null)
+                {
+                    var end = new A.EndConnection { Id = value.UniqueId, Index = 0 };
+                    if (Ends.StartConnection is { } start) start.InsertAfterSelf(end);
+                    else Ends.PrependChild(end);
+                }
+            }
+        }
+    }
+
+    internal sealed class GroupShape(Slide slide, P.GroupShape group) : Shape(slide, group), IGroupShape
+    {
+        public IShapeCollection Shapes => new ShapeCollection(slide, group);
+    }
+
+    internal sealed class PictureFrame(Slide slide, P.Picture picture) : Shape(slide, picture), IPictureFrame
+    {
+        public IPictureFillFormat PictureFormat => new PictureFillFormat(() => picture.BlipFill);
+
+        /// <summary>Drops the picture's link to its layout placeholder, keeping its own position.</summary>
+        public void RemovePlaceholder() => picture.Descendants<P.PlaceholderShape>().FirstOrDefault()?.Remove();
     }
 
     internal sealed class AutoShape(Slide slide, P.Shape shape) : Shape(slide, shape), IAutoShape

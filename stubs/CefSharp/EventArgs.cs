@@ -110,3 +110,16 @@ public class JavascriptMessageReceivedEventArgs : EventArgs
 
     public object Message { get; }
 }
+
+public class AddressChangedEventArgs : EventArgs
+{
+    public AddressChangedEventArgs(IBrowser browser, string address)
+    {
+        Browser = browser;
+        Address = address;
+    }
+
+    public IBrowser Browser { get; }
+
+    public string Address { get; }
+}

@@ -12,6 +12,8 @@ public delegate void BeforeResourceLoadDelegate(ResourceHandler resourceHandler)
 
 public delegate void JavascriptContextCreatedDelegate(string frameName);
 
+public delegate void BeforeNavigateEventHandler(Request request);
+
 public delegate void NavigatedEventHandler(string url, string frameName);
 
 public delegate void LoadFailedEventHandler(string url, int errorCode, string frameName);
@@ -20,7 +22,7 @@ public delegate void ResourceLoadFailedEventHandler(string resourceUrl);
 
 public delegate void UnhandledAsyncExceptionEventHandler(UnhandledAsyncExceptionEventArgs eventArgs);
 
-public class WebView : Control
+public class WebView : Control, IDisposable
 {
     private readonly Dictionary<string, object> _javascriptObjects = new();
     private readonly List<string> _executedScripts = new();
@@ -28,6 +30,7 @@ public class WebView : Control
 
     public event BeforeResourceLoadDelegate BeforeResourceLoad;
     public event JavascriptContextCreatedDelegate JavascriptContextCreated;
+    public event BeforeNavigateEventHandler BeforeNavigate;
     public event NavigatedEventHandler Navigated;
     public event LoadFailedEventHandler LoadFailed;
     public event ResourceLoadFailedEventHandler ResourceLoadFailed;
@@ -72,6 +75,15 @@ public class WebView : Control
 
     public void ShowDeveloperTools() { }
 
+    /// <summary>Releases the browser: the script objects bound into it are let go.</summary>
+    public void Dispose()
+    {
+        lock (_javascriptObjects)
+        {
+            _javascriptObjects.Clear();
+        }
+    }
+
     // ---- Page side (stand-in only) ----
 
     /// <summary>Every script the code has run in the view, oldest first.</summary>
@@ -106,6 +118,23 @@ public class WebView : Control
                                  && m.GetParameters().Length == args.Length)
             ?? throw new MissingMethodException(target.GetType().Name, methodName);
         return method.Invoke(target, args);
+    }
+
+    /// <summary>
+    /// What the browser does when the main frame navigates (a link, a redirect): BeforeNavigate may
+    /// cancel it; otherwise the address changes and Navigated is raised. True when it navigated.
+    /// </summary>
+    public bool Navigate(string url)
+    {
+        var request = new Request(url);
+        BeforeNavigate?.Invoke(request);
+        if (request.Canceled)
+        {
+            return false;
+        }
+        _address = url;
+        Navigated?.Invoke(url, "");
+        return true;
     }
 
     /// <summary>Raises what the browser raises when a frame's JavaScript context is made; "" is the main frame.</summary>

@@ -17,7 +17,10 @@ public abstract class CefBaseObject : IDisposable
 
 public sealed class CefBrowser : CefBaseObject
 {
+    private static int _lastIdentifier;
     private readonly CefBrowserHost _host = new();
+
+    public int Identifier { get; } = Interlocked.Increment(ref _lastIdentifier);
 
     public CefBrowserHost GetHost() => _host;
 }
@@ -31,6 +34,11 @@ public sealed class CefBrowserHost : CefBaseObject
     public void WasHidden(bool wasHidden) { }
 
     public void Invalidate(CefPaintElementType type) { }
+
+    /// <summary>The stand-in browser has no native window: always zero.</summary>
+    public IntPtr GetWindowHandle() => IntPtr.Zero;
+
+    public void CloseBrowser(bool forceClose = false) { }
 }
 
 public enum CefPaintElementType
@@ -69,8 +77,12 @@ public sealed class CefResourceReadCallback : CefBaseObject
 {
 }
 
-public sealed class CefClient : CefBaseObject
+/// <summary>Hands the browser its handlers; a null handler means CEF's default behaviour.</summary>
+public abstract class CefClient : CefBaseObject
 {
+    protected virtual CefLifeSpanHandler GetLifeSpanHandler() => null;
+
+    protected virtual CefDisplayHandler GetDisplayHandler() => null;
 }
 
 public sealed class CefWindowInfo : CefBaseObject
@@ -83,6 +95,13 @@ public sealed class CefBrowserSettings
 
 public sealed class CefPopupFeatures
 {
+    public int? X { get; set; }
+
+    public int? Y { get; set; }
+
+    public int? Width { get; set; }
+
+    public int? Height { get; set; }
 }
 
 public sealed class CefDictionaryValue : CefBaseObject

@@ -53,6 +53,15 @@ public abstract class CefLifeSpanHandler : CefBaseObject
         CefWindowOpenDisposition targetDisposition, bool userGesture, CefPopupFeatures popupFeatures,
         CefWindowInfo windowInfo, ref CefClient client, CefBrowserSettings settings,
         ref CefDictionaryValue extraInfo, ref bool noJavascriptAccess) => false;
+
+    protected virtual void OnAfterCreated(CefBrowser browser) { }
+
+    protected virtual void OnBeforeClose(CefBrowser browser) { }
+}
+
+public abstract class CefDisplayHandler : CefBaseObject
+{
+    protected virtual void OnTitleChange(CefBrowser browser, string title) { }
 }
 
 public abstract class CefDownloadHandler : CefBaseObject

@@ -9,6 +9,7 @@ using activation::Lornetec.Licensing.Activation.Activator;
 using activation::Lornetec.Licensing.Activation.ProductKeys;
 using Lornetec.Licensing.Store;
 using IPersistentLicensePathProvider = Lornetec.Licensing.Store.IPersistentLicensePathProvider;
+using ISystemFingerprintProvider = Lornetec.Licensing.Validation.ISystemFingerprintProvider;
 using Lornetec.Licensing.Validation;
 using Lornetec.Sweeper.UI.Shell.Settings;
 using Lornetec.Utilities.NetStandard;

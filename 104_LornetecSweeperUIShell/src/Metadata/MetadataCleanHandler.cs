@@ -15,6 +15,7 @@ using Lornetec.Sweeper.Engine.Policies;
 using Lornetec.Sweeper.Engine.Reports;
 using Lornetec.Sweeper.Types.Extensions;
 using Lornetec.Sweeper.Types.Storage;
+using Profile = Lornetec.Sweeper.Types.Storage.Profile;
 using Lornetec.Sweeper.Types.Transport;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
@@ -109,7 +110,7 @@ internal sealed class MetadataCleanHandler(ArtefactRegistry artefactRegistry, IP
                 Policy policy = profile.ToPolicy(overrides);
                 IPasswordResolver passwords = request.Passwords?.ToPasswordResolver() ?? NullPasswordResolver.Instance;
                 Progress<EngineProgress> progress = new(p => context.Progress(p.Current, p.Total, p.Message));
-                Config config = new(policy, passwords, progress);
+                Config config = new(policy, passwords, System.Globalization.CultureInfo.CurrentCulture, TimeZoneInfo.Local, progress);
                 (Stream output, CleaningReport report) = await Task.Run(
                     () =>
                     {

@@ -713,7 +713,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         }
         // Attachment names are made unique first, so the profile map keys and the announcements
         // match the names the email actually uses.
-        var resolvedTargets = UniqueFileNameResolver.ResolveExportTargets(targets).ToList();
+        var resolvedTargets = Lornetec.Dms.Local.UniqueFileNameResolver.ResolveExportTargets(targets).ToList();
         var plan = PlanEmailAttachments(resolvedTargets, profileIds);
         var headers = new Dictionary<string, string> {
             ["X-Lornetec-Cleaned"] = "1",

@@ -74,7 +74,7 @@ internal sealed class MetadataScanHandler : QueryHandler<MetadataScanRequest, Me
                 // Progress marshals reports to the context captured at this point, not to the
                 // worker thread.
                 var progress = new Progress<EngineProgress>(p => context.Progress(p.Current, p.Total, p.Message));
-                var config = new Config(DefaultPolicy.Remove, passwordResolver, progress);
+                var config = new Config(DefaultPolicy.Remove, passwordResolver, System.Globalization.CultureInfo.CurrentCulture, TimeZoneInfo.Local, progress);
                 var report = await Task.Run(() =>
                 {
                     using var owned = ResolveEngine();

@@ -6,6 +6,7 @@ using Avalonia.Threading;
 using Lornetec.Dms.Local;
 using Lornetec.Sweeper.Types.Dms;
 using Lornetec.Utilities.NetStandard.Files;
+using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 using log4net;
 
 namespace Lornetec.Sweeper.UI.Shell.Metadata;

@@ -1,4 +1,5 @@
 using System;
+using Autofac;
 using Lornetec.Sweeper.Types.Transport;
 using Lornetec.Sweeper.UI.Shell.Platform;
 using Lornetec.Velopack;

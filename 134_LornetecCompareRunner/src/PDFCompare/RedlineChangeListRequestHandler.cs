@@ -45,8 +45,7 @@ namespace Lornetec.CompareRunner.PDFCompare
                 _docxComparisonDataBuilder.BuildWithProvenance(
                     redlinedDoc,
                     req.RedlineSettings ?? RedlineSettings.Default,
-                    cancellationToken,
-                    collectProvenance: true);
+                    cancellationToken);
 
             string docXDataString = docXData.ToContractJson();
             var changeListPath = _tempFileFactory.FromFileName("changeList.json").FilePath;
@@ -99,10 +98,10 @@ namespace Lornetec.CompareRunner.PDFCompare
             return operations
                 .Where(op =>
                     !ignoreRunners ||
-                    !op.Part.PartType.IsAnyOf(PartType.HeaderParagraph,
-                        PartType.FooterParagraph)
+                    !op.Part.PartType.IsAnyOf(PartType.Header,
+                        PartType.Footer)
                 )
-                .Where(op => op.Operation.Type != OperationType.MoveToken)
+                .Where(op => op.Operation.Type != OperationType.MoveTo)
                 .Select(op => op.Operation)
                 .SelectMany(op => op.GetTokensIds())
                 .SelectMany(tokenId => tokens[tokenId].EmptyIfNull())

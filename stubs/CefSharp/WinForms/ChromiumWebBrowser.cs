@@ -32,6 +32,9 @@ public class ChromiumWebBrowser : Control, IWebBrowser
     public ILifeSpanHandler LifeSpanHandler { get; set; }
 
     [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+    public IRequestHandler RequestHandler { get; set; }
+
+    [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public IKeyboardHandler KeyboardHandler { get; set; }
 
     [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -59,6 +62,8 @@ public class ChromiumWebBrowser : Control, IWebBrowser
     public event EventHandler<StatusMessageEventArgs> StatusMessage;
 
     public event EventHandler<LoadErrorEventArgs> LoadError;
+
+    public event EventHandler<AddressChangedEventArgs> AddressChanged;
 
     public event EventHandler<FrameLoadStartEventArgs> FrameLoadStart;
 
@@ -140,6 +145,19 @@ public class ChromiumWebBrowser : Control, IWebBrowser
     public void RaiseLoadError(CefErrorCode errorCode, string errorText, string failedUrl)
     {
         LoadError?.Invoke(this, new LoadErrorEventArgs(browser, browser?.MainFrame, errorCode, errorText, failedUrl));
+    }
+
+    /// <summary>What Chromium does when the main frame navigates (a link, a redirect): the request handler may cancel it; otherwise the address changes. True when it navigated.</summary>
+    public bool Navigate(string url, bool userGesture = false, bool isRedirect = false)
+    {
+        var frame = browser?.MainFrame;
+        if (RequestHandler != null && RequestHandler.OnBeforeBrowse(this, browser, frame, new Request(url), userGesture, isRedirect))
+        {
+            return false;
+        }
+        Address = url;
+        AddressChanged?.Invoke(this, new AddressChangedEventArgs(browser, url));
+        return true;
     }
 
     /// <summary>What page script's CefSharp.PostMessage(message) raises.</summary>

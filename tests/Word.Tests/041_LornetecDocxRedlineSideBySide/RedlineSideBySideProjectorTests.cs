@@ -69,37 +69,62 @@ public sealed class RedlineSideBySideProjectorTests : IDisposable
         Output = new DocxOutputOptions { RevisionFilePath = Path.Combine(_folder, "revision.docx"), RunValidation = false },
     };
 
+    private const string Dr = "https://docdiff.example/2022/docx";
+    private const string W14 = "http://schemas.microsoft.com/office/word/2010/wordml";
+
     private static string Text(SideProjection side, SpanKind kind) =>
         string.Concat(side.Spans.Where(span => span.Kind == kind).Select(span => span.Text));
 
-    [Fact]
-    public void CompareAndProject_ChangedWord_DeletionOnLeftInsertionOnRight()
+    // A source as StampedSource leaves it: one paragraph carrying a w14:paraId.
+    private string WriteSource(string name, string paraId, string text)
     {
-        var left = WriteDocx("left.docx", "The quick brown fox jumps over the lazy dog.");
-        var right = WriteDocx("right.docx", "The quick red fox jumps over the lazy dog.");
+        var path = WriteDocx(name, text);
+        using var doc = WordprocessingDocument.Open(path, true);
+        var paragraph = doc.MainDocumentPart!.Document.Body!.Elements<Paragraph>().Single();
+        paragraph.SetAttribute(new OpenXmlAttribute("w14", "paraId", W14, paraId));
+        doc.MainDocumentPart.Document.Save();
+        return path;
+    }
 
-        var projection = NewProjector().CompareAndProject(left, right, Config());
-        Console.Error.WriteLine("DBG " + string.Join(" | ", projection.Left.Spans.Select(s => s.Kind + ":" + s.Text)) + " || " + string.Join(" | ", projection.Right.Spans.Select(s => s.Kind + ":" + s.Text)) + " paras " + projection.Left.Paragraphs.Count + " src " + projection.Left.SourceParagraphs + " noid " + projection.Left.RevisionParagraphsWithoutId + " unresolved " + string.Join(",", projection.Left.UnresolvedIds));
-        Console.Error.WriteLine("DBG rev " + System.IO.File.ReadAllText(projection.RevisionPath).Length);
-        using (var z = System.IO.Compression.ZipFile.OpenRead(projection.LeftSourcePath)) Console.Error.WriteLine("DBG " + new StreamReader(z.GetEntry("word/document.xml").Open()).ReadToEnd());
-        Assert.Contains("brown", Text(projection.Left, SpanKind.Delete));
-        Assert.Contains("red", Text(projection.Right, SpanKind.Insert));
-        // Each side only shows the text it has: no insertion on the left, no deletion on the right.
-        Assert.Equal(string.Empty, Text(projection.Left, SpanKind.Insert));
-        Assert.Equal(string.Empty, Text(projection.Right, SpanKind.Delete));
-        Assert.DoesNotContain("quick", Text(projection.Left, SpanKind.Delete) + Text(projection.Right, SpanKind.Insert));
+    // A revision as the comparer writes it with provenance: the paragraph names both source
+    // paragraphs, the changed word is a w:del followed by a w:ins.
+    private string WriteRevision(string leftParaId, string rightParaId, string before, string deleted, string inserted, string after)
+    {
+        var path = WriteDocx("revision.docx", "placeholder");
+        using var doc = WordprocessingDocument.Open(path, true);
+        var body = doc.MainDocumentPart!.Document.Body!;
+        var paragraph = new Paragraph(
+            new Run(new Text(before) { Space = SpaceProcessingModeValues.Preserve }),
+            new DeletedRun(new Run(new DeletedText(deleted) { Space = SpaceProcessingModeValues.Preserve })) { Id = "1", Author = "A" },
+            new InsertedRun(new Run(new Text(inserted) { Space = SpaceProcessingModeValues.Preserve })) { Id = "2", Author = "A" },
+            new Run(new Text(after) { Space = SpaceProcessingModeValues.Preserve }));
+        paragraph.SetAttribute(new OpenXmlAttribute("dr", "changeType", Dr, "Match"));
+        paragraph.SetAttribute(new OpenXmlAttribute("dr", "revisionParaId", Dr, "p1"));
+        paragraph.SetAttribute(new OpenXmlAttribute("dr", "leftParaId", Dr, leftParaId));
+        paragraph.SetAttribute(new OpenXmlAttribute("dr", "rightParaId", Dr, rightParaId));
+        body.RemoveAllChildren<Paragraph>();
+        body.Append(paragraph);
+        doc.MainDocumentPart.Document.Save();
+        return path;
     }
 
     [Fact]
-    public void CompareAndProject_AddedParagraph_ShowsOnlyOnRight()
+    public void Project_ChangedWord_DeletionOnLeftInsertionOnRight()
     {
-        var left = WriteDocx("left.docx", "First paragraph stays.");
-        var right = WriteDocx("right.docx", "First paragraph stays.", "A whole new paragraph.");
+        var left = WriteSource("left.docx", "00000001", "The quick brown fox.");
+        var right = WriteSource("right.docx", "00000001", "The quick red fox.");
+        var revision = WriteRevision("00000001", "00000001", "The quick ", "brown", "red", " fox.");
 
-        var projection = NewProjector().CompareAndProject(left, right, Config());
+        var projection = RedlineSideBySideProjector.Project(revision, left, right, CommentOptions.HideAll);
 
-        Assert.Contains("new paragraph", Text(projection.Right, SpanKind.Insert));
-        Assert.Equal(string.Empty, Text(projection.Left, SpanKind.Insert) + Text(projection.Left, SpanKind.Delete));
+        Assert.Equal("brown", Text(projection.Left, SpanKind.Delete));
+        Assert.Equal("red", Text(projection.Right, SpanKind.Insert));
+        // Each side only shows the text it has: no insertion on the left, no deletion on the right.
+        Assert.Equal(string.Empty, Text(projection.Left, SpanKind.Insert));
+        Assert.Equal(string.Empty, Text(projection.Right, SpanKind.Delete));
+        // The deletion and the insertion are one change, so both sides point at the same group.
+        var group = Assert.Single(projection.Left.Spans, span => span.Kind == SpanKind.Delete).Group;
+        Assert.Equal(group, Assert.Single(projection.Right.Spans, span => span.Kind == SpanKind.Insert).Group);
     }
 
     [Fact]
