@@ -41,6 +41,13 @@ public sealed class CefBrowserHost : CefBaseObject
     public void CloseBrowser(bool forceClose = false) { }
 }
 
+/// <summary>CEF's network error codes (net_error_list.h).</summary>
+public enum CefErrorCode
+{
+    /// <summary>The request was aborted, e.g. a navigation cancelled before it completed.</summary>
+    Aborted = -3,
+}
+
 public enum CefPaintElementType
 {
     View = 0,

@@ -38,5 +38,5 @@ internal sealed partial class DmsDialogBrowserSetup : IDmsDialogBrowserSetup
     /// new Uri throws on a relative or malformed URL.
     /// </summary>
     private static void OpenInSystemBrowser(string url)
-        => BrowserHandlers.SystemBrowser.Open(new Uri(url));
+        => Lornetec.WebFrame.Avalonia.BrowserHandlers.SystemBrowser.Open(new Uri(url));
 }

@@ -57,11 +57,11 @@ internal sealed class ImanageFilePicker
             var descriptor = success.Result.FirstOrDefault();
             return descriptor != null
                 ? ImanageResponse.Success(descriptor)
-                : ImanageResponse.Failure<ImanageFileDescriptor>("No file selected.", retry: false);
+                : ImanageResponse.Failure<ImanageFileDescriptor>("No file selected.");
         }
         if (result is ImanageFailure failure)
-            return ImanageResponse.Failure<ImanageFileDescriptor>(failure.ErrorMessage, retry: false);
-        return ImanageResponse.Failure<ImanageFileDescriptor>("No file selected.", retry: false);
+            return ImanageResponse.Failure<ImanageFileDescriptor>(failure.ErrorMessage);
+        return ImanageResponse.Failure<ImanageFileDescriptor>("No file selected.");
     }
 
     /// <summary>
@@ -83,12 +83,12 @@ internal sealed class ImanageFilePicker
                 return ImanageResponse.Success<IEnumerable<ImanageFileDescriptor>>(results);
             }
             // Any null or empty result from Show lands here, so it is reported as a cancellation.
-            return ImanageResponse.Failure<IEnumerable<ImanageFileDescriptor>>("File selection was cancelled.", retry: false);
+            return ImanageResponse.Failure<IEnumerable<ImanageFileDescriptor>>("File selection was cancelled.");
         }
         catch (Exception ex)
         {
             Log.Error("iManage picker: failed to show native dialog.", ex);
-            return ImanageResponse.Failure<IEnumerable<ImanageFileDescriptor>>("Failed to show file picker: " + ex.Message, retry: false);
+            return ImanageResponse.Failure<IEnumerable<ImanageFileDescriptor>>("Failed to show file picker: " + ex.Message);
         }
     }
 
@@ -107,7 +107,7 @@ internal sealed class ImanageFilePicker
         {
             Log.Error("iManage picker: failed to show native dialog.", ex);
             return ImanageResponse.Failure<ImanageSelection>(
-                "Failed to show file picker: " + ex.Message, retry: false);
+                "Failed to show file picker: " + ex.Message);
         }
     }
 
@@ -125,7 +125,7 @@ internal sealed class ImanageFilePicker
         {
             Log.Error("iManage picker: failed to show native dialog.", ex);
             return ImanageResponse.Failure<(string LibraryKey, string FolderId)>(
-                "Failed to show folder picker: " + ex.Message, retry: false);
+                "Failed to show folder picker: " + ex.Message);
         }
     }
 
@@ -163,7 +163,7 @@ internal sealed class ImanageFilePicker
         // reported as a failure, kept apart from a user cancel.
         if (dialog == null || dialog.NotFinished)
             return ImanageResponse.Failure<ImanageSelection>(
-                "The iManage picker did not open or timed out.", retry: false);
+                "The iManage picker did not open or timed out.");
 
         // An unauthorized message wins over any selection in the same result, and the error code
         // lets callers tell an expired sign-in from an ordinary failure.
@@ -236,13 +236,13 @@ internal sealed class ImanageFilePicker
 
         var url = ctx.BuildFilePickerUrl(
             token,
-            mode: "open",
-            start: start,
-            end: null,
-            multiselect: multiSelect,
-            viewConfig: "Select@1",
-            position: null,
-            types: types);
+            "open",
+            start,
+            null,
+            multiSelect,
+            "Select@1",
+            null,
+            types);
         Log.Info($"iManage picker: opening native dialog at {ImanageDialogUrl.PathOnly(url)}");
 
         // An expired session counts as an answer when the caller asks for it.
@@ -255,9 +255,9 @@ internal sealed class ImanageFilePicker
         return ctx.Show(
             url,
             title,
-            answerIds: okPhases,
-            successIds: okPhases,
-            failureIds: unauthorizedIsAnswer ? CancelOnly : CancelOrUnauthorized);
+            okPhases,
+            okPhases,
+            unauthorizedIsAnswer ? CancelOnly : CancelOrUnauthorized);
     }
 
     /// <summary>Walks a message data token collecting the offered items.</summary>
@@ -281,7 +281,7 @@ internal sealed class ImanageFilePicker
             // rest.
             try
             {
-                var target = ImanageSelectionParser.ResolveTarget(item);
+                var target = ImanageSelectionParser.ResolveTarget(item, 3);
                 if (ImanageSelectionParser.IsUnresolvedShortcut(target))
                 {
                     // A shortcut whose target could not be resolved is skipped.

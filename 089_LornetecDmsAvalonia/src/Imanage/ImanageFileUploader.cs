@@ -71,21 +71,21 @@ namespace Lornetec.Dms.Avalonia.Imanage
             var initialDocProfile = GetInitialDocProfile(fileExtension);
             var pickerUrl = context.BuildFilePickerUrl(
                 dialogToken,
-                toolId: "save",
-                startFolder: initialFolder,
-                documentName: fileNameWithoutExt,
-                fullLibrarySearch: false,
-                databases: "Save@1",
-                docProfile: initialDocProfile,
-                sources: "folder");
+                "save",
+                initialFolder,
+                fileNameWithoutExt,
+                false,
+                "Save@1",
+                initialDocProfile,
+                "folder");
 
             Logger.Info($"iManage upload: opening save dialog at {ImanageDialogUrl.PathOnly(pickerUrl)}");
 
             var saveDialogData = context.ShowDialog(
                 pickerUrl,
                 this.strings.SaveDocumentTitle,
-                submitTypes: new HashSet<string> { "save", "select" },
-                terminalTypes: new HashSet<string> { "save", "select" });
+                new HashSet<string> { "save", "select" },
+                new HashSet<string> { "save", "select" });
 
             if (saveDialogData.Count == 0)
             {
@@ -163,21 +163,21 @@ namespace Lornetec.Dms.Avalonia.Imanage
 
             var pickerUrl = context.BuildFilePickerUrl(
                 dialogToken,
-                toolId: "browse",
-                startFolder: startFolder,
-                documentName: null,
-                fullLibrarySearch: false,
-                databases: "Select@1",
-                docProfile: null,
-                sources: "folder");
+                "browse",
+                startFolder,
+                null,
+                false,
+                "Select@1",
+                null,
+                "folder");
 
             Logger.Info($"iManage bulk upload: opening folder picker at {ImanageDialogUrl.PathOnly(pickerUrl)}");
 
             var dialogData = context.ShowDialog(
                 pickerUrl,
                 this.strings.SelectFolderTitle,
-                submitTypes: new HashSet<string> { "select" },
-                terminalTypes: new HashSet<string> { "select" });
+                new HashSet<string> { "select" },
+                new HashSet<string> { "select" });
 
             if (dialogData.Count == 0)
                 return ImanageResponse.Cancel<(string, string)>();
@@ -236,21 +236,21 @@ namespace Lornetec.Dms.Avalonia.Imanage
 
             var pickerUrl = context.BuildFilePickerUrl(
                 dialogToken,
-                toolId: "open",
-                startFolder: null,
-                documentName: null,
-                fullLibrarySearch: false,
-                databases: "Select@1",
-                docProfile: null,
-                sources: "document,email,document_shortcut,email_shortcut");
+                "open",
+                null,
+                null,
+                false,
+                "Select@1",
+                null,
+                "document,email,document_shortcut,email_shortcut");
 
             Logger.Info($"iManage version upload: opening picker to select target document at {ImanageDialogUrl.PathOnly(pickerUrl)}");
 
             var dialogData = context.ShowDialog(
                 pickerUrl,
                 this.strings.SelectDocumentForNewVersionTitle,
-                submitTypes: new HashSet<string> { "select" },
-                terminalTypes: new HashSet<string> { "select" });
+                new HashSet<string> { "select" },
+                new HashSet<string> { "select" });
 
             if (dialogData.Count == 0)
                 return ImanageResponse.Cancel<ImanageSimplifiedDocument>();
@@ -273,14 +273,14 @@ namespace Lornetec.Dms.Avalonia.Imanage
             if (string.IsNullOrEmpty(newVersionToken))
                 return ImanageResponse.Failure<ImanageSimplifiedDocument>("Could not get dialog token for new-version dialog.");
 
-            var newVersionUrl = context.BuildDocumentPropertiesUrl(newVersionToken, documentId, toolId: "newVersion", docProfile: initialDocProfile);
+            var newVersionUrl = context.BuildDocumentPropertiesUrl(newVersionToken, documentId, "newVersion", initialDocProfile);
             Logger.Info($"iManage version upload: opening new-version dialog at {ImanageDialogUrl.PathOnly(newVersionUrl)}");
 
             var newVersionData = context.ShowDialog(
                 newVersionUrl,
                 this.strings.SaveNewVersionTitle,
-                submitTypes: new HashSet<string> { "new_version" },
-                terminalTypes: new HashSet<string> { "new_version", "edit_profile" });
+                new HashSet<string> { "new_version" },
+                new HashSet<string> { "new_version", "edit_profile" });
 
             JObject? newVersionResult = null;
             // Scan from the end so the last "new_version" message wins if several arrive. The

@@ -2,7 +2,6 @@ using Lornetec.CompareRunner.Messages;
 using Lornetec.Docx.ChangeList.Json;
 using Lornetec.Docx.ChangeList.Provenance;
 using Lornetec.Docx.RedlineSideBySide;
-using Lornetec.Docx.RedlineSideBySide.DifferentiatedContent;
 using Lornetec.Json;
 using Lornetec.Utilities.NetStandard.Files;
 using System.Collections.Generic;
