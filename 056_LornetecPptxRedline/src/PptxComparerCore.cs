@@ -133,7 +133,7 @@ public sealed class PptxComparerCore
     {
         // Slides are paired with statistics by position, and Zip stops at the shorter sequence.
         // Only slides with at least one deleted shape get overlap resolution.
-        presentation.Slides.Zip(statistics)
+        Enumerable.Zip(presentation.Slides, statistics)
             .Where(s => s.Item2.DeletedShapes > 0)
             .Select(s => s.Item1)
             .ToList()
@@ -158,8 +158,8 @@ public sealed class PptxComparerCore
 
         // MaxOrDefault gives the default value when the presentation has no shapes, and that never
         // exceeds a real slide size, so the size is left alone.
-        var maxBottom = shapes.Select(s => (float)s.BoundingBox().Bottom).MaxOrDefault();
-        var maxRight = shapes.Select(s => (float)s.BoundingBox().Right).MaxOrDefault();
+        var maxBottom = shapes.Select(s => (float)s.BoundingBox().Bottom).MaxOrDefault() ?? 0f;
+        var maxRight = shapes.Select(s => (float)s.BoundingBox().Right).MaxOrDefault() ?? 0f;
 
         var size = presentation.SlideSize.Size;
         // The 0.5-point tolerance keeps rounding in the bounding boxes from growing the slide. For
@@ -185,7 +185,7 @@ public sealed class PptxComparerCore
     {
         // The most negative padding value says how far above the slide top the content starts, or
         // 0 if nothing sticks out.
-        var topShape = slide.Shapes.Select(s => PaddingForTopShape(s, s.Y, s.Height)).MinOrDefault();
+        var topShape = slide.Shapes.Select(s => PaddingForTopShape(s, s.Y, s.Height)).MinOrDefault() ?? 0f;
 
         // Shifting every shape by the same amount keeps their relative layout and brings the top
         // shape to about y = 0.

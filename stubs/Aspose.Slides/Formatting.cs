@@ -196,6 +196,7 @@ namespace Aspose.Slides
 
     public interface IFillFormat : ILineFillFormat
     {
+        void CopyProperties(IFillFormat target);
         IPictureFillFormat PictureFillFormat { get; }
         IFillFormatEffectiveData GetEffective();
     }
@@ -319,6 +320,18 @@ namespace Aspose.Slides
 
         /// <summary>The stand-in resolves only the local fill; inherited fills read as not defined.</summary>
         public IFillFormatEffectiveData GetEffective() => this;
+
+        /// <summary>Replaces the target's fill with a copy of this one (pictures stay linked to the same image).</summary>
+        public void CopyProperties(IFillFormat target)
+        {
+            var to = (FillFormat)target;
+            to.FillType = FillType.NotDefined;
+            if (Fill is null) return;
+            to.FillType = FillType;
+            var made = to.Fill;
+            made.InsertAfterSelf(Fill.CloneNode(true));
+            made.Remove();
+        }
         Color IFillFormatEffectiveData.SolidFillColor => SolidFillColor.Color;
         IGradientFormatEffectiveData IFillFormatEffectiveData.GradientFormat => this;
         IPatternFormatEffectiveData IFillFormatEffectiveData.PatternFormat => this;
@@ -342,6 +355,7 @@ namespace Aspose.Slides
         LineArrowheadWidth BeginArrowheadWidth { get; set; }
         LineArrowheadLength BeginArrowheadLength { get; set; }
         LineArrowheadStyle EndArrowheadStyle { get; set; }
+        void CopyProperties(ILineFormat target);
     }
 
     /// <summary>The a:ln of a properties element; widths are points (12700 EMU each).</summary>
@@ -360,6 +374,18 @@ namespace Aspose.Slides
         }
 
         public ILineFillFormat FillFormat => new FillFormat(Line);
+
+        /// <summary>Replaces the target's a:ln with a copy of this one.</summary>
+        public void CopyProperties(ILineFormat target)
+        {
+            var to = (LineFormat)target;
+            var line = Line(false);
+            to.Line(false)?.Remove();
+            if (line is null) return;
+            var made = to.Line(true);
+            made.InsertAfterSelf(line.CloneNode(true));
+            made.Remove();
+        }
 
         public double Width
         {
@@ -548,6 +574,7 @@ namespace Aspose.Slides
 
     public interface IBulletFormat
     {
+        short NumberedBulletStartWith { get; set; }
         IColorFormat Color { get; }
         NullableBool IsBulletHardColor { get; set; }
     }
@@ -570,6 +597,16 @@ namespace Aspose.Slides
 
         public IColorFormat Color => new ColorFormat(BulletColor);
 
+        /// <summary>The startAt of the paragraph's a:buAutoNum (1 when unset or not numbered).</summary>
+        public short NumberedBulletStartWith
+        {
+            get => (short)(properties(false)?.GetFirstChild<A.AutoNumberedBullet>()?.StartAt?.Value ?? 1);
+            set
+            {
+                if (properties(false)?.GetFirstChild<A.AutoNumberedBullet>() is { } auto) auto.StartAt = value;
+            }
+        }
+
         public NullableBool IsBulletHardColor
         {
             get => properties(false)?.GetFirstChild<A.BulletColor>() is not null ? NullableBool.True
@@ -586,27 +623,122 @@ namespace Aspose.Slides
         }
     }
 
-    public interface IPictureFillFormat { }
+    public interface IPictureFillFormat
+    {
+        ISlidesPicture Picture { get; }
+    }
 
-    internal sealed class PictureFillFormat(Func<OpenXmlCompositeElement> fill) : IPictureFillFormat { }
+    internal sealed partial class PictureFillFormat(Func<OpenXmlCompositeElement> fill) : IPictureFillFormat
+    {
+        private OpenXmlCompositeElement Fill() => fill();
+    }
 
     public interface IPictureFrame : IGraphicalObject
     {
+        ShapeType ShapeType { get; set; }
         void RemovePlaceholder();
         IPictureFillFormat PictureFormat { get; }
     }
 
-    public interface IRow : IEnumerable<ICell> { }
+    public interface IRow : IEnumerable<ICell>
+    {
+        IList<ICell> AsICellCollection { get; }
+    }
 
-    public interface IColumn : IEnumerable<ICell> { }
+    public interface IColumn : IEnumerable<ICell>
+    {
+        double Width { get; set; }
+    }
 }
 
 namespace Aspose.Slides.SmartArt
 {
-    public interface ISmartArt : IGraphicalObject { }
+    using Dsp = DocumentFormat.OpenXml.Office.Drawing;
+    using Dgm = DocumentFormat.OpenXml.Drawing.Diagrams;
+
+    public interface ISmartArtNode
+    {
+        IList<ISmartArtShape> Shapes { get; }
+    }
+
+    public interface ISmartArt : IGraphicalObject
+    {
+        IList<ISmartArtNode> AllNodes { get; }
+    }
 
     public interface ISmartArtShape : IGraphicalObject
     {
         ShapeType ShapeType { get; }
+        ITextFrame TextFrame { get; }
+        IAdjustValueCollection Adjustments { get; }
+        IEffectFormat EffectFormat { get; }
+    }
+
+    /// <summary>
+    /// A SmartArt frame: nodes are the data model's node points (dgm:pt), their shapes the drawn shapes
+    /// (dsp:sp) of the diagram drawing part whose presentation point belongs to the node.
+    /// </summary>
+    internal sealed class SmartArt(Slide slide, P.GraphicFrame frame) : Shape(slide, frame), ISmartArt
+    {
+        private Dgm.RelationshipIds Ids => frame.Descendants<Dgm.RelationshipIds>().First();
+
+        private DiagramDataPart Data => slide.Part.TryGetPartById(Ids.DataPart?.Value ?? string.Empty, out var part) ? part as DiagramDataPart : null;
+
+        private DiagramPersistLayoutPart Drawing
+        {
+            get
+            {
+                var relId = Data?.DataModelRoot?.Descendants().FirstOrDefault(e => e.LocalName == "dataModelExt")
+                    ?.GetAttributes().FirstOrDefault(a => a.LocalName == "relId").Value;
+                return relId is not null && slide.Part.TryGetPartById(relId, out var part) ? part as DiagramPersistLayoutPart : null;
+            }
+        }
+
+        public IList<ISmartArtNode> AllNodes
+        {
+            get
+            {
+                var points = Data?.DataModelRoot?.PointList?.Elements<Dgm.Point>().ToList() ?? new List<Dgm.Point>();
+                var drawn = Drawing?.Drawing?.Descendants<Dsp.Shape>().ToList() ?? new List<Dsp.Shape>();
+                return points.Where(p => p.Type is null || p.Type.Value == Dgm.PointValues.Node)
+                    .Select(node =>
+                    {
+                        var pres = points.Where(p => p.PropertySet?.PresentationElementId?.Value == node.ModelId?.Value).Select(p => p.ModelId?.Value).ToHashSet();
+                        return (ISmartArtNode)new Node(drawn.Where(d => pres.Contains(d.ModelId?.Value)).Select(d => (ISmartArtShape)new SmartArtShape(slide, this, d)).ToList());
+                    }).ToList();
+            }
+        }
+
+        private sealed record Node(IList<ISmartArtShape> Shapes) : ISmartArtNode;
+    }
+
+    /// <summary>A drawn SmartArt shape; its a:xfrm is relative to the SmartArt frame, so positions add the frame's.</summary>
+    internal sealed class SmartArtShape(Slide slide, SmartArt owner, Dsp.Shape shape) : Shape(slide, shape), ISmartArtShape, IShape
+    {
+        private float OwnX => base.X;
+        private float OwnY => base.Y;
+
+        public new float X { get => owner.X + OwnX; set => base.X = value - owner.X; }
+        public new float Y { get => owner.Y + OwnY; set => base.Y = value - owner.Y; }
+
+        public new int ZOrderPosition => shape.Parent?.Elements<Dsp.Shape>().ToList().IndexOf(shape) ?? 0;
+
+        public ShapeType ShapeType =>
+            ShapeProperties?.GetFirstChild<A.PresetGeometry>()?.Preset?.InnerText switch
+            {
+                null => ShapeType.NotDefined,
+                "rect" => ShapeType.Rectangle,
+                "roundRect" => ShapeType.RoundCornerRectangle,
+                "ellipse" => ShapeType.Ellipse,
+                "triangle" => ShapeType.Triangle,
+                "rtTriangle" => ShapeType.RightTriangle,
+                "diamond" => ShapeType.Diamond,
+                "line" => ShapeType.Line,
+                _ => ShapeType.Other
+            };
+
+        public ITextFrame TextFrame => shape.TextBody is { } body ? new TextFrame(body, this, null) : null;
+        public IAdjustValueCollection Adjustments => new AdjustValueCollection(ShapeProperties);
+        public IEffectFormat EffectFormat => new EffectFormat(ShapeProperties);
     }
 }

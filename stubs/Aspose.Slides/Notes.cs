@@ -10,6 +10,8 @@ namespace Aspose.Slides
     {
         /// <summary>Null when the slide has no notes slide.</summary>
         INotesSlide NotesSlide { get; }
+        INotesSlide AddNotesSlide();
+        void RemoveNotesSlide();
     }
 
     public interface INotesSlide
@@ -21,6 +23,37 @@ namespace Aspose.Slides
     internal sealed class NotesSlideManager(SlidePart part) : INotesSlideManager
     {
         public INotesSlide NotesSlide => part.NotesSlidePart is { } notes ? new NotesSlide(notes) : null;
+
+        /// <summary>Returns the slide's notes slide, first making one with an empty body placeholder if it has none.</summary>
+        public INotesSlide AddNotesSlide()
+        {
+            if (NotesSlide is { } existing) return existing;
+            var notes = part.AddNewPart<NotesSlidePart>();
+            notes.NotesSlide = new P.NotesSlide(
+                new P.CommonSlideData(
+                    new P.ShapeTree(
+                        new P.NonVisualGroupShapeProperties(
+                            new P.NonVisualDrawingProperties { Id = 1, Name = string.Empty },
+                            new P.NonVisualGroupShapeDrawingProperties(),
+                            new P.ApplicationNonVisualDrawingProperties()),
+                        new P.GroupShapeProperties(),
+                        new P.Shape(
+                            new P.NonVisualShapeProperties(
+                                new P.NonVisualDrawingProperties { Id = 2, Name = "Notes Placeholder 1" },
+                                new P.NonVisualShapeDrawingProperties(),
+                                new P.ApplicationNonVisualDrawingProperties(new P.PlaceholderShape { Type = P.PlaceholderValues.Body, Index = 1 })),
+                            new P.ShapeProperties(),
+                            new P.TextBody(new DocumentFormat.OpenXml.Drawing.BodyProperties(), new DocumentFormat.OpenXml.Drawing.ListStyle(), new DocumentFormat.OpenXml.Drawing.Paragraph())))),
+                new P.ColorMapOverride(new DocumentFormat.OpenXml.Drawing.MasterColorMapping()));
+            notes.AddPart(part);
+            if (part.OpenXmlPackage is PresentationDocument doc && doc.PresentationPart?.NotesMasterPart is { } master) notes.AddPart(master);
+            return new NotesSlide(notes);
+        }
+
+        public void RemoveNotesSlide()
+        {
+            if (part.NotesSlidePart is { } notes) part.DeletePart(notes);
+        }
     }
 
     internal sealed class NotesSlide(NotesSlidePart part) : INotesSlide

@@ -354,6 +354,7 @@ namespace Aspose.Slides
         void RemoveAt(int index);
         void Remove(ISlide slide);
         ISlide AddClone(ISlide sourceSlide);
+        ISlide InsertClone(int index, ISlide sourceSlide);
     }
 
     internal sealed class SlideCollection(Presentation presentation) : ISlideCollection
@@ -439,6 +440,20 @@ namespace Aspose.Slides
             return new Slide(presentation, target, id);
         }
 
+        /// <summary>A clone (as <see cref="AddClone"/>) moved to position <paramref name="index"/>.</summary>
+        public ISlide InsertClone(int index, ISlide sourceSlide)
+        {
+            var slide = (Slide)AddClone(sourceSlide);
+            var ids = Ids().ToList();
+            if (index < ids.Count - 1)
+            {
+                slide.Id.Remove();
+                ids[index].InsertBeforeSelf(slide.Id);
+            }
+
+            return slide;
+        }
+
         public IEnumerator<ISlide> GetEnumerator() => Enumerable.Range(0, Count).Select(i => this[i]).ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -463,5 +478,8 @@ namespace Aspose.Slides.Export
     public class PptxOptions : ISaveOptions
     {
         public IProgressCallback ProgressCallback { get; set; }
+
+        /// <summary>The stand-in cannot render, so the package's thumbnail is kept as it is either way.</summary>
+        public bool RefreshThumbnail { get; set; } = true;
     }
 }

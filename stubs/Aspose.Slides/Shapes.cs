@@ -27,6 +27,35 @@ namespace Aspose.Slides
         ILayoutSlide LayoutSlide { get; }
         IShapeCollection Shapes { get; }
         INotesSlideManager NotesSlideManager { get; }
+        IBackground Background { get; }
+    }
+
+    public interface IBackground
+    {
+        BackgroundType Type { get; set; }
+        IFillFormat FillFormat { get; }
+    }
+
+    /// <summary>p:bg of the slide: an own background is a p:bgPr (fill + effect list); a themed one follows the layout.</summary>
+    internal sealed class Background(P.CommonSlideData data) : IBackground
+    {
+        public BackgroundType Type
+        {
+            get => data.Background?.BackgroundProperties is not null ? BackgroundType.OwnBackground : BackgroundType.Themed;
+            set
+            {
+                if (value == Type) return;
+                data.Background?.Remove();
+                if (value != BackgroundType.OwnBackground) return;
+                data.PrependChild(new P.Background(new P.BackgroundProperties(new A.NoFill(), new A.EffectList())));
+            }
+        }
+
+        public IFillFormat FillFormat => new FillFormat(create =>
+        {
+            if (create) Type = BackgroundType.OwnBackground;
+            return data.Background?.BackgroundProperties;
+        });
     }
 
     internal sealed class Slide : ISlide
@@ -54,6 +83,7 @@ namespace Aspose.Slides
         public ILayoutSlide LayoutSlide => new LayoutSlide(Part.SlideLayoutPart!);
         public IShapeCollection Shapes => new ShapeCollection(this, Part.Slide.CommonSlideData!.ShapeTree!);
         public INotesSlideManager NotesSlideManager => new NotesSlideManager(Part);
+        public IBackground Background => new Background(Part.Slide.CommonSlideData!);
 
         public override bool Equals(object obj) => obj is Slide s && s.Part == Part;
         public override int GetHashCode() => Part.GetHashCode();
@@ -230,11 +260,15 @@ namespace Aspose.Slides
     public interface IAutoShape : IShape
     {
         ITextFrame TextFrame { get; }
+        ITextFrame AddTextFrame(string text);
+        IAdjustValueCollection Adjustments { get; }
+        IEffectFormat EffectFormat { get; }
+        IImage GetImage();
     }
 
     internal class Shape : IShape
     {
-        protected Shape(Slide slide, OpenXmlElement element)
+        internal Shape(Slide slide, OpenXmlElement element)
         {
             SlideOf = slide;
             Element = element;
@@ -248,6 +282,7 @@ namespace Aspose.Slides
             P.Shape sp => new AutoShape(slide, sp),
             P.GraphicFrame gf when gf.Descendants<A.Table>().Any() => new Table(slide, gf),
             P.GraphicFrame gf when gf.Descendants<DocumentFormat.OpenXml.Drawing.Charts.ChartReference>().Any() => new Charts.Chart(slide, gf),
+            P.GraphicFrame gf when gf.Descendants<DocumentFormat.OpenXml.Drawing.Diagrams.RelationshipIds>().Any() => new SmartArt.SmartArt(slide, gf),
             P.GraphicFrame gf => new Shape(slide, gf),
             P.Picture pic => new PictureFrame(slide, pic),
             P.GroupShape grp => new GroupShape(slide, grp),
@@ -366,7 +401,7 @@ namespace Aspose.Slides
 
         /// <summary>p:spPr (p:grpSpPr for groups); graphic frames have none and report no fill or line.</summary>
         internal OpenXmlCompositeElement ShapeProperties =>
-            Element.ChildElements.FirstOrDefault(c => c is P.ShapeProperties or P.GroupShapeProperties) as OpenXmlCompositeElement;
+            Element.ChildElements.FirstOrDefault(c => c is P.ShapeProperties or P.GroupShapeProperties or DocumentFormat.OpenXml.Office.Drawing.ShapeProperties) as OpenXmlCompositeElement;
 
         public IFillFormat FillFormat => ShapeProperties is null ? null : new FillFormat(_ => ShapeProperties);
         public ILineFormat LineFormat => ShapeProperties is null || Element is P.GroupShape ? null : new LineFormat(_ => ShapeProperties);
@@ -419,19 +454,53 @@ namespace Aspose.Slides
 
         /// <summary>Drops the picture's link to its layout placeholder, keeping its own position.</summary>
         public void RemovePlaceholder() => picture.Descendants<P.PlaceholderShape>().FirstOrDefault()?.Remove();
+
+        /// <summary>The preset geometry of the picture's p:spPr; NotDefined when it has none.</summary>
+        public ShapeType ShapeType
+        {
+            get => picture.ShapeProperties?.GetFirstChild<A.PresetGeometry>() is not { } geometry ? ShapeType.NotDefined
+                : geometry.Preset?.Value == A.ShapeTypeValues.Rectangle ? ShapeType.Rectangle : ShapeType.Other;
+            set
+            {
+                var props = picture.ShapeProperties ??= new P.ShapeProperties();
+                props.GetFirstChild<A.PresetGeometry>()?.Remove();
+                props.GetFirstChild<A.CustomGeometry>()?.Remove();
+                if (value == ShapeType.NotDefined) return;
+                var geometry = Geometry(value);
+                if (props.GetFirstChild<A.Transform2D>() is { } xfrm) xfrm.InsertAfterSelf(geometry);
+                else props.PrependChild(geometry);
+            }
+        }
     }
 
     internal sealed class AutoShape(Slide slide, P.Shape shape) : Shape(slide, shape), IAutoShape
     {
         public ITextFrame TextFrame => shape.TextBody is null ? null : new TextFrame(shape.TextBody, this, null);
+
+        /// <summary>Gives the shape a text body holding <paramref name="text"/> (one paragraph per line).</summary>
+        public ITextFrame AddTextFrame(string text)
+        {
+            shape.TextBody ??= new P.TextBody(new A.BodyProperties(), new A.ListStyle(), new A.Paragraph());
+            var frame = new TextFrame(shape.TextBody, this, null);
+            frame.Text = text;
+            return frame;
+        }
+
+        public IAdjustValueCollection Adjustments => new AdjustValueCollection(ShapeProperties);
+        public IEffectFormat EffectFormat => new EffectFormat(ShapeProperties);
+
+        /// <summary>The stand-in has no renderer: the image is a blank bitmap of the shape's size.</summary>
+        public IImage GetImage() => new Image(Math.Max(1, (int)Math.Ceiling(Width)), Math.Max(1, (int)Math.Ceiling(Height)));
     }
 
     public interface ITextFrame
     {
         IParagraphCollection Paragraphs { get; }
-        string Text { get; }
+        string Text { get; set; }
         IShape ParentShape { get; }
         ICell ParentCell { get; }
+        ISlide Slide { get; }
+        ITextFrameFormat TextFrameFormat { get; }
     }
 
     internal sealed class TextFrame : ITextFrame
@@ -447,7 +516,31 @@ namespace Aspose.Slides
         public IShape ParentShape { get; }
         public ICell ParentCell { get; }
         public IParagraphCollection Paragraphs => new ParagraphCollection(this);
-        public string Text => string.Join("\r", Paragraphs.Select(p => p.Text));
+        /// <summary>Setting the text keeps the first run's formatting and writes one paragraph per line.</summary>
+        public string Text
+        {
+            get => string.Join("\r", Paragraphs.Select(p => p.Text));
+            set
+            {
+                var first = Body.Elements<A.Paragraph>().FirstOrDefault();
+                var template = (A.Paragraph)first?.CloneNode(true) ?? new A.Paragraph();
+                var run = template.Elements<A.Run>().FirstOrDefault()?.RunProperties?.CloneNode(true);
+                foreach (var p in Body.Elements<A.Paragraph>().ToList()) p.Remove();
+                foreach (var line in (value ?? string.Empty).Split('\r', '\n'))
+                {
+                    var paragraph = (A.Paragraph)template.CloneNode(false);
+                    if (template.ParagraphProperties is { } pPr) paragraph.AppendChild(pPr.CloneNode(true));
+                    var r = new A.Run();
+                    if (run is not null) r.AppendChild(run.CloneNode(true));
+                    r.AppendChild(new A.Text(line));
+                    paragraph.AppendChild(r);
+                    Body.AppendChild(paragraph);
+                }
+            }
+        }
+
+        public ISlide Slide => (ParentShape ?? ParentCell?.Table)?.Slide;
+        public ITextFrameFormat TextFrameFormat => new TextFrameFormat(Body);
 
         internal float FrameWidth => ParentShape?.Width ?? (float?)ParentCell?.Width ?? 720;
 
@@ -848,12 +941,14 @@ namespace Aspose.Slides
     {
         int Count { get; }
         IRow this[int index] { get; }
+        IRow[] InsertClone(int index, IRow templ, bool cloneCols);
     }
 
     public interface IColumnCollection : IEnumerable<IColumn>
     {
         int Count { get; }
         IColumn this[int index] { get; }
+        IColumn[] InsertClone(int index, IColumn templ, bool cloneRows);
     }
 
     public interface ITable : IGraphicalObject
@@ -861,6 +956,7 @@ namespace Aspose.Slides
         ICell this[int columnIndex, int rowIndex] { get; }
         IRowCollection Rows { get; }
         IColumnCollection Columns { get; }
+        void MergeCells(ICell cell1, ICell cell2, bool allowSplitting);
     }
 
     public interface ICell
@@ -878,6 +974,17 @@ namespace Aspose.Slides
         int FirstColumnIndex { get; }
         ITable Table { get; }
         ITextFrame TextFrame { get; }
+        int RowSpan { get; }
+        int ColSpan { get; }
+        bool IsMergedCell { get; }
+        ICellFormat CellFormat { get; }
+        void SplitByRowSpan(int rowSpan);
+        void SplitByColSpan(int colSpan);
+    }
+
+    public interface ICellFormat
+    {
+        IFillFormat FillFormat { get; }
     }
 
     internal sealed class Table(Slide slide, P.GraphicFrame frame) : Shape(slide, frame), ITable
@@ -888,36 +995,132 @@ namespace Aspose.Slides
             Model.TableGrid!.Elements<A.GridColumn>().Select(c => (c.Width?.Value ?? 0) / Package.EmuPerPoint).ToList();
 
         public ICell this[int columnIndex, int rowIndex] => new TableCell(this, columnIndex, rowIndex);
+        /// <summary>
+        /// Merges the rectangle covering both cells (and the merges they already belong to): its top-left
+        /// cell gets the spans, the others hMerge / vMerge. Merges crossing the rectangle's edge need
+        /// <paramref name="allowSplitting"/>.
+        /// </summary>
+        public void MergeCells(ICell cell1, ICell cell2, bool allowSplitting)
+        {
+            int top = Math.Min(cell1.FirstRowIndex, cell2.FirstRowIndex), left = Math.Min(cell1.FirstColumnIndex, cell2.FirstColumnIndex);
+            int bottom = Math.Max(cell1.FirstRowIndex + cell1.RowSpan, cell2.FirstRowIndex + cell2.RowSpan) - 1;
+            int right = Math.Max(cell1.FirstColumnIndex + cell1.ColSpan, cell2.FirstColumnIndex + cell2.ColSpan) - 1;
+            var rows = RowElements;
+            for (var r = top; r <= bottom; r++)
+            {
+                var cells = rows[r].Elements<A.TableCell>().ToList();
+                for (var c = left; c <= right; c++)
+                {
+                    var cell = new TableCell(this, c, r);
+                    if (!allowSplitting && cell.IsMergedCell && (cell.FirstRowIndex < top || cell.FirstColumnIndex < left
+                            || cell.FirstRowIndex + cell.RowSpan - 1 > bottom || cell.FirstColumnIndex + cell.ColSpan - 1 > right))
+                    {
+                        throw new PptxException("The cells to merge overlap a merged cell outside them.");
+                    }
+
+                    var element = cells[c];
+                    element.RowSpan = null;
+                    element.GridSpan = null;
+                    element.HorizontalMerge = c > left ? true : null;
+                    element.VerticalMerge = r > top ? true : null;
+                }
+            }
+
+            var lead = rows[top].Elements<A.TableCell>().ElementAt(left);
+            lead.RowSpan = bottom > top ? bottom - top + 1 : null;
+            lead.GridSpan = right > left ? right - left + 1 : null;
+        }
+
         public IRowCollection Rows => new RowCollection(this);
         public IColumnCollection Columns => new ColumnCollection(this);
 
-        /// <summary>A row is the cells of one table row, left to right.</summary>
-        private sealed class Line(IEnumerable<ICell> cells) : IRow, IColumn
+        /// <summary>Cells of one row, left to right.</summary>
+        private sealed class Row(Table table, int index) : IRow
         {
-            public IEnumerator<ICell> GetEnumerator() => cells.GetEnumerator();
+            internal int Index => index;
+            public IList<ICell> AsICellCollection => Enumerable.Range(0, table.ColumnWidths.Count).Select(c => (ICell)new TableCell(table, c, index)).ToList();
+            public IEnumerator<ICell> GetEnumerator() => AsICellCollection.GetEnumerator();
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        }
+
+        /// <summary>Cells of one column, top to bottom; the width is the a:gridCol's, in points.</summary>
+        private sealed class Column(Table table, int index) : IColumn
+        {
+            internal int Index => index;
+            private A.GridColumn Grid => table.Model.TableGrid!.Elements<A.GridColumn>().ElementAt(index);
+
+            public double Width
+            {
+                get => (Grid.Width?.Value ?? 0) / Package.EmuPerPoint;
+                set => Grid.Width = (long)Math.Round(value * Package.EmuPerPoint);
+            }
+
+            public IEnumerator<ICell> GetEnumerator() => Enumerable.Range(0, table.RowElements.Count).Select(r => (ICell)new TableCell(table, index, r)).GetEnumerator();
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        }
+
+        /// <summary>A copied cell stands alone: merge marks are dropped from the copy.</summary>
+        private static A.TableCell Unmerged(A.TableCell cell)
+        {
+            var copy = (A.TableCell)cell.CloneNode(true);
+            copy.GridSpan = null;
+            copy.RowSpan = null;
+            copy.HorizontalMerge = null;
+            copy.VerticalMerge = null;
+            return copy;
         }
 
         private sealed class RowCollection(Table table) : IRowCollection
         {
             public int Count => table.RowElements.Count;
-            public IRow this[int index] => new Line(Enumerable.Range(0, table.ColumnWidths.Count).Select(c => (ICell)new TableCell(table, c, index)).ToList());
+            public IRow this[int index] => new Row(table, index);
             public IEnumerator<IRow> GetEnumerator() => Enumerable.Range(0, Count).Select(i => this[i]).GetEnumerator();
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+            /// <summary>Inserts a copy of <paramref name="templ"/> (height, cells and text) at <paramref name="index"/>.</summary>
+            public IRow[] InsertClone(int index, IRow templ, bool cloneCols)
+            {
+                var source = table.RowElements[((Row)templ).Index];
+                var copy = new A.TableRow { Height = source.Height };
+                foreach (var cell in source.Elements<A.TableCell>()) copy.AppendChild(Unmerged(cell));
+                var rows = table.RowElements;
+                if (index < rows.Count) rows[index].InsertBeforeSelf(copy);
+                else rows[^1].InsertAfterSelf(copy);
+                return [this[index]];
+            }
         }
 
         private sealed class ColumnCollection(Table table) : IColumnCollection
         {
             public int Count => table.ColumnWidths.Count;
-            public IColumn this[int index] => new Line(Enumerable.Range(0, table.RowElements.Count).Select(r => (ICell)new TableCell(table, index, r)).ToList());
+            public IColumn this[int index] => new Column(table, index);
             public IEnumerator<IColumn> GetEnumerator() => Enumerable.Range(0, Count).Select(i => this[i]).GetEnumerator();
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+            /// <summary>Inserts a copy of <paramref name="templ"/> (grid width and each row's cell) at <paramref name="index"/>.</summary>
+            public IColumn[] InsertClone(int index, IColumn templ, bool cloneRows)
+            {
+                var from = ((Column)templ).Index;
+                var grid = table.Model.TableGrid!.Elements<A.GridColumn>().ToList();
+                var gridCopy = new A.GridColumn { Width = grid[from].Width };
+                if (index < grid.Count) grid[index].InsertBeforeSelf(gridCopy);
+                else grid[^1].InsertAfterSelf(gridCopy);
+                foreach (var row in table.RowElements)
+                {
+                    var cells = row.Elements<A.TableCell>().ToList();
+                    var copy = Unmerged(cells[from]);
+                    if (index < cells.Count) cells[index].InsertBeforeSelf(copy);
+                    else cells[^1].InsertAfterSelf(copy);
+                }
+
+                return [this[index]];
+            }
         }
     }
 
     internal sealed class TableCell(Table table, int column, int row) : ICell
     {
-        private A.TableCell Element => table.RowElements[row].Elements<A.TableCell>().ElementAt(column);
+        internal A.TableCell Element => table.RowElements[row].Elements<A.TableCell>().ElementAt(column);
         private A.TableCellProperties? Props => Element.TableCellProperties;
 
         public double OffsetX => table.ColumnWidths.Take(column).Sum();
@@ -958,6 +1161,45 @@ namespace Aspose.Slides
         public ITable Table => table;
         public ITextFrame TextFrame => new TextFrame(Element.TextBody!, null, this);
 
+        public int RowSpan => Math.Max(1, Element.RowSpan?.Value ?? 1);
+        public int ColSpan => Math.Max(1, Element.GridSpan?.Value ?? 1);
+        public bool IsMergedCell => RowSpan > 1 || ColSpan > 1 || Element.HorizontalMerge?.Value == true || Element.VerticalMerge?.Value == true;
+
+        public ICellFormat CellFormat => new Format(this);
+
+        private sealed class Format(TableCell cell) : ICellFormat
+        {
+            public IFillFormat FillFormat => new FillFormat(create => cell.Element.TableCellProperties ?? (create ? cell.Element.AppendChild(new A.TableCellProperties()) : null));
+        }
+
+        /// <summary>Keeps <paramref name="rowSpan"/> rows merged into this cell and frees the cells below them.</summary>
+        public void SplitByRowSpan(int rowSpan)
+        {
+            var span = RowSpan;
+            for (var r = row + rowSpan; r < row + span; r++)
+            {
+                var covered = table.RowElements[r].Elements<A.TableCell>().ElementAt(column);
+                covered.VerticalMerge = null;
+                if (r == row + rowSpan && span - rowSpan > 1) covered.RowSpan = span - rowSpan;
+            }
+
+            Element.RowSpan = rowSpan > 1 ? rowSpan : null;
+        }
+
+        /// <summary>Keeps <paramref name="colSpan"/> columns merged into this cell and frees the cells right of them.</summary>
+        public void SplitByColSpan(int colSpan)
+        {
+            var span = ColSpan;
+            var cells = table.RowElements[row].Elements<A.TableCell>().ToList();
+            for (var c = column + colSpan; c < column + span; c++)
+            {
+                cells[c].HorizontalMerge = null;
+                if (c == column + colSpan && span - colSpan > 1) cells[c].GridSpan = span - colSpan;
+            }
+
+            Element.GridSpan = colSpan > 1 ? colSpan : null;
+        }
+
         public override bool Equals(object obj) => obj is TableCell c && c.Table.Equals(table) && c.FirstRowIndex == FirstRowIndex && c.FirstColumnIndex == FirstColumnIndex;
         public override int GetHashCode() => HashCode.Combine(table, FirstRowIndex, FirstColumnIndex);
     }
@@ -965,8 +1207,128 @@ namespace Aspose.Slides
 
 namespace Aspose.Slides.Charts
 {
-    public interface IChart : IGraphicalObject { }
+    using C = DocumentFormat.OpenXml.Drawing.Charts;
 
-    /// <summary>A chart frame; the stand-in exposes its place on the slide, not its data.</summary>
-    internal sealed class Chart(Slide slide, P.GraphicFrame frame) : Shape(slide, frame), IChart { }
+    /// <summary>Workbook: the chart is linked to an external workbook; InternalWorkbook: its data is embedded.</summary>
+    public enum ChartDataSourceType { InternalWorkbook, Workbook }
+
+    public interface IChart : IGraphicalObject
+    {
+        IChartTitle ChartTitle { get; }
+        IChartData ChartData { get; }
+        bool HasLegend { get; }
+        ILegend Legend { get; }
+    }
+
+    public interface IChartTitle
+    {
+        /// <summary>The title's own rich text; null when the title text comes from the data.</summary>
+        ITextFrame TextFrameForOverriding { get; }
+    }
+
+    public interface ILegend
+    {
+        IChartTextFormat TextFormat { get; }
+    }
+
+    public interface IChartTextFormat
+    {
+        IPortionFormat PortionFormat { get; }
+    }
+
+    public interface IChartDataCell
+    {
+        object Value { get; }
+    }
+
+    public interface IChartCategory
+    {
+        IChartDataCell AsCell { get; }
+    }
+
+    public interface IStringChartValue
+    {
+        IList<IChartDataCell> AsCells { get; }
+    }
+
+    public interface IChartSeries
+    {
+        IStringChartValue Name { get; }
+    }
+
+    public interface IChartData
+    {
+        ChartDataSourceType DataSourceType { get; }
+        string ExternalWorkbookPath { get; }
+        IList<IChartCategory> Categories { get; }
+        IList<IChartSeries> Series { get; }
+    }
+
+    /// <summary>A chart frame read from its chart part (c:chartSpace): title, legend, series names and the cached categories.</summary>
+    internal sealed class Chart(Slide slide, P.GraphicFrame frame) : Shape(slide, frame), IChart, IChartTitle, IChartData, ILegend, IChartTextFormat
+    {
+        private ChartPart Part =>
+            frame.Descendants<C.ChartReference>().First().Id?.Value is { } id && slide.Part.TryGetPartById(id, out var part) ? part as ChartPart : null;
+
+        private C.Chart Model => Part?.ChartSpace?.GetFirstChild<C.Chart>();
+
+        public IChartTitle ChartTitle => Model?.Title is null ? null : this;
+
+        public ITextFrame TextFrameForOverriding =>
+            Model?.Title?.ChartText?.RichText is { } rich ? new TextFrame(rich, this, null) : null;
+
+        public IChartData ChartData => this;
+
+        public ChartDataSourceType DataSourceType =>
+            Part?.ChartSpace?.GetFirstChild<C.ExternalData>()?.Id?.Value is { } id && Part.ExternalRelationships.Any(r => r.Id == id)
+                ? ChartDataSourceType.Workbook : ChartDataSourceType.InternalWorkbook;
+
+        public string ExternalWorkbookPath =>
+            Part?.ChartSpace?.GetFirstChild<C.ExternalData>()?.Id?.Value is { } id
+                ? Part.ExternalRelationships.FirstOrDefault(r => r.Id == id)?.Uri.OriginalString ?? string.Empty : string.Empty;
+
+        private IEnumerable<OpenXmlCompositeElement> SeriesElements =>
+            Model?.PlotArea?.Descendants<OpenXmlCompositeElement>().Where(e => e.LocalName == "ser") ?? [];
+
+        private static IChartDataCell Cell(string value) => new DataCell(value);
+
+        private static IEnumerable<string> Points(OpenXmlElement element) =>
+            element?.Descendants<C.StringPoint>().Select(p => p.NumericValue?.Text ?? string.Empty)
+                .Concat(element.Descendants<C.NumericPoint>().Select(p => p.NumericValue?.Text ?? string.Empty)) ?? [];
+
+        public IList<IChartCategory> Categories =>
+            Points(SeriesElements.FirstOrDefault()?.GetFirstChild<C.CategoryAxisData>()).Select(v => (IChartCategory)new Category(Cell(v))).ToList();
+
+        public IList<IChartSeries> Series =>
+            SeriesElements.Select(s => (IChartSeries)new SeriesName(s.GetFirstChild<C.SeriesText>() is { } tx
+                ? (tx.NumericValue is { } v ? [v.Text] : Points(tx).ToList())
+                : new List<string>())).ToList();
+
+        public bool HasLegend => Model?.Legend is not null;
+        public ILegend Legend => HasLegend ? this : null;
+        public IChartTextFormat TextFormat => this;
+
+        /// <summary>The legend's default run properties (c:txPr/a:p/a:pPr/a:defRPr).</summary>
+        public IPortionFormat PortionFormat => new PortionFormat(create =>
+        {
+            var legend = Model?.Legend;
+            var txPr = legend?.GetFirstChild<C.TextProperties>();
+            if (txPr is null && create && legend is not null)
+                txPr = legend.AppendChild(new C.TextProperties(new A.BodyProperties(), new A.ListStyle(), new A.Paragraph()));
+            var paragraph = txPr?.GetFirstChild<A.Paragraph>();
+            var pPr = paragraph?.ParagraphProperties ?? (create ? paragraph?.PrependChild(new A.ParagraphProperties()) : null);
+            return pPr?.GetFirstChild<A.DefaultRunProperties>() ?? (create ? pPr?.AppendChild(new A.DefaultRunProperties()) : null);
+        }, () => 10f);
+
+        private sealed record DataCell(object Value) : IChartDataCell;
+
+        private sealed record Category(IChartDataCell AsCell) : IChartCategory;
+
+        private sealed class SeriesName(List<string> values) : IChartSeries, IStringChartValue
+        {
+            public IStringChartValue Name => this;
+            public IList<IChartDataCell> AsCells => values.Select(Cell).ToList();
+            public override string ToString() => string.Join(" ", values);
+        }
+    }
 }

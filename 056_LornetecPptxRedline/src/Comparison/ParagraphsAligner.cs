@@ -14,7 +14,7 @@ internal static class ParagraphsAligner {
         var leftParagraphs = StripEmpty(left.Select(p => p.ExtractText()).ToArray());
         var rightParagraphs = StripEmpty(right.Select(p => p.ExtractText()).ToArray());
         // Pairs scoring below 0.2 on edit similarity are not matched.
-        return TextListAligner.Align(leftParagraphs, rightParagraphs, minimumEditBasedScore: 0.2f);
+        return TextListAligner.Align(leftParagraphs, rightParagraphs, matchRatioThreshold: 0.2f);
     }
 
     private static string[] StripEmpty(string[] paragraphs) {

@@ -52,7 +52,7 @@ namespace Lornetec.Pptx.Redline.Comparison
             {
                 var stopwatch = Stopwatch.StartNew();
 
-                var (leftSlideOrNull, rightSlideOrNull, index) = alignment;
+                var ((leftSlideOrNull, rightSlideOrNull), index) = alignment;
 
                 stopwatch.Restart();
 

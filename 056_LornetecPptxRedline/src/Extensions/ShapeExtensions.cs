@@ -26,7 +26,7 @@ namespace Lornetec.Pptx.Redline.Extensions {
     /// </summary>
     public static void SetGeometryPreservingFlip(this global::Aspose.Slides.IShape shape, float x, float y, float width, float height) {
       var originalFrame = shape.Frame;
-      shape.Frame = new Aspose.Slides.ShapeFrame(
+      shape.Frame = new global::Aspose.Slides.ShapeFrame(
         x,
         y,
         width,

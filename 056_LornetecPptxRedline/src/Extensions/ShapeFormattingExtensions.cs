@@ -140,17 +140,17 @@ namespace Lornetec.Pptx.Redline.Extensions {
 
     private static TextUnderlineType MapTo(this UnderlineStyle value) {
       return value switch {
-        UnderlineStyle.Single => TextUnderlineType.Single,
-        UnderlineStyle.Double => TextUnderlineType.Double,
-        UnderlineStyle.Dash => TextUnderlineType.Heavy,
+        UnderlineStyle.SingleLine => TextUnderlineType.Single,
+        UnderlineStyle.DoubleLine => TextUnderlineType.Double,
+        UnderlineStyle.Thick => TextUnderlineType.Heavy,
         _ => TextUnderlineType.None,
       };
     }
 
     private static TextStrikethroughType MapTo(this StrikethroughStyle value) {
       return value switch {
-        StrikethroughStyle.Single => TextStrikethroughType.Single,
-        StrikethroughStyle.Double => TextStrikethroughType.Double,
+        StrikethroughStyle.SingleLine => TextStrikethroughType.Single,
+        StrikethroughStyle.DoubleLine => TextStrikethroughType.Double,
         _ => TextStrikethroughType.None,
       };
     }

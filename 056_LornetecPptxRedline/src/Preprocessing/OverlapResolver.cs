@@ -44,7 +44,7 @@ namespace Lornetec.Pptx.Redline.Preprocessing
 			var scaleX = before.Width / after.Width;
 			var scaleY = before.Height / after.Height;
 			bounds = bounds.Select(r => r.Scale(scaleX, scaleY)).ToList();
-			foreach (var (shapes, rect) in groups.Zip(bounds))
+			foreach (var (shapes, rect) in EnumerableExtensions.Zip(groups, bounds))
 			{
 				var (x, y) = shapes.Bounds.OffsetFrom(rect);
 				foreach (var shape in shapes)

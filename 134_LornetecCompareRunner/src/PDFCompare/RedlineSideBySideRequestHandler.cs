@@ -54,8 +54,8 @@ namespace Lornetec.CompareRunner.PDFCompare
                                                               req.RightRenderedPdfFilePath),
                                           commentOptions: req.CommentOptions,
                                           showComments: req.ShowComments,
-                                          document: document,
-                                          tokenProvenance: tokenProvenance,
+                                          changeList: document,
+                                          provenance: tokenProvenance,
                                           cancellationToken.Value);
 
             var dataPath = _tempFileFactory.FromFileName("redline-sbs-data.json").FilePath;

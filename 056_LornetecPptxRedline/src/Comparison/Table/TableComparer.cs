@@ -50,14 +50,14 @@ public class TableComparer
 
 		// Recalculate all the merges after table restructuring/alignment
 		IReadOnlyList<MergedCellGroup> allResultMergedCellGroups =
-			mergedCellAligner.CalculateMergedCellGroupsForResultTable();
+			mergedCellAligner.CalculateMergedCellGroupsForResultTable().ToList();
 
 		// Mergeback cells
 		foreach (MergedCellGroup group in allResultMergedCellGroups)
 		{
 			// Merges are reapplied last, using groups mapped to the restructured grid. Applying
 			// them earlier would break the single-cell indexing above.
-			rightResultTable.MergeCells(group, underlineInsert: false);
+			rightResultTable.MergeCells(group, allowSplitting: false);
 		}
 	}
 
@@ -136,7 +136,7 @@ public class TableComparer
 
 				case (null, not null):
 					// ADDED 
-					resultCell.CellFormat.FillFormat.SetShading(_config.MarkupSettings.TextInsertion.TextColor, shadeLimit: 0.2f);
+					resultCell.CellFormat.FillFormat.SetShading(_config.MarkupSettings.TextInsertion.TextColor, alpha: 0.2f);
 					resultCell.TextFrame.FormatText(_config.MarkupSettings.TextInsertion);
 					continue;
 
@@ -147,7 +147,7 @@ public class TableComparer
 
 				case (not null, null):
 					// DELETED
-					resultCell.CellFormat.FillFormat.SetShading(_config.MarkupSettings.TextDeletion.TextColor, shadeLimit: 0.2f);
+					resultCell.CellFormat.FillFormat.SetShading(_config.MarkupSettings.TextDeletion.TextColor, alpha: 0.2f);
 					// Deleted cells receive the left text before formatting, since the cloned cell
 					// holds no content of its own.
 					resultCell.TextFrame.CopyFrom(leftCell!.TextFrame);
