@@ -71,7 +71,7 @@ public sealed class PptxRedlineTests : IDisposable
         var output = Path.Combine(_dir, "redline.pptx");
         var registry = new EventRegistry(new PowerPointRedlineConfig().MarkupSettings);
 
-        new PptxComparerCore(new PowerPointRedlineConfig { ShowMatchesInGreyscale = false })
+        new PptxComparerCore(new PowerPointRedlineConfig())
             .Compare((FilePath)left, (FilePath)right, registry, (FilePath)output);
 
         var runs = Runs(output);
