@@ -227,6 +227,28 @@ struct CommonSubstring
 };
 
 // Longest common substring of left[l0, l1) and right[r0, r1).
+// Extends the current match (state, length) by c: follows suffix links until c can follow the
+// matched text, then takes that transition, or falls back to the empty match at the root.
+void Advance(const SuffixAutomatonIndex& sam, int32_t& state, int32_t& length, uint32_t c)
+{
+    while (state != 0 && sam.Find(state, c) < 0)
+    {
+        state = sam.Link(state);
+        length = sam.Length(state);
+    }
+    int32_t next = sam.Find(state, c);
+    if (next >= 0)
+    {
+        state = next;
+        ++length;
+    }
+    else
+    {
+        state = 0;
+        length = 0;
+    }
+}
+
 CommonSubstring LongestCommonSubstring(const char16_t* left, int32_t l0, int32_t l1,
                                        const char16_t* right, int32_t r0, int32_t r1)
 {
@@ -238,23 +260,7 @@ CommonSubstring LongestCommonSubstring(const char16_t* left, int32_t l0, int32_t
     int32_t length = 0;
     for (int32_t i = l0; i < l1; ++i)
     {
-        uint32_t c = left[i];
-        while (state != 0 && sam.Find(state, c) < 0)
-        {
-            state = sam.Link(state);
-            length = sam.Length(state);
-        }
-        int32_t next = sam.Find(state, c);
-        if (next >= 0)
-        {
-            state = next;
-            ++length;
-        }
-        else
-        {
-            state = 0;
-            length = 0;
-        }
+        Advance(sam, state, length, left[i]);
         if (length > best.length)
         {
             best.length = length;
@@ -434,23 +440,7 @@ void FindMoves(const char16_t* left, int32_t leftLength, const char16_t* right, 
                 length = 0;
                 continue;
             }
-            uint32_t c = left[i];
-            while (state != 0 && sam.Find(state, c) < 0)
-            {
-                state = sam.Link(state);
-                length = sam.Length(state);
-            }
-            int32_t next = sam.Find(state, c);
-            if (next >= 0)
-            {
-                state = next;
-                ++length;
-            }
-            else
-            {
-                state = 0;
-                length = 0;
-            }
+            Advance(sam, state, length, left[i]);
             if (length > best.length)
             {
                 best.length = length;

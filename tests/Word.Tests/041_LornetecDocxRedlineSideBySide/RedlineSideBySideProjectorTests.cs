@@ -32,28 +32,7 @@ public sealed class RedlineSideBySideProjectorTests : IDisposable
 
     public void Dispose() => System.IO.Directory.Delete(_folder, recursive: true);
 
-    private string WriteDocx(string name, params string[] paragraphs)
-    {
-        var path = Path.Combine(_folder, name);
-        using (var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
-        {
-            var main = doc.AddMainDocumentPart();
-            main.Document = new Document(new Body(paragraphs.Select(text =>
-                new Paragraph(new Run(new Text(text) { Space = SpaceProcessingModeValues.Preserve })))));
-            main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(
-                new Style(new StyleName { Val = "Normal" }) { Type = StyleValues.Paragraph, StyleId = "Normal", Default = true });
-            main.AddNewPart<FootnotesPart>().Footnotes = new Footnotes(
-                new Footnote(new Paragraph(new Run(new SeparatorMark()))) { Type = FootnoteEndnoteValues.Separator, Id = -1 },
-                new Footnote(new Paragraph(new Run(new ContinuationSeparatorMark()))) { Type = FootnoteEndnoteValues.ContinuationSeparator, Id = 0 });
-            main.AddNewPart<EndnotesPart>().Endnotes = new Endnotes(
-                new Endnote(new Paragraph(new Run(new SeparatorMark()))) { Type = FootnoteEndnoteValues.Separator, Id = -1 },
-                new Endnote(new Paragraph(new Run(new ContinuationSeparatorMark()))) { Type = FootnoteEndnoteValues.ContinuationSeparator, Id = 0 });
-            main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments();
-            main.AddNewPart<DocumentSettingsPart>().Settings = new Settings(new TrackRevisions());
-        }
-
-        return path;
-    }
+    private string WriteDocx(string name, params string[] paragraphs) => ComparableDocx.Write(_folder, name, paragraphs);
 
     private RedlineSideBySideProjector NewProjector()
     {
