@@ -152,7 +152,7 @@ public interface ISharePointService
 	/// ) — service-account/foreign-tenant scopes use this tenant's app-only Graph client instead of the chain head.
 	/// </param>
 	/// <returns>The drive path details.</returns>
-	Task<(string? SiteName, string? FolderName, string BaseName)> GetDriveItemPathDetails(
+	Task<(string SiteId, string DriveId, string ItemId)> GetDriveItemPathDetails(
 		SharePointFileDescriptor fileDescriptor,
 		string? preferredAccountHomeId = null);
 

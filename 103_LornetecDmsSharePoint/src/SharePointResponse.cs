@@ -1,4 +1,3 @@
-using ElraVan.WebHost.FileManager;
 using log4net;
 using Microsoft.Graph;
 

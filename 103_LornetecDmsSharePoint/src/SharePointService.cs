@@ -11,6 +11,10 @@ using Lornetec.Dms.SharePoint.Resolution;
 using Lornetec.Dms.SharePoint.Adapters;
 using Lornetec.Dms.SharePoint.Auth;
 using Lornetec.Identity;
+using IAuthCoordinator = Lornetec.Identity.IAuthCoordinator;
+using AccountInfo = Lornetec.Identity.AccountInfo;
+using AuthFailureReason = Lornetec.Identity.AuthFailureReason;
+using AuthResult = Lornetec.Identity.AuthResult;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
 
@@ -67,7 +71,7 @@ namespace Lornetec.Dms.SharePoint
 		{
 			try
 			{
-				var accounts = await _auth.GetAccountsAsync().ConfigureAwait(false);
+				var accounts = await _auth.GetAccountsAsync(CancellationToken.None).ConfigureAwait(false);
 				_currentUsername = MostRecentUsername(accounts);
 			}
 			catch (Exception ex)
@@ -104,7 +108,7 @@ namespace Lornetec.Dms.SharePoint
 			// leave the previous value in place.
 			if (result is Result<AuthResult, AuthFailureReason>.Success)
 			{
-				var accounts = await _auth.GetAccountsAsync().ConfigureAwait(false);
+				var accounts = await _auth.GetAccountsAsync(CancellationToken.None).ConfigureAwait(false);
 				_currentUsername = MostRecentUsername(accounts);
 			}
 
@@ -123,7 +127,7 @@ namespace Lornetec.Dms.SharePoint
 
 		public async Task<ISharePointResponse> ClearTokenCache()
 		{
-			var result = await _auth.SignOutAsync().ConfigureAwait(false);
+			var result = await _auth.SignOutAsync(null, CancellationToken.None).ConfigureAwait(false);
 			// The cached name is cleared on any result that is not a Failure, so a failed sign-out
 			// keeps showing the current user.
 			if (!(result is Result<bool, AuthFailureReason>.Failure))
@@ -144,7 +148,7 @@ namespace Lornetec.Dms.SharePoint
 				allowInteractive: forceInteractiveAuth,
 				preferredAccountHomeId: preferredAccountHomeId);
 
-			return await _graphFactory.CreateAsync(context).ConfigureAwait(false);
+			return await _graphFactory.CreateAsync(context, CancellationToken.None).ConfigureAwait(false);
 		}
 
 		public Task<ISharePointResponse<SharePointFileDescriptor>> SelectFile()
@@ -262,20 +266,16 @@ namespace Lornetec.Dms.SharePoint
 			var descriptor = new SharePointFileDescriptor(
 				fileName,
 				locator,
-				owningHomeAccountId: effectiveOwningHomeAccountId,
-				versionId: effectiveVersionId,
-				modificationDate: null,
-				createdDate: null,
-				path: value.WebUrl.AbsoluteUri);
+				fileVersionId: effectiveVersionId,
+				dmsLink: value.WebUrl.AbsoluteUri,
+				owningHomeAccountId: effectiveOwningHomeAccountId);
 
 			// A version id is applied through With so the descriptor carries it the same way
 			// version-history entries do.
 			if (effectiveVersionId != null)
 			{
 				descriptor = descriptor.With(
-					effectiveVersionId,
-					modificationDate: null,
-					createdDate: null);
+					effectiveVersionId);
 			}
 
 			return descriptor;

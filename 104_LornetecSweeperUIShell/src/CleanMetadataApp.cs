@@ -358,9 +358,9 @@ internal sealed class CleanMetadataApp : IDisposable
         };
     }
 
-    public void NavigateToSettings() => Navigate(ENavigationTarget.Settings);
+    public void NavigateToSettings() => Navigate(ENavigationTarget.GeneralSettings);
 
-    public void DismissSettings() => Navigate(ENavigationTarget.Original);
+    public void DismissSettings() => Navigate(ENavigationTarget.Home);
 
     private void Navigate(ENavigationTarget destination) =>
         _host.Transport.PushEvent("view.navigate", new NavigateEvent { Destination = destination });
@@ -427,7 +427,7 @@ internal sealed class CleanMetadataApp : IDisposable
         {
             registry.Abandon(handle);
         }
-        if (request.Reason == EArtifactAbandonReason.User)
+        if (request.Reason == EArtifactAbandonReason.Undo)
         {
             foreach (var handle in request.Handles)
             {
@@ -435,9 +435,9 @@ internal sealed class CleanMetadataApp : IDisposable
                 // REMOVED entries.
                 journal.Append(new ActivityRecordDto
                 {
-                    Kind = EActivityKind.Removed,
+                    Kind = EActivityKind.Undone,
                     Handles = [handle.ToString()],
-                    Status = EActivityStatus.Succeeded,
+                    Status = EActivityStatus.Success,
                 });
             }
         }

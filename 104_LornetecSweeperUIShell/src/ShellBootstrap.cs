@@ -117,7 +117,7 @@ public static class ShellBootstrap
             // Precedence: a pending IPC URI, then the show message when there are no files, then
             // the joined file paths.
             var message = BuildForwardMessage(options);
-            Log.Info($"Another ZaldeRex shell instance is running; forwarding '{message.ForLog()}'.");
+            Log.Info($"Another ZaldeRex shell instance is running; forwarding '{LinkRedaction.ForLog(message)}'.");
             var pipe = container.Resolve<IShellPipeClient>();
             // The send result is ignored; a failed forward still exits 0.
             pipe.TrySendMessage(message);
@@ -408,7 +408,7 @@ public static class ShellBootstrap
     var container = ShellServices.Container;
     if (container is null)
     {
-      Log.Error($"[IPC] Container not built yet; dropping '{uri.ForLog()}'");
+      Log.Error($"[IPC] Container not built yet; dropping '{LinkRedaction.ForLog(uri)}'");
       return;
     }
 
@@ -429,7 +429,7 @@ public static class ShellBootstrap
     }
     catch (Exception ex)
     {
-      Log.Error($"[IPC] No message handler available; dropping '{uri.ForLog()}'", ex);
+      Log.Error($"[IPC] No message handler available; dropping '{LinkRedaction.ForLog(uri)}'", ex);
       return;
     }
 
@@ -442,7 +442,7 @@ public static class ShellBootstrap
       }
       catch (Exception ex)
       {
-        Log.Error($"[IPC] Failed to handle cold-launch message '{uri.ForLog()}'", ex);
+        Log.Error($"[IPC] Failed to handle cold-launch message '{LinkRedaction.ForLog(uri)}'", ex);
       }
     });
   }
@@ -518,7 +518,7 @@ public static class ShellBootstrap
       // only the date-change check runs.
       var startupTrigger = validator.Validate().Status == LicenseStatus.Expired
         ? LicenseRenewalTrigger.Startup
-        : LicenseRenewalTrigger.DateChange;
+        : LicenseRenewalTrigger.DailyTimer;
 
       try
       {

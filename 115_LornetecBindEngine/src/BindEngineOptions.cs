@@ -39,7 +39,7 @@ public sealed record BindEngineOptions(string StoreRoot)
     /// How a bind against a matter with no record yields one, when no document names its title. Null (the default)
     /// means it yields none. A caller with a title source sets it.
     /// </summary>
-    public Matter? NewMatter { get; init; } = null;
+    public Lornetec.Bind.Types.Matter? NewMatter { get; init; } = null;
 
     /// <summary>
     /// The app's version as a generate proposes it.

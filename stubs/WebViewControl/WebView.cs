@@ -22,7 +22,7 @@ public delegate void ResourceLoadFailedEventHandler(string resourceUrl);
 
 public delegate void UnhandledAsyncExceptionEventHandler(UnhandledAsyncExceptionEventArgs eventArgs);
 
-public class WebView : Control, IDisposable
+public partial class WebView : Control, IDisposable
 {
     private readonly Dictionary<string, object> _javascriptObjects = new();
     private readonly List<string> _executedScripts = new();

@@ -39,6 +39,15 @@ public sealed class CefBrowserHost : CefBaseObject
     public IntPtr GetWindowHandle() => IntPtr.Zero;
 
     public void CloseBrowser(bool forceClose = false) { }
+
+    /// <summary>The stand-in creates no browser, so the client's OnAfterCreated is never called.</summary>
+    public static void CreateBrowser(CefWindowInfo windowInfo, CefClient client, CefBrowserSettings settings, string url) { }
+
+    /// <summary>No DevTools agent runs in the stand-in: the observer is refused (null).</summary>
+    public CefRegistration AddDevToolsMessageObserver(CefDevToolsMessageObserver observer) => null;
+
+    /// <summary>No DevTools agent runs in the stand-in: 0, the command was not sent.</summary>
+    public int ExecuteDevToolsMethod(int messageId, string method, CefDictionaryValue parameters) => 0;
 }
 
 /// <summary>CEF's network error codes (net_error_list.h).</summary>
@@ -90,6 +99,8 @@ public abstract class CefClient : CefBaseObject
     protected virtual CefLifeSpanHandler GetLifeSpanHandler() => null;
 
     protected virtual CefDisplayHandler GetDisplayHandler() => null;
+
+    protected virtual CefFocusHandler GetFocusHandler() => null;
 }
 
 public sealed class CefWindowInfo : CefBaseObject
@@ -113,6 +124,15 @@ public sealed class CefPopupFeatures
 
 public sealed class CefDictionaryValue : CefBaseObject
 {
+    private readonly Dictionary<string, string> _strings = new();
+
+    public static CefDictionaryValue Create() => new();
+
+    public bool SetString(string key, string value)
+    {
+        _strings[key] = value;
+        return true;
+    }
 }
 
 public sealed class CefContextMenuParams : CefBaseObject

@@ -28,9 +28,8 @@ namespace Lornetec.Dms.SharePoint.Adapters
             // does not clash with the latest copy.
             var Temp = TempFileFactory.Default.FromFileName(inputFile.DisplayFileName);
             var response = await _sharePointService.DownloadFile(
-                inputFile: inputFile,
-                destinationPath: (string)Temp.FilePath,
-                replaceIfExists: true,
+                fileDescriptor: inputFile,
+                outputFile: (string)Temp.FilePath,
                 cancellationToken: cancellationToken)
                 .ConfigureAwait(false);
             // A failure result becomes an exception; any other response is taken as success and

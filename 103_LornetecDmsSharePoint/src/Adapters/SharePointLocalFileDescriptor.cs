@@ -36,7 +36,7 @@ public sealed class SharePointLocalFileDescriptor : IInputFile, IEquatable<Share
 	public FileName OriginalFileName => _displayFileName;
 
 	/// <inheritdoc />
-	public FileSource Source => FileSource.LocalFile;
+	public FileSource Source => FileSource.Local;
 
 	/// <inheritdoc />
 	public FileName DisplayFileName => OriginalFileName;

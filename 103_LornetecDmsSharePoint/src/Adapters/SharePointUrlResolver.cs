@@ -17,7 +17,7 @@ public class SharePointUrlResolver : IInputResourceIdentifierResolver
 	}
 
 	/// <inheritdoc />
-	public FileSource Source => FileSource.SharepointUrl;
+	public FileSource Source => FileSource.SharePoint;
 
 	/// <inheritdoc />
 	public bool CanHandle(string resourceIdentifier)

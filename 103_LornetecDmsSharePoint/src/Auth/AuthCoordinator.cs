@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using Lornetec.Dms.SharePoint.Common;
-using Lornetec.Dms.SharePoint.Natives;
 using Lornetec.Dms.SharePoint.Telemetry;
 using log4net;
 using Microsoft.Identity.Client;

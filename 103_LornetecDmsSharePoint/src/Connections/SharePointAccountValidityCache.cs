@@ -45,7 +45,7 @@ public static class SharePointAccountValidityCache
 		// this id until Set runs. Later calls keep reporting Checking, with no time and no reason,
 		// until then.
 		return new Entry(
-			Status           : AccountValidityStatus.Checking,
+			Status           : AccountValidityStatus.Unknown,
 			CheckedAtUtc     : null,
 			FailureReason    : null
 		);

@@ -6,6 +6,11 @@ using System.Threading.Tasks;
 using Lornetec.Dms.SharePoint.Auth;
 using Lornetec.Dms.SharePoint.Telemetry;
 using Lornetec.Identity;
+using IAuthCoordinator = Lornetec.Identity.IAuthCoordinator;
+using AccountInfo = Lornetec.Identity.AccountInfo;
+using AuthFailureReason = Lornetec.Identity.AuthFailureReason;
+using AuthResult = Lornetec.Identity.AuthResult;
+using AccountValidityStatus = Lornetec.Identity.AccountValidityStatus;
 using Lornetec.Utilities.NetStandard;
 using log4net;
 
@@ -294,10 +299,10 @@ namespace Lornetec.Dms.SharePoint.Connections
         private static string MapAddAccountFailure(AuthFailureReason reason, string message, string consentRequiredMessage) =>
             reason switch
             {
-                AuthFailureReason.PersonalAccountUnsupported => "Personal Microsoft Accounts aren't supported. Sign in with a work or school account.",
+                AuthFailureReason.ConsumerMsaNotSupported => "Personal Microsoft Accounts aren't supported. Sign in with a work or school account.",
                 AuthFailureReason.ConsentRequired => consentRequiredMessage,
                 AuthFailureReason.BrokerUnavailable => "Windows authentication broker is unavailable; SharePoint sign-in fell back to the system browser and failed.",
-                AuthFailureReason.NetworkUnavailable => "Could not reach Microsoft Entra. Check the network connection and try again.",
+                AuthFailureReason.NetworkError => "Could not reach Microsoft Entra. Check the network connection and try again.",
                 AuthFailureReason.NoCachedAccount => "No cached SharePoint account. Sign in to add one.",
                 _ => message ?? "SharePoint sign-in failed.",
             };
@@ -354,9 +359,9 @@ namespace Lornetec.Dms.SharePoint.Connections
                 Username:             account.Username,
                 TenantId:             account.TenantId,
                 TenantDisplay:        tenantDisplay,
-                Status:               entry.Status,
-                FailureReason:        entry.FailureReason,
-                LastValidatedAt:      entry.CheckedAtUtc?.ToString("o"));
+                Validity:             entry.Status,
+                ValidityReason:       entry.FailureReason,
+                LastCheckedUtc:       entry.CheckedAtUtc?.ToString("o"));
         }
 
         public static string DeriveTenantDisplay(string? tenantId, string? username)
@@ -382,7 +387,7 @@ namespace Lornetec.Dms.SharePoint.Connections
         {
             try
             {
-                var result = await _auth.SignOutAsync(homeAccountId).ConfigureAwait(false);
+                var result = await _auth.SignOutAsync(homeAccountId, CancellationToken.None).ConfigureAwait(false);
                 if (result is Result<bool, AuthFailureReason>.Failure fail)
                 {
                     _log.Warn($"SharePoint signOutAccount({homeAccountId}) failed: {fail.Reason} {fail.Message}");
@@ -409,7 +414,7 @@ namespace Lornetec.Dms.SharePoint.Connections
         {
             try
             {
-                var result = await _auth.CheckAccountValidityAsync(homeAccountId).ConfigureAwait(false);
+                var result = await _auth.CheckAccountValidityAsync(homeAccountId, CancellationToken.None).ConfigureAwait(false);
                 SharePointAccountValidityCache.Set(
                     homeAccountId,
                     new SharePointAccountValidityCache.Entry(
@@ -423,7 +428,7 @@ namespace Lornetec.Dms.SharePoint.Connections
                 SharePointAccountValidityCache.Set(
                     homeAccountId,
                     new SharePointAccountValidityCache.Entry(
-                        AccountValidityStatus.NetworkFailure,
+                        AccountValidityStatus.Unknown,
                         DateTimeOffset.UtcNow,
                         FailureReason: e.Message));
             }

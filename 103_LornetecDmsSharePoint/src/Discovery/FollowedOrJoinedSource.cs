@@ -148,7 +148,7 @@ namespace Lornetec.Dms.SharePoint.Discovery
             // The title falls back from display name to name to host. It is null only if both
             // names are null; an empty name is kept as it is.
             var title = site.DisplayName ?? site.Name ?? url.Host;
-            return new DiscoveredSite(site.Id, title, url, Source, lastActiveUtc: null);
+            return new DiscoveredSite(site.Id, title, url, Source, LastAccessed: null);
         }
     }
 }

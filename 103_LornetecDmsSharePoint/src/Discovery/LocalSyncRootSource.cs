@@ -69,9 +69,9 @@ public sealed class LocalSyncRootSource : ISiteDiscoverySource
             yield return new DiscoveredSite(
                 SiteId: siteId,
                 DisplayName: LastSegmentOf(root),
-                Url: ToSiteRootOrUrl(root.UrlNamespace),
+                WebUrl: ToSiteRootOrUrl(root.UrlNamespace),
                 Source: DiscoverySource.LocalSyncRoot,
-                LastActivity: null);
+                LastAccessed: null);
 
             // Yield once per profile so the consumer can proceed between
             // entries.

@@ -84,9 +84,9 @@ namespace Lornetec.Dms.SharePoint.Discovery
                     // The id is escaped so it stays a single path segment in the Graph address.
                     var probeUrl = new Uri(SharePointCloudConfig.ResolveGraphBaseUrl() + "/storage/fileStorage/containers/" + Uri.EscapeDataString(c.Id));
                     yield return new DiscoveredSite(
-                        BrokerSiteId: "spe:" + c.Id,
+                        SiteId: "spe:" + c.Id,
                         DisplayName: displayName,
-                        ProbeUrl: probeUrl,
+                        WebUrl: probeUrl,
                         Source: Source);
                     if (++emitted >= cap)
                     {

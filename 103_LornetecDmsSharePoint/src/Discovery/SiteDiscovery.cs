@@ -115,7 +115,7 @@ namespace Lornetec.Dms.SharePoint.Discovery
         {
             // With an unbounded channel, producers never wait on a slow consumer. SingleWriter is
             // false because every source writes concurrently.
-            var channel = Channel.CreateUnbounded<DiscoveredSite>(new UnboundedChannelOptions
+            var channel = System.Threading.Channels.Channel.CreateUnbounded<DiscoveredSite>(new UnboundedChannelOptions
             {
                 SingleReader = true,
                 SingleWriter = false

@@ -63,8 +63,8 @@ public sealed class GraphClientFactory : IGraphClientFactory
             // When the user would have to act but the context does
             // not allow interactive auth, no client is returned.
             if (probe.FailureReason is
-                AuthFailureReason.UserActionRequired or
-                AuthFailureReason.AuthenticationRequired &&
+                AuthFailureReason.ClaimsChallengeRequired or
+                AuthFailureReason.NoCachedAccount &&
                 !ctx.AllowInteractive)
             {
                 // The method returns null here even though its type says non-null; callers have to

@@ -5,9 +5,6 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 
-using Lornetec.Dms.SharePoint.Urls;
-using Lornetec.Dms.SharePoint.Auth.Account;
-using Lornetec.Dms.SharePoint.Logging;
 using Lornetec.Identity;
 using Lornetec.Utilities.NetStandard;
 
@@ -409,14 +406,14 @@ public sealed partial class FileResolver : IFileResolver
         var fileUri = FileUriFromPath(localPath);
         return Task.FromResult<Result<ResolvedFile, ResolutionFailureReason>>(
             Success(new ResolvedFile(
-                driveId: string.Empty,
-                itemId: string.Empty,
-                referenceUri: fileUri,
-                name: Path.GetFileName(localPath),
-                eTag: info.ETag,
-                lastModifiedUtc: info.LastModified,
-                localPath: localPath,
-                syncState: info.SyncState)));
+                DriveId: string.Empty,
+                ItemId: string.Empty,
+                WebUrl: fileUri,
+                DisplayName: Path.GetFileName(localPath),
+                ETag: info.ETag,
+                LastModified: info.LastModified,
+                LocalPath: localPath,
+                SyncState: info.SyncState)));
     }
 
     /// <summary>
@@ -751,7 +748,7 @@ public sealed partial class FileResolver : IFileResolver
         // AuthRequired, Offline and MissingIdentity are not told apart in telemetry.
         var (counter, tag) = reason switch
         {
-            ResolutionFailureReason.NotSaved => (Telemetry.SharePointCounters.IncResolverFailedNotSaved,  "sharepoint.resolver.failed.not_saved"),
+            ResolutionFailureReason.NotSaved => ((Action)Telemetry.SharePointCounters.IncResolverFailedNotSaved,  "sharepoint.resolver.failed.not_saved"),
             ResolutionFailureReason.AccessDenied => (Telemetry.SharePointCounters.IncResolverFailedAccessDenied, "sharepoint.resolver.failed.access_denied"),
             ResolutionFailureReason.NotFound => (Telemetry.SharePointCounters.IncResolverFailedNotFound,  "sharepoint.resolver.failed.not_found"),
             ResolutionFailureReason.Unrecognised => (Telemetry.SharePointCounters.IncResolverFailedUnrecognised, "sharepoint.resolver.failed.unrecognised"),

@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 using Lornetec.Dms.SharePoint.Auth;
 using Lornetec.Dms.SharePoint.Graph;
 using Lornetec.Identity;
+using IAuthCoordinator = Lornetec.Identity.IAuthCoordinator;
+using AccountInfo = Lornetec.Identity.AccountInfo;
 using log4net;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
@@ -478,4 +480,5 @@ public sealed class GraphShareResolver : IGraphShareResolver
 /// Outcome of a <see cref="GraphShareResolver"/> resolve. <see cref="DriveItem"/> is <c>null</c> when the
 /// item doesn't resolve; <see cref="ResolvedAccountHomeId"/> is set when the call was routed to a different account.
 /// </summary>
-public sealed record ShareResolveResult(DriveItem? DriveItem, string? ResolvedAccountHomeId = null);
+// repeat of Resolution/ShareResolveResult.cs (the shape FileResolver reads: Item, RoutedHomeAccountId)
+// public sealed record ShareResolveResult(DriveItem? DriveItem, string? ResolvedAccountHomeId = null);

@@ -15,8 +15,8 @@ namespace Lornetec.Sweeper.UI.Shell.Licensing;
 internal sealed class CleanLicenseActivationSettings : ILicenseActivationSettings
 {
     /// <summary>
-    /// Every key in this class lives under this namespace at local-machine scope, so all users of
-    /// the machine share the trial, origin and last-validation values.
+    /// Every key in this class lives under this namespace in the user tier (the settings store has
+    /// no writable machine tier), as 025's ProductValidatorSettings keeps the same keys.
     /// </summary>
     private static readonly SettingsNamespace LicenseValidatorSettings = new("Validator");
 
@@ -29,26 +29,26 @@ internal sealed class CleanLicenseActivationSettings : ILicenseActivationSetting
     /// <inheritdoc />
     public string GetTrialSettingForProductId(string productId) =>
         LicenseValidatorSettings
-            .LoadString("trial_" + productId, "", TierScope.LocalMachine, saveIfDefault: false)
+            .LoadString("trial_" + productId, "", TierScope.UserOnly, persistOnInit: false)
             .Value;
 
     /// <inheritdoc />
     public void SetTrialSettingForProductId(string productId, string value) =>
-        LicenseValidatorSettings.LoadString("trial_" + productId, "", TierScope.LocalMachine, saveIfDefault: false)
+        LicenseValidatorSettings.LoadString("trial_" + productId, "", TierScope.UserOnly, persistOnInit: false)
             .Value = value;
 
     /// <inheritdoc />
     public void SaveActivationKeyOrigin(ProductKeyOrigin origin) =>
-        LicenseValidatorSettings.LoadString("activationPolicy", "", TierScope.LocalMachine, saveIfDefault: false)
+        LicenseValidatorSettings.LoadString("activationPolicy", "", TierScope.UserOnly, persistOnInit: false)
             .Value = origin.ToString();
 
     /// <inheritdoc />
     public ProductKeyOrigin GetActivationKeyOrigin() =>
         Enum.TryParse(
-            LicenseValidatorSettings.LoadString("activationPolicy", "", TierScope.LocalMachine, saveIfDefault: false).Value,
+            LicenseValidatorSettings.LoadString("activationPolicy", "", TierScope.UserOnly, persistOnInit: false).Value,
             out ProductKeyOrigin origin)
             ? origin
-            : ProductKeyOrigin.PrivateBuild;
+            : ProductKeyOrigin.None;
 
     /// <inheritdoc />
     public string? GetActivatedProductKey() => SweeperSettingsRegistry.ActivatedProductKey.Value;
@@ -64,7 +64,7 @@ internal sealed class CleanLicenseActivationSettings : ILicenseActivationSetting
         // reads back as UTC rather than being shifted to local time.
         if (!DateTime.TryParse(
                 LicenseValidatorSettings
-                    .LoadString(LastValidationKey, "", TierScope.LocalMachine, saveIfDefault: false)
+                    .LoadString(LastValidationKey, "", TierScope.UserOnly, persistOnInit: false)
                     .Value,
                 CultureInfo.InvariantCulture,
                 DateTimeStyles.RoundtripKind,
@@ -81,6 +81,6 @@ internal sealed class CleanLicenseActivationSettings : ILicenseActivationSetting
     /// <inheritdoc />
     public void SetLastLicenseValidation(DateTime utcNow) =>
         LicenseValidatorSettings
-            .LoadString(LastValidationKey, "", TierScope.LocalMachine, saveIfDefault: false)
+            .LoadString(LastValidationKey, "", TierScope.UserOnly, persistOnInit: false)
             .Value = utcNow.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture);
 }

@@ -8,6 +8,7 @@ using activation::Lornetec.Licensing.Activation;
 using activation::Lornetec.Licensing.Activation.Activator;
 using activation::Lornetec.Licensing.Activation.ProductKeys;
 using Lornetec.Licensing.Store;
+using Lornetec.Settings;
 using IPersistentLicensePathProvider = Lornetec.Licensing.Store.IPersistentLicensePathProvider;
 using ISystemFingerprintProvider = Lornetec.Licensing.Validation.ISystemFingerprintProvider;
 using Lornetec.Licensing.Validation;
@@ -95,7 +96,7 @@ internal sealed class SweeperPersistentLicensePathProvider : IPersistentLicenseP
     /// </summary>
     public string GetPath()
     {
-        string directory = Directories.ZaldeRexAppData;
+        string directory = ProductDirectories.ZaldeRexAppData;
         try
         {
             Directory.CreateDirectory(directory);

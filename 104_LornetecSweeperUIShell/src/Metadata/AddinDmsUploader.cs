@@ -119,7 +119,7 @@ internal sealed class AddinDmsUploader : IAddinDmsUploader
 			{
 				Handles = { handle },
 				Exporter = exporter,
-				Bundle = EMetadataBundleKind.NoBundle,
+				Bundle = EMetadataBundleKind.None,
 				// The attachment was already gated, so the export line keeps its
 				// MIP stage rather than bailing on a sensitivity prompt.
 				ConfirmMipRemoval = protectionStripped,

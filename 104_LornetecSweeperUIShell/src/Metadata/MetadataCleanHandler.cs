@@ -52,7 +52,7 @@ internal sealed class MetadataCleanHandler(ArtefactRegistry artefactRegistry, IP
     /// </summary>
     internal static EActivityStatus CleanStatus(CleaningReport report) =>
         report.Issues.Any(item => item.Issue is Issue.Failure)
-            ? EActivityStatus.Fail
+            ? EActivityStatus.Failed
             : EActivityStatus.Success;
 
     /// <summary>
@@ -132,17 +132,17 @@ internal sealed class MetadataCleanHandler(ArtefactRegistry artefactRegistry, IP
                     TempFile tempOutput = TempFileFactory.Default.FromStream(fileName, buffered);
                     ArtefactHandle newHandle = artefactRegistry.RegisterDerived(
                         source: tempOutput.FilePath,
-                        fileName: fileName,
-                        tempFile: tempOutput,
+                        exportName: fileName,
+                        owner: tempOutput,
                         parent: request.Handle,
-                        kind: EArtefactKind.Clean,
+                        kind: EArtefactKind.Cleaned,
                         profileId: profileId,
                         profileName: profileName);
                     // The journal entry is written before the response is built, so it exists even
                     // if reportDto or the response construction throws later.
                     journal.Append(new ActivityRecordDto
                     {
-                        Kind = EActivityKind.Clean,
+                        Kind = EActivityKind.Cleaned,
                         Handles = [newHandle.ToString()],
                         RelatedHandles = [request.Handle.ToString()],
                         FileName = fileName.ToString(),
@@ -185,7 +185,7 @@ internal sealed class MetadataCleanHandler(ArtefactRegistry artefactRegistry, IP
             response = new()
             {
                 Handle = ArtefactHandle.None,
-                Report = RefusedReports.Cleaning(IssueDto.From([request.Path], EIssueKind.UnknownError, ex.Message)),
+                Report = RefusedReports.Cleaning(IssueDto.From([request.Path], EIssueKind.EngineError, ex.Message)),
             };
 
             JournalFailure(request, profileId, profileName, ex.Message);
@@ -209,12 +209,12 @@ internal sealed class MetadataCleanHandler(ArtefactRegistry artefactRegistry, IP
         // Failure records have no RelatedHandles, and the only handle listed is the source handle.
         journal.Append(new ActivityRecordDto
         {
-            Kind = EActivityKind.Clean,
+            Kind = EActivityKind.Cleaned,
             Handles = [request.Handle.ToString()],
             FileName = request.Path,
             ProfileId = profileId,
             ProfileName = profileName,
-            Status = EActivityStatus.Fail,
+            Status = EActivityStatus.Failed,
             Reason = reason,
         });
     }

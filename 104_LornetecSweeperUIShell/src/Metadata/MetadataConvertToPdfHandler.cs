@@ -31,9 +31,9 @@ internal sealed class MetadataConvertToPdfHandler(PdfConversionRunner runner, Se
             context.Progress(1, 1, "Conversion failed");
             journal.Append(new ActivityRecordDto
             {
-                Kind = EActivityKind.Convert,
+                Kind = EActivityKind.Converted,
                 Handles = [request.Handle.ToString()],
-                Status = EActivityStatus.Fail,
+                Status = EActivityStatus.Failed,
                 Reason = mipBlockedDto.Message,
             });
             return new ConvertToPdfResponse

@@ -84,7 +84,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         // of this request.
         string operationId = Guid.NewGuid().ToString("N");
         _journal.Append(new ActivityRecordDto {
-            Kind = EActivityKind.Exported,
+            Kind = EActivityKind.ExportAttempted,
             Handles = request.Handles.Select(h => h.ToString()).ToList(),
             OperationId = operationId,
             Destination = request.Exporter,
@@ -173,7 +173,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         // A pending confirmation is counted by its file list. An outright refusal is counted by
         // its ExportFailed outcomes.
         int count = decision.Refusal.MipConfirmation?.Files.Count
-                    ?? decision.Refusal.Outcomes.Count(o => o.Status == EExportOutcomeStatus.ExportFailed);
+                    ?? decision.Refusal.Outcomes.Count(o => o.Status == EExportOutcomeStatus.Failed);
         string outcome = decision.Refusal.MipConfirmation != null ? "awaiting confirmation" : "refused";
         Log.Info($"document.export: {count} protection-stripped file(s) {outcome} " +
                  $"(exporter={request.Exporter}, bundle={request.Bundle})");
@@ -188,7 +188,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         // Only handles that were actually written or emailed count. Copies that were refused,
         // skipped or failed are not reported as unprotected output.
         int written = response.Outcomes
-            .Where(o => o.Status == EExportOutcomeStatus.Exported || o.Status == EExportOutcomeStatus.Emailed)
+            .Where(o => o.Status == EExportOutcomeStatus.Saved || o.Status == EExportOutcomeStatus.DraftPrepared)
             .SelectMany(o => o.Handles)
             .Intersect(decision.UnprotectedCopies)
             .Count();
@@ -207,7 +207,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         Action<int, int, string> progress,
         string operationId) {
         switch (request.Bundle) {
-            case EMetadataBundleKind.OneArchive: {
+            case EMetadataBundleKind.Zip: {
                 // The date uses local time, so the archive name follows the user's calendar day.
                 var zipName = FileName.Parse($"cleaned-files-{DateTime.Now:yyyy-MM-dd}.zip");
                 TempFile? zipTemp = null;
@@ -226,8 +226,8 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
                 using (zipTemp.AsDisposable()) {
                     // For the artefact exporter the bundle record is written later by
                     // ExportToArtefact, together with the new staged handle.
-                    if (request.Exporter != EMetadataExporterKind.CurrentOfficeDocument) {
-                        AppendBundleActivity(request, operationId, zipName, EActivityStatus.Completed);
+                    if (request.Exporter != EMetadataExporterKind.Artefact) {
+                        AppendBundleActivity(request, operationId, zipName, EActivityStatus.Success);
                     }
                     // One single-file target: the archive, at its temp path.
                     var zipTargets = new[] { new ExportTarget(zipTemp.FilePath, zipName) };
@@ -311,7 +311,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
                 var item = failed.FirstOrDefault(i => i.index == index).issue;
                 return ExportOutcomes.ForHandle(
                     handle,
-                    item == null ? EExportOutcomeStatus.Skipped : EExportOutcomeStatus.ExportFailed,
+                    item == null ? EExportOutcomeStatus.Skipped : EExportOutcomeStatus.Failed,
                     item == null ? null : DisplayPath(item.Resource),
                     null,
                     null,
@@ -325,8 +325,8 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         }
 
         // As with the archive, ExportToArtefact records the completed bundle with its own handle.
-        if (request.Exporter != EMetadataExporterKind.CurrentOfficeDocument) {
-            AppendBundleActivity(request, operationId, pdfName, EActivityStatus.Completed);
+        if (request.Exporter != EMetadataExporterKind.Artefact) {
+            AppendBundleActivity(request, operationId, pdfName, EActivityStatus.Success);
         }
 
         var pdfTargets = new[] { new ExportTarget(pdfTemp.FilePath, pdfName) };
@@ -367,7 +367,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         EActivityStatus status,
         string? reason = null) {
         _journal.Append(new ActivityRecordDto {
-            Kind = EActivityKind.BundleCreated,
+            Kind = EActivityKind.Bundled,
             Handles = request.Handles.Select(h => h.ToString()).ToList(),
             OperationId = operationId,
             Bundle = request.Bundle,
@@ -388,7 +388,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
             var outcome = outcomes.FirstOrDefault(item => item.Handles.Contains(handleText));
             return ExportOutcomes.ForHandle(
                 handle,
-                outcome?.Status ?? EExportOutcomeStatus.ExportFailed,
+                outcome?.Status ?? EExportOutcomeStatus.Failed,
                 outcome?.FileName,
                 outcome?.DocumentId,
                 outcome?.VersionNumber,
@@ -410,7 +410,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
 
     private static PageNumberAlignment ToAlignment(EPageNumberPosition position) => position switch {
         EPageNumberPosition.Left => PageNumberAlignment.Left,
-        EPageNumberPosition.Centre => PageNumberAlignment.Centre,
+        EPageNumberPosition.Center => PageNumberAlignment.Center,
         EPageNumberPosition.Right => PageNumberAlignment.Right,
         _ => throw new ArgumentOutOfRangeException(nameof(position)),
     };
@@ -456,11 +456,11 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         string operationId) {
         // Any value not matched above is sent to the DMS path. An unknown kind is rejected there.
         return request.Exporter switch {
-            EMetadataExporterKind.SaveToFolder => ExportSave(targets, request, progress),
-            EMetadataExporterKind.ExportEmail => request.Email != null
+            EMetadataExporterKind.SaveFile => ExportSave(targets, request, progress),
+            EMetadataExporterKind.Email => request.Email != null
                 ? ExportEmailAsync(targets, request)
                 : Task.FromResult(Fail("email exporter requires Email options")),
-            EMetadataExporterKind.CurrentOfficeDocument => Task.FromResult(
+            EMetadataExporterKind.Artefact => Task.FromResult(
                 ExportToArtefact(targets, request, operationId)),
             // Every remaining selectable exporter is a DMS destination.
             _ => ExportToDms(targets, lineages, request, progress),
@@ -489,19 +489,19 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         }
         if (request.Bundle != EMetadataBundleKind.None) {
             _journal.Append(new ActivityRecordDto {
-                Kind = EActivityKind.BundleCreated,
+                Kind = EActivityKind.Bundled,
                 Handles = [handle.ToString()],
                 RelatedHandles = request.Handles.Select(h => h.ToString()).ToList(),
                 OperationId = operationId,
                 Bundle = request.Bundle,
                 OutputFileName = target.ExportName.ToString(),
-                Status = EActivityStatus.Completed,
+                Status = EActivityStatus.Success,
             });
         }
         return new PostprocessedExportResponse {
             Success = true,
             Outcomes = request.Handles.Select(h =>
-                ExportOutcomes.ForHandle(h, EExportOutcomeStatus.Exported, target.ExportName.ToString())).ToList(),
+                ExportOutcomes.ForHandle(h, EExportOutcomeStatus.Saved, target.ExportName.ToString())).ToList(),
             Artefact = new StagedFileDto { Path = target.ExportName.ToString(), Handle = handle },
         };
     }
@@ -522,10 +522,10 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
             // status and file name.
             bool hasFile = savedPaths.Length > 0 || (result.Success && !result.Cancelled);
             var bundleStatus = hasFile
-                ? EExportOutcomeStatus.Exported
+                ? EExportOutcomeStatus.Saved
                 : result.Cancelled
                     ? EExportOutcomeStatus.Cancelled
-                    : EExportOutcomeStatus.ExportFailed;
+                    : EExportOutcomeStatus.Failed;
             var bundle = request.Handles.Select(handle => ExportOutcomes.ForHandle(
                 handle,
                 bundleStatus,
@@ -545,7 +545,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
             if (index < savedCount) {
                 return ExportOutcomes.ForHandle(
                     handle,
-                    EExportOutcomeStatus.Exported,
+                    EExportOutcomeStatus.Saved,
                     index < savedPaths.Length ? Path.GetFileName(savedPaths[index]) : null);
             }
             // Only the first row after the last saved path is blamed for a failure, and later rows
@@ -556,7 +556,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
                 handle,
                 result.Cancelled
                     ? EExportOutcomeStatus.Cancelled
-                    : isFailed && !result.Success ? EExportOutcomeStatus.ExportFailed : EExportOutcomeStatus.Skipped,
+                    : isFailed && !result.Success ? EExportOutcomeStatus.Failed : EExportOutcomeStatus.Skipped,
                 null,
                 null,
                 null,
@@ -594,23 +594,23 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
             .ToArray();
         try {
             switch (request.Exporter) {
-                case EMetadataExporterKind.UploadToSharePointPerFile:
+                case EMetadataExporterKind.Sharepoint:
                     return Finish(_dmsExporter.ExportToSharePointPerFile(items));
-                case EMetadataExporterKind.UploadToSharePointAsSingleFile:
+                case EMetadataExporterKind.SharepointBulk:
                     return Finish(await Task.Run(() => _dmsExporter.ExportToSharePointBulk(
                         items, (c, t) => progress(c, t, "SharePoint"))).ConfigureAwait(false));
-                case EMetadataExporterKind.UploadToImanageInDifferentFolders:
+                case EMetadataExporterKind.Imanage:
                     return Finish(_dmsExporter.ExportToImanageDifferentFolders(items));
-                case EMetadataExporterKind.UploadToImanageInSameFolderAsNewVersions:
+                case EMetadataExporterKind.ImanageNewVersion:
                     return Finish(_dmsExporter.ExportToImanageAsNewVersions(items));
-                case EMetadataExporterKind.UploadToImanageInOneSameFolder:
+                case EMetadataExporterKind.ImanageBulk:
                     return Finish(await Task.Run(() => _dmsExporter.ExportToImanageBulk(
                         items, (c, t) => progress(c, t, "iManage"))).ConfigureAwait(false));
-                case EMetadataExporterKind.UploadToQuaritraPerFile:
+                case EMetadataExporterKind.Quaritra:
                     return Finish(_dmsExporter.ExportToQuaritraPerFile(items));
-                case EMetadataExporterKind.UploadToNetDocumentsPerFile:
+                case EMetadataExporterKind.NetDocuments:
                     return Finish(_dmsExporter.ExportToNetDocuments(items));
-                case EMetadataExporterKind.UploadToNetDocumentsAsSingleFile:
+                case EMetadataExporterKind.NetDocumentsBulk:
                     return Finish(await Task.Run(() => _dmsExporter.ExportToNetDocumentsBulk(
                         items, (c, t) => progress(c, t, "NetDocuments"))).ConfigureAwait(false));
                 default:
@@ -653,13 +653,11 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
             // Handles are read by the target's index, so targets must be aligned with the
             // request's handles.
             originByHandle.TryGetValue(request.Handles[i], out var record);
-            // A missing lineage falls back to the origin sent with the request. Office bridge
-            // content never takes an origin.
+            // A missing lineage falls back to the origin sent with the request. (EArtefactKind in
+            // Lornetec.Sweeper.Types has no Office-bridge kind; staged Office content is Original.)
             var origin = i >= lineages.Length
                 ? record
-                : lineages[i].Kind == EArtefactKind.OfficeBridgeContent
-                    ? null
-                    : lineages[i].Origin ?? record;
+                : lineages[i].Origin ?? record;
             items[i] = new DmsExportItem(targets[i], origin);
         }
         return items;
@@ -743,7 +741,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         var outcomes = request.Handles.Select((handle, index) =>
             ExportOutcomes.ForHandle(
                 handle,
-                EExportOutcomeStatus.Emailed,
+                EExportOutcomeStatus.DraftPrepared,
                 resolvedTargets[request.Bundle == EMetadataBundleKind.None ? index : 0]
                     .ExportName.ToString()))
             .ToList();
@@ -809,7 +807,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
             false,
             false,
             message,
-            request.Handles.Select(h => ExportOutcomes.ForHandle(h, EExportOutcomeStatus.ExportFailed, null, null, null, message)).ToList());
+            request.Handles.Select(h => ExportOutcomes.ForHandle(h, EExportOutcomeStatus.Failed, null, null, null, message)).ToList());
     }
 
     private static PostprocessedExportResponse NormalizeResponse(
@@ -822,7 +820,7 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         }
         var status = response.Cancelled == true
             ? EExportOutcomeStatus.Cancelled
-            : response.Success ? EExportOutcomeStatus.Exported : EExportOutcomeStatus.ExportFailed;
+            : response.Success ? EExportOutcomeStatus.Saved : EExportOutcomeStatus.Failed;
         var normalized = ToResponse(
             response.Success,
             response.Cancelled == true,
@@ -845,18 +843,18 @@ internal sealed class MetadataExportHandler : QueryHandler<PostprocessedExportRe
         string operationId) {
         foreach (var outcome in response.Outcomes) {
             _journal.Append(new ActivityRecordDto {
-                Kind = EActivityKind.DocumentExported,
+                Kind = EActivityKind.ExportOutcome,
                 Handles = outcome.Handles.ToList(),
                 OperationId = operationId,
                 Status = outcome.Status switch {
-                    EExportOutcomeStatus.Exported => EActivityStatus.Exported,
-                    EExportOutcomeStatus.ExportFailed => EActivityStatus.Failed,
-                    EExportOutcomeStatus.Unchanged => EActivityStatus.Unchanged,
+                    EExportOutcomeStatus.Saved => EActivityStatus.Saved,
+                    EExportOutcomeStatus.Failed => EActivityStatus.Failed,
+                    EExportOutcomeStatus.Unknown => EActivityStatus.Unknown,
                     EExportOutcomeStatus.Cancelled => EActivityStatus.Cancelled,
-                    EExportOutcomeStatus.Pending => EActivityStatus.Pending,
+                    EExportOutcomeStatus.NotAttempted => EActivityStatus.NotAttempted,
                     EExportOutcomeStatus.Skipped => EActivityStatus.Skipped,
-                    EExportOutcomeStatus.Emailed => EActivityStatus.Delivered,
-                    _ => EActivityStatus.Pending,
+                    EExportOutcomeStatus.DraftPrepared => EActivityStatus.Success,
+                    _ => EActivityStatus.NotAttempted,
                 },
                 Destination = request.Exporter,
                 Bundle = request.Bundle,

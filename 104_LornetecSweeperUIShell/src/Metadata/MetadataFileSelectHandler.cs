@@ -68,7 +68,7 @@ internal sealed class MetadataFileSelectHandler(IDmsFileSelector dms, ArtefactRe
 
         journal.Append(new ActivityRecordDto
         {
-            Kind = EActivityKind.Select,
+            Kind = EActivityKind.Imported,
             Handles = [handle.ToString()],
             FileName = fileName.ToString(),
             Origin = lineage.Origin,

@@ -70,7 +70,7 @@ internal sealed class MetadataLicenseRefreshHandler : QueryHandler<LicenseStatus
         // of an error.
         try
         {
-            await activator.RenewIfDue(LicenseRenewalTrigger.ManuallyFiredFromShell).ConfigureAwait(false);
+            await activator.RenewIfDue(LicenseRenewalTrigger.ManualRefresh).ConfigureAwait(false);
         }
         catch (Exception ex)
         {
@@ -117,7 +117,7 @@ internal sealed class MetadataLicenseActivateHandler : QueryHandler<ActivateLice
 
         try
         {
-            var response = await activator.Activate(productKey, ProductKeyOrigin.ThroughShell).ConfigureAwait(false);
+            var response = await activator.Activate(productKey, ProductKeyOrigin.Manual).ConfigureAwait(false);
             if (response == null)
             {
                 ShellTelemetryBuilder.TrackLicenseActivated(_telemetry, false);

@@ -96,7 +96,7 @@ internal sealed class MetadataScanHandler : QueryHandler<MetadataScanRequest, Me
             Log.Error($"Scan failed for {request.Path}", ex);
             response = new MetadataScanResponse
             {
-                Report = RefusedReports.Scan(IssueDto.From(request.Path.ToEnumerable(), EIssueKind.Failure, ex.Message))
+                Report = RefusedReports.Scan(IssueDto.From(request.Path.ToEnumerable(), EIssueKind.EngineError, ex.Message))
             };
         }
 
@@ -110,7 +110,7 @@ internal sealed class MetadataScanHandler : QueryHandler<MetadataScanRequest, Me
         ShellTelemetryBuilder.TrackScanCompleted(_telemetry, success, ext, sw.Elapsed.TotalMilliseconds, issueCount);
         _journal.Append(new ActivityRecordDto
         {
-            Kind = EActivityKind.Scan,
+            Kind = EActivityKind.Scanned,
             Handles = [request.Handle.ToString()],
             FileName = request.Path,
             Status = ScanStatus(response.Report ?? new ScanReportDto())
@@ -118,17 +118,16 @@ internal sealed class MetadataScanHandler : QueryHandler<MetadataScanRequest, Me
         return response;
     }
 
-    /// <summary>Bands a scan report for the activity feed: anything residual → attention, an
-    /// encrypted part skipped → warned, a failure → failed, otherwise clean.</summary>
+    /// <summary>Bands a scan report for the activity feed: an encrypted part skipped (password
+    /// required) → password-required, a failure → failed, otherwise success.</summary>
     private static EActivityStatus ScanStatus(ScanReportDto report)
     {
-        // Order sets precedence: a report with both residual and failure issues bands as
-        // attention, not failed.
-        if (report.Issues.Any(i => i.Issue == EIssueKind.Residual)) return EActivityStatus.Attention;
-        if (report.Issues.Any(i => i.Issue == EIssueKind.EncryptedSkipped)) return EActivityStatus.Warned;
-        if (report.Issues.Any(i => i.Issue is EIssueKind.Failure or EIssueKind.ThreatDetected || i.IsRequestFailure()))
+        // Order sets precedence: a report with both password and failure issues bands as
+        // password-required, not failed.
+        if (report.Issues.Any(i => i.Issue == EIssueKind.PasswordRequired)) return EActivityStatus.PasswordRequired;
+        if (report.Issues.Any(i => i.Issue is EIssueKind.EngineError or EIssueKind.LoadError || i.IsRequestFailure()))
             return EActivityStatus.Failed;
-        return EActivityStatus.Clean;
+        return EActivityStatus.Success;
     }
 
     private static readonly log4net.ILog Log =

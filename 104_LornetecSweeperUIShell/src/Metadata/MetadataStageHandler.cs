@@ -33,7 +33,7 @@ internal sealed class MetadataStageHandler : QueryHandler<StageRequest, StageRes
         var handle = _artefactRegistry.StageBytes(name, bytes, null, false);
         _journal.Append(new ActivityRecordDto
         {
-            Kind = EActivityKind.Document,
+            Kind = EActivityKind.Imported,
             Handles = [handle.ToString()],
             FileName = name.ToString()
         });

@@ -80,7 +80,7 @@ internal sealed class MipExportGate
 
         // Attachment export goes on with no block and no confirmation, and it is checked before
         // the Block policy, so moving it below that check changes who is refused.
-        if ( request.Exporter == EMetadataExporterKind.EmailAttachments )
+        if ( request.Exporter == EMetadataExporterKind.Email )
         {
             return Proceed();
         }
@@ -225,7 +225,7 @@ internal sealed class MipExportGate
       , int                        index
       , string                     reason
     ) =>
-        Outcome( request, targets, index, EExportOutcomeStatus.Refused, reason );
+        Outcome( request, targets, index, EExportOutcomeStatus.Failed, reason );
 
     /// <summary>
     /// A target with no matching handle gets an empty handle list instead of an index error.

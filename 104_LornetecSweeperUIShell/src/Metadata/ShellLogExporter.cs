@@ -10,6 +10,7 @@ using Lornetec.Dms.Local;
 using Lornetec.Licensing.Validation;
 using Lornetec.Metadata.WebHost;
 using Lornetec.Platform.Email;
+using Lornetec.Settings;
 using Lornetec.Sweeper.UI.Shell.Settings;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
@@ -35,7 +36,7 @@ internal static class ShellLogExporter
     private static readonly ILog Log = LogManager.GetLogger( typeof( ShellLogExporter ) );
 
     /// <summary>Live logs the shell writes itself; rotated history is not bundled.</summary>
-    internal static readonly string LogDirectory = Directories.ZaldeRexLogs;
+    internal static readonly string LogDirectory = ProductDirectories.ZaldeRexLogs;
 
     /// <summary>
     /// Only these fixed names are bundled; any that are missing are skipped.

@@ -28,15 +28,15 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         public static readonly StringSetting CustomEmailSubject =
             Registry.LoadString(
                 "CustomEmailSubject",
-                whenAbsent: "",
-                scope: TierScope.ProductTier);
+                defaultValue: "",
+                tierScope: TierScope.Standard);
 
         [ManagedPolicy(DisplayNameKey = "ZaldeRex_CustomEmailBody", ExplainTextKey = "ZaldeRex_CustomEmailBody_Explain", PresentationLabelKey = "ZaldeRex_CustomEmailBody_Label", SupportedOn = "ZaldeRex_1_0")]
         public static readonly StringSetting CustomEmailBody =
             Registry.LoadString(
                 "CustomEmailBody",
-                whenAbsent: "",
-                scope: TierScope.ProductTier);
+                defaultValue: "",
+                tierScope: TierScope.Standard);
 
         /// <summary>
         /// EnumItemKeys are listed in the same order as None, List, Table; reordering either side
@@ -46,8 +46,8 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         public static readonly EnumSetting<AttachmentSummaryKind> EmailAttachmentSummary =
             Registry.Enum(
                 "EmailAttachmentSummary",
-                whenAbsent: AttachmentSummaryKind.List,
-                scope: TierScope.ProductTier);
+                defaultValue: AttachmentSummaryKind.List,
+                tierScope: TierScope.Standard);
 
         /// <summary>
         /// Index and bookmarks default to included, page numbers default to excluded.
@@ -56,22 +56,22 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         public static readonly BooleanSetting IncludeIndex =
             Registry.Bool(
                 "IncludeIndex",
-                whenAbsent: true,
-                scope: TierScope.ProductTier);
+                defaultValue: true,
+                tierScope: TierScope.Standard);
 
         [ManagedPolicy(DisplayNameKey = "ZaldeRex_IncludeBookmarks", ExplainTextKey = "ZaldeRex_IncludeBookmarks_Explain", SupportedOn = "ZaldeRex_1_0")]
         public static readonly BooleanSetting IncludeBookmarks =
             Registry.Bool(
                 "IncludeBookmarks",
-                whenAbsent: true,
-                scope: TierScope.ProductTier);
+                defaultValue: true,
+                tierScope: TierScope.Standard);
 
         [ManagedPolicy(DisplayNameKey = "ZaldeRex_IncludePageNumbers", ExplainTextKey = "ZaldeRex_IncludePageNumbers_Explain", SupportedOn = "ZaldeRex_1_0")]
         public static readonly BooleanSetting IncludePageNumbers =
             Registry.Bool(
                 "IncludePageNumbers",
-                whenAbsent: false,
-                scope: TierScope.ProductTier);
+                defaultValue: false,
+                tierScope: TierScope.Standard);
 
         /// <summary>
         /// The default template uses the placeholders {page} and {total}, for example "Page 3 of
@@ -81,8 +81,8 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         public static readonly StringSetting PageNumberFormat =
             Registry.LoadString(
                 "PageNumberFormat",
-                whenAbsent: "Page {page} of {total}",
-                scope: TierScope.ProductTier);
+                defaultValue: "Page {page} of {total}",
+                tierScope: TierScope.Standard);
 
         /// <summary>
         /// The item keys follow Left, Center, Right in enum order, and Right is the absent value.
@@ -91,7 +91,7 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         public static readonly EnumSetting<PageNumberPositionKind> PageNumberPosition =
             Registry.Enum(
                 "PageNumberPosition",
-                whenAbsent: PageNumberPositionKind.Right,
-                scope: TierScope.ProductTier);
+                defaultValue: PageNumberPositionKind.Right,
+                tierScope: TierScope.Standard);
     }
 }

@@ -34,8 +34,8 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         public static readonly BooleanSetting SendStatistics =
             Registry.Bool(
                 "SendStatistics",
-                whenAbsent: true,
-                scope: TierScope.ProductTier);
+                defaultValue: true,
+                tierScope: TierScope.Standard);
 
         /// <summary>
         /// Kept separate from SendStatistics so error reports can be turned off while usage
@@ -48,8 +48,8 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         public static readonly BooleanSetting SendErrorReports =
             Registry.Bool(
                 "SendErrorReports",
-                whenAbsent: true,
-                scope: TierScope.ProductTier);
+                defaultValue: true,
+                tierScope: TierScope.Standard);
 
         /// <summary>
         /// Whether the user has explicitly acknowledged the telemetry disclosure.
@@ -59,14 +59,14 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         public static readonly BooleanSetting TelemetryAcknowledge =
             Registry.Bool(
                 "TelemetryAcknowledge",
-                whenAbsent: false,
-                scope: TierScope.ProductTier);
+                defaultValue: false,
+                tierScope: TierScope.Standard);
 
         /// <summary>
         /// Admin-managed Organisation identifier stamped onto each posted custom
         /// report record. Global per device.
         /// </summary>
         [ManagedPolicy(DisplayNameKey = "ZaldeRex_OrganizationIdentifier", ExplainTextKey = "ZaldeRex_OrganizationIdentifier_Explain", PresentationLabelKey = "ZaldeRex_OrganizationIdentifier_Label", SupportedOn = "ZaldeRex_26_06_100")]
-        public static readonly StringSetting OrganizationIdentifier = Registry.LoadString("OrganizationIdentifier", "", scope: TierScope.MachineDefault, profileOverride: false);
+        public static readonly StringSetting OrganizationIdentifier = Registry.LoadString("OrganizationIdentifier", "", tierScope: TierScope.AdminManaged);
     }
 }

@@ -25,23 +25,22 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         [ManagedPolicy(PolicyName = "ImanageEnabled", DisplayNameKey = "ZaldeRex_Imanage_Enabled", ExplainTextKey = "ZaldeRex_Imanage_Enabled_Explain", SupportedOn = "ZaldeRex_1_0")]
         public static readonly BooleanSetting Enabled = Registry.Bool(
             "Enabled",
-            whenAbsent: false,
-            scope: TierScope.ProductTier);
+            defaultValue: false,
+            tierScope: TierScope.Standard);
 
         /// <summary>The iManage server the integration signs in to.</summary>
         [ManagedPolicy(DisplayNameKey = "ZaldeRex_Imanage_ServerUrl", ExplainTextKey = "ZaldeRex_Imanage_ServerUrl_Explain", PresentationLabelKey = "ZaldeRex_Imanage_ServerUrl_Label", SupportedOn = "ZaldeRex_1_0")]
         public static readonly StringSetting ServerUrl = Registry.LoadString(
             "ServerUrl",
-            whenAbsent: "https://cloudimanage.com",
-            scope: TierScope.ProductTier,
-            profileOverride: false);
+            defaultValue: "https://cloudimanage.com",
+            tierScope: TierScope.Standard);
 
         /// <summary>Whether the iManage sign-in is attempted automatically.</summary>
         [ManagedPolicy(DisplayNameKey = "ZaldeRex_Imanage_AutoLoginEnabled", ExplainTextKey = "ZaldeRex_Imanage_AutoLoginEnabled_Explain", SupportedOn = "ZaldeRex_1_0")]
         public static readonly BooleanSetting AutoLoginEnabled = Registry.Bool(
             "AutoLoginEnabled",
-            whenAbsent: false,
-            scope: TierScope.ProductTier);
+            defaultValue: false,
+            tierScope: TierScope.Standard);
 
         /// <summary>
         /// The sign-in surface toggle: true routes the sign-in (and sign-out) to the system
@@ -50,8 +49,8 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         [ManagedPolicy(DisplayNameKey = "ZaldeRex_ImanageUseSystemBrowser", ExplainTextKey = "ZaldeRex_ImanageUseSystemBrowser_Explain", SupportedOn = "ZaldeRex_1_0")]
         public static readonly BooleanSetting UseSystemBrowserForSignin = Registry.Bool(
             "UseSystemBrowserForSignin",
-            whenAbsent: false,
-            scope: TierScope.ProductTier);
+            defaultValue: false,
+            tierScope: TierScope.Standard);
 
         /// <summary>
         /// Suppresses the notice shown when sign-in moves to the system browser.
@@ -60,7 +59,7 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         [ManagedPolicy(DisplayNameKey = "ZaldeRex_ImanageSkipSystemBrowserConfirm", ExplainTextKey = "ZaldeRex_ImanageSkipSystemBrowserConfirm_Explain", SupportedOn = "ZaldeRex_1_0")]
         public static readonly BooleanSetting SystemBrowserSkipConfirm = Registry.Bool(
             "SystemBrowserSkipConfirm",
-            whenAbsent: false,
-            scope: TierScope.ProductTier);
+            defaultValue: false,
+            tierScope: TierScope.Standard);
     }
 }

@@ -24,8 +24,8 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         [ManagedPolicy(PolicyName = "NetDocumentsEnabled", DisplayNameKey = "ZaldeRex_NetDocuments_Enabled", ExplainTextKey = "ZaldeRex_NetDocuments_Enabled_Explain", SupportedOn = "ZaldeRex_1_0")]
         public static readonly BooleanSetting Enabled = Registry.Bool(
             "Enabled",
-            whenAbsent: false,
-            scope: TierScope.MachineDefault);
+            defaultValue: false,
+            tierScope: TierScope.AdminManaged);
 
         /// <summary>
         /// Whether a NetDocuments push should create a check-in record rather than saving directly.
@@ -34,7 +34,7 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         [ManagedPolicy(DisplayNameKey = "ZaldeRex_NetDocuments_CheckInEnabled", ExplainTextKey = "ZaldeRex_NetDocuments_CheckInEnabled_Explain", SupportedOn = "ZaldeRex_1_0")]
         public static readonly BooleanSetting CheckInEnabled = Registry.Bool(
             "CheckInEnabled",
-            whenAbsent: true,
-            scope: TierScope.ProductTier);
+            defaultValue: true,
+            tierScope: TierScope.Standard);
     }
 }

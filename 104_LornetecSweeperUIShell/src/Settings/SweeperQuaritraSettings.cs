@@ -23,8 +23,8 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         [ManagedPolicy(PolicyName = "QuaritraEnabled", DisplayNameKey = "ZaldeRex_Quaritra_Enabled", ExplainTextKey = "ZaldeRex_Quaritra_Enabled_Explain", SupportedOn = "ZaldeRex_26_9_2")]
         public static readonly BooleanSetting Enabled = Registry.Bool(
             "Enabled",
-            whenAbsent: false,
-            scope: TierScope.ProductTier);
+            defaultValue: false,
+            tierScope: TierScope.Standard);
 
         /// <summary>
         /// The Quaritra tenants array (JSON), each entry {code, name}. A wide value
@@ -33,8 +33,7 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         [ManagedPolicy(PolicyName = "QuaritraTenants", DisplayNameKey = "ZaldeRex_Quaritra_Tenants", ExplainTextKey = "ZaldeRex_Quaritra_Tenants_Explain", PresentationLabelKey = "ZaldeRex_Quaritra_Tenants_Label", MaxLength = 4096, SupportedOn = "ZaldeRex_26_9_2")]
         public static readonly StringSetting TenantsJson = Registry.LoadString(
             "TenantsJson",
-            whenAbsent: "[]",
-            scope: TierScope.ProductTier,
-            profileOverride: false);
+            defaultValue: "[]",
+            tierScope: TierScope.Standard);
     }
 }

@@ -21,7 +21,7 @@ namespace Lornetec.Sweeper.UI.Shell.Settings
         /// </summary>
         public static readonly BooleanSetting Enabled = Registry.Bool(
             "Enabled",
-            whenAbsent: false,
-            scope: TierScope.ProductTier);
+            defaultValue: false,
+            tierScope: TierScope.Standard);
     }
 }

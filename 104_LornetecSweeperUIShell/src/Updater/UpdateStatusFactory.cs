@@ -36,7 +36,7 @@ internal static class UpdateStatusFactory
       // Version and channel come from the updater when it knows them, otherwise from the
       // MSI-install descriptor.
       CurrentVersion = updater?.CurrentVersion is { } currentVersion
-        ? ChannelHelper.FormatVersion(currentVersion, updater.CurrentChannel ?? ReleaseChannel.Stable)
+        ? ChannelHelper.FormatVersion(currentVersion, updater.CurrentChannel ?? ReleaseChannel.Win)
         : msiInstall?.Version,
       CurrentChannel = updater?.CurrentChannel?.ToWireString() ?? msiInstall?.Channel,
       AvailableVersion = null,

@@ -106,7 +106,7 @@ internal sealed class ActiveJobs(BindBridgeRouter router, IMatterSessionResolver
     public void Progress(JobProgressDto progress)
     {
         // Progress for a row that is no longer running is ignored and schedules no frame.
-        if (Patch(progress.JobId, e => e.Row.State == JobState.running ? e with
+        if (Patch(progress.JobId, e => e.Row.State == JobState.Running ? e with
         {
             Row = e.Row with
             {
@@ -131,7 +131,7 @@ internal sealed class ActiveJobs(BindBridgeRouter router, IMatterSessionResolver
             {
                 Row = e.Row with
                 {
-                    State = JobState.completed,
+                    State = JobState.Completed,
                     Cancellable = false,
                     Progress = e.Row.Progress is { } p ? p with { Done = p.Total } : null,
                     Result = ToParams(c.Result)
@@ -141,7 +141,7 @@ internal sealed class ActiveJobs(BindBridgeRouter router, IMatterSessionResolver
             {
                 Row = e.Row with
                 {
-                    State = JobState.failed, ErrorKey = f.ErrorKey, Cancellable = false, Retryable = f.Retryable
+                    State = JobState.Failed, ErrorKey = f.ErrorKey, Cancellable = false, Retryable = f.Retryable
                 }
             }),
             _ => null
@@ -160,7 +160,7 @@ internal sealed class ActiveJobs(BindBridgeRouter router, IMatterSessionResolver
         {
             Row = e.Row with
             {
-                State = JobState.cancelled, Cancellable = false, Retryable = e.Retry is not null, Progress = null
+                State = JobState.Cancelled, Cancellable = false, Retryable = e.Retry is not null, Progress = null
             }
         });
         if (entry is null)
@@ -340,22 +340,22 @@ internal sealed class ActiveJobs(BindBridgeRouter router, IMatterSessionResolver
     {
         var docs = PrepLabels(session, taken.taken);
         var converts = docs.Keys.ToList();
-        var real = converts.Where(p => p.State is PreparationState.failed or PreparationState.skipped).ToList();
+        var real = converts.Where(p => p.State is PreparationState.Failed or PreparationState.skipped).ToList();
         List<JobSummaryDto> rows = [];
         // The summary row appears only while some document is idle or running. Failed and skipped
         // documents are left out of its total. For example, 5 documents with 1 failed and 2 ready
         // give count 4 and progress 2/4.
-        if (converts.Any(p => p.State is PreparationState.idle or PreparationState.running))
+        if (converts.Any(p => p.State is PreparationState.idle or PreparationState.Running))
         {
             rows.Add(new JobSummaryDto
             {
                 JobId = "prep",
                 Kind = JobKind.prepare,
-                State = JobState.running,
+                State = JobState.Running,
                 Params = new Dictionary<string, object> { ["count"] = converts.Count - real.Count },
                 Progress = new JobSummaryProgressDto
                 {
-                    Done = converts.Count(p => p.State == PreparationState.ready),
+                    Done = converts.Count(p => p.State == PreparationState.Ready),
                     Total = converts.Count - real.Count
                 },
                 Cancellable = false,
@@ -369,7 +369,7 @@ internal sealed class ActiveJobs(BindBridgeRouter router, IMatterSessionResolver
         {
             JobId = "prep-" + p.DocumentId,
             Kind = JobKind.singleConversion,
-            State = JobState.failed,
+            State = JobState.Failed,
             Params = new Dictionary<string, object> { ["document"] = docs[p] },
             DocumentId = p.DocumentId,
             ErrorKey = p.State == PreparationState.skipped

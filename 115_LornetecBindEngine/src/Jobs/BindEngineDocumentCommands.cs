@@ -11,7 +11,6 @@ using Lornetec.Bind.Engine.Bridge;
 using Lornetec.Bind.Engine.Matter;
 using Lornetec.Bind.Engine.Operations;
 using Lornetec.Bind.Pdf.Assemble;
-using Lornetec.Bind.Text.Encodings;
 using Lornetec.Bind.Types;
 using Lornetec.Bind.Worker.Contracts;
 using log4net;

@@ -1051,9 +1051,9 @@ internal static class ExportHandlers {
 
     /// <summary>The DMS names as people write them.</summary>
     private static string DmsName(DmsSystem system) => system switch {
-        DmsSystem.IManage => "iManage",
-        DmsSystem.NetDocuments => "NetDocuments",
-        DmsSystem.SharePoint => "SharePoint",
+        DmsSystem.Imanage => "iManage",
+        DmsSystem.Netdocuments => "NetDocuments",
+        DmsSystem.Sharepoint => "SharePoint",
         _ => Name(system),
     };
 

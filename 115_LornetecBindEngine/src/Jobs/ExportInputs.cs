@@ -1,5 +1,5 @@
 using Lornetec.Bind.Engine.Views;
-using Lornetec.Bind.Engine.Views.ExportViews;
+using static Lornetec.Bind.Engine.Views.ExportViews;
 using Lornetec.Bind.Types;
 
 namespace Lornetec.Bind.Engine.Jobs;

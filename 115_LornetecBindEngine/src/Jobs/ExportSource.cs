@@ -1,5 +1,5 @@
 using Lornetec.Bind.Engine.Views;
-using Lornetec.Bind.Engine.Views.ExportViews;
+using static Lornetec.Bind.Engine.Views.ExportViews;
 using Lornetec.Bind.Engine.Views.Numbering;
 using Lornetec.Bind.Types;
 

@@ -87,12 +87,12 @@ public class FolderDestinations : IOutputDestinations
     /// Attaches <paramref name="files"/> to a new mail client message through
     /// the exporter's email path.
     /// </summary>
-    public async Task EmailAsync(IReadOnlyList<(string FromPath, string ToPath)> files, string subject, CancellationToken ct)
+    public async Task EmailAsync(IReadOnlyList<(string Path, string FileName)> files, string subject, CancellationToken ct)
     {
         // This is the only cancellation check, because ComposeAsync takes no token.
         ct.ThrowIfCancellationRequested();
         var draft = new EmailDraft(files
-            .Select(f => new ExportTarget(new FilePath(f.ToPath), FileName.Parse(f.FromPath)))
+            .Select(f => new ExportTarget(new FilePath(f.Path), FileName.Parse(f.FileName)))
             .ToList(), subject, null, Array.Empty<string>(), new Dictionary<string, string>());
         // Without a wired exporter, the no-op exporter's result decides whether
         // NoMailClientException is thrown.

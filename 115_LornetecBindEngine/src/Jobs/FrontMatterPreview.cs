@@ -4,7 +4,6 @@ using Lornetec.Bind.Engine.Matter;
 using Lornetec.Bind.Engine.Views;
 using Lornetec.Bind.Engine.Views.Numbering;
 using Lornetec.Bind.Engine.Workers;
-using Lornetec.Bind.Engine.Assemble;
 using Lornetec.Bind.Pdf.Assemble;
 using Lornetec.Bind.Text;
 using Lornetec.Bind.Types;

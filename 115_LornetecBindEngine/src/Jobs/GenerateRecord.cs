@@ -7,7 +7,7 @@ using Lornetec.Bind.Types;
 namespace Lornetec.Bind.Engine.Jobs;
 
 /// <summary>The durable record of a generated artifact: what it locates, when it was built, and the content set the artifact reflects. The engine stores the set value unread and decides freshness by comparing it with the current set.</summary>
-internal sealed record GenerateRecord(string BundleId, string Started, string At, string AppliedSet, GenerateResultDto Result, Numbering.MeasuredFrontMatter? FrontMatter = null);
+internal sealed record GenerateRecord(string BundleId, string Started, string At, string AppliedSet, GenerateResultDto Result, Views.Numbering.MeasuredFrontMatter? FrontMatter = null);
 
 /// <summary>The read side of the generate record, shared by the detail projection and the job runner. Records are written through; this is the only place that decides which stored record is still relevant.</summary>
 internal static class GenerateRecords

@@ -25,7 +25,7 @@ public static class SourceFiles
         (FileType.Pdf, new HashSet<string> { "pdf" }),
         (FileType.Word, ConvertOptions.WordFormats),
         (FileType.Excel, ConvertOptions.CellFormats),
-        (FileType.PowerPoint, ConvertOptions.SlideFormats),
+        (FileType.Powerpoint, ConvertOptions.SlideFormats),
         (FileType.Email, ConvertOptions.EmailFormats),
         (FileType.Image, ConvertOptions.ImageFormats),
     ];

@@ -1,5 +1,4 @@
 using System.Text.Json.Nodes;
-using Lornetec.Bind.Media;
 using Lornetec.Bind.Text;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;

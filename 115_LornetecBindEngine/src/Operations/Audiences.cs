@@ -1,6 +1,5 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Lornetec.Bind.Repair;
 using Lornetec.Bind.Types;
 
 namespace Lornetec.Bind.Engine.Operations;

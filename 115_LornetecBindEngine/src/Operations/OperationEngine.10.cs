@@ -1,15 +1,8 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Lornetec.Bind.Engine.Concurrency;
 using Lornetec.Bind.Engine.Matter;
-using Lornetec.Bind.Engine.Music;
-using Lornetec.Bind.Engine.Supervision;
 using Lornetec.Bind.Engine.Views;
-using Lornetec.Bind.Operations.Execution;
-using Lornetec.Bind.Operations.ExecutionContext;
-using Lornetec.Bind.Operations.Preparation;
-using Lornetec.Bind.Operations.Registry;
 using Lornetec.Bind.Text;
 using Lornetec.Bind.Types;
 

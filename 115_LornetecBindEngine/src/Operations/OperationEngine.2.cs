@@ -1,8 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Lornetec.Bind.Engine.Matter;
-using Lornetec.Bind.Engine.Recognition;
-using Lornetec.Bind.Engine.Text;
 using Lornetec.Bind.Engine.Views;
 using Lornetec.Bind.Engine.Views.Numbering;
 using Lornetec.Bind.Text;

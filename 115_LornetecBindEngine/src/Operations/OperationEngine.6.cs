@@ -1,12 +1,9 @@
-global using Lornetec.Bind.Contract;
 global using Lornetec.Bind.Engine;
 global using Lornetec.Bind.Engine.Matter;
-global using Lornetec.Bind.Core.Options;
 global using Lornetec.Bind.Types;
 global using Lornetec.Bind.Engine.Operations;
 global using Lornetec.CompareRunner.Supervision;
 global using Lornetec.Bind.Text;
-global using Lornetec.Bind.Text.LabelNetworks;
 global using System;
 global using System.Buffers.Binary;
 global using System.Collections.Generic;
@@ -18,7 +15,6 @@ global using System.Text.Encodings.Web;
 global using System.Text.Json;
 global using System.Text.Json.Nodes;
 global using Microsoft.Data.Sqlite;
-global using Lornetec.Bind.Engine.Attention;
 global using Lornetec.Bind.Engine.Views;
 namespace Lornetec.Bind.Engine.Operations;
 

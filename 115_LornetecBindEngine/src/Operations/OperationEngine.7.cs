@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Lornetec.Bind.Engine.Geometry;
 using Lornetec.Bind.Engine.Matter;
 using Lornetec.Bind.Engine.Operations.Kinds;
 using Lornetec.Bind.Engine.Sources;

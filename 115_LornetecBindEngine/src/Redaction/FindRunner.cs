@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using Lornetec.Bind.Engine.Bridge;
-using Lornetec.Bind.Engine.Exceptions;
 using Lornetec.Bind.Engine.Jobs;
 using Lornetec.Bind.Engine.Matter;
 using Lornetec.Bind.Engine.Operations;

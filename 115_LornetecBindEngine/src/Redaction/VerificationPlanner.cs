@@ -33,7 +33,7 @@ internal static class VerificationPlanner
     {
         bool eligible(string c) => !c.StartsWith('"'); // TERM hits have no pattern and no enumerable text
         IEnumerable<string> criteriaOf(Mark mark) => [mark.Criterion!, .. view.CoversOf(mark.Id)];
-        var applied = view.LiveMarks().Where(x => x.Item1.Criterion is not null && view.State(x.Item2) == OperationState.APPLIED && view.AppliesSet(audienceId, view.MarkValues(x.Item1).Item1)).ToList();
+        var applied = view.LiveMarks().Where(x => x.Item1.Criterion is not null && view.State(x.Item2) == OperationState.Applied && view.AppliesSet(audienceId, view.MarkValues(x.Item1).Item1)).ToList();
         RedactionPlanException Fail(string c, string why) => new("applied pattern " + c + " " + why, [.. applied.Where(x => criteriaOf(x.Item1).Contains(c)).Select(x => x.Item1.Id)]);
         var appliedPatterns = new List<Pattern>();
         // Ordinal distinct-and-order keeps the pattern list deterministic.

@@ -1,4 +1,4 @@
-using Lornetec.Bind.Engine.Sources.Folders;
+using Lornetec.Bind.Engine.Jobs;
 using Lornetec.Bind.Types;
 
 namespace Lornetec.Bind.Engine.Sources;

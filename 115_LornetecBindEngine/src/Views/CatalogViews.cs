@@ -95,14 +95,14 @@ internal static class CatalogViews {
 
 	static SourceChangeDto? BuildChange(ViewMatter m, ViewOp op) {
 		// Unknown kinds return null and are dropped by OfType in SourceChanges.
-		var kind = op.Kind switch { "sourceChange.newDocument"=>SourceChangeKind.newDocument, "adoptVersion"=>SourceChangeKind.adoptVersion, "relink"=>SourceChangeKind.relink, _ => (SourceChangeKind?)null };
+		var kind = op.Kind switch { "sourceChange.newDocument"=>SourceChangeKind.NewDocument, "adoptVersion"=>SourceChangeKind.adoptVersion, "relink"=>SourceChangeKind.relink, _ => (SourceChangeKind?)null };
 		if(kind==null) return null;
 		// A null DocumentId matches no entry, so UsedIn is empty. Pinned is true only when every
 		// use within that bundle is pinned.
 		var bundles = m.Bundles.Select(b => (Bundle: b, Used: b.Entries.Where(e => op.DocumentId!=null&&e.DocumentId==op.DocumentId).ToList()));
 		return new SourceChangeDto {
 			OperationId = op.Id, Kind = kind.Value, DocumentId = op.DocumentId,
-			Title = kind==SourceChangeKind.newDocument?op.PayloadString("title")??"":m.Doc(op.DocumentId!)?.Title??"",
+			Title = kind==SourceChangeKind.NewDocument?op.PayloadString("title")??"":m.Doc(op.DocumentId!)?.Title??"",
 			Params = JsonSerializer.Deserialize<Dictionary<string, object?>>(op.Payload["params"]!, BindJson.Options) ?? new(),
 			State = m.State(op),
 			UsedIn = bundles.Where(b => b.Used.Count>0).Select(b => new SourceChangeUsedInDto { BundleName = b.Bundle.Name, Pinned = b.Used.All(e => e.Pinned==true) }).ToList(),

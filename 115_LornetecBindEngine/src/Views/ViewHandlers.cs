@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using Lornetec.Bind.Engine.Bridge;
 using Lornetec.Bind.Engine.Jobs;
-using Lornetec.Bind.Engine.Knowledge;
 using Lornetec.Bind.Engine.Matter;
 using Lornetec.Bind.Engine.Operations;
 using Lornetec.Bind.Engine.Settings;

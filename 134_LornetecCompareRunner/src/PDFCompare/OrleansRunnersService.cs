@@ -149,6 +149,11 @@ namespace Lornetec.CompareRunner.PDFCompare
         /// </summary>
         private readonly SiloRestartPolicy siloRestarts = new SiloRestartPolicy();
 
+        public OrleansRunnersService()
+            : this(ChildSupervisor.Create, ResumeMonitor.Create)
+        {
+        }
+
         internal OrleansRunnersService(
             Func<ulong, IChildSupervisor> supervisorFactory,
             Func<IResumeMonitor> resumeMonitorFactory)

@@ -24,7 +24,7 @@ internal sealed class SetEntryState : OperationKind<OperationPayloadsSetEntrySta
             { } other) return Checked.Refuse("notFound");
             else if (r == payload.EntryId || MatterJson.Str(other, "state") != "included")
                 return Checked.Refuse("notAllowed");
-        if (payload.State == EntryState.included) return Checked.Ok;
+        if (payload.State == EntryState.Included) return Checked.Ok;
         var action = check.Engine.RemovalActionFor(bundle, payload.EntryId);
         // Any action other than the two exclusions echoes "removed".
         var removal = action is RemovalAction.excluded or RemovalAction.excludedBySection

@@ -2,6 +2,7 @@ namespace Lornetec.Bind.Engine.Views.Numbering;
 
 using Lornetec.Bind.Pdf.Assemble;
 using Lornetec.Bind.Types;
+using IndexColumn = Lornetec.Bind.Types.IndexColumn;
 
 /// <summary>
 /// Measures and paginates the bundle index: its lines, fitted column widths, line heights, and

@@ -1,4 +1,3 @@
-using Lornetec.Bind.Numbering;
 
 namespace Lornetec.Bind.Engine.Views.Numbering;
 

@@ -13,7 +13,7 @@ namespace Lornetec.Dms.Windows
     {
         public override void Register(IocContainer container)
         {
-            container.RegisterSingleton<IImanageTokenStore, DpapiImanageTokenStore>();
+            container.RegisterSingleton<IImanageTokenStore, Imanage.DpapiImanageTokenStore>();
             WpfSharePointParentWindow.Install();
         }
     }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Lornetec.Dms.InputFile;
 using Lornetec.Dms.NetFramework;
 using Lornetec.Dms.SharePoint;
 
@@ -13,6 +15,17 @@ namespace Lornetec.Dms.Windows.SharePoint
         public SharePointDragAndDropProvider(ISharePointService sharePointService)
         {
             this.sharePointService = sharePointService ?? throw new System.ArgumentNullException(nameof(sharePointService));
+        }
+
+        /// <summary>
+        /// Dropped SharePoint links become input files; the URL parsing is the helper's, the
+        /// resolution the service's.
+        /// </summary>
+        public bool TryCreate(System.Windows.IDataObject dataObject, out IList<IInputFile>? inputFiles)
+        {
+            return SharePointDragAndDropHelper.TryCreate(dataObject, out inputFiles,
+                this.sharePointService.ResolveSharepointUrl,
+                this.sharePointService.ResolveFromListUrlAndItemId);
         }
     }
 }
