@@ -53,6 +53,6 @@ public sealed record PdfRenderingOptions
         // Default carries no density; Shipping gives ImageDensity.FromPixelsPerInch(300).
         get => ImagePixelsPerInch is null
             ? null
-            : ImageDensity.FromPixelsPerInch(ImagePixelsPerInch.Value);
+            : ImageDensity.OfPage(ImagePixelsPerInch.Value);
     }
 }

@@ -1,4 +1,3 @@
-using Lornetec.Docx.Layout.Area.Inline;
 using Lornetec.Docx.Layout.Model;
 using Lornetec.Metafile.Abstractions;
 
@@ -204,12 +203,11 @@ internal sealed class RenderDiagnostics
             foreach (var pair in this.htmlPlaceholders.OrderBy(entry => entry.Key, StringComparer.Ordinal))
             {
                 findings.Add(new Diagnostic(
-                    DiagnosticSeverity.Info,
                     HtmlImagePlaceholderCode,
+                    DiagnosticSeverity.Info,
                     $"{pair.Key} pictures are not carried into the HTML output (distinct images: "
                         + $"{pair.Value.Images.Count}, placements: {pair.Value.Placements}); each is emitted as a "
-                        + "picture placeholder instead.",
-                    HelpLink: RenderDiagnosticHelp.HtmlImageUrl));
+                        + "picture placeholder instead."));
             }
         }
 
@@ -219,11 +217,10 @@ internal sealed class RenderDiagnostics
     private IEnumerable<Diagnostic> OffPageFallbackDiagnostic()
     {
         yield return new Diagnostic(
-            DiagnosticSeverity.Warning,
             OffPageFallbackCode,
+            DiagnosticSeverity.Warning,
             $"A run was placed outside the page and drawn in the overflow band ({this.offPageFallbackReason}). The "
-                + "output records the band as page height; its real geometry also lives in render/fallbacks.json.",
-            HelpLink: RenderDiagnosticHelp.PdfOffPageUrl);
+                + "output records the band as page height; its real geometry also lives in render/fallbacks.json.");
     }
 
     private IEnumerable<Diagnostic> RendererSettingDiagnostic()
@@ -234,17 +231,17 @@ internal sealed class RenderDiagnostics
         }
 
         yield return new(
-            DiagnosticSeverity.Info,
             MetafileRendererUnknownCode,
-            $"Ignored unrecognized {MetafileRouting.RendererSetting}={this.unrecognizedRendererSetting}; metafiles "
-                + $"render with the default engine, '{MetafileRouting.DefaultRendererName}'.");
+            DiagnosticSeverity.Info,
+            $"Ignored unrecognized {Painting.MetafileRendererSetting.VariableName}={this.unrecognizedRendererSetting}; metafiles "
+                + "render with the default engine.");
     }
 
     private static Diagnostic MetafileDiagnostic(string format, FormatTally tally)
     {
         return new(
-            DiagnosticSeverity.Error,
             MetafileUndecodableCode,
+            DiagnosticSeverity.Error,
             $"{format} content could not be decoded (distinct images: {tally.Images.Count}, placements: "
                 + $"{tally.Placements}); the renderer never saw it. Examples: {string.Join("; ", tally.Reasons)}.");
     }
@@ -267,8 +264,8 @@ internal sealed class RenderDiagnostics
         var examples = string.Join("; ", reasons, 0, Math.Min(matched, MaxQuotedReasons));
 
         return new Diagnostic(
-            DiagnosticSeverity.Info,
             MetafileUnsupportedCode,
+            DiagnosticSeverity.Info,
             $"{format} content uses unsupported {(matched > 1 ? "features" : "a feature")} (distinct images: "
                 + $"{tally.Images.Count}, placements: {tally.Placements}). The renderer does not draw them, so those "
                 + "shapes are omitted or partial. Examples: " + examples + ".");

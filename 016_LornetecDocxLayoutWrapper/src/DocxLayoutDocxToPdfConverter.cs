@@ -109,7 +109,7 @@ namespace Lornetec.DocxLayoutWrapper
         return null;
       }
 
-      InPlaceRevisionAcceptor.AcceptRevisionsInPlace(document);
+      InPlaceRevisionAcceptor.AcceptRevisionsInPlace(document, preserveAcceptedComments: true);
 
       // Named after the source file so the copy keeps its name and extension, which downstream
       // DOCX checks rely on.

@@ -1,6 +1,5 @@
 using Lornetec.Docx.Layout.Model;
 using Lornetec.Metafile.Abstractions;
-using EmfPlusInterchange.Left.Playback;
 using SkiaSharp;
 
 namespace Lornetec.Docx.Rendering.Painting;

@@ -34,8 +34,7 @@ public sealed class PdfRenderer
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Render(LayoutResult layout, string outputPath, PdfRenderingOptions? options = null)
-    {
-    }
+        => Render(layout, outputPath, options, diagnostics: null, CancellationToken.None);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Render(
@@ -43,8 +42,7 @@ public sealed class PdfRenderer
         string outputPath,
         PdfRenderingOptions? options,
         CancellationToken cancellationToken)
-    {
-    }
+        => Render(layout, outputPath, options, diagnostics: null, cancellationToken);
 
     /// <summary>
     /// Internal overload that adds diagnostics. The token defaults to none.
@@ -57,6 +55,11 @@ public sealed class PdfRenderer
         RenderDiagnostics? diagnostics,
         CancellationToken cancellationToken = default)
     {
+        ArgumentNullException.ThrowIfNull(layout);
+        ArgumentException.ThrowIfNullOrWhiteSpace(outputPath);
+        // Strokes are floored at one pixel of a 600 dpi device.
+        Emit(layout, outputPath, new StrokeFloor(72d / 600d), new PaintSettings(), subsets: null, new GlyphPaintCensus(),
+            diagnostics, OffPageMargin, progress: null, cancellationToken);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -72,11 +75,51 @@ public sealed class PdfRenderer
         ProgressTracker? progress,
         CancellationToken cancellationToken)
     {
+        try
+        {
+            // Each page becomes one PDF page of the page frame's size; the painter draws it with
+            // text kept as font-backed glyphs.
+            using (var stream = File.Create(outputPath))
+            using (var document = SKDocument.CreatePdf(stream))
+            {
+                foreach (var page in layout.Pages)
+                {
+                    cancellationToken.ThrowIfCancellationRequested();
+                    var canvas = document.BeginPage((float)page.Bounds.Width, (float)page.Bounds.Height);
+                    painter.Paint(canvas, page);
+                    document.EndPage();
+                }
+
+                document.Close();
+            }
+
+            if (AppendOffPageUpdate is { } appendUpdate)
+            {
+                using var pdf = new FileStream(outputPath, FileMode.Open, FileAccess.ReadWrite);
+                appendUpdate(pdf, layout.Pages.Count, margin, cancellationToken);
+            }
+        }
+        catch
+        {
+            TryDelete(outputPath);
+            throw;
+        }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static void TryDelete(string path)
     {
+        try
+        {
+            File.Delete(path);
+        }
+        catch (IOException)
+        {
+            // A file that cannot be removed is left for the caller to notice.
+        }
+        catch (UnauthorizedAccessException)
+        {
+        }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -200,24 +200,27 @@ internal static class DrawingMlAnchorParser
 
         var distT = DrawingDistance(anchor, "distT");
         var distB = DrawingDistance(anchor, "distB");
-        drawing2.Distances = new FloatingDistances(DrawingDistance(anchor, "distL"), distT, DrawingDistance(anchor, "distR"), distB);
-        drawing2.EffectExtent = DrawingMlPositionParser.ParseEffectExtent(DrawingXml.DirectChild(anchor, "effectExtent"));
-        drawing2.BehindDoc = DrawingXml.AttrBool(anchor, "behindDoc") ?? false;
-        // When the attribute is absent, overlap and layout-in-cell default to true, while
-        // behindDoc and simplePos default to false.
-        drawing2.AllowOverlap = DrawingXml.AttrBool(anchor, "allowOverlap") ?? true;
-        drawing2.LayoutInCell = DrawingXml.AttrBool(anchor, "layoutInCell") ?? true;
-        drawing2.SimplePosition = DrawingXml.AttrBool(anchor, "simplePos") ?? false;
         // A missing simplePos element gives the same point values as missing x and y attributes.
         var simplePos = DrawingXml.DirectChild(anchor, "simplePos");
-        drawing2.SimpleXPoints = DrawingXml.EmuToPt(DrawingXml.AttrLong(simplePos, "x"));
-        drawing2.SimpleYPoints = DrawingXml.EmuToPt(DrawingXml.AttrLong(simplePos, "y"));
-        // A negative or missing relativeHeight becomes 0 before the unsigned cast, so the stacking
-        // order never starts from a negative value.
-        drawing2.RelativeHeight = (uint)Math.Max(0L, DrawingXml.AttrLong(anchor, "relativeHeight") ?? 0L);
-        drawing2.RelativeSize = DrawingMlPositionParser.ParseRelativeSize(anchor);
-        drawing2.AutoFitHeight = autoFit;
-        drawing2.SourcePath = sourcePath;
+        drawing2 = drawing2 with
+        {
+            Distances = new FloatingDistances(DrawingDistance(anchor, "distL"), distT, DrawingDistance(anchor, "distR"), distB),
+            EffectExtent = DrawingMlPositionParser.ParseEffectExtent(DrawingXml.DirectChild(anchor, "effectExtent")),
+            BehindDoc = DrawingXml.AttrBool(anchor, "behindDoc") ?? false,
+            // When the attribute is absent, overlap and layout-in-cell default to true, while
+            // behindDoc and simplePos default to false.
+            AllowOverlap = DrawingXml.AttrBool(anchor, "allowOverlap") ?? true,
+            LayoutInCell = DrawingXml.AttrBool(anchor, "layoutInCell") ?? true,
+            SimplePosition = DrawingXml.AttrBool(anchor, "simplePos") ?? false,
+            SimpleXPoints = DrawingXml.EmuToPt(DrawingXml.AttrLong(simplePos, "x")),
+            SimpleYPoints = DrawingXml.EmuToPt(DrawingXml.AttrLong(simplePos, "y")),
+            // A negative or missing relativeHeight becomes 0 before the unsigned cast, so the stacking
+            // order never starts from a negative value.
+            RelativeHeight = (uint)Math.Max(0L, DrawingXml.AttrLong(anchor, "relativeHeight") ?? 0L),
+            RelativeSize = DrawingMlPositionParser.ParseRelativeSize(anchor),
+            AutoFitHeight = autoFit,
+            SourcePath = sourcePath,
+        };
 
         var (wrap, wrapSide, wrapPolygon) = DrawingMlPositionParser.ParseWrap(anchor);
         // The wrap settings are applied through a with-expression, which yields a new record.

@@ -49,7 +49,7 @@ internal static class VmlAnchorParser
             return null;
         }
 
-        TextBoxModel box = VmlTextBoxParser.ParseVmlTextBox(vmlShape, textbox, sourcePath, diagnostics, parseStory);
+        AnchoredTextBoxContent box = VmlTextBoxParser.ParseVmlTextBox(vmlShape, textbox, sourcePath, diagnostics, parseStory);
         return new InlineTextBoxModel(box, width.Value, height.Value) { SourcePath = sourcePath, Vocabulary = DrawingVocabulary.Vml };
     }
 
@@ -254,9 +254,9 @@ internal static class VmlAnchorParser
         {
             // The id attribute is tried before relid; both may be null, and the resolver receives
             // null in that case.
-            string? vmlRelationshipId = DrawingXml.Attr(imagedata, "id") ?? DrawingXml.Attr(imagedata, "relid");
-            ImageRef? vmlImage = resolveImage(vmlRelationshipId, sourcePath);
-            return new AnchoredPictureContent(vmlRelationshipId, vmlImage?.ContentType) { Image = vmlImage, Drawing = DrawingImagePropertiesParser.ParseVmlPicture(vmlShape, imagedata) };
+            string? imageRelationshipId = DrawingXml.Attr(imagedata, "id") ?? DrawingXml.Attr(imagedata, "relid");
+            ImageRef? vmlImage = resolveImage(imageRelationshipId, sourcePath);
+            return new AnchoredPictureContent(imageRelationshipId, vmlImage?.ContentType) { Image = vmlImage, Drawing = DrawingImagePropertiesParser.ParseVmlPicture(vmlShape, imagedata) };
         }
 
         if (DrawingXml.FirstDescendant(vmlShape, "txbxContent") is { } textbox)

@@ -15,7 +15,7 @@ internal static class VmlStyleMapping
         var alignment = DrawingXml.ParseAlignment(align);
         // A named alignment takes precedence, and any offset is used only when no alignment is
         // given.
-        if (alignment != FloatingAlignment.Unspecified) return new(frame, alignment);
+        if (alignment != FloatingAlignment.Offset) return new(frame, alignment, 0);
         // margin-left and margin-top take priority over left and top, and the offset is 0 when
         // neither is present.
         var raw = VmlCss.LengthToPoints(style.GetValueOrDefault(horizontal ? "margin-left" : "margin-top")) ?? VmlCss.LengthToPoints(style.GetValueOrDefault(horizontal ? "left" : "top")) ?? 0;

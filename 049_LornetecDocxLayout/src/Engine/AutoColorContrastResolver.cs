@@ -207,8 +207,7 @@ internal static class AutoColorContrastResolver
 
             // Glyphs are structs, so this modifies a local copy and the original list entry stays
             // unchanged.
-            var map = glyph;
-            map.Color = ColorRgb.White;
+            var map = glyph with { Color = ColorRgb.White };
             return map;
         });
         var rules = RewriteValueList(zone.Rules, rule =>
@@ -218,8 +217,7 @@ internal static class AutoColorContrastResolver
                 return rule;
             }
 
-            var map = rule;
-            map.Color = ColorRgb.White;
+            var map = rule with { Color = ColorRgb.White };
             return map;
         });
         return ReferenceEquals(glyphs, zone.Glyphs) && ReferenceEquals(rules, zone.Rules)

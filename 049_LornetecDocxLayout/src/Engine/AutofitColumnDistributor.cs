@@ -21,7 +21,7 @@ internal static class AutofitColumnDistributor
         bool keepRawWidth)
     {
         if (target.HasValue
-            && tableWidth.Type is Model.TableWidthType.Points or Model.TableWidthType.Percent)
+            && tableWidth.Type is Model.TableWidthType.Dxa or Model.TableWidthType.Pct)
         {
             return target.Value;
         }

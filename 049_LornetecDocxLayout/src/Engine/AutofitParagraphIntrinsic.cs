@@ -31,20 +31,19 @@ internal static class AutofitParagraphIntrinsic
 
     private static RunProperties ScriptScaled(RunProperties runStyle)
     {
-        if (runStyle.VertAlign == VertAlign.Baseline)
+        if (runStyle.VertAlign == VerticalAlignment.Baseline)
         {
             return runStyle;
         }
 
-        RunProperties scaled = runStyle.WithClone();
-        scaled.FontSize = VertAlignMetrics.ScaledFontSize(runStyle.FontSize);
+        RunProperties scaled = runStyle with { FontSize = VertAlignMetrics.ScaledFontSize(runStyle.FontSize) };
         return scaled;
     }
 
     public static IntrinsicWidth Measure(ParagraphModel paragraph, LayoutContext ctx)
     {
         var properties = paragraph.Properties;
-        CompatibilityFlags compatibility = ctx.Compatibility;
+        LayoutCompatibility compatibility = ctx.Compatibility;
         double paragraphStart = Math.Max(0, properties.StartIndent);
         // The legacy measure ignores a positive first-line indent, keeping only a hanging one.
         double firstLineIndent = compatibility.AutofitIntrinsicLegacyMeasure
@@ -84,7 +83,7 @@ internal static class AutofitParagraphIntrinsic
                     && !crossedText:
                 {
                     string label = SymbolMarkerText.Resolve(run.Text!, run.Properties, ctx.Fonts);
-                    double measured = ctx.MeasureText(label, ScriptScaled(run.Properties!), FontStyleFlags.None);
+                    double measured = ctx.MeasureText(label, ScriptScaled(run.Properties!));
                     lineStart += run.LabelAlignment switch
                     {
                         NumberAlignment.Center => measured / 2,
@@ -272,7 +271,7 @@ internal static class AutofitParagraphIntrinsic
             bool isWhitespace,
             bool breakBefore)
         {
-            double measured = ctx.MeasureText(chunk, runStyle, FontStyleFlags.None);
+            double measured = ctx.MeasureText(chunk, runStyle);
             if (isWhitespace)
             {
                 CommitWord();

@@ -34,7 +34,7 @@ internal static class AutofitPreferredWidthResolver
             effectiveWidth,
             pctBaseWidth,
             ResolveGridWeightFractions(table, preliminary),
-            allowPhantom: true);
+            allowGridFallback: true);
 
         return ResolveColumnPreferredWidthsInternal(
             table, grid, effectiveWidth, pctBaseWidth, columnCount, budget, allowPhantom: true);

@@ -342,8 +342,8 @@ internal static class AutofitTableColumnResolver
                 var rowBorders = TableBorderGeometry.RowInsets(table, modelRow, tableBorders);
                 var cellBorders = TableBorderGeometry.ResolveCellHorizontalBorders(
                     modelRow, cell.CellIndex, rowBorders,
-                    isLeftmostInGrid: cell.Start == 0,
-                    isRightmostInGrid: cell.End >= columnCount);
+                    leadingColumn: cell.Start == 0,
+                    trailingColumn: cell.End >= columnCount);
                 // Each side of the frame takes the larger of the cell margin and the border inset,
                 // not their sum.
                 var horizontalFrame = Math.Max(modelMargins.Left, cellBorders.LeftInset)

@@ -6,4 +6,14 @@ namespace Lornetec.Docx.Layout.Engine;
 public record BlockFrame(
     DocumentBlock Source,
     LayoutRect Bounds,
-    IReadOnlyList<LineFrame> Lines);
+    IReadOnlyList<LineFrame> Lines)
+{
+    /// <summary>
+    /// An area frame (header, footer, footnote area) gathers the lines of its own content and has
+    /// no single source block.
+    /// </summary>
+    protected BlockFrame(LayoutRect Bounds, IReadOnlyList<LineFrame> Lines)
+        : this(null!, Bounds, Lines)
+    {
+    }
+}

@@ -41,7 +41,7 @@ internal static class BodyTextFramePlacer
         // Only centre and right alignment shrink-wrap; any other alignment, or none, keeps the
         // offset-and-width placement below.
         var alignment = ParagraphFrameBuilder.FrameHorizontalAlignment(frameProps);
-        var shrinkWraps = alignment is TextAlignment.Center or TextAlignment.Right;
+        var shrinkWraps = alignment is TextAlignment.Center or TextAlignment.End;
         // A declared width counts only for a frame that does not shrink-wrap, and only when
         // positive; zero or null means the frame takes the whole remaining band.
         var declaredWidth = !shrinkWraps && frameProps.WidthPoints is > 0 and var dw ? (double?)dw : null;
@@ -66,7 +66,7 @@ internal static class BodyTextFramePlacer
 
         // Members of a start, centre or right frame flow start-aligned, since the frame itself
         // already carries the alignment; other alignments pass null so each member keeps its own.
-        var memberAlignment = alignment is TextAlignment.Start or TextAlignment.Center or TextAlignment.Right
+        var memberAlignment = alignment is TextAlignment.Start or TextAlignment.Center or TextAlignment.End
             ? TextAlignment.Start
             : (TextAlignment?)null;
         var flowed = TextFrameMemberFlow.FlowMembers(

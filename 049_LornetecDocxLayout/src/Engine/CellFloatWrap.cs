@@ -18,6 +18,12 @@ internal sealed partial class CellFloatWrap
     }
 
     /// <summary>
+    /// A cell whose container frames are known resolves flow-relative floats against its own
+    /// content frame, which lies inside the body, so the page top-margin clamp is not applied.
+    /// </summary>
+    private static bool SuppressesFlowRelativeClamp(LayoutContext ctx) => ctx.CellFloatFrames is not null;
+
+    /// <summary>
     /// The cell flow's float wiring. It is null outside a cell's content, without a float page,
     /// or for a zero-width content band.
     /// </summary>
@@ -70,7 +76,7 @@ internal sealed partial class CellFloatWrap
         {
             // Anchors already carrying a container X, and floats without wrap, never displace cell
             // text and are skipped silently.
-            if (anchor.ContainerX.HasValue || anchor.Object.Wrap == WrapKind.None)
+            if (anchor.ContainerX.HasValue || anchor.Object.Wrap == FloatingWrap.None)
             {
                 continue;
             }
@@ -125,7 +131,7 @@ internal sealed partial class CellFloatWrap
         foreach (var anchor in anchors)
         {
             // Unlike Grow, unqualified floats here are skipped without a diagnostic.
-            if (anchor.ContainerX.HasValue || anchor.Object.Wrap == WrapKind.None
+            if (anchor.ContainerX.HasValue || anchor.Object.Wrap == FloatingWrap.None
                 || !FloatResolver.IsFlowRelativeVertical(anchor.Object.Vertical.RelativeFrom))
             {
                 continue;

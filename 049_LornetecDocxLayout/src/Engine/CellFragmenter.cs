@@ -42,8 +42,7 @@ internal sealed class CellFragmenter
 
         // The keep-free copy is made only when both the profile rejects keep rules in split cells
         // and the options would otherwise apply them, so shared options are never mutated.
-        _options = options.ForCellFragment();
-        _options.ApplyKeepRules = false;
+        _options = options with { ApplyKeepRules = false };
         _flow = flow;
     }
 

@@ -53,6 +53,9 @@ internal sealed class ColumnBalancePass(PageFlowState state, ColumnRegion region
     /// the page's remaining fill height).</summary>
     internal double? Cap { get; private set; }
 
+    /// <summary>Whether a balancing cap limits the columns being placed.</summary>
+    internal bool HasActiveCap => Cap.HasValue;
+
     /// <summary>Whether the current probe ran out of balanced capacity (the group did
     /// not fit under the cap); cleared at the start of each probe.</summary>
     internal bool Aborted { get; private set; }
@@ -219,8 +222,8 @@ internal sealed class ColumnBalancePass(PageFlowState state, ColumnRegion region
                 // Only the seed placement is checkpointed, so a wrap-rewrite of
                 // its paragraph's layout must not run during a probe.
                 _state.PlaceBlockFragments(blocks[0], seed.Layout, 0,
-                    bookmarksAlreadyRecorded: _bookmarksRecorded,
-                    groupMemberSeed: 1, wrapRewrite: false);
+                    bookmarksRecorded: _bookmarksRecorded,
+                    groupMembersFromHere: 1);
                 if (!Aborted && blocks.Length > 1)
                 {
                     // This probe is short-lived, so the remainder place and its

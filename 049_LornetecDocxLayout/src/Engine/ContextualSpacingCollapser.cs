@@ -53,18 +53,14 @@ internal static class ContextualSpacingCollapser
 				{
 					// Properties are cloned before editing so the input blocks are never mutated;
 					// a paragraph is replaced only when a clone was made.
-					ParagraphProperties paragraphProperties = properties2.CloneView();
-					paragraphProperties.SpacingBefore = 0.0;
-					paragraphProperties.BeforeAutospacing = false;
+					ParagraphProperties paragraphProperties = properties2 with { SpacingBefore = 0.0, BeforeAutospacing = false };
 					properties2 = paragraphProperties;
 				}
 				// A following table counts as the same style when its first cell starts with a
 				// paragraph of that style.
 				if (j + 1 < blocks.Count && SameStyleAsNext(blocks[j + 1], paragraphModel2))
 				{
-					ParagraphProperties paragraphProperties2 = properties2.CloneView();
-					paragraphProperties2.SpacingAfter = 0.0;
-					paragraphProperties2.AfterAutospacing = false;
+					ParagraphProperties paragraphProperties2 = properties2 with { SpacingAfter = 0.0, AfterAutospacing = false };
 					properties2 = paragraphProperties2;
 				}
 			}
@@ -74,16 +70,12 @@ internal static class ContextualSpacingCollapser
 			{
 				if (properties2.BeforeAutospacing && j > 0 && SameNumbering(blocks[j - 1], paragraphModel2, numbering))
 				{
-					ParagraphProperties paragraphProperties3 = properties2.CloneView();
-					paragraphProperties3.SpacingBefore = 0.0;
-					paragraphProperties3.BeforeAutospacing = false;
+					ParagraphProperties paragraphProperties3 = properties2 with { SpacingBefore = 0.0, BeforeAutospacing = false };
 					properties2 = paragraphProperties3;
 				}
 				if (properties2.AfterAutospacing && j + 1 < blocks.Count && SameNumbering(blocks[j + 1], paragraphModel2, numbering))
 				{
-					ParagraphProperties paragraphProperties4 = properties2.CloneView();
-					paragraphProperties4.SpacingAfter = 0.0;
-					paragraphProperties4.AfterAutospacing = false;
+					ParagraphProperties paragraphProperties4 = properties2 with { SpacingAfter = 0.0, AfterAutospacing = false };
 					properties2 = paragraphProperties4;
 				}
 			}

@@ -133,11 +133,11 @@ internal static class FieldSubstitution
         var cached = CachedResult(inlines, start, end);
         var properties = cached is null
             || !FieldInstructionParser.HasMergeFormat(marker.Instruction)
-                ? marker.UpdatedResultProperties : cached.Value.Properties;
+                ? marker.UpdatedResultProperties : cached.Properties;
 
         return cached is null
             ? new(value, properties) { SourcePath = marker.SourcePath, Revision = marker.Revision, BidiScope = marker.BidiScope }
-            : cached.Value with
+            : cached with
               { Text = value, Properties = properties, SourcePath = marker.SourcePath, PageRef = null };
     }
 
@@ -194,7 +194,7 @@ internal static class FieldSubstitution
         return switchValue.ToLowerInvariant() switch
         {
             "roman" => upper ? NumberFormat.UpperRoman : NumberFormat.LowerRoman,
-            "alphabetic" => upper ? NumberFormat.UpperAlpha : NumberFormat.LowerAlpha,
+            "alphabetic" => upper ? NumberFormat.UpperLetter : NumberFormat.LowerLetter,
             "arabic" => NumberFormat.Decimal,
             "ordinal" => NumberFormat.Ordinal,
             "cardtext" => NumberFormat.CardinalText,

@@ -51,9 +51,9 @@ internal readonly record struct CellContainerFrames(LayoutRect Content, LayoutRe
     /// Both rectangles start with zero height at the shared row top y; only the X extents differ
     /// between cell and content.
     /// </summary>
-    public static CellContainerFrames InFlow(double cellX, double cellWidth, double contentX, double contentWidth, double y) =>
-        new(Content: new LayoutRect(contentX, y, contentWidth, 0),
-            Cell: new LayoutRect(cellX, y, cellWidth, 0));
+    public static CellContainerFrames InFlow(double cellX, double cellWidth, double contentX, double contentWidth, double contentTop) =>
+        new(Content: new LayoutRect(contentX, contentTop, contentWidth, 0),
+            Cell: new LayoutRect(cellX, contentTop, cellWidth, 0));
 
     /// <summary>
     /// Only Y moves; X and widths stay fixed so a vertical shift never changes the horizontal

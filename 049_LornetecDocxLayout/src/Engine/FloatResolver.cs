@@ -36,12 +36,12 @@ internal static class FloatResolver
             // itself goes in only when the object lays out in its cell.
             var references = new FloatReferenceFrames(
                 page,
-                columnX: anchor.ContainerX ?? columnX,
-                columnWidth: anchor.ContainerWidth ?? columnWidth,
-                markerX: anchor.MarkerX,
-                anchorLine: anchor.AnchorLine,
-                paragraphBoxTop: anchor.ParagraphBoxTop,
-                cell: obj.LayoutInCell ? anchor.Container : null);
+                ColumnX: anchor.ContainerX ?? columnX,
+                ColumnWidth: anchor.ContainerWidth ?? columnWidth,
+                MarkerX: anchor.MarkerX,
+                AnchorLine: anchor.AnchorLine,
+                ParagraphBoxTop: anchor.ParagraphBoxTop,
+                Cell: obj.LayoutInCell ? anchor.Container : null);
 
             var origin = references.Origin(
                 obj.Horizontal,
@@ -192,12 +192,12 @@ internal static class FloatResolver
         // object lays out in its cell.
         var references = new FloatReferenceFrames(
             page,
-            columnX: columnX,
-            columnWidth: columnWidth,
-            markerX: anchor.MarkerX,
-            anchorLine: anchor.AnchorLine,
-            paragraphBoxTop: anchor.ParagraphBoxTop,
-            cell: obj.LayoutInCell ? anchor.Container : null);
+            ColumnX: columnX,
+            ColumnWidth: columnWidth,
+            MarkerX: anchor.MarkerX,
+            AnchorLine: anchor.AnchorLine,
+            ParagraphBoxTop: anchor.ParagraphBoxTop,
+            Cell: obj.LayoutInCell ? anchor.Container : null);
 
         // Diagnostics from frame lookup during sizing go into this local list and are dropped;
         // Resolve reports its own when positioning.
@@ -208,7 +208,7 @@ internal static class FloatResolver
         {
             // A width of 40 percent against a 450 pt frame gives 180 pt; a zero or missing percent
             // or missing reference frame keeps WidthPoints.
-            width = references.HorizontalFrame(horizontal, obj.SourcePath, diagnostics).Width * widthPercent / 100.0;
+            width = references.HorizontalFrame(horizontal, obj.SourcePath, diagnostics).Span * widthPercent / 100.0;
         }
 
         if (relative.HeightPercent is { } heightPercent
@@ -217,7 +217,7 @@ internal static class FloatResolver
         {
             // Height likewise falls back to HeightPoints when either the percent or its reference
             // frame is missing.
-            height = references.VerticalFrame(vertical).Height * heightPercent / 100.0;
+            height = references.VerticalFrame(vertical).Span * heightPercent / 100.0;
         }
 
         return (width, height);

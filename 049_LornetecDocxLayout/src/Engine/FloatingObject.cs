@@ -74,6 +74,12 @@ internal static partial class FloatApproximations
             obj.SourcePath));
     }
 
+    // Bottom and centre alignment and a percentage offset are measured against the frame's
+    // height; a top alignment or an absolute offset is not.
+    private static bool VerticalPositionConsumesHeight(FloatingAnchorPosition vertical) =>
+        vertical.Alignment is FloatingAlignment.Bottom or FloatingAlignment.Center
+        || vertical.OffsetPercent.HasValue;
+
     // Page, margin, line and the four side-of-the-page/margin frames (top/bottom/
     // inside/outside margin) resolve to concrete geometry; everything else is
     // treated as the paragraph frame.

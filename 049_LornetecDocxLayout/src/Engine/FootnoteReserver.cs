@@ -107,12 +107,14 @@ internal sealed class FootnoteReserver
             {
                 // The clone keeps the document's default paragraph untouched when its spacing is
                 // cleared.
-                var properties = defaults.Properties.Clone();
-                properties.SpacingBefore = 0;
-                properties.SpacingAfter = 0;
-                properties.BeforeAutospacing = false;
-                properties.AfterAutospacing = false;
-                properties.LineSpacing = null;
+                var properties = defaults.Properties with
+                {
+                    SpacingBefore = 0,
+                    SpacingAfter = 0,
+                    BeforeAutospacing = false,
+                    AfterAutospacing = false,
+                    LineSpacing = null,
+                };
                 var clean = defaults with { Properties = properties };
                 rule = _flow.Measure(
                     [clean], _contentWidth, _document.DefaultTabStop,
@@ -195,9 +197,9 @@ internal sealed class FootnoteReserver
         // Both areas come from the same balancer, so the result is the rise in per-column height,
         // not the new notes' summed height.
         var oldArea = FootnoteColumnBalancer.BalancedHeight(
-            _noteHeights, _footnoteColumns);
+            _noteHeights, _footnoteColumns, 0d);
         var newArea = FootnoteColumnBalancer.BalancedHeight(
-            heights, _footnoteColumns);
+            heights, _footnoteColumns, 0d);
         // The separator is charged once, by the first batch on an empty page; later batches add
         // only the growth of the balanced column height.
         return (wasEmpty ? SeparatorHeight() : 0.0) + (newArea - oldArea);

@@ -78,10 +78,10 @@ internal readonly record struct FragmentCell(
         // content, matching how the cell was measured.
         using (LayoutContext.CellContentScope scope = env.Ctx.PushCellContent())
         {
-            (built, _, _, _) = Fragmenter.Advance(
+            (built, _, _) = Fragmenter.Advance(
                 flowX, flowHeight, flowWidth, double.PositiveInfinity, forceFirst, env.Reserver, env.Ctx);
         }
-        VerticalAlignment alignment = Cell.Properties.VerticalAlignment;
+        TableCellVerticalAlignment alignment = Cell.Properties.VerticalAlignment;
         // The offset comes from the rotated stack's extent across the flow width, aligned inside
         // the content width, because rotation swaps which axis the vertical alignment acts on.
         double offset = TableCellTextFlow.StackOffset(

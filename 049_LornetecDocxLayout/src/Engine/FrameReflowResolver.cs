@@ -154,7 +154,7 @@ internal abstract class FrameReflowResolver(IBlockFlow flow, LayoutOptions optio
         // scope around the call.
         if (depth <= 0)
             return flow.Flow(blocks, band.Top, band.Height, contentHeight,
-                Context.Document.DefaultTabStop, options, ctx).Blocks;
+                Context.Document.DefaultTabStop, options, ctx).Frames;
         using LayoutContext.CellContentScope content = ctx.PushCellContent();
         return FlowResumed(depth - 1, blocks, band, contentHeight, ctx);
     }

@@ -58,7 +58,7 @@ internal static class HeaderBodyTopResolver
             if (!ContributesToHeaderBottom(anchor.Object, ctx.Compatibility))
                 continue;
             var frame = FloatResolver.Resolve(
-                anchor.Object, pageIndex: 0, page, containerX, contentWidth, anchor,
+                anchor.Object, documentOrder: 0, page, containerX, contentWidth, anchor,
                 headerCtx.Diagnostics);
             resolvedFloats?.Add(frame);
             var sideZone = FloatResolver.SideZone(anchor.Object, frame);

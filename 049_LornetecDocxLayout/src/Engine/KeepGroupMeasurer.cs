@@ -34,7 +34,7 @@ internal static class KeepGroupMeasurer
 			}
 
 			IBlockLayout blockLayout = BlockLayout.Create(block, defaultTabStop, options, flow);
-			BlockPlacement placement = new(pageHasContent)
+			BlockPlacement placement = new(pageHasContent, null!)
 			{
 				PrecedingSpaceAfter = pendingAfter,
 				SizeWhitespaceLineFromMark = true

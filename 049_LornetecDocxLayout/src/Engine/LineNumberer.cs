@@ -136,7 +136,7 @@ internal readonly record struct MeasuredCell(
             if (anchor.Object.RelativeSize is { HeightPercent: > 0 } relativeSize && relativeSize.HeightFrom != null)
                 continue;
             if (!FloatResolver.IsFlowRelativeVertical(anchor.Object.Vertical.RelativeFrom)
-                || anchor.Object.Vertical is not { Alignment: FloatingVerticalAlignment.None,
+                || anchor.Object.Vertical is not { Alignment: FloatingAlignment.Offset,
                                                    OffsetPercent: null })
                 continue;
             // With contentTop 100, ContentHeight 50 and an anchor at 140 with height 30, the

@@ -90,10 +90,10 @@ internal static class PageFootnoteArea
         LayoutRect rect = new(containerX, areaTop, contentWidth, areaBottom - areaTop);
         return new FootnoteAreaFrame(
             rect,
-            SeparatorY: contentTop,
-            SeparatorWidth: SeparatorWidthPoints,
-            SeparatorThickness: SeparatorThicknessPoints,
-            Entries: entries);
+            SeparatorTop: contentTop,
+            SeparatorWidthPoints: SeparatorWidthPoints,
+            SeparatorThicknessPoints: SeparatorThicknessPoints,
+            Notes: entries);
     }
 
     // Floating objects inside footnote bodies are not laid out; warn so the silent skip is visible.

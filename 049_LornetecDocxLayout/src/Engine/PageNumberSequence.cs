@@ -148,7 +148,7 @@ internal sealed class PageNumberSequence
     internal bool NeedsParityBlank(SectionModel section, bool evenAndOddHeaders)
     {
         SectionBreakType start = section.Start;
-        if (start is not (SectionBreakType.OddPage or SectionBreakType.EvenPage or SectionBreakType.OddEvenPage))
+        if (start is not (SectionBreakType.OddPage or SectionBreakType.EvenPage))
         {
             return false;
         }

@@ -159,7 +159,7 @@ internal sealed class ParagraphBlockLayout : IBlockLayout
       // against the reduced height.
       bodyBottom -= increase;
       cursor = peeked.Top + lineBox.Height;
-      if (peeked.Line.ClearFloats != BlockingFloatsKind.None
+      if (peeked.Line.ClearFloats != Model.BreakClear.None
           && placement.Wrap is { } clearWrap)
         cursor = Math.Max(cursor, WrapBands.ClearY(clearWrap.PageZones.Zones, wrapPlacement.LocalZones, band.X, band.Width, cursor, peeked.Line.ClearFloats));
       // In continued-line mode, page and column breaks are kept inside the fragment instead of
@@ -214,9 +214,7 @@ internal sealed class ParagraphBlockLayout : IBlockLayout
       FragmentResult complete = FragmentResult.Complete(
           frame with { IsFinalFragment = true, ShadingSpaceAfter = spaceAfter },
           bottom - band.Y,
-          bottom) with { };
-      complete.Anchors = anchors;
-      complete.TrailingSpaceAfter = spaceAfter;
+          bottom) with { Anchors = anchors, TrailingSpaceAfter = spaceAfter };
       return complete;
     }
 

@@ -114,17 +114,19 @@ internal static partial class ParagraphFrameBuilder
                 // Unlike the record-wrapping portions, which copy with a `with` expression, the
                 // fill is cloned and then mutated, so the original fill held by this portion stays
                 // at its old position.
-                var shifted = Fill.Clone();
-
-                // Start and end move by the same dx, so the fill's width never changes. For
-                // example, 40 to 100 shifted by -10 becomes 30 to 90.
-                shifted.StartX = Fill.StartX + dx;
-                shifted.EndX = Fill.EndX + dx;
-                // A fill without an anchor keeps a null anchor, and a fill with one shifts it with
-                // the rest. For example, an anchor at 72 moved by dx = 18 ends at 90.
-                shifted.AnchorX = Fill.AnchorX is null
-                    ? null
-                    : Fill.AnchorX + dx;
+                // LeaderFill is an immutable record here, so the copy is made with `with`.
+                var shifted = Fill with
+                {
+                    // Start and end move by the same dx, so the fill's width never changes. For
+                    // example, 40 to 100 shifted by -10 becomes 30 to 90.
+                    StartX = Fill.StartX + dx,
+                    EndX = Fill.EndX + dx,
+                    // A fill without an anchor keeps a null anchor, and a fill with one shifts it with
+                    // the rest. For example, an anchor at 72 moved by dx = 18 ends at 90.
+                    AnchorX = Fill.AnchorX is null
+                        ? null
+                        : Fill.AnchorX + dx,
+                };
 
                 return new LeaderPortion(shifted);
             }
@@ -141,10 +143,11 @@ internal static partial class ParagraphFrameBuilder
             {
                 // Only the start and end are moved. A decoration fill is cloned before it is
                 // mutated, just as a leader fill is, so the original is left untouched.
-                var shifted = Fill.Clone();
-
-                shifted.StartX = Fill.StartX + dx;
-                shifted.EndX = Fill.EndX + dx;
+                var shifted = Fill with
+                {
+                    StartX = Fill.StartX + dx,
+                    EndX = Fill.EndX + dx,
+                };
 
                 return new DecorationPortion(shifted);
             }

@@ -105,5 +105,12 @@ internal static partial class ParagraphFrameBuilder
         /// cascaded typography through without any real revision.
         /// </summary>
         public bool HasRevision { get; init; }
+
+        /// <summary>The font metrics of the run's text; the run frame's measured box is taken from them.</summary>
+        public FontMetrics Metrics { get; init; }
+
+        /// <summary>The (id, number) of a footnote reference run, else null.</summary>
+        public (int, int)? FootnoteRef =>
+            FootnoteId is { } id && FootnoteNumber is { } number ? (id, number) : null;
     }
 }

@@ -12,14 +12,14 @@ internal static partial class ParagraphFrameBuilder
         public readonly struct Checkpoint
         {
             private readonly int _index;
-            private readonly ClassifiedToken? _pending;
+            private readonly LineItem? _pending;
             private readonly bool _done;
             private readonly bool _openedBySoftWrap;
             private readonly int _consecutiveHyphens;
             private readonly int _journalCount;
 
             private Checkpoint(
-                int index, ClassifiedToken? pending, bool done,
+                int index, LineItem? pending, bool done,
                 bool openedBySoftWrap, int consecutiveHyphens, int journalCount)
             {
                 _index = index;
@@ -36,28 +36,28 @@ internal static partial class ParagraphFrameBuilder
             /// </summary>
             internal static Checkpoint Of(ParagraphLineBreaker breaker)
                 => new(
-                    breaker._index, breaker._pending, breaker._done,
-                    breaker._openedBySoftWrap, breaker._consecutiveHyphens,
-                    breaker.Journal.Count);
+                    breaker._pos, breaker._carry, breaker._done,
+                    breaker._afterWrap, breaker._consecutiveHyphenatedLines,
+                    breaker._itemEdits.Count);
 
             internal void RestoreTo(ParagraphLineBreaker breaker)
             {
                 // Walk newest to oldest so a slot mutated several times since the checkpoint ends
                 // at its earliest recorded original.
-                for (int i = breaker.Journal.Count - 1; i >= _journalCount; i--)
+                for (int i = breaker._itemEdits.Count - 1; i >= _journalCount; i--)
                 {
-                    var (slot, original) = breaker.Journal[i];
-                    breaker.SlotSource[slot] = original;
+                    var (slot, original) = breaker._itemEdits[i];
+                    breaker._items[slot] = original;
                 }
 
                 // Drop the undone entries so a later rewind to an older checkpoint does not replay
                 // them again.
-                breaker.Journal.RemoveRange(_journalCount, breaker.Journal.Count - _journalCount);
-                breaker._index = _index;
-                breaker._pending = _pending;
+                breaker._itemEdits.RemoveRange(_journalCount, breaker._itemEdits.Count - _journalCount);
+                breaker._pos = _index;
+                breaker._carry = _pending;
                 breaker._done = _done;
-                breaker._openedBySoftWrap = _openedBySoftWrap;
-                breaker._consecutiveHyphens = _consecutiveHyphens;
+                breaker._afterWrap = _openedBySoftWrap;
+                breaker._consecutiveHyphenatedLines = _consecutiveHyphens;
             }
         }
 
@@ -65,12 +65,12 @@ internal static partial class ParagraphFrameBuilder
         // journal order so rewind can replay exactly.
         internal readonly struct JournalSnapshot
         {
-            private readonly (int Slot, ClassifiedToken Original)[] _entries;
-            private readonly ClassifiedToken[] _capturedSlotTokens;
+            private readonly (int Slot, LineItem Original)[] _entries;
+            private readonly LineItem[] _capturedSlotTokens;
 
             private JournalSnapshot(
-                (int Slot, ClassifiedToken Original)[] entries,
-                ClassifiedToken[] capturedSlotTokens)
+                (int Slot, LineItem Original)[] entries,
+                LineItem[] capturedSlotTokens)
             {
                 _entries = entries;
                 _capturedSlotTokens = capturedSlotTokens;
@@ -82,26 +82,26 @@ internal static partial class ParagraphFrameBuilder
             /// </summary>
             internal static JournalSnapshot Of(ParagraphLineBreaker breaker)
                 => new(
-                    breaker.Journal.ToArray(),
-                    breaker.Journal.Select(mutation => breaker.SlotSource[mutation.Slot]).ToArray());
+                    breaker._itemEdits.ToArray(),
+                    breaker._itemEdits.Select(mutation => breaker._items[mutation.Index]).ToArray());
 
             internal void RestoreTo(ParagraphLineBreaker breaker)
             {
                 // First unwind every journaled mutation back to the originals, leaving the slots
                 // as they were before any entry was recorded.
-                for (int i = breaker.Journal.Count - 1; i >= 0; i--)
+                for (int i = breaker._itemEdits.Count - 1; i >= 0; i--)
                 {
-                    var (slot, original) = breaker.Journal[i];
-                    breaker.SlotSource[slot] = original;
+                    var (slot, original) = breaker._itemEdits[i];
+                    breaker._items[slot] = original;
                 }
 
-                breaker.Journal.Clear();
+                breaker._itemEdits.Clear();
                 // Then reapply each captured token in journal order and rebuild the journal, so
                 // both slot contents and undo history match the moment of capture.
                 for (int i = 0; i < _entries.Length; i++)
                 {
-                    breaker.SlotSource[_entries[i].Slot] = _capturedSlotTokens[i];
-                    breaker.Journal.Add(_entries[i]);
+                    breaker._items[_entries[i].Slot] = _capturedSlotTokens[i];
+                    breaker._itemEdits.Add(_entries[i]);
                 }
             }
         }

@@ -148,47 +148,44 @@ internal static partial class ParagraphFrameBuilder
                 measuredY -= shiftPoints;
                 measuredHeight += 2d * shiftPoints;
             }
-            return new RunFrame(run.Text, run.Style, new LayoutRect(run.X, measuredY, run.Width, measuredHeight), i,
-                FallbackUsed: run.FallbackUsed, Industry: run.Industry)
+            // RunFrame here carries the run index, text, box, style and font plus the
+            // justification, level and revision flags of its RunLayout.
+            return new RunFrame(i, run.Text, new LayoutRect(run.X, measuredY, run.Width, measuredHeight), run.Style, run.Font)
             {
-                IsTabPlaceholder = run.IsTabPlaceholder,
-                RenderedImage = run.RenderedImage,
-                Picture = run.Picture,
-                CrampText = run.CrampText,
-                CrampColor = run.CrampColor,
-                MeasuredWidth = run.MeasuredWidth,
-                VerticalShiftPoints = run.VerticalShiftPoints,
-                BreakKind = run.BreakKind,
-                MathRenderedXOffset = run.MathRenderedXOffset,
-                MathRenderedBounds = run.MathRenderedBounds,
-                IsFootnoteMark = run.IsFootnoteMark,
-                HadSoftHyphenBreak = run.HadSoftHyphenBreak,
-                Dropped = run.Dropped,
+                SpaceExpansion = run.SpaceExpansion,
+                Level = run.Level,
+                HasRevision = run.HasRevision,
             };
         }).ToArray();
 
         // Images and text boxes occupy the line frame's reserved box,
         // positioned by the same vertical rule as image runs (baseline shift).
-        var images = line.Images.Select(image =>
+        var images = line.Images.Select((image, i) =>
         {
-            double imageHeight = image.Height;
             double shift = ImageVerticalShift(box, image);
-            var side = image.Image.Side;
-            // Images wrapped to a side start past the end of their cursor run, and they sit below
-            // the line top by their own height plus the top effect extent and wrap distance.
-            bool placed = side is DrawingWrapSide.Largest or DrawingWrapSide.Left or DrawingWrapSide.Right;
-            return new ImageFrame(image.Image,
+            // A numbering picture sits on the baseline; other pictures are shifted down from the
+            // line top by the baseline rule.
+            return new ImageFrame(i,
                 new LayoutRect(
-                    placed ? image.X + Math.Max(0d, image.CursorRun.X + image.CursorRun.Width - image.X) : image.X,
-                    placed ? y + image.Height + image.Image.EffectExtentTopPoints + image.Image.WrapDist.TopPoints : (image.Image.IsNumberingLabel ? y + box.BaselineFromTop - image.Height - image.Image.WrapDist.BottomPoints : y + shift + image.Image.WrapDist.TopPoints),
+                    image.X,
+                    image.Image.IsNumberingLabel ? y + box.BaselineFromTop - image.Height : y + shift,
                     image.Width, image.Height),
-                DrawingWrapFrame.Build(image.X, y, image.Width, imageHeight, image.Image));
+                image.Image.Image,
+                image.Image.Drawing);
         }).ToArray();
-        var textBoxes = line.TextBoxes.Select(box => new InlineTextBoxFrame(box.Shape,
-            new LayoutRect(box.X, y, box.Width, box.Height), baselineY)).ToArray();
-        var shapes = line.Shapes.Select(shape => new InlineShapeFrame(shape.Properties,
-            new LayoutRect(shape.X, y, shape.Width, shape.Height))).ToArray();
-        var mathZones = line.MathZones.Select(zone => new MathZoneFrame(zone.Bounds, zone.RenderedX)).ToArray();
+        var textBoxes = line.TextBoxes.Select((textBox, i) => new InlineTextBoxFrame(i,
+            new LayoutRect(textBox.X, y, textBox.Width, textBox.Height), textBox.TextBox.Content, textBox.TextBox.SourcePath)).ToArray();
+        var shapes = line.Shapes.Select((shape, i) => new InlineShapeFrame(i,
+            new LayoutRect(shape.X, y, shape.Width, shape.Height), shape.Shape.Content, shape.Shape.SourcePath)).ToArray();
+        // A math zone's ink is placed from its fragment: glyph baselines and rule tops are given
+        // relative to the zone baseline, which sits on the line baseline.
+        var mathZones = line.MathZones.Select((zone, i) => new MathZoneFrame(i,
+            new LayoutRect(zone.X, baselineY - zone.Fragment.Ascent, zone.Width, zone.Fragment.Height),
+            baselineY,
+            zone.Fragment.Glyphs.Select(glyph => new MathGlyphBox(glyph.GlyphId, zone.X + glyph.X, baselineY - glyph.BaselineUp,
+                glyph.Advance, glyph.EmPoints, glyph.Color, glyph.Typeface, glyph.AutomaticColor)).ToArray(),
+            zone.Fragment.Rules.Select(rule => new MathRuleRect(
+                new LayoutRect(zone.X + rule.X, baselineY - rule.TopUp, rule.Width, rule.Height), rule.Color, rule.AutomaticColor)).ToArray())).ToArray();
 
         return new LineFrame(lineIndex, bounds, baselineY, runs)
         {
@@ -221,8 +218,8 @@ internal static partial class ParagraphFrameBuilder
         // line.
         double left = lines.Min(line => line.Bounds.X);
         double top = lines.Min(line => line.Bounds.Y);
-        double right = lines.Max(line => line.Bounds.Right);
-        double bottom = lines.Max(line => line.Bounds.Bottom);
+        double right = lines.Max(line => line.Bounds.X + line.Bounds.Width);
+        double bottom = lines.Max(line => line.Bounds.Y + line.Bounds.Height);
         return new ParagraphFrame(paragraph, new LayoutRect(left, top, right - left, bottom - top), lines);
     }
 

@@ -272,8 +272,7 @@ internal sealed class ParagraphLineSupply
         for (int iteration = 0; ; iteration++)
         {
             var repeat = _breaker;
-            var lineConstraint = constraint;
-            lineConstraint.Segments = constrainedSegments;
+            var lineConstraint = constraint with { Segments = constrainedSegments };
             var line = repeat.NextLine(lineConstraint);
             if (line.NeedsWiderBand)
             {

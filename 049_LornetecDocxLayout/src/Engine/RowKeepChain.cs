@@ -51,6 +51,9 @@ internal sealed class RowKeepChain
 
     internal bool ConsultsRowBreaks => consultsRowBreaks;
 
+    /// <summary>Whether a keep-with-next chain is open.</summary>
+    internal bool IsOpen => open is not null;
+
     /// <summary>
     /// Valid only while the chain is open; reading it on a closed chain throws.
     /// </summary>

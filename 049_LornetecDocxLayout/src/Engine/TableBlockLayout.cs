@@ -52,8 +52,7 @@ internal sealed class TableBlockLayout : IBlockLayout
         // No row splitting, so every row keeps its natural height.
         var block = new TableBlockLayout(table, defaultTabStop, options, flow,
             startRow: 0, fragmentIndex: 0, resumeRow: null, allowRowSplitting: false);
-        var placement = BlockPlacement.Unpaginated;
-        placement.Footnotes = reserver;
+        var placement = BlockPlacement.Unpaginated with { Footnotes = reserver };
         var result = block.LayOut(x, width, y, double.PositiveInfinity,
             placement, ctx);
         // Every row fits when the height is unbounded and splitting is off; the fallback covers a
@@ -89,8 +88,7 @@ internal sealed class TableBlockLayout : IBlockLayout
         LayOutFloatRows(double x, double y, double width, double availableHeight,
             LayoutContext ctx, FootnoteReserver? reserver)
     {
-        var placement = BlockPlacement.Unpaginated;
-        placement.Footnotes = reserver;
+        var placement = BlockPlacement.Unpaginated with { Footnotes = reserver };
         var result = LayOut(x, width, y, availableHeight, placement, ctx);
         return ((result.Frame as TableFrame) ?? TableFrameBuilder.EmptyFrame(_table, x, y),
             result.Anchors,

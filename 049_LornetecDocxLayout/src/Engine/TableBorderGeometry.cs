@@ -63,14 +63,16 @@ internal static class TableBorderGeometry
             return tableInsets;
         }
         TableBorders borders = RowBorders(table, row);
-        TableBorderInsets result = tableInsets;
         // RowBorders may still return null when both the table and the exception borders are
         // absent, and each side then reserves 0.
-        result.Top = ReservedBorderThickness(borders?.Top);
-        result.Left = ReservedBorderThickness(borders?.Left);
-        result.Right = ReservedBorderThickness(borders?.Right);
-        result.InsideHorizontal = ReservedBorderThickness(borders?.InsideHorizontal);
-        result.InsideVertical = ReservedBorderThickness(borders?.InsideVertical);
+        TableBorderInsets result = tableInsets with
+        {
+            Top = ReservedBorderThickness(borders?.Top),
+            Left = ReservedBorderThickness(borders?.Left),
+            Right = ReservedBorderThickness(borders?.Right),
+            InsideHorizontal = ReservedBorderThickness(borders?.InsideHorizontal),
+            InsideVertical = ReservedBorderThickness(borders?.InsideVertical),
+        };
         return result;
     }
 

@@ -210,8 +210,8 @@ internal static class TableFrameBuilder
             laidOut.Add(new MeasuredCell(box.Start, box.End, box.CellX, box.CellWidth, box.ContentX, box.ContentWidth,
                 cellY, contentHeight, margins.Top, margins.Bottom,
                 cell, content,
-                VerticalMergeRestingHeight: startsMerge && !rotated ? cellHeight : 0,
-                CellAnchors: cellAnchors) { IsRotated = rotated });
+                MergeContentHeight: startsMerge && !rotated ? cellHeight : 0,
+                Anchors: cellAnchors) { IsRotated = rotated });
         }
 
         // Row height is resolved only after every cell is measured, since min height, the leading

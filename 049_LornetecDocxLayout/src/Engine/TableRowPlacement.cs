@@ -90,7 +90,7 @@ internal sealed class TableRowPlacement
             childFrames = _env.Flow.Flow(
                 p.Cell.Blocks, p.ContentX, p.ContentWidth,
                 p.ContentTop + residualOffset, _env.DefaultTabStop, _env.Options,
-                _env.Scratch).Blocks;
+                _env.Scratch).Frames;
         }
 
         // The cell box always covers the full resolved row height, whatever the content height.

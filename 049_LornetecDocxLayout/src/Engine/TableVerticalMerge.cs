@@ -141,7 +141,7 @@ internal static class TableVerticalMerge
                         emittedBlocks = env.Flow.Flow(
                             cell.Cell.Blocks, contentX, contentWidth,
                             contentTop + offset, env.DefaultTabStop, env.Options,
-                            env.Scratch).Blocks;
+                            env.Scratch).Frames;
                     }
 
                     // The original flow's anchors are already in fragmentAnchors, so they are

@@ -95,7 +95,7 @@ public sealed record ParagraphMeasure
     /// <summary>
     /// Per-section auto-hyphenation policy.
     /// </summary>
-    public HyphenationOptions Hyphenation { get; init; } = HyphenationOptions.Default;
+    public HyphenationOptions Hyphenation { get; init; } = HyphenationOptions.Disabled;
 
     /// <summary>
     /// The document's default tab stop (w:defaultTabStop, 720 twips by default).
@@ -105,5 +105,5 @@ public sealed record ParagraphMeasure
     /// <summary>
     /// The section's document grid (<c>w:docGrid</c>).
     /// </summary>
-    public DocGrid Grid { get; init; } = DocGrid.Fixed(0);
+    public DocGrid Grid { get; init; } = DocGrid.None;
 }

@@ -90,8 +90,7 @@ internal sealed class FontResolver
             {
                 // The shared cached face is copied before the name is set, so the cached entry
                 // keeps its empty name.
-                ResolvedFont rebased = cached.ace();
-                rebased.RequestedFamily = family;
+                ResolvedFont rebased = cached with { RequestedFamily = family };
                 return rebased;
             }
             return cached;
@@ -100,7 +99,7 @@ internal sealed class FontResolver
         var key = (family, bold, italic);
         return _cache.GetOrAdd(key, _ => new Lazy<ResolvedFont>(() =>
         {
-            (SKFontStyleWidth width, _) = ParseWidth(family);
+            SKFontStyleWidth width = ParseWidth(family).Width;
             SKFontStyle requested = FontStyle(bold, italic, width);
 
             // Installed face by name, then the substitution table's candidates.

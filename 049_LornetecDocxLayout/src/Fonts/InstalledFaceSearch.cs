@@ -25,7 +25,7 @@ internal static class InstalledFaceSearch
         var style = FontFamilyNameMatcher.ToStyle(bold, italic, width);
         // Cross-width matches are refused here so a Condensed request never quietly takes a Normal
         // face. The width-variant retry only runs when the genuine match is null.
-        var exact = FontFamilyNameMatcher.MatchGenuine(family, width, style, allowCrossWidth: false)
+        var exact = FontFamilyNameMatcher.MatchGenuine(family, width, style, requireWidthMatch: true)
             ?? FontFamilyNameMatcher.MatchWidthVariant(family, baseFamily, width, style);
         // An exact match still passes the bold-weight guard.
         if (exact is not null)
@@ -40,7 +40,7 @@ internal static class InstalledFaceSearch
             && !canonical.Equals(family, StringComparison.OrdinalIgnoreCase)
             && FontFamilyNameParser.ParseWidth(canonical) is var (canonicalWidth, _)
             && FontFamilyNameMatcher.MatchGenuine(canonical, canonicalWidth,
-                FontFamilyNameMatcher.ToStyle(bold, italic, canonicalWidth), allowCrossWidth: false)
+                FontFamilyNameMatcher.ToStyle(bold, italic, canonicalWidth), requireWidthMatch: true)
                 is { } replacement)
         {
             return SimulatedBoldGuard.AcceptAtRequestedWeight(replacement, bold);
@@ -81,7 +81,7 @@ internal static class InstalledFaceSearch
         foreach (var candidate in candidates)
         {
             if (FontFamilyNameMatcher.MatchGenuine(candidate,
-                    SKFontStyleWidth.Normal, style, allowCrossWidth: false) is { } genuine)
+                    SKFontStyleWidth.Normal, style, requireWidthMatch: true) is { } genuine)
             {
                 return SimulatedBoldGuard.AcceptAtRequestedWeight(genuine, bold);
             }

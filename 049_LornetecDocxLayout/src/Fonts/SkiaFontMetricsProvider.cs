@@ -28,7 +28,7 @@ internal sealed class SkiaFontMetricsProvider : IFontMetricsProvider
         SKFontMetrics skiaMetrics = font.Metrics;
         // Skia reports ascent as a negative offset above the baseline, so it is negated to give a
         // positive ascent.
-        return new VerticalMetrics(Ascent: -skiaMetrics.Ascent, Descent: skiaMetrics.Descent, Leading: skiaMetrics.Leading);
+        return new VerticalMetrics(AscentPoints: -skiaMetrics.Ascent, DescentPoints: skiaMetrics.Descent, LeadingPoints: skiaMetrics.Leading);
     }
 
     /// <inheritdoc />

@@ -94,7 +94,7 @@ public sealed record AnchoredPictureContent(
     string ImageRelationshipId,
     string? ContentType = null) : AnchoredObjectContent
 {
-    internal ImageRef Image { get; init; } = new(ImageRelationshipId);
+    internal ImageRef Image { get; init; } = new([], ContentType ?? string.Empty);
     internal DrawingImageProperties Drawing { get; init; } = DrawingImageProperties.Default;
 }
 
@@ -103,8 +103,8 @@ public sealed record AnchoredShapeContent(
     string? FillColorHex = null,
     string? OutlineColorHex = null) : AnchoredObjectContent
 {
-    internal ShapeGeometry Geometry { get; init; } = new();
-    internal ShapeFill Fill { get; init; } = new(FillColorHex);
-    internal ShapeOutline Outline { get; init; } = new() { ColorHex = OutlineColorHex };
+    internal ShapeGeometry Geometry { get; init; } = ShapeGeometry.Preset(PresetGeometry ?? "rect");
+    internal ShapeFill Fill { get; init; } = FillColorHex is null ? ShapeFill.None : ShapeFill.Solid(FillColorHex);
+    internal ShapeOutline Outline { get; init; } = new(OutlineColorHex, 0.75);
     internal ShapeTransform Transform { get; init; } = default;
 }

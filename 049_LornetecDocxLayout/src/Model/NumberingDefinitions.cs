@@ -85,6 +85,14 @@ public sealed class NumberingDefinitions
     /// </summary>
     /// <param name="numId">The instance-level <c>&lt;w:numId&gt;</c> referenced by a list-item paragraph.</param>
     /// <param name="level">0-based depth (0..8) within the resolved abstract level array.</param>
+    /// <summary>
+    /// Whether the <c>&lt;w:num&gt;</c> overrides the level's start with a <c>&lt;w:startOverride&gt;</c>.
+    /// </summary>
+    public bool HasStartOverride(int numId, int level) =>
+        this._numbers.TryGetValue(numId, out NumberingInstanceDefinition? inst)
+        && inst.Overrides.TryGetValue(level, out LevelOverride? levelOverride)
+        && levelOverride.StartOverride is not null;
+
     public NumberingLevel? GetLevel(int numId, int level)
     {
         if (!this._numbers.TryGetValue(numId, out NumberingInstanceDefinition? inst))

@@ -11,7 +11,7 @@ public readonly record struct PageBorderEdge(
     string? ColorHex)
 {
     /// <summary>True when this edge actually draws something.</summary>
-    public bool IsVisible => Style != TableBorderStyle.Nil && WidthPoints > 0;
+    public bool IsVisible => Style != TableBorderStyle.None && WidthPoints > 0;
 
     /// <summary>
     /// Perpendicular band this edge's border occupies — see

@@ -14,7 +14,7 @@ internal static partial class ParagraphModelPredicates
     /// hidden tab, a soft hyphen or a field end.
     /// </summary>
     /// <param name="paragraph">The paragraph (or header/footer/text-box content) model under consideration.</param>
-    public static bool IsFullyHidden(ParagraphModel paragraph)
+    public static bool IsFullyHidden(this ParagraphModel paragraph)
     {
         // A paragraph whose mark is visible and outside a field code is never fully hidden,
         // whatever its inlines hold.
@@ -29,7 +29,7 @@ internal static partial class ParagraphModelPredicates
         {
             TextRun t => t.Properties.Vanish,
             FieldStartModel f => f.Properties.Vanish,
-            Break { Kind: BreakKind.Line or BreakKind.LastRenderedPageBreak } b => b.RunProperties?.Vanish ?? false,
+            Break { Kind: BreakKind.Line } b => b.RunProperties?.Vanish ?? false,
             Break => true,
             Tab tab => !IsRunVisible(tab.RunProperties),
             SoftHyphen or FieldEndModel => true,
@@ -50,6 +50,9 @@ internal static partial class ParagraphModelPredicates
             Break or SoftHyphen => true,
             _ => false,
         });
+
+    /// <summary>A run without properties, or whose properties are not w:vanish, is visible.</summary>
+    private static bool IsRunVisible(RunProperties? properties) => properties is null || !properties.Vanish;
 }
 
 /// <summary>

@@ -46,9 +46,9 @@ internal static class RotatedInlineExtent
 		return content switch
 		{
 			AnchoredShapeContent shape => shape.Transform.RotationDegrees,
-			AnchoredTextBoxContent textBox => textBox.Transform.RotationDegrees,
-			AnchoredTextPathContent path => path.Transform.RotationDegrees,
-			AnchoredGroupContent group => group.Transform.RotationDegrees,
+			AnchoredTextBoxContent textBox => textBox.Transform?.RotationDegrees ?? 0,
+			AnchoredTextPathContent path => path.Transform?.RotationDegrees ?? 0,
+			AnchoredGroupContent group => group.Transform?.RotationDegrees ?? 0,
 			AnchoredPictureContent picture => picture.Drawing.RotationDegrees,
 			_ => 0.0,
 		};

@@ -92,4 +92,10 @@ public sealed record SoftHyphen : Inline;
 /// <summary>
 /// Image data with its content type.
 /// </summary>
-internal sealed record ImageRef(byte[] Data, string ContentType);
+internal sealed record ImageRef(byte[] Data, string ContentType)
+{
+    private byte[]? contentSha256;
+
+    /// <summary>The SHA-256 of the image bytes, computed on first use.</summary>
+    internal byte[] ContentSha256 => contentSha256 ??= System.Security.Cryptography.SHA256.HashData(Data);
+}

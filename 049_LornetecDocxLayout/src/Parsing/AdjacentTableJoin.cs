@@ -151,7 +151,7 @@ internal static class AdjacentTableJoin
             // Children are sorted, so two tblPr that differ only in element order give the same
             // fingerprint. For example, jc then tblW matches tblW then jc.
             return string.Join("\n", properties.ChildElements
-                .Where(child => child is not (TableBorders or TableLook or TableCaption or TableDescription))
+                .Where(child => child is not (TableBorders or DocumentFormat.OpenXml.Wordprocessing.TableLook or TableCaption or TableDescription))
                 .Select(child => child.OuterXml)
                 .Order(StringComparer.Ordinal));
         }

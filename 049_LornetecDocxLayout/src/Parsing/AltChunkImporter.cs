@@ -137,14 +137,14 @@ internal static class AltChunkImporter
                     StoryPart = chunkMain,
                     StyleResolver = chunkStyles,
                     Numbering = chunkNumbering,
-                    FieldReader = new FieldReader(properties, insideField: false, storyUpdatesFieldsOnLayout: ctx.FieldReader.StoryUpdatesFieldsOnLayout),
+                    FieldReader = new FieldReader(properties, insideTocFieldResult: false, storyUpdatesFieldsOnLayout: ctx.FieldReader.StoryUpdatesFieldsOnLayout),
                     CurrentNoteId = null,
                 };
 
                 // ToArray forces the parse while chunkDocument is still open; a lazy sequence
                 // would otherwise read parts after disposal.
                 var blocks = DocxParser.ParseBlockElements(
-                    chunkBody, sourcePath, chunkContext, nestedLevel: null, altChunkDepth + 1).ToArray();
+                    chunkBody, sourcePath, chunkContext, tableStyle: null, altChunkDepth + 1).ToArray();
                 // Unclosed fields are reported per chunk, since the chunk's field reader ends here
                 // and is never seen by the host.
                 chunkContext.FieldReader.ReportUnclosedFields(diagnostics, sourcePath);

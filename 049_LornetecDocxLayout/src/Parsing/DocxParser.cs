@@ -530,7 +530,7 @@ public sealed class DocxParser
                 // Property elements that can appear among block children carry no layout content.
                 // They are skipped without a diagnostic. Body sectPr is taken by section assembly
                 // instead.
-                case not null when child is SectionProperties or TableCellProperties or CustomXmlProperties:
+                case not null when child is SectionProperties or DocumentFormat.OpenXml.Wordprocessing.TableCellProperties or CustomXmlProperties:
                 {
                     break;
                 }

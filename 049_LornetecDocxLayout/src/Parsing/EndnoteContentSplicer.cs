@@ -68,9 +68,8 @@ internal static class EndnoteContentSplicer
         var updated = sections.ToArray();
         // Copies the final section so the caller's section model is not changed when its Blocks
         // are replaced.
-        var finalSection = updated[tail] with { };
         var existingBlocks = updated[tail].Blocks;
-        finalSection.Blocks = [.. existingBlocks, .. appendedBlocks];
+        var finalSection = updated[tail] with { Blocks = [.. existingBlocks, .. appendedBlocks] };
         updated[tail] = finalSection;
         // The caller's list is never modified; a new array holds the updated final section.
         return (updated, separatorUsed);

@@ -306,18 +306,22 @@ internal static class FieldReferenceRewriter
         {
             if (inlines[index] is TextRun text)
             {
-                var properties = text.Properties.WithoutRevision();
-                properties.Bold = bold;
-                properties.Underline = UnderlineStyle.None;
-                properties.Color = ColorRgb.Black;
+                var properties = text.Properties with
+                {
+                    Bold = bold,
+                    Underline = UnderlineStyle.None,
+                    Color = ColorRgb.Black,
+                };
                 return properties;
             }
         }
 
-        var fallback = field.Properties.WithoutRevision();
-        fallback.Bold = bold;
-        fallback.Underline = UnderlineStyle.None;
-        fallback.Color = ColorRgb.Black;
+        var fallback = field.Properties with
+        {
+            Bold = bold,
+            Underline = UnderlineStyle.None,
+            Color = ColorRgb.Black,
+        };
         return fallback;
     }
 

@@ -143,7 +143,7 @@ internal sealed class FieldValueResolver
 
     // A plain cached string renders when it is not empty.
     private static CachedFieldResult ClosingResult(string cachedText) =>
-        new(cachedText, HasRenderableText: cachedText.Length > 0);
+        new(cachedText, IsReliable: cachedText.Length > 0);
 
     // Literal flattening of every non-empty w:t under the field.
     private static string FlattenText(SimpleField field)
@@ -153,7 +153,7 @@ internal sealed class FieldValueResolver
         {
             // Only w:t text is gathered; deleted text is a different element and never enters the
             // flattened result.
-            if (element is Text text && text.Text is { Length: > 0 } value)
+            if (element is DocumentFormat.OpenXml.Wordprocessing.Text text && text.Text is { Length: > 0 } value)
                 builder.Append(value);
         }
 
@@ -198,7 +198,7 @@ internal sealed class FieldValueResolver
             // unreliable, even when other visible text is present.
             if (element is DeletedRun or DocumentFormat.OpenXml.Wordprocessing.MoveFromRun or DeletedText or DeletedFieldCode)
                 return false;
-            if (element is Text text && text.Text is { Length: > 0 })
+            if (element is DocumentFormat.OpenXml.Wordprocessing.Text text && text.Text is { Length: > 0 })
                 hasText = true;
         }
 

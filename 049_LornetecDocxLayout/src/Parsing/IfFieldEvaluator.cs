@@ -147,5 +147,5 @@ internal static class IfFieldEvaluator
     /// <see cref="FieldInstructionParser.ScanTokens"/> scanner. The first token is the keyword.
     /// </summary>
     private static List<string> HeadwordAndArgs(string? instruction) =>
-        FieldInstructionParser.ScanTokens(instruction, preserveEscapes: true);
+        FieldInstructionParser.ScanTokens(instruction ?? string.Empty, preserveEmptyArgs: true);
 }

@@ -43,8 +43,10 @@ internal static class NumberingLabelBuilder
         // cleared on a copy and the paragraph's own properties stay untouched.
         if (paragraph.Properties.MarkIsStyleSeparator && style.Vanish)
         {
-            var visible = style.Clone();
-            visible.Vanish = false;
+            var visible = style with
+            {
+                Vanish = false,
+            };
             style = visible;
         }
 
@@ -57,10 +59,12 @@ internal static class NumberingLabelBuilder
     /// </summary>
     private static RunProperties WhitespaceStyle(RunProperties style)
     {
-        var result = style.Clone();
-        result.Underline = UnderlineStyle.None;
-        result.Strikethrough = false;
-        result.DoubleStrikethrough = false;
+        var result = style with
+        {
+            Underline = UnderlineStyle.None,
+            Strikethrough = false,
+            DoubleStrikethrough = false,
+        };
         return result;
     }
 
@@ -264,33 +268,35 @@ internal static class NumberingLabelBuilder
         var (highlight, shading) = level is { HighlightSpecified: true }
             ? (level.HighlightColor, level.ShadingColor)
             : (inheritedHighlightIfShading, level?.ShadingColor);
-        var result = inherited.Clone();
-        result.FontFamily = level?.FontFamily ?? inherited.FontFamily;
-        result.EastAsianFontFamily = level?.EastAsianFontFamily ?? inherited.EastAsianFontFamily;
-        result.ComplexScriptFontFamily = level?.ComplexScriptFontFamily ?? inherited.ComplexScriptFontFamily;
-        result.FontHint = level?.FontHint ?? inherited.FontHint;
-        result.FontSize = level?.FontSize ?? inherited.FontSize;
-        result.Bold = level?.Bold ?? inherited.Bold;
-        result.Italic = level?.Italic ?? inherited.Italic;
-        result.Caps = level?.Caps ?? inherited.Caps;
-        result.SmallCaps = level?.SmallCaps ?? inherited.SmallCaps;
-        // Underline is never inherited from the paragraph mark: when the level sets none, the
-        // label gets the default, so an underlined mark does not underline the number.
-        result.Underline = level?.Underline ?? default;
-        result.Strikethrough = level?.Strikethrough ?? inherited.Strikethrough;
-        result.DoubleStrikethrough = level?.DoubleStrikethrough ?? inherited.DoubleStrikethrough;
-        result.Vanish = level?.Vanish ?? inherited.Vanish;
-        result.Color = color;
-        result.AutomaticColor = automaticColor;
-        result.HighlightColor = highlight;
-        result.ShadingColor = shading;
-        result.CharacterSpacing = level?.CharacterSpacing ?? inherited.CharacterSpacing;
-        result.CharacterScale = level?.CharacterScale ?? inherited.CharacterScale;
-        result.VerticalPositionPoints = level?.VerticalPositionPoints ?? inherited.VerticalPositionPoints;
-        result.VertAlign = level?.VertAlign ?? inherited.VertAlign;
-        result.BoldComplexScript = level?.BoldComplexScript ?? inherited.BoldComplexScript;
-        result.ItalicComplexScript = level?.ItalicComplexScript ?? inherited.ItalicComplexScript;
-        result.FontSizeComplexScript = level?.FontSizeComplexScript ?? inherited.FontSizeComplexScript;
+        var result = inherited with
+        {
+            FontFamily = level?.FontFamily ?? inherited.FontFamily,
+            EastAsianFontFamily = level?.EastAsianFontFamily ?? inherited.EastAsianFontFamily,
+            ComplexScriptFontFamily = level?.ComplexScriptFontFamily ?? inherited.ComplexScriptFontFamily,
+            FontHint = level?.FontHint ?? inherited.FontHint,
+            FontSize = level?.FontSize ?? inherited.FontSize,
+            Bold = level?.Bold ?? inherited.Bold,
+            Italic = level?.Italic ?? inherited.Italic,
+            Caps = level?.Caps ?? inherited.Caps,
+            SmallCaps = level?.SmallCaps ?? inherited.SmallCaps,
+            // Underline is never inherited from the paragraph mark: when the level sets none, the
+            // label gets the default, so an underlined mark does not underline the number.
+            Underline = level?.Underline ?? default,
+            Strikethrough = level?.Strikethrough ?? inherited.Strikethrough,
+            DoubleStrikethrough = level?.DoubleStrikethrough ?? inherited.DoubleStrikethrough,
+            Vanish = level?.Vanish ?? inherited.Vanish,
+            Color = color,
+            AutomaticColor = automaticColor,
+            HighlightColor = highlight,
+            ShadingColor = shading,
+            CharacterSpacing = level?.CharacterSpacing ?? inherited.CharacterSpacing,
+            CharacterScale = level?.CharacterScale ?? inherited.CharacterScale,
+            VerticalPositionPoints = level?.VerticalPositionPoints ?? inherited.VerticalPositionPoints,
+            VertAlign = level?.VertAlign ?? inherited.VertAlign,
+            BoldComplexScript = level?.BoldComplexScript ?? inherited.BoldComplexScript,
+            ItalicComplexScript = level?.ItalicComplexScript ?? inherited.ItalicComplexScript,
+            FontSizeComplexScript = level?.FontSizeComplexScript ?? inherited.FontSizeComplexScript,
+        };
         return result;
     }
 
@@ -318,12 +324,14 @@ internal static class NumberingLabelBuilder
         // The new stop is merged in sorted order, keeping the paragraph's stops and the ascending
         // order stop lookup expects.
         var tabStops = properties.TabStops
-            .Append(new TabStop(anchor, TabAlignment.Left))
+            .Append(new TabStop(anchor, TabAlignment.Left, TabLeader.None))
             .OrderBy(stop => stop.Position)
             .ToArray();
         // The original properties are cloned so shared paragraph properties are not changed.
-        var result = properties.Clone();
-        result.TabStops = tabStops;
+        var result = properties with
+        {
+            TabStops = tabStops,
+        };
         return result;
     }
 }

@@ -82,9 +82,13 @@ internal static class NoteReferenceDropper
             case FloatingAnchor floatingAnchor:
                 // The anchored object is mutable, so both the anchor and its object are copied
                 // before the content is replaced, leaving the caller's instance untouched.
-                floatingAnchor = floatingAnchor with { };
-                floatingAnchor.Object = floatingAnchor.Object.ShallowCopy();
-                floatingAnchor.Object.Content = DropUnsupportedNoteReferences(floatingAnchor.Object.Content, diagnostics);
+                floatingAnchor = floatingAnchor with
+                {
+                    Object = floatingAnchor.Object with
+                    {
+                        Content = DropUnsupportedNoteReferences(floatingAnchor.Object.Content, diagnostics),
+                    },
+                };
                 return floatingAnchor;
             default:
                 return inline;
@@ -105,15 +109,12 @@ internal static class NoteReferenceDropper
             case AnchoredGroupContent group:
                 // Each group child is shallow-copied before its content is set, for the same
                 // reason the floating anchor's object is copied.
-                group = group with { };
                 var children = new List<GroupChild>();
-                children.AddRange(group.Children.Select(child =>
+                children.AddRange(group.Children.Select(child => child with
                 {
-                    var updated = child.ShallowCopy();
-                    updated.Content = DropUnsupportedNoteReferences(child.Content, diagnostics);
-                    return updated;
+                    Content = DropUnsupportedNoteReferences(child.Content, diagnostics),
                 }));
-                group.Children = new ReadOnlyList<GroupChild>(children);
+                group = group with { Children = children };
                 return group;
             default:
                 return content;

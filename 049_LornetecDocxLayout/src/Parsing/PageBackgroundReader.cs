@@ -35,20 +35,20 @@ namespace Lornetec.Docx.Layout.Parsing
             }
 
             // A direct w:color wins over w:themeColor when both are present.
-            ColorRgb? direct = ColorRgb.FromHex(background.Attr("color"));
+            ColorRgb? direct = ColorRgb.FromHex(DrawingXml.Attr(background, "color"));
             if (direct != null)
             {
                 return direct;
             }
 
             // w:themeColor resolved through w:themeTint/w:themeShade (ST_UcharHexNumber).
-            string? slot = ThemeColors.SlotKeyForThemeColor(background.Attr("themeColor"));
+            string? slot = ThemeColors.SlotKeyForThemeColor(DrawingXml.Attr(background, "themeColor"));
             // An unknown theme colour name, or a slot the theme cannot resolve to hex, gives no
             // background.
             ColorRgb? baseColor = slot == null ? null : ColorRgb.FromHex(themeColors.Resolve(slot));
             return baseColor == null
                 ? null
-                : ThemeTintShade.Apply(baseColor.Value, background.Attr("themeTint"), background.Attr("themeShade"));
+                : ThemeTintShade.Apply(baseColor.Value, DrawingXml.Attr(background, "themeTint"), DrawingXml.Attr(background, "themeShade"));
         }
 
         private static string? DeferredFillKind(DocumentBackground background)
@@ -62,11 +62,11 @@ namespace Lornetec.Docx.Layout.Parsing
                     // A solid VML fill, or a fill with no type and no image relationship, counts
                     // as simple, so w:color still applies. A missing type with an image
                     // relationship is reported as a picture.
-                    return child.DirectChild("fill").Attr("type") switch
+                    return DrawingXml.Attr(DrawingXml.DirectChild(child, "fill"), "type") switch
                     {
                         "solid" => null,
                         string other => "vml-" + other,
-                        null => child.VmlFillImageRelationshipId() != null ? "vml-picture" : null,
+                        null => DrawingXml.VmlFillImageRelationshipId(child) != null ? "vml-picture" : null,
                     };
                 }
 

@@ -1,6 +1,10 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Lornetec.Docx.Layout.Model;
+using Break = Lornetec.Docx.Layout.Model.Break;
+using PositionalTab = Lornetec.Docx.Layout.Model.PositionalTab;
+using RunProperties = Lornetec.Docx.Layout.Model.RunProperties;
+using SoftHyphen = Lornetec.Docx.Layout.Model.SoftHyphen;
 
 namespace Lornetec.Docx.Layout.Parsing;
 
@@ -24,14 +28,12 @@ internal static class RunContentParser
         }
 
         // The last non-null property change wins when a run carries several rPr elements.
-        RunPropertiesChange? trackedFormatChange = revision is null ? run.Elements<RunProperties>().Select(rPr => rPr.RunPropertiesChange).LastOrDefault(c => c is not null) : null;
+        RunPropertiesChange? trackedFormatChange = revision is null ? run.Elements<DocumentFormat.OpenXml.Wordprocessing.RunProperties>().Select(rPr => rPr.RunPropertiesChange).LastOrDefault(c => c is not null) : null;
         if (trackedFormatChange is not null)
         {
             // The resolved properties are cloned before recolouring, so the original object is
             // left unchanged for any other code that holds it.
-            RunProperties formatting = effective.Clone();
-            formatting.Color = RevisionColors.FormattingChange;
-            formatting.AutomaticColor = false;
+            RunProperties formatting = effective with { Color = RevisionColors.FormattingChange, AutomaticColor = false };
             effective = formatting;
         }
 

@@ -148,7 +148,7 @@ internal sealed class RunPropertiesDelta {
         // as off and the two layers XOR. Example: left Bold=true, right Bold=true gives false,
         // while left true and right null gives true.
         bool? mergeToggle(bool? left, bool? right, bool? toggleDefault)
-            => method != StyleMergeMethod.OpenXML ? (right ?? left)
+            => method != StyleMergeMethod.AcrossStyleChain ? (right ?? left)
                 : toggleDefault == true ? true
                   : left == null && right == null ? null
                     : (left == true) ^ (right == true);
@@ -218,7 +218,7 @@ internal sealed class RunPropertiesDelta {
         // inherited colour. Right wins, then left, then under OpenXML only the document defaults.
         var colorSource = right.ColorSpecified ? right
                         : left.ColorSpecified  ? left
-                        : method == StyleMergeMethod.OpenXML && defaults?.ColorSpecified == true
+                        : method == StyleMergeMethod.AcrossStyleChain && defaults?.ColorSpecified == true
                             ? defaults : null;
         // When no source specified a colour, merged keeps ColorSpecified false so Build treats it
         // as absent rather than as an explicit auto.
@@ -228,7 +228,7 @@ internal sealed class RunPropertiesDelta {
         }
         var highlightSource = right.HighlightSpecified ? right
                             : left.HighlightSpecified  ? left
-                            : method == StyleMergeMethod.OpenXML && defaults?.HighlightSpecified == true
+                            : method == StyleMergeMethod.AcrossStyleChain && defaults?.HighlightSpecified == true
                                 ? defaults : null;
         if (highlightSource != null) {
             merged.HighlightColor = highlightSource.HighlightColor;
@@ -236,7 +236,7 @@ internal sealed class RunPropertiesDelta {
         }
         var underlineColorSource = right.UnderlineColorSpecified ? right
                                  : left.UnderlineColorSpecified ? left
-                                 : method == StyleMergeMethod.OpenXML && defaults?.UnderlineColorSpecified == true
+                                 : method == StyleMergeMethod.AcrossStyleChain && defaults?.UnderlineColorSpecified == true
                                      ? defaults : null;
         if (underlineColorSource != null) {
             merged.UnderlineColor = underlineColorSource.UnderlineColor;
@@ -307,7 +307,7 @@ internal sealed class RunPropertiesDelta {
     /// Under OpenXML, fall back to the document <paramref name="defaults"/> after that.
     /// </summary>
     private static T? Pick<T>(T? left, T? right, T? defaults, StyleMergeMethod method) where T : struct
-        => method != StyleMergeMethod.OpenXML
+        => method != StyleMergeMethod.AcrossStyleChain
             ? right ?? left
             : right ?? left ?? defaults;
 
@@ -317,7 +317,7 @@ internal sealed class RunPropertiesDelta {
     /// </summary>
     private static string? Pick(string? left, string? right, string? defaults,
                                 StyleMergeMethod method)
-        => method != StyleMergeMethod.OpenXML
+        => method != StyleMergeMethod.AcrossStyleChain
             ? right ?? left
             : right ?? left ?? defaults;
 }

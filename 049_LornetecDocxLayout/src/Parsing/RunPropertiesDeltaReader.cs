@@ -199,7 +199,7 @@ internal static class RunPropertiesDeltaReader
             }
         }
 
-        var vert = OoxmlToken.RawText(properties.GetFirstChild<VerticalTextAlignment>()?.Val);
+        var vert = OoxmlToken.RawText(properties.GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.VerticalTextAlignment>()?.Val);
         if (vert is not null)
         {
             // Any value other than superscript or subscript, including baseline, resets to

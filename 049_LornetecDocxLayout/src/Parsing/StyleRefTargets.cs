@@ -103,7 +103,7 @@ internal static class StyleRefNameResolver
                 ? display
                 : style.Names.Length > 1 && style.Names[1] is { } after && string.Equals(after, "2.0", StringComparison.Ordinal) ? style.Names[1]
                 : style.Names.Length > 1 && style.Names[1] is { } after2 && string.Equals(after2, "TOC Heading", StringComparison.Ordinal)
-                    && !string.IsNullOrEmpty(Document.StyleTable.CanonicalName(style.Names[0])) ? style.Names[1]
+                    && !string.IsNullOrEmpty(LookupName(style.Names[0])) ? style.Names[1]
                 : style.Names[0],
         }).ToList();
     }

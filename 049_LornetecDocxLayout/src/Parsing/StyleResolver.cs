@@ -62,10 +62,9 @@ internal sealed class StyleResolver
         var runCfg = DocumentDefaultRun.Clone();
         runCfg.Overlay(runDelta);
 
-        var paragraphCfg = paragraph.Build();
         // Build does not carry the style id, so it is set after building; when no default
         // paragraph style exists this stays null.
-        paragraphCfg.StyleId = styleId;
+        var paragraphCfg = paragraph.Build() with { StyleId = styleId };
         return (paragraphCfg, runCfg.Build());
     }
 

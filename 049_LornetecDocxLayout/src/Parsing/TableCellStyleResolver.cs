@@ -13,6 +13,22 @@ namespace Lornetec.Docx.Layout.Parsing;
 //   * The horizontal band size defaults to 1 and is clamped to at least 1.
 internal static class TableCellStyleResolver
 {
+    /// <summary>
+    /// Reports the table style's cell-level inside borders (<c>w:tcPr/w:tcBorders/w:insideH</c>
+    /// and <c>insideV</c>), whose drawing is deferred: only the table-level inside borders are drawn.
+    /// </summary>
+    internal static void ReportStyleDiagnostics(TableStyleDefinition style, List<Model.Diagnostic> diagnostics, string sourcePath)
+    {
+        if (style.HasDeferredInsideCellBorders)
+        {
+            diagnostics.Add(new Model.Diagnostic(
+                "table-style-inside-cell-borders-deferred",
+                Model.DiagnosticSeverity.Info,
+                $"Table style '{style.StyleId}' declares inside borders on its cell properties; they are not drawn.",
+                sourcePath));
+        }
+    }
+
     // The column count is the larger of the grid's and the widest walked row's span.
     internal static TableStyleContext BuildStyleContext(
         TableStyleDefinition? definition,

@@ -15,6 +15,10 @@ namespace Lornetec.Docx.Layout.Parsing;
 /// </summary>
 internal static class TableFormatReader
 {
+    /// <summary>Whether a cell-borders element declares an inside horizontal or vertical border.</summary>
+    public static bool HasInsideCellBorders(W.TableCellBorders? cellBorders) =>
+        cellBorders?.InsideHorizontalBorder is not null || cellBorders?.InsideVerticalBorder is not null;
+
     /// <summary>
     /// Reads a table-level <w:tblBorders> element into the six-edge
     /// border model. Left falls back to w:start and right to w:end.

@@ -60,7 +60,7 @@ internal static class TableParser
 
         // Must run after flattening: banded and first/last-row conditional formatting depend on
         // the full flattened row list, not on the direct tr children.
-        TableStyleContext? styleContext = TableCellStyleResolver.BuildStyleContext(
+        TableStyleContext styleContext = TableCellStyleResolver.BuildStyleContext(
             style, look, flattened, grid, theme);
 
         // Style diagnostics are skipped for an unresolved style, which already got its single

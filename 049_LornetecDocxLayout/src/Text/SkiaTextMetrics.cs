@@ -185,7 +185,7 @@ internal static class SkiaTextMetrics
         {
             var glyph = shaped.Glyphs[i];
             glyphIds[i] = glyph.GlyphId;
-            var pen = advances.Place(glyph.Cluster, glyph.XAdvancePoints, expandable: false);
+            var pen = advances.Place(glyph.Cluster, glyph.XAdvancePoints, whitespace: false);
             positionsByGlyph[i] = new SKPoint(
                 (float)(pen + glyph.XOffsetPoints),
                 (float)(baseline - glyph.YOffsetPoints));

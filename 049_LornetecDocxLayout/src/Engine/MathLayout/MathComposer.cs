@@ -49,7 +49,7 @@ internal sealed class MathComposer
                 _diagnostics.Add(new Diagnostic("math-font-no-math-table", DiagnosticSeverity.Info,
                     message, "math"));
         }
-        return ComposeNodes(nodes, new MathStyle(0, display));
+        return ComposeNodes(nodes, new MathStyle(0, display, false));
     }
 
     // ---------- nodes ----------
