@@ -1,3 +1,4 @@
+extern alias activation;
 using Lornetec.AppInsights;
 using Lornetec.CompareTool.AppInsightsAccess;
 using Lornetec.CompareTool.BackgroundWorker.Communication;
@@ -12,7 +13,7 @@ using Lornetec.CompareTool.Splash;
 using Lornetec.DesktopCommunicationUtils;
 using Lornetec.ExceptionHandling;
 using Lornetec.Ioc;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Utilities.NetFramework;
 using Lornetec.WebFrame.PreWarm;
 using log4net;
@@ -166,21 +167,21 @@ namespace Lornetec.CompareTool
         {
             // Critical steps come first: theme, WPF load, CEF, Avalonia and the initializer must
             // succeed before the optional pre-warm, hotkey and autostart steps.
-            StartupStep.Run("ThemeHelper.SetDefaultTheme", ThemeHelper.SetDefaultTheme, critical: true);
+            StartupStep.Run("ThemeHelper.SetDefaultTheme", ThemeHelper.SetDefaultTheme, fatal: true);
 
             // Views are resolved by their type from the container.
             WizardSettings.Instance.ViewResolver =
                 IocContainer.Instance.Get;
 
-            StartupStep.Run("Utils.ForceWPFToLoad", Utils.ForceWPFToLoad, critical: true);
+            StartupStep.Run("Utils.ForceWPFToLoad", Utils.ForceWPFToLoad, fatal: true);
 
             StartupStep.Run("GlobalCefSetup.InitializeCef", () =>
-                IocContainer.Instance.Get<GlobalCefSetup>().InitializeCef(options.WithCefDebug, options.RemoteDebuggingPort), critical: true);
+                IocContainer.Instance.Get<GlobalCefSetup>().InitializeCef(options.WithCefDebug, options.RemoteDebuggingPort), fatal: true);
 
-            StartupStep.Run("AvaloniaHost.Setup", AvaloniaHost.Setup, critical: true);
+            StartupStep.Run("AvaloniaHost.Setup", AvaloniaHost.Setup, fatal: true);
 
             StartupStep.Run("CompareToolInitializer.Setup", () =>
-                IocContainer.Instance.Get<CompareToolInitializer>().Setup(options, launchSource), critical: true);
+                IocContainer.Instance.Get<CompareToolInitializer>().Setup(options, launchSource), fatal: true);
 
             // Web-frame pre-warm: start each registered consumer's host and hand its token to the registry.
             var preWarmRegistry = IocContainer.Instance.Get<WebFramePreWarmRegistry>();
@@ -199,7 +200,7 @@ namespace Lornetec.CompareTool
                     }
                     var token = preWarmable.BeginPreWarm();
                     preWarmRegistry.Register(appName, token);
-                }, critical: false);
+                }, fatal: false);
             }
 
             StartupStep.Run("SetupGlobalHotKey", () =>
@@ -218,10 +219,10 @@ namespace Lornetec.CompareTool
                                             IocContainer.Instance.Get<IMainUiLauncher>().Launch(null, SessionLaunchSource.GlobalShortCut);
                                         },
                                         true);
-            }, critical: false);
+            }, fatal: false);
 
             StartupStep.Run("StartOnStartupService.CheckAndUpdateStartUpWithWindows", () =>
-                IocContainer.Instance.Get<IStartOnStartupService>()?.CheckAndUpdateStartUpWithWindows(), critical: false);
+                IocContainer.Instance.Get<IStartOnStartupService>()?.CheckAndUpdateStartUpWithWindows(), fatal: false);
         }
 
         public static void SeedLegacySummaryPagePosition()

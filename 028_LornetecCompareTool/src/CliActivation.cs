@@ -1,11 +1,12 @@
-using Lornetec.Licensing.Activation.Activator;
+extern alias activation;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Ioc;
 using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using log4net;
-using Lornetec.Licensing.Activation.ProductKeys;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
 using Lornetec.Licensing.Validation;
 
 namespace Lornetec.CompareTool
@@ -41,10 +42,10 @@ namespace Lornetec.CompareTool
             {
                 // Only the stages activation needs are run; no UI, CEF or telemetry is started,
                 // and a null splash is passed to the container.
-                StartupStep.Run(nameof(Bootstrapper.SetupProductInfo), Bootstrapper.SetupProductInfo, critical: true);
-                StartupStep.Run(nameof(Bootstrapper.SetupAssemblyResolver), Bootstrapper.SetupAssemblyResolver, critical: true);
-                StartupStep.Run(nameof(Bootstrapper.SetupContainer), () => Bootstrapper.SetupContainer(null), critical: true);
-                StartupStep.Run(nameof(Bootstrapper.SetupExceptionHandling), Bootstrapper.SetupExceptionHandling, critical: true);
+                StartupStep.Run(nameof(Bootstrapper.SetupProductInfo), Bootstrapper.SetupProductInfo, fatal: true);
+                StartupStep.Run(nameof(Bootstrapper.SetupAssemblyResolver), Bootstrapper.SetupAssemblyResolver, fatal: true);
+                StartupStep.Run(nameof(Bootstrapper.SetupContainer), () => Bootstrapper.SetupContainer(null), fatal: true);
+                StartupStep.Run(nameof(Bootstrapper.SetupExceptionHandling), Bootstrapper.SetupExceptionHandling, fatal: true);
 
                 var activator = IocContainer.Instance.Get<ILicenseActivator>();
                 // Blocks synchronously on the async activation because the process exit code must

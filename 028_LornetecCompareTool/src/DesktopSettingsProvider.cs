@@ -15,6 +15,7 @@ using Lornetec.Office.Word;
 using Lornetec.Settings;
 using Lornetec.Utilities.NetStandard.Extensions;
 using log4net;
+using QuickCompareSettings = Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 
 namespace Lornetec.CompareTool
 {
@@ -146,7 +147,7 @@ namespace Lornetec.CompareTool
             }
         }
 
-        public ExportInitialDirectoryPolicy ExportInitialDirectoryPolicy => FeatureConfigurationRegistry.ExportInitialDirectoryPolicy.Value;
+        public Configuration.ExportInitialDirectoryPolicy ExportInitialDirectoryPolicy => FeatureConfigurationRegistry.ExportInitialDirectoryPolicy.Value;
 
         public bool ImanageOpenDocumentAfterExport => FeatureConfigurationRegistry.ImanageOpenDocumentAfterExport.Value;
 

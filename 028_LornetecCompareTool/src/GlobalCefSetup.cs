@@ -13,6 +13,7 @@ using Lornetec.WebFrame;
 using System;
 using System.Runtime.CompilerServices;
 using System.IO;
+using Directory = System.IO.Directory;
 
 #endregion
 

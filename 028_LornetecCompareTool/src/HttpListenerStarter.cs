@@ -1,7 +1,8 @@
+extern alias activation;
 #region usings
 
 using Lornetec.CompareTool.Activation;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using log4net;
 using Lornetec.Licensing.Validation;
 using System;

@@ -1,7 +1,7 @@
 #region usings
 
 using Lornetec.CompareTool.BackgroundWorker.Models;
-using Lornetec.CompareTool.Extensions;
+using Lornetec.CompareTool.BackgroundWorker;
 using Lornetec.ExceptionHandling;
 using Lornetec.Licensing.Validation;
 using Lornetec.CompareTool.Activation;
@@ -94,7 +94,7 @@ public class MainUiLauncher : IMainUiLauncher
 
         // The licence is validated on every call rather than cached, so activation takes effect on
         // the next launch.
-        if (_licenseValidator.Validate().Status != LicenseStatus.LicensedSuccessfully)
+        if (_licenseValidator.Validate().Status != LicenseStatus.Valid)
         {
             _onboardingDialogService.ShowActivationDialogForm();
             return false;

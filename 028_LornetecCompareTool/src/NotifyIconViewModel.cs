@@ -1,16 +1,16 @@
+extern alias activation;
 #region usings
 
 using CommunityToolkit.Mvvm.ComponentModel;
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using System;
 using System.Windows.Input;
-using Lornetec.CompareTool.Extensions;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.WPF;
 using System.Runtime.CompilerServices;
 using Lornetec.ExceptionHandling;
 using Lornetec.Licensing.Validation;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.Shell;
 
@@ -52,7 +52,7 @@ public sealed class NotifyIconViewModel : ObservableObject, IDisposable
         _dispatcher = dispatcher;
         // The initial state comes from validating the licence directly; after that it is updated
         // only by licence change events.
-        _isCompareModeActive = licenseValidator.Validate().Status == LicenseStatus.LicensedSuccessfully;
+        _isCompareModeActive = licenseValidator.Validate().Status == LicenseStatus.Valid;
 
         _licenseEvents.Changed += LicenseEvents_Changed;
     }
@@ -106,7 +106,7 @@ public sealed class NotifyIconViewModel : ObservableObject, IDisposable
         // notifications are marshalled to the dispatcher.
         _dispatcher.BeginInvoke(() =>
         {
-            _isCompareModeActive = e.Status == LicenseStatus.LicensedSuccessfully;
+            _isCompareModeActive = e.Status == LicenseStatus.Valid;
             UpdateProperties();
         }, System.Windows.Threading.DispatcherPriority.Background);
     }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.UI.FileImport.WindowsNetwork;
 using Lornetec.Dms.Local;
 using Lornetec.Utilities.NetFramework;
 

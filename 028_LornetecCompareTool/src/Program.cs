@@ -13,7 +13,6 @@ using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Ioc;
 using Lornetec.CompareTool.CommandLineOptions;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.Events;
 using Lornetec.CompareTool.Splash;
 using Lornetec.CompareTool.Updater;
 using Lornetec.CompareTool.Setup;
@@ -239,9 +238,9 @@ namespace Lornetec.CompareTool
             // language. The strict steps come in dependency order, and the container is built
             // before any IocContainer lookup.
             StartupStep.Run("InitCulture", () => { CultureManager.InitializeCulture(Configuration.Settings.Culture.Value); });
-            StartupStep.Run("SetupProductInfo", Bootstrapper.SetupProductInfo, strict: true);
-            StartupStep.Run("SetupAssemblyResolver", Bootstrapper.SetupAssemblyResolver, strict: true);
-            StartupStep.Run("SetupContainer", () => Bootstrapper.SetupContainer(startupSplash), strict: true);
+            StartupStep.Run("SetupProductInfo", Bootstrapper.SetupProductInfo, fatal: true);
+            StartupStep.Run("SetupAssemblyResolver", Bootstrapper.SetupAssemblyResolver, fatal: true);
+            StartupStep.Run("SetupContainer", () => Bootstrapper.SetupContainer(startupSplash), fatal: true);
 
             // Options that are not OtherDesktopOptions get a default instance, so the later
             // handlers never receive null.
@@ -252,8 +251,8 @@ namespace Lornetec.CompareTool
 
             // The steps that are not strict can fail without stopping startup; only the strict
             // ones are required for the app to run.
-            StartupStep.Run("SetupExceptionHandling", Bootstrapper.SetupExceptionHandling, strict: true);
-            StartupStep.Run("InitializeLicense", Bootstrapper.InitializeLicense, strict: true);
+            StartupStep.Run("SetupExceptionHandling", Bootstrapper.SetupExceptionHandling, fatal: true);
+            StartupStep.Run("InitializeLicense", Bootstrapper.InitializeLicense, fatal: true);
             StartupStep.Run("SeedLegacySummaryPagePosition", Bootstrapper.SeedLegacySummaryPagePosition);
             StartupStep.Run("StartBackgroundCliListener", Bootstrapper.StartBackgroundCliListener);
             StartupStep.Run("SetupTelemetry", Bootstrapper.SetupTelemetry);

@@ -3,6 +3,7 @@ using System.Windows;
 using Lornetec.Culture;
 using Lornetec.Licensing.Validation;
 using Lornetec.CompareTool.Notifications;
+using Lornetec.CompareTool.BackgroundWorker;
 using Lornetec.CompareTool.BackgroundWorker.Models;
 
 namespace Lornetec.CompareTool.Activation
@@ -28,7 +29,7 @@ namespace Lornetec.CompareTool.Activation
         {
             // Nothing is shown or launched unless validation returns valid, so calling this on a
             // failed activation has no effect.
-            if (_validator.Validate().Status != LicenseStatus.valid) return;
+            if (_validator.Validate().Status != LicenseStatus.Valid) return;
 
             _notificationManager.ShowBalloonMessage(Messages.Activation_Balloon_Content, 
                 Messages.Activation_Balloon_Title, NotificationType.Info);

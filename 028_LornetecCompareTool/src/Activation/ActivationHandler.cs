@@ -2,13 +2,12 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.DeskUpdate;
 using Lornetec.Culture;
 using Lornetec.ExceptionHandling;
 using Lornetec.Licensing;
 using Lornetec.Licensing.Desktop;
 using Lornetec.Utilities.NetFramework;
-using Lornetec.Utilities.NetFramework.Notifications;
+using Lornetec.CompareTool.Notifications;
 using Lornetec.Utilities.NetStandard.Extensions;
 using log4net;
 

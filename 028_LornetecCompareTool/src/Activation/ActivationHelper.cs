@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Lornetec.Utilities.NetStandard;
+using Lornetec.Utilities.NetStandard.Extensions;
 
 namespace Lornetec.CompareTool.Activation
 {

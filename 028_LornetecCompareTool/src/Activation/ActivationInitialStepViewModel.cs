@@ -1,3 +1,4 @@
+extern alias activation;
 using System;
 using System.Linq;
 using System.Windows;
@@ -14,10 +15,8 @@ using Lornetec.CompareTool.Notifications;
 using Lornetec.CompareTool.Activation;
 using Lornetec.Utilities.NetFramework;
 using Lornetec.Utilities.NetFramework.Windows;
-using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.AppContext;
-using Lornetec.Licensing.Activation.Serialization;
-using Lornetec.Licensing.Activation;
+using activation::Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation;
 using Lornetec.Licensing.Validation;
 
 namespace Lornetec.CompareTool.Activation

@@ -1,9 +1,10 @@
+extern alias activation;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using Lornetec.CompareTool.HelpSection;
 using Lornetec.CompareTool.MvvmWizard.Classes;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Licensing.Validation;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.WPF;

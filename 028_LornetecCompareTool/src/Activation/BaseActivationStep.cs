@@ -1,3 +1,4 @@
+extern alias activation;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -5,8 +6,8 @@ using System.Threading.Tasks;
 using Lornetec.AppInsights;
 using Lornetec.CompareTool.MvvmWizard.Classes;
 using Lornetec.ExceptionHandling;
-using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.ProductKeys;
+using activation::Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
 using Lornetec.Licensing.Validation;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Utilities.NetStandard;

@@ -1,8 +1,9 @@
+extern alias activation;
 using System;
 using System.Globalization;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.ProductKeys;
+using activation::Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
 using Lornetec.Settings;
 
 namespace Lornetec.CompareTool.Activation;
@@ -15,10 +16,10 @@ public class CompareLicenseActivationSettings : ILicenseActivationSettings
     /// Keys are "trial_" plus the product id; an unset value reads as the empty string.
     /// </summary>
     public string GetTrialSettingForProductId(string productId)
-        => settingsNamespace.LoadString("trial_" + productId, "", TierScope.InstallationOrUser).Value;
+        => settingsNamespace.LoadString("trial_" + productId, "", TierScope.Standard).Value;
     
     public void SetTrialSettingForProductId(string productId, string value)
-        => settingsNamespace.LoadString("trial_" + productId, "", TierScope.InstallationOrUser).Value = value;
+        => settingsNamespace.LoadString("trial_" + productId, "", TierScope.Standard).Value = value;
 
 
     public CompareLicenseActivationSettings()
@@ -38,7 +39,7 @@ public class CompareLicenseActivationSettings : ILicenseActivationSettings
     {
         // Returns null when nothing is stored or the text does not parse.
         if (!DateTime.TryParse(
-                settingsNamespace.LoadString("lastValidation", "", TierScope.InstallationOrUser).Value,
+                settingsNamespace.LoadString("lastValidation", "", TierScope.Standard).Value,
                 CultureInfo.InvariantCulture,
                 DateTimeStyles.RoundtripKind,
                 out var parsedDate))
@@ -54,7 +55,7 @@ public class CompareLicenseActivationSettings : ILicenseActivationSettings
     {
         // Written in round-trip "o" format in UTC so the reader above parses it back without
         // culture or zone loss.
-        settingsNamespace.LoadString("lastValidation", "", TierScope.InstallationOrUser).Value =
+        settingsNamespace.LoadString("lastValidation", "", TierScope.Standard).Value =
             utcNow.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture);
     }
 }

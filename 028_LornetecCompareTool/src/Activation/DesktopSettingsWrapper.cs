@@ -1,3 +1,4 @@
+extern alias activation;
 using System;
 using System.Globalization;
 
@@ -25,24 +26,25 @@ public class DesktopSettingsWrapper : IDesktopSettingsWrapper
 
     public string GetTrialSettingForProductId(string productId)
     {
-        var setting = settingsNamespace.LoadString("trial_" + productId);
+        var setting = settingsNamespace.LoadString("trial_" + productId, "");
         return setting.Value;
     }
 
     public void SetTrialSettingForProductId(string productId, string value)
     {
-        var setting = settingsNamespace.LoadString("trial_" + productId);
+        var setting = settingsNamespace.LoadString("trial_" + productId, "");
         setting.Value = value;
     }
 
-    public void ActivationPolicyUsed(PolicyType policy)
+    public void ActivationPolicyUsed(Lornetec.Licensing.PolicyType policy)
     {
-        Configuration.Settings.ActivationPolicyUsed.Value = policy;
+        // The stored key origin has the same members, in the same order, as the policy type.
+        Configuration.Settings.ActivationPolicyUsed.Value = (activation::Lornetec.Licensing.Activation.ProductKeys.ProductKeyOrigin)policy;
     }
 
     public DateTime? GetLastLicenseValidation()
     {
-        var setting = settingsNamespace.LoadString("lastValidation");
+        var setting = settingsNamespace.LoadString("lastValidation", "");
         // Stored as round-trip "o" text; an empty or unparsable value yields null rather than
         // throwing, and a parsed value is normalised to UTC.
         var result = DateTime.TryParse(setting.Value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var date)
@@ -53,7 +55,7 @@ public class DesktopSettingsWrapper : IDesktopSettingsWrapper
 
     public void SetLastLicenseValidation(DateTime utcNow)
     {
-        var setting = settingsNamespace.LoadString("lastValidation");
+        var setting = settingsNamespace.LoadString("lastValidation", "");
         // Written in invariant "o" format so the read path can parse it back with RoundtripKind
         // regardless of the user's culture.
         setting.Value = utcNow.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture);

@@ -59,14 +59,14 @@ public sealed class LicensedFeatures
     /// Also gated on the status being one of the accepted ones.
     /// </summary>
     public bool IsLegalMode =>
-        _licence.Tier == LicenseTier.Legal &&
+        _licence.Tier == LicenseTier.Pro &&
         _licence.SignatureVerified &&
         _licence.Status switch
         {
             LicenseStatus.Valid
-            or LicenseStatus.PastExpirationButLooksGenuine
+            or LicenseStatus.Lapsed
             or LicenseStatus.AuthTokenFormatInvalid24h
-            or LicenseStatus.UnableToDetermineExpirationReadError => true,
+            or LicenseStatus.Unreadable => true,
             _ => false
         };
 
@@ -329,5 +329,5 @@ public sealed class LicensedFeatures
     /// </summary>
     public bool IsValidPro =>
     _licence.Status == LicenseStatus.Valid &&
-        _licence.Tier == LicenseTier.Legal;
+        _licence.Tier == LicenseTier.Pro;
 }

@@ -1,5 +1,6 @@
+extern alias activation;
 using System.Windows;
-using Lornetec.Licensing.Activation;
+using activation::Lornetec.Licensing.Activation;
 using Lornetec.Utilities.NetFramework.Windows;
 
 namespace Lornetec.CompareTool.Activation;
@@ -35,7 +36,7 @@ public class OnboardingDialogService : IOnboardingDialogService
         return RunShowActivationDialog(true);
     }
 
-    public void ShowChecking(Task<Lornetec.Licensing.Activation.Activator.LicenseRenewalResult> renewal)
+    public void ShowChecking(Task<activation::Lornetec.Licensing.Activation.Activator.LicenseRenewalResult> renewal)
     {
         if (_onboardingWizardWindow != null)
         {

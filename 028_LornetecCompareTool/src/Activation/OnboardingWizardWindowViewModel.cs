@@ -1,7 +1,8 @@
+extern alias activation;
 using Lornetec.CompareTool.CustomControls;
 using Lornetec.CompareTool.Notifications;
 using Lornetec.CompareTool.Shell;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Licensing.Validation;
 using Lornetec.WPF;
 using System;
@@ -165,7 +166,7 @@ namespace Lornetec.CompareTool.Activation
 
             // A license that still validates offline lets the session carry on;
             // otherwise closing ends the session only when asked to quit on close.
-            if (_offlineLicenseValidator.Validate().Status == LicenseStatus.Present)
+            if (_offlineLicenseValidator.Validate().Status == LicenseStatus.Valid)
             {
                 onLicensed?.Invoke();
 

@@ -1,3 +1,4 @@
+extern alias activation;
 using System;
 using System.Linq;
 using System.Windows;
@@ -9,10 +10,8 @@ using Lornetec.CompareTool.MvvmWizard.Classes;
 using Lornetec.CompareTool.HelpSection;
 using Lornetec.CompareTool.Activation;
 using Lornetec.Utilities.NetFramework.Windows;
-using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.AppContext;
-using Lornetec.Licensing.Activation.Serialization;
-using Lornetec.Licensing.Activation;
+using activation::Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation;
 using Lornetec.Licensing.Validation;
 
 namespace Lornetec.CompareTool.Activation

@@ -1,9 +1,10 @@
+extern alias activation;
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using Lornetec.CompareTool.Notifications;
 using Lornetec.CompareTool.Splash;
 using Lornetec.Culture;
 using Lornetec.ExceptionHandling;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Licensing.Validation;
 using log4net;
 using System.Threading.Tasks;
@@ -145,7 +146,7 @@ namespace Lornetec.CompareTool.Activation
 
         private void OnLicenseChanged(object _, LicenseSnapshot snapshot)
         {
-            if (snapshot.Status == LicenseStatus.Present)
+            if (snapshot.Status == LicenseStatus.Valid)
             {
                 _notificationManager.CleanupState();
             }

@@ -88,8 +88,8 @@ internal static class CompareToolAdmxDefinitions
                         // same pattern that SingleBoolean follows.
                         ElementId = "Installer_DisableWin11ContextMenu",
                         ValueName = "DisableWin11ContextMenu",
-                        Type = ManagedValueType.Boolean,
-                        TierScope = TierScope.Machine,
+                        Type = ManagedValueType.Bool,
+                        TierScope = TierScope.AdminManaged,
                     },
                 },
             },
@@ -457,8 +457,8 @@ internal static class CompareToolAdmxDefinitions
                     // policy Class.
                     ElementId = name,
                     ValueName = valueName,
-                    Type = ManagedValueType.Boolean,
-                    TierScope = TierScope.User,
+                    Type = ManagedValueType.Bool,
+                    TierScope = TierScope.UserOnly,
                     DefaultValue = defaultValue,
                 },
             },
@@ -501,7 +501,7 @@ internal static class CompareToolAdmxDefinitions
                     ElementId = presentationTextKey,
                     ValueName = valueName,
                     Type = ManagedValueType.Text,
-                    TierScope = TierScope.User,
+                    TierScope = TierScope.UserOnly,
                     PresentationLabelKey = presentationTextPresentationLabel,
                     MaxLength = maxLength,
                     DefaultValue = defaultValue,
@@ -526,7 +526,7 @@ internal static class CompareToolAdmxDefinitions
         string[] enumItemKeys,
         string[] enumMemberNames,
         bool enumNoSort = true,
-        TierScope tierScope = TierScope.User,
+        TierScope tierScope = TierScope.UserOnly,
         bool enumAllowsUnset = false)
     {
         // The policy Class is always User here, whatever tierScope is passed. Only the element's
@@ -699,7 +699,7 @@ internal static class CompareToolAdmxDefinitions
             enumItemKeys: AfterCompareActionItems,
             enumMemberNames: AfterCompareActionValues,
             enumNoSort: true,
-            tierScope: TierScope.User));
+            tierScope: TierScope.UserOnly));
 
         // This is the only enum here that passes enumAllowsUnset as true, and its element is
         // scoped to Machine while the policy class stays User. defaultEnumItem 0 selects Redline,
@@ -720,7 +720,7 @@ internal static class CompareToolAdmxDefinitions
             enumItemKeys: AdminDefaultComparisonOutputItems,
             enumMemberNames: AdminDefaultComparisonOutputValues,
             enumNoSort: true,
-            tierScope: TierScope.Machine,
+            tierScope: TierScope.AdminManaged,
             enumAllowsUnset: true));
 
         // No default is given, so the registry value stays absent unless an administrator enables
@@ -813,7 +813,7 @@ internal static class CompareToolAdmxDefinitions
                 ElementId = "RedlineProfiles_AdminRedlineProfile",
                 ValueName = $"AdminRedlineProfile{n}",
                 Type = ManagedValueType.Text,
-                TierScope = TierScope.Machine,
+                TierScope = TierScope.AdminManaged,
                 PresentationLabelKey = "RedlineProfiles_AdminRedlineProfile_Label",
                 MaxLength = 4096,
             },
@@ -822,7 +822,7 @@ internal static class CompareToolAdmxDefinitions
                 ElementId = "RedlineProfiles_AdminRedlineProfileTeamName",
                 ValueName = $"AdminRedlineProfile{n}Team",
                 Type = ManagedValueType.Text,
-                TierScope = TierScope.Machine,
+                TierScope = TierScope.AdminManaged,
                 PresentationLabelKey = "RedlineProfiles_AdminRedlineProfileTeamName_Label",
                 MaxLength = 100,
             },

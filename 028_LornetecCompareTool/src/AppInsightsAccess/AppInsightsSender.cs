@@ -62,7 +62,7 @@ namespace Lornetec.CompareTool.AppInsightsAccess
             catch (Exception e)
             {
                 // Telemetry failures are handed to the error handler and never reach the caller.
-                ExceptionsPubSub.Instance.RequestHandling(e, LogLevel.ERROR);
+                ExceptionsPubSub.Instance.RequestHandling(e, LogLevel.Error);
             }
         }
         private static TelemetryContextParam CreateTelemetryContext()

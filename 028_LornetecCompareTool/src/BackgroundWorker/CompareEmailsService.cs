@@ -9,6 +9,7 @@ using Lornetec.CompareTool.Profiles;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.DesktopCommunicationUtils;
 
 
 namespace Lornetec.CompareTool.BackgroundWorker

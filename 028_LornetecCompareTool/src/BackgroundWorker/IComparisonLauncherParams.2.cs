@@ -1,5 +1,4 @@
-using Lornetec.CompareTool.SettingsUi;
-using static Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
+using Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 
 namespace Lornetec.CompareTool.BackgroundWorker
 {
@@ -8,7 +7,8 @@ namespace Lornetec.CompareTool.BackgroundWorker
     /// </summary>
     public interface IComparisonLauncherParams
     {
-        CompareAction QuickCompareAction { get; }
+        CompareAction? QuickCompareAction { get; }
         bool HideChanges { get; }
+        string ForLog();
     }
 }

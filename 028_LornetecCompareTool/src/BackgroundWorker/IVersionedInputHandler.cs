@@ -1,19 +1,26 @@
-using Lornetec.Dms.InputFile;
-using System.Collections.Generic;
+using Lornetec.CompareTool.BackgroundWorker.FileProcessing;
 
 namespace Lornetec.CompareTool.BackgroundWorker
 {
     public interface IVersionedInputHandler
     {
-        IList<IInputFile> GetInputFiles(string resourceIdentifier, CompareVersionsMode mode);
+        VersionedInputResult GetInputFiles(string resourceIdentifier, CompareVersionsMode mode);
     }
 
     public enum CompareVersionsMode
     {
         /// <summary>
-        /// Latest is the zero value, so an unset mode compares only the latest version.
+        /// The zero value, so an unset mode compares the requested version with the latest one.
         /// </summary>
-        Latest = 0,
-        All
+        None = 0,
+        All,
+        /// <summary>
+        /// The requested version and the latest one, as <see cref="None"/>.
+        /// </summary>
+        Pair = None,
+        /// <summary>
+        /// The requested version and the latest one, as <see cref="None"/>.
+        /// </summary>
+        Latest = None
     }
 }

@@ -1,4 +1,3 @@
-using ElraVan.Constants;
 using Lornetec.Dms.SharePoint.Resolution;
 using Lornetec.Dms.SharePoint.Telemetry;
 using Lornetec.Identity;

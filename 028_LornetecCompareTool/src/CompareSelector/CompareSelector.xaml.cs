@@ -1,17 +1,9 @@
 using System.Windows.Controls;
 using Autofac;
-using Lornetec.CompareTool.CompareSelector.AlternativeSelectors;
-using Lornetec.CompareTool.CompareSelector.Instances;
 using Lornetec.CompareTool.CompareSelector.MultiplePairsUi;
 using Lornetec.CompareTool.CompareSelector.RecentDocuments;
-using Lornetec.CompareTool.Comparer;
 using Lornetec.CompareTool.CustomControls;
-using Lornetec.CompareTool.CustomControls.MvvmComponents;
 using Lornetec.Dms;
-using Lornetec.Dms.Imanage.Security;
-using Lornetec.Dms.Imanage.WorkSpace;
-using Lornetec.Dms.NetDocuments.Security;
-using Lornetec.Dms.NetDocuments.WorkSpace;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Dms.Local;
 using Lornetec.Utilities.NetStandard.Extensions;

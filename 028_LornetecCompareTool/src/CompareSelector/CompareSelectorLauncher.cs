@@ -1,10 +1,11 @@
 using System;
 using Lornetec.CompareTool.BackgroundWorker;
+using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetFramework.Extensions;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.CompareTool.ComparisonProgress.MultipleComparisonProgress;
 using Lornetec.Utilities.NetStandard;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using static Lornetec.ExceptionHandling.FileSelectionSource;
 
 namespace Lornetec.CompareTool.CompareSelector

@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using CommunityToolkit.Mvvm.Input;
 using Lornetec.CompareRunner;
 using Lornetec.CompareTool.Activation;
+using Lornetec.CompareTool.BackgroundWorker;
 using Lornetec.CompareTool.BackgroundWorker.FileProcessing;
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using Lornetec.CompareTool.CompareSelector.MultipleFilesInputs;
@@ -44,7 +45,7 @@ using Lornetec.Utilities.NetStandard.Text;
 using Lornetec.WPF;
 using log4net;
 using LogLevel = Lornetec.ExceptionHandling.LogLevel;
-using CompareVersionsMode = Lornetec.CompareTool.BackgroundWorker.FileProcessing.CompareVersionsMode;
+using CompareVersionsMode = Lornetec.CompareTool.BackgroundWorker.CompareVersionsMode;
 using CompareDescriptor = Lornetec.CompareTool.SettingsUi.QuickCompareSettings.CompareDescriptor;
 using Lornetec.CompareTool.CompareSelector.Messages;
 using CommunityToolkit.Mvvm.Messaging;
@@ -679,8 +680,7 @@ public sealed class CompareSelectorViewModel
             if (failedCount == requestedCount)
             {
                 _dialogService.Error(
-                    string.Format(CultureInfo.CurrentCulture, Culture.Messages.Error_FilesNotFound_Format, failedNames),
-                    null);
+                    string.Format(CultureInfo.CurrentCulture, Culture.Messages.Error_FilesNotFound_Format, failedNames));
                 PropagateQueuesAfterInput();
             }
             else
@@ -1140,7 +1140,7 @@ public sealed class CompareSelectorViewModel
 
         if (option is null || !option.IsEnabled)
         {
-            _dialogService.Warn(option?.ToolTip ?? "Cannot compare using this type for selected files.", null);
+            _dialogService.Warn(option?.ToolTip ?? "Cannot compare using this type for selected files.");
             Log.Warn($"Quick compare cannot run {descriptor.ComparisonType} on the loaded files.");
             return;
         }
@@ -1160,8 +1160,7 @@ public sealed class CompareSelectorViewModel
         if (_desktopSettingsProvider.HideOneClickTab)
         {
             _dialogService.Warn(
-                string.Format(CultureInfo.CurrentCulture, Culture.Messages.OneClick_ContactAdmin, reason),
-                null);
+                string.Format(CultureInfo.CurrentCulture, Culture.Messages.OneClick_ContactAdmin, reason));
             return;
         }
 

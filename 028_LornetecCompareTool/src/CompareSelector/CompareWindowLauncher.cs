@@ -5,7 +5,7 @@ using Lornetec.CompareTool.ComparisonProgress.MultipleComparisonProgress;
 using Lornetec.CompareTool.Ioc;
 using Lornetec.Utilities.NetFramework.Extensions;
 using Lornetec.Utilities.NetFramework.Windows;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using Lornetec.FrontendBundle.ComparisonViewer;
 
 namespace Lornetec.CompareTool.CompareSelector

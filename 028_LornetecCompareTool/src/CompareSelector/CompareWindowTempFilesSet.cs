@@ -2,7 +2,6 @@ using Lornetec.CompareTool.ComparisonDisplay;
 using Lornetec.Docx.Processor.SummaryStatistics;
 using Lornetec.Utilities.NetStandard.Disposable;
 using Lornetec.Utilities.NetStandard.Files;
-using Lornetec.Utilities.NetStandard.Files.Cleanup;
 
 namespace Lornetec.CompareTool.CompareSelector;
 

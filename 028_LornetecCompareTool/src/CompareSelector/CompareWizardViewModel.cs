@@ -2,7 +2,6 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lornetec.CompareTool.MvvmWizard.Controls;
-using Lornetec.CompareTool.MvvmWizard.ViewModels;
 
 namespace Lornetec.CompareTool.CompareSelector;
 

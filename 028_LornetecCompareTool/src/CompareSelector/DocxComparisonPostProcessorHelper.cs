@@ -46,13 +46,13 @@ public static class DocxComparisonPostProcessorHelper
         }
 
         var highlightColour =
-            textStyle.HighlightColour?.ToHexRgb(includeHash: true) ??
-            Color.Transparent.ToHexRgb(includeHash: true);
+            textStyle.HighlightColour?.ToHexRgb(leadingHash: true) ??
+            Color.Transparent.ToHexRgb(leadingHash: true);
         // Throws if the host strikethrough style has no entry in FEBundleEnumMappings.
         var strikethrough = FEBundleEnumMappings.ToBundle(textStyle.Strikethrough);
         var textColour =
-            textStyle.TextColor?.ToHexRgb(includeHash: true) ??
-            Color.Black.ToHexRgb(includeHash: true);
+            textStyle.TextColor?.ToHexRgb(leadingHash: true) ??
+            Color.Black.ToHexRgb(leadingHash: true);
         var underline = FEBundleEnumMappings.ToBundle(textStyle.Underline);
 
         return new InlineMarkupSchemeTextStyle(highlightColour,
@@ -67,12 +67,12 @@ public static class DocxComparisonPostProcessorHelper
     public static InlineMarkupSchemeTextStyle ToViewerTextStyle(RedlineTextStyle style)
     {
         var highlightColour =
-            style.HighlightColour?.ToHexRgb(includeHash: true) ??
-            Color.Transparent.ToHexRgb(includeHash: true);
+            style.HighlightColour?.ToHexRgb(leadingHash: true) ??
+            Color.Transparent.ToHexRgb(leadingHash: true);
         var strikethrough = FEBundleEnumMappings.ToBundle(style.Strikethrough);
         var textColour =
-            style.TextColor?.ToHexRgb(includeHash: true) ??
-            Color.Black.ToHexRgb(includeHash: true);
+            style.TextColor?.ToHexRgb(leadingHash: true) ??
+            Color.Black.ToHexRgb(leadingHash: true);
         var underline = FEBundleEnumMappings.ToBundle(style.Underline);
 
         return new InlineMarkupSchemeTextStyle(highlightColour,

@@ -36,8 +36,8 @@ public static class FEBundleEnumMappings
     /// </summary>
     private static readonly EnumMapper<ELegacyVisibleOperationsKindCustomization, ViewerChangesType> LegacyKindMappings = new()
     {
-        {ELegacyVisibleOperationsKindCustomization.KindCustomizationAll, ViewerChangesType.Both},
-        {ELegacyVisibleOperationsKindCustomization.KindCustomizationChange, ViewerChangesType.Change}
+        {ELegacyVisibleOperationsKindCustomization.ContentAndStyles, ViewerChangesType.Both},
+        {ELegacyVisibleOperationsKindCustomization.ContentOnly, ViewerChangesType.Change}
     };
 
     /// <summary>
@@ -46,17 +46,17 @@ public static class FEBundleEnumMappings
     /// </summary>
     private static readonly EnumMapper<EInlineMarkupSchemeTextStyleUnderline, UnderlineStyle> UnderlineMarkupMappings = new()
     {
-        {EInlineMarkupSchemeTextStyleUnderline.UnderlineNone, UnderlineStyle.None},
-        {EInlineMarkupSchemeTextStyleUnderline.UnderlineSingle, UnderlineStyle.Single},
-        {EInlineMarkupSchemeTextStyleUnderline.UnderlineDouble, UnderlineStyle.Double},
+        {EInlineMarkupSchemeTextStyleUnderline.None, UnderlineStyle.None},
+        {EInlineMarkupSchemeTextStyleUnderline.SingleLine, UnderlineStyle.SingleLine},
+        {EInlineMarkupSchemeTextStyleUnderline.DoubleLine, UnderlineStyle.DoubleLine},
         {EInlineMarkupSchemeTextStyleUnderline.UnderlineDotted, UnderlineStyle.Dotted}
     };
     
     private static readonly EnumMapper<EInlineMarkupSchemeTextStyleStrikethrough, StrikethroughStyle> StrikethroughMarkupMappings = new()
     {
-        {EInlineMarkupSchemeTextStyleStrikethrough.StrikethroughNone, StrikethroughStyle.None},
-        {EInlineMarkupSchemeTextStyleStrikethrough.StrikethroughSingle, StrikethroughStyle.Single},
-        {EInlineMarkupSchemeTextStyleStrikethrough.StrikethroughDouble, StrikethroughStyle.Double}
+        {EInlineMarkupSchemeTextStyleStrikethrough.None, StrikethroughStyle.None},
+        {EInlineMarkupSchemeTextStyleStrikethrough.SingleLine, StrikethroughStyle.SingleLine},
+        {EInlineMarkupSchemeTextStyleStrikethrough.DoubleLine, StrikethroughStyle.DoubleLine}
     };
     
     /// <summary>
@@ -64,9 +64,9 @@ public static class FEBundleEnumMappings
     /// </summary>
     private static readonly EnumMapper<EChangeListVisibility, ChangeListVisibilityType> ChangeListStateMappings = new()
     {
-        {EChangeListVisibility.ChangeListVisibilityDefault, ChangeListVisibilityType.Shown},
-        {EChangeListVisibility.ChangeListVisibilityNone, ChangeListVisibilityType.Hidden},
-        {EChangeListVisibility.ChangeListVisibilityRememberBetweenComparisons, ChangeListVisibilityType.RememberBetweenComparisons}
+        {EChangeListVisibility.Visible, ChangeListVisibilityType.Shown},
+        {EChangeListVisibility.Hidden, ChangeListVisibilityType.Hidden},
+        {EChangeListVisibility.Remembered, ChangeListVisibilityType.RememberBetweenComparisons}
     };
 
     /// <summary>

@@ -593,7 +593,7 @@ namespace Lornetec.CompareTool.CompareSelector
         /// <summary>
         /// Checks a local file's extension and, for .txt files below 1000 characters, switches to text blob mode.
         /// </summary>
-        private void ProcessProtectedFileIfNecessary(LocalFile localFile)
+        private void ProcessProtectedFileIfNecessary(Lornetec.Dms.LocalFile localFile)
         {
             try
             {

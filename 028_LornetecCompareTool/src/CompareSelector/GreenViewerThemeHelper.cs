@@ -99,12 +99,12 @@ namespace Lornetec.CompareTool.CompareSelector
             {
                 Delete = ESideBySideColorPaletteKey.Red,
                 Insert = ESideBySideColorPaletteKey.Blue,
-                Match = ESideBySideColorPaletteKey.Gray,
+                Match = ESideBySideColorPaletteKey.Grey,
                 MoveFrom = ESideBySideColorPaletteKey.Green,
                 MoveTo = ESideBySideColorPaletteKey.Green,
                 ReplaceDelete = ESideBySideColorPaletteKey.Red,
                 ReplaceInsert = ESideBySideColorPaletteKey.Blue,
-                Ignore = ESideBySideColorPaletteKey.Gray,
+                Ignore = ESideBySideColorPaletteKey.Grey,
             };
         }
     }

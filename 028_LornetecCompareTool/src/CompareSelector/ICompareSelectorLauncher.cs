@@ -1,4 +1,5 @@
 using Lornetec.CompareTool.BackgroundWorker;
+using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetStandard;
 
 namespace Lornetec.CompareTool.CompareSelector

@@ -1,5 +1,6 @@
 using System;
 using CommunityToolkit.Mvvm.Messaging.Messages;
+using Lornetec.CompareTool.BackgroundWorker;
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using Lornetec.CompareTool.ComparisonDisplay;
 

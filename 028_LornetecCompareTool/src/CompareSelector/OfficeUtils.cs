@@ -1,4 +1,5 @@
 using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Utilities.NetStandard.Files;
 
 namespace Lornetec.CompareTool.CompareSelector;
 

@@ -28,7 +28,7 @@ namespace Lornetec.CompareTool.CompareSelector
                 Modify = insertion,
                 MoveFrom = PaletteKeyOf(redline.TextMoveFrom) ?? ESideBySideColorPaletteKey.Blue,
                 MoveTo = PaletteKeyOf(redline.TextMoveTo) ?? ESideBySideColorPaletteKey.Blue,
-                Match = ESideBySideColorPaletteKey.Gray,
+                Match = ESideBySideColorPaletteKey.Grey,
                 Ignore = ESideBySideColorPaletteKey.Neutral,
             };
         }
@@ -84,8 +84,8 @@ namespace Lornetec.CompareTool.CompareSelector
             (ESideBySideColorPaletteKey.Red, TextColorPalette.DarkRed.ToColor()),
             (ESideBySideColorPaletteKey.Indigo, TextColorPalette.MagentaAccent5.ToColor()),
             (ESideBySideColorPaletteKey.Blue, TextColorPalette.Blue.ToColor()),
-            (ESideBySideColorPaletteKey.Green, TextColorPalette.Orange.ToColor()),
-            (ESideBySideColorPaletteKey.Violet, TextColorPalette.PurpleAccent1.ToColor()),
+            (ESideBySideColorPaletteKey.Green, TextColorPalette.DarkYellow.ToColor()),
+            (ESideBySideColorPaletteKey.Purple, TextColorPalette.Violet.ToColor()),
         };
     }
 }

@@ -14,6 +14,7 @@ using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
 using log4net;
 using Newtonsoft.Json;
+using Lornetec.Json;
 
 namespace Lornetec.CompareTool.CompareSelector;
 

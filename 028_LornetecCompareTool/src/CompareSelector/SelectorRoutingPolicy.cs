@@ -1,3 +1,4 @@
+using Lornetec.CompareTool.BackgroundWorker;
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 

@@ -13,6 +13,7 @@ using Lornetec.CompareTool.Shell;
 using Lornetec.Culture;
 using Lornetec.ExceptionHandling;
 using Lornetec.Ioc;
+using Lornetec.CompareTool.BackgroundWorker;
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using Lornetec.CompareTool.CompareSelector.DirectExportDialog;
 using Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
@@ -116,10 +117,10 @@ public class ShellManager : IShellManager, IDisposable
         desktopSettingsProvider.InternalFeaturesEnabled = !desktopSettingsProvider.InternalFeaturesEnabled;
 
     private MainWindowViewModel ActiveShell() =>
-        shellLocator.GetActiveShell() is { } active ? active.Shell : null;
+        shellLocator.GetActiveShell() is { } active ? active.ViewModel : null;
 
     private IShellWindow ActiveShellWindow() =>
-        shellLocator.GetActiveShell() is { } active ? active.Window : null;
+        shellLocator.GetActiveShell() is { } active ? active.Shell : null;
 
     public void OpenCompareView(IComparisonResult result, CompareWindowTempFilesSetBase tempFilesSet, ComparisonViewerConfig config, string[] selectOperationIds = null, ComparisonRunScope run = null)
     {
@@ -189,7 +190,7 @@ public class ShellManager : IShellManager, IDisposable
         dispatcher.Run(() =>
         {
             // Active or last-active shell, else the first open shell, else a new one.
-            MainWindowViewModel vm = (shellLocator.GetActiveOrLastActiveShell()?.Shell)
+            MainWindowViewModel vm = (shellLocator.GetActiveOrLastActiveShell()?.ViewModel)
                                      ?? OpenOrFindShellWindow();
 
             // Bring that window forward.
@@ -398,7 +399,7 @@ public class ShellManager : IShellManager, IDisposable
         {
             // Prefer the active shell; fall back to the active or last-active one.
             MainWindowViewModel shellVm = ActiveShell()
-                ?? shellLocator.GetActiveOrLastActiveShell()?.Shell;
+                ?? shellLocator.GetActiveOrLastActiveShell()?.ViewModel;
 
             // This branch is reached only when no shell is active or last-active. A new shell is
             // never launched here.
@@ -418,7 +419,7 @@ public class ShellManager : IShellManager, IDisposable
 
     // True when some open shell window currently hosts a Departures tab.
     public bool IsDeparturesTabOpen() => dispatcher.Run(() =>
-        shellLocator.EnumerateShells().Any(shell => shell.Shell.HasDeparturesTab()));
+        shellLocator.EnumerateShells().Any(shell => shell.ViewModel.HasDeparturesTab()));
 
     // Reports a failed departures re-run; every shell is offered the message until one accepts it.
     public void NotifyDeparturesRerunFailed(string reason)
@@ -577,7 +578,7 @@ public class ShellManager : IShellManager, IDisposable
         MainWindowViewModel shell = null;
         // The first enumerated shell is used regardless of which one is active. A shell is
         // launched only when none are open.
-        dispatcher.Run(() => shell = shellLocator.EnumerateShells().Select(s => s.Shell).FirstOrDefault() ?? OpenNewShellWindow());
+        dispatcher.Run(() => shell = shellLocator.EnumerateShells().Select(s => s.ViewModel).FirstOrDefault() ?? OpenNewShellWindow());
         return shell;
     }
 

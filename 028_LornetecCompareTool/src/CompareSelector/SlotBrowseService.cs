@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Lornetec.ExceptionHandling;
 using Lornetec.CompareTool.Activation;
 using Lornetec.CompareTool.InputFile;
-using Lornetec.CompareTool.CompareSelector.MultiplePairsUi.SideViewModel;
+using static Lornetec.CompareTool.CompareSelector.MultiplePairsUi.SideViewModel;
 using Lornetec.CompareTool.CompareSelector.RecentDocuments;
 using Lornetec.Dms;
 using Lornetec.Dms.Renvobex;
@@ -128,7 +128,7 @@ public class SlotBrowseService
                 {
                     Log.Error("Unable to load file selector", ex);
                     ExceptionsPubSub.Instance.RequestHandling(ex);
-                    this.dialogService.Error(ex.Message, null);
+                    this.dialogService.Error(ex.Message);
                 }
             });
     }

@@ -17,7 +17,7 @@ public static class WorkerExceptionsHandling
         Log.Error(ex);
         // The doubled braces survive string.Format as a single-braced placeholder token in the
         // final text.
-        var message = string.Format(CultureInfo.CurrentCulture, Messages.Error_ProcessNotResponding_Format,
+        var message = string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Messages.Error_ProcessNotResponding_Format,
             label,
             "{{CONTACT_PLACEHORDER}}");
         dialogService.Error(message, parentType);

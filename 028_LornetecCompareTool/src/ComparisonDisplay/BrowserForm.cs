@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using CefSharp;
 using CefSharp.WinForms;
-using CefSharp.WinForms.Host;
 using Lornetec.ExceptionHandling;
 using log4net;
 

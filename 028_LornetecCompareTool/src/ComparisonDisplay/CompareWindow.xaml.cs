@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Forms.Integration;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.ComparisonProgress.MultipleComparisonProgress;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using log4net;
 
 namespace Lornetec.CompareTool.ComparisonDisplay

@@ -59,6 +59,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Threading;
+using Lornetec.CompareTool.ComparisonPostProcessors.InteractivePostProcessors;
+using QuickCompareSettings = Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 
 namespace Lornetec.CompareTool.ComparisonDisplay
 {

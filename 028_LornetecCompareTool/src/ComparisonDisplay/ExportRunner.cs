@@ -5,7 +5,7 @@ using Lornetec.Culture;
 using Lornetec.ExceptionHandling;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.Utilities.NetFramework.Extensions;
-using Lornetec.Utilities.NetFramework.Notifications;
+using Lornetec.CompareTool.Notifications;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Dms.Local;

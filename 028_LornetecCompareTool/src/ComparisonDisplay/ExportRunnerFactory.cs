@@ -1,6 +1,6 @@
 using System;
 using Lornetec.CompareTool.CompareSelector;
-using Lornetec.Utilities.NetFramework.Notifications;
+using Lornetec.CompareTool.Notifications;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Dms.Local;
 

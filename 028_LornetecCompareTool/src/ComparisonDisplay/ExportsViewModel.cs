@@ -12,8 +12,6 @@ using Lornetec.DesktopCommunicationUtils;
 using Lornetec.Dms;
 using Lornetec.Dms.InputFile;
 using Lornetec.ExceptionHandling;
-using Lornetec.ExceptionHandling.Logging;
-using Lornetec.ExceptionHandling.TopLevelExceptions.Internal;
 using Lornetec.Office.InstallationInfo;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Utilities.NetStandard;
@@ -168,7 +166,7 @@ public class ExportsViewModel : LornetecViewModelBase
     /// Prepares one input for Word tracked changes output, using the password recorded for that
     /// file.
     /// </summary>
-    private DocumentPreparationResultAsync PrepareDocument(InputFile.IInputFile inputFile)
+    private DocumentPreparationResultAsync PrepareDocument(Dms.InputFile.IInputFile inputFile)
     {
         var args = new DocumentPreparationArgs(
             inputFile, 

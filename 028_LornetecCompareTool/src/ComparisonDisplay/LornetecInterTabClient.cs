@@ -1,7 +1,7 @@
 using System.Windows;
 using Autofac;
 using Dragablz;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 
 namespace Lornetec.CompareTool.ComparisonDisplay;
 

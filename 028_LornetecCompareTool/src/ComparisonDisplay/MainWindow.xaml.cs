@@ -20,7 +20,7 @@ using Lornetec.CompareTool.Keyboard;
 using Lornetec.CompareTool.MvvmWizard.Classes;
 using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using Lornetec.CompareTool.CompareSelector;
 
 using Window = System.Windows.Window;

@@ -11,7 +11,6 @@ using Lornetec.CompareTool.Exporters.AllTabs;
 using Lornetec.CompareTool.HelpSection;
 using Lornetec.CompareTool.Shell;
 using Lornetec.CompareTool.DeparturesViewer;
-using Lornetec.CompareTool.DeparturesViewer.Processing;
 using Lornetec.CompareTool.LogsViewer;
 using Lornetec.CompareTool.Ioc;
 using Lornetec.CompareTool.Shell.Content;
@@ -24,11 +23,11 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.WebFrame;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Utilities.NetFramework.WPF.Extensions;
 using Lornetec.Utilities.NetFramework.Extensions;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Lornetec.CompareTool.BackgroundWorker.Models;
+using Lornetec.CompareTool.BackgroundWorker;
 
 namespace Lornetec.CompareTool.ComparisonDisplay;
 

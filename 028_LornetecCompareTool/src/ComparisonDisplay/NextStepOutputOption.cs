@@ -10,6 +10,10 @@ namespace Lornetec.CompareTool.ComparisonDisplay
         /// <inheritdoc/>
         public bool? Disabled { get; set; }
         /// <inheritdoc/>
+        public string? DisabledMessage { get; set; }
+        /// <inheritdoc/>
+        public double? MaxFileNameLength { get; set; }
+        /// <inheritdoc/>
         public string? Id { get; set; }
         /// <inheritdoc/>
         public string? Label { get; set; }

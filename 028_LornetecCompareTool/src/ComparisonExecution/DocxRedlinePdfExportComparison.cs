@@ -10,7 +10,6 @@ using Lornetec.CompareTool.ComparisonProgress;
 using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
 using Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 using Lornetec.Docx.Common.Settings;
-using Lornetec.Settings.Common.Options;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Lornetec.CompareTool.ComparisonExecution.Tasks;
 using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
 using Lornetec.CompareRunner.Messages;
-using Lornetec.CompareTool.JobProgress;
 using log4net;
 
 namespace Lornetec.CompareTool.ComparisonExecution

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lornetec.CompareTool.ComparisonExecution.Tasks;
 using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
+using Lornetec.CompareTool.ComparisonProgress.MultipleComparisonProgress;
 
 namespace Lornetec.CompareTool.ComparisonExecution
 {

@@ -3,7 +3,7 @@ namespace Lornetec.CompareTool.ComparisonInputValidation;
 /// <summary>
 /// Bulk-specific input validation delta.
 /// </summary>
-public record BulkInputValidationResult;
+public partial record BulkInputValidationResult;
 
 /// <summary>
 /// The file list is valid. All good!

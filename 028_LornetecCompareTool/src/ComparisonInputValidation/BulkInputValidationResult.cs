@@ -6,4 +6,4 @@ namespace Lornetec.CompareTool.ComparisonInputValidation;
 /// <summary>
 /// Base of the bulk outcomes: empty, valid, or invalid with row indices.
 /// </summary>
-public abstract record BulkInputValidationResult;
+public abstract partial record BulkInputValidationResult;

@@ -15,6 +15,7 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.WebFrame;
 using log4net;
+using Lornetec.CompareTool.ComparisonPostProcessors.InteractivePostProcessors;
 
 namespace Lornetec.CompareTool.ComparisonPostProcessors;
 

@@ -13,6 +13,7 @@ using ElraVan.WebHost.ComparisonViewer;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.WebFrame;
 using log4net;
+using Lornetec.CompareTool.ComparisonPostProcessors.InteractivePostProcessors;
 
 namespace Lornetec.CompareTool.ComparisonPostProcessors;
 

@@ -15,6 +15,7 @@ using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.WebFrame;
 using System;
+using Lornetec.CompareTool.ComparisonPostProcessors.InteractivePostProcessors;
 
 namespace Lornetec.CompareTool.ComparisonPostProcessors;
 

@@ -12,9 +12,7 @@ using Lornetec.CompareTool.CompareSelector.DirectExportDialog;
 using Lornetec.CompareTool.MvvmWizard.AttributesAndInterfaces;
 using Lornetec.CompareTool.MvvmWizard.Classes;
 using Lornetec.CompareTool.Profiles;
-using Lornetec.CompareTool.Resources;
-using Lornetec.CompareTool.RunSettings;
-using Lornetec.CompareTool.SettingsService.Providers.QuickCompare;
+using static Lornetec.CompareTool.Resources;
 using Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 using Lornetec.Culture;
 using Lornetec.Dms;
@@ -22,6 +20,7 @@ using Lornetec.Ioc;
 using Lornetec.Utilities.NetFramework;
 using Lornetec.Utilities.NetFramework.Windows;
 using log4net;
+using Lornetec.CompareTool.ComparisonPostProcessors.InteractivePostProcessors;
 
 namespace Lornetec.CompareTool.ComparisonProgress;
 

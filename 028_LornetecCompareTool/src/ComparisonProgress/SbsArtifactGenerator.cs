@@ -3,7 +3,7 @@ using Lornetec.CompareTool.ComparisonDisplay;
 using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
 using Lornetec.CompareTool.Ioc;
 using Lornetec.Utilities.NetStandard.Files;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 
 namespace Lornetec.CompareTool.ComparisonProgress
 {

@@ -6,6 +6,7 @@ using Lornetec.Dms;
 using Lornetec.Dms.InputFile;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
+using LocalFile = Lornetec.Dms.LocalFile;
 
 namespace Lornetec.CompareTool.ComparisonProgress;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Lornetec.CompareTool.CustomControls.DisplayStep;
 
 namespace Lornetec.CompareTool.ComparisonProgress;

@@ -35,7 +35,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Desktop_HeaderFooterEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_2_3")]
     public static readonly BooleanSetting HeaderFooterEnabled =
-        Ns.Bool("HeaderFooterEnabled", false, TierScope.Machine);
+        Ns.Bool("HeaderFooterEnabled", false, TierScope.AdminManaged);
 
     /// <summary>
     /// Without a TierScope argument the overload's own default scope applies, as for every other
@@ -64,7 +64,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_ImanageEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_2_10")]
     public static readonly BooleanSettingInstanceWithTelemetry IsImanageEnabled =
-        Ns.Bool("DmsEnabled", false, TierScope.Machine);
+        Ns.Bool("DmsEnabled", false, TierScope.AdminManaged);
 
     [ManagedPolicy(
         Groups     = new[] { "DesktopLegal" },
@@ -75,7 +75,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_SharePointEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_2_14")]
     public static readonly BooleanSetting IsSharePointEnabled =
-        Ns.Bool("SharePointEnabled", false, TierScope.Machine);
+        Ns.Bool("SharePointEnabled", false, TierScope.AdminManaged);
 
     /// <summary>
     /// Defaults to false, so minor versions are shown unless a machine value or policy turns this
@@ -90,7 +90,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_SharePointHideMinorVersionsByDefaultEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_26_1_0")]
     public static readonly BooleanSetting IsSharePointHideMinorVersionsByDefaultEnabled =
-        Ns.Bool("SharePointHideMinorVersionsByDefaultEnabled", false, TierScope.Machine);
+        Ns.Bool("SharePointHideMinorVersionsByDefaultEnabled", false, TierScope.AdminManaged);
 
     /// <summary>
     /// Unlike the other DMS and storage integrations in this class, this one defaults to on.
@@ -99,7 +99,7 @@ internal class FeatureConfigurationRegistry
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Desktop_IsOneDriveEnabled", ExplainTextKey = "Desktop_IsOneDriveEnabled_Explain", SupportedOn = "SupportedOn_Desktop_25_5_2")]
     public static readonly BooleanSetting IsOneDriveEnabled =
-        Ns.Bool("IsOneDriveEnabled", true, TierScope.Machine); // NB default = true
+        Ns.Bool("IsOneDriveEnabled", true, TierScope.AdminManaged); // NB default = true
 
     [ManagedPolicy(
         Groups     = new[] { "DesktopLegal" },
@@ -110,17 +110,17 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_MipEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_26_9_0")]
     public static readonly BooleanSetting IsMipEnabled =
-        Ns.Bool("MipEnabled", false, TierScope.Machine);
+        Ns.Bool("MipEnabled", false, TierScope.AdminManaged);
 
     /// <summary>
     /// An empty string is the unset value for both this and MipAuthority, which have no policy
     /// attribute of their own.
     /// </summary>
     public static readonly StringSetting MipClientId =
-        Ns.LoadString("MipClientId", "", TierScope.Machine);
+        Ns.LoadString("MipClientId", "", TierScope.AdminManaged);
 
     public static readonly StringSetting MipAuthority =
-        Ns.LoadString("MipAuthority", "", TierScope.Machine);
+        Ns.LoadString("MipAuthority", "", TierScope.AdminManaged);
 
     /// <summary>
     /// The stored key is "SmartFileOrdering", without the "Enabled" suffix the field name carries.
@@ -150,7 +150,7 @@ internal class FeatureConfigurationRegistry
     /// value is only suggested or enforced.
     /// </summary>
     public static readonly StringSetting AdminDefaultComparisonOutput =
-        Ns.LoadString("AdminDefaultComparisonOutput", "", TierScope.Tenant);
+        Ns.LoadString("AdminDefaultComparisonOutput", "", TierScope.AdminManaged);
 
     /// <summary>
     /// Two EnumItemKeys, Suggest and Enforce, label the two choices offered for this enum policy.
@@ -169,7 +169,7 @@ internal class FeatureConfigurationRegistry
         EnumItemKeys       = new[] { "Feature_AdminDefaultComparisonOutputStrategy_Suggest", "Feature_AdminDefaultComparisonOutputStrategy_Enforce" },
         SupportedOn        = "SupportedOn_Desktop_26_9_0")]
     public static readonly EnumSetting<AdminComparisonOutputStrategy> AdminDefaultComparisonOutputStrategy =
-        Ns.Enum("AdminDefaultComparisonOutputStrategy", AdminComparisonOutputStrategy.Suggest, TierScope.Tenant);
+        Ns.Enum("AdminDefaultComparisonOutputStrategy", AdminComparisonOutputStrategy.Suggest, TierScope.AdminManaged);
 
     /// <summary>
     /// Every output-format switch from here through IsTextOnlyCompareEnabled defaults to on. A
@@ -180,77 +180,77 @@ internal class FeatureConfigurationRegistry
         DisplayNameKey = "Feature_IsLornetecOutputEnabled", ExplainTextKey = "Feature_IsLornetecOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_24_7_200")]
     public static readonly BooleanSetting IsLornetecOutputEnabled =
-        Ns.Bool("IsLornetecOutputEnabled", true, TierScope.Machine); // NB: default = true
+        Ns.Bool("IsLornetecOutputEnabled", true, TierScope.AdminManaged); // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsRedlineOutputEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsRedlineOutputEnabled", ExplainTextKey = "Feature_IsRedlineOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_24_7_200")]
     public static readonly BooleanSetting IsRedlineOutputEnabled =
-        Ns.Bool("IsRedlineOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsRedlineOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsRedlineDocxOutputEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsRedlineDocxOutputEnabled", ExplainTextKey = "Feature_IsRedlineDocxOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_24_7_200")]
     public static readonly BooleanSetting IsRedlineDocxOutputEnabled =
-        Ns.Bool("IsRedlineDocxOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsRedlineDocxOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsDeparturesTableOutputEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsDeparturesTableOutputEnabled", ExplainTextKey = "Feature_IsDeparturesTableOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_25_6_3")]
     public static readonly BooleanSetting IsDeparturesTableOutputEnabled =
-        Ns.Bool("IsDeparturesTableOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsDeparturesTableOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsTrackChangesWordOutputEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsTrackChangesWordOutputEnabled", ExplainTextKey = "Feature_IsTrackChangesWordOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_24_7_200")]
     public static readonly BooleanSetting IsTrackChangesWordOutputEnabled =
-        Ns.Bool("IsTrackChangesWordOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsTrackChangesWordOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsChangedPagesOutputEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsChangedPagesOutputEnabled", ExplainTextKey = "Feature_IsChangedPagesOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_24_7_200")]
     public static readonly BooleanSetting IsChangedPagesOutputEnabled =
-        Ns.Bool("IsChangedPagesOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsChangedPagesOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsExcelRedlineOutputEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsExcelRedlineOutputEnabled", ExplainTextKey = "Feature_IsExcelRedlineOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_24_7_200")]
     public static readonly BooleanSetting IsExcelRedlineOutputEnabled =
-        Ns.Bool("IsExcelRedlineOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsExcelRedlineOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsPowerPointRedlineOutputEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsPowerPointRedlineOutputEnabled", ExplainTextKey = "Feature_IsPowerPointRedlineOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_24_11_100")]
     public static readonly BooleanSetting IsPowerPointRedlineOutputEnabled =
-        Ns.Bool("IsPowerPointRedlineOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsPowerPointRedlineOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsNativeOfficeOutputEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsNativeOfficeOutputEnabled", ExplainTextKey = "Feature_IsNativeOfficeOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_24_7_200")]
     public static readonly BooleanSetting IsNativeOfficeOutputEnabled =
-        Ns.Bool("IsNativeOfficeOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsNativeOfficeOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsChangesReportEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsChangesReportEnabled", ExplainTextKey = "Feature_IsChangesReportEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_26_1_0")]
     public static readonly BooleanSetting IsChangesReportEnabled =
-        Ns.Bool("IsChangesReportEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsChangesReportEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsAiReadyRedlineOutputEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
         DisplayNameKey = "Feature_IsAiReadyRedlineOutputEnabled", ExplainTextKey = "Feature_IsAiReadyRedlineOutputEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_26_1_0")]
     public static readonly BooleanSetting IsAiReadyRedlineOutputEnabled =
-        Ns.Bool("IsAiReadyRedlineOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsAiReadyRedlineOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     /// <summary>
     /// The stored key says "OutputEnabled" while the field and policy say "CompareEnabled". Keep
@@ -261,16 +261,36 @@ internal class FeatureConfigurationRegistry
         DisplayNameKey = "Feature_IsTextOnlyCompareEnabled", ExplainTextKey = "Feature_IsTextOnlyCompareEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_26_1_0")]
     public static readonly BooleanSetting IsTextOnlyCompareEnabled =
-        Ns.Bool("IsTextOnlyCompareOutputEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("IsTextOnlyCompareOutputEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     /// <summary>
     /// An empty string means no markup configuration is stored.
     /// </summary>
     public static readonly StringSetting MarkupSettingsConfig =
-        Ns.LoadString("MarkupSettingsConfiguration", "", TierScope.Machine);
+        Ns.LoadString("MarkupSettingsConfiguration", "", TierScope.AdminManaged);
 
     public static readonly BooleanSetting LornetecProjectFileExtensionEnabled =
         Ns.Bool("LornetecProjectFileExtensionEnabled", false);
+
+    /// <summary>
+    /// Shown only for licences with the output settings; the licence feature gate sets it at
+    /// startup.
+    /// </summary>
+    public static readonly BooleanSettingInstanceWithTelemetry OutputConfigSettingVisible =
+        Ns.Bool("OutputConfigSettingVisible", false);
+
+    /// <summary>
+    /// Shown only for licences with markup scheme settings; the licence feature gate sets it at
+    /// startup.
+    /// </summary>
+    public static readonly BooleanSettingInstanceWithTelemetry MarkupSchemeSettingVisible =
+        Ns.Bool("MarkupSchemeSettingVisible", false);
+
+    /// <summary>
+    /// The comparison output name chosen at first setup; empty when none was saved.
+    /// </summary>
+    public static readonly StringSettingInstanceWithTelemetry InitialComparisonOutput =
+        Ns.LoadString("InitialComparisonOutput", "");
 
     public static readonly BooleanSetting OcrSelectorOptionsVisible =
         Ns.Bool("OcrSelectorOptionsVisible", false);
@@ -289,7 +309,7 @@ internal class FeatureConfigurationRegistry
         EnumItemKeys = new[] { "Feature_SummaryPagePosition_Skipped","Feature_SummaryPagePosition_Start", "Feature_SummaryPagePosition_End", "Feature_SummaryPagePosition_Both" },
         SupportedOn = "SupportedOn_Desktop_26_5_0")]
     public static readonly EnumSetting<NewPagePosition> SummaryPagePosition =
-        Ns.Enum<NewPagePosition>("SummaryPagePosition", NewPagePosition.Start, TierScope.Machine);
+        Ns.Enum<NewPagePosition>("SummaryPagePosition", NewPagePosition.Start, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IncludeChangedPagesFirstPage",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -297,7 +317,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_IncludeChangedPagesFirstPage_Explain",
         SupportedOn = "SupportedOn_Desktop_26_9_0")]
     public static readonly BooleanSetting IncludeChangedPagesFirstPage =
-        Ns.Bool("IncludeChangedPagesFirstPage", false, TierScope.Machine);
+        Ns.Bool("IncludeChangedPagesFirstPage", false, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_DeparturesFullClauseText",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -305,14 +325,14 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_DeparturesFullClauseText_Explain",
         SupportedOn = "SupportedOn_Desktop_26_11_1")]
     public static readonly BooleanSetting DeparturesFullClauseText =
-        Ns.Bool("DeparturesFullClauseText", false, TierScope.Machine);
+        Ns.Bool("DeparturesFullClauseText", false, TierScope.AdminManaged);
 
     /// <summary>
     /// Stored as a free string whose default is "ask". No enum constrains other values, so readers
     /// must cope with unexpected strings.
     /// </summary>
     public static readonly StringSetting AfterCompareAction =
-        Ns.LoadString("AfterCompareAction", "ask", TierScope.Machine);
+        Ns.LoadString("AfterCompareAction", "ask", TierScope.AdminManaged);
     
     /// <summary>
     /// Fully qualified for the same reason as PdfRedlineEngine, since the field is named after its
@@ -326,13 +346,13 @@ internal class FeatureConfigurationRegistry
         EnumItemKeys = new[] { "Feature_WordOpenMode_Reviewing", "Feature_WordOpenMode_Edit" },
         SupportedOn = "SupportedOn_Desktop_26_5_0")]
     public static readonly EnumSetting<WordOpenMode> WordOpenMode =
-        Ns.Enum<WordOpenMode>("WordOpenMode", Lornetec.CompareTool.Configuration.WordOpenMode.Reviewing, TierScope.Machine);
+        Ns.Enum<WordOpenMode>("WordOpenMode", Lornetec.CompareTool.Configuration.WordOpenMode.Reviewing, TierScope.AdminManaged);
 
     public static readonly BooleanSetting InternalFeaturesEnabled =
         Ns.Bool("InternalFeaturesEnabled", false);
 
     public static readonly BooleanSetting McpEnabled =
-        Ns.Bool("McpEnabled", true, TierScope.Machine);
+        Ns.Bool("McpEnabled", true, TierScope.AdminManaged);
 
     public static readonly BooleanSetting UseLocalBundleServerEnabled =
         Ns.Bool("UseLocalBundleServerEnabled", false);
@@ -347,7 +367,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_SettingsPreWarmEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_26_5_0")]
     public static readonly BooleanSetting SettingsPreWarmEnabled =
-        Ns.Bool("SettingsV2PreWarmEnabled", true, TierScope.Machine);
+        Ns.Bool("SettingsV2PreWarmEnabled", true, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_CompareFootnoteNumberingEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -355,7 +375,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_CompareFootnoteNumberingEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_25_1_0")]
     public static readonly BooleanSetting CompareFootnoteNumberingEnabled =
-        Ns.Bool("CompareFootnoteNumberingEnabled", false, TierScope.Machine);
+        Ns.Bool("CompareFootnoteNumberingEnabled", false, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_SuppressCellRevisionMarkersEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -363,7 +383,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_SuppressCellRevisionMarkersEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_25_6_1")]
     public static readonly BooleanSetting SuppressCellRevisionMarkersEnabled =
-        Ns.Bool("SuppressCellRevisionMarkersEnabled", false, TierScope.Machine);
+        Ns.Bool("SuppressCellRevisionMarkersEnabled", false, TierScope.AdminManaged);
 
     /// <summary>
     /// Defaults to on, unlike the iManage enable switch itself, which defaults to off.
@@ -374,9 +394,9 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_ImanagePersistentSessionEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_2_14")]
     public static readonly BooleanSetting ImanagePersistentSessionEnabled =
-        Ns.Bool("ImanagePersistentSessionEnabled", true, TierScope.Machine);
+        Ns.Bool("ImanagePersistentSessionEnabled", true, TierScope.AdminManaged);
     public static readonly BooleanSetting ImanageOpenDocumentAfterExport =
-        Ns.Bool("ImanageOpenDocumentAfterExport", false, TierScope.Machine);
+        Ns.Bool("ImanageOpenDocumentAfterExport", false, TierScope.AdminManaged);
     
     /// <summary>
     /// The field drops the "Is" prefix, but the stored key "IsNetDocsEnabled" keeps it.
@@ -387,10 +407,10 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Desktop_IsNetDocsEnabledSetting_Explain",
         SupportedOn = "SupportedOn_Desktop_2_12")]
     public static readonly BooleanSetting NetDocsEnabled =
-        Ns.Bool("IsNetDocsEnabled", false, TierScope.Machine);
+        Ns.Bool("IsNetDocsEnabled", false, TierScope.AdminManaged);
 
     public static readonly BooleanSetting NetDocsCheckInOn =
-        Ns.Bool("NetDocsCheckInOn", true, TierScope.Machine);
+        Ns.Bool("NetDocsCheckInOn", true, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsWorldoxEnabledSetting",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -398,7 +418,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Desktop_IsWorldoxEnabledSetting_Explain",
         SupportedOn = "SupportedOn_Desktop_2_15")]
     public static readonly BooleanSetting IsWorldoxEnabled =
-        Ns.Bool("IsWorldoxEnabled", false, TierScope.Machine);
+        Ns.Bool("IsWorldoxEnabled", false, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsRenvobexEnabledSetting",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -406,7 +426,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Desktop_IsRenvobexEnabledSetting_Explain",
         SupportedOn = "SupportedOn_Desktop_2_15")]
     public static readonly BooleanSetting IsRenvobexEnabled =
-        Ns.Bool("IsRenvobexEnabled", false, TierScope.Machine);
+        Ns.Bool("IsRenvobexEnabled", false, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsQuaritraEnabledSetting",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -414,7 +434,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Desktop_IsQuaritraEnabledSetting_Explain",
         SupportedOn = "SupportedOn_Desktop_26_10_0")]
     public static readonly BooleanSetting IsQuaritraEnabled =
-        Ns.Bool("IsQuaritraEnabled", false, TierScope.Machine);
+        Ns.Bool("IsQuaritraEnabled", false, TierScope.AdminManaged);
 
     /// <summary>
     /// Holds a JSON array as text. The default "[]" is an empty array, not an empty string, so
@@ -428,7 +448,7 @@ internal class FeatureConfigurationRegistry
         MaxLength = 4096,
         SupportedOn = "SupportedOn_Desktop_26_10_0")]
     public static readonly StringSetting QuaritraTenantsJson =
-        Ns.LoadString("QuaritraTenantsJson", "[]", TierScope.Machine);
+        Ns.LoadString("QuaritraTenantsJson", "[]", TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_WordVstoAddInEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -436,7 +456,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_WordVstoAddInEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_2_8")]
     public static readonly BooleanSetting WordVstoAddInEnabledSetting =
-        Ns.Bool("WordVstoAddInEnabled", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("WordVstoAddInEnabled", true, TierScope.AdminManaged);  // NB: default = true
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_OutlookVstoAddInEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -444,14 +464,14 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_OutlookVstoAddInEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_2_11")]
     public static readonly BooleanSetting OutlookVstoAddInEnabledSetting =
-        Ns.Bool("OutlookVstoAddInEnabledSetting", true, TierScope.Machine);  // NB: default = true
+        Ns.Bool("OutlookVstoAddInEnabledSetting", true, TierScope.AdminManaged);  // NB: default = true
 
 
     public static readonly BooleanSetting NotShowHelpPageOpenDialogAgainSetting =
-        Ns.Bool("NotShowHelpPageOpenDialogAgain");
+        Ns.Bool("NotShowHelpPageOpenDialogAgain", false);
 
     public static readonly BooleanSetting NotShowChangedPagesStyleWarningOpenDialogAgainSetting =
-        Ns.Bool("NotShowChangedPagesStyleWarningOpenDialogAgain");
+        Ns.Bool("NotShowChangedPagesStyleWarningOpenDialogAgain", false);
 
     /// <summary>
     /// The policy caps the value at 62 characters. The default is a placeholder address that
@@ -466,7 +486,7 @@ internal class FeatureConfigurationRegistry
         MaxLength = 62,
         SupportedOn = "SupportedOn_Desktop_2_11")]
     public static readonly StringSetting CustomErrorContactInfoSetting =
-        Ns.LoadString("CustomErrorContactInfoSetting", "support@vendor.example", TierScope.Machine);
+        Ns.LoadString("CustomErrorContactInfoSetting", "support@vendor.example", TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_RedlinePdfOutputEnabledSetting",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -474,7 +494,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Desktop_RedlinePdfOutputEnabledSetting_Explain",
         SupportedOn = "SupportedOn_Desktop_2_11")]
     public static readonly BooleanSetting RedlinePdfOutputEnabledSetting =
-        Ns.Bool("RedlinePdfOutputEnabledSetting", true, TierScope.Machine);
+        Ns.Bool("RedlinePdfOutputEnabledSetting", true, TierScope.AdminManaged);
 
     /// <summary>
     /// This policy name also uses the "Feature_" prefix while sitting in the "Desktop" group.
@@ -485,22 +505,22 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_ClearFilesAfterCompareSetting_Explain",
         SupportedOn = "SupportedOn_Desktop_2_11_100")]
     public static readonly BooleanSetting ClearFilesAfterCompareSetting =
-        Ns.Bool("ClearFilesAfterCompareSetting", false, TierScope.Machine);
+        Ns.Bool("ClearFilesAfterCompareSetting", false, TierScope.AdminManaged);
 
     public static readonly BooleanSetting PreviewSettingsEnabled =
-        Ns.Bool("PreviewSettingsEnabled");
+        Ns.Bool("PreviewSettingsEnabled", false);
 
     public static readonly BooleanSetting EnableLanguageSelectorInViewer =
-        Ns.Bool("EnableLanguageSelectorInViewer");
+        Ns.Bool("EnableLanguageSelectorInViewer", false);
 
     public static readonly BooleanSetting ShowLogsButton =
-        Ns.Bool("ShowLogsButton");
+        Ns.Bool("ShowLogsButton", false);
 
     /// <summary>
     /// Qualified through the Dms namespace because the field shares its enum's name.
     /// </summary>
     public static readonly EnumSetting<ExportInitialDirectoryPolicy> ExportInitialDirectoryPolicy =
-        Ns.Enum<ExportInitialDirectoryPolicy>("ExportInitialDirectoryPolicy", Dms.ExportInitialDirectoryPolicy.ReplaceInputFiles, TierScope.Machine);
+        Ns.Enum<ExportInitialDirectoryPolicy>("ExportInitialDirectoryPolicy", Dms.ExportInitialDirectoryPolicy.ReplaceInputFiles, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsLoadLatestDmsPairEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -508,7 +528,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_IsLoadLatestDmsPairEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_2_13_1")]
     public static readonly BooleanSetting IsLoadLatestDmsPairEnabled =
-        Ns.Bool("IsLoadLatestDmsPairEnabled", false, TierScope.Machine);
+        Ns.Bool("IsLoadLatestDmsPairEnabled", false, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_ImanageAutoLogInEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -516,7 +536,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_ImanageAutoLogInEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_24_7_200")]
     public static readonly BooleanSetting ImanageAutoLogInEnabled =
-        Ns.Bool("ImanageAutoLogInEnabled", false, TierScope.Machine);
+        Ns.Bool("ImanageAutoLogInEnabled", false, TierScope.AdminManaged);
 
     public static readonly BooleanSetting ShowNativeInOffice =
         Ns.Bool("ShowNativeInOffice", false);
@@ -535,7 +555,7 @@ internal class FeatureConfigurationRegistry
         PresentationLabelKey = "Feature_AdminOneClickCompareSuggestion_Label",
         SupportedOn = "SupportedOn_Desktop_2_15_300")]
     public static readonly StringSetting AdminOneClickCompareSuggestion =
-        Ns.LoadString("AdminOneClickCompareSuggestion", "", TierScope.Tenant);
+        Ns.LoadString("AdminOneClickCompareSuggestion", "", TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "Desktop" }, PolicyName = "Desktop_OneClickExportOptionsEnabled",
         Category = "Desktop", PolicyClass = PolicyClass.Both,
@@ -543,7 +563,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Desktop_OneClickExportOptionsEnabled_Explain",
         SupportedOn = "SupportedOn_Desktop_2_15_300")]
     public static readonly BooleanSetting OneClickExportOptionsEnabled =
-        Ns.Bool("OneClickExportOptionsEnabled", false, TierScope.Machine);
+        Ns.Bool("OneClickExportOptionsEnabled", false, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "Desktop" }, PolicyName = "Desktop_HideOneClickTab",
         Category = "Desktop", PolicyClass = PolicyClass.Both,
@@ -551,7 +571,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Desktop_HideOneClickTab_Explain",
         SupportedOn = "SupportedOn_Desktop_2_15_300")]
     public static readonly BooleanSetting HideOneClickTab =
-        Ns.Bool("HideOneClickTab", false, TierScope.Machine);
+        Ns.Bool("HideOneClickTab", false, TierScope.AdminManaged);
     
     /// <summary>
     /// Same 62-character cap as the contact info setting. The default font name is "Arial".
@@ -565,7 +585,7 @@ internal class FeatureConfigurationRegistry
         MaxLength = 62,
         SupportedOn = "SupportedOn_Desktop_2_15")]
     public static readonly StringSetting FreeTextFontSetting =
-        Ns.LoadString("FreeTextFontSetting", "Arial", TierScope.Machine);
+        Ns.LoadString("FreeTextFontSetting", "Arial", TierScope.AdminManaged);
 
     /// <summary>
     /// This and the three custom email strings below are tenant-scoped, and an empty string means
@@ -579,7 +599,7 @@ internal class FeatureConfigurationRegistry
         PresentationLabelKey = "Feature_CustomCompareErrorMessage_Label",
         SupportedOn = "SupportedOn_Desktop_2_15_100")]
     public static readonly StringSetting CustomCompareErrorMessage =
-        Ns.LoadString("CustomCompareErrorMessage", "", TierScope.Tenant);
+        Ns.LoadString("CustomCompareErrorMessage", "", TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "Desktop" }, PolicyName = "Desktop_CustomEmailSupportMessage",
         PresentationId = "Feature_CustomEmailSupportMessage",
@@ -589,7 +609,7 @@ internal class FeatureConfigurationRegistry
         PresentationLabelKey = "Feature_CustomEmailSupportMessage_Label",
         SupportedOn = "SupportedOn_Desktop_2_15_200")]
     public static readonly StringSetting CustomEmailSupportMessage =
-        Ns.LoadString("CustomEmailSupportMessage", "", TierScope.Tenant);
+        Ns.LoadString("CustomEmailSupportMessage", "", TierScope.AdminManaged);
     
     [ManagedPolicy(Groups = new[] { "Desktop" }, PolicyName = "Desktop_CustomEmailSubject",
         PresentationId = "Feature_CustomEmailSubject",
@@ -599,7 +619,7 @@ internal class FeatureConfigurationRegistry
         PresentationLabelKey = "Feature_CustomEmailSubject_Label",
         SupportedOn = "SupportedOn_Desktop_24_11_100")]
     public static readonly StringSetting CustomEmailSubject =
-        Ns.LoadString("CustomEmailSubject", "", TierScope.Tenant);
+        Ns.LoadString("CustomEmailSubject", "", TierScope.AdminManaged);
     
     [ManagedPolicy(Groups = new[] { "Desktop" }, PolicyName = "Desktop_CustomEmailBody",
         PresentationId = "Feature_CustomEmailBody",
@@ -609,7 +629,7 @@ internal class FeatureConfigurationRegistry
         PresentationLabelKey = "Feature_CustomEmailBody_Label",
         SupportedOn = "SupportedOn_Desktop_25_10_0")]
     public static readonly StringSetting CustomEmailBody =
-        Ns.LoadString("CustomEmailBody", "", TierScope.Tenant);
+        Ns.LoadString("CustomEmailBody", "", TierScope.AdminManaged);
 
     /// <summary>
     /// One of the few booleans stored at tenant scope rather than machine scope. It defaults to
@@ -621,24 +641,24 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_CompareErrorWindowAllowsToEmailLogs_Explain",
         SupportedOn = "SupportedOn_Desktop_2_15_100")]
     public static readonly BooleanSetting CompareErrorWindowAllowsToEmailLogs =
-        Ns.Bool("CompareErrorWindowAllowsToEmailLogs", true, TierScope.Tenant);
+        Ns.Bool("CompareErrorWindowAllowsToEmailLogs", true, TierScope.AdminManaged);
     
     /// <summary>
     /// Stored under "IsExcelVstoAddInEnabledSetting", with an "Is" prefix the field lacks. Unlike
     /// the Word and Outlook add-in switches, it has no policy attribute.
     /// </summary>
     public static readonly BooleanSetting ExcelVstoAddInEnabledSetting =
-        Ns.Bool("IsExcelVstoAddInEnabledSetting", true, TierScope.Machine);
+        Ns.Bool("IsExcelVstoAddInEnabledSetting", true, TierScope.AdminManaged);
 
     /// <summary>
     /// Defaults to true even though its name reads as a "don't show again" flag, so the dialog
     /// starts out suppressed on machines with no stored value.
     /// </summary>
     public static readonly BooleanSetting UploadFileAndMarkAsRelatedNotShowDialogAgainSetting =
-        Ns.Bool("UploadFileAndMarkAsRelatedNotShowDialogAgainSetting", true, TierScope.Machine);
+        Ns.Bool("UploadFileAndMarkAsRelatedNotShowDialogAgainSetting", true, TierScope.AdminManaged);
 
     public static readonly BooleanSetting NotShowWarningBeforeAppExit =
-        Ns.Bool("NotShowWarningBeforeAppExit");
+        Ns.Bool("NotShowWarningBeforeAppExit", false);
 
     [ManagedPolicy(Groups = new[] { "Desktop" }, PolicyName = "Desktop_NotShowWelcomeBalloonNotification",
         Category = "Desktop", PolicyClass = PolicyClass.Both,
@@ -646,7 +666,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Desktop_NotShowWelcomeBalloonNotification_Explain",
         SupportedOn = "SupportedOn_Desktop_24_10")]
     public static readonly BooleanSetting NotShowWelcomeBalloonNotification =
-        Ns.Bool("NotShowWelcomeBalloonNotification", false, TierScope.Machine);
+        Ns.Bool("NotShowWelcomeBalloonNotification", false, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_NotShowWarningBeforeBulkCompareWindowClose",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,
@@ -654,22 +674,22 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_NotShowWarningBeforeBulkCompareWindowClose_Explain",
         SupportedOn = "SupportedOn_Desktop_25_4_0")]
     public static readonly BooleanSetting NotShowWarningBeforeBulkCompareWindowClose =
-        Ns.Bool("NotShowWarningBeforeBulkCompareWindowClose", false, TierScope.Machine);
+        Ns.Bool("NotShowWarningBeforeBulkCompareWindowClose", false, TierScope.AdminManaged);
 
     public static readonly StringSetting QuickCompareQuickLocalSaveLocation =
         Ns.LoadString("QuickCompareQuickLocalSaveLocation", "");
 
     public static readonly BooleanSetting QuickCompareQuickSaveOpenLocation =
-        Ns.Bool("QuickCompareQuickSaveOpenLocation");
+        Ns.Bool("QuickCompareQuickSaveOpenLocation", false);
 
     /// <summary>
     /// Fully qualified because the field shares its enum's name. The default is ShowExpanded.
     /// </summary>
     public static readonly EnumSetting<CompareWindowSummaryPolicy> CompareWindowSummaryPolicy =
-        Ns.Enum<CompareWindowSummaryPolicy>("CompareWindowSummaryPolicy", Lornetec.CompareTool.Configuration.CompareWindowSummaryPolicy.ShowExpanded, TierScope.Machine);
+        Ns.Enum<CompareWindowSummaryPolicy>("CompareWindowSummaryPolicy", Lornetec.CompareTool.Configuration.CompareWindowSummaryPolicy.ShowExpanded, TierScope.AdminManaged);
 
     public static readonly EnumSetting<DmsPreviousVersionStrategy> DmsVersionSelectionStrategy =
-        Ns.Enum<DmsPreviousVersionStrategy>("DmsVersionSelectionStrategy", DmsPreviousVersionStrategy.ImmediatePrevious, TierScope.Machine);
+        Ns.Enum<DmsPreviousVersionStrategy>("DmsVersionSelectionStrategy", DmsPreviousVersionStrategy.ImmediatePrevious, TierScope.AdminManaged);
 
     /// <summary>
     /// EnumRequired = false marks the enum choice as optional in the policy. There are three item
@@ -685,7 +705,7 @@ internal class FeatureConfigurationRegistry
         EnumRequired = false,
         SupportedOn = "SupportedOn_Desktop_25_8")]
     public static readonly EnumSetting<TaskRunnerTypeOption> TaskRunnerType =
-        Ns.Enum<TaskRunnerTypeOption>("TaskRunnerType", TaskRunnerTypeOption.Default, TierScope.Machine);
+        Ns.Enum<TaskRunnerTypeOption>("TaskRunnerType", TaskRunnerTypeOption.Default, TierScope.AdminManaged);
 
     /// <summary>
     /// Defaults to true, whereas the compare selector window's equivalent takes the overload's
@@ -711,7 +731,7 @@ internal class FeatureConfigurationRegistry
         Ns.LoadInt("MainWindowHeight", 0);
 
     public static readonly BooleanSetting CompareSelectorWindowRememberMaximized =
-        Ns.Bool("CompareSelectorWindowRememberMaximized");
+        Ns.Bool("CompareSelectorWindowRememberMaximized", false);
 
     public static readonly StringSetting CompareSelectorWindowState =
         Ns.LoadString("CompareSelectorWindowState", "Normal");
@@ -733,7 +753,7 @@ internal class FeatureConfigurationRegistry
         PresentationLabelKey = "Feature_OrganizationIdentifier_Label",
         SupportedOn = "SupportedOn_Desktop_25_9_0")]
     public static readonly StringSetting OrganizationIdentifier =
-        Ns.LoadString("OrganizationIdentifier", "", TierScope.Machine);
+        Ns.LoadString("OrganizationIdentifier", "", TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "Desktop" }, PolicyName = "Feature_OpenComparisonInNewTab",
         Category = "Desktop", PolicyClass = PolicyClass.Both,
@@ -741,7 +761,7 @@ internal class FeatureConfigurationRegistry
         ExplainTextKey = "Feature_OpenComparisonInNewTab_Explain",
         SupportedOn = "SupportedOn_Desktop_25_10_0")]
     public static readonly BooleanSetting OpenComparisonInNewTab =
-        Ns.Bool("OpenComparisonInNewTab", false, TierScope.Machine);
+        Ns.Bool("OpenComparisonInNewTab", false, TierScope.AdminManaged);
 
     public static readonly BooleanSetting UsePortableCompareSelector =
         Ns.Bool("UsePortableCompareSelector", false);
@@ -756,7 +776,7 @@ internal class FeatureConfigurationRegistry
         Ns.Bool("PreserveWordCommentsInPdfConversion", true);
 
     public static readonly BooleanSetting StripPdfLineNumbersGlobal =
-        Ns.Bool("StripPdfLineNumbersGlobal", true, TierScope.Machine);
+        Ns.Bool("StripPdfLineNumbersGlobal", true, TierScope.AdminManaged);
 
     /// <summary>
     /// Exports the current values of every setting registered in Ns, keyed by stored key rather

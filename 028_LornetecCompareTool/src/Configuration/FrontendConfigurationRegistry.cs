@@ -16,10 +16,10 @@ internal class FrontendConfigurationRegistry
     /// default.
     /// </summary>
     public static readonly StringSetting PersistedViewerValues =
-        SettingsNamespace.LoadString("PersistedViewerValues", string.Empty, TierScope.Local);
+        SettingsNamespace.LoadString("PersistedViewerValues", string.Empty, TierScope.UserOnly);
 
     public static readonly StringSetting OfficeAddinPreferences =
-        SettingsNamespace.LoadString("OfficeAddinPreferences", string.Empty, TierScope.Local);
+        SettingsNamespace.LoadString("OfficeAddinPreferences", string.Empty, TierScope.UserOnly);
 
     /// <summary>
     /// Machine policy can fix the status tags, with a policy value of up to 4096 characters.

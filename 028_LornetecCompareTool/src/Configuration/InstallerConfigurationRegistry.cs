@@ -22,5 +22,5 @@ public static class InstallerConfigurationRegistry
         SupportedOn = "SupportedOn_Desktop_2_12_200",
         Category = "Installer")]
     public static readonly BooleanSetting CreateDesktopShortcut =
-        Installer.Bool("CreateDesktopShortcut", true, TierScope.Machine);
+        Installer.Bool("CreateDesktopShortcut", true, TierScope.AdminManaged);
 }

@@ -4,6 +4,7 @@ using Lornetec.CompareTool.Core;
 using Lornetec.CompareTool.Exporters;
 using Lornetec.CompareTool.SettingsUi;
 using ElraVan.WebHost;
+using QuickCompareSettings = Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 
 namespace Lornetec.CompareTool.Configuration
 {

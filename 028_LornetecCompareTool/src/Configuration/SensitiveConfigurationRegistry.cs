@@ -16,7 +16,7 @@ internal class SensitiveConfigurationRegistry
     /// </summary>
     public static readonly StringSetting ActivatedProductKey =
         SettingsNamespace.LoadString("ActivatedProductKey", string.Empty,
-            TierScope.Local, false);
+            TierScope.UserOnly, false);
 
     /// <summary>
     /// Administrators can fix this through machine-wide policy; when no policy is set, statistics

@@ -1,4 +1,5 @@
-using Lornetec.Licensing.Activation.ProductKeys;
+extern alias activation;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
 
 namespace Lornetec.CompareTool.Configuration;
 
@@ -8,13 +9,12 @@ using System.Windows.Input;
 using Lornetec.CompareTool.Viewer;
 using Lornetec.Docx.Common;
 using Lornetec.CompareRunner;
-using Lornetec.CompareTool.Office;
 using Lornetec.ExceptionHandling;
 using Lornetec.Settings;
 using Lornetec.Settings.Policy;
 using Lornetec.Setup.ShellExtension;
 using Lornetec.Culture;
-using Lornetec.Licensing.Activation;
+using activation::Lornetec.Licensing.Activation;
 using Lornetec.Office.Word;
 
 internal static class Settings
@@ -41,66 +41,66 @@ internal static class Settings
     /// <summary>
     /// User-tier flag, default false.
     /// </summary>
-    public static readonly BooleanSetting WasJustUpdated = SettingsNamespace.Bool("wasJustUpdated", false, TierScope.User);
+    public static readonly BooleanSetting WasJustUpdated = SettingsNamespace.Bool("wasJustUpdated", false, TierScope.UserOnly);
 
     /// <summary>
     /// Whether the web compare viewer should use hardware-accelerated rendering.
     /// </summary>
     public static readonly BooleanSetting HardwareAcceleratedRenderingEnabled =
-        SettingsNamespace.Bool("hardwareAcceleratedRenderingEnabled", true, TierScope.User);
+        SettingsNamespace.Bool("hardwareAcceleratedRenderingEnabled", true, TierScope.UserOnly);
 
     /// <summary>
     /// Stored as a string with an empty default rather than as a typed date value.
     /// </summary>
     public static readonly StringSetting LastSystemVerificationRun =
-        SettingsNamespace.LoadString("LastSystemVerificationRun", "", TierScope.User);
+        SettingsNamespace.LoadString("LastSystemVerificationRun", "", TierScope.UserOnly);
 
     /// <summary>
     /// Stored as a string with an empty default, like LastSystemVerificationRun.
     /// </summary>
     public static readonly StringSetting LornetecFirstLaunchDate =
-        SettingsNamespace.LoadString("LornetecFirstLaunchDate", "", TierScope.User);
+        SettingsNamespace.LoadString("LornetecFirstLaunchDate", "", TierScope.UserOnly);
 
     /// <summary>Ui Language setting.</summary>
     public static readonly EnumSetting<SupportedCulture> Culture = SettingsNamespace.Enum("Culture", defaultValue: SupportedCulture.Default);
 
     /// <summary>The application level telemetry acknowledge setting</summary>
     public static readonly BooleanSetting TelemetryAcknowledge =
-        SettingsNamespace.Bool("TelemetryAcknowledge", false, TierScope.User);
+        SettingsNamespace.Bool("TelemetryAcknowledge", false, TierScope.UserOnly);
 
     /// <summary>HotKey for listening for a second Word document.</summary>
     public static readonly EnumSetting<KeyModifier> HotKeyModifier =
-        SettingsNamespace.Enum("hotKeyModifier", KeyModifier.Ctrl | KeyModifier.Shift, TierScope.User);
+        SettingsNamespace.Enum("hotKeyModifier", KeyModifier.Ctrl | KeyModifier.Shift, TierScope.UserOnly);
 
     /// <summary>HotKey for listening for a second Word document.</summary>
-    public static readonly EnumSetting<Key> HotKeyKey = SettingsNamespace.Enum("hotKeyKey", Key.F12, TierScope.User);
+    public static readonly EnumSetting<Key> HotKeyKey = SettingsNamespace.Enum("hotKeyKey", Key.F12, TierScope.UserOnly);
 
     /// <summary>Is the hot key listening enable or not</summary>
-    public static readonly BooleanSetting HotKeyEnabled = SettingsNamespace.Bool("hotKeyEnabled", true, TierScope.User);
+    public static readonly BooleanSetting HotKeyEnabled = SettingsNamespace.Bool("hotKeyEnabled", true, TierScope.UserOnly);
 
     /// <summary>Describes the default viewer behaviour for document changes</summary>
     public static readonly EnumSetting<ViewerViewMode> DefaultViewerViewMode =
-        SettingsNamespace.Enum("DefaultViewerViewMode", ViewerViewMode.SideBySideView, TierScope.User);
+        SettingsNamespace.Enum("DefaultViewerViewMode", ViewerViewMode.SideBySideView, TierScope.UserOnly);
 
     /// <summary>Describes the default document changes type the comparevisualizer opens with.</summary>
     public static readonly EnumSetting<ViewerChangesType> DefaultViewerChangesType =
-        SettingsNamespace.Enum("DefaultViewerChangesTypeOption", ViewerChangesType.Change, TierScope.User);
+        SettingsNamespace.Enum("DefaultViewerChangesTypeOption", ViewerChangesType.Change, TierScope.UserOnly);
 
     /// <summary>Describes the default side panel visibility</summary>
     public static readonly EnumSetting<ChangeListVisibilityType> ChangeListVisibility =
-        SettingsNamespace.Enum("DefaultSidePanelVisibility", ChangeListVisibilityType.Shown, TierScope.User);
+        SettingsNamespace.Enum("DefaultSidePanelVisibility", ChangeListVisibilityType.Shown, TierScope.UserOnly);
 
     /// <summary>Describes what shortcuts to use for viewer navigation</summary>
     public static readonly EnumSetting<ViewerChangeNavigationShortcutsType> ViewerChangeNavigationShortcuts =
-        SettingsNamespace.Enum("ViewerChangeNavigationShortcuts", ViewerChangeNavigationShortcutsType.CtrlArrows, TierScope.User);
+        SettingsNamespace.Enum("ViewerChangeNavigationShortcuts", ViewerChangeNavigationShortcutsType.CtrlArrows, TierScope.UserOnly);
 
     /// <summary>User can configure so that they don't see font-size changes</summary>
     public static readonly StringSetting FontSizeChangeThreshold =
-        SettingsNamespace.LoadString("FontSizeChangeThreshold", "0", TierScope.User);
+        SettingsNamespace.LoadString("FontSizeChangeThreshold", "0", TierScope.UserOnly);
 
     /// <summary>The type of license check used</summary>
     public static readonly EnumSetting<ProductKeyOrigin> ActivationPolicyUsed =
-        SettingsNamespace.Enum("ActivationPolicyUsed", ProductKeyOrigin.Unknown, TierScope.User);
+        SettingsNamespace.Enum("ActivationPolicyUsed", ProductKeyOrigin.Unknown, TierScope.UserOnly);
 
     /// <summary>Controls whether the app will automatically fetch and apply updates</summary>
     [ManagedPolicy(
@@ -112,7 +112,7 @@ internal static class Settings
          ExplainTextKey = "Desktop_AutomaticUpdatesEnabled_Explain",
          SupportedOn = "SupportedOn_Desktop_2_8")]
     public static readonly BooleanSetting AutomaticUpdatesEnabled =
-        SettingsNamespace.Bool("AutomaticUpdatesEnabled", true, TierScope.Policy);
+        SettingsNamespace.Bool("AutomaticUpdatesEnabled", true, TierScope.Standard);
 
     /// <summary>
     /// Policy-tier setting under the DesktopLegal group, default false.
@@ -126,13 +126,13 @@ internal static class Settings
         ExplainTextKey = "Desktop_NeverShareObfuscatedDocuments_Explain",
         SupportedOn = "SupportedOn_Desktop_2_10")]
     public static readonly BooleanSetting NeverShareObfuscatedDocuments =
-        SettingsNamespace.Bool("NeverShareObfuscatedDocuments", false, TierScope.Policy);
+        SettingsNamespace.Bool("NeverShareObfuscatedDocuments", false, TierScope.Standard);
 
     /// <summary>The theme chosen by the user</summary>
-    public static readonly StringSetting Theme = SettingsNamespace.LoadString("Theme", "Blue", TierScope.User);
+    public static readonly StringSetting Theme = SettingsNamespace.LoadString("Theme", "Blue", TierScope.UserOnly);
 
     /// <summary>The theme chosen by the user for changes</summary>
-    public static readonly StringSetting ChangesTheme = SettingsNamespace.LoadString("ChangesTheme", "Blue", TierScope.User);
+    public static readonly StringSetting ChangesTheme = SettingsNamespace.LoadString("ChangesTheme", "Blue", TierScope.UserOnly);
 
     /// <summary>
     /// The EnumItemKeys order lists the multiple-instance item first, followed by the
@@ -170,11 +170,11 @@ internal static class Settings
 
     /// <summary>Whether CefSharp logging is enabled.</summary>
     public static readonly BooleanSetting CefSharpLoggingEnabled =
-        SettingsNamespace.Bool("cefSharpLoggingEnabled", false, TierScope.User);
+        SettingsNamespace.Bool("cefSharpLoggingEnabled", false, TierScope.UserOnly);
 
     /// <summary>If user has decided they don't want this, this setting will be true</summary>
     public static readonly BooleanSettingInstanceWithTelemetry UserRemovedDefaultContextMenu =
-        SettingsNamespace.Bool("UserRemovedDefaultContextMenu", false, TierScope.User);
+        SettingsNamespace.Bool("UserRemovedDefaultContextMenu", false, TierScope.UserOnly);
 
     /// <summary>
     /// Exports the values of every setting in the Compare namespace keyed by name.

@@ -2,6 +2,7 @@ using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.Updater;
 using Lornetec.Culture;
 using Lornetec.Licensing.Validation;
+using Lornetec.Velopack;
 
 namespace Lornetec.CompareTool.CustomControls;
 
@@ -29,7 +30,7 @@ public class WindowConfigurationProvider : IWindowConfigurationProvider
     {
         // Stable builds show only the base title; other channels append a readable channel name,
         // e.g. "Base - Beta".
-        if (VersionProvider.CurrentReleaseChannel == Velopack.ReleaseChannel.Stable)
+        if (VersionProvider.CurrentReleaseChannel == Velopack.ReleaseChannel.Win)
         {
             return BaseWindowTitle;
         }

@@ -98,7 +98,7 @@ public class DocumentPreparationService(
         // Only the comment display hint depends on the other file; every other context value comes
         // from the args or the desktop settings.
         var pdfCommentDisplayHint = IsCompatRoundtrip(a)
-            ? PdfCommentDisplayHint.ShowRoundTrip
+            ? PdfCommentDisplayHint.ShowInAnnotations
             : PdfCommentDisplayHint.Default;
 
         // A null password is passed on as an empty string.
@@ -121,7 +121,7 @@ public class DocumentPreparationService(
 
     /// <summary>
     ///  Legacy DOC compared against a DOCX: the PDF comment display hint is flipped to
-    ///  <see cref="PdfCommentDisplayHint.ShowRoundTrip"/>, unless the user explicitly opted
+    ///  <see cref="PdfCommentDisplayHint.ShowInAnnotations"/>, unless the user explicitly opted
     ///  to skip the DOCX → PDF roundtrip.
     /// </summary>
     internal static bool IsCompatRoundtrip(DocumentPreparationArgs args)

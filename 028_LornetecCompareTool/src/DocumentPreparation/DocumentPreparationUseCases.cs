@@ -5,6 +5,7 @@ using Lornetec.CompareTool.MvvmWizard;
 using Lornetec.Dms;
 using Lornetec.Dms.InputFile;
 using Lornetec.Utilities.NetStandard.Files;
+using LocalFile = Lornetec.Dms.LocalFile;
 
 namespace Lornetec.CompareTool.DocumentPreparation;
 

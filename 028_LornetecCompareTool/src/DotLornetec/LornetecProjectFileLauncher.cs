@@ -13,7 +13,6 @@ using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 using Lornetec.CompareTool.Profiles;
-using Lornetec.CompareTool.SettingsUi.FileCheck;
 using Lornetec.Dms;
 using Lornetec.Dms.InputFile;
 using Lornetec.Dms.Local;
@@ -23,7 +22,6 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.ExceptionHandling;
-using Lornetec.Utilities.NetStandard.MaybeMonad;
 using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 
 namespace Lornetec.CompareTool.DotLornetec

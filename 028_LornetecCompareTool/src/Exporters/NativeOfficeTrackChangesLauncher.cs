@@ -93,7 +93,7 @@ namespace Lornetec.CompareTool.Exporters
                         // not straight from the calling thread.
                         _dispatcherWrapper.Run(() =>
                         {
-                            _dialogService.Error(validationError, null);
+                            _dialogService.Error(validationError);
                         });
 
                         // This exits without throwing, so neither catch block runs. The user sees
@@ -135,7 +135,7 @@ namespace Lornetec.CompareTool.Exporters
                 {
                     // This uses a fixed message instead of ex.Message and warning level, unlike
                     // the general catch below. That catch must stay after this one.
-                    _dialogService.Error("An unknown error occured while starting MS Office.", null);
+                    _dialogService.Error("An unknown error occured while starting MS Office.");
                     Log.Warn(ex);
                     ExceptionsPubSub.Instance.RequestHandling(ex, LogLevel.Warning);
                 });
@@ -148,7 +148,7 @@ namespace Lornetec.CompareTool.Exporters
                 {
                     // ex.Message is shown to the user as it stands. The default-level
                     // RequestHandling call reports it as an application exception.
-                    _dialogService.Error("Failed to launch native Office track changes: " + ex.Message, null);
+                    _dialogService.Error("Failed to launch native Office track changes: " + ex.Message);
                     Log.Error("Failed to launch native Office track changes", ex);
                     ExceptionsPubSub.Instance.RequestHandling(ex);
                 });

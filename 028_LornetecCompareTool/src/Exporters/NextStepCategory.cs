@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ElraVan.WebHost;
-using Lornetec.Utilities.NetStandard.SystemExtensions;
 
 namespace Lornetec.CompareTool.Exporters
 {

@@ -3,14 +3,13 @@ using System.ComponentModel.DataAnnotations;
 using System.Reflection;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.CustomControls;
-using ElraVan.WebHost.FileManager;
+using Lornetec.FileManager;
 using Lornetec.WPF;
 using System.Globalization;
 using System.Windows.Forms;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.WebFrameManagement;
 using Lornetec.Culture;
-using Lornetec.Culture.NetFramework;
 using ElraVan.WebHost;
 using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetFramework.Windows;
@@ -62,7 +61,7 @@ namespace Lornetec.CompareTool.FileManager {
 
             // The command flips ShowDebugTools, so the web frame can toggle the developer tools
             // panel on and off.
-            webFrameHost = webFrameHostFactory.Create(EBundledApplicationName.FileManager, new SafeCommand(() => ShowDebugTools = !ShowDebugTools), true);
+            webFrameHost = webFrameHostFactory.Create(EBundledApplicationName.FileManager, new SafeCommand(_ => ShowDebugTools = !ShowDebugTools, _ => true), true);
             webFrameHost.SetMountConfig(this.fileManagerWindowContext.FileManagerConfig);
 
             fileManagerTransportHandler = new FileManagerTransportHandler(webFrameHost.Transport, sharePointFileManagerFileProvider);

@@ -14,13 +14,10 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
-using Lornetec.Dms.Imanage.Client;
 using Lornetec.CompareTool.Ipc;
-using Lornetec.CompareTool.Ipc.Messages;
 using Lornetec.CompareTool.CustomControls;
 using Lornetec.CompareTool.Imanage;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.Feature;
 
 namespace Lornetec.CompareTool.Imanage
 {
@@ -135,7 +132,7 @@ namespace Lornetec.CompareTool.Imanage
             throw new NotSupportedException($"{nameof(UploadFileVersionSilent)} is not used by CompareTool.");
         }
 
-        public ImanageResponse<(string Id, string Name)> PickFolder()
+        public ImanageResponse<(string libraryId, string folderId)> PickFolder()
         {
             throw new NotSupportedException($"{nameof(PickFolder)} is not used by CompareTool.");
         }
@@ -207,7 +204,7 @@ namespace Lornetec.CompareTool.Imanage
             return _service.GetContainerId(libId, documentNumber);
         }
 
-        public ImanageResponse<(ImanageFileDescriptor Descriptor, IImanageDocumentInfo Document)> LookupDocumentById(long docNumber, long? version)
+        public ImanageResponse<(ImanageFileDescriptor descriptor, IImanageDocumentInfo info)> LookupDocumentById(long docNumber, long? version)
         {
             if (!EnsureConnected())
                 return ImanageResponse.Failure<(ImanageFileDescriptor, IImanageDocumentInfo)>(

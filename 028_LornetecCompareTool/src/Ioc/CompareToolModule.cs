@@ -1,3 +1,4 @@
+extern alias activation;
 using System;
 using System.Collections.Generic;
 using Autofac;
@@ -79,8 +80,8 @@ using Lornetec.Dms.NetFramework;
 using Lornetec.Dms.SharePoint.Adapters;
 using Lornetec.Dms.Worldox;
 using Lornetec.Ioc;
-using Lornetec.Licensing.Activation.ProductKeys;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Licensing.Validation;
 using Lornetec.LocalStorage;
 using Lornetec.FileManager;
@@ -109,6 +110,8 @@ using Lornetec.Velopack;
 using Lornetec.WebFrame;
 using Lornetec.WebFrame.Abstractions;
 using Lornetec.WebFrame.PreWarm;
+using Lornetec.CompareTool.BackgroundWorker;
+using Lornetec.CompareTool.ComparisonPostProcessors.InteractivePostProcessors;
 
 namespace Lornetec.CompareTool.Ioc;
 
@@ -478,11 +481,15 @@ public class CompareToolModule : BaseIocModule
 #pragma warning restore IOC001
 
 		container.RegisterSingleton<JobOperationsService>();
+		// Server and clients (Bootstrapper, 040's controllers) share one pipe config, so the token the
+		// server sends first is the one the clients check.
+		container.Builder.RegisterInstance(NamedPipeServerConstants.Instance).As<INamedPipeConfig>();
 		container.RegisterSingleton<NamedPipeServer>();
 		container.RegisterSingleton<NamedPipeClient>();
 		container.RegisterSingleton<IIpcMessageHandler, IpcMessageRouter>();
 
 		container.RegisterSingleton<IpcServerManager>();
+		container.RegisterSingleton<ICompareEmailsService, CompareEmailsService>();
 		container.RegisterSingleton<SummaryPageGenerator>();
 		container.RegisterSingleton<ExportAdditionalPagesComposer>();
 		container.RegisterSingleton<ViewerFailureObserver>();

@@ -1,7 +1,7 @@
 using Lornetec.CompareTool.CompareSelector.DirectExportDialog;
 using Lornetec.CompareTool.ComparisonDisplay.SaveFileFromViewerDialog;
 using Lornetec.CompareTool.ComparisonPostProcessors;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 
 namespace Lornetec.CompareTool.Ioc
 {

@@ -1,3 +1,4 @@
+extern alias activation;
 using System;
 using System.Collections.Generic;
 using Autofac;
@@ -25,10 +26,10 @@ public class SettingsModule : BaseIocModule
 			c.Resolve<Lornetec.CompareTool.SettingsUi.SettingsState>()));
 
 		container.RegisterSingleton(c => new LicenseDependencies(
-			c.ResolveOptional<Lornetec.Licensing.Activation.Activator.ILicenseActivator>(),
+			c.ResolveOptional<activation::Lornetec.Licensing.Activation.Activator.ILicenseActivator>(),
 			c.ResolveOptional<Lornetec.Licensing.Validation.IOfflineLicenseValidator>(),
 			c.ResolveOptional<Func<Lornetec.CompareTool.Activation.LicensedFeatures>>(),
-			c.ResolveOptional<Lornetec.Licensing.Activation.Activator.ILicenseEvents>()));
+			c.ResolveOptional<activation::Lornetec.Licensing.Activation.Activator.ILicenseEvents>()));
 
 		container.RegisterSingleton(c => new RedlineDependencies(
 			c.ResolveOptional<Lornetec.CompareTool.Profiles.IRedlineProfilesService>(),

@@ -1,5 +1,5 @@
 using Lornetec.Licensing;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 
 namespace Lornetec.CompareTool.Licensing
 {

@@ -1,3 +1,4 @@
+extern alias activation;
 using System;
 using System.Linq;
 using System.Reactive;
@@ -24,7 +25,7 @@ namespace Lornetec.CompareTool.Licensing
         private readonly object activationChangedLock = new object();
         private bool _activated;
         private string productKey;
-        private Lornetec.Licensing.Activation _activation;
+        private activation::Lornetec.Licensing.Activation _activation;
         private EventHandler<ActivationDetailsEventArgs> _activateChanged;
 
         public event EventHandler<ActivationDetailsEventArgs> ActivateChanged
@@ -185,7 +186,7 @@ namespace Lornetec.CompareTool.Licensing
 
         public async Task SetActivation()
         {
-            Lornetec.Licensing.Activation persisted = licenseFileManager.GetPersistent();
+            activation::Lornetec.Licensing.Activation persisted = licenseFileManager.GetPersistent();
             if (persisted == null)
             {
                 Log.Debug("Persistent license not found.");
@@ -255,7 +256,7 @@ namespace Lornetec.CompareTool.Licensing
             ActivationChangedTrigger();
         }
 
-        private void SetActivationProperties(Lornetec.Licensing.Activation persisted, bool isActivated)
+        private void SetActivationProperties(activation::Lornetec.Licensing.Activation persisted, bool isActivated)
         {
             Activated = isActivated;
             ValidatedName = persisted.CustomerName;

@@ -1,5 +1,5 @@
 using Lornetec.CompareTool.ComparisonDisplay;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 
 namespace Lornetec.CompareTool.LogsViewer
 {

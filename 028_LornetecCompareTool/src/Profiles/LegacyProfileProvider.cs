@@ -5,7 +5,6 @@ using System.Linq;
 using Lornetec.CompareRunner;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.Settings;
-using Lornetec.CompareTool.Utils;
 using Lornetec.Json;
 using log4net;
 
@@ -38,11 +37,11 @@ namespace Lornetec.CompareTool.Profiles
         /// </summary>
         public static readonly StringSetting MarkupSettingsConfig = ProfileSettings
             .LoadString("MarkupSettingsConfiguration", "",
-                TierScope.Profile);
+                TierScope.UserOnly);
 
         private static readonly BooleanSetting CompareFootnotesAndEndnotes =
             ProfileSettings.Bool(nameof(CompareFootnotesAndEndnotes), DefaultProfile.CompareFootnotesAndEndnotes,
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         /// <summary>
         /// This one key drives both CompareHeaders and CompareFooters, so the two can never differ
@@ -51,15 +50,15 @@ namespace Lornetec.CompareTool.Profiles
         /// </summary>
         private static readonly BooleanSetting CompareHeadersFooters =
             ProfileSettings.Bool("CompareHeadersFooters", true,
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         private static readonly BooleanSetting CompareWatermarks = ProfileSettings
             .Bool(nameof(CompareWatermarks), DefaultProfile.CompareWatermarks,
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         private static readonly BooleanSetting CompareCoverPage = ProfileSettings
             .Bool(nameof(CompareCoverPage),DefaultProfile.CompareCoverPage,
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         /// <summary>
         /// The stored key is "RedlineMovesEnabled", not the field name. Changing it to nameof would
@@ -67,11 +66,11 @@ namespace Lornetec.CompareTool.Profiles
         /// </summary>
         private static readonly BooleanSetting MovesEnabled =
             ProfileSettings.Bool( "RedlineMovesEnabled", DefaultProfile.MovesEnabled,
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         private static readonly BooleanSetting StyleChangesEnabled = ProfileSettings
             .Bool("StyleChangesEnabled", DefaultProfile.StyleChangesEnabled,
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         /// <summary>
         /// Each of the four styling flags defaults to whether the stock profile's StyleChangeConfig
@@ -80,28 +79,28 @@ namespace Lornetec.CompareTool.Profiles
         private static readonly BooleanSetting StylingShowTextStyling =
             ProfileSettings.Bool("StylingShowTextStyling",
                 DefaultProfile.StyleChangeConfig.HasFlag(StyleChangeConfig.TextStyling),
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         private static readonly BooleanSetting StylingShowFontChanges =
             ProfileSettings.Bool("StylingShowFontChanges",
                 DefaultProfile.StyleChangeConfig.HasFlag(StyleChangeConfig.FontChanges),
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         private static readonly BooleanSetting StylingShowLayoutChanges =
             ProfileSettings.Bool("StylingShowLayoutChanges",
                 DefaultProfile.StyleChangeConfig.HasFlag(StyleChangeConfig.LayoutChanges),
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         private static readonly BooleanSetting StylingShowMiscellaneous =
             ProfileSettings.Bool("StylingShowMiscellaneous",
                 DefaultProfile.StyleChangeConfig.HasFlag(StyleChangeConfig.Miscellaneous),
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         private static readonly EnumSetting<RedlineDefaultAuthorOptions>
             RedlineDefaultAuthorOptionSetting = ProfileSettings.Enum<RedlineDefaultAuthorOptions>(
                 $"{nameof(RedlineDefaultAuthorOptionSetting)}",
                 DefaultProfile.DefaultAuthorOption,
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         /// <summary>
         /// The spreadsheet settings below are stored only at profile scope, unlike the
@@ -111,31 +110,31 @@ namespace Lornetec.CompareTool.Profiles
         public static readonly EnumSetting<ExcelRedlineCompareType> ExcelRedlineCompareType = ProfileSettings.Enum<ExcelRedlineCompareType>(
             $"{nameof(ExcelRedlineCompareType)}",
             Docx.Common.Settings.ExcelRedlineCompareType.Original, 
-            TierScope.Profile); 
+            TierScope.UserOnly); 
 
         public static readonly BooleanSetting ExcelRedlineDetectRowEdits = ProfileSettings.Bool(
             $"{nameof(ExcelRedlineDetectRowEdits)}",
             true, 
-            TierScope.Profile);
+            TierScope.UserOnly);
         
         public static readonly BooleanSetting ExcelRedlineDetectColumnEdits = ProfileSettings.Bool(
             $"{nameof(ExcelRedlineDetectColumnEdits)}",
             true, 
-            TierScope.Profile); 
+            TierScope.UserOnly); 
         
         public static readonly BooleanSetting IsExcelRedlineGreyscaleEnabled = ProfileSettings.Bool(
             $"{nameof(IsExcelRedlineGreyscaleEnabled)}",
             true, 
-            TierScope.Profile);
+            TierScope.UserOnly);
 
         public static readonly BooleanSetting IsExcelShowFormulaNotesEnabled = ProfileSettings.Bool(
             $"{nameof(IsExcelShowFormulaNotesEnabled)}",
             true, 
-            TierScope.Profile);
+            TierScope.UserOnly);
 
         public static readonly BooleanSetting IsExcelMaximumChangesPerSheetEnabled = ProfileSettings.Bool($"{nameof(IsExcelMaximumChangesPerSheetEnabled)}",
             true,
-            TierScope.Profile);
+            TierScope.UserOnly);
         
         /// <summary>
         /// Only read when IsExcelMaximumChangesPerSheetEnabled is also carried over; both values
@@ -143,27 +142,27 @@ namespace Lornetec.CompareTool.Profiles
         /// </summary>
         public static readonly IntegerSetting ExcelMaximumChangesPerSheet = ProfileSettings.LoadInt($"{nameof(ExcelMaximumChangesPerSheet)}",
             100000,
-            TierScope.Profile);
+            TierScope.UserOnly);
 
         private static readonly StringSetting RedlineDefaultAuthorCustomOptionValueSetting =
             ProfileSettings.LoadString($"{nameof(RedlineDefaultAuthorCustomOptionValueSetting)}",
-                DefaultProfile.DefaultAuthorCustomOptionValue, TierScope.Execution | TierScope.Profile);
+                DefaultProfile.DefaultAuthorCustomOptionValue, TierScope.Standard);
 
         private static readonly BooleanSetting RedlineDefaultAuthorLauncherDropdownVisibleSetting =
             ProfileSettings.Bool($"{nameof(RedlineDefaultAuthorLauncherDropdownVisibleSetting)}",
                 DefaultProfile.DefaultAuthorLauncherDropdownVisible,
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         private static readonly EnumSetting<ComparisonResolution> SelectedSmallChangesLevelSetting = ProfileSettings.Enum<ComparisonResolution>(
             nameof(SelectedSmallChangesLevelSetting),
             DefaultProfile.ComparisonResolution,
-            TierScope.Execution | TierScope.Profile);
+            TierScope.Standard);
 
         private static readonly EnumSetting<RedlineTrackChangesBehaviour> RedlineTrackChangesBehaviour =
             ProfileSettings.Enum<RedlineTrackChangesBehaviour>
             (nameof(RedlineTrackChangesBehaviour),
                 DefaultProfile.DefaultTrackChangesBehaviour,
-                TierScope.Execution | TierScope.Profile);
+                TierScope.Standard);
 
         /// <summary>
         /// Rebuilds the flags value from four separate booleans. Example: text styling and layout
@@ -299,7 +298,7 @@ namespace Lornetec.CompareTool.Profiles
         {
             // Any strikethrough style other than zero maps to a single strikethrough decoration,
             // whatever its kind.
-            return style.Strikethrough != 0 ? CellTextDecoration.Strikethrough : CellTextDecoration.None;
+            return style.Strikethrough != 0 ? CellTextDecoration.StrikeThrough : CellTextDecoration.None;
         }
     }
 }

@@ -38,22 +38,22 @@ public class RedlineProfileRepository
         // Slots are numbered 1 to 9, giving keys AdminRedlineProfile1 through
         // AdminRedlineProfile9. Team names use the same numbers with a "Team" suffix.
         AdminProfiles = Enumerable.Range(1, 9)
-            .Select(i => SettingsNamespace.LoadString($"AdminRedlineProfile{i}", "", TierScope.CurrentMachine));
+            .Select(i => SettingsNamespace.LoadString($"AdminRedlineProfile{i}", "", TierScope.AdminManaged));
 
         // This sequence must stay the same length and order as AdminProfiles, because the two are
         // zipped by position. A mismatch would pair profiles with the wrong teams or drop slots.
         AdminProfilesTeamNames = Enumerable.Range(1, 9)
             .Select(i => SettingsNamespace.LoadString($"AdminRedlineProfile{i}Team", "",
-                TierScope.CurrentMachine));
+                TierScope.AdminManaged));
 
-        BaseProfile = SettingsNamespace.LoadString("BaseRedlineProfile", "", TierScope.CurrentMachine);
+        BaseProfile = SettingsNamespace.LoadString("BaseRedlineProfile", "", TierScope.AdminManaged);
         // The legacy and V3 user lists sit under separate keys. Reads prefer V3, and saves write
         // only V3, so the legacy value is never overwritten here.
-        LegacyProfiles = SettingsNamespace.LoadString("RedlineProfiles", "", TierScope.CurrentUser);
-        ProfilesV3 = SettingsNamespace.LoadString("RedlineProfilesV3", "", TierScope.CurrentUser);
-        DefaultProfileNameSetting = SettingsNamespace.LoadString("DefaultProfileName", "Basic", TierScope.UserOrMachine);
-        UserTeamName = SettingsNamespace.LoadString("UserTeamName", string.Empty, TierScope.UserOrMachine);
-        AdminBaseProfilesOnly = SettingsNamespace.Bool("AdminBaseProfilesOnly", false, TierScope.UserOrMachine);
+        LegacyProfiles = SettingsNamespace.LoadString("RedlineProfiles", "", TierScope.UserOnly);
+        ProfilesV3 = SettingsNamespace.LoadString("RedlineProfilesV3", "", TierScope.UserOnly);
+        DefaultProfileNameSetting = SettingsNamespace.LoadString("DefaultProfileName", "Basic", TierScope.Standard);
+        UserTeamName = SettingsNamespace.LoadString("UserTeamName", string.Empty, TierScope.Standard);
+        AdminBaseProfilesOnly = SettingsNamespace.Bool("AdminBaseProfilesOnly", false, TierScope.Standard);
     }
 
     internal static string CurrentDefaultProfileName => DefaultProfileNameSetting.Value;

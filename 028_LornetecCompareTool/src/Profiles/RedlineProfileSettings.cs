@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Lornetec.CompareRunner;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.Configuration.Interface;
 using Lornetec.Docx.Common.Settings;
 using Newtonsoft.Json;
 
@@ -72,6 +71,10 @@ public record RedlineProfileSettings
     public bool IgnoreRunnersInChangedPagesOnly { get; set; } = true;
     public bool DeduplicateHeaderFooterChanges { get; set; } = true;
     public bool ShowChangesReport { get; set; }
+    public bool ThreePaneShowComments { get; set; }
+    public SummaryPagePosition DefaultSummaryPagePosition { get; set; }
+    public ViewerViewMode DefaultViewMode { get; set; }
+    public string? FilenameOutputFormat { get; set; }
 
     [Obsolete("Lifted to FeatureConfigurationRegistry.StripPdfLineNumbersGlobal. Read/write the global FCR entry instead.")]
     public bool StripPdfLineNumbers { get; set; } = true;
@@ -182,7 +185,7 @@ public record RedlineProfileSettings
             DefaultAuthorOption = DefaultAuthorOption,
             DefaultAuthorCustomOptionValue = DefaultAuthorCustomOptionValue,
             DefaultSummaryPagePosition = FeatureConfigurationRegistry.SummaryPagePosition.Value,
-            DefaultViewMode = Settings.DefaultViewerViewMode.Value,
+            DefaultViewMode = Configuration.Settings.DefaultViewerViewMode.Value,
             DefaultTrackChangesBehaviour = DefaultTrackChangesBehaviour,
             MovesEnabled = MovesEnabled,
             DetectMovesIntoLargerEdits = DetectMovesIntoLargerEdits,

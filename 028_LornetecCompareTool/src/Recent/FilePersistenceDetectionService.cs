@@ -1,3 +1,4 @@
+using System.IO;
 using Lornetec.Dms;
 using log4net;
 

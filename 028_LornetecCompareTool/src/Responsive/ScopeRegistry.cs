@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
+using static Lornetec.CompareTool.Responsive.Responsive;
 
 namespace Lornetec.CompareTool.Responsive;
 

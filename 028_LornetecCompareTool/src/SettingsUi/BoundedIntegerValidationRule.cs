@@ -21,13 +21,13 @@ namespace Lornetec.CompareTool.SettingsUi
             // Text outside the int range fails here as "not an integer" and never reaches the
             // range check.
             if (!int.TryParse(str, out int result))
-                return new ValidationResult(false, Messages.Validation_NotInteger);
+                return new ValidationResult(false, Lornetec.Culture.Messages.Validation_NotInteger);
 
             // Both bounds are inclusive; for example, with Min 1 and Max 10 both 1 and 10 pass and
             // 11 fails.
             if (result < Min || result > Max)
                 return new ValidationResult(false,
-                    string.Format(CultureInfo.CurrentCulture, Messages.Validation_NumberInRange_Format, Min, Max));
+                    string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Messages.Validation_NumberInRange_Format, Min, Max));
 
             return ValidationResult.ValidResult;
         }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Utilities.NetStandard.Strings;
 
 namespace Lornetec.CompareTool.SettingsUi
 {

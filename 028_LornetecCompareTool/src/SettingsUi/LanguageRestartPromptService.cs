@@ -35,8 +35,8 @@ namespace Lornetec.CompareTool.SettingsUi
             {
                 // The app restarts only on an explicit yes. A no or a closed dialog (null) keeps
                 // the app running, and the language applies on the next start.
-                if (_dialogService.AskYesNoQuestion(Messages.Language_ApplyOnNextStart_Message, null,
-                        Messages.Language_ApplyOnNextStart_RestartNow, Messages.Language_ApplyOnNextStart_StayInApp) == true)
+                if (_dialogService.AskYesNoQuestion(Lornetec.Culture.Messages.Language_ApplyOnNextStart_Message, null,
+                        Lornetec.Culture.Messages.Language_ApplyOnNextStart_RestartNow, Lornetec.Culture.Messages.Language_ApplyOnNextStart_StayInApp) == true)
                 {
                     ApplicationRestarter.Restart();
                 }

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Lornetec.Dms;
+using ExportInitialDirectoryPolicy = Lornetec.Dms.ExportInitialDirectoryPolicy;
 using Lornetec.ExceptionHandling;
 using Lornetec.CompareTool.Activation;
 using Lornetec.CompareTool.Configuration;
@@ -33,6 +34,7 @@ using System.Reflection;
 using System.Windows.Input;
 using System.Globalization;
 using System.Threading.Tasks;
+using Lornetec.Velopack;
 
 #nullable enable
 
@@ -114,7 +116,7 @@ namespace Lornetec.CompareTool.SettingsUi
 
             ProductName = FileVersionInfo.GetVersionInfo(typeof(App).Assembly.Location).ProductName!;
 
-            DeactivateCommand = new SafeCommand(DeactivateAndRestart);
+            DeactivateCommand = new SafeCommand(_ => DeactivateAndRestart(), _ => true);
             // Task.Run moves the network check off the UI thread; the discarded task means errors
             // must be handled inside CheckForUpdate itself. CanExecute is re-evaluated only when
             // NotifyCanExecuteChanged is raised, which the update-state handlers and
@@ -125,28 +127,28 @@ namespace Lornetec.CompareTool.SettingsUi
                 () => !_isCheckingForUpdate && !IsUpdateInProgress
                 );
 
-            ShowDebugToolsCommand = new SafeCommand(ShowDebugToolsTab);
+            ShowDebugToolsCommand = new SafeCommand(_ => ShowDebugToolsTab(), _ => true);
             // The guard mirrors the setter's own equality check; reselecting the current tab
             // causes no notification.
-            GeneralSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.General) SelectedTab = Tabs.General; });
-            QuickCompareSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.QuickCompare) SelectedTab = Tabs.QuickCompare; });
-            PreferencesSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.Preferences) SelectedTab = Tabs.Preferences; });
-            MarkupSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.Markup) SelectedTab = Tabs.Markup; });
-            AddInsSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.AddIns) SelectedTab = Tabs.AddIns; });
-            DmsSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.Dms) SelectedTab = Tabs.Dms; });
-            TroubleshootingSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.Troubleshooting) SelectedTab = Tabs.Troubleshooting; });
-            ExperimentalSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.Experimental) SelectedTab = Tabs.Experimental; });
-            LicensingSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.Licensing) SelectedTab = Tabs.Licensing; });
-            PreviewSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.Preview) SelectedTab = Tabs.Preview; });
-            ViewerSelectedCmd = new SafeCommand(() => { if (SelectedTab != Tabs.Viewer) SelectedTab = Tabs.Viewer; });
-            ShowPreviewCommand = new SafeCommand(() => { IsPreviewTabVisible = true; });
+            GeneralSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.General) SelectedTab = Tabs.General; }, _ => true);
+            QuickCompareSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.QuickCompare) SelectedTab = Tabs.QuickCompare; }, _ => true);
+            PreferencesSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.Preferences) SelectedTab = Tabs.Preferences; }, _ => true);
+            MarkupSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.Markup) SelectedTab = Tabs.Markup; }, _ => true);
+            AddInsSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.AddIns) SelectedTab = Tabs.AddIns; }, _ => true);
+            DmsSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.Dms) SelectedTab = Tabs.Dms; }, _ => true);
+            TroubleshootingSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.Troubleshooting) SelectedTab = Tabs.Troubleshooting; }, _ => true);
+            ExperimentalSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.Experimental) SelectedTab = Tabs.Experimental; }, _ => true);
+            LicensingSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.Licensing) SelectedTab = Tabs.Licensing; }, _ => true);
+            PreviewSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.Preview) SelectedTab = Tabs.Preview; }, _ => true);
+            ViewerSelectedCmd = new SafeCommand(_ => { if (SelectedTab != Tabs.Viewer) SelectedTab = Tabs.Viewer; }, _ => true);
+            ShowPreviewCommand = new SafeCommand(_ => { IsPreviewTabVisible = true; }, _ => true);
 
             RedlineSettingsVisible = _desktopSettingsProvider.RedlineSettingsVisible;
 
             // These are static events, so they hold this instance alive until Dispose unsubscribes
             // them.
-            UpdaterState.UpdateStateChanged += UpdaterState_UpdateStateChanged;
-            UpdaterState.UpdateFinished += UpdaterState_UpdateFinished;
+            Updater.UpdaterState.UpdateStateChanged += UpdaterState_UpdateStateChanged;
+            Updater.UpdaterState.UpdateFinished += UpdaterState_UpdateFinished;
 
             // Fetch WebSettingsViewModel from the factory instance
             WebSettingsViewModel = factory.GetOrCreateWebSettingsViewModel((SafeCommand)ShowDebugToolsCommand);
@@ -291,7 +293,7 @@ namespace Lornetec.CompareTool.SettingsUi
         /// </summary>
         public bool IsUpdateButtonVisible => !string.IsNullOrEmpty(ConfigurationManager.AppSettings["VelopackUpdateBucket"] ?? string.Empty);
 
-        public bool IsUpdateInProgress => UpdaterState.IsUpdateInProgress;
+        public bool IsUpdateInProgress => Updater.UpdaterState.IsUpdateInProgress;
 
         public string ProductName { get; }
 
@@ -308,7 +310,7 @@ namespace Lornetec.CompareTool.SettingsUi
                 var releaseChannel = VersionProvider.CurrentReleaseChannel;
                 return releaseChannel switch
                 {
-                    Velopack.ReleaseChannel.Stable => string.Empty,
+                    Velopack.ReleaseChannel.Win => string.Empty,
                     _ => UpdaterHelper.UserFriendlyNameDictionary[releaseChannel]
                 };
             }
@@ -326,18 +328,18 @@ namespace Lornetec.CompareTool.SettingsUi
             get
             {
                 if (IsUpdateInProgress)
-                    return Settings.CheckForUpdateText_Updating;
+                    return Lornetec.Culture.Settings.CheckForUpdateText_Updating;
 
                 if (AppAwaitsRestart)
                     return "Switch to " + (VersionProvider.AvailableVersion?.ToNormalizedString() ?? "new version");
 
                 return _isCheckingForUpdate
-                    ? Settings.CheckForUpdateText_Checking
-                    :  Settings.CheckForUpdateText_Default;
+                    ? Lornetec.Culture.Settings.CheckForUpdateText_Checking
+                    :  Lornetec.Culture.Settings.CheckForUpdateText_Default;
             }
         }
 
-        public bool AppAwaitsRestart => UpdaterState.HasStagedUpdate;
+        public bool AppAwaitsRestart => Updater.UpdaterState.HasStagedUpdate;
 
         private async Task CheckForUpdate()
         {
@@ -350,7 +352,7 @@ namespace Lornetec.CompareTool.SettingsUi
 
                 if (IsUpdateInProgress)
                 {
-                    _dialogService.Info(Messages.Update_InProgress, GetType());
+                    _dialogService.Info(Lornetec.Culture.Messages.Update_InProgress, GetType());
                     return;
                 }
 
@@ -367,7 +369,7 @@ namespace Lornetec.CompareTool.SettingsUi
                     }
                     catch (Exception restartException)
                     {
-                        var errorMsg = Messages.Update_FailedToRestart;
+                        var errorMsg = Lornetec.Culture.Messages.Update_FailedToRestart;
                         log.Error(errorMsg, restartException);
                         _dialogService.Error(errorMsg, GetType());
                     }
@@ -405,14 +407,14 @@ namespace Lornetec.CompareTool.SettingsUi
                         _dispatcher.Run(() =>
                         {
                             OnPropertyChanged(nameof(CheckForUpdateText));
-                            _dialogService.Info(Messages.Update_NotNeeded, GetType());
+                            _dialogService.Info(Lornetec.Culture.Messages.Update_NotNeeded, GetType());
                         });
                     }
                 }
                 catch (Exception ex)
                 {
                     log.Error("Failed to check for updates.", ex);
-                    var errorMsg = string.Format(CultureInfo.CurrentCulture, Messages.Update_Check_Error_Format, ex,
+                    var errorMsg = string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Messages.Update_Check_Error_Format, ex,
                         "{{CONTACT_PLACEHORDER}}");
                     _dialogService.Error(errorMsg, GetType());
                 }
@@ -438,13 +440,13 @@ namespace Lornetec.CompareTool.SettingsUi
         private void DisplayUpdateChoiceDialog(SemanticVersion currentVersion, SemanticVersion newAvailableVersion,
             VelopackUpdater velopackUpdater)
         {
-            var question = string.Format(CultureInfo.CurrentCulture, Messages.Update_Question_Format,
+            var question = string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Messages.Update_Question_Format,
                 newAvailableVersion, currentVersion);
             var result = _dialogService.AskYesNoQuestion(
                 question,
                 GetType(),
-                Messages.Update_Action_UpdateNow,
-                Messages.Update_Action_UpdateLater);
+                Lornetec.Culture.Messages.Update_Action_UpdateNow,
+                Lornetec.Culture.Messages.Update_Action_UpdateLater);
             if (result == true)
             {
                 log.Info("Setup update flag.");
@@ -461,7 +463,7 @@ namespace Lornetec.CompareTool.SettingsUi
         {
             try
             {
-                var result = _dialogService.AskYesNoQuestion(Messages.Confirm_DeactivateDesktop, GetType());
+                var result = _dialogService.AskYesNoQuestion(Lornetec.Culture.Messages.Confirm_DeactivateDesktop, GetType());
                 if (result == true)
                 {
                     SafetyUtils.StartThreadWithExceptionCatching(DeactivateAndShowLicensingForm);
@@ -496,10 +498,10 @@ namespace Lornetec.CompareTool.SettingsUi
 
         public DropDownOptions<ExportInitialDirectoryPolicy> ExportPolicyOptions { get; } = new()
         {
-            (ExportInitialDirectoryPolicy.Automatic, Settings.General_ExportPolicy_OlderFilePath),
-            (ExportInitialDirectoryPolicy.NewestFile, Settings.General_ExportPolicy_NewerFilePath),
-            (ExportInitialDirectoryPolicy.ComputerDocuments, Settings.General_ExportPolicy_DefaultMyDocuments),
-            (ExportInitialDirectoryPolicy.ReuseLastUsed, Settings.General_ExportPolicy_PreviousLocation),
+            (ExportInitialDirectoryPolicy.Older, Lornetec.Culture.Settings.General_ExportPolicy_OlderFilePath),
+            (ExportInitialDirectoryPolicy.Newer, Lornetec.Culture.Settings.General_ExportPolicy_NewerFilePath),
+            (ExportInitialDirectoryPolicy.None, Lornetec.Culture.Settings.General_ExportPolicy_DefaultMyDocuments),
+            (ExportInitialDirectoryPolicy.PreviousLocation, Lornetec.Culture.Settings.General_ExportPolicy_PreviousLocation),
         };
 
         /// <summary>
@@ -648,8 +650,8 @@ namespace Lornetec.CompareTool.SettingsUi
             if (disposing)
             {
                 log.Info("Disposing SettingsWindowViewModel");
-                UpdaterState.UpdateStateChanged -= UpdaterState_UpdateStateChanged;
-                UpdaterState.UpdateFinished -= UpdaterState_UpdateFinished;
+                Updater.UpdaterState.UpdateStateChanged -= UpdaterState_UpdateStateChanged;
+                Updater.UpdaterState.UpdateFinished -= UpdaterState_UpdateFinished;
 
                 WebSettingsViewModel = null;
                 log.Info("SettingsWindowViewModel disposed");

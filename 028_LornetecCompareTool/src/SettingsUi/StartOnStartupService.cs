@@ -21,7 +21,7 @@ namespace Lornetec.CompareTool.SettingsUi
             {
                 WindowsStartOnStartupOptions startOnStartup = Configuration.Settings.StartOnStartupOption.Value;
                 string appFilePath = GetExecutablePath();
-                WindowsUtils.RegisterStartupApp(startOnStartup != WindowsStartOnStartupOptions.DoNotStart, appFilePath);
+                WindowsUtils.RegisterStartupApp(startOnStartup != WindowsStartOnStartupOptions.NotStart, appFilePath);
             }
             catch (Exception e)
             {

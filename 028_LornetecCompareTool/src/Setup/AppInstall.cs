@@ -1,3 +1,4 @@
+using System.IO;
 using log4net;
 using Microsoft.Win32;
 using Lornetec.Utilities.NetFramework.Extensions;

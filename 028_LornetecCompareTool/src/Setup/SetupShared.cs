@@ -16,7 +16,7 @@ internal static class SetupShared
     /// Machine maps to HKLM and User to HKCU; any other enum value, such as a cast integer, throws
     /// rather than falling back to a root.
     /// </summary>
-    internal static RegistryKey GetRootRegistryKey(InstallScope scope)
+    internal static RegistryKey GetRootRegistryKey(this InstallScope scope)
     {
         return scope switch
         {

@@ -18,8 +18,8 @@ public interface IShellLocator
 	IShellWindow? FindShellWindow( MainWindowViewModel vm );
 
 	/// <returns>The active shell paired with its view model, or null when there is none.</returns>
-	(IShellWindow, MainWindowViewModel)? GetActiveShell();
+	(IShellWindow Shell, MainWindowViewModel ViewModel)? GetActiveShell();
 
 	/// <returns>The active or last active shell paired with its view model, or null when no shell exists.</returns>
-	(IShellWindow, MainWindowViewModel)? GetActiveOrLastActiveShell();
+	(IShellWindow Shell, MainWindowViewModel ViewModel)? GetActiveOrLastActiveShell();
 }

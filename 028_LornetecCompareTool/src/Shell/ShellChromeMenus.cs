@@ -49,7 +49,7 @@ namespace Lornetec.CompareTool.Shell
             TabsControl tabs,
             MainWindowViewModel viewModel,
             IShellRecentlyClosedTabs recentlyClosed,
-            Styles windowStyles,
+            Avalonia.Styling.Styles windowStyles,
             ShellWindowActions window)
         {
             this.tabs = tabs;
@@ -284,7 +284,7 @@ namespace Lornetec.CompareTool.Shell
 
         // Gives each menu's presenter an automation name, keyed on the presenter class the menu
         // adds.
-        private static void EnsureAutomationStyles(Styles styles)
+        private static void EnsureAutomationStyles(Avalonia.Styling.Styles styles)
         {
             (string FlyoutClass, string AutomationName)[] menus =
             [

@@ -46,7 +46,7 @@ internal static class ShellTheme
     private static IBrush PressedBackground => TintedDark;
 
     /// <summary>Wires the shared height and hover styles for the shell's icon buttons.</summary>
-    public static void Apply(Styles styles)
+    public static void Apply(Avalonia.Styling.Styles styles)
     {
         ArgumentNullException.ThrowIfNull(styles);
 
@@ -126,7 +126,7 @@ internal static class ShellTheme
         resources["TabMenuButtonPressedBrush"] = TintedDark;
     }
 
-    private static void AddButtonStyle(Styles styles, string kind, string? state, IBrush background,
+    private static void AddButtonStyle(Avalonia.Styling.Styles styles, string kind, string? state, IBrush background,
         IBrush foreground, double cornerRadius = 6.0, IBrush? borderBrush = null)
     {
         // Brushes go on the template's ContentPresenter because it paints the visible background;

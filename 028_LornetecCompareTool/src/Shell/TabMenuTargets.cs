@@ -21,6 +21,12 @@ public enum TabMenuTarget
 
     /// <summary>The right click was inside an already open menu.</summary>
     AllTabsPopup,
+
+    /// <summary>Empty space of the tab strip, which keeps the tab library's own menu.</summary>
+    TabStripBackground,
+
+    /// <summary>A button of the tab strip, which keeps the tab library's own menu.</summary>
+    TabStripButton,
 }
 
 /// <summary>

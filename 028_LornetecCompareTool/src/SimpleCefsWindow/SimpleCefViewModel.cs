@@ -16,12 +16,12 @@ public class SimpleCefViewModel : LornetecViewModelBase
     /// <summary>
     /// Accept command
     /// </summary>
-    public SafeCommand AcceptCommand => new SafeCommand(AcceptCommandExecute);
+    public SafeCommand AcceptCommand => new SafeCommand(_ => AcceptCommandExecute(), _ => true);
 
     /// <summary>
     /// Cancel command
     /// </summary>
-    public SafeCommand CancelCommand => new SafeCommand(Close);
+    public SafeCommand CancelCommand => new SafeCommand(_ => Close(), _ => true);
 
     /// <summary>
     /// Flag setting whether the user accepted (True) or cancelled (False)

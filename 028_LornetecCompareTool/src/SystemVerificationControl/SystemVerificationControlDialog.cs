@@ -1,6 +1,5 @@
 using System;
 using Lornetec.CompareTool.CustomControls;
-using Lornetec.CompareTool.SystemVerificationControl.View;
 using Lornetec.Utilities.NetFramework.Windows;
 
 namespace Lornetec.CompareTool.SystemVerificationControl;

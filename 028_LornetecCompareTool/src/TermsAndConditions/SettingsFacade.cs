@@ -7,5 +7,5 @@ internal class SettingsFacade : ISettingsFacade
     /// <summary>
     /// Reads the persisted setting on every access, so changes elsewhere are seen at once.
     /// </summary>
-    public bool WasTcAccepted => Settings.WereTermsAndConditionsAccepted.Value;
+    public bool WasTcAccepted => Configuration.Settings.WereTermsAndConditionsAccepted.Value;
 }

@@ -24,7 +24,7 @@ public class TermsAndConditionsViewModel : LornetecViewModelBase
     {
         _dialogService = dialogService;
         AcceptButtonEnabled = false;
-        DeclineCommand = new SafeCommand(Decline);
+        DeclineCommand = new SafeCommand(_ => Decline(), _ => true);
     }
 
     public EventHandler? CloseWindowEventHandler;
@@ -47,7 +47,7 @@ public class TermsAndConditionsViewModel : LornetecViewModelBase
     /// <summary>
     /// A new command object is created on every read of this property.
     /// </summary>
-    public SafeCommand AcceptCommand => new(Accept);
+    public SafeCommand AcceptCommand => new(_ => Accept(), _ => true);
     public ICommand DeclineCommand { get; }
         
     private void Close()
@@ -69,7 +69,7 @@ public class TermsAndConditionsViewModel : LornetecViewModelBase
     {
         // The setting is written before the flag, so the persisted acceptance exists by the time
         // the service checks IsAccepted.
-        Settings.WereTermsAndConditionsAccepted.Value = true;
+        Configuration.Settings.WereTermsAndConditionsAccepted.Value = true;
         _isAccepted = true;
         Close();
     }

@@ -139,10 +139,10 @@ namespace Lornetec.CompareTool.Updater
         /// <summary>
         /// Do nothing command - used for Escape key disabling
         /// </summary>
-        public ICommand DoNothingCommand => new SafeCommand(() =>
+        public ICommand DoNothingCommand => new SafeCommand(_ =>
         {
             Log.Debug("The user tried to close the update window.");
-        });
+        }, _ => true);
 
         public void Dispose()
         {

@@ -10,7 +10,7 @@ namespace Lornetec.CompareTool.Updater;
 public static class UpdaterHelper
 {
     /// <summary>
-    /// E.g.: { ReleaseChannel.Stable, "Production" }, { ReleaseChannel.Beta, "Beta" }
+    /// E.g.: { ReleaseChannel.Win, "Production" }, { ReleaseChannel.Beta, "Beta" }
     /// </summary>
     public static IReadOnlyDictionary<ReleaseChannel, string> UserFriendlyNameDictionary => ChannelHelper.FriendlyNames;
 

@@ -5,7 +5,7 @@ using Velopack.Locators;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.CommandLineOptions;
 using Lornetec.CompareTool.Setup;
-using Lornetec.CompareTool.Setup.SetupShared;
+using static Lornetec.CompareTool.Setup.SetupShared;
 using Lornetec.Velopack;
 
 namespace Lornetec.CompareTool.Updater;

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using Lornetec.CompareTool.BackgroundWorker.FileProcessing;
 using Lornetec.CompareTool.BackgroundWorker.Models;
-using Lornetec.CompareTool.MvvmWizard;
 using Lornetec.CompareTool.SettingsUi;
 using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Files;
+using QuickCompareSettings = Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 
 namespace Lornetec.CompareTool.BackgroundWorker.Core;
 

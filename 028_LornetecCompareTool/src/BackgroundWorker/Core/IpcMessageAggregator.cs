@@ -3,6 +3,7 @@ using System.Reactive.Subjects;
 using Lornetec.ExceptionHandling;
 using Lornetec.CompareTool.SettingsUi;
 using Lornetec.Utilities.NetStandard.Collections;
+using QuickCompareSettings = Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 
 namespace Lornetec.CompareTool.BackgroundWorker.Core;
 

@@ -174,8 +174,8 @@ internal static class IpcMessageParser
             "clear-fragment-annotations" => new IpcMessage.HtmlClearFragmentAnnotations(
                 Redline: GetString(queryData, "Redline")),
             "obfuscate-emails" => new IpcMessage.HtmlObfuscateEmails(
-                OriginalHtml: GetNonNullString(queryData, "OriginalHtml"),
-                ModifiedHtml: GetNonNullString(queryData, "ModifiedHtml")),
+                Original: GetNonNullString(queryData, "OriginalHtml"),
+                Modified: GetNonNullString(queryData, "ModifiedHtml")),
             "copy" => new IpcMessage.HtmlCopyToClipboard(
                 HeadContent: GetString(queryData, "HeadContent"),
                 BodyContent: GetString(queryData, "BodyContent")),

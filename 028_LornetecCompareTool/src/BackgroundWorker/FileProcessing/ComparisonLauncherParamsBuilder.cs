@@ -1,3 +1,4 @@
+using System.IO;
 using System.Diagnostics.CodeAnalysis;
 using Lornetec.CompareRunner;
 using Lornetec.CompareTool.BackgroundWorker.Models;
@@ -170,14 +171,14 @@ namespace Lornetec.CompareTool.BackgroundWorker.FileProcessing
             // Zero or one path cannot be paired, so they are passed on without ordering.
             if (paths.Count < 2)
             {
-                return new ManyFileLauncherParams(paths.AsImmutableList());
+                return new ManyFileLauncherParams(paths.AsImmutableList(), null);
             }
 
             // A new heuristic per call, because it keeps state between the paths it is given.
             var heuristic = new FileNameToParamHeuristic();
             var (lastOld, lastNew) = heuristic.UseFileNameHeuristic(paths.ToArray());
 
-            return new ManyFileLauncherParams(new[] { lastOld, lastNew });
+            return new ManyFileLauncherParams(new[] { lastOld, lastNew }.AsImmutableList(), null);
         }
 
         private static string FilePathFromParam(string param)

@@ -227,7 +227,7 @@ public static class DmsUtils
     /// Returns <see langword="null"/> when the descriptor is unavailable
     /// (e.g., the path is unresolvable).
     /// </summary>
-    internal static (string documentId, string version, string originalFileName, string displayFileName)? ParseUnresolvedImanage(string dmsType, string normalizedPath)
+    internal static (string DocumentId, string Version, string OriginalFileName, string DisplayFileName)? ParseUnresolvedImanage(string dmsType, string normalizedPath)
     {
         if (dmsType?.Equals("imanage", StringComparison.OrdinalIgnoreCase) != true ||
             normalizedPath == null ||

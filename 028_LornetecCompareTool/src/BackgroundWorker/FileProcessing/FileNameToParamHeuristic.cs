@@ -34,28 +34,28 @@ namespace Lornetec.CompareTool.BackgroundWorker.FileProcessing
         {
             // The file name is upper-cased first, so "right", "Right" and "RIGHT" all match.
             return TrySetOldIf(string.IsNullOrEmpty(New)
-                && possibleRight.GetFileName().ToUpperInvariant().ContainsMatchingCase("RIGHT"),
+                && PathExtensions.GetFileName(possibleRight).ToUpperInvariant().ContainsMatchingCase("RIGHT"),
                 possibleRight, Side.Right);
         }
 
         private bool TrySetLeftIfNoLeft(string possibleLeft)
         {
             return TrySetOldIf(string.IsNullOrEmpty(Old)
-                && possibleLeft.GetFileName().ToUpperInvariant().ContainsMatchingCase("LEFT"),
+                && PathExtensions.GetFileName(possibleLeft).ToUpperInvariant().ContainsMatchingCase("LEFT"),
                 possibleLeft);
         }
 
         private bool TrySetOldIfNoLeft(string possibleOld)
         {
             return TrySetOldIf(string.IsNullOrEmpty(Old)
-                && possibleOld.GetFileName().ToUpperInvariant().ContainsMatchingCase("OLD"),
+                && PathExtensions.GetFileName(possibleOld).ToUpperInvariant().ContainsMatchingCase("OLD"),
                 possibleOld);
         }
 
         private bool TrySetNewIfNoNew(string possibleNew)
         {
             return TrySetOldIf(string.IsNullOrEmpty(New)
-                && possibleNew.GetFileName().ToUpperInvariant().ContainsMatchingCase("NEW"),
+                && PathExtensions.GetFileName(possibleNew).ToUpperInvariant().ContainsMatchingCase("NEW"),
                 possibleNew, Side.Right);
         }
 

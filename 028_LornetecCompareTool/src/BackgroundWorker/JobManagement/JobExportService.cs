@@ -9,6 +9,7 @@ using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
 using Lornetec.CompareTool.Exporters;
 using Lornetec.CompareTool.Exporters.Composition;
 using Lornetec.CompareTool.Exporters.FileGeneration;
+using FileGeneration = Lornetec.CompareTool.Exporters.FileGeneration;
 using Lornetec.CompareTool.SettingsUi;
 using Lornetec.CompareTool.Activation;
 using Lornetec.Dms;

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Reactive.Linq;
 using Autofac.Core;
 using Lornetec.CompareRunner.Messages;
@@ -12,6 +13,7 @@ using Lornetec.Ioc;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.CompareTool.BackgroundWorker.JobManagement.Enhancement;
 using log4net;
+using Lornetec.CompareTool.ComparisonPostProcessors.InteractivePostProcessors;
 
 namespace Lornetec.CompareTool.BackgroundWorker.JobManagement
 {

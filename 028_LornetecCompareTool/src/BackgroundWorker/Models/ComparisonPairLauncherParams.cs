@@ -3,6 +3,7 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.Json;
 using Lornetec.Utilities.NetStandard.Text;
 using Newtonsoft.Json;
+using QuickCompareSettings = Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 
 namespace Lornetec.CompareTool.BackgroundWorker.Models;
 
@@ -38,11 +39,11 @@ public record ComparisonPairLauncherParams(
     /// Formats these params for logging, for sensitive content redaction.
     /// </summary>
     public string ForLog()
-        => (this with
+        => LinkRedaction.ForLog((this with
         {
             OlderPassword = OlderPassword is null ? null : "REDACTED",
             NewerPassword = NewerPassword is null ? null : "REDACTED"
-        }).ToJson().ForLog();
+        }).ToJson());
 
     /// <summary>
     /// ToString also goes through ForLog. Interpolating these params into log text shows "REDACTED"

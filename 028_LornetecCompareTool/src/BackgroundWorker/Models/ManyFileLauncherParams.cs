@@ -10,6 +10,7 @@ using Lornetec.Utilities.NetStandard.Text;
 using Lornetec.Dms.InputFile;
 using Lornetec.Json;
 using Newtonsoft.Json;
+using QuickCompareSettings = Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 
 namespace Lornetec.CompareTool.BackgroundWorker.Models;
 
@@ -75,7 +76,7 @@ public record ManyFileLauncherParams(
     /// <summary>
     /// Formats these params for logging, for sensitive content redaction.
     /// </summary>
-    public string ForLog() => JsonExtensions.ToJson(this).ForLog();
+    public string ForLog() => LinkRedaction.ForLog(Lornetec.Json.JsonExtensions.ToJson(this));
 
     /// <summary>
     /// ToString goes through ForLog, so string interpolation of these params gives the same logged

@@ -30,7 +30,7 @@ public class AdditionalSaveOptionViewModel : ObservableRecipient
     /// </summary>
     public ICommand Command =>
         new SafeCommand(
-            () =>
+            _ =>
             {
                 IsLoading = true;
                 // The action runs off the UI thread, and IsLoading is reset from that thread. If
@@ -41,7 +41,7 @@ public class AdditionalSaveOptionViewModel : ObservableRecipient
                     IsLoading = false;
                 });
             },
-            () => !IsLoading);
+            _ => !IsLoading);
     
     public bool IsLoading
     {

@@ -159,17 +159,17 @@ namespace Lornetec.CompareTool.CompareSelector.DirectExportDialog
         /// A new command is created on every property read. The selected action is set before
         /// closing so it is already set when the window goes away.
         /// </summary>
-        public SafeCommand OpenCommand => new(() =>
+        public SafeCommand OpenCommand => new(_ =>
         {
             SelectedAction = RedlineTrackChangesBehaviour.OpenDocument;
             Close();
-        });
+        }, _ => true);
 
-        public SafeCommand SaveCommand => new(() =>
+        public SafeCommand SaveCommand => new(_ =>
         {
             SelectedAction = RedlineTrackChangesBehaviour.SaveDocument;
             Close();
-        });
+        }, _ => true);
 
         /// <summary>
         /// Controls the drop-down button; it is hidden when no extra destination is enabled.

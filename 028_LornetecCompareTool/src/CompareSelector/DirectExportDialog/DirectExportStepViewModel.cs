@@ -5,11 +5,8 @@ using CommunityToolkit.Mvvm.Messaging;
 using Lornetec.CompareRunner;
 using Lornetec.CompareTool.ComparisonDisplay;
 using Lornetec.CompareTool.ComparisonPostProcessors;
-using Lornetec.CompareTool.Direct_Export;
 using Lornetec.CompareTool.MvvmWizard.Classes;
-using Lornetec.CompareTool.PrepareDialog.Direct;
 using Lornetec.Culture;
-using Lornetec.Culture.CompareTool;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
 
@@ -51,9 +48,9 @@ public class DirectExportStepViewModel : StepViewModelBase
         cmdSave = new RelayCommand(Save);
     }
 
-    public string Title => ComparisonProgress.Direct_Export_Step_Header;
+    public string Title => Lornetec.Culture.ComparisonProgress.Direct_Export_Step_Header;
 
-    public string NotShowAgainMsg => Messages.ExportDialog_RememberMyChoice;
+    public string NotShowAgainMsg => Lornetec.Culture.Messages.ExportDialog_RememberMyChoice;
 
     /// <summary>
     /// Has no change notification, so StartExternal must raise PropertyChanged for it by hand after

@@ -16,7 +16,6 @@ using Lornetec.CompareTool.CompareSelector.Messages;
 using Lornetec.CompareTool.CompareSelector.MultipleFilesInputs;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.CustomControls;
-using Lornetec.CompareTool.ExceptionHandling;
 using Lornetec.CompareTool.InputFile;
 using Lornetec.CompareTool.Messaging;
 using Lornetec.CompareTool.Services.VersionOrdering;

@@ -6,8 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Lornetec.CompareTool.CompareSelector.DragAndDrop;
 using log4net;
-using Lornetec.CompareTool.ListBoxExtensions;
-using Lornetec.WPF.UserControls;
 
 namespace Lornetec.CompareTool.CompareSelector.RecentDocuments
 {

@@ -120,7 +120,7 @@ public sealed class SingleCompareSelectorControlViewModel :
             // check if left and right side are same - and text content is not empty
             if (HasDuplicatedText())
             {
-                _dialogService.Info(Messages.Error_ComparisonFilesIdentical, GetType());
+                _dialogService.Info(Lornetec.Culture.Messages.Error_ComparisonFilesIdentical, GetType());
                 return false;
             }
 

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Net;
 using System.Windows.Documents;
 using System.Windows.Media;

@@ -5,7 +5,6 @@ using System.Windows;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Lornetec.CompareRunner;
-using Lornetec.CompareTool.Common;
 using Lornetec.CompareTool.CompareSelector.DragAndDrop;
 using Lornetec.CompareTool.CompareSelector.Messages;
 using Lornetec.CompareTool.CompareSelector.MultipleFilesInputs;
@@ -104,7 +103,7 @@ public sealed class TimelineSelectorControlViewModel
 
         if (files.Count < 2)
         {
-            _dialogService.Warn(Culture.CompareSelector.Timeline_Error_SelectAtLeastTwoFiles, null);
+            _dialogService.Warn(Culture.CompareSelector.Timeline_Error_SelectAtLeastTwoFiles);
             return false;
         }
 
@@ -116,7 +115,7 @@ public sealed class TimelineSelectorControlViewModel
             // Only file extensions are compared, not file contents.
             if (ComparisonInputValidator.ValidateUserSelection(previous, current, output, true) is InputValidationFailure failure)
             {
-                _dialogService.Warn(failure.Message, null);
+                _dialogService.Warn(failure.Message);
                 return false;
             }
         }
@@ -317,7 +316,7 @@ public sealed class TimelineSelectorControlViewModel
         }
         catch (InputFileException ex)
         {
-            _dialogService.Warn(ex.Message, null);
+            _dialogService.Warn(ex.Message);
         }
         catch (Exception ex)
         {

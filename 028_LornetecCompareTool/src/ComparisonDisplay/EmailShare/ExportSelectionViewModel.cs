@@ -2,22 +2,17 @@ using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.Input;
-using Lornetec.CompareTool.ComparisonDisplay.SidePanel;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.CustomControls;
 using Lornetec.CompareTool.MvvmWizard;
-using ElraVan.WebHost.Ioc;
 using Lornetec.ExceptionHandling;
 using Lornetec.Json;
 using System.Windows;
 using Autofac;
-using Lornetec.CompareTool.Comparer;
-using Lornetec.CompareTool.CustomControls.MvvmComponents;
 using Lornetec.CompareTool.CompareSelector.RecentDocuments;
 using Lornetec.CompareTool.ComparisonDisplay.EmailShare;
 using Lornetec.CompareTool.CompareSelector.MultiplePairsUi;
 using Lornetec.CompareTool.Ipc.NamedPipe;
-using Lornetec.CompareTool.PrintToPdf;
 using Lornetec.Utilities.NetStandard.Extensions;
 
 namespace Lornetec.CompareTool.ComparisonDisplay.EmailShare

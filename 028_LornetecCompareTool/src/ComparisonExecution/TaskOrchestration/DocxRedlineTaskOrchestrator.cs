@@ -13,7 +13,7 @@ namespace Lornetec.CompareTool.ComparisonExecution.TaskOrchestration
     /// Runs each redline step as its own task and returns that task's response; it holds no state
     /// between calls, so step order is up to the caller.
     /// </summary>
-    public class DocxRedlineTaskOrchestrator : ITaskOrchestrator<DocxRedlineComparisonResult>
+    public class DocxRedlineTaskOrchestrator : ITaskOrchestrator
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(DocxRedlineTaskOrchestrator));
 

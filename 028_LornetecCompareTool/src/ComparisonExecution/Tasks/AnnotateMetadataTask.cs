@@ -4,7 +4,6 @@ using Lornetec.CompareTool.ComparisonProgress;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.Telemetry;
 using Lornetec.ExceptionHandling;
-using Lornetec.ExceptionHandling.DefaultHandling;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Lornetec.CompareTool.MvvmWizard.Navigation;
 using log4net;
 
 namespace Lornetec.CompareTool.ComparisonExecution.Tasks;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Lornetec.CompareRunner.Messages;
 using Lornetec.CompareRunner.PDFCompare;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.MvvmWizard.Navigation;
 using Lornetec.CompareTool.Telemetry;
 using Lornetec.Docx.ChangeList.DeparturesTable;
 using Lornetec.ExceptionHandling;

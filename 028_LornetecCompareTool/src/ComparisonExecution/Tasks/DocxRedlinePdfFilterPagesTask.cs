@@ -5,7 +5,6 @@ using Lornetec.CompareRunner.Messages;
 using Lornetec.CompareRunner.PDFCompare;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.Exporters;
-using Lornetec.CompareTool.MvvmWizard.Navigation;
 using Lornetec.CompareTool.Telemetry;
 using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetStandard.Files;

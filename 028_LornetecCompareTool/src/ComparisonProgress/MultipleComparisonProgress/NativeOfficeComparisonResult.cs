@@ -1,3 +1,5 @@
+using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
+
 namespace Lornetec.CompareTool.ComparisonProgress.MultipleComparisonProgress
 {
     /// <summary>

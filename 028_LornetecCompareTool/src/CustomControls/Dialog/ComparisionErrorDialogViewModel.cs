@@ -10,7 +10,7 @@ using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using log4net;
 using System;
 using System.Reflection;

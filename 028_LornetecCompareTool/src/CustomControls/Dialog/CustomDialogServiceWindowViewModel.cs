@@ -147,7 +147,7 @@ namespace Lornetec.CompareTool.CustomControls.Dialog
         {
             get
             {
-                return new SafeCommand(this.HelpLinkClicked);
+                return new SafeCommand(_ => this.HelpLinkClicked(), _ => true);
             }
         }
 
@@ -296,17 +296,17 @@ namespace Lornetec.CompareTool.CustomControls.Dialog
         /// </summary>
         public SafeCommand AcceptCommand
         {
-            get { return new SafeCommand(this.Accept); }
+            get { return new SafeCommand(_ => this.Accept(), _ => true); }
         }
 
         public SafeCommand CancelCommand
         {
-            get { return new SafeCommand(this.Close); }
+            get { return new SafeCommand(_ => this.Close(), _ => true); }
         }
 
         public SafeCommand NoCommand
         {
-            get { return new SafeCommand(this.No); }
+            get { return new SafeCommand(_ => this.No(), _ => true); }
         }
 
         public bool IsQuestionButtonVisible

@@ -10,7 +10,7 @@ public interface IDialog
     /// export.
     /// </summary>
     public void Open(string title, string subtitle, string content, string cancelBtnText, bool exportLogsBtnVisibility, string supportUrlText, 
-        string supportArticleRecommendationText, string helpArtUrl, (string, string)? files = null);
+        string supportArticleRecommendationText, string helpArtUrl, (string original, string modified)? files = null);
 
     /// <summary>
     /// True when the user picks the yes button, whose label is yesButtonContent; cancelling returns
@@ -24,7 +24,7 @@ public interface IDialog
     /// Shows the common comparison error dialog used throughout the UI layer.
     /// </summary>
     /// <param name="files">Optional (name, contents) pair to attach as a log file.</param>
-    void ShowComparisonDialogError((string, string)? files = null);
+    void ShowComparisonDialogError((string original, string modified)? files = null);
 
     /// <summary>
     /// Short form showing only a message, without the support and help links.

@@ -13,7 +13,7 @@ internal record ConversionStepContext(
     PdfToDocxConversionEngine? PdfToDocxConversionEngine = null,
     string? PlainTextFontFamily = null,
     bool PreserveWordCommentsInPdfConversion = true,
-    PdfCommentDisplayHint PdfCommentDisplayHint = PdfCommentDisplayHint.None,
+    PdfCommentDisplayHint PdfCommentDisplayHint = PdfCommentDisplayHint.Default,
     bool StripPdfLineNumbers = false);
 
 /// <summary>
@@ -35,7 +35,7 @@ internal class ConversionStep : PreparationStepBase<ConversionStepContext, Valid
             _fileExtension == FileExtension.Docx ? context.PdfToDocxConversionEngine : null,
             prevStepResult.FilePath.Extension.IsPlainText() ? context.PlainTextFontFamily : null,
             context.PreserveWordCommentsInPdfConversion,
-            _fileExtension == FileExtension.Pdf ? context.PdfCommentDisplayHint : PdfCommentDisplayHint.None,
+            _fileExtension == FileExtension.Pdf ? context.PdfCommentDisplayHint : PdfCommentDisplayHint.Default,
             context.StripPdfLineNumbers);
     }
 

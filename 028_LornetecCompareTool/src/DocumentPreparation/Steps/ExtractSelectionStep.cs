@@ -6,6 +6,7 @@ using Lornetec.Dms;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.Utilities.NetStandard.Logging;
+using LocalFile = Lornetec.Dms.LocalFile;
 
 namespace Lornetec.CompareTool.DocumentPreparation.Steps;
 

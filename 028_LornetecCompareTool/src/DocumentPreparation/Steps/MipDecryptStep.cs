@@ -6,6 +6,7 @@ using Lornetec.Office.Mip;
 using Lornetec.Utilities.NetFramework;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
+using LocalFile = Lornetec.Dms.LocalFile;
 
 namespace Lornetec.CompareTool.DocumentPreparation.Steps;
 

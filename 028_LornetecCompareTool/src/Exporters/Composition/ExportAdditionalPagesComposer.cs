@@ -1,3 +1,4 @@
+using System.IO;
 using Lornetec.AppInsights;
 using Lornetec.CompareRunner.Messages;
 using Lornetec.CompareTool.ComparisonDisplay;
@@ -75,7 +76,7 @@ public class ExportAdditionalPagesComposer(
 
         // This runs the async pipeline synchronously, without cancellation, for the export result
         // overloads.
-        return task.RunSync();
+        return AsyncHelpers.RunSync(task);
     }
 
     internal async Task<SummaryReport> PrepareAsync(
@@ -93,7 +94,7 @@ public class ExportAdditionalPagesComposer(
         NewPagePosition? position = null)
     {
         Func<Task<SummaryReport>> task = () => PrepareAsync(ctx, summary, position, ct: CancellationToken.None);
-        return task.RunSync();
+        return AsyncHelpers.RunSync(task);
     }
     
     private async Task<SummaryReport> PrepareAsync(
@@ -134,7 +135,7 @@ public class ExportAdditionalPagesComposer(
     internal TempFile Run(FilePath target, FileName fileName, params SummaryReport[] reports)
     {
         Func<Task<TempFile>> task = () => RunAsync(target, fileName, ct: CancellationToken.None, reports);
-        return task.RunSync();
+        return AsyncHelpers.RunSync(task);
     }
 
     internal async Task<TempFile> RunAsync(

@@ -20,7 +20,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 "summary-page-position",
                 Export.OutputLabel_SummaryPage,
                 defaultPosition,
-                ENextStepOutputGroup.Pdf,
+                ENextStepOutputGroup.Output,
                 CreatePositionSelectionItems(true));
         }
 
@@ -35,7 +35,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 "cover-page-position",
                 Export.NextSteps_Config_CoverPage,
                 defaultPosition,
-                ENextStepOutputGroup.Pdf,
+                ENextStepOutputGroup.Output,
                 CreatePositionSelectionItems(false));
         }
 
@@ -50,7 +50,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 "changes-report-position",
                 Export.OutputLabel_ChangesReport,
                 "none",
-                ENextStepOutputGroup.Pdf,
+                ENextStepOutputGroup.Output,
                 CreatePositionSelectionItems(true));
         }
 
@@ -65,7 +65,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 "changes-report-contents",
                 Export.OutputLabel_ReportedChanges,
                 "matching-filters",
-                ENextStepOutputGroup.Pdf,
+                ENextStepOutputGroup.Output,
                 new List<INextStepSelectionItem>
                 {
                     new NextStepSelectionItem { Label = Export.NextSteps_Config_ReportedChanges_Option_MatchingFilters, Value = "matching-filters" },
@@ -83,7 +83,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 "changed-pages-first-page",
                 Export.NextSteps_Config_FirstPage,
                 defaultIncludeFirstPage ? "include" : "none",
-                ENextStepOutputGroup.Pdf,
+                ENextStepOutputGroup.Output,
                 new List<INextStepSelectionItem>
                 {
                     new NextStepSelectionItem { Label = Export.NextSteps_Config_FirstPage_Option_Include, Value = "include" },
@@ -100,7 +100,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 "clipboard-copy-mode",
                 Export.NextSteps_Config_CopyAs,
                 "file",
-                ENextStepOutputGroup.Pdf,
+                ENextStepOutputGroup.Output,
                 new List<INextStepSelectionItem>
                 {
                     new NextStepSelectionItem { Label = Export.NextSteps_Config_CopyAs_Option_File, Value = "file" },

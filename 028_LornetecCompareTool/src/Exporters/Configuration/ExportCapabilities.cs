@@ -76,8 +76,8 @@ public record ExportCapabilities(
             case ExportType.Redline:
             case ExportType.ChangedPages:
                 extensions.AddRange([
-                    ENextStepOutputExtension.PDF,
-                    ENextStepOutputExtension.DOCX]);
+                    ENextStepOutputExtension.Pdf,
+                    ENextStepOutputExtension.Docx]);
                 // Order matters for callers that pick the first entry: PDF comes first, then DOCX,
                 // then PNG when present.
                 if (Context is ExportExecutionContext.Viewer)
@@ -89,20 +89,20 @@ public record ExportCapabilities(
             // Only DOCX is offered, and IsExportTypeAvailable already rules this type out for
             // workbook and slides comparisons.
             case ExportType.TrackChanges:
-                extensions.Add(ENextStepOutputExtension.DOCX);
+                extensions.Add(ENextStepOutputExtension.Docx);
                 break;
 
             // Offered only as PDF; availability also requires the comparison output type to be
             // side-by-side.
             case ExportType.SideBySide:
-                extensions.Add(ENextStepOutputExtension.PDF);
+                extensions.Add(ENextStepOutputExtension.Pdf);
                 break;
 
             // Changes report and departures table both export as XLSX, with PNG added in the
             // viewer context. Departures table is only available in the viewer.
             case ExportType.ChangesReport:
             case ExportType.DeparturesTable:
-                extensions.AddRange([ENextStepOutputExtension.XLSX]);
+                extensions.AddRange([ENextStepOutputExtension.Xlsx]);
                 if (Context is ExportExecutionContext.Viewer)
                 {
                     extensions.Add(ENextStepOutputExtension.PNG);
@@ -112,7 +112,7 @@ public record ExportCapabilities(
             // The AI-ready redline is offered only as Markdown, and only in the viewer when the
             // changes report capability is present.
             case ExportType.AiReadyRedline:
-                extensions.Add(ENextStepOutputExtension.MD);
+                extensions.Add(ENextStepOutputExtension.Md);
                 break;
 
             // The native format follows the document kind and PDF is always second; a comparison
@@ -125,14 +125,14 @@ public record ExportCapabilities(
                     // Workbooks offer XLS here, not the XLSX used by the changes report.
                     extensions.AddRange([
                         ENextStepOutputExtension.XLS,
-                        ENextStepOutputExtension.PDF
+                        ENextStepOutputExtension.Pdf
                     ]);
                 }
                 else if (IsSlides)
                 {
                     extensions.AddRange([
-                        ENextStepOutputExtension.PPTX,
-                        ENextStepOutputExtension.PDF
+                        ENextStepOutputExtension.Pptx,
+                        ENextStepOutputExtension.Pdf
                     ]);
                 }
                 else
@@ -140,8 +140,8 @@ public record ExportCapabilities(
                     // Anything that is neither a workbook nor slides is treated as a text
                     // document.
                     extensions.AddRange([
-                        ENextStepOutputExtension.DOCX,
-                        ENextStepOutputExtension.PDF
+                        ENextStepOutputExtension.Docx,
+                        ENextStepOutputExtension.Pdf
                     ]);
                 }
                 break;
@@ -189,9 +189,9 @@ public record ExportCapabilities(
             IsWorkbookComparison: isWorkbook,
             IsSlidesComparison: isSlides,
             DefaultExtensions: [
-                ENextStepOutputExtension.PDF,
-                ENextStepOutputExtension.DOCX,
-                ENextStepOutputExtension.XLSX,
+                ENextStepOutputExtension.Pdf,
+                ENextStepOutputExtension.Docx,
+                ENextStepOutputExtension.Xlsx,
                 ENextStepOutputExtension.PNG
             ],
             OutputType: outputType);
@@ -214,9 +214,9 @@ public record ExportCapabilities(
             IsWorkbookComparison: isWorkbook,
             IsSlidesComparison: isSlides,
             DefaultExtensions: [
-                ENextStepOutputExtension.PDF,
-                ENextStepOutputExtension.DOCX,
-                ENextStepOutputExtension.XLSX
+                ENextStepOutputExtension.Pdf,
+                ENextStepOutputExtension.Docx,
+                ENextStepOutputExtension.Xlsx
             ],
             OutputType: outputType);
     }
@@ -238,9 +238,9 @@ public record ExportCapabilities(
             IsWorkbookComparison: isWorkbook,
             IsSlidesComparison: isSlides,
             DefaultExtensions: [
-                ENextStepOutputExtension.PDF,
-                ENextStepOutputExtension.DOCX,
-                ENextStepOutputExtension.XLSX
+                ENextStepOutputExtension.Pdf,
+                ENextStepOutputExtension.Docx,
+                ENextStepOutputExtension.Xlsx
             ],
             OutputType: outputType);
     }

@@ -22,13 +22,13 @@ public static class ExportFileNameHelper
         // extension; enum values not listed get ".pdf".
         return extension switch
         {
-            ENextStepOutputExtension.pdf => ".pdf",
-            ENextStepOutputExtension.docx => ".docx",
-            ENextStepOutputExtension.xlsx => ".xlsx",
-            ENextStepOutputExtension.pptx => ".pptx",
-            ENextStepOutputExtension.csv => ".csv",
+            ENextStepOutputExtension.Pdf => ".pdf",
+            ENextStepOutputExtension.Docx => ".docx",
+            ENextStepOutputExtension.Xlsx => ".xlsx",
+            ENextStepOutputExtension.Pptx => ".pptx",
+            ENextStepOutputExtension.Csv => ".csv",
             ENextStepOutputExtension.html => ".html",
-            ENextStepOutputExtension.markdown => ".md",
+            ENextStepOutputExtension.Md => ".md",
             ENextStepOutputExtension.automatic => "",
             _ => ".pdf" // Default fallback
         };

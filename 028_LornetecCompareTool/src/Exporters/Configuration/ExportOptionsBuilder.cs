@@ -113,7 +113,7 @@ public class ExportOptionsBuilder : IExportOptionsBuilder
                 DefaultSelected = true,
                 DefaultExtension = fileNameExtensions.First(),
                 AvailableFileExtensions = fileNameExtensions,
-                Group = ENextStepOutputGroup.Documents,
+                Group = ENextStepOutputGroup.Output,
                 DefaultFileName =
                     ExportFileNameHelper.TrimFileNameForExporter(
                         "Combined Departures",

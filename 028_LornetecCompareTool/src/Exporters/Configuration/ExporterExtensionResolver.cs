@@ -70,16 +70,16 @@ public static class ExporterExtensionResolver
         // so "PDF", ".Pdf" and "pdf" all give pdf; "emailbody" is matched only without a dot.
         return extension.ToLowerInvariant() switch
         {
-            "pdf" or ".pdf" => ENextStepOutputExtension.pdf,
-            "docx" or ".docx" => ENextStepOutputExtension.docx,
+            "pdf" or ".pdf" => ENextStepOutputExtension.Pdf,
+            "docx" or ".docx" => ENextStepOutputExtension.Docx,
             "html" or ".html" => ENextStepOutputExtension.html,
-            "xlsx" or ".xlsx" => ENextStepOutputExtension.xlsx, 
-            "pptx" or ".pptx" => ENextStepOutputExtension.pptx,
-            "csv" or ".csv" => ENextStepOutputExtension.csv,
-            "rtf" or ".rtf" => ENextStepOutputExtension.csv, // RTF maps to CSV category
-            "txt" or ".txt" => ENextStepOutputExtension.csv, // Text maps to CSV category
+            "xlsx" or ".xlsx" => ENextStepOutputExtension.Xlsx, 
+            "pptx" or ".pptx" => ENextStepOutputExtension.Pptx,
+            "csv" or ".csv" => ENextStepOutputExtension.Csv,
+            "rtf" or ".rtf" => ENextStepOutputExtension.Csv, // RTF maps to CSV category
+            "txt" or ".txt" => ENextStepOutputExtension.Csv, // Text maps to CSV category
             "emailbody" => ENextStepOutputExtension.html, // Email body is HTML
-            ".md" or "md" => ENextStepOutputExtension.markdown,
+            ".md" or "md" => ENextStepOutputExtension.Md,
             _ => null
         };
     }
@@ -97,20 +97,20 @@ public static class ExporterExtensionResolver
         return exporterId switch
         {
             // Document formats that typically support PDF, DOCX, and CSV
-            ExporterId.Microsoft365 => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv, ENextStepOutputExtension.html],
-            ExporterId.Word => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv],
-            ExporterId.WordOnline => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv, ENextStepOutputExtension.html],
-            ExporterId.GoogleWorkspace => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv],
-            ExporterId.GoogleWorkspaceForWord  => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv],
-            ExporterId.SharePoint => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv],
-            ExporterId.Dropbox => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv],
-            ExporterId.Box => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv],
-            ExporterId.AzureBlob => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv],
+            ExporterId.Microsoft365 => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv, ENextStepOutputExtension.html],
+            ExporterId.Word => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
+            ExporterId.WordOnline => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv, ENextStepOutputExtension.html],
+            ExporterId.GoogleWorkspace => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
+            ExporterId.GoogleWorkspaceForWord  => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
+            ExporterId.SharePoint => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
+            ExporterId.Dropbox => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
+            ExporterId.Box => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
+            ExporterId.AzureBlob => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
 
             // Specialized exporters
-            ExporterId.MicrosoftAddin => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv],
-            ExporterId.File => [ENextStepOutputExtension.pdf, ENextStepOutputExtension.docx, ENextStepOutputExtension.xlsx, ENextStepOutputExtension.pptx, ENextStepOutputExtension.csv],
-            _ => [ENextStepOutputExtension.pdf] // Default fallback
+            ExporterId.MicrosoftAddin => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
+            ExporterId.File => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
+            _ => [ENextStepOutputExtension.Pdf] // Default fallback
         };
     }
 }

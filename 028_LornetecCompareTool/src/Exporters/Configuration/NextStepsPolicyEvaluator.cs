@@ -28,7 +28,7 @@ public static class NextStepsPolicyEvaluator
             ExportType.NativeOfficeTrackChanges => FeatureConfigurationRegistry.IsNativeOfficeOutputEnabled.Value,
             ExportType.Original => true, // Viewer-only (handled separately)
             ExportType.Revised => true,   // Viewer-only (handled separately)
-            _ => OutputAccessibility.IsExportAccessible(ExportConstants.ExportTypeMapping.GetExportId(exportType), ENextStepOutputExtension.PDF)
+            _ => OutputAccessibility.IsExportAccessible(ExportConstants.ExportTypeMapping.GetExportId(exportType), ENextStepOutputExtension.Pdf)
         };
     }
 
@@ -73,14 +73,14 @@ public static class NextStepsPolicyEvaluator
         // Original and Revised export types.
         return extension switch
         {
-            ENextStepOutputExtension.PDF => true, // Always available
-            ENextStepOutputExtension.DOCX => exportType != ExportType.DeparturesTable, // Not for departures table
-            ENextStepOutputExtension.MegaApe_XLSX => exportType == ExportType.ChangesReport, // Only changes report
-            ENextStepOutputExtension.XLSX => exportType == ExportType.ChangesReport, // Only changes report
-            ENextStepOutputExtension.MegaApe_PPTX => exportType == ExportType.ChangesReport, // Only changes report
-            ENextStepOutputExtension.PPTX => false, // Disabled
+            ENextStepOutputExtension.Pdf => true, // Always available
+            ENextStepOutputExtension.Docx => exportType != ExportType.DeparturesTable, // Not for departures table
+            ENextStepOutputExtension.Xlsx => exportType == ExportType.ChangesReport, // Only changes report
+            ENextStepOutputExtension.Xlsx => exportType == ExportType.ChangesReport, // Only changes report
+            ENextStepOutputExtension.Pptx => exportType == ExportType.ChangesReport, // Only changes report
+            ENextStepOutputExtension.Pptx => false, // Disabled
             ENextStepOutputExtension.MegaApe_HTML => exportType == ExportType.AiReadyRedline, // Only AI-ready redline
-            ENextStepOutputExtension.DmsFileLink => exportType is ExportType.Original or ExportType.Revised, // Original vs Modified
+            ENextStepOutputExtension.DmsLink => exportType is ExportType.Original or ExportType.Revised, // Original vs Modified
             _ => false
         };
     }

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Lornetec.CompareTool.Core;
 using Lornetec.Utilities.NetStandard.Files;
 using Lornetec.Docx.Common;
-using Lornetec.IpcClient.Exporter.Abstractions.Models;
 using log4net;
 
 namespace Lornetec.CompareTool.Exporters.FileGeneration

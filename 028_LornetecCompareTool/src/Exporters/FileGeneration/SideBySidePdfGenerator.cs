@@ -1,3 +1,4 @@
+using System.IO;
 using log4net;
 using Lornetec.CompareRunner.Messages;
 using Lornetec.CompareRunner.PDFCompare;

@@ -1,3 +1,4 @@
+using System.IO;
 using Lornetec.CompareRunner.Messages;
 using Lornetec.CompareRunner.PDFCompare;
 using Lornetec.CompareTool.Core;

@@ -216,7 +216,7 @@ internal class DtoV3ToWorkingModelMigrator : IDtoMigrator
         // A stored style without a mark becomes Off.
         return new RedlineRevisedLineStyle
         {
-            Mark = MigrationUtils.ConvertEquivalent(value.Mark, WordMarkupRevisedLineMark.Off)
+            Mark = MigrationUtils.ConvertEquivalent(value.Mark, WordMarkupRevisedLineMark.None)
         };
     }
 }

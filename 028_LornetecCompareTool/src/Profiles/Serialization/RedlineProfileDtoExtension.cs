@@ -1,6 +1,7 @@
 using Lornetec.CompareTool.Profiles.Serialization.V2;
 using Lornetec.Utilities.NetStandard.Extensions;
 using System.Collections.Generic;
+using Lornetec.Json;
 
 namespace Lornetec.CompareTool.Profiles.Serialization
 {

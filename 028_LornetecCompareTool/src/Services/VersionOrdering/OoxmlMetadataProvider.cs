@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.IO;
 using System.IO.Compression;
 using System.Xml;
 using System.Xml.Linq;

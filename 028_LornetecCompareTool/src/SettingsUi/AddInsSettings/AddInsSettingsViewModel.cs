@@ -24,7 +24,7 @@ public class AddInsSettingsViewModel : ObservableRecipient
     {
         _licenseFeatureGate = licenseFeatureGate;
         _knowledgeBaseService = knowledgeBaseService;
-        InstallFileExplorerExtensionCmd = new SafeCommand(InstallFileExplorerExtension);
+        InstallFileExplorerExtensionCmd = new SafeCommand(_ => InstallFileExplorerExtension(), _ => true);
     }
 
     /// <summary>

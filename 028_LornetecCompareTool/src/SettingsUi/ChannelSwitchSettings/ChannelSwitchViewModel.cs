@@ -95,14 +95,14 @@ public class ChannelSwitchViewModel : LornetecViewModelBase
 		{
 			if (CurrentChannel == null || CurrentVersion == null)
 			{
-				return Messages.SwitchChannel_UnknownChannel;
+				return Lornetec.Culture.Messages.SwitchChannel_UnknownChannel;
 			}
 
 			// The cast is safe because of the null check above; a channel missing from the
 			// dictionary throws KeyNotFoundException.
 			var channel = UpdaterHelper.UserFriendlyNameDictionary[(ReleaseChannel)CurrentChannel!];
 			var version = CurrentVersion!.ToNormalizedString();
-			return $"{Messages.SwitchChannel_Current_Label}: {channel} {version}";
+			return $"{Lornetec.Culture.Messages.SwitchChannel_Current_Label}: {channel} {version}";
 		}
 	}
 
@@ -195,12 +195,12 @@ public class ChannelSwitchViewModel : LornetecViewModelBase
 				if (channel.Channel == _channelManager.GetCurrentChannel())
 				{
 					// only allow acceptance of update, since we are already at this channel
-					_dialogService.Info(Messages.SwitchChannel_UseUpdateFunc);
+					_dialogService.Info(Lornetec.Culture.Messages.SwitchChannel_UseUpdateFunc);
 					return;
 				}
 				else
 				{
-					bool? shouldDowngrade = _dialogService.AskYesNoQuestion(Messages.SwitchChannel_DowngradeWarning);
+					bool? shouldDowngrade = _dialogService.AskYesNoQuestion(Lornetec.Culture.Messages.SwitchChannel_DowngradeWarning);
 					if (shouldDowngrade == true)
 					{
 						// On success the updater is expected to restart the application.

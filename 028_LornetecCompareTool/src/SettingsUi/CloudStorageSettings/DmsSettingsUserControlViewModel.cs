@@ -9,7 +9,6 @@ using Lornetec.AppInsights;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.CustomControls;
 using Lornetec.CompareTool.HelpSection;
-using Lornetec.CompareTool.MvvmWizard;
 using Lornetec.CompareTool.Updater;
 using Lornetec.Culture;
 using Lornetec.Dms.Imanage;
@@ -257,7 +256,7 @@ namespace Lornetec.CompareTool.SettingsUi.CloudStorageSettings
                 // value is left as it was.
                 if (!NetDocsService.IsNetDocInstalled())
                 {
-                    _dialogService.Info(Messages.NetDocuments_NotDetected, typeof(SettingsWindow));
+                    _dialogService.Info(Lornetec.Culture.Messages.NetDocuments_NotDetected, typeof(SettingsWindow));
                 }
                 else if (value != FeatureConfigurationRegistry.NetDocsEnabled.Value)
                 {
@@ -327,7 +326,7 @@ namespace Lornetec.CompareTool.SettingsUi.CloudStorageSettings
                 var response = _imanageService.Connect(url);
                 if (response is ImanageFailure failure)
                 {
-                    _dialogService.Error(failure.ErrorMessage, null);
+                    _dialogService.Error(failure.ErrorMessage);
                 }
                 // The endpoint's connected flag follows the response on both outcomes. A failure
                 // leaves it false after the error dialog.
@@ -375,7 +374,7 @@ namespace Lornetec.CompareTool.SettingsUi.CloudStorageSettings
                                                                         var normalized = NewEndpointUrl?.Trim() ?? string.Empty;
                                                                         if (!IsValidEndpointUrl(normalized))
                                                                         {
-                                                                            _dialogService.Error("Invalid URL", null);
+                                                                            _dialogService.Error("Invalid URL");
                                                                             return;
                                                                         }
 
@@ -444,7 +443,7 @@ namespace Lornetec.CompareTool.SettingsUi.CloudStorageSettings
         {
             if (!IsValidEndpointUrl(url))
             {
-                _dialogService.Error("Invalid URL", null);
+                _dialogService.Error("Invalid URL");
                 return;
             }
 
@@ -463,11 +462,11 @@ namespace Lornetec.CompareTool.SettingsUi.CloudStorageSettings
                 {
                     if (response is ImanageFailure failure)
                     {
-                        _dialogService.Warn(failure.ErrorMessage ?? "Connection failed.", null);
+                        _dialogService.Warn(failure.ErrorMessage ?? "Connection failed.");
                     }
                     else
                     {
-                        _dialogService.Warn("Connection failed.", null);
+                        _dialogService.Warn("Connection failed.");
                     }
                 }
             }
@@ -763,7 +762,7 @@ namespace Lornetec.CompareTool.SettingsUi.CloudStorageSettings
                 var response = _imanageService.Connect(url);
                 if (response is ImanageFailure failure)
                 {
-                    _dialogService.Error(failure.ErrorMessage, null);
+                    _dialogService.Error(failure.ErrorMessage);
                 }
                 // The endpoint is remembered as selected only after a successful connect.
                 if (response is ImanageSuccess)

@@ -14,7 +14,6 @@ using Lornetec.Culture.il8n;
 using Lornetec.Docx.Common;
 using Lornetec.ExceptionHandling;
 using Lornetec.Office.Word;
-using Lornetec.Utilities.WPF;
 using Lornetec.WPF;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -51,26 +50,26 @@ namespace Lornetec.CompareTool.SettingsUi.GeneralSettings
         {
             Cultures = new DropDownOptions<SupportedCulture>
             {
-                (SupportedCulture.English,
-                    $"English ({SupportedCulture.English.ToLanguageCode()})"),
-                (SupportedCulture.German,
-                    $"Deutsch ({SupportedCulture.German.ToLanguageCode()})"),
-                (SupportedCulture.Spanish,
-                    $"Español ({SupportedCulture.Spanish.ToLanguageCode()})"),
-                (SupportedCulture.French,
-                    $"Français ({SupportedCulture.French.ToLanguageCode()})"),
-                (SupportedCulture.Japanese,
-                    $"日本語 ({SupportedCulture.Japanese.ToLanguageCode()})"),
-                (SupportedCulture.Dutch,
-                    $"Nederlands ({SupportedCulture.Dutch.ToLanguageCode()})"),
-                (SupportedCulture.Polish,
-                    $"Polski ({SupportedCulture.Polish.ToLanguageCode()})"),
-                (SupportedCulture.Portuguese,
-                    $"Português ({SupportedCulture.Portuguese.ToLanguageCode()})"),
-                (SupportedCulture.Filipino,
-                    $"Tagalog ({SupportedCulture.Filipino.ToLanguageCode()})"),
-                (SupportedCulture.Swedish,
-                    $"Svenska ({SupportedCulture.Swedish.ToLanguageCode()})")
+                (SupportedCulture.EnUS,
+                    $"English ({SupportedCulture.EnUS.ToLanguageCode()})"),
+                (SupportedCulture.DeDE,
+                    $"Deutsch ({SupportedCulture.DeDE.ToLanguageCode()})"),
+                (SupportedCulture.EsES,
+                    $"Español ({SupportedCulture.EsES.ToLanguageCode()})"),
+                (SupportedCulture.FrFR,
+                    $"Français ({SupportedCulture.FrFR.ToLanguageCode()})"),
+                (SupportedCulture.JaJP,
+                    $"日本語 ({SupportedCulture.JaJP.ToLanguageCode()})"),
+                (SupportedCulture.NlNL,
+                    $"Nederlands ({SupportedCulture.NlNL.ToLanguageCode()})"),
+                (SupportedCulture.PlPL,
+                    $"Polski ({SupportedCulture.PlPL.ToLanguageCode()})"),
+                (SupportedCulture.PtBR,
+                    $"Português ({SupportedCulture.PtBR.ToLanguageCode()})"),
+                (SupportedCulture.FilPH,
+                    $"Tagalog ({SupportedCulture.FilPH.ToLanguageCode()})"),
+                (SupportedCulture.SvSE,
+                    $"Svenska ({SupportedCulture.SvSE.ToLanguageCode()})")
             };
 
             _culture = Configuration.Settings.Culture.Value;
@@ -109,10 +108,10 @@ namespace Lornetec.CompareTool.SettingsUi.GeneralSettings
             PdfToDocxConversionEngines = GetPdfToDocxConversionEngine();
 
             // Subscribe to the CultureChanged event
-            CultureManager.CultureChanged += CultureManager_CultureChanged;
+            CultureManager.LanguagePreferenceSavedForNextStartup += CultureManager_CultureChanged;
         }
 
-        private void CultureManager_CultureChanged(object sender, CultureManager.CultureChangedEventArgs e)
+        private void CultureManager_CultureChanged(object sender, CultureManager.LanguagePreferenceSavedForNextStartupEventArgs e)
         {
             UpdateDropDownOptions();
 
@@ -133,7 +132,7 @@ namespace Lornetec.CompareTool.SettingsUi.GeneralSettings
         public void Dispose()
         {
             // Unsubscribe from the CultureChanged event to avoid memory leaks
-            CultureManager.CultureChanged -= CultureManager_CultureChanged;
+            CultureManager.LanguagePreferenceSavedForNextStartup -= CultureManager_CultureChanged;
             GC.SuppressFinalize(this);
         }
 
@@ -175,7 +174,7 @@ namespace Lornetec.CompareTool.SettingsUi.GeneralSettings
                 Configuration.Settings.Culture.Value = value.Value;
                 // Saving comes before the change, so handlers of CultureChanged that run from here
                 // already see the new culture in the settings.
-                CultureManager.ChangeCulture(value.Value);
+                CultureManager.RaiseLanguagePreferenceSavedForNextStartup(value.Value);
             }
         }
         
@@ -349,14 +348,14 @@ namespace Lornetec.CompareTool.SettingsUi.GeneralSettings
         public bool UseSingleWordInstance
         {
             // Any policy other than UseSingleWordInstance shows as unchecked.
-            get => Configuration.Settings.WordApplicationInstancePolicy.Value == WordInteropInstancePolicy.UseSingleWordInstance;
+            get => Configuration.Settings.WordApplicationInstancePolicy.Value == WordInteropInstancePolicy.SingleInstance;
             set
             {
                 // The runner configuration is built from the local policy value, because the
                 // provider may still return the old one at this point.
                 WordInteropInstancePolicy wordInstanceTypeSetting = value
-                    ? WordInteropInstancePolicy.UseSingleWordInstance
-                    : WordInteropInstancePolicy.UseMultipleWordInstances;
+                    ? WordInteropInstancePolicy.SingleInstance
+                    : WordInteropInstancePolicy.MultipleInstance;
 
                 Configuration.Settings.WordApplicationInstancePolicy.Value = wordInstanceTypeSetting;
 
@@ -469,10 +468,10 @@ namespace Lornetec.CompareTool.SettingsUi.GeneralSettings
         {
             return new DropDownOptions<ExportInitialDirectoryPolicy>
             {
-                (ExportInitialDirectoryPolicy.OlderFileFolder, Settings.General_ExportPolicy_OlderFilePath),
-                (ExportInitialDirectoryPolicy.NewerFileFolder, Settings.General_ExportPolicy_NewerFilePath),
-                (ExportInitialDirectoryPolicy.DefaultMyDocuments, Settings.General_ExportPolicy_DefaultMyDocuments),
-                (ExportInitialDirectoryPolicy.PreviousExportLocation, Settings.General_ExportPolicy_PreviousLocation)
+                (ExportInitialDirectoryPolicy.Older, Settings.General_ExportPolicy_OlderFilePath),
+                (ExportInitialDirectoryPolicy.Newer, Settings.General_ExportPolicy_NewerFilePath),
+                (ExportInitialDirectoryPolicy.None, Settings.General_ExportPolicy_DefaultMyDocuments),
+                (ExportInitialDirectoryPolicy.PreviousLocation, Settings.General_ExportPolicy_PreviousLocation)
             };
         }
 
@@ -686,12 +685,12 @@ namespace Lornetec.CompareTool.SettingsUi.GeneralSettings
         {
             // Any behaviour other than PresentUi shows as unchecked. Unchecking always saves
             // NoBehaviour.
-            get => SendExceptionSetting.Value == SendExceptionSetting.SendExceptionBehaviour.PresentUi;
+            get => SendExceptionSetting.Value == SendExceptionSetting.SendExceptionBehaviour.AskEveryTime;
             set
             {
                 SendExceptionSetting.Value = value
-                    ? SendExceptionSetting.SendExceptionBehaviour.PresentUi
-                    : SendExceptionSetting.SendExceptionBehaviour.NoBehaviour;
+                    ? SendExceptionSetting.SendExceptionBehaviour.AskEveryTime
+                    : SendExceptionSetting.SendExceptionBehaviour.NeverSend;
                 OnPropertyChanged(nameof(ErrorReportsChecked));
             }
         }

@@ -6,7 +6,6 @@ using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.SettingsUi.ChannelSwitchSettings;
 using Lornetec.CompareTool.SettingsUi.PreviewSettings;
 using Lornetec.CompareTool.SettingsUi.TroubleshootingSettings;
-using Lornetec.CompareTool.SettingsUi.UpdatesSettings;
 using Lornetec.Culture;
 using Lornetec.Dms.Local;
 using Lornetec.ExceptionHandling;
@@ -155,8 +154,8 @@ public class InternalSettingsViewModel : ObservableRecipient, IDisposable
     {
         return new DropDownOptions<ThemeOption>
         {
-            new(ThemeOption.Blue, Settings.Internal_Theme_Blue),
-            new(ThemeOption.Green, Settings.Internal_Theme_Green),
+            new(ThemeOption.Blue, Lornetec.Culture.Settings.Internal_Theme_Blue),
+            new(ThemeOption.Green, Lornetec.Culture.Settings.Internal_Theme_Green),
         };
     }
 

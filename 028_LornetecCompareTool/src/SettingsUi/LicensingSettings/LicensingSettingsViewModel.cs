@@ -16,7 +16,7 @@ public class LicensingSettingsViewModel : ObservableRecipient, IDisposable
     public LicensingSettingsViewModel(LicenseValidator licenseValidator)
     {
         this.licenseValidator = licenseValidator;
-        this.buyCommand = new SafeCommand(BuyCommandWork);
+        this.buyCommand = new SafeCommand(_ => BuyCommandWork(), _ => true);
     }
 
     public void Dispose()
@@ -43,7 +43,7 @@ public class LicensingSettingsViewModel : ObservableRecipient, IDisposable
     /// than 29 characters makes Substring throw.
     /// </summary>
     public string ProductKey => string.IsNullOrWhiteSpace(this.licenseValidator.ProductKey)
-        ? Settings.Licensing_ProductKey_Unknown
+        ? Lornetec.Culture.Settings.Licensing_ProductKey_Unknown
         : $"XXXXX-XXXXX-XXXXX-XXXXX-{this.licenseValidator.ProductKey.Substring(24, 5)}";
 
     /// <summary>
@@ -56,7 +56,7 @@ public class LicensingSettingsViewModel : ObservableRecipient, IDisposable
         {
             if (this.licenseValidator.ValidatedName == null)
             {
-                return Settings.Licensing_LicensedTo_Unlicensed;
+                return Lornetec.Culture.Settings.Licensing_LicensedTo_Unlicensed;
             }
 
             var sb = new StringBuilder($"{this.licenseValidator.ValidatedName}\n");
@@ -65,22 +65,22 @@ public class LicensingSettingsViewModel : ObservableRecipient, IDisposable
                 // Exactly one day uses the singular word; zero and every other count use the
                 // plural.
                 var timeWord = this.licenseValidator.LicenseRemaining.Value == 1
-                    ? Settings.Time_Day_Singular
-                    : Settings.Time_Day_Plural;
+                    ? Lornetec.Culture.Settings.Time_Day_Singular
+                    : Lornetec.Culture.Settings.Time_Day_Plural;
                 if (this.licenseValidator.IsTrial)
                 {
-                    sb.Append(string.Format(Settings.Licensing_LicensedTo_Trial_Format,
+                    sb.Append(string.Format(Lornetec.Culture.Settings.Licensing_LicensedTo_Trial_Format,
                         this.licenseValidator.LicenseRemaining, timeWord));
                 }
                 else
                 {
-                    sb.Append(string.Format(Settings.Licensing_LicensedTo_Full_Format,
+                    sb.Append(string.Format(Lornetec.Culture.Settings.Licensing_LicensedTo_Full_Format,
                         this.licenseValidator.LicenseRemaining, timeWord));
                 }
             }
             else
             {
-                sb.Append(Settings.Licensing_LicensedTo_Perpetual);
+                sb.Append(Lornetec.Culture.Settings.Licensing_LicensedTo_Perpetual);
             }
 
             return sb.ToString();

@@ -20,9 +20,9 @@ public class PreviewSettingsViewModel : ObservableRecipient, IDisposable
         // those property names; the list is fixed at these three options.
         this.taskRunnerTypes = new ObservableCollection<object>
         {
-            new { Value = TaskRunnerTypeOption.Default, DisplayText = Settings.TaskRunnerOption_Default },
-            new { Value = TaskRunnerTypeOption.Process, DisplayText = Settings.TaskRunnerOption_Process },
-            new { Value = TaskRunnerTypeOption.Thread, DisplayText = Settings.TaskRunnerOption_Thread },
+            new { Value = TaskRunnerTypeOption.Default, DisplayText = Lornetec.Culture.Settings.TaskRunnerOption_Default },
+            new { Value = TaskRunnerTypeOption.Process, DisplayText = Lornetec.Culture.Settings.TaskRunnerOption_Process },
+            new { Value = TaskRunnerTypeOption.Thread, DisplayText = Lornetec.Culture.Settings.TaskRunnerOption_Thread },
         };
 
         this.desktopSettingsProvider = desktopSettingsProvider;
@@ -46,10 +46,10 @@ public class PreviewSettingsViewModel : ObservableRecipient, IDisposable
         {
             if (!this.TaskRunnerTypeEnabled)
             {
-                return Settings.ConfiguredByAdmin;
+                return Lornetec.Culture.Settings.ConfiguredByAdmin;
             }
 
-            return Settings.TaskRunnerOption_ToolTip;
+            return Lornetec.Culture.Settings.TaskRunnerOption_ToolTip;
         }
     }
 

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using Lornetec.CompareRunner;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.Configuration.LanguageManagement;
 using Lornetec.CompareTool.CustomControls;
 using Lornetec.Culture;
 using Lornetec.Utilities.NetStandard;
@@ -29,24 +28,24 @@ public static class QuickCompareHelper
 	/// </summary>
 	private static List<QuickCompareOutputFiles> DocumentBaseFiles() => new()
 	{
-		new QuickCompareOutputFiles(CompareFileType.Original, IconProvider.DocxDocumentIcon, Settings.QuickCompare_Older),
-		new QuickCompareOutputFiles(CompareFileType.Modified, IconProvider.DocxDocumentIcon, Settings.QuickCompare_Newer)
+		new QuickCompareOutputFiles(CompareFileType.Original, IconProvider.DocxDocumentIcon, Lornetec.Culture.Settings.QuickCompare_Older),
+		new QuickCompareOutputFiles(CompareFileType.Modified, IconProvider.DocxDocumentIcon, Lornetec.Culture.Settings.QuickCompare_Newer)
 	};
 
 	private static IEnumerable<QuickCompareOutputFiles> GetAllWordOutputFiles() => DocumentBaseFiles().Concat(
 	[
-		new QuickCompareOutputFiles(CompareFileType.TrackChanges, IconProvider.DocxDocumentIcon, Settings.QuickCompare_TrackedChangesDocx_Label, true),
+		new QuickCompareOutputFiles(CompareFileType.TrackChanges, IconProvider.DocxDocumentIcon, Lornetec.Culture.Settings.QuickCompare_TrackedChangesDocx_Label, true),
 	]);
 
 	private static IEnumerable<QuickCompareOutputFiles> GetAllPdfOutputFiles() => DocumentBaseFiles().Concat(
 	[
-		new QuickCompareOutputFiles(CompareFileType.ChangedPages, IconProvider.PdfDocumentIcon, Settings.QuickCompare_RedlineChangedPagesOnlyPdf_Label, true),
+		new QuickCompareOutputFiles(CompareFileType.ChangedPages, IconProvider.PdfDocumentIcon, Lornetec.Culture.Settings.QuickCompare_RedlineChangedPagesOnlyPdf_Label, true),
 	]);
 
 	private static IEnumerable<QuickCompareOutputFiles> GetAllWordPlusPdfOutputFiles() => DocumentBaseFiles().Concat(
 	[
-		new QuickCompareOutputFiles(CompareFileType.TrackChanges, IconProvider.DocxDocumentIcon, Settings.QuickCompare_TrackedChangesDocx_Label),
-		new QuickCompareOutputFiles(CompareFileType.RedlineDocx, IconProvider.DocxDocumentIcon, Settings.QuickCompare_RedlineDocx_Label, true),
+		new QuickCompareOutputFiles(CompareFileType.TrackChanges, IconProvider.DocxDocumentIcon, Lornetec.Culture.Settings.QuickCompare_TrackedChangesDocx_Label),
+		new QuickCompareOutputFiles(CompareFileType.RedlineDocx, IconProvider.DocxDocumentIcon, Lornetec.Culture.Settings.QuickCompare_RedlineDocx_Label, true),
 	]);
 
 	/// <summary>
@@ -54,12 +53,12 @@ public static class QuickCompareHelper
 	/// </summary>
 	private static IEnumerable<QuickCompareOutputFiles> GetAllXlsxOutputFiles() => DocumentBaseFiles().Concat(
 	[
-		new QuickCompareOutputFiles(CompareFileType.Default, IconProvider.ExcelDocumentIcon, Settings.QuickCompare_RedlineXlsx_Label, true),
+		new QuickCompareOutputFiles(CompareFileType.Default, IconProvider.ExcelDocumentIcon, Lornetec.Culture.Settings.QuickCompare_RedlineXlsx_Label, true),
 	]);
 
 	private static IEnumerable<QuickCompareOutputFiles> GetAllPptxOutputFiles() => DocumentBaseFiles().Concat(
 	[
-		new QuickCompareOutputFiles(CompareFileType.Default, IconProvider.PowerPointDocumentIcon, Settings.QuickCompare_RedlinePptx_Label, true),
+		new QuickCompareOutputFiles(CompareFileType.Default, IconProvider.PowerPointDocumentIcon, Lornetec.Culture.Settings.QuickCompare_RedlinePptx_Label, true),
 	]);
 
 	internal static string RedlineLabelFor(IReadOnlyCollection<FileExtension> redlineOutputExtensions)
@@ -67,7 +66,7 @@ public static class QuickCompareHelper
 		// With no formats given, the label falls back to the plain PDF redline text.
 		if (redlineOutputExtensions.Count == 0)
 		{
-			return Settings.QuickCompare_RedlinePdf_Label;
+			return Lornetec.Culture.Settings.QuickCompare_RedlinePdf_Label;
 		}
 
 		// Duplicates are removed and formats ordered PDF, DOCX, XLSX, then the rest, so {Xlsx,
@@ -76,7 +75,7 @@ public static class QuickCompareHelper
 			.OrderBy(static ext => ext is FileExtension.Pdf
 				? 0 : ext is FileExtension.Docx ? 1 : ext is FileExtension.Xlsx ? 2 : 3)
 			.Select(static e => e.ToRepr());
-		return string.Format(CultureInfo.CurrentCulture, Settings.QuickCompare_RedlineFormats_Label, string.Join(", ", formats));
+		return string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Settings.QuickCompare_RedlineFormats_Label, string.Join(", ", formats));
 	}
 
 	/// <summary>
@@ -88,19 +87,19 @@ public static class QuickCompareHelper
 	{
 		var outputs = DocumentBaseFiles().Concat(
 		[
-			new QuickCompareOutputFiles(CompareFileType.TrackChanges, IconProvider.DocxDocumentIcon, Settings.QuickCompare_TrackedChangesDocx_Label),
-			new QuickCompareOutputFiles(CompareFileType.RedlineDocx, IconProvider.DocxDocumentIcon, Settings.QuickCompare_RedlineDocx_Label),
+			new QuickCompareOutputFiles(CompareFileType.TrackChanges, IconProvider.DocxDocumentIcon, Lornetec.Culture.Settings.QuickCompare_TrackedChangesDocx_Label),
+			new QuickCompareOutputFiles(CompareFileType.RedlineDocx, IconProvider.DocxDocumentIcon, Lornetec.Culture.Settings.QuickCompare_RedlineDocx_Label),
 			new QuickCompareOutputFiles(CompareFileType.Redline, IconProvider.PdfDocumentIcon, RedlineLabelFor(redlineOutputExtensions), true),
 		]).ToList();
 
 		if (extraTargets.Contains(CompareFileType.ChangedPages))
 		{
-			outputs.Add(new(CompareFileType.ChangedPages, IconProvider.PdfDocumentIcon, Settings.QuickCompare_RedlineChangedPagesOnlyPdf_Label));
+			outputs.Add(new(CompareFileType.ChangedPages, IconProvider.PdfDocumentIcon, Lornetec.Culture.Settings.QuickCompare_RedlineChangedPagesOnlyPdf_Label));
 		}
 
 		if (extraTargets.Contains(CompareFileType.DeparturesTable))
 		{
-			outputs.Add(new(CompareFileType.DeparturesTable, IconProvider.DocxDocumentIcon, Settings.QuickCompare_DeparturesTableDocx_Label));
+			outputs.Add(new(CompareFileType.DeparturesTable, IconProvider.DocxDocumentIcon, Lornetec.Culture.Settings.QuickCompare_DeparturesTableDocx_Label));
 		}
 
 		return outputs;
@@ -108,12 +107,12 @@ public static class QuickCompareHelper
 
 	private static IEnumerable<QuickCompareOutputFiles> GetAllDeparturesTableOutputFiles() => DocumentBaseFiles().Concat(
 	[
-		new QuickCompareOutputFiles(CompareFileType.DeparturesTable, IconProvider.DocxDocumentIcon, Settings.QuickCompare_DeparturesTableDocx_Label, true),
+		new QuickCompareOutputFiles(CompareFileType.DeparturesTable, IconProvider.DocxDocumentIcon, Lornetec.Culture.Settings.QuickCompare_DeparturesTableDocx_Label, true),
 	]);
 
 	private static IEnumerable<QuickCompareOutputFiles> GetAllPdfOutputFilesForSideBySide() => DocumentBaseFiles().Concat(
 	[
-		new QuickCompareOutputFiles(CompareFileType.SideBySide, IconProvider.PdfDocumentIcon, Settings.QuickCompare_SideBySidePdf_Label, true),
+		new QuickCompareOutputFiles(CompareFileType.SideBySide, IconProvider.PdfDocumentIcon, Lornetec.Culture.Settings.QuickCompare_SideBySidePdf_Label, true),
 	]);
 
 	/// <summary>

@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
-using Lornetec.CompareTool.Configuration.LanguageManagement;
 using Lornetec.WPF;
 using ImageSource = System.Windows.Media.ImageSource;
 
@@ -24,7 +23,7 @@ public class QuickCompareOutputFiles : ObservableRecipient
 	/// <summary>
 	/// A new command is created on every read; each one flips the current check state.
 	/// </summary>
-	public ICommand ClickedCmd => new SafeCommand(() => IsChecked = !IsChecked);
+	public ICommand ClickedCmd => new SafeCommand(_ => IsChecked = !IsChecked, _ => true);
 	public CompareFileType FileType { get; }
 	public ImageSource Icon { get; }
 

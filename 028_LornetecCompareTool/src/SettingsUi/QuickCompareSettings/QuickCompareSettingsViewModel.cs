@@ -12,13 +12,11 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Lornetec.CompareRunner;
 using Lornetec.CompareTool.Activation;
-using Lornetec.CompareTool.Common.Utilities;
 using Lornetec.CompareTool.ComparisonDisplay;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.CustomControls;
 using Lornetec.CompareTool.Exporters;
 using Lornetec.CompareTool.HelpSection;
-using Lornetec.CompareTool.MvvmWizard;
 using Lornetec.Dms;
 using Lornetec.Utilities.NetFramework;
 using Lornetec.Utilities.NetFramework.Windows;
@@ -91,7 +89,7 @@ public class QuickCompareSettingsViewModel : ObservableRecipient, IDisposable
         GC.SuppressFinalize(this);
     }
 
-    public ICommand LoadedCommand => new SafeCommand(HandleLoadedCommand);
+    public ICommand LoadedCommand => new SafeCommand(_ => HandleLoadedCommand(), _ => true);
 
     private void HandleLoadedCommand()
     {

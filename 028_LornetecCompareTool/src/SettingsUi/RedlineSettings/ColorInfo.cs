@@ -30,7 +30,7 @@ public record ColorInfo
 	/// </summary>
 	public static ColorInfo From(TextColorPalette paletteColour)
 	{
-		var html = paletteColour.ToColor().ToHexRgb(withHash: true);
+		var html = paletteColour.ToColor().ToHexRgb(leadingHash: true);
 		var fromString = Converter.ConvertFromString(html).AssertNotNull();
 		var description = DescriptionFor(paletteColour);
 		return new ColorInfo{
@@ -79,9 +79,9 @@ public record HighlightColorInfo(ColorInfo? ColorInfo)
 	public Color? Color => ColorInfo?.Color;
 
 	/// <summary>
-	/// TextColorPalette.None becomes an entry with no ColorInfo instead of a palette colour.
+	/// TextColorPalette.Auto becomes an entry with no ColorInfo instead of a palette colour.
 	/// </summary>
-	public static HighlightColorInfo From(TextColorPalette paletteColour) => paletteColour == TextColorPalette.None
+	public static HighlightColorInfo From(TextColorPalette paletteColour) => paletteColour == TextColorPalette.Auto
 		? new HighlightColorInfo((ColorInfo?)null) : new HighlightColorInfo(ColorInfo.From(paletteColour));
 }
 
@@ -105,7 +105,7 @@ public record CellColorInfo
 
 	public static CellColorInfo From(TableCellColorPalette paletteColour)
 	{
-		var html = paletteColour.ToBrushColor().ToHexRgb(withHash: true);
+		var html = paletteColour.ToBrushColor().ToHexRgb(leadingHash: true);
 		var fromString = Converter.ConvertFromString(html).AssertNotNull();
 		return new CellColorInfo{
 			CellColorPalette = paletteColour,
@@ -117,7 +117,7 @@ public record CellColorInfo
 	private static string DescriptionFor(TableCellColorPalette palette)
 	{
 		// None uses the shared "none" text instead of a per-colour resource.
-		if (palette == TableCellColorPalette.None) {
+		if (palette == TableCellColorPalette.NoHighlight) {
 			return Lornetec.Culture.Settings.Redline_Highlight_None;
 		}
 

@@ -11,6 +11,7 @@ using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.WPF;
 using log4net;
+using Lornetec.Json;
 
 namespace Lornetec.CompareTool.SettingsUi.RedlineSettings;
 
@@ -36,13 +37,13 @@ public class RedlineProfilesViewModel : ObservableRecipient, IDisposable
     /// <summary>
     /// Each read of these properties builds a new command instance.
     /// </summary>
-    public ICommand CreateNewProfileCmd => new SafeCommand(OnCreateNewProfile);
-    public ICommand SetAsDefaultCmd => new SafeCommand(OnSetAsDefault);
-    public ICommand DeleteProfileCmd => new SafeCommand(OnDeleteProfile);
-    public ICommand RenameProfileCmd => new SafeCommand(OnRenameProfile);
-    public ICommand ExportProfileCmd => new SafeCommand(OnExport);
+    public ICommand CreateNewProfileCmd => new SafeCommand(_ => OnCreateNewProfile(), _ => true);
+    public ICommand SetAsDefaultCmd => new SafeCommand(_ => OnSetAsDefault(), _ => true);
+    public ICommand DeleteProfileCmd => new SafeCommand(_ => OnDeleteProfile(), _ => true);
+    public ICommand RenameProfileCmd => new SafeCommand(_ => OnRenameProfile(), _ => true);
+    public ICommand ExportProfileCmd => new SafeCommand(_ => OnExport(), _ => true);
 
-    public ICommand ImportProfileCmd => new SafeCommand(OnImport);
+    public ICommand ImportProfileCmd => new SafeCommand(_ => OnImport(), _ => true);
     public RelayCommand OpenRedlineHelpCmd => new(OpenRedline);
 
     public RedlineProfilesViewModel(
@@ -198,7 +199,7 @@ public class RedlineProfilesViewModel : ObservableRecipient, IDisposable
             return;
         }
 
-        dialogService.Error(Messages.RedlineProfile_Error_SaveFailed);
+        dialogService.Error(Lornetec.Culture.Messages.RedlineProfile_Error_SaveFailed);
     }
 
     private void UpdateProfileSettings()
@@ -262,7 +263,7 @@ public class RedlineProfilesViewModel : ObservableRecipient, IDisposable
             var removed = redlineProfilesService.DeleteProfile(SelectedRedlineProfileSettings.Name);
             if (!removed)
             {
-                dialogService.Error(Messages.RedlineProfile_Error_RemoveFailed);
+                dialogService.Error(Lornetec.Culture.Messages.RedlineProfile_Error_RemoveFailed);
             }
 
             UpdateProfileSettings();
@@ -292,7 +293,7 @@ public class RedlineProfilesViewModel : ObservableRecipient, IDisposable
         {
             Log.Error("Error occured while exporting redline profile", ex);
             // The contact text is a literal passed as the format argument.
-            dialogService.Error(string.Format(CultureInfo.CurrentCulture, Messages.RedlineProfile_Error_Export_Format, "{{CONTACT_PLACEHORDER}}"));
+            dialogService.Error(string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Messages.RedlineProfile_Error_Export_Format, "{{CONTACT_PLACEHORDER}}"));
         }
     }
 
@@ -316,11 +317,11 @@ public class RedlineProfilesViewModel : ObservableRecipient, IDisposable
                 if (profilesDictionary.ContainsKey(imported.Name))
                 {
                     var renamed = profilesDialogService.RenameProfileDialog(imported,
-                        string.Format(CultureInfo.CurrentCulture, Messages.RedlineProfile_Rename_NameExists_Format, imported.Name));
+                        string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Messages.RedlineProfile_Rename_NameExists_Format, imported.Name));
 
                     if (renamed == null)
                     {
-                        dialogService.Warn(string.Format(CultureInfo.CurrentCulture, Messages.RedlineProfile_Warn_NotImported_Format, imported.Name));
+                        dialogService.Warn(string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Messages.RedlineProfile_Warn_NotImported_Format, imported.Name));
                         return;
                     }
 
@@ -332,7 +333,7 @@ public class RedlineProfilesViewModel : ObservableRecipient, IDisposable
 
                 if (save)
                 {
-                    dialogService.Info(string.Format(CultureInfo.CurrentCulture, Messages.RedlineProfile_Info_Imported_Success_Format, imported.Name));
+                    dialogService.Info(string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Messages.RedlineProfile_Info_Imported_Success_Format, imported.Name));
                 }
             }
         }
@@ -340,7 +341,7 @@ public class RedlineProfilesViewModel : ObservableRecipient, IDisposable
         {
             Log.Error("Error occured while importing redline profile", ex);
             // Any failure in load, parse or save lands here, is logged and reported as one error.
-            dialogService.Error(string.Format(CultureInfo.CurrentCulture, Messages.RedlineProfile_Error_Import_Format, "{{CONTACT_PLACEHORDER}}"));
+            dialogService.Error(string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Messages.RedlineProfile_Error_Import_Format, "{{CONTACT_PLACEHORDER}}"));
         }
     }
 }

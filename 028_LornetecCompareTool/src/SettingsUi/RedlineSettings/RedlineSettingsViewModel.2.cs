@@ -5,7 +5,6 @@ using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Lornetec.CompareTool.Profiles;
 using Lornetec.CompareRunner;
-using Lornetec.CompareTool.Utilities;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.Utilities;
 using Lornetec.WPF;
@@ -144,22 +143,22 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                         StyleChangeConfig.TextStyling,
                         Lornetec.Culture.Settings.Redline_Styling_TextStyling_Label,
                         Lornetec.Culture.Settings.Redline_Styling_TextStyling_Tooltip,
-                        eventHandler: RaiseProfileChanged),
+                        profileChanged: RaiseProfileChanged),
                     new RedlineEnumSettingViewModel(SelectedRedlineProfileSettings,
                         StyleChangeConfig.FontChanges,
                         Lornetec.Culture.Settings.Redline_Styling_FontChanges_Label,
                         Lornetec.Culture.Settings.Redline_Styling_FontChanges_Tooltip,
-                        eventHandler: RaiseProfileChanged),
+                        profileChanged: RaiseProfileChanged),
                     new RedlineEnumSettingViewModel(SelectedRedlineProfileSettings,
                         StyleChangeConfig.LayoutChanges,
                         Lornetec.Culture.Settings.Redline_Styling_LayoutChanges_Label,
                         Lornetec.Culture.Settings.Redline_Styling_LayoutChanges_Tooltip,
-                        eventHandler: RaiseProfileChanged),
+                        profileChanged: RaiseProfileChanged),
                     new RedlineEnumSettingViewModel(SelectedRedlineProfileSettings,
                         StyleChangeConfig.Miscellaneous,
                         Lornetec.Culture.Settings.Redline_Styling_Miscellaneous_Label,
                         Lornetec.Culture.Settings.Redline_Styling_Miscellaneous_Tooltip,
-                        eventHandler: RaiseProfileChanged)
+                        profileChanged: RaiseProfileChanged)
                 };
 
                 // These names refer to properties on PowerPointRedlineSettings, while enforcement
@@ -239,7 +238,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                 propertyName,
                 label,
                 tooltip,
-                eventHandler: RaiseProfileChanged,
+                profileChanged: RaiseProfileChanged,
                 enabled:!SelectedRedlineProfileSettings.IsPropertyEnforced(propertyName));
         }
 
@@ -263,7 +262,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                 propertyName,
                 label,
                 tooltip,
-                eventHandler: RaiseProfileChanged,
+                profileChanged: RaiseProfileChanged,
                 enabled:isEditable,
                 disabledTooltip: disabledTooltip);
         }

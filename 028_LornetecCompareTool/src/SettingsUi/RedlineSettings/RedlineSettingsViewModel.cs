@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 using Lornetec.CompareTool.Profiles;
 using Lornetec.Culture;
 using Lornetec.Docx.Common.Settings;
-using Lornetec.Utilities.NetStandard.Settings;
 using Markdig;
 namespace Lornetec.CompareTool.SettingsUi.RedlineSettings;
 
@@ -94,7 +93,7 @@ public class RedlineBooleanSettingViewModel<T> : ObservableRecipient
         value = v;
         // Locked options show the given disabled tooltip, falling back to the shared admin
         // message.
-        Tooltip = IsEnabled ? tooltip : disabledTooltip ?? Settings.ConfiguredByAdmin;
+        Tooltip = IsEnabled ? tooltip : disabledTooltip ?? Lornetec.Culture.Settings.ConfiguredByAdmin;
     }
 }
 

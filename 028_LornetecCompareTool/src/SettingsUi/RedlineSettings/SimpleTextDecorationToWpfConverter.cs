@@ -20,7 +20,7 @@ public class SimpleTextDecorationToWpfConverter : IValueConverter
             return null;
         switch (simpleTextDecoration)
         {
-            case SimpleTextDecoration.SingleUnderline:
+            case SimpleTextDecoration.Underline:
             {
                 var textDecorations = new TextDecorationCollection();
                 textDecorations.Add(TextDecorations.Underline[0]);
@@ -40,7 +40,7 @@ public class SimpleTextDecorationToWpfConverter : IValueConverter
                 });
                 return textDecorations;
             }
-            case SimpleTextDecoration.SingleStrikethrough:
+            case SimpleTextDecoration.Strikethrough:
             {
                 var textDecorations = new TextDecorationCollection();
                 textDecorations.Add(TextDecorations.Strikethrough[0]);

@@ -35,10 +35,10 @@ public class TextLineStyleToWpfConverter : IValueConverter
         {
             case UnderlineStyle.None:
                 break;
-            case UnderlineStyle.Single:
+            case UnderlineStyle.SingleLine:
                 yield return TextDecorations.Underline[0];
                 break;
-            case UnderlineStyle.Double:
+            case UnderlineStyle.DoubleLine:
                 yield return TextDecorations.Underline[0];
                 // Same 2-pixel offset as the single-value converter, so both previews draw double
                 // underlines alike.
@@ -63,10 +63,10 @@ public class TextLineStyleToWpfConverter : IValueConverter
         {
             case StrikethroughStyle.None:
                 break;
-            case StrikethroughStyle.Single:
+            case StrikethroughStyle.SingleLine:
                 yield return TextDecorations.Strikethrough[0];
                 break;
-            case StrikethroughStyle.Double:
+            case StrikethroughStyle.DoubleLine:
                 yield return TextDecorations.Strikethrough[0];
                 // Same -0.5 pixel offset as the single-value converter, so both previews draw
                 // double strikethroughs alike.

@@ -45,7 +45,7 @@ public class TextStyleSettingsViewModel : ObservableRecipient, IDisposable
         // option, so the lists are assigned before those reads.
         InitialiseColourLists();
 
-        _emphasis = TextEmphasis.NotSet;
+        _emphasis = TextEmphasis.None;
     }
 
     private void DoSettingsChanged()
@@ -207,15 +207,15 @@ public class TextStyleSettingsViewModel : ObservableRecipient, IDisposable
         // None is the entry used when nothing is chosen; the callback fires when an option is
         // picked through the option list.
         _underlineSelection = new ExclusiveSelection<UnderlineStyle>(UnderlineStyle.None, OnSelectedLineStyleChanged,
-                (UnderlineStyle.Single, Redline_Text_Underline), (UnderlineStyle.Double, Redline_Text_DoubleUnderline))
+                (UnderlineStyle.SingleLine, Redline_Text_Underline), (UnderlineStyle.DoubleLine, Redline_Text_DoubleUnderline))
             {
                 Selected = underline,
             };
         UnderlineOptions = _underlineSelection.ToList();
 
         _strikethroughSelection = new ExclusiveSelection<StrikethroughStyle>(StrikethroughStyle.None,
-                OnStrikeOptionSelected, (StrikethroughStyle.Single, Redline_Text_Strikethrough),
-                (StrikethroughStyle.Double, Redline_Text_DoubleStrikethrough))
+                OnStrikeOptionSelected, (StrikethroughStyle.SingleLine, Redline_Text_Strikethrough),
+                (StrikethroughStyle.DoubleLine, Redline_Text_DoubleStrikethrough))
             {
                 Selected = strikethrough,
             };

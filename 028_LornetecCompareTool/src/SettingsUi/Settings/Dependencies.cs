@@ -1,3 +1,4 @@
+extern alias activation;
 using Lornetec.CompareTool.Activation;
 using Lornetec.CompareTool.Profiles;
 using Lornetec.CompareTool.SettingsUi.RedlineSettings.Profiles;
@@ -8,7 +9,7 @@ using Lornetec.Dms.NetDocuments;
 using Lornetec.Dms.SharePoint;
 using Lornetec.Dms.SharePoint.Connections;
 using Lornetec.Identity;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Licensing.Validation;
 using Lornetec.Velopack;
 

@@ -1,19 +1,13 @@
-using Lornetec.CompareTool.Activation.Models;
+extern alias activation;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.Configuration.Canary;
-using Lornetec.CompareTool.MvvmWizard;
-using Lornetec.CompareTool.MvvmWizard.Client.RedlineClients;
-using Lornetec.CompareTool.MvvmWizard.DesktopSettingsProvider;
-using Lornetec.CompareTool.MvvmWizard.Tracking;
 using Lornetec.CompareTool.SettingsUi.RedlineSettings.Profiles;
 using Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers;
-using Lornetec.CompareTool.SettingsUi.State;
 using Lornetec.CompareTool.SettingsUi.WebSettings.Settings;
 using Lornetec.CompareTool.Updater;
 using Lornetec.CompareTool.WebFrameManagement;
 using ElraVan.WebHost;
 using Lornetec.Ioc;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.Licensing.Validation;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
@@ -22,7 +16,6 @@ using Lornetec.WebFrame;
 using Lornetec.WebFrame.Abstractions.Settings;
 using Lornetec.WebFrame.Abstractions.Transport;
 using Lornetec.WebFrame.PreWarm;
-using Lornetec.WebFrame.SettingsSchemas;
 
 namespace Lornetec.CompareTool.SettingsUi.Settings;
 

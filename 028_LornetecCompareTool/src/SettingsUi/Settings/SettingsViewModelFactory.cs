@@ -1,12 +1,8 @@
+extern alias activation;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.Configuration.Canary;
 using Lornetec.CompareTool.Licensing;
-using Lornetec.CompareTool.MvvmWizard;
-using Lornetec.CompareTool.MvvmWizard.Client.RedlineClients;
-using Lornetec.CompareTool.MvvmWizard.DesktopSettingsProvider;
-using Lornetec.CompareTool.SettingsUi.State;
 using Lornetec.CompareTool.Updater;
-using Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.Activator;
 using Lornetec.CompareTool.WebFrameManagement;
 using log4net;
 using Lornetec.WebFrame.PreWarm;

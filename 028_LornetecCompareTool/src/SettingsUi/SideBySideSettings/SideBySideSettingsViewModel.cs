@@ -24,7 +24,7 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
         InitializeOptions();
         // This subscription must be removed in Dispose, otherwise the static event keeps the view
         // model alive.
-        CultureManager.CultureChanged += OnCultureChanged;
+        CultureManager.LanguagePreferenceSavedForNextStartup += OnCultureChanged;
     }
 
     public enum ChangesThemeOption
@@ -40,7 +40,7 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
         Significant
     }
 
-    private void OnCultureChanged(object? sender, CultureManager.CultureChangedEventArgs e)
+    private void OnCultureChanged(object? sender, CultureManager.LanguagePreferenceSavedForNextStartupEventArgs e)
     {
         InitializeOptions();
         // An empty property name tells WPF bindings that every property changed, so all labels and
@@ -62,7 +62,7 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
 
     public void Dispose()
     {
-        CultureManager.CultureChanged -= OnCultureChanged;
+        CultureManager.LanguagePreferenceSavedForNextStartup -= OnCultureChanged;
         GC.SuppressFinalize(this);
     }
 
@@ -84,11 +84,11 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
     }
 
     public string? HeaderFooterEnabledLabelToolTip =>
-        IsCheckBoxHeaderFooterEnabled ? null : Settings.SideBySide_GroupPolicyReadOnlySettingsMessage;
+        IsCheckBoxHeaderFooterEnabled ? null : Lornetec.Culture.Settings.SideBySide_GroupPolicyReadOnlySettingsMessage;
 
-    public string? HeaderFooterEnabledSymbolToolTip => Settings.SideBySide_HeaderFooterEnabledToolTip_Settings;
+    public string? HeaderFooterEnabledSymbolToolTip => Lornetec.Culture.Settings.SideBySide_HeaderFooterEnabledToolTip_Settings;
 
-    public string HeaderFooterEnabledLabel => Settings.SideBySide_HeaderFooterEnabledLabel_Settings;
+    public string HeaderFooterEnabledLabel => Lornetec.Culture.Settings.SideBySide_HeaderFooterEnabledLabel_Settings;
 
     #endregion
 
@@ -110,7 +110,7 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
 
     #region Font Size Threshold
 
-    public string FontSizeChangeThresholdContent => Settings.SideBySide_FontSizeChangeThresholdContent_Settings;
+    public string FontSizeChangeThresholdContent => Lornetec.Culture.Settings.SideBySide_FontSizeChangeThresholdContent_Settings;
 
     public DropDownOptions<FontSizeChangeThresholdOption> FontSizeChangeThresholdOptions
     {
@@ -121,9 +121,9 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
     private DropDownOptions<FontSizeChangeThresholdOption> CreateFontSizeThresholdOptions() =>
         new()
         {
-            (FontSizeChangeThresholdOption.Sensitive, Settings.SideBySide_FontSizeThreshold_Sensitive),
-            (FontSizeChangeThresholdOption.Somewhat, Settings.SideBySide_FontSizeThreshold_Somewhat),
-            (FontSizeChangeThresholdOption.Significant, Settings.SideBySide_FontSizeThreshold_Significant)
+            (FontSizeChangeThresholdOption.Sensitive, Lornetec.Culture.Settings.SideBySide_FontSizeThreshold_Sensitive),
+            (FontSizeChangeThresholdOption.Somewhat, Lornetec.Culture.Settings.SideBySide_FontSizeThreshold_Somewhat),
+            (FontSizeChangeThresholdOption.Significant, Lornetec.Culture.Settings.SideBySide_FontSizeThreshold_Significant)
         };
 
     public DropDownOption<FontSizeChangeThresholdOption> SelectedFontSizeChangeThresholdOption
@@ -183,8 +183,8 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
     private DropDownOptions<ViewerViewMode> CreateViewModeOptions() =>
         new()
         {
-            (ViewerViewMode.SideBySide, Settings.SideBySide_ViewMode_SideBySide),
-            (ViewerViewMode.SingleDocument, Settings.SideBySide_ViewMode_SingleDocument)
+            (ViewerViewMode.SideBySide, Lornetec.Culture.Settings.SideBySide_ViewMode_SideBySide),
+            (ViewerViewMode.SingleDocument, Lornetec.Culture.Settings.SideBySide_ViewMode_SingleDocument)
         };
 
     public DropDownOption<ViewerViewMode> SelectedViewMode
@@ -203,8 +203,8 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
         }
     }
 
-    public string ViewModeContent => Settings.SideBySide_ViewModeContent_Settings;
-    public string ViewModeTooltip => Settings.SideBySide_ViewModeTooltip_Settings;
+    public string ViewModeContent => Lornetec.Culture.Settings.SideBySide_ViewModeContent_Settings;
+    public string ViewModeTooltip => Lornetec.Culture.Settings.SideBySide_ViewModeTooltip_Settings;
 
     #endregion
 
@@ -219,8 +219,8 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
     private DropDownOptions<ViewerChangesType> CreateChangesTypeOptions() =>
         new()
         {
-            (ViewerChangesType.Change, Settings.SideBySide_ChangesType_Change),
-            (ViewerChangesType.Both, Settings.SideBySide_ChangesType_Both)
+            (ViewerChangesType.Change, Lornetec.Culture.Settings.SideBySide_ChangesType_Change),
+            (ViewerChangesType.Both, Lornetec.Culture.Settings.SideBySide_ChangesType_Both)
         };
 
     public DropDownOption<ViewerChangesType> SelectedChangesTypeOption
@@ -234,8 +234,8 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
         }
     }
 
-    public string ChangesTypeContent => Settings.SideBySide_ChangesTypeContent_Settings;
-    public string ChangesTypeTooltip => Settings.SideBySide_ChangesTypeTooltip_Settings;
+    public string ChangesTypeContent => Lornetec.Culture.Settings.SideBySide_ChangesTypeContent_Settings;
+    public string ChangesTypeTooltip => Lornetec.Culture.Settings.SideBySide_ChangesTypeTooltip_Settings;
     /// <summary>
     /// Choosing which changes show only applies in side-by-side mode.
     /// </summary>
@@ -254,8 +254,8 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
     private DropDownOptions<ChangesThemeOption> CreateChangesThemeOptions() =>
         new()
         {
-            (ChangesThemeOption.Legacy, Settings.SideBySide_ChangesTheme_Legacy),
-            (ChangesThemeOption.Default, Settings.SideBySide_ChangesTheme_Default)
+            (ChangesThemeOption.Legacy, Lornetec.Culture.Settings.SideBySide_ChangesTheme_Legacy),
+            (ChangesThemeOption.Default, Lornetec.Culture.Settings.SideBySide_ChangesTheme_Default)
         };
 
     public DropDownOption<ChangesThemeOption> SelectedChangesThemeOption
@@ -271,7 +271,7 @@ public class SideBySideSettingsViewModel : ObservableRecipient, IDisposable
         }
     }
 
-    public string ChangesThemeTooltip => Settings.SideBySide_ChangesTheme_Tooltip;
+    public string ChangesThemeTooltip => Lornetec.Culture.Settings.SideBySide_ChangesTheme_Tooltip;
 
     /// <summary>
     /// Only "Green" counts as Legacy; any other stored value, including unknown ones, displays as

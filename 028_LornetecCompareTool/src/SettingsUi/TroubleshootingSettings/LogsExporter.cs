@@ -42,7 +42,7 @@ public class LogsExporter {
 	public void SaveLogsLocally() {
 		dispatcherWrapper.Run(() => {
 			using (SaveFileDialog saveFileDialog = new SaveFileDialog()) {
-				saveFileDialog.Filter = Messages.LogsExporter_SaveDialog_Filter;
+				saveFileDialog.Filter = Lornetec.Culture.Messages.LogsExporter_SaveDialog_Filter;
 				saveFileDialog.FileName = LogsFileName;
 
 				if (saveFileDialog.ShowDialog() != DialogResult.OK) {
@@ -64,7 +64,7 @@ public class LogsExporter {
 		try {
 			filesZipper.ZipLogs(selectedFileName);
 		} catch (Exception ex) {
-			string errorMessage = Messages.LogsExporter_Error_PrepareLogs;
+			string errorMessage = Lornetec.Culture.Messages.LogsExporter_Error_PrepareLogs;
 			Log.Error(errorMessage, ex);
 			dialogService.Error(errorMessage);
 		}
@@ -107,7 +107,7 @@ public class LogsExporter {
 		// A null contact setting falls back to the default address; an empty string is not null
 		// and is used as given.
 		string to = desktopSettingsProvider.CustomErrorContactInfoSetting ?? "support@vendor.example";
-		string subject = Messages.LogsExporter_Email_Subject;
+		string subject = Lornetec.Culture.Messages.LogsExporter_Email_Subject;
 
 		string body = ResolveSupportEmailBody();
 
@@ -116,8 +116,8 @@ public class LogsExporter {
 				.GetOrCreate()
 				.CreateEmailWithAttachments(attachments, subject, body, to, false);
 		} catch (OutlookException ex) {
-			Log.Error(Messages.LogsExporter_Info_UnableToOpenOutlook, ex);
-			dialogService.Info(Messages.LogsExporter_Info_UnableToOpenOutlook, typeof(CustomControls.Dialog.ComparisonErrorDialogViewModel));
+			Log.Error(Lornetec.Culture.Messages.LogsExporter_Info_UnableToOpenOutlook, ex);
+			dialogService.Info(Lornetec.Culture.Messages.LogsExporter_Info_UnableToOpenOutlook, typeof(CustomControls.Dialog.ComparisonErrorDialogViewModel));
 			// Rethrown after the user is informed, so callers still see the failure and EmailLogs
 			// still disposes its temp file.
 			throw;

@@ -12,7 +12,7 @@ using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.CustomControls;
 using Lornetec.CompareTool.Exporters;
 using Lornetec.CompareTool.Setup;
-using Lornetec.CompareTool.Setup.SetupShared;
+using static Lornetec.CompareTool.Setup.SetupShared;
 using Lornetec.CompareTool.SystemVerificationControl;
 using Lornetec.DesktopCommunicationUtils;
 using Lornetec.Dms.Local;
@@ -61,9 +61,9 @@ public class TroubleshootingSettingsViewModel : ObservableRecipient
 
         // Long-running actions go through Task.Run so the UI thread stays free; any dialog they
         // open must therefore be marshalled back through the dispatcher wrapper.
-        _saveLogsCommand = new SafeCommand(() => Task.Run(SaveLogs));
-        _systemCheckCommand = new SafeCommand(() => Task.Run(RunSystemVerification));
-        _sendLogsCommand = new SafeCommand(() => Task.Run(CreateSupportEmail));
+        _saveLogsCommand = new SafeCommand(_ => Task.Run(SaveLogs), _ => true);
+        _systemCheckCommand = new SafeCommand(_ => Task.Run(RunSystemVerification), _ => true);
+        _sendLogsCommand = new SafeCommand(_ => Task.Run(CreateSupportEmail), _ => true);
     }
 
     public ICommand SaveLogsCommand => _saveLogsCommand;
@@ -73,13 +73,13 @@ public class TroubleshootingSettingsViewModel : ObservableRecipient
     /// Unlike the three commands above, these getters build a new command on every read, so the
     /// bound command instance changes each time the binding re-reads it.
     /// </summary>
-    public ICommand FileObfuscationCmd => new SafeCommand(() => Task.Run(FileObfuscation));
+    public ICommand FileObfuscationCmd => new SafeCommand(_ => Task.Run(FileObfuscation), _ => true);
     /// <summary>
     /// These two run synchronously on the caller's thread because their dialogs are shown directly,
     /// without the dispatcher wrapper.
     /// </summary>
-    public ICommand VerifyCertCmd => new SafeCommand(VerifyCert);
-    public ICommand ClearAddinCacheCmd => new SafeCommand(ClearAddinCache);
+    public ICommand VerifyCertCmd => new SafeCommand(_ => VerifyCert(), _ => true);
+    public ICommand ClearAddinCacheCmd => new SafeCommand(_ => ClearAddinCache(), _ => true);
 
     /// <summary>
     /// Inverted view of the stored setting: true here means hardware acceleration is off.

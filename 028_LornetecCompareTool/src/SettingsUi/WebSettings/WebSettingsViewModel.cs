@@ -471,6 +471,14 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings
             _webFrameHost?.ForceRedraw();
         }
 
+        /// <summary>
+        /// Forward to the underlying WebFrame host when the host window moves.
+        /// </summary>
+        public void NotifyHostMoved()
+        {
+            _webFrameHost?.NotifyHostMoved();
+        }
+
         public void Dispose()
         {
             Log.Info($"[{_instanceId}] Disposing WebSettingsViewModel");

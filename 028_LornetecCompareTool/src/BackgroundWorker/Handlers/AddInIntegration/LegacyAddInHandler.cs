@@ -1,4 +1,5 @@
 using Lornetec.ExceptionHandling;
+using Lornetec.CompareTool.BackgroundWorker.Core;
 
 namespace Lornetec.CompareTool.BackgroundWorker.Handlers.AddInIntegration
 {

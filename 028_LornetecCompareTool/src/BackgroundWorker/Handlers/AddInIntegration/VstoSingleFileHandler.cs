@@ -1,5 +1,7 @@
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using Lornetec.ExceptionHandling;
+using Lornetec.CompareTool.BackgroundWorker.Core;
+using Lornetec.Utilities.NetStandard.Collections;
 
 namespace Lornetec.CompareTool.BackgroundWorker.Handlers.AddInIntegration
 {
@@ -20,7 +22,7 @@ namespace Lornetec.CompareTool.BackgroundWorker.Handlers.AddInIntegration
             TrackInsightsPubSub.Instance.TrackCustomRequest(LoggingDtoBuilder.BuildForVstoAddInStart("Word"));
 
             // FilePath is converted with no null check, so this message must always carry a path.
-            var query = new ManyFileLauncherParams(new[] { vstoAddInSingle.FilePath.ToString() });
+            var query = new ManyFileLauncherParams(new[] { vstoAddInSingle.FilePath.ToString() }.AsImmutableList(), null);
 
             _uiLauncherService.Launch(query);
         }

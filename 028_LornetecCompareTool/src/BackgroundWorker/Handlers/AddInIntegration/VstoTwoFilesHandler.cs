@@ -1,5 +1,6 @@
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using Lornetec.ExceptionHandling;
+using Lornetec.CompareTool.BackgroundWorker.Core;
 
 namespace Lornetec.CompareTool.BackgroundWorker.Handlers.AddInIntegration
 {

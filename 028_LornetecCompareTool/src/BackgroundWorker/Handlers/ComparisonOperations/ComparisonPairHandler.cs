@@ -1,5 +1,5 @@
 using log4net;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.BackgroundWorker.JobManagement;
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using Lornetec.CompareTool.BackgroundWorker.Services;

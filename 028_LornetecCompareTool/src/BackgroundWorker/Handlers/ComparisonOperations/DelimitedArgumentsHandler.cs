@@ -1,5 +1,5 @@
 using log4net;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.BackgroundWorker.FileProcessing;
 using Lornetec.Utilities.NetStandard.Text;
 

@@ -1,4 +1,4 @@
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.BackgroundWorker.FileProcessing;
 using Lornetec.CompareTool.BackgroundWorker.Models;
 using Lornetec.CompareTool.Configuration;

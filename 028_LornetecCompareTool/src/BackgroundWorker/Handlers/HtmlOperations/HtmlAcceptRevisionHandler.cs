@@ -1,5 +1,5 @@
 using System;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.Html.Compare;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.Html.Compare;
 using Lornetec.Json;

@@ -1,6 +1,6 @@
 using System;
 using log4net;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.BackgroundWorker.JobManagement;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 

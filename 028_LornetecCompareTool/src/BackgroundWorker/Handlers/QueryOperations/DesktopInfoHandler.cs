@@ -4,13 +4,14 @@ using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using Lornetec.CompareTool.Activation;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.ComparisonInputValidation;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.Utilities.NetStandard.Files;
 using log4net;
 using Lornetec.Velopack;
+using Lornetec.CompareTool.BackgroundWorker.Core;
 
 namespace Lornetec.CompareTool.BackgroundWorker.Handlers.QueryOperations
 {

@@ -3,7 +3,7 @@ using Lornetec.Dms;
 using Lornetec.Dms.InputFile;
 using Lornetec.Dms.Imanage;
 using Lornetec.Dms.Imanage.Config;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.Utilities.NetStandard.Text;
 using log4net;

@@ -4,7 +4,7 @@ using Lornetec.Dms.InputFile;
 using Lornetec.Dms.NetDocuments.Adapters;
 using Lornetec.Dms.SharePoint.Adapters;
 using Lornetec.Dms.Imanage.Adapters;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.Utilities.NetStandard.Text;
 using log4net;

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using Lornetec.CompareTool.Activation;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.BackgroundWorker.FileProcessing;
 using Lornetec.CompareTool.InputFile;
 using Lornetec.CompareTool.Ipc.NamedPipe;

@@ -1,6 +1,6 @@
 using System.Globalization;
 using System.Text.Json;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.CompareTool.Recent;
 

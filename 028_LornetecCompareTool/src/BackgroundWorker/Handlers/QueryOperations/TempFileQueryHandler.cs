@@ -1,5 +1,5 @@
 using System.Text.Json;
-using Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
+using static Lornetec.CompareTool.BackgroundWorker.Core.IpcMessage;
 using Lornetec.CompareTool.Exporters;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Lornetec.CompareRunner.Messages;
-using Lornetec.CompareTool.ComparisonExecution.Management.Batch;
 using Lornetec.CompareTool.ComparisonExecution.Tasks;
 using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
 using Lornetec.CompareTool.Core;

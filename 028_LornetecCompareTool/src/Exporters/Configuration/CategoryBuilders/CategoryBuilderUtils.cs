@@ -20,17 +20,17 @@ public static class CategoryBuilderUtils
         // Exporter ids not listed here, including Imanage and NotifyDms, get the local icon.
         return exporter.Id switch
         {
-            ExporterId.Email => ENextStepCategoryIcon.Email,
-            ExporterId.CustomDesktopDownload => ENextStepCategoryIcon.Choose,
-            ExporterId.Clipboard => ENextStepCategoryIcon.Clipboard,
-            ExporterId.Download => ENextStepCategoryIcon.Download,
-            ExporterId.CustomDesktopDownloadOverwrite => ENextStepCategoryIcon.Local,
+            ExporterId.Email => ENextStepCategoryIcon.Mail,
+            ExporterId.CustomDesktopDownload => ENextStepCategoryIcon.Open,
+            ExporterId.Clipboard => ENextStepCategoryIcon.Copy,
+            ExporterId.Download => ENextStepCategoryIcon.Save,
+            ExporterId.CustomDesktopDownloadOverwrite => ENextStepCategoryIcon.Save,
             ExporterId.SharePoint or ExporterId.ImanageCloud or
             ExporterId.NetDocumentsCloud or ExporterId.NetDocuments or
             ExporterId.NetDocumentsCabinet or ExporterId.NetDocumentsDrive or
             ExporterId.Worldox or ExporterId.Renvobex or ExporterId.DownloadRemote
-                => ENextStepCategoryIcon.Cloud,
-            _ => ENextStepCategoryIcon.Local
+                => ENextStepCategoryIcon.Upload,
+            _ => ENextStepCategoryIcon.Save
         };
     }
 
@@ -120,7 +120,7 @@ public static class CategoryBuilderUtils
             {
                 var extensionsWithDmsLink = new List<ENextStepOutputExtension>(availableExtensions)
                 {
-                    ENextStepOutputExtension.DmsFileLink
+                    ENextStepOutputExtension.DmsLink
                 };
                 leftExtensions = extensionsWithDmsLink;
             }
@@ -129,7 +129,7 @@ public static class CategoryBuilderUtils
             {
                 var extensionsWithDmsLink = new List<ENextStepOutputExtension>(availableExtensions)
                 {
-                    ENextStepOutputExtension.DmsFileLink
+                    ENextStepOutputExtension.DmsLink
                 };
                 rightExtensions = extensionsWithDmsLink;
             }

@@ -4,9 +4,7 @@ using System.Linq;
 using log4net;
 using Lornetec.CompareRunner;
 using Lornetec.CompareTool.BackgroundWorker.JobManagement;
-using Lornetec.CompareTool.Comparer.CompareMgr;
 using Lornetec.CompareTool.ComparisonProgress;
-using Lornetec.CompareTool.PreviewRendering;
 using Lornetec.Culture;
 using ElraVan.WebHost;
 using Lornetec.Dms;
@@ -405,7 +403,7 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
 
         // Add Markdown only for WebArchive exporter when in viewer context
         if (exporter.Id == ExporterId.WebArchive && context.IsViewer)
-            supportedExtensions.Add(ENextStepOutputExtension.Markdown);
+            supportedExtensions.Add(ENextStepOutputExtension.Md);
 
         // supportedExtensions[0] is used below as the default, so the list must not be empty. The
         // insertion order Docx, Html, Pdf, Markdown sets which extension is the default.
@@ -457,7 +455,7 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
         
         // Add Markdown only for WebArchive exporter when in viewer context
         if (exporter.Id == ExporterId.WebArchive && context.IsViewer)
-            supportedExtensions.Add(ENextStepOutputExtension.Markdown);
+            supportedExtensions.Add(ENextStepOutputExtension.Md);
         
         // Skip if no supported extensions
         if (supportedExtensions.Count == 0)
@@ -569,7 +567,7 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
             Export.OutputLabel_OriginalFile,
             origDmsExtensions,
             origDmsExtensions[0],
-            ENextStepOutputGroup.V2Link,
+            ENextStepOutputGroup.Input,
             explicitFileName: originalFileName,
             context: context,
             exporter: exporter);
@@ -581,7 +579,7 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
             Export.OutputLabel_ModifiedFile,
             modifiedDmsExtensions,
             modifiedDmsExtensions[0],
-            ENextStepOutputGroup.V2Link,
+            ENextStepOutputGroup.Input,
             explicitFileName: modifiedFileName,
             context: context,
             exporter: exporter);
@@ -598,10 +596,10 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
         var exporterExtensions = ExporterExtensionResolver.GetSupportedExtensions(exporter);
         
         // Native-first base (spreadsheet/slide) then Docx fallback; never both
-        if (capabilities.IsWorkbook && exporterExtensions.Contains(ENextStepOutputExtension.Excel))
-            extensions.Add(ENextStepOutputExtension.Excel);
-        else if (capabilities.IsSlides && exporterExtensions.Contains(ENextStepOutputExtension.Powerpoint))
-            extensions.Add(ENextStepOutputExtension.Powerpoint);
+        if (capabilities.IsWorkbook && exporterExtensions.Contains(ENextStepOutputExtension.Xlsx))
+            extensions.Add(ENextStepOutputExtension.Xlsx);
+        else if (capabilities.IsSlides && exporterExtensions.Contains(ENextStepOutputExtension.Pptx))
+            extensions.Add(ENextStepOutputExtension.Pptx);
         else if (!capabilities.IsWorkbook && !capabilities.IsSlides && exporterExtensions.Contains(ENextStepOutputExtension.Docx))
             extensions.Add(ENextStepOutputExtension.Docx);
         
@@ -637,7 +635,7 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
         string label,
         List<ENextStepOutputExtension> availableExtensions,
         ENextStepOutputExtension defaultExtension,
-        ENextStepOutputGroup group = ENextStepOutputGroup.Download,
+        ENextStepOutputGroup group = ENextStepOutputGroup.Output,
         List<INextStepOutputConfigItem>? configItems = null,
         ExportComparisonContext context = null!,
         string? explicitFileName = null,
@@ -774,13 +772,13 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
         }
 
         // Native format for the document type
-        if (capabilities.IsWorkbook && supportedExtensions.Contains(ENextStepOutputExtension.Excel))
+        if (capabilities.IsWorkbook && supportedExtensions.Contains(ENextStepOutputExtension.Xlsx))
         {
-            extensions.Add(ENextStepOutputExtension.Excel);
+            extensions.Add(ENextStepOutputExtension.Xlsx);
         }
-        else if (capabilities.IsSlides && supportedExtensions.Contains(ENextStepOutputExtension.Powerpoint))
+        else if (capabilities.IsSlides && supportedExtensions.Contains(ENextStepOutputExtension.Pptx))
         {
-            extensions.Add(ENextStepOutputExtension.Powerpoint);
+            extensions.Add(ENextStepOutputExtension.Pptx);
         }
         else if (!capabilities.IsWorkbook && !capabilities.IsSlides && supportedExtensions.Contains(ENextStepOutputExtension.Docx))
         {
@@ -800,10 +798,10 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
             return ENextStepOutputExtension.Pdf;
         if (availableExtensions.Contains(ENextStepOutputExtension.Docx))
             return ENextStepOutputExtension.Docx;
-        if (availableExtensions.Contains(ENextStepOutputExtension.Excel))
-            return ENextStepOutputExtension.Excel;
-        if (availableExtensions.Contains(ENextStepOutputExtension.Powerpoint))
-            return ENextStepOutputExtension.Powerpoint;
+        if (availableExtensions.Contains(ENextStepOutputExtension.Xlsx))
+            return ENextStepOutputExtension.Xlsx;
+        if (availableExtensions.Contains(ENextStepOutputExtension.Pptx))
+            return ENextStepOutputExtension.Pptx;
             
         // Fallback to first available (should not happen in practice)
         return availableExtensions.FirstOrDefault();

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.CompareTool.BackgroundWorker.JobManagement;
-using Lornetec.CompareTool.Exporters.Policy;
-using Lornetec.CompareTool.Exporters.Shared.Configuration;
 using Lornetec.Dms;
 using Lornetec.Dms.InputFile;
 using ElraVan.WebHost;
@@ -158,7 +156,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
             Lornetec.Culture.Export.OutputLabel_SideBySide,
             new List<ENextStepOutputExtension> { ENextStepOutputExtension.Pdf },
             ENextStepOutputExtension.Pdf,
-            ENextStepOutputGroup.Primary,
+            ENextStepOutputGroup.Output,
             context,
             exporter
         );
@@ -191,7 +189,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
             Lornetec.Culture.Export.OutputLabel_SingleDocument,
             new List<ENextStepOutputExtension> { ENextStepOutputExtension.Pdf },
             ENextStepOutputExtension.Pdf,
-            ENextStepOutputGroup.Primary,
+            ENextStepOutputGroup.Output,
             context,
             exporter
         );
@@ -217,7 +215,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
                     Lornetec.Culture.Export.OutputLabel_OriginalWithHighlights,
                     new List<ENextStepOutputExtension> { ENextStepOutputExtension.Pdf },
                     ENextStepOutputExtension.Pdf,
-                    ENextStepOutputGroup.Primary,
+                    ENextStepOutputGroup.Output,
                     context,
                     exporter
                 );
@@ -235,7 +233,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
                     Lornetec.Culture.Export.OutputLabel_ModifiedWithHighlights,
                     new List<ENextStepOutputExtension> { ENextStepOutputExtension.Pdf },
                     ENextStepOutputExtension.Pdf,
-                    ENextStepOutputGroup.Primary,
+                    ENextStepOutputGroup.Output,
                     context,
                     exporter
                 );
@@ -311,7 +309,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
             Lornetec.Culture.Export.OutputLabel_ChangesReport,
             reportExtensions, // Dynamic list
             defaultReportExtension,
-            ENextStepOutputGroup.Primary,
+            ENextStepOutputGroup.Output,
             context,
             exporter, // Pass exporter for filename length
             changesReportConfigItems // Pass config items
@@ -371,7 +369,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
             Lornetec.Culture.Export.OutputLabel_TrackedChanges,
             new List<ENextStepOutputExtension> { ENextStepOutputExtension.Docx },
             ENextStepOutputExtension.Docx,
-            ENextStepOutputGroup.Primary,
+            ENextStepOutputGroup.Output,
             context,
             exporter,
             null,
@@ -488,7 +486,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
             Lornetec.Culture.Export.OutputLabel_OriginalFile,
             allOriginalExtensions,
             allOriginalExtensions[0],
-            ENextStepOutputGroup.Integration,
+            ENextStepOutputGroup.Input,
             context,
             exporter,
             null,
@@ -502,7 +500,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
             Lornetec.Culture.Export.OutputLabel_ModifiedFile,
             revisedExtensions,
             revisedExtensions[0],
-            ENextStepOutputGroup.Integration,
+            ENextStepOutputGroup.Input,
             context,
             exporter,
             null,

@@ -135,26 +135,26 @@ namespace Lornetec.CompareTool.Exporters.Configuration.CategoryBuilders
                 // PPTX is required for the Redline option; an exporter that offers only PDF gets
                 // no Redline option at all, because the redline deck is PowerPoint first and PDF
                 // only as an alternative.
-                if (SupportsExtension(exporter, ENextStepOutputExtension.EPptx))
+                if (SupportsExtension(exporter, ENextStepOutputExtension.Pptx))
                 {
                 var redlineExtensions = new List<ENextStepOutputExtension>();
-                redlineExtensions.Add(ENextStepOutputExtension.EPptx);
+                redlineExtensions.Add(ENextStepOutputExtension.Pptx);
 
-                if (SupportsExtension(exporter, ENextStepOutputExtension.EPdf))
+                if (SupportsExtension(exporter, ENextStepOutputExtension.Pdf))
                 {
-                    redlineExtensions.Add(ENextStepOutputExtension.EPdf);
+                    redlineExtensions.Add(ENextStepOutputExtension.Pdf);
                 }
 
                 // The default stays PPTX even when PDF is also offered; the list always holds PPTX
                 // at this point, so the default is always one of the available choices.
-                var redlineDefaultExtension = ENextStepOutputExtension.EPptx;
+                var redlineDefaultExtension = ENextStepOutputExtension.Pptx;
 
                 var redlineOption = CreateOutputOption(
                     exportType: ExportType.Redline,
                     label: Culture.Shared.Redline,
                     availableExtensions: redlineExtensions,
                     defaultExtension: redlineDefaultExtension,
-                    group: ENextStepOutputGroup.DownloadOutputs,
+                    group: ENextStepOutputGroup.Output,
                     comparisonContext: comparisonContext,
                     exporter: exporter
                 );
@@ -184,17 +184,17 @@ namespace Lornetec.CompareTool.Exporters.Configuration.CategoryBuilders
                 // Insertion order matters: the first extension added becomes the default below, so
                 // redline PDF wins over redline DOCX, which wins over plain PDF.
                 var changesReportExtensions = new List<ENextStepOutputExtension>();
-                if (SupportsExtension(exporter, ENextStepOutputExtension.ERedlinePdf))
+                if (SupportsExtension(exporter, ENextStepOutputExtension.Pdf))
                 {
-                    changesReportExtensions.Add(ENextStepOutputExtension.ERedlinePdf);
+                    changesReportExtensions.Add(ENextStepOutputExtension.Pdf);
                 }
-                if (SupportsExtension(exporter, ENextStepOutputExtension.ERedlineDocx))
+                if (SupportsExtension(exporter, ENextStepOutputExtension.Docx))
                 {
-                    changesReportExtensions.Add(ENextStepOutputExtension.ERedlineDocx);
+                    changesReportExtensions.Add(ENextStepOutputExtension.Docx);
                 }
-                if (SupportsExtension(exporter, ENextStepOutputExtension.EPdf))
+                if (SupportsExtension(exporter, ENextStepOutputExtension.Pdf))
                 {
-                    changesReportExtensions.Add(ENextStepOutputExtension.EPdf);
+                    changesReportExtensions.Add(ENextStepOutputExtension.Pdf);
                 }
 
                 // Viewer exporter uses ERedlineImageViewer extension for in-app Change Report generation
@@ -214,7 +214,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration.CategoryBuilders
                         label: Culture.Export.OutputLabel_ChangesReport,
                         availableExtensions: changesReportExtensions,
                         defaultExtension: changesReportExtensions[0],
-                        group: ENextStepOutputGroup.DownloadOutputs,
+                        group: ENextStepOutputGroup.Output,
                         comparisonContext: comparisonContext,
                         exporter: exporter,
                         configItems: changesReportConfigItems,
@@ -261,7 +261,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration.CategoryBuilders
                             label: Culture.Export.OutputLabel_OriginalFile,
                             availableExtensions: originalProviderFilenames,
                             defaultExtension: originalProviderFilenames[0],
-                            group: ENextStepOutputGroup.RelatedItems,
+                            group: ENextStepOutputGroup.Input,
                             comparisonContext: comparisonContext,
                             exporter: exporter,
                             explicitFileName: leftFileName
@@ -274,7 +274,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration.CategoryBuilders
                             label: Culture.Export.OutputLabel_ModifiedFile,
                             availableExtensions: modifiedProviderFilenames,
                             defaultExtension: modifiedProviderFilenames[0],
-                            group: ENextStepOutputGroup.RelatedItems,
+                            group: ENextStepOutputGroup.Input,
                             comparisonContext: comparisonContext,
                             exporter: exporter,
                             explicitFileName: rightFileName
@@ -310,14 +310,14 @@ namespace Lornetec.CompareTool.Exporters.Configuration.CategoryBuilders
             var inputExtensions = new List<ENextStepOutputExtension>();
             var all = ExporterExtensionResolver.GetSupportedExtensions(exporter);
 
-            if (all.Contains(ENextStepOutputExtension.EPptx))
+            if (all.Contains(ENextStepOutputExtension.Pptx))
             {
-                inputExtensions.Add(ENextStepOutputExtension.EPptx);
+                inputExtensions.Add(ENextStepOutputExtension.Pptx);
             }
 
-            if (all.Contains(ENextStepOutputExtension.EPdf))
+            if (all.Contains(ENextStepOutputExtension.Pdf))
             {
-                inputExtensions.Add(ENextStepOutputExtension.EPdf);
+                inputExtensions.Add(ENextStepOutputExtension.Pdf);
             }
 
             return inputExtensions;

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Lornetec.CompareTool.BackgroundWorker.JobManagement;
 using Lornetec.CompareRunner;
-using Lornetec.CompareTool.MvvmWizard;
 using Lornetec.Culture;
 using ElraVan.WebHost;
 using Lornetec.Dms;
-using Lornetec.Extensions;
-using Lornetec.Utils.Extensions;
 using log4net;
 
 namespace Lornetec.CompareTool.Exporters.Configuration.CategoryBuilders;
@@ -206,7 +203,7 @@ public sealed class TrackChangesCategoryBuilder : ICategoryBuilder
             Export.OutputLabel_TrackedChanges,
             new List<ENextStepOutputExtension> { ENextStepOutputExtension.Docx },
             ENextStepOutputExtension.Docx,
-            ENextStepOutputGroup.Primary, // Group 0
+            ENextStepOutputGroup.Output, // Group 0
             comparisonContext,
             exporter);
 

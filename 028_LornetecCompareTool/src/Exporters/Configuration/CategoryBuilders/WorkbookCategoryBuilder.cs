@@ -160,7 +160,7 @@ public sealed class WorkbookCategoryBuilder : ICategoryBuilder
             Export.OutputLabel_ChangesReport,
             supportedExtensions,
             supportedExtensions[0],
-            ENextStepOutputGroup.Default,
+            ENextStepOutputGroup.Output,
             context,
             exporter,
             configItems: changesReportConfigItems,
@@ -202,7 +202,7 @@ public sealed class WorkbookCategoryBuilder : ICategoryBuilder
             Shared.Redline,
             supportedExtensions,
             defaultExtension,
-            ENextStepOutputGroup.Default,
+            ENextStepOutputGroup.Output,
             context,
             exporter);
 
@@ -246,7 +246,7 @@ public sealed class WorkbookCategoryBuilder : ICategoryBuilder
             Export.OutputLabel_OriginalFile,
             filteredOriginalExtensions,
             filteredOriginalExtensions[0],
-            ENextStepOutputGroup.Files,
+            ENextStepOutputGroup.Input,
             context,
             exporter,
             explicitFileName: leftBaseName);
@@ -257,7 +257,7 @@ public sealed class WorkbookCategoryBuilder : ICategoryBuilder
             Export.OutputLabel_ModifiedFile,
             filteredRevisedExtensions,
             filteredRevisedExtensions[0],
-            ENextStepOutputGroup.Files,
+            ENextStepOutputGroup.Input,
             context,
             exporter,
             explicitFileName: rightBaseName);

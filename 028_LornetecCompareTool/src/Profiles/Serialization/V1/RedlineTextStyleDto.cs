@@ -32,7 +32,7 @@ namespace Lornetec.CompareTool.Profiles.Serialization.V1
                 HighlightColour = redlineTextStyle.HighlightColour,
                 TextColor = redlineTextStyle.TextColor,
                 WordApiTextDecoration = redlineTextStyle.ToSimpleTextDecoration(),
-                WordApiTextColor = redlineTextStyle.TextColor?.ToTextPaletteColor() ?? TextColorPalette.None,
+                WordApiTextColor = redlineTextStyle.TextColor?.ToTextPaletteColor() ?? TextColorPalette.Auto,
             };
         }
 
@@ -45,9 +45,9 @@ namespace Lornetec.CompareTool.Profiles.Serialization.V1
         {
             TextEmphasis emphasis = WordApiTextDecoration switch
             {
-                SimpleTextDecoration.Strong => TextEmphasis.Strong,
-                SimpleTextDecoration.Italic => TextEmphasis.Italics,
-                _ => TextEmphasis.Normal,
+                SimpleTextDecoration.Bold => TextEmphasis.Bold,
+                SimpleTextDecoration.Italic => TextEmphasis.Italic,
+                _ => TextEmphasis.None,
             };
 
             UnderlineStyle underline;
@@ -58,23 +58,23 @@ namespace Lornetec.CompareTool.Profiles.Serialization.V1
             switch (WordApiTextDecoration)
             {
                 case SimpleTextDecoration.Underline:
-                    underline = UnderlineStyle.Single;
+                    underline = UnderlineStyle.SingleLine;
                     strikethrough = StrikethroughStyle.None;
                     break;
 
                 case SimpleTextDecoration.DoubleUnderline:
-                    underline = UnderlineStyle.Double;
+                    underline = UnderlineStyle.DoubleLine;
                     strikethrough = StrikethroughStyle.None;
                     break;
 
                 case SimpleTextDecoration.Strikethrough:
                     underline = UnderlineStyle.None;
-                    strikethrough = StrikethroughStyle.Single;
+                    strikethrough = StrikethroughStyle.SingleLine;
                     break;
 
                 case SimpleTextDecoration.DoubleStrikethrough:
                     underline = UnderlineStyle.None;
-                    strikethrough = StrikethroughStyle.Double;
+                    strikethrough = StrikethroughStyle.DoubleLine;
                     break;
 
                 // For Strong, Italic, null or any other value, the stored Underline and

@@ -94,6 +94,6 @@ public record ExcelRedlineSettingsDto
 
     private static CellTextDecoration GetStrikethrough(RedlineTextStyle style) =>
         style.Strikethrough != StrikethroughStyle.None
-            ? CellTextDecoration.Strikethrough
+            ? CellTextDecoration.StrikeThrough
             : CellTextDecoration.None;
 }

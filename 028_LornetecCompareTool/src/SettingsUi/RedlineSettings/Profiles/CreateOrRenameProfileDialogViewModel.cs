@@ -39,12 +39,12 @@ public class CreateOrRenameProfileDialogViewModel : ObservableRecipient, IDataEr
     public bool IsCreateMode => Mode == DialogMode.Create;
 
     public string DialogTitle => Mode == DialogMode.Create
-        ? Settings.Profiles_CreateDialog_Title
-        : Settings.Profiles_RenameDialog_Title;
+        ? Lornetec.Culture.Settings.Profiles_CreateDialog_Title
+        : Lornetec.Culture.Settings.Profiles_RenameDialog_Title;
 
     public string DialogHeading => DialogHeadingOverride ?? (Mode == DialogMode.Create
-        ? Settings.Profiles_CreateDialog_Heading
-        : Settings.Profiles_RenameDialog_Heading);
+        ? Lornetec.Culture.Settings.Profiles_CreateDialog_Heading
+        : Lornetec.Culture.Settings.Profiles_RenameDialog_Heading);
 
     public bool IsProfileNameModified
     {
@@ -122,7 +122,7 @@ public class CreateOrRenameProfileDialogViewModel : ObservableRecipient, IDataEr
             // 101-character name fails, and one of exactly 100 passes.
             if (string.IsNullOrWhiteSpace(ProfileName) || ProfileName.Length > 100)
             {
-                error = Settings.Profiles_Validation_NameLength;
+                error = Lornetec.Culture.Settings.Profiles_Validation_NameLength;
                 IsValid = false;
             }
             // This check runs after the length check, so a duplicate name shows the "exists"
@@ -130,7 +130,7 @@ public class CreateOrRenameProfileDialogViewModel : ObservableRecipient, IDataEr
             // the default string comparer.
             if (ExistingNamesList.Contains(ProfileName!))
             {
-                error = string.Format(CultureInfo.CurrentCulture, Settings.Profiles_Validation_NameExists_Format, ProfileName);
+                error = string.Format(CultureInfo.CurrentCulture, Lornetec.Culture.Settings.Profiles_Validation_NameExists_Format, ProfileName);
                 IsValid = false;
             }
             if (string.IsNullOrEmpty(error))

@@ -1,5 +1,4 @@
 using Lornetec.CompareTool.Profiles;
-using Lornetec.CompareTool.SettingsUi.RedlineSettings.Grid;
 
 namespace Lornetec.CompareTool.SettingsUi.RedlineSettings.Profiles;
 

@@ -14,7 +14,7 @@ public class ProfilesDialogService : IProfilesDialogService
     private readonly IRedlineProfilesService _redlineProfilesService;
 
     private string ProfileDefaultName => _redlineProfilesService.DefaultProfileName;
-    public string ProfileAddedByAdminWarning => Messages.RedlineProfile_AddedByAdmin_Warning;
+    public string ProfileAddedByAdminWarning => Lornetec.Culture.Messages.RedlineProfile_AddedByAdmin_Warning;
 
     public ProfilesDialogService(IDialogService dialogService, IRedlineProfilesService redlineProfilesService)
     {
@@ -30,7 +30,7 @@ public class ProfilesDialogService : IProfilesDialogService
         const int maxProfileLimit = 20;
         if (existingProfiles.Count() >= maxProfileLimit)
         {
-            _dialogService.Warn(string.Format(Messages.RedlineProfile_MaxProfiles_Format, maxProfileLimit), null);
+            _dialogService.Warn(string.Format(Lornetec.Culture.Messages.RedlineProfile_MaxProfiles_Format, maxProfileLimit));
             return null;
         }
 
@@ -84,7 +84,7 @@ public class ProfilesDialogService : IProfilesDialogService
         // Read-only profiles cannot be renamed. The user sees an error and null is returned.
         if (selectedRedlineProfileSettings.ReadOnly)
         {
-            _dialogService.Error(ProfileAddedByAdminWarning, null);
+            _dialogService.Error(ProfileAddedByAdminWarning);
             return null;
         }
 
@@ -114,19 +114,19 @@ public class ProfilesDialogService : IProfilesDialogService
         // read-only.
         if (selectedRedlineProfileSettings.Name == ProfileDefaultName)
         {
-            _dialogService.Error(Messages.Error_DefaultProfileDeleteBlocked, null);
+            _dialogService.Error(Lornetec.Culture.Messages.Error_DefaultProfileDeleteBlocked);
             return false;
         }
 
         if (selectedRedlineProfileSettings.ReadOnly)
         {
-            _dialogService.Error(ProfileAddedByAdminWarning, null);
+            _dialogService.Error(ProfileAddedByAdminWarning);
             return false;
         }
 
         var confirmDeleteString = string.Format(
             CultureInfo.CurrentCulture,
-            Messages.Confirm_DeleteProfile_Format,
+            Lornetec.Culture.Messages.Confirm_DeleteProfile_Format,
             selectedRedlineProfileSettings.Name
         );
 

@@ -58,7 +58,7 @@ public class ChannelSwitchCommandHandler : CommandHandlerBase
             {
                 // Only one update may run at a time; a second request marks the status failed
                 // without starting.
-                if (UpdaterState.IsUpdateInProgress)
+                if (Updater.UpdaterState.IsUpdateInProgress)
                 {
                     Log.Info("Channel switch deferred: another update is already in progress.");
                     _updateStatusHolder.SetFailed();
@@ -66,7 +66,7 @@ public class ChannelSwitchCommandHandler : CommandHandlerBase
                 }
 
                 var holder = _updateStatusHolder;
-                UpdaterState.Start();
+                Updater.UpdaterState.Start();
                 bool staged = false, noUpdate = false;
                 try
                 {
@@ -95,9 +95,9 @@ public class ChannelSwitchCommandHandler : CommandHandlerBase
                 {
                     // Exactly one terminal state is set for every Start, so the in-progress flag
                     // is always cleared.
-                    if (staged) UpdaterState.Complete();
-                    else if (noUpdate) UpdaterState.NoUpdate();
-                    else UpdaterState.Fail();
+                    if (staged) Updater.UpdaterState.Complete();
+                    else if (noUpdate) Updater.UpdaterState.NoUpdate();
+                    else Updater.UpdaterState.Fail();
                 }
             });
         });

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Lornetec;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.SettingsUi.Transport;
 using Lornetec.CompareTool.SettingsUi.WebSettings.Settings;
 using Lornetec.Dms.Quaritra;
 using Lornetec.Dms.Imanage;

@@ -1,3 +1,4 @@
+extern alias activation;
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
@@ -7,8 +8,8 @@ using Lornetec.CompareTool.Activation;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers;
 using Lornetec.CompareTool.SettingsUi.WebSettings.Settings;
-using Lornetec.Licensing.Activation.Activator;
-using Lornetec.Licensing.Activation.ProductKeys;
+using activation::Lornetec.Licensing.Activation.Activator;
+using activation::Lornetec.Licensing.Activation.ProductKeys;
 using log4net;
 using Newtonsoft.Json.Linq;
 

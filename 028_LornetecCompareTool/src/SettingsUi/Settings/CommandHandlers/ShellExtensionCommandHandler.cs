@@ -1,3 +1,4 @@
+using System.IO;
 using Lornetec.CompareTool.HelpSection;
 using Lornetec.CompareTool.Setup;
 using Lornetec.CompareTool.SettingsUi.WebSettings;

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using Lornetec.CompareTool.Activation;
 using Lornetec.CompareTool.Configuration;
-using Lornetec.CompareTool.Setup.Installations;
-using Lornetec.CompareTool.Setup.OfficeVsto;
-using Lornetec.CompareTool.Setup.SetupShared;
+using static Lornetec.CompareTool.Setup.OfficeVsto;
+using static Lornetec.CompareTool.Setup.SetupShared;
 using log4net;
 using Lornetec.WebFrame.Abstractions.Settings;
 

@@ -82,13 +82,13 @@ public static partial class DmsSettingsSchema
             "dms.setPreviousVersionStrategy",
             () => FeatureConfigurationRegistry.DmsVersionSelectionStrategy.Value,
             value => FeatureConfigurationRegistry.DmsVersionSelectionStrategy.Value = value,
-            to: value => value switch
+            toJs: value => value switch
             {
                 DmsPreviousVersionStrategy.ImmediatePrevious => "immediatePrevious",
                 DmsPreviousVersionStrategy.PreviousMajor     => "previousMajor",
                 _                                            => "immediatePrevious",
             },
-            from: value => value switch
+            fromJs: value => value switch
             {
                 "previousMajor" => DmsPreviousVersionStrategy.PreviousMajor,
                 _               => DmsPreviousVersionStrategy.ImmediatePrevious,
@@ -113,12 +113,12 @@ public static partial class DmsSettingsSchema
             "dms.setCustomPort",
             () => HttpListenerConfigurationRegistry.CommunicationPort.Value,
             value => HttpListenerConfigurationRegistry.CommunicationPort.Value = value,
-            to:   portStr =>
+            toJs:   portStr =>
             {
                 // Empty string / unparseable / default → 0 → "Use default"
                 return int.TryParse(portStr, out var p) && portStr != defaultPrimaryPort ? p : 0;
             },
-            from: port => port > 0
+            fromJs: port => port > 0
                 ? port.ToString(System.Globalization.CultureInfo.InvariantCulture)
                 : defaultPrimaryPort);
 

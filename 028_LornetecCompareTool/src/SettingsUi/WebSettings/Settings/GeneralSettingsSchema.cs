@@ -10,15 +10,18 @@ using Lornetec.Culture;
 using Lornetec.Culture.il8n;
 using Lornetec.CompareRunner;
 using Lornetec.Dms;
+using ExportInitialDirectoryPolicy = Lornetec.Dms.ExportInitialDirectoryPolicy;
 using Lornetec.Docx.Common;
 using Lornetec.ExceptionHandling;
 using Lornetec.Ioc;
 using Lornetec.Office.Word;
 using Lornetec.WebFrame.Abstractions.Settings;
 using log4net;
-using Config = Lornetec.CompareTool.Configuration;
+using Lornetec.Velopack;
 
 namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings;
+
+using Config = Lornetec.CompareTool.Configuration;
 
 public static class GeneralSettingsSchema
 {
@@ -58,9 +61,9 @@ public static class GeneralSettingsSchema
     public static readonly ISetting Language =
         new Setting<SupportedCulture, string>(
             stateKey: "general.language",
-            jsSetter: "general.setLanguage",
-            get: () => Config.Settings.Culture.Value,
-            set: v =>
+            commandKey: "general.setLanguage",
+            getter: () => Config.Settings.Culture.Value,
+            setter: v =>
             {
                 // The preference is always saved. The event fires only when the new value differs
                 // from the culture already in use, because the switch takes effect at next
@@ -70,34 +73,34 @@ public static class GeneralSettingsSchema
                     CultureManager.RaiseLanguagePreferenceSavedForNextStartup(v);
             },
             toJs: CultureToJsLanguageCode,
-            toInternal: ParseLanguageCode);
+            fromJs: ParseLanguageCode);
 
     public static readonly ISetting AvailableLanguages =
         new ReadOnlySetting("general.availableLanguages",
             () => new[]
             {
-                new { code = CultureToJsLanguageCode(SupportedCulture.Invariant), name = "English (US)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.EnglishUk), name = "English (UK)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Welsh), name = "Cymraeg (cy)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Danish), name = "Dansk (da)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.German), name = "Deutsch (de)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Spanish), name = "Español (es)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.French), name = "Français (fr)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Italian), name = "Italiano (it)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Japanese), name = "日本語 (ja)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Dutch), name = "Nederlands (nl)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Polish), name = "Polski (pl)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Portuguese), name = "Português (pt)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Filipino), name = "Tagalog (fil)" },
-                new { code = CultureToJsLanguageCode(SupportedCulture.Swedish), name = "Svenska (sv)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.EnUS), name = "English (US)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.EnGB), name = "English (UK)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.CyGB), name = "Cymraeg (cy)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.DaDK), name = "Dansk (da)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.DeDE), name = "Deutsch (de)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.EsES), name = "Español (es)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.FrFR), name = "Français (fr)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.ItIT), name = "Italiano (it)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.JaJP), name = "日本語 (ja)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.NlNL), name = "Nederlands (nl)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.PlPL), name = "Polski (pl)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.PtBR), name = "Português (pt)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.FilPH), name = "Tagalog (fil)" },
+                new { code = CultureToJsLanguageCode(SupportedCulture.SvSE), name = "Svenska (sv)" },
             });
 
     public static readonly ISetting StartOnStartup =
         new Setting<WindowsStartOnStartupOptions, string>(
             stateKey: "general.startOnStartup",
-            jsSetter: "general.setStartOnStartup",
-            get: () => Config.Settings.StartOnStartupOption.Value,
-            set: v =>
+            commandKey: "general.setStartOnStartup",
+            getter: () => Config.Settings.StartOnStartupOption.Value,
+            setter: v =>
             {
                 Config.Settings.StartOnStartupOption.Value = v;
                 // The startup registration is reapplied immediately after saving. If no service is
@@ -111,7 +114,7 @@ public static class GeneralSettingsSchema
                 WindowsStartOnStartupOptions.Silent => "silent",
                 _ => "start",
             },
-            toInternal: js => js switch
+            fromJs: js => js switch
             {
                 "not-start" => WindowsStartOnStartupOptions.NotStart,
                 "start" => WindowsStartOnStartupOptions.Start,
@@ -149,7 +152,7 @@ public static class GeneralSettingsSchema
                 OcrUiOption.Ask => "ask",
                 _ => "auto",
             },
-            toInternal: js => js switch
+            fromJs: js => js switch
             {
                 "always" => OcrUiOption.Always,
                 "never" => OcrUiOption.Never,
@@ -196,7 +199,7 @@ public static class GeneralSettingsSchema
                 DocxToPdfConversionEngineDto.DocxLayout => "docxLayout",
                 _ => "default",
             },
-            toInternal: js => js switch
+            fromJs: js => js switch
             {
                 "default" => DocxToPdfConversionEngineDto.Default,
                 "internal" => DocxToPdfConversionEngineDto.ManagedLayout,
@@ -226,7 +229,7 @@ public static class GeneralSettingsSchema
                 PdfToDocxConversionEngineDto.Office => "office",
                 _ => "default",
             },
-            toInternal: js => js switch
+            fromJs: js => js switch
             {
                 "default" => PdfToDocxConversionEngineDto.Default,
                 "apryse" => PdfToDocxConversionEngineDto.Apryse,
@@ -250,9 +253,9 @@ public static class GeneralSettingsSchema
 
     public static readonly ISetting UseSingleWordInstance =
         new Setting<bool>("general.useSingleWordInstance", "general.setUseSingleWordInstance",
-            () => Config.Settings.WordApplicationInstancePolicy.Value == WordInteropInstancePolicy.Single,
+            () => Config.Settings.WordApplicationInstancePolicy.Value == WordInteropInstancePolicy.SingleInstance,
             v => Config.Settings.WordApplicationInstancePolicy.Value =
-                v ? WordInteropInstancePolicy.Single : WordInteropInstancePolicy.Multiple);
+                v ? WordInteropInstancePolicy.SingleInstance : WordInteropInstancePolicy.MultipleInstance);
 
     public static readonly ISetting UseSingleWordInstanceEditable =
         new ReadOnlySetting("general.useSingleWordInstanceEditable",
@@ -298,19 +301,19 @@ public static class GeneralSettingsSchema
             v => FeatureConfigurationRegistry.ExportInitialDirectoryPolicy.Value = v,
             toJs: policy => policy switch
             {
-                ExportInitialDirectoryPolicy.OldestFile => "older",
-                ExportInitialDirectoryPolicy.NewestFile => "newer",
-                ExportInitialDirectoryPolicy.DocumentDefault => "default",
-                ExportInitialDirectoryPolicy.LastUsed => "previous",
+                ExportInitialDirectoryPolicy.Older => "older",
+                ExportInitialDirectoryPolicy.Newer => "newer",
+                ExportInitialDirectoryPolicy.None => "default",
+                ExportInitialDirectoryPolicy.PreviousLocation => "previous",
                 _ => "older",
             },
-            toInternal: js => js switch
+            fromJs: js => js switch
             {
-                "older" => ExportInitialDirectoryPolicy.OldestFile,
-                "newer" => ExportInitialDirectoryPolicy.NewestFile,
-                "default" => ExportInitialDirectoryPolicy.DocumentDefault,
-                "previous" => ExportInitialDirectoryPolicy.LastUsed,
-                _ => ExportInitialDirectoryPolicy.OldestFile,
+                "older" => ExportInitialDirectoryPolicy.Older,
+                "newer" => ExportInitialDirectoryPolicy.Newer,
+                "default" => ExportInitialDirectoryPolicy.None,
+                "previous" => ExportInitialDirectoryPolicy.PreviousLocation,
+                _ => ExportInitialDirectoryPolicy.Older,
             });
 
     public static readonly ISetting ExportDialogLocationEditable =
@@ -330,7 +333,7 @@ public static class GeneralSettingsSchema
                 NewPagePosition.Auto => "start",
                 _ => "start",
             },
-            toInternal: js => js switch
+            fromJs: js => js switch
             {
                 "none" => NewPagePosition.None,
                 "start" => NewPagePosition.Beginning,
@@ -379,7 +382,7 @@ public static class GeneralSettingsSchema
                 Config.WordOpenMode.Edit => "edit",
                 _ => "reviewing",
             },
-            toInternal: ParseWordOpenMode);
+            fromJs: ParseWordOpenMode);
 
     public static readonly ISetting WordOpenModeEditable =
         new ReadOnlySetting("general.wordOpenModeEditable",
@@ -435,10 +438,10 @@ public static class GeneralSettingsSchema
     /// </summary>
     public static readonly ISetting SendErrorReports =
         new Setting<bool>("general.sendErrorReports", "general.setSendErrorReports",
-            () => SendExceptionSetting.Value == SendExceptionSetting.SendExceptionBehaviour.SendAlways,
+            () => SendExceptionSetting.Value == SendExceptionSetting.SendExceptionBehaviour.AlwaysSend,
             v => SendExceptionSetting.Value = v
-                ? SendExceptionSetting.SendExceptionBehaviour.SendAlways
-                : SendExceptionSetting.SendExceptionBehaviour.DoNotSend);
+                ? SendExceptionSetting.SendExceptionBehaviour.AlwaysSend
+                : SendExceptionSetting.SendExceptionBehaviour.NeverSend);
 
     public static readonly ISetting SendErrorReportsEditable =
         new ReadOnlySetting("general.sendErrorReportsEditable",
@@ -584,8 +587,8 @@ public static class GeneralSettingsSchema
     /// </summary>
     public static string CultureToJsLanguageCode(SupportedCulture culture) => culture switch
     {
-        SupportedCulture.EnglishUk => "en-GB",
-        SupportedCulture.Filipino => "tl",
+        SupportedCulture.EnGB => "en-GB",
+        SupportedCulture.FilPH => "tl",
         _ => culture.ToLanguageCode(),
     };
 
@@ -595,21 +598,21 @@ public static class GeneralSettingsSchema
     /// </summary>
     public static SupportedCulture ParseLanguageCode(string languageCode) => languageCode switch
     {
-        "en" => SupportedCulture.Invariant,
-        "en-GB" or "en-gb" => SupportedCulture.EnglishUk,
-        "cy" => SupportedCulture.Welsh,
-        "da" => SupportedCulture.Danish,
-        "de" => SupportedCulture.German,
-        "es" => SupportedCulture.Spanish,
-        "fr" => SupportedCulture.French,
-        "it" => SupportedCulture.Italian,
-        "ja" => SupportedCulture.Japanese,
-        "nl" => SupportedCulture.Dutch,
-        "pl" => SupportedCulture.Polish,
-        "pt" => SupportedCulture.Portuguese,
-        "fil" or "tl" => SupportedCulture.Filipino,
-        "sv" => SupportedCulture.Swedish,
-        _ => SupportedCulture.Invariant,
+        "en" => SupportedCulture.EnUS,
+        "en-GB" or "en-gb" => SupportedCulture.EnGB,
+        "cy" => SupportedCulture.CyGB,
+        "da" => SupportedCulture.DaDK,
+        "de" => SupportedCulture.DeDE,
+        "es" => SupportedCulture.EsES,
+        "fr" => SupportedCulture.FrFR,
+        "it" => SupportedCulture.ItIT,
+        "ja" => SupportedCulture.JaJP,
+        "nl" => SupportedCulture.NlNL,
+        "pl" => SupportedCulture.PlPL,
+        "pt" => SupportedCulture.PtBR,
+        "fil" or "tl" => SupportedCulture.FilPH,
+        "sv" => SupportedCulture.SvSE,
+        _ => SupportedCulture.EnUS,
     };
 
     private static WordOpenMode ParseWordOpenMode(string js) => js switch
@@ -630,8 +633,8 @@ public static class GeneralSettingsSchema
         Func<LicensedFeatures?>? features)
         => new Setting<string>(
             stateKey: DefaultComparisonTypeStateKey,
-            jsSetter: "general.setDefaultComparisonType",
-            get: () =>
+            commandKey: "general.setDefaultComparisonType",
+            getter: () =>
             {
                 if (provider == null)
                     return "rememberLast";
@@ -648,7 +651,7 @@ public static class GeneralSettingsSchema
                     ? ComparisonOutputCatalog.ToWire(resolution.Resolved)
                     : "rememberLast";
             },
-            set: v =>
+            setter: v =>
             {
                 // Writes are dropped silently when there is no provider or an admin-enforced layer
                 // wins. The UI is expected to have disabled the control through the matching
@@ -754,9 +757,9 @@ public static class GeneralSettingsSchema
     private static ISetting OutputFilenamePattern(IFrontendSettingsProvider? provider)
         => new Setting<string>(
             stateKey: "general.outputFilenamePattern",
-            jsSetter: "general.setOutputFilenamePattern",
-            get: () => provider?.OutputFilenamePatternGlobal ?? string.Empty,
-            set: v =>
+            commandKey: "general.setOutputFilenamePattern",
+            getter: () => provider?.OutputFilenamePatternGlobal ?? string.Empty,
+            setter: v =>
             {
                 if (provider != null)
                     provider.OutputFilenamePatternGlobal = v ?? string.Empty;

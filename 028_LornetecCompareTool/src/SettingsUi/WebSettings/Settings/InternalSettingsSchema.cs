@@ -24,7 +24,7 @@ public static class InternalSettingsSchema
         // The successor key names the action the form sends to change the value. It must stay in
         // step with the form's own names.
         yield return new Setting<bool>(
-            key: "internal.compareFootnoteNumberingEnabled",
+            stateKey: "internal.compareFootnoteNumberingEnabled",
             successorKey: "internal.setCompareFootnoteNumberingEnabled",
             getter: () => FeatureConfigurationRegistry.CompareFootnoteNumberingEnabled.Value,
             setter: v => FeatureConfigurationRegistry.CompareFootnoteNumberingEnabled.Value = v);
@@ -32,36 +32,36 @@ public static class InternalSettingsSchema
         // Editable is the inverse of IsReadOnly, so the form can lock the toggle when the value is
         // fixed elsewhere. Each Editable setting pairs with the Enabled setting above it.
         yield return new ReadOnlySetting<bool>(
-            key: "internal.compareFootnoteNumberingEditable",
-            getter: () => !FeatureConfigurationRegistry.CompareFootnoteNumberingEnabled.IsReadOnly);
+            stateKey: "internal.compareFootnoteNumberingEditable",
+            getValue: () => !FeatureConfigurationRegistry.CompareFootnoteNumberingEnabled.IsReadOnly);
 
         yield return new Setting<bool>(
-            key: "internal.suppressCellRevisionMarkersEnabled",
+            stateKey: "internal.suppressCellRevisionMarkersEnabled",
             successorKey: "internal.setSuppressCellRevisionMarkersEnabled",
             getter: () => FeatureConfigurationRegistry.SuppressCellRevisionMarkersEnabled.Value,
             setter: v => FeatureConfigurationRegistry.SuppressCellRevisionMarkersEnabled.Value = v);
 
         // Same pairing as the footnote switch: locked whenever the registry value is read-only.
         yield return new ReadOnlySetting<bool>(
-            key: "internal.suppressCellRevisionMarkersEditable",
-            getter: () => !FeatureConfigurationRegistry.SuppressCellRevisionMarkersEnabled.IsReadOnly);
+            stateKey: "internal.suppressCellRevisionMarkersEditable",
+            getValue: () => !FeatureConfigurationRegistry.SuppressCellRevisionMarkersEnabled.IsReadOnly);
 
         yield return new Setting<bool>(
-            key: "internal.mipEnabled",
+            stateKey: "internal.mipEnabled",
             successorKey: "internal.setMipEnabled",
             getter: () => FeatureConfigurationRegistry.IsMipEnabled.Value,
             setter: v => FeatureConfigurationRegistry.IsMipEnabled.Value = v);
 
         // Same pairing: locked whenever the registry value is read-only.
         yield return new ReadOnlySetting<bool>(
-            key: "internal.mipEditable",
-            getter: () => !FeatureConfigurationRegistry.IsMipEnabled.IsReadOnly);
+            stateKey: "internal.mipEditable",
+            getValue: () => !FeatureConfigurationRegistry.IsMipEnabled.IsReadOnly);
 
         // The engine travels as a string. Any unrecognised value from the form maps to Default,
         // and any engine other than the two named ones is sent as "default". Adding an engine
         // therefore needs a case in both switches, or it cannot be chosen from the form.
         yield return new Setting<Lornetec.CompareTool.ComparisonExecution.PdfRedlineEngine, string>(
-            key: "internal.pdfRedlineEngine",
+            stateKey: "internal.pdfRedlineEngine",
             successorKey: "internal.setPdfRedlineEngine",
             getter: () => FeatureConfigurationRegistry.PdfRedlineEngine.Value,
             setter: v => FeatureConfigurationRegistry.PdfRedlineEngine.Value = v,
@@ -80,32 +80,32 @@ public static class InternalSettingsSchema
             });
 
         yield return new Setting<bool>(
-            key: "internal.useLocalBundleServerEnabled",
+            stateKey: "internal.useLocalBundleServerEnabled",
             successorKey: "internal.setUseLocalBundleServerEnabled",
             getter: () => FeatureConfigurationRegistry.UseLocalBundleServerEnabled.Value,
             setter: v => FeatureConfigurationRegistry.UseLocalBundleServerEnabled.Value = v);
 
         yield return new Setting<bool>(
-            key: "internal.enableLanguageSelectorInViewer",
+            stateKey: "internal.enableLanguageSelectorInViewer",
             successorKey: "internal.setEnableLanguageSelectorInViewer",
             getter: () => FeatureConfigurationRegistry.EnableLanguageSelectorInViewer.Value,
             setter: v => FeatureConfigurationRegistry.EnableLanguageSelectorInViewer.Value = v);
 
         yield return new Setting<bool>(
-            key: "internal.showLogsButton",
+            stateKey: "internal.showLogsButton",
             successorKey: "internal.setShowLogsButton",
             getter: () => FeatureConfigurationRegistry.ShowLogsButton.Value,
             setter: v => FeatureConfigurationRegistry.ShowLogsButton.Value = v);
 
         yield return new Setting<bool>(
-            key: "internal.debugToolsEnabled",
+            stateKey: "internal.debugToolsEnabled",
             successorKey: "internal.setDebugToolsEnabled",
             getter: () => FeatureConfigurationRegistry.DebugToolsEnabled.Value,
             setter: v => FeatureConfigurationRegistry.DebugToolsEnabled.Value = v);
 
         // UI theme.
         yield return new Setting<string>(
-            key: "internal.theme",
+            stateKey: "internal.theme",
             successorKey: "internal.setTheme",
             getter: () => Lornetec.CompareTool.Configuration.Settings.Theme.Value,
             setter: v => Lornetec.CompareTool.Configuration.Settings.Theme.Value = v);
@@ -113,24 +113,24 @@ public static class InternalSettingsSchema
         // Release channel wire label. Falls back to the stable channel
         // when no manager was injected.
         yield return new ReadOnlySetting(
-            key: "internal.releaseChannel",
-            getter: () => channelManager?.GetCurrentChannel().ToWireString() ?? ReleaseChannel.Stable.ToWireString());
+            stateKey: "internal.releaseChannel",
+            getValue: () => channelManager?.GetCurrentChannel().ToWireString() ?? ReleaseChannel.Win.ToWireString());
 
         // False without a channel manager, so the form cannot offer switching in that case.
         yield return new ReadOnlySetting<bool>(
-            key: "internal.channelSwitchAvailable",
-            getter: () => channelManager?.IsAvailable ?? false);
+            stateKey: "internal.channelSwitchAvailable",
+            getValue: () => channelManager?.IsAvailable ?? false);
 
         // False without a probe, so a missing probe never shows a spinner that would not stop.
         yield return new ReadOnlySetting<bool>(
-            key: "internal.channelVersionsLoading",
-            getter: () => channelVersionsProbe?.IsRefreshing ?? false);
+            stateKey: "internal.channelVersionsLoading",
+            getValue: () => channelVersionsProbe?.IsRefreshing ?? false);
 
         // Anonymous-typed setting so the form can deserialize into
         // a typed object.
         yield return new ReadOnlySetting<object>(
-            key: "internal.channelVersions",
-            getter: () =>
+            stateKey: "internal.channelVersions",
+            getValue: () =>
             {
                 // Read the snapshot once so all four channel fields come from the same dictionary,
                 // even if the probe replaces it during a refresh. A missing or unloaded snapshot

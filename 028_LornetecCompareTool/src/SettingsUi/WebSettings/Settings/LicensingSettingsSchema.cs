@@ -77,38 +77,38 @@ public static class LicensingSettingsSchema
         LicensingActivationContext activationContext)
     {
         yield return new ReadOnlySetting(
-            key: "licensing.product",
-            getter: () => Product(licenseValidator?.Validate() ?? LicenseSnapshot.Missing));
+            stateKey: "licensing.product",
+            getValue: () => Product(licenseValidator?.Validate() ?? LicenseSnapshot.Missing));
 
         yield return new ReadOnlySetting(
-            key: "licensing.licenseType",
-            getter: () => (licenseValidator?.Validate() ?? LicenseSnapshot.Missing).LicenseType ?? "");
+            stateKey: "licensing.licenseType",
+            getValue: () => (licenseValidator?.Validate() ?? LicenseSnapshot.Missing).LicenseType ?? "");
 
         // Falls back to masking null, so the key line is never left blank when the snapshot has no
         // masked key.
         yield return new ReadOnlySetting(
-            key: "licensing.productKey",
-            getter: () => (licenseValidator?.Validate() ?? LicenseSnapshot.Missing).MaskedProductKey
+            stateKey: "licensing.productKey",
+            getValue: () => (licenseValidator?.Validate() ?? LicenseSnapshot.Missing).MaskedProductKey
                           ?? LicenseSnapshot.MaskProductKey(null));
 
         yield return new ReadOnlySetting(
-            key: "licensing.licensedTo",
-            getter: () => LicensedToLabel(licenseValidator?.Validate() ?? LicenseSnapshot.Missing));
+            stateKey: "licensing.licensedTo",
+            getValue: () => LicensedToLabel(licenseValidator?.Validate() ?? LicenseSnapshot.Missing));
 
         yield return new ReadOnlySetting(
-            key: "licensing.expires",
-            getter: () => ExpiresLabel(licenseValidator?.Validate() ?? LicenseSnapshot.Missing));
+            stateKey: "licensing.expires",
+            getValue: () => ExpiresLabel(licenseValidator?.Validate() ?? LicenseSnapshot.Missing));
 
         yield return new ReadOnlySetting(
-            key: "licensing.isActivated",
-            getter: () =>
+            stateKey: "licensing.isActivated",
+            getValue: () =>
                 (licenseValidator?.Validate() ?? LicenseSnapshot.Missing).Status == LicenseStatus.Valid);
 
         // The Buy button is only surfaced while the active license is
         // a valid trial.
         yield return new ReadOnlySetting(
-            key: "licensing.isBuyVisible",
-            getter: () =>
+            stateKey: "licensing.isBuyVisible",
+            getValue: () =>
             {
                 var l = licenseValidator?.Validate() ?? LicenseSnapshot.Missing;
                 // Needs both conditions: an expired trial does not offer Buy.
@@ -117,11 +117,11 @@ public static class LicensingSettingsSchema
 
         // Activation step state.
         yield return new ReadOnlySetting(
-            key: "licensing.activationStep",
-            getter: () => activationContext.Step);
+            stateKey: "licensing.activationStep",
+            getValue: () => activationContext.Step);
 
         yield return new ReadOnlySetting(
-            key: "licensing.activationError",
-            getter: () => activationContext.Error);
+            stateKey: "licensing.activationError",
+            getValue: () => activationContext.Error);
     }
 }

@@ -35,12 +35,12 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
             // be changed. The cast to EnumSetting throws InvalidCastException if TaskRunnerType is
             // ever registered as another setting type.
             yield return new ReadOnlySetting(
-                id: "preview.taskRunnerTypeEditable",
+                stateKey: "preview.taskRunnerTypeEditable",
                 valueGetter: () => !((EnumSetting)FeatureConfigurationRegistry.TaskRunnerType).IsReadOnly);
 
             // Always reports false; the getter reads no state.
             yield return new ReadOnlySetting(
-                id: "preview.runnerPoolReloading",
+                stateKey: "preview.runnerPoolReloading",
                 valueGetter: () => false);
         }
     }

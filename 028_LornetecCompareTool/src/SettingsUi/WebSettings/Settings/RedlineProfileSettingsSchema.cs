@@ -8,7 +8,6 @@ using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.Profiles;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.WebFrame.Abstractions.Settings;
-using Lornetec.WebFrame.Common.WebSettings.Settings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -236,10 +235,10 @@ public static class RedlineProfileSettingsSchema
         Func<RedlineProfileSettings, bool> getter,
         Action<RedlineProfileSettings, bool> setter)
         => new Setting<bool>(
-            key: "redline." + prop,
+            stateKey: "redline." + prop,
             writeMethod: "redline.set" + ToPascal(prop),
-            get: () => getter(context.GetActive()),
-            set: value => context.SaveActive(p => setter(p, value)));
+            getter: () => getter(context.GetActive()),
+            setter: value => context.SaveActive(p => setter(p, value)));
 
     /// <summary>
     /// String-typed settings projected over <see cref="RedlineProfileSettings"/>;
@@ -251,10 +250,10 @@ public static class RedlineProfileSettingsSchema
         Func<RedlineProfileSettings, string> getter,
         Action<RedlineProfileSettings, string> setter)
         => new Setting<string>(
-            key: "redline." + prop,
+            stateKey: "redline." + prop,
             writeMethod: "redline.set" + ToPascal(prop),
-            get: () => getter(context.GetActive()),
-            set: value => context.SaveActive(p => setter(p, value)));
+            getter: () => getter(context.GetActive()),
+            setter: value => context.SaveActive(p => setter(p, value)));
 
     /// <summary>
     /// Int-typed setting counterpart to <see cref="CreateStringSetting"/>,
@@ -266,10 +265,10 @@ public static class RedlineProfileSettingsSchema
         Func<RedlineProfileSettings, int> getter,
         Action<RedlineProfileSettings, int> setter)
         => new Setting<int>(
-            key: "redline." + prop,
+            stateKey: "redline." + prop,
             writeMethod: "redline.set" + ToPascal(prop),
-            get: () => getter(context.GetActive()),
-            set: value => context.SaveActive(p => setter(p, value)));
+            getter: () => getter(context.GetActive()),
+            setter: value => context.SaveActive(p => setter(p, value)));
 
     /// <summary>
     /// Upper-cases the first character of a setting name so the write method
@@ -665,15 +664,15 @@ public static class RedlineProfileSettingsSchema
             },
             underline = style.Underline switch
             {
-                UnderlineStyle.Single => "single",
-                UnderlineStyle.Double => "double",
+                UnderlineStyle.SingleLine => "single",
+                UnderlineStyle.DoubleLine => "double",
                 UnderlineStyle.Thick => "thick",
                 _ => "none",
             },
             strikethrough = style.Strikethrough switch
             {
-                StrikethroughStyle.Single => "single",
-                StrikethroughStyle.Double => "double",
+                StrikethroughStyle.SingleLine => "single",
+                StrikethroughStyle.DoubleLine => "double",
                 _ => "none",
             },
         };
@@ -856,8 +855,8 @@ public static class RedlineProfileSettingsSchema
     /// </summary>
     private static UnderlineStyle UnderlineStyleFromName(string? name) => name switch
     {
-        "single" => UnderlineStyle.Single,
-        "double" => UnderlineStyle.Double,
+        "single" => UnderlineStyle.SingleLine,
+        "double" => UnderlineStyle.DoubleLine,
         "thick"  => UnderlineStyle.Thick,
         _        => UnderlineStyle.None,
     };
@@ -867,8 +866,8 @@ public static class RedlineProfileSettingsSchema
     /// </summary>
     private static StrikethroughStyle StrikethroughStyleFromName(string? name) => name switch
     {
-        "single" => StrikethroughStyle.Single,
-        "double" => StrikethroughStyle.Double,
+        "single" => StrikethroughStyle.SingleLine,
+        "double" => StrikethroughStyle.DoubleLine,
         _        => StrikethroughStyle.None,
     };
 }

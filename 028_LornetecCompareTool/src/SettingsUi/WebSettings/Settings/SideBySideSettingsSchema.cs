@@ -11,7 +11,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
     public static class SideBySideSettingsSchema
     {
         public static readonly ISetting HeaderFooterEnabled = new Setting<bool>(
-            key: "comparison.headerFooterEnabled",
+            stateKey: "comparison.headerFooterEnabled",
             setterKey: "comparison.setHeaderFooterEnabled",
             getter: () => FeatureConfigurationRegistry.HeaderFooterEnabled.Value,
             setter: value => FeatureConfigurationRegistry.HeaderFooterEnabled.Value = value);
@@ -21,11 +21,11 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// the registry entry is read-only; it has no setter key.
         /// </summary>
         public static readonly ISetting HeaderFooterEditable = new ReadOnlySetting(
-            key: "comparison.headerFooterEditable",
-            getter: () => !FeatureConfigurationRegistry.HeaderFooterEnabled.IsReadOnly);
+            stateKey: "comparison.headerFooterEditable",
+            getValue: () => !FeatureConfigurationRegistry.HeaderFooterEnabled.IsReadOnly);
 
         public static readonly ISetting DetectMoves = new Setting<bool>(
-            key: "comparison.detectMoves",
+            stateKey: "comparison.detectMoves",
             setterKey: "comparison.setDetectMoves",
             getter: () => FeatureConfigurationRegistry.SbsDetectMovesEnabled.Value,
             setter: value => FeatureConfigurationRegistry.SbsDetectMovesEnabled.Value = value);
@@ -34,8 +34,8 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// Same lock flag as for header/footer, taken from the move-detection registry entry.
         /// </summary>
         public static readonly ISetting DetectMovesEditable = new ReadOnlySetting(
-            key: "comparison.detectMovesEditable",
-            getter: () => !FeatureConfigurationRegistry.SbsDetectMovesEnabled.IsReadOnly);
+            stateKey: "comparison.detectMovesEditable",
+            getValue: () => !FeatureConfigurationRegistry.SbsDetectMovesEnabled.IsReadOnly);
 
         /// <summary>
         /// Stored thresholds "0", "0.5" and "1" map to "sensitive", "somewhat" and "significant";
@@ -43,7 +43,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// "0", so both directions fall back to the most sensitive level.
         /// </summary>
         public static readonly ISetting FontSizeThreshold = new Setting<string>(
-            key: "comparison.fontSizeThreshold",
+            stateKey: "comparison.fontSizeThreshold",
             setterKey: "comparison.setFontSizeThreshold",
             getter: () => Settings.FontSizeChangeThreshold.Value switch
             {
@@ -65,7 +65,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// an added view mode needs entries in both mappings.
         /// </summary>
         public static readonly ISetting ViewMode = new Setting<ViewerViewMode, string>(
-            key: "viewer.viewMode",
+            stateKey: "viewer.viewMode",
             setterKey: "viewer.setViewMode",
             getter: () => Settings.DefaultViewerViewMode.Value,
             setter: value => Settings.DefaultViewerViewMode.Value = value,
@@ -87,7 +87,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// "change".
         /// </summary>
         public static readonly ISetting ChangesType = new Setting<ViewerChangesType, string>(
-            key: "viewer.changesType",
+            stateKey: "viewer.changesType",
             setterKey: "viewer.setChangesType",
             getter: () => Settings.DefaultViewerChangesType.Value,
             setter: value => Settings.DefaultViewerChangesType.Value = value,
@@ -109,7 +109,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// one, reads as "default", and saving "default" or any unknown value stores "Blue".
         /// </summary>
         public static readonly ISetting ChangesTheme = new Setting<string, string>(
-            key: "viewer.changesTheme",
+            stateKey: "viewer.changesTheme",
             setterKey: "viewer.setChangesTheme",
             getter: () => Settings.ChangesTheme.Value,
             setter: value => Settings.ChangesTheme.Value = value,

@@ -17,13 +17,13 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
             // The page shows "disabled" while the stored flag means "enabled", so both getter and
             // setter invert; removing only one negation would flip the stored value on every save.
             yield return new Setting<bool>(
-                key: "troubleshooting.hardwareAccelDisabled",
+                stateKey: "troubleshooting.hardwareAccelDisabled",
                 setterKey: "troubleshooting.setHardwareAccelDisabled",
                 getter: () => !Settings.HardwareAcceleratedRenderingEnabled.Value,
                 setter: value => Settings.HardwareAcceleratedRenderingEnabled.Value = !value);
 
             yield return new Setting<bool>(
-                key: "troubleshooting.cefSharpLogging",
+                stateKey: "troubleshooting.cefSharpLogging",
                 setterKey: "troubleshooting.setCefSharpLogging",
                 getter: () => Settings.CefSharpLoggingEnabled.Value,
                 setter: value => Settings.CefSharpLoggingEnabled.Value = value);
@@ -31,7 +31,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
             // Stored in the feature registry rather than Settings, unlike the other two switches
             // here.
             yield return new Setting<bool>(
-                key: "troubleshooting.stripPdfLineNumbers",
+                stateKey: "troubleshooting.stripPdfLineNumbers",
                 setterKey: "troubleshooting.setStripPdfLineNumbers",
                 getter: () => FeatureConfigurationRegistry.StripPdfLineNumbersGlobal.Value,
                 setter: value => FeatureConfigurationRegistry.StripPdfLineNumbersGlobal.Value = value);

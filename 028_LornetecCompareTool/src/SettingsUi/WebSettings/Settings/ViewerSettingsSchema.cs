@@ -14,10 +14,10 @@ public static class ViewerSettingsSchema
     /// Default view mode (single-pane vs three-pane) for what's-new and other viewer windows.
     /// </summary>
     public static readonly ISetting DefaultViewMode = new Setting<CompareRunner.ViewerViewMode, string>(
-        key: "display.defaultViewMode",
+        stateKey: "display.defaultViewMode",
         updates: "display.setDefaultViewMode",
-        get: () => Configuration.Settings.DefaultViewerViewMode.Value,
-        set: value => Configuration.Settings.DefaultViewerViewMode.Value = value,
+        getter: () => Configuration.Settings.DefaultViewerViewMode.Value,
+        setter: value => Configuration.Settings.DefaultViewerViewMode.Value = value,
         serialize: mode => mode == CompareRunner.ViewerViewMode.ThreePane ? "threePane" : "singlePane",
         deserialize: js => js == "threePane" ? CompareRunner.ViewerViewMode.ThreePane : CompareRunner.ViewerViewMode.SinglePane);
 
@@ -30,19 +30,19 @@ public static class ViewerSettingsSchema
     /// Any string is accepted and stored as is. Nothing limits it to "general" or "advanced".
     /// </summary>
     public static readonly ISetting ActiveTab = new Setting<string>(
-        key: "ui.activeTab",
+        stateKey: "ui.activeTab",
         updates: "ui.setActiveTab",
-        get: () => _activeTabValue,
-        set: value => _activeTabValue = value);
+        getter: () => _activeTabValue,
+        setter: value => _activeTabValue = value);
 
     /// <summary>
     /// Compare window summary bar policy: `"expanded"` / `"collapsed"` / `"hidden"` / `"remember"`.
     /// </summary>
     public static readonly ISetting SummaryBarState = new Setting<CompareTool.Configuration.CompareWindowSummaryPolicy, string>(
-        key: "display.summaryBarState",
+        stateKey: "display.summaryBarState",
         updates: "display.setSummaryBarState",
-        get: () => Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy.Value,
-        set: value => Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy.Value = value,
+        getter: () => Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy.Value,
+        setter: value => Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy.Value = value,
         serialize: policy => policy switch
         {
             CompareTool.Configuration.CompareWindowSummaryPolicy.ShowExpanded => "expanded",
@@ -65,17 +65,17 @@ public static class ViewerSettingsSchema
     /// False when the underlying <c>EnumSetting</c> is read-only.
     /// </summary>
     public static readonly ISetting SummaryBarStateEditable = new ReadOnlySetting<bool>(
-        key: "display.summaryBarStateEditable",
-        get: () => !((Lornetec.Settings.EnumSetting)CompareTool.Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy).IsReadOnly);
+        stateKey: "display.summaryBarStateEditable",
+        getValue: () => !((Lornetec.Settings.EnumSetting)CompareTool.Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy).IsReadOnly);
 
     /// <summary>
     /// Change list visibility: `"show"` / `"hide"` / `"remember"`.
     /// </summary>
     public static readonly ISetting ChangeListVisibility = new Setting<CompareTool.Viewer.ChangeListVisibilityType, string>(
-        key: "display.changeListVisibility",
+        stateKey: "display.changeListVisibility",
         updates: "display.setChangeListVisibility",
-        get: () => Configuration.Settings.ChangeListVisibility.Value,
-        set: value => Configuration.Settings.ChangeListVisibility.Value = value,
+        getter: () => Configuration.Settings.ChangeListVisibility.Value,
+        setter: value => Configuration.Settings.ChangeListVisibility.Value = value,
         serialize: visibility => visibility switch
         {
             CompareTool.Viewer.ChangeListVisibilityType.Shown => "show",
@@ -95,10 +95,10 @@ public static class ViewerSettingsSchema
     /// Change navigation shortcut scheme: `"ctrl-arrows"` / `"f7-f8"` / `"ctrl-pn"`.
     /// </summary>
     public static readonly ISetting NavigationShortcuts = new Setting<Configuration.ViewerChangeNavigationShortcutsType, string>(
-        key: "display.navigationShortcuts",
+        stateKey: "display.navigationShortcuts",
         updates: "display.setNavigationShortcuts",
-        get: () => Configuration.Settings.ViewerChangeNavigationShortcuts.Value,
-        set: value => Configuration.Settings.ViewerChangeNavigationShortcuts.Value = value,
+        getter: () => Configuration.Settings.ViewerChangeNavigationShortcuts.Value,
+        setter: value => Configuration.Settings.ViewerChangeNavigationShortcuts.Value = value,
         serialize: shortcuts => shortcuts switch
         {
             Configuration.ViewerChangeNavigationShortcutsType.CtrlArrows => "ctrl-arrows",
@@ -119,8 +119,8 @@ public static class ViewerSettingsSchema
     /// but not print or save.
     /// </summary>
     public static readonly ISetting PlatformCapabilities = new ReadOnlySetting(
-        key: "platform.capabilities",
-        get: () => new
+        stateKey: "platform.capabilities",
+        getValue: () => new
         {
             supportsSummaryBarControl = true,
             supportsNavigationShortcuts = true,
@@ -170,8 +170,8 @@ public static class ViewerSettingsSchema
     public static ISetting CompareViewerDefaultViewModeVisible(
         Func<CompareTool.Activation.LicensedFeatures>? features) =>
         new ReadOnlySetting<bool>(
-            key: "viewer.defaultViewModeVisible",
-            get: () => features?.Invoke().IsLegalMode ?? true);
+            stateKey: "viewer.defaultViewModeVisible",
+            getValue: () => features?.Invoke().IsLegalMode ?? true);
 
     /// <summary>
     /// Read-only setting: whether the compare viewer shows the summary bar UI.
@@ -180,8 +180,8 @@ public static class ViewerSettingsSchema
     public static ISetting CompareViewerSummaryBarVisible(
         Func<CompareTool.Activation.LicensedFeatures>? features) =>
         new ReadOnlySetting<bool>(
-            key: "viewer.summaryBarVisible",
-            get: () => features?.Invoke().IsLegalMode ?? true);
+            stateKey: "viewer.summaryBarVisible",
+            getValue: () => features?.Invoke().IsLegalMode ?? true);
 
     /// <summary>
     /// Read-only setting: whether the compare viewer shows the three-pane comments UI.
@@ -190,8 +190,8 @@ public static class ViewerSettingsSchema
     public static ISetting CompareViewerThreePaneCommentsVisible(
         Func<CompareTool.Activation.LicensedFeatures>? features) =>
         new ReadOnlySetting<bool>(
-            key: "viewer.threePaneCommentsVisible",
-            get: () => features?.Invoke().IsLegalMode ?? true);
+            stateKey: "viewer.threePaneCommentsVisible",
+            getValue: () => features?.Invoke().IsLegalMode ?? true);
 
     /// <summary>
     /// Read-only setting: whether the compare viewer shows the status tags configuration UI.
@@ -200,8 +200,8 @@ public static class ViewerSettingsSchema
     public static ISetting CompareViewerStatusTagsVisible(
         Func<CompareTool.Activation.LicensedFeatures>? features) =>
         new ReadOnlySetting<bool>(
-            key: "viewer.statusTagsVisible",
-            get: () => features?.Invoke().IsLegalMode ?? true);
+            stateKey: "viewer.statusTagsVisible",
+            getValue: () => features?.Invoke().IsLegalMode ?? true);
 
     /// <summary>
     /// Read-only setting: whether the compare viewer shows the full Filters menu.
@@ -210,8 +210,8 @@ public static class ViewerSettingsSchema
     public static ISetting CompareViewerFiltersFullVisible(
         Func<CompareTool.Activation.LicensedFeatures>? features) =>
         new ReadOnlySetting<bool>(
-            key: "viewer.filtersFullVisible",
-            get: () => features?.Invoke().IsLegalMode ?? true);
+            stateKey: "viewer.filtersFullVisible",
+            getValue: () => features?.Invoke().IsLegalMode ?? true);
 
     /// <summary>
     /// Pairs with ThreePaneShowCommentsGlobalEditable. The editable flag is served as a separate
@@ -220,10 +220,10 @@ public static class ViewerSettingsSchema
     private static ISetting ThreePaneShowCommentsGlobal(
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new Setting<bool>(
-            key: "display.threePaneShowComments",
+            stateKey: "display.threePaneShowComments",
             updates: "display.setThreePaneShowComments",
-            get: () => frontendSettingsProvider.ThreePaneShowCommentsGlobal,
-            set: value => frontendSettingsProvider.ThreePaneShowCommentsGlobal = value);
+            getter: () => frontendSettingsProvider.ThreePaneShowCommentsGlobal,
+            setter: value => frontendSettingsProvider.ThreePaneShowCommentsGlobal = value);
 
     /// <summary>
     /// The provider decides this value. Keep it served next to the setting it gates so the frontend
@@ -232,8 +232,8 @@ public static class ViewerSettingsSchema
     private static ISetting ThreePaneShowCommentsGlobalEditable(
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new ReadOnlySetting<bool>(
-            key: "display.threePaneShowCommentsEditable",
-            get: () => frontendSettingsProvider.ThreePaneShowCommentsGlobalEditable);
+            stateKey: "display.threePaneShowCommentsEditable",
+            getValue: () => frontendSettingsProvider.ThreePaneShowCommentsGlobalEditable);
 
     /// <summary>
     /// Pairs with RememberViewerFiltersEditable, which the frontend uses to decide whether this
@@ -242,10 +242,10 @@ public static class ViewerSettingsSchema
     private static ISetting RememberViewerFilters(
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new Setting<bool>(
-            key: "filters.rememberFilters",
+            stateKey: "filters.rememberFilters",
             updates: "filters.setRememberFilters",
-            get: () => frontendSettingsProvider.RememberViewerFilters,
-            set: value => frontendSettingsProvider.RememberViewerFilters = value);
+            getter: () => frontendSettingsProvider.RememberViewerFilters,
+            setter: value => frontendSettingsProvider.RememberViewerFilters = value);
 
     /// <summary>
     /// The provider decides this value. The schema passes it through unchanged.
@@ -253,8 +253,8 @@ public static class ViewerSettingsSchema
     private static ISetting RememberViewerFiltersEditable(
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new ReadOnlySetting<bool>(
-            key: "filters.rememberFiltersEditable",
-            get: () => frontendSettingsProvider.RememberViewerFiltersEditable);
+            stateKey: "filters.rememberFiltersEditable",
+            getValue: () => frontendSettingsProvider.RememberViewerFiltersEditable);
 
     /// <summary>
     /// The stored value is the full persisted viewer values JSON string. The frontend sees and
@@ -263,10 +263,10 @@ public static class ViewerSettingsSchema
     private static ISetting DefaultTagSelections(
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new Setting<string, object>(
-            key: "filters.defaultTagSelections",
+            stateKey: "filters.defaultTagSelections",
             updates: "filters.setDefaultTagSelections",
-            get: () => frontendSettingsProvider.PersistedViewerValues,
-            set: value => frontendSettingsProvider.PersistedViewerValues = value,
+            getter: () => frontendSettingsProvider.PersistedViewerValues,
+            setter: value => frontendSettingsProvider.PersistedViewerValues = value,
             json =>
             {
                 // The web frontend reads { hiddenTagIds, requiredTagIds }. Parse out the TagSelections
@@ -332,10 +332,10 @@ public static class ViewerSettingsSchema
     private static ISetting CustomStatusTags(
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new Setting<string, object[]>(
-            key: "tags.statusTags",
+            stateKey: "tags.statusTags",
             updates: "tags.setStatusTags",
-            get: () => frontendSettingsProvider.CustomStatusTags,
-            set: value => frontendSettingsProvider.CustomStatusTags = value,
+            getter: () => frontendSettingsProvider.CustomStatusTags,
+            setter: value => frontendSettingsProvider.CustomStatusTags = value,
             json =>
             {
                 // Only a null or empty stored string gets the three built-in tags. A stored "[]"
@@ -365,6 +365,6 @@ public static class ViewerSettingsSchema
     private static ISetting CustomStatusTagsEditable(
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new ReadOnlySetting<bool>(
-            key: "tags.statusTagsEditable",
-            get: () => frontendSettingsProvider.CustomStatusTagsEditable);
+            stateKey: "tags.statusTagsEditable",
+            getValue: () => frontendSettingsProvider.CustomStatusTagsEditable);
 }
