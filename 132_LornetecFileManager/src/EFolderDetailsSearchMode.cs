@@ -14,5 +14,7 @@ namespace Lornetec.FileManager
         Disabled,
         [EnumMember(Value = "mandatory")]
         Mandatory,
+        [EnumMember(Value = "local")]
+        Local,
     }
 }

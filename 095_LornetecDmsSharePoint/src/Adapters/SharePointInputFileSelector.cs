@@ -53,7 +53,7 @@ namespace Lornetec.Dms.SharePoint.Adapters
 
                 // Only the SharePoint provider is offered, opening at the last location the
                 // provider remembers.
-                var config = new FileManagerConfig(useDialog: true)
+                var config = new FileManagerConfig
                 {
                     DefaultProviderId = "sharepoint",
                     DefaultLocation = _spfileProvider.GetLastLocation(),
@@ -61,14 +61,14 @@ namespace Lornetec.Dms.SharePoint.Adapters
                     {
                         new ProviderDetails("sharepoint", Export.Exporter_SharePoint_Label, "")
                     },
-                    Mode = EFileManagerMode.Open,
+                    Mode = EFileManagerMode.Select,
                     AcceptedExtensions = _configProvider.SupportedInputExtensions.ToList(),
                     HideMinorVersionsByDefault = _configProvider.HideMinorVersionsByDefault,
                     Locale = _configProvider.Locale
                 };
 
                 // Entries that are not SharePoint descriptors are dropped just below.
-                var result = await _launcher.LaunchAsync(config, doesWindowOwnThread: true);
+                var result = await _launcher.LaunchAsync(config, true);
 
                 // File manager returns SharePoint-specific file descriptors from the provider
                 var selected = result.OfType<SharePointFileDescriptor>().ToList();

@@ -115,7 +115,7 @@ namespace Lornetec.Dms.SharePoint.Adapters
 
                 // Only the source's own extension is accepted, so the save keeps the same file
                 // type; for example, a source "Report.DOCX" limits the dialog to "docx".
-                var exportConfig = new FileManagerConfig(useDialog: true)
+                var exportConfig = new FileManagerConfig
                 {
                     DefaultProviderId = "sharepoint",
                     DefaultLocation = defaultLocation,
@@ -126,7 +126,7 @@ namespace Lornetec.Dms.SharePoint.Adapters
                             Lornetec.Culture.Export.Exporter_SharePoint_Label,
                             "")
                     },
-                    Mode = EFileManagerMode.SaveFile,
+                    Mode = EFileManagerMode.Save,
                     AcceptedExtensions = new List<string> {file.Source.Extension.ToString().ToLowerInvariant()},
                     SaveFileSuggestedName = file.ExportName.WithoutExt,
                     SaveFileLocalPath = file.Source.ToString(),
@@ -136,7 +136,7 @@ namespace Lornetec.Dms.SharePoint.Adapters
 
                 // The window owns its thread, and this call blocks until it closes.
                 var saveResult = AsyncHelpers.RunSync(async () => await _launcher
-                    .LaunchAsync(exportConfig, doesWindowOwnThread: true));
+                    .LaunchAsync(exportConfig, true));
 
                 // Only a completion marker in the result counts as a save; a null result or one
                 // without the marker is treated as a user cancel.
@@ -164,13 +164,13 @@ namespace Lornetec.Dms.SharePoint.Adapters
         {
             // Any status other than success, cancel or failure alike, ends the pick with null.
             var authResult = EnsureSharePointAuthentication(isBackgroundJob);
-            if (authResult.Status != SharePointPreAuthStatus.Success)
+            if (authResult.Status != SharePointPreAuthStatus.Authenticated)
             {
                 _log.Info($"SharePoint authentication did not complete ({authResult.Status}); folder pick aborted");
                 return null;
             }
 
-            var pickConfig = new FileManagerConfig(useDialog: true)
+            var pickConfig = new FileManagerConfig
             {
                 DefaultProviderId = "sharepoint",
                 DefaultLocation = _spFileProvider.GetLastLocation(),
@@ -181,14 +181,14 @@ namespace Lornetec.Dms.SharePoint.Adapters
                         Lornetec.Culture.Export.Exporter_SharePoint_Label,
                         "")
                 },
-                Mode = EFileManagerMode.SelectFolders,
+                Mode = EFileManagerMode.SelectFolder,
                 AcceptedExtensions = new List<string>(),
                 HideMinorVersionsByDefault = _configProvider.HideMinorVersionsByDefault,
                 Locale = _configProvider.Locale
             };
 
             var result = AsyncHelpers.RunSync(async () => await _launcher
-                .LaunchAsync(pickConfig, doesWindowOwnThread: true));
+                .LaunchAsync(pickConfig, true));
 
             // If several folders come back, only the first picked one is returned.
             return result?.OfType<FolderPickedMarker>().FirstOrDefault()?.Folder;

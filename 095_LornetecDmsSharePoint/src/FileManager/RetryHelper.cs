@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
-using Lornetec.Dms.SharePoint.Strategies;
 using Microsoft.Graph.Models.ODataErrors;
 using log4net;
 

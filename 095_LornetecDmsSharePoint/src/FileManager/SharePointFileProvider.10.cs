@@ -29,7 +29,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         }
         catch (AuthRequiredException ex)
         {
-            _logger.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
+            log.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
             return new FailureResult(401, GetAuthMessage(ex));
         }
         catch (Exception ex)
@@ -41,10 +41,10 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
     public async Task<FolderDetails> GetRootFolderDetailsAsync(
         GraphServiceClient graphClient, IReadOnlyList<AccountInfo>? knownAccounts, IItemLocator locator)
     {
-        _logger.Info("Getting root as FolderDetails...");
+        log.Info("Getting root as FolderDetails...");
 
         // Accounts passed in by the caller are used as given; they are fetched only when null.
-        var known = knownAccounts ?? await authCoordinator.GetAccountsAsync().ConfigureAwait(false);
+        var known = knownAccounts ?? await authCoordinator.GetAccountsAsync(default).ConfigureAwait(false);
         if (known.Count > 1)
         {
             // With more than one account signed in, the root is a landing list of accounts. No
@@ -56,7 +56,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         // With exactly one account, it becomes the active account. With none, the active account
         // is cleared and the folder is listed without one.
         activeAccountId = known.Count == 1 ? known[0].HomeAccountId : null;
-        return await GetFolderDetailsAsync(graphClient, locator).ConfigureAwait(false);
+        return await GetRootFolderDetails(graphClient, locator).ConfigureAwait(false);
     }
 
     private static async Task<FolderDetails> GetSpeContainerRootFolderDetailsAsync(
@@ -71,7 +71,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
 
         var containerId = split[1];
 
-        _logger.Info($"Getting FolderDetails for SP Embedded container {containerId}...");
+        log.Info($"Getting FolderDetails for SP Embedded container {containerId}...");
 
         // Fetch container metadata (display name), then its backing drive.
         var container = await graphClient.Storage.FileStorage.Containers[containerId]
@@ -102,10 +102,10 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         // drive.
         var translatedLocator = AppendSegment(locator, driveLocator);
 
-        var children = items.Select(i => (IItemLocator)ConvertToItemLocator(i, translatedLocator)).ToList();
-        var childrenPreview = items.Select(c => (object)PlainDriveConvertToFolderPreview(c, translatedLocator)).ToList();
+        var children = items.Select(ResolveLocator(translatedLocator)).ToList();
+        var childrenPreview = items.Select(ToItemDetailsSelector(translatedLocator)).ToList();
 
-        _logger.Info($"SPE container {containerId} → drive {driveId} with {children.Count} children (from={page}, more={hasMore})");
+        log.Info($"SPE container {containerId} → drive {driveId} with {children.Count} children (from={page}, more={hasMore})");
 
         return new FolderDetails
         {

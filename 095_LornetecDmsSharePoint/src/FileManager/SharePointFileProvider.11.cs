@@ -19,7 +19,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
     {
         public virtual async Task<IFileManagerResult> GetItemDetailsAsync(IItemLocator locator, GraphServiceClient graphClient)
         {
-            Log.Info($"Getting search item details...");
+            log.Info($"Getting search item details...");
             if (locator.SearchQuery == null)
             {
                 // Every branch below passes the query to a search, so a null query is rejected
@@ -46,7 +46,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
             if (locator.Path.Count == 0 || isAccountRootSearch)
             {
                 IReadOnlyList<string>? accountScope = isAccountRootSearch ? locator.Path : null;
-                var pageResult = await SearchPageAsync(graphClient, locator.SearchQuery!, pageNumber, accountScope, null);
+                var pageResult = await SearchSitesPageAsync(graphClient, null, locator.SearchQuery!, pageNumber, accountScope);
                 allResults.AddRange(pageResult.GetLocators());
                 resultChildrenPreview.AddRange(pageResult.GetItems());
                 nextPageToken = pageResult.Marker;
@@ -55,8 +55,8 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 // every later page of search results.
                 if (isFirstPage)
                 {
-                    var sites = await GetSitesAsync(graphClient);
-                    var siteMatches = await SearchSitesAsync(sites, locator.SearchQuery!, accountScope);
+                    var sites = await GetAllRootSitesAsync(graphClient);
+                    var siteMatches = await ApplySiteNameFilterAsync(sites, locator.SearchQuery!, accountScope);
                     // Site ids already present in this page's search hits, so a site that also
                     // matched by name is not listed twice; hits with no site id are left out of
                     // the set.
@@ -110,29 +110,29 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 }
                 catch (ODataError error) when (error.ResponseStatusCode == 403 || error.ResponseStatusCode == 404)
                 {
-                    Log.Warn($"Drive-name search within site {siteId} skipped: {error.ResponseStatusCode} {error.Message}");
+                    log.Warn($"Drive-name search within site {siteId} skipped: {error.ResponseStatusCode} {error.Message}");
                 }
                 // The in-site file search runs only when 1 to 50 libraries were read; a denied or
                 // missing site leaves driveCount at 0, so only library-name matches, if any, are
                 // returned.
                 if (driveCount > 0 && driveCount <= maxDrivesToScan)
                 {
-                    searchResults = await SearchSiteDriveItemsAsync(graphClient, siteId, locator.SearchQuery!, true, false);
+                    searchResults = await QueryForFolders(graphClient, siteId, locator.SearchQuery!, true, false);
                 }
                 else
                 {
-                    Log.Info($"Skipping in-site file search for site {siteId}: {driveCount} libraries exceeds {maxDrivesToScan}; returning library-name matches only");
+                    log.Info($"Skipping in-site file search for site {siteId}: {driveCount} libraries exceeds {maxDrivesToScan}; returning library-name matches only");
                 }
             }
             else if (lastPathElement.StartsWith("DRIVE|"))
             {
                 var driveId = GetDriveId(locator);
-                searchResults = await SearchDriveAsync(graphClient, driveId, locator.SearchQuery!, true, false);
+                searchResults = await SearchDriveAsync(driveId, locator.SearchQuery!, graphClient, true, false);
             }
             else
             {
                 var (driveId, itemId) = GetDriveAndItemIds(locator);
-                searchResults = await SearchFolderAsync(graphClient, driveId, itemId, locator.SearchQuery!, true);
+                searchResults = await SearchWithinFolderAsync(itemId, driveId, locator.SearchQuery!, graphClient, true);
                 // A folder search can return the folder itself, which is dropped so only its
                 // contents are listed.
                 searchResults = searchResults.Where(x => x.Id != itemId).ToList();
@@ -141,6 +141,12 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 // Drive-item hits from the site, drive or folder branches are appended after any
                 // site or library entries, each with a locator that holds the item's own drive id,
                 // since a site-wide search spans several drives.
+                // SearchContext.AddSearchHit (SharePointFileProvider.5.cs) is the copy built of this step: it
+                // gives each hit the ACCOUNT/SITE/DRIVE/MISSING/item locator the rest of the provider reads.
+                var hits = new SearchContext { Locator = locator, Items = allResults, Placeholders = resultChildrenPreview };
+                searchResults.ForEach(hits.AddSearchHit);
+                // another version of the step above, built on InjectParentPathElement and ToFileDetails (declared nowhere)
+#if OTHER_VERSION_OF_SEARCH_HIT_LOCATORS
                 searchResults.ForEach(driveItem =>
                 {
                     // The drive id comes from the item's parent reference, so each hit must carry
@@ -149,6 +155,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     allResults.Add(childLocator);
                     resultChildrenPreview.Add(ToFileDetails(driveItem, childLocator, true));
                 });
+#endif
             }
 
                 return new SuccessResult(new SearchResultDetails
@@ -172,26 +179,29 @@ namespace Lornetec.Dms.SharePoint.FileManager
             // A missing or zero offset is the first page, so subsites are listed only once, ahead
             // of the first batch of drives.
             var isFirstPage = pageSize == 0;
-            Log.Info($"Getting FolderDetails for site {siteId} (drives from={pageSize})...");
+            log.Info($"Getting FolderDetails for site {siteId} (drives from={pageSize})...");
             var site = await graphClient.Sites[siteId].GetAsync();
             // The page token carries an offset into the drive list, not a size: "from=50" means
             // skip 50 and take up to 50 more, and the next token advances by the same 50 passed
             // here.
-            var (drives, moreDrives) = await GetDrivesPageAsync(graphClient, siteId, pageSize, 50);
+            var (drives, moreDrives) = await GetDrives(graphClient, siteId, pageSize, 50);
             var children = new List<IItemLocator>();
             var childrenPreview = new List<object?>();
 
             void AddFolderEntryWithId(IItemLocator loc, string id, string displayName, EFolderDetailsSubKind subKind)
-                => AddNavigationDrillPreviewEntry(loc, id, displayName, subKind, ref children, ref childrenPreview);
+            {
+                var state = new ChildFolderState(children, childrenPreview);
+                SharePointFileProvider.AddFolderEntryWithId(loc, id, displayName, subKind, ref state);
+            }
 
             // Only the first page lists the site's subsites; later pages carry only the
             // next page of drives.
             if (isFirstPage)
             {
-                var allSites = await GetSubsitesAsync(graphClient, siteId);
+                var allSites = await GetAllSubSitesAsync(graphClient, siteId);
                 foreach (var subSite in allSites)
                 {
-                    AddFolderEntryWithId(AppendSegment(siteLocator, "SITE|" + subSite.Id), "SITE|" + subSite.Id, subSite.DisplayName ?? subSite.Name ?? "", EFolderDetailsSubKind.Site);
+                    AddFolderEntryWithId(AppendSegment(siteLocator, "SITE|" + subSite.Id), "SITE|" + subSite.Id, subSite.DisplayName ?? subSite.Name ?? "", EFolderDetailsSubKind.Collection);
                 }
             }
 
@@ -207,7 +217,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
             {
                 isLocallySynced = syncRootCatalog.TryMapUrlToLocal(siteUri, out _, out _);
             }
-            Log.Info($"Returning site folder details for {siteId} with {children.Count} children (drives from={pageSize}, moreDrives={moreDrives}); locallySynced={isLocallySynced}.");
+            log.Info($"Returning site folder details for {siteId} with {children.Count} children (drives from={pageSize}, moreDrives={moreDrives}); locallySynced={isLocallySynced}.");
 
             return new FolderDetails
             {
@@ -221,7 +231,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 CreatedByName = site.CreatedBy?.User?.DisplayName,
                 ModifiedByName = site.LastModifiedBy?.User?.DisplayName,
                 ModificationRestricted = true,
-                SubKind = EFolderDetailsSubKind.Site,
+                SubKind = EFolderDetailsSubKind.Collection,
                 IsLocallySynced = isLocallySynced,
                 NextPageToken = moreDrives ? $"from={pageSize + 50}" : null,
             };

@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
 using Lornetec.Dms.SharePoint.Adapters;
-using Lornetec.Dms.SharePoint.Configuration;
 using Lornetec.Dms.SharePoint.Graph;
 using Lornetec.FileManager;
-using log4net;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
-using Microsoft.Kiota.Abstractions;
 
 namespace Lornetec.Dms.SharePoint.FileManager;
 
@@ -32,11 +27,9 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         var done = false;
 
         var pages = PagedAsyncEnumerable.EnumerateAsync<DriveCollectionResponse, Drive>(
-            (token, cancellationToken) => graphClient.Sites[siteId].Drives.GetAsync(cfg =>
+            (token, cancellationToken) => (token == null ? graphClient.Sites[siteId].Drives : graphClient.Sites[siteId].Drives.WithUrl(token)).GetAsync(cfg =>
             {
-                cfg.Options.WithAuthenticationProvider(graphClient.AuthenticationProvider);
                 cfg.QueryParameters.Select = ["id", "name", "webUrl", "description", "driveType", "createdDateTime", "lastModifiedDateTime", "createdBy", "lastModifiedBy", "owner", "parentReference", "quota"];
-                cfg.QueryParameters.Skiptoken = token;
             }, cancellationToken),
             page => page.Value,
             page => page.OdataNextLink);
@@ -66,7 +59,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             drivesInSite.Add(drive);
         }
 
-        Log.Info($"Retrieved {drivesInSite.Count} drives for site {siteId} (from={offset}, more={done}).");
+        log.Info($"Retrieved {drivesInSite.Count} drives for site {siteId} (from={offset}, more={done}).");
         return (drivesInSite, done);
     }
 
@@ -76,12 +69,12 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
     private static async Task<object> GetItemDetails(GraphServiceClient graphClient, IItemLocator itemLocator)
     {
         var (driveId, itemId) = GetDriveAndItemIds(itemLocator);
-        Log.Info($"Getting StandardItemDetails for drive {driveId}, item {itemId}...");
+        log.Info($"Getting StandardItemDetails for drive {driveId}, item {itemId}...");
 
         if (itemLocator.VersionIdentifier != null)
         {
             // Versioned item.
-            Log.Info($"Retrieving version details for item {itemId}, version {itemLocator.VersionIdentifier}");
+            log.Info($"Retrieving version details for item {itemId}, version {itemLocator.VersionIdentifier}");
             // An empty expand list is passed because only the parent's name, creation time and
             // creator are read here.
             var parent = await driveItemCache.GetDriveItemWithCache(graphClient, driveId, itemId, Array.Empty<string>());
@@ -90,12 +83,10 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             // Version paging passes CancellationToken.None, so this listing cannot be cancelled by
             // the caller.
             var versionsAsync = PagedAsyncEnumerable.EnumerateAsync<DriveItemVersionCollectionResponse, DriveItemVersion>(
-                (token, cancellationToken) => graphClient.Drives[driveId].Items[itemId].Versions.GetAsync(cfg =>
+                (token, cancellationToken) => (token == null ? graphClient.Drives[driveId].Items[itemId].Versions : graphClient.Drives[driveId].Items[itemId].Versions.WithUrl(token)).GetAsync(cfg =>
                 {
-                    cfg.Options.WithAuthenticationProvider(graphClient.AuthenticationProvider);
                     cfg.QueryParameters.Select = ["name", "size", "id", "createdDateTime", "lastModifiedDateTime", "lastModifiedBy"];
                     cfg.QueryParameters.Orderby = ["lastModifiedDateTime"];
-                    cfg.QueryParameters.Skiptoken = token;
                 }, CancellationToken.None),
                 page => page.Value,
                 page => page.OdataNextLink,
@@ -106,14 +97,14 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                 allVersions.Add(pagedVersion);
             }
 
-            Log.Info($"Parent item has {allVersions.Count} versions (paginated)");
+            log.Info($"Parent item has {allVersions.Count} versions (paginated)");
 
             // Only an exact id match counts. This happens after every page has been fetched, so a
             // missing version fails only after the full listing.
             var version = allVersions.FirstOrDefault(v => v.Id == itemLocator.VersionIdentifier);
             if (version == null)
             {
-                Log.Error(
+                log.Error(
                     $"Version {itemLocator.VersionIdentifier} not found for item {itemId}. Available versions: {string.Join(", ", allVersions.Select(v => v.Id))}");
                 // The error log above lists the ids that were available. The exception message
                 // carries only the requested one.
@@ -121,13 +112,13 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                     $"Version {itemLocator.VersionIdentifier} not found for item {itemId}.");
             }
 
-            Log.Info($"Returning version details for item {itemId}, version {itemLocator.VersionIdentifier}.");
+            log.Info($"Returning version details for item {itemId}, version {itemLocator.VersionIdentifier}.");
             // The version is cleared from the locator and then the matched id is set. The returned
             // locator thus names exactly the version found, and Parent below is the same locator
             // without a version.
             var versionLocator = WithVersion(ClearVersion(itemLocator), version.Id);
-            Log.Info($"VersionDetails - Creating for version ID: '{version.Id}'");
-            Log.Info($"VersionDetails - Created versionLocator with VersionIdentifier: '{versionLocator.VersionIdentifier}'");
+            log.Info($"VersionDetails - Creating for version ID: '{version.Id}'");
+            log.Info($"VersionDetails - Created versionLocator with VersionIdentifier: '{versionLocator.VersionIdentifier}'");
 
             // The current version is the highest id under the shared VersionComparer, not the
             // latest lastModifiedDateTime. With no versions this is null, and IsCurrent is then
@@ -171,9 +162,9 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             // The fetched children are put into the item cache so later lookups of these items can
             // reuse them.
             driveItemCache.AddOrUpdateCache(gChildren, driveId, null);
-            var children = gChildren.Select(driveItem => itemLocator.ForChildItem(driveItem, null)).ToList();
-            var childrenPreview = gChildren.Select<DriveItem, object>(driveItem => driveItem.ToPreviewBasicItem()).ToList();
-            Log.Info($"Returning folder details for item {itemId} with {children.Count} children (from={offsetBetter}, more={more}).");
+            var children = gChildren.Select(ResolveLocator(itemLocator)).ToList();
+            var childrenPreview = gChildren.Select(ToItemDetailsSelector(itemLocator)).ToList();
+            log.Info($"Returning folder details for item {itemId} with {children.Count} children (from={offsetBetter}, more={more}).");
             return new FolderDetails
             {
                 Id = item.Id,
@@ -193,19 +184,19 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         if (item.File != null)
         {
             // File.
-            var versions = item.Versions?.Select(itemLocator.ForVersion).ToList() ?? [];
-            Log.Info($"Returning file details for item {itemId}. Version count: {item.Versions?.Count ?? 0}");
+            var versions = item.Versions?.Select(v => WithVersion(itemLocator, v.Id)).ToList() ?? [];
+            log.Info($"Returning file details for item {itemId}. Version count: {item.Versions?.Count ?? 0}");
 
             if (item.Versions != null)
             {
                 foreach (var version in item.Versions)
                 {
-                    Log.Info($"FileDetails - Version: {version.Id}");
+                    log.Info($"FileDetails - Version: {version.Id}");
                 }
 
                 foreach (var versionLocator in versions)
                 {
-                    Log.Info($"FileDetails - Created version locator with VersionIdentifier: '{versionLocator.VersionIdentifier}'");
+                    log.Info($"FileDetails - Created version locator with VersionIdentifier: '{versionLocator.VersionIdentifier}'");
                 }
             }
 
@@ -226,7 +217,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
 
         // Items that are neither folder nor file are rejected rather than returned with partial
         // details.
-        Log.Error($"Unknown item type for item {itemId}.");
+        log.Error($"Unknown item type for item {itemId}.");
         throw new SharePointServiceException($"Unknown item type for item {itemId}.");
     }
 }

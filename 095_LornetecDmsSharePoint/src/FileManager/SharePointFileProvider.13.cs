@@ -1,16 +1,12 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Runtime.Caching;
 using System.Threading.Tasks;
 using Lornetec.Dms;
 using Lornetec.Dms.SharePoint;
-using Lornetec.Dms.SharePoint.Resolution;
 using Lornetec.FileManager;
-using log4net;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Search.Query;
@@ -19,9 +15,9 @@ namespace Lornetec.Dms.SharePoint.FileManager
 {
 	public partial class SharePointFileProvider : IFileManagerFileProvider
 	{
-		public async Task<IFileManagerResult> TryRenameItemAsync(IItemLocator locator, string name)
+		public async Task<IFileManagerResult> RenameItem(IItemLocator locator, string name)
 		{
-			Logger.Info("Renaming item in " + string.Join("/", locator.Path) + " to: " + name);
+			log.Info("Renaming item in " + string.Join("/", locator.Path) + " to: " + name);
 
 			string accountId = ResolveAccountFromLocator(locator);
 
@@ -67,13 +63,13 @@ namespace Lornetec.Dms.SharePoint.FileManager
 
 				// The item is read again through the original locator; this works because a rename
 				// keeps the item id.
-				object updateInfo = await GetLocatorItemAsync(graphClient, locator);
+				object updateInfo = await GetItemDetails(graphClient, locator);
 
 				return new SuccessResult(updateInfo);
 			}
 			catch (Lornetec.Dms.SharePoint.Resolution.AuthRequiredException ex)
 			{
-				Logger.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
+				log.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
 				// Auth failures map to 401 so the caller can ask for sign-in. Every other error
 				// comes back as 500 with its message.
 				return new FailureResult(401, GetAuthMessage(ex));
@@ -92,7 +88,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
 		/// <returns>A FileManagerLocator with all required ids.</returns>
 		public async Task<IItemLocator> ResolveMissingElementsOfLocatorPath(IItemLocator locator)
 		{
-			Logger.Info("Resolving missing elements of locator path: " + string.Join("/", locator.Path));
+			log.Info("Resolving missing elements of locator path: " + string.Join("/", locator.Path));
 
 			string accountId = ResolveAccountFromLocator(locator);
 
@@ -170,7 +166,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
 				}
 			}
 
-			Logger.Info($"Searching for sites matching '{searchQuery}' from={from} size={pageSize}");
+			log.Info($"Searching for sites matching '{searchQuery}' from={from} size={pageSize}");
 
 			QueryPostRequestBody requestBody = new QueryPostRequestBody
 			{
@@ -201,21 +197,21 @@ namespace Lornetec.Dms.SharePoint.FileManager
 			try
 			{
 				searchResponse = await RetryHelper.ExecuteWithRetryAsync(async () =>
-					await SharePointService.SearchAsyncTolerant(graphClient, requestBody));
+					await graphClient.Search.Query.PostAsQueryPostResponseAsync(requestBody));
 			}
 			catch (ServiceException ex)
 			{
-				Logger.Warn($"Graph search call failed at from={from}: {ex.Message}");
+				log.Warn($"Graph search call failed at from={from}: {ex.Message}");
 				throw;
 			}
 			catch (TaskCanceledException ex)
 			{
-				Logger.Warn($"Graph search timed out at from={from}: {ex.Message}");
+				log.Warn($"Graph search timed out at from={from}: {ex.Message}");
 				throw;
 			}
 			catch (Exception ex)
 			{
-				Logger.Warn($"Graph search threw at from={from}: {ex.Message}");
+				log.Warn($"Graph search threw at from={from}: {ex.Message}");
 				throw;
 			}
 
@@ -264,7 +260,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
 					Id = "SITE|" + site.Id,
 					DisplayName = site.DisplayName ?? site.Name ?? "",
 					Locator = folder,
-					SubKind = EFolderDetailsSubKind.Site
+					SubKind = EFolderDetailsSubKind.Collection
 				});
 			}
 
@@ -278,13 +274,13 @@ namespace Lornetec.Dms.SharePoint.FileManager
 				page.Marker = $"{"from="}{nextFrom}";
 			}
 
-			Logger.Info($"Page from={from} returned {allHits.Count} hits, {page.GetLocators().Count} new, nextToken={page.Marker ?? "<end>"}");
+			log.Info($"Page from={from} returned {allHits.Count} hits, {page.GetLocators().Count} new, nextToken={page.Marker ?? "<end>"}");
 			return page;
 		}
 
         private static async Task<List<ItemLocator>> ApplySiteNameFilterAsync(List<Site> sites, string searchQuery, IReadOnlyList<string> prefixSegments)
 		{
-			Logger.Info($"Filtering {sites.Count} sites by name for query: {searchQuery}");
+			log.Info($"Filtering {sites.Count} sites by name for query: {searchQuery}");
 			List<ItemLocator> filteredSites = new();
 			// Both sides are lower-cased with the invariant culture, so the match ignores case the
 			// same way on every machine. An empty query matches every site.
@@ -300,7 +296,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
 
 				if (siteName.Contains(query) || siteDisplayName.Contains(query))
 				{
-					Logger.Info($"Found matching site: \"{site.DisplayName}\" (Name: \"{site.Name}\")");
+					log.Info($"Found matching site: \"{site.DisplayName}\" (Name: \"{site.Name}\")");
 
 					// Build a ItemLocator for this site
 					List<string> sitePath;
@@ -318,7 +314,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
 				}
 			}
 
-			Logger.Info($"Found {filteredSites.Count} sites matching query by name filter: {searchQuery}");
+			log.Info($"Found {filteredSites.Count} sites matching query by name filter: {searchQuery}");
 			return filteredSites;
 		}
 		
@@ -348,20 +344,20 @@ namespace Lornetec.Dms.SharePoint.FileManager
 					allSearchCandidates.AddRange(searchResults?.Value ?? new List<DriveItem>());
 					// The lambda returns null only so that it fits the generic retry helper.
 					return null;
-				}, maxRetries: ignoreErrors ? 1 : 2);
+				}, maxAttempts: ignoreErrors ? 1 : 2);
 			}
 			catch (Microsoft.Graph.Models.ODataErrors.ODataError ex)
 			when (ignoreErrors && (ex.ResponseStatusCode == 403 || ex.ResponseStatusCode == 404))
 			{
 				// Only skip the recognized soft-error codes under ignoreErrors; anything else propagates.
-				Logger.Info($"Skipping drive {driveId} ({ex.ResponseStatusCode}): {ex.Message}");
+				log.Info($"Skipping drive {driveId} ({ex.ResponseStatusCode}): {ex.Message}");
 				// A 403 or 404 under ignoreErrors yields an empty list, so one denied or missing
 				// drive does not stop a search across several drives.
 				return new List<DriveItem>();
 			}
 			catch (Exception ex)
 			{
-				Logger.Error($"Error searching drive {driveId}: {ex.Message}");
+				log.Error($"Error searching drive {driveId}: {ex.Message}");
 				throw;
 			}
 

@@ -6,7 +6,6 @@ using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Models.ODataErrors;
 using Lornetec.FileManager;
-using Lornetec.FileManager.Core;
 using Lornetec.Dms.SharePoint.Graph;
 
 namespace Lornetec.Dms.SharePoint.FileManager
@@ -43,11 +42,11 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     }
 
                     return null;
-                }, maxRetries: ignoreErrors ? 1 : 2);
+                }, maxAttempts: ignoreErrors ? 1 : 2);
             }
             catch (Exception ex)
             {
-                Log.Error($"Error searching within folder {folderDriveItemId} in drive {driveId}: {ex.Message}");
+                log.Error($"Error searching within folder {folderDriveItemId} in drive {driveId}: {ex.Message}");
                 throw; // Always throw errors when searching within a specific folder
             }
 
@@ -61,9 +60,9 @@ namespace Lornetec.Dms.SharePoint.FileManager
             GraphServiceClient graphClient,
             string searchQuery)
         {
-            Log.Info("Searching within root for query: " + searchQuery);
+            log.Info("Searching within root for query: " + searchQuery);
 
-            var sites = await GetSitesAsync(graphClient);
+            var sites = await GetAllRootSitesAsync(graphClient);
 
             var siteItems = new List<DriveItem>();
             // Sites are searched five at a time to limit how many Graph calls run at once. The
@@ -103,7 +102,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
             // same item may appear in both lists. No deduplication happens.
             var results = siteItems.Concat(driveItems).ToList();
 
-            Log.Info($"Found {results.Count} items matching query: {searchQuery}");
+            log.Info($"Found {results.Count} items matching query: {searchQuery}");
 
             return results;
         }
@@ -139,7 +138,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     // list is returned as a success, not as an error.
                     if (drives == null)
                     {
-                        Log.Info("No drives found in SharePoint site");
+                        log.Info("No drives found in SharePoint site");
                         return null;
                     }
 
@@ -156,20 +155,20 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     results.AddRange(driveResults.SelectMany(d => d));
 
                     // This logs the number of drives searched, not the number of items found.
-                    Log.Info($"Found {drives.Count} items matching query: {searchQuery}");
+                    log.Info($"Found {drives.Count} items matching query: {searchQuery}");
 
                     return null;
                 },
-                maxRetries: ignoreErrors ? 1 : 2);
+                maxAttempts: ignoreErrors ? 1 : 2);
             }
             catch (ODataError ex) when (ignoreErrors && (ex.ResponseStatusCode == 403 || ex.ResponseStatusCode == 404))
             {
-                Log.Info($"Skipping site {siteId} ({ex.ResponseStatusCode}): {ex.Message}");
+                log.Info($"Skipping site {siteId} ({ex.ResponseStatusCode}): {ex.Message}");
                 return new List<DriveItem>();
             }
             catch (Exception ex)
             {
-                Log.Error($"Error searching site {siteId}: {ex.Message}");
+                log.Error($"Error searching site {siteId}: {ex.Message}");
                 throw;
             }
 
@@ -196,7 +195,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
             }
             catch (Exception ex)
             {
-                Log.Debug($"TryResolveSiteIdByUrlAsync({webUrl}): {ex.Message}");
+                log.Debug($"TryResolveSiteIdByUrlAsync({webUrl}): {ex.Message}");
                 return null;
             }
         }

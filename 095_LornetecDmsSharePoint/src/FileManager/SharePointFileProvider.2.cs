@@ -2,7 +2,6 @@ using Lornetec.Dms.InputFile;
 using Lornetec.Dms.SharePoint;
 using Lornetec.Dms.SharePoint.Adapters;
 using Lornetec.FileManager;
-using Lornetec.Identity;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
@@ -21,7 +20,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
 {
     public IItemLocator? MapInputFileToLocator(IInputFile inputFile)
     {
-        m7jkoo4oaMu.Info($"Mapping input file to locator for file from source: {inputFile.Source}");
+        log.Info($"Mapping input file to locator for file from source: {inputFile.Source}");
 
         if (inputFile.Source != FileSource.SharePoint)
         {
@@ -63,7 +62,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             return lastLocator;
         }
 
-        return LeRkoatAyAT.TryGetValue(activeAccountId, out ItemLocator? location) ? location : null;
+        return recentSitesByAccount.TryGetValue(activeAccountId, out ItemLocator? location) ? location : null;
     }
 
     public void SetLastLocation(IItemLocator locator)
@@ -81,7 +80,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         }
         else
         {
-            LeRkoatAyAT[activeAccountId] = itemLocator;
+            recentSitesByAccount[activeAccountId] = itemLocator;
         }
     }
 
@@ -163,9 +162,13 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         return null;
     }
 
+    // another version of CreateFolderItem (SharePointFileProvider.6.cs), RenameItem (.13.cs) and DeleteItem (.7.cs),
+    // the copies built: these act on the signed-in user's own drive through AcquireDefaultTokenAsync,
+    // FileManagerResult and ProcessParentReference, which are declared nowhere
+#if OTHER_VERSION_OF_SHAREPOINTFILEPROVIDER_ITEM_COMMANDS
     public async Task<IFileManagerResult> CreateFolderItem(IItemLocator? destinationFolder, string name)
     {
-        m7jkoo4oaMu.Info($"Creating folder item '{name}' at destination folder: {destinationFolder}");
+        log.Info($"Creating folder item '{name}' at destination folder: {destinationFolder}");
         GraphServiceClient client = (await sharePointService.AcquireDefaultTokenAsync()).graphServiceClient;
         // The folder is always created under the root of the signed-in user's own drive.
         // destinationFolder is not used.
@@ -192,7 +195,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
 
     public async Task<IFileManagerResult> RenameItem(IItemLocator? locator, string name)
     {
-        m7jkoo4oaMu.Info($"Renaming item at locator: {locator} to new name '{name}'");
+        log.Info($"Renaming item at locator: {locator} to new name '{name}'");
         ItemLocator itemLocator = (ItemLocator)locator!;
         GraphServiceClient client = (await sharePointService.AcquireDefaultTokenAsync()).graphServiceClient;
         Drive? drive = await client.Me.Drive.GetAsync();
@@ -208,7 +211,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
 
     public async Task<IFileManagerResult> DeleteItem(IItemLocator? locator)
     {
-        m7jkoo4oaMu.Info($"Deleting item at locator: {locator}");
+        log.Info($"Deleting item at locator: {locator}");
         GraphServiceClient client = (await sharePointService.AcquireDefaultTokenAsync()).graphServiceClient;
         Drive? drive = await client.Me.Drive.GetAsync();
         string itemId = ((ItemLocator)locator!).Path.Last();
@@ -217,22 +220,26 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         await client.Drives[drive?.Id].Items[itemId].DeleteAsync();
         return FileManagerResult.Success();
     }
+#endif
 
     public async Task<IFileManagerResult> GetParentLocator(IItemLocator? locator)
     {
         ItemLocator itemLocator = (ItemLocator)locator!;
-        m7jkoo4oaMu.Info($"Getting parent locator for locator: {locator}");
+        log.Info($"Getting parent locator for locator: {locator}");
         if (itemLocator.Path.Count != 0)
         {
             // This drops two elements, not one. For a 4-element path, the parent keeps elements 0
             // and 1. A 1-element path gives Take(-1), which is an empty locator.
             ItemLocator parentLocator = new ItemLocator(itemLocator.Path.Take(itemLocator.Path.Count - 2).ToList());
-            return FileManagerResult.Success(parentLocator);
+            return new SuccessResult(parentLocator);
         }
 
-        return FileManagerResult.Success();
+        return new SuccessResult(null);
     }
 
+    // repeat of ResolveMissingElementsOfLocatorPath in SharePointFileProvider.13.cs (the copy built: it
+    // walks the parent chain through the drive-item cache; this one calls service members declared nowhere)
+#if REPEAT_OF_SHAREPOINTFILEPROVIDER_13
     public async Task<IItemLocator?> ResolveMissingElementsOfLocatorPath(IItemLocator locator)
     {
         ItemLocator itemLocator = (ItemLocator)locator!;
@@ -257,7 +264,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                 string siteName = match.Groups["siteName"].Value;
                 string driveName = match.Groups["driveName"].Value;
                 string targetItemId = match.Groups["targetItemId"].Value;
-                m7jkoo4oaMu.Info($"Resolving missing elements from path, account: {accountId}, site: {siteName}, drive: {driveName}, targetItemId: {targetItemId}");
+                log.Info($"Resolving missing elements from path, account: {accountId}, site: {siteName}, drive: {driveName}, targetItemId: {targetItemId}");
 
                 if (string.IsNullOrEmpty(accountId))
                 {
@@ -310,7 +317,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         }
         if (accountMissing != 0)
         {
-            m7jkoo4oaMu.Info($"Account #{ownerAccountId} not found in installation. Resolving via locator reconstruction.");
+            log.Info($"Account #{ownerAccountId} not found in installation. Resolving via locator reconstruction.");
             fallbackDrive = null;
         }
         // A SITE element makes the drive come from DiscoverOrGetDrive. Without one, the drive is
@@ -351,7 +358,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         }
         catch (Exception ex) when (ex is FormatException or KeyNotFoundException)
         {
-            m7jkoo4oaMu.Warn($"Stale locator {itemLocator} no longer resolvable ({ex.GetType().Name}: {ex.Message}) — returning null for discoverable fallback.");
+            log.Warn($"Stale locator {itemLocator} no longer resolvable ({ex.GetType().Name}: {ex.Message}) — returning null for discoverable fallback.");
             return null;
         }
         int found;
@@ -363,7 +370,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         }
         catch (Microsoft.Graph.Models.ODataErrors.ODataError notFound) when (notFound.ResponseStatusCode == 404)
         {
-            m7jkoo4oaMu.Warn($"Stale locator {itemLocator} no longer resolvable (404) — {shareUrl}");
+            log.Warn($"Stale locator {itemLocator} no longer resolvable (404) — {shareUrl}");
             found = 0;
             sharedItem = null;
         }
@@ -389,9 +396,10 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         // marker or intermediate elements are dropped.
         resolvedPath.Add(itemLocator.Path.Last());
         ItemLocator result = new ItemLocator(resolvedPath);
-        m7jkoo4oaMu.Info($"ResolveMissingElementsOfLocatorPath complete: {result}");
+        log.Info($"ResolveMissingElementsOfLocatorPath complete: {result}");
         return result;
     }
+#endif
 
     private static IItemLocator CreateLocator(string segment, ref FolderSectionState state)
     {
@@ -407,7 +415,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         // Entries are always marked read-only for content and metadata.
         state.Values.Add(new FolderDetails
         {
-            Kind = EFolderDetailsKind.File,
+            Kind = EFolderDetailsKind.Folder,
             Id = segment,
             DisplayName = displayName,
             Locator = entryLocator,
@@ -422,7 +430,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         state.Locators.Add(loc);
         state.Values.Add(new FolderDetails
         {
-            Kind = EFolderDetailsKind.File,
+            Kind = EFolderDetailsKind.Folder,
             Id = id,
             DisplayName = displayName,
             Locator = loc,

@@ -1,20 +1,10 @@
 using System;
-using System.Collections.Concurrent;
 using System.Net.Http;
-using System.Runtime.Caching;
 using System.Threading;
 using System.Threading.Tasks;
-using Lornetec.Culture;
 using Lornetec.Dms;
-using Lornetec.Utilities.NetStandard;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
-using Microsoft.Graph.Models.ODataErrors;
-using Microsoft.Graph.Sites;
-using Microsoft.Graph.Sites.Item.Drives;
-using Microsoft.Graph.Sites.Item.Sites;
-using Microsoft.Kiota.Abstractions;
-using Microsoft.Kiota.Abstractions.Authentication;
 
 namespace Lornetec.Dms.SharePoint.FileManager
 {

@@ -97,9 +97,9 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         bool includeFolders,
         bool includeFiles)
     {
-        Logger.Info($"Searching within site {siteId} for query: {query}");
+        log.Info($"Searching within site {siteId} for query: {query}");
         // With no drives, no search runs and an empty list comes back.
-        var drives = await TenantSiteDriveIds(graphServiceClient, siteId).ConfigureAwait(false);
+        var drives = await GetAllDrivesAsync(graphServiceClient, siteId).ConfigureAwait(false);
 
         var driveItemsForDrives = new List<DriveItem>();
         var concurrencyLimit = 8;
@@ -112,9 +112,9 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             try
             {
                 return await SearchDriveAsync(
-                    graphServiceClient,
                     drive.Id!,
                     query,
+                    graphServiceClient,
                     includeFolders,
                     includeFiles).ConfigureAwait(false);
             }

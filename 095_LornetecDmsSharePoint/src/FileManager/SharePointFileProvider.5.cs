@@ -6,6 +6,9 @@ namespace Lornetec.Dms.SharePoint.FileManager {
 
     public partial class SharePointFileProvider : IFileManagerFileProvider
     {
+        // repeat of the per-drive search lambda in QueryForFolders (SharePointFileProvider.4.cs), the copy built;
+        // this closure form reads its captured Throttle and Searcher, which are declared nowhere
+#if REPEAT_OF_QUERYFORFOLDERS_DRIVE_SEARCH
         private sealed partial class ChildrenLoader
         {
             internal async Task<List<Microsoft.Graph.Models.DriveItem>> SearchDriveThrottledAsync(Microsoft.Graph.Models.Drive drive)
@@ -23,6 +26,7 @@ namespace Lornetec.Dms.SharePoint.FileManager {
                 }
             }
         }
+#endif
         private sealed class DriveSearchContext
         {
             public System.Collections.Generic.List<Microsoft.Graph.Models.DriveItem> Results;
@@ -38,20 +42,20 @@ namespace Lornetec.Dms.SharePoint.FileManager {
             internal async Task<object> SearchAsync()
             {
                 Results = new System.Collections.Generic.List<Microsoft.Graph.Models.DriveItem>();
-                Log.Info("Searching within drive " + DriveId + " for query: " + Query);
+                log.Info("Searching within drive " + DriveId + " for query: " + Query);
                 var page = await GraphClient.Drives[DriveId].SearchWithQ(Query).GetAsync();
                 int pageCount = 0;
                 string lastNextLink = null;
                 while (page != null)
                 {
                     pageCount++;
-                    Log.Info($"Processing page {pageCount} of search results for drive {DriveId}");
+                    log.Info($"Processing page {pageCount} of search results for drive {DriveId}");
                     // The page limit applies only to root-level searches; a non-root drive search
                     // pages until the results run out. The check runs before the page is added, so
                     // at most 20 pages are kept and the 21st is fetched but dropped.
                     if (IsRootSearch && pageCount > 20)
                     {
-                        Log.Warn($"Reached maximum search page limit ({20}) for root-level search in drive {DriveId}. Retrieved {Results.Count} items so far.");
+                        log.Warn($"Reached maximum search page limit ({20}) for root-level search in drive {DriveId}. Retrieved {Results.Count} items so far.");
                         break;
                     }
                     if (page.Value != null)
@@ -82,7 +86,7 @@ namespace Lornetec.Dms.SharePoint.FileManager {
 
             internal async Task<object> SearchFolderAsync()
             {
-                Log.Info($"Searching within folder {FolderId} in drive {DriveId} for query: {Query}");
+                log.Info($"Searching within folder {FolderId} in drive {DriveId} for query: {Query}");
                 Results = new System.Collections.Generic.List<Microsoft.Graph.Models.DriveItem>();
                 var page = await GraphClient.Drives[DriveId].Items[FolderId].SearchWithQ(Query).GetAsync();
                 int pageCount = 0;
@@ -90,12 +94,12 @@ namespace Lornetec.Dms.SharePoint.FileManager {
                 while (page != null)
                 {
                     pageCount++;
-                    Log.Info($"Processing page {pageCount} of search results in folder {FolderId}");
+                    log.Info($"Processing page {pageCount} of search results in folder {FolderId}");
                     // Folder searches always stop at 20 pages, whatever the drive scope. The 21st
                     // page is fetched but not added to the results.
                     if (pageCount > 20)
                     {
-                        Log.Warn($"Reached maximum search page limit ({20}) for folder {FolderId} in drive {DriveId}. Retrieved {Results.Count} items so far.");
+                        log.Warn($"Reached maximum search page limit ({20}) for folder {FolderId} in drive {DriveId}. Retrieved {Results.Count} items so far.");
                         break;
                     }
                     if (page.Value != null)
@@ -128,7 +132,7 @@ namespace Lornetec.Dms.SharePoint.FileManager {
                 // search returned.
                 if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(text2) || string.IsNullOrEmpty(((Microsoft.Graph.Models.Entity)item).Id))
                 {
-                    global::Lornetec.Dms.SharePoint.FileManager.SharePointFileProvider.Log.Debug((object)("Search hit dropped: missing ParentReference (item.Id=" + (((Microsoft.Graph.Models.Entity)item).Id ?? "null") + ")"));
+                    global::Lornetec.Dms.SharePoint.FileManager.SharePointFileProvider.log.Debug((object)("Search hit dropped: missing ParentReference (item.Id=" + (((Microsoft.Graph.Models.Entity)item).Id ?? "null") + ")"));
                     return;
                 }
                 string text3 = SharePointFileProvider.ResolveAccountFromLocator(Locator);

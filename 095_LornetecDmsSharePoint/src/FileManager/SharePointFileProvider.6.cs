@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -14,11 +13,7 @@ using Lornetec.Dms.SharePoint.Graph;
 using Lornetec.Dms.SharePoint.Resolution;
 using Lornetec.Culture;
 using Lornetec.FileManager;
-using Lornetec.FileManager.Expand;
-using Lornetec.Identity;
-using Lornetec.Identity.Auth;
 using Lornetec.Utilities.NetStandard.Extensions;
-using log4net;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 
@@ -47,10 +42,10 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         // sites only, and pageToken counts sites alone, never these fixed entries.
         if (isFirstPage)
         {
-            AddFolderEntry(RecentSitesTag, Settings.Dms_SharePoint_Section_Recent, EFolderDetailsSubKind.RecentSites, path, children, childrenPreview);
-            AddFolderEntry(FollowedSitesTag, Settings.Dms_SharePoint_Section_Followed, EFolderDetailsSubKind.FollowedSites, path, children, childrenPreview);
-            AddFolderEntry(LocalSyncRootsTag, Settings.Dms_SharePoint_Section_LocallySynced, EFolderDetailsSubKind.LocallySyncedRoots, path, children, childrenPreview);
-            AddFolderEntry(SPEmbeddedContainersTag, Settings.Dms_SharePoint_Section_Embedded, EFolderDetailsSubKind.SPEmbeddedContainers, path, children, childrenPreview);
+            AddFolderEntry(RecentSitesTag, Settings.Dms_SharePoint_Section_Recent, EFolderDetailsSubKind.Recent, path, children, childrenPreview);
+            AddFolderEntry(FollowedSitesTag, Settings.Dms_SharePoint_Section_Followed, EFolderDetailsSubKind.Bookmarked, path, children, childrenPreview);
+            AddFolderEntry(LocalSyncRootsTag, Settings.Dms_SharePoint_Section_LocallySynced, EFolderDetailsSubKind.LocallySynced, path, children, childrenPreview);
+            AddFolderEntry(SPEmbeddedContainersTag, Settings.Dms_SharePoint_Section_Embedded, EFolderDetailsSubKind.Container, path, children, childrenPreview);
 
             await foreach (var drive in PagedAsyncEnumerable.EnumerateAsync<DriveCollectionResponse, Drive>(
                                (dt, _) => graphClient.Me.Drives.WithUrl(dt).GetAsync(cancellationToken: default),
@@ -88,7 +83,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                 hasMore = true;
                 break;
             }
-            AddFolderEntry("SITE|" + site.SiteId, site.DisplayName, EFolderDetailsSubKind.SharePointSite, path, children, childrenPreview);
+            AddFolderEntry("SITE|" + site.SiteId, site.DisplayName, EFolderDetailsSubKind.Collection, path, children, childrenPreview);
             added++;
         }
 
@@ -100,7 +95,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         {
             string accountKey = locatorPath[0].Substring(AccountTagPrefix.Length);
             var accounts = await authCoordinator.GetAccountsAsync(default).ConfigureAwait(false);
-            var account = accounts.FirstOrDefault(a => string.Equals(a.AccountId, accountKey, StringComparison.Ordinal));
+            var account = accounts.FirstOrDefault(a => string.Equals(a.HomeAccountId, accountKey, StringComparison.Ordinal));
             if (account != null)
                 displayName = account.Username;
         }
@@ -115,7 +110,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             Id = path is { Count: > 0 } ? path[0] : "root",
             ContentModificationRestricted = true,
             ModificationRestricted = true,
-            SubKind = EFolderDetailsSubKind.SharePointSite,
+            SubKind = EFolderDetailsSubKind.Collection,
             NextPageToken = hasMore ? $"from={pageToken + pageSize}" : null
         };
         return folderDetailsResult;
@@ -140,9 +135,9 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         return list;
     }
 
-    public async Task<IFileManagerResult> CreateFolder(IItemLocator destinationFolder, string name, CancellationToken ct)
+    public async Task<IFileManagerResult> CreateFolderItem(IItemLocator destinationFolder, string name)
     {
-        _log.Info("Creating folder in " + string.Join("/", destinationFolder.Path) + " with name: " + name);
+        log.Info("Creating folder in " + string.Join("/", destinationFolder.Path) + " with name: " + name);
         string accountForLocator = ResolveAccountFromLocator(destinationFolder);
         try
         {
@@ -206,7 +201,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         }
         catch (AuthRequiredException ex)
         {
-            _log.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
+            log.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
             return new FailureResult(401, GetAuthMessage(ex));
         }
         catch (Exception ex)

@@ -23,9 +23,9 @@ namespace Lornetec.Dms.SharePoint.FileManager
         /// A message attribute is returned which can be used by calling code to present to the user (i.e. if
         /// the item cannot be deleted for some reason).
         /// </remarks>
-        public async Task<IFileManagerResult> DeleteItemAsync(IItemLocator locator)
+        public async Task<IFileManagerResult> DeleteItem(IItemLocator locator)
         {
-            Log.Info($"Deleting item in {String.Join("/", locator.Path)}");
+            log.Info($"Deleting item in {String.Join("/", locator.Path)}");
             string accountName = ResolveAccountFromLocator(locator);
             try
             {
@@ -59,7 +59,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
             }
             catch (AuthRequiredException ex)
             {
-                Log.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
+                log.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
                 return new FailureResult((int)HttpStatusCode.Unauthorized, GetAuthMessage(ex));
             }
             catch (Exception ex)
@@ -86,7 +86,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
         /// </remarks>
         private static async Task<List<Site>> GetAllRootSitesAsync(GraphServiceClient graphClient)
         {
-            Log.Info("Retrieving all root sites...");
+            log.Info("Retrieving all root sites...");
             var allRootSites = new List<Site>();
             var seenIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
@@ -158,7 +158,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                                 allRootSites.Add(site);
                                 if (allRootSites.Count >= 10000)
                                 {
-                                    Log.Warn("Reached maximum item cap (10000); truncating enumeration.");
+                                    log.Warn("Reached maximum item cap (10000); truncating enumeration.");
                                     // This break only leaves the inner loop; the outer while
                                     // condition then sees the cap and ends paging, so the rest of
                                     // the current page is dropped.
@@ -175,12 +175,12 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     from += allHits.Count;
                 }
 
-                Log.Info($"Retrieved {allRootSites.Count} total root sites.");
+                log.Info($"Retrieved {allRootSites.Count} total root sites.");
                 return allRootSites;
             }
             catch (Exception ex)
             {
-                Log.Error($"Error retrieving root sites: {ex.Message}", ex);
+                log.Error($"Error retrieving root sites: {ex.Message}", ex);
                 // Rethrown after logging; callers must handle the failure, and no partial list is
                 // returned.
                 throw;
@@ -197,19 +197,18 @@ namespace Lornetec.Dms.SharePoint.FileManager
         {
             try
             {
-                Log.Info($"Retrieving all sub-sites for site {siteId}...");
+                log.Info($"Retrieving all sub-sites for site {siteId}...");
                 var allSubSites = new List<Site>();
 
                 // The enumerator follows the next link across pages, so all sub-sites are
                 // collected in memory with no cap.
                 await foreach (var site in PagedAsyncEnumerable.EnumerateAsync(
                                    (skipToken, cancellationToken) => RetryHelper.ExecuteWithRetryAsync(
-                                       () => graphClient.Sites[siteId].Sites.GetAsync(config =>
+                                       () => (skipToken == null ? graphClient.Sites[siteId].Sites : graphClient.Sites[siteId].Sites.WithUrl(skipToken)).GetAsync(config =>
                                        {
                                            // Top of 999 asks for large pages to cut down the
                                            // number of round trips.
                                            config.QueryParameters.Top = 999;
-                                           config.QueryParameters.Skiptoken = skipToken;
                                        }, cancellationToken)),
                                    page => page.Value,
                                    page => page.OdataNextLink).ConfigureAwait(false))
@@ -217,12 +216,12 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     allSubSites.Add(site);
                 }
 
-                Log.Info($"Retrieved {allSubSites.Count} total sub-sites for site {siteId}.");
+                log.Info($"Retrieved {allSubSites.Count} total sub-sites for site {siteId}.");
                 return allSubSites;
             }
             catch (Exception ex)
             {
-                Log.Error($"Error retrieving root sites: {ex.Message}", ex);
+                log.Error($"Error retrieving root sites: {ex.Message}", ex);
                 throw;
             }
         }
@@ -234,17 +233,16 @@ namespace Lornetec.Dms.SharePoint.FileManager
         {
             try
             {
-                Log.Info($"Retrieving all drives for site {siteId}...");
+                log.Info($"Retrieving all drives for site {siteId}...");
                 var allDrives = new List<Drive>();
 
                 // Same paging as the sub-site listing, with every drive of the site gathered and
                 // no upper limit.
                 await foreach (var drive in PagedAsyncEnumerable.EnumerateAsync(
                                    (skipToken, cancellationToken) => RetryHelper.ExecuteWithRetryAsync(
-                                       () => graphClient.Sites[siteId].Drives.GetAsync(config =>
+                                       () => (skipToken == null ? graphClient.Sites[siteId].Drives : graphClient.Sites[siteId].Drives.WithUrl(skipToken)).GetAsync(config =>
                                        {
                                            config.QueryParameters.Top = 999;
-                                           config.QueryParameters.Skiptoken = skipToken;
                                        }, cancellationToken)),
                                    page => page.Value,
                                    page => page.OdataNextLink).ConfigureAwait(false))
@@ -252,12 +250,12 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     allDrives.Add(drive);
                 }
 
-                Log.Info($"Retrieved {allDrives.Count} total drives for site {siteId}.");
+                log.Info($"Retrieved {allDrives.Count} total drives for site {siteId}.");
                 return allDrives;
             }
             catch (Exception ex)
             {
-                Log.Error($"Error retrieving drives for site {siteId}: {ex.Message}", ex);
+                log.Error($"Error retrieving drives for site {siteId}: {ex.Message}", ex);
                 throw;
             }
         }

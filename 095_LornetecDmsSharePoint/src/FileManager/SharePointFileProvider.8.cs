@@ -1,26 +1,6 @@
-using System.Net.Http.Json;
-using System.Text.Json;
-using Lornetec.Common;
-using Lornetec.Common.Caching;
-using Lornetec.Common.FileExtensions;
-using Lornetec.Common.Http;
-using Lornetec.Common.Logging;
-using Lornetec.Dms.SharePoint.Access;
-using Lornetec.Dms.SharePoint.Auth;
-using Lornetec.Dms.SharePoint.Discovery;
-using Lornetec.Dms.SharePoint.Discovery.Exceptions;
-using Lornetec.Dms.SharePoint.Discovery.Models;
-using Lornetec.Dms.SharePoint.Graph.Clients;
-using Lornetec.Dms.SharePoint.Graph.Models.Files;
-using Lornetec.Dms.SharePoint.Graph.Models.IntegratedFeatures;
-using Lornetec.Dms.SharePoint.Models;
-using Lornetec.Dms.SharePoint.Utils;
 using Lornetec.FileManager;
-using Lornetec.FileManager.Access;
-using Lornetec.Identity;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
-using Microsoft.Graph.Models.ODataErrors;
 
 namespace Lornetec.Dms.SharePoint.FileManager;
 
@@ -33,7 +13,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         // The prefix marks this id as a drive root, not a folder item id.
         var folderId = "DRIVE|" + driveId;
         var from = ParsePageToken(driveLocator.PageToken);
-        Log.Info($"Getting FolderDetails for drive {driveId} (from={from})...");
+        log.Info($"Getting FolderDetails for drive {driveId} (from={from})...");
 
         var drive = await graphClient.Drives[driveId].GetAsync(
             requestConfiguration: null,
@@ -45,11 +25,11 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         // Caches only this page's items, keyed by drive, so a later lookup by item can skip Graph.
         driveItemCache.AddOrUpdateCache(items, driveId, null);
 
-        var children = items.Select(x => x.ToLocator(new DirectoryLocator(driveLocator)))
+        var children = items.Select(ResolveLocator(driveLocator))
             .ToList<IItemLocator>();
-        var childrenPreview = items.Select(x => x.CreateFileProfile() as object).ToList();
+        var childrenPreview = items.Select(ToItemDetailsSelector(driveLocator)).ToList();
 
-        Log.Info($"Returning drive folder details for {driveId} with {children.Count} children (from={from}, more={more}).");
+        log.Info($"Returning drive folder details for {driveId} with {children.Count} children (from={from}, more={more}).");
         return new FolderDetails
         {
             Id = folderId,
@@ -107,7 +87,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             children.Add(item);
         }
 
-        Log.Info($"Retrieved {children.Count} children for item {itemId} (from={offset}, more={hasMore}).");
+        log.Info($"Retrieved {children.Count} children for item {itemId} (from={offset}, more={hasMore}).");
         return (children, hasMore);
     }
 }

@@ -14,9 +14,9 @@ namespace Lornetec.Dms.SharePoint.FileManager;
 /// </summary>
 public partial class SharePointFileProvider : IFileManagerFileProvider
 {
-    public async Task<IFileManagerResult> GetItemDetailsAsync(IItemLocator locator)
+    public async Task<IFileManagerResult> GetItemDetails(IItemLocator locator)
     {
-        m_logger.Info($"Getting item details for locator: {string.Join("/", locator.Path)}");
+        log.Info($"Getting item details for locator: {string.Join("/", locator.Path)}");
 
         // The account carried by the locator is recorded before it is resolved, so the resolution
         // sees the account of this request.
@@ -32,7 +32,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             // GetRootFolderAsync so it is not fetched a second time.
             if (locator.Path.Count == 0 && locator.SearchQuery == null)
             {
-                accounts = await authCoordinator.GetAccountsAsync().ConfigureAwait(false);
+                accounts = await authCoordinator.GetAccountsAsync(default).ConfigureAwait(false);
                 if (accounts.Count > 1)
                 {
                     // Clearing the active account here means that a later top-level request does
@@ -42,12 +42,12 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                 }
             }
 
-            using GraphServiceClient? graphClient = await sharePointService.GetGraphClient(allowInteractive: false, forceReauth: false, authAccount: authAccount);
+            using GraphServiceClient? graphClient = await sharePointService.GetGraphClient(false, false, authAccount);
             // The client is requested with interactive sign-in turned off, so a missing session
             // yields null here and a 401 result instead of a prompt.
             if (graphClient == null)
             {
-                m_logger.Error("GraphClient is null - authentication should have been done before opening file manager");
+                log.Error("GraphClient is null - authentication should have been done before opening file manager");
                 return new FailureResult(401, "SharePoint authentication not available");
             }
 
@@ -56,29 +56,29 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             {
                 // Search is dispatched before any path handling, so a search query wins over
                 // whatever path the locator also carries.
-                return await GetSearchItemDetails(graphClient, locator);
+                return await GetItemDetailsAsync(locator, graphClient);
             }
 
             if (locator.Path.Count == 0)
             {
-                return new SuccessResult(await GetRootFolderAsync(graphClient, locator, accounts));
+                return new SuccessResult(await GetRootFolderDetailsAsync(graphClient, accounts, locator));
             }
 
             // A single segment carrying the account tag denotes one account's root; deeper paths
             // that begin with an account tag are handled by the sections below.
             if (locator.Path.Count == 1 && locator.Path[0].StartsWith(AccountTagPrefix, StringComparison.Ordinal))
             {
-                return new SuccessResult(await GetFolderDetailsAsync(graphClient, locator)
+                return new SuccessResult(await GetRootFolderDetails(graphClient, locator)
                     .ConfigureAwait(false));
             }
 
             // Virtual "Recent sites" section.
             if (MatchesSection(locator, RecentSitesTag))
             {
-                m_logger.Info("Fetching recent sites via ISiteDiscovery...");
+                log.Info("Fetching recent sites via ISiteDiscovery...");
                 // Recent sites come from the discovery logs, so the list reflects past activity
                 // and is not queried live from Graph.
-                List<(string SiteId, string DisplayName)> recent = await DiscoverSitesAsync(DiscoverySource.RecentFromLogs, locator);
+                List<(string SiteId, string DisplayName)> recent = await GetSiteDisplayInfoAsync(locator, DiscoverySource.Recent, default);
 
                 // Children are built under the prefix of the section, so the account context of
                 // the locator carries over into each site locator.
@@ -89,7 +89,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                 {
                     IItemLocator childLocator = new ItemLocator(ExtendPrefix(recentPrefix, $"SITE|{siteId}"));
                     recentChildren.Add(childLocator);
-                    recentPreview.Add(BuildSiteFolder(childLocator, siteId, displayName));
+                    recentPreview.Add(MakeSiteFolder(childLocator, siteId, displayName));
                 }
 
                 return new SuccessResult(new FolderDetails
@@ -100,7 +100,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                     Children = recentChildren,
                     ChildrenPreview = recentPreview,
                     ModificationRestricted = true,
-                    SubKind = EFolderDetailsSubKind.DmsNodeRecent,
+                    SubKind = EFolderDetailsSubKind.Recent,
                     SearchMode = EFolderDetailsSearchMode.Local
                 });
             }
@@ -108,8 +108,8 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             // Virtual "Followed sites" section.
             if (MatchesSection(locator, FollowedSitesTag))
             {
-                m_logger.Info("Fetching followed sites via ISiteDiscovery...");
-                List<(string SiteId, string DisplayName)> followed = await DiscoverSitesAsync(DiscoverySource.Followed, locator);
+                log.Info("Fetching followed sites via ISiteDiscovery...");
+                List<(string SiteId, string DisplayName)> followed = await GetSiteDisplayInfoAsync(locator, DiscoverySource.FollowedOrJoined, default);
 
                 IReadOnlyList<string> followedPrefix = SectionPrefixSegments(locator);
                 List<IItemLocator> followedChildren = new();
@@ -118,7 +118,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                 {
                     IItemLocator childLocator = new ItemLocator(ExtendPrefix(followedPrefix, $"SITE|{siteId}"));
                     followedChildren.Add(childLocator);
-                    followedPreview.Add(BuildSiteFolder(childLocator, siteId, displayName));
+                    followedPreview.Add(MakeSiteFolder(childLocator, siteId, displayName));
                 }
 
                 return new SuccessResult(new FolderDetails
@@ -129,7 +129,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                     Children = followedChildren,
                     ChildrenPreview = followedPreview,
                     ModificationRestricted = true,
-                    SubKind = EFolderDetailsSubKind.DmsNodeFollowed,
+                    SubKind = EFolderDetailsSubKind.Bookmarked,
                     SearchMode = EFolderDetailsSearchMode.Local
                 });
             }
@@ -137,7 +137,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             // Virtual "Locally synced" section: sites whose libraries are synced to this machine.
             if (MatchesSection(locator, LocalSyncRootsTag))
             {
-                m_logger.Info("Fetching locally-synced libraries via ISiteDiscovery...");
+                log.Info("Fetching locally-synced libraries via ISiteDiscovery...");
                 IdentityAuthContext syncCtx = CreateAuthContext(locator);
                 SiteDiscoveryOptions syncOptions = new();
                 IReadOnlyList<string> syncPrefix = SectionPrefixSegments(locator);
@@ -146,13 +146,13 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
 
                 await foreach (DiscoveredSite site in siteDiscovery.StreamSitesAsync(
                     syncOptions,
-                    DiscoverySource.LocallySynced,
+                    DiscoverySource.LocalSyncRoot,
                     syncCtx,
                     default))
                 {
                     // Sites whose URL cannot be resolved to a Graph site id are skipped, so the
                     // section can list fewer children than discovery streamed.
-                    string? siteId = await GetSiteIdFromUrlAsync(graphClient, site.WebUrl);
+                    string? siteId = await TryResolveSiteIdByUrlAsync(site.WebUrl, graphClient);
                     if (siteId == null)
                     {
                         continue;
@@ -160,7 +160,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
 
                     IItemLocator syncChildLocator = new ItemLocator(ExtendPrefix(syncPrefix, $"SITE|{siteId}"));
                     syncChildren.Add(syncChildLocator);
-                    syncPreview.Add(BuildSiteFolder(syncChildLocator, siteId, site.DisplayName));
+                    syncPreview.Add(MakeSiteFolder(syncChildLocator, siteId, site.DisplayName));
                 }
 
                 return new SuccessResult(new FolderDetails
@@ -171,7 +171,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                     Children = syncChildren,
                     ChildrenPreview = syncPreview,
                     ModificationRestricted = true,
-                    SubKind = EFolderDetailsSubKind.DmsNodeLocallySynced,
+                    SubKind = EFolderDetailsSubKind.LocallySynced,
                     SearchMode = EFolderDetailsSearchMode.Local
                 });
             }
@@ -179,7 +179,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             // Virtual "SharePoint Embedded container" section.
             if (MatchesSection(locator, SPEmbeddedContainersTag))
             {
-                m_logger.Info("Fetching SharePoint Embedded containers via ISiteDiscovery...");
+                log.Info("Fetching SharePoint Embedded containers via ISiteDiscovery...");
                 IdentityAuthContext speCtx = CreateAuthContext(locator);
                 // Containers are only returned by discovery when this option is set, in addition
                 // to asking for the embedded source.
@@ -190,7 +190,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
 
                 await foreach (DiscoveredSite site in siteDiscovery.StreamSitesAsync(
                     speOptions,
-                    DiscoverySource.SharePointEmbedded,
+                    DiscoverySource.SharePointEmbeddedContainers,
                     speCtx,
                     default))
                 {
@@ -207,11 +207,11 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                     // the site folders built for the other sections.
                     spePreview.Add(new FolderDetails
                     {
-                        Kind = EFolderDetailsKind.DmsNode,
+                        Kind = EFolderDetailsKind.Folder,
                         Id = containerId,
                         DisplayName = site.DisplayName,
                         Locator = childLocator,
-                        SubKind = EFolderDetailsSubKind.DmsNodeEmbeddedContainer,
+                        SubKind = EFolderDetailsSubKind.Container,
                         ContentModificationRestricted = true,
                         ModificationRestricted = true
                     });
@@ -225,7 +225,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                     Children = speChildren,
                     ChildrenPreview = spePreview,
                     ModificationRestricted = true,
-                    SubKind = EFolderDetailsSubKind.DmsNodeEmbeddedContainer,
+                    SubKind = EFolderDetailsSubKind.Container,
                     SearchMode = EFolderDetailsSearchMode.Local
                 });
             }
@@ -234,7 +234,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             // reach the switch below.
             if (IsPlainItem(locator))
             {
-                object locatorItem = await GetLocatorItemAsync(graphClient, locator);
+                object locatorItem = await GetItemDetails(graphClient, locator);
                 return new SuccessResult(locatorItem);
             }
 
@@ -246,19 +246,19 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             {
                 case "SITE":
                     {
-                        FolderDetails folder = await GetSiteFolderAsync(graphClient, locator);
+                        FolderDetails folder = await GetChildrenAsync(locator, graphClient);
                         return new SuccessResult(folder);
                     }
                 case "DRIVE":
                     {
-                        FolderDetails folder = await GetDriveRootAsync(graphClient, locator);
+                        FolderDetails folder = await GetDriveFolderDetails(locator, graphClient);
                         return new SuccessResult(folder);
                     }
                 case "SPE":
                     {
                         // For containers the whole split tranche is passed on, so the drive id at
                         // index 1 is available to the lookup.
-                        FolderDetails folder = await GetFolderByPathAsync(graphClient, locator, currentFolderPathTranche);
+                        FolderDetails folder = await GetSpeContainerRootFolderDetailsAsync(graphClient, locator, currentFolderPathTranche);
                         return new SuccessResult(folder);
                     }
                 default:
@@ -269,12 +269,12 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         }
         catch (AuthRequiredException ex)
         {
-            m_logger.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
+            log.Error($"SharePoint auth not available: {ex.Reason} {ex.Message}", ex);
             return new FailureResult(401, GetAuthMessage(ex));
         }
         catch (ODataError graphODataError)
         {
-            m_logger.Error($"Graph API error {graphODataError.ResponseStatusCode}: {graphODataError.Message}", graphODataError);
+            log.Error($"Graph API error {graphODataError.ResponseStatusCode}: {graphODataError.Message}", graphODataError);
 
             // Common Graph statuses are mapped to readable text. Any other status passes through
             // with Graph's own message, and a status of zero or less is reported as 500.
@@ -290,12 +290,12 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         }
         catch (ServiceException graphServiceException)
         {
-            m_logger.Error($"Graph API service exception: {graphServiceException.Message}", graphServiceException);
+            log.Error($"Graph API service exception: {graphServiceException.Message}", graphServiceException);
             return new FailureResult(500, "Service unavailable. Please try again later.");
         }
         catch (Exception ex)
         {
-            m_logger.Error($"Unexpected error getting item details: {ex.Message}", ex);
+            log.Error($"Unexpected error getting item details: {ex.Message}", ex);
             // Unexpected failures surface their raw exception message to the caller with status
             // 500.
             return new FailureResult(500, ex.Message);

@@ -5,7 +5,6 @@ using Lornetec.Dms.SharePoint.Discovery;
 using Lornetec.Dms.SharePoint.Resolution;
 using Lornetec.FileManager;
 using Lornetec.Identity;
-using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using System.Collections.Concurrent;
 using DriveItem = Microsoft.Graph.Models.DriveItem;
@@ -61,7 +60,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
     {
         // Only an account mismatch shows the exception's own message; every other reason gets the
         // generic sign-in hint.
-        if (ex.Reason != AuthFailureReason.AccountMismatch)
+        if (ex.Reason != AuthFailureReason.AccountNotInTenant)
         {
             return "Authentication required. Please sign in to SharePoint in Settings.";
         }
@@ -87,7 +86,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
             Id = "root",
             ContentModificationRestricted = true,
             ModificationRestricted = true,
-            SubKind = EFolderDetailsSubKind.None
+            SubKind = null
         };
     }
 
@@ -123,7 +122,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         Id = $"SITE|{siteId}",
         DisplayName = name,
         Locator = locator,
-        SubKind = EFolderDetailsSubKind.None,
+        SubKind = null,
         ContentModificationRestricted = true,
         ModificationRestricted = true
     };
@@ -249,7 +248,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
 
     private static (string DriveId, string ItemId) GetDriveAndItemIds(IItemLocator locator)
     {
-        var driveSegment = locator.Path.LastOrDefault(IsDrivePathPart);
+        var driveSegment = locator.Path.LastOrDefault(IsDrivePart);
         var last = locator.Path.LastOrDefault();
         if (string.IsNullOrEmpty(driveSegment))
             throw new InvalidOperationException("SharePoint locator is missing a DRIVE| segment: " + string.Join("/", locator.Path));
