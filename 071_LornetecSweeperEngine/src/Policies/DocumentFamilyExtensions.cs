@@ -19,7 +19,7 @@ public static class DocumentFamilyExtensions
         FileExtension.Doc or FileExtension.Docx or FileExtension.Docm or FileExtension.Dot => DocumentFamily.Word,
         FileExtension.Pptx or FileExtension.Pptm or FileExtension.Ppsx => DocumentFamily.Slides,
         FileExtension.Xls or FileExtension.Xlsx or FileExtension.Xlsm or FileExtension.Xlsb => DocumentFamily.Excel,
-        FileExtension.Png or FileExtension.Jpeg or FileExtension.Tif or FileExtension.Tiff or FileExtension.Bmp or FileExtension.Gif or FileExtension.Webp => DocumentFamily.Image,
+        FileExtension.Png or FileExtension.Jpg or FileExtension.Jpeg or FileExtension.Tif or FileExtension.Tiff or FileExtension.Bmp or FileExtension.Gif or FileExtension.Webp => DocumentFamily.Image,
         _ => null,
     };
 }

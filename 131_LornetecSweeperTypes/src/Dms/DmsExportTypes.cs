@@ -8,7 +8,7 @@ namespace Lornetec.Sweeper.Types.Dms
     /// <summary>
     /// Summary of a DMS export. <see cref="Error"/>, when set, is an operator-readable explanation.
     /// </summary>
-    public record DmsExportSummary(bool Success, bool Cancelled, string Error)
+    public record DmsExportSummary(bool Success, bool Cancelled = false, string Error = null)
     {
         /// <summary>
         /// Success and Cancelled are both false, so callers treat any message given here as a

@@ -21,6 +21,8 @@ public class AddInSettingsStore
     
     private readonly AddInSettingSources _sources;
 
+    public AddInSettingsStore() : this(AddInSettingSources.Registry) { }
+
     internal AddInSettingsStore(AddInSettingSources sources)
     {
         _sources = sources;

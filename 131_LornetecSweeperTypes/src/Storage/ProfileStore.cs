@@ -28,6 +28,8 @@ namespace Lornetec.Sweeper.Types.Storage
         private readonly StringSetting _adminSetting;
         private readonly EnforcedCleaningRulesStore _enforcedRulesStore;
 
+        public ProfileStore() : this(ProfileRegistry.UserProfileCollection, ProfileRegistry.AdminProfileCollection, new EnforcedCleaningRulesStore(ProfileRegistry.EnforcedCleaningRules)) { }
+
         internal ProfileStore(
             StringSetting userSetting,
             StringSetting adminSetting,
