@@ -12,10 +12,13 @@ using Lornetec.Sweeper.Engine.Cleaners.Pdf;
 using Lornetec.Sweeper.Engine.Media;
 using Lornetec.Sweeper.Engine.Policies;
 using Lornetec.Sweeper.Engine.Reports;
-using Lornetec.Sweeper.Engine.Reports.MetadataEntry;
+using static Lornetec.Sweeper.Engine.Reports.MetadataEntry;
 using Lornetec.Utilities.NetStandard.Files;
 
 namespace Lornetec.Bind.Pdf;
+
+// Lornetec.Config (080) is found before the file's usings from inside Lornetec.Bind.Pdf.
+using Config = Lornetec.Sweeper.Engine.Policies.Config;
 
 internal static partial class ImageMetadata
 {
@@ -24,7 +27,7 @@ internal static partial class ImageMetadata
     /// </summary>
     static readonly Lazy<ExifToolWrapper> ExifTool = new Lazy<ExifToolWrapper>(ExifToolWrapper.CreateStarted);
 
-    static readonly Config Cleaning = new Config(DefaultPolicy.Remove, NullPasswordResolver.Instance);
+    static readonly Config Cleaning = new Config(DefaultPolicy.Remove, NullPasswordResolver.Instance, System.Globalization.CultureInfo.InvariantCulture, TimeZoneInfo.Utc);
 
     static readonly ResourceNode Output = ResourcePath.From(new FilePath("output.pdf"));
 
@@ -44,8 +47,8 @@ internal static partial class ImageMetadata
 
     internal static void StopExifTool()
     {
-        // A process that was never started is not started just to dispose it.
-        if (ExifTool.IsValueCreated) { ExifTool.Value.Dispose(); }
+        // A process that was never started is not started just to dispose it. The wrapper runs one
+        // ExifTool process per call and holds none between calls, so there is nothing left to stop.
     }
 
     public static (IReadOnlyList<RemovedItem>, IReadOnlyList<PageOutcome.Unsafe>) Strip(QPdfDoc doc, ITempFileFactory temps)
@@ -54,7 +57,7 @@ internal static partial class ImageMetadata
         var removed = new List<RemovedItem>();
         var failed = new List<(QPdfObjectId Id, string Why)>();
 
-        foreach (var id in RewriteBackstop.Reachable(doc).Images)
+        foreach (var id in RewriteBackstop.Reachable(doc).Confined)
         {
             // Reachable ids can point at objects other than image streams, so anything that is not
             // a stream with /Subtype /Image is skipped.
@@ -83,6 +86,23 @@ internal static partial class ImageMetadata
             ClearInline(content, data => RewriteJpeg(data, true, temps), removed, failed);
         }
         return (removed, failed.Count == 0 ? new List<PageOutcome.Unsafe>() : ReachabilityFailures(doc, failed));
+    }
+
+    /// <summary>The assembled output's images stripped the same way; what could not be cleared, by page.</summary>
+    public static IReadOnlyList<PageOutcome.Unsafe> StripFromOutput(QPdfDoc doc) => Strip(doc, TempFileFactory.Default).Item2;
+
+    /// <summary>Clears the metadata of a /DCTDecode image stream in place through ExifTool; other images are left to
+    ///     the engine.</summary>
+    /// <returns>Whether the stream's bytes were replaced, and the tags still present.</returns>
+    static (bool, List<string>) RewriteJpeg(QPdfStream image, ITempFileFactory temps)
+    {
+        if (!IsDct(image)) { return (false, new List<string>()); }
+        byte[] jpeg = image.GetRawData();
+        var (cleared, residue) = ClearJpeg(jpeg, temps);
+        // An image that keeps metadata, or already had none, is left as it was.
+        if (residue.Count > 0 || ReferenceEquals(cleared, jpeg)) { return (false, residue); }
+        image.ReplaceRawDataUnwrapped(cleared, "/DCTDecode");
+        return (true, residue);
     }
 
     /// <inheritdoc cref="RewriteJpeg(byte[],bool,ITempFileFactory)"/>

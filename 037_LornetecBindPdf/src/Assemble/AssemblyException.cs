@@ -20,6 +20,13 @@ public sealed class AssemblyException : Exception
     /// </summary>
     public string? EntryId { get; }
 
+    public AssemblyException(string step, string? entryId, Exception inner)
+        : base(entryId is null ? $"{step}: {inner.Message}" : $"{step} ({entryId}): {inner.Message}", inner)
+    {
+        Step = step;
+        EntryId = entryId;
+    }
+
     internal sealed class Place
     {
         /// <summary>

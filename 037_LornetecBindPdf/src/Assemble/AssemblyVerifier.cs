@@ -12,6 +12,7 @@ using UglyToad.PdfPig.Graphics;
 using UglyToad.PdfPig.Graphics.Colors;
 using UglyToad.PdfPig.Outline;
 using UglyToad.PdfPig.Tokens;
+using PdfPoint = UglyToad.PdfPig.Core.PdfPoint;
 
 namespace Lornetec.Bind.Pdf.Assemble;
 

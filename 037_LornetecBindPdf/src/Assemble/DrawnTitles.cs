@@ -33,13 +33,12 @@ internal static class DrawnTitles
         // runs.
         if (unique.Count == 0) return new Dictionary<TitleCell, IReadOnlyList<string>>();
         var engine = new LayoutPipeline();
-        var result = engine.Layout(new MemoryStream(FrontMatterDocx.Cells(paper, unique)),
-            cancellationToken: ct);
+        var result = engine.Layout(new MemoryStream(FrontMatterDocx.Cells(paper, unique)));
         var pdf = Path.Combine(workDir, $"titles-{Guid.NewGuid():N}.pdf");
         // The temporary PDF is deleted even when rendering, opening or the page check throws.
         try
         {
-            new PdfRenderer().Render(result, pdf, cancellationToken: ct);
+            new PdfRenderer().Render(result, pdf, null, ct);
             using var doc = PdfDocument.Open(pdf);
             // If the page count differs from the cell count, pairing pages with cells by index
             // would give cells the wrong lines.

@@ -158,10 +158,12 @@ internal static partial class FrontMatterRenderer
         var pdf = TemplateCover.Cover(templateBytes, loose, request.Labels, null);
         // The with-expression copy takes the changes below, so the caller's request keeps its
         // cover and index.
-        var req = request with { };
-        req.Cover = loose;
-        // Without an index, the measured pages hold only cover text.
-        req.Index = null;
+        var req = request with
+        {
+            Cover = loose,
+            // Without an index, the measured pages hold only cover text.
+            Index = null,
+        };
         using var layout = Render(pdf, req, [], workDir, "cover-pack.pdf", null, ct);
         using var doc = PdfDocument.Open(layout.PdfPath);
         return doc.GetPages().Select(p => TermsCheck.PageText(p).Item1).ToList();

@@ -395,7 +395,7 @@ public static partial class WordTemplate
     /// <summary>How many pages a checked template's cover takes, filled with nothing.</summary>
     public static int CoverPages(byte[] checkedDocx) =>
         new LayoutPipeline(null, null, null)
-            .Layout(new MemoryStream(TemplateCover.Cover(checkedDocx, new CoverDetails("", "", "", [], "", "", ""), new FrontMatterLabels(), null)), null, CancellationToken.None)
+            .Layout(new MemoryStream(TemplateCover.Cover(checkedDocx, new CoverDetails("", "", "", [], "", "", ""), new FrontMatterLabels(), null)), null)
             .Pages.Count;
 
     /// <summary>Checks a template, and stores it cleaned when it has no errors and a stream is given.</summary>

@@ -40,7 +40,7 @@ internal sealed class LayoutFraction : IProgress<LayoutProgress>
         // more reports 1.0 and R = 0 reports 0.8.
         double fraction = value.Stage switch
         {
-            LayoutStage.Idle => 0,
+            LayoutStage.Parsing => 0,
             LayoutStage.Layout when value.TotalPages is null =>
                 0.1 + 0.7 * value.PagesLaidOut / (value.PagesLaidOut + 4),
             LayoutStage.Layout => 0.8,
