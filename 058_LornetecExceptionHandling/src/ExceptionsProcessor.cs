@@ -25,7 +25,7 @@ namespace Lornetec.ExceptionHandling
         /// </summary>
         private readonly Dictionary<string, DateTime> _exceptionIdAndSendTime = new();
 
-        internal ExceptionsProcessor(ExceptionsSender exceptionsSender, Func<SendExceptionSetting.SendExceptionBehaviour> sendBehaviour)
+        public ExceptionsProcessor(ExceptionsSender exceptionsSender, Func<SendExceptionSetting.SendExceptionBehaviour> sendBehaviour)
         {
             _exceptionsSender = exceptionsSender;
             _sendBehaviour = sendBehaviour;

@@ -45,8 +45,14 @@ namespace Lornetec.CompareRunner.PDFCompare
         private static BaseIocModule[] GetModules(WordInteropPolicy word,
             DocxToPdfConversionEngine docxToPdfConversion) => new BaseIocModule[]
         {
-            new LegacyNativeLibraryLoaderModule(),
+            // The cross-platform loader (x64/x86, linux, osx folders beside each assembly); the
+            // legacy one only adds the Windows x64/x86 folder to PATH, so on Linux the compare
+            // engines' native libraries were never found.
+            new Lornetec.Utilities.NetCore.NativeLibraryLoaderModule(),
             new CompareToolLicenseValidationModule(),
+            // The offline validator the third-party gating above resolves (it registers only the
+            // validator's config, not the validator).
+            new Lornetec.Licensing.LicenseValidationModule(),
             new ConfigLoaderModule(),
             new ExceptionsHandlingModule(),
             new TrackingModule(),

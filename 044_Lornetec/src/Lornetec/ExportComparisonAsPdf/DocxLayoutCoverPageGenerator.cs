@@ -47,7 +47,7 @@ public sealed class DocxLayoutCoverPageGenerator(ITempFileFactory tempFileFactor
         // The template is read fresh each call and opened editable in memory, so the embedded
         // resource itself is never modified.
         var bytes = ReadTemplateBytes();
-        using var doc = DocxDocument.Open(bytes, editable: true);
+        using var doc = DocxDocument.Open(bytes, isEditable: true);
 
         var main = doc.MainDocxPart;
         var sdtSlots = main.XRoot.Descendants(XNames.W.sdt);
