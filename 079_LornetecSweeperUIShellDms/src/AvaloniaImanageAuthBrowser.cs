@@ -40,7 +40,7 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
             _browserSetup = browserSetup;
         }
 
-        public (string Code, string CodeVerifier, string RedirectUri) Run(
+        public (string code, string codeVerifier, string redirectUri) Run(
             string endpointUrl,
             string clientId)
         {

@@ -115,13 +115,13 @@ internal static class DmsExportHelpers
                 // An exception is recorded on this item only; later files are still attempted and
                 // the cancel flag is not changed.
                 Log.Error($"{exporter.Id} upload failed for {name}", ex);
-                item.ReportUnknown(message: ex.Message);
+                item.ReportUnknown(ex.Message);
                 success = false;
             }
         }
 
         // A cancelled run can still have success false when an earlier file failed.
-        return new DmsExportSummary(success, WasCancelled: cancelled);
+        return new DmsExportSummary(success, Cancelled: cancelled);
     }
 }
 

@@ -14,7 +14,7 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
         /// <summary>Returns an SDK descriptor when <paramref name="origin"/> is an iManage origin with a numeric DocNum + Library; null otherwise.</summary>
         public static ImanageFileDescriptor? TryGetImanageOrigin(DmsFileOriginDto? origin, string fileName)
         {
-            if (origin is null || origin.Dms != EFilesSource.imanage)
+            if (origin is null || origin.Dms != EFilesSource.Imanage)
             {
                 return null;
             }
@@ -44,7 +44,7 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
                 verNum = parsed;
             }
 
-            return ImanageFileDescriptor.FromRestDocument(fileName, origin.Library!, docNum, verNum, serverUrl: null);
+            return ImanageFileDescriptor.FromRestDocument(fileName, origin.Library!, docNum, verNum);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
         /// </summary>
         public static string? TryGetNetDocsDocumentId(DmsFileOriginDto? origin)
         {
-            if (origin is null || origin.Dms != EFilesSource.netDocuments)
+            if (origin is null || origin.Dms != EFilesSource.NetDocuments)
             {
                 return null;
             }

@@ -37,7 +37,7 @@ internal sealed class ImanageDmsIntegration : IImanageDmsIntegration
         }
 
         // Not connected yet: connect on the UI thread.
-        if (!_imanage.Connected && !Dispatcher.UIThread.Invoke(() => _imanage.Connect()).Succeeded)
+        if (!_imanage.Connected && !Dispatcher.UIThread.Invoke(() => _imanage.Connect(null)).Succeeded)
         {
             // Thrown without a message. SelectFiles throws where the export methods return a
             // failed summary.
@@ -176,7 +176,7 @@ internal sealed class ImanageDmsIntegration : IImanageDmsIntegration
         // Cache for ContainerIdFor, keyed by library and document number. It lives for one export
         // call only.
         var containerIds = new Dictionary<(string Library, string DocumentNumber), string?>();
-        var items = DmsExportHelpers.ResolveNames(files, includeSubName: true);
+        var items = DmsExportHelpers.ResolveNames(files, deduplicate: true);
         for (var i = 0; i < items.Count; i++)
         {
             var item = items[i];
@@ -261,7 +261,7 @@ internal sealed class ImanageDmsIntegration : IImanageDmsIntegration
             return preflight;
         }
 
-        var items = DmsExportHelpers.ResolveNames(files, includeSubName: true);
+        var items = DmsExportHelpers.ResolveNames(files, deduplicate: true);
 
         // Once per selection — every file lands in this one folder.
         var folder = Dispatcher.UIThread.Invoke(() => _imanage.PickFolder());
@@ -269,7 +269,7 @@ internal sealed class ImanageDmsIntegration : IImanageDmsIntegration
         {
             DmsExportHelpers.MarkAllCancelled(items);
             // A cancelled folder pick counts as success with Cancelled set, since nothing failed.
-            return new DmsExportSummary(AllSucceeded: true, Cancelled: true);
+            return new DmsExportSummary(Success: true, Cancelled: true);
         }
 
         // Anything other than a cancel or a success becomes a failed summary, and no item is
@@ -316,7 +316,7 @@ internal sealed class ImanageDmsIntegration : IImanageDmsIntegration
                     if (++connectionFailures >= maxConnectionFailures)
                     {
                         DmsExportHelpers.MarkRemainingNotAttempted(items, i + 1, "Not attempted — iManage connection failed.");
-                        return new DmsExportSummary(AllSucceeded: false);
+                        return new DmsExportSummary(Success: false);
                     }
 
                     break;
@@ -339,7 +339,7 @@ internal sealed class ImanageDmsIntegration : IImanageDmsIntegration
                         if (++connectionFailures >= maxConnectionFailures)
                         {
                             DmsExportHelpers.MarkRemainingNotAttempted(items, i + 1, "Not attempted — iManage connection failed.");
-                            return new DmsExportSummary(AllSucceeded: false);
+                            return new DmsExportSummary(Success: false);
                         }
                     }
                     else if (dialogResponse is ImanageFailure dialogFailure)
@@ -389,7 +389,7 @@ internal sealed class ImanageDmsIntegration : IImanageDmsIntegration
         }
 
         // Not connected: try once, on the UI thread.
-        if (!_imanage.Connected && !Dispatcher.UIThread.Invoke(() => _imanage.Connect()).Succeeded)
+        if (!_imanage.Connected && !Dispatcher.UIThread.Invoke(() => _imanage.Connect(null)).Succeeded)
         {
             return DmsExportSummary.Failure("Unable to connect to iManage.");
         }

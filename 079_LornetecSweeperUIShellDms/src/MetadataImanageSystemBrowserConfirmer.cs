@@ -105,8 +105,8 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
                 // A missing or null field counts as false, so a malformed reply becomes an
                 // unconfirmed answer without "don't ask again".
                 outcome = new ImanageSystemBrowserConfirmResult(
-                    confirmed: (bool?)payload?[ "confirmed" ] ?? false,
-                    dontAskAgain: (bool?)payload?[ "dontAskAgain" ] ?? false);
+                    Confirmed: (bool?)payload?[ "confirmed" ] ?? false,
+                    DontAskAgain: (bool?)payload?[ "dontAskAgain" ] ?? false);
                 // Posted rather than set directly, so the frame ends on the UI thread even when
                 // the command arrives on another thread.
                 dispatcher.Post(() => frame.Continue = false, DispatcherPriority.Normal);

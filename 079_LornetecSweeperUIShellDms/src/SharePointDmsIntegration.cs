@@ -64,7 +64,7 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
                     Content = content,
                     Origin = new DmsFileOriginDto
                     {
-                        Dms = EFilesSource.SharePoint,
+                        Dms = EFilesSource.Sharepoint,
                         VersionNumber = d.Version,
                     },
                 };
@@ -88,10 +88,10 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
                 return Lornetec.Sweeper.Types.Dms.DmsExportSummary.Failure("SharePoint integration is not enabled.");
             }
 
-            var resolved = DmsExportHelpers.ResolveNames(files, conflictResolution: true);
+            var resolved = DmsExportHelpers.ResolveNames(files, deduplicate: true);
             // A null destination means the user closed the folder picker; allowCreateNew false
             // permits only existing folders.
-            var destination = this.exporter.PickDestinationFolder(allowCreateNew: false);
+            var destination = this.exporter.PickDestinationFolder(isBackgroundJob: false);
             if (destination is null)
             {
                 DmsExportHelpers.MarkAllCancelled(resolved);

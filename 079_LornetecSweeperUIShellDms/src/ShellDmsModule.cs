@@ -24,7 +24,7 @@ using Lornetec.Sweeper.UI.Shell.Platform;
 using Lornetec.Sweeper.UI.Shell.Setup;
 using Lornetec.Sweeper.Types;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using SharePointFileDescriptor = Lornetec.Dms.SharePoint.Adapters.SharePointFileDescriptor;
 using SharePointInputFileLoader = Lornetec.Dms.SharePoint.Adapters.SharePointInputFileLoader;
 using SharePointInputFileSelector = Lornetec.Dms.SharePoint.Adapters.SharePointInputFileSelector;
@@ -86,10 +86,10 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
             builder
                 .RegisterInstance(
                     new ImanageDialogStrings(
-                        openTitle: "iManage – Save Document",
-                        selectDocumentTitle: "iManage – Select Document for New Version",
-                        saveTitle: "iManage – Save New Version",
-                        selectFolderTitle: "iManage – Select Folder"))
+                        SaveDocumentTitle: "iManage – Save Document",
+                        SelectDocumentForNewVersionTitle: "iManage – Select Document for New Version",
+                        SaveNewVersionTitle: "iManage – Save New Version",
+                        SelectFolderTitle: "iManage – Select Folder"))
                 .AsSelf()
                 .SingleInstance();
             builder.RegisterSingleton<IImanageDialogTools, ShellImanageDialogTools>();
@@ -187,9 +187,9 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
             // once, when this singleton is first requested.
             c.Register(c =>
                     new FileManagerHostOptions(
-                        baseUri: ShellBundleResources.ResolveBundleAddress(),
-                        localRoot: ShellBundleResources.LocalFilesRoot,
-                        themeMode: "custom"))
+                        BundleAddress: ShellBundleResources.ResolveBundleAddress(),
+                        LocalFilesRoot: ShellBundleResources.LocalFilesRoot,
+                        CustomSchemeName: "custom"))
                 .AsSelf()
                 .SingleInstance();
 

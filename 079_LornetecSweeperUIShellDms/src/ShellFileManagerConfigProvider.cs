@@ -3,6 +3,7 @@ using System.Linq;
 using Lornetec.FileManager;
 using Lornetec.Sweeper.Engine;
 using Lornetec.Utilities.NetStandard.Extensions;
+using Lornetec.Utilities.NetStandard.Files;
 
 namespace Lornetec.Sweeper.UI.Shell.Dms;
 

@@ -27,7 +27,7 @@ using Lornetec.Sweeper.UI.Shell.Windows.Browser;
 using Lornetec.Sweeper.UI.Shell.Windows.Dms;
 using Lornetec.Sweeper.UI.Shell.Windows.Dms.Dialogs;
 using Lornetec.Sweeper.UI.Shell.Windows.Setup;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using Xilium.CefGlue;
 using Lornetec.Utilities.NetStandard.NativeLibraries;
 using Velopack;
@@ -54,7 +54,7 @@ public static class Program
                 {
                     // After an update the whole browser cache root is wiped, including other
                     // profiles, because the cached profile may not match the new browser runtime.
-                    SweeperCefPaths.DeleteRoot(null, removeAll: true);
+                    SweeperCefPaths.DeleteRoot(null, keepCefGlueProfiles: false);
                     ShellCefPaths.DeleteRoot();
                 })
                 .OnBeforeUninstallFastCallback(v => DeleteSweeperCefCache())
@@ -123,7 +123,7 @@ public static class Program
 
         // The browser profile directory depends on the mode, so an Isolate run uses a separate
         // cache path from a Frontend run under the same browser version.
-        var isolateMode = runOpts.AppMode == ShellAppMode.Isolate;
+        var isolateMode = runOpts.AppMode == ShellAppMode.AdminProfileEditor;
         var cefProfile = CefProfileDirectory.ForProcess(
             SweeperCefPaths.CefGlueCachePath(isolateMode, CefRuntime.ChromeVersion),
             isolateMode);
@@ -132,7 +132,7 @@ public static class Program
         runOpts = runOpts with { ClaimCefProfile = cefProfile.TryClaim };
 
         // The background updater is only started in Frontend mode.
-        if (runOpts.AppMode == ShellAppMode.Frontend)
+        if (runOpts.AppMode == ShellAppMode.Normal)
         {
             InitializeUpdater();
         }
@@ -182,11 +182,11 @@ public static class Program
             // An explicit path is matched first, so it wipes only that root with removeAll; the
             // next case, with no path, clears the default roots without removeAll.
             case CefCacheResetOptions { ExplicitPath: not null } cefReset:
-                SweeperCefPaths.DeleteRoot(cefReset.ExplicitPath, removeAll: true);
+                SweeperCefPaths.DeleteRoot(cefReset.ExplicitPath, keepCefGlueProfiles: false);
                 exitCode = 0;
                 return true;
             case CefCacheResetOptions:
-                SweeperCefPaths.DeleteRoot(null, removeAll: false);
+                SweeperCefPaths.DeleteRoot(null, keepCefGlueProfiles: true);
                 ShellCefPaths.DeleteRoot();
                 exitCode = 0;
                 return true;
@@ -227,8 +227,8 @@ public static class Program
     private static void DeleteSweeperCefCache()
     {
         // Same cleanup as the uninstall callback, so both uninstall paths leave the same state.
-        CleanInitializationHelper.HandleParams(new ComponentInitializationOptions { CleanupInit = Scope.CleanCache });
-        SweeperCefPaths.DeleteRoot(null, removeAll: false);
+        CleanInitializationHelper.HandleParams(new ComponentInitializationOptions { CleanupInit = Scope.User });
+        SweeperCefPaths.DeleteRoot(null, keepCefGlueProfiles: true);
     }
 
     private static ShellRunOptions PlanLaunch(ParseResult parsed, bool startSilently)
@@ -242,9 +242,9 @@ public static class Program
                 return new ShellRunOptions
                 {
                     StartSilently = startSilently || desktop.SilentStartUp,
-                    AppMode = desktop.AppMode == CommandLineOptions.AppMode.Isolate
-                        ? ShellAppMode.Isolate
-                        : ShellAppMode.Frontend,
+                    AppMode = desktop.AppMode == CommandLineOptions.AppMode.AdminProfileEditor
+                        ? ShellAppMode.AdminProfileEditor
+                        : ShellAppMode.Normal,
                     RestartWait = desktop.Restart,
                     RequiresPrimaryInstance = requiresPrimary,
                     ForwardToPrimary = false,
@@ -291,9 +291,9 @@ public static class Program
         // The list is accepted only when it parses as a clean request from a local file; any other
         // parse, or a parse error, returns an empty array after a warning.
         if (IpcMessageParser.TryParse(commaJoinedPaths, out var message, out var error)
-            && message is IpcMessage.CleanRequest { Source: CleanSource.LocalFile })
+            && message is IpcMessage.CleanRequest { Source: CleanSource.Local } request)
         {
-            return message.Tokens.ToArray();
+            return request.Tokens.ToArray();
         }
 
         log.Warn("Ignoring unusable file arguments '" + Lornetec.Utilities.NetStandard.Text.LinkRedaction.ForLog(commaJoinedPaths) + "': " + (error ?? "not a local file request"));
@@ -307,8 +307,8 @@ public static class Program
         {
             // Create Velopack locator with custom logger that routes to Log4Net
             var logger = new Lornetec.Velopack.Log4NetLoggerWrapper();
-            var locator = new WindowsVelopackLocator(logger: logger);
-            var updater = new VelopackUpdater(locator, null);
+            var locator = new WindowsVelopackLocator(null, logger);
+            var updater = new VelopackUpdater(System.Configuration.ConfigurationManager.AppSettings["VelopackUpdateBucket"], locator);
             // The updater is published even when no update is possible, so the shell can still
             // query it.
             ShellServices.Updater = updater;
@@ -337,7 +337,7 @@ public static class Program
 }
 
 [SupportedOSPlatform("windows")]
-public sealed class WindowsDmsModule : Module
+public sealed class WindowsDmsModule : Autofac.Module
 {
     private static readonly log4net.ILog log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
     private readonly CefProfileDirectory cefProfile;
@@ -369,7 +369,7 @@ public sealed class WindowsDmsModule : Module
     {
         // NetDoc
         builder.RegisterSingleton<System.Net.Http.HttpClient>();
-        builder.RegisterSingleton<INetDocsConfig, NetDocsConfig>();
+        builder.RegisterSingleton<INetDocsConfig, Lornetec.Sweeper.UI.Shell.Windows.Dms.NetDocsConfig>();
         // Registered as both the interface and its concrete type with one shared instance, so both
         // resolve to the same session.
         builder.RegisterType<NetDocsSession>().As<INetDocsSession>().AsSelf().SingleInstance();

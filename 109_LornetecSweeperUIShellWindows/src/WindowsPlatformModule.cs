@@ -29,7 +29,7 @@ using Lornetec.Sweeper.UI.Shell.Windows.Telemetry;
 using Lornetec.Sweeper.UI.Shell.Windows.Updater;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Utilities.NetStandard.Ioc;
+using Lornetec.Ioc;
 using Lornetec.Velopack;
 using log4net;
 using Velopack;
@@ -191,7 +191,7 @@ public sealed class WindowsPlatformModule : Module
             .SingleInstance();
 
         a.RegisterType<NetdocsFileResolver>()
-            .Keyed<ICleanFileResolver>(CleanSource.Netdocs)
+            .Keyed<ICleanFileResolver>(CleanSource.NetDocs)
             .SingleInstance();
 
         // Lookup by source returns null for a CleanSource with no keyed resolver instead of

@@ -35,6 +35,17 @@ public class ResourceHandler
         RespondWith(new MemoryStream(Encoding.UTF8.GetBytes(text)), ".html");
     }
 
+    private readonly Dictionary<string, string> _headers = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>Sets a response header; an existing one is replaced only when <paramref name="overwrite"/> is true.</summary>
+    public void SetHeaderByName(string name, string value, bool overwrite)
+    {
+        if (overwrite || !_headers.ContainsKey(name))
+        {
+            _headers[name] = value;
+        }
+    }
+
     public void Cancel()
     {
         IsCanceled = true;

@@ -105,6 +105,24 @@ public abstract class CefClient : CefBaseObject
 
 public sealed class CefWindowInfo : CefBaseObject
 {
+    public static CefWindowInfo Create() => new();
+
+    public IntPtr ParentHandle { get; private set; }
+
+    public string WindowName { get; private set; } = "";
+
+    public Platform.Windows.WindowStyle Style { get; set; }
+
+    public Platform.Windows.WindowStyleEx StyleEx { get; set; }
+
+    /// <summary>A visible, clipped popup window under <paramref name="parentHandle"/> (CEF's Windows defaults).</summary>
+    public void SetAsPopup(IntPtr parentHandle, string windowName)
+    {
+        ParentHandle = parentHandle;
+        WindowName = windowName;
+        Style = Platform.Windows.WindowStyle.WS_OVERLAPPEDWINDOW | Platform.Windows.WindowStyle.WS_CLIPCHILDREN
+            | Platform.Windows.WindowStyle.WS_CLIPSIBLINGS | Platform.Windows.WindowStyle.WS_VISIBLE;
+    }
 }
 
 public sealed class CefBrowserSettings

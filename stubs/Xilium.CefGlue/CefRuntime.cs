@@ -26,6 +26,12 @@ public static class CefRuntime
         ["map"] = "application/json",
     };
 
+    /// <summary>
+    /// The Chromium version CEF was built with. The stand-in bundles no Chromium, so it names
+    /// itself instead; callers use the value only to key per-version profile directories.
+    /// </summary>
+    public static string ChromeVersion => "0.0.0.0-standin";
+
     /// <summary>The extension is given without its dot, e.g. "js".</summary>
     public static string GetMimeType(string extension) =>
         extension != null && MimeTypes.TryGetValue(extension, out var mime) ? mime : null;

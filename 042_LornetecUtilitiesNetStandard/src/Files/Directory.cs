@@ -9,6 +9,7 @@ namespace Lornetec.Utilities.NetStandard.Files
     /// A path to a directory, kept as given. Combine with <c>/</c>: a directory with a sub-directory
     /// gives a directory, a directory with a <see cref="FileName"/> gives a <see cref="FilePath"/>.
     /// </summary>
+    [System.ComponentModel.TypeConverter(typeof(DirectoryTextConverter))]
     public sealed class Directory : IEquatable<Directory>
     {
         private readonly string path;

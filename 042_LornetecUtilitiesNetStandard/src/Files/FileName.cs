@@ -9,6 +9,7 @@ namespace Lornetec.Utilities.NetStandard.Files
     /// extension after it. Equality is ordinal; use <see cref="FileNameComparer.IgnoreCase"/> for
     /// case-insensitive comparison.
     /// </summary>
+    [System.ComponentModel.TypeConverter(typeof(FileNameTextConverter))]
     public record FileName
     {
         // Text after the dot, kept verbatim so extensions outside FileExtension survive a round trip.

@@ -7,6 +7,7 @@ namespace Lornetec.Utilities.NetStandard.Files
     /// A path to a file, kept exactly as given (no normalisation). Two paths are equal when their
     /// text is equal ignoring case, as on Windows file systems.
     /// </summary>
+    [System.ComponentModel.TypeConverter(typeof(FilePathTextConverter))]
     public sealed class FilePath : IEquatable<FilePath>, IComparable<FilePath>
     {
         private readonly string path;

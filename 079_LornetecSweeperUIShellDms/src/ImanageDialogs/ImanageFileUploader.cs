@@ -62,12 +62,12 @@ internal sealed class ImanageFileUploader
         var extension = Path.GetExtension(fileName).TrimStart('.');
         var selectUrl = context.BuildFilePickerUrl(
             selectToken, "save",
-            initialFolder: initialFolder,
-            name: documentName,
-            showLatestVersion: false,
-            selectButton: "Save@1",
-            contentType: MapContentType(extension),
-            pickerTypes: "folder");
+            startFolder: initialFolder,
+            fileName: documentName,
+            multiSelect: false,
+            actions: "Save@1",
+            typeFilters: MapContentType(extension),
+            types: "folder");
 
         Log.Info($"iManage upload: opening save dialog at {selectUrl}");
         var selectMessages = context.ShowDialog(
@@ -149,7 +149,7 @@ internal sealed class ImanageFileUploader
             return ImanageResponse.Failure<(string, string)>("Could not get dialog token.");
         }
 
-        var pickerUrl = context.BuildFilePickerUrl(dialogToken, "browse", pickerTypes: "folder");
+        var pickerUrl = context.BuildFilePickerUrl(dialogToken, "browse", types: "folder");
 
         Log.Info($"iManage bulk upload: opening folder picker at {pickerUrl}");
 
@@ -222,7 +222,7 @@ internal sealed class ImanageFileUploader
 
         // Open picker to let user select the target document.
         const string iManageNewVersionTypes = "document,email,document_shortcut,email_shortcut";
-        var pickerUrl = context.BuildFilePickerUrl(dialogToken, "open", pickerTypes: iManageNewVersionTypes);
+        var pickerUrl = context.BuildFilePickerUrl(dialogToken, "open", types: iManageNewVersionTypes);
 
         Log.Info($"iManage version upload: opening picker to select target document at {pickerUrl}");
 
@@ -330,7 +330,7 @@ internal sealed class ImanageFileUploader
                 var item = selected.First;
                 if (item != null)
                 {
-                    var target = Lornetec.Dms.Imanage.Tools.ImanageSelectionParser.ResolveTarget(item);
+                    var target = Lornetec.Dms.Imanage.Tools.ImanageSelectionParser.ResolveTarget(item, 3);
                     // A shortcut whose target cannot be resolved gives no library or document, so
                     // the caller reports failure instead of versioning the shortcut itself.
                     if (Lornetec.Dms.Imanage.Tools.ImanageSelectionParser.IsUnresolvedShortcut(target))

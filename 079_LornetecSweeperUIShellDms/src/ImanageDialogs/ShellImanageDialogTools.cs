@@ -73,11 +73,12 @@ internal sealed class ShellImanageDialogTools : IImanageDialogTools
         return uploader.UploadFileAsNewVersion(localFilePath);
     }
 
-    public ImanageResponse<(string LibraryId, string FolderId)> PickFolder(
+    public ImanageResponse<(string libraryId, string folderId)> PickFolder(
         ImanageRestClient restClient,
         string accessToken,
         string endpointUrl,
-        string appId)
+        string appId,
+        string startFolder = null)
     {
         // Picking a folder goes through the uploader, not the file picker; the returned library
         // and folder ids suit UploadFileToFolderSilent.

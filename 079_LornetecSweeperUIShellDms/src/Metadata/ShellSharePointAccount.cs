@@ -28,9 +28,9 @@ internal sealed class ShellSharePointAccount : ISharePointAccount
         TenantDisplay = row.TenantDisplay,
         Validity = row.Validity switch
         {
-            AccountValidityStatus.Ok => ESharePointAccountValidity.Ok,
-            AccountValidityStatus.Expired => ESharePointAccountValidity.Expired,
-            _ => ESharePointAccountValidity.NeedsReAuth,
+            AccountValidityStatus.Valid => ESharePointAccountValidity.Valid,
+            AccountValidityStatus.Invalid => ESharePointAccountValidity.Invalid,
+            _ => ESharePointAccountValidity.Unknown,
         },
         ValidityReason = row.ValidityReason,
         LastCheckedUtc = row.LastCheckedUtc,

@@ -86,7 +86,7 @@ internal sealed class ShellQuaritraDialogClient : IQuaritraDialogClient, IQuarit
 
         // Also true when a dialog returns Success without reporting sign-in; a sign-out report
         // alone gives false.
-        return signedIn || result.Status == QuaritraDialogStatus.Success;
+        return signedIn || result.Status == QuaritraDialogStatus.Succeeded;
     }
 
     private string BuildOpenHtml(Uri tenant)
@@ -141,12 +141,12 @@ internal sealed class ShellQuaritraDialogClient : IQuaritraDialogClient, IQuarit
         var bridgeUrl = new Uri(hostBase, "/__lornetec-quaritra-host");
         var policy = new DialogMessagePolicy(
             hostBase,
-            allowedTypes: new HashSet<string>(
+            acceptedTypes: new HashSet<string>(
                 QuaritraBootstrapBuilder.SignInMessageTypes,
                 StringComparer.Ordinal) { "completed", "error" },
             terminalTypes: new HashSet<string>(StringComparer.Ordinal)
                 { "completed", "error" },
-            dismissalTypes: new HashSet<string>(StringComparer.Ordinal)
+            cancellationTypes: new HashSet<string>(StringComparer.Ordinal)
                 { "cancel" });
         var messages = DmsDialogWindowHost.ShowDialog(
             "Renvobex 365",
@@ -165,7 +165,7 @@ internal sealed class ShellQuaritraDialogClient : IQuaritraDialogClient, IQuarit
         var result = messages.Count == 0
             ? new QuaritraDialogResult(QuaritraDialogStatus.Cancelled, Array.Empty<QuaritraFileDescriptor>(), null)
             : QuaritraResultMapper.MapEnvelope(messages[^1], tenant);
-        if (result.Status == QuaritraDialogStatus.Success)
+        if (result.Status == QuaritraDialogStatus.Succeeded)
             _signInState.MarkSignedIn(tenant.AbsoluteUri);
         return (result, Volatile.Read(ref reportedSignIn) == 1);
     }

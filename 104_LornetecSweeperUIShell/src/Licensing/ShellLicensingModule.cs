@@ -44,7 +44,9 @@ internal sealed class ShellLicensingModule : Module
 
         // Passing a null policy reader leaves product keys to come from the registry reader
         // configuration, which reads the activated key back from the shell settings.
-        builder.RegisterInstance(
+        // Created on first use: the platform's policy reader is only available where 025 has one
+        // (Windows, macOS), and elsewhere it fails when activation first asks for a key.
+        builder.Register(_ =>
                 new ProductKeyReader(
                     SweeperLicensingConfiguration.CreateRegistryReaderConfig(),
                     policyReader: null))

@@ -34,6 +34,46 @@ public sealed class VelopackUpdater
   public ReleaseChannel? CurrentChannel => _manager.IsInstalled ? _locator.Channel.ToReleaseChannel() : null;
 
   /// <summary>
+  /// True when the app runs from a Velopack install, so there is an installed copy an update can
+  /// replace.
+  /// </summary>
+  public bool IsUpdatePossible => _manager.IsInstalled;
+
+  /// <summary>
+  /// Checks the update source and downloads the newest release, staging it for <see cref="RestartApp"/>;
+  /// the shared <see cref="UpdaterState"/> reports the download as in progress, then completed or
+  /// failed. Does nothing when no update is possible or none is available.
+  /// </summary>
+  public async Task TriggerUpdate()
+  {
+    if (!IsUpdatePossible)
+    {
+      return;
+    }
+
+    var updateInfo = await _manager.CheckForUpdatesAsync().ConfigureAwait(false);
+    if (updateInfo is null)
+    {
+      Log.Info("No update available");
+      return;
+    }
+
+    Log.Info($"Downloading update {updateInfo.TargetFullRelease.Version}");
+    UpdaterState.Start();
+    try
+    {
+      await _manager.DownloadUpdatesAsync(updateInfo).ConfigureAwait(false);
+    }
+    catch
+    {
+      UpdaterState.Fail();
+      throw;
+    }
+
+    UpdaterState.Complete();
+  }
+
+  /// <summary>
   /// Applies the staged update and restarts; does nothing when the app is not installed or no
   /// update is waiting.
   /// </summary>

@@ -117,7 +117,7 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Dms
             var cancelled = false;
             // Names for all items are resolved before any save, so later items cannot take a name
             // an earlier one needs.
-            var named = DmsExportHelpers.ResolveNames(files, reserveAll: true);
+            var named = DmsExportHelpers.ResolveNames(files, deduplicate: true);
             for (var i = 0; i < named.Count; i++)
             {
                 var item = named[i];
@@ -217,7 +217,7 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Dms
                 return setupFailure;
             }
 
-            var named = DmsExportHelpers.ResolveNames(files, reserveAll: true);
+            var named = DmsExportHelpers.ResolveNames(files, deduplicate: true);
 
             // The container is chosen once for the whole batch; cancelling it marks every item
             // cancelled and saves nothing.
@@ -225,7 +225,7 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Dms
             if (target.Cancelled)
             {
                 DmsExportHelpers.MarkAllCancelled(named);
-                return new DmsExportSummary(AllSaved: true, Cancelled: true);
+                return new DmsExportSummary(Success: true, Cancelled: true);
             }
 
             logger.Info($"NetDocuments bulk target: path '{target.ContainerPath}', cabinet '{target.CabinetId}', container '{target.ContainerId}'.");

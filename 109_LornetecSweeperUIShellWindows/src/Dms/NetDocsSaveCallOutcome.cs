@@ -1,5 +1,3 @@
-using Lornetec.Dms.NetDocuments;
-using Lornetec.Sweeper.Platform.Windows.Services;
 
 namespace Lornetec.Sweeper.UI.Shell.Windows.Dms;
 

@@ -90,10 +90,10 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Dms
         /// </summary>
         private static bool IsUsable(IDmsFileSelector selector, EMetadataExporterKind kind) => kind switch
         {
-            EMetadataExporterKind.SharePoint => selector.SupportsSharePoint,
+            EMetadataExporterKind.Sharepoint => selector.SupportsSharePoint,
             EMetadataExporterKind.Imanage => selector.SupportsImanage,
-            EMetadataExporterKind.Nd => selector.SupportsNetDocuments,
-            EMetadataExporterKind.Renvobex => selector.SupportsQuaritra,
+            EMetadataExporterKind.NetDocuments => selector.SupportsNetDocuments,
+            EMetadataExporterKind.Quaritra => selector.SupportsQuaritra,
             _ => false,
         };
 
@@ -102,10 +102,10 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Dms
         /// </summary>
         private static bool IsTargetSwitchedOn(EMetadataExporterKind kind) => kind switch
         {
-            EMetadataExporterKind.SharePoint => SweeperSharePointSettings.Enabled.Value,
+            EMetadataExporterKind.Sharepoint => SweeperSharePointSettings.Enabled.Value,
             EMetadataExporterKind.Imanage => SweeperImanageSettings.Enabled.Value,
-            EMetadataExporterKind.Nd => true,
-            EMetadataExporterKind.Renvobex => QuaritraEnablement.IsEffectivelyEnabled,
+            EMetadataExporterKind.NetDocuments => true,
+            EMetadataExporterKind.Quaritra => QuaritraEnablement.IsEffectivelyEnabled,
             _ => false,
         };
     }

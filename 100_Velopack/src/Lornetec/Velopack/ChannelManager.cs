@@ -39,9 +39,9 @@ public class ChannelManager : IChannelManager
     /// <returns>Dictionary of channel names and list of available versions</returns>
     public async Task<IDictionary<ReleaseChannel, List<SemanticVersion>>> GetLatestVersionsDictionaryForEachChannelAsync()
     {
-        // Dev is never queried, so the result has no Dev entry.
+        // Dev is never queried, so the result has no Dev entry; Msi is no Velopack feed (MSI installs).
         var channels = Enum.GetValues<ReleaseChannel>()
-            .Where(c => c != ReleaseChannel.Dev)
+            .Where(c => c != ReleaseChannel.Dev && c != ReleaseChannel.Msi)
             .ToList();
 
         // All channels are queried at once; each query catches its own errors, so WhenAll does not

@@ -29,6 +29,12 @@ public enum ReleaseChannel
     /// Alpha builds
     /// </summary>
     Alpha,
+
+    /// <summary>
+    /// Builds installed by the Windows MSI rather than through a Velopack feed; the channel an MSI install
+    /// reports when its own ReleaseChannel app setting names none
+    /// </summary>
+    Msi,
 }
 
 public static class ReleaseChannelExtensions
@@ -43,6 +49,7 @@ public static class ReleaseChannelExtensions
         ReleaseChannel.Beta => "beta",
         ReleaseChannel.Win => "win",
         ReleaseChannel.Lts => "lts",
+        ReleaseChannel.Msi => "msi",
         _ => throw new ArgumentOutOfRangeException(nameof(channel))
     };
 

@@ -14,7 +14,10 @@ namespace Lornetec.Dms.Windows
         public override void Register(IocContainer container)
         {
             container.RegisterSingleton<IImanageTokenStore, Imanage.DpapiImanageTokenStore>();
+#if WINDOWS
+            // the WPF owner-window resolver is built for net10.0-windows only (WPF)
             WpfSharePointParentWindow.Install();
+#endif
         }
     }
 }

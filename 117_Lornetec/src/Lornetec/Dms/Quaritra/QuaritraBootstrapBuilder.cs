@@ -19,6 +19,30 @@ public static class QuaritraBootstrapBuilder
     /// <summary>The hub route the embedded dialog is loaded from, relative to the tenant origin.</summary>
     private const string HubDialogPath = "/dialogs/lornetec";
 
+    /// <summary>Message type the hub posts when the user has signed in.</summary>
+    private const string SignedInMessageType = "signed-in";
+
+    /// <summary>Message type the hub posts when the user has signed out.</summary>
+    private const string SignedOutMessageType = "signed-out";
+
+    /// <summary>
+    /// The message types the page relays to report sign-in status (signed in or signed out); they
+    /// are a separate signal from the dialog's outcome.
+    /// </summary>
+    public static readonly IReadOnlyList<string> SignInMessageTypes = new[] { SignedInMessageType, SignedOutMessageType };
+
+    /// <summary>
+    /// True when a relayed message of <paramref name="messageType"/> reports a sign-in, false when it
+    /// reports a sign-out, and null when it is not a sign-in status message.
+    /// </summary>
+    public static bool? SignedInReportedBy(string? messageType)
+        => messageType switch
+        {
+            SignedInMessageType => true,
+            SignedOutMessageType => false,
+            _ => null,
+        };
+
     public static string BuildOpen(
         Uri tenant,
         string title,
