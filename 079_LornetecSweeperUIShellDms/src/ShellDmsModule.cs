@@ -152,7 +152,11 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
 
             c.RegisterSingleton<IInputFileSelector<QuaritraFileDescriptor>, QuaritraInputFileSelector>();
             c.RegisterSingleton<IInputFileLoader<QuaritraFileDescriptor>, QuaritraInputFileLoader>();
-            c.RegisterSingleton<QuaritraOutputExporter>();
+            // QuaritraOutputExporter's constructor is internal (032) and takes an optional clock; the
+            // non-public constructor is used and the clock left null (it then falls back to UtcNow).
+            c.RegisterType<QuaritraOutputExporter>().FindConstructorsWith(t => t.GetConstructors(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+                .WithParameter(TypedParameter.From<Func<DateTimeOffset>>(null))
+                .SingleInstance();
             c.RegisterSingleton<IQuaritraDmsIntegration, QuaritraDmsIntegration>();
             // Keyed by CleanSource.Quaritra, so resolvers are looked up per clean source rather
             // than injected as a single instance.

@@ -248,7 +248,7 @@ public sealed class WindowsPlatformModule : Module
     private static void RegisterHttpListener(ContainerBuilder a)
     {
         a.RegisterType<RecipientProfileResolver>().AsSelf().SingleInstance();
-        a.RegisterType<CleanOriginStore>().AsSelf().SingleInstance();
+        a.Register(_ => new CleanOriginStore(() => DateTime.UtcNow)).AsSelf().SingleInstance();
         a.RegisterType<AddinDmsUploader>().As<IAddinDmsUploader>().SingleInstance();
 
         a.RegisterType<SweeperServiceIpcMessageHandler>().AsSelf().SingleInstance();

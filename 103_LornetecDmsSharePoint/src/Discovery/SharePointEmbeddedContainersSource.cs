@@ -27,6 +27,11 @@ namespace Lornetec.Dms.SharePoint.Discovery
         /// </summary>
         private readonly Lazy<string> containerTypeId;
 
+        public SharePointEmbeddedContainersSource(IGraphClientFactory clientFactory)
+            : this(clientFactory, new Lazy<string>(ReadContainerTypeIdFromConfig))
+        {
+        }
+
         private SharePointEmbeddedContainersSource(IGraphClientFactory clientFactory, Lazy<string> containerTypeId)
         {
             this.clientFactory = clientFactory;

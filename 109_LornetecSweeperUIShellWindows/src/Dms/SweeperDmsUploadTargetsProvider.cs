@@ -29,6 +29,11 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Dms
         private int _initializationFailureLogged;
         private readonly ConcurrentDictionary<EMetadataExporterKind, bool> _availabilityFaultsReported = new();
 
+        public SweeperDmsUploadTargetsProvider(Lazy<IDmsFileSelector> dms)
+            : this(dms, IsTargetSwitchedOn)
+        {
+        }
+
         internal SweeperDmsUploadTargetsProvider(Lazy<IDmsFileSelector> dms, Func<EMetadataExporterKind, bool> isSwitchedOn)
         {
             _dms = dms;
