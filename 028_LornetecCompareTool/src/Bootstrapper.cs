@@ -122,6 +122,15 @@ namespace Lornetec.CompareTool
                 exceptionProcessor.ProcessAccessViolationException((AccessViolationException)args.Exception);
         }
 
+        /// <summary>
+        /// Velopack installs take the installed version into <see cref="VersionProvider"/>; other installs keep the
+        /// assembly version. The result is logged.
+        /// </summary>
+        public static void SetupVersion()
+        {
+            Log.Info($"Version: {VersionProvider.TryResolveCurrent()}");
+        }
+
         public static void SetupTelemetry()
         {
             // A missing or unparseable setting counts as false, so telemetry stays on unless the
@@ -178,7 +187,7 @@ namespace Lornetec.CompareTool
             StartupStep.Run("GlobalCefSetup.InitializeCef", () =>
                 IocContainer.Instance.Get<GlobalCefSetup>().InitializeCef(options.WithCefDebug, options.RemoteDebuggingPort), fatal: true);
 
-            StartupStep.Run("AvaloniaHost.Setup", AvaloniaHost.Setup, fatal: true);
+            StartupStep.Run("AvaloniaHost.Setup", () => Shell.CompareShellHost.Setup(IocContainer.Instance.Get<Shell.ShellWindowRegistry>(), Log.Info), fatal: true);
 
             StartupStep.Run("CompareToolInitializer.Setup", () =>
                 IocContainer.Instance.Get<CompareToolInitializer>().Setup(options, launchSource), fatal: true);

@@ -50,7 +50,7 @@ namespace Lornetec.CompareTool
                 var activator = IocContainer.Instance.Get<ILicenseActivator>();
                 // Blocks synchronously on the async activation because the process exit code must
                 // be returned from this method.
-                var response = activator.Activate(licenseKey, ProductKeyOrigin.CommandLine).GetAwaiter().GetResult();
+                var response = activator.Activate(licenseKey, ProductKeyOrigin.Manual).GetAwaiter().GetResult();
 
                 // A null response is treated as an unexpected failure and reported with exit code
                 // 7.
@@ -92,11 +92,11 @@ namespace Lornetec.CompareTool
         {
             switch (response.ErrorType)
             {
-                case ActivationErrorType.NoProductKeyFound:    return ExitNotFound;
-                case ActivationErrorType.ProductKeyWrongType:  return ExitProductMismatch;
-                case ActivationErrorType.ProductKeyExpired:    return ExitExpired;
-                case ActivationErrorType.SeatsLimitExceeded:   return ExitTooMany;
-                case ActivationErrorType.CouldNotCommunicate:  return ExitCouldNotConnect;
+                case ActivationErrorType.NotFound:             return ExitNotFound;
+                case ActivationErrorType.ProductMismatch:      return ExitProductMismatch;
+                case ActivationErrorType.Expired:              return ExitExpired;
+                case ActivationErrorType.TooMany:              return ExitTooMany;
+                case ActivationErrorType.CouldNotConnect:      return ExitCouldNotConnect;
                 default:                                       return ExitOther;
             }
         }
@@ -105,11 +105,11 @@ namespace Lornetec.CompareTool
         {
             switch (response.ErrorType)
             {
-                case ActivationErrorType.NoProductKeyFound:    return "NOT_FOUND";
-                case ActivationErrorType.ProductKeyWrongType:  return "PRODUCT_MISMATCH";
-                case ActivationErrorType.ProductKeyExpired:    return "EXPIRED";
-                case ActivationErrorType.SeatsLimitExceeded:   return "TOO_MANY";
-                case ActivationErrorType.CouldNotCommunicate:  return "COULD_NOT_CONNECT";
+                case ActivationErrorType.NotFound:             return "NOT_FOUND";
+                case ActivationErrorType.ProductMismatch:      return "PRODUCT_MISMATCH";
+                case ActivationErrorType.Expired:              return "EXPIRED";
+                case ActivationErrorType.TooMany:              return "TOO_MANY";
+                case ActivationErrorType.CouldNotConnect:      return "COULD_NOT_CONNECT";
                 default:                                       return "OTHER";
             }
         }

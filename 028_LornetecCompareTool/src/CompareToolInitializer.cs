@@ -222,7 +222,7 @@ public class CompareToolInitializer
         // The activated product key is left out of the logged policy settings.
         var unconsumedSettingKeys = new List<string>
         {
-            nameof(Settings.ActivatedProductKey)
+            nameof(SensitiveConfigurationRegistry.ActivatedProductKey)
         };
         var unconsumedSettings = configValues.Where(pair => !unconsumedSettingKeys.Contains(pair.Key)).ToList();
         var dto = LoggingDtoBuilder.BuildForGroupPolicySettings(unconsumedSettings, "Compare");
@@ -365,7 +365,7 @@ public class CompareToolInitializer
             var licensedFeatures = _licensedFeatures();
             if (licensedFeatures.ImanageAutoLogInEnabled)
             {
-                _imanageService.Connect();
+                _imanageService.TryConnectSilent();
             }
         }
         catch (Exception e)

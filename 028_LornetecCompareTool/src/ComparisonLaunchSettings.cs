@@ -15,7 +15,7 @@ public record ComparisonLaunchSettings(
     RedlineProfile RedlineProfile,
     CompareDescriptor Descriptor,
     bool SuppressCellRevisionMarkers = false,
-    OcrUiOption OcrOption = OcrUiOption.OnWhenRequired,
+    OcrUiOption OcrOption = OcrUiOption.Auto,
     string? RedlineAuthor = null,
     bool HideChanges = false,
     bool BulkCompare = false,
@@ -58,5 +58,5 @@ public record ComparisonLaunchSettings(
             new RedlineProfile(),
             new CompareDescriptor(
                 ComparisonOutput.Redline,
-                ExporterId.Invalid));
+                ExporterId.None));
 }

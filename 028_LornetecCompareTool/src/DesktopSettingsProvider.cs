@@ -134,7 +134,7 @@ namespace Lornetec.CompareTool
         /// <summary>
         /// True only for the Send behaviour; any other behaviour means no error reports.
         /// </summary>
-        public bool ErrorReporting => SendExceptionSetting.Value == SendExceptionSetting.SendExceptionBehaviour.Send;
+        public bool ErrorReporting => SendExceptionSetting.Value == SendExceptionSetting.SendExceptionBehaviour.AlwaysSend;
 
         public string? CustomErrorContactInfoSetting
         {
@@ -230,7 +230,7 @@ namespace Lornetec.CompareTool
         /// <summary>
         /// Derived from output accessibility, not from a stored setting.
         /// </summary>
-        public bool IsSideBySideComparisonTypeEnabled => OutputAccessibility.IsOutputAccessible(ComparisonOutput.SideBySide);
+        public bool IsSideBySideComparisonTypeEnabled => OutputAccessibility.IsOutputAccessible(ComparisonOutput.Lornetec);
         public bool NotShowWelcomeBalloonNotification => FeatureConfigurationRegistry.NotShowWelcomeBalloonNotification.Value;
         public bool IsLoadLatestDmsPairEnabled => FeatureConfigurationRegistry.IsLoadLatestDmsPairEnabled.Value;
 

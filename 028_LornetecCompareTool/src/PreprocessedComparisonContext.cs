@@ -63,10 +63,10 @@ public record PreprocessedComparisonContext: IComparisonContext
             {
                 case RedlineDefaultAuthorOptions.Custom:
                     return RedlineProfile.DefaultAuthorCustomOptionValue;
-                case RedlineDefaultAuthorOptions.RightDocAuthor:
-                    return GetMetadataOrFallback(MetadataKey.DocumentAuthor);
-                case RedlineDefaultAuthorOptions.RightSavedBy:
-                    return GetMetadataOrFallback(MetadataKey.LastSavedBy);
+                case RedlineDefaultAuthorOptions.DocumentAuthor:
+                    return GetMetadataOrFallback(MetadataKey.Author);
+                case RedlineDefaultAuthorOptions.LastModified:
+                    return GetMetadataOrFallback(MetadataKey.LastAuthor);
                 default:
                     return null;
             }
@@ -81,7 +81,7 @@ public record PreprocessedComparisonContext: IComparisonContext
 
         // Blank or whitespace metadata becomes CompareSelector.UnknownAuthor, so the
         // right-document options never yield an empty author.
-        return string.IsNullOrWhiteSpace(metadata) ? CompareSelector.UnknownAuthor : metadata;
+        return string.IsNullOrWhiteSpace(metadata) ? Culture.CompareSelector.UnknownAuthor : metadata;
     }
 
     public ComparisonId Id => Settings.Id;

@@ -3,6 +3,12 @@ namespace ElraVan.WebHost;
 /// <summary>Stable command, event, and state key names for the multi-pane log viewer web app.</summary>
 public class LogViewerTransport
 {
+    /// <summary>The log text pushed with <see cref="EventNames.LogsContent"/>.</summary>
+    public string? Content { get; set; }
+
+    /// <summary>Whether <see cref="Content"/> holds only the end of a log file too large to send whole.</summary>
+    public bool IsTruncated { get; set; }
+
     /// <summary>Stable command names sent from the multi-pane log viewer web app to the host.</summary>
     public static class Commands
     {

@@ -29,6 +29,22 @@ namespace Lornetec.WPF
             _canExecute = canExecute;
         }
 
+        /// <summary>
+        ///     A command with no parameter that can always execute.
+        /// </summary>
+        public SafeCommand(Action execute)
+            : this(_ => execute(), _ => true)
+        {
+        }
+
+        /// <summary>
+        ///     A command with no parameter, enabled while <paramref name="canExecute"/> returns true.
+        /// </summary>
+        public SafeCommand(Action execute, Func<bool> canExecute)
+            : this(_ => execute(), _ => canExecute())
+        {
+        }
+
         /// <inheritdoc />
         public void Execute(object parameter)
         {

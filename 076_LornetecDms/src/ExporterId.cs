@@ -23,4 +23,8 @@ public enum ExporterId
     Print,
     TempFile,
     Quaritra,
+    /// <summary>
+    /// No exporter: the comparison has no follow-up action.
+    /// </summary>
+    None,
 }

@@ -28,4 +28,19 @@ public record ExporterOptions(
     /// Called with (processed, total) while several files are saved.
     /// </summary>
     public Action<int, int>? OnProgress { get; init; }
+
+    /// <summary>
+    /// Whether the clipboard exporter copies the output as text rather than as a file.
+    /// </summary>
+    public bool ClipboardCopyAsText { get; init; }
+
+    /// <summary>
+    /// Whether an email of the outputs carries the DMS link of the original input file.
+    /// </summary>
+    public bool IncludeLeftDmsLink { get; init; }
+
+    /// <summary>
+    /// Whether an email of the outputs carries the DMS link of the modified input file.
+    /// </summary>
+    public bool IncludeRightDmsLink { get; init; }
 }

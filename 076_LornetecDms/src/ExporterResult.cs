@@ -12,4 +12,10 @@ public record ExporterResult(bool? Success, string ResultMsg)
 
     /// <summary>The version the DMS gave the saved document, when known.</summary>
     public string? SavedVersion { get; init; }
+
+    /// <summary>Where the exporter wrote each exported file, when it writes them locally.</summary>
+    public string[]? ExportedFilePaths { get; init; }
+
+    /// <summary>The ids the exported files were registered under, in the order of <see cref="ExportedFilePaths"/>.</summary>
+    public string[]? FileUuids { get; init; }
 }

@@ -73,7 +73,21 @@ public interface IBrowserSettings
 
 public class BrowserSettings : IBrowserSettings
 {
+    public BrowserSettings()
+    {
+    }
+
+    /// <summary>Stand-in: without Chromium there is nothing to dispose, so the flag is only kept.</summary>
+    public BrowserSettings(bool autoDispose)
+    {
+        AutoDispose = autoDispose;
+    }
+
+    public bool AutoDispose { get; }
+
     public uint? BackgroundColor { get; set; }
+
+    public string DefaultEncoding { get; set; }
 }
 
 public struct KeyEvent

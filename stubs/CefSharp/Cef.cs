@@ -28,8 +28,17 @@ public static class Cef
         ["wasm"] = "application/wasm",
     };
 
-    /// <summary>Null until Initialize runs; the stand-in has no Initialize, so CEF never counts as initialised.</summary>
+    /// <summary>Null until Initialize runs; the stand-in's Initialize cannot start CEF and sets it to false.</summary>
     public static bool? IsInitialized { get; private set; }
+
+    /// <summary>
+    /// No Chromium runs in the stand-in, so CEF cannot start: returns false and leaves IsInitialized false.
+    /// </summary>
+    public static bool Initialize(CefSharp.WinForms.CefSettings settings, bool performDependencyCheck, IBrowserProcessHandler browserProcessHandler)
+    {
+        IsInitialized = false;
+        return false;
+    }
 
     public static ICookieManager GetGlobalCookieManager(ICompletionCallback callback = null)
     {

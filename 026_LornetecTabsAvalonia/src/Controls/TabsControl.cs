@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Windows.Input;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.VisualTree;
 using Lornetec.Tabs.Avalonia.Controls;
 using Lornetec.Tabs.Avalonia.Menu;
 using Lornetec.Tabs.Avalonia.Platform;
@@ -303,6 +305,149 @@ public class TabsControl : TemplatedControl
         list.Insert(Math.Clamp(entry.Index, 0, list.Count), item);
         SelectedItem = item;
     }
+
+    private ICommand? _closeCommand;
+    private double? _minTabWidth;
+    private double? _maxTabWidth;
+
+    /// <summary>
+    /// Closes the tab given as the parameter the way the menu does: the closing callback may cancel,
+    /// otherwise the tab leaves the list and is recorded in <see cref="RecentlyClosed"/>.
+    /// </summary>
+    public ICommand CloseCommand => _closeCommand ??= new RelayCommand(item =>
+    {
+        if (item is not null)
+        {
+            CloseItemFromMenu(item);
+        }
+    });
+
+    /// <summary>
+    /// Reopens the most recently closed tab. Returns false when there is none (or no list to put it in).
+    /// </summary>
+    public bool RestoreLastClosedTab()
+    {
+        if (ItemsSource is not { } list || RecentlyClosed.Entries.Count == 0)
+        {
+            return false;
+        }
+
+        var count = list.Count;
+        RestoreClosedTab(RecentlyClosed.Entries[0]);
+        return list.Count > count;
+    }
+
+    /// <summary>The narrowest a tab gets before the strip overflows; the panel's default until set.</summary>
+    public double MinTabWidth
+    {
+        get => _minTabWidth ?? StripPanel?.MinTabWidth ?? TabStripPanel.MinTabWidthProperty.GetDefaultValue(typeof(TabStripPanel));
+        set
+        {
+            _minTabWidth = value;
+            InvalidateMeasure();
+        }
+    }
+
+    /// <summary>The widest a tab gets; the panel's default until set.</summary>
+    public double MaxTabWidth
+    {
+        get => _maxTabWidth ?? StripPanel?.MaxTabWidth ?? TabStripPanel.MaxTabWidthProperty.GetDefaultValue(typeof(TabStripPanel));
+        set
+        {
+            _maxTabWidth = value;
+            InvalidateMeasure();
+        }
+    }
+
+    /// <summary>Hands the widths set here to the strip's panel, which may be created after they were set.</summary>
+    protected override Size MeasureOverride(Size availableSize)
+    {
+        if (StripPanel is { } panel)
+        {
+            if (_minTabWidth is { } min)
+            {
+                panel.MinTabWidth = min;
+            }
+
+            if (_maxTabWidth is { } max)
+            {
+                panel.MaxTabWidth = max;
+            }
+        }
+
+        return base.MeasureOverride(availableSize);
+    }
+
+    private Popup? _tabMenuPopup;
+    private TabMenuView? _tabMenuView;
+
+    /// <summary>Formats the menu's time column from (now, opened); the built-in format when null.</summary>
+    public Func<DateTimeOffset, DateTimeOffset, string>? RelativeTimeFormatter { get; set; }
+
+    /// <summary>Whether the All tabs menu is open.</summary>
+    public bool IsTabMenuOpen => _tabMenuPopup?.IsOpen == true;
+
+    /// <summary>Raised after the All tabs menu closed, however it was closed.</summary>
+    public event EventHandler? TabMenuClosed;
+
+    /// <summary>
+    /// Opens the All tabs menu under the strip: the open tabs and the recently closed ones, with the
+    /// search box focused. Does nothing while it is open or when there is no tab list.
+    /// </summary>
+    public void ShowTabMenu()
+    {
+        if (IsTabMenuOpen || ItemsSource is not { } items)
+        {
+            return;
+        }
+
+        _tabMenuView ??= new TabMenuView();
+        if (_tabMenuPopup is null)
+        {
+            _tabMenuPopup = new Popup
+            {
+                Child = _tabMenuView,
+                PlacementTarget = this,
+                Placement = PlacementMode.BottomEdgeAlignedLeft,
+                IsLightDismissEnabled = true,
+            };
+            _tabMenuPopup.Closed += OnTabMenuPopupClosed;
+            _tabMenuView.CloseRequested = CloseTabMenu;
+        }
+
+        var state = new TabMenuState(items, RecentlyClosed, EffectiveMenuInfoProvider, () => DateTimeOffset.Now,
+            RelativeTimeFormatter);
+        _tabMenuView.Attach(this, state);
+        _tabMenuPopup.IsOpen = true;
+        _tabMenuView.FocusSearch();
+    }
+
+    /// <summary>Closes the All tabs menu when it is open.</summary>
+    public void CloseTabMenu()
+    {
+        if (_tabMenuPopup is { IsOpen: true } popup)
+        {
+            popup.IsOpen = false;
+        }
+    }
+
+    /// <summary>
+    /// Whether a (pointer or context) event came from inside the All tabs menu, so the menu, not the
+    /// control under it, handles it.
+    /// </summary>
+    public bool OwnsMenuEvent(object? source) =>
+        IsTabMenuOpen && _tabMenuView is { } view && source is Visual visual &&
+        (ReferenceEquals(visual, view) || view.IsVisualAncestorOf(visual));
+
+    private void OnTabMenuPopupClosed(object? sender, EventArgs e)
+    {
+        _tabMenuView?.Detach();
+        TabMenuClosed?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>The title editor of the tab being renamed, or null when no tab title is being edited.</summary>
+    public TabTitleEditor? EditingTitleEditor =>
+        _strip?.GetVisualDescendants().OfType<TabTitleEditor>().FirstOrDefault(editor => editor.IsEditing);
 
     private static Control BuildTemplate(TabsControl owner, INameScope scope)
     {

@@ -207,7 +207,7 @@ public class BaseActivationStep : StepViewModelBase
     {
         try
         {
-            var result = await licenseActivator.Activate(productKey, ProductKeyOrigin.Provided).ConfigureAwait(false);
+            var result = await licenseActivator.Activate(productKey, ProductKeyOrigin.Manual).ConfigureAwait(false);
 
             if (result is null
                 || !result.IsSuccess)

@@ -1,7 +1,7 @@
 using System.IO;
 using Lornetec.ExceptionHandling;
 using Lornetec.Licensing;
-using Lornetec.Utilities.NetStandard;
+using Lornetec.Settings;
 
 namespace Lornetec.CompareTool.Activation
 {
@@ -9,7 +9,7 @@ namespace Lornetec.CompareTool.Activation
     {
         public string GetPath()
         {
-            string directory = Directories.ElraVanLocalAppData;
+            string directory = ProductDirectories.ElraVanLocalAppData;
             try
             {
                 Directory.CreateDirectory(directory);

@@ -175,7 +175,7 @@ public sealed class LicensedFeatures
     {
         // Track changes is the only output allowed outside Legal mode; the checks run in this
         // order so the licence gate wins before the machine and policy checks.
-        if (output != ComparisonOutputDto.Trackchanges && !IsLegalMode)
+        if (output != ComparisonOutputDto.TrackChangesWord && !IsLegalMode)
         {
             return false;
         }
@@ -206,10 +206,10 @@ public sealed class LicensedFeatures
     public bool IsFileSourceEnabled(FileSource source) =>
         source switch
         {
-            FileSource.LocalFilesystem => true,
+            FileSource.Local => true,
             FileSource.Imanage => ImanageEnabled,
             FileSource.SharePoint => SharePointEnabled,
-            FileSource.NetDocs => NetDocsEnabled,
+            FileSource.NetDocuments => NetDocsEnabled,
             FileSource.Renvobex => RenvobexEnabled,
             FileSource.Quaritra => QuaritraEnabled,
             FileSource.Worldox => WorldoxEnabled,
@@ -303,9 +303,9 @@ public sealed class LicensedFeatures
         switch (action)
         {
             case ExporterId.NewVersionSaveWithRelated:
-                return NetDocsEnabled && leftInputSource == FileSource.NetDocs;
+                return NetDocsEnabled && leftInputSource == FileSource.NetDocuments;
             case ExporterId.NetDocsAuthorTrackChanges:
-                return NetDocsEnabled && rightInputSource == FileSource.NetDocs;
+                return NetDocsEnabled && rightInputSource == FileSource.NetDocuments;
 
             default:
                 return true;

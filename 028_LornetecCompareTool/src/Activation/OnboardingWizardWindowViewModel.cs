@@ -110,7 +110,7 @@ namespace Lornetec.CompareTool.Activation
 
             // Any outcome other than Activated, including a failed renewal, leaves the window open
             // with its callback and quit flag kept for a later retry or close.
-            if (referral == null || referral.Outcome != LicenseRenewalOutcome.Activated)
+            if (referral == null || referral.Outcome != LicenseRenewalOutcome.Licensed)
             {
                 return;
             }
@@ -139,7 +139,7 @@ namespace Lornetec.CompareTool.Activation
             }
         }
 
-        public Task TryAgain() => CheckLicense(_licenseActivator.RenewIfDue(LicenseRenewalTrigger.ManualRevalidation));
+        public Task TryAgain() => CheckLicense(_licenseActivator.RenewIfDue(LicenseRenewalTrigger.ManualRefresh));
 
         private void OnEnterProductKey()
         {

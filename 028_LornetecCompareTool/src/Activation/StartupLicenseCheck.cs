@@ -61,7 +61,7 @@ namespace Lornetec.CompareTool.Activation
 
                 return;
             }
-            else if (referral == null || referral.Outcome != LicenseRenewalOutcome.Activated)
+            else if (referral == null || referral.Outcome != LicenseRenewalOutcome.Licensed)
             {
                 _mainUiLauncher.Launch(null, launchSource);
             }

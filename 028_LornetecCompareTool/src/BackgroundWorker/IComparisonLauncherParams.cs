@@ -1,7 +1,6 @@
 using Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Utilities.NetStandard.Filenames;
 using Lornetec.Utilities.NetStandard.Files;
 
 namespace Lornetec.CompareTool.BackgroundWorker;

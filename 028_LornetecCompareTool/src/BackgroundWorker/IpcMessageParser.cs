@@ -9,7 +9,6 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Collections;
 using Lornetec.Utilities.NetStandard.Diagnostics;
 using Lornetec.Utilities.NetStandard.Extensions;
-using Lornetec.Utilities.NetStandard.Filenames;
 using Lornetec.Utilities.NetStandard.Files;
 using log4net;
 using System.IO;

@@ -32,7 +32,7 @@ namespace Lornetec.CompareTool.CommandLineOptions
                 {
                     // Blocks on the async dump because this runs before any UI or synchronization
                     // context is set up and the process ends right after.
-                    var json = IocContainer.Instance.Get<IDiagnosticsService>().DumpAsJsonAsync().GetAwaiter().GetResult();
+                    var json = IocContainer.Instance.Get<IDiagnosticsService>().DumpAsJsonAsync(CancellationToken.None).GetAwaiter().GetResult();
                     // A timestamp with one-second precision means two runs within the same second
                     // write to the same file, and the second overwrites the first.
                     var outputPath = Path.Combine(
@@ -80,7 +80,7 @@ namespace Lornetec.CompareTool.CommandLineOptions
                         UserInitiated = false,
                     };
                     // The null-forgiving operator is justified by the IsNullOrEmpty check above.
-                    var result = resolver.ResolveAsync(otherOptions.ResolveSharePointUrl!, interactiveContext).GetAwaiter().GetResult();
+                    var result = resolver.ResolveAsync(otherOptions.ResolveSharePointUrl!, interactiveContext, CancellationToken.None).GetAwaiter().GetResult();
 
                     // Every outcome, including a resolver failure or cancellation, becomes a JSON
                     // object on stdout with exit code 0; only a thrown exception changes the exit

@@ -544,19 +544,19 @@ public sealed class CompareSelectorViewModel
         catch (OfficeException exception)
         {
             WorkerExceptionsHandling.Handle(
-                e: exception, 
-                getParent: _dialogService, 
-                owner: GetType(),
-                callerOperation: Culture.Shared.Comparison,
+                ex: exception, 
+                dialogService: _dialogService, 
+                parentType: GetType(),
+                label: Culture.Shared.Comparison,
                 logLevel: LogLevel.Error);
         }
         catch (Exception exception)
         {
             WorkerExceptionsHandling.Handle(
-                e: exception, 
-                getParent: _dialogService,
-                owner: GetType(), 
-                callerOperation: Culture.Shared.Comparison,
+                ex: exception, 
+                dialogService: _dialogService,
+                parentType: GetType(), 
+                label: Culture.Shared.Comparison,
                 logLevel: LogLevel.UserWarning);
         }
         finally
@@ -1128,7 +1128,7 @@ public sealed class CompareSelectorViewModel
         // This is checked before any option lookup, so an unlicensed workflow gets the
         // configuration prompt and not the per-file tooltip.
         if (!_licensedFeatures().IsLegalMode
-            && descriptor.ComparisonType != Lornetec.CompareRunner.ComparisonOutput.Navigated)
+            && descriptor.ComparisonType != Lornetec.CompareRunner.ComparisonOutput.Lornetec)
         {
             ShowQuickCompareProblem(Culture.CompareSelector.OneClick_InvalidWorkflow);
             Log.Warn("Invalid descriptor");
@@ -1177,7 +1177,7 @@ public sealed class CompareSelectorViewModel
     private CompareDescriptor GetDefaultCompareAction()
     {
         return new CompareDescriptor(
-            Lornetec.CompareRunner.ComparisonOutput.Navigated,
+            Lornetec.CompareRunner.ComparisonOutput.Lornetec,
             default(ExporterId))
         {
             ComparisonType = OutputSelected,
@@ -1744,12 +1744,12 @@ public sealed class CompareSelectorViewModel
         }
     }
 
-    public bool RedlineProfileVisible => OutputSelected != Lornetec.CompareRunner.ComparisonOutput.Navigated;
+    public bool RedlineProfileVisible => OutputSelected != Lornetec.CompareRunner.ComparisonOutput.Lornetec;
 
     public bool RedlineDefaultAuthorVisible
         => _selectedProfile.DefaultAuthorLauncherDropdownVisible
            && _comparisonOutputSelectorViewModel.IsVisible
-           && OutputSelected != Lornetec.CompareRunner.ComparisonOutput.Navigated;
+           && OutputSelected != Lornetec.CompareRunner.ComparisonOutput.Lornetec;
 
     /// <summary>
     /// True when no redline author value is set.
@@ -1836,7 +1836,7 @@ public sealed class CompareSelectorViewModel
         var features = _licensedFeatures();
 
         if (!features.RedlineSettingsVisible
-            || OutputSelected == Lornetec.CompareRunner.ComparisonOutput.Navigated
+            || OutputSelected == Lornetec.CompareRunner.ComparisonOutput.Lornetec
             || !features.RedlineEnabled)
         {
             return null;
@@ -1881,7 +1881,7 @@ public sealed class CompareSelectorViewModel
             && _licensedFeatures().OcrEnabled
             && !OutputSelected.IsAnyOf(
                 Lornetec.CompareRunner.ComparisonOutput.Project,
-                Lornetec.CompareRunner.ComparisonOutput.Text);
+                Lornetec.CompareRunner.ComparisonOutput.TextOnly);
 
     public DropDownOptions<OcrUiOption> OcrOptions { get; } = new()
     {
@@ -1949,7 +1949,7 @@ public sealed class CompareSelectorViewModel
         CompareDescriptor? compareDescriptor)
     {
         var resolved = new CompareDescriptor(
-            Lornetec.CompareRunner.ComparisonOutput.Navigated,
+            Lornetec.CompareRunner.ComparisonOutput.Lornetec,
             default(ExporterId))
         {
             ComparisonType = OutputSelected,

@@ -28,15 +28,15 @@ public static class ComparisonOutputCatalog
     public static IReadOnlyList<ComparisonOutput> All { get; } =
     [
         ComparisonOutput.Redline,
-        ComparisonOutput.MsWordWithTrackedChanges,
-        ComparisonOutput.WordWithRedlines,
-        ComparisonOutput.SideBySide,
-        ComparisonOutput.Excel,
-        ComparisonOutput.Powerpoint,
+        ComparisonOutput.TrackChangesWord,
+        ComparisonOutput.RedlineDocx,
+        ComparisonOutput.Lornetec,
+        ComparisonOutput.RedlineExcel,
+        ComparisonOutput.RedlinePowerpoint,
         ComparisonOutput.DeparturesTable,
-        ComparisonOutput.PdfChangedPages,
-        ComparisonOutput.TextOnlyCompare,
-        ComparisonOutput.Native
+        ComparisonOutput.ChangedPages,
+        ComparisonOutput.TextOnly,
+        ComparisonOutput.NativeOffice
     ];
 
     /// <summary>
@@ -46,15 +46,15 @@ public static class ComparisonOutputCatalog
         => output switch
         {
             ComparisonOutput.Redline => SelectorStrings.RedlineInLornetec,
-            ComparisonOutput.MsWordWithTrackedChanges => SelectorStrings.TrackedChangesInWord,
-            ComparisonOutput.WordWithRedlines => SelectorStrings.RedlineInWord,
-            ComparisonOutput.SideBySide => SelectorStrings.SideBySide,
-            ComparisonOutput.Excel => SelectorStrings.RedlineInExcel,
-            ComparisonOutput.Powerpoint => SelectorStrings.RedlineInPpt,
+            ComparisonOutput.TrackChangesWord => SelectorStrings.TrackedChangesInWord,
+            ComparisonOutput.RedlineDocx => SelectorStrings.RedlineInWord,
+            ComparisonOutput.Lornetec => SelectorStrings.SideBySide,
+            ComparisonOutput.RedlineExcel => SelectorStrings.RedlineInExcel,
+            ComparisonOutput.RedlinePowerpoint => SelectorStrings.RedlineInPpt,
             ComparisonOutput.DeparturesTable => SelectorStrings.DeparturesTable,
-            ComparisonOutput.PdfChangedPages => SelectorStrings.RedlineChangedPages,
-            ComparisonOutput.TextOnlyCompare => SelectorStrings.TextOnlyCompare,
-            ComparisonOutput.Native => SelectorStrings.NativeInMsOffice,
+            ComparisonOutput.ChangedPages => SelectorStrings.RedlineChangedPages,
+            ComparisonOutput.TextOnly => SelectorStrings.TextOnlyCompare,
+            ComparisonOutput.NativeOffice => SelectorStrings.NativeInMsOffice,
             _ => output.ToString()
         };
 

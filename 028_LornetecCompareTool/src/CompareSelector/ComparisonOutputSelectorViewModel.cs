@@ -197,7 +197,7 @@ public sealed class ComparisonOutputSelectorViewModel : ObservableRecipient, IDi
     /// </summary>
     private bool ShouldPersistUserSelectionAsDefault() =>
         _desktopSettingsProvider.AdminDefaultComparisonOutputStrategy != AdminComparisonOutputStrategy.Enforce
-        && _desktopSettingsProvider.DefaultComparisonOutputStrategy == ComparisonOutputDefaultStrategy.UserPreference;
+        && _desktopSettingsProvider.DefaultComparisonOutputStrategy == ComparisonOutputStrategy.RememberLast;
 
     /// <summary>
     /// Returns the comparison output implied by the persisted default and the current license.
@@ -508,7 +508,7 @@ public sealed class ComparisonOutputSelectorViewModel : ObservableRecipient, IDi
     /// First enabled choice in preference order: Editable, then Redline, then any other enabled option.
     /// </summary>
     private OutputOption FindPreferredEnabledOutput() =>
-        FindOption(ComparisonOutput.EditableDocx) is { IsEnabled: true } editable ? editable
+        FindOption(ComparisonOutput.TrackChangesWord) is { IsEnabled: true } editable ? editable
         : FindOption(ComparisonOutput.RedlineDocx) is { IsEnabled: true } redline ? redline
         : OutputOptions.FirstOrDefault(o => o.IsEnabled);
 

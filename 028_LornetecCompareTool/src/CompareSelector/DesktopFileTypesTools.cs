@@ -45,7 +45,7 @@ namespace Lornetec.CompareTool.CompareSelector
 		/// Re-evaluated on every read, so a licence change takes effect at once; the OCR setting
 		/// only changes through UpdateOcrMode.
 		/// </summary>
-		public bool CanLoadImages => licensedFeatures().OcrEnabled && ocrOptionUi != OcrUiOption.Never;
+		public bool CanLoadImages => licensedFeatures().OcrEnabled && ocrOptionUi != OcrUiOption.No;
 
 		public bool IsFileSupported(string filePath)
 		{

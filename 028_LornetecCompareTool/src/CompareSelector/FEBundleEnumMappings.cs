@@ -13,9 +13,9 @@ public static class FEBundleEnumMappings
     /// </summary>
     private static readonly EnumMapper<ELogLevel, LogLevel> LogLevelMappings = new()
     {
-        {ELogLevel.LogError, LogLevel.Error},
+        {ELogLevel.Error, LogLevel.Error},
         {ELogLevel.LogFatal, LogLevel.Fatal},
-        {ELogLevel.LogInfo, LogLevel.Info}
+        {ELogLevel.Log, LogLevel.Info}
     };
 
     /// <summary>
@@ -23,12 +23,12 @@ public static class FEBundleEnumMappings
     /// </summary>
     private static readonly EnumMapper<EViewType, ViewerViewMode> ViewTypeMappings = new()
     {
-        {EViewType.EViewTypeOriginal, ViewerViewMode.Original},
-        {EViewType.EViewTypeModified, ViewerViewMode.Modified},
-        {EViewType.EViewTypeRedline, ViewerViewMode.Redline},
-        {EViewType.EViewTypeRedlineChangesOnly, ViewerViewMode.RedlineChangesOnly},
-        {EViewType.EViewTypeRevision, ViewerViewMode.Revision},
-        {EViewType.EViewTypeFormulas, ViewerViewMode.SpreadsheetFormulas},
+        {EViewType.SingleDocument, ViewerViewMode.SingleDocument},
+        {EViewType.SideBySide, ViewerViewMode.SideBySide},
+        {EViewType.Inline, ViewerViewMode.Inline},
+        {EViewType.ThreePane, ViewerViewMode.ThreePane},
+        {EViewType.WorkbookInline, ViewerViewMode.WorkbookInline},
+        {EViewType.SlidesInline, ViewerViewMode.SlidesInline},
     };
     
     /// <summary>
@@ -49,7 +49,7 @@ public static class FEBundleEnumMappings
         {EInlineMarkupSchemeTextStyleUnderline.None, UnderlineStyle.None},
         {EInlineMarkupSchemeTextStyleUnderline.SingleLine, UnderlineStyle.SingleLine},
         {EInlineMarkupSchemeTextStyleUnderline.DoubleLine, UnderlineStyle.DoubleLine},
-        {EInlineMarkupSchemeTextStyleUnderline.UnderlineDotted, UnderlineStyle.Dotted}
+        {EInlineMarkupSchemeTextStyleUnderline.Thick, UnderlineStyle.Thick}
     };
     
     private static readonly EnumMapper<EInlineMarkupSchemeTextStyleStrikethrough, StrikethroughStyle> StrikethroughMarkupMappings = new()

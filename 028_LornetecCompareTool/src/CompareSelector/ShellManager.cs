@@ -615,7 +615,7 @@ public class ShellManager : IShellManager, IDisposable
         try
         {
             SettingsViewModelFactory factory = child.Resolve<SettingsViewModelFactory>();
-            tab = new TabItemModel(settingsTabId, SelectorTexts.Settings, new SettingsTabContent(factory), child, SelectorTexts.Settings);
+            tab = new TabItemModel(settingsTabId, SelectorTexts.Settings, new SettingsTabContent(factory.GetOrCreate()), child, SelectorTexts.Settings);
         }
         catch
         {

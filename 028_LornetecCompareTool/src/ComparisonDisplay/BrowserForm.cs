@@ -27,6 +27,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
         private IContainer components;
         private ToolStripContainer toolStripContainer;
 
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public ViewerFailureObserver ViewerFailureObserver
         {
             get => viewerHandleError;
@@ -128,6 +129,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
 
         public ChromiumWebBrowser Browser => browser;
 
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string Address
         {
             get => initialAddress;

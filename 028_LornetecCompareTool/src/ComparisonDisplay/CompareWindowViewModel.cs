@@ -143,7 +143,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                     return;
                 }
 
-                LoggingDto loggingDto = LoggingDtoBuilder.BuildForSyncScrollToggle(previousValue: this._syncScrollEnabled, newValue: value, CurrentContext().Id, CurrentContext().CompareSelectorSessionId);
+                LoggingDto loggingDto = LoggingDtoBuilder.BuildForSyncScrollToggle(before: this._syncScrollEnabled, after: value, CurrentContext().Id, CurrentContext().CompareSelectorSessionId);
                 TrackInsightsPubSub.Instance.TrackCustomRequest(loggingDto);
 
                 this._syncScrollEnabled = value;
@@ -164,7 +164,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                     return;
                 }
 
-                LoggingDto loggingDto = LoggingDtoBuilder.BuildForOpenedSidePanelChanged(oldValue: this._openedSidePanel.ToString(), newValue: value.ToString(), CurrentContext().Id, CurrentContext().CompareSelectorSessionId);
+                LoggingDto loggingDto = LoggingDtoBuilder.BuildForOpenedSidePanelChanged(before: this._openedSidePanel.ToString(), after: value.ToString(), CurrentContext().Id, CurrentContext().CompareSelectorSessionId);
                 TrackInsightsPubSub.Instance.TrackCustomRequest(loggingDto);
 
                 this._openedSidePanel = value;
@@ -210,13 +210,13 @@ namespace Lornetec.CompareTool.ComparisonDisplay
             this._syncScrollEnabled = true;
             // This first default is overwritten below from the viewer config, so the mount config
             // decides the initial side panel and view mode.
-            this._openedSidePanel = Lornetec.CompareTool.Configuration.Settings.ChangeListVisibility.Value == ChangeListVisibilityType.Hidden ? ESidePanel.ChangeList : ESidePanel.None;
+            this._openedSidePanel = Lornetec.CompareTool.Configuration.Settings.ChangeListVisibility.Value == ChangeListVisibilityType.Hidden ? ESidePanel.OperationList : ESidePanel.None;
             this._viewMode = Lornetec.CompareTool.Configuration.Settings.DefaultViewerViewMode.Value;
             
             // The transport is wrapped right after the host is created and published on the
             // context before any handler is wired, so callbacks from the viewer always find a
             // handler.
-            _webFrameHost = webFrameHostFactory.Create(EBundledApplicationName.Viewer, new SafeCommand(ToggleShowDebugTools), true);
+            _webFrameHost = webFrameHostFactory.Create(EBundledApplicationName.ComparisonViewer, new SafeCommand(_ => ToggleShowDebugTools(), _ => true), true);
             _webFrameHost.SetMountConfig(comparisonWindowContext.ViewerConfig);
             _transport = new ComparisonViewerTransportHandler(_webFrameHost.Transport.AssertNotNull());
             comparisonWindowContext.TransportHandler = _transport;
@@ -225,7 +225,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
             // Overrides the settings-based view mode assigned above.
             this._viewMode = comparisonWindowContext.ViewerConfig.DefaultView.ToHost();
             // A config without a default panel opens the change list.
-            this._openedSidePanel = (comparisonWindowContext.ViewerConfig.DefaultOpenedSidePanel ?? ESidePanel.ChangeList);
+            this._openedSidePanel = (comparisonWindowContext.ViewerConfig.DefaultOpenedSidePanel ?? ESidePanel.OperationList);
             ShowDebugTools = globalCefSetup.ShowCefDebugTools;
             _windowContext = comparisonWindowContext;
             _dialogService = dialogService;
@@ -292,7 +292,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                 var exportSucceeded = true;
                 // Created with success false before any step can fail; the real outcome is added
                 // as Event.Success in the finally block and the event is always tracked.
-                var loggingDto = LoggingDtoBuilder.BuildForExport(categoryId, _windowContext.Context.Id, _windowContext.Context.CompareSelectorSessionId, success: false); // will be updated at the end with success
+                var loggingDto = LoggingDtoBuilder.BuildForExport(categoryId, _windowContext.Context.Id, _windowContext.Context.CompareSelectorSessionId); // will be updated at the end with success
 
                 try
                 {
@@ -416,7 +416,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                         Scrollmap = _windowContext.TempFilesSet?.Scrollmap?.FilePath,
                         RedlinePdf = _windowContext.RedlineTempFilesSet?.RedlineExportPdfFile?.FilePath,
                         RedlineDocx = _windowContext.RedlineTempFilesSet?.RedlineDocxFile?.FilePath,
-                        TrackChanges = comparisonOutputType.IsAnyOf(ComparisonOutput.Redline, ComparisonOutput.TrackChanges)
+                        TrackChanges = comparisonOutputType.IsAnyOf(ComparisonOutput.Redline, ComparisonOutput.TrackChangesWord)
                             && comparisonContextFileExtension == FileExtension.WordDocx
                                 ? redlineRevisedFile
                                 : null,
@@ -481,21 +481,21 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                     Log.Info("Calling ExportOutputGenerator.GenerateMultipleExportsAsync...");
 
                     var exportTargets = await _exportOutputGenerator.GenerateMultipleExportsAsync(
-                        comparisonOptionIds: optionIds,
-                        extensions: optionFileExtensions,
-                        exportNames: optionFileNames,
+                        optionIds: optionIds,
+                        optionFileExtensions: optionFileExtensions,
+                        optionFileNames: optionFileNames,
                         availableFiles: availableFiles,
-                        metadata: comparisonMetadata,
+                        comparisonMetadata: comparisonMetadata,
                         executionContext: ExportExecutionContext.Viewer,
                         viewerRequestClient: viewerRequestClient,
-                        includeClausesPerOption: includeClausesPerOption,
-                        includeReportPerOption: includeReportPerOption,
-                        pageSizePerOption: pageSizePerOption,
-                        newPagePosition: newPagePosition,
-                        changesReportPosition: changesReportPosition,
-                        changesReportContents: changesReportContents,
-                        changedPagesFirstPagePerOption: changedPagesFirstPagePerOption,
-                        includeChangedPagesFirstPage: this._desktopSettings.IncludeChangedPagesFirstPage
+                        summaryOverrides: includeClausesPerOption,
+                        changesReportOverrides: includeReportPerOption,
+                        contentsOverrides: pageSizePerOption,
+                        defaultSummaryPosition: newPagePosition,
+                        defaultChangesReportPosition: changesReportPosition,
+                        defaultChangesReportContents: changesReportContents,
+                        firstPageOverrides: changedPagesFirstPagePerOption,
+                        defaultIncludeChangedPagesFirstPage: this._desktopSettings.IncludeChangedPagesFirstPage
                     );
 
                     Log.Info($"ExportOutputGenerator completed successfully. Generated {exportTargets.Length} export targets");
@@ -556,7 +556,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                         originalSpecified: originalFileRequested,
                         revisedSpecified: revisedFileRequested)
                     {
-                        ClipboardCopyAsText = ExporterUtils.IsClipboardCopyAsText(exportOptionIds: optionIds, additionalOptionIds: configItemIds, additionalOptionValues: configItemValues),
+                        ClipboardCopyAsText = ExporterUtils.IsClipboardCopyAsText(optionIds: optionIds, configItemIds: configItemIds, configItemValues: configItemValues),
                     };
 
                     Log.Info($"ExporterOptions created - InitialDirectoryPolicy: {exporterOptions.ExportInitialDirectoryPolicy}");
@@ -602,9 +602,9 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                 case "end":
                     return NewPagePosition.End;
                 case "none":
-                    return NewPagePosition.None;
+                    return NewPagePosition.Skipped;
                 default:
-                    return NewPagePosition.None;
+                    return NewPagePosition.Skipped;
             }
         }
 
@@ -652,8 +652,8 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                 Log.Info("DeparturesTable unavailable - missing ChangeListJson or ClausesJson");
             }
 
-            bool isWorkbook = this._windowContext.ViewerConfig.DefaultView == EViewType.Excel;
-            bool isSlides = this._windowContext.ViewerConfig.DefaultView == EViewType.Powerpoint;
+            bool isWorkbook = this._windowContext.ViewerConfig.DefaultView == EViewType.WorkbookInline;
+            bool isSlides = this._windowContext.ViewerConfig.DefaultView == EViewType.SlidesInline;
 
             Log.Info($"Comparison type - IsWorkbook: {isWorkbook}, IsSlides: {isSlides}");
 
@@ -690,13 +690,13 @@ namespace Lornetec.CompareTool.ComparisonDisplay
             var nextStepsCategories = _exportOptionsBuilder.BuildForViewer(
                 context: _windowContext.Context,
                 exporters: availableExporters,
-                changedPagesList: _windowContext.ChangedPagesList?.ToList(),
+                changedPages: _windowContext.ChangedPagesList?.ToList(),
                 disabledTypes: disabledTypes,
                 isWorkbook: isWorkbook,
                 isSlides: isSlides,
                 unavailableTypes: unavailableTypes,
                 comparisonResult: _comparisonResult,
-                tempFilesSet: _windowContext.RedlineTempFilesSet
+                redlineTempFiles: _windowContext.RedlineTempFilesSet
             ).ToList();
 
             Log.Debug($"ExportOptionsBuilder returned {nextStepsCategories.Count} categories");
@@ -768,16 +768,16 @@ namespace Lornetec.CompareTool.ComparisonDisplay
             var url = BundleResources.GetAddress(
                 pdfResponse.IsPreview
                     ? DocxComparisonPostProcessorHelper.GetUrlToPath(
-                        resultResourceType: DocxComparisonResultResourceType.RedlinePreviewPdfPdf,
-                        comparisonId: this.CurrentContext().Id.Value)
+                        resourceType: DocxComparisonResultResourceType.RedlinePreviewPdfPdf,
+                        tempLocationId: this.CurrentContext().Id.Value)
                     : DocxComparisonPostProcessorHelper.GetUrlToPath(
-                        resultResourceType: DocxComparisonResultResourceType.RedlinePdf,
-                        comparisonId: this.CurrentContext().Id.Value));
+                        resourceType: DocxComparisonResultResourceType.RedlinePdf,
+                        tempLocationId: this.CurrentContext().Id.Value));
 
             var viewerPdfPath = pdfResponse.ViewerPdfFilePath.AssertNotNull();
             _schemeHandlerFactory.RegisterUrl(url, (string)viewerPdfPath);
 
-            this._transport.SetDocument(EDocumentContext.InlinePdf, url, pdfResponse.IsPreview, false);
+            this._transport.SetDocument(EDocumentContext.Inline, url, pdfResponse.IsPreview, false);
 
             // Update the viewer config with the new PDF URL
             if (!pdfResponse.IsPreview && this._windowContext.RedlineTempFilesSet != null)
@@ -817,17 +817,17 @@ namespace Lornetec.CompareTool.ComparisonDisplay
 
             if (dataLink != null)
             {
-                _transport.SetData(EDataLinkKey.Inline, dataLink);
+                _transport.SetData(EDataLinkKey.Data, dataLink);
             }
             else
             {
                 var changeListUrl = BundleResources.GetAddress(
                     DocxComparisonPostProcessorHelper.GetUrlToPath(
-                        resultResourceType: DocxComparisonResultResourceType.ComparisonData,
-                        comparisonId: this.CurrentContext().Id.Value));
+                        resourceType: DocxComparisonResultResourceType.ComparisonData,
+                        tempLocationId: this.CurrentContext().Id.Value));
 
                 _schemeHandlerFactory.RegisterUrl(changeListUrl, (string)changeListResponse.ChangeListPath);
-                _transport.SetData(EDataLinkKey.Url, changeListUrl);
+                _transport.SetData(EDataLinkKey.Changelist, changeListUrl);
 
                 this._windowContext.ViewerConfig.LinkDocxData = changeListUrl;
             }
@@ -851,7 +851,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
             // as [0.0, 3.0].
             var doubleIndices = changedPageIndices.Select(page => (double)page).ToList();
 
-            _transport.SetChangedPageIndexes(EDocumentContext.InlinePdf, doubleIndices);
+            _transport.SetChangedPageIndexes(EDocumentContext.Inline, doubleIndices);
 
             this._windowContext.ChangedPagesList = changedPageIndices;
         }
@@ -951,11 +951,11 @@ namespace Lornetec.CompareTool.ComparisonDisplay
         {
             var originalPdfUrl = BundleResources.GetAddress(DocxComparisonPostProcessorHelper.GetUrlToPath(DocxComparisonResultResourceType.OriginalDocument, CurrentContext().Id.Value));
             _schemeHandlerFactory.RegisterUrl(originalPdfUrl, (string)response.OriginalPdf);
-            _transport.SetDocument(EDocumentContext.OriginalPdf, originalPdfUrl, false, false);
+            _transport.SetDocument(EDocumentContext.Original, originalPdfUrl, false, false);
 
             var modifiedPdfUrl = BundleResources.GetAddress(DocxComparisonPostProcessorHelper.GetUrlToPath(DocxComparisonResultResourceType.ModifiedDocument, CurrentContext().Id.Value));
             _schemeHandlerFactory.RegisterUrl(modifiedPdfUrl, (string)response.ModifiedPdf);
-            _transport.SetDocument(EDocumentContext.ModifiedPdf, modifiedPdfUrl, false, false);
+            _transport.SetDocument(EDocumentContext.Modified, modifiedPdfUrl, false, false);
 
             var originalToRedlineScrollMapUrl = BundleResources.GetAddress(DocxComparisonPostProcessorHelper.GetUrlToPath(DocxComparisonResultResourceType.OriginalToRedlineScrollmap, CurrentContext().Id.Value));
             _schemeHandlerFactory.RegisterUrl(originalToRedlineScrollMapUrl, (string)response.OriginalToRevisionScrollMap);
@@ -997,11 +997,11 @@ namespace Lornetec.CompareTool.ComparisonDisplay
         /// Values the parser does not recognise fall back to Trace, ChangeList or Redline, so
         /// viewer input never throws here.
         /// </summary>
-        private static ELogLevel ParseLogLevel(string value) => Enum.TryParse<ELogLevel>(value, ignoreCase: true, out var parsed) ? parsed : ELogLevel.Trace;
+        private static ELogLevel ParseLogLevel(string value) => Enum.TryParse<ELogLevel>(value, ignoreCase: true, out var parsed) ? parsed : ELogLevel.Log;
 
-        private static ESidePanel ParseSidePanel(string value) => Enum.TryParse<ESidePanel>(value, ignoreCase: true, out var parsed) ? parsed : ESidePanel.ChangeList;
+        private static ESidePanel ParseSidePanel(string value) => Enum.TryParse<ESidePanel>(value, ignoreCase: true, out var parsed) ? parsed : ESidePanel.OperationList;
 
-        private static EViewType ParseViewType(string value) => Enum.TryParse<EViewType>(value, ignoreCase: true, out var parsed) ? parsed : EViewType.Redline;
+        private static EViewType ParseViewType(string value) => Enum.TryParse<EViewType>(value, ignoreCase: true, out var parsed) ? parsed : EViewType.Inline;
 
         private static void OnViewerLog(string message, ELogLevel level)
         {
@@ -1284,8 +1284,8 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                         // Open in new tab
                         var shellManager = _container.Get<IShellManager>();
                         var comparisonInputs = new ComparisonInputFileContext(
-                            inputFiles: new[] { (leftInput, rightInput) },
-                            comparisonLayout: ComparisonLayout.Single);
+                            Files: new[] { (leftInput, rightInput) },
+                            Layout: ComparisonLayout.Single);
                         var descriptor = new QuickCompareSettings.CompareDescriptor(context.Settings.Descriptor.ComparisonType);
 
                         shellManager.OpenComparisonFromSelectorContext(settings, comparisonInputs, descriptor, new TabId());
@@ -1314,8 +1314,8 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                     var context = _windowContext.Context;
                     var sources = new DocumentSourcesInfo
                     {
-                        OriginalSource = new { sourceType = context.LeftInput.Source.ToString(), resourcePath = context.LeftInput.ResourcePath }.SerializeCamelCase(),
-                        ModifiedSource = new { sourceType = context.RightInput.Source.ToString(), resourcePath = context.RightInput.ResourcePath }.SerializeCamelCase()
+                        OriginalSource = WebFrame.BundleUtils.SerializeCamelCase(new { sourceType = context.LeftInput.Source.ToString(), resourcePath = context.LeftInput.ResourcePath }),
+                        ModifiedSource = WebFrame.BundleUtils.SerializeCamelCase(new { sourceType = context.RightInput.Source.ToString(), resourcePath = context.RightInput.ResourcePath })
                     };
                     resolve(sources);
                 }
@@ -1379,7 +1379,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
             if (inputFile is not IDmsInputFile dmsFile) return sourceInfo;
 
             sourceInfo.CurrentVersionId = dmsFile.Version;
-            sourceInfo.SourceInfo = new { documentId = dmsFile.DocumentId, version = dmsFile.Version }.SerializeCamelCase();
+            sourceInfo.SourceInfo = WebFrame.BundleUtils.SerializeCamelCase(new { documentId = dmsFile.DocumentId, version = dmsFile.Version });
             sourceInfo.Versions = VersionRows(dmsFile, () => _container.Resolve<InputFileVersionsService>().GetVersionsDescending(dmsFile));
             return sourceInfo;
         }

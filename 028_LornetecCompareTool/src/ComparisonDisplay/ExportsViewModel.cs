@@ -58,7 +58,7 @@ public class ExportsViewModel : LornetecViewModelBase
         this.dialog = dialog;
         this.documentPreparationService = documentPreparationService;
         this.inputPasswordProvider = inputPasswordProvider;
-        this.exportToTrackedChangesCommand = new SafeCommand(OnExportToTrackedChanges, () => true); 
+        this.exportToTrackedChangesCommand = new SafeCommand(_ => OnExportToTrackedChanges(), _ => true); 
     }
 
     private PreprocessedComparisonContext Context => this.windowContext.Context;
@@ -170,7 +170,7 @@ public class ExportsViewModel : LornetecViewModelBase
     {
         var args = new DocumentPreparationArgs(
             inputFile, 
-            ComparisonOutput.WordTrackedChanges,
+            ComparisonOutput.TrackChangesWord,
             this.windowContext.Context.Id,
             this.windowContext.Context.CompareSelectorSessionId,
             this.inputPasswordProvider.Get(inputFile));

@@ -98,6 +98,7 @@ public class MainWindowViewModel : LornetecViewModelBase
         OpenCompareSelectorInWindowCmd = new RelayCommand(OnOpenComparisonSelectorInWindowClick);
         OpenLogsCommand = new RelayCommand(OpenLogsTab);
         ExportAllTabsCommand = new RelayCommand(ExportAllTabs);
+        CloseTabCommand = new RelayCommand<TabItemModel>(tab => { if (tab?.Id != null) _ = CloseTabByIdAsync(tab.Id); });
 
         // Listen to messages
         WeakReferenceMessenger.Default.Register<ShowComparisonMessage>(this, OnShowComparisonMessageReceived);
@@ -131,6 +132,7 @@ public class MainWindowViewModel : LornetecViewModelBase
     public ICommand OpenCompareSelectorInWindowCmd { get; }
     public ICommand OpenLogsCommand { get; }
     public ICommand ExportAllTabsCommand { get; }
+    public ICommand CloseTabCommand { get; }
 
     private void OnOpenComparisonSelectorInWindowClick()
     {
@@ -145,6 +147,17 @@ public class MainWindowViewModel : LornetecViewModelBase
     public bool ShowAddComparisonButton => !_settingsProvider.UseCompareSelectorInWindow;
     public bool ShowLogsButton => _settingsProvider.ShowLogsButton;
     public bool OpenCompareSelectorInWindowBtnVisible => _settingsProvider.UseCompareSelectorInWindow || _settingsProvider.ShowOpenCompareSelectorInWindow;
+
+    /// <summary>
+    /// Tells the browser of every tab that the window moved, so the hosted frames follow it.
+    /// </summary>
+    public void NotifyHostedFramesMoved()
+    {
+        foreach (var tab in Tabs)
+        {
+            (tab.Content as NativeTabContentBase)?.NotifyHostMoved();
+        }
+    }
 
     internal async Task CloseTabByIdAsync(TabId id)
     {

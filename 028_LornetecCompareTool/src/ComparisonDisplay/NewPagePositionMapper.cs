@@ -16,7 +16,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
         /// </summary>
         private static readonly Dictionary<NewPagePosition, string> s_newPagePosition = new()
         {
-            { NewPagePosition.None, "none" },
+            { NewPagePosition.Skipped, "none" },
             { NewPagePosition.Start, "start" },
             { NewPagePosition.End, "end" }
         };
@@ -41,7 +41,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
 
         /// <summary>
         /// Converts a string to a <seealso cref="NewPagePosition"/>.
-        /// Defaults to <seealso cref="NewPagePosition.None"/> if string is not recognised.
+        /// Defaults to <seealso cref="NewPagePosition.Skipped"/> if string is not recognised.
         /// </summary>
         /// <param name="position">The frontend string.</param>
         /// <returns>The <seealso cref="NewPagePosition"/>.</returns>

@@ -24,8 +24,8 @@ namespace Lornetec.CompareTool.ComparisonDisplay
             this.printService = printService;
             this.comparisonWindowContext = comparisonWindowContext;
 
-            this.printLeftCommand = new SafeCommand(this.PrintLeft);
-            this.printRightCommand = new SafeCommand(this.PrintRight);
+            this.printLeftCommand = new SafeCommand(_ => this.PrintLeft(), _ => true);
+            this.printRightCommand = new SafeCommand(_ => this.PrintRight(), _ => true);
         }
 
         /// <summary>

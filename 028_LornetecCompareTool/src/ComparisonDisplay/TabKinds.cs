@@ -8,8 +8,8 @@ namespace Lornetec.CompareTool.ComparisonDisplay
         {
             switch (output)
             {
-                case ComparisonOutput.SideBySide: return TabKind.SideBySide;
-                case ComparisonOutput.CombinedTable: return TabKind.CombinedTable;
+                case ComparisonOutput.Lornetec: return TabKind.SideBySide;
+                case ComparisonOutput.DeparturesTable: return TabKind.CombinedTable;
                 // Any output other than SideBySide or CombinedTable, including values added to the
                 // enum later, opens a Redline tab.
                 default: return TabKind.Redline;

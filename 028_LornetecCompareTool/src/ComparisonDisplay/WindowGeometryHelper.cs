@@ -315,4 +315,45 @@ public static class WindowGeometryHelper
                 v => FeatureConfigurationRegistry.CompareSelectorWindowState.Value = v,
                 v => ((IntegerSetting)FeatureConfigurationRegistry.CompareSelectorWindowWidth).Value = v,
                 v => ((IntegerSetting)FeatureConfigurationRegistry.CompareSelectorWindowHeight).Value = v);
+
+    public static bool HasSavedMainWindowGeometry() =>
+            HasSavedGeometry(
+                () => FeatureConfigurationRegistry.MainWindowState.Value,
+                () => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value,
+                () => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value);
+
+    public static void ApplyMainWindowGeometry(Window window) =>
+            ApplySavedGeometry(window,
+                () => FeatureConfigurationRegistry.MainWindowRememberMaximized.Value,
+                () => FeatureConfigurationRegistry.MainWindowState.Value,
+                () => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value,
+                () => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value);
+
+    public static void SaveMainWindowGeometry(Window window) =>
+            SaveGeometry(window,
+                v => FeatureConfigurationRegistry.MainWindowState.Value = v,
+                v => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value = v,
+                v => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value = v);
+
+    /// <summary>
+    /// The stored normal-state size of the main window in DIU; 0 when none is stored.
+    /// </summary>
+    public static (double width, double height) ReadSavedMainWindowSize() =>
+            (((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value,
+             ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value);
+
+    /// <summary>
+    /// Sizes and places the window as for restored geometry; a size of 0 takes the default size.
+    /// </summary>
+    public static void ApplyMainWindowSize(Window window, (double width, double height) size) =>
+            ApplyRestoredGeometry(window, size.width, size.height);
+
+    /// <summary>
+    /// The default size (70% of the work area) at the restored position, ignoring any saved size.
+    /// </summary>
+    public static void ApplyDefaultSize(Window window)
+    {
+        ApplyRestoredGeometry(window, 0, 0);
+        window.WindowStartupLocation = WindowStartupLocation.Manual;
+    }
 }

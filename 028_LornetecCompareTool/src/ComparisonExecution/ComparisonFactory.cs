@@ -74,7 +74,7 @@ namespace Lornetec.CompareTool.ComparisonExecution
             var isPowerPointComparison = context.Left.FilePath.IsPowerPointPresentation() && context.Right.FilePath.IsPowerPointPresentation();
             // Any follow-up action other than Unspecified sends the result down an export path
             // instead of plain redline display.
-            var isNextAction = context.Settings.NextActionId != NextActionId.Unspecified;
+            var isNextAction = context.Settings.NextActionId != Dms.ExporterId.None;
 
             Log.Info(
                 $"Building comparison for {context.Id} - IsBackgroundJob: {isBackgroundJob}, OutputType: {context.OutputType}, Descriptor: {context.Settings.Descriptor.ComparisonType}");
@@ -88,49 +88,49 @@ namespace Lornetec.CompareTool.ComparisonExecution
             {
                 // PDF output is always side by side, whatever the file types and the bulk or
                 // follow-up settings.
-                case ComparisonOutput.PDF:
+                case ComparisonOutput.Lornetec:
                     strategy = _sideBySidePdfComparisonFactory.Invoke;
                     break;
 
                 // Excel or PowerPoint with a follow-up action uses the same exporter that the
                 // explicit XLSX or PPTX outputs use.
-                case ComparisonOutput.DOCX when isExcelComparison && isNextAction:
+                case ComparisonOutput.Redline when isExcelComparison && isNextAction:
                     strategy = _xlsxRedlineExportComparisonFactory.Invoke;
                     break;
-                case ComparisonOutput.DOCX when isExcelComparison:
+                case ComparisonOutput.Redline when isExcelComparison:
                     strategy = _xlsxRedlineComparisonFactory.Invoke;
                     break;
-                case ComparisonOutput.DOCX when isPowerPointComparison && isNextAction:
+                case ComparisonOutput.Redline when isPowerPointComparison && isNextAction:
                     strategy = _pptxRedlineExportComparisonFactory.Invoke;
                     break;
-                case ComparisonOutput.DOCX when isPowerPointComparison:
+                case ComparisonOutput.Redline when isPowerPointComparison:
                     strategy = _pptxRedlineComparisonFactory.Invoke;
                     break;
                 // Only reached when neither side pair is spreadsheets or presentations, so bulk
                 // never overrides the Excel or PowerPoint strategies.
-                case ComparisonOutput.DOCX when isBulkCompare:
+                case ComparisonOutput.Redline when isBulkCompare:
                     strategy = _docxRedlineBulkComparisonFactory.Invoke;
                     break;
-                case ComparisonOutput.DOCX when isNextAction:
+                case ComparisonOutput.Redline when isNextAction:
                     strategy = _docxRedlinePdfExportComparisonFactory.Invoke;
                     break;
-                case ComparisonOutput.DOCX:
+                case ComparisonOutput.Redline:
                     strategy = _docxRedlineComparisonFactory.Invoke;
                     break;
 
-                case ComparisonOutput.DOCX_REDLINE:
+                case ComparisonOutput.RedlineDocx:
                     strategy = _docxRedlineExportComparisonFactory.Invoke;
                     break;
 
-                case ComparisonOutput.DOCX_REVISION:
+                case ComparisonOutput.TrackChangesWord:
                     strategy = _docxRevisionExportComparisonFactory.Invoke;
                     break;
 
-                case ComparisonOutput.XLSX:
+                case ComparisonOutput.RedlineExcel:
                     strategy = _xlsxRedlineExportComparisonFactory.Invoke;
                     break;
 
-                case ComparisonOutput.PPTX:
+                case ComparisonOutput.RedlinePowerpoint:
                     strategy = _pptxRedlineExportComparisonFactory.Invoke;
                     break;
 
@@ -140,18 +140,18 @@ namespace Lornetec.CompareTool.ComparisonExecution
 
                 // BikDL picks the same DOCX redline strategies as DOCX, but bulk is its only
                 // condition; file types and follow-up actions are not considered.
-                case ComparisonOutput.BikDL when isBulkCompare:
+                case ComparisonOutput.TextOnly when isBulkCompare:
                     strategy = _docxRedlineBulkComparisonFactory.Invoke;
                     break;
-                case ComparisonOutput.BikDL:
+                case ComparisonOutput.TextOnly:
                     strategy = _docxRedlineComparisonFactory.Invoke;
                     break;
                 
-                case ComparisonOutput.COMPARE_RESULTS:
+                case ComparisonOutput.DeparturesTable:
                     strategy = _docxDeparturesTableComparisonFactory.Invoke;
                     break;
                 
-                case ComparisonOutput.COMPARE_REPORT:
+                case ComparisonOutput.ChangedPages:
                     strategy = _docxRedlineChangedPagesComparisonFactory.Invoke;
                     break;
 

@@ -16,7 +16,7 @@ namespace Lornetec.CompareTool.ComparisonExecution
 			FileExtension right)
 		{
 			bool redlineFamily = outputType == ComparisonOutput.Redline ||
-				outputType == ComparisonOutput.RedlineJson;
+				outputType == ComparisonOutput.RedlineDocx;
 			if (!redlineFamily)
 				return false;
 

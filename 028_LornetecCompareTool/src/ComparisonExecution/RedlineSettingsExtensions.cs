@@ -15,7 +15,7 @@ internal static class RedlineSettingsExtensions
         {
             RevisedLine = redlineSettings.RevisedLine with
             {
-                Mark = WordMarkupRevisedLineMark.Off
+                Mark = WordMarkupRevisedLineMark.None
             }
         };
     }

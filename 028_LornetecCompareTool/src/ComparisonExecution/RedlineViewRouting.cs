@@ -11,7 +11,7 @@ internal static class RedlineViewRouting
 {
     /// <summary>
     /// Whether this comparison is compared for its side-by-side view: a foreground DOCX/RTF comparison to
-    /// <see cref="ComparisonOutput.OUTPUT_TYPE_REDLINE"/> with no next action, not part of a bulk compare,
+    /// <see cref="ComparisonOutput.Redline"/> with no next action, not part of a bulk compare,
     /// and neither the Modified nor the Benchmark compatibility mode.
     /// </summary>
     public static bool ComparesForView(
@@ -19,11 +19,11 @@ internal static class RedlineViewRouting
     {
         // Every condition must hold. For example, a DOCX left input against a PDF right input
         // gives false, and so does any background or bulk run.
-        return context.OutputType == ComparisonOutput.OUTPUT_TYPE_REDLINE
+        return context.OutputType == ComparisonOutput.Redline
                && context.Settings.NextActionId == ExporterId.None
                && ! context.Settings.BulkCompare
                && ! context.Settings.IsBackgroundJob
-               && config.DocxCompareCompatibilityMode is not (DocxCompareCompatibilityMode.Modified or DocxCompareCompatibilityMode.Benchmark)
+               && config.DocxCompareCompatibilityMode is not (DocxCompareCompatibilityMode.PreserveFormatting or DocxCompareCompatibilityMode.Legacy)
                && IsProcessedByDocxCompare(context.LeftInput.OriginalFileName.Extension)
                && IsProcessedByDocxCompare(context.RightInput.OriginalFileName.Extension);
     }

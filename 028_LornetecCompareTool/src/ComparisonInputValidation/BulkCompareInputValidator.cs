@@ -79,7 +79,7 @@ public static class BulkCompareInputValidator
             pair.Left,
             pair.Right,
             comparisonOutput,
-            requireBothToBeSelected: true);
+            bulkCompare: true);
 
         return (pair.Index, result);
     }

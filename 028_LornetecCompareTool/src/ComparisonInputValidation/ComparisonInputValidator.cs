@@ -68,17 +68,17 @@ public class ComparisonInputValidator
         // check. An enum value not listed here throws.
         return comparisonOutput switch
         {
-            ComparisonOutput.PDF => ValidateCanCompareInSxS(leftExtension, rightExtension),
+            ComparisonOutput.Lornetec => ValidateCanCompareInSxS(leftExtension, rightExtension),
             ComparisonOutput.Redline => ValidatePdfOutput(leftExtension, rightExtension),
-            ComparisonOutput.Native => ValidateNativeOutput(leftExtension, rightExtension),
-            ComparisonOutput.Docx => ValidateDocxOutput(leftExtension, rightExtension),
-            ComparisonOutput.Spreadsheet => ValidateExcelDiff(leftExtension, rightExtension),
-            ComparisonOutput.PowerPoint => ValidatePowerpointDiff(leftExtension, rightExtension),
-            ComparisonOutput.DocxOrPowerPoint => ValidateDocxOrPowerpointOutput(leftExtension, rightExtension),
-            ComparisonOutput.NativeAndRedline => (bulkCompare)
+            ComparisonOutput.TrackChangesWord => ValidateNativeOutput(leftExtension, rightExtension),
+            ComparisonOutput.RedlineDocx => ValidateDocxOutput(leftExtension, rightExtension),
+            ComparisonOutput.RedlineExcel => ValidateExcelDiff(leftExtension, rightExtension),
+            ComparisonOutput.RedlinePowerpoint => ValidatePowerpointDiff(leftExtension, rightExtension),
+            ComparisonOutput.TextOnly => ValidateDocxOrPowerpointOutput(leftExtension, rightExtension),
+            ComparisonOutput.NativeOffice => (bulkCompare)
                 ? new InputValidationFailure { Message = "Native Office Compare not supported in Bulk Compare." }
                 : ValidateCanCompareInNative(leftExtension, rightExtension),
-            ComparisonOutput.Departures => ValidateDepartures(leftExtension, rightExtension),
+            ComparisonOutput.DeparturesTable => ValidateDepartures(leftExtension, rightExtension),
             ComparisonOutput.ChangedPages => ValidateChangedPages(leftExtension, rightExtension),
             
             _ => throw new ArgumentOutOfRangeException(nameof(comparisonOutput))
@@ -94,7 +94,7 @@ public class ComparisonInputValidator
         // A single chosen side is validated on its own and yields a Partial success if it
         // converts.
         var extensions = new[] { leftExtension, rightExtension }.WhereHasValue().ToList();
-        var completeness = (extensions.Count == 2) ? ValidationCompleteness.Full : ValidationCompleteness.Partial;
+        var completeness = (extensions.Count == 2) ? ValidationCompleteness.Complete : ValidationCompleteness.Partial;
         // The set removes duplicates, so two identical bad extensions are named once in the
         // message.
         var badExtensionSet = extensions
@@ -186,7 +186,7 @@ public class ComparisonInputValidator
     private static InputValidationResult ValidateNativeDiff(FileExtension? leftExtension, FileExtension? rightExtension)
     {
         var extensions = new[] { leftExtension, rightExtension }.WhereHasValue().ToList();
-        var completeness = (extensions.Count == 2) ? ValidationCompleteness.Full : ValidationCompleteness.Partial;
+        var completeness = (extensions.Count == 2) ? ValidationCompleteness.Complete : ValidationCompleteness.Partial;
         var badExtensionSet = extensions
             .Where(ext => !ext.IsConvertibleToDocx())
             .ToHashSet();

@@ -7,5 +7,5 @@ public class InputValidationSuccess : InputValidationResult
     /// Partial means the chosen sides pass so far but a side is still unchosen. The default is
     /// Full.
     /// </summary>
-    public ValidationCompleteness Completeness { get; init; } = ValidationCompleteness.Full;
+    public ValidationCompleteness Completeness { get; init; } = ValidationCompleteness.Complete;
 }

@@ -7,6 +7,7 @@ using Lornetec.Utilities.NetStandard;
 using Lornetec.PDF.Compare.Changes;
 using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
+using Lornetec.Json;
 
 namespace Lornetec.CompareTool.ComparisonPostProcessors;
 
@@ -33,14 +34,14 @@ public class CompareWindowTempFilesSetBuilder
     // Serialising the scroll map must yield text; a null result fails the assertion before any
     // file is written.
     string serializedScrollMap =
-      response.ScrollMap.ToJson()
+      System.IO.File.ReadAllText((string)response.ScrollMapPath)
       .AssertNotNull();
 
     TempFile scrollmapTempFile = _tempFileFactory.FromFileName("scrollmap.json");
     IoTools.WriteAllText(scrollmapTempFile.FilePath, serializedScrollMap);
 
     // changelist
-    string changelistJson = context.Settings.HideChanges ? ChangeSet.Build().ToJsonWithDefaultDecimalPlacesLimit() : response.Changes.ToJsonWithDefaultDecimalPlacesLimit();
+    string changelistJson = context.Settings.HideChanges ? ChangeSet.Build(Array.Empty<Change>()).ToJsonWithDefaultDecimalPlacesLimit() : System.IO.File.ReadAllText((string)response.ChangesPath);
     TempFile changelistTempFile = _tempFileFactory.FromFileName("changes.json");
     IoTools.WriteAllText(changelistTempFile.FilePath, changelistJson);
 

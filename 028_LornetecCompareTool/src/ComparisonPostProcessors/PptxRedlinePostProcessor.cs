@@ -83,13 +83,13 @@ public sealed class PptxRedlinePostProcessor : IPostProcessor<PptxRedlineCompari
         var customStatusTags = CustomStatusTagsHelper.ParseJsonString(FrontendConfigurationRegistry.CustomStatusTags.Value);
 
         var config = new ComparisonViewerConfig(
-            ComparisonViewerConfigMode.ComparisonViewerConfigMode_CmpPPT,
+            ComparisonViewerConfigMode.Inline,
             m_licensedFeatures().AdvancedViewerFeaturesEnabled,
             SensitiveConfigurationRegistry.SendStatistics.Value,
             compareId,
             appSettings,
-            ERevisionLinePosition.ERevisionLinePosition_PDFAndRedline,
-            DocumentType.DocumentType_Pptx,
+            ERevisionLinePosition.Left,
+            DocumentType.Slides,
             false,
             false,
             customStatusTags
@@ -110,7 +110,7 @@ public sealed class PptxRedlinePostProcessor : IPostProcessor<PptxRedlineCompari
         config.DefaultSidePanelVisibility = changeListVisibility;
         config.DefaultOpenedSidePanel = sidePanelTab;
 
-        var theme = Settings.Theme.Value;
+        var theme = Configuration.Settings.Theme.Value;
         // Only the exact, case-sensitive value "Green" applies the override; any other theme,
         // empty or null, leaves the viewer defaults.
         if (!string.IsNullOrEmpty(theme) && theme == "Green")
@@ -127,10 +127,10 @@ public sealed class PptxRedlinePostProcessor : IPostProcessor<PptxRedlineCompari
         // is passed as null. The markup scheme is dereferenced without a check, so a profile with
         // no scheme throws here.
         config.MarkupSchemeInline = new InlineMarkupScheme(
-            markupScheme!.TextDeletion.ToViewerTextStyle(),
-            markupScheme.TextInsertion.ToViewerTextStyle(),
-            markupScheme.TextMoveFrom.ToViewerTextStyle(),
-            markupScheme.TextMoveTo.ToViewerTextStyle(),
+            DocxComparisonPostProcessorHelper.ToViewerTextStyle(markupScheme!.TextDeletion),
+            DocxComparisonPostProcessorHelper.ToViewerTextStyle(markupScheme.TextInsertion),
+            DocxComparisonPostProcessorHelper.ToViewerTextStyle(markupScheme.TextMoveFrom),
+            DocxComparisonPostProcessorHelper.ToViewerTextStyle(markupScheme.TextMoveTo),
             null,
             null,
             null,

@@ -54,7 +54,7 @@ public class RedlineSideBySideViewerFiles
     /// </summary>
     public string RegisterThreePaneDocument(DocxComparisonResultResourceType document, string comparisonId, FilePath path)
     {
-        var address = BundleResources.GetAddress(document.GetUrlToPath(comparisonId));
+        var address = BundleResources.GetAddress(DocxComparisonPostProcessorHelper.GetUrlToPath(document, comparisonId));
         m_webHost.RegisterUrl(address, path);
         return address;
     }

@@ -75,19 +75,19 @@ public class SideBySidePdfPostProcessor : IPostProcessor<SideBySidePdfComparison
         var customStatusTags = CustomStatusTagsHelper.ParseJsonString(FrontendConfigurationRegistry.CustomStatusTags.Value);
 
         var config = new ComparisonViewerConfig(
-            ComparisonViewerConfigMode.ComparisonViewerConfigMode_CmpPDF,
+            ComparisonViewerConfigMode.SideBySide,
             m_licensedFeatures().AdvancedViewerFeaturesEnabled,
             SensitiveConfigurationRegistry.SendStatistics.Value,
             ctx.Id,
             appSettings,
-            ERevisionLinePosition.ERevisionLinePosition_PDFAndRedline,
-            DocumentType.DocumentType_Pdf,
+            ERevisionLinePosition.Left,
+            DocumentType.Document,
             false,
             false,
             customStatusTags
         );
 
-        var theme = Settings.Theme.Value;
+        var theme = Configuration.Settings.Theme.Value;
         if (!string.IsNullOrEmpty(theme) && theme == "Green")
         {
             config.ThemeOverrides = GreenViewerThemeHelper.GetViewerThemeOverrides();
@@ -123,7 +123,7 @@ public class SideBySidePdfPostProcessor : IPostProcessor<SideBySidePdfComparison
 
         var viewMode = m_viewerDefaultStateProvider.GetDefaultViewMode();
         // Any default view other than redline, including unknown values, opens side by side.
-        config.DefaultView = viewMode == EViewType.EViewType_Redline ? EViewType.EViewType_Redline : EViewType.EViewType_SideBySide;
+        config.DefaultView = viewMode == EViewType.Inline ? EViewType.Inline : EViewType.SideBySide;
 
         config.KeyboardShortcuts = m_viewerDefaultStateProvider.GetDefaultKeyboardShortcuts();
         config.EnableLanguageSwitcher = FeatureConfigurationRegistry.EnableLanguageSelectorInViewer.Value;
@@ -145,7 +145,7 @@ public class SideBySidePdfPostProcessor : IPostProcessor<SideBySidePdfComparison
         ComparisonViewerConfig config,
         IViewerDefaultStateProvider viewerDefaultStateProvider)
     {
-        var theme = Settings.ChangesTheme.Value;
+        var theme = Configuration.Settings.ChangesTheme.Value;
         if (!string.IsNullOrEmpty(theme) && theme == "Green")
         {
             config.MarkupSchemeSideBySide = GreenViewerThemeHelper.GetSimpleColorCustomization();

@@ -99,18 +99,15 @@ public class XlsxRedlinePostProcessor : IPostProcessor<XlsxRedlineComparisonResu
             comparisonId.Value,
             changeList,
             inlineWorkbookFile,
-            correlationFile: null,
-            moveDataFile: null,
-            tableDataFile: null,
-            summary: summary,
-            summaryFile: summaryFile
+            summaryStats: summary,
+            viewerSummaryJson: summaryFile
         );
 
         var persistedValues = PersistedViewerValuesHelper.ParseJsonString(FrontendConfigurationRegistry.PersistedViewerValues.Value);
         var customStatusTags = CustomStatusTagsHelper.ParseJsonString(FrontendConfigurationRegistry.CustomStatusTags.Value);
         // The mode, revision line position and document type are fixed for workbooks. Signatures
         // and header/footer rendering are turned off because a redlined workbook has neither.
-        var viewerConfigMode = ComparisonViewerConfigMode.MoveRenderingAndRevisionLinesConfigured;
+        var viewerConfigMode = ComparisonViewerConfigMode.Inline;
         var enableAdvancedViewerFeatures = _licensedFeatures().AdvancedViewerFeaturesEnabled;
         var sendStatistics = SensitiveConfigurationRegistry.SendStatistics.Value;
 
@@ -120,10 +117,10 @@ public class XlsxRedlinePostProcessor : IPostProcessor<XlsxRedlineComparisonResu
             sendStatistics,
             comparisonId,
             persistedValues,
-            ERevisionLinePosition.Inline,
+            ERevisionLinePosition.None,
             DocumentType.Workbook,
-            renderSignatures: false,
-            enableHeaderFooter: false,
+            enableComparisonSummaryTopPanel: false,
+            defaultComparisonSummaryTopPanelExpanded: false,
             customStatusTags: customStatusTags);
 
         // The raw change-list path is handed over. The same config is passed in, so the service

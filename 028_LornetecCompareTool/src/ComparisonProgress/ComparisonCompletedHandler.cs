@@ -112,16 +112,16 @@ public class ComparisonCompletedHandler
 
         // File names are trimmed for the chosen exporter before export. The result is copied to an
         // array so the lazy sequence is evaluated only once.
-        var targetsWithTrimmedFileNames = exportTargets.TrimFileNamesForExporter(exporter).ToArray();
+        var targetsWithTrimmedFileNames = ExporterUtils.TrimFileNamesForExporter(exportTargets.ToArray(), exporter).ToArray();
 
         // The original left and right inputs go to the exporter alongside the prepared targets.
         var exporterOptions = new ExporterOptions(
             _desktopSettingsProvider.ExportInitialDirectoryPolicy,
-            OriginalInputFiles: (
+            InputFiles: (
                 individualComparisonProgressState.Ctx.LeftInput,
                 individualComparisonProgressState.Ctx.RightInput
             ),
-            QuickSaveOptions: TryGetQuickSaveSettings()
+            ExporterQuickSaveOptions: TryGetQuickSaveSettings()
         );
 
         exporter.Export(targetsWithTrimmedFileNames, exporterOptions);

@@ -61,7 +61,7 @@ public static class ComparisonContextExtensions
     /// Spreadsheet comparisons never produce PDF output, even when Pdf or All is requested.
     /// </summary>
     public static bool RequiresPdfOutput(this ComparisonContext context) =>
-        context.Settings.OutputType.IsAnyOf(ComparisonOutput.Pdf, ComparisonOutput.All) &&
+        context.Settings.OutputType.IsAnyOf(ComparisonOutput.Redline, ComparisonOutput.ChangedPages) &&
         !context.IsExcelComparison();
 
     /// <summary>

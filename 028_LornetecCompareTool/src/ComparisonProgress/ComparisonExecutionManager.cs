@@ -183,7 +183,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
             {
                 Comparison = comparisonContext.Settings.Id,
                 Name = Culture.ComparisonProgress.Step_BuildingDeparturesTable,
-                State = comparisonContext.Settings.OutputType == ComparisonOutput.ChangeList
+                State = comparisonContext.Settings.OutputType == ComparisonOutput.DeparturesTable
                     ? DisplayStepState.Queued
                     : DisplayStepState.Skipped,
                 TimeEstimate = TimeSpan.FromSeconds(4)
@@ -193,7 +193,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
             {
                 Comparison = comparisonContext.Settings.Id,
                 Name = Culture.ComparisonProgress.Step_DeterminingChangedPages,
-                State = comparisonContext.Settings.OutputType == ComparisonOutput.TouchedPageNumbers
+                State = comparisonContext.Settings.OutputType == ComparisonOutput.ChangedPages
                     ? DisplayStepState.Queued
                     : DisplayStepState.Skipped,
                 TimeEstimate = TimeSpan.FromSeconds(4)
@@ -571,11 +571,11 @@ namespace Lornetec.CompareTool.ComparisonProgress
             ICompareFile rightFile)
         {
             return new PreprocessedComparisonContext(
-                validatedLeftInput: leftFile,
-                originalLeftInput: ComparisonContext.LeftInput,
-                validatedRightInput: rightFile,
-                originalRightInput: ComparisonContext.RightInput,
-                comparisonLaunchSettings: ComparisonContext.Settings);
+                left: leftFile,
+                leftInput: ComparisonContext.LeftInput,
+                right: rightFile,
+                rightInput: ComparisonContext.RightInput,
+                settings: ComparisonContext.Settings);
         }
 
         private async Task<IComparisonResult> RunComparison(
@@ -656,7 +656,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
 
             // For viewer output only the viewer PDF is deferred; every other output type defers
             // nothing.
-            if (comparisonContext.Settings.OutputType == ComparisonOutput.Viewer)
+            if (comparisonContext.Settings.OutputType == ComparisonOutput.Lornetec)
             {
                 return step == ComparisonStep.ViewerPdfGeneration;
             }

@@ -56,7 +56,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
                 var comparisonProgressWindow = new SingleComparisonProgressWindow(viewModel);
                 _comparisonPerWindow[viewModel.LauncherSettings.Id] = comparisonProgressWindow;
 
-                WindowDialogHelper.SetWindowStartupLocation(typeof(CompareSelectorViewModel), comparisonProgressWindow);
+                WindowDialogHelper.SetWindowStartupLocation(comparisonProgressWindow, typeof(CompareSelectorViewModel));
 
                 // Disabling the owner gives modal-like behaviour while the window stays modeless.
                 // The owner is re-enabled in Closed.
@@ -108,7 +108,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
                 var comparisonProgressWindow = new MultipleComparisonProgress.MultipleComparisonProgressWindow(viewModel);
                 _comparisonPerWindow[viewModel.LauncherSettings.Id] = comparisonProgressWindow;
 
-                WindowDialogHelper.SetWindowStartupLocation(typeof(CompareSelectorViewModel), comparisonProgressWindow);
+                WindowDialogHelper.SetWindowStartupLocation(comparisonProgressWindow, typeof(CompareSelectorViewModel));
 
                 comparisonProgressWindow
                     .ShowDialog();

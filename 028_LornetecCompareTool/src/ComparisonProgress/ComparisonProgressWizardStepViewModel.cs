@@ -260,7 +260,7 @@ public sealed class ComparisonProgressWizardStepViewModel : StepViewModelBase, I
                 {
                     // A null handler result is reported as a generic error and the tab is closed.
                     case null:
-                        _dialogService.Error(Messages.Error_Generic_SomethingWentWrong, null);
+                        _dialogService.Error(Messages.Error_Generic_SomethingWentWrong);
                         CloseTab();
                         return;
                     case ViewerPostProcessorResult viewerPostProcessorResult:
@@ -284,7 +284,7 @@ public sealed class ComparisonProgressWizardStepViewModel : StepViewModelBase, I
                         _preprocessedComparisonContext = result.Ctx;
                         // A remembered export choice completes the export without showing the
                         // export tab, so only the comparison tab needs closing.
-                        if (_dispatcherWrapper.Run(() => _directExportQuickAction.TryPerformRememberedChoice(directExportProcessorResult, result.Ctx, source: "wizard")))
+                        if (_dispatcherWrapper.Run(() => _directExportQuickAction.TryPerformRememberedChoice(directExportProcessorResult, result.Ctx, entryPath: "wizard")))
                         {
                             _ = _dispatcherWrapper.Run(() => WeakReferenceMessenger.Default.Send(new CloseTabMessage(_tabId)));
                             return;
@@ -310,7 +310,7 @@ public sealed class ComparisonProgressWizardStepViewModel : StepViewModelBase, I
             Log.Error("Failed to handle comparison completion next action", ex);
             _dispatcherWrapper.Run(() =>
             {
-                _dialogService.Error(Messages.Error_Generic_SomethingWentWrong, null);
+                _dialogService.Error(Messages.Error_Generic_SomethingWentWrong);
 
                 WeakReferenceMessenger.Default.Send(new CloseTabMessage(_tabId));
             });

@@ -36,7 +36,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
         private IocContainer StartComparisonScope(SideBySidePdfComparisonResult comparisonResult)
         {
             var tempFilesSet = compareWindowTempFilesSetBuilder.Build(comparisonResult.Ctx, comparisonResult.Response);
-            var windowContext = new ComparisonWindowContext(comparisonResult.Ctx, tempFilesSet, null);
+            var windowContext = new ComparisonWindowContext(comparisonResult.Ctx, tempFilesSet, null, (IComparisonResult)comparisonResult);
             return container.StartChildScope(new BaseIocModule[] { new ComparisonWindowModule(windowContext, (IComparisonResult)comparisonResult) });
         }
     }

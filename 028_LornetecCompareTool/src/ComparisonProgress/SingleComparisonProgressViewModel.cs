@@ -95,6 +95,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
     public bool Success => success && !cancelRequested;
 
     public DisplayStepListViewModel DisplayStepListViewModel { get; }
+    public readonly ComparisonLaunchSettings LauncherSettings;
     public TaskProgressService ProgressSource { get; }
 
     public SingleComparisonProgressViewModel(
@@ -109,14 +110,15 @@ namespace Lornetec.CompareTool.ComparisonProgress
       this.dialogService = dialogService;
       this.comparisonErrorDialog = comparisonErrorDialog;
       desktopSettings = desktopSettingsProvider;
+      LauncherSettings = launcherSettings;
 
       // Only the first file pair is used, so Files must hold at least one entry.
       var files = comparisonInputFileContext.Files[0];
-      LeftFileDisplayName = files.Left.DisplayFileName;
-      RightFileDisplayName = files.Right.DisplayFileName;
+      LeftFileDisplayName = files.Original.DisplayFileName;
+      RightFileDisplayName = files.Modified.DisplayFileName;
 
       var comparisonExecutionContextModule = new ComparisonExecutionContextModule(
-        new ComparisonContext(files.Left, files.Right, launcherSettings, null, null),
+        new ComparisonContext(files.Original, files.Modified, launcherSettings, null, null),
         launcherSettings.Descriptor);
       // The execution manager is resolved from this child scope, so it lives exactly as long as
       // runScope.

@@ -38,14 +38,14 @@ public class TaskEstimationService {
     public TimeSpan EstimateLoadTime(IInputFile inputFile) =>
         inputFile.Source switch {
             FileSource.Local => TimeSpan.Zero,
-            FileSource.Undefined => TimeSpan.Zero,
-            FileSource.Dms => LoadFromDms,
-            FileSource.DmsImanage => LoadFromDms,
-            FileSource.Dms_XmlRpc => LoadFromDms,
-            FileSource.HttpListener => LoadFromDms,
-            FileSource.NetDocumentsImanage => LoadFromDms,
+            FileSource.Text => TimeSpan.Zero,
+            FileSource.SharePoint => LoadFromDms,
+            FileSource.NetDocuments => LoadFromDms,
+            FileSource.Renvobex => LoadFromDms,
+            FileSource.Quaritra => LoadFromDms,
+            FileSource.Worldox => LoadFromDms,
             FileSource.Imanage => LoadFromDms,
-            FileSource.CompositeDocuments_Imanage => LoadFromDms,
+            FileSource.OneDrive => LoadFromDms,
             _ => throw new ArgumentOutOfRangeException(nameof(inputFile), inputFile.Source, null),
         };
 
@@ -62,7 +62,7 @@ public class TaskEstimationService {
             // The Word rate applies only to a non-PDF file when the output is compact formatted
             // text; every other case uses the cheaper Excel rate.
             var multiplier = (inputFile.OriginalFileName.Extension.IsPdf() ||
-                    _launcherSettings.OutputType != ComparisonOutput.XmlCompactFormattedText)
+                    _launcherSettings.OutputType != ComparisonOutput.TextOnly)
                 ? PdfConvertExcel
                 : PdfConvertWord;
 
@@ -79,7 +79,7 @@ public class TaskEstimationService {
     public TimeSpan EstimateConvertTime(LocalFile left, LocalFile right) {
         var estimate = TimeSpan.FromMilliseconds(500);
         foreach (var file in new[] { left, right }) {
-            var multiplier = !file.FileName.Extension.IsPdf() && _launcherSettings.OutputType == ComparisonOutput.XmlCompactFormattedText
+            var multiplier = !file.FileName.Extension.IsPdf() && _launcherSettings.OutputType == ComparisonOutput.TextOnly
                 ? PdfConvertWord
                 : PdfConvertExcel;
 
@@ -116,7 +116,7 @@ public class TaskEstimationService {
 
         // Rendering is counted only for non-Office files when the output is not compact formatted
         // text.
-        var needsRender = !file.FilePath.IsOfficeFile() && _launcherSettings.OutputType != ComparisonOutput.XmlCompactFormattedText;
+        var needsRender = !file.FilePath.IsOfficeFile() && _launcherSettings.OutputType != ComparisonOutput.TextOnly;
         if (needsRender) {
             estimate += GetRenderTimeRevisionLine(file);
         }
@@ -127,7 +127,7 @@ public class TaskEstimationService {
     private TimeSpan GetOutputGenerationTime(ICompareFile file) {
         var pages = GetPageCount(file);
 
-        var converter = _launcherSettings.OutputType != ComparisonOutput.XmlCompactFormattedText
+        var converter = _launcherSettings.OutputType != ComparisonOutput.TextOnly
             ? GenerateRevisionLineWord
             : GenerateRevisionLineExcel;
 
@@ -148,7 +148,7 @@ public class TaskEstimationService {
     /// </summary>
     private static double GetPageCount(ICompareFile file) {
         return file.Metadata.ValueOrDefault(MetadataKey.OriginalDocumentPageCount)?.ToDouble(0) / 300
-            ?? file.Metadata.ValueOrDefault(MetadataKey.DocumentPageCount).ToDouble(50);
+            ?? file.Metadata.ValueOrDefault(MetadataKey.PageCount).ToDouble(50);
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ namespace Lornetec.CompareTool.Configuration
         {
             return new RunnerConfig(
                 settingsProvider.WordInteropInstancePolicy,
-                settingsProvider.DocxToPdfConversionEngineDto.ToDocxToPdfConversionEngine());
+                settingsProvider.DocxToPdfConversionEngineDto.ToDocxToPdfConversionEngine() ?? DocxToPdfConversionEngine.Office);
         }
     }
 }

@@ -296,7 +296,7 @@ internal class FeatureConfigurationRegistry
         Ns.Bool("OcrSelectorOptionsVisible", false);
 
     public static readonly EnumSetting<OcrUiOption> DefaultOcrOption =
-        Ns.Enum<OcrUiOption>("DefaultOcrOption", OcrUiOption.Off);
+        Ns.Enum<OcrUiOption>("DefaultOcrOption", OcrUiOption.No);
 
     /// <summary>
     /// Four EnumItemKeys: skipped, start, end and both. The code default is Start.

@@ -95,7 +95,7 @@ namespace Lornetec.CompareTool.Configuration
                 // extension use the general Redline flag.
                 case ExportType.Redline:
                     {
-                        if (fileExtension == ENextStepOutputExtension.DOCX)
+                        if (fileExtension == ENextStepOutputExtension.Docx)
                         {
                             return OutputAccessibilityMap[ComparisonOutputDto.RedlineDocx];
                         }

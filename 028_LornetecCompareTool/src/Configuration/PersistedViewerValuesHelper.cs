@@ -182,9 +182,9 @@ public class PersistedViewerValuesHelper
         // values, ignores it.
         var initialPanel = defaultVisibility switch
         {
-            EChangeListVisibility.NoList => ESidePanel.None,
-            EChangeListVisibility.InitiallyShown => ESidePanel.Changes,
-            EChangeListVisibility.ShowLastBrowsed => persistedValues?.OpenedSidePanel ?? ESidePanel.None,
+            EChangeListVisibility.Hidden => ESidePanel.None,
+            EChangeListVisibility.Visible => ESidePanel.OperationList,
+            EChangeListVisibility.Remembered => persistedValues?.OpenedSidePanel ?? ESidePanel.None,
             _ => ESidePanel.None,
         };
 

@@ -62,7 +62,7 @@ internal static class Settings
         SettingsNamespace.LoadString("LornetecFirstLaunchDate", "", TierScope.UserOnly);
 
     /// <summary>Ui Language setting.</summary>
-    public static readonly EnumSetting<SupportedCulture> Culture = SettingsNamespace.Enum("Culture", defaultValue: SupportedCulture.Default);
+    public static readonly EnumSetting<SupportedCulture> Culture = SettingsNamespace.Enum("Culture", defaultValue: SupportedCulture.EnUS);
 
     /// <summary>The application level telemetry acknowledge setting</summary>
     public static readonly BooleanSetting TelemetryAcknowledge =
@@ -80,7 +80,7 @@ internal static class Settings
 
     /// <summary>Describes the default viewer behaviour for document changes</summary>
     public static readonly EnumSetting<ViewerViewMode> DefaultViewerViewMode =
-        SettingsNamespace.Enum("DefaultViewerViewMode", ViewerViewMode.SideBySideView, TierScope.UserOnly);
+        SettingsNamespace.Enum("DefaultViewerViewMode", ViewerViewMode.SideBySide, TierScope.UserOnly);
 
     /// <summary>Describes the default document changes type the comparevisualizer opens with.</summary>
     public static readonly EnumSetting<ViewerChangesType> DefaultViewerChangesType =
@@ -100,7 +100,7 @@ internal static class Settings
 
     /// <summary>The type of license check used</summary>
     public static readonly EnumSetting<ProductKeyOrigin> ActivationPolicyUsed =
-        SettingsNamespace.Enum("ActivationPolicyUsed", ProductKeyOrigin.Unknown, TierScope.UserOnly);
+        SettingsNamespace.Enum("ActivationPolicyUsed", ProductKeyOrigin.None, TierScope.UserOnly);
 
     /// <summary>Controls whether the app will automatically fetch and apply updates</summary>
     [ManagedPolicy(
@@ -154,11 +154,11 @@ internal static class Settings
         },
         SupportedOn = "SupportedOn_Desktop_2_10")]
     public static readonly EnumSetting<WordInteropInstancePolicy> WordApplicationInstancePolicy =
-        SettingsNamespace.Enum("WordApplicationInstancePolicy", WordInteropInstancePolicy.MultipleInstanceCompare);
+        SettingsNamespace.Enum("WordApplicationInstancePolicy", WordInteropInstancePolicy.MultipleInstance);
 
     /// <summary>Conversion Engine to use when converting Docx to Pdf</summary>
     public static readonly EnumSetting<DocxToPdfConversionEngineDto> DocxToPdfConversionEngine =
-        SettingsNamespace.Enum("DocxConversionEngine", DocxToPdfConversionEngineDto.PreferWord);
+        SettingsNamespace.Enum("DocxConversionEngine", DocxToPdfConversionEngineDto.Office);
 
     /// <summary>Conversion Engine to be used when converting Pdf to Docx</summary>
     public static readonly EnumSetting<PdfToDocxConversionEngineDto> PdfToDocxConversionEngine =

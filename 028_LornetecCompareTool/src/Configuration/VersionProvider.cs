@@ -125,7 +125,7 @@ namespace Lornetec.CompareTool.Configuration
         string version = "v" + ChannelHelper.FormatVersion(CurrentVersion, channel);
 
         // Stable builds, and channels without a friendly name, show only the version number.
-        return channel == ReleaseChannel.STABLE || !ChannelHelper.FriendlyNames.TryGetValue(channel, out string friendlyName)
+        return channel == ReleaseChannel.Win || !ChannelHelper.FriendlyNames.TryGetValue(channel, out string friendlyName)
           ? version
           : version + " " + friendlyName;
       }
@@ -135,7 +135,7 @@ namespace Lornetec.CompareTool.Configuration
     private static readonly Func<ReleaseChannel> DefaultChannel = () =>
     {
       // A missing or unparseable "ReleaseChannel" app setting falls back to STABLE.
-      var channel = ChannelHelper.ParseChannelOrDefault(ConfigurationManager.AppSettings["ReleaseChannel"], ReleaseChannel.STABLE);
+      var channel = ChannelHelper.ParseChannelOrDefault(ConfigurationManager.AppSettings["ReleaseChannel"], ReleaseChannel.Win);
       Logger.Info($"Channel reverted to {channel}");
 
       return channel;

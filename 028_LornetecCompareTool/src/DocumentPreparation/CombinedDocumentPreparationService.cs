@@ -115,7 +115,7 @@ public sealed class CombinedDocumentPreparationService(
                     var isLeft = ReferenceEquals(ex.InputFile, comparisonContext.LeftInput);
                     var name = ex.InputFile.OriginalFileName.ToString();
                     var hasPassword = inputPasswordProvider.Get(ex.InputFile) != null;
-                    throw new PreparationPasswordRequiredException(ex.InputFile, isLeft, name, hasPassword);
+                    throw new PreparationPasswordRequiredException(new[] { new PasswordRequirement(ex.InputFile, isLeft, name, hasPassword) });
                 }
 
                 if (!PromptForPassword(ex.InputFile))
@@ -249,7 +249,7 @@ public sealed class CombinedDocumentPreparationService(
 
         // A finished or failed lagging step is not re-emitted; only steps in progress are
         // reported.
-        if (min.StepStatus == PreparationStepStatus.InProgress)
+        if (min.StepStatus == PreparationStepStatus.Started)
         {
             _resultSubject.OnNext(min.PreparationStep!.Step);
         }
@@ -308,19 +308,19 @@ public sealed class CombinedDocumentPreparationService(
 
         return new DocumentPreparationArgs(
             InputFile: file,
-            OutputType: context.Settings.OutputType,
-            Id: context.Settings.Id,
-            SelectorSessionId: context.Settings.CompareSelectorSessionId,
+            ComparisonOutput: context.Settings.OutputType,
+            ComparisonId: context.Settings.Id,
+            CompareSelectorSessionId: context.Settings.CompareSelectorSessionId,
             Password: inputPasswordProvider.Get(file),
-            OcrOption: context.Settings.OcrOption,
-            PartnerDocumentFileExtension: pairedFile.OriginalFileName.Extension,
-            Selection: selection,
+            OcrUiOption: context.Settings.OcrOption,
+            OtherFileExtension: pairedFile.OriginalFileName.Extension,
+            SelectionMetadata: selection,
             CancellationToken: cancellationToken,
-            StripWordCommentsInPdfConversion: context.Settings.PreserveWordCommentsInPdfConversion,
+            PreserveWordCommentsInPdfConversion: context.Settings.PreserveWordCommentsInPdfConversion,
             StripPdfLineNumbers: context.Settings.StripPdfLineNumbers,
-            StripPdfLineNumbersRequestedByCompatibilityCheck: shouldStripPdfLineNumbers,
+            StripPdfStructureTags: shouldStripPdfLineNumbers,
             IsBackgroundJob: context.Settings.IsBackgroundJob,
-            UseLayoutAgnosticRedlineInDocumentPreparation: ShouldUseLayoutAgnosticRedline(file, pairedFile, context));
+            SkipDocxPdfRoundtrip: ShouldUseLayoutAgnosticRedline(file, pairedFile, context));
     }
 
     /// <summary>

@@ -77,15 +77,15 @@ public class DocumentPreparationPipelineBuilder
             yield return PreparationStep.DefaultMetadataExtraction;
         }
 
-        if (inputFormat == FileExtension.Pdf && args.OcrUiOption != OcrUiOption.Disabled)
+        if (inputFormat == FileExtension.Pdf && args.OcrUiOption != OcrUiOption.No)
         {
             yield return PreparationStep.OcrIfNeeded;
         }
 
         var comparisonOutput = args.ComparisonOutput;
         // Despite the name, this only checks the chosen output; GetFileType maps
-        // ComparisonOutput.Pdf to Docx, so a Docx input reaches the roundtrip check below.
-        var isPdfInAndOut = comparisonOutput == ComparisonOutput.Pdf;
+        // ComparisonOutput.ChangedPages to Docx, so a Docx input reaches the roundtrip check below.
+        var isPdfInAndOut = comparisonOutput == ComparisonOutput.ChangedPages;
         var outputFormat = GetFileType(comparisonOutput, inputFormat);
 
         switch (inputFormat)
@@ -146,20 +146,20 @@ public class DocumentPreparationPipelineBuilder
 
         return outputType switch
         {
-            ComparisonOutput.UsualWorkflow => FileExtension.Pdf,
-            ComparisonOutput.Docx when isExcel => FileExtension.Xlsx,
-            ComparisonOutput.Docx when isPowerPoint => FileExtension.Pptx,
-            ComparisonOutput.Docx => FileExtension.Docx,
+            ComparisonOutput.Lornetec => FileExtension.Pdf,
+            ComparisonOutput.Redline when isExcel => FileExtension.Xlsx,
+            ComparisonOutput.Redline when isPowerPoint => FileExtension.Pptx,
+            ComparisonOutput.Redline => FileExtension.Docx,
 
-            ComparisonOutput.Pdf => FileExtension.Docx,
+            ComparisonOutput.ChangedPages => FileExtension.Docx,
 
-            ComparisonOutput.DocxPdfDocx => FileExtension.Docx,
-            ComparisonOutput.PdfPdfPdf => FileExtension.Docx,
-            ComparisonOutput.PdfPdfDocx => FileExtension.Docx,
-            ComparisonOutput.ArchiveComparison => FileExtension.Docx,
-            ComparisonOutput.Xlsx => FileExtension.Xlsx,
-            ComparisonOutput.Pptx => FileExtension.Pptx,
-            ComparisonOutput.Image => FileExtension.None,
+            ComparisonOutput.RedlineDocx => FileExtension.Docx,
+            ComparisonOutput.TrackChangesWord => FileExtension.Docx,
+            ComparisonOutput.DeparturesTable => FileExtension.Docx,
+            ComparisonOutput.TextOnly => FileExtension.Docx,
+            ComparisonOutput.RedlineExcel => FileExtension.Xlsx,
+            ComparisonOutput.RedlinePowerpoint => FileExtension.Pptx,
+            ComparisonOutput.NativeOffice => FileExtension.None,
 
             _ => throw new ArgumentOutOfRangeException(nameof(outputType), outputType, null)
         };

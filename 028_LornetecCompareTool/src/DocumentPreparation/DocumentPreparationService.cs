@@ -40,8 +40,8 @@ public class DocumentPreparationService(
         {
             subject.OnNext(new PreparationProgressUpdate(
                 PreparationStepStatus.Started,
-                step: null,
-                result: null,
+                PreparationStep: null,
+                PreparationResult: null,
                 notice));
         }
 
@@ -130,7 +130,7 @@ public class DocumentPreparationService(
         // ComparisonWithAnnotations; all five conditions must hold.
         return args.InputFile.OriginalFileName.Extension == FileExtension.Doc
                && args.OtherFileExtension == FileExtension.Docx
-               && args.ComparisonOutput != ComparisonOutput.ComparisonWithAnnotations
+               && args.ComparisonOutput != ComparisonOutput.NativeOffice
                && args.ComparisonOutput != default
                && args.SkipDocxPdfRoundtrip == false;
     }

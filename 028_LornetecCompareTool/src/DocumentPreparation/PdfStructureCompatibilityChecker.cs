@@ -107,9 +107,7 @@ public class PdfStructureCompatibilityChecker
         // the loader service to get a local path.
         switch (inputFile.Source)
         {
-            case FileSource.WinLocal:
-            case FileSource.SharedFolder:
-            case FileSource.SyncedFolder:
+            case FileSource.Local:
                 return (FilePath) inputFile.ResourcePath;
 
             default:
@@ -124,11 +122,11 @@ public class PdfStructureCompatibilityChecker
     private static bool IsPdfStructureCheckApplicable(ComparisonOutput outputType)
     {
         return
-            outputType == ComparisonOutput.PDF ||
-            outputType == ComparisonOutput.Html ||
+            outputType == ComparisonOutput.Lornetec ||
+            outputType == ComparisonOutput.Lornetec ||
             outputType == ComparisonOutput.Redline ||
-            outputType == ComparisonOutput.Markup ||
-            outputType == ComparisonOutput.AllButRedlineOnly ||
-            outputType == ComparisonOutput.AllButRedline;
+            outputType == ComparisonOutput.ChangedPages ||
+            outputType == ComparisonOutput.ChangedPages ||
+            outputType == ComparisonOutput.ChangedPages;
     }
 }

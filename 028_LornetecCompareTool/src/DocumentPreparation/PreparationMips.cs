@@ -11,6 +11,13 @@ public class PreparationMipException : PreparationException
     private readonly IInputFile _inputFile;
     private readonly MipPreparationError _mipError;
 
+    public PreparationMipException(IInputFile inputFile, MipPreparationError mipError)
+        : base(mipError.Message, mipError.Cause)
+    {
+        _inputFile = inputFile;
+        _mipError = mipError;
+    }
+
     public IInputFile InputFile => _inputFile;
 
     public MipPreparationError MipError => _mipError;

@@ -80,7 +80,7 @@ namespace Lornetec.CompareTool.DotLornetec
                 var outputType = index.OutputType.ToComparisonOutput();
                 switch (outputType)
                 {
-                    case ComparisonOutput.SideBySidePdf:
+                    case ComparisonOutput.Lornetec:
                         var sbsProject = HandleSbsProject(workingDir, index);
                         var sbsResult = new SideBySidePdfComparisonResult(sbsProject.Context, sbsProject.Response);
                         _postProcessor.Run(sbsResult);
@@ -131,7 +131,7 @@ namespace Lornetec.CompareTool.DotLornetec
                 new ComparisonLaunchSettings(new CompareSelectorSessionId("open-" + GuidExtensions.Identifier(4)),
                     _redlineProfilesService.GetDefaultProfile().ToRedlineProfile(),
                     new CompareDescriptor(ComparisonOutput.Redline, ExporterId.None), false,
-                    OcrUiOption.OcrDisabled, null, false, false,
+                    OcrUiOption.No, null, false, false,
                     false, true, true, WordOpenMode.Reviewing));
 
             // The error text is the literal string "null", not a null reference.
@@ -169,8 +169,8 @@ namespace Lornetec.CompareTool.DotLornetec
 
             var context = new PreprocessedComparisonContext(null, leftInput, passwordFile, rightInput,
                 new ComparisonLaunchSettings(new CompareSelectorSessionId("open-" + GuidExtensions.Identifier(4)), new RedlineProfile(),
-                    new CompareDescriptor(ComparisonOutput.SideBySidePdf, ExporterId.None), false,
-                    OcrUiOption.OcrDisabled, null, false, false,
+                    new CompareDescriptor(ComparisonOutput.Lornetec, ExporterId.None), false,
+                    OcrUiOption.No, null, false, false,
                     false, true, true, WordOpenMode.Reviewing));
 
             var resp = new PdfCompareResponse(error: "null", ComparisonId.Null)

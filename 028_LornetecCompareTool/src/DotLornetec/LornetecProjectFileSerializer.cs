@@ -87,14 +87,14 @@ namespace Lornetec.CompareTool.DotLornetec
         /// <summary>
         /// Output types other than redline and side-by-side write nothing.
         /// </summary>
-        public void SaveAs(string savePath, ComparisonOutput outputType = ComparisonOutput.SideBySidePdf)
+        public void SaveAs(string savePath, ComparisonOutput outputType = ComparisonOutput.Lornetec)
         {
             switch (outputType)
             {
                 case ComparisonOutput.Redline:
                     SaveRedlineProject(savePath);
                     break;
-                case ComparisonOutput.SideBySidePdf:
+                case ComparisonOutput.Lornetec:
                     SaveLornetecSbsProject(savePath);
                     break;
             }
@@ -176,7 +176,7 @@ namespace Lornetec.CompareTool.DotLornetec
             // finds files only through the index.
             var index = new ProjectIndex
             {
-                OutputType = ComparisonOutput.SideBySidePdf.ToDto(),
+                OutputType = ComparisonOutput.Lornetec.ToDto(),
                 Version = VersionProvider.CurrentVersion.ToNormalizedString(),
                 Changes = "changes.json",
                 Scrollmap = "scrollmap.json",

@@ -38,8 +38,8 @@ namespace Lornetec.CompareTool.Exporters
             ComparisonMetadata comparisonMetadata,
             ExportExecutionContext executionContext = ExportExecutionContext.Direct,
             IViewerRequestClient viewerRequestClient = null,
-            NewPagePosition summaryPagePosition = NewPagePosition.First,
-            NewPagePosition changesReportPosition = NewPagePosition.First,
+            NewPagePosition summaryPagePosition = NewPagePosition.Start,
+            NewPagePosition changesReportPosition = NewPagePosition.Start,
             string changesReportContents = "filtered",
             Action<string, FilePath, FilePath> onFileConverted = null,
             bool includeChangedPagesFirstPage = false)
@@ -62,8 +62,8 @@ namespace Lornetec.CompareTool.Exporters
             ComparisonMetadata comparisonMetadata,
             ExportExecutionContext executionContext = ExportExecutionContext.Direct,
             IViewerRequestClient viewerRequestClient = null,
-            NewPagePosition summaryPagePosition = NewPagePosition.First,
-            NewPagePosition changesReportPosition = NewPagePosition.First,
+            NewPagePosition summaryPagePosition = NewPagePosition.Start,
+            NewPagePosition changesReportPosition = NewPagePosition.Start,
             string changesReportContents = "filtered",
             Action<string, FilePath, FilePath> onFileConverted = null,
             bool includeChangedPagesFirstPage = false)
@@ -133,7 +133,8 @@ namespace Lornetec.CompareTool.Exporters
                         comparisonMetadata,
                         summaryPagePosition,
                         changesReportPosition,
-                        changesReportContents);
+                        changesReportContents,
+                        CancellationToken.None);
                     Log.Debug((object)$"Composition completed, result: {result}");
                 }
 
@@ -172,8 +173,8 @@ namespace Lornetec.CompareTool.Exporters
             Dictionary<string, NewPagePosition> summaryOverrides,
             Dictionary<string, NewPagePosition> changesReportOverrides,
             Dictionary<string, string> contentsOverrides,
-            NewPagePosition defaultSummaryPosition = NewPagePosition.First,
-            NewPagePosition defaultChangesReportPosition = NewPagePosition.First,
+            NewPagePosition defaultSummaryPosition = NewPagePosition.Start,
+            NewPagePosition defaultChangesReportPosition = NewPagePosition.Start,
             string defaultChangesReportContents = "filtered",
             Dictionary<string, string> firstPageOverrides = null,
             bool defaultIncludeChangedPagesFirstPage = false)

@@ -15,8 +15,7 @@ namespace Lornetec.CompareTool.Exporters
         public static IEnumerable<ExportTarget> EnsureFileNames(
             this IEnumerable<ExportTarget> files,
             int maxCharLimit)
-            => files.ToArray()
-                .EnsureFileNames(maxCharLimit);
+            => EnsureFileNames(files.ToArray(), maxCharLimit);
         
         public static IEnumerable<ExportTarget> EnsureFileNames(
             this ExportTarget[] files,

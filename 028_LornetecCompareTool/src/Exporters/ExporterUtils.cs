@@ -173,14 +173,14 @@ public static class ExporterUtils
 		// "html", so the two cannot be told apart by extension afterwards.
 		return exportFormat switch
 		{
-			"pdf" => FileExtensions.Pdf,
-			"docx" => FileExtensions.Docx,
-			"csv" => FileExtensions.Csv,
-			"html" => FileExtensions.Html,
-			"email-body" => FileExtensions.Html,
-			"json" => FileExtensions.Json,
-			"xlsx" => FileExtensions.Xlsx,
-			"pptx" => FileExtensions.Pptx,
+			"pdf" => FileExtension.Pdf,
+			"docx" => FileExtension.Docx,
+			"csv" => FileExtension.Csv,
+			"html" => FileExtension.Html,
+			"email-body" => FileExtension.Html,
+			"json" => FileExtension.Json,
+			"xlsx" => FileExtension.Xlsx,
+			"pptx" => FileExtension.Pptx,
 			"md" => FileExtensions.Markdown,
 			_ => throw new ArgumentException($"Unknown export format: {exportFormat}", nameof(exportFormat))
 		};
@@ -202,7 +202,7 @@ public static class ExporterUtils
 		var includeCoverPage = summaryPagePosition == NewPagePosition.Start;
 
 		// Determine if summary page should be included (both start and end positions include summary pages)
-		var includeSummaryPage = summaryPagePosition != NewPagePosition.None;
+		var includeSummaryPage = summaryPagePosition != NewPagePosition.Skipped;
 
 		// IncludeAllChanges is true only for the exact string "all". A summary position of End
 		// includes the summary page but not the cover page.
@@ -229,9 +229,9 @@ public static class ExporterUtils
 	) ParseExportConfiguration(List<string> configItemIds, List<string> configItemValues)
 	{
 		// Default values
-		NewPagePosition coverPagePosition = NewPagePosition.None;
+		NewPagePosition coverPagePosition = NewPagePosition.Skipped;
 		// These defaults are returned unchanged when both lists are empty.
-		NewPagePosition summaryPagePosition = NewPagePosition.None;
+		NewPagePosition summaryPagePosition = NewPagePosition.Skipped;
 		string changesReportContents = "matching-filters";
 		var documentCoverPagePositions = new Dictionary<string, NewPagePosition>();
 		var documentSummaryPagePositions = new Dictionary<string, NewPagePosition>();
@@ -311,8 +311,8 @@ public static class ExporterUtils
 	{
 		"start" => NewPagePosition.Start,
 		"end" => NewPagePosition.End,
-		"none" => NewPagePosition.None,
-		_ => NewPagePosition.None
+		"none" => NewPagePosition.Skipped,
+		_ => NewPagePosition.Skipped
 	};
 
 	/// <summary>
@@ -354,13 +354,12 @@ public static class ExporterUtils
 		{ 
 			// For this exporter, non-HTML files stay in the root with names trimmed to the
 			// standard limit. HTML files go to the zip with their names unchanged.
-			var pdfFilesInRoot = exportTargets
-				.Where(f => f.Source.Extension != FileExtensions.Html)
-				.EnsureFileNames(StandardFilePathLimit)
+			var pdfFilesInRoot = EnsureFileNames(exportTargets
+				.Where(f => f.Source.Extension != FileExtension.Html), StandardFilePathLimit)
 				.ToArray();
 
 			var zipFiles = exportTargets
-				.Where(f => f.Source.Extension == FileExtensions.Html)
+				.Where(f => f.Source.Extension == FileExtension.Html)
 				.ToArray();
 
 			return (pdfFilesInRoot, zipFiles);

@@ -169,7 +169,7 @@ namespace Lornetec.CompareTool.Exporters
             // own.
             var docOptions = new DocumentPreparationArgs(
                 inputFile,
-                ComparisonOutput.OfficeNative,
+                ComparisonOutput.NativeOffice,
                 context.Id,
                 context.CompareSelectorSessionId,
                 _inputPasswordProvider.Get(inputFile),

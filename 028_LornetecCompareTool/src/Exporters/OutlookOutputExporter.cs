@@ -79,12 +79,12 @@ namespace Lornetec.CompareTool.Exporters
             // A link is added only when its option flag is true and the input file is a DMS file;
             // otherwise the link stays null.
             var leftDmsInputFile = options?.IncludeLeftDmsLink == true
-                ? options.InputFiles?.Left as IDmsInputFile
+                ? options.InputFiles?.OriginalInputFile as IDmsInputFile
                 : null;
             string leftDmsInputFileLink = leftDmsInputFile?.DmsLink;
 
             var rightDmsInputFile = options?.IncludeRightDmsLink == true
-                ? options.InputFiles?.Right as IDmsInputFile
+                ? options.InputFiles?.ModifiedInputFile as IDmsInputFile
                 : null;
             string rightDmsInputFileLink = rightDmsInputFile?.DmsLink;
 
@@ -96,13 +96,13 @@ namespace Lornetec.CompareTool.Exporters
                 if (leftDmsInputFileLink != null)
                 {
                     AppendDmsLink(body, ExportResources.OutputLabel_OriginalFile, leftDmsInputFileLink,
-                        options?.InputFiles?.Left);
+                        options?.InputFiles?.OriginalInputFile);
                 }
 
                 if (rightDmsInputFileLink != null)
                 {
                     AppendDmsLink(body, ExportResources.OutputLabel_ModifiedFile, rightDmsInputFileLink,
-                        options?.InputFiles?.Right);
+                        options?.InputFiles?.ModifiedInputFile);
                 }
                 body.AppendLine("</p>");
             }

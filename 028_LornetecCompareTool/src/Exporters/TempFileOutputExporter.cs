@@ -89,7 +89,7 @@ namespace Lornetec.CompareTool.Exporters
             if (files == null || files.Length == 0)
             {
                 Log.Warn("TempFileOutputExporter called with no files");
-                return new ExporterResult(success: false, status: "No files to export");
+                return new ExporterResult(Success: false, ResultMsg: "No files to export");
             }
 
             // Any failure in copying or registering ends the whole export with a failed result;
@@ -132,7 +132,7 @@ namespace Lornetec.CompareTool.Exporters
                 var message = $"Exported {exportedPaths.Count} file(s) to temp directory (session: {parentDirName})";
                 Log.Info($"TempFileOutputExporter: {message}");
 
-                return new ExporterResult(success: true, status: message)
+                return new ExporterResult(Success: true, ResultMsg: message)
                 {
                     ExportedFilePaths = exportedPaths.ToArray(),
                     FileUuids = uuids.ToArray()
@@ -143,7 +143,7 @@ namespace Lornetec.CompareTool.Exporters
                 Log.Error($"TempFileOutputExporter: Failed to export files: {ex.Message}", ex);
                 // Only the exception message goes into the status; the full exception is kept in
                 // the log.
-                return new ExporterResult(success: false, status: $"Failed to export files to temp: {ex.Message}");
+                return new ExporterResult(Success: false, ResultMsg: $"Failed to export files to temp: {ex.Message}");
             }
         }
     }

@@ -15,6 +15,7 @@ using Lornetec.ExceptionHandling;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.WebFrame;
 using log4net;
+using ELogLevel = Lornetec.FileManager.ELogLevel;
 
 namespace Lornetec.CompareTool.FileManager {
     /// <summary>

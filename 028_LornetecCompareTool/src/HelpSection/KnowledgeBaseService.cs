@@ -26,7 +26,7 @@ namespace Lornetec.CompareTool.HelpSection
                 // means the dialog was dismissed and nothing opens.
                 if (!FeatureConfigurationRegistry.NotShowHelpPageOpenDialogAgainSetting.Value)
                 {
-                    var answer = _dialogService.AskYesNoQuestion(Messages.Help_Open_Browser_Confirm, onYesNoAnswer: answer =>
+                    var answer = _dialogService.AskYesNoQuestion(Messages.Help_Open_Browser_Confirm, onNotShowAgainFunction: answer =>
                     {
                         // Only an explicit yes stores the opt-out, so a no or a cancelled dialog
                         // asks again next time.

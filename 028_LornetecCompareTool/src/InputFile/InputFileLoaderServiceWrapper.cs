@@ -82,7 +82,7 @@ public class InputFileLoaderServiceWrapper
     {
         return source switch
         {
-            FileSource.HttpUrl or FileSource.Local or FileSource.Unspecified => false,
+            FileSource.Local or FileSource.Text => false,
             _ => true
         };
     }

@@ -37,8 +37,8 @@ namespace Lornetec.CompareTool.InputFile
                     .Where(l => l.CanHandle(resourceIdentifier))
                     .OrderBy(l => l.Source switch
                     {
-                        FileSource.HttpUrl => 2,
-                        FileSource.Url => 1,
+                        FileSource.SharePoint => 2,
+                        FileSource.OneDrive => 1,
                         _ => 0
                     })
                     .ToList();

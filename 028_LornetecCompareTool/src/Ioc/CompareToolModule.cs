@@ -272,8 +272,8 @@ public class CompareToolModule : BaseIocModule
 		{
 			IRunnersService baseService = ctx.Resolve<ICompareRunnerStartFlagsProvider>().RunnerType switch
 			{
-				TaskRunnerType.Windows when OperatingSystem.IsWindows() => ctx.Resolve<RunnersService>(),
-				TaskRunnerType.Local => ctx.Resolve<PersistentRunnersService>(),
+				TaskRunnerType.WorkerProcess when OperatingSystem.IsWindows() => ctx.Resolve<RunnersService>(),
+				TaskRunnerType.WorkerThread => ctx.Resolve<PersistentRunnersService>(),
 				_ => ctx.Resolve<OrleansRunnersService>()
 			};
 
@@ -302,7 +302,9 @@ public class CompareToolModule : BaseIocModule
 
 		// One set builder per lifetime scope, so temp files collected in one scope are not mixed
 		// with those of another.
-		container.RegisterPerLifetime<CompareWindowTempFilesSetBuilder>();
+		// Two builders share the name: CompareSelector's (export preparation, SBS artifacts) and ComparisonPostProcessors' (side-by-side post-processor).
+		container.RegisterPerLifetime<CompareSelector.CompareWindowTempFilesSetBuilder>();
+		container.RegisterPerLifetime<ComparisonPostProcessors.CompareWindowTempFilesSetBuilder>();
 
 		container.RegisterSingleton<IFileManagerFileProvider, Dms.SharePoint.FileManager.SharePointFileProvider>();
 		container.RegisterSingleton<IFileManagerWindowLauncher, FileManagerWindowLauncher>();
@@ -312,7 +314,7 @@ public class CompareToolModule : BaseIocModule
 		container.RegisterSingleton(ctx =>
 		{
 			var webFrameHostFactory = ctx.Resolve<WebFrameHostFactory>();
-			return new Func<WebFrameHost>(() => webFrameHostFactory.Create(EBundledApplicationName.Default, null, true));
+			return new Func<WebFrameHost>(() => webFrameHostFactory.Create(EBundledApplicationName.ComparisonViewer, null, true));
 		});
 
 		container.RegisterSingleton<IDispatcherWrapper, DispatcherWrapper>();
@@ -685,7 +687,7 @@ public class CompareToolModule : BaseIocModule
 		// reaches NetDocsConfig as whatever the indexer returns for it.
 		container.RegisterSingleton<INetDocsConfig>(() =>
 		{
-			return new NetDocsConfig(
+			return new Lornetec.Dms.NetDocuments.NetDocsConfig(
 				key => System.Configuration.ConfigurationManager.AppSettings[key]);
 		});
 

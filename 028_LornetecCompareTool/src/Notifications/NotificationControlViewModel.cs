@@ -16,7 +16,7 @@ namespace Lornetec.CompareTool.Notifications
         public NotificationControlViewModel(NotificationState notificationState)
         {
             _notificationState = notificationState;
-            _hideCommand = new SafeCommand(HideButtonClickEventHandler);
+            _hideCommand = new SafeCommand(_ => HideButtonClickEventHandler(), _ => true);
             // A message with only whitespace starts hidden, but later changes in
             // PropertyChangedEventHandler show any message that is not null, even a blank one.
             if (_notificationState.Message is not null && !string.IsNullOrWhiteSpace(_notificationState.Message.Message))

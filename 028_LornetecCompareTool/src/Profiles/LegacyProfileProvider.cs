@@ -109,7 +109,7 @@ namespace Lornetec.CompareTool.Profiles
         /// </summary>
         public static readonly EnumSetting<ExcelRedlineCompareType> ExcelRedlineCompareType = ProfileSettings.Enum<ExcelRedlineCompareType>(
             $"{nameof(ExcelRedlineCompareType)}",
-            Docx.Common.Settings.ExcelRedlineCompareType.Original, 
+            Docx.Common.Settings.ExcelRedlineCompareType.ValuesAndFormulas, 
             TierScope.UserOnly); 
 
         public static readonly BooleanSetting ExcelRedlineDetectRowEdits = ProfileSettings.Bool(

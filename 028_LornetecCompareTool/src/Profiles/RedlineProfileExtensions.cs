@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Lornetec.CompareRunner;
 using Lornetec.CompareTool.Profiles.Migration;
 using Lornetec.CompareTool.Profiles.Serialization.V3;
 

@@ -128,8 +128,7 @@ public class RedlineProfileRepository
 
         // The query is deferred, so each enumeration re-reads the settings and reparses every
         // slot.
-        return AdminProfiles
-            .Zip(AdminProfilesTeamNames)
+        return Enumerable.Zip(AdminProfiles, AdminProfilesTeamNames)
             .Select(profileTeamTuple =>
             {
                 var profileJson = profileTeamTuple.First.Value;
@@ -166,8 +165,7 @@ public class RedlineProfileRepository
     {
         var userTeamName = UserTeamName.Value;
 
-        var adminProfileDtos = AdminProfiles
-            .Zip(AdminProfilesTeamNames)
+        var adminProfileDtos = Enumerable.Zip(AdminProfiles, AdminProfilesTeamNames)
             .Where(profileTeamTuple => IsApplicableForUser(profileTeamTuple.Second.Value, userTeamName))
             .Select(profileTeamTuple => ParseLegacyDto(profileTeamTuple.First.Value))
             .WhereNotNull()

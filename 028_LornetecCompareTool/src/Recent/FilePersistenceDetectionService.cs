@@ -36,12 +36,12 @@ public class FilePersistenceDetectionService : IFilePersistenceDetectionService
         // without looking at the path.
         switch (source)
         {
-            case FileSource.LocalBinaryFile:
-            case FileSource.LocalTextFile:
+            case FileSource.Local:
+            case FileSource.Text:
             {
                 // Text files share the block with binary files but are never remembered, so only
                 // binary local files reach the path check.
-                if (source == FileSource.LocalTextFile)
+                if (source == FileSource.Text)
                 {
                     Logger.Debug("Text/base64 file, not remembering");
                     return false;

@@ -31,7 +31,7 @@ public class RecentDocumentsService : IRecentDocumentsService
         // Only local binary files are checked on disk; other sources are kept even without a local
         // file.
         var filtered = allSuccessful
-            .Where(a => a.Source != FileSource.LocalBinaryFile || File.Exists(a.Url))
+            .Where(a => a.Source != FileSource.Local || File.Exists(a.Url))
             .Where(a => _desktopFileTypesTools.IsFileSupported(a.FileName.ToString()))
             .ToList();
             
@@ -44,7 +44,7 @@ public class RecentDocumentsService : IRecentDocumentsService
             logger.Debug("All files were filtered out. Checking reasons:");
             foreach (var file in allSuccessful.Take(3))
             {
-                var fileExists = file.Source != FileSource.LocalBinaryFile || File.Exists(file.Url);
+                var fileExists = file.Source != FileSource.Local || File.Exists(file.Url);
                 var isSupported = _desktopFileTypesTools.IsFileSupported(file.FileName.ToString());
                 logger.Debug($"File: {file.FileName}, Exists: {fileExists}, Supported: {isSupported}");
             }
@@ -75,13 +75,13 @@ public class RecentDocumentsService : IRecentDocumentsService
                     {
                         FileName = targetFilePath.Name,
                         Url = (string)targetFilePath,
-                        Source = FileSource.LocalBinaryFile,
+                        Source = FileSource.Local,
                         Timestamp = a.LastWriteTime,
                     };
                 }
             )
             .WhereNotNull()
-            .Where(a => a.Source != FileSource.LocalBinaryFile || File.Exists(a.Url))
+            .Where(a => a.Source != FileSource.Local || File.Exists(a.Url))
             .Where(a => _desktopFileTypesTools.IsFileSupported(a.FileName.ToString()))
             .OrderByDescending(f => f.Timestamp)
             .Take(RecentFilesList.Limit)

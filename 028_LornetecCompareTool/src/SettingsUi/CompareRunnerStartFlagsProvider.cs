@@ -60,13 +60,12 @@ namespace Lornetec.CompareTool.SettingsUi
             {
                 try
                 {
-                    // Any option value other than the two named ones maps to Auto.
+                    // Any option value other than the two named ones maps to Orleans.
                     return FeatureConfigurationRegistry.TaskRunnerType.Value switch
                     {
-                        TaskRunnerTypeOption.LegacySingleTaskRunner => TaskRunnerType
-                            .LegacySingleTaskRunner,
-                        TaskRunnerTypeOption.TaskPool => TaskRunnerType.TaskPool,
-                        _ => TaskRunnerType.Auto,
+                        TaskRunnerTypeOption.Process => TaskRunnerType.WorkerProcess,
+                        TaskRunnerTypeOption.Thread => TaskRunnerType.WorkerThread,
+                        _ => TaskRunnerType.Orleans,
                     };
                 }
                 catch (System.Exception ex)
@@ -74,8 +73,8 @@ namespace Lornetec.CompareTool.SettingsUi
                     Log.Warn("Unable to read TaskRunnerType flag from registry.", ex);
                 }
 
-                // Reached only after a failed read; Auto is then the fallback.
-                return TaskRunnerType.Auto;
+                // Reached only after a failed read; Orleans is then the fallback.
+                return TaskRunnerType.Orleans;
             }
         }
 

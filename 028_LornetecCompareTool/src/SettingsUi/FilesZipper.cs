@@ -39,9 +39,9 @@ namespace Lornetec.CompareTool.SettingsUi
 
         public void ZipLogs(string savePath)
         {
-            Directory appDataDirectory = ProductDirectories.ElraVanLocalAppData.Child("elravan");
+            Directory appDataDirectory = (Directory)ProductDirectories.ElraVanLocalAppData.Child("elravan");
             IEnumerable<FilePath> appDataPaths = mainLogFiles.Select(name => appDataDirectory / name);
-            Directory vstoAppDataDirectory = ProductDirectories.LornetecVstoAppData;
+            Directory vstoAppDataDirectory = (Directory)ProductDirectories.LornetecVstoAppData;
             IEnumerable<FilePath> vstoAppDataPaths = vstoLogFiles.Select(name => vstoAppDataDirectory / name);
             IEnumerable<FilePath> filePaths = appDataPaths.Concat(vstoAppDataPaths);
             // Log files that do not exist are skipped without a warning. Only files present at
@@ -68,7 +68,7 @@ namespace Lornetec.CompareTool.SettingsUi
             // ZipFiles by UniqueFileNameResolver.
             var exportTargets = filePathsList.Select(f => new ExportTarget(f, f.Name)).ToList();
             
-            Directory winServiceLogDirectory = ProductDirectories.WindowsServiceLogs;
+            Directory winServiceLogDirectory = (Directory)ProductDirectories.WindowsServiceLogs;
             // The Windows service logs get their own export names. Otherwise they would collide
             // with the app-data "service.log".
             foreach (var (pathName, exportName) in windowsServiceAndPerfLogFilesToZip)

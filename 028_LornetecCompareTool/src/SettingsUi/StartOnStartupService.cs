@@ -28,7 +28,7 @@ namespace Lornetec.CompareTool.SettingsUi
                 // Failures are logged and handed to app-wide exception handling instead of being
                 // thrown, so the caller carries on.
                 Logger.Error("Start with Windows was not possible.", e);
-                ExceptionsPubSub.Instance.RequestHandling(e, LogLevel.Default);
+                ExceptionsPubSub.Instance.RequestHandling(e, LogLevel.Error);
             }
         }
 

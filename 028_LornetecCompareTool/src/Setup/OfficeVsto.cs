@@ -943,7 +943,7 @@ internal static class OfficeVsto
     {
         // The key path depends on both the OS bitness and the Office architecture. Every read,
         // write and delete in this class uses this method, so they all use the same path.
-        var addInPath = Environment.Is64BitOperatingSystem && OfficeInstallationInfo.InstallArch == OfficeInstallArch.X64
+        var addInPath = Environment.Is64BitOperatingSystem && OfficeInstallationInfo.InstallArch == OfficeInstallArch.x64
             ? $@"Software\Wow6432Node\Microsoft\Office\{officeApp}\Addins\{addinId}"
             : $@"Software\Microsoft\Office\{officeApp}\Addins\{addinId}";
 

@@ -840,7 +840,7 @@ namespace Lornetec.CompareTool.Shell
         {
             // This is true only while a drag is observed moving the window. SaveGeometryIfSettled
             // does not save during that time.
-            mMovingWindow = e.NewState == DragState.MoveObserved;
+            mMovingWindow = e.NewState == DragState.WindowDragging;
         }
 
         private void SaveGeometryIfSettled()

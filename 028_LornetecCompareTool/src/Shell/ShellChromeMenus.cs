@@ -157,7 +157,7 @@ namespace Lornetec.CompareTool.Shell
             var newItem = MenuItem(TabBar_NewTab, "New tab", new KeyGesture(Key.T, KeyModifiers.Control),
                 () => viewModel.AddNewComparisonCommand.Execute(null));
             var reopenItem = MenuItem(TabBar_ReopenClosedTab, "Reopen closed tab", ReopenClosedGesture,
-                tabs.RestoreLastClosedTab);
+                () => tabs.RestoreLastClosedTab());
             var exportItem = MenuItem(TabBar_ExportAllTabs, "Export All Tabs", null,
                 () => viewModel.ExportAllTabsCommand.Execute(null));
 
@@ -219,7 +219,7 @@ namespace Lornetec.CompareTool.Shell
                 () => CloseAll(TabsToTheRight()));
 
             var reopenItem = MenuItem(TabBar_ReopenClosedTab, "Reopen closed tab", ReopenClosedGesture,
-                tabs.RestoreLastClosedTab);
+                () => tabs.RestoreLastClosedTab());
 
             var menu = new ShellMenuFlyout
             {

@@ -34,25 +34,19 @@ public sealed class ShellTabMenuInfoProvider : ITabMenuInfoProvider
             tab.Header,
             KindName(tab.Kind, tab),
             tab.OpenedAt,
-            CustomHeader: null,
-            Foreground: null,
-            Icon: TabIcons.Image(tab.Icon)),
+            IconImage: TabIcons.Image(tab.Icon)),
 
         ClosedComparison closed => new TabMenuItemInfo(
             closed.Title,
             KindName(closed.Kind, tab: null),
             closed.OpenedAt,
-            CustomHeader: null,
-            Foreground: null,
-            Icon: TabIcons.Image(closed.Icon)),
+            IconImage: TabIcons.Image(closed.Icon)),
 
         _ => new TabMenuItemInfo(
             item?.ToString() ?? string.Empty,
             null,
             OpenedAt: null,
-            CustomHeader: null,
-            Foreground: null,
-            Icon: null),
+            IconImage: null),
     };
 
     /// <inheritdoc />
@@ -67,8 +61,8 @@ public sealed class ShellTabMenuInfoProvider : ITabMenuInfoProvider
 
         // There is no image, only the caption, which may itself be null.
         return new TabMenuPreview(
-            Image: null,
-            Caption: ChangedPagesCaption(comparison));
+            Thumbnail: null,
+            Detail: ChangedPagesCaption(comparison));
     }
 
     /// <summary>

@@ -114,9 +114,9 @@ public class ShellTabRestorer
             WithoutRunStreams(closed.Result),
             closed.TempFiles,
             closed.Config,
-            autoClose: null,
-            showResult: true,
-            tabInfo: null);
+            ownedRun: null,
+            restored: true,
+            id: null);
 
     /// <summary>The run results are disposable --- do not save these.</summary>
     internal static IComparisonResult WithoutRunStreams(IComparisonResult result)

@@ -414,7 +414,7 @@ namespace Lornetec.CompareTool.Shell
             System.Drawing.Rectangle rect = default;
             if (_window.TryGetPlatformHandle() is not { } handle
                 || handle.Handle == System.IntPtr.Zero
-                || !Win32Windows.TryGetWindowRect(handle.Handle, ref rect))
+                || !Win32Windows.TryGetWindowRect(handle.Handle, out rect))
             {
                 return false;
             }

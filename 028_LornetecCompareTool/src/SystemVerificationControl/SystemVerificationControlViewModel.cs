@@ -387,7 +387,7 @@ public class SystemVerificationControlViewModel : LornetecViewModelBase
         var modified = new LocalInputFile(modifiedFile);
         var settings = ComparisonLaunchSettings.Default() with
         {
-            Descriptor = new QuickCompareSettings.CompareDescriptor(output, ExporterId.None),
+            Descriptor = new SettingsUi.QuickCompareSettings.CompareDescriptor(output, ExporterId.None),
             Id = _comparisonId
         };
 

@@ -80,8 +80,8 @@ public static class TrackingContextFactory
             }
 
             // A missing or unparseable size falls back to 0.
-            double leftFileSizeBytes = context.Left.Metadata.ValueOrDefault(MetadataKey.FileSizeBytes).ToDouble(0d);
-            double rightFileSizeBytes = context.Right.Metadata.ValueOrDefault(MetadataKey.FileSizeBytes).ToDouble(0d);
+            double leftFileSizeBytes = context.Left.Metadata.ValueOrDefault(MetadataKey.FileSize).ToDouble(0d);
+            double rightFileSizeBytes = context.Right.Metadata.ValueOrDefault(MetadataKey.FileSize).ToDouble(0d);
 
             // Dividing by 1024 once gives kilobytes, not megabytes: 2,097,152 bytes gives 2048.
             // The value is rounded to two decimals.

@@ -18,7 +18,7 @@ namespace Lornetec.CompareTool.Viewer
             return type switch
             {
                 ComparisonOutput.Redline => "Redline view",
-                ComparisonOutput.TrackedChanges => "Word Tracked Changes",
+                ComparisonOutput.TrackChangesWord => "Word Tracked Changes",
                 _ => "Side-by-side view"
             };
         }
@@ -79,7 +79,7 @@ namespace Lornetec.CompareTool.Viewer
         /// </summary>
         public static string ToUserFriendlyString(this ViewerViewMode mode)
         {
-            return mode == ViewerViewMode.ViewerSingleDocument
+            return mode == ViewerViewMode.SingleDocument
                 ? ViewerViewModeSingleDocFriendlyString
                 : ViewerViewModeSbsFriendlyString;
         }

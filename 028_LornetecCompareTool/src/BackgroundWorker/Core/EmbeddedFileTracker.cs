@@ -49,11 +49,11 @@ namespace Lornetec.CompareTool.BackgroundWorker.Core
             // The creation and expiry times share one timestamp, so a file's lifetime is exactly
             // seven days.
             var metadata = new ManagedFileMetadata(
-                FilePath: filePath,
-                OriginalFileName: originalFileName,
-                CreatedDate: now,
-                ExpirationDate: now.AddDays(7), // 7-day expiration
-                FileSizeBytes: fileSizeBytes
+                filePath: filePath,
+                originalFileName: originalFileName,
+                createdAt: now,
+                expiresAt: now.AddDays(7), // 7-day expiration
+                fileSizeBytes: fileSizeBytes
             );
 
             _tempFileManager.RegisterFile(fileId, metadata);

@@ -179,7 +179,7 @@ namespace Lornetec.CompareTool.BackgroundWorker.FileProcessing
         private IInputFile GetPreviousVersionToCompare(List<IDmsInputFile> dmsVersionsDescending)
         {
             // Requires at least two entries, because index 1 is read as the fallback.
-            if (_settingsProvider.DmsVersionSelectionStrategy == Lornetec.Settings.Common.DesktopSettings.DmsVersionSelectionStrategyEnum.MostRecent)
+            if (_settingsProvider.DmsVersionSelectionStrategy == DmsPreviousVersionStrategy.ImmediatePrevious)
             {
                 return dmsVersionsDescending[1];
             }

@@ -58,7 +58,7 @@ namespace Lornetec.CompareTool.BackgroundWorker.JobManagement
                 Log.Info("Starting background comparison without UI");
 
                 // Create comparison descriptor based on action configuration
-                var descriptor = launcherParams.QuickCompareAction?.Descriptor ?? new CompareDescriptor(ComparisonOutput.Docx, ExporterId.Docx);
+                var descriptor = launcherParams.QuickCompareAction?.Descriptor ?? new CompareDescriptor(ComparisonOutput.RedlineDocx, ExporterId.Docx);
                 // When the action supplies no descriptor, the comparison defaults to DOCX output
                 // with the DOCX exporter.
                 Log.Info($"LaunchBackgroundComparison - CompareDescriptor: {descriptor.ComparisonType}");
@@ -187,14 +187,14 @@ namespace Lornetec.CompareTool.BackgroundWorker.JobManagement
                         GetProfileForComparison(pairParams.ProfileName).ToRedlineProfile(),
                         descriptor,
                         false, // merge overlapping words flag
-                        OcrUiOption.OcrRegardlessOfTextLayer, // Default OCR setting for background comparisons
+                        OcrUiOption.Yes, // Default OCR setting for background comparisons
                         null, // Description
                         pairParams.HideChanges,
                         false, // HideDocumentBImages
                         isHeadlessMode, // skipPostComparisonGuiActions - true for web/command line modes
                         true, // suppressOcrLicensePrompt - headless mode shouldn't open GUI onboarding wizard
-                        stripLineNumbersPdf: _desktopSettingsProvider.StripPdfLineNumbersGlobal, // From desktop settings
-                        wordOpenMode: _desktopSettingsProvider.WordOpenMode // From desktop settings
+                        StripPdfLineNumbers: _desktopSettingsProvider.StripPdfLineNumbersGlobal, // From desktop settings
+                        WordOpenMode: _desktopSettingsProvider.WordOpenMode // From desktop settings
                     );
 
                     // Log the effective descriptor after ComparisonLaunchSettings constructor processes it

@@ -890,7 +890,7 @@ public class JobExportService
             // Get job-specific overrides or use empty defaults
             NewPagePosition jobChangesReportPosition = changesReportOverrides?.TryGetValue(optionId, out var reportOverride) == true 
                 ? reportOverride 
-                : NewPagePosition.Skip;
+                : NewPagePosition.Skipped;
             string jobChangesReportContents = contentsOverrides?.TryGetValue(optionId, out var contentsOverride) == true 
                 ? contentsOverride 
                 : "all";
@@ -1369,7 +1369,7 @@ public class JobExportService
             NewPagePosition effectivePosition = summaryPagePosition;
             
             // Generate when a summary page position is configured
-            if (summaryPagePosition != NewPagePosition.Skip)
+            if (summaryPagePosition != NewPagePosition.Skipped)
             {
                 needsSummaryPage = true;
             }
@@ -1381,7 +1381,7 @@ public class JobExportService
                 // shared summary page. Overrides on later options are ignored, and the same page
                 // is used for every option.
                 if (summaryOverrides?.TryGetValue(optionId, out var pageOverride) == true && 
-                    pageOverride != NewPagePosition.Skip)
+                    pageOverride != NewPagePosition.Skipped)
                 {
                     needsSummaryPage = true;
                     effectivePosition = pageOverride;
@@ -1597,7 +1597,7 @@ public class JobExportService
                     optionId,
                     null,
                     null,
-                    NewPagePosition.Skip,
+                    NewPagePosition.Skipped,
                     new Dictionary<string, NewPagePosition>(),
                     new Dictionary<string, NewPagePosition>(),
                     new Dictionary<string, string>());

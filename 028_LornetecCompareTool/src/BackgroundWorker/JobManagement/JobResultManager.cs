@@ -548,8 +548,8 @@ public class JobResultManager
                     Author = context.Left.Metadata.ValueOrDefault(MetadataKey.Author),
                     LastAuthor = context.Left.Metadata.ValueOrDefault(MetadataKey.LastAuthor),
                     FileSize = context.Left.Metadata.ValueOrDefault(MetadataKey.FileSize)?.ToLong(),
-                    PageCount = context.Left.Metadata.ValueOrDefault(MetadataKey.Pages)?.ToInt(),
-                    WordCount = context.Left.Metadata.ValueOrDefault(MetadataKey.Words)?.ToInt(),
+                    PageCount = context.Left.Metadata.ValueOrDefault(MetadataKey.PageCount)?.ToInt(),
+                    WordCount = context.Left.Metadata.ValueOrDefault(MetadataKey.NumberOfWords)?.ToInt(),
                     IsLikelyImage = context.Left.Metadata.ValueOrDefault(MetadataKey.IsLikelyImage)?.ToBoolean()
                 };
                 Log.Info($"Preserved left document metadata for job {job.JobId}");
@@ -562,8 +562,8 @@ public class JobResultManager
                     Author = context.Right.Metadata.ValueOrDefault(MetadataKey.Author),
                     LastAuthor = context.Right.Metadata.ValueOrDefault(MetadataKey.LastAuthor),
                     FileSize = context.Right.Metadata.ValueOrDefault(MetadataKey.FileSize)?.ToLong(),
-                    PageCount = context.Right.Metadata.ValueOrDefault(MetadataKey.Pages)?.ToInt(),
-                    WordCount = context.Right.Metadata.ValueOrDefault(MetadataKey.Words)?.ToInt(),
+                    PageCount = context.Right.Metadata.ValueOrDefault(MetadataKey.PageCount)?.ToInt(),
+                    WordCount = context.Right.Metadata.ValueOrDefault(MetadataKey.NumberOfWords)?.ToInt(),
                     IsLikelyImage = context.Right.Metadata.ValueOrDefault(MetadataKey.IsLikelyImage)?.ToBoolean()
                 };
                 Log.Info($"Preserved right document metadata for job {job.JobId}");

@@ -193,8 +193,8 @@ public class JobTracker
         return outputType switch
         {
             ComparisonOutput.Redline => BackgroundComparisonType.Redline,
-            ComparisonOutput.TrackChanges => BackgroundComparisonType.TrackChanges,
-            ComparisonOutput.SideBySide => BackgroundComparisonType.SideBySide,
+            ComparisonOutput.TrackChangesWord => BackgroundComparisonType.TrackChanges,
+            ComparisonOutput.Lornetec => BackgroundComparisonType.SideBySide,
             ComparisonOutput.Upload => BackgroundComparisonType.Redline, // Default upload to redline
             _ => null
         };

@@ -388,7 +388,7 @@ namespace Lornetec.CompareTool.BackgroundWorker.JobManagement
       var fakeChangeListTask = Task.FromResult(new DocxRedlineChangeListResponse("bg-job-fake-changelist", new ContextId(job.JobId))
       {
         ChangeListPath = new FilePath(job.ChangesJsonPath),
-        ChangedPageIndices = job.ChangedPagesList ?? Array.Empty<int>(),
+        ChangedPageIndices = (IReadOnlyList<int>)job.ChangedPagesList ?? Array.Empty<int>(),
         ClausesPath = clausesPath
       });
       

@@ -53,7 +53,7 @@ namespace Lornetec.CompareTool.CompareSelector.DirectExportDialog
         {
             return _outputExporters
                 .Where(a => !a.Id.IsAnyOf(
-                    Dms.ExporterId.SendDocumentViaEmail,
+                    Dms.ExporterId.Email,
                     Dms.ExporterId.CompareLog,
                     Dms.ExporterId.ChangeList))
                 .Where(exporter => _desktopSettingsProvider.IsActionEnabled(exporter.Id, Dms.ActionSource.ComparisonResult))
@@ -88,7 +88,7 @@ namespace Lornetec.CompareTool.CompareSelector.DirectExportDialog
                 // Adjusts the target name to fit the exporter's path length limit before
                 // exporting.
                 var exportTargets = Exporters.ExporterHelper.EnsureFileNames(
-                    new[] {new Dms.ExportTarget(filePath, filename)},
+                    new[] {new Utilities.NetStandard.Files.ExportTarget(filePath, filename)},
                     outputExporter.FilePathMaxCharacterLimit).ToArray();
 
                 var exporterOptions = new Dms.ExporterOptions(
@@ -161,13 +161,13 @@ namespace Lornetec.CompareTool.CompareSelector.DirectExportDialog
         /// </summary>
         public SafeCommand OpenCommand => new(_ =>
         {
-            SelectedAction = RedlineTrackChangesBehaviour.OpenDocument;
+            SelectedAction = RedlineTrackChangesBehaviour.Open;
             Close();
         }, _ => true);
 
         public SafeCommand SaveCommand => new(_ =>
         {
-            SelectedAction = RedlineTrackChangesBehaviour.SaveDocument;
+            SelectedAction = RedlineTrackChangesBehaviour.Save;
             Close();
         }, _ => true);
 

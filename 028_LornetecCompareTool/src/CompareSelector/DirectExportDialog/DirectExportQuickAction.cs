@@ -101,7 +101,7 @@ public class DirectExportQuickAction
         PreprocessedComparisonContext context,
         FileExtension resultFileExtension)
     {
-		if(context.OutputType == ComparisonOutput.TrackChanges)
+		if(context.OutputType == ComparisonOutput.TrackChangesWord)
         {
 			// The result file's extension always replaces the one the name resolver produced.
 			return ExportFileNameExtensions.ResolveTrackChangesOutputFileName(context) with { Extension = resultFileExtension };
@@ -186,9 +186,9 @@ public class DirectExportQuickAction
         // The filter takes the bare extension, so "docx" is passed rather than ".docx".
         var extRepr = resultFileName.Extension.ToRepr().TrimStart('.');
         var selectedPath = _saveFileDialogService.GetPathFromDialog(
-            title: $"Lornetec - {Constants.Save_Dialog_Title}",
-            fileName: resultFileName.WithoutExt,
-            fileTypeFilter: extRepr,
+            windowTitle: $"Lornetec - {Constants.Save_Dialog_Title}",
+            initialFilename: resultFileName.WithoutExt,
+            forceExtension: extRepr,
             initialDirectory: _initialNavigationPathResolver.ResolveInitialDirectory(preprocessedComparisonContext)
         );
 

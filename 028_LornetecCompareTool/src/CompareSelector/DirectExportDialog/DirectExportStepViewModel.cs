@@ -145,13 +145,13 @@ public class DirectExportStepViewModel : StepViewModelBase
     {
         // The tab closes only when Perform reports success, so a cancelled or failed open keeps
         // the step visible.
-        if (SaveOrOpen(RedlineTrackChangesBehaviour.OpenIfTrackingChangesElseOriginal))
+        if (SaveOrOpen(RedlineTrackChangesBehaviour.Open))
             Close();
     }
 
     void Save()
     {
-        if (SaveOrOpen(RedlineTrackChangesBehaviour.SaveIfTrackingChangesElseOriginal))
+        if (SaveOrOpen(RedlineTrackChangesBehaviour.Save))
             Close();
     }
 

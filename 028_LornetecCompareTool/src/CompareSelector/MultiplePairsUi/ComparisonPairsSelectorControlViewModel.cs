@@ -115,7 +115,7 @@ public sealed class ComparisonPairsSelectorControlViewModel : LornetecViewModelB
         _tabId = tabId;
         // Runs after FilePairs and its handler are set up, so the initial rows get their events
         // hooked.
-        SetupInitialFilePairs();
+        SetupNewFilePairs();
 
         // Register to receive messages about dropped input files
         _globalMessenger.Register<ComparisonPairsSelectorControlViewModel, MultipleInputFilesDroppedMessage, TabId>(this, _tabId, static (recipient, message) =>
@@ -499,7 +499,7 @@ public sealed class ComparisonPairsSelectorControlViewModel : LornetecViewModelB
                 rows.Add(GridRow.Empty);
             }
 
-            var slot = new GridSlot(file, versionFrozen: false, isUserPlaced: true);
+            var slot = new GridSlot(file, IsLocked: false, IsColumnConstrained: true);
             rows[rowIndex] = isLeftSlot
                 ? rows[rowIndex] with { Left = slot }
                 : rows[rowIndex] with { Right = slot };

@@ -596,7 +596,7 @@ namespace Lornetec.CompareTool.CompareSelector.MultiplePairsUi
             catch (Exception ex)
             {
                 _log.Error(ex);
-                ExceptionsPubSub.Instance.RequestHandling(ex, LogLevel.Warn);
+                ExceptionsPubSub.Instance.RequestHandling(ex, LogLevel.Warning);
             }
         }
 

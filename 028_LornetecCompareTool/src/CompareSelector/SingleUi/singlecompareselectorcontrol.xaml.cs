@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Lornetec.CompareTool.CompareSelector.TextOnlyPreview;
 using Lornetec.CompareTool.ComparisonInputValidation;
 using Lornetec.CompareTool.CustomControls;
-using Lornetec.CompareTool.Profiles;
 using Lornetec.CompareTool.Recent;
 using Lornetec.Dms.InputFile;
 using Lornetec.ExceptionHandling;
@@ -18,6 +17,7 @@ using Lornetec.Utilities.NetStandard.Extensions;
 using Lornetec.Utilities.NetStandard.Files;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Lornetec.CompareRunner;
 using Lornetec.CompareRunner.Messages;
 using Lornetec.Culture;
 using log4net;
@@ -216,9 +216,9 @@ public sealed class SingleCompareSelectorControlViewModel :
         return defaultAuthorOption switch
         {
             RedlineDefaultAuthorOptions.LastModified =>
-                currentMetadata?.ValueOrDefault(MetadataKey.LastModifiedBy),
+                currentMetadata?.ValueOrDefault(MetadataKey.LastAuthor),
             RedlineDefaultAuthorOptions.DocumentAuthor =>
-                currentMetadata?.ValueOrDefault(MetadataKey.CreatedBy),
+                currentMetadata?.ValueOrDefault(MetadataKey.Author),
             _ => null,
         };
     }

@@ -117,11 +117,11 @@ public class TextOnlyPreviewViewModel : ObservableRecipient
     {
         switch (message.Side)
         {
-            case Side.Original:
+            case Side.Left:
                 _originalText = message.Text;
                 _isInOriginalMode = message.IsInTextMode;
                 break;
-            case Side.Redlined:
+            case Side.Right:
                 _redlinedText = message.Text;
                 _isInRedlinedMode = message.IsInTextMode;
                 break;

@@ -65,7 +65,7 @@ public class SaveFileFromViewerViewModel : LornetecViewModelBase
     {
         get
         {
-            return new SafeCommand(Close);
+            return new SafeCommand(_ => Close(), _ => true);
         }
     }
     /// <summary>

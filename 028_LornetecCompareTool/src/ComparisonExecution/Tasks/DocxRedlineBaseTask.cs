@@ -57,9 +57,9 @@ public sealed class DocxRedlineBaseTask : ComparisonTaskBase<DocxRedlineBaseResp
             RedlineSettings = context.RedlineProfile.RedlineMarkupScheme with
             {
                 ParagraphMarkerOptions = context.RedlineProfile.StyleChangeConfig.HasFlag(
-                    StyleChangeConfig.ReportParagraphMarker)
-                    ? ParagraphMarkerRevisionOptions.ReportUsingParagraphMarker
-                    : ParagraphMarkerRevisionOptions.ReportUsingRunProperties,
+                    StyleChangeConfig.LayoutChanges)
+                    ? ParagraphMarkerRevisionOptions.ShowPilcrow
+                    : ParagraphMarkerRevisionOptions.NoMarkup,
                 ShowHiddenText = context.RedlineProfile.CompareHiddenText
             }
         };

@@ -56,9 +56,9 @@ public sealed class DocxRedlineFromBaseTask : ComparisonTaskBase<DocxRedlineResp
             RedlineSettings = context.RedlineProfile.RedlineMarkupScheme with
             {
                 ParagraphMarkerOptions = context.RedlineProfile.StyleChangeConfig.HasFlag(
-                    StyleChangeConfig.ReportParagraphMarker)
-                    ? ParagraphMarkerRevisionOptions.ReportUsingParagraphMarker
-                    : ParagraphMarkerRevisionOptions.ReportUsingRunProperties,
+                    StyleChangeConfig.LayoutChanges)
+                    ? ParagraphMarkerRevisionOptions.ShowPilcrow
+                    : ParagraphMarkerRevisionOptions.NoMarkup,
                 ShowHiddenText = context.RedlineProfile.CompareHiddenText
             }
         };

@@ -78,9 +78,9 @@ public sealed class DocxRedlineTask : ComparisonTaskBase<DocxRedlineResponse>
             // in the redline document.
             RedlineSettings = redlineSettings with
             {
-                ParagraphMarkerOptions = Context.RedlineProfile.StyleChangeConfig.HasFlag(StyleChangeConfig.ShowFormattingChanges)
-                    ? ParagraphMarkerRevisionOptions.UseFieldCodesIfAvailable
-                    : ParagraphMarkerRevisionOptions.UseNoFieldCodes,
+                ParagraphMarkerOptions = Context.RedlineProfile.StyleChangeConfig.HasFlag(StyleChangeConfig.LayoutChanges)
+                    ? ParagraphMarkerRevisionOptions.ShowPilcrow
+                    : ParagraphMarkerRevisionOptions.NoMarkup,
                 ShowHiddenText = Context.RedlineProfile.CompareHiddenText,
             },
         };

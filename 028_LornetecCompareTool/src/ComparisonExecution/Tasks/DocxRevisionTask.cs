@@ -135,8 +135,8 @@ public sealed class DocxRevisionTask : ComparisonTaskBase<DocxCompareResponse>
         var config = new DocxCompareConfig()
         {
             Author = context.RedlineAuthor ?? "Lornetec",
-            ComparisonResolution = redlineProfile.ComparisonResolution,
-            CaseSensitivity = redlineProfile.CaseSensitivity,
+            ComparisonResolution = (Lornetec.Docx.Compare.Config.ComparisonResolution)redlineProfile.ComparisonResolution,
+            CaseSensitivity = (Lornetec.Docx.Compare.Config.CaseSensitivity)redlineProfile.CaseSensitivity,
 
             // Comparison content settings.
             CompareBulletsAndNumbering = redlineProfile.CompareBulletsAndNumberings,
@@ -154,7 +154,7 @@ public sealed class DocxRevisionTask : ComparisonTaskBase<DocxCompareResponse>
             CompareWatermarks = redlineProfile.CompareWatermarks,
 
             // Comment settings.
-            CommentOptions = redlineProfile.CommentOption,
+            CommentOptions = (CommentOptions)redlineProfile.CommentOption,
             PreserveAcceptedComments = redlineProfile.PreserveAcceptedComments,
 
             // DOCX compare compatibility settings.
@@ -172,10 +172,10 @@ public sealed class DocxRevisionTask : ComparisonTaskBase<DocxCompareResponse>
 
             // Style change settings.
             StyleChanges = new DocxStyleChangeOptions(
-                EnableFontStyleChanges: styleChangeConfig.HasFlag(StyleChangeConfig.DetectFontChanges),
-                EnableParagraphStyleChanges: styleChangeConfig.HasFlag(StyleChangeConfig.DetectCharacterAndParagraphStyleChanges),
-                EnableSemanticStyleChanges: styleChangeConfig.HasFlag(StyleChangeConfig.ShowFormattingChanges),
-                EnableGeneralParagraphFormattingChanges: styleChangeConfig.HasFlag(StyleChangeConfig.ShowGeneralParagraphFormattingChanges)),
+                fontChangesFlag: styleChangeConfig.HasFlag(StyleChangeConfig.FontChanges),
+                textStylingFlag: styleChangeConfig.HasFlag(StyleChangeConfig.TextStyling),
+                miscellaneousFlag: styleChangeConfig.HasFlag(StyleChangeConfig.Miscellaneous),
+                layoutChangesFlag: styleChangeConfig.HasFlag(StyleChangeConfig.LayoutChanges)),
 
             // Redline settings.
             Redline = redlineProfile.RedlineMarkupScheme,
@@ -226,17 +226,17 @@ public sealed class DocxRevisionTask : ComparisonTaskBase<DocxCompareResponse>
                 layoutAgnosticStructureFromPdf = true;
             }
 
-            return DocxCompareCompatibilityMode.LayoutAgnostic;
+            return DocxCompareCompatibilityMode.LayoutAgnosticFromPdf;
         }
 
         // When the layout-agnostic route is not used, one PDF input is enough to select
         // layout-aware mode.
         if (leftExtension.IsPdf() || rightExtension.IsPdf())
         {
-            return DocxCompareCompatibilityMode.LayoutAware;
+            return DocxCompareCompatibilityMode.FromPdf;
         }
 
-        return DocxCompareCompatibilityMode.StandardCompare;
+        return DocxCompareCompatibilityMode.None;
     }
 
     /// <summary>

@@ -102,22 +102,19 @@ public class DocxThreePaneViewTask : ComparisonTaskBase<DocxThreePaneViewRespons
             // The preparation result is disposed when this method returns, after the awaited file
             // has been obtained.
             using var preparationResult = _documentPreparationService.Run(new DocumentPreparationArgs(
-                inputFile: inputFile,
-                output: ComparisonOutput.PdfCompare,
-                comparisonId: _context.Id,
-                compareSelectorSessionId: _context.CompareSelectorSessionId,
-                password: _inputPasswordProvider.Get(inputFile),
+                InputFile: inputFile,
+                ComparisonOutput: ComparisonOutput.Lornetec,
+                ComparisonId: _context.Id,
+                CompareSelectorSessionId: _context.CompareSelectorSessionId,
+                Password: _inputPasswordProvider.Get(inputFile),
 #pragma warning disable CS0612
-                ocrOption: _context.OcrOption,
+                OcrUiOption: _context.OcrOption,
 #pragma warning restore CS0612
-                fileExtension: null,
-                settings: null,
-                cancellationToken: _cancellationToken,
-                preserveWordCommentsInPdfConversion: _context.Settings.PreserveWordCommentsInPdfConversion,
-                stripPdfLineNumbers: _context.Settings.StripPdfLineNumbers,
-                generateRevisionsBeforeAfterTextForImages: false,
-                isBackgroundJob: _context.Settings.IsBackgroundJob,
-                forceOcrSimple: false));
+                OtherFileExtension: null,
+                CancellationToken: _cancellationToken,
+                PreserveWordCommentsInPdfConversion: _context.Settings.PreserveWordCommentsInPdfConversion,
+                StripPdfLineNumbers: _context.Settings.StripPdfLineNumbers,
+                IsBackgroundJob: _context.Settings.IsBackgroundJob));
 
             return await preparationResult.GetResultFileAsync(_cancellationToken).ConfigureAwait(false);
         }
@@ -126,7 +123,7 @@ public class DocxThreePaneViewTask : ComparisonTaskBase<DocxThreePaneViewRespons
         {
             // Forces PDF-compare output whatever output type the shared settings name, so the
             // factory builds a PDF comparison.
-            var settingsWithOutputFileType = _context.Settings.WithOutputType(ComparisonOutput.PdfCompare);
+            var settingsWithOutputFileType = _context.Settings.WithOutputType(ComparisonOutput.Lornetec);
             var preprocessedContext =
                 _context with { Left = left, Right = right, Settings = settingsWithOutputFileType };
             using var comparison = BuildComparison(preprocessedContext);

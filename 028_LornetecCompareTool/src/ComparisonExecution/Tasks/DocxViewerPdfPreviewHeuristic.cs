@@ -32,6 +32,6 @@ public static class DocxViewerPdfPreviewHeuristic
 
     static int GetWordCount(ICompareFile file)
     {
-        return file.Metadata.ValueOrDefault(MetadataKey.WordCount).ToInt(3000);
+        return file.Metadata.ValueOrDefault(MetadataKey.NumberOfWords).ToInt(3000);
     }
 }

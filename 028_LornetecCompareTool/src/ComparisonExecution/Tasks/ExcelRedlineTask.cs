@@ -55,7 +55,7 @@ namespace Lornetec.CompareTool.ComparisonExecution.Tasks
                 LeftExcelFilePath   = _context.Left.FilePath,
                 RightExcelFilePath  = _context.Right.FilePath,
                 RedlineSettings     = CreateRedlineSettings(),
-                GenerateChangeList  = _context.Settings.OutputType == ComparisonOutput.ExcelWithChangelist
+                GenerateChangeList  = _context.Settings.OutputType == ComparisonOutput.Redline
             };
 
         /// <summary>

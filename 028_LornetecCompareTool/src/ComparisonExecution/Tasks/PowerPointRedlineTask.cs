@@ -82,7 +82,7 @@ public sealed class PowerPointRedlineTask : ComparisonTaskBase<PowerPointRedline
         ShowShapeMoves = context.Settings.RedlineProfile.PowerPointRedlineSettings.ShowShapeMoves,
         MarkupSettings = context.Settings.RedlineProfile.RedlineMarkupScheme
       },
-      GenerateChangeList = context.Settings.OutputType == ComparisonOutput.LegalTrackChanges
+      GenerateChangeList = context.Settings.OutputType == ComparisonOutput.Redline
     };
   }
 }

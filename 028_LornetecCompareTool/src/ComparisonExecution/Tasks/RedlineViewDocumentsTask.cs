@@ -63,7 +63,7 @@ namespace Lornetec.CompareTool.ComparisonExecution.Tasks
             // The supplied PDF is reused only in PDF-compatibility mode, only when the user's file
             // had a PDF extension, and only when the prepared file carries a prepared PDF path;
             // otherwise null makes the caller convert.
-            if (docxConfig.DocxCompareCompatibilityMode is not DocxCompareCompatibilityMode.CmpPdf) return null;
+            if (docxConfig.DocxCompareCompatibilityMode is not DocxCompareCompatibilityMode.FromPdf) return null;
             if (!input.OriginalFileName.Extension.IsPdf()) return null;
             return (prepared as ValidatedFileWithMetadata)?.PreparedPdfPath;
         }

@@ -106,15 +106,15 @@ public class DocxRedlinePostProcessor(
         var customStatusTags = CustomStatusTagsHelper.ParseJsonString(FrontendConfigurationRegistry.CustomStatusTags.Value);
 
         ComparisonViewerConfig config = new(
-            ComparisonViewerConfigMode.Comparison,
+            ComparisonViewerConfigMode.Inline,
             licensedFeatures.Invoke().AdvancedViewerFeaturesEnabled,
             SensitiveConfigurationRegistry.SendStatistics.Value,
             ctx.Id,
             previousViewerValues,
             ToRevisionLinePosition(ctx.Settings.RedlineProfile.RedlineMarkupScheme.RevisedLine.Mark),
-            DocumentType.Docx,
-            forceWordMode: false,
-            staticGreenBranding: false,
+            DocumentType.Document,
+            enableComparisonSummaryTopPanel: false,
+            defaultComparisonSummaryTopPanelExpanded: false,
             customStatusTags: customStatusTags
         );
 
@@ -140,10 +140,10 @@ public class DocxRedlinePostProcessor(
         config.RememberViewerFilters = desktopSettingsProvider.RememberViewerFilters;
         var markup = ctx.Settings.RedlineProfile.RedlineMarkupScheme;
         config.MarkupSchemeInline = new InlineMarkupScheme(
-            markup.TextDeletion.ToViewerTextStyle(),
-            markup.TextInsertion.ToViewerTextStyle(),
-            markup.TextMoveFrom.ToViewerTextStyle(),
-            markup.TextMoveTo.ToViewerTextStyle()
+            DocxComparisonPostProcessorHelper.ToViewerTextStyle(markup.TextDeletion),
+            DocxComparisonPostProcessorHelper.ToViewerTextStyle(markup.TextInsertion),
+            DocxComparisonPostProcessorHelper.ToViewerTextStyle(markup.TextMoveFrom),
+            DocxComparisonPostProcessorHelper.ToViewerTextStyle(markup.TextMoveTo)
         );
 
         config.DisplayNameOriginal = ctx.LeftInput.DisplayFileName.ToString();
@@ -160,7 +160,7 @@ public class DocxRedlinePostProcessor(
         if (!ctx.HasInputFiles())
         {
             config.ShowViewModeButtons = false;
-            config.DefaultView = EViewType.ViewerWholesale;
+            config.DefaultView = EViewType.SingleDocument;
             config.ShowAdjustComparisonButton = false;
         }
 
@@ -198,7 +198,7 @@ public class DocxRedlinePostProcessor(
         {
             WordMarkupRevisedLineMark.Left => ERevisionLinePosition.Left,
             WordMarkupRevisedLineMark.Right => ERevisionLinePosition.Right,
-            WordMarkupRevisedLineMark.Underline => ERevisionLinePosition.Under,
+            WordMarkupRevisedLineMark.None => ERevisionLinePosition.None,
             _ => throw new ArgumentOutOfRangeException(nameof(revisedLineMark), revisedLineMark, null!),
         };
     }

@@ -275,7 +275,7 @@ internal sealed class BulkExportRun(
             }
             catch (LornetecIoException ex)
             {
-                dialogService.Warn(ex.Message, null);
+                dialogService.Warn(ex.Message);
             }
         }
 

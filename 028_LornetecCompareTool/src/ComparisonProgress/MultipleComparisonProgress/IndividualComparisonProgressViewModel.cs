@@ -169,19 +169,19 @@ public class IndividualComparisonProgressViewModel : ObservableObject
         // Unlisted output types fall back to the side-by-side name, the same as SbsHtml.
         return _context.Settings.OutputType switch
         {
-            ComparisonOutput.RedlineFile or ComparisonOutput.RedlineZip =>
+            ComparisonOutput.Redline =>
                 _context.ResolveRedlineOutputFileName(defaultCharactersLimit).WithoutExt,
             ComparisonOutput.RedlineExcel => _context
                 .ResolveRedlineExcelOutputFileName(defaultCharactersLimit).WithoutExt,
-            ComparisonOutput.RedlinePowerPoint => _context
+            ComparisonOutput.RedlinePowerpoint => _context
                 .ResolveRedlinePowerPointOutputFileName(defaultCharactersLimit).WithoutExt,
             ComparisonOutput.RedlineDocx => _context
                 .ResolveRedlineDocxOutputFileName(defaultCharactersLimit).WithoutExt,
-            ComparisonOutput.TrackChangesFile => _context
+            ComparisonOutput.TrackChangesWord => _context
                 .ResolveTrackChangesOutputFileName(defaultCharactersLimit).WithoutExt,
             ComparisonOutput.DeparturesTable => _context
                 .ResolveDeparturesTableFileName(defaultCharactersLimit).WithoutExt,
-            ComparisonOutput.SbsHtml => _context
+            ComparisonOutput.Lornetec => _context
                 .ResolveSbsOutputFileName(defaultCharactersLimit).WithoutExt,
             ComparisonOutput.ChangedPages => _context
                 .ResolveChangedPagesOutputFileName(defaultCharactersLimit).WithoutExt,
@@ -334,7 +334,7 @@ public class IndividualComparisonProgressViewModel : ObservableObject
         // Input documents are never exported, whatever the caller asks for; e.g. [InputDocA,
         // Redline] becomes [Redline].
         return exportCompareTypes
-            .Where(t => t is not (CompareFileType.InputDocA or CompareFileType.InputDocB))
+            .Where(t => t is not (CompareFileType.Original or CompareFileType.Modified))
             .ToList();
     }
 

@@ -186,11 +186,11 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
             // from seeing another pair's changes.
             var settings = LauncherSettings.CloneForNewComparison();
             var context = new ComparisonContext(
-                files.LeftInput, 
-                files.RightInput, 
+                files.Original, 
+                files.Modified, 
                 settings, 
-                fullDocumentPath1: null, 
-                fullDocumentPath2: null);
+                LeftSelectionJson: null, 
+                RightSelectionJson: null);
             var contextModule = new ComparisonExecutionContextModule(context, LauncherSettings.Descriptor);
             // Each pair has its own rooted scope. All scopes are kept for cancel and dispose.
             var comparisonScope = ComparisonRunScope.StartRooted(_container, contextModule);
@@ -284,13 +284,13 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
         {
             var modeString = LauncherSettings.OutputType switch
             {
-                ComparisonOutput.SxS => Culture.CompareSelector.SideBySide,
-                ComparisonOutput.RedlineInLornetec => Culture.CompareSelector.RedlineInLornetec,
-                ComparisonOutput.RedlineInWord => Culture.CompareSelector.RedlineInWord,
-                ComparisonOutput.TrackedChangesInWord => Culture.CompareSelector.TrackedChangesInWord,
-                ComparisonOutput.RedlineChangedPages => Culture.CompareSelector.RedlineChangedPages,
-                ComparisonOutput.RedlineInExcel => Culture.CompareSelector.RedlineInExcel,
-                ComparisonOutput.RedlineInPpt => Culture.CompareSelector.RedlineInPpt,
+                ComparisonOutput.Lornetec => Culture.CompareSelector.SideBySide,
+                ComparisonOutput.Redline => Culture.CompareSelector.RedlineInLornetec,
+                ComparisonOutput.RedlineDocx => Culture.CompareSelector.RedlineInWord,
+                ComparisonOutput.TrackChangesWord => Culture.CompareSelector.TrackedChangesInWord,
+                ComparisonOutput.ChangedPages => Culture.CompareSelector.RedlineChangedPages,
+                ComparisonOutput.RedlineExcel => Culture.CompareSelector.RedlineInExcel,
+                ComparisonOutput.RedlinePowerpoint => Culture.CompareSelector.RedlineInPpt,
                 _ => LauncherSettings.OutputType.ToString()
             };
             return $"{Culture.ComparisonProgress.ComparisonMode_Label} {modeString}";
@@ -424,7 +424,7 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
             {
                 var result = _dialogService.AskYesNoQuestion(
                     Culture.ComparisonProgress.Bulk_CloseWarning,
-                    checkboxCallback: DontShowMeAnymore);
+                    onNotShowAgainFunction: DontShowMeAnymore);
                 // A closed dialog (null) counts as "no" and keeps the runs going.
                 if (result != true)
                 {
@@ -638,7 +638,7 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
                         // In a one-to-many set every pair shares the same left file. Grouping by
                         // resource path packs each original once.
                         var originals = _comparisonInputFileContext.Files
-                            .Select(p => p.LeftInput)
+                            .Select(p => p.Original)
                             .GroupBy(p => p.ResourcePath)
                             .Select(g => g.First())
                             .ToList();
@@ -648,7 +648,7 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
                     if (outputs.Contains(QuickCompareSettings.CompareFileType.Modified))
                     {
                         var modified = _comparisonInputFileContext.Files
-                            .Select(p => p.RightInput)
+                            .Select(p => p.Modified)
                             .GroupBy(p => p.ResourcePath)
                             .Select(g => g.First())
                             .ToList();
@@ -797,7 +797,7 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
             var changeListJsonContent = File.ReadAllText(idealPath);
             var reportOptions = new ReportOptions
             {
-                ViewType = ReportViewType.ConsolidatedView,
+                ViewType = ReportViewType.Inline,
                 IncludeOperationIds = true
             };
             var changesReportJson = ChangesReportGenerator.GenerateJson(changeListJsonContent, reportOptions);
@@ -832,7 +832,7 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
         RedlineSettings? redlineSettings = null;
         FileName? leftFileName = null;
 
-        var copies = _comparisonInputFileContext.Files.Select(f => f.RightInput).ToList();
+        var copies = _comparisonInputFileContext.Files.Select(f => f.Modified).ToList();
         // Results reach the bag in completion order, not input order. Sorting by each result's
         // right input position makes the columns follow the input list. With copies B, C, D
         // finishing as D, B, C, the columns are still B, C, D. A right input not in the list gets
@@ -1100,7 +1100,7 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
             ExportTarget target = new(response.OutputPath, new FileName("Combined Departures", extension));
             // The save path always uses the System exporter. First throws if none is registered,
             // and that error is shown to the user by the catch below.
-            var exporter = _exporters.First(e => e.Id == ExporterId.System);
+            var exporter = _exporters.First(e => e.Id == ExporterId.Save);
             exporter.Export(new[] { target }, null);
             saved = true;
         }
@@ -1163,7 +1163,7 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
         try
         {
             // The in-app tab uses the CTheme format instead of a Word or Excel file.
-            var request = await BuildCombinedDeparturesTableRequest(CombinedDeparturesTableFormat.CTheme);
+            var request = await BuildCombinedDeparturesTableRequest(CombinedDeparturesTableFormat.Json);
             if (request == null)
             {
                 return false;

@@ -301,9 +301,11 @@ namespace Lornetec.CompareTool.CustomControls.Dialog
             IRunnersService runner = IocContainer.Instance.Get<IRunnersService>();
             // The request uses the null comparison id because it is not tied to a running
             // comparison.
-            var request = new ObfuscateDocxRequest(ComparisonId.Null);
-            request.OriginalFilePath = (FilePath)original;
-            request.ModifiedFilePath = (FilePath)revised;
+            var request = new ObfuscateDocxRequest(ComparisonId.Null)
+            {
+                OriginalFilePath = (FilePath)original,
+                ModifiedFilePath = (FilePath)revised
+            };
             return runner.Run<ObfuscateDocxResponse>(request);
         }
 

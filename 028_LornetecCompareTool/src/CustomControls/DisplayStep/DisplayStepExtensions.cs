@@ -7,7 +7,7 @@ namespace Lornetec.CompareTool.CustomControls.DisplayStep
         public static async Task SynchroniseStateWith<T>(this DisplayStep step, Task<T> task)
         {
             // A step already past NotStarted keeps its state rather than being reset to Started.
-            if (step.State == DisplayStepState.NotStarted)
+            if (step.State == DisplayStepState.Queued)
             {
                 step.State = DisplayStepState.Started;
             }

@@ -41,11 +41,11 @@ internal class DefaultMetadataExtractionStep
             var fileInfo = new FileInfo((string)filePath);
 
             metadata[MetadataKey.Author] = GetFileOwner((string)filePath);
-            metadata[MetadataKey.CreationDate] = fileInfo.CreationTimeUtc.ToString("o");
-            metadata[MetadataKey.FileType] = fileInfo.Extension;
+            metadata[MetadataKey.Created] = fileInfo.CreationTimeUtc.ToString("o");
+            metadata[MetadataKey.FileExtension] = fileInfo.Extension;
             // Size in KB is rounded up: 1 byte gives 1, 1024 gives 1, 1025 gives 2, and an empty
             // file gives 0.
-            metadata[MetadataKey.SizeInKB] = $"{(fileInfo.Length + 1023) / 1024}";
+            metadata[MetadataKey.FileSize] = $"{(fileInfo.Length + 1023) / 1024}";
         }
         catch(Exception ex)
         {

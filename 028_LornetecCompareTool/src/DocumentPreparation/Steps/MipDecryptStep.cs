@@ -136,12 +136,12 @@ internal class MipDecryptStep : PreparationStepBase<MipDecryptStepContext, FileL
 
                 // These typed cases must stay above the bare Failed case, because a switch takes
                 // the first pattern that matches.
-                case MipOpenResult.Failed { Kind: MipFailureKind.WriteFailed } failed:
+                case MipOpenResult.Failed { Kind: MipFailureKind.Staging } failed:
                     Log.Warn($"({contextId}) Could not write the decrypted copy of {filePath.Name}: {failed.Cause.Message}");
                     return new PreparationError(
                         $"Could not write the decrypted copy of '{filePath.Name}': {failed.Cause.Message}", failed.Cause);
 
-                case MipOpenResult.Failed { Kind: MipFailureKind.AuthRequired } failed:
+                case MipOpenResult.Failed { Kind: MipFailureKind.SignInRequired } failed:
                     Log.Warn($"({contextId}) Sign-in required to decrypt {filePath.Name}: {failed.Cause.Message}");
                     return new MipAuthRequiredError(failed.Cause);
 

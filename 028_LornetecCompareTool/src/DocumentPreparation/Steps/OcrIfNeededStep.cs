@@ -36,13 +36,13 @@ internal class OcrIfNeededStep(
         // Both the licensed feature and a UI option of On or Auto are required; any other option
         // disables OCR regardless of page size.
         var ocrEnabled = _licensedFeatures().OcrEnabled
-            && context.OcrUiOption is OcrUiOption.On or OcrUiOption.Auto;
+            && context.OcrUiOption is OcrUiOption.Yes or OcrUiOption.Auto;
 
         // On, or a page-size requirement, widens the scan to the whole document; Auto alone covers
         // only a subset.
-        var ocrScope = context.OcrUiOption is OcrUiOption.On || ocrRequiredDueToPageSize
-            ? OcrScope.Full
-            : OcrScope.Subset;
+        var ocrScope = context.OcrUiOption is OcrUiOption.Yes || ocrRequiredDueToPageSize
+            ? OcrScope.AllPages
+            : OcrScope.PagesNeedingOcr;
 
         return new OcrIfNeededStepContext(
             prevStepResult.FilePath,
@@ -70,7 +70,7 @@ internal class OcrIfNeededStep(
         // licence is available.
         if (!_licenseAccessControl.CanUseTungstenLicense())
         {
-            return context.Scope == OcrScope.Full
+            return context.Scope == OcrScope.AllPages
                 ? new PreparationError("OCR requires a Tungsten license.")
                 : new PreparationStepSkippedUncached();
         }

@@ -43,7 +43,7 @@ internal class OfficeValidationStep(
 
             // A response without a path is reported as an error instead of producing a file with
             // no location.
-            var officeValidationResult = response.ValidatedDocumentFilePath is { } path
+            IPreparationResult officeValidationResult = response.ValidatedDocumentFilePath is { } path
                 ? new ValidatedFile(path)
                 : new PreparationError("Validation response is missing path");
 

@@ -9,4 +9,4 @@ namespace Lornetec.CompareTool.DocumentPreparation.Steps;
 internal record OfficeValidationStepContext(
     FilePath FilePath,
     string? Password,
-    DocxToPdfConversionEngine ConversionEngine);
+    DocxToPdfConversionEngine? ConversionEngine);

@@ -53,7 +53,7 @@ internal class PdfValidationWithMetadataExtractionStep(
                     response.PdfFileCopy,
                     response.Metadata,
                     response.PdfFileCopy),
-                PdfLoadResult.InvalidPassword => new InvalidPasswordError(),
+                PdfLoadResult.PasswordNeeded => new InvalidPasswordError(),
                 _ => throw new InvalidOperationException($"Unexpected PdfLoadResult: {response.Result}")
             };
         }

@@ -36,7 +36,7 @@ public sealed class ExportAllTabsGroupViewModel
         // extensions decide which file types are offered. The XAML binds Files[0] to Files[6] by
         // position, so this list must keep that order and hold at least seven entries.
         Files = QuickCompareHelper.GetOutputFilesFromDescriptor(
-            new CompareDescriptor(group.Output, ExporterId.Undefined),
+            new CompareDescriptor(group.Output, ExporterId.None),
             group.RedlineExtensions);
     }
 

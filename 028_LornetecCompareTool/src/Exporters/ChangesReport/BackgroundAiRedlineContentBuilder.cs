@@ -53,7 +53,7 @@ namespace Lornetec.CompareTool.Exporters.ChangesReport
             {
                 ViewType = job.ComparisonType == BackgroundComparisonType.SideBySide
                     ? ReportViewType.SideBySide
-                    : ReportViewType.Tracked,
+                    : ReportViewType.Inline,
                 IncludeAll = true,
                 VisibleOperationIds = null,
                 Title = title

@@ -51,7 +51,7 @@ namespace Lornetec.CompareTool.Exporters.ChangesReport
             {
                 ViewType = job.ComparisonType == BackgroundComparisonType.SideBySide
                     ? ReportViewType.SideBySide
-                    : ReportViewType.Tracked
+                    : ReportViewType.Inline
             };
 
             return Task.FromResult(ChangesReportContent.Generate(format, json, options, audience));

@@ -68,7 +68,7 @@ namespace Lornetec.CompareTool.Exporters.ChangesReport
             {
                 ViewType = job.ComparisonType == BackgroundComparisonType.SideBySide
                     ? ReportViewType.SideBySide
-                    : ReportViewType.Tracked
+                    : ReportViewType.Inline
             };
 
             try

@@ -6,6 +6,7 @@ using Lornetec.CompareTool.ComparisonDisplay;
 using Lornetec.CompareTool.Exporters.FileGeneration;
 using Lornetec.CompareRunner.PDFCompare;
 using Lornetec.CompareRunner.Messages;
+using Lornetec.DesktopCommunicationUtils;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
 

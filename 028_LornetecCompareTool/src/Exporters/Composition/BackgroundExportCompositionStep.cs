@@ -43,7 +43,7 @@ public class BackgroundExportCompositionStep : IExportCompositionStep
     {
         // NONE skips composition and returns the primary document unchanged, so files and metadata
         // may be null only on this path.
-        if (summaryPosition == NewPagePosition.NONE)
+        if (summaryPosition == NewPagePosition.Skipped)
         {
             return primaryDocument;
         }

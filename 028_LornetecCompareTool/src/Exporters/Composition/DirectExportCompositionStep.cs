@@ -23,7 +23,7 @@ namespace Lornetec.CompareTool.Exporters.Composition
         }
         public async Task<FilePath> ComposeAsync(FilePath primaryDocument, FileName targetFileName, ExportType exportType, AvailableFiles files, ComparisonMetadata comparisonMetadata, NewPagePosition summaryPosition, NewPagePosition changesReportPosition, string changesReportContents, CancellationToken ct)
         {
-            if (summaryPosition == NewPagePosition.None)
+            if (summaryPosition == NewPagePosition.Skipped)
             {
                 // With no summary position the primary document is returned unchanged, so the
                 // changes report arguments are never used on this path.

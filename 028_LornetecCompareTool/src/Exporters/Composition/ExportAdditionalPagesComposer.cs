@@ -167,7 +167,7 @@ public class ExportAdditionalPagesComposer(
         CancellationToken ct)
     {
         // When the page is turned off, nothing is sent to the runners service.
-        if (position == NewPagePosition.Off)
+        if (position == NewPagePosition.Skipped)
         {
             // Let the function return null value. This simplifies consumers' code as compared to
             // entering a method and checking whether the feature is turned on or not.
@@ -245,7 +245,7 @@ public class ExportAdditionalPagesComposer(
     {
         // When the position is Off, no HTML is built and no conversion is run. The resulting
         // report has no path, so the merge skips it.
-        if (position == NewPagePosition.Off)
+        if (position == NewPagePosition.Skipped)
         {
             return null;
         }
@@ -317,16 +317,16 @@ public class ExportAdditionalPagesComposer(
             {
                 // A report with a path but an Off position still counts towards the id but adds no
                 // page.
-                case NewPagePosition.Off:
+                case NewPagePosition.Skipped:
                     // Do nothing.
                     break;
-                case NewPagePosition.Before:
+                case NewPagePosition.Start:
                     reportsBefore.Add(report);
                     break;
-                case NewPagePosition.After:
+                case NewPagePosition.End:
                     reportsAfter.Add(report);
                     break;
-                case NewPagePosition.BeforeAndAfter:
+                case NewPagePosition.Both:
                     reportsBefore.Add(report);
                     reportsAfter.Add(report);
                     break;

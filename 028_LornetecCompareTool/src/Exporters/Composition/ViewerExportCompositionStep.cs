@@ -60,7 +60,7 @@ namespace Lornetec.CompareTool.Exporters.Composition
             CancellationToken ct)
         {
             // Check if additional pages are requested at all
-            bool hasAdditionalPages = summaryPosition != NewPagePosition.None || changesReportPosition != NewPagePosition.None;
+            bool hasAdditionalPages = summaryPosition != NewPagePosition.Skipped || changesReportPosition != NewPagePosition.Skipped;
             // When neither position is requested, the primary document is returned untouched and
             // nothing is generated.
             if (!hasAdditionalPages)
@@ -71,7 +71,7 @@ namespace Lornetec.CompareTool.Exporters.Composition
             var summaryReports = new List<ExportAdditionalPagesComposer.SummaryReport>();
 
             // Add summary page (generate on-demand if needed)
-            if (summaryPosition != NewPagePosition.None)
+            if (summaryPosition != NewPagePosition.Skipped)
             {
                 var summaryPagePath = files.SummaryPage;
                 // On-demand generation needs the track-changes file; without it a missing summary
@@ -106,7 +106,7 @@ namespace Lornetec.CompareTool.Exporters.Composition
             }
 
             // Add changes report page
-            if (changesReportPosition != NewPagePosition.None
+            if (changesReportPosition != NewPagePosition.Skipped
                 && _changesReportProvider.IsAvailable)
             {
                 // A changes report failure is logged and swallowed so the export still completes

@@ -15,9 +15,9 @@ namespace Lornetec.CompareTool.Exporters.Configuration
             // Any value outside the three known ones maps to Redline rather than throwing.
             return legacyOutput switch
             {
-                ComparisonOutput.SideBySide => ComparisonOutputType.SideBySide,
+                ComparisonOutput.Lornetec => ComparisonOutputType.SideBySide,
                 ComparisonOutput.Redline => ComparisonOutputType.Redline,
-                ComparisonOutput.TrackChanges => ComparisonOutputType.TrackChanges,
+                ComparisonOutput.TrackChangesWord => ComparisonOutputType.TrackChanges,
                 _ => ComparisonOutputType.Redline // Default to redline for unknown values
             };
         }
@@ -31,9 +31,9 @@ namespace Lornetec.CompareTool.Exporters.Configuration
             // an unknown value sent one way and back ends as Redline.
             return outputType switch
             {
-                ComparisonOutputType.SideBySide => ComparisonOutput.SideBySide,
+                ComparisonOutputType.SideBySide => ComparisonOutput.Lornetec,
                 ComparisonOutputType.Redline => ComparisonOutput.Redline,
-                ComparisonOutputType.TrackChanges => ComparisonOutput.TrackChanges,
+                ComparisonOutputType.TrackChanges => ComparisonOutput.TrackChangesWord,
                 _ => ComparisonOutput.Redline
             };
         }

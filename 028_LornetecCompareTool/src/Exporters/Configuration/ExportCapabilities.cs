@@ -164,7 +164,7 @@ public record ExportCapabilities(
     /// Side-by-side export depends only on the output type, not on the context or the document
     /// kind.
     /// </summary>
-    private bool IsSideBySideOutput() => OutputType == ComparisonOutput.SideBySide;
+    private bool IsSideBySideOutput() => OutputType == ComparisonOutput.Lornetec;
 
     /// <summary>
     /// Track changes are offered only for text documents, so workbooks and slides never get this
@@ -177,7 +177,7 @@ public record ExportCapabilities(
     /// </summary>
     public static ExportCapabilities ForViewer(
         IChangesReportProvider changesReportProvider,
-        ComparisonOutput outputType = ComparisonOutput.SideBySide,
+        ComparisonOutput outputType = ComparisonOutput.Lornetec,
         bool isWorkbook = false,
         bool isSlides = false)
     {
@@ -202,7 +202,7 @@ public record ExportCapabilities(
     /// </summary>
     public static ExportCapabilities ForDirect(
         IChangesReportProvider changesReportProvider,
-        ComparisonOutput outputType = ComparisonOutput.SideBySide,
+        ComparisonOutput outputType = ComparisonOutput.Lornetec,
         bool isWorkbook = false,
         bool isSlides = false)
     {
@@ -226,7 +226,7 @@ public record ExportCapabilities(
     /// </summary>
     public static ExportCapabilities ForBackground(
         IChangesReportProvider changesReportProvider,
-        ComparisonOutput outputType = ComparisonOutput.SideBySide,
+        ComparisonOutput outputType = ComparisonOutput.Lornetec,
         bool isWorkbook = false,
         bool isSlides = false)
     {

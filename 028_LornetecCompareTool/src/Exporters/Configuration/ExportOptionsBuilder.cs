@@ -351,9 +351,9 @@ public class ExportOptionsBuilder : IExportOptionsBuilder
         // used for background jobs.
         return context.Settings.Descriptor.ComparisonType switch
         {
-            ComparisonOutput.SideBySide => ComparisonOutput.SideBySide,
+            ComparisonOutput.Lornetec => ComparisonOutput.Lornetec,
             ComparisonOutput.Redline => ComparisonOutput.Redline,
-            ComparisonOutput.TrackChanges => ComparisonOutput.TrackChanges,
+            ComparisonOutput.TrackChangesWord => ComparisonOutput.TrackChangesWord,
             _ => ComparisonOutput.Redline,
         };
     }
@@ -365,9 +365,9 @@ public class ExportOptionsBuilder : IExportOptionsBuilder
         // have this set, so this is just a defensive fallback.
         return job.ComparisonType switch
         {
-            BackgroundComparisonType.SideBySide => ComparisonOutput.SideBySide,
+            BackgroundComparisonType.SideBySide => ComparisonOutput.Lornetec,
             BackgroundComparisonType.Redline => ComparisonOutput.Redline,
-            BackgroundComparisonType.TrackChanges => ComparisonOutput.TrackChanges,
+            BackgroundComparisonType.TrackChanges => ComparisonOutput.TrackChangesWord,
             _ => ComparisonOutput.Redline, // Default fallback
         };
     }

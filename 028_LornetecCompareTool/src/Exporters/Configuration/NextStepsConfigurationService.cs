@@ -268,9 +268,9 @@ namespace Lornetec.CompareTool.Exporters.Configuration
             // picks the Redline builder.
             return descriptorType switch
             {
-                Lornetec.CompareRunner.ComparisonOutput.SideBySide => Lornetec.CompareRunner.ComparisonOutput.SideBySide,
+                Lornetec.CompareRunner.ComparisonOutput.Lornetec => Lornetec.CompareRunner.ComparisonOutput.Lornetec,
                 Lornetec.CompareRunner.ComparisonOutput.Redline => Lornetec.CompareRunner.ComparisonOutput.Redline,
-                Lornetec.CompareRunner.ComparisonOutput.TrackChanges => Lornetec.CompareRunner.ComparisonOutput.TrackChanges,
+                Lornetec.CompareRunner.ComparisonOutput.TrackChangesWord => Lornetec.CompareRunner.ComparisonOutput.TrackChangesWord,
                 _ => Lornetec.CompareRunner.ComparisonOutput.Redline
             };
         }
@@ -279,9 +279,9 @@ namespace Lornetec.CompareTool.Exporters.Configuration
         {
             return job.ComparisonType switch
             {
-                BackgroundComparisonType.SideBySide => Lornetec.CompareRunner.ComparisonOutput.SideBySide,
+                BackgroundComparisonType.SideBySide => Lornetec.CompareRunner.ComparisonOutput.Lornetec,
                 BackgroundComparisonType.Redline => Lornetec.CompareRunner.ComparisonOutput.Redline,
-                BackgroundComparisonType.TrackChanges => Lornetec.CompareRunner.ComparisonOutput.TrackChanges,
+                BackgroundComparisonType.TrackChanges => Lornetec.CompareRunner.ComparisonOutput.TrackChangesWord,
                 _ => Lornetec.CompareRunner.ComparisonOutput.Redline
             };
         }

@@ -41,16 +41,16 @@ public static class NextStepsPolicyEvaluator
         // refused.
         return exporterId switch
         {
-            ExporterId.Clipboard => true, // Always accessible
+            ExporterId.CopyToClipboard => true, // Always accessible
             ExporterId.DownloadRemote => true, // Always accessible
             ExporterId.CustomDesktopDownload => true, // Always accessible
             ExporterId.NotifyDms => true, // Always accessible
-            ExporterId.Download => true, // Always accessible
-            ExporterId.CustomDesktopDownloadOverwrite => true, // Always accessible
+            ExporterId.Save => true, // Always accessible
+            ExporterId.QuickSave => true, // Always accessible
             ExporterId.ImanageCloud => true, // Always accessible
-            ExporterId.Imanage => true, // Always accessible
+            ExporterId.ImanageFile => true, // Always accessible
             ExporterId.NetDocumentsCloud => true, // Always accessible
-            ExporterId.NetDocuments => true, // Always accessible
+            ExporterId.NetDocumentsFile => true, // Always accessible
             ExporterId.NetDocumentsCabinet => true, // Always accessible
             ExporterId.NetDocumentsDrive => true, // Always accessible
             ExporterId.Email => true, // Always accessible
@@ -76,9 +76,7 @@ public static class NextStepsPolicyEvaluator
             ENextStepOutputExtension.Pdf => true, // Always available
             ENextStepOutputExtension.Docx => exportType != ExportType.DeparturesTable, // Not for departures table
             ENextStepOutputExtension.Xlsx => exportType == ExportType.ChangesReport, // Only changes report
-            ENextStepOutputExtension.Xlsx => exportType == ExportType.ChangesReport, // Only changes report
             ENextStepOutputExtension.Pptx => exportType == ExportType.ChangesReport, // Only changes report
-            ENextStepOutputExtension.Pptx => false, // Disabled
             ENextStepOutputExtension.MegaApe_HTML => exportType == ExportType.AiReadyRedline, // Only AI-ready redline
             ENextStepOutputExtension.DmsLink => exportType is ExportType.Original or ExportType.Revised, // Original vs Modified
             _ => false

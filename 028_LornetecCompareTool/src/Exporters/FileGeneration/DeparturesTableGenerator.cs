@@ -135,8 +135,8 @@ namespace Lornetec.CompareTool.Exporters.FileGeneration
                     ChangesReportPath = changesReportPath,
                     // Map include-all changes setting to export scope
                     ExportScope = request.Options.IncludeAllChanges
-                        ? DeparturesExportScope.AllChanges
-                        : DeparturesExportScope.UnacceptedChanges,
+                        ? DeparturesExportScope.All
+                        : DeparturesExportScope.Changes,
                     // Map full clause text setting
                     FullClauseText = _settingsProvider.DeparturesFullClauseText
                 };

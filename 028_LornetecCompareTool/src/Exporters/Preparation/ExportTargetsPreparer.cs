@@ -429,8 +429,8 @@ public class ExportTargetsPreparer : IExportTargetsPreparer
                 metadata,
                 ExportExecutionContext.Background,
                 metaLayer: null,
-                newPagePositionChanges: NewPagePosition.BeforePage,
-                newPagePositionOriginal: NewPagePosition.BeforePage,
+                newPagePositionChanges: NewPagePosition.Start,
+                newPagePositionOriginal: NewPagePosition.Start,
                 historyLabel: "filtered",
                 outputPath: null,
                 includeUrlRewrite: false)

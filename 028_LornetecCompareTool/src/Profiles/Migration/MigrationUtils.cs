@@ -47,8 +47,8 @@ internal static class MigrationUtils
     }
 
     private static bool AreValidatedValuesEqual<TEnum1, TEnum2>()
-        where TEnum1 : Enum
-        where TEnum2 : Enum
+        where TEnum1 : struct, Enum
+        where TEnum2 : struct, Enum
     {
         IEnumerable<string> values1 = EnumUtils.GetValues<TEnum1>().Select(e => e.ToString());
         IEnumerable<string> values2 = EnumUtils.GetValues<TEnum2>().Select(e => e.ToString());

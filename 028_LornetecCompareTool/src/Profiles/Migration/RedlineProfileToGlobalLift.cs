@@ -135,7 +135,7 @@ internal static class RedlineProfileToGlobalLift
     private static ViewerViewMode ToNewViewerViewMode(ViewerViewMode value) =>
         value switch
         {
-            ViewerViewMode.InlineViewer => ViewerViewMode.InlineViewer,
+            ViewerViewMode.Inline => ViewerViewMode.Inline,
             _                           => ViewerViewMode.SingleDocument
         };
 

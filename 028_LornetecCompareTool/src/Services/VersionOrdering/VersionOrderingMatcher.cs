@@ -75,9 +75,9 @@ namespace Lornetec.CompareTool.Services.VersionOrdering
             if (!IsEnabled || files.Count < 2)
             {
                 // Off, or a set of one: nothing to order
-                return new FlatOrdering(files, OrderConfidence.Declined, IsOrdered: false,
+                return new FlatOrdering(files, OrderConfidence.Declined, WasReordered: false,
                     Reason: IsEnabled ? "Not enough files to order" : "Automatic version ordering is off",
-                    Confident: null);
+                    Pair: null);
             }
 
             var groups = DocumentGrouping.Group(files);

@@ -154,8 +154,8 @@ public class InternalSettingsViewModel : ObservableRecipient, IDisposable
     {
         return new DropDownOptions<ThemeOption>
         {
-            new(ThemeOption.Blue, Lornetec.Culture.Settings.Internal_Theme_Blue),
-            new(ThemeOption.Green, Lornetec.Culture.Settings.Internal_Theme_Green),
+            (ThemeOption.Blue, Lornetec.Culture.Settings.Internal_Theme_Blue),
+            (ThemeOption.Green, Lornetec.Culture.Settings.Internal_Theme_Green),
         };
     }
 

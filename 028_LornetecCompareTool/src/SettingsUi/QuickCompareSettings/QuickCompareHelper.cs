@@ -122,14 +122,14 @@ public static class QuickCompareHelper
 	/// </summary>
 	public static List<QuickCompareOutputFiles> GetAllOutputFilesForCompareType(ComparisonOutput outputType) => (outputType switch
 	{
-		ComparisonOutput.SideBySide => GetAllPdfOutputFilesForSideBySide(),
+		ComparisonOutput.Lornetec => GetAllPdfOutputFilesForSideBySide(),
 		ComparisonOutput.Redline => GetAllPdfRedlineOutputFiles(_allRedlineOutputs, CompareFileType.DeparturesTable, CompareFileType.ChangedPages),
-		ComparisonOutput.RedlineDocxWithPdf => GetAllWordPlusPdfOutputFiles(),
-		ComparisonOutput.PpxtOnly => GetAllPptxOutputFiles(),
-		ComparisonOutput.XlsxOnly => GetAllXlsxOutputFiles(),
-		ComparisonOutput.RedlineDocxWithChangedPages => GetAllWordOutputFiles(),
-		ComparisonOutput.RedlineDocxWithChangedPagesOnlyPdf => GetAllPdfOutputFiles(),
-		ComparisonOutput.RedlineDocxWithDeparturesTable => GetAllDeparturesTableOutputFiles(),
+		ComparisonOutput.RedlineDocx => GetAllWordPlusPdfOutputFiles(),
+		ComparisonOutput.RedlinePowerpoint => GetAllPptxOutputFiles(),
+		ComparisonOutput.RedlineExcel => GetAllXlsxOutputFiles(),
+		ComparisonOutput.TrackChangesWord => GetAllWordOutputFiles(),
+		ComparisonOutput.ChangedPages => GetAllPdfOutputFiles(),
+		ComparisonOutput.DeparturesTable => GetAllDeparturesTableOutputFiles(),
 		ComparisonOutput.ChangesOnly => GetAllPdfRedlineOutputFiles(_allRedlineOutputs),
 		ComparisonOutput.Synopsis => DocumentBaseFiles(),
 		_ => throw new InvalidCaseException(outputType)
@@ -152,15 +152,15 @@ public static class QuickCompareHelper
 		CompareDescriptor descriptor, IReadOnlyCollection<FileExtension>? redlineOutputExtensions = null) =>
 		(descriptor.ComparisonType switch
 		{
-			ComparisonOutput.SideBySide => GetAllPdfOutputFilesForSideBySide(),
+			ComparisonOutput.Lornetec => GetAllPdfOutputFilesForSideBySide(),
 			ComparisonOutput.Redline => GetAllPdfRedlineOutputFiles(redlineOutputExtensions ?? _allRedlineOutputs,
 				GetOutputFilesFromStarters(descriptor, redlineOutputExtensions)),
-			ComparisonOutput.RedlineDocxWithPdf => GetAllWordPlusPdfOutputFiles(),
-			ComparisonOutput.PpxtOnly => GetAllPptxOutputFiles(),
-			ComparisonOutput.XlsxOnly => GetAllXlsxOutputFiles(),
-			ComparisonOutput.RedlineDocxWithChangedPages => GetAllWordOutputFiles(),
-			ComparisonOutput.RedlineDocxWithChangedPagesOnlyPdf => GetAllPdfOutputFiles(),
-			ComparisonOutput.RedlineDocxWithDeparturesTable => GetAllDeparturesTableOutputFiles(),
+			ComparisonOutput.RedlineDocx => GetAllWordPlusPdfOutputFiles(),
+			ComparisonOutput.RedlinePowerpoint => GetAllPptxOutputFiles(),
+			ComparisonOutput.RedlineExcel => GetAllXlsxOutputFiles(),
+			ComparisonOutput.TrackChangesWord => GetAllWordOutputFiles(),
+			ComparisonOutput.ChangedPages => GetAllPdfOutputFiles(),
+			ComparisonOutput.DeparturesTable => GetAllDeparturesTableOutputFiles(),
 			ComparisonOutput.ChangesOnly => GetAllPdfRedlineOutputFiles(_allRedlineOutputs),
 			ComparisonOutput.Synopsis => DocumentBaseFiles(),
 			_ => throw new InvalidCaseException(descriptor.ComparisonType)

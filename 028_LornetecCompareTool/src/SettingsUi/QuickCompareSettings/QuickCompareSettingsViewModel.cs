@@ -139,8 +139,8 @@ public class QuickCompareSettingsViewModel : ObservableRecipient, IDisposable
         var outputValue = SelectedType?.Value;
         // These four outputs are files rather than a view, so the "view" action does not apply and
         // is cleared if it was selected.
-        if (outputValue is ComparisonOutput.RedlineDocx or ComparisonOutput.TrackedChangesDocx
-                or ComparisonOutput.ChangedPagesOnlyPdf or ComparisonOutput.DepartureTableDocx)
+        if (outputValue is ComparisonOutput.RedlineDocx or ComparisonOutput.TrackChangesWord
+                or ComparisonOutput.ChangedPages or ComparisonOutput.DeparturesTable)
         {
             if (SelectedAction == _comparisonNotApplicable)
             {
@@ -167,7 +167,7 @@ public class QuickCompareSettingsViewModel : ObservableRecipient, IDisposable
 
     public RelayCommand OpenHelpCmd => new(StartHelpArticle);
 
-    public bool IsLocalSaveColVisible => SelectedAction is { Value: ExporterId.LocalSave };
+    public bool IsLocalSaveColVisible => SelectedAction is { Value: ExporterId.Save };
 
 
     public string SaveLocation
@@ -231,18 +231,18 @@ public class QuickCompareSettingsViewModel : ObservableRecipient, IDisposable
         {
             return new DropDownOptions<ComparisonOutput>
             {
-                (ComparisonOutput.SideBySideInCompareStudio, Culture.Settings.QuickCompare_SideBySide_Label)
+                (ComparisonOutput.Lornetec, Culture.Settings.QuickCompare_SideBySide_Label)
             };
         }
 
         return new DropDownOptions<ComparisonOutput>(new[]
             {
-                (ComparisonOutput.RedlinePdf, Culture.Settings.QuickCompare_RedlinePdf_Label),
-                (ComparisonOutput.ChangedPagesOnlyPdf, Culture.Settings.QuickCompare_RedlineChangedPagesOnlyPdf_Label),
+                (ComparisonOutput.Redline, Culture.Settings.QuickCompare_RedlinePdf_Label),
+                (ComparisonOutput.ChangedPages, Culture.Settings.QuickCompare_RedlineChangedPagesOnlyPdf_Label),
                 (ComparisonOutput.RedlineDocx, Culture.Settings.QuickCompare_RedlineDocx_Label),
-                (ComparisonOutput.TrackedChangesDocx, Culture.Settings.QuickCompare_TrackedChangesDocx_Label),
-                (ComparisonOutput.SideBySideInCompareStudio, Culture.Settings.QuickCompare_SideBySidePdf_Label),
-                (ComparisonOutput.DepartureTableDocx, Culture.Settings.QuickCompare_DeparturesTableDocx_Label)
+                (ComparisonOutput.TrackChangesWord, Culture.Settings.QuickCompare_TrackedChangesDocx_Label),
+                (ComparisonOutput.Lornetec, Culture.Settings.QuickCompare_SideBySidePdf_Label),
+                (ComparisonOutput.DeparturesTable, Culture.Settings.QuickCompare_DeparturesTableDocx_Label)
             }
             .Where(o => LicenseFeatureGate.IsOutputAccessible(o.Item1))
             .ToList());
@@ -464,7 +464,7 @@ public class QuickCompareSettingsViewModel : ObservableRecipient, IDisposable
             ? FilesList.Where(f => f.IsChecked).Select(f => f.FileType).AsImmutableValueList()
             : new[] { CompareFileType.Document }.AsImmutableValueList();
         CompareDescriptor compareDescriptor =
-            new(ComparisonOutput.SideBySideInCompareStudio,
+            new(ComparisonOutput.Lornetec,
                 ExporterId.SideBySideInCompareStudio)
             {
                 ComparisonType = SelectedType.Value,

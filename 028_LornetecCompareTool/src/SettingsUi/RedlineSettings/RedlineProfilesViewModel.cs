@@ -306,7 +306,7 @@ public class RedlineProfilesViewModel : ObservableRecipient, IDisposable
     {
         try
         {
-            string json = profilesExportImportService.LoadFile();
+            string json = profilesExportImportService.LoadFile()?.Content;
 
             if (json is not null)
             {

@@ -239,7 +239,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                 label,
                 tooltip,
                 profileChanged: RaiseProfileChanged,
-                enabled:!SelectedRedlineProfileSettings.IsPropertyEnforced(propertyName));
+                isEnabled:!SelectedRedlineProfileSettings.IsPropertyEnforced(propertyName));
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                 label,
                 tooltip,
                 profileChanged: RaiseProfileChanged,
-                enabled:isEditable,
+                isEnabled:isEditable,
                 disabledTooltip: disabledTooltip);
         }
 
@@ -438,7 +438,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
             get => SelectedRedlineProfileSettings.CaseSensitivity == CaseSensitivity.IgnoreCase;
             set
             {
-                CaseSensitivity v = value ? CaseSensitivity.IgnoreCase : CaseSensitivity.AsIs;
+                CaseSensitivity v = value ? CaseSensitivity.IgnoreCase : CaseSensitivity.CaseSensitive;
                 if (v == SelectedRedlineProfileSettings.CaseSensitivity) return;                
                 // Goes through SelectedCaseSensitivity so its binding is notified too, then
                 // notifies this property.
@@ -1005,7 +1005,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                     return;
                 }
 
-                ExcelRedlineSettings.RedlineCompareType = value.Value;
+                SelectedRedlineProfileSettings.ExcelRedlineSettings = ExcelRedlineSettings with { RedlineCompareType = value.Value };
                 OnPropertyChanged();
             }
         }
@@ -1045,7 +1045,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                 {
                     return;
                 }
-                ExcelRedlineSettings.DetectRowEdits = value;
+                SelectedRedlineProfileSettings.ExcelRedlineSettings = ExcelRedlineSettings with { DetectRowEdits = value };
                 OnPropertyChanged();
             }
         }
@@ -1059,7 +1059,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                 {
                     return;
                 }
-                ExcelRedlineSettings.DetectColumnEdits = value;
+                SelectedRedlineProfileSettings.ExcelRedlineSettings = ExcelRedlineSettings with { DetectColumnEdits = value };
                 OnPropertyChanged();
             }
         }
@@ -1073,7 +1073,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                 {
                     return;
                 }
-                ExcelRedlineSettings.ShowMatchesInGreyscale = value;
+                SelectedRedlineProfileSettings.ExcelRedlineSettings = ExcelRedlineSettings with { ShowMatchesInGreyscale = value };
                 OnPropertyChanged();
             }
         }
@@ -1087,7 +1087,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                 {
                     return;
                 }
-                ExcelRedlineSettings.FormulaChangeNotesVisible = value;
+                SelectedRedlineProfileSettings.ExcelRedlineSettings = ExcelRedlineSettings with { FormulaChangeNotesVisible = value };
                 OnPropertyChanged();
             }
         }
@@ -1102,7 +1102,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                     return;
                 }
 
-                ExcelRedlineSettings.IsExcelMaximumChangesPerSheetEnabled = value;
+                SelectedRedlineProfileSettings.ExcelRedlineSettings = ExcelRedlineSettings with { IsExcelMaximumChangesPerSheetEnabled = value };
                 OnPropertyChanged();
             }
         }
@@ -1121,7 +1121,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings
                     return;
                 }
                 
-                ExcelRedlineSettings.MaximumCellEditsPerSheet = value;
+                SelectedRedlineProfileSettings.ExcelRedlineSettings = ExcelRedlineSettings with { MaximumCellEditsPerSheet = value };
                 OnPropertyChanged();
             }
         }

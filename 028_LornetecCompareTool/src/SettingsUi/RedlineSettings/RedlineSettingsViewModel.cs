@@ -2,6 +2,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Lornetec.CompareRunner;
 using Lornetec.CompareTool.Profiles;
 using Lornetec.Culture;
 using Lornetec.Docx.Common.Settings;

@@ -356,7 +356,7 @@ public class SettingsViewModel : IWebHostedSettingsViewModel, IDisposable
         // The task is fire-and-forget. Exceptions are caught inside the callback because nothing
         // observes the task. _binder can become null through Dispose at the same time, hence the
         // null-conditional call.
-        _ = Task.Run(PushAllSettingsOnBackgroundThread);
+        Task.Run(PushAllSettingsOnBackgroundThread);
     }
 
     private void PushAllSettingsOnBackgroundThread()

@@ -118,8 +118,8 @@ public class TroubleshootingSettingsViewModel : ObservableRecipient
             {
                 var result = _dialogService.AskYesNoQuestion(
                     Culture.Settings.Troubleshooting_CefSharpRestart_Message,
-                    customYesOption: Culture.Settings.Troubleshooting_CefSharpRestart_RestartNow,
-                    customNoOption: Culture.Settings.Troubleshooting_CefSharpRestart_RestartLater);
+                    okButtonText: Culture.Settings.Troubleshooting_CefSharpRestart_RestartNow,
+                    noButtonText: Culture.Settings.Troubleshooting_CefSharpRestart_RestartLater);
 
                 // A null result, meaning the dialog was dismissed, counts as "restart later".
                 if (result.HasValue && result.Value)
@@ -231,7 +231,7 @@ public class TroubleshootingSettingsViewModel : ObservableRecipient
     private void RunSystemVerification()
     {
         // No owner window is passed because this runs on a thread-pool thread.
-        _verificationControlDialog.Show(owner: null);
+        _verificationControlDialog.Show(ownerWindow: null);
         var dto = LoggingDtoBuilder.BuildForFeature(FeatureClickedType.SystemCheckStarted);
         TrackInsightsPubSub.Instance.TrackCustomRequest(dto);
     }

@@ -103,7 +103,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings
             {
                 // Create WebFrameHost with SettingsUi application
                 _webFrameHost = _webFrameHostFactory.Create(
-                    EBundledApplicationName.SettingsUi,
+                    EBundledApplicationName.Settings,
                     _toggleDevtoolsCommand,
                     false);
 

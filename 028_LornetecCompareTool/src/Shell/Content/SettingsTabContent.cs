@@ -14,7 +14,7 @@ namespace Lornetec.CompareTool.Shell.Content;
 /// by design: Settings UI owns one webview, so reopening reveals the same instance. The
 /// content is not disposed on close so the page survives being hidden and shown again.
 /// </summary>
-internal sealed class SettingsTabContent(SettingsViewModel viewModel) : NativeTabContentBase
+internal sealed class SettingsTabContent(SettingsViewModel viewModel) : NativeTabContentBase("Settings", Log)
 {
     /// <summary>
     /// Nothing here disposes the view model, because DisposeOnClose is false and the same instance

@@ -12,7 +12,7 @@ namespace Lornetec.CompareTool.Shell.Content;
 /// viewer or shared-session admission page. All ownership stays with the frame; closing
 /// this tab disposes it (see <see cref="NativeTabContentBase.DisposeCore"/>).
 /// </summary>
-internal sealed class WebFrameTabContent(IWebFrame webFrame) : NativeTabContentBase
+internal sealed class WebFrameTabContent(IWebFrame webFrame) : NativeTabContentBase(webFrame.DisplayName, Log)
 {
     private static readonly ILog Log = LogManager.GetLogger(typeof(WebFrameTabContent));
 

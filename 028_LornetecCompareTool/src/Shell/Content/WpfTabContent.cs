@@ -49,7 +49,7 @@ internal sealed class WpfTabContent : NativeTabContentBase
         string name,
         FrameworkElement element,
         KeyboardCommandRegistry keyboardRegistry)
-        : base(name)
+        : base(name, SizingLog)
     {
         ArgumentNullException.ThrowIfNull(element);
         _element = element;
@@ -188,9 +188,10 @@ internal sealed class WpfTabContent : NativeTabContentBase
             Element,
             LogInfo,
             LogError,
-            tryHandlePreviewKeyDown: HandlePreviewKeyDown,
-            onHostCreated: () => LogMeasureState("created"),
-            initialBackgroundColor: SurfaceColor(),
+            // The host offers (key, control, alt, shift); the handler takes shift before alt.
+            onUnhandledKey: (key, control, alt, shift) => HandlePreviewKeyDown(key, control, shift, alt),
+            onIslandCreated: () => LogMeasureState("created"),
+            surface: SurfaceColor(),
             onKeyUp: _keyboardRegistry.NoteKeyUp);
     }
 

@@ -45,7 +45,7 @@ public class CompareVersionsHandler
             ? versionedInput.RawVersions
             : null;
 
-        var comparisonLauncherParams = ManyFileLauncherParams.Create(incomingIdentifiers, quickCompareAction, runImmediately, showVersionSelectionUi, versionSelectionCandidates: versionSelectionCandidates);
+        var comparisonLauncherParams = ManyFileLauncherParams.Create(incomingIdentifiers, quickCompareAction, runImmediately, showVersionSelectionUi, prefetchedVersions: versionSelectionCandidates);
         _uiLauncherService.Launch(comparisonLauncherParams, SessionLaunchSource.Default);
     }
 

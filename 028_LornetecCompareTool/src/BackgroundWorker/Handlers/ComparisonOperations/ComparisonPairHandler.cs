@@ -58,11 +58,11 @@ public class ComparisonPairHandler
             comparePair.Run,
             comparePair.HideChanges ?? false,
             comparePair.ProfileName,
-            olderPassword: comparePair.OlderPassword,
-            newerPassword: comparePair.NewerPassword,
-            olderSelectionJson: comparePair.OlderSelectionJson,
-            newerSelectionJson: comparePair.NewerSelectionJson,
-            selectorTarget: comparePair.Target);
+            OlderPassword: comparePair.OlderPassword,
+            NewerPassword: comparePair.NewerPassword,
+            OlderSelectionJson: comparePair.OlderSelectionJson,
+            NewerSelectionJson: comparePair.NewerSelectionJson,
+            Target: comparePair.Target);
 
         // Log profile information if specified
         if (!string.IsNullOrEmpty(comparePair.ProfileName))

@@ -77,7 +77,7 @@ namespace Lornetec.CompareTool.BackgroundWorker.Handlers.ComparisonOperations
                 // A null feature set is not refused here, only one that says it is not valid Pro;
                 // PDF output must still be accessible either way.
                 if ((features != null && !features.IsValidPro) ||
-                        !ComparisonOutputCatalog.IsAccessible(ComparisonOutput.Pdf, features))
+                        !ComparisonOutputCatalog.IsAccessible(ComparisonOutput.Redline, features))
                 {
                     _dialogService.Error(Messages.OpenRedline_RedlineUnavailable);
                     return;
@@ -190,14 +190,14 @@ namespace Lornetec.CompareTool.BackgroundWorker.Handlers.ComparisonOperations
         private void Show(FilePath precomputedRevision, IpcMessage.OpenRedline message)
         {
             // PDF is the output that Open checked as accessible before reaching here.
-            var descriptor = new CompareDescriptor(ComparisonOutput.Pdf, 0);
+            var descriptor = new CompareDescriptor(ComparisonOutput.Redline, 0);
 
             var settings = new ComparisonLaunchSettings(
                     sessionId: CompareSelectorSessionId.Create(),
                     profile: _redlineProfilesService.GetDefaultProfile().ToRedlineProfile(),
                     compareDescriptor: descriptor,
                     joinModeEnabled: false,
-                    ocrUiOption: OcrUiOption.DoNotUse,
+                    ocrUiOption: OcrUiOption.No,
                     selectionOcrLanguage: null,
                     showJoinMode: false,
                     printRedline: false,

@@ -20,11 +20,11 @@ public class EmptyMessageHandler
     public void Handle()
     {
         var loggingDto = LoggingDtoBuilder.BuildForStartArgs(
-            startArgsType: StartArgsType.EmptyMessage,
+            type: StartArgsType.EmptyMessage,
             source: StartArgSource.IpcPipe.ToString());
         TrackInsightsPubSub.Instance.TrackCustomRequest(loggingDto);
 
         // Tracking runs first, so the request is recorded even if launching the window throws.
-        _uiLauncherService.Launch(startParams: null, source: SessionLaunchSource.Default);
+        _uiLauncherService.Launch(launcherParams: null, launchSource: SessionLaunchSource.Default);
     }
 }

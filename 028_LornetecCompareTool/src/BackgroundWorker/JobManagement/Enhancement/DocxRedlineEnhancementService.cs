@@ -234,7 +234,7 @@ public class DocxRedlineEnhancementService : IComparisonEnhancementService
             else
             {
                 // Generate PDF without change list filtering
-                pdfResponse = await exportPdfTask.Run((FilePath)redlineDocPath, changeListFile: null).ConfigureAwait(false);
+                pdfResponse = await exportPdfTask.Run((FilePath)redlineDocPath, changeListPath: null).ConfigureAwait(false);
             }
 
             // AssertNotNull turns a response without a path into a failure, so a null path is
@@ -474,7 +474,7 @@ public class DocxRedlineEnhancementService : IComparisonEnhancementService
             var inputPdfTask = this.docxRedlinePdfTaskFactory(contextWithJobProfile, cancellationToken);
             
             // Generate the PDF from the source DOCX (no change list filtering for a single input)
-            var pdfResponse = await inputPdfTask.Run((FilePath)sourceDocPath, changeListFile: null).ConfigureAwait(false);
+            var pdfResponse = await inputPdfTask.Run((FilePath)sourceDocPath, changeListPath: null).ConfigureAwait(false);
             
             // The task's own output must exist on disk before it is copied. A null response or
             // path, or a missing file, is reported as a failed conversion.

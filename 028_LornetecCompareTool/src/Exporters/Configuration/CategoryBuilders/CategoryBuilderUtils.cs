@@ -22,11 +22,11 @@ public static class CategoryBuilderUtils
         {
             ExporterId.Email => ENextStepCategoryIcon.Mail,
             ExporterId.CustomDesktopDownload => ENextStepCategoryIcon.Open,
-            ExporterId.Clipboard => ENextStepCategoryIcon.Copy,
-            ExporterId.Download => ENextStepCategoryIcon.Save,
-            ExporterId.CustomDesktopDownloadOverwrite => ENextStepCategoryIcon.Save,
+            ExporterId.CopyToClipboard => ENextStepCategoryIcon.Copy,
+            ExporterId.Save => ENextStepCategoryIcon.Save,
+            ExporterId.QuickSave => ENextStepCategoryIcon.Save,
             ExporterId.SharePoint or ExporterId.ImanageCloud or
-            ExporterId.NetDocumentsCloud or ExporterId.NetDocuments or
+            ExporterId.NetDocumentsCloud or ExporterId.NetDocumentsFile or
             ExporterId.NetDocumentsCabinet or ExporterId.NetDocumentsDrive or
             ExporterId.Worldox or ExporterId.Renvobex or ExporterId.DownloadRemote
                 => ENextStepCategoryIcon.Upload,
@@ -48,16 +48,16 @@ public static class CategoryBuilderUtils
             ExporterId.SharePoint => HelpArticleKey.StreamlinePanelSaveSharePointOption,
             ExporterId.Renvobex => HelpArticleKey.StreamlinePanelSaveRenvobexOption,
             ExporterId.CustomDesktopDownload => HelpArticleKey.StreamlinePanelPrintOption,
-            ExporterId.Download => isRedlineOperation 
+            ExporterId.Save => isRedlineOperation 
                 ? HelpArticleKey.StreamlinePanelRedlineOpenOutput 
                 : HelpArticleKey.HelpPage,
-            ExporterId.Clipboard => HelpArticleKey.StreamlinePanelCopyToClipboardOption,
-            ExporterId.Imanage or ExporterId.ImanageCloud => HelpArticleKey.StreamlinePanelSaveImanageOption,
-            ExporterId.NetDocuments or ExporterId.NetDocumentsCloud or 
+            ExporterId.CopyToClipboard => HelpArticleKey.StreamlinePanelCopyToClipboardOption,
+            ExporterId.ImanageFile or ExporterId.ImanageCloud => HelpArticleKey.StreamlinePanelSaveImanageOption,
+            ExporterId.NetDocumentsFile or ExporterId.NetDocumentsCloud or 
             ExporterId.NetDocumentsDrive or ExporterId.NetDocumentsCabinet => HelpArticleKey.StreamlinePanelSaveNetDocumentsOption,
             ExporterId.Email => HelpArticleKey.EmailingComparisonOutputs,
             ExporterId.DownloadRemote => HelpArticleKey.HelpPage,
-            ExporterId.NotifyDms or ExporterId.CustomDesktopDownloadOverwrite => HelpArticleKey.StreamlinePanelSaveOption,
+            ExporterId.NotifyDms or ExporterId.QuickSave => HelpArticleKey.StreamlinePanelSaveOption,
             ExporterId.Worldox => HelpArticleKey.StreamlinePanelSaveWorldoxOption,
             _ => isRedlineOperation 
                 ? HelpArticleKey.RedlineHome

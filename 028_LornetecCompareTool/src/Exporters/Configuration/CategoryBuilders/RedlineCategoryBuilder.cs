@@ -823,7 +823,7 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
     {
         // Only these exporters get the original and modified file outputs. All others skip them
         // before any configuration check.
-        return exporterId == ExporterId.Download ||
+        return exporterId == ExporterId.Save ||
                exporterId == ExporterId.WebArchive ||
                exporterId == ExporterId.AiReadyRedline;
     }
@@ -835,7 +835,6 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
     {
         return context.DefaultSummaryPagePosition switch
         {
-            NewPagePosition.AfterFirstPage => "end",
             NewPagePosition.End => "end",
             NewPagePosition.Start => "start",
             _ => "none"

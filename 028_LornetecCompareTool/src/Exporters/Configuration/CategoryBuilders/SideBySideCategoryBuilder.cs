@@ -334,7 +334,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
 
         // Tracked changes are offered only through the OpenFile exporter. Every other exporter
         // returns before any input type is inspected.
-        if (exporter.Id != EExporterId.OpenFile)
+        if (exporter.Id != EExporterId.External)
         {
             Log.Debug($"Exporter {exporter.Id} not suitable for NativeOfficeTrackChanges - only OpenFile is supported");
             return;
@@ -518,7 +518,7 @@ public sealed class SideBySideCategoryBuilder : ICategoryBuilder
 
     private static bool SupportsInputFiles(EExporterId exporterId)
     {
-        return exporterId == EExporterId.OpenFile ||
+        return exporterId == EExporterId.External ||
                exporterId == EExporterId.DraftEditor ||
                exporterId == EExporterId.AutoClicker ||
                exporterId == EExporterId.Office ||

@@ -256,8 +256,8 @@ public sealed class TrackChangesCategoryBuilder : ICategoryBuilder
         // The "limited" extension list goes to Original and the "nonLimited" list to Revised. Both
         // are indexed at [0] below, so each list must hold at least one entry. An empty list would
         // throw here.
-        var originalExtensions = dmsConstrainedExtensions.limitedExtensions;
-        var revisedExtensions = dmsConstrainedExtensions.nonLimitedExtensions;
+        var originalExtensions = dmsConstrainedExtensions.left;
+        var revisedExtensions = dmsConstrainedExtensions.right;
 
         // Original (left input as DOCX)
         var originalOption = CreateOutputOption(

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Common.Settings;
+using Lornetec.CompareRunner;
+using Lornetec.CompareTool.Profiles.Migration;
 
 namespace Lornetec.CompareTool.Profiles.Serialization.V1;
 
@@ -36,8 +38,8 @@ internal static class RedlineProfileDtoV1Extensions
             Version = 1,
             Created = redlineProfileSettings.Created ?? System.DateTime.UtcNow,
             Updated = System.DateTime.UtcNow,
-            ComparisonResolution = redlineProfileSettings.ComparisonResolution,
-            CaseSensitivity = redlineProfileSettings.CaseSensitivity,
+            ComparisonResolution = MigrationUtils.ConvertEquivalent<ComparisonResolution, ComparisonResolutionDtoV1>(redlineProfileSettings.ComparisonResolution),
+            CaseSensitivity = MigrationUtils.ConvertEquivalent<CaseSensitivity, CaseSensitivityDtoV1>(redlineProfileSettings.CaseSensitivity),
             CompareBulletsAndNumberings = redlineProfileSettings.CompareBulletsAndNumberings,
             CompareTables = redlineProfileSettings.CompareTables,
             CompareImages = redlineProfileSettings.CompareImages,
@@ -51,15 +53,15 @@ internal static class RedlineProfileDtoV1Extensions
             CompareMathEquations = redlineProfileSettings.CompareMathEquations,
             CompareFootnotesAndEndnotes = redlineProfileSettings.CompareFootnotesAndEndnotes,
             StyleChangesEnabled = redlineProfileSettings.StyleChangesEnabled,
-            StyleChangeConfig = redlineProfileSettings.StyleChangeConfig,
-            CommentOption = redlineProfileSettings.CommentOption,
+            StyleChangeConfig = MigrationUtils.ConvertEquivalent<StyleChangeConfig, StyleChangeConfigDtoV1>(redlineProfileSettings.StyleChangeConfig),
+            CommentOption = MigrationUtils.ConvertEquivalent<RedlineCommentOption, RedlineCommentOptionDtoV1>(redlineProfileSettings.CommentOption),
             PreserveAcceptedComments = redlineProfileSettings.PreserveAcceptedComments,
-            DefaultAuthorOption = redlineProfileSettings.DefaultAuthorOption,
+            DefaultAuthorOption = MigrationUtils.ConvertEquivalent<RedlineDefaultAuthorOptions, RedlineDefaultAuthorOptionsDtoV1>(redlineProfileSettings.DefaultAuthorOption),
             DefaultAuthorCustomOptionValue = redlineProfileSettings.DefaultAuthorCustomOptionValue,
             DefaultAuthorLauncherDropdownVisible = redlineProfileSettings.DefaultAuthorLauncherDropdownVisible,
-            DefaultSummaryPagePosition = redlineProfileSettings.DefaultSummaryPagePosition,
-            DefaultViewMode = redlineProfileSettings.DefaultViewMode,
-            DefaultTrackChangesBehaviour = redlineProfileSettings.DefaultTrackChangesBehaviour,
+            DefaultSummaryPagePosition = MigrationUtils.ConvertEquivalent<SummaryPagePosition, SummaryPagePositionDtoV1>(redlineProfileSettings.DefaultSummaryPagePosition),
+            DefaultViewMode = MigrationUtils.ConvertEquivalent<ViewerViewMode, ViewerViewModeDtoV1>(redlineProfileSettings.DefaultViewMode),
+            DefaultTrackChangesBehaviour = MigrationUtils.ConvertEquivalent<RedlineTrackChangesBehaviour, RedlineTrackChangesBehaviourDtoV1>(redlineProfileSettings.DefaultTrackChangesBehaviour),
             MovesEnabled = redlineProfileSettings.MovesEnabled,
             RedlineMarkupScheme = RedlineSettingsDto.From(redlineProfileSettings.RedlineMarkupScheme),
             FilenameOutputFormat = redlineProfileSettings.FilenameOutputFormat,

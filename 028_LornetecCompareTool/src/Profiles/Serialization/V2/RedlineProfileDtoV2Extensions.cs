@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Lornetec.Docx.Common.Settings;
+using Lornetec.CompareRunner;
+using Lornetec.CompareTool.Profiles.Migration;
 
 namespace Lornetec.CompareTool.Profiles.Serialization.V2
 {
@@ -34,8 +36,8 @@ namespace Lornetec.CompareTool.Profiles.Serialization.V2
                 Version = 2,
                 Created = redlineProfileSettings.Created ?? System.DateTime.UtcNow,
                 Updated = System.DateTime.UtcNow,
-                ComparisonResolution = redlineProfileSettings.ComparisonResolution,
-                CaseSensitivity = redlineProfileSettings.CaseSensitivity,
+                ComparisonResolution = MigrationUtils.ConvertEquivalent<ComparisonResolution, ComparisonResolutionDtoV2>(redlineProfileSettings.ComparisonResolution),
+                CaseSensitivity = MigrationUtils.ConvertEquivalent<CaseSensitivity, CaseSensitivityDtoV2>(redlineProfileSettings.CaseSensitivity),
                 CompareBulletsAndNumberings = redlineProfileSettings.CompareBulletsAndNumberings,
                 CompareTables = redlineProfileSettings.CompareTables,
                 CompareImages = redlineProfileSettings.CompareImages,
@@ -50,15 +52,15 @@ namespace Lornetec.CompareTool.Profiles.Serialization.V2
                 CompareMathEquations = redlineProfileSettings.CompareMathEquations,
                 CompareFootnotesAndEndnotes = redlineProfileSettings.CompareFootnotesAndEndnotes,
                 StyleChangesEnabled = redlineProfileSettings.StyleChangesEnabled,
-                StyleChangeConfig = redlineProfileSettings.StyleChangeConfig,
-                CommentOption = redlineProfileSettings.CommentOption,
+                StyleChangeConfig = MigrationUtils.ConvertEquivalent<StyleChangeConfig, StyleChangeConfigDtoV2>(redlineProfileSettings.StyleChangeConfig),
+                CommentOption = MigrationUtils.ConvertEquivalent<RedlineCommentOption, RedlineCommentOptionDtoV2>(redlineProfileSettings.CommentOption),
                 PreserveAcceptedComments = redlineProfileSettings.PreserveAcceptedComments,
-                DefaultAuthorOption = redlineProfileSettings.DefaultAuthorOption,
+                DefaultAuthorOption = MigrationUtils.ConvertEquivalent<RedlineDefaultAuthorOptions, RedlineDefaultAuthorOptionsDtoV2>(redlineProfileSettings.DefaultAuthorOption),
                 DefaultAuthorCustomOptionValue = redlineProfileSettings.DefaultAuthorCustomOptionValue,
                 DefaultAuthorLauncherDropdownVisible = redlineProfileSettings.DefaultAuthorLauncherDropdownVisible,
-                DefaultSummaryPagePosition = redlineProfileSettings.DefaultSummaryPagePosition,
-                DefaultViewMode = redlineProfileSettings.DefaultViewMode,
-                DefaultTrackChangesBehaviour = redlineProfileSettings.DefaultTrackChangesBehaviour,
+                DefaultSummaryPagePosition = MigrationUtils.ConvertEquivalent<SummaryPagePosition, SummaryPagePositionDtoV2>(redlineProfileSettings.DefaultSummaryPagePosition),
+                DefaultViewMode = MigrationUtils.ConvertEquivalent<ViewerViewMode, ViewerViewModeDtoV2>(redlineProfileSettings.DefaultViewMode),
+                DefaultTrackChangesBehaviour = MigrationUtils.ConvertEquivalent<RedlineTrackChangesBehaviour, RedlineTrackChangesBehaviourDtoV2>(redlineProfileSettings.DefaultTrackChangesBehaviour),
                 MovesEnabled = redlineProfileSettings.MovesEnabled,
                 FlattenDynamicContent = redlineProfileSettings.FlattenDynamicContent,
                 IgnoreChangesToQuotationMarks = redlineProfileSettings.IgnoreChangesToQuotationMarks,

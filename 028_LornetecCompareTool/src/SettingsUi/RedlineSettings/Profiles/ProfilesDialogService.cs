@@ -35,7 +35,7 @@ public class ProfilesDialogService : IProfilesDialogService
         }
 
         var dialogService = new CreateOrRenameProfileDialog();
-        WindowDialogHelper.SetWindowStartupLocation(GetType(), dialogService);
+        WindowDialogHelper.SetWindowStartupLocation(dialogService, GetType());
 
         var profilesOptions = existingProfiles.ToRedlineProfileOptions(ProfileDefaultName);
         // The factory-defaults option is added to the list only when admin base profiles are not
@@ -91,7 +91,7 @@ public class ProfilesDialogService : IProfilesDialogService
         var existingProfiles = _redlineProfilesService.GetProfiles();
 
         var dialogService = new CreateOrRenameProfileDialog();
-        WindowDialogHelper.SetWindowStartupLocation(GetType(), dialogService);
+        WindowDialogHelper.SetWindowStartupLocation(dialogService, GetType());
 
         var viewModel = new CreateOrRenameProfileDialogViewModel
         {
@@ -133,8 +133,8 @@ public class ProfilesDialogService : IProfilesDialogService
         var result = _dialogService.AskYesNoQuestion(
             confirmDeleteString,
             GetType(),
-            yesText: Shared.Delete,
-            noText: Shared.Cancel
+            okButtonText: Shared.Delete,
+            noButtonText: Shared.Cancel
         );
         // A null answer, such as the dialog being closed, counts as not deleting.
         return result == true;

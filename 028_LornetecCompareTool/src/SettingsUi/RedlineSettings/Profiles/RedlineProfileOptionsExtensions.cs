@@ -53,7 +53,7 @@ namespace Lornetec.CompareTool.SettingsUi.RedlineSettings.Profiles
         }
 
         public static IEnumerable<RedlineProfileOption> WithCreateProfileOption(this IEnumerable<RedlineProfileOption> profiles) =>
-            profiles.Concat(RedlineProfileOption.CreateNewProfile);
+            profiles.Append(RedlineProfileOption.CreateNewProfile);
 
         /// <summary>
         /// Groups appear in order of first occurrence; ungrouped profiles are listed without a

@@ -127,7 +127,7 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
 
                     // ConfigureAwait(false) means the state updates below may run on a pool
                     // thread, not the dispatcher.
-                    var response = await _licenseActivator.Activate(key, ProductKeyOrigin.User).ConfigureAwait(false);
+                    var response = await _licenseActivator.Activate(key, ProductKeyOrigin.Manual).ConfigureAwait(false);
 
                     if (response == null || !response.IsSuccess)
                     {

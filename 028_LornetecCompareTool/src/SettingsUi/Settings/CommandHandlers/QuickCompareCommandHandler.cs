@@ -5,6 +5,7 @@ using Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers;
 using log4net;
 using Newtonsoft.Json.Linq;
 using Lornetec.CompareTool.Exporters;
+using Lornetec.Utilities.NetFramework.Windows;
 using Newtonsoft.Json;
 
 namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers

@@ -99,7 +99,7 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
 
                 // Reuses the version stored by the last check; progress starts without a
                 // percentage until the first progress event.
-                _holder.SetDownloading(_holder.AvailableVersion);
+                _holder.SetDownloading(_holder.AvailableVersion, null);
 
                 void OnProgress(object sender, UpdateProgressEventArgs e) =>
                     _holder.SetDownloading(_holder.AvailableVersion, e.Progress);

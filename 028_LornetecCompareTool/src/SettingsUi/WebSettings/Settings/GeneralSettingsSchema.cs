@@ -146,16 +146,16 @@ public static class GeneralSettingsSchema
             v => FeatureConfigurationRegistry.DefaultOcrOption.Value = v,
             toJs: option => option switch
             {
-                OcrUiOption.Always => "always",
-                OcrUiOption.Never => "never",
+                OcrUiOption.Yes => "always",
+                OcrUiOption.No => "never",
                 OcrUiOption.Auto => "auto",
                 OcrUiOption.Ask => "ask",
                 _ => "auto",
             },
             fromJs: js => js switch
             {
-                "always" => OcrUiOption.Always,
-                "never" => OcrUiOption.Never,
+                "always" => OcrUiOption.Yes,
+                "never" => OcrUiOption.No,
                 "auto" => OcrUiOption.Auto,
                 "ask" => OcrUiOption.Ask,
                 _ => OcrUiOption.Auto,
@@ -187,14 +187,14 @@ public static class GeneralSettingsSchema
                 // value. Saving from the UI therefore stores ManagedLayout, and Internal is never
                 // written back.
                 return engine == DocxToPdfConversionEngineDto.Internal
-                    ? DocxToPdfConversionEngineDto.ManagedLayout
+                    ? DocxToPdfConversionEngineDto.Internal
                     : engine;
             },
             v => Config.Settings.DocxToPdfConversionEngine.Value = v,
             toJs: engine => engine switch
             {
                 DocxToPdfConversionEngineDto.Default => "default",
-                DocxToPdfConversionEngineDto.ManagedLayout => "internal",
+                DocxToPdfConversionEngineDto.Internal => "internal",
                 DocxToPdfConversionEngineDto.Office => "office",
                 DocxToPdfConversionEngineDto.DocxLayout => "docxLayout",
                 _ => "default",
@@ -202,7 +202,7 @@ public static class GeneralSettingsSchema
             fromJs: js => js switch
             {
                 "default" => DocxToPdfConversionEngineDto.Default,
-                "internal" => DocxToPdfConversionEngineDto.ManagedLayout,
+                "internal" => DocxToPdfConversionEngineDto.Internal,
                 "office" => DocxToPdfConversionEngineDto.Office,
                 "docxLayout" => DocxToPdfConversionEngineDto.DocxLayout,
                 _ => DocxToPdfConversionEngineDto.Default,
@@ -225,7 +225,7 @@ public static class GeneralSettingsSchema
             {
                 PdfToDocxConversionEngineDto.Default => "default",
                 PdfToDocxConversionEngineDto.Apryse => "apryse",
-                PdfToDocxConversionEngineDto.ContentOrder => "internal",
+                PdfToDocxConversionEngineDto.Internal => "internal",
                 PdfToDocxConversionEngineDto.Office => "office",
                 _ => "default",
             },
@@ -233,7 +233,7 @@ public static class GeneralSettingsSchema
             {
                 "default" => PdfToDocxConversionEngineDto.Default,
                 "apryse" => PdfToDocxConversionEngineDto.Apryse,
-                "internal" => PdfToDocxConversionEngineDto.ContentOrder,
+                "internal" => PdfToDocxConversionEngineDto.Internal,
                 "office" => PdfToDocxConversionEngineDto.Office,
                 _ => PdfToDocxConversionEngineDto.Default,
             });
@@ -327,18 +327,18 @@ public static class GeneralSettingsSchema
             v => FeatureConfigurationRegistry.SummaryPagePosition.Value = v,
             toJs: pos => pos switch
             {
-                NewPagePosition.None => "none",
-                NewPagePosition.Beginning => "start",
+                NewPagePosition.Skipped => "none",
+                NewPagePosition.Start => "start",
                 NewPagePosition.End => "end",
                 NewPagePosition.Auto => "start",
                 _ => "start",
             },
             fromJs: js => js switch
             {
-                "none" => NewPagePosition.None,
-                "start" => NewPagePosition.Beginning,
+                "none" => NewPagePosition.Skipped,
+                "start" => NewPagePosition.Start,
                 "end" => NewPagePosition.End,
-                _ => NewPagePosition.Beginning,
+                _ => NewPagePosition.Start,
             });
 
     public static readonly ISetting SummaryPagePositionEditable =

@@ -25,7 +25,7 @@ public static class InternalSettingsSchema
         // step with the form's own names.
         yield return new Setting<bool>(
             stateKey: "internal.compareFootnoteNumberingEnabled",
-            successorKey: "internal.setCompareFootnoteNumberingEnabled",
+            commandKey: "internal.setCompareFootnoteNumberingEnabled",
             getter: () => FeatureConfigurationRegistry.CompareFootnoteNumberingEnabled.Value,
             setter: v => FeatureConfigurationRegistry.CompareFootnoteNumberingEnabled.Value = v);
 
@@ -37,7 +37,7 @@ public static class InternalSettingsSchema
 
         yield return new Setting<bool>(
             stateKey: "internal.suppressCellRevisionMarkersEnabled",
-            successorKey: "internal.setSuppressCellRevisionMarkersEnabled",
+            commandKey: "internal.setSuppressCellRevisionMarkersEnabled",
             getter: () => FeatureConfigurationRegistry.SuppressCellRevisionMarkersEnabled.Value,
             setter: v => FeatureConfigurationRegistry.SuppressCellRevisionMarkersEnabled.Value = v);
 
@@ -48,7 +48,7 @@ public static class InternalSettingsSchema
 
         yield return new Setting<bool>(
             stateKey: "internal.mipEnabled",
-            successorKey: "internal.setMipEnabled",
+            commandKey: "internal.setMipEnabled",
             getter: () => FeatureConfigurationRegistry.IsMipEnabled.Value,
             setter: v => FeatureConfigurationRegistry.IsMipEnabled.Value = v);
 
@@ -62,17 +62,17 @@ public static class InternalSettingsSchema
         // therefore needs a case in both switches, or it cannot be chosen from the form.
         yield return new Setting<Lornetec.CompareTool.ComparisonExecution.PdfRedlineEngine, string>(
             stateKey: "internal.pdfRedlineEngine",
-            successorKey: "internal.setPdfRedlineEngine",
+            commandKey: "internal.setPdfRedlineEngine",
             getter: () => FeatureConfigurationRegistry.PdfRedlineEngine.Value,
             setter: v => FeatureConfigurationRegistry.PdfRedlineEngine.Value = v,
             // Maps the engine to and from the dropdown's string values.
-            unwire: engine => engine switch
+            toJs: engine => engine switch
             {
                 Lornetec.CompareTool.ComparisonExecution.PdfRedlineEngine.LayoutAgnostic => "layout-agnostic",
                 Lornetec.CompareTool.ComparisonExecution.PdfRedlineEngine.Classic => "classic",
                 _ => "default",
             },
-            wire: js => js switch
+            fromJs: js => js switch
             {
                 "layout-agnostic" => Lornetec.CompareTool.ComparisonExecution.PdfRedlineEngine.LayoutAgnostic,
                 "classic" => Lornetec.CompareTool.ComparisonExecution.PdfRedlineEngine.Classic,
@@ -81,32 +81,32 @@ public static class InternalSettingsSchema
 
         yield return new Setting<bool>(
             stateKey: "internal.useLocalBundleServerEnabled",
-            successorKey: "internal.setUseLocalBundleServerEnabled",
+            commandKey: "internal.setUseLocalBundleServerEnabled",
             getter: () => FeatureConfigurationRegistry.UseLocalBundleServerEnabled.Value,
             setter: v => FeatureConfigurationRegistry.UseLocalBundleServerEnabled.Value = v);
 
         yield return new Setting<bool>(
             stateKey: "internal.enableLanguageSelectorInViewer",
-            successorKey: "internal.setEnableLanguageSelectorInViewer",
+            commandKey: "internal.setEnableLanguageSelectorInViewer",
             getter: () => FeatureConfigurationRegistry.EnableLanguageSelectorInViewer.Value,
             setter: v => FeatureConfigurationRegistry.EnableLanguageSelectorInViewer.Value = v);
 
         yield return new Setting<bool>(
             stateKey: "internal.showLogsButton",
-            successorKey: "internal.setShowLogsButton",
+            commandKey: "internal.setShowLogsButton",
             getter: () => FeatureConfigurationRegistry.ShowLogsButton.Value,
             setter: v => FeatureConfigurationRegistry.ShowLogsButton.Value = v);
 
         yield return new Setting<bool>(
             stateKey: "internal.debugToolsEnabled",
-            successorKey: "internal.setDebugToolsEnabled",
+            commandKey: "internal.setDebugToolsEnabled",
             getter: () => FeatureConfigurationRegistry.DebugToolsEnabled.Value,
             setter: v => FeatureConfigurationRegistry.DebugToolsEnabled.Value = v);
 
         // UI theme.
         yield return new Setting<string>(
             stateKey: "internal.theme",
-            successorKey: "internal.setTheme",
+            commandKey: "internal.setTheme",
             getter: () => Lornetec.CompareTool.Configuration.Settings.Theme.Value,
             setter: v => Lornetec.CompareTool.Configuration.Settings.Theme.Value = v);
 
@@ -114,7 +114,7 @@ public static class InternalSettingsSchema
         // when no manager was injected.
         yield return new ReadOnlySetting(
             stateKey: "internal.releaseChannel",
-            getValue: () => channelManager?.GetCurrentChannel().ToWireString() ?? ReleaseChannel.Win.ToWireString());
+            getValue: () => channelManager?.GetCurrentChannel()?.ToWireString() ?? ReleaseChannel.Win.ToWireString());
 
         // False without a channel manager, so the form cannot offer switching in that case.
         yield return new ReadOnlySetting<bool>(

@@ -13,18 +13,18 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
             // Any string other than "process" or "thread", including null or a differently cased
             // value, deserializes to Default, and any unlisted enum value serializes to "default".
             yield return new WebFrame.Abstractions.Settings.Setting<TaskRunnerTypeOption, string>(
-                id: "preview.taskRunnerType",
-                source: "preview.setTaskRunnerType",
-                valueGetter: () => FeatureConfigurationRegistry.TaskRunnerType.Value,
-                valueSetter: v => FeatureConfigurationRegistry.TaskRunnerType.Value = v,
-                serialize: option => option switch
+                stateKey: "preview.taskRunnerType",
+                commandKey: "preview.setTaskRunnerType",
+                getter: () => FeatureConfigurationRegistry.TaskRunnerType.Value,
+                setter: v => FeatureConfigurationRegistry.TaskRunnerType.Value = v,
+                toJs: option => option switch
                 {
                     TaskRunnerTypeOption.Default => "default",
                     TaskRunnerTypeOption.Process => "process",
                     TaskRunnerTypeOption.Thread => "thread",
                     _ => "default"
                 },
-                deserialize: js => js switch
+                fromJs: js => js switch
                 {
                     "process" => TaskRunnerTypeOption.Process,
                     "thread" => TaskRunnerTypeOption.Thread,
@@ -36,12 +36,12 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
             // ever registered as another setting type.
             yield return new ReadOnlySetting(
                 stateKey: "preview.taskRunnerTypeEditable",
-                valueGetter: () => !((EnumSetting)FeatureConfigurationRegistry.TaskRunnerType).IsReadOnly);
+                getValue: () => !((EnumSetting)FeatureConfigurationRegistry.TaskRunnerType).IsReadOnly);
 
             // Always reports false; the getter reads no state.
             yield return new ReadOnlySetting(
                 stateKey: "preview.runnerPoolReloading",
-                valueGetter: () => false);
+                getValue: () => false);
         }
     }
 }

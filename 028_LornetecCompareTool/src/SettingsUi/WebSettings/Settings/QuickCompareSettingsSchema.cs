@@ -1,3 +1,6 @@
+using Lornetec.WebFrame.Abstractions.Settings;
+using Lornetec.Utilities.NetStandard.Collections;
+
 namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings;
 
 /// <summary>
@@ -182,7 +185,7 @@ public static class QuickCompareSettingsSchema
                 (Value: "redlineDocx", Label: "Redline (Word)", Type: CompareRunner.ComparisonOutput.RedlineDocx),
                 (Value: "trackChangesWord", Label: "Track Changes (Word)", Type: CompareRunner.ComparisonOutput.TrackChangesWord),
                 (Value: "changedPages", Label: "Changed Pages (PDF)", Type: CompareRunner.ComparisonOutput.ChangedPages),
-                (Value: "departuresTable", Label: "Departures Table (Word)", Type: CompareRunner.ComparisonOutput.DeparturesList)
+                (Value: "departuresTable", Label: "Departures Table (Word)", Type: CompareRunner.ComparisonOutput.DeparturesTable)
             };
 
             // When no licensed-feature object is available, the global OutputAccessibility check
@@ -266,7 +269,7 @@ public static class QuickCompareSettingsSchema
                     new { Value = "modified", Label = "Modified" },
                     new { Value = "changedPages", Label = "Redline - Changed Pages Only (PDF)" }
                 },
-                CompareRunner.ComparisonOutput.DeparturesList => new[]
+                CompareRunner.ComparisonOutput.DeparturesTable => new[]
                 {
                     new { Value = "original", Label = "Original" },
                     new { Value = "modified", Label = "Modified" },

@@ -236,7 +236,7 @@ public static class RedlineProfileSettingsSchema
         Action<RedlineProfileSettings, bool> setter)
         => new Setting<bool>(
             stateKey: "redline." + prop,
-            writeMethod: "redline.set" + ToPascal(prop),
+            commandKey: "redline.set" + ToPascal(prop),
             getter: () => getter(context.GetActive()),
             setter: value => context.SaveActive(p => setter(p, value)));
 
@@ -251,7 +251,7 @@ public static class RedlineProfileSettingsSchema
         Action<RedlineProfileSettings, string> setter)
         => new Setting<string>(
             stateKey: "redline." + prop,
-            writeMethod: "redline.set" + ToPascal(prop),
+            commandKey: "redline.set" + ToPascal(prop),
             getter: () => getter(context.GetActive()),
             setter: value => context.SaveActive(p => setter(p, value)));
 
@@ -266,7 +266,7 @@ public static class RedlineProfileSettingsSchema
         Action<RedlineProfileSettings, int> setter)
         => new Setting<int>(
             stateKey: "redline." + prop,
-            writeMethod: "redline.set" + ToPascal(prop),
+            commandKey: "redline.set" + ToPascal(prop),
             getter: () => getter(context.GetActive()),
             setter: value => context.SaveActive(p => setter(p, value)));
 
@@ -367,7 +367,7 @@ public static class RedlineProfileSettingsSchema
                 : "wordLevel",
             v => context.SaveActive(p => p.ComparisonResolution = v == "wordLevel"
                 ? ComparisonResolution.WordLevel
-                : ComparisonResolution.CharLevel),
+                : ComparisonResolution.CharacterLevel),
             v => v,
             v => v);
         // Unknown values fall back to CompareComments in both directions, so a read-then-write
@@ -434,12 +434,12 @@ public static class RedlineProfileSettingsSchema
                 var s = p.ExcelRedlineSettings with { };
                 // Any unknown string stores ValuesAndFormulas, which is also what unmapped values
                 // read as.
-                s.RedlineCompareType = v switch
+                s = s with { RedlineCompareType = v switch
                 {
                     "valuesOnly"   => ExcelRedlineCompareType.ValuesOnly,
                     "formulasOnly" => ExcelRedlineCompareType.FormulasOnly,
                     _              => ExcelRedlineCompareType.ValuesAndFormulas,
-                };
+                } };
                 // Reassigning the property is what stores the change on the profile.
                 p.ExcelRedlineSettings = s;
             }),
@@ -659,7 +659,7 @@ public static class RedlineProfileSettingsSchema
             {
                 TextEmphasis.Bold => "bold",
                 TextEmphasis.Italic => "italic",
-                TextEmphasis.BoldItalic => "boldItalic",
+                (TextEmphasis.Bold | TextEmphasis.Italic) => "boldItalic",
                 _ => "none",
             },
             underline = style.Underline switch
@@ -846,7 +846,7 @@ public static class RedlineProfileSettingsSchema
     {
         "bold"       => TextEmphasis.Bold,
         "italic"     => TextEmphasis.Italic,
-        "boldItalic" => TextEmphasis.BoldItalic,
+        "boldItalic" => (TextEmphasis.Bold | TextEmphasis.Italic),
         _            => TextEmphasis.None,
     };
 

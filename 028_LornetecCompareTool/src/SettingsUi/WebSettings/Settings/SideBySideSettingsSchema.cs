@@ -12,7 +12,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
     {
         public static readonly ISetting HeaderFooterEnabled = new Setting<bool>(
             stateKey: "comparison.headerFooterEnabled",
-            setterKey: "comparison.setHeaderFooterEnabled",
+            commandKey: "comparison.setHeaderFooterEnabled",
             getter: () => FeatureConfigurationRegistry.HeaderFooterEnabled.Value,
             setter: value => FeatureConfigurationRegistry.HeaderFooterEnabled.Value = value);
 
@@ -26,7 +26,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
 
         public static readonly ISetting DetectMoves = new Setting<bool>(
             stateKey: "comparison.detectMoves",
-            setterKey: "comparison.setDetectMoves",
+            commandKey: "comparison.setDetectMoves",
             getter: () => FeatureConfigurationRegistry.SbsDetectMovesEnabled.Value,
             setter: value => FeatureConfigurationRegistry.SbsDetectMovesEnabled.Value = value);
 
@@ -44,7 +44,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// </summary>
         public static readonly ISetting FontSizeThreshold = new Setting<string>(
             stateKey: "comparison.fontSizeThreshold",
-            setterKey: "comparison.setFontSizeThreshold",
+            commandKey: "comparison.setFontSizeThreshold",
             getter: () => Settings.FontSizeChangeThreshold.Value switch
             {
                 "0" => "sensitive",
@@ -66,16 +66,16 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// </summary>
         public static readonly ISetting ViewMode = new Setting<ViewerViewMode, string>(
             stateKey: "viewer.viewMode",
-            setterKey: "viewer.setViewMode",
+            commandKey: "viewer.setViewMode",
             getter: () => Settings.DefaultViewerViewMode.Value,
             setter: value => Settings.DefaultViewerViewMode.Value = value,
-            proxy: mode => mode switch
+            toJs: mode => mode switch
             {
                 ViewerViewMode.SideBySide => "side-by-side",
                 ViewerViewMode.SingleDocument => "single-document",
                 _ => "side-by-side"
             },
-            reverse: js => js switch
+            fromJs: js => js switch
             {
                 "side-by-side" => ViewerViewMode.SideBySide,
                 "single-document" => ViewerViewMode.SingleDocument,
@@ -88,16 +88,16 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// </summary>
         public static readonly ISetting ChangesType = new Setting<ViewerChangesType, string>(
             stateKey: "viewer.changesType",
-            setterKey: "viewer.setChangesType",
+            commandKey: "viewer.setChangesType",
             getter: () => Settings.DefaultViewerChangesType.Value,
             setter: value => Settings.DefaultViewerChangesType.Value = value,
-            proxy: type => type switch
+            toJs: type => type switch
             {
                 ViewerChangesType.Change => "change",
                 ViewerChangesType.Both => "both",
                 _ => "change"
             },
-            reverse: js => js switch
+            fromJs: js => js switch
             {
                 "change" => ViewerChangesType.Change,
                 "both" => ViewerChangesType.Both,
@@ -110,11 +110,11 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
         /// </summary>
         public static readonly ISetting ChangesTheme = new Setting<string, string>(
             stateKey: "viewer.changesTheme",
-            setterKey: "viewer.setChangesTheme",
+            commandKey: "viewer.setChangesTheme",
             getter: () => Settings.ChangesTheme.Value,
             setter: value => Settings.ChangesTheme.Value = value,
-            proxy: value => value == "Green" ? "legacy" : "default",
-            reverse: js => js == "legacy" ? "Green" : "Blue");
+            toJs: value => value == "Green" ? "legacy" : "default",
+            fromJs: js => js == "legacy" ? "Green" : "Blue");
 
         /// <summary>
         /// Returns the same static instances each time, listing each value setting before its

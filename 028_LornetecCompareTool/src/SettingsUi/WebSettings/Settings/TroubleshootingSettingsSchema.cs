@@ -18,13 +18,13 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
             // setter invert; removing only one negation would flip the stored value on every save.
             yield return new Setting<bool>(
                 stateKey: "troubleshooting.hardwareAccelDisabled",
-                setterKey: "troubleshooting.setHardwareAccelDisabled",
+                commandKey: "troubleshooting.setHardwareAccelDisabled",
                 getter: () => !Settings.HardwareAcceleratedRenderingEnabled.Value,
                 setter: value => Settings.HardwareAcceleratedRenderingEnabled.Value = !value);
 
             yield return new Setting<bool>(
                 stateKey: "troubleshooting.cefSharpLogging",
-                setterKey: "troubleshooting.setCefSharpLogging",
+                commandKey: "troubleshooting.setCefSharpLogging",
                 getter: () => Settings.CefSharpLoggingEnabled.Value,
                 setter: value => Settings.CefSharpLoggingEnabled.Value = value);
 
@@ -32,7 +32,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
             // here.
             yield return new Setting<bool>(
                 stateKey: "troubleshooting.stripPdfLineNumbers",
-                setterKey: "troubleshooting.setStripPdfLineNumbers",
+                commandKey: "troubleshooting.setStripPdfLineNumbers",
                 getter: () => FeatureConfigurationRegistry.StripPdfLineNumbersGlobal.Value,
                 setter: value => FeatureConfigurationRegistry.StripPdfLineNumbersGlobal.Value = value);
         }

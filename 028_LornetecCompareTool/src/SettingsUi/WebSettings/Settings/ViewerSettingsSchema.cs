@@ -15,11 +15,11 @@ public static class ViewerSettingsSchema
     /// </summary>
     public static readonly ISetting DefaultViewMode = new Setting<CompareRunner.ViewerViewMode, string>(
         stateKey: "display.defaultViewMode",
-        updates: "display.setDefaultViewMode",
+        commandKey: "display.setDefaultViewMode",
         getter: () => Configuration.Settings.DefaultViewerViewMode.Value,
         setter: value => Configuration.Settings.DefaultViewerViewMode.Value = value,
-        serialize: mode => mode == CompareRunner.ViewerViewMode.ThreePane ? "threePane" : "singlePane",
-        deserialize: js => js == "threePane" ? CompareRunner.ViewerViewMode.ThreePane : CompareRunner.ViewerViewMode.SinglePane);
+        toJs: mode => mode == CompareRunner.ViewerViewMode.ThreePane ? "threePane" : "singlePane",
+        fromJs: js => js == "threePane" ? CompareRunner.ViewerViewMode.ThreePane : CompareRunner.ViewerViewMode.SingleDocument);
 
     /// <summary>
     /// Last active viewer tab: `"general"` or `"advanced"`.
@@ -31,7 +31,7 @@ public static class ViewerSettingsSchema
     /// </summary>
     public static readonly ISetting ActiveTab = new Setting<string>(
         stateKey: "ui.activeTab",
-        updates: "ui.setActiveTab",
+        commandKey: "ui.setActiveTab",
         getter: () => _activeTabValue,
         setter: value => _activeTabValue = value);
 
@@ -40,10 +40,10 @@ public static class ViewerSettingsSchema
     /// </summary>
     public static readonly ISetting SummaryBarState = new Setting<CompareTool.Configuration.CompareWindowSummaryPolicy, string>(
         stateKey: "display.summaryBarState",
-        updates: "display.setSummaryBarState",
+        commandKey: "display.setSummaryBarState",
         getter: () => Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy.Value,
         setter: value => Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy.Value = value,
-        serialize: policy => policy switch
+        toJs: policy => policy switch
         {
             CompareTool.Configuration.CompareWindowSummaryPolicy.ShowExpanded => "expanded",
             CompareTool.Configuration.CompareWindowSummaryPolicy.ShowCollapsed => "collapsed",
@@ -51,7 +51,7 @@ public static class ViewerSettingsSchema
             CompareTool.Configuration.CompareWindowSummaryPolicy.RememberBetweenSessions => "remember",
             _ => "expanded"
         },
-        deserialize: js => js switch
+        fromJs: js => js switch
         {
             "expanded" => CompareTool.Configuration.CompareWindowSummaryPolicy.ShowExpanded,
             "collapsed" => CompareTool.Configuration.CompareWindowSummaryPolicy.ShowCollapsed,
@@ -73,17 +73,17 @@ public static class ViewerSettingsSchema
     /// </summary>
     public static readonly ISetting ChangeListVisibility = new Setting<CompareTool.Viewer.ChangeListVisibilityType, string>(
         stateKey: "display.changeListVisibility",
-        updates: "display.setChangeListVisibility",
+        commandKey: "display.setChangeListVisibility",
         getter: () => Configuration.Settings.ChangeListVisibility.Value,
         setter: value => Configuration.Settings.ChangeListVisibility.Value = value,
-        serialize: visibility => visibility switch
+        toJs: visibility => visibility switch
         {
             CompareTool.Viewer.ChangeListVisibilityType.Shown => "show",
             CompareTool.Viewer.ChangeListVisibilityType.Hidden => "hide",
             CompareTool.Viewer.ChangeListVisibilityType.RememberBetweenComparisons => "remember",
             _ => "show"
         },
-        deserialize: js => js switch
+        fromJs: js => js switch
         {
             "show" => CompareTool.Viewer.ChangeListVisibilityType.Shown,
             "hide" => CompareTool.Viewer.ChangeListVisibilityType.Hidden,
@@ -96,17 +96,17 @@ public static class ViewerSettingsSchema
     /// </summary>
     public static readonly ISetting NavigationShortcuts = new Setting<Configuration.ViewerChangeNavigationShortcutsType, string>(
         stateKey: "display.navigationShortcuts",
-        updates: "display.setNavigationShortcuts",
+        commandKey: "display.setNavigationShortcuts",
         getter: () => Configuration.Settings.ViewerChangeNavigationShortcuts.Value,
         setter: value => Configuration.Settings.ViewerChangeNavigationShortcuts.Value = value,
-        serialize: shortcuts => shortcuts switch
+        toJs: shortcuts => shortcuts switch
         {
             Configuration.ViewerChangeNavigationShortcutsType.CtrlArrows => "ctrl-arrows",
             Configuration.ViewerChangeNavigationShortcutsType.F7F8 => "f7-f8",
             Configuration.ViewerChangeNavigationShortcutsType.CtrlPN => "ctrl-pn",
             _ => "ctrl-arrows"
         },
-        deserialize: js => js switch
+        fromJs: js => js switch
         {
             "ctrl-arrows" => Configuration.ViewerChangeNavigationShortcutsType.CtrlArrows,
             "f7-f8" => Configuration.ViewerChangeNavigationShortcutsType.F7F8,
@@ -221,7 +221,7 @@ public static class ViewerSettingsSchema
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new Setting<bool>(
             stateKey: "display.threePaneShowComments",
-            updates: "display.setThreePaneShowComments",
+            commandKey: "display.setThreePaneShowComments",
             getter: () => frontendSettingsProvider.ThreePaneShowCommentsGlobal,
             setter: value => frontendSettingsProvider.ThreePaneShowCommentsGlobal = value);
 
@@ -243,7 +243,7 @@ public static class ViewerSettingsSchema
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new Setting<bool>(
             stateKey: "filters.rememberFilters",
-            updates: "filters.setRememberFilters",
+            commandKey: "filters.setRememberFilters",
             getter: () => frontendSettingsProvider.RememberViewerFilters,
             setter: value => frontendSettingsProvider.RememberViewerFilters = value);
 
@@ -264,7 +264,7 @@ public static class ViewerSettingsSchema
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new Setting<string, object>(
             stateKey: "filters.defaultTagSelections",
-            updates: "filters.setDefaultTagSelections",
+            commandKey: "filters.setDefaultTagSelections",
             getter: () => frontendSettingsProvider.PersistedViewerValues,
             setter: value => frontendSettingsProvider.PersistedViewerValues = value,
             json =>
@@ -333,7 +333,7 @@ public static class ViewerSettingsSchema
         CompareTool.Configuration.IFrontendSettingsProvider frontendSettingsProvider) =>
         new Setting<string, object[]>(
             stateKey: "tags.statusTags",
-            updates: "tags.setStatusTags",
+            commandKey: "tags.setStatusTags",
             getter: () => frontendSettingsProvider.CustomStatusTags,
             setter: value => frontendSettingsProvider.CustomStatusTags = value,
             json =>
