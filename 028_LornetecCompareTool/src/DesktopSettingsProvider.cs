@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Lornetec.AppInsights;
 using Lornetec.CompareRunner;
+using Lornetec.CompareTool.Activation;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.SettingsUi;
 using Lornetec.Dms;
@@ -26,6 +27,16 @@ namespace Lornetec.CompareTool
     public class DesktopSettingsProvider : IDesktopSettingsProvider, IFrontendSettingsProvider, IDbPathProvider
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(DesktopSettingsProvider));
+
+        /// <summary>
+        /// Resolved anew on each read, so the licence-gated members see the current licence.
+        /// </summary>
+        private readonly Func<LicensedFeatures> _licensedFeatures;
+
+        public DesktopSettingsProvider(Func<LicensedFeatures> licensedFeatures)
+        {
+            _licensedFeatures = licensedFeatures;
+        }
 
         public string DbPath => ProductDirectories.ElraVanLocalAppData
             .Child("desktop-local-storage.db");
@@ -147,7 +158,7 @@ namespace Lornetec.CompareTool
             }
         }
 
-        public Configuration.ExportInitialDirectoryPolicy ExportInitialDirectoryPolicy => FeatureConfigurationRegistry.ExportInitialDirectoryPolicy.Value;
+        public ExportInitialDirectoryPolicy ExportInitialDirectoryPolicy => FeatureConfigurationRegistry.ExportInitialDirectoryPolicy.Value;
 
         public bool ImanageOpenDocumentAfterExport => FeatureConfigurationRegistry.ImanageOpenDocumentAfterExport.Value;
 
@@ -318,6 +329,17 @@ namespace Lornetec.CompareTool
             get => FeatureConfigurationRegistry.InternalFeaturesEnabled.Value;
             set => FeatureConfigurationRegistry.InternalFeaturesEnabled.Value = value;
         }
+
+        public CompareToolMode CompareToolMode => _licensedFeatures().Mode;
+
+        public bool RedlineSettingsVisible => _licensedFeatures().RedlineSettingsVisible;
+
+        /// <summary>
+        /// The Integration tab is shown in legal mode only.
+        /// </summary>
+        public bool IsSettingsIntegrationTabVisible => _licensedFeatures().IsLegalMode;
+
+        public bool IsActionEnabled(ExporterId action, ActionSource source) => _licensedFeatures().IsActionEnabled(action, source);
 
         /// <summary>
         /// Holds the last unparsable admin value already logged; null until the first warning.

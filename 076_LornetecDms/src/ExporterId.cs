@@ -27,4 +27,9 @@ public enum ExporterId
     /// No exporter: the comparison has no follow-up action.
     /// </summary>
     None,
+    /// <summary>
+    /// The redline output exporter: its file name follows the chosen output file name, so it is
+    /// never offered in the list of exporters.
+    /// </summary>
+    Redline,
 }

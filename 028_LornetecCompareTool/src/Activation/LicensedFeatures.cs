@@ -244,11 +244,11 @@ public sealed class LicensedFeatures
             case ExporterId.LocalFilesystem:
                 return true;
 
-            case ExporterId.Imanage:
+            case ExporterId.ImanageFile:
                 return ImanageEnabled;
-            case ExporterId.ImanageNewVersion:
+            case ExporterId.ImanageOutputExporter:
                 return ImanageUploadAsNewVersionEnabled;
-            case ExporterId.ImanageSaveWithRelated:
+            case ExporterId.ImanageOutputWithRelatedExporter:
                 return ImanageSaveWithRelatedEnabled;
 
             case ExporterId.SharePoint:
@@ -256,10 +256,10 @@ public sealed class LicensedFeatures
 
             // All NetDocs exporters share the NetDocs gate; two of them are narrowed further by
             // IsActionEnabledForInputs.
-            case ExporterId.ExportToNetDocs:
-            case ExporterId.NetDocsUploadAsNewVersion:
-            case ExporterId.NewVersionSaveWithRelated:
-            case ExporterId.NetDocsAuthorTrackChanges:
+            case ExporterId.NetDocumentsFile:
+            case ExporterId.NetDocumentsAttachment:
+            case ExporterId.NetDocumentsAttachmentToOlder:
+            case ExporterId.NetDocumentsAttachmentToNewer:
                 return NetDocsEnabled;
 
             case ExporterId.Renvobex:
@@ -268,7 +268,7 @@ public sealed class LicensedFeatures
             case ExporterId.Quaritra:
                 return QuaritraEnabled;
 
-            case ExporterId.ExportToWorldox:
+            case ExporterId.Worldox:
                 return WorldoxEnabled;
 
             case ExporterId.Undetermined:
@@ -302,9 +302,9 @@ public sealed class LicensedFeatures
         // but the two NetDocs ones.
         switch (action)
         {
-            case ExporterId.NewVersionSaveWithRelated:
+            case ExporterId.NetDocumentsAttachmentToOlder:
                 return NetDocsEnabled && leftInputSource == FileSource.NetDocuments;
-            case ExporterId.NetDocsAuthorTrackChanges:
+            case ExporterId.NetDocumentsAttachmentToNewer:
                 return NetDocsEnabled && rightInputSource == FileSource.NetDocuments;
 
             default:

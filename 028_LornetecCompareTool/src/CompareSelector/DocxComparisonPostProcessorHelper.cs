@@ -49,11 +49,11 @@ public static class DocxComparisonPostProcessorHelper
             textStyle.HighlightColour?.ToHexRgb(leadingHash: true) ??
             Color.Transparent.ToHexRgb(leadingHash: true);
         // Throws if the host strikethrough style has no entry in FEBundleEnumMappings.
-        var strikethrough = FEBundleEnumMappings.ToBundle(textStyle.Strikethrough);
+        var strikethrough = textStyle.Strikethrough?.ToBundle();
         var textColour =
             textStyle.TextColor?.ToHexRgb(leadingHash: true) ??
             Color.Black.ToHexRgb(leadingHash: true);
-        var underline = FEBundleEnumMappings.ToBundle(textStyle.Underline);
+        var underline = textStyle.Underline?.ToBundle();
 
         return new InlineMarkupSchemeTextStyle(highlightColour,
                                                strikethrough,

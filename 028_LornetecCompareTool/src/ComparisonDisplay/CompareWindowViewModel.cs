@@ -551,12 +551,12 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                     var trimmedExportTargets = ExporterUtils.TrimFileNamesForExporter(exportTargets, exporter);
 
                     var exporterOptions = new ExporterOptions(
-                        exportInitialDirectoryPolicy: this._desktopSettings.ExportInitialDirectoryPolicy,
-                        compareInputFiles: (this.CurrentContext().LeftInput, this.CurrentContext().RightInput),
-                        originalSpecified: originalFileRequested,
-                        revisedSpecified: revisedFileRequested)
+                        ExportInitialDirectoryPolicy: this._desktopSettings.ExportInitialDirectoryPolicy,
+                        InputFiles: (this.CurrentContext().LeftInput, this.CurrentContext().RightInput))
                     {
                         ClipboardCopyAsText = ExporterUtils.IsClipboardCopyAsText(optionIds: optionIds, configItemIds: configItemIds, configItemValues: configItemValues),
+                        IncludeLeftDmsLink = originalFileRequested,
+                        IncludeRightDmsLink = revisedFileRequested,
                     };
 
                     Log.Info($"ExporterOptions created - InitialDirectoryPolicy: {exporterOptions.ExportInitialDirectoryPolicy}");

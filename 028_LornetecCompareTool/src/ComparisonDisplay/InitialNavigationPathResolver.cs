@@ -33,7 +33,7 @@ public class InitialNavigationPathResolver : IInitialNavigationPathResolver
         {
             switch (desktopSettingsProvider.ExportInitialDirectoryPolicy)
             {
-                case Configuration.ExportInitialDirectoryPolicy.Original:
+                case ExportInitialDirectoryPolicy.Older:
                     if (preprocessedComparisonContext.LeftInput is LocalInputFile leftInputFile)
                     {
                         // May be null for a path with no directory part.
@@ -42,7 +42,7 @@ public class InitialNavigationPathResolver : IInitialNavigationPathResolver
                     
                     break;
                 
-                case Configuration.ExportInitialDirectoryPolicy.Revised:
+                case ExportInitialDirectoryPolicy.Newer:
                     if (preprocessedComparisonContext.RightInput is LocalInputFile rightInputFile)
                     {
                         return Path.GetDirectoryName(rightInputFile.ResourcePath);
@@ -50,7 +50,7 @@ public class InitialNavigationPathResolver : IInitialNavigationPathResolver
                     
                     break;
                 
-                case Configuration.ExportInitialDirectoryPolicy.PreviousLocation:
+                case ExportInitialDirectoryPolicy.PreviousLocation:
                     // Returned as stored, with no check that it exists; null passes straight
                     // through.
                     return this.previousLocationProvider.PreviousLocation;

@@ -520,7 +520,7 @@ internal class FeatureConfigurationRegistry
     /// Qualified through the Dms namespace because the field shares its enum's name.
     /// </summary>
     public static readonly EnumSetting<ExportInitialDirectoryPolicy> ExportInitialDirectoryPolicy =
-        Ns.Enum<ExportInitialDirectoryPolicy>("ExportInitialDirectoryPolicy", Dms.ExportInitialDirectoryPolicy.ReplaceInputFiles, TierScope.AdminManaged);
+        Ns.Enum<ExportInitialDirectoryPolicy>("ExportInitialDirectoryPolicy", Dms.ExportInitialDirectoryPolicy.None, TierScope.AdminManaged);
 
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsLoadLatestDmsPairEnabled",
         Category = "DesktopLegal", PolicyClass = PolicyClass.Both,

@@ -46,21 +46,20 @@ namespace Lornetec.CompareTool.Configuration
         {
             switch (culture)
             {
-                case SupportedCulture.English: return ELocale.en_US;
-                case SupportedCulture.ChineseSimplified: return ELocale.zh_CN;
-                case SupportedCulture.French: return ELocale.fr_FR;
-                case SupportedCulture.German: return ELocale.de_DE;
-                case SupportedCulture.Italian: return ELocale.it_IT;
-                case SupportedCulture.Japanese: return ELocale.ja_JP;
-                case SupportedCulture.Lithuanian: return ELocale.lt_LT;
-                // Portuguese maps to the European locale, not Brazilian.
-                case SupportedCulture.Portuguese: return ELocale.pt_PT;
-                case SupportedCulture.Spanish: return ELocale.es_ES;
-                case SupportedCulture.Korean: return ELocale.ko_KR;
-                case SupportedCulture.ChineseTraditional: return ELocale.zh_TW;
-                case SupportedCulture.Slovak: return ELocale.sk_SK;
-                case SupportedCulture.Czech: return ELocale.cs_CZ;
-                case SupportedCulture.Polish: return ELocale.pl_PL;
+                case SupportedCulture.EnUS: return ELocale.EnUS;
+                case SupportedCulture.EnGB: return ELocale.EnGB;
+                case SupportedCulture.CyGB: return ELocale.CyGB;
+                case SupportedCulture.DaDK: return ELocale.DaDK;
+                case SupportedCulture.DeDE: return ELocale.DeDE;
+                case SupportedCulture.EsES: return ELocale.EsES;
+                case SupportedCulture.FilPH: return ELocale.FilPH;
+                case SupportedCulture.FrFR: return ELocale.FrFR;
+                case SupportedCulture.ItIT: return ELocale.ItIT;
+                case SupportedCulture.JaJP: return ELocale.JaJP;
+                case SupportedCulture.NlNL: return ELocale.NlNL;
+                case SupportedCulture.PlPL: return ELocale.PlPL;
+                case SupportedCulture.PtBR: return ELocale.PtBR;
+                case SupportedCulture.SvSE: return ELocale.SvSE;
                 default: throw new Utilities.NetStandard.ExceptionHandling.InvalidCaseException(culture);
             }
         }

@@ -354,4 +354,24 @@ public interface IDesktopSettingsProvider
     /// </summary>
     bool InternalFeaturesEnabled { get; set; }
 
+    /// <summary>
+    /// Gets the mode this product renders in (Legal with a legal-edition licence, Default otherwise).
+    /// </summary>
+    CompareToolMode CompareToolMode { get; }
+
+    /// <summary>
+    /// Gets a value indicating whether the redline settings are shown in the settings UI.
+    /// </summary>
+    bool RedlineSettingsVisible { get; }
+
+    /// <summary>
+    /// Gets a value indicating whether the settings Integration tab is shown.
+    /// </summary>
+    bool IsSettingsIntegrationTabVisible { get; }
+
+    /// <summary>
+    /// Whether the given action is currently allowed from the given source.
+    /// </summary>
+    bool IsActionEnabled(ExporterId action, ActionSource source);
+
 }

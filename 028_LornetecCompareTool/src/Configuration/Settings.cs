@@ -162,7 +162,7 @@ internal static class Settings
 
     /// <summary>Conversion Engine to be used when converting Pdf to Docx</summary>
     public static readonly EnumSetting<PdfToDocxConversionEngineDto> PdfToDocxConversionEngine =
-        SettingsNamespace.Enum("PdfToDocxConversionEngineV2", PdfToDocxConversionEngineDto.PreferAcrobatReader);
+        SettingsNamespace.Enum("PdfToDocxConversionEngineV2", PdfToDocxConversionEngineDto.Default);
 
     /// <summary>Should we Start on startup.</summary>
     public static readonly EnumSetting<WindowsStartOnStartupOptions> StartOnStartupOption =

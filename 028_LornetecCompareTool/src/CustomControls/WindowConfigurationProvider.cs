@@ -20,7 +20,7 @@ public class WindowConfigurationProvider : IWindowConfigurationProvider
     /// <summary>
     /// Validates the license on every read, so the title follows the current tier.
     /// </summary>
-    private string BaseWindowTitle => licenseValidator.Validate().Tier == LicenseTier.Legal
+    private string BaseWindowTitle => licenseValidator.Validate().Tier == LicenseTier.Pro
         ? LegalWindowTitle
         : PublicWindowTitle;
 

@@ -135,12 +135,12 @@ namespace Lornetec.CompareTool.DotLornetec
                     false, true, true, WordOpenMode.Reviewing));
 
             // The error text is the literal string "null", not a null reference.
-            var resp = new DocxCompareResponse(error: "null", ComparisonId.Null)
+            var resp = new DocxCompareResponse(requestId: "null", ComparisonId.Null)
             {
                 RevisionDocxFilePath = revisionFilePath // get from json
             };
 
-            var viewerResp = new DocxViewerPdfResponse(error: "null", ComparisonId.Null)
+            var viewerResp = new DocxViewerPdfResponse(RequestId: "null", ComparisonId.Null)
             {
                 ViewerPdfFilePath = redlinePdfFile,
                 IsPreview = true
@@ -173,7 +173,7 @@ namespace Lornetec.CompareTool.DotLornetec
                     OcrUiOption.No, null, false, false,
                     false, true, true, WordOpenMode.Reviewing));
 
-            var resp = new PdfCompareResponse(error: "null", ComparisonId.Null)
+            var resp = new PdfCompareResponse(requestId: "null", ComparisonId.Null)
             {
                 ChangesPath = changesPath,
                 ScrollMapPath = scrollMapPath,

@@ -71,7 +71,7 @@ namespace Lornetec.CompareTool.FileManager {
             fileManagerTransportHandler.OnLogEvent = (message, level) => {
                 logger.Info($"[FILE_MANAGER {level}] {message}");
                 if (level == ELogLevel.Error) {
-                    ExceptionsPubSub.Instance.RequestHandling(new ValidationException(message), FEBundleEnumMappings.ToHost(level));
+                    ExceptionsPubSub.Instance.RequestHandling(new ValidationException(message), FEBundleEnumMappings.ToHost(ElraVan.WebHost.ELogLevel.Error));
                 }
             };
             fileManagerTransportHandler.OnClose = () => Close();

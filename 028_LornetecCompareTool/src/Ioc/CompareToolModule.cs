@@ -45,6 +45,7 @@ using Lornetec.CompareTool.CompareSelector.PasswordUi;
 using Lornetec.CompareTool.DotLornetec;
 using Lornetec.CompareTool.HelpSection;
 using Lornetec.CompareTool.InputFile;
+using Lornetec.Dms.Services;
 using Lornetec.CompareTool.Keyboard;
 using Lornetec.CompareTool.Licensing;
 using Lornetec.Dms;
@@ -602,7 +603,11 @@ public class CompareToolModule : BaseIocModule
 		container.RegisterTransient<MultipleFilesInputDialogService>();
 		container.RegisterTransient<VersionPickerCoordinator>();
 		container.RegisterSingleton<IExtensionProvider, DesktopFileTypesTools>();
-		container.RegisterSingleton<InputFileLoaderServiceWrapper>();
+		container.RegisterSingleton<InputFileLoaderService>();
+		// The wrapper's constructor is internal, so the container cannot pick it by itself.
+		container.RegisterSingleton(ctx => new InputFileLoaderServiceWrapper(
+			ctx.Resolve<InputFileLoaderService>(),
+			ctx.Resolve<Func<LicensedFeatures>>()));
 
 		// Register loaders for each DMS type
 		container.RegisterSingleton<IInputFileLoader<LocalInputFile>, LocalInputFileLoader>();

@@ -35,7 +35,7 @@ namespace Lornetec.CompareTool.SettingsUi
                 // Strips every "#" and uppercases, so "#ab12" becomes "AB12". Blank input is
                 // accepted. Invalid hex returns the last accepted value, which is kept per
                 // converter instance.
-                result = _lastValidValue = hex.IsHex() || string.IsNullOrWhiteSpace(hex) ? hex : _lastValidValue;
+                result = _lastValidValue = ColorExtensions.IsHex(hex) || string.IsNullOrWhiteSpace(hex) ? hex : _lastValidValue;
             }
 
             return result;

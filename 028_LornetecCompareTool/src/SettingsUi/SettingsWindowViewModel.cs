@@ -24,7 +24,7 @@ using Lornetec.Culture;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.WPF;
 using log4net;
-using NuGet.Versioning;
+using SemanticVersion = Velopack.SemanticVersion;
 using System;
 using System.Configuration;
 using System.ComponentModel;

@@ -349,7 +349,7 @@ public class SystemVerificationControlViewModel : LornetecViewModelBase
             var request = new OcrRequest(_comparisonId)
             {
                 OriginalFilePath = tempFile.FilePath,
-                Scope = OcrScope.Page
+                Scope = OcrScope.AllPages
             };
             var ocrResponse = _runners.Run<OcrResponse>(request);
             var conversionRequest = new ConversionRequest(_comparisonId)

@@ -26,7 +26,7 @@ namespace Lornetec.CompareTool.Updater
         /// Every channel except NotSet, so NotSet is never probed or reported.
         /// </summary>
         private static readonly string[] ChannelWireStrings = Enum.GetValues<ReleaseChannel>()
-            .Where(c => c != ReleaseChannel.NotSet)
+            .Where(c => c != ReleaseChannel.Msi)
             .Select(c => c.ToWireString())
             .ToArray();
 

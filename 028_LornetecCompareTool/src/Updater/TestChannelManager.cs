@@ -17,7 +17,7 @@ namespace Lornetec.CompareTool.Updater
             // Delay mimics a slow network check so loading states can be seen.
             await Task.Delay(3000);
             var result = new Dictionary<ReleaseChannel, List<SemanticVersion>>();
-            foreach (var channel in Enum.GetValues<ReleaseChannel>().Where(c => c != ReleaseChannel.NotSet))
+            foreach (var channel in Enum.GetValues<ReleaseChannel>().Where(c => c != ReleaseChannel.Msi))
             {
                 // Every channel gets the same three versions, 1.0.0, 1.1.0 and 1.2.0.
                 result[channel] = new List<SemanticVersion>

@@ -113,7 +113,7 @@ public class VelopackUpdater
             LogUpdatePath(updateInfo);
 
             await manager
-                .DownloadUpdatesAsync(updateInfo, ReportProgress, strategy, cancelToken: default)
+                .DownloadUpdatesAsync(updateInfo, ReportProgress, cancelToken: default)
                 .ConfigureAwait(false);
 
             // Raised only after the download finishes; the update is not applied until RestartApp

@@ -61,5 +61,15 @@ public enum MetadataKey
     /// is 10. Since the enum is serializable, add new keys only at the end; inserting or reordering
     /// members changes the meaning of any stored number.
     /// </summary>
-    IsLikelyImage
+    IsLikelyImage,
+
+    /// <summary>
+    /// Metadata containing the page count of the original document (before conversion)
+    /// </summary>
+    OriginalDocumentPageCount,
+
+    /// <summary>
+    /// Metadata containing whether the document's page size requires OCR of the whole document
+    /// </summary>
+    RequireOcrDueToPageSize
 }

@@ -226,27 +226,27 @@ public class JobExportService
     {
         return categoryId switch
         {
-            "Clipboard" => Dms.ExporterId.PutToClipboard,
-            "Email" => Dms.ExporterId.PutOnEmailBody,
+            "Clipboard" => Dms.ExporterId.CopyToClipboard,
+            "Email" => Dms.ExporterId.Email,
             "TempFile" => Dms.ExporterId.TempFile,
-            "OpenFile" => Dms.ExporterId.OpenDocument,
-            "SaveFile" => Dms.ExporterId.SaveFileAs,
-            "PrintFile" => Dms.ExporterId.PrintFile,
+            "OpenFile" => Dms.ExporterId.External,
+            "SaveFile" => Dms.ExporterId.Save,
+            "PrintFile" => Dms.ExporterId.Print,
             "OpenComparison" => Dms.ExporterId.LoadInLornetecComparison,
             "SaveSharePoint" => Dms.ExporterId.SharePoint,
-            "SaveImanage" => Dms.ExporterId.IManageSave,
-            "SaveImanageFile" => Dms.ExporterId.IManageSave,
-            "SaveImanageVersion" => Dms.ExporterId.IManageSaveAsNewVersion,
-            "SaveImanageFileWithRelated" => Dms.ExporterId.IManageSaveAsNewFileWithRelated,
-            "SaveNetDocuments" => Dms.ExporterId.NetDocumentsSaveDocument,
-            "SaveNetDocumentsFile" => Dms.ExporterId.NetDocumentsSaveDocument,
-            "SaveNetDocumentsAttachments" => Dms.ExporterId.NetDocumentsSaveAsNewVersion,
-            "SaveNetDocumentsAttachmentForOlder" => Dms.ExporterId.NetDocumentsSaveAndLinkAsAttachmentForReviewed,
-            "SaveNetDocumentsAttachmentForNewer" => Dms.ExporterId.NetDocumentsSaveAndLinkAsAttachmentForComparison,
+            "SaveImanage" => Dms.ExporterId.ImanageFile,
+            "SaveImanageFile" => Dms.ExporterId.ImanageFile,
+            "SaveImanageVersion" => Dms.ExporterId.ImanageOutputExporter,
+            "SaveImanageFileWithRelated" => Dms.ExporterId.ImanageOutputWithRelatedExporter,
+            "SaveNetDocuments" => Dms.ExporterId.NetDocumentsFile,
+            "SaveNetDocumentsFile" => Dms.ExporterId.NetDocumentsFile,
+            "SaveNetDocumentsAttachments" => Dms.ExporterId.NetDocumentsAttachment,
+            "SaveNetDocumentsAttachmentForOlder" => Dms.ExporterId.NetDocumentsAttachmentToOlder,
+            "SaveNetDocumentsAttachmentForNewer" => Dms.ExporterId.NetDocumentsAttachmentToNewer,
             "SaveRenvobex" => Dms.ExporterId.Renvobex,
             "SaveQuaritra" => Dms.ExporterId.Quaritra,
             "SaveWorldox" => Dms.ExporterId.Worldox,
-            _ => Dms.ExporterId.PutToClipboard
+            _ => Dms.ExporterId.CopyToClipboard
         };
     }
     
@@ -517,12 +517,12 @@ public class JobExportService
                 try
                 {
                     var exporterOptions = new ExporterOptions(
-                        ExportInitialDirectoryPolicy.NoInitialDirectoryForUserToChoose,
-                        InputFile: null,
-                        QuickSaveOptions: null,
-                        IsFromBackground: true,
-                        IsFromOffice: false,
-                        IsFromChangeTracker: false);
+                        ExportInitialDirectoryPolicy.None,
+                        InputFiles: null,
+                        ExporterQuickSaveOptions: null)
+                    {
+                        IsBackgroundJob = true,
+                    };
                         
                     Log.Info("[DEBUG] About to call exporter.Export with IsBackgroundJob=true");
                     
@@ -690,7 +690,7 @@ public class JobExportService
                 }
                 
                 // Exclude QuickSaveFileExporter (1-click workflows only)
-                if (exporter.Id == ExporterId.QuickSaveFile)
+                if (exporter.Id == ExporterId.QuickSave)
                 {
                     Log.Debug($"Excluding QuickSaveFile exporter (1-click only): {exporter.Id}");
                     continue;
@@ -719,12 +719,12 @@ public class JobExportService
     {
         return exporterId switch
         {
-            ExporterId.OpenDocument => true,
-            ExporterId.SaveFileAs => true, 
-            ExporterId.PrintFile => true,
+            ExporterId.External => true,
+            ExporterId.Save => true, 
+            ExporterId.Print => true,
             ExporterId.LoadInLornetecComparison => true,
-            ExporterId.PutOnEmailBody => true,
-            ExporterId.PutToClipboard => true,
+            ExporterId.Email => true,
+            ExporterId.CopyToClipboard => true,
             _ => false
         };
     }
@@ -740,15 +740,15 @@ public class JobExportService
         return exporterId switch
         {
             // iManage exporters
-            ExporterId.IManageSave => true,
-            ExporterId.IManageSaveAsNewVersion => true,
-            ExporterId.IManageSaveAsNewFileWithRelated => true,
+            ExporterId.ImanageFile => true,
+            ExporterId.ImanageOutputExporter => true,
+            ExporterId.ImanageOutputWithRelatedExporter => true,
             
             // NetDocuments exporters
-            ExporterId.NetDocumentsSaveDocument => true,
-            ExporterId.NetDocumentsSaveAsNewVersion => true,
-            ExporterId.NetDocumentsSaveAndLinkAsAttachmentForReviewed => true,
-            ExporterId.NetDocumentsSaveAndLinkAsAttachmentForComparison => true,
+            ExporterId.NetDocumentsFile => true,
+            ExporterId.NetDocumentsAttachment => true,
+            ExporterId.NetDocumentsAttachmentToOlder => true,
+            ExporterId.NetDocumentsAttachmentToNewer => true,
             
             // Other integrations
             ExporterId.SharePoint => true,
@@ -779,12 +779,12 @@ public class JobExportService
             return exporter.Id switch
             {
                 // Check iManage licensing
-                ExporterId.IManageSave or ExporterId.IManageSaveAsNewVersion or ExporterId.IManageSaveAsNewFileWithRelated 
+                ExporterId.ImanageFile or ExporterId.ImanageOutputExporter or ExporterId.ImanageOutputWithRelatedExporter 
                     => IsImanageEnabled(),
                     
                 // Check NetDocuments licensing  
-                ExporterId.NetDocumentsSaveDocument or ExporterId.NetDocumentsSaveAsNewVersion 
-                    or ExporterId.NetDocumentsSaveAndLinkAsAttachmentForReviewed or ExporterId.NetDocumentsSaveAndLinkAsAttachmentForComparison 
+                ExporterId.NetDocumentsFile or ExporterId.NetDocumentsAttachment 
+                    or ExporterId.NetDocumentsAttachmentToOlder or ExporterId.NetDocumentsAttachmentToNewer 
                     => IsNetDocsEnabled(),
                     
                 // Check SharePoint licensing
@@ -930,16 +930,16 @@ public class JobExportService
             // Use the unified export system
             var resultFile = await _exportOutputGenerator.GenerateExportAsync(
                 exportType: exportType.Value,
-                outputFileName: exportFileName,
+                targetFileName: exportFileName,
                 availableFiles: availableFiles,
-                metadata: metadata,
+                comparisonMetadata: metadata,
                 executionContext: ExportExecutionContext.Background,
-                viewerClient: null, // Background exports don't need viewer integration
+                viewerRequestClient: null, // Background exports don't need viewer integration
                 summaryPagePosition: jobSummaryPosition,
                 changesReportPosition: jobChangesReportPosition,
                 changesReportContents: jobChangesReportContents,
-                backgroundArtifactCallback: backgroundArtifactCallback,
-                enableChangedPagesFirstPage: _desktopSettingsProvider.IncludeChangedPagesFirstPage
+                onFileConverted: backgroundArtifactCallback,
+                includeChangedPagesFirstPage: _desktopSettingsProvider.IncludeChangedPagesFirstPage
             );
             
             // The generated file is the source, and exportFileName is the name the exporter should
@@ -1534,23 +1534,23 @@ public class JobExportService
         {
             // Exporters that handle their own marshaling
             ExporterId.SharePoint => false,
-            ExporterId.SaveFileAs => false,
+            ExporterId.Save => false,
             ExporterId.Worldox => false,
-            ExporterId.QuickSaveFile => false,
-            ExporterId.PrintFile => false,
-            ExporterId.OpenDocument => false,
+            ExporterId.QuickSave => false,
+            ExporterId.Print => false,
+            ExporterId.External => false,
             ExporterId.LoadInLornetecComparison => false,
-            ExporterId.PutToClipboard => false,
+            ExporterId.CopyToClipboard => false,
             
             // Exporters called through the dispatcher
-            ExporterId.PutOnEmailBody => true,
-            ExporterId.IManageSave => true,
-            ExporterId.IManageSaveAsNewVersion => true,
-            ExporterId.IManageSaveAsNewFileWithRelated => true,
-            ExporterId.NetDocumentsSaveDocument => true,
-            ExporterId.NetDocumentsSaveAsNewVersion => true,
-            ExporterId.NetDocumentsSaveAndLinkAsAttachmentForReviewed => true,
-            ExporterId.NetDocumentsSaveAndLinkAsAttachmentForComparison => true,
+            ExporterId.Email => true,
+            ExporterId.ImanageFile => true,
+            ExporterId.ImanageOutputExporter => true,
+            ExporterId.ImanageOutputWithRelatedExporter => true,
+            ExporterId.NetDocumentsFile => true,
+            ExporterId.NetDocumentsAttachment => true,
+            ExporterId.NetDocumentsAttachmentToOlder => true,
+            ExporterId.NetDocumentsAttachmentToNewer => true,
             ExporterId.Renvobex => true,
             ExporterId.Quaritra => true,
             

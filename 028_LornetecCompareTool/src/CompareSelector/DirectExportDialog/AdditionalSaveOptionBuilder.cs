@@ -85,8 +85,8 @@ public class AdditionalSaveOptionBuilder
 		{
 			var exportTargets = new[] { new ExportTarget(filePath, filename) };
 			var exporterOptions = new ExporterOptions(
-				exportInitialDirectoryPolicy: _desktopSettingsProvider.ExportInitialDirectoryPolicy,
-				directComparisonSide: (_preprocessedComparisonContext.LeftInput,
+				ExportInitialDirectoryPolicy: _desktopSettingsProvider.ExportInitialDirectoryPolicy,
+				InputFiles: (_preprocessedComparisonContext.LeftInput,
 					_preprocessedComparisonContext.RightInput));
 			var exporterResult = outputExporter.Export(exportTargets, exporterOptions);
 			_outputExporterResultHandler.HandleResult(exporterResult);

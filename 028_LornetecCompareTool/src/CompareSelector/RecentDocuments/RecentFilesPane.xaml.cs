@@ -53,7 +53,7 @@ namespace Lornetec.CompareTool.CompareSelector.RecentDocuments
             ClearPressedState();
             // Modified clicks fall through to the list box so Ctrl and Shift multi-selection still
             // work.
-            if (Keyboard.Modifiers != ModifierKeys.None) return;
+            if (System.Windows.Input.Keyboard.Modifiers != ModifierKeys.None) return;
 
             var item = ((DependencyObject)e.OriginalSource).FindAncestor<ListBoxItem>();
             if (item?.DataContext is not RecentFileViewModel recentFile) return;

@@ -152,7 +152,7 @@ internal static class HtmlToFlowDocumentConverter
         Assert.That(part.Length == 2, "cannot parse style " + style);
         Assert.That(part[0] == "color", "expected color, found " + part[0]);
 
-        if (part[1].Trim().TryParseColor(out var parsedColor))
+        if (ColorExtensions.TryParseColor(part[1].Trim(), out var parsedColor))
         {
             // The parsed alpha is dropped, so every run colour is fully opaque.
             return Color.FromRgb(parsedColor.R, parsedColor.G, parsedColor.B);

@@ -4,6 +4,11 @@ namespace Lornetec.CompareTool.CustomControls.DisplayStep
 {
     public static class DisplayStepExtensions
     {
+        public static IEnumerable<DisplayStep> ExcludeSkipped(this IEnumerable<DisplayStep> steps)
+        {
+            return steps.Where(step => step.State != DisplayStepState.Skipped);
+        }
+
         public static async Task SynchroniseStateWith<T>(this DisplayStep step, Task<T> task)
         {
             // A step already past NotStarted keeps its state rather than being reset to Started.

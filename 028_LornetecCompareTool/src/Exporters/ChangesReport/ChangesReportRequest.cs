@@ -14,5 +14,9 @@ namespace Lornetec.CompareTool.Exporters.ChangesReport
         /// </summary>
         public string Scope { get; init; } = "filtered";
         public string Format { get; init; } = "html";
+        /// <summary>
+        /// Viewer request key that, when set, overrides the one chosen from <see cref="Scope"/>.
+        /// </summary>
+        public string ViewerRequestKey { get; init; }
     }
 }

@@ -51,7 +51,7 @@ public class ViewerChangesReportProvider : IChangesReportProvider
         {
             var html = await _contentBuilder.GenerateContentAsync(
                 request.ComparisonId, format, IsDesignatedScope(request), ChangesReportAudience.Display,
-                comparisonDataFormat: ComparisonDataFormat.Docx).ConfigureAwait(false);
+                dataFormat: ComparisonDataFormat.Docx).ConfigureAwait(false);
 
             var tempHtml = _tempFileFactory.FromFileName("changes-report." + ExportConstants.ExportFormats.ReportExtensionFor(format));
             // The HTML is written before the switch because the DOCX and PDF conversion reads it

@@ -62,8 +62,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 _changesReportProvider, 
                 comparisonOutput, 
                 isWorkbook, 
-                isSlides,
-                isBulkComparison);
+                isSlides);
 
             // Build artifacts snapshot from ComparisonResult + context (no dependency on capabilities)
             var artifacts = ExportArtifacts.FromComparison(comparisonResult, changedPages, context, redlineTempFiles);
@@ -84,7 +83,6 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 _changesReportProvider, 
                 ComparisonOutput.Redline, 
                 false, 
-                false,
                 false);
             // Direct mode has no comparison yet, so every artifact check sees an empty snapshot;
             // Original and Revised fall out in the background pass for that reason.
@@ -121,8 +119,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 _changesReportProvider,
                 comparisonOutput,
                 isWorkbook,
-                isSlides,
-                isBulk);
+                isSlides);
 
             // Artifacts for a background job come from the job itself plus any enhancement
             // services, not from the capabilities; a null here means no categories at all.

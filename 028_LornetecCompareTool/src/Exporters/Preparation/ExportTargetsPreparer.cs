@@ -281,7 +281,7 @@ public class ExportTargetsPreparer : IExportTargetsPreparer
             {
                 var fileName = ExportFileNameExtensions.ResolveChangedPagesOutputFileName(
                     ctx,
-                    isBackgroundComparison: true);
+                    addSuffix: true);
                 // The cast is needed because the changed pages output path is a string, while
                 // ComposeExportTargetAsync takes a FilePath.
                 targets.Add(await ComposeExportTargetAsync((FilePath)pagesPdfPath, fileName, summary, ct).ConfigureAwait(false));
@@ -295,7 +295,7 @@ public class ExportTargetsPreparer : IExportTargetsPreparer
             {
                 var fileName = ExportFileNameExtensions.ResolveDeparturesTableFileName(
                     ctx,
-                    isBackgroundComparison: true);
+                    addSuffix: true);
                 targets.Add(await ComposeExportTargetAsync(departuresPath, fileName, summary, ct).ConfigureAwait(false));
             }
         }
@@ -428,12 +428,12 @@ public class ExportTargetsPreparer : IExportTargetsPreparer
                 availableFiles,
                 metadata,
                 ExportExecutionContext.Background,
-                metaLayer: null,
-                newPagePositionChanges: NewPagePosition.Start,
-                newPagePositionOriginal: NewPagePosition.Start,
-                historyLabel: "filtered",
-                outputPath: null,
-                includeUrlRewrite: false)
+                viewerRequestClient: null,
+                summaryPagePosition: NewPagePosition.Start,
+                changesReportPosition: NewPagePosition.Start,
+                changesReportContents: "filtered",
+                onFileConverted: null,
+                includeChangedPagesFirstPage: false)
             .ConfigureAwait(false);
         return [new ExportTarget(path, sbsFileName)];
     }

@@ -10,7 +10,7 @@ using Lornetec.Culture;
 using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Velopack;
 using log4net;
-using NuGet.Versioning;
+using SemanticVersion = Velopack.SemanticVersion;
 
 namespace Lornetec.CompareTool.SettingsUi.ChannelSwitchSettings;
 

@@ -1,7 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Lornetec.CompareTool.Updater;
 using Lornetec.Velopack;
-using NuGet.Versioning;
+using SemanticVersion = Velopack.SemanticVersion;
 
 
 namespace Lornetec.CompareTool.SettingsUi.ChannelSwitchSettings;

@@ -614,7 +614,7 @@ namespace Lornetec.CompareTool.SettingsUi.CloudStorageSettings
         public string LoginButtonContent => IsConnecting ? Settings.Dms_SharePoint_Description : Settings.Dms_Connect;
 
         public string Status => IsImanageConnected
-            ? Settings.Dms_Connect + " - " + _imanageService.UserEmail
+            ? Settings.Dms_Connect + " - " + _imanageService.UserIdentity
             : Settings.Dms_Logout;
 
         public string CustomClientId

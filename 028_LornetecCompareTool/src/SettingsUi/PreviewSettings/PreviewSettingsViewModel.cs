@@ -75,10 +75,7 @@ public class PreviewSettingsViewModel : ObservableRecipient, IDisposable
     /// </summary>
     private void ReloadRunnersWithNewSettings()
     {
-        RunnerConfig runnerConfig = new RunnerConfig(
-            this.desktopSettingsProvider.WordInteropInstancePolicy,
-            this.desktopSettingsProvider.DocxToPdfConversionEngineDto.ToDocxToPdfConversionEngine(),
-            this.desktopSettingsProvider.PdfToDocxConversionEngineDto.ToPdfToDocxConversionEngine());
+        RunnerConfig runnerConfig = this.desktopSettingsProvider.ToRunnerConfig();
         this.runnersService.Reload(runnerConfig);
     }
 }

@@ -11,7 +11,7 @@ using Lornetec.Culture;
 using ElraVan.WebHost;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.WebFrame;
-using Lornetec.WebFrame.Settings;
+using Lornetec.WebFrame.Abstractions.Settings;
 using Lornetec.WPF;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

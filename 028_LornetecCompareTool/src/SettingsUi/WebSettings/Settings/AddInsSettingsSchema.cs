@@ -43,7 +43,7 @@ public static class AddInsSettingsSchema
         {
             try
             {
-                var version = OfficeAddinInstallation.GetAddinVersionCurrentlyInstalled(scope, app, vstoManifestBaseName);
+                var version = GetAddinVersionCurrentlyInstalled(scope, app, vstoManifestBaseName);
                 if (version != null)
                 {
                     return version.ToString();

@@ -344,6 +344,23 @@ public static partial class DmsSettingsSchema
     }
 
     /// <summary>
+    /// One row per parsed tenant (url, name, isDefault), each editable unless the stored list is
+    /// read-only; unparseable JSON gives no rows and a warning in the log.
+    /// </summary>
+    private static object[] ProjectQuaritraTenants(string? tenantsJson, bool readOnly)
+    {
+        return Lornetec.Dms.Quaritra.QuaritraTenants.Parse(tenantsJson, message => Log.Warn(message))
+            .Select(tenant => (object)new
+            {
+                url       = tenant.Url,
+                name      = tenant.Name,
+                isDefault = tenant.IsDefault,
+                editable  = !readOnly,
+            })
+            .ToArray();
+    }
+
+    /// <summary>
     /// Selectable DMS URL list — persisted URLs first, then the policy endpoints the store
     /// reports that are not already listed. De-duplication is on the normalised URL
     /// (see <see cref="NormalizeUrlForCompare"/>). The persisted store is never mutated here.

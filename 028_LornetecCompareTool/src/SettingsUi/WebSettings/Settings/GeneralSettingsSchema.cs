@@ -330,7 +330,6 @@ public static class GeneralSettingsSchema
                 NewPagePosition.Skipped => "none",
                 NewPagePosition.Start => "start",
                 NewPagePosition.End => "end",
-                NewPagePosition.Auto => "start",
                 _ => "start",
             },
             fromJs: js => js switch

@@ -217,7 +217,7 @@ public static class QuickCompareSettingsSchema
                 return coreActions;
 
             var exporters = outputExporters
-                .Where(e => e.IsIntegrationExporter && l.IsActionEnabled(e.Id))
+                .Where(e => e.IsIntegrationExporter && l.IsActionEnabled(e.Id, global::Lornetec.Dms.ActionSource.Simple))
                 .Select(e => new { Value = e.Id.ToString().LowerFirstChar(), Label = e.Label })
                 .ToArray();
 
