@@ -60,6 +60,9 @@ public sealed record CommentMarkupOptions
 	public bool FormattingBalloons { get; init; } = true;
 }
 
+// CommentMarkupPolicy (no caller) is written against another version of the model (DocumentModel.Body/Comments,
+// ParagraphModel.Runs/MarkParagraph, Insertion, Deletion, FormattingChange declared nowhere), so it is not compiled.
+#if COMMENT_MARKUP_POLICY_OTHER_MODEL
 /// <summary>
 /// The default policy's <see cref="CommentRangeBracket" />s and <see cref="CommentConnector" />s for one page, in the document's comment document order,
 /// derived from the main column and the <see cref="Lornetec.Docx.Layout.Model.CommentModel.Comments" /> part.
@@ -111,3 +114,4 @@ internal static class CommentMarkupPolicy
 	/// </summary>
 	internal static double Scale(double width, double marginRight, double panelWidth) => width - System.Math.Max(LayoutUnits.Points(1.1), 15d - marginRight) - PanelGap - panelWidth;
 }
+#endif
