@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using Lornetec.Ioc;
@@ -26,6 +27,28 @@ internal static class EngineTestSupport
 
     /// <summary>Removes the listed kinds, keeps everything else.</summary>
     public static IPolicy Removing(params MetadataKind[] kinds) => new KindPolicy(kinds);
+
+    /// <summary>Runs the exiftool program (Debian: libimage-exiftool-perl); its output, or null when it fails or is not installed.</summary>
+    public static string? RunExifTool(params string[] args)
+    {
+        try
+        {
+            var info = new ProcessStartInfo("exiftool") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var arg in args)
+            {
+                info.ArgumentList.Add(arg);
+            }
+
+            using var process = Process.Start(info)!;
+            var output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return process.ExitCode == 0 ? output : null;
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+            return null;
+        }
+    }
 
     public static byte[] ReadAll(Stream stream)
     {

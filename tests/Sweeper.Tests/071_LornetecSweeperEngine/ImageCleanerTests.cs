@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Lornetec.Sweeper.Engine;
@@ -18,27 +17,6 @@ namespace Lornetec.Sweeper.Tests;
 /// </summary>
 public class ImageCleanerTests
 {
-    private static string? RunExifTool(params string[] args)
-    {
-        try
-        {
-            var info = new ProcessStartInfo("exiftool") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var arg in args)
-            {
-                info.ArgumentList.Add(arg);
-            }
-
-            using var process = Process.Start(info)!;
-            var output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return process.ExitCode == 0 ? output : null;
-        }
-        catch (System.ComponentModel.Win32Exception)
-        {
-            return null;
-        }
-    }
-
     private static byte[]? MakeJpegWithArtist()
     {
         var file = Path.Combine(Path.GetTempPath(), $"sweeper-{Guid.NewGuid():N}.jpg");

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using DocumentFormat.OpenXml;
@@ -147,7 +146,7 @@ internal static class ShellDocuments
                 image.SaveAsJpeg(file);
             }
 
-            return ExifTool("-overwrite_original", $"-Artist={Author}", "-ImageDescription=" + Body, file) is null
+            return EngineTestSupport.RunExifTool("-overwrite_original", $"-Artist={Author}", "-ImageDescription=" + Body, file) is null
                 ? null
                 : File.ReadAllBytes(file);
         }
@@ -164,32 +163,11 @@ internal static class ShellDocuments
         try
         {
             File.WriteAllBytes(file, jpeg);
-            return ExifTool("-s", "-Artist", "-ImageDescription", file)!;
+            return EngineTestSupport.RunExifTool("-s", "-Artist", "-ImageDescription", file)!;
         }
         finally
         {
             File.Delete(file);
-        }
-    }
-
-    private static string? ExifTool(params string[] args)
-    {
-        try
-        {
-            var info = new ProcessStartInfo("exiftool") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var arg in args)
-            {
-                info.ArgumentList.Add(arg);
-            }
-
-            using var process = Process.Start(info)!;
-            var output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return process.ExitCode == 0 ? output : null;
-        }
-        catch (System.ComponentModel.Win32Exception)
-        {
-            return null;
         }
     }
 }
