@@ -514,6 +514,12 @@ namespace Lornetec.Culture {
             }
         }
         
+        public static string Dms_SharePoint_EnableHeavyUsage {
+            get {
+                return ResourceManager.GetString("Dms_SharePoint_EnableHeavyUsage", resourceCulture);
+            }
+        }
+        
         public static string Dms_SharePoint_HideMinorVersions {
             get {
                 return ResourceManager.GetString("Dms_SharePoint_HideMinorVersions", resourceCulture);

@@ -975,5 +975,203 @@ namespace Lornetec.Culture {
                 return ResourceManager.GetString("Yes", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save.
+        /// </summary>
+        public static string Bulk_SaveButton {
+            get {
+                return ResourceManager.GetString("Bulk_SaveButton", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save to:.
+        /// </summary>
+        public static string SaveDialog_CompressOptionsLabel {
+            get {
+                return ResourceManager.GetString("SaveDialog_CompressOptionsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Files.
+        /// </summary>
+        public static string SaveDialog_SaveAsFilesLabel {
+            get {
+                return ResourceManager.GetString("SaveDialog_SaveAsFilesLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zip archive.
+        /// </summary>
+        public static string SaveDialog_SaveAsArchiveLabel {
+            get {
+                return ResourceManager.GetString("SaveDialog_SaveAsArchiveLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Files and zip archive.
+        /// </summary>
+        public static string SaveDialog_SaveAsFolderAndArchiveLabel {
+            get {
+                return ResourceManager.GetString("SaveDialog_SaveAsFolderAndArchiveLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to File types.
+        /// </summary>
+        public static string ExportAllTabs_FileTypes {
+            get {
+                return ResourceManager.GetString("ExportAllTabs_FileTypes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Included tabs.
+        /// </summary>
+        public static string ExportAllTabs_IncludedTabs {
+            get {
+                return ResourceManager.GetString("ExportAllTabs_IncludedTabs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Excluded tabs.
+        /// </summary>
+        public static string ExportAllTabs_ExcludedTabs {
+            get {
+                return ResourceManager.GetString("ExportAllTabs_ExcludedTabs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Word.
+        /// </summary>
+        public static string Bulk_ExportWord {
+            get {
+                return ResourceManager.GetString("Bulk_ExportWord", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Redline as a Word document (.docx).
+        /// </summary>
+        public static string TabSavingDialog_WordDescription {
+            get {
+                return ResourceManager.GetString("TabSavingDialog_WordDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OpenDocument.
+        /// </summary>
+        public static string Bulk_ExportOpenDoc {
+            get {
+                return ResourceManager.GetString("Bulk_ExportOpenDoc", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Redline as an OpenDocument text file (.odt).
+        /// </summary>
+        public static string TabSavingDialog_ODTDescription {
+            get {
+                return ResourceManager.GetString("TabSavingDialog_ODTDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rich Text.
+        /// </summary>
+        public static string Bulk_ExportRTF {
+            get {
+                return ResourceManager.GetString("Bulk_ExportRTF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Redline as a Rich Text file (.rtf).
+        /// </summary>
+        public static string TabSavingDialog_RTFDescription {
+            get {
+                return ResourceManager.GetString("TabSavingDialog_RTFDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to HTML.
+        /// </summary>
+        public static string Bulk_ExportHTML {
+            get {
+                return ResourceManager.GetString("Bulk_ExportHTML", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Redline as a web page (.html).
+        /// </summary>
+        public static string TabSavingDialog_HTMLDescription {
+            get {
+                return ResourceManager.GetString("TabSavingDialog_HTMLDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to PDF.
+        /// </summary>
+        public static string Bulk_ExportPdf {
+            get {
+                return ResourceManager.GetString("Bulk_ExportPdf", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Redline as a PDF document (.pdf).
+        /// </summary>
+        public static string TabSavingDialog_PDFDescription {
+            get {
+                return ResourceManager.GetString("TabSavingDialog_PDFDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to PDF (image).
+        /// </summary>
+        public static string TabSavingDialog_PDFImageLabel {
+            get {
+                return ResourceManager.GetString("TabSavingDialog_PDFImageLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Redline as a PDF of page images (.pdf).
+        /// </summary>
+        public static string TabSavingDialog_PDFImageDescription {
+            get {
+                return ResourceManager.GetString("TabSavingDialog_PDFImageDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Side-by-side PDF.
+        /// </summary>
+        public static string Bulk_ExportSideBySideImagePdf {
+            get {
+                return ResourceManager.GetString("Bulk_ExportSideBySideImagePdf", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Both documents side by side in one PDF (.pdf).
+        /// </summary>
+        public static string TabSavingDialog_PDFSideBySideDescription {
+            get {
+                return ResourceManager.GetString("TabSavingDialog_PDFSideBySideDescription", resourceCulture);
+            }
+        }
     }
 }

@@ -49,7 +49,7 @@ public record ComparisonLaunchSettings(
         => this with { Id = Utilities.NetStandard.ComparisonId.Create() };
 
     /// <summary>
-    /// Starts a new selector session and uses ExporterId.Invalid, so no follow-up action is chosen
+    /// Starts a new selector session and uses ExporterId.None, so no follow-up action is chosen
     /// yet.
     /// </summary>
     public static ComparisonLaunchSettings Default()

@@ -187,7 +187,7 @@ namespace Lornetec.CompareTool.Ipc.NamedPipe
 
             string messageReply = (await Task.Run(
                 () => _ipcMessageHandler.HandleMessage(message),
-                this.CancellationTokenSource.Token)).Result;
+                this.CancellationTokenSource.Token)).Reply;
             return messageReply;
         }
 

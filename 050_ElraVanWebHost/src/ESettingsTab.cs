@@ -31,5 +31,8 @@ public enum ESettingsTab
 	Preview,
 
 	[EnumMember(Value = "quick-compare")]
-	QuickCompare
+	QuickCompare,
+
+	[EnumMember(Value = "preferences")]
+	Preferences
 }

@@ -529,10 +529,25 @@ namespace ElraVan.WebHost
 
         [EnumMember(Value = "dms-link")]
         DmsLink,
+
+        [EnumMember(Value = "html")]
+        Html,
+
+        [EnumMember(Value = "png")]
+        Png,
+
+        [EnumMember(Value = "xdr")]
+        Xdr,
+
+        /// <summary>
+        /// Not a file extension: the output's own format decides the extension.
+        /// </summary>
+        [EnumMember(Value = "automatic")]
+        Automatic,
     };
 
     /// <summary>
-    /// Only these two strings are accepted. Any other visibility kind arriving from the page fails
+    /// Only these strings are accepted. Any other visibility kind arriving from the page fails
     /// to deserialize.
     /// </summary>
     [JsonConverter(typeof(StringEnumConverter))]
@@ -543,6 +558,9 @@ namespace ElraVan.WebHost
 
         [EnumMember(Value = "only-selected-output")]
         OnlySelectedOutput,
+
+        [EnumMember(Value = "feature-flag")]
+        FeatureFlag,
     };
 
     [JsonConverter(typeof(StringEnumConverter))]

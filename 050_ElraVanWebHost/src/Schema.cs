@@ -792,6 +792,12 @@ namespace ElraVan.WebHost
         /// </summary>
         [EnumMember(Value = @"error")]
         Error = 2,
+
+        /// <summary>
+        /// Fatal error.
+        /// </summary>
+        [EnumMember(Value = @"fatal")]
+        LogFatal = 3,
     }
 
     /// <summary>

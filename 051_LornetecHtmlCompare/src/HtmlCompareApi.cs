@@ -165,6 +165,45 @@ public static class HtmlCompareApi
         });
 
     /// <summary>
+    /// Turns a compare redline into editable HTML: the change types and list markers are kept as
+    /// data attributes and the redline formatting is removed (see <see cref="EditorRedlinePreparer"/>).
+    /// </summary>
+    public static HtmlDocumentResponse PrepareEditorRedline(HtmlEditorRedlineData data)
+    {
+        var layoutOptimisation = Enum.Parse<LayoutOptimisation>(data.LayoutOptimisation);
+        var processor = new DocumentProcessor(ProcessingOptions.AcceptRejectOptions);
+        var document = processor.ParseAndPreprocess(data.Redline);
+        EditorRedlinePreparer.Prepare(document, RedlineSettingsProvider.Settings, layoutOptimisation);
+
+        processor.Postprocess(document);
+        return new HtmlDocumentResponse(Serialize(document));
+    }
+
+    /// <summary>
+    /// Reads an edited redline back into a redline for the given layout: the change types and list
+    /// attributes written for the editor are restored, the lists rebuilt and the redline formatting
+    /// applied again. The paragraph sentinels are embedded last, from the editor's attributes, so
+    /// they replace the ones the formatting wrote from the rebuilt lists.
+    /// </summary>
+    public static HtmlDocumentResponse SerializeEditorRedline(HtmlEditorRedlineData data)
+    {
+        var layoutOptimisation = Enum.Parse<LayoutOptimisation>(data.LayoutOptimisation);
+        var processor = new DocumentProcessor(ProcessingOptions.AcceptRejectOptions);
+        var document = processor.ParseAndPreprocess(data.Redline);
+        EditorRedlineReader.RestoreChangeTypes(document);
+
+        var lists = new EditorRedlineLists();
+        var listUnits = lists.Restore(document);
+        new RedlineFormatter(RedlineSettingsProvider.Settings, layoutOptimisation).ApplyRedlineFormatting(document, listUnits);
+        new HtmlListMarkerFormatter(RedlineSettingsProvider.Settings, layoutOptimisation).RestyleEditorMarkers(document);
+        lists.UnwrapConverted(document);
+        EditorRedlineReader.EmbedParagraphSentinels(document);
+
+        processor.Postprocess(document);
+        return new HtmlDocumentResponse(Serialize(document));
+    }
+
+    /// <summary>
     /// Removes the revision annotations, leaving the redline formatting in place.
     /// </summary>
     public static HtmlDocumentResponse ClearAnnotations(HtmlAnnotationData data) =>

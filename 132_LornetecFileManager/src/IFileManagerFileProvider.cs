@@ -30,5 +30,6 @@ namespace Lornetec.FileManager
         /// </summary>
         IItemLocator GetLastLocation();
         void SetLastLocation(IItemLocator locator);
+        void SetHeavyUsageModeEnabled(bool enabled);
     }
 }

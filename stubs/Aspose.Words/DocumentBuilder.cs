@@ -75,6 +75,7 @@ namespace Aspose.Words
         {
             var run = new Run(this.Document, new W.Run((W.RunProperties)this.runProperties.CloneNode(true)));
             run.Text = text;
+            this.Document.TrackInsertion(run);
             this.InsertNode(run);
         }
 

@@ -70,6 +70,7 @@ namespace Aspose.Words
 
         public void Remove()
         {
+            if (this.Document != null && this.ParentNode != null && this.Document.TrackDeletion(this)) return;
             this.ParentNode?.Children.Remove(this);
             this.ParentNode = null;
         }

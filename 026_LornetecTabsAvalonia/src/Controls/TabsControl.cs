@@ -449,6 +449,75 @@ public class TabsControl : TemplatedControl
     public TabTitleEditor? EditingTitleEditor =>
         _strip?.GetVisualDescendants().OfType<TabTitleEditor>().FirstOrDefault(editor => editor.IsEditing);
 
+    /// <summary>The template part showing <see cref="LeadingContent"/> before the tabs.</summary>
+    private const string LeadingContentPartName = "PART_LeadingContent";
+
+    /// <summary>The template part that opens the All tabs menu.</summary>
+    private const string MenuButtonPartName = "PART_MenuButton";
+
+    /// <summary>The template part that runs <see cref="AddCommand"/> (a new tab).</summary>
+    private const string AddButtonPartName = "PART_AddButton";
+
+    public static readonly StyledProperty<bool> ShowAddButtonProperty =
+        AvaloniaProperty.Register<TabsControl, bool>(nameof(ShowAddButton));
+
+    public static readonly StyledProperty<ICommand?> AddCommandProperty =
+        AvaloniaProperty.Register<TabsControl, ICommand?>(nameof(AddCommand));
+
+    public static readonly StyledProperty<bool> ShowTabMenuButtonProperty =
+        AvaloniaProperty.Register<TabsControl, bool>(nameof(ShowTabMenuButton));
+
+    public static readonly StyledProperty<object?> LeadingContentProperty =
+        AvaloniaProperty.Register<TabsControl, object?>(nameof(LeadingContent));
+
+    private Button? _menuButton;
+
+    /// <summary>Whether the add button (after the tabs) is shown.</summary>
+    public bool ShowAddButton
+    {
+        get => GetValue(ShowAddButtonProperty);
+        set => SetValue(ShowAddButtonProperty, value);
+    }
+
+    /// <summary>What the add button runs.</summary>
+    public ICommand? AddCommand
+    {
+        get => GetValue(AddCommandProperty);
+        set => SetValue(AddCommandProperty, value);
+    }
+
+    /// <summary>Whether the button that opens the All tabs menu is shown.</summary>
+    public bool ShowTabMenuButton
+    {
+        get => GetValue(ShowTabMenuButtonProperty);
+        set => SetValue(ShowTabMenuButtonProperty, value);
+    }
+
+    /// <summary>Content shown before the tabs (and before the menu button).</summary>
+    public object? LeadingContent
+    {
+        get => GetValue(LeadingContentProperty);
+        set => SetValue(LeadingContentProperty, value);
+    }
+
+    /// <summary>Whether an event source is the All tabs menu button or inside it.</summary>
+    public bool IsMenuButton(object? source) =>
+        _menuButton is { } button && source is Visual visual &&
+        (ReferenceEquals(visual, button) || button.IsVisualAncestorOf(visual));
+
+    /// <summary>The menu button opens the All tabs menu, or closes it when it is open.</summary>
+    private void ToggleTabMenu()
+    {
+        if (IsTabMenuOpen)
+        {
+            CloseTabMenu();
+        }
+        else
+        {
+            ShowTabMenu();
+        }
+    }
+
     private static Control BuildTemplate(TabsControl owner, INameScope scope)
     {
         var strip = new TabStripListBox
@@ -467,9 +536,34 @@ public class TabsControl : TemplatedControl
         var ghostLayer = new Panel { Name = GhostLayerPartName, IsHitTestVisible = false, ClipToBounds = true };
         ghostLayer.RegisterInNameScope(scope);
 
-        var root = new Panel();
-        root.Children.Add(strip);
-        root.Children.Add(ghostLayer);
+        // The strip and the ghost layer share one cell, so the ghost keeps the strip's coordinates.
+        var stripCell = new Panel();
+        stripCell.Children.Add(strip);
+        stripCell.Children.Add(ghostLayer);
+
+        var leading = new global::Avalonia.Controls.Presenters.ContentPresenter { Name = LeadingContentPartName };
+        leading[!global::Avalonia.Controls.Presenters.ContentPresenter.ContentProperty] = owner[!LeadingContentProperty];
+        leading.RegisterInNameScope(scope);
+        DockPanel.SetDock(leading, Dock.Left);
+
+        var menuButton = new Button { Name = MenuButtonPartName, Content = "\u2304" };
+        menuButton[!IsVisibleProperty] = owner[!ShowTabMenuButtonProperty];
+        menuButton.Click += (_, _) => owner.ToggleTabMenu();
+        menuButton.RegisterInNameScope(scope);
+        DockPanel.SetDock(menuButton, Dock.Left);
+        owner._menuButton = menuButton;
+
+        var addButton = new Button { Name = AddButtonPartName, Content = "+" };
+        addButton[!IsVisibleProperty] = owner[!ShowAddButtonProperty];
+        addButton[!Button.CommandProperty] = owner[!AddCommandProperty];
+        addButton.RegisterInNameScope(scope);
+        DockPanel.SetDock(addButton, Dock.Right);
+
+        var root = new DockPanel { LastChildFill = true };
+        root.Children.Add(leading);
+        root.Children.Add(menuButton);
+        root.Children.Add(addButton);
+        root.Children.Add(stripCell);
         return root;
     }
 

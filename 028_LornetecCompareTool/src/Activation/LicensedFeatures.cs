@@ -190,13 +190,13 @@ public sealed class LicensedFeatures
 
     /// <summary>
     /// The PDF-to-DOCX engine that is licensed to run for the configured one.
-    /// Outside Legal mode the machine engine is replaced with OnPrem.
+    /// Outside Legal mode the machine engine (Office) is replaced with the internal one (Apryse).
     /// </summary>
     public PdfToDocxConversionEngine
         EffectivePdfToDocxConversionEngine(PdfToDocxConversionEngineDto configured) =>
-        configured != PdfToDocxConversionEngineDto.Machine || IsLegalMode
+        configured != PdfToDocxConversionEngineDto.Office || IsLegalMode
             ? configured.ToPdfToDocxConversionEngine()
-            : PdfToDocxConversionEngine.OnPrem;
+            : PdfToDocxConversionEngine.Apryse;
 
     /// <summary>
     /// Whether drag/drop or paste of an input from <paramref name="source"/> is
@@ -214,8 +214,6 @@ public sealed class LicensedFeatures
             FileSource.Quaritra => QuaritraEnabled,
             FileSource.Worldox => WorldoxEnabled,
             FileSource.OneDrive => _settings.OneDriveEnabled,
-            // No gate for Native Office: machine capability, not a licensed feature.
-            FileSource.NativeOffice => true,
             _ => throw new InvalidOperationException($"unknown file source {source}"),
         };
 
@@ -229,19 +227,16 @@ public sealed class LicensedFeatures
         // entry.
         switch (action)
         {
-            case ExporterId.NativeDocumentFormat:
-            case ExporterId.RedlineToNativeOfficeFormat:
-                return true;
-
-            // OOO is not available as an input target.
-            case ExporterId.Ooo:
-                // Allowed for any source other than Input.
-                return source != ActionSource.Input;
-
-            case ExporterId.MatchInputFiletype:
-                return true;
-
-            case ExporterId.LocalFilesystem:
+            // The local (non-DMS) exporters: saving, the redline output, clipboard, email, print,
+            // external apps and temp files are machine capabilities, not licensed features.
+            case ExporterId.Save:
+            case ExporterId.QuickSave:
+            case ExporterId.Redline:
+            case ExporterId.CopyToClipboard:
+            case ExporterId.Email:
+            case ExporterId.Print:
+            case ExporterId.External:
+            case ExporterId.TempFile:
                 return true;
 
             case ExporterId.ImanageFile:
@@ -271,12 +266,9 @@ public sealed class LicensedFeatures
             case ExporterId.Worldox:
                 return WorldoxEnabled;
 
-            case ExporterId.Undetermined:
+            // None: no follow-up action, nothing to gate.
+            case ExporterId.None:
                 return true;
-
-            // Invalid: explicit "not enabled" sentinel.
-            case ExporterId.Invalid:
-                return false;
 
             case ExporterId.OneDrive:
                 // Returns false even when OneDrive is enabled as a file source, so OneDrive can be

@@ -1880,7 +1880,7 @@ public sealed class CompareSelectorViewModel
         => _desktopSettingsProvider.DefaultOcrOption == OcrUiOption.Ask
             && _licensedFeatures().OcrEnabled
             && !OutputSelected.IsAnyOf(
-                Lornetec.CompareRunner.ComparisonOutput.Project,
+                Lornetec.CompareRunner.ComparisonOutput.NativeOffice,
                 Lornetec.CompareRunner.ComparisonOutput.TextOnly);
 
     public DropDownOptions<OcrUiOption> OcrOptions { get; } = new()

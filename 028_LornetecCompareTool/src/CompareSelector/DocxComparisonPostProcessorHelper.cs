@@ -89,8 +89,8 @@ public static class DocxComparisonPostProcessorHelper
     {
         switch (requested)
         {
-            case EViewType.EViewTypeRedlineChangesOnly: return EViewType.EViewTypeRedlineChangesOnly;
-            default:  return EViewType.EViewTypeRedline;
+            case EViewType.Inline: return EViewType.Inline;
+            default:  return EViewType.SingleDocument;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Lornetec.CompareTool.CompareSelector
                 MoveFrom = PaletteKeyOf(redline.TextMoveFrom) ?? ESideBySideColorPaletteKey.Blue,
                 MoveTo = PaletteKeyOf(redline.TextMoveTo) ?? ESideBySideColorPaletteKey.Blue,
                 Match = ESideBySideColorPaletteKey.Grey,
-                Ignore = ESideBySideColorPaletteKey.Neutral,
+                Ignore = ESideBySideColorPaletteKey.Grey,
             };
         }
 
@@ -54,7 +54,7 @@ namespace Lornetec.CompareTool.CompareSelector
                 var brightness = set.GetBrightness();
                 // Near-greys map to Neutral only in the middle brightness band; near-black or
                 // near-white return null and fall through.
-                return brightness is > 0.15f and < 0.85f ? ESideBySideColorPaletteKey.Neutral : null;
+                return brightness is > 0.15f and < 0.85f ? ESideBySideColorPaletteKey.Grey : null;
             }
 
             var hue = set.GetHue();
@@ -82,7 +82,7 @@ namespace Lornetec.CompareTool.CompareSelector
         private static readonly (ESideBySideColorPaletteKey Key, Color Colour)[] Candidates =
         {
             (ESideBySideColorPaletteKey.Red, TextColorPalette.DarkRed.ToColor()),
-            (ESideBySideColorPaletteKey.Indigo, TextColorPalette.MagentaAccent5.ToColor()),
+            (ESideBySideColorPaletteKey.Purple, TextColorPalette.PastelIndigo.ToColor()),
             (ESideBySideColorPaletteKey.Blue, TextColorPalette.Blue.ToColor()),
             (ESideBySideColorPaletteKey.Green, TextColorPalette.DarkYellow.ToColor()),
             (ESideBySideColorPaletteKey.Purple, TextColorPalette.Violet.ToColor()),

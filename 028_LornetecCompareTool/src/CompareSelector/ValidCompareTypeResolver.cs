@@ -9,9 +9,9 @@ public static class ValidCompareTypeResolver
 {
     private static readonly ComparisonOutput[] OutputPreferenceOrder =
     [
-        ComparisonOutput.AllData,
-        ComparisonOutput.AcceptedData,
-        ComparisonOutput.AnnotatedDiff
+        ComparisonOutput.Lornetec,
+        ComparisonOutput.TrackChangesWord,
+        ComparisonOutput.Redline
     ];
 
     /// <summary>

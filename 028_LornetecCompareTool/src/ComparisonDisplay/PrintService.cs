@@ -77,7 +77,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                             DialogResult result;
                             if (ownerHwnd != IntPtr.Zero)
                             {
-                                result = dialog.ShowDialog(Utils.OwnerOf(ownerHwnd));
+                                result = dialog.ShowDialog(new OwnerWindow(ownerHwnd));
                             }
                             else
                             {
@@ -248,5 +248,18 @@ namespace Lornetec.CompareTool.ComparisonDisplay
         }
 
         #endregion
+
+        /// <summary>
+        /// The owner window of the print dialog, given by its native handle.
+        /// </summary>
+        private sealed class OwnerWindow : IWin32Window
+        {
+            public OwnerWindow(IntPtr handle)
+            {
+                this.Handle = handle;
+            }
+
+            public IntPtr Handle { get; }
+        }
     }
 }

@@ -6,5 +6,9 @@ namespace Lornetec.CompareTool.Configuration;
 public enum CompareToolMode
 {
     Default = 0,
-    Legal = 1
+    Legal = 1,
+    /// <summary>
+    /// The quick-compare edition: side by side is the only comparison output it offers.
+    /// </summary>
+    QuickCompare = 2
 }

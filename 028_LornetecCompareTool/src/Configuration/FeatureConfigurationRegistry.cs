@@ -93,6 +93,13 @@ internal class FeatureConfigurationRegistry
         Ns.Bool("SharePointHideMinorVersionsByDefaultEnabled", false, TierScope.AdminManaged);
 
     /// <summary>
+    /// Heavy-usage mode of the SharePoint file picker, turned on by the user in the cloud storage
+    /// settings; off by default.
+    /// </summary>
+    public static readonly BooleanSetting IsSharePointHeavyUsageModeEnabled =
+        Ns.Bool("SharePointHeavyUsageModeEnabled", false);
+
+    /// <summary>
     /// Unlike the other DMS and storage integrations in this class, this one defaults to on.
     /// </summary>
     [ManagedPolicy(Groups = new[] { "DesktopLegal" }, PolicyName = "Desktop_IsOneDriveEnabled",

@@ -88,5 +88,15 @@ public enum ArtifactIdentifiers
     OriginalToRevisionScrollmap,
 
     [EnumMember(Value = "MODIFIED_TO_REVISION_SCROLLMAP")]
-    ModifiedToRevisionScrollmap
+    ModifiedToRevisionScrollmap,
+
+    /// <summary>
+    /// The three-pane viewer's processed copies of the input documents; the viewer generates them
+    /// on demand.
+    /// </summary>
+    [EnumMember(Value = "ORIGINAL_PROCESSED_DOCX")]
+    OriginalProcessedDocx,
+
+    [EnumMember(Value = "REVISED_PROCESSED_DOCX")]
+    RevisedProcessedDocx
 }

@@ -181,7 +181,7 @@ public static class ExporterUtils
 			"json" => FileExtension.Json,
 			"xlsx" => FileExtension.Xlsx,
 			"pptx" => FileExtension.Pptx,
-			"md" => FileExtensions.Markdown,
+			"md" => FileExtension.Markdown,
 			_ => throw new ArgumentException($"Unknown export format: {exportFormat}", nameof(exportFormat))
 		};
 	}

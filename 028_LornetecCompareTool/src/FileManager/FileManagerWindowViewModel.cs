@@ -42,7 +42,7 @@ namespace Lornetec.CompareTool.FileManager {
             }
         }
 
-        public override string WindowTitle => this.fileManagerWindowContext.FileManagerConfig.Mode == EFileManagerMode.Save ? CompareSelector.Properties.Resources.FileManagerSaveWindowTitle : CompareSelector.Properties.Resources.FileManagerSelectWindowTitle;
+        public override string WindowTitle => this.fileManagerWindowContext.FileManagerConfig.Mode == EFileManagerMode.Save ? Lornetec.Culture.Shared.Save : Lornetec.Culture.Shared.Select;
 
         public FileManagerWindowViewModel(
             GlobalCefSetup globalCefSetup,

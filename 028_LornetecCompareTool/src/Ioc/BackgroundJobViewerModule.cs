@@ -12,7 +12,7 @@ public class BackgroundJobViewerModule : BaseIocModule
         container.RegisterType<ComparisonCompletedHandler>();
 
         // Default CompareDescriptor.
-        var cd = new CompareDescriptor(CompareRunner.ComparisonOutput.Stream, Dms.ExporterId.None);
+        var cd = new CompareDescriptor(CompareRunner.ComparisonOutput.Lornetec, Dms.ExporterId.None);
         container.Builder
             .RegisterInstance(cd)
             .AsSelf()

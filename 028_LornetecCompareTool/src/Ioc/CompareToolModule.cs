@@ -141,6 +141,7 @@ public class CompareToolModule : BaseIocModule
 		// instance, so every read of Dependencies returns the same module objects.
 		_dependencies = [
 			new LegacyNativeLibraryLoaderModule(),
+			new Lornetec.Licensing.LicenseValidationModule(),
 			new CompareToolLicenseActivationModule(),
 			new ImanageModule(),
 			new Lornetec.Dms.Windows.DmsWindowsModule(),

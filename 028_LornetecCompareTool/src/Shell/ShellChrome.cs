@@ -20,6 +20,22 @@ namespace Lornetec.CompareTool.Shell
         private const int WmMButtonDown = 0x0207;
         private const int WmXButtonDown = 0x020B;
 
+        /// <summary>The width of the window frame drawn around a normal (not maximized) window.</summary>
+        private const double FrameWidth = 1;
+
+        /// <summary>
+        /// The margins of the chrome (title bar and tabs) and of the tab content for a window state:
+        /// a normal window keeps its content inside the frame; a maximized or full-screen window has
+        /// no frame, so both fill the window. Null for a minimized window, whose chrome is not shown.
+        /// </summary>
+        public static (Thickness Frame, Thickness Content)? InsetsFor(WindowState state) =>
+            state switch
+            {
+                WindowState.Normal => (new Thickness(0), new Thickness(FrameWidth, 0, FrameWidth, FrameWidth)),
+                WindowState.Maximized or WindowState.FullScreen => (new Thickness(0), new Thickness(0)),
+                _ => null,
+            };
+
         /// <summary>
         /// When the Win32 focus sits in a native child of the window, gives it back to the window
         /// itself so Avalonia's own controls (menus, title editor) receive the keyboard.

@@ -62,6 +62,7 @@ namespace Lornetec.Utilities.NetStandard.Files
 
         LORNETEC,
         sbb,
+        Markdown,
 
         // Aliases: same values as the canonical members above.
         docx = Docx,

@@ -50,6 +50,7 @@ namespace Lornetec.Utilities.NetStandard.Files
             texts[FileExtension.AsciiDoc] = "adoc";
             texts[FileExtension.LORNETEC] = "lornetec";
             texts[FileExtension.sbb] = "sbb";
+            texts[FileExtension.Markdown] = "md";
             return texts;
         }
 

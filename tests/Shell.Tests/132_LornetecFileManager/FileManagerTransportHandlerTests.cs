@@ -22,6 +22,10 @@ namespace Lornetec.Shell.Tests
         {
             public IItemLocator Last;
 
+            public void SetHeavyUsageModeEnabled(bool enabled)
+            {
+            }
+
             private static string ToPath(IItemLocator locator) => Path.Combine(locator.Path.ToArray());
 
             public Task<IFileManagerResult> GetItemDetails(IItemLocator locator)

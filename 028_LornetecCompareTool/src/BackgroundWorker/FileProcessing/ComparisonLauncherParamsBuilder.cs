@@ -229,8 +229,8 @@ namespace Lornetec.CompareTool.BackgroundWorker.FileProcessing
             if (result)
             {
                 var comparisonOutputValue = comparisonOutput.ToComparisonOutput();
-                result = comparisonOutputValue == ComparisonOutput.ComparisonResult
-                    || comparisonOutputValue == ComparisonOutput.ComparisonSideBySide;
+                result = comparisonOutputValue == ComparisonOutput.Redline
+                    || comparisonOutputValue == ComparisonOutput.Lornetec;
             }
             return result;
         }

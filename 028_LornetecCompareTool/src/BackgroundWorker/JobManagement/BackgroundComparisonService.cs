@@ -58,7 +58,7 @@ namespace Lornetec.CompareTool.BackgroundWorker.JobManagement
                 Log.Info("Starting background comparison without UI");
 
                 // Create comparison descriptor based on action configuration
-                var descriptor = launcherParams.QuickCompareAction?.Descriptor ?? new CompareDescriptor(ComparisonOutput.RedlineDocx, ExporterId.Docx);
+                var descriptor = launcherParams.QuickCompareAction?.Descriptor ?? new CompareDescriptor(ComparisonOutput.RedlineDocx, ExporterId.File);
                 // When the action supplies no descriptor, the comparison defaults to DOCX output
                 // with the DOCX exporter.
                 Log.Info($"LaunchBackgroundComparison - CompareDescriptor: {descriptor.ComparisonType}");

@@ -232,7 +232,7 @@ public class JobExportService
             "OpenFile" => Dms.ExporterId.External,
             "SaveFile" => Dms.ExporterId.Save,
             "PrintFile" => Dms.ExporterId.Print,
-            "OpenComparison" => Dms.ExporterId.LoadInLornetecComparison,
+            "OpenComparison" => Dms.ExporterId.Viewer,
             "SaveSharePoint" => Dms.ExporterId.SharePoint,
             "SaveImanage" => Dms.ExporterId.ImanageFile,
             "SaveImanageFile" => Dms.ExporterId.ImanageFile,
@@ -722,7 +722,7 @@ public class JobExportService
             ExporterId.External => true,
             ExporterId.Save => true, 
             ExporterId.Print => true,
-            ExporterId.LoadInLornetecComparison => true,
+            ExporterId.Viewer => true,
             ExporterId.Email => true,
             ExporterId.CopyToClipboard => true,
             _ => false
@@ -1539,7 +1539,7 @@ public class JobExportService
             ExporterId.QuickSave => false,
             ExporterId.Print => false,
             ExporterId.External => false,
-            ExporterId.LoadInLornetecComparison => false,
+            ExporterId.Viewer => false,
             ExporterId.CopyToClipboard => false,
             
             // Exporters called through the dispatcher

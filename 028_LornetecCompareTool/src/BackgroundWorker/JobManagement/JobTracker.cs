@@ -195,7 +195,7 @@ public class JobTracker
             ComparisonOutput.Redline => BackgroundComparisonType.Redline,
             ComparisonOutput.TrackChangesWord => BackgroundComparisonType.TrackChanges,
             ComparisonOutput.Lornetec => BackgroundComparisonType.SideBySide,
-            ComparisonOutput.Upload => BackgroundComparisonType.Redline, // Default upload to redline
+            ComparisonOutput.RedlineDocx => BackgroundComparisonType.Redline, // Default upload to redline
             _ => null
         };
     }

@@ -1,9 +1,8 @@
-using System.IO;
-using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lornetec.CompareRunner;
 using Lornetec.CompareTool.ComparisonPostProcessors;
+using Lornetec.CompareTool.ComparisonPostProcessors.InteractivePostProcessors;
 using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.CustomControls.DisplayStep;
@@ -13,6 +12,7 @@ using Lornetec.CompareTool.Ioc;
 using Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
+using Lornetec.ExceptionHandling;
 
 namespace Lornetec.CompareTool.ComparisonProgress.MultipleComparisonProgress;
 
@@ -310,20 +310,21 @@ public class IndividualComparisonProgressViewModel : ObservableObject
 
         try
         {
-            // A null result means no post-processor output; the viewer is opened with null.
-            result?.Apply(_context.Settings);
-            string? path = _shellManager.Open(_context, result, selectOperationIds);
-            // Only paths that exist on disk are queued as opened files.
-            if (path is not null && File.Exists(path))
-                Manager.AppendToOpenedFilesQueue(path);
+            // A null result means no post-processor output; nothing is opened.
+            switch (result)
+            {
+                case ViewerPostProcessorResult viewer:
+                    _shellManager.OpenCompareView(comparisonResult, viewer.ComparisonTempFilesSet, viewer.Config, selectOperationIds);
+                    break;
+                case DirectExportPostProcessorResult directExport:
+                    _shellManager.OpenDirectExportTab(directExport, comparisonResult.Ctx);
+                    break;
+            }
         }
         catch (Exception ex)
         {
-            // Failures are reported to the user against the main window instead of propagating.
-            _shellManager.RaiseExceptionToUser(
-                ExceptionSource.WPF,
-                new ExceptionToUserEventArgs(ex, Application.Current.MainWindow)
-            );
+            // Failures are handed to the application's exception handling instead of propagating.
+            ExceptionsPubSub.Instance.RequestHandling(ex);
         }
     }
 

@@ -30,8 +30,8 @@ namespace Lornetec.CompareTool.Exporters.ChangesReport
         public static ReportViewType ViewTypeFor(ComparisonDataFormat dataFormat)
         {
             return dataFormat == Lornetec.CompareTool.ComparisonDisplay.Services.ComparisonDataFormat.Legacy
-                ? ReportViewType.Classic
-                : ReportViewType.Modern;
+                ? ReportViewType.SideBySide
+                : ReportViewType.Inline;
         }
 
         /// <summary>

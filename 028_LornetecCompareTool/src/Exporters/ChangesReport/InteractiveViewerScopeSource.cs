@@ -122,8 +122,8 @@ namespace Lornetec.CompareTool.Exporters.ChangesReport
             => new HashSet<string>(scope.Visible ?? new List<string>());
 
         /// <summary>
-        /// Maps the resolved view onto the report view types. Only base and y-panel changes exist
-        /// in the generator; any other view is rejected rather than silently reporting the
+        /// Maps the resolved view onto the report view types. Only inline and side-by-side changes
+        /// exist in the generator; any other view is rejected rather than silently reporting the
         /// wrong view.
         /// </summary>
         public static ReportViewType ResolveViewType(OperationIdScope scope)
@@ -134,9 +134,9 @@ namespace Lornetec.CompareTool.Exporters.ChangesReport
         /// </summary>
         public static ReportViewType ResolveViewType(EViewType viewType) => viewType switch
         {
-            EViewType.Base or EViewType.YPanelTarget => ReportViewType.Base,
-            EViewType.YPanelCombined or EViewType.YPanelSource or EViewType.YPanelRedlines
-                or EViewType.YPanelInsAllUnclean => ReportViewType.Ypanel,
+            EViewType.Inline or EViewType.SingleDocument or EViewType.WorkbookInline
+                or EViewType.SlidesInline => ReportViewType.Inline,
+            EViewType.SideBySide or EViewType.ThreePane => ReportViewType.SideBySide,
             // Any other view has no changes-report context.
             _ => throw new InvalidOperationException(
                 $"Viewer view type {viewType} has no changes-report context"),

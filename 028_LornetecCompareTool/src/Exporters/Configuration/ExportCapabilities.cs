@@ -82,7 +82,7 @@ public record ExportCapabilities(
                 // then PNG when present.
                 if (Context is ExportExecutionContext.Viewer)
                 {
-                    extensions.Add(ENextStepOutputExtension.PNG);
+                    extensions.Add(ENextStepOutputExtension.Png);
                 }
                 break;
 
@@ -105,7 +105,7 @@ public record ExportCapabilities(
                 extensions.AddRange([ENextStepOutputExtension.Xlsx]);
                 if (Context is ExportExecutionContext.Viewer)
                 {
-                    extensions.Add(ENextStepOutputExtension.PNG);
+                    extensions.Add(ENextStepOutputExtension.Png);
                 }
                 break;
 
@@ -122,9 +122,9 @@ public record ExportCapabilities(
                 // Supported outputs depend on document type
                 if (IsWorkbook)
                 {
-                    // Workbooks offer XLS here, not the XLSX used by the changes report.
+                    // Workbooks offer their native XLSX here.
                     extensions.AddRange([
-                        ENextStepOutputExtension.XLS,
+                        ENextStepOutputExtension.Xlsx,
                         ENextStepOutputExtension.Pdf
                     ]);
                 }
@@ -192,7 +192,7 @@ public record ExportCapabilities(
                 ENextStepOutputExtension.Pdf,
                 ENextStepOutputExtension.Docx,
                 ENextStepOutputExtension.Xlsx,
-                ENextStepOutputExtension.PNG
+                ENextStepOutputExtension.Png
             ],
             OutputType: outputType);
     }

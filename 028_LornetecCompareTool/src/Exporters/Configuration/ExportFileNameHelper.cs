@@ -27,9 +27,9 @@ public static class ExportFileNameHelper
             ENextStepOutputExtension.Xlsx => ".xlsx",
             ENextStepOutputExtension.Pptx => ".pptx",
             ENextStepOutputExtension.Csv => ".csv",
-            ENextStepOutputExtension.html => ".html",
+            ENextStepOutputExtension.Html => ".html",
             ENextStepOutputExtension.Md => ".md",
-            ENextStepOutputExtension.automatic => "",
+            ENextStepOutputExtension.Automatic => "",
             _ => ".pdf" // Default fallback
         };
     }

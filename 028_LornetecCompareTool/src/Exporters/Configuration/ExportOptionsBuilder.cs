@@ -88,11 +88,8 @@ public class ExportOptionsBuilder : IExportOptionsBuilder
             }
 
             // Skip email/attachment exporters (not applicable for Departures)
-            if (exporter.Id
-                == ExporterId.EmailAttachedOutput
-                || exporter.Id == ExporterId.EmailExternalOutputs
-                || exporter.Id == ExporterId.EmailExternalInputs
-                || exporter.Id == ExporterId.EmailExternalAttachments)
+            if (exporter.Id == ExporterId.Email
+                || exporter.Id == ExporterId.TempFile)
             {
                 Log.Debug($"Skipping {exporter.Id} - email/attachment exporter not applicable");
                 continue;

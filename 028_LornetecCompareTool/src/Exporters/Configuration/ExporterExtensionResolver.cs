@@ -72,13 +72,13 @@ public static class ExporterExtensionResolver
         {
             "pdf" or ".pdf" => ENextStepOutputExtension.Pdf,
             "docx" or ".docx" => ENextStepOutputExtension.Docx,
-            "html" or ".html" => ENextStepOutputExtension.html,
+            "html" or ".html" => ENextStepOutputExtension.Html,
             "xlsx" or ".xlsx" => ENextStepOutputExtension.Xlsx, 
             "pptx" or ".pptx" => ENextStepOutputExtension.Pptx,
             "csv" or ".csv" => ENextStepOutputExtension.Csv,
             "rtf" or ".rtf" => ENextStepOutputExtension.Csv, // RTF maps to CSV category
             "txt" or ".txt" => ENextStepOutputExtension.Csv, // Text maps to CSV category
-            "emailbody" => ENextStepOutputExtension.html, // Email body is HTML
+            "emailbody" => ENextStepOutputExtension.Html, // Email body is HTML
             ".md" or "md" => ENextStepOutputExtension.Md,
             _ => null
         };
@@ -97,9 +97,9 @@ public static class ExporterExtensionResolver
         return exporterId switch
         {
             // Document formats that typically support PDF, DOCX, and CSV
-            ExporterId.Microsoft365 => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv, ENextStepOutputExtension.html],
+            ExporterId.Microsoft365 => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv, ENextStepOutputExtension.Html],
             ExporterId.Word => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
-            ExporterId.WordOnline => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv, ENextStepOutputExtension.html],
+            ExporterId.WordOnline => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv, ENextStepOutputExtension.Html],
             ExporterId.GoogleWorkspace => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
             ExporterId.GoogleWorkspaceForWord  => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],
             ExporterId.SharePoint => [ENextStepOutputExtension.Pdf, ENextStepOutputExtension.Docx, ENextStepOutputExtension.Xlsx, ENextStepOutputExtension.Pptx, ENextStepOutputExtension.Csv],

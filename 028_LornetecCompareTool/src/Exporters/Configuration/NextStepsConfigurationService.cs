@@ -3,6 +3,7 @@ using Lornetec.CompareTool.BackgroundWorker.JobManagement;
 using Lornetec.CompareTool.BackgroundWorker.JobManagement.Enhancement;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
+using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.Exporters.ChangesReport;
 using Lornetec.CompareTool.Exporters.Configuration.CategoryBuilders;
 using ElraVan.WebHost;
@@ -22,10 +23,14 @@ namespace Lornetec.CompareTool.Exporters.Configuration
     {
         private static readonly log4net.ILog _log = log4net.LogManager.GetLogger(typeof(NextStepsConfigurationService));
         private readonly IChangesReportProvider _changesReportProvider;
+        private readonly IDesktopSettingsProvider _settingsProvider;
 
-        public NextStepsConfigurationService(IChangesReportProvider changesReportProvider)
+        public NextStepsConfigurationService(
+            IChangesReportProvider changesReportProvider,
+            IDesktopSettingsProvider settingsProvider)
         {
             _changesReportProvider = changesReportProvider;
+            _settingsProvider = settingsProvider;
 
             // Validate builder registrations at startup
             try
@@ -188,15 +193,15 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 // Build export context - determine which export path to use
                 if (backgroundJob != null)
                 {
-                    ExportComparisonContext.ForBackground(backgroundJob);
+                    ExportComparisonContext.ForBackground(backgroundJob, _settingsProvider.SummaryPagePosition, _settingsProvider.IncludeChangedPagesFirstPage);
                 }
                 else if (applyBulkFiltering && artifacts.ViewerContext != null)
                 {
-                    ExportComparisonContext.ForViewer(artifacts.ViewerContext);
+                    ExportComparisonContext.ForViewer(artifacts.ViewerContext, _settingsProvider.SummaryPagePosition, _settingsProvider.IncludeChangedPagesFirstPage);
                 }
                 else
                 {
-                    ExportComparisonContext.ForDirect();
+                    ExportComparisonContext.ForDirect(_settingsProvider.SummaryPagePosition, _settingsProvider.IncludeChangedPagesFirstPage);
                 }
 
                 // Build category using appropriate builder
@@ -207,15 +212,15 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 {
                     if (backgroundJob != null)
                     {
-                        category = builder.BuildCategoryWithContext(exporter, capabilities, artifacts, backgroundJob, disabledTypes, unavailableTypes);
+                        category = builder.BuildCategoryWithContext(exporter, capabilities, artifacts, _settingsProvider.SummaryPagePosition, backgroundJob, disabledTypes, unavailableTypes, _settingsProvider.IncludeChangedPagesFirstPage);
                     }
                     else if (applyBulkFiltering && artifacts.ViewerContext != null)
                     {
-                        category = builder.BuildCategoryWithViewerContext(exporter, capabilities, artifacts, artifacts.ViewerContext, disabledTypes, unavailableTypes);
+                        category = builder.BuildCategoryWithViewerContext(exporter, capabilities, artifacts, artifacts.ViewerContext, _settingsProvider.SummaryPagePosition, disabledTypes, unavailableTypes, _settingsProvider.IncludeChangedPagesFirstPage);
                     }
                     else
                     {
-                        category = builder.BuildCategory(exporter, capabilities, artifacts, disabledTypes, unavailableTypes);
+                        category = builder.BuildCategory(exporter, capabilities, artifacts, _settingsProvider.SummaryPagePosition, disabledTypes, unavailableTypes, _settingsProvider.IncludeChangedPagesFirstPage);
                     }
                 }
                 catch (Exception ex)

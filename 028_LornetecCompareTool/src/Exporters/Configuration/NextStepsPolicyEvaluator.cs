@@ -77,7 +77,7 @@ public static class NextStepsPolicyEvaluator
             ENextStepOutputExtension.Docx => exportType != ExportType.DeparturesTable, // Not for departures table
             ENextStepOutputExtension.Xlsx => exportType == ExportType.ChangesReport, // Only changes report
             ENextStepOutputExtension.Pptx => exportType == ExportType.ChangesReport, // Only changes report
-            ENextStepOutputExtension.MegaApe_HTML => exportType == ExportType.AiReadyRedline, // Only AI-ready redline
+            ENextStepOutputExtension.Md => exportType == ExportType.AiReadyRedline, // Only AI-ready redline
             ENextStepOutputExtension.DmsLink => exportType is ExportType.Original or ExportType.Revised, // Original vs Modified
             _ => false
         };

@@ -232,19 +232,19 @@ public static class DocumentGrouping
             return null;
         // Document-kind and initial words are kept in the key only once at least one real identity
         // token is present.
-        var identity = tokens.Where(t => t.IsIdentity || t.Type is TokenType.DocumentKindWord or TokenType.InitialWord);
+        var identity = tokens.Where(t => t.IsIdentity);
         return "identity\u001f" + string.Join("\u001f", identity.Select(t => t.Text.ToLowerInvariant()));
     }
 
     private static string? NameBeforeVersionKey(IInputFile a)
     {
         var tokens = Lex(a);
-        var versionIndex = tokens.ToList().FindIndex(t => t.Type is TokenType.DmsTagRevision or TokenType.DmsTagAmendment or TokenType.VersionNumber);
+        var versionIndex = tokens.ToList().FindIndex(t => t.Type is TokenType.Revision or TokenType.Version);
         // Zero means the version marker comes first and leaves no name before it; minus one means
         // no marker at all.
         if (versionIndex <= 0)
             return null;
-        var name = tokens.Take(versionIndex).Where(t => t.IsIdentity || t.Type is TokenType.DocumentKindWord or TokenType.InitialWord).ToList();
+        var name = tokens.Take(versionIndex).Where(t => t.IsIdentity).ToList();
         // At least two identity tokens are required, so one generic word before a version does not
         // merge unrelated files.
         return name.Count(t => t.IsIdentity) < 2
@@ -258,8 +258,8 @@ public static class DocumentGrouping
         var tokens = Lex(a);
         // Any version, date or status signal excludes the file, so this pass only joins files
         // whose names carry none of them.
-        if (tokens.Any(t => t.Type is TokenType.DmsTagRevision or TokenType.DmsTagAmendment or TokenType.VersionNumber
-                or TokenType.Date or TokenType.StatusWord or TokenType.DmsTagVersion))
+        if (tokens.Any(t => t.Type is TokenType.Revision or TokenType.Version
+                or TokenType.Date or TokenType.OrderWord or TokenType.DmsTagVersion))
             return null;
         var names = tokens.Where(t => t.IsIdentity).Select(t => t.Text.ToLowerInvariant()).ToList();
         return names.Count == 0

@@ -208,14 +208,14 @@ namespace Lornetec.CompareTool.Services.VersionOrdering
             var groups = DocumentGrouping.Group(files);
             // A single group counts only when its evidence is at least EndSimilarityCandidate on
             // the enum's order, so the values must stay ranked by strength.
-            if (groups is { Count: 1 } && groups[0] is { Evidence: >= IdentityEvidence.EndSimilarityCandidate })
+            if (groups is { Count: 1 } && groups[0] is { Evidence: >= IdentityEvidence.NameBeforeVersion })
             {
                 return true;
             }
             // Two files that both carry version tokens but formed no group are kept apart. If
             // either one lacks such a token, the pair is allowed.
             return !files.All(f => DocumentGrouping.Lex(f).Any(
-                t => t.Type is >= TokenType.Version and <= TokenType.DmsVersion or TokenType.DmsTagVersion));
+                t => t.Type is >= TokenType.Version and <= TokenType.Revision or TokenType.DmsTagVersion));
         }
 
         private static bool IsTagOnly(IInputFile file) =>
@@ -485,6 +485,27 @@ namespace Lornetec.CompareTool.Services.VersionOrdering
                         ? a.Left
                         : a.Row.GetValueOrDefault(int.MaxValue) <= b.Row.GetValueOrDefault(int.MaxValue);
                 return aFirst ? (a, b, OrderConfidence.Weak) : (b, a, OrderConfidence.Weak);
+            }
+
+            /// <summary>
+            /// When the evidence could not order a group, the columns its files already sit in (or
+            /// were dropped on) decide: left files are the older ones, matched to right files row by
+            /// row. Null when the ordering stands, or when the columns do not give whole pairs.
+            /// </summary>
+            private static List<Candidate>? OrderByColumns(List<Candidate> sequence, IdentityEvidence evidence, GroupOrdering ordering)
+            {
+                if (ordering.Confidence != OrderConfidence.Declined || evidence == IdentityEvidence.None
+                    || !sequence.All(c => c.Row.HasValue || c.Slot.IsColumnConstrained))
+                {
+                    return null;
+                }
+                var lefts = sequence.Where(c => c.Left).OrderBy(c => c.Row ?? int.MaxValue).ToList();
+                var rights = sequence.Where(c => !c.Left).OrderBy(c => c.Row ?? int.MaxValue).ToList();
+                if (lefts.Count == 0 || lefts.Count != rights.Count)
+                {
+                    return null;
+                }
+                return lefts.Zip(rights, (left, right) => new[] { left, right }).SelectMany(pair => pair).ToList();
             }
 
             private static bool IsConstrained(GridSlot slot) => slot.IsLocked || slot.IsColumnConstrained;

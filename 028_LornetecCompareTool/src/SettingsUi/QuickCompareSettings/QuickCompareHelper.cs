@@ -130,8 +130,6 @@ public static class QuickCompareHelper
 		ComparisonOutput.TrackChangesWord => GetAllWordOutputFiles(),
 		ComparisonOutput.ChangedPages => GetAllPdfOutputFiles(),
 		ComparisonOutput.DeparturesTable => GetAllDeparturesTableOutputFiles(),
-		ComparisonOutput.ChangesOnly => GetAllPdfRedlineOutputFiles(_allRedlineOutputs),
-		ComparisonOutput.Synopsis => DocumentBaseFiles(),
 		_ => throw new InvalidCaseException(outputType)
 	}).Where(f => OutputAccessibility.IsFileTypeAccessible(f.FileType)).ToList();
 
@@ -161,8 +159,6 @@ public static class QuickCompareHelper
 			ComparisonOutput.TrackChangesWord => GetAllWordOutputFiles(),
 			ComparisonOutput.ChangedPages => GetAllPdfOutputFiles(),
 			ComparisonOutput.DeparturesTable => GetAllDeparturesTableOutputFiles(),
-			ComparisonOutput.ChangesOnly => GetAllPdfRedlineOutputFiles(_allRedlineOutputs),
-			ComparisonOutput.Synopsis => DocumentBaseFiles(),
 			_ => throw new InvalidCaseException(descriptor.ComparisonType)
 		}).Where(f => OutputAccessibility.IsFileTypeAccessible(f.FileType)).ToList();
 }

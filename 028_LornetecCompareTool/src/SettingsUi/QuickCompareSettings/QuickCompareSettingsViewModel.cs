@@ -374,11 +374,11 @@ public class QuickCompareSettingsViewModel : ObservableRecipient, IDisposable
     }
 
     /// <summary>
-    /// This is shown as "view" but maps to the side-by-side exporter id, and it is compared by
+    /// This is shown as "view" and maps to no exporter (ExporterId.None: view only); it is compared by
     /// reference in Enable and Disable.
     /// </summary>
     private readonly DropDownOption<ExporterId> _comparisonNotApplicable =
-        new(ExporterId.SideBySideInCompareStudio, Culture.Settings.QuickCompare_ViewWithLornetec);
+        new(ExporterId.None, Culture.Settings.QuickCompare_ViewWithLornetec);
 
     private DropDownOption<ExporterId> _selectedAction;
 
@@ -462,10 +462,10 @@ public class QuickCompareSettingsViewModel : ObservableRecipient, IDisposable
         // When the files column is hidden, the output defaults to the document file only.
         var files = IsFilesColVisible && FilesList != null
             ? FilesList.Where(f => f.IsChecked).Select(f => f.FileType).AsImmutableValueList()
-            : new[] { CompareFileType.Document }.AsImmutableValueList();
+            : new[] { CompareFileType.Default }.AsImmutableValueList();
         CompareDescriptor compareDescriptor =
             new(ComparisonOutput.Lornetec,
-                ExporterId.SideBySideInCompareStudio)
+                ExporterId.None)
             {
                 ComparisonType = SelectedType.Value,
                 Action = SelectedAction.Value,

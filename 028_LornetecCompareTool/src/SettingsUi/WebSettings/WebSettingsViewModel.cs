@@ -5,9 +5,11 @@ using System.Windows.Forms;
 using log4net;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.SettingsUi.WebSettings.Settings;
+using Lornetec.CompareTool.Updater;
 using Lornetec.CompareTool.Setup;
 using Lornetec.CompareTool.WebFrameManagement;
 using Lornetec.Culture;
+using Lornetec.Ioc;
 using ElraVan.WebHost;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.WebFrame;
@@ -54,8 +56,8 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings
             _toggleDevtoolsCommand = toggleDevtoolsCommand;
             _settingsState = settingsState;
             // The other dependencies may stay null, and every later use of them is null-guarded;
-            // only the host factory gets a default.
-            _webFrameHostFactory = webFrameHostFactory ?? new WebFrameHostFactory();
+            // only the host factory gets a default (the container's).
+            _webFrameHostFactory = webFrameHostFactory ?? IocContainer.Instance.Get<WebFrameHostFactory>();
 
             Log.Info($"[{_instanceId}] WebSettingsViewModel created");
         }
@@ -111,10 +113,10 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings
                 _settingsBinder = new SettingsBinder(_webFrameHost.Transport);
 
                 // Register settings
-                _settingsBinder.RegisterSettings(ViewerSettingsSchema.CreateSettings());
+                _settingsBinder.RegisterSettings(ViewerSettingsSchema.CreateSettings(IocContainer.Instance.Get<IFrontendSettingsProvider>()));
                 // This group is the only one given the settings provider, which may be null when
                 // none was passed to the constructor.
-                _settingsBinder.RegisterSettings(GeneralSettingsSchema.CreateSettings(_settingsProvider));
+                _settingsBinder.RegisterSettings(GeneralSettingsSchema.CreateSettings(IocContainer.Instance.Get<UpdateStatusHolder>(), _settingsProvider));
                 _settingsBinder.RegisterSettings(SideBySideSettingsSchema.CreateSettings());
 
                 // Subscribe to setting changes from React

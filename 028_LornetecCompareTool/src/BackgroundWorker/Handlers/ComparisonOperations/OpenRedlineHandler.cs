@@ -193,18 +193,11 @@ namespace Lornetec.CompareTool.BackgroundWorker.Handlers.ComparisonOperations
             var descriptor = new CompareDescriptor(ComparisonOutput.Redline, 0);
 
             var settings = new ComparisonLaunchSettings(
-                    sessionId: CompareSelectorSessionId.Create(),
-                    profile: _redlineProfilesService.GetDefaultProfile().ToRedlineProfile(),
-                    compareDescriptor: descriptor,
-                    joinModeEnabled: false,
-                    ocrUiOption: OcrUiOption.No,
-                    selectionOcrLanguage: null,
-                    showJoinMode: false,
-                    printRedline: false,
-                    useComparisonDeterminationPreference: false,
-                    isQuickCompare: true,
-                    assumeDefaultForUndefinedInput: true,
-                    alreadyOpenedIn: WordOpenMode.Reviewing)
+                    CompareSelectorSessionId.Create(),
+                    _redlineProfilesService.GetDefaultProfile().ToRedlineProfile(),
+                    descriptor,
+                    OcrOption: OcrUiOption.No,
+                    WordOpenMode: WordOpenMode.Reviewing)
                 {
                     PrecomputedRevision = precomputedRevision
                 };

@@ -492,18 +492,18 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
         if (!NextStepsPolicyEvaluator.IsExportTypeAccessible(ExportType.AiReadyRedline, disabledTypes))
             return;
 
-        // The extension list is fixed to Clipboard, so this option is never skipped for format
+        // The extension list is fixed to Markdown, so this option is never skipped for format
         // reasons. Only the configuration can remove it.
         bool disabled = !capabilities.SupportsChangesReport;
         string? disabledMessage = disabled ? "AI-Ready Redline requires the comparison viewer to be open" : null;
 
-        var supportedExtensions = new List<ENextStepOutputExtension> { ENextStepOutputExtension.Clipboard };
+        var supportedExtensions = new List<ENextStepOutputExtension> { ENextStepOutputExtension.Md };
 
         // Add config items for AI-ready redline contents (viewer only)
         var configItems = CategoryBuilderUtils.GetChangesReportContentsConfigItems(context);
         // The clipboard copy mode setting applies only to the AiReadyRedline exporter in a viewer
         // session. The list returned by the helper is added to directly here.
-        if (exporter.Id == ExporterId.AiReadyRedline && context.IsViewer)
+        if (exporter.Id == ExporterId.CopyToClipboard && context.IsViewer)
         {
             configItems.Add(ConfigItemFactory.CreateClipboardCopyModeConfig());
         }
@@ -512,7 +512,7 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
             ExportType.AiReadyRedline,
             Export.OutputLabel_AiReadyRedline,
             supportedExtensions,
-            ENextStepOutputExtension.Clipboard,
+            ENextStepOutputExtension.Md,
             configItems: configItems,
             disabled: disabled,
             disabledMessage: disabledMessage,
@@ -825,7 +825,7 @@ public sealed class RedlineCategoryBuilder : ICategoryBuilder
         // before any configuration check.
         return exporterId == ExporterId.Save ||
                exporterId == ExporterId.WebArchive ||
-               exporterId == ExporterId.AiReadyRedline;
+               exporterId == ExporterId.CopyToClipboard;
     }
 
     /// <summary>

@@ -200,7 +200,7 @@ namespace Lornetec.CompareTool.Exporters.Configuration.CategoryBuilders
                 // Viewer exporter uses ERedlineImageViewer extension for in-app Change Report generation
                 if (exporter.Id == ExporterId.Viewer && comparisonContext.IsViewer)
                 {
-                    changesReportExtensions.Add(ENextStepOutputExtension.ERedlineImageViewer);
+                    changesReportExtensions.Add(ENextStepOutputExtension.Png);
                 }
 
                 // An empty list means the exporter can produce none of the report formats, and

@@ -428,8 +428,8 @@ public sealed class TrackChangesCategoryBuilder : ICategoryBuilder
     {
         // Exporters not named here fall through to false and never receive the input files.
         return exporterId == ExporterId.HomeSiteApi ||
-               exporterId == ExporterId.DocumentManagementSystemsNetDocuments ||
-               exporterId == ExporterId.DocumentManagementSystemsImanage;
+               exporterId == ExporterId.NetDocumentsFile ||
+               exporterId == ExporterId.ImanageFile;
     }
 
     /// <summary>

@@ -135,11 +135,11 @@ public sealed class WorkbookCategoryBuilder : ICategoryBuilder
         var isDisabled               = !capabilities.SupportsChangesReport;
         var disabledChangesReportMsg = isDisabled ? Export.ChangesReport_RequiresViewer_Tooltip : null;
 
-        // The order in which extensions are added sets the default: Xls comes before Docx, which
+        // The order in which extensions are added sets the default: Xlsx comes before Docx, which
         // comes before Pdf, and the first entry in the list is the default.
         var supportedExtensions = new List<ENextStepOutputExtension>();
-        if (ExporterSupportsExtension(exporter, ENextStepOutputExtension.Xls))
-            supportedExtensions.Add(ENextStepOutputExtension.Xls);
+        if (ExporterSupportsExtension(exporter, ENextStepOutputExtension.Xlsx))
+            supportedExtensions.Add(ENextStepOutputExtension.Xlsx);
         if (ExporterSupportsExtension(exporter, ENextStepOutputExtension.Docx))
             supportedExtensions.Add(ENextStepOutputExtension.Docx);
         if (ExporterSupportsExtension(exporter, ENextStepOutputExtension.Pdf))

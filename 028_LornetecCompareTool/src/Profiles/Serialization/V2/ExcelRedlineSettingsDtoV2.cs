@@ -1,3 +1,5 @@
+using Lornetec.CompareTool.Profiles.Migration;
+using Lornetec.Docx.Common.Settings;
 namespace Lornetec.CompareTool.Profiles.Serialization.V2;
 
 /// <summary>
@@ -22,4 +24,21 @@ public record ExcelRedlineSettingsDtoV2
     public bool? ShowMatchesInGreyscale { get; set; }
 
     public bool? IsExcelMaximumChangesPerSheetEnabled { get; set; }
+
+    /// <summary>
+    /// Storage form of the spreadsheet settings (the markup settings are not stored).
+    /// </summary>
+    public static ExcelRedlineSettingsDtoV2 From(ExcelRedlineSettings settings)
+    {
+        return new ExcelRedlineSettingsDtoV2
+        {
+            RedlineCompareType = MigrationUtils.ConvertEquivalent<ExcelRedlineCompareType, ExcelRedlineCompareTypeDtoV2>(settings.RedlineCompareType),
+            FormulaChangeNotesVisible = settings.FormulaChangeNotesVisible,
+            DetectColumnEdits = settings.DetectColumnEdits,
+            DetectRowEdits = settings.DetectRowEdits,
+            MaximumCellEditsPerSheet = settings.MaximumCellEditsPerSheet,
+            ShowMatchesInGreyscale = settings.ShowMatchesInGreyscale,
+            IsExcelMaximumChangesPerSheetEnabled = settings.IsExcelMaximumChangesPerSheetEnabled,
+        };
+    }
 }

@@ -1,3 +1,4 @@
+using Lornetec.Docx.Common.Settings;
 namespace Lornetec.CompareTool.Profiles.Serialization.V2;
 
 /// <summary>
@@ -111,5 +112,29 @@ public record PowerPointRedlineSettingsDtoV2
     {
         get => _compareStyles;
         set => _compareStyles = value;
+    }
+
+    /// <summary>
+    /// Storage form of the slide-deck settings; CompareTextStyling is stored as CompareStyles.
+    /// </summary>
+    public static PowerPointRedlineSettingsDtoV2 From(PowerPointRedlineSettings settings)
+    {
+        return new PowerPointRedlineSettingsDtoV2
+        {
+            ShowMatchesInGreyscale = settings.ShowMatchesInGreyscale,
+            AutoAdjustLayoutToResolveOverlappingEdits = settings.AutoAdjustLayoutToResolveOverlappingEdits,
+            ShowShapeMoves = settings.ShowShapeMoves,
+            ShapeMoveThreshold = settings.ShapeMoveThreshold,
+            CompareSpeakerNotes = settings.CompareSpeakerNotes,
+            CompareSlideNumbers = settings.CompareSlideNumbers,
+            CompareText = settings.CompareText,
+            CompareGroupedShapesAndSmartArt = settings.CompareGroupedShapesAndSmartArt,
+            CompareTables = settings.CompareTables,
+            CompareImages = settings.CompareImages,
+            CompareCharts = settings.CompareCharts,
+            CompareMasterSlide = settings.CompareMasterSlide,
+            CompareComments = settings.CompareComments,
+            CompareStyles = settings.CompareTextStyling,
+        };
     }
 }

@@ -68,8 +68,8 @@ namespace Lornetec.CompareTool.Profiles.Serialization.V2
                 RedlineMarkupScheme = RedlineSettingsDtoV2.From(redlineProfileSettings.RedlineMarkupScheme),
                 FilenameOutputFormat = redlineProfileSettings.FilenameOutputFormat,
                 PowerPointRedlineSettings =
-                    PowerPointRedlineSettingsDto.From(redlineProfileSettings.PowerPointRedlineSettings),
-                ExcelRedlineSettings = ExcelRedlineSettingsDto.From(redlineProfileSettings.ExcelRedlineSettings),
+                    PowerPointRedlineSettingsDtoV2.From(redlineProfileSettings.PowerPointRedlineSettings),
+                ExcelRedlineSettings = ExcelRedlineSettingsDtoV2.From(redlineProfileSettings.ExcelRedlineSettings),
             };
         }
     }

@@ -1,3 +1,5 @@
+using Lornetec.CompareTool.Profiles.Migration;
+using Lornetec.Docx.Common.Settings;
 using System;
 
 namespace Lornetec.CompareTool.Profiles.Serialization.V2;
@@ -149,5 +151,53 @@ public class RedlineSettingsDtoV2
 
     public RedlineSettingsDtoV2()
     {
+    }
+
+    /// <summary>
+    /// Storage form of a markup scheme; every style is written, so a saved profile carries full
+    /// values. The reverse of DtoV2ToWorkingModelMigrator's conversion.
+    /// </summary>
+    public static RedlineSettingsDtoV2 From(RedlineSettings redlineSettings)
+    {
+        return new RedlineSettingsDtoV2
+        {
+            TextDeletion = From(redlineSettings.TextDeletion),
+            TextInsertion = From(redlineSettings.TextInsertion),
+            TextMoveFrom = From(redlineSettings.TextMoveFrom),
+            TextMoveTo = From(redlineSettings.TextMoveTo),
+            CellDelete = From(redlineSettings.CellDelete),
+            CellInsert = From(redlineSettings.CellInsert),
+            CellMerge = From(redlineSettings.CellMerge),
+            CellSplit = From(redlineSettings.CellSplit),
+            RevisedLine = From(redlineSettings.RevisedLine),
+        };
+    }
+
+    private static RedlineTextStyleDtoV2 From(RedlineTextStyle style)
+    {
+        return new RedlineTextStyleDtoV2
+        {
+            Emphasis = MigrationUtils.ConvertEquivalent<TextEmphasis, TextEmphasisDtoV2>(style.Emphasis),
+            Underline = MigrationUtils.ConvertEquivalent<UnderlineStyle, UnderlineStyleDtoV2>(style.Underline),
+            Strikethrough = MigrationUtils.ConvertEquivalent<StrikethroughStyle, StrikethroughStyleDtoV2>(style.Strikethrough),
+            HighlightColour = style.HighlightColour,
+            TextColor = style.TextColor,
+        };
+    }
+
+    private static RedlineHighlightStyleDtoV2 From(RedlineHighlightStyle style)
+    {
+        return new RedlineHighlightStyleDtoV2
+        {
+            HighlightColor = style.HighlightColor,
+        };
+    }
+
+    private static RedlineRevisedLineStyleDtoV2 From(RedlineRevisedLineStyle style)
+    {
+        return new RedlineRevisedLineStyleDtoV2
+        {
+            Mark = MigrationUtils.ConvertEquivalent<WordMarkupRevisedLineMark, WordMarkupRevisedLineMarkDtoV2>(style.Mark),
+        };
     }
 }

@@ -47,13 +47,13 @@ public static class GeneralSettingsSchema
 
     /// <summary>
     /// Evaluated on each read. A fresh updater is constructed every time just to query
-    /// IsUpdatePossible, and updates also require a release channel other than None.
+    /// IsUpdatePossible, and updates also require a release channel other than Msi (MSI installs update through the MSI).
     /// </summary>
     public static readonly ISetting UpdatesSupported =
         new ReadOnlySetting<bool>(
             "general.updatesSupported",
             () => new VelopackUpdater(null).IsUpdatePossible &&
-                  VersionProvider.CurrentReleaseChannel != ReleaseChannel.None);
+                  VersionProvider.CurrentReleaseChannel != ReleaseChannel.Msi);
 
     public static readonly ISetting AppVersion =
         new ReadOnlySetting("general.appVersion", () => VersionProvider.DisplayVersion);
