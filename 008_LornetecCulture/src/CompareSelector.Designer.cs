@@ -1008,5 +1008,23 @@ namespace Lornetec.Culture {
                 return ResourceManager.GetString("Bulk_UndoPairing_Tooltip", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a recent file.
+        /// </summary>
+        public static string SelectRecentFile {
+            get {
+                return ResourceManager.GetString("SelectRecentFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select recent files.
+        /// </summary>
+        public static string SelectRecentFiles {
+            get {
+                return ResourceManager.GetString("SelectRecentFiles", resourceCulture);
+            }
+        }
     }
 }

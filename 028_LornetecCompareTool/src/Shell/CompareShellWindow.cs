@@ -67,6 +67,111 @@ namespace Lornetec.CompareTool.Shell
         private TaskCompletionSource<bool>? mCloseResult;
         private bool mDisposed;
 
+        /// <summary>
+        /// Builds the window's visual tree in code: the title bar (drag area, tab strip, toolbar
+        /// and caption buttons) above the native content host, inside a thin frame.
+        /// </summary>
+        /// <param name="createRestorer">
+        /// Builds the tab restorer over this window's own view model (both are created anew per
+        /// window), so restored tabs open in this window.
+        /// </param>
+        public CompareShellWindow(
+            MainWindowViewModel viewModel,
+            KeyboardCommandRegistry keyboardCommands,
+            ShellWindowRegistry shellWindows,
+            IShellRecentlyClosedTabs recentlyClosed,
+            NativeContentStore nativeContent,
+            ITabWindowFactory windowFactory,
+            Func<MainWindowViewModel, ShellTabRestorer> createRestorer)
+        {
+            mViewModel = viewModel;
+            mKeyboardCommands = keyboardCommands;
+            mShellWindows = shellWindows;
+            mRecentlyClosed = recentlyClosed;
+            mNativeContent = nativeContent;
+            mPopupFocus = new ShellPopupFocus();
+            mTelemetry = new ShellWindowTelemetry(this, TelemetryWindowName);
+
+            DataContext = mViewModel;
+            this.Bind(TitleProperty, new Binding("WindowTitle"));
+            Icon = ShellWindowIcon.Current;
+            MinWidth = WindowGeometryHelper.MinWindowWidthDiu;
+            MinHeight = WindowGeometryHelper.MinWindowHeightDiu;
+
+            // The window draws its own title bar and caption buttons.
+            ExtendClientAreaToDecorationsHint = true;
+            ExtendClientAreaChromeHints = ExtendClientAreaChromeHints.NoChrome;
+            ExtendClientAreaTitleBarHeightHint = -1;
+
+            ShellTheme.Apply(Styles);
+            ShellTheme.ApplyTabMenuButton(Resources);
+            Resources["ShellChromeHeight"] = ChromeHeightFor(mSizeClass);
+
+            m_tabs = CreateTabs(windowFactory, createRestorer(mViewModel));
+
+            mDragArea = new Border { Background = Brushes.Transparent };
+
+            mMaximizeButton = CreateCaptionButton(ToolbarIcon.Maximize, "Maximize", MaximizeButton_Click);
+
+            mChromeMenus = new ShellChromeMenus(
+                m_tabs,
+                mViewModel,
+                mRecentlyClosed,
+                Styles,
+                new ShellWindowActions(GetWindowState, Minimize, ToggleMaximized, Close));
+
+            Grid titleBar = CreateTitleBar();
+            titleBar.AddHandler(InputElement.PointerPressedEvent, Chrome_PointerPressed, RoutingStrategies.Tunnel, true);
+
+            mContentHost = CreateContentHost();
+
+            mChromeGrid = new Grid { RowDefinitions = new RowDefinitions("Auto,*") };
+            Grid.SetRow(titleBar, 0);
+            Grid.SetRow(mContentHost, 1);
+            mChromeGrid.Children.Add(titleBar);
+            mChromeGrid.Children.Add(mContentHost);
+
+            // The frame lies over the whole window and takes no input.
+            mWindowFrame = new Border
+            {
+                BorderBrush = ShellTheme.Light,
+                BorderThickness = new Thickness(1),
+                IsHitTestVisible = false
+            };
+
+            var root = new Panel();
+            root.Children.Add(mChromeGrid);
+            root.Children.Add(mWindowFrame);
+            Content = root;
+
+            OnChromeWindowStateChanged(WindowState);
+
+            mViewModel.ContentAreaSize = ContentAreaSizeInPixels;
+
+            RegisterKeyboardCommands();
+
+            KeyDown += Window_KeyDown;
+            AddHandler(KeyUpEvent, Window_KeyUp, RoutingStrategies.Bubble, true);
+            AddHandler(KeyUpEvent, Window_PreviewKeyUp, RoutingStrategies.Tunnel);
+
+            m_tabs.TabMenuClosed += TabsMenu_Closed;
+            mChromeMenus.MenuClosed += TabsMenu_Closed;
+
+            Win32Properties.AddWndProcHookCallback(this, PopupArmHook);
+
+            mLayoutDebounce = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
+            mLayoutDebounce.Tick += Window_LayoutDebounce;
+            PositionChanged += Window_SizeChanged;
+            SizeChanged += Window_SizeChanged;
+            ScalingChanged += Window_ScalingChanged;
+
+            Opened += OnTabWindowOpened;
+            Closing += OnClosing;
+            Closed += Window_Closed;
+
+            mLayoutDebounceHooked = true;
+        }
+
         public TabsControl Tabs => m_tabs;
 
         public MainWindowViewModel ViewModel => mViewModel;

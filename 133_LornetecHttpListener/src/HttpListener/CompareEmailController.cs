@@ -52,7 +52,7 @@ public class CompareEmailController : ApiController
                 }.ToHttpQueryString()
             }.Uri;
             string resultStr;
-            using (NamedPipeClientRequestResponse ipcClient = new NamedPipeClientRequestResponse(this._pipeNameProvider.GetPipeName()))
+            using (NamedPipeClientRequestResponse ipcClient = new NamedPipeClientRequestResponse("Global\\" + this._pipeNameProvider.GetPipeName()))
             {
                 string result = await ipcClient.SendMessageAsync(comparisonUrl.AbsoluteUri, 500);
                 resultStr = File.ReadAllText(result);

@@ -64,7 +64,7 @@ public class IpcMessageTests
             new NoDialogs(), () => features,
             null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!,
             null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!, null!,
-            null!, null!, null!, null!, null!, null!, null!, null!, null!);
+            null!, null!, null!, null!, null!, null!, null!, null!, null!, null!);
 
         var response = await router.HandleMessage("lornetec://compare?old=%2Fdocs%2Fa.docx&new=%2Fdocs%2Fb.docx&background_mode=true");
 

@@ -236,6 +236,18 @@ public abstract record IpcMessage
         string Modified
     ) : IpcMessage;
 
+    /// <summary>
+    /// The two email texts (already decoded from the link's base64) to compare, with the source
+    /// each was taken from.
+    /// </summary>
+    [ParameterlessHandler]
+    public sealed record CompareEmail(
+        string OldContent,
+        string OldSourceType,
+        string NewContent,
+        string NewSourceType
+    ) : IpcMessage;
+
     [ParameterlessHandler]
     public sealed record HtmlCopyToClipboard(
         string HeadContent,

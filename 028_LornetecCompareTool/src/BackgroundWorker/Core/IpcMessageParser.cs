@@ -106,6 +106,7 @@ internal static class IpcMessageParser
             "compareversions"=> UrlMessageParser.ParseVersionCompare(queryParams, probeNetworkPaths),
             "compare"        => UrlMessageParser.ParseCompare(queryParams, probeNetworkPaths),
             "openredline"    => UrlMessageParser.ParseOpenRedline(queryParams),
+            "compareemail"   => UrlMessageParser.ParseCompareEmail(queryParams),
             "silent"         => new IpcMessage.Silent(),
             _                => ParseEmptyMessage()
         };

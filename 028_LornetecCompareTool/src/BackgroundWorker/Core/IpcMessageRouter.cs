@@ -188,6 +188,11 @@ public sealed class IpcMessageRouter : IIpcMessageHandler, IDisposable
     private readonly JobChangesDataHandler jobChangesDataHandler;
 
     /// <summary>
+    /// Compares two email texts for the compare-email message.
+    /// </summary>
+    private readonly ICompareEmailsService compareEmailsService;
+
+    /// <summary>
     /// Initializes a new instance of the <see cref="IpcMessageRouter"/> class.
     /// </summary>
     /// <param name="dialogService">Dialog service for UI interactions.</param>
@@ -205,6 +210,7 @@ public sealed class IpcMessageRouter : IIpcMessageHandler, IDisposable
     /// <param name="oneClickPairHandler">Handler for one-click pair comparisons.</param>
     /// <param name="openRedlineHandler">Handler for opening redlines.</param>
     /// <param name="licensedFeatures">Provides the licensed features checked before Pro-only messages are handled.</param>
+    /// <param name="compareEmailsService">Compares the two email texts of a compare-email message.</param>
     public IpcMessageRouter(
         IDialogService dialogService,
         Func<LicensedFeatures> licensedFeatures,
@@ -248,7 +254,8 @@ public sealed class IpcMessageRouter : IIpcMessageHandler, IDisposable
         JobExportOptionsHandler getJobExportOptionsHandler,
         JobMultiExportExecutionHandler executeJobMultiExportHandler,
         JobViewerHandler openViewerForJobHandler,
-        JobChangesDataHandler getJobChangesDataHandler)
+        JobChangesDataHandler getJobChangesDataHandler,
+        ICompareEmailsService compareEmailsService)
     {
         // The aggregation window is fixed at 300 ms, and AggregationWindow reports it.
         this.ipcMessageAggregator = new IpcMessageAggregator(TimeSpan.FromMilliseconds(300));
@@ -296,6 +303,7 @@ public sealed class IpcMessageRouter : IIpcMessageHandler, IDisposable
         this.jobMultiExportExecutionHandler = executeJobMultiExportHandler;
         this.jobViewerHandler = openViewerForJobHandler;
         this.jobChangesDataHandler = getJobChangesDataHandler;
+        this.compareEmailsService = compareEmailsService;
 
         // Subscribed last, after every field is assigned, so an aggregated message cannot arrive
         // at a half-built router.
@@ -518,6 +526,16 @@ public sealed class IpcMessageRouter : IIpcMessageHandler, IDisposable
                 case IpcMessage.GetTempFileQuery getTempFileQueryMessage:
                     return this.tempFileQueryHandler.Handle(getTempFileQueryMessage);
 
+                case IpcMessage.CompareEmail compareEmailMessage:
+                    {
+                        // The service compares text files, so each email text goes to its own temp
+                        // .txt file; the reply is the path of the result file.
+                        var oldTxt = TempFileFactory.FromContent("original.txt", compareEmailMessage.OldContent).FilePath;
+                        var newTxt = TempFileFactory.FromContent("modified.txt", compareEmailMessage.NewContent).FilePath;
+                        var resultPath = await this.compareEmailsService.Handle(oldTxt, newTxt).ConfigureAwait(false);
+                        return new IpcMessageResponse.CompareEmail(resultPath);
+                    }
+
                 default:
                     // Message types with no case here get the response builder's unknown-message
                     // response rather than an exception.
@@ -555,6 +573,7 @@ public sealed class IpcMessageRouter : IIpcMessageHandler, IDisposable
                 or IpcMessage.HtmlClearAnnotations
                 or IpcMessage.HtmlClearFragmentAnnotations
                 or IpcMessage.HtmlObfuscateEmails
+                or IpcMessage.CompareEmail
                 or IpcMessage.HtmlCopyToClipboard
                 or IpcMessage.PickFromDmsQuery
                 or IpcMessage.GetJobExportOptionsQuery

@@ -247,5 +247,30 @@ namespace Lornetec.CompareTool.BackgroundWorker.Core
 
             return new IpcMessage.OpenRedline(url, file, originalName, modifiedName, source);
         }
+
+        /// <summary>
+        /// Parses compare-email messages: each email text comes as base64 of its UTF-8 bytes.
+        /// </summary>
+        public static IpcMessage.CompareEmail ParseCompareEmail(NameValueCollection queryParams)
+        {
+            return new IpcMessage.CompareEmail(
+                DecodeEmailContent(queryParams["oldBase64Content"]),
+                Uri.UnescapeDataString(queryParams["oldSourceType"] ?? ""),
+                DecodeEmailContent(queryParams["newBase64Content"]),
+                Uri.UnescapeDataString(queryParams["newSourceType"] ?? ""));
+        }
+
+        /// <summary>
+        /// The sender url-encodes the base64 and its query builder escapes every value twice, so
+        /// escapes are undone until none is left (base64 itself never holds '%').
+        /// </summary>
+        private static string DecodeEmailContent(string? value)
+        {
+            var base64 = value ?? throw new ArgumentException("you must specify 'oldBase64Content' and 'newBase64Content' params");
+            while (base64.Contains('%'))
+                base64 = Uri.UnescapeDataString(base64);
+
+            return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(base64));
+        }
     }
 }
