@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Platform;
@@ -78,7 +77,7 @@ namespace Lornetec.CompareTool.Shell
         /// </summary>
         public static Screen? CursorScreen(Window window)
         {
-            return GetCursorPos(out POINT point)
+            return ShellPlacement.TryCursorPosition(out System.Drawing.Point point)
                 ? window.Screens.ScreenFromPoint(new PixelPoint(point.X, point.Y))
                 : null;
         }
@@ -124,16 +123,5 @@ namespace Lornetec.CompareTool.Shell
             window.WindowStartupLocation = WindowStartupLocation.Manual;
             window.Position = new PixelPoint((int)left, (int)top);
         }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct POINT
-        {
-            public int X;
-            public int Y;
-        }
-
-        [DllImport("user32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool GetCursorPos(out POINT point);
     }
 }

@@ -21,7 +21,15 @@ public static class ShellPlacement
 
     /// <summary>The mouse cursor's position in physical pixels; the origin when it cannot be read.</summary>
     public static Point CursorPosition() =>
-        GetCursorPos(out POINT point) ? new Point(point.X, point.Y) : Point.Empty;
+        TryCursorPosition(out Point position) ? position : Point.Empty;
+
+    /// <summary>The mouse cursor's position in physical pixels; false when it cannot be read.</summary>
+    internal static bool TryCursorPosition(out Point position)
+    {
+        bool read = GetCursorPos(out POINT point);
+        position = new Point(point.X, point.Y);
+        return read;
+    }
 
     /// <summary>Whether the main window's size is remembered; throws when the settings cannot be read.</summary>
     public static bool HasSavedGeometry() => ShellGeometry.ReadSavedSize() is not null;

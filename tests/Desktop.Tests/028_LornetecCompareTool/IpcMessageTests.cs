@@ -33,6 +33,12 @@ public class IpcMessageTests
         Assert.Equal("/docs/b.docx", pair.ModifiedResourceIdentifier);
         Assert.True(pair.IsBackgroundJob);
 
+        string Base64(string text) => Uri.EscapeDataString(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)));
+        var email = Assert.IsType<IpcMessage.CompareEmail>(IpcMessageParser.Parse(
+            $"lornetec://compareemail?oldBase64Content={Base64("Dear Ann, €5")}&oldSourceType=outlook&newBase64Content={Base64("Dear Anna, €6")}&newSourceType=outlook"));
+        Assert.Equal("Dear Ann, €5", email.OldContent);
+        Assert.Equal("Dear Anna, €6", email.NewContent);
+
         Assert.IsType<IpcMessage.Silent>(IpcMessageParser.Parse("lornetec://silent"));
         Assert.IsType<IpcMessage.Empty>(IpcMessageParser.Parse("lornetec://nowhere?x=1"));
         Assert.IsType<IpcMessage.Empty>(IpcMessageParser.Parse("   "));

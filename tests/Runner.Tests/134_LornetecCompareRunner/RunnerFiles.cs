@@ -9,33 +9,12 @@ using X = DocumentFormat.OpenXml.Spreadsheet;
 namespace Lornetec.Runner.Tests;
 
 /// <summary>
-/// Writes the input files the runner tests send: a .docx with the settings, notes, comments and styles parts Word
-/// writes into every document (so the comparer finds them).
+/// Writes the input files the runner tests send (the .docx through the Word tests' writer) and reads their results.
 /// </summary>
 internal static class RunnerFiles
 {
-    public static string Docx(string folder, string name, params string[] paragraphs)
-    {
-        var path = Path.Combine(folder, name);
-        using (var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
-        {
-            var main = doc.AddMainDocumentPart();
-            main.Document = new Document(new Body(paragraphs.Select(text =>
-                new Paragraph(new Run(new Text(text) { Space = SpaceProcessingModeValues.Preserve })))));
-            main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(
-                new Style(new StyleName { Val = "Normal" }) { Type = StyleValues.Paragraph, StyleId = "Normal", Default = true });
-            main.AddNewPart<FootnotesPart>().Footnotes = new Footnotes(
-                new Footnote(new Paragraph(new Run(new SeparatorMark()))) { Type = FootnoteEndnoteValues.Separator, Id = -1 },
-                new Footnote(new Paragraph(new Run(new ContinuationSeparatorMark()))) { Type = FootnoteEndnoteValues.ContinuationSeparator, Id = 0 });
-            main.AddNewPart<EndnotesPart>().Endnotes = new Endnotes(
-                new Endnote(new Paragraph(new Run(new SeparatorMark()))) { Type = FootnoteEndnoteValues.Separator, Id = -1 },
-                new Endnote(new Paragraph(new Run(new ContinuationSeparatorMark()))) { Type = FootnoteEndnoteValues.ContinuationSeparator, Id = 0 });
-            main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments();
-            main.AddNewPart<DocumentSettingsPart>().Settings = new DocumentFormat.OpenXml.Wordprocessing.Settings(new TrackRevisions());
-        }
-
-        return path;
-    }
+    public static string Docx(string folder, string name, params string[] paragraphs) =>
+        Lornetec.Word.Tests.ComparableDocx.Write(folder, name, paragraphs);
 
     /// <summary>Inserted and deleted text of a revision document.</summary>
     public static (string inserted, string deleted) Revisions(string path)

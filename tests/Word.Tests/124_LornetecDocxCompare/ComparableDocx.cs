@@ -29,7 +29,7 @@ internal static class ComparableDocx
                 new Endnote(new Paragraph(new Run(new SeparatorMark()))) { Type = FootnoteEndnoteValues.Separator, Id = -1 },
                 new Endnote(new Paragraph(new Run(new ContinuationSeparatorMark()))) { Type = FootnoteEndnoteValues.ContinuationSeparator, Id = 0 });
             main.AddNewPart<WordprocessingCommentsPart>().Comments = new Comments();
-            main.AddNewPart<DocumentSettingsPart>().Settings = new Settings(new TrackRevisions());
+            main.AddNewPart<DocumentSettingsPart>().Settings = new DocumentFormat.OpenXml.Wordprocessing.Settings(new TrackRevisions());
         }
 
         return path;
