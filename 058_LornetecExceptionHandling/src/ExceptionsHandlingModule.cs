@@ -5,13 +5,14 @@ namespace Lornetec.ExceptionHandling
     public class ExceptionsHandlingModule : BaseIocModule
     {
         /// <summary>
-        /// All four are singletons, so the duplicate-suppression state in ExceptionsProcessor is
+        /// All are singletons, so the duplicate-suppression state in ExceptionsProcessor is
         /// shared across the whole app.
         /// </summary>
         public override void Register(IocContainer container)
         {
             container.RegisterSingleton<ILogFilesSender, LogFilesSender>();
             container.RegisterSingleton<ExceptionsProcessor>();
+            container.RegisterSingleton<Func<SendExceptionSetting.SendExceptionBehaviour>>(() => () => SendExceptionSetting.Value);
             container.RegisterSingleton<ExceptionsSender>();
             container.RegisterSingleton<LogConfig>();
         }

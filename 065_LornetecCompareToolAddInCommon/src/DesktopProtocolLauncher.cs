@@ -32,7 +32,7 @@ namespace Lornetec.CompareTool.AddIn.Common
             {
                 // Only return once the shell has started the handler; otherwise fall through so the
                 // user sees the message below, as their lornetec:// protocol is not working.
-                using var _ = Process.Start(message);
+                using var _ = Process.Start(new ProcessStartInfo(message) { UseShellExecute = true });
                 return;
             }
             catch (Exception e)

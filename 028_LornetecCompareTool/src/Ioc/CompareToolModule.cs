@@ -296,8 +296,11 @@ public class CompareToolModule : BaseIocModule
 		container.RegisterSingleton<ElraVan.Hosting.Avalonia.NativeContentStore>(Shell.ShellContentStore.Create);
 		container.RegisterSingleton<IShellManager, ShellManager>();
 		container.RegisterSingleton<IApplicationExit, ApplicationExit>();
-		container.RegisterSingleton<KeyboardCommandRegistry>();
-		container.RegisterSingleton<WebFrameHostFactory>();
+		// Both constructors are internal, so the container is given a lambda: the registry gets the
+		// system clock (registered by LicenseActivationModule) and the factory prewarms hosts through
+		// WebFramePreWarmer.Begin, whose signature is the factory's PreWarmStart delegate.
+		container.RegisterSingleton(ctx => new KeyboardCommandRegistry(ctx.Resolve<TimeProvider>()));
+		container.RegisterSingleton(ctx => new WebFrameHostFactory(ctx.Resolve<KeyboardCommandRegistry>(), WebFramePreWarmer.Begin));
 		container.RegisterSingleton<WpfTabContentFactory>();
 		container.RegisterSingleton<IWebFrameManager, WebFrameManager>();
 		container.RegisterSingleton<WebFramePreWarmRegistry>();
@@ -573,6 +576,7 @@ public class CompareToolModule : BaseIocModule
 
 		container.RegisterSingleton<IImanageConfigurationRegistry, LiveImanageConfigurationRegistry>();
 		container.RegisterSingleton<IImanageConfig, ImanageConfig>();
+		container.RegisterSingleton<DefaultImanageConfig>();
 		container.RegisterSingleton<Dms.Imanage.Config.IImanageEndpointProvider, DefaultImanageEndpointProvider>();
 		container.RegisterSingleton<IImanageEndpointStore, RegistryImanageEndpointStore>();
 		container.RegisterSingleton<IImanageService, ImanageServiceWrapper>();
@@ -714,7 +718,12 @@ public class CompareToolModule : BaseIocModule
 		container.RegisterSingleton<IOutputExporter, OutlookOutputExporter>();
 		container.RegisterSingleton<IOutputExporter, TempFileOutputExporter>();
 		container.RegisterSingleton<IOutputExporter, RenvobexOutputExporter>();
-		container.RegisterSingleton<IOutputExporter, Dms.Quaritra.QuaritraOutputExporter>();
+		// As in 079: the constructor is internal (032), so the non-public one is used and the
+		// optional clock left null (it then falls back to UtcNow).
+		container.Builder.RegisterType<Dms.Quaritra.QuaritraOutputExporter>().FindConstructorsWith(t => t.GetConstructors(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+			.WithParameter(TypedParameter.From<Func<DateTimeOffset>>(null))
+			.As<IOutputExporter>()
+			.SingleInstance();
 		container.RegisterSingleton<IOutputExporter, SaveOutputExporter>();
 		container.RegisterSingleton<IOutputExporter, OneClickSaveOutputExporter>();
 		container.RegisterSingleton<IOutputExporter, WorldoxOutputExporter>();
@@ -760,7 +769,10 @@ public class CompareToolModule : BaseIocModule
 		container.RegisterSingleton<ComparisonPairHandler>();
 		container.RegisterSingleton<OneClickManyHandler>();
 		container.RegisterSingleton<OneClickPairHandler>();
-		container.RegisterSingleton<RevisionDownloader>();
+		// The downloader follows redirects itself (checking each hop against the allowed hosts), so
+		// its handler must not follow them automatically.
+		container.RegisterSingleton(ctx => new RevisionDownloader(ctx.Resolve<ITempFileFactory>(),
+			new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false }));
 		container.RegisterSingleton<OpenRedlineHandler>();
 		container.RegisterSingleton<HtmlCompareHandler>();
 		container.RegisterSingleton<HtmlCompareSelectionHandler>();

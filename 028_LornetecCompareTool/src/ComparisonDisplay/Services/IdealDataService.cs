@@ -36,6 +36,12 @@ public class IdealDataService : IIdealDataService
     /// </summary>
     private readonly ConcurrentDictionary<string, object> _conversionLocks = new();
 
+    /// <summary>Converts with the service's own <see cref="ConvertIdealFormat"/>.</summary>
+    public IdealDataService(BundleSchemeHandlerFactory schemeHandlerFactory)
+        : this(schemeHandlerFactory, ConvertIdealFormat)
+    {
+    }
+
     internal IdealDataService(BundleSchemeHandlerFactory schemeHandlerFactory,
                               Func<string, ComparisonDataFormat, string?> convert)
     {

@@ -17,6 +17,17 @@ namespace Lornetec.Office.OpenDocuments
         private static readonly TimeSpan StaleAfter = TimeSpan.FromSeconds(30);
         private readonly HostProbe[] _probes;
 
+        /// <summary>Probes the running Word, Excel and PowerPoint through their interop.</summary>
+        public OpenOfficeDocumentsProbe()
+            : this(host => host switch
+            {
+                OfficeHost.Word => Word.WordOpenDocuments.Enumerate(),
+                OfficeHost.Excel => Excel.ExcelOpenDocuments.Enumerate(),
+                _ => PowerPoint.PowerPointOpenDocuments.Enumerate(),
+            })
+        {
+        }
+
         internal OpenOfficeDocumentsProbe(Func<OfficeHost, List<OpenOfficeDocument>> enumerate)
         {
             _probes = new[] { OfficeHost.Word, OfficeHost.Excel, OfficeHost.PowerPoint }
