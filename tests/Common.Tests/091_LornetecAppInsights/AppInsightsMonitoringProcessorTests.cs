@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Lornetec.AppInsights;
 using Lornetec.Monitoring;
-using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.ApplicationInsights.Extensibility;
 using Xunit;
@@ -12,25 +11,6 @@ namespace Lornetec.Common.Tests;
 
 public class AppInsightsMonitoringProcessorTests
 {
-    private sealed class CapturingChannel : ITelemetryChannel
-    {
-        public List<ITelemetry> Items { get; } = new();
-
-        public bool? DeveloperMode { get; set; }
-
-        public string EndpointAddress { get; set; } = "";
-
-        public void Send(ITelemetry item) => Items.Add(item);
-
-        public void Flush()
-        {
-        }
-
-        public void Dispose()
-        {
-        }
-    }
-
     private static (AppInsightsMonitoringProcessor, CapturingChannel) Create(string threshold)
     {
         var processor = new AppInsightsMonitoringProcessor(new AppInsightsConfig

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lornetec.Telemetry;
-using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.DataContracts;
 using Xunit;
 
@@ -9,25 +8,6 @@ namespace Lornetec.Common.Tests;
 
 public class AppInsightsSenderTests
 {
-    private sealed class CapturingChannel : ITelemetryChannel
-    {
-        public List<ITelemetry> Items { get; } = new();
-
-        public bool? DeveloperMode { get; set; }
-
-        public string EndpointAddress { get; set; } = "";
-
-        public void Send(ITelemetry item) => Items.Add(item);
-
-        public void Flush()
-        {
-        }
-
-        public void Dispose()
-        {
-        }
-    }
-
     [Fact]
     public void Send_TracksTheEventWithTheInstallIdAsTheOnlyIdentity()
     {

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lornetec.Dms.Local;
 using Lornetec.Dms.Worldox;
-using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
 using LocalFile = Lornetec.Dms.LocalFile;
@@ -59,28 +58,5 @@ public sealed class WorldoxTests : IDisposable
         Assert.Equal("v1", File.ReadAllText(document));
         Assert.Equal(_cabinet, location.PreviousLocation);
         File.Delete(result);
-    }
-
-    private sealed class InlineDispatcher : IDispatcherWrapper
-    {
-        public T Run<T>(Func<T> func) => func();
-        public void Run(Action action) => action();
-        public bool CheckAccess() => true;
-    }
-
-    private sealed class FakeSaveDialog(string answer) : ISaveFileDialogService
-    {
-        public string? InitialDirectory { get; private set; }
-
-        public string GetPathFromDialog(string windowTitle, string initialFilename, string forceExtension, string? initialDirectory = null, bool preferForegroundActivation = false)
-        {
-            InitialDirectory = initialDirectory;
-            return answer;
-        }
-    }
-
-    private sealed class FakeLocation : IPreviousWindowsLocationProvider
-    {
-        public string PreviousLocation { get; set; } = "";
     }
 }

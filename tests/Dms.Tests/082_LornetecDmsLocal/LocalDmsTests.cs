@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lornetec.Dms.InputFile;
 using Lornetec.Dms.Local;
-using Lornetec.Utilities.NetFramework.Windows;
 using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
 using LocalFile = Lornetec.Dms.LocalFile;
@@ -163,33 +162,8 @@ public sealed class LocalDmsTests : IDisposable
         Assert.False(one.Equals(new LocalInputFile("/docs/A.docx")));
     }
 
-    private sealed class InlineDispatcher : IDispatcherWrapper
-    {
-        public T Run<T>(Func<T> func) => func();
-        public void Run(Action action) => action();
-        public bool CheckAccess() => true;
-    }
-
-    private sealed class FakeSaveDialog(string answer) : ISaveFileDialogService
-    {
-        public string? InitialDirectory { get; private set; }
-        public string? InitialFileName { get; private set; }
-
-        public string GetPathFromDialog(string windowTitle, string initialFilename, string forceExtension, string? initialDirectory = null, bool preferForegroundActivation = false)
-        {
-            InitialDirectory = initialDirectory;
-            InitialFileName = initialFilename;
-            return answer;
-        }
-    }
-
     private sealed class FakeFolderPicker(string? answer) : IFolderPickerDialogService
     {
         public string Show(string? initialSaveLocation = null) => answer!;
-    }
-
-    private sealed class FakeLocation : IPreviousWindowsLocationProvider
-    {
-        public string PreviousLocation { get; set; } = "";
     }
 }

@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Lornetec.Dms.InputFile;
 using Lornetec.Dms.SharePoint;
 using Lornetec.Dms.SharePoint.Adapters;
 using Lornetec.Dms.SharePoint.FileManager;
-using Lornetec.Dms.SharePoint.Graph;
-using Lornetec.Dms.SharePoint.Resolution;
 using Lornetec.FileManager;
-using SharePoint.StandIn;
 using Xunit;
 
 namespace Lornetec.Dms.Tests;
@@ -22,34 +18,17 @@ namespace Lornetec.Dms.Tests;
 /// the compare tool and the sweeper register) against the stand-in server: browse a library to a document,
 /// open it, save an edited copy back into its folder, through the real SharePointService underneath.
 /// </summary>
-public sealed class SharePointFileProviderStandInTests : IAsyncLifetime
+public sealed class SharePointFileProviderStandInTests : SharePointStandInTestBase
 {
-    private const string DriveId = "b!legal-documents";
-    private static readonly byte[] s_draft = Encoding.UTF8.GetBytes("first draft of the contract");
-    private static readonly byte[] s_reviewed = Encoding.UTF8.GetBytes("reviewed contract");
-
-    private readonly string root = Path.Combine(Path.GetTempPath(), "sharepoint-provider-" + Guid.NewGuid().ToString("N"));
-    private SharePointStandInServer server = null!;
-    private SharePointService service = null!;
     private SharePointFileProvider provider = null!;
 
-    public async Task InitializeAsync()
-    {
-        server = await SharePointStandInServer.StartAsync(root);
-        server.SaveVersion(DriveId, "Contracts/contract.docx", s_draft);
+    public SharePointFileProviderStandInTests() : base("sharepoint-provider-") { }
 
-        var auth = new StandInAuthCoordinator("stand-in-token");
-        var graph = new GraphClientFactory(auth, server.GraphBaseUrl);
-        var syncRoots = new OneDriveSyncRootCatalog();
-        service = new SharePointService(auth, new FileResolver(syncRoots, new GraphShareResolver(graph, auth)), graph);
+    public override async Task InitializeAsync()
+    {
+        await base.InitializeAsync();
         // Site discovery only feeds the top-level listing, which these tests do not open.
         provider = new SharePointFileProvider(service, null, syncRoots, auth);
-    }
-
-    public async Task DisposeAsync()
-    {
-        await server.DisposeAsync();
-        Directory.Delete(root, true);
     }
 
     private async Task<FolderDetails> OpenFolder(IItemLocator locator)

@@ -7,9 +7,6 @@ using System.Threading.Tasks;
 using Lornetec.Dms.InputFile;
 using Lornetec.Dms.SharePoint;
 using Lornetec.Dms.SharePoint.Adapters;
-using Lornetec.Dms.SharePoint.Graph;
-using Lornetec.Dms.SharePoint.Resolution;
-using SharePoint.StandIn;
 using Xunit;
 
 namespace Lornetec.Dms.Tests;
@@ -20,32 +17,14 @@ namespace Lornetec.Dms.Tests;
 /// the real SharePointService, GraphClientFactory, FileResolver and input-file loader. The server is
 /// reached through the client's own Graph base URL setting.
 /// </summary>
-public sealed class SharePointStandInTests : IAsyncLifetime
+public sealed class SharePointStandInTests : SharePointStandInTestBase
 {
-    private const string DriveId = "b!legal-documents";
-    private static readonly byte[] s_draft = Encoding.UTF8.GetBytes("first draft of the contract");
-    private static readonly byte[] s_reviewed = Encoding.UTF8.GetBytes("reviewed contract");
+    public SharePointStandInTests() : base("sharepoint-standin-") { }
 
-    private readonly string root = Path.Combine(Path.GetTempPath(), "sharepoint-standin-" + Guid.NewGuid().ToString("N"));
-    private SharePointStandInServer server = null!;
-    private StandInAuthCoordinator auth = null!;
-    private SharePointService service = null!;
-
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        server = await SharePointStandInServer.StartAsync(root);
-        server.SaveVersion(DriveId, "Contracts/contract.docx", s_draft);
+        await base.InitializeAsync();
         server.SaveVersion(DriveId, "Contracts/notes.txt", Encoding.UTF8.GetBytes("notes"));
-
-        auth = new StandInAuthCoordinator("stand-in-token");
-        var graph = new GraphClientFactory(auth, server.GraphBaseUrl);
-        service = new SharePointService(auth, new FileResolver(new OneDriveSyncRootCatalog(), new GraphShareResolver(graph, auth)), graph);
-    }
-
-    public async Task DisposeAsync()
-    {
-        await server.DisposeAsync();
-        Directory.Delete(root, true);
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.IO.Pipes;
 using System.Security.Authentication;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Xunit;
@@ -9,22 +8,15 @@ namespace Lornetec.Runner.Tests;
 // pipe peer that speaks the server's protocol through the part's own StreamString.
 public class CompareToolIpcNamedPipeTests
 {
-    private static Task<string> ServeOnce(string pipeName, string token, Func<string, string> reply)
-    {
-        var server = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-        return Task.Run(async () =>
+    private static Task<string> ServeOnce(string pipeName, string token, Func<string, string> reply) =>
+        PipePeer.ServeOnce(pipeName, server =>
         {
-            using (server)
-            {
-                await server.WaitForConnectionAsync();
-                var ss = new StreamString(server);
-                ss.WriteString(token);
-                string message = ss.ReadString();
-                ss.WriteString(reply(message));
-                return message;
-            }
+            var ss = new StreamString(server);
+            ss.WriteString(token);
+            string message = ss.ReadString();
+            ss.WriteString(reply(message));
+            return message;
         });
-    }
 
     [Fact]
     public async Task Request_response_client_accepts_the_token_the_server_sends()
@@ -43,15 +35,7 @@ public class CompareToolIpcNamedPipeTests
     public async Task Request_response_client_refuses_a_server_with_another_token()
     {
         string pipeName = "LornetecTest" + Guid.NewGuid().ToString("N");
-        var server = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-        Task serving = Task.Run(async () =>
-        {
-            using (server)
-            {
-                await server.WaitForConnectionAsync();
-                new StreamString(server).WriteString("someone-else");
-            }
-        });
+        Task serving = PipePeer.ServeOnce(pipeName, server => new StreamString(server).WriteString("someone-else"));
 
         using var client = new NamedPipeClientRequestResponse(pipeName);
         await Assert.ThrowsAsync<AuthenticationException>(() => client.SendMessageAsync("compare a b", timeout: 5000));

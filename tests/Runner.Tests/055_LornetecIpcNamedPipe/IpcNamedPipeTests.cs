@@ -1,4 +1,3 @@
-using System.IO.Pipes;
 using Lornetec.Ipc.NamedPipe;
 using Xunit;
 
@@ -16,22 +15,15 @@ public class IpcNamedPipeTests
         public string ClientMutexPrefix => "LornetecTestMutex.";
     }
 
-    private static Task<string> ServeOnce(IPipeNameProvider names, string token, Func<string, string> reply)
-    {
-        var server = new NamedPipeServerStream("Global\\" + names.GetPipeName(), PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-        return Task.Run(async () =>
+    private static Task<string> ServeOnce(IPipeNameProvider names, string token, Func<string, string> reply) =>
+        PipePeer.ServeOnce("Global\\" + names.GetPipeName(), server =>
         {
-            using (server)
-            {
-                await server.WaitForConnectionAsync();
-                var ss = new StreamString(server);
-                ss.WriteString(token);
-                string message = ss.ReadString();
-                ss.WriteString(reply(message));
-                return message;
-            }
+            var ss = new StreamString(server);
+            ss.WriteString(token);
+            string message = ss.ReadString();
+            ss.WriteString(reply(message));
+            return message;
         });
-    }
 
     [Fact]
     public async Task Client_message_round_trips_after_the_server_token_matches()
@@ -53,15 +45,7 @@ public class IpcNamedPipeTests
         var config = new TestConfig();
         var names = new ManualPipeNameProvider(config);
         names.SetCurrentUser("bob");
-        var server = new NamedPipeServerStream("Global\\" + names.GetPipeName(), PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-        Task serving = Task.Run(async () =>
-        {
-            using (server)
-            {
-                await server.WaitForConnectionAsync();
-                new StreamString(server).WriteString("someone-else");
-            }
-        });
+        Task serving = PipePeer.ServeOnce("Global\\" + names.GetPipeName(), server => new StreamString(server).WriteString("someone-else"));
 
         string reply = await Task.Run(() => new NamedPipeClient(names, config).PushMessage("secret"));
         await serving.WaitAsync(TimeSpan.FromSeconds(5));

@@ -7,31 +7,16 @@ using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.HttpListener.Sweeper;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Lornetec.Sweeper.Tests.ListenerTestSupport;
 
 namespace Lornetec.Sweeper.Tests;
 
 public class SweeperListenerTests
 {
-    private sealed class FixedPortProvider(int port) : IPortProvider
-    {
-        public int ResolvePort() => port;
-    }
-
-    private static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
-
     private static SweeperListener CreateListener(int port) =>
         new(new FixedPortProvider(port),
             new EnvironmentPipeNameProvider(SweeperServicePipeConfig.Instance),
             hostAppInfo: new HostAppInfo("9.9.9", "test"));
-
-    private static HttpClient Client(int port) => new() { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
 
     [Fact]
     public async Task Run_AnswersPingAndSupportedFileTypeFromTheEngine()

@@ -1,7 +1,3 @@
-using System;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Autofac;
 using Autofac.Core;
@@ -11,6 +7,7 @@ using Lornetec.Licensing.Validation;
 using Lornetec.Sweeper.Types;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Lornetec.Sweeper.Tests.ListenerTestSupport;
 
 namespace Lornetec.Sweeper.Tests;
 
@@ -21,20 +18,6 @@ namespace Lornetec.Sweeper.Tests;
 [Collection(ShellCollection.Name)]
 public class ShellLicenceTests
 {
-    private sealed class FixedPortProvider(int port) : IPortProvider
-    {
-        public int ResolvePort() => port;
-    }
-
-    private static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
-
     [Fact]
     public async Task Unlicensed_status_is_reported_by_the_shell_and_its_listener()
     {
@@ -58,7 +41,7 @@ public class ShellLicenceTests
             var port = FreePort();
             using var listener = new SweeperListener(new FixedPortProvider(port), new EnvironmentPipeNameProvider(SweeperServicePipeConfig.Instance));
             Assert.True(listener.Run().Success);
-            using var client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
+            using var client = Client(port);
             var http = JObject.Parse(await client.GetStringAsync("metadata/v1/license/status"));
             Assert.False((bool)http["activated"]!);
             Assert.Null((string?)http["productKey"]);

@@ -2,11 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using DocumentFormat.OpenXml.Packaging;
 using Lornetec.Docx.ChangeList;
 using Lornetec.Docx.ChangeList.DeparturesTable;
 using Lornetec.Docx.ChangeList.DeparturesTable.Extraction;
-using Lornetec.Docx.ChangeList.Layout;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.Docx.Model;
 using Lornetec.Utilities.NetStandard.Files;
@@ -15,37 +13,28 @@ using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Lornetec.Word.Tests;
 
-public class DeparturesTableTests : IDisposable
+public class DeparturesTableTests : ChangeListTestBase
 {
-    private readonly string dir = Path.Combine(Path.GetTempPath(), "departures-tests-" + Guid.NewGuid().ToString("N"));
-
-    public DeparturesTableTests() => System.IO.Directory.CreateDirectory(this.dir);
-
-    public void Dispose() => System.IO.Directory.Delete(this.dir, true);
+    public DeparturesTableTests() : base("departures-tests-") { }
 
     private static W.Run Plain(string text) => new(new W.Text(text) { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve });
 
     /// <summary>Two clauses; the second gains "net 30 days" as a tracked insertion and loses "promptly" as a tracked deletion.</summary>
     private string BuildTrackedDocx()
     {
-        string path = Path.Combine(this.dir, "tracked.docx");
-        using var doc = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document);
-        var main = doc.AddMainDocumentPart();
-        main.AddNewPart<DocumentSettingsPart>().Settings = new W.Settings();
         var date = new DateTime(2024, 1, 1);
-        main.Document = new W.Document(new W.Body(
+        return this.WriteDocx("tracked.docx", new W.Body(
             new W.Paragraph(Plain("The parties agree to these terms.")),
             new W.Paragraph(
                 Plain("Invoices are paid "),
                 new W.DeletedRun(new W.Run(new W.DeletedText("promptly"))) { Id = "1", Author = "Bob", Date = date },
                 new W.InsertedRun(new W.Run(new W.Text("net 30 days"))) { Id = "2", Author = "Ann", Date = date },
                 Plain("."))));
-        return path;
     }
 
     private string HtmlTemplate()
     {
-        string path = Path.Combine(this.dir, "template.html");
+        string path = Path.Combine(this.Folder, "template.html");
         // No field tokens in the row: the default placement (number, reference, departure, notes) applies.
         File.WriteAllText(path, "<html><body><table><tr><td>Header</td></tr><tr><td/><td/><td/><td/></tr></table></body></html>");
         return path;
@@ -55,19 +44,18 @@ public class DeparturesTableTests : IDisposable
     {
         string docx = this.BuildTrackedDocx();
         using var model = DocxModel.Open(new FilePath(docx));
-        var builder = new DocxComparisonDataBuilder(new Lazy<LayoutExtractor>(() => throw new InvalidOperationException("layout not expected")));
-        var (changeList, clauses) = builder.Build(model, RedlineSettings.Default, layout: ChangeListLayout.None);
+        var (changeList, clauses) = BuildChangeList(model);
 
         var parameters = new DeparturesExportParameters(
             new DepartureExtractionParameters(RedlineSettings.Default, changeList, clauses!, "Ann", ChangesReportPath: null),
             FileName.Parse("left.docx"),
             FileName.Parse("right.docx"),
             // The Word template is resolved even for HTML output, but never read.
-            new FilePath(Path.Combine(this.dir, "unused-template.docx")),
+            new FilePath(Path.Combine(this.Folder, "unused-template.docx")),
             new FilePath(this.HtmlTemplate()),
             scope);
 
-        var output = new FilePath(Path.Combine(this.dir, "departures.html"));
+        var output = new FilePath(Path.Combine(this.Folder, "departures.html"));
         new DeparturesExporter(parameters).Export(output);
 
         var rows = XElement.Load(output.ToString()).Descendants("tr").ToArray();

@@ -1,12 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
-using DocumentFormat.OpenXml.Packaging;
-using Lornetec.Docx.ChangeList;
 using Lornetec.Docx.ChangeList.Json.DTO;
-using Lornetec.Docx.ChangeList.Layout;
 using Lornetec.Docx.ChangeList.Models.Operations;
-using Lornetec.Docx.Common.Settings;
 using Lornetec.Docx.Model;
 using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
@@ -14,21 +9,13 @@ using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Lornetec.Word.Tests;
 
-public class DocxChangeListTests : IDisposable
+public class DocxChangeListTests : ChangeListTestBase
 {
-    private readonly string dir = Path.Combine(Path.GetTempPath(), "changelist-tests-" + Guid.NewGuid().ToString("N"));
-
-    public DocxChangeListTests() => System.IO.Directory.CreateDirectory(this.dir);
-
-    public void Dispose() => System.IO.Directory.Delete(this.dir, true);
+    public DocxChangeListTests() : base("changelist-tests-") { }
 
     /// <summary>Paragraphs of runs; a run written "+x" is a tracked insertion, "-x" a tracked deletion.</summary>
     private string BuildTrackedDocx(params string[][] paragraphs)
     {
-        string path = Path.Combine(this.dir, "tracked.docx");
-        using var doc = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document);
-        var main = doc.AddMainDocumentPart();
-        main.AddNewPart<DocumentSettingsPart>().Settings = new W.Settings();
         var body = new W.Body();
         int id = 1;
         foreach (string[] runs in paragraphs)
@@ -50,16 +37,13 @@ public class DocxChangeListTests : IDisposable
             body.AppendChild(paragraph);
         }
 
-        main.Document = new W.Document(body);
-        return path;
+        return this.WriteDocx("tracked.docx", body);
     }
 
     private static (ChangeListData Data, Lornetec.Docx.ChangeList.Models.ClausesData? Clauses) Build(string path)
     {
         using var model = DocxModel.Open(new FilePath(path));
-        // No rendered layout: the change list is built on one page, so no PDF renderer is needed.
-        var builder = new DocxComparisonDataBuilder(new Lazy<LayoutExtractor>(() => throw new InvalidOperationException("layout not expected")));
-        return builder.Build(model, RedlineSettings.Default, layout: ChangeListLayout.None);
+        return BuildChangeList(model);
     }
 
     private static string TokenText(ChangeListData data, string? tokenId) =>

@@ -4,48 +4,28 @@ using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using Lornetec.CDiff;
 using Lornetec.Docx.Compare;
 using Lornetec.Docx.Compare.Config;
 using Lornetec.Docx.RedlineSideBySide;
-using Lornetec.Monitoring;
-using Lornetec.Monitoring.Metadata;
-using Lornetec.Utilities.NetCore;
-using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
-using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 
 namespace Lornetec.Word.Tests;
 
-public sealed class RedlineSideBySideProjectorTests : IDisposable
+public sealed class RedlineSideBySideProjectorTests : DocxCompareTestBase
 {
-    static RedlineSideBySideProjectorTests()
-    {
-        // Same wiring as CDiffModule: the diff's native library is loaded from <assembly dir>/linux.
-        new NativeLibraryLoader().Initialize(typeof(SuffixAutomaton).Assembly);
-    }
-
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "redlinesbs-" + Guid.NewGuid().ToString("N"));
-
-    public RedlineSideBySideProjectorTests() => System.IO.Directory.CreateDirectory(_folder);
-
-    public void Dispose() => System.IO.Directory.Delete(_folder, recursive: true);
-
-    private string WriteDocx(string name, params string[] paragraphs) => ComparableDocx.Write(_folder, name, paragraphs);
+    public RedlineSideBySideProjectorTests() : base("redlinesbs-") { }
 
     private RedlineSideBySideProjector NewProjector()
     {
-        var context = new TrackContext();
-        var reporting = new DocxReporting(new TrackMessageUtils(context, new DeleteTrackMetadataResolver(context)));
-        var temp = new CustomTempFileFactory(new Directory(_folder));
-        return new RedlineSideBySideProjector(new DocxComparer(new CurrentTimeService(), reporting, temp), temp);
+        var temp = NewTempFileFactory();
+        return new RedlineSideBySideProjector(NewComparer(temp), temp);
     }
 
     private DocxCompareConfig Config(DocxCompareCompatibilityMode mode = DocxCompareCompatibilityMode.None) => new()
     {
         DocxCompareCompatibilityMode = mode,
-        Output = new DocxOutputOptions { RevisionFilePath = Path.Combine(_folder, "revision.docx"), RunValidation = false },
+        Output = NewOutputOptions(),
     };
 
     private const string Dr = "https://docdiff.example/2022/docx";

@@ -4,47 +4,20 @@ using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using Lornetec.CDiff;
 using Lornetec.Docx.Compare;
 using Lornetec.Docx.Compare.Config;
-using Lornetec.Monitoring;
-using Lornetec.Monitoring.Metadata;
-using Lornetec.Utilities.NetCore;
-using Lornetec.Utilities.NetStandard;
-using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
-using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
 
 namespace Lornetec.Word.Tests;
 
-public sealed class DocxComparerTests : IDisposable
+public sealed class DocxComparerTests : DocxCompareTestBase
 {
-    static DocxComparerTests()
-    {
-        // Same wiring as CDiffModule: the diff's native library is loaded from <assembly dir>/linux.
-        new NativeLibraryLoader().Initialize(typeof(SuffixAutomaton).Assembly);
-    }
+    public DocxComparerTests() : base("docxcompare-") { }
 
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "docxcompare-" + Guid.NewGuid().ToString("N"));
-
-    public DocxComparerTests() => System.IO.Directory.CreateDirectory(_folder);
-
-    public void Dispose() => System.IO.Directory.Delete(_folder, recursive: true);
-
-    private string WriteDocx(string name, params string[] paragraphs) => ComparableDocx.Write(_folder, name, paragraphs);
-
-    private DocxComparer NewComparer()
-    {
-        var context = new TrackContext();
-        var reporting = new DocxReporting(new TrackMessageUtils(context, new DeleteTrackMetadataResolver(context)));
-        return new DocxComparer(new CurrentTimeService(), reporting, new CustomTempFileFactory(new Directory(_folder)));
-    }
+    private DocxComparer NewComparer() => NewComparer(NewTempFileFactory());
 
     private DocxCompareResult Compare(string left, string right) =>
-        NewComparer().Compare(left, right, new DocxCompareConfig
-        {
-            Output = new DocxOutputOptions { RevisionFilePath = Path.Combine(_folder, "revision.docx"), RunValidation = false },
-        });
+        NewComparer().Compare(left, right, new DocxCompareConfig { Output = NewOutputOptions() });
 
     private static (string inserted, string deleted, string body) ReadRevisions(string path)
     {

@@ -262,13 +262,14 @@ namespace Lornetec.CompareTool.BackgroundWorker.Core
 
         /// <summary>
         /// The sender url-encodes the base64 and its query builder escapes every value twice, so
-        /// escapes are undone until none is left (base64 itself never holds '%').
+        /// escapes are undone until none is left (base64 itself never holds '%') or one no longer changes.
         /// </summary>
         private static string DecodeEmailContent(string? value)
         {
             var base64 = value ?? throw new ArgumentException("you must specify 'oldBase64Content' and 'newBase64Content' params");
-            while (base64.Contains('%'))
-                base64 = Uri.UnescapeDataString(base64);
+            string unescaped;
+            while (base64.Contains('%') && (unescaped = Uri.UnescapeDataString(base64)) != base64)
+                base64 = unescaped;
 
             return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(base64));
         }
