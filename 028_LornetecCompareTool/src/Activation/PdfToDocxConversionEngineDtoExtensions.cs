@@ -14,8 +14,9 @@ public static class PdfToDocxConversionEngineDtoExtensions
         engine switch
         {
             PdfToDocxConversionEngineDto.Office => PdfToDocxConversionEngine.Office,
-            PdfToDocxConversionEngineDto.Apryse => PdfToDocxConversionEngine.Apryse,
-            PdfToDocxConversionEngineDto.Default or PdfToDocxConversionEngineDto.Internal => PdfToDocxConversionEngine.Apryse,
+            PdfToDocxConversionEngineDto.Apryse
+                or PdfToDocxConversionEngineDto.Default
+                or PdfToDocxConversionEngineDto.Internal => PdfToDocxConversionEngine.Apryse,
             _ => throw new System.ArgumentOutOfRangeException(nameof(engine), engine, null),
         };
 }

@@ -65,7 +65,7 @@ namespace Lornetec.CompareTool.CompareSelector
 		public System.Collections.Generic.IEnumerable<string> SupportedExtensions()
 		{
 			return CanLoadImages
-				? FileExtensions.SupportedDocumentExtensions.Concat(ImageFileExtensions.SupportedImageExtensions)
+				? FileExtensions.SupportedDocumentExtensions.Concat(FileExtensions.SupportedImageExtensions)
 				: FileExtensions.SupportedDocumentExtensions;
 		}
 	}

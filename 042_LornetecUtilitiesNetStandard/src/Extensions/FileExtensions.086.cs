@@ -3,7 +3,7 @@ namespace Lornetec.Utilities.NetStandard.Extensions;
 /// <summary>
 /// The document types the comparison accepts, as extensions without the leading dot.
 /// </summary>
-public static class FileExtensions
+public static partial class FileExtensions
 {
     private static readonly (string Description, string Extension)[] s_documentTypes =
     {

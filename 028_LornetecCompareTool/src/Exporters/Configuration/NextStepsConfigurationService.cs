@@ -175,6 +175,10 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 return categories;
             }
 
+            // The summary-page settings are read once for all the categories built here.
+            var summaryPagePosition = _settingsProvider.SummaryPagePosition;
+            var includeChangedPagesFirstPage = _settingsProvider.IncludeChangedPagesFirstPage;
+
             // Exporters are sorted by a fixed action order keyed on their Id, so the category
             // order does not depend on the order the caller supplies.
             foreach (var exporter in exporters.OrderBy(e => OutputExporterTargetActionOrder.GetOrder(e.Id)))
@@ -193,15 +197,15 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 // Build export context - determine which export path to use
                 if (backgroundJob != null)
                 {
-                    ExportComparisonContext.ForBackground(backgroundJob, _settingsProvider.SummaryPagePosition, _settingsProvider.IncludeChangedPagesFirstPage);
+                    ExportComparisonContext.ForBackground(backgroundJob, summaryPagePosition, includeChangedPagesFirstPage);
                 }
                 else if (applyBulkFiltering && artifacts.ViewerContext != null)
                 {
-                    ExportComparisonContext.ForViewer(artifacts.ViewerContext, _settingsProvider.SummaryPagePosition, _settingsProvider.IncludeChangedPagesFirstPage);
+                    ExportComparisonContext.ForViewer(artifacts.ViewerContext, summaryPagePosition, includeChangedPagesFirstPage);
                 }
                 else
                 {
-                    ExportComparisonContext.ForDirect(_settingsProvider.SummaryPagePosition, _settingsProvider.IncludeChangedPagesFirstPage);
+                    ExportComparisonContext.ForDirect(summaryPagePosition, includeChangedPagesFirstPage);
                 }
 
                 // Build category using appropriate builder
@@ -212,15 +216,15 @@ namespace Lornetec.CompareTool.Exporters.Configuration
                 {
                     if (backgroundJob != null)
                     {
-                        category = builder.BuildCategoryWithContext(exporter, capabilities, artifacts, _settingsProvider.SummaryPagePosition, backgroundJob, disabledTypes, unavailableTypes, _settingsProvider.IncludeChangedPagesFirstPage);
+                        category = builder.BuildCategoryWithContext(exporter, capabilities, artifacts, summaryPagePosition, backgroundJob, disabledTypes, unavailableTypes, includeChangedPagesFirstPage);
                     }
                     else if (applyBulkFiltering && artifacts.ViewerContext != null)
                     {
-                        category = builder.BuildCategoryWithViewerContext(exporter, capabilities, artifacts, artifacts.ViewerContext, _settingsProvider.SummaryPagePosition, disabledTypes, unavailableTypes, _settingsProvider.IncludeChangedPagesFirstPage);
+                        category = builder.BuildCategoryWithViewerContext(exporter, capabilities, artifacts, artifacts.ViewerContext, summaryPagePosition, disabledTypes, unavailableTypes, includeChangedPagesFirstPage);
                     }
                     else
                     {
-                        category = builder.BuildCategory(exporter, capabilities, artifacts, _settingsProvider.SummaryPagePosition, disabledTypes, unavailableTypes, _settingsProvider.IncludeChangedPagesFirstPage);
+                        category = builder.BuildCategory(exporter, capabilities, artifacts, summaryPagePosition, disabledTypes, unavailableTypes, includeChangedPagesFirstPage);
                     }
                 }
                 catch (Exception ex)

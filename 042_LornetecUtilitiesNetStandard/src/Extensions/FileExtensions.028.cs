@@ -1,12 +1,11 @@
 namespace Lornetec.Utilities.NetStandard.Extensions;
 
-/// <summary>
-/// The image types the comparison accepts when OCR is available, as extensions without the leading
-/// dot, beside <see cref="FileExtensions.SupportedDocumentExtensions"/>.
-/// </summary>
-public static class ImageFileExtensions
+public static partial class FileExtensions
 {
-    /// <summary>Extensions of the supported image types, e.g. "png".</summary>
+    /// <summary>
+    /// Extensions of the image types the comparison accepts when OCR is available, e.g. "png", beside
+    /// <see cref="SupportedDocumentExtensions"/>.
+    /// </summary>
     public static IReadOnlyList<string> SupportedImageExtensions { get; } =
         new[] { "png", "jpg", "jpeg", "gif", "bmp", "tif", "tiff" };
 
