@@ -1,6 +1,7 @@
 using System.Globalization;
 using Lornetec.Culture;
 using Lornetec.Culture.il8n;
+using Lornetec.Culture.Keys;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -34,6 +35,17 @@ public class CultureTests
     public void Localizer_RejectsKeysWithoutExactlyOneDot_OrAnUnknownResourceSet(string key)
     {
         Assert.Throws<InvalidKeyException>(() => new StringLocalizer()[key]);
+    }
+
+    [Theory]
+    [InlineData(typeof(SettingsKeys))]
+    public void Localizer_FindsATextForEveryKeyOfAKeysClass(Type keysClass)
+    {
+        var localizer = new StringLocalizer();
+        var keys = keysClass.GetFields().Where(f => f.IsLiteral).Select(f => (string)f.GetRawConstantValue()!).ToList();
+
+        Assert.NotEmpty(keys);
+        Assert.All(keys, key => Assert.False(string.IsNullOrEmpty(localizer[key]), key));
     }
 
     [Fact]
