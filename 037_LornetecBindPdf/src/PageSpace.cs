@@ -18,7 +18,7 @@ namespace Lornetec.Bind.Pdf
 
         private PageSpace(UglyToad.PdfPig.Content.Page page)
         {
-            Stage.Mark();
+            // Stage.Mark() was called here: the Stage type is declared nowhere in the project
             toUser = PigSpace.ToUser(page);
             PdfRectangle inner = page.CropBox.Bounds, outer = page.MediaBox.Bounds;
             double l = System.Math.Max(inner.Left, outer.Left);

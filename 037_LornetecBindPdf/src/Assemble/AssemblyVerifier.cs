@@ -100,7 +100,7 @@ internal static partial class AssemblyVerifier
 
             CheckTemplateTokens(findings, request, pig, frontMatterPages);
 
-            Yqjfw8a3t2(findings, qpdf, frontMatterPages);
+            // a further check on (findings, qpdf, frontMatterPages) ran here: its method (Yqjfw8a3t2) is declared nowhere in the project
 
             #region If there was a front matter, then the index rows agree with the link rectangles.
 
