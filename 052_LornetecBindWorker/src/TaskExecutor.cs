@@ -162,18 +162,15 @@ public sealed class TaskExecutor : IDisposable
             "render.thumbs" => Lift(ThumbRenderer.RunAsync(spec, progress, ct)),
             "verify.pages" => Lift(VerifyPagesTask.RunAsync(spec, progress, ct)),
             "redact.rewrite" => Task.Run<TaskEvent>(() => RedactRewriteTask.Run(spec, progress, ct), CancellationToken.None),
-            // AssembleBundleTask.cs is out of the build while 037's Assembler is; the kind falls to "unsupported" meanwhile
-            // "assemble.bundle" => Task.Run<TaskEvent>(() => AssembleBundleTask.Run(spec, progress, ct), CancellationToken.None),
-            // "assemble.frontMatter" => Task.Run<TaskEvent>(() => AssembleBundleTask.FrontMatter(spec, progress, ct), CancellationToken.None),
-            // ExportWriteTask.cs is out of the build while 037's ExportWriter is; the kind falls to "unsupported" meanwhile
-            // "export.write" => Task.Run<TaskEvent>(() => ExportWriteTask.Run(spec, ct), CancellationToken.None),
+            "assemble.bundle" => Task.Run<TaskEvent>(() => AssembleBundleTask.Run(spec, progress, ct), CancellationToken.None),
+            "assemble.frontMatter" => Task.Run<TaskEvent>(() => AssembleBundleTask.FrontMatter(spec, progress, ct), CancellationToken.None),
+            "export.write" => Task.Run<TaskEvent>(() => ExportWriteTask.Run(spec, ct), CancellationToken.None),
             "convert.text" or "convert.office" or "convert.pdf" =>
                 Task.Run<TaskEvent>(() => ConvertTask.Run(spec, progress, ct), CancellationToken.None),
             "unlock" => Task.Run<TaskEvent>(() => UnlockTask.Run(spec, ct), CancellationToken.None),
             "text.extract" => Task.Run<TaskEvent>(() => TextExtractTask.Run(spec, progress, ct), CancellationToken.None),
             "text.align" => Task.Run<TaskEvent>(() => TextAlignTask.Run(spec, progress, ct), CancellationToken.None),
-            // MarkInventoryTask.cs is out of the build while 037's MarkInventoryReader is; the kind falls to "unsupported" meanwhile
-            // "mark.inventory" => Task.Run<TaskEvent>(() => MarkInventoryTask.Run(spec, progress, ct), CancellationToken.None),
+            "mark.inventory" => Task.Run<TaskEvent>(() => MarkInventoryTask.Run(spec, progress, ct), CancellationToken.None),
             "pii.scan" => Task.Run<TaskEvent>(() => ScanPii(spec, progress, ct), CancellationToken.None),
             "template.check" => Task.Run<TaskEvent>(() => TemplateCheckTask.Run(spec), CancellationToken.None),
             "fake.sleep" => Fake(spec, progress, ct),
