@@ -70,12 +70,13 @@ namespace Lornetec.Bind.Tests
             Assert.Equal(20, process.ExitCode);
         }
 
-        private static byte[] Pdf(string line)
+        /// <summary>A PDF with one page a line, each line written near the top of its page.</summary>
+        internal static byte[] Pdf(params string[] lines)
         {
             var builder = new PdfDocumentBuilder();
             var font = builder.AddStandard14Font(Standard14Font.Helvetica);
-            var page = builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4);
-            page.AddText(line, 12, new UglyToad.PdfPig.Core.PdfPoint(72, 720), font);
+            foreach (var line in lines)
+                builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4).AddText(line, 12, new UglyToad.PdfPig.Core.PdfPoint(72, 720), font);
             return builder.Build();
         }
 
