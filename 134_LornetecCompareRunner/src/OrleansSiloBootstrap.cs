@@ -67,6 +67,8 @@ namespace Lornetec.CompareRunner
                 o.ProbeTimeout = TimeSpan.FromSeconds(10);
                 o.NumMissedProbesLimit = 7;
             });
+            // A grain's own exceptions (and the container's, when a request's handler cannot be built) cross to the caller.
+            silo.Services.Configure<Orleans.Serialization.ExceptionSerializationOptions>(o => o.SupportedNamespacePrefixes.UnionWith(new[] { "Lornetec", "Autofac" }));
             return silo;
         }
 

@@ -1,5 +1,5 @@
 // The desktop's part of a Word comparison: start the Orleans runner cluster, send one
-// DocxCompareRequest, print where the results are.
+// DocxCompareRequest, print where the results are (or the error that comes back, exit code 1).
 //   dotnet run --project examples/CompareRunnerExample -- left.docx right.docx
 using Lornetec.CompareRunner.Messages;
 using Lornetec.CompareRunner.PDFCompare;
@@ -37,7 +37,17 @@ var request = new DocxCompareRequest(new ContextId("example-" + Guid.NewGuid().T
     LeftDocxFilePath = new FilePath(Path.GetFullPath(args[0])),
     RightDocxFilePath = new FilePath(Path.GetFullPath(args[1])),
 };
-var response = await runners.RunAsync<DocxCompareResponse>(request);
+DocxCompareResponse response;
+try
+{
+    response = await runners.RunAsync<DocxCompareResponse>(request);
+}
+catch (Exception error)
+{
+    // What came back from the worker silo in place of a result.
+    Console.Error.WriteLine(error);
+    return 1;
+}
 
 Console.WriteLine($"revision: {response.RevisionDocxFilePath}");
 if (response.LeftSourcePath is { } left) Console.WriteLine($"left source: {left}");
