@@ -67,7 +67,8 @@ namespace Lornetec.CompareRunner
                 o.ProbeTimeout = TimeSpan.FromSeconds(10);
                 o.NumMissedProbesLimit = 7;
             });
-            // A grain's own exceptions (and the container's, when a request's handler cannot be built) cross to the caller.
+            // Orleans carries exceptions of the Microsoft, System and Azure namespaces only; the project's own (058's
+            // serializable types) and the container's (a request handler that cannot be built) cross to the caller too.
             silo.Services.Configure<Orleans.Serialization.ExceptionSerializationOptions>(o => o.SupportedNamespacePrefixes.UnionWith(new[] { "Lornetec", "Autofac" }));
             return silo;
         }

@@ -1,10 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
-using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using X = DocumentFormat.OpenXml.Spreadsheet;
 
 namespace Lornetec.Runner.Tests;
 
@@ -24,37 +21,6 @@ internal static class RunnerFiles
         var inserted = string.Concat(body.Descendants<InsertedRun>().SelectMany(r => r.Descendants<Text>()).Select(t => t.Text));
         var deleted = string.Concat(body.Descendants<DeletedRun>().SelectMany(r => r.Descendants<DeletedText>()).Select(t => t.Text));
         return (inserted, deleted);
-    }
-
-    /// <summary>A one-sheet workbook; each row's cells are written as inline strings.</summary>
-    public static string Xlsx(string folder, string name, params string[][] rows)
-    {
-        var path = Path.Combine(folder, name);
-        using var document = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook);
-        var workbookPart = document.AddWorkbookPart();
-        workbookPart.Workbook = new X.Workbook();
-        var sheetPart = workbookPart.AddNewPart<WorksheetPart>();
-        var data = new X.SheetData();
-        for (var r = 0; r < rows.Length; r++)
-        {
-            var row = new X.Row { RowIndex = (uint)r + 1 };
-            for (var c = 0; c < rows[r].Length; c++)
-            {
-                row.AppendChild(new X.Cell
-                {
-                    CellReference = (char)('A' + c) + (r + 1).ToString(),
-                    DataType = X.CellValues.InlineString,
-                    InlineString = new X.InlineString(new X.Text(rows[r][c])),
-                });
-            }
-
-            data.AppendChild(row);
-        }
-
-        sheetPart.Worksheet = new X.Worksheet(data);
-        workbookPart.Workbook.AppendChild(new X.Sheets(new X.Sheet { Name = "Data", SheetId = 1, Id = workbookPart.GetIdOfPart(sheetPart) }));
-        workbookPart.Workbook.Save();
-        return path;
     }
 
     /// <summary>All text of a PDF's pages.</summary>

@@ -1,10 +1,11 @@
-using Lornetec.CompareRunner.Messages;
-using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
 
 namespace Lornetec.Runner.Tests;
 
-/// <summary>Word compare and text-only compare: two .docx files in, one revision document out.</summary>
+/// <summary>
+/// Word compare: two .docx files in, one revision document out. (The text-only compare activates Aspose.Words
+/// first; Word.Tests follows 099 at its licence gate and through the steps behind it that are public.)
+/// </summary>
 [Collection(RunnerCollection.Name)]
 public sealed class WordCompareTests(RunnerHarness runner)
 {
@@ -17,23 +18,5 @@ public sealed class WordCompareTests(RunnerHarness runner)
         Assert.Contains("red", inserted);
         Assert.Contains("brown", deleted);
         Assert.DoesNotContain("quick", inserted + deleted);
-    }
-
-    [Fact(Skip = "Aspose.Words activation reads 073's embedded third-party licence files, which are not in the project")]
-    public void TextOnlyCompareMarksOnlyTheChangedText()
-    {
-        var left = RunnerFiles.Docx(runner.Folder, "to-left.docx", "Payment is due within thirty days.");
-        var right = RunnerFiles.Docx(runner.Folder, "to-right.docx", "Payment is due within sixty days.");
-
-        var response = runner.Run<DocxCompareResponse>(new DocxTextOnlyCompareRequest(RunnerHarness.NewContext())
-        {
-            LeftFilePath = new FilePath(left),
-            RightFilePath = new FilePath(right),
-        });
-
-        var (inserted, deleted) = RunnerFiles.Revisions(response.RevisionDocxFilePath);
-        Assert.Contains("sixty", inserted);
-        Assert.Contains("thirty", deleted);
-        Assert.DoesNotContain("Payment", inserted + deleted);
     }
 }
