@@ -208,6 +208,25 @@ namespace Lornetec.Bind.Tests
         }
 
         [Fact]
+        public async Task FrontMatter_WithoutATemplate_FillsTheBuiltInCoverWithTheRequestsDetails()
+        {
+            var cover = new FrontMatterRequest(new CoverDetails("High Court", "HC-1", "Acme v Beta",
+                [new CoverParty("Acme Ltd", "Claimant"), new CoverParty("Beta plc", "Defendant")], "Trial", "Trial bundle", "Counsel"), null!);
+            // The default layout (builtIn:cover@2) on A4, and the US one on Letter.
+            foreach (var (id, paper, front) in new[] { ("b1", PaperSize.A4, cover), ("b2", PaperSize.Letter, cover with { CoverLayout = "builtIn:cover-us@1" }) })
+            {
+                var request = Write(id + ".json", VerifyJson.Bytes(new AssemblyRequest(paper, [], new NumberingRule(NumberingStart.FirstPage), [], front)));
+                var pdf = Completed(await Run(id, "assemble.frontMatter", new(), [request])).Outputs[0].TempPath;
+                using var doc = PdfDocument.Open(pdf);
+                var page = Assert.Single(doc.GetPages());
+                Assert.Equal(paper.Width, page.Width, 0);
+                var text = string.Join(" ", page.GetWords().Select(w => w.Text));
+                Assert.All(new[] { "High Court", "HC-1", "Acme v Beta", "Acme Ltd", "Beta plc", "Defendant", "Trial bundle", "Prepared by Counsel" },
+                    detail => Assert.Contains(detail, text));
+            }
+        }
+
+        [Fact]
         public async Task MarkInventory_ListsThePlacedImageAndTheMetadata()
         {
             var builder = new PdfDocumentBuilder();
