@@ -51,15 +51,15 @@ namespace Lornetec.PDF.PDFium
 				int fontId, string fontName, string fontFamily, int ascent, int descent,
 				bool isBold, bool isItalic, bool isEmbedded, bool isStandard)
 			{
-				fontId = fontId;
-				fontName = fontName;
-				fontFamily = fontFamily;
-				ascent = ascent;
-				descent = descent;
-				isBold = isBold;
-				isItalic = isItalic;
-				isEmbedded = isEmbedded;
-				isStandard = isStandard;
+				this.fontId = fontId;
+				this.fontName = fontName;
+				this.fontFamily = fontFamily;
+				this.ascent = ascent;
+				this.descent = descent;
+				this.isBold = isBold;
+				this.isItalic = isItalic;
+				this.isEmbedded = isEmbedded;
+				this.isStandard = isStandard;
 			}
 
 			static FontDescriptor()

@@ -23,6 +23,8 @@ public class ExportComparisonAsPdfTests : IDisposable
 {
     private readonly Directory _workingDir;
 
+    static ExportComparisonAsPdfTests() => PdfiumLibrary.Load();
+
     public ExportComparisonAsPdfTests()
     {
         var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "export044-" + Guid.NewGuid().ToString("N"));
@@ -77,8 +79,8 @@ public class ExportComparisonAsPdfTests : IDisposable
     }
 
     // The export sets the two-column page layout through FPDF_SetCatalogEntry, an export of the
-    // product's own PDFium build; the served PDFium does not have it (EntryPointNotFoundException).
-    [Fact(Skip = "needs the product's PDFium build (FPDF_SetCatalogEntry export)")]
+    // product's own PDFium build (the stand-in in stubs/PDFium).
+    [Fact]
     public void ExportInterleavesPairedPagesAndPadsAMissingSideWithABlankPage()
     {
         var generator = new SideBySideExportGenerator(new PdfPigCoverPage(), null);
@@ -93,7 +95,7 @@ public class ExportComparisonAsPdfTests : IDisposable
         Assert.Equal(new[] { "Left1", "Right1", "Left2", "" }, PageTexts(exported));
     }
 
-    [Fact(Skip = "needs the product's PDFium build (FPDF_SetCatalogEntry export)")]
+    [Fact]
     public void ExportKeepsTheCoverPageFirstWhenAskedFor()
     {
         var generator = new SideBySideExportGenerator(new PdfPigCoverPage(), null);

@@ -11,6 +11,8 @@ namespace Lornetec.Pdf.Tests
 {
     public class PDFiumDocumentTests
     {
+        static PDFiumDocumentTests() => PdfiumLibrary.Load();
+
         /// <summary>A letter-size page with one line of text and a 300 x 400 page without text.</summary>
         private static byte[] TwoPagePdf(string text)
         {
@@ -34,9 +36,9 @@ namespace Lornetec.Pdf.Tests
             Assert.Equal(400, document.PageSizes[1].Height, 3);
         }
 
-        // Text goes through FPDFText_GetCharInfo, an export of the product's own PDFium build; the
-        // served bblanchon PDFium does not have it (EntryPointNotFoundException).
-        [Fact(Skip = "needs the product's PDFium build (FPDFText_GetCharInfo export)")]
+        // Text goes through FPDFText_GetCharInfo, an export of the product's own PDFium build (the
+        // stand-in in stubs/PDFium).
+        [Fact]
         public void Page_ReadsItsText()
         {
             using var document = PDFiumDocument.Load(TwoPagePdf("Hello"));

@@ -32,7 +32,7 @@ public sealed class ConversionTests(RunnerHarness runner)
         Assert.NotEqual(converted.OutputFilePath, validated.PdfFileCopy);
     }
 
-    [Fact(Skip = "needs the product's PDFium build (FPDFText_GetCharInfo export)")]
+    [Fact]
     public void ContentCheckFindsTextInAConvertedDocument()
     {
         var docx = RunnerFiles.Docx(runner.Folder, "memo.docx", "This memo has plenty of text on its only page.");

@@ -17,7 +17,7 @@ public sealed class PdfCompareAndMergeTests(RunnerHarness runner)
             TargetExtension = FileExtension.Pdf,
         }).OutputFilePath;
 
-    [Fact(Skip = "needs the product's PDFium build (FPDFText_GetCharInfo export)")]
+    [Fact]
     public void PdfCompareWritesTheChangesAndTheScrollMap()
     {
         var left = Pdf("pdf-left", "Delivery takes place on Monday.");

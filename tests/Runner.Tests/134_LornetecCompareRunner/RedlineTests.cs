@@ -56,7 +56,7 @@ public sealed class RedlineTests(RunnerHarness runner)
         Assert.Contains("stays the same", text);
     }
 
-    [Fact(Skip = "needs the product's PDFium build (FPDFPageObj_GetBlendMode export)")]
+    [Fact]
     public void ChangeListNamesTheChange()
     {
         var redline = Redline(Compare(runner, "Notice must be given in writing.", "Notice must be given by email."));
