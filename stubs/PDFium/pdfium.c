@@ -145,7 +145,10 @@ FPDF_EXPORT FPDF_BOOL FPDF_CALLCONV FPDFText_GetCharInfo(FPDF_TEXTPAGE text_page
         FPDFText_GetCharOrigin(text_page, i, &x, &y);
         info->OriginX = (float)x;
         info->OriginY = (float)y;
-        info->IsGenerated = FPDFText_IsGenerated(text_page, i) == 1;
+        /* The spaces and line breaks the served text page adds (FPDFText_IsGenerated) are kept as
+           text: 128's converter handles \r \n as characters and asserts IsGenerated == 0 on every
+           record it keeps, so the product's build did not flag them either (README). */
+        info->IsGenerated = 0;
 
         unsigned int r = 0, g = 0, b = 0, a = 255;
         if (FPDFText_GetFillColor(text_page, i, &r, &g, &b, &a))

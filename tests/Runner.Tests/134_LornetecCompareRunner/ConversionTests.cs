@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Lornetec.CompareRunner.Messages;
 using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
@@ -35,7 +36,10 @@ public sealed class ConversionTests(RunnerHarness runner)
     [Fact]
     public void ContentCheckFindsTextInAConvertedDocument()
     {
-        var docx = RunnerFiles.Docx(runner.Folder, "memo.docx", "This memo has plenty of text on its only page.");
+        // A portrait page with fewer than 200 non-whitespace characters counts as an image page:
+        // eight sentences of 38 make the text count.
+        var docx = RunnerFiles.Docx(runner.Folder, "memo.docx",
+            string.Join(" ", Enumerable.Repeat("This memo has plenty of text on its only page.", 8)));
         var converted = runner.Run<ConversionResponse>(new ConversionRequest(RunnerHarness.NewContext())
         {
             OriginalFilePath = new FilePath(docx),

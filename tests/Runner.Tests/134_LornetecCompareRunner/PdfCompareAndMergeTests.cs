@@ -1,12 +1,17 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json;
 using Lornetec.CompareRunner.Messages;
 using Lornetec.Utilities.NetStandard.Files;
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Writer;
 using Xunit;
 
 namespace Lornetec.Runner.Tests;
 
-/// <summary>PDF compare and document merge, on PDFs the runner converts from .docx files the test writes.</summary>
+/// <summary>PDF compare on PDFs the test writes, and document merge on PDFs the runner converts from .docx files.</summary>
 [Collection(RunnerCollection.Name)]
 public sealed class PdfCompareAndMergeTests(RunnerHarness runner)
 {
@@ -17,22 +22,32 @@ public sealed class PdfCompareAndMergeTests(RunnerHarness runner)
             TargetExtension = FileExtension.Pdf,
         }).OutputFilePath;
 
-    [Fact]
-    public void PdfCompareWritesTheChangesAndTheScrollMap()
+    /// <summary>A one-page PDF with one line of text, written with PdfPig.</summary>
+    private FilePath WrittenPdf(string name, string text)
     {
-        var left = Pdf("pdf-left", "Delivery takes place on Monday.");
-        var right = Pdf("pdf-right", "Delivery takes place on Friday.");
+        var builder = new PdfDocumentBuilder();
+        var font = builder.AddStandard14Font(Standard14Font.Helvetica);
+        builder.AddPage(PageSize.A4).AddText(text, 12, new PdfPoint(72, 720), font);
+        var path = runner.PathOf(name + ".pdf");
+        File.WriteAllBytes(path, builder.Build());
+        return new FilePath(path);
+    }
 
+    [Fact]
+    public void PdfCompareReportsTheChangedWordsAndWritesTheScrollMap()
+    {
         var response = runner.Run<PdfCompareResponse>(new PdfCompareRequest(RunnerHarness.NewContext())
         {
-            LeftPdfPath = left,
-            RightPdfPath = right,
+            LeftPdfPath = WrittenPdf("pdf-left", "Delivery takes place on Monday at noon."),
+            RightPdfPath = WrittenPdf("pdf-right", "Delivery takes place on Friday at noon."),
         });
 
-        Assert.True(File.Exists(response.ChangesPath));
         Assert.True(File.Exists(response.ScrollMapPath));
-        var changes = File.ReadAllText(response.ChangesPath);
-        Assert.Contains("Friday", changes);
+        using var changes = JsonDocument.Parse(File.ReadAllText(response.ChangesPath));
+        var change = Assert.Single(changes.RootElement.GetProperty("changes").EnumerateArray());
+        Assert.Equal("replace", change.GetProperty("kind").GetString());
+        Assert.Equal("Monday", change.GetProperty("leftText").GetString());
+        Assert.Equal("Friday", change.GetProperty("rightText").GetString());
     }
 
     [Fact]
