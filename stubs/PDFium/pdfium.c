@@ -26,7 +26,6 @@
 #include "fpdf_ppo.h"
 #include "fpdf_save.h"
 #include "fpdf_text.h"
-#include "fpdf_transformpage.h"
 
 /* ---------------------------------------------------------------- text page character records */
 
@@ -353,29 +352,6 @@ FPDF_EXPORT int FPDF_CALLCONV FPDFPath_GetLineJoin(FPDF_PAGEOBJECT path)
 {
     int join = FPDFPageObj_GetLineJoin(path);
     return join < 0 ? FPDF_LINEJOIN_MITER : join;
-}
-
-/* Sets the object's matrix exactly (the served call does that for paths, texts and images). */
-FPDF_EXPORT FPDF_BOOL FPDF_CALLCONV FPDFPath_SetMatrix_Lornetec(FPDF_PAGEOBJECT path, const FS_MATRIX *matrix)
-{
-    return FPDFPageObj_SetMatrix(path, matrix);
-}
-
-FPDF_EXPORT FPDF_BOOL FPDF_CALLCONV FPDFText_SetMatrix_Lornetec(FPDF_PAGEOBJECT text, const FS_MATRIX *matrix)
-{
-    return FPDFPageObj_SetMatrix(text, matrix);
-}
-
-FPDF_EXPORT FPDF_BOOL FPDF_CALLCONV FPDFImageObj_SetMatrix_Lornetec(FPDF_PAGEOBJECT image, const FS_MATRIX *matrix)
-{
-    return FPDFPageObj_SetMatrix(image, matrix);
-}
-
-/* Wraps the page's content streams in q ... Q (an identity cm, no clip). */
-FPDF_EXPORT int FPDF_CALLCONV FPDFPage_IsolateGraphicState(FPDF_PAGE page)
-{
-    FS_MATRIX identity = {1, 0, 0, 1, 0, 0};
-    return FPDFPage_TransFormWithClip(page, &identity, NULL);
 }
 
 /* ---------------------------------------------------------------- page import */

@@ -9,6 +9,7 @@ using UglyToad.PdfPig;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Tokens;
 using UglyToad.PdfPig.Writer;
 using Xunit;
 using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
@@ -53,6 +54,14 @@ public class ExportComparisonAsPdfTests : IDisposable
         return document.GetPages().Select(p => p.Text).ToArray();
     }
 
+    /// <summary>The /PageLayout name of the PDF's catalog.</summary>
+    private static string PageLayout(string pdfPath)
+    {
+        using var document = PdfDocument.Open(pdfPath);
+        Assert.True(document.Structure.Catalog.CatalogDictionary.TryGet(NameToken.Create("PageLayout"), out NameToken layout));
+        return layout.Data;
+    }
+
     /// <summary>Writes a one-page "Cover" PDF into the working directory.</summary>
     private sealed class PdfPigCoverPage : ICoverPageGenerator
     {
@@ -93,6 +102,7 @@ public class ExportComparisonAsPdfTests : IDisposable
 
         // Without the cover page: left 1, right 1, left 2, then a blank page for the missing right.
         Assert.Equal(new[] { "Left1", "Right1", "Left2", "" }, PageTexts(exported));
+        Assert.Equal("TwoColumnLeft", PageLayout(exported));
     }
 
     [Fact]
@@ -110,6 +120,7 @@ public class ExportComparisonAsPdfTests : IDisposable
         Assert.Equal(3, texts.Length);
         Assert.StartsWith("Cover", texts[0]);
         Assert.Equal(new[] { "Left1", "Right1" }, texts.Skip(1));
+        Assert.Equal("TwoColumnRight", PageLayout(exported));
     }
 
     [Fact]
