@@ -249,7 +249,8 @@ FPDF_EXPORT unsigned int FPDF_CALLCONV FPDFText_GetFontStringProperty(FPDF_TEXTP
 FPDF_EXPORT int FPDF_CALLCONV FPDF_GetGlyphCharBox(FPDF_FONT font, unsigned char unicode, int *left, int *bottom,
                                                    int *right, int *top)
 {
-    FPDF_GLYPHPATH path = FPDFFont_GetGlyphPath(font, unicode, 1000);
+    /* The served glyph path is in em units whatever the font size asked for. */
+    FPDF_GLYPHPATH path = FPDFFont_GetGlyphPath(font, unicode, 1);
     int segments = path ? FPDFGlyphPath_CountGlyphSegments(path) : 0;
     float minx = 0, maxx = 0, miny = 0, maxy = 0;
     int points = 0;
@@ -267,10 +268,10 @@ FPDF_EXPORT int FPDF_CALLCONV FPDF_GetGlyphCharBox(FPDF_FONT font, unsigned char
     }
     if (points == 0)
         return 0;
-    *left = (int)lroundf(minx);
-    *right = (int)lroundf(maxx);
-    *bottom = (int)lroundf(miny);
-    *top = (int)lroundf(maxy);
+    *left = (int)lroundf(minx * 1000);
+    *right = (int)lroundf(maxx * 1000);
+    *bottom = (int)lroundf(miny * 1000);
+    *top = (int)lroundf(maxy * 1000);
     return 1;
 }
 
