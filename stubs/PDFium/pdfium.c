@@ -7,9 +7,10 @@
  * libpdfium.so (other SONAME, RUNPATH to the served library's runtimes folder), so a lookup of
  * any other export through this library finds the served one.
  *
- * Two served exports are wrapped: FPDF_SaveAsCopy / FPDF_SaveWithVersion write the entries
+ * Three served exports are wrapped: FPDF_SaveAsCopy and FPDF_SaveWithVersion write the entries
  * FPDF_SetCatalogEntry put on the document into the saved file's catalog (as an incremental
- * update appended to what the served save wrote), and FPDF_CloseDocument forgets them.
+ * update appended to what the served save wrote), and FPDF_CloseDocument forgets them; each then
+ * calls the served export (dlsym RTLD_NEXT).
  *
  * Values the public API cannot give are noted where they are filled (see the README).
  */
