@@ -9,6 +9,7 @@ using UglyToad.PdfPig;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Tokens;
 using UglyToad.PdfPig.Writer;
 using Xunit;
 using Directory = Lornetec.Utilities.NetStandard.Files.Directory;
@@ -22,6 +23,8 @@ namespace Lornetec.Pdf.Tests;
 public class ExportComparisonAsPdfTests : IDisposable
 {
     private readonly Directory _workingDir;
+
+    static ExportComparisonAsPdfTests() => PdfiumLibrary.Load();
 
     public ExportComparisonAsPdfTests()
     {
@@ -51,6 +54,14 @@ public class ExportComparisonAsPdfTests : IDisposable
         return document.GetPages().Select(p => p.Text).ToArray();
     }
 
+    /// <summary>The /PageLayout name of the PDF's catalog.</summary>
+    private static string PageLayout(string pdfPath)
+    {
+        using var document = PdfDocument.Open(pdfPath);
+        Assert.True(document.Structure.Catalog.CatalogDictionary.TryGet(NameToken.Create("PageLayout"), out NameToken layout));
+        return layout.Data;
+    }
+
     /// <summary>Writes a one-page "Cover" PDF into the working directory.</summary>
     private sealed class PdfPigCoverPage : ICoverPageGenerator
     {
@@ -77,8 +88,8 @@ public class ExportComparisonAsPdfTests : IDisposable
     }
 
     // The export sets the two-column page layout through FPDF_SetCatalogEntry, an export of the
-    // product's own PDFium build; the served PDFium does not have it (EntryPointNotFoundException).
-    [Fact(Skip = "needs the product's PDFium build (FPDF_SetCatalogEntry export)")]
+    // product's own PDFium build (the stand-in in stubs/PDFium).
+    [Fact]
     public void ExportInterleavesPairedPagesAndPadsAMissingSideWithABlankPage()
     {
         var generator = new SideBySideExportGenerator(new PdfPigCoverPage(), null);
@@ -91,9 +102,10 @@ public class ExportComparisonAsPdfTests : IDisposable
 
         // Without the cover page: left 1, right 1, left 2, then a blank page for the missing right.
         Assert.Equal(new[] { "Left1", "Right1", "Left2", "" }, PageTexts(exported));
+        Assert.Equal("TwoColumnLeft", PageLayout(exported));
     }
 
-    [Fact(Skip = "needs the product's PDFium build (FPDF_SetCatalogEntry export)")]
+    [Fact]
     public void ExportKeepsTheCoverPageFirstWhenAskedFor()
     {
         var generator = new SideBySideExportGenerator(new PdfPigCoverPage(), null);
@@ -108,6 +120,7 @@ public class ExportComparisonAsPdfTests : IDisposable
         Assert.Equal(3, texts.Length);
         Assert.StartsWith("Cover", texts[0]);
         Assert.Equal(new[] { "Left1", "Right1" }, texts.Skip(1));
+        Assert.Equal("TwoColumnRight", PageLayout(exported));
     }
 
     [Fact]
