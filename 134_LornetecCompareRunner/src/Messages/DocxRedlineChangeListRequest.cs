@@ -101,7 +101,7 @@ namespace Lornetec.CompareRunner.Messages
         {
             // Every member must match, including both flags. A differing Author alone makes two
             // otherwise identical requests unequal.
-            return (this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(RedlineBaseFilePath, other!.RedlineBaseFilePath) && EqualityComparer<RedlineSettings>.Default.Equals(RedlineSettings, other.RedlineSettings) && EqualityComparer<string>.Default.Equals(Author, other.Author) && EqualityComparer<bool>.Default.Equals(IgnoreRunnersInChangedPagesOutput, other.IgnoreRunnersInChangedPagesOutput) && EqualityComparer<bool>.Default.Equals(GenerateClausesData, other.GenerateClausesData)));
+            return ((object)this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(RedlineBaseFilePath, other!.RedlineBaseFilePath) && EqualityComparer<RedlineSettings>.Default.Equals(RedlineSettings, other.RedlineSettings) && EqualityComparer<string>.Default.Equals(Author, other.Author) && EqualityComparer<bool>.Default.Equals(IgnoreRunnersInChangedPagesOutput, other.IgnoreRunnersInChangedPagesOutput) && EqualityComparer<bool>.Default.Equals(GenerateClausesData, other.GenerateClausesData)));
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace Lornetec.CompareRunner.Messages
 
         public virtual bool Equals(DocxRedlineChangeListResponse? other)
         {
-            return (this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(ChangeListPath, other.ChangeListPath) && EqualityComparer<IReadOnlyList<int>>.Default.Equals(ChangedPageIndices, other.ChangedPageIndices) && EqualityComparer<FilePath?>.Default.Equals(ClausesPath, other.ClausesPath) && EqualityComparer<FilePath?>.Default.Equals(TokenProvenancePath, other.TokenProvenancePath)));
+            return ((object)this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(ChangeListPath, other.ChangeListPath) && EqualityComparer<IReadOnlyList<int>>.Default.Equals(ChangedPageIndices, other.ChangedPageIndices) && EqualityComparer<FilePath?>.Default.Equals(ClausesPath, other.ClausesPath) && EqualityComparer<FilePath?>.Default.Equals(TokenProvenancePath, other.TokenProvenancePath)));
         }
 
         /// <summary>

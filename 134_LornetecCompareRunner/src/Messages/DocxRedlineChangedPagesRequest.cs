@@ -75,7 +75,7 @@ namespace Lornetec.CompareRunner.Messages
 
         public virtual bool Equals(DocxRedlineChangedPagesRequest? other)
         {
-            return (this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(RedlineFilePath, other!.RedlineFilePath) && EqualityComparer<RedlineSettings>.Default.Equals(RedlineSettings, other.RedlineSettings)));
+            return ((object)this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(RedlineFilePath, other!.RedlineFilePath) && EqualityComparer<RedlineSettings>.Default.Equals(RedlineSettings, other.RedlineSettings)));
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace Lornetec.CompareRunner.Messages
 
         public virtual bool Equals(DocxRedlineChangedPagesResponse? other)
         {
-            return (this == other) || (base.Equals(other) && EqualityComparer<IReadOnlyCollection<int>>.Default.Equals(ChangedPagesList, other.ChangedPagesList));
+            return ((object)this == other) || (base.Equals(other) && EqualityComparer<IReadOnlyCollection<int>>.Default.Equals(ChangedPagesList, other.ChangedPagesList));
         }
 
         [SetsRequiredMembers]

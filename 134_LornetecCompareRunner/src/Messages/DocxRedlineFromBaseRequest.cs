@@ -69,7 +69,7 @@ namespace Lornetec.CompareRunner.Messages
         public bool Equals(DocxRedlineFromBaseRequest? other)
         {
             // Equal only when the base members, the base file path and the settings all match.
-            return (this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(DocxRedlineBase, other!.DocxRedlineBase) && EqualityComparer<RedlineSettings>.Default.Equals(RedlineSettings, other.RedlineSettings)));
+            return ((object)this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(DocxRedlineBase, other!.DocxRedlineBase) && EqualityComparer<RedlineSettings>.Default.Equals(RedlineSettings, other.RedlineSettings)));
         }
 
         /// <summary>

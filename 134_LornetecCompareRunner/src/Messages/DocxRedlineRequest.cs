@@ -74,7 +74,7 @@ namespace Lornetec.CompareRunner.Messages
         public bool Equals(DocxRedlineRequest? other)
         {
             // Equal only when the base members, the revision file path and the settings all match.
-            return (this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(DocxRevisionFilePath, other!.DocxRevisionFilePath) && EqualityComparer<RedlineSettings>.Default.Equals(RedlineSettings, other.RedlineSettings)));
+            return ((object)this == other || (base.Equals(other) && EqualityComparer<FilePath>.Default.Equals(DocxRevisionFilePath, other!.DocxRevisionFilePath) && EqualityComparer<RedlineSettings>.Default.Equals(RedlineSettings, other.RedlineSettings)));
         }
 
         /// <summary>

@@ -49,6 +49,7 @@ namespace Lornetec.CompareRunner.PDFCompare
             // legacy one only adds the Windows x64/x86 folder to PATH, so on Linux the compare
             // engines' native libraries were never found.
             new Lornetec.Utilities.NetCore.NativeLibraryLoaderModule(),
+            new Lornetec.PDF.PDFium.PdfiumModule(),
             new CompareToolLicenseValidationModule(),
             // The offline validator the third-party gating above resolves (it registers only the
             // validator's config, not the validator).
