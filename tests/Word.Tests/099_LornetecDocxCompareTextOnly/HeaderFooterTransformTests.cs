@@ -16,7 +16,7 @@ public class HeaderFooterTransformTests : IDisposable
 
     public void Dispose() => Directory.Delete(this.dir, true);
 
-    private static W.Paragraph P(string text) => new(new W.Run(new W.Text(text)));
+    internal static W.Paragraph P(string text) => new(new W.Run(new W.Text(text)));
 
     /// <summary>One section per entry: header text, body text, footer paragraphs; later sections start on the same page.</summary>
     private string BuildDocx(params (string Header, string Body, string[] Footer)[] sections)
@@ -62,7 +62,7 @@ public class HeaderFooterTransformTests : IDisposable
         return output;
     }
 
-    private static string[] BodyTexts(string path)
+    internal static string[] BodyTexts(string path)
     {
         using var doc = WordprocessingDocument.Open(path, false);
         return doc.MainDocumentPart!.Document.Body!.Elements<W.Paragraph>().Select(p => p.InnerText).ToArray();
