@@ -55,9 +55,8 @@ public sealed class LocalDmsTests : IDisposable
         Assert.NotNull(refreshed);
         Assert.Equal("v2", File.ReadAllText(refreshed.FilePath));
 
-        // Save a result back through the saver SaveOutputExporter hands a single result to (the
-        // exporter itself reads 008's Messages strings, which have no resources yet): the dialog
-        // starts in the opened document's folder and the file lands there.
+        // Save a result back through the saver SaveOutputExporter hands a single result to: the
+        // dialog starts in the opened document's folder and the file lands there.
         var result = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
         File.WriteAllText(result, "redline");
         var dialog = new FakeSaveDialog(Path.Combine(_folder, "contract redline.pdf"));
@@ -89,7 +88,7 @@ public sealed class LocalDmsTests : IDisposable
         Assert.Equal("kept", location.PreviousLocation);
     }
 
-    [Fact(Skip = "SaveOutputExporter/OneClickSaveOutputExporter read 008's Messages strings, which have no resources yet")]
+    [Fact]
     public void Saving_several_files_into_a_folder_keeps_existing_documents()
     {
         WriteDocument("report.pdf", "old");
@@ -109,8 +108,8 @@ public sealed class LocalDmsTests : IDisposable
 
         Assert.True(saved.Success);
         Assert.Equal("old", File.ReadAllText(Path.Combine(_folder, "report.pdf")));
-        Assert.Equal("A", File.ReadAllText(Path.Combine(_folder, "report - (1).pdf")));
-        Assert.Equal("B", File.ReadAllText(Path.Combine(_folder, "report - (2).pdf")));
+        Assert.Equal("A", File.ReadAllText(Path.Combine(_folder, "report (1).pdf")));
+        Assert.Equal("B", File.ReadAllText(Path.Combine(_folder, "report (2).pdf")));
         Assert.Equal(new[] { (0, 2), (1, 2), (2, 2) }, progress);
     }
 
@@ -123,7 +122,7 @@ public sealed class LocalDmsTests : IDisposable
         Assert.False(exporter.Export(Array.Empty<ExportTarget>()).Success);
     }
 
-    [Fact(Skip = "SaveOutputExporter/OneClickSaveOutputExporter read 008's Messages strings, which have no resources yet")]
+    [Fact]
     public void Quick_save_overwrites_in_the_configured_folder_with_the_source_extension()
     {
         WriteDocument("memo.pdf", "old");
