@@ -9,6 +9,7 @@ using Lornetec.Dms.SharePoint;
 using Lornetec.Dms.SharePoint.Adapters;
 using Lornetec.Dms.SharePoint.FileManager;
 using Lornetec.FileManager;
+using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
 
 namespace Lornetec.Dms.Tests;
@@ -54,6 +55,23 @@ public sealed class SharePointFileProviderStandInTests : SharePointStandInTestBa
         provider.SaveFile(contracts.Locator, (string)opened.FilePath, "contract.docx");
 
         Assert.Equal(new[] { "1.0", "2.0" }, server.Versions(DriveId, "Contracts/contract.docx"));
+    }
+
+    [Fact]
+    public async Task SavingAResultThroughTheExporter_UploadsItIntoTheFolderLastOpened()
+    {
+        // The file manager last showed Contracts, so the save window opens there.
+        FolderDetails library = await OpenFolder(new ItemLocator(new List<string> { "DRIVE|" + DriveId, "root" }));
+        provider.SetLastLocation(library.ChildrenPreview!.OfType<FolderDetails>().Single(f => f.DisplayName == "Contracts").Locator);
+        string result = Path.Combine(root, "result.pdf");
+        File.WriteAllBytes(result, s_reviewed);
+        var exporter = new SharePointOutputExporter(new SaveClickFileManagerLauncher(provider), provider, new DefaultFileManagerConfig(), service);
+
+        ExporterResult saved = exporter.Export(new[] { new ExportTarget(result, new FileName("contract redline.pdf")) });
+
+        Assert.Equal((true, Culture.Messages.Exporter_Save_Successful), (saved.Success, saved.ResultMsg));
+        Assert.Equal(new[] { "1.0" }, server.Versions(DriveId, "Contracts/contract redline.pdf"));
+        Assert.Equal(new[] { "1.0" }, server.Versions(DriveId, "Contracts/contract.docx"));
     }
 
     [Fact]

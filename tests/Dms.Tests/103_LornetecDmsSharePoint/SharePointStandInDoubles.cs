@@ -2,8 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Lornetec.Dms.InputFile;
+using Lornetec.FileManager;
 using Lornetec.Identity;
 using Lornetec.Utilities.NetStandard;
+using Lornetec.WebFrame.Abstractions.Transport;
+using Newtonsoft.Json;
 
 namespace Lornetec.Dms.Tests;
 
@@ -56,4 +60,40 @@ internal sealed class StandInAuthCoordinator : IAuthCoordinator
     public void CancelInteractive()
     {
     }
+}
+
+/// <summary>
+/// The file manager window on a save (its WebView page cannot run here): the window hosts the real
+/// FileManagerTransportHandler over the provider, the user keeps the suggested name in the folder the
+/// window opens in and clicks Save, so the page sends "file.save" with those values; what the handler
+/// hands OnDone is what the window returns.
+/// </summary>
+internal sealed class SaveClickFileManagerLauncher(IFileManagerFileProvider provider) : IFileManagerWindowLauncher
+{
+    public async Task<IEnumerable<IInputFile>> LaunchAsync(IFileManagerConfig config, bool bringToFront = true)
+    {
+        var done = new TaskCompletionSource<IEnumerable<IInputFile>>(TaskCreationOptions.RunContinuationsAsynchronously);
+        using var page = new TransportHost(_ => { });
+        var handler = new FileManagerTransportHandler(page, provider) { OnDone = files => done.TrySetResult(files) };
+        var save = new
+        {
+            providerId = config.DefaultProviderId,
+            destination = config.DefaultLocation,
+            saveFileLocalPath = config.SaveFileLocalPath,
+            name = config.SaveFileSuggestedName + "." + config.AcceptedExtensions[0],
+        };
+        page.HandleMessage(JsonConvert.SerializeObject(new { type = "query", name = "file.save", queryId = "save", payload = save }));
+        return await done.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
+    public void Clean()
+    {
+    }
+}
+
+/// <summary>The file manager settings left at their defaults.</summary>
+internal sealed class DefaultFileManagerConfig : IFileManagerConfigProvider
+{
+    public bool HideMinorVersionsByDefault => false;
+    public IReadOnlyCollection<string> SupportedInputExtensions => Array.Empty<string>();
 }
