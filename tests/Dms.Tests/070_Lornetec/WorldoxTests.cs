@@ -41,9 +41,8 @@ public sealed class WorldoxTests : IDisposable
         Assert.Equal("v1", File.ReadAllText(copy.FilePath));
         Assert.Null(await loader.TryRefreshAsync(picked, copy, CancellationToken.None));
 
-        // Save back through the saver WorldoxOutputExporter hands the result to (the exporter itself
-        // reads 008's Messages/Export strings, which have no resources yet): the dialog starts in the
-        // document's folder and the result lands in the cabinet as a new document.
+        // Save back through the saver WorldoxOutputExporter hands the result to: the dialog starts in
+        // the document's folder and the result lands in the cabinet as a new document.
         var result = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
         File.WriteAllText(result, "redline");
         var dialog = new FakeSaveDialog(Path.Combine(_cabinet, "00012345 redline.pdf"));
