@@ -57,4 +57,37 @@ public sealed class WmlOrderCompareTests : DocxCompareTestBase
         var headerId = sectPr.GetFirstChild<HeaderReference>()!.Id!.Value!;
         Assert.Equal("Draft", ((HeaderPart)revised.GetPartById(headerId)).Header!.InnerText);
     }
+
+    private static void NumberParagraphs(string path, string levelText)
+    {
+        using var doc = WordprocessingDocument.Open(path, true);
+        var main = doc.MainDocumentPart!;
+        // The level's children are written out of the standard's order (lvlText first).
+        main.AddNewPart<NumberingDefinitionsPart>().Numbering = new Numbering(
+            new AbstractNum(new Level(new LevelText { Val = levelText }, new StartNumberingValue { Val = 1 },
+                new NumberingFormat { Val = NumberFormatValues.Decimal }, new LevelJustification { Val = LevelJustificationValues.Left },
+                new PreviousParagraphProperties(new Indentation { Left = "720", Hanging = "360" })) { LevelIndex = 0 }) { AbstractNumberId = 1 },
+            new NumberingInstance(new AbstractNumId { Val = 1 }) { NumberID = 1 });
+        foreach (var paragraph in main.Document.Body!.Elements<Paragraph>())
+            paragraph.PrependChild(new ParagraphProperties(new NumberingProperties(new NumberingLevelReference { Val = 0 }, new NumberingId { Val = 1 })));
+    }
+
+    [Fact]
+    public void Compare_ListsOnBothSides_MergesTheNumberingPartsWithLevelsInOrder()
+    {
+        var left = WriteDocx("left.docx", "alpha", "beta");
+        var right = WriteDocx("right.docx", "alpha", "beta gamma");
+        NumberParagraphs(left, "%1.");
+        NumberParagraphs(right, "%1)");
+
+        var result = NewComparer(NewTempFileFactory()).Compare(left, right, new DocxCompareConfig { Output = NewOutputOptions() });
+
+        using var revision = WordprocessingDocument.Open(result.RevisionDocxFilePath, false);
+        var revised = revision.MainDocumentPart!;
+        var levels = revised.NumberingDefinitionsPart!.Numbering!.Elements<AbstractNum>().Select(a => a.GetFirstChild<Level>()!).ToList();
+        Assert.Equal(new[] { "%1)", "%1." }, levels.Select(l => l.LevelText!.Val!.Value));
+        Assert.All(levels, l => Assert.Equal(new[] { "start", "numFmt", "lvlText", "lvlJc", "pPr" }, l.ChildElements.Select(e => e.LocalName)));
+        var change = revised.Document.Body!.Elements<Paragraph>().First().ParagraphProperties!.ParagraphPropertiesChange!;
+        Assert.Equal(2, change.ParagraphPropertiesExtended!.NumberingProperties!.NumberingId!.Val!.Value);
+    }
 }
