@@ -87,6 +87,22 @@ public sealed class RedlineSideBySideProjectorTests : DocxCompareTestBase
     }
 
     [Fact]
+    public void CompareAndProject_ChangedWord_PairsTheSourceParagraphs()
+    {
+        var left = WriteDocx("left.docx", "The quick brown fox.");
+        var right = WriteDocx("right.docx", "The quick red fox.");
+
+        var projection = NewProjector().CompareAndProject(left, right, Config());
+
+        // The sources are stamped with w14:paraId values; the comparer carries them onto the revision paragraph.
+        Assert.Equal(("00000001", "00000001"), projection.RevisionParagraphs["p1"]);
+        Assert.Equal("brown", Text(projection.Left, SpanKind.Delete));
+        Assert.Equal("red", Text(projection.Right, SpanKind.Insert));
+        var group = Assert.Single(projection.Left.Spans, span => span.Kind == SpanKind.Delete).Group;
+        Assert.Equal(group, Assert.Single(projection.Right.Spans, span => span.Kind == SpanKind.Insert).Group);
+    }
+
+    [Fact]
     public void CompareFromStampedSources_FromPdfMode_IsRefused()
     {
         var left = WriteDocx("left.docx", "Alpha.");

@@ -303,7 +303,7 @@ internal class WrapWhiteSpaceTransform : IProcessingStep
             // Rebuilt from a detached list, which filters, groups and reorders children without
             // touching the live tree.
             var elements = p.Elements().ToList();
-            p.RemoveAll();
+            p.RemoveNodes();
 
             p.Add(elements
                  .Where(run => run.Name != W.r || run.Elements().Any(content => content.Name != W.rPr))
