@@ -123,7 +123,7 @@ internal class WrapWhiteSpaceTransform : IProcessingStep
             // When present, w:pPr is taken to be the first child and is excluded from the content
             // moved into the segments.
             var paragraphChildElements = paragraph.Elements().Skip(pPr is null ? 0 : 1).ToList();
-            paragraph.RemoveAll();
+            paragraph.RemoveNodes();
 
             var segments = tearLinesFromRuns(paragraphChildElements).ToList();
             // A break at neither end still gives two segments; one segment means the breaks
