@@ -4,7 +4,7 @@ namespace Lornetec.Runner.Tests;
 
 /// <summary>
 /// Word compare: two .docx files in, one revision document out. (The text-only compare activates Aspose.Words
-/// first; Word.Tests follows 099 at its licence gate and through the steps behind it that are public.)
+/// first; Word.Tests follows 099 at its licence gate and through the transform steps behind it.)
 /// </summary>
 [Collection(RunnerCollection.Name)]
 public sealed class WordCompareTests(RunnerHarness runner)
