@@ -24,7 +24,7 @@ namespace Lornetec.Bind.Tests
     /// Each task kind through <see cref="TaskExecutor.RunAsync"/>, in-process, as WorkerHost hands a submission on once
     /// its warm-up has passed (the warm-up itself stops at the Aspose licences, which are not in this repository).
     /// </summary>
-    public sealed class TaskKindTests : IDisposable
+    public sealed partial class TaskKindTests : IDisposable
     {
         private readonly string dir = Directory.CreateTempSubdirectory("bind-tasks-").FullName;
         private readonly TaskExecutor executor = new();
