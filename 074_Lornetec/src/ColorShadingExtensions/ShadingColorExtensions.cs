@@ -13,7 +13,7 @@ namespace ColorShadingExtensions
 		/// </summary>
 		public static Shd ToShading(this Color fill)
 		{
-			return new Shd(ShadingValue.Clear, "auto", null, null, null, fill.ToHexRgb(), null, null, null);
+			return new Shd(ShadingValue.Clear, "auto", null, null, null, fill.ToHexRgb(false), null, null, null);
 		}
 	}
 }

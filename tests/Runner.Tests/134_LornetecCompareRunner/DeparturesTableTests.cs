@@ -50,13 +50,17 @@ public sealed class DeparturesTableTests(RunnerHarness runner)
     [Fact]
     public void WordDeparturesTableWithTheBuiltInTemplateListsTheChangedClause()
     {
-        var text = RunnerFiles.BodyText(Departures(FileExtension.Docx));
+        var path = Departures(FileExtension.Docx);
+        var text = RunnerFiles.BodyText(path);
 
         Assert.Contains("Invoices are paid within", text);
         Assert.Contains("30", text);
         Assert.Contains("terms-v1.docx → terms-v2.docx", text);
         Assert.DoesNotContain("{", text);
         Assert.DoesNotContain("stays the same", text);
+        // Word's colour and fill values are hex digits alone
+        using var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(path.ToString(), false);
+        Assert.DoesNotContain("=\"#", doc.MainDocumentPart!.Document.OuterXml);
     }
 
     [Fact]

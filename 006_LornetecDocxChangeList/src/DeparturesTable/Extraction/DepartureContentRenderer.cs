@@ -366,7 +366,7 @@ internal sealed partial class DepartureContentRenderer
                 Properties = ParagraphProperties.Empty
                     .With(new Shd(
                         ShadingValue.Clear, "auto", null, null, null,
-                        commentColors.ValueOrDefault(comment.Id, commentPalette.First()).ToHexRgb(), null, null, null))
+                        commentColors.ValueOrDefault(comment.Id, commentPalette.First()).ToHexRgb(false), null, null, null))
             });
 
             yield return paragraphWithFormatting;
@@ -566,7 +566,7 @@ internal sealed partial class DepartureContentRenderer
 
         if (color.HasValue)
         {
-            content.Style = content.Style.WithProperty(new Shd(ShadingValue.Clear, "auto", null, null, null, color.Value.ToHexRgb(), null, null, null));
+            content.Style = content.Style.WithProperty(new Shd(ShadingValue.Clear, "auto", null, null, null, color.Value.ToHexRgb(false), null, null, null));
         }
 
         content.SetRevision(null);

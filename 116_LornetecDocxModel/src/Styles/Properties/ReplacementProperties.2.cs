@@ -43,7 +43,7 @@ public sealed record Color(
     {
         // This overload gives only the RGB hex value, so ThemeColor, ThemeTint and ThemeShade stay
         // null and are left out of the written element.
-        return new Color(color.ToHexRgb());
+        return new Color(color.ToHexRgb(false));
     }
 
     /// <inheritdoc/>
