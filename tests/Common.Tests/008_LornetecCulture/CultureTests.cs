@@ -1,7 +1,7 @@
 using System.Globalization;
+using System.Reflection;
 using Lornetec.Culture;
 using Lornetec.Culture.il8n;
-using Lornetec.Culture.Keys;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -38,11 +38,18 @@ public class CultureTests
     }
 
     [Theory]
-    [InlineData(typeof(SettingsKeys))]
-    public void Localizer_FindsATextForEveryKeyOfAKeysClass(Type keysClass)
+    [InlineData(typeof(Culture.CompareSelector))]
+    [InlineData(typeof(Culture.ComparisonProgress))]
+    [InlineData(typeof(Culture.Export))]
+    [InlineData(typeof(Culture.Messages))]
+    [InlineData(typeof(Culture.Settings))]
+    [InlineData(typeof(Culture.Shared))]
+    public void Localizer_FindsATextForEveryKeyOfAResourceClass(Type resourceClass)
     {
         var localizer = new StringLocalizer();
-        var keys = keysClass.GetFields().Where(f => f.IsLiteral).Select(f => (string)f.GetRawConstantValue()!).ToList();
+        var keys = resourceClass.GetProperties(BindingFlags.Public | BindingFlags.Static)
+            .Where(p => p.PropertyType == typeof(string))
+            .Select(p => $"{resourceClass.Name}.{p.Name}").ToList();
 
         Assert.NotEmpty(keys);
         Assert.All(keys, key => Assert.False(string.IsNullOrEmpty(localizer[key]), key));
