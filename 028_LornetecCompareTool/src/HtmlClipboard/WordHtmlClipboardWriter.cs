@@ -13,6 +13,11 @@ public class WordHtmlClipboardWriter
     /// </summary>
     public static void WriteToClipboard(string headContent, string bodyContent)
     {
+        ClipboardSetDataAsHtmlText(BuildClipboardHtml(headContent, bodyContent));
+    }
+
+    internal static string BuildClipboardHtml(string headContent, string bodyContent)
+    {
         string template = new StreamReader(typeof(WordHtmlClipboardWriter).Assembly.GetManifestResourceStream("Lornetec.CompareTool.HtmlClipboard.ClipboardTemplate.tmpl")!).ReadToEnd();
 
         int htmlTagIndex = template.IndexOf("<html", StringComparison.Ordinal);
@@ -32,8 +37,7 @@ public class WordHtmlClipboardWriter
 
         // The literals here must match those counted above byte for byte, or the offsets point to
         // the wrong place.
-        string clip = $"{template}{headContent}\n</head><body>\n<!--StartFragment-->\n{bodyContent}\n<!--EndFragment-->\n</body>\n</html>";
-        ClipboardSetDataAsHtmlText(clip);
+        return $"{template}{headContent}\n</head><body>\n<!--StartFragment-->\n{bodyContent}\n<!--EndFragment-->\n</body>\n</html>";
     }
     
     /// <summary>
