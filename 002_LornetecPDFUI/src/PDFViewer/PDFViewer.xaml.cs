@@ -106,9 +106,13 @@ namespace Lornetec.PDF.UI.PDFViewer
                 Enabled = false,
             };
             InitializeComponent();
-            // The control disposes itself when it is unloaded. After that the resizing timer
-            // cannot run again, even if the control is loaded once more.
-            Unloaded += (_, _) => Dispose();
+            // The resizing timer is stopped and the flag cleared when the control is unloaded. The
+            // next width change after the control is loaded again starts the timer once more.
+            Unloaded += (_, _) =>
+            {
+                _resizingTimer.Enabled = false;
+                IsResizing = false;
+            };
         }
 
         public void Dispose()
@@ -323,7 +327,9 @@ namespace Lornetec.PDF.UI.PDFViewer
         private void OnScrollOffsetFractionChanged(double offsetFraction)
         {
             // Compare in pixels instead:
-            if (Math.Abs(_ScrollOffsetFraction - offsetFraction) * PagesScrollViewer.ExtentHeight < 0.1)
+            if (PagesScrollViewer.ExtentHeight > 0
+                ? Math.Abs(_ScrollOffsetFraction - offsetFraction) * PagesScrollViewer.ExtentHeight < 0.1
+                : _ScrollOffsetFraction == offsetFraction)
             {
                 // No change was necessary - make the call idempotent.
                 return;
