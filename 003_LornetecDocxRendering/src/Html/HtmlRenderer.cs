@@ -369,7 +369,7 @@ public sealed class HtmlRenderer
             ColorRgb? textPaint = run.EffectTextFill ?? (run.HasStroke ? run.StrokeFill : run.Style.Color);
             // No fill is written here when a text fill exists, because TextEffectInkAttributes
             // writes it. That avoids a duplicate fill attribute, which XmlWriter rejects.
-            if (textPaint != null && run.Style.TextFill == null && run.EffectTextFill == null)
+            if (textPaint != null && run.Style.TextFill == null)
                 writer.WriteAttributeString("fill", Css(textPaint.Value));
             if (run.Style.Bold)
                 writer.WriteAttributeString("font-weight", "bold");
@@ -384,9 +384,10 @@ public sealed class HtmlRenderer
                     writer.WriteAttributeString("transform", FormattableString.Invariant($"rotate({run.Angle} {Px(run.Baseline.X)} {Px(run.Baseline.Y)})"));
                     break;
                 case TextEffectKind.Underline:
-                    // This and the underline from the effect ink can both add text-decoration. A
-                    // run with both would write the attribute twice.
-                    writer.WriteAttributeString("text-decoration", "underline");
+                    // This and the underline from the effect ink can both add text-decoration, so
+                    // it is written here only when the effect ink does not add it.
+                    if (run.Style.UnderlineStyle == null)
+                        writer.WriteAttributeString("text-decoration", "underline");
                     break;
             }
             if (effectInk.Count > 0)
@@ -708,9 +709,9 @@ public sealed class HtmlRenderer
                 {
                     writer.WriteStartElement("rect");
                     writer.WriteAttributeString("x", Px(s.X));
-                    writer.WriteAttributeString("y", Px(s.Bottom - 1));
+                    writer.WriteAttributeString("y", Px(s.Bottom - s.Height));
                     writer.WriteAttributeString("width", Px(s.Width));
-                    writer.WriteAttributeString("height", Px(1));
+                    writer.WriteAttributeString("height", Px(s.Height));
                     writer.WriteEndElement();
                 }
         }
