@@ -183,7 +183,7 @@ internal static class CommentMarkupPainter
                     double x0 = FormatBridge.LinearInterpolate(x, to.X, progress);
                     double x1 = FormatBridge.LinearInterpolate(x, to.X, (index + 1) / (double)steps);
                     double y0 = FormatBridge.LinearInterpolate(y, to.Y, progress);
-                    double y1 = FormatBridge.LinearInterpolate(y, to.Y + to.Height - gap, progress);
+                    double y1 = FormatBridge.LinearInterpolate(y, to.Y + to.Height - gap, (index + 1) / (double)steps);
                     canvas.DrawLine((float)x0, (float)y0, (float)x1, (float)y1, stroke);
                 }
             }
