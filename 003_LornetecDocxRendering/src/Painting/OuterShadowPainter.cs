@@ -59,7 +59,7 @@ internal static class OuterShadowPainter
             destination.Top,
             destination.Right,
             destination.Bottom);
-        silhouette = SKRect.Intersect(silhouette, page.Rect);
+        silhouette = SKRect.Intersect(silhouette, page.Bounds);
         // Source edges are fractions of the destination: with a width of 200 and a Left of 0.1,
         // the crop starts 20 units right of the destination's left edge.
         silhouette = SKRect.Intersect(silhouette, new SKRect(
@@ -152,8 +152,8 @@ internal static class OuterShadowPainter
                     ? (0, 0, 0, 0)
                     : ratio < 0
                     ? (localLeft, localTop, localRight, localBottom)
-                    : ((float)(32 * ratio + localLeft), (float)(32 * ratio + localTop), (float)(32 * ratio + localRight),
-                        (float)(32 * ratio + localBottom));
+                    : ((float)(32 * ratio + localLeft), (float)(32 * ratio + localTop), (float)(localRight - 32 * ratio),
+                        (float)(localBottom - 32 * ratio));
                 var secondRect = SKRect.Intersect(new SKRect(second.Item1, second.Item2, second.Item3, second.Item4),
                     new(0, 0, intermediateCanvas.DeviceClipBounds.Width, intermediateCanvas.DeviceClipBounds.Height));
                 if (!secondRect.IsEmpty)
@@ -170,7 +170,7 @@ internal static class OuterShadowPainter
             };
             ultraFlatRing.AddRect(new(localLeft, localTop, localRight, localBottom));
             ultraFlatRing.AddRect(new(geometricInset + localLeft, geometricInset + localTop,
-                geometricInset + localRight, geometricInset + localBottom));
+                localRight - geometricInset, localBottom - geometricInset));
             intermediateCanvas.DrawPath(ultraFlatRing, paint);
         }
 
