@@ -136,7 +136,8 @@ internal sealed class PageContentPainter
         return rect.Width is <= 0 or float.NaN || rect.Height is <= 0 or float.NaN
             ? null
             : SKMatrix.CreateScaleTranslation((float)(rect.Width / naturalWidth), (float)(rect.Height / naturalHeight),
-                rect.Left, rect.Top);
+                (float)(rect.Left - natural.Left * (rect.Width / naturalWidth)),
+                (float)(rect.Top - natural.Top * (rect.Height / naturalHeight)));
     }
 
     private void EmitOverflowLines(IReadOnlyList<BlockFrame> children, SKRect clipRect)
