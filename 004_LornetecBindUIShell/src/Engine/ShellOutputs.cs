@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Diagnostics;
 using Lornetec.Bind.Engine;
@@ -34,8 +35,11 @@ internal sealed class ShellOutputs : Lornetec.Bind.Engine.Jobs.FolderDestination
         }
         else if (File.Exists(destination))
         {
-            // The file, selected in its folder rather than launched.
-            Process.Start(new ProcessStartInfo("explorer.exe", $"/select,\"{destination}\""));
+            // The file, selected in its folder rather than launched; elsewhere its folder is opened.
+            if (OperatingSystem.IsWindows())
+                Process.Start(new ProcessStartInfo("explorer.exe", $"/select,\"{destination}\""));
+            else
+                Process.Start(new ProcessStartInfo(Path.GetDirectoryName(Path.GetFullPath(destination))) { UseShellExecute = true });
         }
         else throw new BindQueryException("notFound");
     }
