@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Lornetec.Docx.ChangeList;
 using Lornetec.Docx.ChangeList.DeparturesTable;
+using Lornetec.Docx.ChangeList.DeparturesTable.Alignment;
+using Lornetec.Docx.ChangeList.DeparturesTable.Models;
+using Lornetec.Docx.ChangeList.Models;
 using Lornetec.Docx.ChangeList.DeparturesTable.Extraction;
 using Lornetec.Docx.Common.Settings;
 using Lornetec.Docx.Model;
@@ -81,5 +85,28 @@ public class DeparturesTableTests : ChangeListTestBase
 
         Assert.Equal(2, rows.Length);
         Assert.Contains("The parties agree", rows[0].Descendants("td").ElementAt(2).Value);
+    }
+
+    [Fact]
+    public void CombinedRowsPlaceAClauseInsertedInALaterVersionBeforeTheClauseAfterIt()
+    {
+        static ClauseInfo Clause(int id, string name, int? original, int current) =>
+            new(id, null, true, ClauseType.Text, new[] { name }, original, current);
+        static DepartureEntry Departure(ClauseInfo clause) =>
+            new(new[] { new ExtendedClauseInfo(clause, [], [], []) }, [], [], 1, clause.Id, clause.OriginalParagraphIndex,
+                new HashSet<int> { clause.Id }, null, false);
+
+        // The first comparison keeps clauses A and C; the second inserts B between them.
+        var (a, c) = (Clause(1, "A", 0, 0), Clause(2, "C", 1, 1));
+        var b = Clause(2, "B", null, 1);
+        var rows = TimelineDeparturesAligner.Align(
+            new[] { new List<DepartureEntry> { Departure(a), Departure(c) }, new List<DepartureEntry> { Departure(b) } },
+            new[]
+            {
+                new ClausesData { Clauses = new[] { a, c } },
+                new ClausesData { Clauses = new[] { Clause(1, "A", 0, 0), b, Clause(3, "C", 1, 2) } },
+            });
+
+        Assert.Equal(new[] { "A", "B", "C" }, rows.Select(row => row.ByColumn.Values.Single().ContentClauses[0].Clause.Tokens[0]));
     }
 }

@@ -274,7 +274,7 @@ public static class TimelineDeparturesAligner
             var item = otherSeq[i];
             if (baseNodeByValue.TryGetValue(item, out var existingNode))
             {
-                nextExisting = existingNode.Next;
+                nextExisting = existingNode;
                 continue;
             }
 
