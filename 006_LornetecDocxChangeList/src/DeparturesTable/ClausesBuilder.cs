@@ -194,7 +194,7 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable
 			var current = token;
 			// Walks up through parentIndex until an ancestor is a TableRow. Null is returned when
 			// the chain ends first, and the paragraph then stays its own clause.
-			while ((current = parentIndex.GetValueOrDefault(current.ParentId)) != null)
+			while ((current = parentIndex.GetValueOrDefault(current.Id)) != null)
 			{
 				if (current.Type == TokenType.TableRow)
 				{

@@ -84,4 +84,21 @@ public class DocxChangeListTests : ChangeListTestBase
         Assert.NotNull(clauses);
         Assert.Equal(new[] { false, true }, clauses!.Clauses.Select(c => c.HasChanges).ToArray());
     }
+
+    [Fact]
+    public void ClausesMergeTheParagraphsOfATableRowInsideAContentControl()
+    {
+        static W.Paragraph Para(string text) => new(new W.Run(new W.Text(text)));
+        var path = this.WriteDocx("table.docx", new W.Body(
+            new W.Table(
+                new W.TableGrid(new W.GridColumn { Width = "5000" }),
+                new W.TableRow(new W.TableCell(new W.SdtBlock(new W.SdtContentBlock(Para("Alpha"), Para("Beta")))))),
+            Para("After the table.")));
+
+        var (_, clauses) = Build(path);
+
+        // The row's two paragraphs make one clause, then the paragraph after the table.
+        Assert.NotNull(clauses);
+        Assert.Equal(2, clauses!.Clauses.Count);
+    }
 }

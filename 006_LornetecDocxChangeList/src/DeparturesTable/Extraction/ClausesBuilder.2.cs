@@ -156,7 +156,7 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Extraction
         private static Token ResolveParent(Token p, Dictionary<TokenId, Token> parentIndex)
         {
             var tableRow = p;
-            while ((tableRow = parentIndex.ValueOrDefault(tableRow.ParentId)) != null)
+            while ((tableRow = parentIndex.ValueOrDefault(tableRow.Id)) != null)
             {
                 if (tableRow.Type == TokenType.TableRow)
                 {
