@@ -70,6 +70,10 @@ internal class SectionsResolver
             if (_paragraphTokenMap.ValueOrDefault(token.TokenId) == null)
             {
                 Logger.Warn($"Numbering paragraph token not found for numbering section {token.SectionId}");
+                foreach (var skippedKey in _absIdTopLevelSectionMap.Where(kv => kv.Value == token.SectionId).Select(kv => kv.Key).ToList())
+                {
+                    _absIdTopLevelSectionMap.Remove(skippedKey);
+                }
                 continue;
             }
 
