@@ -77,11 +77,11 @@ public sealed record DepartureEntry
         var includedClauseIds = new HashSet<int>(a.IncludedClauseIds);
         includedClauseIds.UnionWith(b.IncludedClauseIds);
 
-        // Merging with a null ChangeReportItems on either entry throws here, unlike the clause and
+        // A null ChangeReportItems on either entry is treated as empty, unlike the clause and
         // comment merges whose lists are never null. Items are deduplicated by Identifier, keeping
         // the first seen, so a's copy wins over b's.
-        var changeReportItems = a.ChangeReportItems
-            .Concat(b.ChangeReportItems)
+        var changeReportItems = (a.ChangeReportItems ?? Array.Empty<ChangesReportItem>())
+            .Concat(b.ChangeReportItems ?? Array.Empty<ChangesReportItem>())
             .GroupBy(item => item.Identifier)
             .Select(group => group.First())
             .AsReadOnlyList();
