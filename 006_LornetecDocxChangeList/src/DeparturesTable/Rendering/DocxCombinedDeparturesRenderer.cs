@@ -321,7 +321,7 @@ public class DocxCombinedDeparturesRenderer
 
     private static void SetCellWidthPct(TableCell cell, double pct)
     {
-        TcWidth replacement = new(new TableWidth(new MeasureOrPercent.Percent(pct), TableWidthType.Auto));
+        TcWidth replacement = new(new TableWidth(new MeasureOrPercent.Percent(pct), TableWidthType.Pct));
         cell.Style = cell.Style with { Properties = cell.Style.Properties.WithProperty(replacement) };
     }
 
