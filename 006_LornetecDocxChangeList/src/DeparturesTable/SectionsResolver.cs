@@ -94,6 +94,10 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable
             {
                 var parentId = ResolveParentNumberingSection(paragraphNumberingInfo, currentSections,
                     containsChangeInNumbering);
+                if (parentId != null && !structure.ContainsKey(parentId.Value))
+                {
+                    parentId = null;
+                }
                 if (parentId != null)
                 {
                     // The stack of open sections is cut back to the first entry whose parent
