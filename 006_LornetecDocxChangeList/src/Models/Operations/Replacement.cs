@@ -2,6 +2,7 @@ using Lornetec.Docx.ChangeList.Models.Primitives;
 using Lornetec.Docx.ChangeList.Models.Tokens;
 using Lornetec.Utilities.NetStandard.Collections;
 using Newtonsoft.Json;
+using System.Linq;
 
 namespace Lornetec.Docx.ChangeList.Models.Operations;
 
@@ -24,9 +25,11 @@ internal sealed record Replacement: IOperation
         this.Deletion = deletion;
         this.Insertion = insertion;
         // Region is computed once here and has no setter, so a with-expression that swaps Deletion
-        // or Insertion keeps the region of the original pair. It always covers both tokens
-        // together, and value equality compares it along with the tokens.
+        // or Insertion keeps the region of the original pair. It always covers whichever of the
+        // two tokens are present, and value equality compares it along with the tokens.
         this.Region = new[] { deletion, insertion }
+                                .Where(token => token != null)
+                                .ToArray()
                                 .AggregateRegions()
                                 .AsFullRegion();
     }
