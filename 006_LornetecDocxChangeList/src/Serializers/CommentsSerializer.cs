@@ -14,9 +14,11 @@ internal static class CommentsSerializer
     public static CommentSerializationResult SerializeCommentsPart(
         Model.DocxModel document, Models.Tokens.RootToken mainRoot, ChangeListState state)
     {
-        // ToDictionary throws on a duplicate CommentId, so two references to the same comment fail
-        // the whole call.
-        var anchorsById = ComputeCommentAnchors(mainRoot, state).ToDictionary(t => t.CommentId);
+        // When the same comment is referenced more than once, the first anchor in document order
+        // is kept.
+        var anchorsById = ComputeCommentAnchors(mainRoot, state)
+            .GroupBy(t => t.CommentId)
+            .ToDictionary(g => g.Key, g => g.First());
 
         var changelists = SerializeCommentContents(document.MainDocumentPart.Comments.Comments, state).ToList();
 
@@ -84,8 +86,8 @@ internal static class CommentsSerializer
                             var region = refs.AggregateRegions();
                             var anchor = new Models.Tokens.CommentAnchorToken(
                                 next, c.ParentId, c.CommentId, children, region);
-                            // Add throws if a second range for the same comment closes.
-                            anchors.Add(c.CommentId, anchor);
+                            // If a second range for the same comment closes, the first one is kept.
+                            anchors.TryAdd(c.CommentId, anchor);
                             break;
                         }
 

@@ -236,7 +236,8 @@ internal static class CommentPartsParser
         => doc.Body.Descendants<CommentReference>()
             .Select(c => c.Id)
             .SelectWithIndex()
-            .ToDictionary(p => p.Item1, p => p.Item2);
+            .GroupBy(p => p.Item1)
+            .ToDictionary(g => g.Key, g => g.First().Item2);
 
     #endregion
 }

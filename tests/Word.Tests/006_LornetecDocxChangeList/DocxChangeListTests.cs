@@ -86,6 +86,30 @@ public class DocxChangeListTests : ChangeListTestBase
     }
 
     [Fact]
+    public void ChangeListKeepsACommentWhoseRangeMarksBothTheDeletedAndTheInsertedText()
+    {
+        var date = new DateTime(2024, 1, 1);
+        var path = this.WriteDocx("commented.docx", new W.Body(new W.Paragraph(
+            new W.Run(new W.Text("Fees are ") { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve }),
+            new W.CommentRangeStart { Id = "0" },
+            new W.DeletedRun(new W.Run(new W.DeletedText("low"))) { Id = "1", Author = "Bob", Date = date },
+            new W.CommentRangeEnd { Id = "0" },
+            new W.CommentRangeStart { Id = "0" },
+            new W.InsertedRun(new W.Run(new W.Text("fixed"))) { Id = "2", Author = "Ann", Date = date },
+            new W.CommentRangeEnd { Id = "0" },
+            new W.Run(new W.CommentReference { Id = "0" }))));
+        using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(path, true))
+        {
+            doc.MainDocumentPart!.AddNewPart<DocumentFormat.OpenXml.Packaging.WordprocessingCommentsPart>().Comments =
+                new W.Comments(new W.Comment(new W.Paragraph(new W.Run(new W.Text("Check the fees.")))) { Id = "0", Author = "Ann", Date = date });
+        }
+
+        var (data, _) = Build(path);
+
+        Assert.Single(data.Comments);
+    }
+
+    [Fact]
     public void ClausesMergeTheParagraphsOfATableRowInsideAContentControl()
     {
         static W.Paragraph Para(string text) => new(new W.Run(new W.Text(text)));
