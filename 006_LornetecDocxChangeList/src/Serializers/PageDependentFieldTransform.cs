@@ -52,6 +52,7 @@ internal static class PageDependentFieldTransform
 
             // The properties come from the end-of-section token that closes this section, not from
             // the one that opens it.
+            current.Add(enumerator.Current);
             properties = s.Properties;
             while (enumerator.MoveNext())
             {
@@ -61,6 +62,7 @@ internal static class PageDependentFieldTransform
                     // A further end-of-section token before the next body operation sets the
                     // properties of the section that follows. Otherwise that section gets null
                     // properties.
+                    current.Add(enumerator.Current);
                     nextProperties = s2.Properties;
                     continue;
                 }
