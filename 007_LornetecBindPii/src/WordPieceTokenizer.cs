@@ -22,10 +22,11 @@ public sealed partial class WordPieceTokenizer
 
     public WordPieceTokenizer(IEnumerable<string> vocabLines)
     {
-        /* token -> id, in order of first appearance */
+        /* token -> id, the id being the line number of its first appearance */
         _vocab = new(StringComparer.Ordinal);
+        int id = 0;
         foreach (var token in vocabLines)
-            _vocab.TryAdd(token, _vocab.Count);
+            _vocab.TryAdd(token, id++);
         // Span-keyed lookup, so pieces built in scratch buffers can be looked up without
         // allocating strings.
         _vocabLookup = _vocab.GetAlternateLookup<ReadOnlySpan<char>>();

@@ -42,4 +42,12 @@ public class PiiNoModelTests
         Assert.Equal((16, 19), (tokens[^1].Start, tokens[^1].End));
         Assert.Equal((11, 15), (tokens[4].Start, tokens[6 - 1].End));
     }
+
+    [Fact]
+    public void Tokenizer_VocabWithARepeatedLine_KeepsLineNumbersAsIds()
+    {
+        var tokenizer = new WordPieceTokenizer(["[PAD]", "[UNK]", "[CLS]", "[SEP]", "un", "un", "##aff", "##able"]);
+
+        Assert.Equal([4, 6, 7], tokenizer.Tokenize("unaffable").Select(t => t.Id));
+    }
 }
