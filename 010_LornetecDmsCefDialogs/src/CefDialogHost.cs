@@ -279,6 +279,11 @@ namespace Lornetec.Dms.CefDialogs
                             {
                                 return;
                             }
+                            // Only frames of the content's own origin may use the bridge.
+                            if (!CefOrigin.SameOrigin(args.Frame?.Url, content.Origin))
+                            {
+                                return;
+                            }
                             var envelope = JObject.Parse(raw);
                             // Raw envelopes come from data the bridge could not parse. They are
                             // logged only and never reach the policy or the results.
@@ -331,7 +336,7 @@ namespace Lornetec.Dms.CefDialogs
                         // reports this code.
                         if (args.ErrorCode != CefErrorCode.Aborted)
                         {
-                            Logger.Warn($"CEF dialog load error {args.ErrorCode} on {args.FailedUrl}: {args.ErrorText}");
+                            Logger.Warn($"CEF dialog load error {args.ErrorCode} on {ForLog(args.FailedUrl)}: {ForLog(args.ErrorText)}");
                         }
                     };
 
