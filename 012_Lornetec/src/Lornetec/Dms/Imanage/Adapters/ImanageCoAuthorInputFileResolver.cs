@@ -15,11 +15,11 @@ namespace Lornetec.Dms.Imanage.Adapters
 		private static readonly ILog Log = LogManager.GetLogger(typeof(ImanageCoAuthorInputFileResolver));
 		/// <summary>
 		/// Group 1 is the library after /libraries/, group 2 is the prefix before '!', and group 3
-		/// runs up to the next '/'. In the sample link, group 3 therefore includes the query
-		/// string.
+		/// runs up to the next '/', '?' or '#'. In the sample link, group 3 therefore excludes the
+		/// query string.
 		/// </summary>
 		private static readonly Regex UrlRegex = new Regex(
-			@"https?://[^/]+/.*?/libraries/([^/]+)/wopi/files/([^!]+)!([^/]+)",
+			@"https?://[^/]+/.*?/libraries/([^/]+)/wopi/files/([^!]+)!([^/?#]+)",
 			RegexOptions.IgnoreCase | RegexOptions.Compiled);
 		/// <summary>
 		/// This takes a dotted segment ending at '?' or the end of the string. For the sample link
