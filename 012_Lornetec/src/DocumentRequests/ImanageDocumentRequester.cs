@@ -90,6 +90,7 @@ namespace DocumentRequests
             if (httpStatus != 200)
             {
                 var statusText = ImanageErrors.ErrorText.GetHTTPStatusDescription(httpStatus);
+                DeleteTempFile(filename);
                 return ImanageResponse.Failure($"download of document {docId} failed ({statusText})");
             }
 
@@ -100,7 +101,7 @@ namespace DocumentRequests
 
             try
             {
-                // CopyTo overwrites an existing destination file; the temp file is left in place
+                // CopyTo overwrites an existing destination file; the temp file is removed
                 // afterwards.
                 info.CopyTo(destination, true);
             }
@@ -108,6 +109,10 @@ namespace DocumentRequests
             {
                 Log.Error(e);
                 return ImanageResponse.Failure($"Unable to copy file to destination: {docId} failed");
+            }
+            finally
+            {
+                DeleteTempFile(filename);
             }
 
             return ImanageResponse.Success();
@@ -158,6 +163,18 @@ namespace DocumentRequests
 
             return ImanageResponse.Success(new ImanageSimplifiedDocument(doc.ID,
                 $"{baseUrl.TrimEnd('/')}/work/link/d/{doc.ID}", libId));
+        }
+
+        private static void DeleteTempFile(string path)
+        {
+            try
+            {
+                File.Delete(path);
+            }
+            catch (Exception e)
+            {
+                Log.Warn(e);
+            }
         }
     }
 }

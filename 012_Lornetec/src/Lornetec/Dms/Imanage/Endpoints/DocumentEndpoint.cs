@@ -86,6 +86,7 @@ namespace Lornetec.Dms.Imanage.Endpoints
             if (resultCode != 200)
             {
                 var resultPhrase = ImanagePrettyfier.FormatReturnCode(resultCode);
+                DeleteTempFile(tempFile);
 
                 return ImanageResponse.Failure($"download of document {fileDescriptor} failed ({resultPhrase})");
             }
@@ -99,7 +100,7 @@ namespace Lornetec.Dms.Imanage.Endpoints
 
             try
             {
-                // Any existing file at outputPath is overwritten. The temp file is left in place
+                // Any existing file at outputPath is overwritten. The temp file is removed
                 // after the copy.
                 downloadedFile.CopyTo(outputPath, true);
             }
@@ -107,6 +108,10 @@ namespace Lornetec.Dms.Imanage.Endpoints
             {
                 Log.Error(e);
                 return ImanageResponse.Failure($"Unable to copy file to destination: {fileDescriptor} failed");
+            }
+            finally
+            {
+                DeleteTempFile(tempFile);
             }
             
             return ImanageResponse.Success();
@@ -170,5 +175,17 @@ namespace Lornetec.Dms.Imanage.Endpoints
         }
 
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private static void DeleteTempFile(string path)
+        {
+            try
+            {
+                File.Delete(path);
+            }
+            catch (Exception e)
+            {
+                Log.Warn(e);
+            }
+        }
     }
 }

@@ -44,20 +44,19 @@ public sealed partial class ImanageRestClient
             );
         }
 
+        // Stream to a temp file first, then copy it into place.
+        var tempPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         try
         {
-            // Stream to a temp file first, then copy it into place.
-            var tempPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             // The response stream and the temp file are both disposed before the copy, so the temp
             // file is closed and fully flushed when File.Copy reads it.
             await using (var stream = await response.Content.ReadAsStreamAsync(ct).ConfigureAwait(false))
             await using (var output = File.Create(tempPath))
                 await stream.CopyToAsync(output, ct).ConfigureAwait(false);
 
-            // Overwrites any existing file at outputPath. If the copy throws, the temp file is
-            // never deleted and the catch below reports failure.
+            // Overwrites any existing file at outputPath. If the copy throws, the catch below
+            // reports failure; the temp file is deleted either way.
             File.Copy(tempPath, outputPath, overwrite: true);
-            File.Delete(tempPath);
 
             return ImanageResponse.Success();
         }
@@ -65,6 +64,10 @@ public sealed partial class ImanageRestClient
         {
             Log.Error($"Failed to save downloaded document {resourceId}.", ex);
             return ImanageResponse.Failure($"Unable to copy file to destination: {resourceId} failed", false);
+        }
+        finally
+        {
+            File.Delete(tempPath);
         }
     }
 
