@@ -193,7 +193,7 @@ namespace Lornetec.Dms.Imanage.Rest
                 return null;
             }
 
-            ImanageRestClient.Log.Debug("GetDialogToken response: " + content);
+            ImanageRestClient.Log.Debug("GetDialogToken response received (" + content.Length + " chars).");
             // JObject.Parse throws on a body that is not a JSON object, so a malformed success
             // response surfaces as an exception rather than null. A missing or blank
             // data.dialog_token yields null.
