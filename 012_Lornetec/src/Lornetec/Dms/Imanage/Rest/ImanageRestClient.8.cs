@@ -74,10 +74,9 @@ namespace Lornetec.Dms.Imanage.Rest
 			CancellationToken ct = default)
 		{
 			var cust = await GetCurrentCustomerIdAsync(accessToken, endpointUrl, ct: ct).ConfigureAwait(false);
-			// Filter keys and values are joined as they are, without URL escaping, so a value
-			// holding '&' or '=' changes the query. limit and offset always come last and are
-			// formatted invariantly.
-			var query = string.Join("&", filters.Select(i => $"{i.Key}={i.Value}")
+			// Filter keys are joined as they are and filter values are URL-escaped. limit and
+			// offset always come last and are formatted invariantly.
+			var query = string.Join("&", filters.Select(i => $"{i.Key}={Uri.EscapeDataString(i.Value ?? string.Empty)}")
 				.Append(FormattableString.Invariant($"limit={limit}"))
 				.Append(FormattableString.Invariant($"offset={offset}")));
 			using HttpRequestMessage request = CreateBroadJsonRequest($"{cust}libraries/{library}/workspaces?{query}", accessToken);
