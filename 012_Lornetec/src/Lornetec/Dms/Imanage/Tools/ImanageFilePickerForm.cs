@@ -30,6 +30,7 @@ namespace Lornetec.Dms.Imanage.Tools
         private readonly Label lblStatus;
 
         private Rest.SearchResult[] currentResults = Array.Empty<Rest.SearchResult>();
+        private string currentLibrary = "";
         private readonly List<Adapters.ImanageFileDescriptor> selectedFiles = new();
 
         /// <summary>
@@ -82,6 +83,13 @@ namespace Lornetec.Dms.Imanage.Tools
                 Location = new Point(116, 8),
                 Width = 520
             };
+            txtSearchTerm.PreviewKeyDown += (s, e) =>
+            {
+                if (e.KeyCode == Keys.Enter)
+                {
+                    e.IsInputKey = true;
+                }
+            };
             txtSearchTerm.KeyDown += TxtSearchTerm_KeyDown;
 
             btnSearch = new Button
@@ -121,7 +129,7 @@ namespace Lornetec.Dms.Imanage.Tools
             dgvResults.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Modified", FillWeight = 16 });
 
             // ── Bottom bar ──
-            var bottomPanel = new Panel { Dock = DockStyle.Bottom, Height = 44, Padding = new Padding(8) };
+            var bottomPanel = new Panel { Dock = DockStyle.Bottom, Width = ClientSize.Width, Height = 44, Padding = new Padding(8) };
 
             lblStatus = new Label
             {
@@ -168,8 +176,8 @@ namespace Lornetec.Dms.Imanage.Tools
         {
             if (e.KeyCode == Keys.Enter)
             {
-                // Suppressing the key stops the Enter keystroke from reaching the form, where
-                // AcceptButton would otherwise trigger OK.
+                // Enter is marked as an input key in PreviewKeyDown so AcceptButton does not
+                // trigger OK; suppressing the key press stops the text box from beeping.
                 e.SuppressKeyPress = true;
                 PerformSearch();
             }
@@ -229,6 +237,7 @@ namespace Lornetec.Dms.Imanage.Tools
                 if (response is ImanageSuccess<Rest.SearchResult[]> success)
                 {
                     currentResults = success.Result;
+                    currentLibrary = library;
 
                     foreach (Rest.SearchResult result in currentResults)
                     {
@@ -265,9 +274,9 @@ namespace Lornetec.Dms.Imanage.Tools
         {
             selectedFiles.Clear();
 
-            // The library comes from the combo box at accept time, not at search time, so changing
-            // the selection after searching labels the results with the new library.
-            string library = cboLibrary.SelectedItem?.ToString() ?? "";
+            // The library is the one used by the search that produced the results, so changing
+            // the combo box after searching does not relabel them.
+            string library = currentLibrary;
 
             foreach (DataGridViewRow row in dgvResults.SelectedRows)
             {
