@@ -34,8 +34,8 @@ namespace Lornetec.OfficePdfConversion
             string password,
             CancellationToken? cancellationToken = default)
         {
-            // A converter that is IDisposable is disposed after each call, so GetConverter must
-            // return a new instance for such types, not a singleton.
+            // A converter that is IDisposable and created per call is disposed after the call;
+            // the injected converters are shared and are left alive.
             var converter = GetConverter(originalFilePath);
             try
             {
@@ -43,7 +43,12 @@ namespace Lornetec.OfficePdfConversion
             }
             finally
             {
-                (converter as System.IDisposable)?.Dispose();
+                if (!ReferenceEquals(converter, docxToPdfConverter)
+                    && !ReferenceEquals(converter, asposeXlsxConverter)
+                    && !ReferenceEquals(converter, asposePptxConverter))
+                {
+                    (converter as System.IDisposable)?.Dispose();
+                }
             }
         }
 
