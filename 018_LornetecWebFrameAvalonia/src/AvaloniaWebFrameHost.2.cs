@@ -293,7 +293,7 @@ namespace Lornetec.WebFrame.Avalonia
                 if (expectedScheme != null && !uri.Scheme.Equals(expectedScheme, StringComparison.OrdinalIgnoreCase))
                     return;
 
-                var relative = uri.AbsolutePath.TrimStart('/');
+                var relative = Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/');
                 if (string.IsNullOrEmpty(relative))
                     relative = "index.html";
 

@@ -166,7 +166,7 @@ public sealed class AvaloniaWebFrameHost : IDisposable
                 return;
             }
 
-            var relative = uri.AbsolutePath.TrimStart('/');
+            var relative = Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/');
             if (string.IsNullOrEmpty(relative))
             {
                 relative = "index.html";
