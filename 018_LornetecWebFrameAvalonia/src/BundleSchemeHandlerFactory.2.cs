@@ -40,7 +40,7 @@ namespace Lornetec.WebFrame.Avalonia
                 // The authority part of the URL is ignored; only the path picks the file, so
                 // _domainName does not filter requests.
                 var uri = new Uri(request.Url);
-                var relative = uri.AbsolutePath.TrimStart('/');
+                var relative = Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/');
                 if (string.IsNullOrEmpty(relative))
                     relative = "index.html";
 
