@@ -38,7 +38,7 @@ public sealed class BundleSchemeHandlerFactory : CefSchemeHandlerFactory
         {
             var uri = new Uri(request.Url);
 
-            var relative = uri.AbsolutePath.TrimStart('/');
+            var relative = Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/');
             if (string.IsNullOrEmpty(relative))
             {
                 relative = "index.html";
