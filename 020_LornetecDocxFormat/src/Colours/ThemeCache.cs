@@ -149,11 +149,10 @@ public class ThemeCache
         foreach (IReadOnlyXAttribute attribute in colourMap.Attributes())
         {
             // short keys to long keys, e.g. bg1 -> background1
-            if (source.TryGetValue(attribute.Value, out Color colour))
+            if (source.TryGetValue(NormaliseSchemeKey(attribute.Value), out Color colour))
             {
-                // Each attribute value (for example dk1) is looked up raw, so it only matches when
-                // the source dictionary holds that exact key; values that match nothing are
-                // dropped without an error.
+                // Each attribute value (for example dk1) is normalised to its long key before the
+                // lookup; values that match nothing are dropped without an error.
                 result[GetThemeKey(attribute.Name)] = colour;
             }
         }
