@@ -91,9 +91,15 @@ public sealed class CommentThread : IEnumerable<DurableId>, ICloneable
             r = newThread.IndexOf(prevCommentID, r);
             Assert.That(r >= 0, "j >= 0");
             // Inserts only when the successor is not already adjacent, so an id already present
-            // further on is inserted again rather than moved.
+            // elsewhere is moved rather than inserted again.
             if (r >= newThread.Count - 1 || newThread[r + 1] != nextCommentID)
             {
+                int existing = newThread.IndexOf(nextCommentID);
+                if (existing >= 0 && existing != r)
+                {
+                    newThread.RemoveAt(existing);
+                    if (existing < r) r--;
+                }
                 newThread.Insert(r + 1, nextCommentID);
             }
         }

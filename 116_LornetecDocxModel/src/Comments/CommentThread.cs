@@ -71,6 +71,13 @@ public sealed class CommentThread : IEnumerable<DurableId>, ICloneable
                 continue;
             }
 
+            // A child already present elsewhere is moved rather than inserted again.
+            var existing = result.IndexOf(child);
+            if (existing >= 0 && existing != prevMatchedIdx)
+            {
+                result.RemoveAt(existing);
+                if (existing < prevMatchedIdx) prevMatchedIdx--;
+            }
             result.Insert(prevMatchedIdx + 1, child);
         }
 
