@@ -532,12 +532,12 @@ namespace Lornetec.Docx.Format
             using var transitionalStream = new MemoryStream(transitionalBytes.Length);
             transitionalStream.Write(transitionalBytes);
             transitionalStream.Position = 0;
-            // AutoSave is off, so the change is written when the WordprocessingDocument is
+            // AutoSave is on, so the change is written when the WordprocessingDocument is
             // disposed at the end of the using block, before transitionalStream.ToArray() reads
             // it.
             var settings = new OpenSettings
             {
-                AutoSave = false,
+                AutoSave = true,
                 MaxCharactersInPart = 0, // No limit on part size.
             };
 

@@ -123,6 +123,25 @@ public class DocxFormatTests
         Assert.Equal("32", size.Attribute(XNames.W.val)?.Value);
     }
 
+    [Fact]
+    public void ToTransitionalSchemaWritesTheTransitionalConformance()
+    {
+        using var stream = new MemoryStream();
+        using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+        {
+            doc.AddMainDocumentPart().Document = new Document(new Body(new W.Paragraph(new W.Run(new W.Text("strict")))))
+            {
+                Conformance = DocumentConformance.strict,
+            };
+        }
+        using var strict = DocxDocument.Open(stream.ToArray(), isEditable: false);
+        Assert.True(strict.IsStrictSchema);
+
+        using var transitional = strict.ToTransitionalSchema();
+
+        Assert.False(transitional.IsStrictSchema);
+    }
+
     [Theory]
     [InlineData(1, "First")]
     [InlineData(3, "Third")]
