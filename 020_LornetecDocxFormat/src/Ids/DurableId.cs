@@ -28,10 +28,10 @@ namespace Lornetec.Docx.Format.Ids
         }
 
         /// <summary>
-        /// A fixed seed makes the sequence repeat on every run, so generated ids come out the same
-        /// each time. The instance is shared and not locked.
+        /// The generator is seeded differently on each run, so generated ids vary between runs.
+        /// The instance is shared and not locked.
         /// </summary>
-        private static readonly System.Random Rnd = new System.Random(444);
+        private static readonly System.Random Rnd = new System.Random();
 
         public static DurableId Random()
         {
