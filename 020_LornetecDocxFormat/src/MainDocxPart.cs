@@ -819,7 +819,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
         // Avoid Linq `.Any`, since we need to flush *all* parts
         bool[] flushes = Parts.Values.Select(part => part.Flush()).ToArray();
 
-        return changed || flushes.Any();
+        return changed || flushes.Any(flushed => flushed);
     }
 
     public void DeletePart(DocxPart part)
