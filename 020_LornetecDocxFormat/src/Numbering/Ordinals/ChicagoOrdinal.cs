@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Format.Numbering.Ordinals
         /// </summary>
         private static readonly char[] NumberingLetters =
         {
-            '*', '†', '‡', 'z'
+            '*', '†', '‡', '§'
         };
     }
 }
