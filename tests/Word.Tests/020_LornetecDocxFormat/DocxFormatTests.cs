@@ -142,6 +142,15 @@ public class DocxFormatTests
         Assert.False(transitional.IsStrictSchema);
     }
 
+    [Fact]
+    public void SymbolAndCountingOrdinalsUseTheirOwnCharacters()
+    {
+        Assert.Equal("§", new ChicagoOrdinal().At(4));
+        Assert.Equal("י", new Hebrew2().At(10));
+        Assert.Equal("יב", new Hebrew2().At(12));
+        Assert.Equal("二十一", new JapaneseCounting().At(21));
+    }
+
     [Theory]
     [InlineData(1, "First")]
     [InlineData(3, "Third")]

@@ -195,7 +195,7 @@ public class Hebrew2 : Ordinal
 
     private static readonly string[] _n10 = new string[]
     {
-        "", "", "כ", "ל", "מ", "נ",
+        "", "י", "כ", "ל", "מ", "נ",
         "ס", "ע", "פ״", "צ", "ק", "ר", "ש", "ת",
     };
 
@@ -274,6 +274,10 @@ public class JapaneseCounting : Ordinal
             tens = 10;
         }
 
+        // A tens digit of 2 to 9 with a nonzero units digit is followed by the ten character: 21
+        // gives two, ten, one.
+        var tensMark = tens >= 2 && tens <= 9 && units != 0 ? _characters[10] : (char)0;
+
         // A units digit of 0 is remapped to the ten character; for values other than 10 this
         // appends it, e.g. 20 gives two then ten.
         if (units == 0)
@@ -283,7 +287,7 @@ public class JapaneseCounting : Ordinal
 
         // The zero entry marks "no character" and is filtered out, so leading hundreds and empty
         // places vanish.
-        return new char[] { _characters[hundreds], _characters[tens], _characters[units] }
+        return new char[] { _characters[hundreds], _characters[tens], tensMark, _characters[units] }
             .Where(c => c != (char)0)
             .StringConcat();
     }
