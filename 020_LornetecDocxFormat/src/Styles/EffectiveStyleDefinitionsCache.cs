@@ -41,10 +41,6 @@ namespace Lornetec.Docx.Format.Styles
         /// </summary>
         public ParagraphProperties GetEffectiveParagraphProperties(IReadOnlyXElement pPrParent)
         {
-            // Paragraphs without a pPr skip the cache and get the shared empty instance, even
-            // inside a styled table.
-            if (pPrParent.Element(XNames.W.pPr) == null) return ParagraphProperties.Empty;
-
             var tableStyleId = EffectiveParagraphPropertiesKey.CreateFromParent(pPrParent);
 
             if (!_paragraphPropertiesCache.TryGetValue(tableStyleId, out var results))
@@ -56,6 +52,9 @@ namespace Lornetec.Docx.Format.Styles
                 // TryGetValue keeps that from happening.
                 _paragraphPropertiesCache.Add(tableStyleId, results);
             }
+
+            // Paragraphs without a pPr have no direct formatting and get the style-only result.
+            if (pPrParent.Element(XNames.W.pPr) == null) return results;
 
             var direct = ParagraphProperties.From(pPrParent.Element(XNames.W.pPr));
             var key = (direct!, tableStyleId);

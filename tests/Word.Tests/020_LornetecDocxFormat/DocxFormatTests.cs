@@ -123,6 +123,38 @@ public class DocxFormatTests
         Assert.Equal("32", size.Attribute(XNames.W.val)?.Value);
     }
 
+    private static byte[] BuildDocx(Styles? styles, params W.Paragraph[] paragraphs)
+    {
+        using var stream = new MemoryStream();
+        using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+        {
+            var main = doc.AddMainDocumentPart();
+            if (styles is not null)
+                main.AddNewPart<StyleDefinitionsPart>().Styles = styles;
+            main.Document = new Document(new Body(paragraphs));
+        }
+
+        return stream.ToArray();
+    }
+
+    [Fact]
+    public void ParagraphWithoutPropertiesTakesTheDefaultParagraphStyle()
+    {
+        var styles = new Styles(
+            new Style(
+                new StyleName { Val = "Normal" },
+                new StyleParagraphProperties(new Justification { Val = JustificationValues.Center }))
+            { Type = StyleValues.Paragraph, StyleId = "Normal", Default = true });
+        using var document = DocxDocument.Open(
+            BuildDocx(styles, new W.Paragraph(new W.Run(new W.Text("plain")))), isEditable: false);
+        var paragraph = document.MainDocxPart.XRoot!.Descendants(XNames.W.p).Single();
+
+        var properties = document.MainDocxPart.EffectiveStyleDefinitionsCache.GetEffectiveParagraphProperties(paragraph);
+
+        Assert.True(properties.TryGet<Lornetec.Docx.Format.Styles.Justification>(out var jc));
+        Assert.Equal("center", jc.Attribute(XNames.W.val)?.Value);
+    }
+
     [Fact]
     public void ToTransitionalSchemaWritesTheTransitionalConformance()
     {
