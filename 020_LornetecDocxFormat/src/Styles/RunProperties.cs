@@ -133,6 +133,7 @@ public class RunProperties : StylePropertiesContainer
     private RunProperties(RunProperties other, StyleProperty replacement)
         : base(other)
     {
+        _previousRunProperties = other._previousRunProperties;
         var index = PropertyOrdering.Of(replacement);
         Children[index] = replacement;
     }
