@@ -129,6 +129,10 @@ public sealed class StyleDefinition
         // The property map is copied so the new instance and the source never share a mutable
         // dictionary.
         _properties = other._properties.ToSortedDictionary();
+        StyleId = other.StyleId;
+        Type = other.Type;
+        IsDefault = other.IsDefault;
+        IsCustom = other.IsCustom;
         // A null argument keeps the source value, so With cannot be used to clear run or paragraph
         // properties.
         RunProperties = runProperties ?? other.RunProperties;
