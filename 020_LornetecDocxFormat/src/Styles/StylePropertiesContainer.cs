@@ -143,12 +143,12 @@ namespace Lornetec.Docx.Format.Styles
 			return
 				other != null
 				&& this.GetType() == other.GetType()
-				&& other.Children.SequenceEqual(this.Children);
+				&& other.Children.OrderBy(pair => pair.Key).SequenceEqual(this.Children.OrderBy(pair => pair.Key));
 		}
 
 		public override int GetHashCode()
 		{
-			return HashingHelper.CombineHashables(this.Children.Values);
+			return HashingHelper.CombineHashables(this.Properties);
 		}
 
 		public static bool operator ==(StylePropertiesContainer? lhs, StylePropertiesContainer? rhs)
