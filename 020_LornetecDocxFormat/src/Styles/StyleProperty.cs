@@ -88,7 +88,6 @@ public abstract class StyleProperty : IEquatable<StyleProperty?>
                 a => a.Name.LocalName.GetHashCode() ^ a.Value.GetHashCode());
 
         var specialPropertyAttributesHash = Children
-            .Descendants()
             .SelectMany(child => child.Attributes())
             .Where(a => a.Name.Namespace != LornetecXmlNameSpace)
             .Select(
