@@ -56,13 +56,13 @@ namespace Lornetec.Docx.Format.Styles
 
 		private bool ExactlyEquals(ToggleProperty that)
 		{
-			return this.IsActive == that.IsActive;
+			return this.XName == that.XName && this.IsActive == that.IsActive;
 		}
 
 		public override bool Equals(StyleProperty? other)
 		{
-			// Compares only IsActive, not the element name, so a Bold and an Italic with the same
-			// state count as equal.
+			// Compares the element name and IsActive, so a Bold and an Italic with the same
+			// state count as different.
 			return other is ToggleProperty that && this.ExactlyEquals(that);
 		}
 
@@ -73,7 +73,7 @@ namespace Lornetec.Docx.Format.Styles
 
 		public override int GetHashCode()
 		{
-			return this.IsActive.GetHashCode();
+			return (this.XName.GetHashCode() * 397) ^ this.IsActive.GetHashCode();
 		}
 
 		#endregion
