@@ -9,7 +9,7 @@ namespace Lornetec.Docx.Format.Utils;
 public static class SdtUtils
 {
     /// <summary>
-    /// Classification is by the immediate parent name only. An sdt under a cell, text box, body,
+    /// Classification is by the immediate parent name; under sdtContent the enclosing sdt's level applies. An sdt under a cell, text box, body,
     /// header, footer or note is Block. Other listed parents give Run.
     /// </summary>
     public static SdtLevel GetSdtLevel(IReadOnlyXElement sdt)
@@ -22,7 +22,7 @@ public static class SdtUtils
 
         if (parent == W.sdtContent)
         {
-            return SdtLevel.Run;
+            return GetSdtLevel(sdt.Parent.AssertNotNull().Parent.AssertNotNull());
         }
 
         if (parent == W.tbl)
