@@ -344,6 +344,11 @@ namespace Lornetec.PDF.Common.Drawing
                 return true;
             }
 
+            if (other.GetType() != GetType())
+            {
+                return false;
+            }
+
             if (!Start.Equals(other.Start))
             {
                 return false;
