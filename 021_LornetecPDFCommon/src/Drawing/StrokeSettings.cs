@@ -63,9 +63,9 @@ namespace Lornetec.PDF.Common.Drawing
                 return true;
             }
 
-            // Equality here compares colour, cap and join only, and GetHashCode hashes those same
-            // three fields.
-            return Color.Equals(other.Color) && Cap == other.Cap && Join == other.Join;
+            // Equality here compares colour, line width, cap and join, and GetHashCode hashes
+            // colour, cap and join, a subset of those fields.
+            return Color.Equals(other.Color) && LineWidth.Equals(other.LineWidth) && Cap == other.Cap && Join == other.Join;
         }
 
         public override bool Equals(object obj)
