@@ -148,9 +148,9 @@ namespace Lornetec.PDF.Common.Drawing
 		private bool IsVerticalLineCore => IsConstantLine(p => p.X);
 
 		/// <summary>
-		/// The first segment fixes the line direction; each later segment's control points and end
-		/// must lie along it from the first start. A single segment always passes, even a curved
-		/// one, because its own control points are not checked.
+		/// The first segment fixes the line direction; each segment's control points and end
+		/// must lie along it from the first start. The first segment's own control points are
+		/// checked as well.
 		/// </summary>
 		private bool IsStraightLineCore()
 		{
@@ -163,13 +163,13 @@ namespace Lornetec.PDF.Common.Drawing
 			var lineStart = enumerator.Current.Start;
 			var lineNormal = (enumerator.Current.End - lineStart).Normalized;
 
-			while (enumerator.MoveNext())
+			do
 			{
 				var segment = enumerator.Current;
 				if (segment is Segment.Bezier bezier)
 				{
 					var toControlPoint = bezier.StartControlPoint - lineStart;
-					var isToControlPointPerpendicular = Math.Abs(toControlPoint.Dot(lineNormal));
+					var isToControlPointPerpendicular = Math.Abs(PerpendicularOffset(toControlPoint, lineNormal));
 					// Deviation must exceed both an absolute floor of 1e-8 and a tolerance
 					// relative to the distance, so points very close to lineStart always pass.
 					if (isToControlPointPerpendicular > 1e-8
@@ -179,7 +179,7 @@ namespace Lornetec.PDF.Common.Drawing
 					}
 
 					var toOtherControlPoint = bezier.EndControlPoint - lineStart;
-					var isToOtherControlPointPerpendicular = Math.Abs(toOtherControlPoint.Dot(lineNormal));
+					var isToOtherControlPointPerpendicular = Math.Abs(PerpendicularOffset(toOtherControlPoint, lineNormal));
 					if (isToOtherControlPointPerpendicular > 1e-8
 						&& isToOtherControlPointPerpendicular > c_equatingPrecision * toOtherControlPoint.Length)
 					{
@@ -188,17 +188,22 @@ namespace Lornetec.PDF.Common.Drawing
 				}
 
 				var toEnd = segment.End - lineStart;
-				// Unlike the control-point checks, this value is not made absolute, so only
-				// deviation on one side is rejected.
-				var isToEndPerpendicular = toEnd.Dot(lineNormal);
+				// As with the control-point checks, deviation on either side is rejected.
+				var isToEndPerpendicular = Math.Abs(PerpendicularOffset(toEnd, lineNormal));
 				if (isToEndPerpendicular > 1e-8
 					&& isToEndPerpendicular > c_equatingPrecision * toEnd.Length)
 				{
 					return false;
 				}
-			}
+			} while (enumerator.MoveNext());
 			return true;
 		}
+
+		/// <summary>
+		/// Signed distance of offset from the line through the origin along the unit vector direction.
+		/// </summary>
+		private static double PerpendicularOffset(Vector offset, Vector direction) =>
+			(double)offset.X * direction.Y - (double)offset.Y * direction.X;
 
 		public bool IsHorizontalLine
 		{
@@ -342,6 +347,17 @@ namespace Lornetec.PDF.Common.Drawing
 					return false;
 				}
 			}
+			if (segments.Length == 4 && !IsConsideredZeroVector(segments[3].End, segments[0].Start))
+			{
+				return false;
+			}
+			// With three sides the implied closing edge must be perpendicular to the last side.
+			if (segments.Length == 3 && Math.Abs(currentHorizontal
+				? segments[2].End.X - segments[0].Start.X
+				: segments[2].End.Y - segments[0].Start.Y) > c_equatingPrecision)
+			{
+				return false;
+			}
 			return true;
 		}
 
@@ -379,21 +395,21 @@ namespace Lornetec.PDF.Common.Drawing
 				segment = eh.Current;
 				previousDirection = (segment.End - segment.Start).Normalized;
 
-				// Only a positive dot product is rejected, so a segment turning back onto the
-				// previous line passes this test.
-				if (previousDirection.Dot(direction) > c_equatingPrecision)
+				// Any segment not perpendicular to the previous one is rejected, including one
+				// turning back onto the previous line.
+				if (Math.Abs(previousDirection.Dot(direction)) > c_equatingPrecision)
 				{
 					return false; // two consecutive lines parallel => not a rectangle
 				}
 			}
 
 			// With three sides the fourth is the implied closing edge from the last end back to
-			// the first start, which must not run in the same direction as the last side.
+			// the first start, which must be perpendicular to the last side.
 			if (_segments.Length == 3)
 			{
 				var currentDirection = previousDirection;
 				previousDirection = (firstSegment.Start - segment.End).Normalized;
-				if (previousDirection.Dot(currentDirection) > c_equatingPrecision)
+				if (Math.Abs(previousDirection.Dot(currentDirection)) > c_equatingPrecision)
 				{
 					return false; // last and first lines parallel => not a rectangle
 				}

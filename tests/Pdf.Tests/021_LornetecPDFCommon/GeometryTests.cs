@@ -101,6 +101,33 @@ public class GeometryTests
     }
 
     [Fact]
+    public void Straight_and_rectangle_checks_reject_crooked_shapes_and_accept_split_lines()
+    {
+        var splitDiagonal = SubpathBuilder.StartAt(new LPoint(0, 0))
+            .Line(new LPoint(1, 1)).Line(new LPoint(2, 2))
+            .Finish(closeSubpath: false);
+        var arc = SubpathBuilder.StartAt(new LPoint(0, 0))
+            .Bezier(new LPoint(0, 5), new LPoint(10, 5), new LPoint(10, 0))
+            .Finish(closeSubpath: false);
+        var openStaircase = SubpathBuilder.StartAt(new LPoint(0, 0))
+            .Line(new LPoint(1, 0)).Line(new LPoint(1, 1)).Line(new LPoint(2, 1)).Line(new LPoint(2, 2))
+            .Finish(closeSubpath: false);
+        var closedStaircase = SubpathBuilder.StartAt(new LPoint(0, 0))
+            .Line(new LPoint(1, 0)).Line(new LPoint(1, 1)).Line(new LPoint(2, 1))
+            .Finish(closeSubpath: true);
+        var triangle = SubpathBuilder.StartAt(new LPoint(0, 0))
+            .Line(new LPoint(4, 0)).Line(new LPoint(0, 3)).Line(new LPoint(0, 0))
+            .Finish(closeSubpath: true);
+
+        Assert.True(splitDiagonal.IsStraightLine);
+        Assert.False(arc.IsStraightLine);
+        Assert.False(openStaircase.IsAxisAlignedRectangle);
+        Assert.False(closedStaircase.IsAxisAlignedRectangle);
+        Assert.False(closedStaircase.IsArbitraryRectangle);
+        Assert.False(triangle.IsArbitraryRectangle);
+    }
+
+    [Fact]
     public void Path_keeps_its_subpaths_when_extended()
     {
         var first = Path.CreateLine(new LPoint(0, 0), new LPoint(1, 0), null, BlendMode.Normal);
