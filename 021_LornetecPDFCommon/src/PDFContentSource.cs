@@ -64,7 +64,7 @@ namespace Lornetec.PDF.Common
         {
             unchecked
             {
-                return ((FilePath != null ? FilePath.GetHashCode() : 0) * 397) ^ (Bytes != null ? Bytes.GetHashCode() : 0);
+                return ((FilePath != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(FilePath) : 0) * 397) ^ (Bytes != null ? Bytes.GetHashCode() : 0);
             }
         }
         
