@@ -322,8 +322,8 @@ namespace Lornetec.PDF.Common.Primitives
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static Vector operator *(AffineTransform transform, Vector vector) =>
             new Vector(
-                transform.M11 * vector.X + transform.M12 * vector.Y + transform.OffsetX,
-                transform.M21 * vector.X + transform.M22 * vector.Y + transform.OffsetY
+                transform.M11 * vector.X + transform.M12 * vector.Y,
+                transform.M21 * vector.X + transform.M22 * vector.Y
             );
     }
 }
