@@ -15,10 +15,10 @@ namespace Lornetec.PDF.Common
     public class TxtComparisonContext
     {
         [DataMember]
-        public string LeftText { get; }
+        public string LeftText { get; private set; }
 
         [DataMember]
-        public string RightText { get; }
+        public string RightText { get; private set; }
 
         /// <summary>
         /// Null means no text was extracted for that side. An empty string still counts as set.
