@@ -63,9 +63,10 @@ namespace Lornetec.WebFrame.Abstractions.Settings
             }
             catch (Exception ex)
             {
-                // Bad JSON and failures in the conversion or the setter are logged and swallowed;
-                // the stored value stays as it was.
+                // Bad JSON and failures in the conversion or the setter are logged and rethrown
+                // so the caller knows the value was not applied; the stored value stays as it was.
                 Log.Warn($"Failed to deserialize setting {StateKey}: {ex.Message}");
+                throw;
             }
         }
     }

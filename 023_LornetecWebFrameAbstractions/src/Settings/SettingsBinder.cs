@@ -98,8 +98,17 @@ namespace Lornetec.WebFrame.Abstractions.Settings
                     // rather than its own input.
                     Log.Debug($"Setting command received: {setting.CommandKey} = {jsonString}");
 
-                    // Apply the value
-                    setting.SetValueFromJson(jsonString);
+                    // Apply the value; a rejected value is not announced and the page gets the
+                    // stored value back.
+                    try
+                    {
+                        setting.SetValueFromJson(jsonString);
+                    }
+                    catch (Exception)
+                    {
+                        PushSetting(setting);
+                        return;
+                    }
 
                     // Notify listeners (for persistence, etc.)
                     OnSettingChanged?.Invoke(this, new SettingChangedEventArgs(setting.StateKey, jsonString));

@@ -205,6 +205,15 @@ namespace Lornetec.Shell.Tests
                 Assert.Equal("zoom", changed.StateKey);
                 Assert.Equal("7", changed.JsonValue);
                 Assert.Equal("window.transport?.pushState(\"zoom\", \"7\");", scripts.Last());
+
+                // A value the setting rejects is not announced, and the page gets the stored value back.
+                changed = null;
+                var pushes = scripts.Count;
+                host.HandleMessage("{\"type\":\"command\",\"name\":\"zoom.set\",\"payload\":\"big\"}");
+                Assert.Equal(7, stored);
+                Assert.Null(changed);
+                Assert.Equal(pushes + 1, scripts.Count);
+                Assert.Equal("window.transport?.pushState(\"zoom\", \"7\");", scripts.Last());
             }
         }
 
@@ -213,7 +222,7 @@ namespace Lornetec.Shell.Tests
         {
             var stored = 5;
             var setting = new Setting<int>("k", "k.set", () => stored, v => stored = v);
-            setting.SetValueFromJson("\"not a number\"");
+            Assert.ThrowsAny<Exception>(() => setting.SetValueFromJson("\"not a number\""));
             setting.SetValueFromJson(null);
             Assert.Equal(5, stored);
         }

@@ -730,8 +730,14 @@ public static class RedlineProfileSettingsSchema
             // decoded JToken, so re-serialize it for the typed parser.
             var jsonText = value?.ToString(Newtonsoft.Json.Formatting.None);
             // A null token becomes a null JSON text here, and how that is handled is left to the
-            // typed setting.
-            setting.SetValueFromJson(jsonText);
+            // typed setting. A rejected value leaves the stored one, which the caller pushes back.
+            try
+            {
+                setting.SetValueFromJson(jsonText);
+            }
+            catch (Exception)
+            {
+            }
             return fullKey;
         }
 
