@@ -41,12 +41,12 @@ internal static class TabDockCoordinator
         // the count is taken after removal, so an index past the end lands last.
         var insert = Math.Clamp(insertIndex, 0, targetItems.Count);
         TabTransfer.Insert(targetItems, insert, item);
-        target.SelectedItem = item;
 
         // Only a source that lost its selected tab gets a new selection, chosen by position
         // relative to the removed index.
-        if (wasSelected && removeIndex >= 0)
+        if (wasSelected && removeIndex >= 0 && !ReferenceEquals(sourceTabs, target))
             sourceTabs.SelectedItem = TabSelection.NeighborAfterRemoval(sourceItems!, removeIndex);
+        target.SelectedItem = item;
 
         target.RaiseTabDockedInto(new TabDockedIntoEventArgs(
             item, sourceTabs, target, insert, sourceWindow, targetWindow));
