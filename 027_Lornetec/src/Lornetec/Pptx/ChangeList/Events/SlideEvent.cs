@@ -13,9 +13,8 @@ public abstract record SlideEvent : EditEvent {
 
 	readonly Revision change;
 	/// <summary>
-	/// Cached on first read of Origin, and Rect likewise. Equality, hashing and the copy
-	/// constructor use these fields directly, so their results depend on whether Origin or Rect has
-	/// been read yet.
+	/// Cached on first read of Origin, and Rect likewise. Equality and hashing read Origin and
+	/// Rect through their properties, while the copy constructor copies these fields directly.
 	/// </summary>
 	Point? origin;
 	Rectangle? rect;
@@ -123,21 +122,21 @@ public abstract record SlideEvent : EditEvent {
 		// instead of throwing. Derived records extend this chain in the same way, so every field
 		// that takes part in Equals should appear here too.
 		num = ((num * -1521134295) + EqualityComparer<Revision>.Default.GetHashCode(this.change));
-		num = ((num * -1521134295) + EqualityComparer<Point?>.Default.GetHashCode(this.origin));
-		num = ((num * -1521134295) + EqualityComparer<Rectangle?>.Default.GetHashCode(this.rect));
+		num = ((num * -1521134295) + EqualityComparer<Point?>.Default.GetHashCode(this.Origin));
+		num = ((num * -1521134295) + EqualityComparer<Rectangle?>.Default.GetHashCode(this.Rect));
 		return num;
 	}
 
 	/// <inheritdoc />
 	public virtual bool Equals(SlideEvent? other) {
 		// Reference equality short-circuits first. Otherwise the base record, the change kind and
-		// both cached values must all match.
+		// both computed values must all match.
 		return ReferenceEquals(this, other) || 
 			(
 				base.Equals((EditEvent?)other) &&
 				EqualityComparer<Revision>.Default.Equals(this.change, other.change) &&
-				EqualityComparer<Point?>.Default.Equals(this.origin, other.origin) &&
-				EqualityComparer<Rectangle?>.Default.Equals(this.rect, other.rect)
+				EqualityComparer<Point?>.Default.Equals(this.Origin, other.Origin) &&
+				EqualityComparer<Rectangle?>.Default.Equals(this.Rect, other.Rect)
 			);
 	}
 
