@@ -67,7 +67,10 @@ namespace Lornetec.CompareTool.BackgroundWorker
                 // Cancellation is signalled through the server's own token source before the task
                 // is disposed.
                 _namedPipeServer.CancellationTokenSource.Cancel();
-                _pipeServerTask?.Dispose();
+                if (_pipeServerTask?.IsCompleted == true)
+                {
+                    _pipeServerTask.Dispose();
+                }
             }
             catch (ThreadAbortException ex)
             {
