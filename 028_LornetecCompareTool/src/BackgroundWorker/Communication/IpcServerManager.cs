@@ -62,10 +62,13 @@ namespace Lornetec.CompareTool.BackgroundWorker.Communication
 
             try
             {
-                // Cancelling is requested before the task is disposed, so the run loop gets the
+                // Cancelling is requested before a completed task is disposed, so the run loop gets the
                 // stop signal first.
                 server.CancellationTokenSource.Cancel();
-                serverTask?.Dispose();
+                if (serverTask != null && serverTask.IsCompleted)
+                {
+                    serverTask.Dispose();
+                }
             }
             catch (System.Threading.ThreadAbortException ex)
             {
