@@ -117,6 +117,7 @@ public class ComparisonLauncherParamsBuilder
             {
                 case "old":
                 case "-old":
+                case "--old":
                 case "-original":
                 case "--original":
                 case "original":
@@ -131,8 +132,7 @@ public class ComparisonLauncherParamsBuilder
                 case "-modified":
                 case "--modified":
                 case "modified":
-                // "--old" is absent from these cases though listed in KnownParams, so it triggers
-                // this parser but sets no path.
+                // "--new" pairs with "--old" above; both are listed in KnownParams.
                 case "--new":
                     if (!NextHasNoHyphen(args, i))
                         continue;
