@@ -392,6 +392,8 @@ internal static class IpcMessageParser
                 Newtonsoft.Json.Linq.JValue jValue when jValue.Type == Newtonsoft.Json.Linq.JTokenType.Boolean => jValue.ToObject<bool>(),
                 Newtonsoft.Json.Linq.JValue jValue2 when jValue2.Type == Newtonsoft.Json.Linq.JTokenType.String && bool.TryParse(jValue2.ToString(CultureInfo.InvariantCulture), out var parsed) => parsed,
                 bool b => b,
+                JsonElement { ValueKind: JsonValueKind.True } => true,
+                JsonElement { ValueKind: JsonValueKind.False } => false,
                 string s when bool.TryParse(s, out var parsedString) => parsedString,
                 _ => ((Func<bool>)(() =>
                 {
