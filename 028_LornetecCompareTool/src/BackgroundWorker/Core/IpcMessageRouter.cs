@@ -700,7 +700,7 @@ public sealed class IpcMessageRouter : IIpcMessageHandler, IDisposable
     /// message in place of plain text.
     /// </summary>
     private static IpcMessageResponse.Failed Answer(string code, string message) =>
-        new IpcMessageResponse.Failed(System.Text.Json.JsonSerializer.Serialize(new { success = true, error = code, message }));
+        new IpcMessageResponse.Failed(System.Text.Json.JsonSerializer.Serialize(new { success = false, error = code, message }));
 
     public void Dispose()
     {
