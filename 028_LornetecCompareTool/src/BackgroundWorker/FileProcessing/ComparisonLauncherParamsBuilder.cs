@@ -64,6 +64,7 @@ namespace Lornetec.CompareTool.BackgroundWorker.FileProcessing
                     {
                         case "old":
                         case "-old":
+                        case "--old":
                         case "-original":
                         case "--original":
                         case "original":
