@@ -75,8 +75,13 @@ namespace Lornetec.CompareTool.BackgroundWorker.FileProcessing
                 correlatedDmsVersions = dmsVersionsDescending;
             }
             
-            // Index 0 is the newest because the list is kept in descending order. This throws if
-            // the DMS returned no versions at all.
+            if (correlatedDmsVersions.Count == 0)
+            {
+                return new VersionedInputResult(new List<IInputFile> { requestedFile }, false, null);
+            }
+            
+            // Index 0 is the newest because the list is kept in descending order. When the DMS
+            // returned no versions at all, only the requested file is returned above.
             var newestDmsVersion = correlatedDmsVersions[0];
             
             // Matching is tried in order: same object or same resource path, then the same
