@@ -111,7 +111,8 @@ public static class CommandLineOptionsParser
 
     public static string GetHelpText()
     {
-        ParserResult<ComponentInitializationOptions> parserResult = PARSER.ParseArguments<ComponentInitializationOptions>(
+        using var helpParser = new Parser(options => options.AutoVersion = false);
+        ParserResult<ComponentInitializationOptions> parserResult = helpParser.ParseArguments<ComponentInitializationOptions>(
             EMPTY_ARGS_CONTAINING_HELP_OPTION);
         // Help text is wrapped at 80 columns.
         return HelpText.AutoBuild(parserResult, 80);
