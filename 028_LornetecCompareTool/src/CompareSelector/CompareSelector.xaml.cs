@@ -84,7 +84,7 @@ public partial class CompareSelector : UserControl
 
         // Overlap happens when the docked space cannot hold the full pane plus tab; for example
         // pane 400 and tab 30 need 429, while a 1000-wide grid leaves only 300.
-        var overlay = dockedReveal < overlayFootprint;
+        var overlay = Math.Max(0, RootGrid.ActualWidth - selectorMinWidth) < overlayFootprint;
         RecentFilesPane.IsOverlappingSelector = overlay;
         RecentFilesPaneSpacer.Width = dockedReveal;
         RecentFilesPaneColumn.Width = new System.Windows.GridLength(dockedReveal);
