@@ -480,7 +480,7 @@ public sealed class CompareSelectorViewModel
         return _layout switch
         {
             ComparisonLayout.Single => SingleCompareSelectorControlViewModel.ValidateSelection(
-                BuildSessionLaunchSettings(_explicitCompareDescriptor)),
+                BuildSessionLaunchSettings(compareDescriptor)),
             ComparisonLayout.Pairs => ComparisonPairsSelectorControlViewModel.ValidateSelection(OutputSelected),
             ComparisonLayout.OneToMany => OneToManySelectorControlViewModel.ValidateSelection(OutputSelected),
             ComparisonLayout.ManyToOne => OneToManySelectorControlViewModel.ValidateSelection(OutputSelected),
