@@ -141,7 +141,8 @@ namespace Lornetec.CompareTool.CompareSelector
 
         private void OnWindowStateChange(object? sender, EventArgs e)
         {
-            RegisterForWindowStateChanges();
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsWindowNormal)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsWindowMaximized)));
         }
     }
 }
