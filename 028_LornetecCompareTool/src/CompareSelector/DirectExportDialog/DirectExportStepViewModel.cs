@@ -139,6 +139,12 @@ public class DirectExportStepViewModel : StepViewModelBase
             configuration.ResultFilePath, outputFilename, Close);
         AdditionalSaveOptions = new ObservableCollection<AdditionalSaveOptionViewModel>(
             additionalSaveOptionViewModels);
+
+        OnPropertyChanged(nameof(LeftFileDisplayName));
+        OnPropertyChanged(nameof(RightFileDisplayName));
+        OnPropertyChanged(nameof(IsNotShowAgainSectionVisible));
+        OnPropertyChanged(nameof(AdditionalSaveOptions));
+        OnPropertyChanged(nameof(AdditionalSaveOptionsVisible));
     }
 
     void Open()
