@@ -114,6 +114,9 @@ namespace Lornetec.CompareTool.CompareSelector {
                     FileAddTiming.ForDrop(Log, "drop").WhileCurrent(() => Model.HandleExternalDragAndDrop(dataObject));
                 }
             }
+            catch (Exception exception) {
+                ExceptionsPubSub.Instance.RequestHandling(exception);
+            }
             finally {
                 // Always clears the drag state, even if handling the drop throws.
                 ToggleIsDragging(false);
