@@ -65,9 +65,12 @@ public sealed class SingleCompareSelectorControlViewModel :
         RightFileSelectorControlViewModel.PropertyChanged += SideViewModelOnPropertyChanged;
         LeftFileSelectorControlViewModel.TextInputViewModel.PropertyChanged += TextInputViewModelOnTextContentChanged;
         RightFileSelectorControlViewModel.TextInputViewModel.PropertyChanged += TextInputViewModelOnTextContentChanged;
-        // Only the right side's metadata is forwarded, matching GetMetadataDerivedRedlineAuthor,
-        // which reads only the right side.
-        RightFileSelectorControlViewModel.MetadataChanged += (s, a) => MetadataChanged?.Invoke(s, a);
+        // Only the metadata of the instance currently on the right side is forwarded, matching
+        // GetMetadataDerivedRedlineAuthor, which reads only the right side.
+        var initialLeft = LeftFileSelectorControlViewModel;
+        var initialRight = RightFileSelectorControlViewModel;
+        initialLeft.MetadataChanged += (s, a) => { if (ReferenceEquals(initialLeft, RightFileSelectorControlViewModel)) MetadataChanged?.Invoke(s, a); };
+        initialRight.MetadataChanged += (s, a) => { if (ReferenceEquals(initialRight, RightFileSelectorControlViewModel)) MetadataChanged?.Invoke(s, a); };
     }
 
     public FileSelectorControlViewModel LeftFileSelectorControlViewModel { get; private set; }
@@ -347,6 +350,7 @@ public sealed class SingleCompareSelectorControlViewModel :
     {
         OnPropertyChanged(nameof(SwapButtonEnabled));
         OnPropertyChanged(nameof(CanClearAll));
+        OnPropertyChanged(nameof(CanRunCompare));
     }
 
     /// <summary>
