@@ -185,7 +185,7 @@ public sealed class TimelineSelectorControlViewModel
     public IRelayCommand ReverseCmd => _reverseCmd ??= new RelayCommand(Reverse);
 
     /// <summary>
-    /// Assumes the filled slots occupy the first positions. Each pass moves the last filled slot to
+    /// Filled slots are first moved to the front positions, keeping their order. Each pass moves the last filled slot to
     /// position i. With three files [a,b,c,empty]: i=0 gives [c,a,b,empty], and i=1 gives
     /// [c,b,a,empty].
     /// </summary>
@@ -196,6 +196,10 @@ public sealed class TimelineSelectorControlViewModel
 
         // Move actions are ignored by FileSlots_CollectionChanged, so reordering keeps every
         // slot's subscriptions and does not dispose any slot.
+        int front = 0;
+        for (int j = 0; j < FileSlots.Count; j++)
+            if (FileSlots[j].IsFileSelected) FileSlots.Move(j, front++);
+
         for (int i = 0; i < filled - 1; i++)
             FileSlots.Move(filled - 1, i);
 
