@@ -168,7 +168,10 @@ public class CompareToolInitializer
                 // A fault anywhere in the startup chain still closes the splash. MarkAppAsReady
                 // runs whether or not startup failed, so waiters are never left blocked.
                 if (startup.IsFaulted)
+                {
+                    Log.Error("Startup failed.", startup.Exception);
                     _startupSplash.Close("startup failed");
+                }
                 AppSynchronization.MarkAppAsReady();
             });
     }
