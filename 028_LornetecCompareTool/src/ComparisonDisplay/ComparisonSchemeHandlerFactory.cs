@@ -63,7 +63,13 @@ namespace Lornetec.CompareTool.ComparisonDisplay
                 Array.Copy(parts, 3, trimmedRelPath, 0, parts.Length - 3);
 
                 var fileSystemRelPath = string.Join(@"\", trimmedRelPath);
-                var optionalFullFileSystemPath = Path.Combine(localOptionalDir, fileSystemRelPath);
+                var optionalFullFileSystemPath = Path.GetFullPath(Path.Combine(localOptionalDir, fileSystemRelPath));
+                var fullDirPath = Path.GetFullPath(localOptionalDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                if (!optionalFullFileSystemPath.StartsWith(fullDirPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    log.Warn($"Serving URL: [{request.Url}], resulting file [{optionalFullFileSystemPath}] is outside [{fullDirPath}]");
+                    return null;
+                }
 
                 if (!File.Exists(optionalFullFileSystemPath))
                 {
