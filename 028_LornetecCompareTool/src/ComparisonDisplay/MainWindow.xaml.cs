@@ -432,8 +432,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         // IntPtr.Zero as the insert-after handle is HWND_TOP. With flags 0, position, size and
         // z-order are all applied. The rectangle is the primary working area in physical pixels.
         SetWindowPos(new WindowInteropHelper(this).Handle, IntPtr.Zero, targetRect.X, targetRect.Y, targetRect.Width, targetRect.Height, 0);
-        // The restore is queued so that it runs after the Loaded pass has finished.
-        Dispatcher.BeginInvoke(RestoreToSavedSize);
+        // The maximise is queued so that it runs after the Loaded pass has finished.
+        Dispatcher.BeginInvoke(new Action(() => WindowState = WindowState.Maximized));
     }
 
     private void MainWindow_SourceInitialized(object sender, EventArgs a)
