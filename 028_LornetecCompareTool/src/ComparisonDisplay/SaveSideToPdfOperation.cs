@@ -103,8 +103,10 @@ public class SaveSideToPdfOperation
         {
             return _runnersService.Run<HighlightPdfResponse>(request);
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            Log.Error(e);
+            ExceptionsPubSub.Instance.RequestHandling(e);
             return null;
         }
     }
