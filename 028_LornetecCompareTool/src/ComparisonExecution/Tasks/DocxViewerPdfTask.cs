@@ -185,10 +185,20 @@ namespace Lornetec.CompareTool.ComparisonExecution.Tasks
                 _pdfPreviewOrFull.OnNext(response);
             }
 
-            // If the task faulted or was cancelled, t.Result throws inside the continuation, so
-            // nothing is emitted to the subject for that run.
+            // If the preview task faulted or was cancelled, t.Result throws inside the continuation, so
+            // nothing is emitted to the subject for that run. A failed full run errors the subject.
             previewTask?.ContinueWith(t => OnPdfReady(t.Result));
-            fullTask.ContinueWith(t => OnPdfReady(t.Result));
+            fullTask.ContinueWith(t =>
+            {
+                if (t.Status == TaskStatus.RanToCompletion)
+                {
+                    OnPdfReady(t.Result);
+                }
+                else
+                {
+                    _pdfPreviewOrFull.OnError(t.Exception?.GetBaseException() ?? new OperationCanceledException());
+                }
+            });
         }
 
         public void Dispose()
