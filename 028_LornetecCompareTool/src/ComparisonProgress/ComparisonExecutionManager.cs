@@ -91,7 +91,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
             IFilePersistenceDetectionService filePersistenceDetectionService,
             IProgressReporter? progressReporter = null)
         {
-            // Completed only through TrySetResult/TrySetException, so whichever outcome comes
+            // Completed only through the TrySet methods, so whichever outcome comes
             // first wins and later attempts are ignored instead of throwing.
             _preparationCompleted = new TaskCompletionSource<bool>();
             RunnersService = runnersService;
@@ -342,6 +342,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
             catch (Exception ex) when (ex.IsCancellation())
             {
                 Logger.Warn($"Comparison {settings.Id} was cancelled", ex);
+                _preparationCompleted.TrySetCanceled();
                 ProgressReporter?.ReportCancelled();
                 throw;
             }
@@ -370,7 +371,7 @@ namespace Lornetec.CompareTool.ComparisonProgress
                 // Security: passwords themselves are never sent, only error metadata
                 var structuredError = JsonConvert.SerializeObject(new
                 {
-                    success = true,
+                    success = false,
                     errorCode,
                     message = passwordEx.Message,
                     referenceData = new
