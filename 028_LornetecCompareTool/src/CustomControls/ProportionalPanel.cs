@@ -46,9 +46,10 @@ namespace Lornetec.CompareTool.CustomControls
             // 50 + 80 = 130.
             var totalHeight = children.Sum(c => Math.Max(RowHeight, c.DesiredSize.Height));
 
-            // Returning availableSize.Width reports infinite width if the parent offers infinite
-            // width.
-            return new Size(availableSize.Width, totalHeight);
+            // Returning availableSize.Width, or the widest child's width when the parent offers
+            // infinite width.
+            var width = double.IsInfinity(availableSize.Width) ? children.Max(c => c.DesiredSize.Width) : availableSize.Width;
+            return new Size(width, totalHeight);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
