@@ -470,9 +470,9 @@ public class RichTaggingBox : RichTextBox
             if (!string.IsNullOrEmpty(textAfterCaret))
             {
                 var suffixRun = new Run(textAfterCaret);
-                // Added at the paragraph end, not after the chip, so any inlines that already
-                // followed the run end up before this suffix.
-                paragraph.Inlines.Add(suffixRun);
+                // Placed right after the run; the chip inserted next goes between the two, so
+                // any inlines that already followed the run stay after this suffix.
+                paragraph.Inlines.InsertAfter(currentRun, suffixRun);
             }
 
             // Insert styled tag after the current run
