@@ -16,6 +16,7 @@ public static class WindowDragBehavior
             {
                 if (obj is UIElement element)
                 {
+                    element.MouseLeftButtonDown -= OnMouseLeftButtonDown;
                     element.MouseLeftButtonDown += OnMouseLeftButtonDown;
                 }
             }));
