@@ -252,10 +252,10 @@ namespace Lornetec.CompareTool.DotLornetec
         }
 
         /// <summary>
-        /// ASCII turns non-ASCII characters in file names into "?", so such names no longer match
+        /// UTF-8 keeps non-ASCII characters in file names, so such names still match
         /// their entries.
         /// </summary>
         private static MemoryStream CreateJsonToBytes(string bytes)
-            => new MemoryStream(System.Text.Encoding.ASCII.GetBytes(bytes));
+            => new MemoryStream(new System.Text.UTF8Encoding(false).GetBytes(bytes));
     }
 }
