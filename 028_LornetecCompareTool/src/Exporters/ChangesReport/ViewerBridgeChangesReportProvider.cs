@@ -110,6 +110,7 @@ namespace Lornetec.CompareTool.Exporters.ChangesReport
         {
             return format.ToLowerInvariant() switch
             {
+                "pdf" => FileExtension.Pdf,
                 "docx" => FileExtension.Docx,
                 "csv" => FileExtension.Csv,
                 "json" => FileExtension.Json,
