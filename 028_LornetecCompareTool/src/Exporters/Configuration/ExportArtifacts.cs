@@ -76,8 +76,8 @@ public record ExportArtifacts(
             return Empty();
         }
 
-        // Redline and side-by-side only count as present when at least one enhancement service is
-        // supplied; a null or empty sequence turns both off.
+        // True when at least one enhancement service is supplied. Redline and side-by-side are always
+        // installed for a completed result, as in FromComparison.
         var allowExtraFormatChanges = enhancementServices?.Any() ?? false;
 
         // ChangedPages artifacts are only available if we extracted the pages
@@ -86,9 +86,9 @@ public record ExportArtifacts(
         // The pages list is copied with ToList, so this record does not share the job's list; the
         // viewer context is always null here.
         return new ExportArtifacts(
-            HasRedlineArtifacts: allowExtraFormatChanges,
+            HasRedlineArtifacts: true,
             HasChangedPagesArtifacts: hasChangedPages,
-            HasSideBySideArtifacts: allowExtraFormatChanges,
+            HasSideBySideArtifacts: true,
             HasChangesReportArtifacts: false,
             HasOriginalFile: true,
             HasRevisedFile: true,
