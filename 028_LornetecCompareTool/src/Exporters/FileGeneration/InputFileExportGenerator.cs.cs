@@ -157,8 +157,8 @@ namespace Lornetec.CompareTool.Exporters.FileGeneration
                 // Perform conversion
                 var convertedFile = await ConvertFormatAsync(sourceFile, sourceFormat, targetFormat, request).ConfigureAwait(false);
 
-                // ConvertFormatAsync handles its own errors, so this outer catch mostly sees
-                // failures from the same-format path and logging.
+                // ConvertFormatAsync logs and rethrows conversion errors, and this outer catch
+                // wraps them.
                 return convertedFile;
             }
             catch (Exception ex)
@@ -212,11 +212,11 @@ namespace Lornetec.CompareTool.Exporters.FileGeneration
             {
                 _log.Error($"Format conversion failed: {ex.Message}", ex);
 
-                // Fallback: return original file if conversion fails
-                _log.Warn("Returning original file due to conversion failure");
-                // Every conversion failure, including a null service result, ends here, so
-                // GenerateAsync returns the unconverted source instead of failing.
-                return sourceFile;
+                // Conversion failures are passed on to the caller
+                _log.Warn("Passing conversion failure to the caller");
+                // Every conversion failure, including a null service result, ends here and is
+                // rethrown, so GenerateAsync fails instead of returning the unconverted source.
+                throw;
             }
         }
 
