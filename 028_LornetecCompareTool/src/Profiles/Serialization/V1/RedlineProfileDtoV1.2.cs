@@ -39,7 +39,7 @@ namespace Lornetec.CompareTool.Profiles.Serialization.V1
         {
             // The null second argument is passed for every profile, so no per-profile value from
             // outside the container is used in this conversion.
-            return Profiles?.Select(p => p.ToRedlineProfile(readOnly, null)).EmptyIfNull();
+            return (Profiles?.Select(p => p.ToRedlineProfile(readOnly, null))).EmptyIfNull();
         }
     }
 
