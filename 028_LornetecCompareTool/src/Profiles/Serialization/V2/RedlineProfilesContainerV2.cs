@@ -24,7 +24,7 @@ namespace Lornetec.CompareTool.Profiles.Serialization.V2
         /// </summary>
         public IEnumerable<RedlineProfileSettings> ToRedlineProfiles(bool readOnly)
         {
-            return Profiles?.Select(p => p.ToRedlineProfile(readOnly, null)).EmptyIfNull();
+            return (Profiles?.Select(p => p.ToRedlineProfile(readOnly, null))).EmptyIfNull();
         }
     }
 }
