@@ -84,6 +84,7 @@ internal static class ScopeRegistry
                 {
                 },
                 scope.Dispatcher);
+            DebounceTimer.Stop();
         }
     }
 }
