@@ -66,7 +66,7 @@ public static class FileNameLexer
         // Dates with 2-digit year: "4-23-13". The year is normalized to four digits (70 cutoff)
         // before validation.
         (TokenType.Date,
-         Compile(@"(?<a>\d{1,2})(?<s>[-._/])(?<b>\d{1,2})\k<s>(?<y>\d{2})",
+         Compile(@"(?<a>\d{1,2})(?<s>[-_/])(?<b>\d{1,2})\k<s>(?<y>\d{2})",
                  RegexOptions.ExplicitCapture | RegexOptions.CultureInvariant)),
         (TokenType.Date,
          Compile(@"(?<n>\d{8})", RegexOptions.ExplicitCapture | RegexOptions.CultureInvariant)),
@@ -304,8 +304,8 @@ public static class FileNameLexer
             var normalizedY = yVal.Length == 2 ? NormalizeYear(yVal) : yVal;
             // Month-first reading: for "4-23-13" only b=23 as day is valid, giving 23 April 2013
             // unflagged.
-            var monthDayOrdinal = TryDateTicks(normalizedY, bVal, aVal, out var monthDayTicks);
-            var dayMonthOrdinal = TryDateTicks(normalizedY, aVal, bVal, out var dayMonthTicks);
+            var monthDayOrdinal = TryDateTicks(normalizedY, aVal, bVal, out var monthDayTicks);
+            var dayMonthOrdinal = TryDateTicks(normalizedY, bVal, aVal, out var dayMonthTicks);
             // Ambiguous reading: both orders are real calendar dates with different ordinals.
             // The first reading ranks and the token is flagged.
             if (monthDayOrdinal && dayMonthOrdinal && monthDayTicks != dayMonthTicks)
