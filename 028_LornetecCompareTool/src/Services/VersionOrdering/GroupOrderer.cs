@@ -226,7 +226,7 @@ public static class GroupOrderer
 		var token = FromToken(a, TokenType.Version, TokenType.VersionFinal);
 		// The DMS tag version is used only when the name has no version or final token. An
 		// ambiguous version token is returned as is and is not replaced by the tag.
-		return token.Value.HasValue ? token : FromToken(a, TokenType.DmsTagVersion);
+		return token.Value.HasValue || token.IsAmbiguous ? token : FromToken(a, TokenType.DmsTagVersion);
 	}
 
 	/// <summary>
