@@ -180,8 +180,8 @@ public class ChannelSwitchViewModel : LornetecViewModelBase
 
 	private void SwitchChannel(ReleaseChannelDictionaryItem? channel)
 	{
-		// Checks the in-progress flag before the task starts, but the flag is only set inside the
-		// task, so two rapid clicks can both get past this check.
+		// Checks the in-progress flag, which is set before the task starts, so a second rapid
+		// click is ignored.
 		if (channel == null || IsChannelActionInProgress) return;
 
 		async Task RunSwitchChannelTask(ReleaseChannelDictionaryItem channel)
@@ -221,6 +221,7 @@ public class ChannelSwitchViewModel : LornetecViewModelBase
 				IsChannelActionInProgress = false;
 			}
 		}
+		IsChannelActionInProgress = true;
 		_ = Task.Run(() => RunSwitchChannelTask(channel));
 	}
 
@@ -238,14 +239,19 @@ public class ChannelSwitchViewModel : LornetecViewModelBase
 				// Calls SwitchChannel with the row's channel; no confirmation is asked here.
 				await _channelManager.SwitchChannel(channel.Channel);
 			}
+			catch (Exception ex)
+			{
+				log.Error(ex);
+				_dialogService.Error(ex.Message);
+			}
 			finally
 			{
 				channel.IsActionInProgress = false;
-				// There is no catch, so an exception is lost in the discarded task, and only the
-				// flags are reset.
+				// Failures are logged and shown above; here only the flags are reset.
 				IsChannelActionInProgress = false;
 			}
 		}
+		IsChannelActionInProgress = true;
 		_ = Task.Run(() => RunUpdateChannelTask(channel));
 	}
 }
