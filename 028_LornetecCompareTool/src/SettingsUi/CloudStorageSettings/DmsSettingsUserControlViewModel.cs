@@ -658,6 +658,8 @@ namespace Lornetec.CompareTool.SettingsUi.CloudStorageSettings
                     OnPropertyChanged(nameof(ImanageEnabledTooltip));
                     OnPropertyChanged(nameof(IsImanageNotReadonly));
                     OnPropertyChanged(nameof(CanManageEndpoints));
+                    ConnectEndpointCmd.NotifyCanExecuteChanged();
+                    DisconnectEndpointCmd.NotifyCanExecuteChanged();
                 }
             }
         }
