@@ -105,6 +105,11 @@ public class QuickCompareSettingsViewModel : ObservableRecipient, IDisposable
     {
         lock (_syncObject)
         {
+            if (SelectedType == null || SelectedAction == null)
+            {
+                return;
+            }
+
             // The clipboard copy and the saved default share one descriptor format,
             // GetCompareDescriptor.
             string comppareJson = GetCompareDescriptor().Serialize();
@@ -496,6 +501,7 @@ public class QuickCompareSettingsViewModel : ObservableRecipient, IDisposable
             // File checks are restored after the type and action are set, because those setters
             // clear the list.
             FilesList?.ForEach(item => item.IsChecked = item.FileType.IsAnyOf(compareDescriptor.Files));
+            HandleTypeChange();
 
             OnPropertyChanged(nameof(SelectedType));
             OnPropertyChanged(nameof(SelectedAction));
