@@ -374,6 +374,14 @@ public class TextStyleSettingsViewModel : ObservableRecipient, IDisposable
         }
 
         SetSelectionsFromTextStyle(style);
+        OnPropertyChanged(nameof(IsBold));
+        OnPropertyChanged(nameof(IsItalic));
+        OnPropertyChanged(nameof(FontWeight));
+        OnPropertyChanged(nameof(FontStyle));
+        OnPropertyChanged(nameof(SelectedUnderline));
+        OnPropertyChanged(nameof(SelectedStrikethrough));
+        OnPropertyChanged(nameof(LineStyle));
+        OnPropertyChanged(nameof(DecorationName));
         // A style with no text colour is shown as black.
         UpdateTextColourSelection(style.TextColor ?? Color.Black);
         UpdateHighlightSelection(style.HighlightColour);
