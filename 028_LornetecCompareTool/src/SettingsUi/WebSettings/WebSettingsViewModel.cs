@@ -240,8 +240,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings
                 };
             }
 
-            // If the stored JSON cannot be read, an empty list is returned. A following add then
-            // saves over the unreadable value with just the new tag.
+            // Unparseable JSON fails the command, so the stored value is never overwritten.
             try
             {
                 var tags = JsonConvert.DeserializeObject<List<StatusTagDto>>(json) ?? new List<StatusTagDto>();
@@ -274,10 +273,10 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings
 
                 return tags;
             }
-            catch
+            catch (Exception ex)
             {
-                // If deserialization fails, return empty list
-                return new List<StatusTagDto>();
+                Log.Error("Stored status tags could not be parsed; leaving them unchanged", ex);
+                throw;
             }
         }
 

@@ -44,13 +44,13 @@ public class StatusTagsCommandHandler(
 
         try
         {
-            // Unparseable JSON is treated as an empty list, and the next write then replaces the
-            // stored value with only the new tags.
+            // Unparseable JSON fails the command, so the stored value is never overwritten.
             return Newtonsoft.Json.JsonConvert.DeserializeObject<List<StatusTagDto>>(statusTagsJson) ?? new List<StatusTagDto>();
         }
-        catch
+        catch (Exception ex)
         {
-            return new List<StatusTagDto>();
+            Log.Error("Stored status tags could not be parsed; leaving them unchanged", ex);
+            throw;
         }
     }
 
