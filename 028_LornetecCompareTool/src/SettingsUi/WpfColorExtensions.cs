@@ -40,6 +40,8 @@ namespace Lornetec.CompareTool.SettingsUi
 
         public static System.Drawing.Color? ToMarkupSchemeColor(this Color color)
         {
+            if (color == EmptyColor)
+                return null;
             var withoutAlpha = RemoveAlpha(color, Colors.White).ToColor();
             return withoutAlpha == System.Drawing.Color.Empty ? null : withoutAlpha;
         }
