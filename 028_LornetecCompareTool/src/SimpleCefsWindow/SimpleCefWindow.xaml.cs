@@ -58,7 +58,9 @@ public partial class SimpleCefWindow
             return;    
         }
         
+#if DEBUG
         _browserForm!.Browser.ShowDevTools();
+#endif
             
         if (!_isHtml)
         {
