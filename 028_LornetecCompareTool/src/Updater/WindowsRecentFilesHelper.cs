@@ -33,8 +33,8 @@ public static class WindowsRecentFilesHelper
     }
 
     /// <summary>
-    /// Matched on the extension of the full path of the entry in the Recent folder, not of any file
-    /// it points to.
+    /// Matched on the extension of the entry's name in the Recent folder with any shortcut extension
+    /// removed, not on the file it points to.
     /// </summary>
-    private static bool IsSupportedDocument(FileInfo info) => FileExtensions.SupportedDocumentExtensions.Contains(info.FullName.GetExtension());
+    private static bool IsSupportedDocument(FileInfo info) => FileExtensions.SupportedDocumentExtensions.Contains((string.Equals(info.Extension, ".lnk", StringComparison.OrdinalIgnoreCase) ? Path.GetFileNameWithoutExtension(info.FullName) : info.FullName).GetExtension());
 }
