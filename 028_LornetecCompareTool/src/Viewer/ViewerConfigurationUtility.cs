@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Lornetec.CompareRunner;
 using Lornetec.CompareTool.CompareSelector;
 using ElraVan.WebHost;
@@ -55,13 +56,13 @@ namespace Lornetec.CompareTool.Viewer
         }
         
         /// <summary>
-        /// An unparsable or missing value leaves threshold at 0. Parsing uses the current culture,
-        /// so "1.5" fails under a comma-decimal culture and gives 0.
+        /// An unparsable or missing value leaves threshold at 0. Parsing uses the invariant culture,
+        /// so "1.5" is read the same under every culture.
         /// </summary>
         public static float GetFontSizeChangeThreshold()
         {
             float threshold;
-            float.TryParse(Configuration.Settings.FontSizeChangeThreshold.Value, out threshold);
+            float.TryParse(Configuration.Settings.FontSizeChangeThreshold.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out threshold);
             return threshold;
         }
         /// <summary>
