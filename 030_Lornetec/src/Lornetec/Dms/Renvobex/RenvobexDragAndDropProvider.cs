@@ -68,10 +68,15 @@ namespace Lornetec.Dms.Renvobex {
 
             // On an empty or whitespace string this returns null rather than throwing, so the drop
             // is rejected.
-            dynamic objResults = JsonConvert.DeserializeObject(json);
-            if (objResults == null) return false;
+            dynamic objResults;
+            try {
+                objResults = JsonConvert.DeserializeObject(json);
+                if (objResults == null) return false;
 
-            if (objResults.itemKeys == null) return false;
+                if (objResults.itemKeys == null) return false;
+            } catch (Exception) {
+                return false;
+            }
 
             var inputFilesList = new List<IInputFile>();
 
