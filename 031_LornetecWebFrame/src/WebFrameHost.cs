@@ -568,6 +568,8 @@ namespace Lornetec.WebFrame
             var target = parent.ClientRectangle;
             // Empty/zero rect (parent not yet laid out) - leave the form alone.
             if (target.Width <= 0 || target.Height <= 0) return;
+            target.Width = Math.Max(target.Width, form.Width);
+            target.Height = Math.Max(target.Height, form.Height);
             // Only growth is applied. Together with the zero-size check above, this avoids
             // pointless Bounds assignments and the layout passes they would trigger.
             if (form.Bounds == target) return;
