@@ -166,6 +166,8 @@ namespace Lornetec.Dms.Quaritra.Rest
                 httpRequest.Headers.Authorization =
                     new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
 
+                try
+                {
                 using (HttpResponseMessage response =
                     await httpClient.SendAsync(httpRequest, cancellationToken).ConfigureAwait(false))
                 {
@@ -205,6 +207,19 @@ namespace Lornetec.Dms.Quaritra.Rest
                             $"Renvobex 365 response from {endpoint} is not a JSON object.",
                             e);
                     }
+                }
+                }
+                catch (HttpRequestException e)
+                {
+                    throw new QuaritraRestException($"Renvobex 365 request to {endpoint} failed.", e);
+                }
+                catch (System.IO.IOException e)
+                {
+                    throw new QuaritraRestException($"Renvobex 365 request to {endpoint} failed.", e);
+                }
+                catch (OperationCanceledException e) when (!cancellationToken.IsCancellationRequested)
+                {
+                    throw new QuaritraRestException($"Renvobex 365 request to {endpoint} timed out.", e);
                 }
             }
         }
