@@ -17,6 +17,11 @@ namespace Lornetec.HttpListener.Common
         private readonly ILifetimeScope _container;
 
         /// <summary>
+        /// True when the wrapped lifetime scope was created by BeginScope and belongs to this instance.
+        /// </summary>
+        private bool _ownsScope;
+
+        /// <summary>
         /// Creates a new AutofacDependencyResolver with the specified container.
         /// </summary>
         /// <param name="container">The container that this resolver should resolve dependencies from.</param>
@@ -33,7 +38,9 @@ namespace Lornetec.HttpListener.Common
         {
             // Each scope gets its own child lifetime scope, so per-request components are created
             // in it rather than in the root container.
-            return new AutofacDependencyResolver(_container.BeginLifetimeScope());
+            var scope = new AutofacDependencyResolver(_container.BeginLifetimeScope());
+            scope._ownsScope = true;
+            return scope;
         }
 
         /// <summary>
@@ -65,11 +72,15 @@ namespace Lornetec.HttpListener.Common
         }
 
         /// <summary>
-        /// Suppresses finalization of this resolver.
+        /// Disposes a child lifetime scope owned by this resolver and suppresses finalization.
         /// </summary>
         public void Dispose()
         {
-            // Disposing does not dispose the wrapped lifetime scope.
+            // Only a child lifetime scope from BeginScope is disposed; the caller's root container is not.
+            if (_ownsScope)
+            {
+                _container.Dispose();
+            }
             GC.SuppressFinalize(this);
         }
     }

@@ -9,7 +9,8 @@ namespace Lornetec.HttpListener.HttpListener
     public class SimpleAutofacDependencyResolver : IDependencyResolver
     {
         private readonly ILifetimeScope _container;
-
+        // True when the wrapped lifetime scope was created by BeginScope and belongs to this instance.
+        private bool _ownsScope;
 
         public SimpleAutofacDependencyResolver(ILifetimeScope container)
         {
@@ -18,7 +19,7 @@ namespace Lornetec.HttpListener.HttpListener
 
         public IDependencyScope BeginScope()
         {
-            return new SimpleAutofacDependencyResolver(_container.BeginLifetimeScope());
+            return new SimpleAutofacDependencyResolver(_container.BeginLifetimeScope()) { _ownsScope = true };
         }
 
         public object? GetService(Type serviceType)
@@ -36,7 +37,11 @@ namespace Lornetec.HttpListener.HttpListener
 
         public void Dispose()
         {
-            // The Autofac container will automatically dispose child containers.
+            // Only a child lifetime scope from BeginScope is disposed; the caller's root container is not.
+            if (_ownsScope)
+            {
+                _container.Dispose();
+            }
             GC.SuppressFinalize(this);
         }
     }
