@@ -20,7 +20,7 @@ namespace Lornetec.HttpListener.Common
         [HttpOptions]
         [HttpPost]
         [HttpPut]
-        public static HttpResponseMessage HandleUnmatchedRoute()
+        public HttpResponseMessage HandleUnmatchedRoute()
         {
             // The body is sent as UTF-8 plain text, so clients get a readable message instead of
             // the framework's default not-found content.

@@ -10,7 +10,7 @@ namespace Lornetec.HttpListener.HttpListener;
 public class FallbackController : ApiController
 {
   [HttpGet] [HttpPut] [HttpPost] [HttpOptions] [HttpPatch] [HttpDelete]
-  public static HttpResponseMessage HandleUnmatchedRoute() => new(HttpStatusCode.NotFound)
+  public HttpResponseMessage HandleUnmatchedRoute() => new(HttpStatusCode.NotFound)
   {
     Content = new StringContent(
       content: "The requested resource was not found.",
