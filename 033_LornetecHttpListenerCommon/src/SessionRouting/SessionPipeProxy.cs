@@ -97,9 +97,11 @@ public sealed class SessionPipeProxy
 			}
 			catch (Exception exception) when (exception is IOException or ObjectDisposedException)
 			{
-				// The app's pipe vanished mid-conversation. There is nobody to answer:
-				// the connection is on its way out.
-				await context.Response.CompleteAsync().ConfigureAwait(false);
+				// The app's pipe vanished mid-conversation. Before the response starts this answers
+				// with a 502; once it has started, the connection is aborted instead.
+				await WriteError(context, StatusCodes.Status502BadGateway,
+					"The desktop app closed its pipe before finishing its response.")
+					.ConfigureAwait(false);
 			}
 		}
 	}

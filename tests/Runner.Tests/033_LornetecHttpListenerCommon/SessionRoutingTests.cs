@@ -170,6 +170,36 @@ public class SessionRoutingTests
     }
 
     [Fact]
+    public async Task An_app_that_closes_its_pipe_before_answering_gets_a_502_from_the_listener()
+    {
+        int port = FreeLoopbackPort();
+        string pipeName = "lornetec-test-" + Guid.NewGuid().ToString("N");
+        using var listener = new SessionRoutingListener(port, "TestProduct",
+            callerSession: _ => 5u, pipeName: session => pipeName + "_" + session, serverSession: _ => 5u);
+
+        var server = new NamedPipeServerStream(pipeName + "_5", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        var app = Task.Run(async () =>
+        {
+            await using (server)
+            {
+                await server.WaitForConnectionAsync();
+                await WriteFrame(server, Encoding.UTF8.GetBytes("lornetec-http/1"));
+                await ReadFrame(server);
+                await new StreamReader(new NamedPipeReader(server)).ReadToEndAsync();
+                // closes the pipe without sending a response head
+            }
+        });
+
+        Assert.True(listener.Run().Success);
+        using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
+        using var response = await http.GetAsync($"http://localhost:{port}/api/items");
+
+        Assert.Equal(HttpStatusCode.BadGateway, response.StatusCode);
+        Assert.Equal("service", response.Headers.GetValues(SessionPipeProxy.ListenerHeader).Single());
+        await app;
+    }
+
+    [Fact]
     public async Task A_session_without_a_running_app_gets_a_502_from_the_listener()
     {
         int port = FreeLoopbackPort();
