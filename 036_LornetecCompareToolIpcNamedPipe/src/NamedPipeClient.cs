@@ -99,6 +99,12 @@ public class NamedPipeClient(IPipeNameProvider pipeNameProvider, INamedPipeConfi
 				return "ERR:Missing token";
 			}
 		}
+		catch (TimeoutException ex)
+		{
+			// No server answered in time; report it as an error reply only.
+			Log.Debug(ex);
+			return $"ERR:{ex.Message}";
+		}
 		catch (Exception ex)
 		{
 			Log.Debug(ex);
