@@ -154,6 +154,10 @@ namespace Lornetec.CompareTool.Ipc.NamedPipe
                         Logger.Debug("ERROR: " + ex.Message);
                         ExceptionsPubSub.Instance.RequestHandling(ex, LogLevel.Error);
                     }
+                    catch (InvalidOperationException ex)
+                    {
+                        Logger.Debug("Connection closed by client: " + ex.Message);
+                    }
                     finally
                     {
                         _serverReadyEvent.Reset();
