@@ -149,7 +149,7 @@ namespace Lornetec.CompareTool.Ipc.NamedPipe
                             ioStream.WriteString(ex.Message);
                         }
                     }
-                    catch (IOException ex)
+                    catch (Exception ex) when (ex is IOException or InvalidOperationException)
                     {
                         Logger.Debug("ERROR: " + ex.Message);
                         ExceptionsPubSub.Instance.RequestHandling(ex, LogLevel.Error);
