@@ -73,7 +73,7 @@ internal sealed class PageOverlay
 
         // The boxes come after the restore in their own q/Q, so the original's graphics state does
         // not apply and the shrink is re-applied.
-        string boxes = _userOps is { } ops ? (Shrink is { } s ? "q " + Matrix(Space.InUserSpace(s)) + " cm\n" : "q\n") + ops + "Q\n" : "";
+        string boxes = _userOps is { } ops ? (Shrink is { } s ? "q " + Matrix(Space.InUserSpace(s)) + " cm\n" : "q\n") + ops + "\nQ\n" : "";
 
         contents.Add(doc.CreateStream(Encoding.ASCII.GetBytes("Q\n" + boxes + _builder)));
 
