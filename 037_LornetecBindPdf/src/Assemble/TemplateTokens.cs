@@ -133,6 +133,8 @@ internal static partial class TemplateTokens
         // would. The parties test guarantees the token is in the flattened text, so at is never -1
         // here.
         var nameRun = runs.First(x => x.Start <= at + 1 && at + 1 < x.Start + x.Len).El.Parent!;
+        var last = at + "{partyName}".Length - 1;
+        var endRun = runs.First(x => x.Start <= last && last < x.Start + x.Len).El.Parent!;
         foreach (var (el, baseStart, baseLen) in runs)
         {
             // Each text element is cut down to its share of the token. With "Between {partyName},"
@@ -141,7 +143,7 @@ internal static partial class TemplateTokens
             el.Value = el.Value.Substring(from, Math.Clamp(at + "{partyName}".Length - baseStart, 0, baseLen) - from);
         }
         joined.Descendants(W + "r")
-              .Where(r => r.IsAfter(nameRun) && r.Ancestors(W + "p").First() == joined)
+              .Where(r => r.IsAfter(endRun) && r.Ancestors(W + "p").First() == joined)
               .Remove();
         nameRun.Element(W + "rPr")?
                .Elements().Where(e => e.Name.LocalName is "b" or "bCs" or "i" or "iCs")
