@@ -174,25 +174,42 @@ internal sealed class ObjectRedactor
     /// <summary>The widget dictionaries in a field's subtree, the field itself included when it is a widget.</summary>
     private static IEnumerable<QPdfDict> Descendants(QPdfDict dict)
     {
-        if (dict.GetValueOrDefault<QPdfName>("/Subtype")?.Value == "/Widget")
-            yield return dict;
-        if (dict.GetValueOrDefault<QPdfArray>("/Kids") is { } kids)
-            foreach (var kid in kids.Items.OfType<QPdfDict>())
-                foreach (var d in Descendants(kid)) yield return d;
+        var seen = new HashSet<QPdfObjectId>();
+        return Walk(dict);
+
+        IEnumerable<QPdfDict> Walk(QPdfDict node)
+        {
+            // Only indirect objects have ids. This stops shared or cyclic /Kids from being
+            // visited twice.
+            if (node.IsIndirect() && !seen.Add(node.GetId())) yield break;
+            if (node.GetValueOrDefault<QPdfName>("/Subtype")?.Value == "/Widget")
+                yield return node;
+            if (node.GetValueOrDefault<QPdfArray>("/Kids") is { } kids)
+                foreach (var kid in kids.Items.OfType<QPdfDict>())
+                    foreach (var d in Walk(kid)) yield return d;
+        }
     }
 
     /// <summary>Keeps a field (so it still exports a known-empty value) but empties its value and any value-rendering appearance.</summary>
     private static void Formfield(QPdfDict dict)
     {
-        foreach (var key in new[] { "/V", "/DV", "/RV", "/I", "/Opt" })
-            dict.RemoveKey(key);
-        // Kids carry /V too (radio groups); the widget appearance stream renders the value's label.
-        if (dict.GetValueOrDefault<QPdfArray>("/Kids") is { } kids)
-            foreach (var kid in kids.Items.OfType<QPdfDict>()) Formfield(kid);
-        if (dict.GetValueOrDefault<QPdfName>("/Subtype")?.Value == "/Widget")
+        var seen = new HashSet<QPdfObjectId>();
+        Scrub(dict);
+
+        void Scrub(QPdfDict node)
         {
-            dict.RemoveKey("/AP");
-            dict.RemoveKey("/AS");
+            // Only indirect objects have ids. This stops cyclic /Kids from being visited again.
+            if (node.IsIndirect() && !seen.Add(node.GetId())) return;
+            foreach (var key in new[] { "/V", "/DV", "/RV", "/I", "/Opt" })
+                node.RemoveKey(key);
+            // Kids carry /V too (radio groups); the widget appearance stream renders the value's label.
+            if (node.GetValueOrDefault<QPdfArray>("/Kids") is { } kids)
+                foreach (var kid in kids.Items.OfType<QPdfDict>()) Scrub(kid);
+            if (node.GetValueOrDefault<QPdfName>("/Subtype")?.Value == "/Widget")
+            {
+                node.RemoveKey("/AP");
+                node.RemoveKey("/AS");
+            }
         }
     }
 
