@@ -169,9 +169,10 @@ sealed internal class OptionalContent
                 if (open)
                     depth++;
             }
-            else if (op.Name == "EMC" && frames.Count > 0 && frames.Pop())
+            else if (op.Name == "EMC" && frames.Count > 0)
             {
-                depth--;
+                if (frames.Pop())
+                    depth--;
             }
             else if (depth > 0)
             {
