@@ -58,8 +58,11 @@ internal sealed class SpanExtents
         // A negative identifier means no /MCID. Spans that share an /MCID are merged into one box.
         if (element.MarkedContentIdentifier >= 0)
             ByMcid[element.MarkedContentIdentifier] = Merge(ByMcid.GetValueOrDefault(element.MarkedContentIdentifier), box);
-        var key = TagKey(element.Tag, element.ActualText, element.AlternateDescription, element.ExpandedForm);
-        (ByTag.TryGetValue(key, out var queue) ? queue : ByTag[key] = new()).Enqueue(box);
+        else
+        {
+            var key = TagKey(element.Tag, element.ActualText, element.AlternateDescription, element.ExpandedForm);
+            (ByTag.TryGetValue(key, out var queue) ? queue : ByTag[key] = new()).Enqueue(box);
+        }
         return box;
     }
 
