@@ -138,10 +138,10 @@ internal static class EmfPlusRecordValidator
             case EmfPlusRecordType.DrawPath: case EmfPlusRecordType.Save: case EmfPlusRecordType.Restore:
             case EmfPlusRecordType.BeginContainerNoParams: case EmfPlusRecordType.EndContainer:
             case EmfPlusRecordType.RotateWorldTransform: case EmfPlusRecordType.SetPageTransform:
-            case EmfPlusRecordType.StrokeFillPath:
                 // Each of these records has exactly one 32-bit field, such as an id, a color or an
                 // angle.
                 return Need(d, 4);
+            case EmfPlusRecordType.StrokeFillPath: return null;
 
             case EmfPlusRecordType.SetRenderingOrigin: case EmfPlusRecordType.TranslateWorldTransform:
             case EmfPlusRecordType.ScaleWorldTransform: case EmfPlusRecordType.OffsetClip:

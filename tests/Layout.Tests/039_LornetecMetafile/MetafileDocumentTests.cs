@@ -14,7 +14,7 @@ public class MetafileDocumentTests
     private const uint EmrHeader = 1, EmrEof = 14, EmrRectangle = 43, EmrStretchDibits = 81;
 
     /// <summary>Header, RECTANGLE, a STRETCHDIBITS of a 2x1 24-bit DIB (red, blue), and EOF.</summary>
-    private static byte[] BuildEmf(bool withEof = true)
+    private static byte[] BuildEmf(bool withEof = true, byte[]? extra = null)
     {
         var records = new List<byte[]>();
 
@@ -39,6 +39,8 @@ public class MetafileDocumentTests
         byte[] pixels = [0x00, 0x00, 0xFF, 0xFF, 0x00, 0x00];          // BGR red, BGR blue
         pixels.CopyTo(blt, 120);
         records.Add(blt);
+
+        if (extra != null) records.Add(extra);
 
         if (withEof)
         {
@@ -102,6 +104,26 @@ public class MetafileDocumentTests
 
         Assert.Equal(new SKColor(255, 0, 0), bitmap.GetPixel(0, 0));
         Assert.Equal(new SKColor(0, 0, 255), bitmap.GetPixel(1, 0));
+    }
+
+    [Fact]
+    public void EmfPlusStrokeFillPathWithNoPayloadIsNotMalformed()
+    {
+        // EMR_COMMENT holding "EMF+", an EMF+ header and a StrokeFillPath, whose data size is 0.
+        var comment = new byte[56];
+        Put(comment, 0, 70); Put(comment, 4, 56); Put(comment, 8, 44);
+        Put(comment, 12, 0x2B464D45);
+        BinaryPrimitives.WriteUInt16LittleEndian(comment.AsSpan(16), 0x4001);
+        BinaryPrimitives.WriteUInt16LittleEndian(comment.AsSpan(18), 1);
+        Put(comment, 20, 28); Put(comment, 24, 16);
+        Put(comment, 28, 0xDBC01002); Put(comment, 36, 96); Put(comment, 40, 96);
+        BinaryPrimitives.WriteUInt16LittleEndian(comment.AsSpan(44), 0x4037);
+        Put(comment, 48, 12); Put(comment, 52, 0);
+
+        Assert.True(MetafileDocument.TryParse(BuildEmf(extra: comment), null, out var doc, out _));
+        Assert.True(doc.Report.IsComplete);
+        Assert.Equal(MetafileKind.EmfPlusDual, doc.Kind);
+        Assert.Equal(0, doc.Report.MalformedRecords);
     }
 
     [Fact]
