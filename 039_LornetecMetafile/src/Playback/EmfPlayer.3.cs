@@ -151,7 +151,7 @@ internal sealed partial class EmfPlayer : IDisposable
                 break;   // no-op by design
             case EmfRecordType.SelectObject: SelectObject(new EmfValueRecord(b).Value); break;
             case EmfRecordType.SelectPalette:
-                if (ResolveHandle(new EmfValueRecord(b).Value) is GdiPalette p) U5nxgchwZvr.Palette = p;
+                if (ResolveHandle(new EmfValueRecord(b).Value) is GdiPalette pal) U5nxgchwZvr.Palette = pal;
                 break;
             case EmfRecordType.DeleteObject:
             {
