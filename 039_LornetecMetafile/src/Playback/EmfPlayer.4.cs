@@ -648,7 +648,7 @@ internal sealed partial class EmfPlayer : IDisposable
 				int v2 = (int)shapes[i + 2];
 				// Triangles or rectangles that refer to a vertex index out of range are skipped.
 				// Each index is cast to int, so any value above int.MaxValue turns negative.
-				if (v0 < vertexCount && v1 < vertexCount && v2 < vertexCount)
+				if (v0 >= 0 && v1 >= 0 && v2 >= 0 && v0 < vertexCount && v1 < vertexCount && v2 < vertexCount)
 				{
 					using var triangle = SKVertices.CreateCopy(
 						SKVertexMode.Triangles,
@@ -665,7 +665,7 @@ internal sealed partial class EmfPlayer : IDisposable
 		{
 			int upperLeft = (int)shapes[i];
 			int lowerRight = (int)shapes[i + 1];
-			if (upperLeft < vertexCount && lowerRight < vertexCount)
+			if (upperLeft >= 0 && lowerRight >= 0 && upperLeft < vertexCount && lowerRight < vertexCount)
 			{
 				var p0 = VertexPoint(vertices, upperLeft);
 				var p1 = VertexPoint(vertices, lowerRight);
