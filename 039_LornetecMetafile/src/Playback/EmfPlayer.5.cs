@@ -84,7 +84,10 @@ internal sealed partial class EmfPlayer : IDisposable
 		if (BeginShapeLayer())
 		{
 			if (stroke && !_dc.Pen.IsNull && _dc.Rop2 != Emf.Rop2.Nop)
+			{
 				StrokeNow();
+				return;
+			}
 			else
 			{
 				if (!fill || _dc.Brush.IsNull || _dc.Rop2 == Emf.Rop2.Nop)
