@@ -475,7 +475,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
                 var brush = ResolveBrush(flags, Le.U32(body, 0));
                 int count = (int)Le.U32(body, 4);
 
-                for (int i = 0; i < count; i++)
+                for (int i = 0; i < count && 8 + (long)i * (compressed ? 8 : 16) < body.Length; i++)
                 {
                     // Rects are 8 bytes each when compressed and 16 otherwise. A rect that can't
                     // be read is skipped, and the rest are still drawn.
@@ -492,7 +492,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
             {
                 int count = (int)Le.U32(body, 0);
 
-                for (int i = 0; i < count; i++)
+                for (int i = 0; i < count && 4 + (long)i * (compressed ? 8 : 16) < body.Length; i++)
                 {
                     if (EmfPlusObjectReader.TryReadRect(body, 4 + i * (compressed ? 8 : 16), compressed, out var rect))
                         builder.AddRect(rect, SKPathDirection.Clockwise);
