@@ -68,7 +68,7 @@ public class CloudFontLibrary : ICloudFontLibrary
 
         // Both sides are made absolute so the parent check compares like with like; a relative
         // root would otherwise never equal the combined path's directory.
-        var parent = Path.GetFullPath(directory);
+        var parent = Path.TrimEndingDirectorySeparator(Path.GetFullPath(directory));
         var path = Path.GetFullPath(Path.Combine(parent, name));
 
         // Accepts only a direct child: "." resolves to the parent itself and is rejected, and any
