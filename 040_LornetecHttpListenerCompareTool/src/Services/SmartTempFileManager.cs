@@ -228,8 +228,11 @@ namespace Lornetec.HttpListener.CompareTool.Services;
         var fileCount = TrackedFiles.Count;
         Logger.Debug($"Smart cleanup check: {fileCount} files (trigger at {Config.CleanupTriggerCount})");
         
-        // Only cleanup if we're over the trigger threshold
-        if (fileCount <= Config.CleanupTriggerCount)
+        // Only cleanup if we're over the trigger threshold, or files exceed the age or storage limits
+        var overTrigger = fileCount > Config.CleanupTriggerCount;
+        if (!overTrigger
+            && GetTotalStorageSize() <= Config.MaxStorageBytes
+            && !TrackedFiles.Values.Any(f => ShouldCleanupFileByTime(f, DateTime.UtcNow)))
         {
             Logger.Debug($"File count ({fileCount}) below trigger ({Config.CleanupTriggerCount}), no cleanup needed");
             return;
@@ -241,7 +244,7 @@ namespace Lornetec.HttpListener.CompareTool.Services;
         var filesToKeep = new HashSet<string>(
             TrackedFiles
                 .OrderByDescending(kvp => kvp.Value.LastAccessedAt)
-                .Take(Config.MaxRetainedFiles)
+                .Take(overTrigger ? Config.MaxRetainedFiles : int.MaxValue)
                 .Select(kvp => kvp.Key)
         );
         
