@@ -16,8 +16,8 @@ namespace Lornetec.Docx.RedlineSideBySide;
 /// Revisioning writes the insertion with the run properties from the revision
 /// document, and the deletion with the run properties copied from the original
 /// document. A run that carries <c>w:rPrChange</c> has its formatting changed
-/// as well as its text. Comparing the run against that record, with direct
-/// properties resolved through the style they refer to, gives the change in
+/// as well as its text. Comparing the run's direct properties against that
+/// record, both unresolved, gives the change in
 /// formatting without comparing the two paths.
 /// </para>
 /// </remarks>
@@ -93,7 +93,7 @@ internal sealed class FormattingSpans(
         var key = (container, column);
         if (!this.cache.TryGetValue(key, out var result))
         {
-            this.cache[key] = result = Of(before, after, column);
+            this.cache[key] = result = Of(before, container.Element(XNames.W.rPr)!, column);
         }
 
         return result;
