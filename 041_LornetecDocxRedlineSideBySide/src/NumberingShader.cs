@@ -90,7 +90,7 @@ internal static class NumberingShader
                     double drift = bandParts
                         .Where(b => Overlaps(comp2, b) && comp2.Right >= b.Left - DriftLimit
                                     && comp2.Left <= b.Right)
-                        .Select(b => Math.Max(0, Math.Max(comp2.Left - b.Left, b.Left - comp2.Right)))
+                        .Select(b => Gap(comp2, b))
                         .DefaultIfEmpty(double.MaxValue)
                         .Min();
                     if (drift <= DriftLimit)
