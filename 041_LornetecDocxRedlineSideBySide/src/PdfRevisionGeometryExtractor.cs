@@ -285,24 +285,36 @@ internal static class PdfRevisionGeometryExtractor
             // the PDF text.
             int anchor = Enumerable.Range(0, from).Reverse().Select(i => alignment[i]).FirstOrDefault(p => p >= 0);
             string run = docxText.Substring(from, to - from);
+            // The run's own aligned characters release their slots while it is placed, so its
+            // true occurrence is not rejected as claimed.
+            for (int i = from; i < to; i++)
+            {
+                if (alignment[i] >= 0) used[alignment[i]] = false;
+            }
             int? best = null;
             for (int found = pdfText.IndexOf(run, StringComparison.Ordinal);
                  found >= 0;
                  found = pdfText.IndexOf(run, found + 1, StringComparison.Ordinal))
             {
-                // An occurrence that overlaps any PDF character already claimed is skipped, so two
+                // An occurrence that overlaps any PDF character claimed outside the run is skipped, so two
                 // document characters never end up pointing at the same PDF character.
                 if (used.AsSpan(found, run.Length).Contains(true)) continue;
                 if (best == null || Math.Abs(found - anchor) < Math.Abs(best.Value - anchor)) best = found;
             }
 
-            if (best is not int target) return;
+            if (best is not int target)
+            {
+                for (int i = from; i < to; i++)
+                {
+                    if (alignment[i] >= 0) used[alignment[i]] = true;
+                }
+                return;
+            }
 
             for (int i = from; i < to; i++)
             {
-                // Moving a character frees its old PDF slot before claiming the new one, so a
-                // later run in the same pass can still use the freed slot.
-                if (alignment[i] >= 0) used[alignment[i]] = false;
+                // The run's old PDF slots were freed above, so a later run in the same pass can
+                // still use them.
                 alignment[i] = target + (i - from);
                 used[alignment[i]] = true;
             }
