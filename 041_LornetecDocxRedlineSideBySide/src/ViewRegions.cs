@@ -137,9 +137,11 @@ internal static class ViewRegions
     private static Ideal.Mark Mark(int pageIndex, double x, double y) =>
         new() { PageIndex = pageIndex, Point = [x, y] };
 
-    // A paragraph's regions on one side, or null when the paragraph is unknown or has none.
+    // A paragraph's regions on one side, or null when the paragraph is unknown, has none, or its
+    // first region has no rectangles.
     internal static IReadOnlyList<SimpleRegion>? Band(SideGeometry geometry, string? paraId) =>
         paraId is not null && geometry.ParagraphRegions.TryGetValue(paraId, out var band) && band.Count > 0
+            && band[0].Rectangles.Count > 0
             ? band
             : null;
 
