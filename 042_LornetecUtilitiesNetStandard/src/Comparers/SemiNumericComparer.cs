@@ -20,14 +20,13 @@ namespace Lornetec.Utilities.NetStandard.Comparers
         #region IComparer<string> Members
 
         /// <summary>
-        /// A null on either side compares equal to anything, so nulls end up wherever the sort
-        /// leaves them.
+        /// A null sorts before any non-null string, and two nulls compare equal.
         /// </summary>
         public int Compare(string s1, string s2)
         {
             if (s1 == null || s2 == null)
             {
-                return 0;
+                return s1 == null ? (s2 == null ? 0 : -1) : 1;
             } // if
 
             bool isXNumeric = IsNumeric(s1);
