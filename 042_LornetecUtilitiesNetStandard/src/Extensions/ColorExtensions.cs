@@ -55,10 +55,10 @@ public static class ColorExtensions
 
     public static Color Increment(this Color color)
     {
-        // This calls Color's own int-returning ToArgb, so the comparisons and arithmetic are on
-        // signed int.
-        var colorArgb = color.ToArgb();
-        return colorArgb == int.MaxValue ? color : Color.FromArgb(colorArgb + 1);
+        // This calls the unsigned ToArgb above, so the comparisons and arithmetic are on
+        // uint.
+        var colorArgb = ColorExtensions.ToArgb(color);
+        return colorArgb == uint.MaxValue ? color : (colorArgb + 1).ColorFromArgb();
     }
     public static Color Decrement(this Color color)
     {
