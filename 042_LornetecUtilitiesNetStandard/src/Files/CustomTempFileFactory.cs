@@ -49,7 +49,7 @@ namespace Lornetec.Utilities.NetStandard.Files
             // suffix and session rules.
             var fileName = newName ?? filePath.Name;
 
-            var copyFilePath = CreateNewFilePath(fileName, sessionId, windowsPathLengthStrategy);
+            var copyFilePath = CreateNewFilePath(fileName, sessionId, windowsPathLengthStrategy, addSuffix: newName == null);
             // overwrite is false, so an existing file at the target path makes the copy fail
             // rather than replacing it.
             filePath.CopyTo(copyFilePath, overwrite: false);
@@ -172,13 +172,14 @@ namespace Lornetec.Utilities.NetStandard.Files
 
         private FilePath CreateNewFilePath(FileName fileName,
             string sessionId,
-            WindowsPathLengthStrategy windowsPathLengthStrategy)
+            WindowsPathLengthStrategy windowsPathLengthStrategy,
+            bool addSuffix = true)
         {
             // A caller-supplied session folder is shared by many files, so a 3-character suffix
             // keeps repeated names apart. A new session folder is unique per call and needs no
             // suffix. This check must run before sessionId is filled in below, or every file would
             // get a suffix.
-            if (sessionId != null)
+            if (sessionId != null && addSuffix)
             {
                 fileName = fileName.WithSuffix("-" + GuidExtensions.Identifier(3));
             }
