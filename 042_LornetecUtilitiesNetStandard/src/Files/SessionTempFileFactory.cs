@@ -55,7 +55,7 @@ namespace Lornetec.Utilities.NetStandard.Files
 
         public Directory GetTempDirectory(string? name = null)
         {
-            return TempFileFactory.GetTempDirectory(this.sessionId);
+            return TempFileFactory.GetTempDirectory(name ?? this.sessionId);
         }
 
         public async Task<TempFile> FromBytesAsync(FileName fileName,
