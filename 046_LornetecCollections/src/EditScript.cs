@@ -96,12 +96,12 @@ namespace Lornetec.Collections
         {
             SkipListNode x = _head;
             SkipListNode y = _head;
-            // Descends from the highest level, keeping x as the last node whose key compares <= k;
+            // Descends from the highest level, keeping x as the last node whose key compares < k;
             // y ends as the first node past x on level 0.
             for (int i = _levelHint - 1; i >= 0; i--)
             {
                 y = x.Nexts[i];
-                while (y != null && comparer(y.Key, k) <= 0)
+                while (y != null && comparer(y.Key, k) < 0)
                 {
                     x = y;
                     y = x.Nexts[i];
