@@ -234,7 +234,7 @@ namespace Lornetec.Docx.Schema
             // nested refs resolve against its own groups and types.
             var schemaDefinition = schemaSet[(XNamespace)groupRef.RefName!.Namespace!];
             var refdGroup = schemaDefinition.Groups[groupRef.RefName.Name];
-            var hasUniqueOrder = refdGroup.Particle.MaxOccurs == 1;
+            var hasUniqueOrder = groupRef.MaxOccurs == 1;
             IEnumerable<OrderedXsdElement> children;
             switch (refdGroup.Particle)
             {
