@@ -209,7 +209,7 @@ namespace Lornetec.Docx.Schema
             // Throws KeyNotFoundException when the named group is missing from that schema.
             var localRefname = definition.Groups[groupRef.RefName.Name];
             var particle = localRefname.Particle.AssertNotNull();
-            var isReal = particle.MaxOccurs == decimal.One;
+            var isReal = groupRef.MaxOccurs == decimal.One && particle.MaxOccurs == decimal.One;
             var children = particle switch
             {
                 global::System.Xml.Schema.XmlSchemaAll all => definition.HandleAll(all, schemaSet, startIndex),
