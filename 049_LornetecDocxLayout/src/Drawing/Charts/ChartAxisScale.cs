@@ -44,7 +44,7 @@ internal static class ChartAxisScale {
   [MethodImpl(MethodImplOptions.NoInlining)]
   public static ChartScale Resolve(double dataMin, double dataMax, double? fixedMin, double? fixedMax,
                                    double? fixedUnit, double axisLengthPoints, double minSpacingPoints) =>
-      Build(dataMin, dataMax, fixedMin, fixedMax, fixedUnit ?? ChartAxisTicks.AutoUnit(
+      Build(dataMin, dataMax, fixedMin ?? (AutoMinimum(dataMin, dataMax) >= 0 ? (double?)0 : null), fixedMax, fixedUnit ?? ChartAxisTicks.AutoUnit(
           AutoMinimum(dataMin, dataMax) is var low && fixedMin == null && low < dataMin
               ? low : dataMin,
           fixedMax ?? dataMax, axisLengthPoints, minSpacingPoints));
@@ -68,7 +68,7 @@ internal static class ChartAxisScale {
                                       double logBase) {
     // A missing low bound drops one whole power below the data's lowest decade: base 10 and
     // dataMin 35 give floor(1.544) - 1 = 0, so low is 1.
-    var low = fixedMin ?? Math.Pow(logBase, Math.Floor(Math.Log(dataMin, logBase)) - 1);
+    var low = fixedMin ?? Math.Pow(logBase, FloorLog(dataMin, logBase) - 1);
     // A missing high bound rises to the next whole power: dataMax 350 gives ceil(2.544) = 3, so
     // high is 1000. A dataMax already on a power stays there.
     var high = fixedMax ?? Math.Pow(logBase, Math.Ceiling(Math.Log(dataMax, logBase)));
@@ -78,7 +78,7 @@ internal static class ChartAxisScale {
     // or below the first power tick of the data.
     if (low <= 0)
       low = Math.Pow(logBase,
-          Math.Floor(Math.Log(ChartAxisTicks.PowerTicks(dataMin, dataMax, logBase).First(), logBase)));
+          FloorLog(ChartAxisTicks.PowerTicks(dataMin, dataMax, logBase).First(), logBase));
 
     // An authored maximum at or below the low bound would give a zero or negative span in log
     // space and divide by zero in Fraction. Widening to one decade keeps Max above Min: low 10
@@ -89,6 +89,12 @@ internal static class ChartAxisScale {
     // The unit is always 1 because ticks step one whole power at a time. Passing logBase, which is
     // at least 2, is what makes IsLog true.
     return new ChartScale(low, high, 1, logBase);
+  }
+
+  /// <summary> The whole exponent of the highest power of the base at or below a positive value. </summary>
+  private static double FloorLog(double value, double logBase) {
+    var exponent = Math.Floor(Math.Log(value, logBase));
+    return Math.Pow(logBase, exponent + 1) <= value ? exponent + 1 : exponent;
   }
 
   /// <summary> The linear axis's own automatic minimum: <c>0.0</c> for any data that spans zero or
