@@ -23,7 +23,7 @@ internal static class ChartNumberFormat
     {
         string? code = formatCode is { Length: > 0 } c ? c.Trim() : null;
         if (code is null)
-            return General(value);
+            return General(FifteenDigits(value));
         // The cached value is a double: decimal textifications widen to it, so round to
         // fifteen significant digits first — General's own precision — to shed that
         // noise (a cached "7.42" holds 7.4200000000000008 and fixed-point formats show it).
