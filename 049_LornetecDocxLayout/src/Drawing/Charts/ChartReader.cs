@@ -125,8 +125,8 @@ internal static class ChartReader
         ChartErrorBarDirection dir = Val(type, "errBarType") switch { "plus" => ChartErrorBarDirection.Plus, "minus" => ChartErrorBarDirection.Minus, _ => ChartErrorBarDirection.Both };
         ChartErrorBarKind errorKind = Val(type, "errValType") switch { "fixedVal" => ChartErrorBarKind.FixedLength, "percentage" => ChartErrorBarKind.Percentage, "cust" => ChartErrorBarKind.Custom, "stdDev" => ChartErrorBarKind.StandardDeviation, "stdErr" => ChartErrorBarKind.StandardError, _ => ChartErrorBarKind.FixedLength };
         // Population standard deviation, dividing by n. Example: values 2 and 4 give mean 3 and sd
-        // 1. With no numeric values, Average, Min and Max throw InvalidOperationException.
-        var numeric = values.Where(v => v is not null).Select(v => v!.Value).ToArray(); var mean = numeric.Average(); var sd = Math.Sqrt(numeric.Sum(v => Math.Pow(v - mean, 2)) / numeric.Length);
+        // 1. With no numeric values there are no points to attach bars to, so none are returned.
+        var numeric = values.Where(v => v is not null).Select(v => v!.Value).ToArray(); if (numeric.Length == 0) return null; var mean = numeric.Average(); var sd = Math.Sqrt(numeric.Sum(v => Math.Pow(v - mean, 2)) / numeric.Length);
         ChartErrorBarStatistics stats = StringComparer.Ordinal.Equals(Val(type, "noEndCap"), "1") ? ChartErrorBarStatistics.StandardError : kind == ChartErrorBarType.X ? ChartErrorBarStatistics.StandardDeviation : ChartErrorBarStatistics.Mean;
         // For stdErr the magnitude is sd / √n. Example: sd 1 with 4 values gives 0.5.
         return new ChartErrorBars(kind, dir, errorKind, Double(type, "val") ?? 0, errorKind == ChartErrorBarKind.StandardDeviation ? sd : errorKind == ChartErrorBarKind.StandardError ? sd / Math.Sqrt(numeric.Length) : null, null, numeric.Min(), numeric.Max(), stats);
@@ -190,7 +190,7 @@ internal static class ChartReader
     private static OpenXmlElement? FindCache(OpenXmlElement source, string localName) => source.ChildElements.FirstOrDefault(e => e.LocalName == localName) ?? source.ChildElements.FirstOrDefault(e => e.LocalName is "numRef" or "strRef")?.ChildElements.FirstOrDefault(e => e.LocalName == localName);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private static string? SeriesName(OpenXmlElement? tx) => tx?.ChildElements.FirstOrDefault(e => e.LocalName == "v")?.InnerText ?? (tx?.ChildElements.FirstOrDefault(e => e.LocalName == "rich") is { } r ? RichText(r) : null);
+    private static string? SeriesName(OpenXmlElement? tx) => tx?.ChildElements.FirstOrDefault(e => e.LocalName == "v")?.InnerText ?? (tx is null ? null : CachePoints(FindCache(tx, "strCache")).Select(p => p.Text).FirstOrDefault()) ?? (tx?.ChildElements.FirstOrDefault(e => e.LocalName == "rich") is { } r ? RichText(r) : null);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static string? RichText(OpenXmlElement rich) => string.Concat(rich.Descendants().Where(e => e.LocalName == "t").Select(e => e.InnerText));
