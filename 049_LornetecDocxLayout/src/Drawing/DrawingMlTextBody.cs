@@ -108,13 +108,16 @@ internal static class DrawingMlTextBody
         // ECMA-376-1:2016 §21.1.2.1.3: a single 100% line spacing is emitted as line="240".
         // Auto line spacing counts 240ths of a line, so percentages are taken of a 12-point base.
         // A missing normAutofit defaults its proportional scale to 100%.
-        var lineSpacing = SpacingPoints(pPr?.ChildElements.FirstOrDefault(e => SemanticLocalName(e) == "lnSpc"), 12);
+        var lnSpc = pPr?.ChildElements.FirstOrDefault(e => SemanticLocalName(e) == "lnSpc");
+        var lineSpacing = SpacingPoints(lnSpc, 12);
+        // spcPts gives an exact line height rather than a multiple of a line.
+        var exactLine = Int(Attr(lnSpc?.ChildElements.FirstOrDefault(e => SemanticLocalName(e) == "spcPts"), "val")) is > 0;
         // A missing or zero lnSpc means single spacing, 12 points or line="240".
         var spacing = lineSpacing > 0 ? lineSpacing : 12;
         paragraphProperties.SpacingBetweenLines = new W.SpacingBetweenLines
         {
             Line = Twips(fontScale * spacing * (1 - lineReduction)),
-            LineRule = W.LineSpacingRuleValues.Auto,
+            LineRule = exactLine ? W.LineSpacingRuleValues.Exact : W.LineSpacingRuleValues.Auto,
         };
         var before = SpacingPoints(pPr?.ChildElements.FirstOrDefault(e => SemanticLocalName(e) == "spcBef"), sizePoints);
         var after = SpacingPoints(pPr?.ChildElements.FirstOrDefault(e => SemanticLocalName(e) == "spcAft"), sizePoints);
@@ -146,8 +149,16 @@ internal static class DrawingMlTextBody
 
         paragraphProperties.ParagraphMarkRunProperties = fallbackProperties;
         var out_ = new W.Paragraph(paragraphProperties);
-        foreach (var run in paragraph.ChildElements.Where(e => SemanticLocalName(e) == "r"))
+        foreach (var run in paragraph.ChildElements.Where(e => SemanticLocalName(e) is "r" or "fld" or "br"))
         {
+            if (SemanticLocalName(run) == "br")
+            {
+                out_.AppendChild(new W.Run(
+                    RunProperties<W.RunProperties>(run.ChildElements.FirstOrDefault(e => SemanticLocalName(e) == "rPr"),
+                        defaults, fontScale, theme, diagnostics, sourcePath),
+                    new W.Break()));
+                continue;
+            }
             // Only the first t of a run is read; runs with no text are dropped.
             var text = run.ChildElements.FirstOrDefault(e => SemanticLocalName(e) == "t")?.InnerText ?? "";
             if (text.Length == 0) continue;
@@ -203,10 +214,10 @@ internal static class DrawingMlTextBody
 
         var fonts = Fonts(rPr, defaults.FontSlot);
         if (fonts is not null) run.RunFonts = fonts;
-        else
+        if ((Typeface(rPr, "latin") ?? Typeface(rPr, "ea") ?? Typeface(rPr, "cs")) is null)
         {
-            // A warning is logged for every run or paragraph mark that has no typeface, and Word's
-            // own run-font inheritance then applies.
+            // A warning is logged for every run or paragraph mark that has no typeface, and the
+            // frame default font then applies.
             diagnostics.Add(new Diagnostic(DiagnosticSeverity.Warning, "text-box-font-fallback",
                 "Run properties had no resolvable DrawingML font; the frame default font was applied.",
                 sourcePath, rPr?.ElementPath(), "Render this file in PowerPoint to compare the exact intended font."));
@@ -228,6 +239,8 @@ internal static class DrawingMlTextBody
         var latin = Typeface(rPr, "latin");
         var eastAsian = Typeface(rPr, "ea");
         var complex = Typeface(rPr, "cs");
+        // With no typeface named, the frame default font slot fills the latin slot.
+        if (latin is null && complex is null && eastAsian is null) latin = fontSlot;
         // Latin is preferred, then complex script, then East Asian, and this choice fills any slot
         // that is missing.
         var chosen = latin ?? complex ?? eastAsian;
@@ -254,8 +267,12 @@ internal static class DrawingMlTextBody
             fonts.AsciiTheme = latinTheme;
             fonts.HighAnsiTheme = latinTheme;
         }
-        if (ThemeSlot(complex ?? latin) is { } complexTheme) fonts.ComplexScriptTheme = complexTheme;
-        if (ThemeSlot(eastAsian ?? latin) is { } eastAsianTheme) fonts.EastAsiaTheme = eastAsianTheme;
+        if (ThemeSlot(complex ?? latin) is { } complexTheme)
+            fonts.ComplexScriptTheme = complexTheme == W.ThemeFontValues.MajorHighAnsi
+                ? W.ThemeFontValues.MajorBidi : W.ThemeFontValues.MinorBidi;
+        if (ThemeSlot(eastAsian ?? latin) is { } eastAsianTheme)
+            fonts.EastAsiaTheme = eastAsianTheme == W.ThemeFontValues.MajorHighAnsi
+                ? W.ThemeFontValues.MajorEastAsia : W.ThemeFontValues.MinorEastAsia;
         return fonts;
     }
 
