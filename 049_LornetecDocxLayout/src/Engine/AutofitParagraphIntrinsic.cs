@@ -131,7 +131,7 @@ internal static class AutofitParagraphIntrinsic
                 // A tab right after a label jumps to the paragraph indent for a hanging indent, or
                 // to the next default tab stop otherwise.
                 case Tab when previousInlineWasLabel:
-                    lineStart = LabelEnd(lineStart) + (hangingIndent ? firstLineStart : 0);
+                    lineStart = LabelEnd(lineStart);
                     break;
                 case Tab:
                 case PositionalTab:
