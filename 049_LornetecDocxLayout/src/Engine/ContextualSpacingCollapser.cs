@@ -47,6 +47,11 @@ internal static class ContextualSpacingCollapser
 				continue;
 			}
 			ParagraphProperties properties2 = paragraphModel2.Properties;
+			if (properties2 == null)
+			{
+				array[j] = paragraphModel2;
+				continue;
+			}
 			if (properties2.ContextualSpacing)
 			{
 				if (j > 0 && SameStyle(blocks[j - 1], paragraphModel2))
@@ -90,7 +95,7 @@ internal static class ContextualSpacingCollapser
 	private static bool SameStyle(DocumentBlock neighbour, ParagraphModel paragraph)
 	{
 		ParagraphModel paragraphModel = neighbour as ParagraphModel;
-		return paragraphModel != null && string.Equals(paragraphModel.Properties.StyleId, paragraph.Properties.StyleId, StringComparison.Ordinal);
+		return paragraphModel != null && paragraphModel.Properties != null && string.Equals(paragraphModel.Properties.StyleId, paragraph.Properties.StyleId, StringComparison.Ordinal);
 	}
 
 	private static bool SameStyleAsNext(DocumentBlock next, ParagraphModel paragraph)
