@@ -76,8 +76,7 @@ internal static class ScrollMapBuilder
     {
         // A paragraph with no recorded region yields null, and the pair it belongs to is then left
         // without an anchor.
-        if (!geometry.ParagraphRegions.TryGetValue(paraId, out var regions) || regions.Count == 0
-            || regions[0].Rectangles.Count == 0)
+        if (ViewRegions.Band(geometry, paraId) is not { } regions)
         {
             return null;
         }

@@ -83,17 +83,6 @@ internal static class MergePartsTransform
         IReadOnlyDictionary<CommentId, CommentAnchorToken> commentAnchorTokens,
         ChangeListState state)
     {
-        // no comment references, nothing to process
-        var allOps = opsByPart.MainDocOperations
-            .Concat(opsByPart.HeaderOperations.Values.SelectMany(x => x))
-            .Concat(opsByPart.FooterOperations.Values.SelectMany(x => x))
-            .Concat(opsByPart.FootnoteOperations.Values.SelectMany(x => x))
-            .Concat(opsByPart.EndnoteOperations.Values.SelectMany(x => x));
-        if (!allOps.Any(owp => owp.Operation is UnaryOperation { Token: CommentReferenceToken }))
-        {
-            return opsByPart;
-        }
-
         return new OperationsByPart<OperationWithPart>
         {
             MainDocOperations = ProcessMoveSourceOrphan(opsByPart.MainDocOperations, commentAnchorTokens, state).AsReadOnlyList(),

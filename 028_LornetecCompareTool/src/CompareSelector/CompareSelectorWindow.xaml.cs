@@ -68,13 +68,6 @@ namespace Lornetec.CompareTool.CompareSelector
             }
         }
 
-        private void RegisterForWindowStateChanges()
-        {
-            DependencyPropertyDescriptor
-                .FromProperty(WindowStateProperty, typeof(Window))
-                ?.AddValueChanged(this, (_, _) => { });
-        }
-
         private void OnMinimizeCommandExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             SystemCommands.MinimizeWindow(this);

@@ -209,11 +209,7 @@ namespace Lornetec.Dms.Quaritra.Rest
                     }
                 }
                 }
-                catch (HttpRequestException e)
-                {
-                    throw new QuaritraRestException($"Renvobex 365 request to {endpoint} failed.", e);
-                }
-                catch (System.IO.IOException e)
+                catch (Exception e) when (e is HttpRequestException or System.IO.IOException)
                 {
                     throw new QuaritraRestException($"Renvobex 365 request to {endpoint} failed.", e);
                 }

@@ -123,7 +123,7 @@ public class DocxFormatTests
         Assert.Equal("32", size.Attribute(XNames.W.val)?.Value);
     }
 
-    private static byte[] BuildDocx(Styles? styles, params W.Paragraph[] paragraphs)
+    private static byte[] BuildDocx(Document document, Styles? styles = null)
     {
         using var stream = new MemoryStream();
         using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
@@ -131,7 +131,7 @@ public class DocxFormatTests
             var main = doc.AddMainDocumentPart();
             if (styles is not null)
                 main.AddNewPart<StyleDefinitionsPart>().Styles = styles;
-            main.Document = new Document(new Body(paragraphs));
+            main.Document = document;
         }
 
         return stream.ToArray();
@@ -146,7 +146,7 @@ public class DocxFormatTests
                 new StyleParagraphProperties(new Justification { Val = JustificationValues.Center }))
             { Type = StyleValues.Paragraph, StyleId = "Normal", Default = true });
         using var document = DocxDocument.Open(
-            BuildDocx(styles, new W.Paragraph(new W.Run(new W.Text("plain")))), isEditable: false);
+            BuildDocx(new Document(new Body(new W.Paragraph(new W.Run(new W.Text("plain"))))), styles), isEditable: false);
         var paragraph = document.MainDocxPart.XRoot!.Descendants(XNames.W.p).Single();
 
         var properties = document.MainDocxPart.EffectiveStyleDefinitionsCache.GetEffectiveParagraphProperties(paragraph);
@@ -158,15 +158,11 @@ public class DocxFormatTests
     [Fact]
     public void ToTransitionalSchemaWritesTheTransitionalConformance()
     {
-        using var stream = new MemoryStream();
-        using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+        var document = new Document(new Body(new W.Paragraph(new W.Run(new W.Text("strict")))))
         {
-            doc.AddMainDocumentPart().Document = new Document(new Body(new W.Paragraph(new W.Run(new W.Text("strict")))))
-            {
-                Conformance = DocumentConformance.strict,
-            };
-        }
-        using var strict = DocxDocument.Open(stream.ToArray(), isEditable: false);
+            Conformance = DocumentConformance.strict,
+        };
+        using var strict = DocxDocument.Open(BuildDocx(document), isEditable: false);
         Assert.True(strict.IsStrictSchema);
 
         using var transitional = strict.ToTransitionalSchema();

@@ -76,10 +76,6 @@ public record ExportArtifacts(
             return Empty();
         }
 
-        // True when at least one enhancement service is supplied. Redline and side-by-side are always
-        // installed for a completed result, as in FromComparison.
-        var allowExtraFormatChanges = enhancementServices?.Any() ?? false;
-
         // ChangedPages artifacts are only available if we extracted the pages
         bool hasChangedPages = job.ChangedPagesList is not null;
 

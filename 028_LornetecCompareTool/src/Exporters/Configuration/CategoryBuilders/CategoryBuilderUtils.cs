@@ -137,4 +137,18 @@ public static class CategoryBuilderUtils
         
         return (leftExtensions, rightExtensions);
     }
+
+    /// <summary>
+    /// Types that are unavailable for this comparison stay listed, but their options are disabled
+    /// and not selected by default.
+    /// </summary>
+    public static void DisableUnavailableOutputs(IEnumerable<INextStepOutputItem> outputs, HashSet<ExportType>? unavailableTypes)
+    {
+        foreach (var option in outputs.OfType<NextStepOutputOption>()
+                     .Where(o => unavailableTypes?.Any(t => t.ToString() == o.Id) == true))
+        {
+            option.Disabled = true;
+            option.DefaultSelected = false;
+        }
+    }
 }

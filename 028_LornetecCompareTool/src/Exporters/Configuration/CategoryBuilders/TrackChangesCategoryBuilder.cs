@@ -155,12 +155,7 @@ public sealed class TrackChangesCategoryBuilder : ICategoryBuilder
         // 2) Original / Revised (when allowed): DOCX only
         AddOriginalRevisedOptions(outputs, exporter, capabilities, comparisonContext, disabledTypes);
 
-        // Unavailable types are still listed, but offered disabled and not selected
-        foreach (var option in outputs.OfType<NextStepOutputOption>().Where(o => unavailableTypes?.Any(t => t.ToString() == o.Id) == true))
-        {
-            option.Disabled = true;
-            option.DefaultSelected = false;
-        }
+        CategoryBuilderUtils.DisableUnavailableOutputs(outputs, unavailableTypes);
 
         // Validation: Ensure we don't have disallowed outputs
         ValidateCategoryAttestation(outputs, exporter.Id);

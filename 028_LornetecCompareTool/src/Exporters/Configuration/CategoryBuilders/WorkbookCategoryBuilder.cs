@@ -106,19 +106,7 @@ public sealed class WorkbookCategoryBuilder : ICategoryBuilder
         BuildChangesReportOutput(outputs, exporter, capabilities, context, disabledTypes);
         BuildOriginalAndModifiedOutputs(outputs, exporter, capabilities, context, disabledTypes);
 
-        // Types that are unavailable for this comparison stay listed but are disabled and not
-        // selected by default.
-        if (unavailableTypes != null)
-        {
-            foreach (var option in outputs.OfType<NextStepOutputOption>())
-            {
-                if (unavailableTypes.Any(t => t.ToString() == option.Id))
-                {
-                    option.Disabled = true;
-                    option.DefaultSelected = false;
-                }
-            }
-        }
+        CategoryBuilderUtils.DisableUnavailableOutputs(outputs, unavailableTypes);
 
         return outputs;
     }
