@@ -37,7 +37,7 @@ internal static class DocumentFinalPageBreak
 			for ( var j = i == 0 ? 0 : 1; j < sectionBlocks[i].Count && !stripped; j++ )
 			{
 				var blocks = sectionBlocks[i][j];
-				if ( blocks is not ParagraphModel p || TrailingPageBreakIndex(p) != p.Runs.Count - 1 )
+				if ( blocks is not ParagraphModel p || p.Runs.Count == 0 || TrailingPageBreakIndex(p) != p.Runs.Count - 1 )
 				{
 					break;
 				}
@@ -89,7 +89,7 @@ internal static class DocumentFinalPageBreak
 		{
 			// Candidates end in their break run and have no content before it, except that a
 			// deleted paragraph mark lets content through.
-			if ( blocks[i] is not ParagraphModel paragraph || TrailingPageBreakIndex(paragraph) != paragraph.Runs.Count - 1
+			if ( blocks[i] is not ParagraphModel paragraph || paragraph.Runs.Count == 0 || TrailingPageBreakIndex(paragraph) != paragraph.Runs.Count - 1
 				|| ( paragraph.Runs.Take(paragraph.Runs.Count - 1).Any(r => r.Fragments.Count != 0) && !paragraph.MarkParagraph.Deleted ) )
 			{
 				continue;
