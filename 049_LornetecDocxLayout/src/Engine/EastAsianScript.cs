@@ -17,7 +17,7 @@ internal static class EastAsianScript
 	{
 		// Includes ASCII letters and the ranges checked here, excluding 215 and 247 inside the 192
 		// to 591 span.
-		if ((cp < 97 || cp > 122) && (cp < 65 || cp > 90) && (cp < 192 || cp == 215 || cp == 247 || cp > 591) && (cp < 7936 || cp > 8191))
+		if ((cp < 97 || cp > 122) && (cp < 65 || cp > 90) && (cp < 192 || cp == 215 || cp == 247 || cp > 591) && (cp < 7680 || cp > 7935))
 		{
 			return cp >= 592 && cp <= 687;
 		}
