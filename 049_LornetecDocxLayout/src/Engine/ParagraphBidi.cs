@@ -27,9 +27,9 @@ internal static class ParagraphBidi
 {
     public static IReadOnlyDictionary<TextRun, byte>? Resolve(ParagraphModel paragraph)
     {
-        // A null w:bidi counts as RTL, so only an explicit false gives base level 0. The value is
+        // A null w:bidi counts as LTR, so only an explicit true gives base level 1. The value is
         // also the fallback level for empty runs.
-        sbyte paragraphDirection = (sbyte)(paragraph.Properties.Bidi != false ? 1 : 0);
+        sbyte paragraphDirection = (sbyte)(paragraph.Properties.Bidi == true ? 1 : 0);
 
         // Anything that can make the algorithm do more than pass every run through: an explicit
         // paragraph direction, any inline with a scope, or strong RTL text. If none, skip the
