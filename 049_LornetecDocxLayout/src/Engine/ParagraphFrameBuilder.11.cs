@@ -347,7 +347,7 @@ namespace Lornetec.Docx.Layout.Engine
                     return false;
                 }
                 
-                double num3 = num2 - num;
+                double num3 = Math.Max(0.0, num2 - num);
                 if (num3 > vcBtUqR0NW() + 0.01)
                 {
                     return false;
