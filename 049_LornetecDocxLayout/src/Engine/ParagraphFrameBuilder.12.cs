@@ -92,9 +92,9 @@ internal static partial class ParagraphFrameBuilder
                             continue;
                         }
                     }
-                    // A run with no leading whitespace left to skip has all of its expandable
-                    // characters widened.
-                    int count = CountExpandable(run.Text);
+                    // A run with no leading whitespace left to skip has its expandable characters
+                    // widened, up to the count not yet used, so trailing whitespace is left out.
+                    int count = Math.Max(0, Math.Min(CountExpandable(run.Text), expandable - expanded));
                     portions.Add(new RunPortion(run with
                     {
                         X = run.X + perSpace * expanded,
