@@ -35,9 +35,9 @@ internal static partial class ParagraphFrameBuilder
 
             if (GGT76sZBiE.DoNotHyphenateCaps && IsAllCaps(wordText, props))
                 return false;
-            // The split is refused when the usable line end, less any trailing glyph, lies within
-            // the hyphenation zone.
-            if (lineAcc.X + lineAcc.RemainingWidth() - lineAcc.CurrentTrailingGlyphWidth() <= GGT76sZBiE.HyphenationZone)
+            // The split is refused when the space left on the line, less any trailing glyph, lies
+            // within the hyphenation zone.
+            if (lineAcc.RemainingWidth() - lineAcc.CurrentTrailingGlyphWidth() <= GGT76sZBiE.HyphenationZone)
                 return false;
 
             var points = qVQ7Syqb4D.Hyphenate(wordText);
@@ -165,7 +165,8 @@ internal static partial class ParagraphFrameBuilder
                             break;
 
                         var segProps = ResolveStyle(text.Properties);
-                        var segFontSize = text.Properties.FontSize;
+                        var segFontSize = text.Properties?.FontSize
+                            ?? paragraph.MarkRunProperties.FontSize;
                         // The index is recorded before segments are added so a right or centre
                         // numbering label can be inserted ahead of all of them.
                         var segIndex = list.Count;
