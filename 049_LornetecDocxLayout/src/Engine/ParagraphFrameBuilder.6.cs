@@ -263,8 +263,8 @@ internal static partial class ParagraphFrameBuilder
                         ctx.Compatibility.NbspGluesAdjacentSpaces))
                         atoms.Add(new TextPiece(
                             unit.Text,
-                            ctx.MeasureText(unit.Text, segProps, f, fontTag),
-                            segProps, atomMetrics, unit.IsWhitespace, f, fontSize,
+                            ctx.MeasureText(unit.Text, segProps, fk, fontTag),
+                            segProps, atomMetrics, unit.IsWhitespace, fk, fontSize,
                             unit.BreakBefore, FontTag: fontTag, NoBreak: noBreak,
                             SymbolFont: symbolFont,
                             EmitAsIs: emitAsIs,
