@@ -80,15 +80,15 @@ internal static class SourceSpans
         return appended;
     }
 
-    /// <summary>Maps the first <paramref name="length"/> tagged characters of a run starting at output position <paramref name="start"/>.</summary>
+    /// <summary>Maps the tagged characters among the <paramref name="length"/> output characters starting at output position <paramref name="start"/>.</summary>
     public static IReadOnlyList<SourceSpan> Slice(IReadOnlyList<SourceSpan> spans, int start, int length)
     {
         var (sliced, taken) = (new List<SourceSpan>(), 0);
 
         foreach (var span in spans)
         {
-            // Stop once the requested length is covered.
-            if (taken >= length)
+            // Stop once the requested range is covered.
+            if (taken >= length || span.Start >= start + length)
             {
                 break;
             }
@@ -97,7 +97,7 @@ internal static class SourceSpans
             var skip = Math.Max(0, start - span.Start);
             // A segment wholly before start gives a non-positive take and is skipped. Example:
             // segment (4,6,run@10) sliced at 7 for 2 gives (0,2,run@13).
-            var take = Math.Min(span.Length - skip, length - taken);
+            var take = Math.Min(span.Length - skip, start + length - span.Start - skip);
 
             if (take <= 0)
             {
