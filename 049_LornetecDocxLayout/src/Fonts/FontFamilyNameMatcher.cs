@@ -199,7 +199,7 @@ internal static class FontFamilyNameMatcher
             // Width must match only when the name carried a width token; the width variant then
             // retries the width-stripped family.
             SKTypeface? matched =
-                MatchGenuine(nameFamily, width, requested,
+                MatchGenuine(baseFamily, width, requested,
                     requireWidthMatch: width != SKFontStyleWidth.Normal)
                 ?? MatchWidthVariant(baseFamily, nameFamily, width, requested);
 
