@@ -65,14 +65,14 @@ internal static class OpenTypeLineMetrics
     internal static double? GdiDescentFraction(ReadOnlySpan<byte> head, ReadOnlySpan<byte> os2)
     {
         double? num = null;
-        // The OS/2 path needs 96 bytes, enough to read fsSelection at 62, version at 64,
+        // The OS/2 path needs 96 bytes, enough to read fsSelection at 62, version at 0,
         // usWinDescent at 76 and the word at 78.
         if (os2.Length >= 96)
         {
             int num2 = BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(78));
             // The Win descent is used only when both bits 7 and 8 (384) are set in the word at
             // offset 78 and the OS/2 version is at least 4.
-            num = (((num2 & 384) == 384 && BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(64)) >= 4) ? Fraction(BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(76)), BinaryPrimitives.ReadUInt16BigEndian(head.Slice(18))) : null);
+            num = (((num2 & 384) == 384 && BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(0)) >= 4) ? Fraction(BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(76)), BinaryPrimitives.ReadUInt16BigEndian(head.Slice(18))) : null);
         }
         // Falls back to head offset 16 over head unitsPerEm at 18, but needs a head of at least 18
         // bytes while reading bytes 18..19.
