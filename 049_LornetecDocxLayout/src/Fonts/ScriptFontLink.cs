@@ -33,7 +33,7 @@ internal static class ScriptFontLink
         }
         if (Ucd.IsEthiopic(codepoint))
         {
-            return "Eeyek Unicode";
+            return "Nyala";
         }
         if (Ucd.IsDevanagari(codepoint))
         {
