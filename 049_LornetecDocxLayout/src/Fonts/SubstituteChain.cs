@@ -38,8 +38,8 @@ internal static partial class SubstituteChain
         {
             match = null;
 
-            // Styled requests skip families with a cmap entry here.
-            if ((bold || italic) && FontClassifier.TryGetCmapFamily(key, out _))
+            // Styled requests skip families with a cmap entry here, unless a style-linked alias exists.
+            if ((bold || italic) && FontClassifier.TryGetCmapFamily(key, out _) && !HasStyleLinkedAliasFor(key, bold))
                 return false;
 
             if (!resolveInstalled(candidate, bold, italic, out var tf))
