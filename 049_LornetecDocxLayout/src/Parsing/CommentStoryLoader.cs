@@ -212,7 +212,7 @@ internal static partial class CommentStoryLoader
         var index = 0;
 
         // The snapshot fixes the order of the walk. Record reads index as it is at that point.
-        foreach (var element in body.Descendants().ToArray())
+        foreach (var element in DescendantsOutsideFallback(body).ToArray())
         {
             void Record(OpenXmlElement commentElement)
             {
@@ -260,7 +260,8 @@ internal static partial class CommentStoryLoader
                     // The reference is recorded before index moves, so its position comes before
                     // the space it takes.
                     Record(element);
-                    index += AllocateSlot(new ParsedProperties(element).Author ?? string.Empty);
+                    var referenceId = new ParsedProperties(element).Id;
+                    index += AllocateSlot(orderedComments.LastOrDefault(comment => comment.Id == referenceId)?.Author ?? string.Empty);
                     break;
 
                 case TabChar or CarriageReturn or Break:
