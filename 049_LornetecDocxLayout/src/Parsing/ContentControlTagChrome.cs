@@ -81,7 +81,7 @@ internal static class ContentControlTagChrome
         // An empty title, or one with no printable-ASCII characters, measures 0 and takes the
         // untitled label.
         var label = shownWidth <= 0
-            ? new TextBoxLabel(UntitledLabel, new ParsedProperties(), decomposed is null ? displayed : UntitledLabel)
+            ? new TextBoxLabel(LabelFont, new ParsedProperties(), UntitledLabel)
             : new TextBoxLabel(LabelFont, new ParsedProperties { PointSize = LabelFontSize },
                 displayed, Advance: (LabelFontSize * 4.0f / 3.0f) * (float?)(shownWidth / 20.0 / displayed.Length));
         var (fill, alpha) = kind is ContentControlTagKind.Inline
