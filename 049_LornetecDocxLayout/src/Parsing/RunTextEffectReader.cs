@@ -44,7 +44,7 @@ internal static class RunTextEffectReader
             e.LocalName == "ln" && e.NamespaceUri == DrawingNamespaceShape.a);
         // A missing, unparsable or negative width falls back to 9525, the unit used by the "w"
         // attribute.
-        var width = double.TryParse(ln.GetAttribute("w", DrawingNamespaceShape.a).Value,
+        var width = double.TryParse(ln.GetAttributes().FirstOrDefault(a => a.LocalName == "w").Value,
             System.Globalization.NumberStyles.Float,
             System.Globalization.CultureInfo.InvariantCulture,
             out var v) && v >= 0 ? v : 9525d;
@@ -72,22 +72,22 @@ internal static class RunTextEffectReader
         {
             var color = ColorChild(child);
             var hex = color is null ? null : ThemeResolver.ResolveDrawingColorHex(color.LocalName,
-                color.GetAttribute("val", DrawingNamespaceShape.a).Value, themeColors);
+                color.GetAttribute("val", string.Empty).Value, themeColors);
             var alpha = color?.Elements<OpenXmlUnknownElement>().FirstOrDefault(e => e.LocalName == "alpha");
             // Alpha is in thousandths of a percent, so 50000 gives 0.5; an unresolved colour
             // forces alpha 0, and a missing or unparsable alpha gives 1.
             return new TextFillPaint(xml, hex, hex is null ? 0d : alpha is not null &&
-                double.TryParse(alpha.GetAttribute("val", DrawingNamespaceShape.a).Value,
+                double.TryParse(alpha.GetAttribute("val", string.Empty).Value,
                     System.Globalization.CultureInfo.InvariantCulture, out var n) ? n / 100_000d : 1d);
         }
         // Only the first stop is used, so a gradient is reduced to its first stop's colour.
         var firstStop = FirstGradientStop(child);
         var stopColor = firstStop is null ? null : ColorChild(firstStop);
         var stopHex = stopColor is null ? null : ThemeResolver.ResolveDrawingColorHex(stopColor.LocalName,
-            stopColor.GetAttribute("val", DrawingNamespaceShape.a).Value, themeColors);
+            stopColor.GetAttribute("val", string.Empty).Value, themeColors);
         var stopAlpha = stopColor?.Elements<OpenXmlUnknownElement>().FirstOrDefault(e => e.LocalName == "alpha");
         return new(xml, stopHex, stopHex is null ? 0d : stopAlpha is not null &&
-            double.TryParse(stopAlpha.GetAttribute("val", DrawingNamespaceShape.a).Value,
+            double.TryParse(stopAlpha.GetAttribute("val", string.Empty).Value,
                 System.Globalization.CultureInfo.InvariantCulture, out var stopValue) ? stopValue / 100_000d : 1d);
     }
 
@@ -101,10 +101,10 @@ internal static class RunTextEffectReader
         // ColorChild's filter.
         var color = fill.LocalName == "solidFill" ? fill.ChildElements.FirstOrDefault() : FirstGradientStop(fill)?.ChildElements.FirstOrDefault();
         var hex = color is null ? null : ThemeResolver.ResolveDrawingColorHex(color.LocalName,
-            color.GetAttribute("val", DrawingNamespaceShape.a).Value, themeColors);
+            color.GetAttribute("val", string.Empty).Value, themeColors);
         var alpha = color?.Elements<OpenXmlUnknownElement>().FirstOrDefault(e => e.LocalName == "alpha");
         return (hex, hex is null ? 0d : alpha is not null && double.TryParse(alpha.GetAttribute("val",
-            DrawingNamespaceShape.a).Value, System.Globalization.CultureInfo.InvariantCulture, out var n) ? n / 100_000d : 1d);
+            string.Empty).Value, System.Globalization.CultureInfo.InvariantCulture, out var n) ? n / 100_000d : 1d);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
