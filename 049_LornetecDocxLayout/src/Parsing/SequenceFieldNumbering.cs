@@ -84,6 +84,7 @@ internal static class SequenceFieldNumbering
         string identifier = field.Identifier;
         if (identifier is null) return;
         var counter = counters.TryGetValue(identifier, out var c) ? c : counters[identifier] = new();
+        if (field.Deleted) counter = new Counter { Value = counter.Value, LastEvent = counter.LastEvent };
         string format = null;
         bool keepStored = false;
         bool repeat = false;
