@@ -323,7 +323,7 @@ internal static class SkiaTextMetrics
             return false;
         }
 
-        positioned = new PositionedGlyphRun(glyphIds, positions, width, text, ClustersFor(text, glyphIds.Length));
+        positioned = new PositionedGlyphRun(glyphIds, positions, width + (penX - advancePenX), text, ClustersFor(text, glyphIds.Length));
         return true;
     }
 
