@@ -140,6 +140,7 @@ internal static class AdjacentListInserter
         HtmlParagraph? followingParagraph = list.Elements<HtmlParagraph>().FirstOrDefault();
 
         paragraph.Attributes.Style = followingParagraph?.Style ?? paragraph.Style;
+        paragraph.Attributes.ReplaceClassNames(followingParagraph?.Attributes.ClassNames ?? "");
 
         paragraph.Remove();
         list.AddFirst(paragraph);
