@@ -289,8 +289,8 @@ namespace Lornetec.Html.Compare.AcceptReject
                 var index = Lornetec.Html.Compare.Formatting.TextListMarker.ReadIndex(marker, indexing);
 
                 // A level that begins afresh or changes format gets its value as data-start, unless it
-                // begins at one.
-                if ((!tier.TryGetValue(item.Level, out var previous) || previous.Format != format) && index != 1)
+                // begins at one. Otherwise an item that does not follow the one before it gets one too.
+                if ((!tier.TryGetValue(item.Level, out var previous) || previous.Format != format) ? index != 1 : index != previous.Start + 1)
                 {
                     // The invariant culture keeps the digits plain whatever the thread culture is.
                     item.Paragraph.Attributes["data-start"] = index.ToString(System.Globalization.CultureInfo.InvariantCulture);
