@@ -90,7 +90,7 @@ namespace Lornetec.Html.Compare.AcceptReject
             // border alone is not enough.
             return style.Contains("border-top", StringComparison.OrdinalIgnoreCase)
                    && (style.Contains("#E1E1E1", StringComparison.OrdinalIgnoreCase)
-                       || style.Contains("rgb(255, 255, 255)", StringComparison.OrdinalIgnoreCase)
+                       || style.Contains("rgb(225, 225, 225)", StringComparison.OrdinalIgnoreCase)
                        || style.Contains("#B5C4DF", StringComparison.OrdinalIgnoreCase));
         }
 
