@@ -34,8 +34,8 @@ internal class RunContentAcceptor
 
     public void RejectRevision(HtmlSpan revisionGroup)
     {
-        // Removes the whole group only when it has grammar-inserted content and nothing
-        // grammar-deleted; any mix takes the partial pass.
+        // Removes the whole group only when it has grammar-inserted content and every run in it
+        // is grammar-inserted; any mix takes the partial pass.
         if (AnyDescendantInserted(revisionGroup))
         {
             revisionGroup.Remove();
@@ -85,5 +85,6 @@ internal class RunContentAcceptor
         a.Descendants<IRunContent>().All(r => r.ChangeType == ChangeType.GrammarDeleted);
 
     private static bool AnyDescendantInserted(HtmlSpan a) =>
-        a.Descendants().Any(IsGrammarInserted) && !a.Descendants().Any(IsGrammarDeleted);
+        a.Descendants().Any(IsGrammarInserted) &&
+        a.Descendants<IRunContent>().All(r => r.ChangeType == ChangeType.GrammarInserted);
 }
