@@ -37,6 +37,7 @@ internal static class ConnectedComponents
 
 		var groupStart = index;
 		var groupEnd = index;
+		var skippedIndices = new List<int>();
 
 		// The group grows while a pair shares a left or right index with the group's end. Pairs
 		// that are neither are yielded singly once the group closes. A pair past the end on both
@@ -54,23 +55,25 @@ internal static class ConnectedComponents
 
 			if (!groupEndPair.IsAdjacentHorizontallyTo(actual))
 			{
+				skippedIndices.Add(index);
 				continue;
 			}
 
 			Assert.That(groupEnd >= groupStart, "groupEnd >= groupStart");
-			yield return pairsArray.Skip(groupStart).Take(groupEnd - groupStart + 1).ToList();
+			yield return pairsArray.Skip(groupStart).Take(groupEnd - groupStart + 1).Where((_, i) => !skippedIndices.Contains(groupStart + i)).ToList();
 
-			for (var skipped = groupEnd + 1; skipped < index; skipped++)
+			foreach (var skipped in skippedIndices)
 			{
 				yield return new List<AlignmentPair>{pairsArray[skipped]};
 			}
 
+			skippedIndices.Clear();
 			groupEnd = groupStart = index;
 		}
 
-		yield return pairsArray.Skip(groupStart).Take(groupEnd - groupStart + 1).ToList();
+		yield return pairsArray.Skip(groupStart).Take(groupEnd - groupStart + 1).Where((_, i) => !skippedIndices.Contains(groupStart + i)).ToList();
 
-		for (var skipped = groupEnd + 1; skipped < index; skipped++)
+		foreach (var skipped in skippedIndices)
 		{
 			yield return new List<AlignmentPair>{pairsArray[skipped]};
 		}
