@@ -94,8 +94,8 @@ namespace Lornetec.Html.Compare.Comparison.Paragraphs
                     continue;
                 }
 
-                // If no left paragraph is still available, null is passed as the left side.
-                yield return CompareParagraphsSameSide(ListMarkerComparer.ReadLeftItemFromDiffAtoms(diffAtoms, availableMarkers), item);
+                // If no left paragraph is still available, the right paragraph is marked as inserted.
+                yield return Compare(ListMarkerComparer.ReadLeftItemFromDiffAtoms(diffAtoms, availableMarkers), item);
             }
         }
 
