@@ -33,9 +33,10 @@ internal class ContainerContext {
     // Adds childless clones of the containers opened inside the closed one, the first under the
     // closed one's parent.
     for(int ix = ixContainer; ix < active.Count; ++ix) {
-      HtmlContainer clone = active[ix];
+      HtmlContainer clone = (HtmlContainer)active[ix].CloneWithoutChildren();
 
-      parent.Add(clone.CloneWithoutChildren());
+      parent.Add(clone);
+      active[ix] = clone;
       parent = clone;
     }
   }
