@@ -40,7 +40,7 @@ namespace Lornetec.Html.Compare.Comparison.Tables
 
             int result = 0;
             int rest = cIx;
-            int colSpan = item.ColSpan;
+            int colSpan = item.ColSpan - 1;
             // Always counts at least one column, the cell itself.
             while (true)
             {
