@@ -72,11 +72,10 @@ internal static class AlignmentOrchestrator
             .Select(p => GetTablePairIds(tableAlignment, p))
             .ToList();
 
-        // ToDictionary throws on a duplicate key, so each left table ID, and on the next line each
-        // right table ID, may appear in at most one aligned pair. Tables with no ID all map to 0
-        // and can collide here.
-        var leftTableCounts = tablePairs.ToDictionary(p => p.LeftTableId, p => p.RightTableId);
-        var rightTableCounts = tablePairs.ToDictionary(p => p.RightTableId, p => p.LeftTableId);
+        // Pairs are grouped by table ID first, so a left or right table ID appearing in several
+        // aligned pairs keeps its first pairing. Tables with no ID all map to 0 and can share a key.
+        var leftTableCounts = tablePairs.GroupBy(p => p.LeftTableId).ToDictionary(g => g.Key, g => g.First().RightTableId);
+        var rightTableCounts = tablePairs.GroupBy(p => p.RightTableId).ToDictionary(g => g.Key, g => g.First().LeftTableId);
 
         // Look for bad transitions that indicate merged tables
         foreach (var match in cellAlignment.Matches)
