@@ -38,6 +38,8 @@ internal static class HtmlParagraphMetadataManager
 
     public static HtmlParagraphMetadata? ExtractParagraphMetadataFromSentinel(HtmlParagraph? paragraph)
     {
+        if (paragraph is null) return null;
+
         // Falls back to a looser match when the strict one fails. That match is for a sentinel
         // whose colour or size was lost or changed.
         var sentinelText = paragraph.FindSentinelText() ?? paragraph.FindSentinelAlternative();
