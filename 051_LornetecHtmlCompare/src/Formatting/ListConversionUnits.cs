@@ -16,8 +16,8 @@ internal sealed class ListConversionUnits
     #region Private Fields
 
     /// <summary>
-    /// Holds only paragraphs that carry a current list id; a paragraph with only a previous list id
-    /// is never added, because Compute filters on ListId before grouping.
+    /// Holds paragraphs that carry a current or previous list id and belong to a unified set;
+    /// Compute filters on either id before grouping.
     /// </summary>
     private readonly HashSet<HtmlParagraph> converting;
 
@@ -60,10 +60,10 @@ internal sealed class ListConversionUnits
     /// <returns>The conversion units.</returns>
     public static ListConversionUnits Compute(HtmlDocument document)
     {
-        // Only paragraphs with a current list id take part, so the "ListId ?? PreviousListId"
-        // fallbacks below always take ListId.
+        // Paragraphs with a current or previous list id take part, so the "ListId ?? PreviousListId"
+        // fallbacks below take PreviousListId for deleted list items.
         List<HtmlParagraph> paragraphs = document.Body.Descendants<HtmlParagraph>()
-            .Where(paragraph => paragraph.ListId.HasValue)
+            .Where(paragraph => paragraph.ListId.HasValue || paragraph.PreviousListId.HasValue)
             .ToList();
 
         // Build a union find structure to group the lists being unified into sets
