@@ -40,13 +40,13 @@ internal static class RedlineSettingsExtensions
     /// <returns>The text style.</returns>
     public static RedlineHighlightStyle? ResolveCellStyle(this RedlineSettings redlineSettings, ChangeType changeType)
     {
-        // Both move types share the deletion cell style, so a moved cell looks like a deleted one.
+        // A moved-from cell shares the deletion cell style; a moved-to cell shares the insertion cell style.
         return changeType switch
         {
             ChangeType.Insertion => redlineSettings.CellInsert,
             ChangeType.Deletion  => redlineSettings.CellDelete,
             ChangeType.MoveFrom  => redlineSettings.CellDelete,
-            ChangeType.MoveTo    => redlineSettings.CellDelete,
+            ChangeType.MoveTo    => redlineSettings.CellInsert,
             ChangeType.Match     => null,
 
             _ => throw new InvalidCaseException(changeType)
