@@ -127,7 +127,7 @@ internal static class SelectionRangeFinder
             {
                 secondBestScore = bestScore;
                 bestScore = matchScore.Score;
-                bestStart = anchorPosition;
+                bestStart = matchScore.RightStartIndex ?? anchorPosition;
                 // With no matched segment, the end is taken as a full selection length after the
                 // anchor.
                 bestEnd = matchScore.RightEndIndex ?? anchorPosition + selectionLength - 1;
