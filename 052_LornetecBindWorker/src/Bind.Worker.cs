@@ -186,7 +186,7 @@ internal static class RedactRewriteTask
         // The usings have closed the output before these handlers run, so it can be deleted.
         throw new TaskFailure("unsupported", e.Message);
       }
-      catch (OperationCanceledException)
+      catch (Exception)
       {
         File.Delete(outPath);
         throw;

@@ -130,6 +130,18 @@ namespace Lornetec.Bind.Tests
         }
 
         [Fact]
+        public async Task RedactRewrite_ThatFailsPartway_LeavesNoOutputBehind()
+        {
+            var original = Write("broken.pdf", System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\nnot a pdf body\n%%EOF\n"));
+            var plan = new RedactionPlan(Hash(original), [], [], new PageOpsPlan([]),
+                new CleaningPlan(false, false, false, false, false, false), "1");
+            var planFile = Write("plan.json", VerifyJson.Bytes(plan));
+
+            Assert.IsType<TaskEvent.Failed>(await Run("r3", "redact.rewrite", new(), [original, planFile]));
+            Assert.False(File.Exists(Path.Combine(OutDir, "r3.s3.pdf")));
+        }
+
+        [Fact]
         public async Task RenderThumbs_WritesOnePngAPageAtTheWidthAsked()
         {
             var pdf = Write("s2.pdf", WorkerProcessTests.Pdf("one", "two"));
