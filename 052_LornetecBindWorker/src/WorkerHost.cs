@@ -97,7 +97,14 @@ internal sealed class WorkerHost : IDisposable
                      _pending.TryGetValue(taskId, out var source))
             {
                 // Cancels for unknown or finished task ids are ignored.
-                await source.CancelAsync().ConfigureAwait(false);
+                try
+                {
+                    await source.CancelAsync().ConfigureAwait(false);
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The task finished and released its source between the lookup and the cancel.
+                }
             }
         }
     }
