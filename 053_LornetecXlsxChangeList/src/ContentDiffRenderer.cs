@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Xml.Linq;
 using Lornetec.CDiff;
 using Lornetec.Collections;
@@ -101,9 +100,9 @@ namespace Lornetec.Xlsx.ChangeList
         /// </summary>
         private static string ToHtml(string content, ExcelCellTextStyle settings)
         {
-            // Content is HTML-encoded before wrapping, so cell text containing markup is shown
-            // literally.
-            var span = new XElement("span", new XText(WebUtility.HtmlEncode(content)));
+            // Content is encoded when the element is serialized, so cell text containing markup
+            // is shown literally.
+            var span = new XElement("span", new XText(content));
             if (settings != null)
             {
                 span.SetAttributeValue("style", GetCss(settings));

@@ -37,6 +37,12 @@ public sealed class XlsxChangeListTests : IDisposable
     }
 
     [Fact]
+    public void ContentDiffRenderer_EncodesCellTextOnce()
+    {
+        Assert.Equal("<span>a &amp; b</span>", ContentDiffRenderer.ToHtml("a & b", "a & b", ExcelRedlineMarkupSettings.Default));
+    }
+
+    [Fact]
     public void Build_ReturnsNoPathForNoOpRegistry()
     {
         Assert.Null(ChangeList.Build(TempFileFactory.Default, NoOpEventRegistry.Instance, ExcelRedlineMarkupSettings.Default));
