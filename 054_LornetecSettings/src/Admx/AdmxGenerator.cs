@@ -443,30 +443,37 @@ public static class AdmxGenerator
         // per-policy strings, following policy sort order.
         var stringTable       = new XElement(Ns + "stringTable");
         var presentationTable = new XElement(Ns + "presentationTable");
+        // Each id is written once, since several policies may share a resource key.
+        var addedStringIds    = new HashSet<string>(StringComparer.Ordinal);
 
         // Every displayName and explainText reference in the ADMX must have a string here with the
         // same id. The loops below mirror the references written by the ADMX builders.
         foreach (var catDef in a.Categories)
         {
-            stringTable.Add(BuildAdmlStringElement(catDef.DisplayNameKey, rm, culture));
+            if (addedStringIds.Add(catDef.DisplayNameKey))
+                stringTable.Add(BuildAdmlStringElement(catDef.DisplayNameKey, rm, culture));
         }
 
         foreach (var entry in a.SupportedOn)
         {
-            stringTable.Add(BuildAdmlStringElement(entry.DisplayNameKey, rm, culture));
+            if (addedStringIds.Add(entry.DisplayNameKey))
+                stringTable.Add(BuildAdmlStringElement(entry.DisplayNameKey, rm, culture));
         }
 
         foreach (var p in policies)
         {
             var attr = p.Attribute;
 
-            stringTable.Add(BuildAdmlStringElement(attr.DisplayNameKey, rm, culture));
-            stringTable.Add(BuildAdmlStringElement(attr.ExplainTextKey, rm, culture));
+            if (addedStringIds.Add(attr.DisplayNameKey))
+                stringTable.Add(BuildAdmlStringElement(attr.DisplayNameKey, rm, culture));
+            if (addedStringIds.Add(attr.ExplainTextKey))
+                stringTable.Add(BuildAdmlStringElement(attr.ExplainTextKey, rm, culture));
 
             if (p.ControlType == AdmxPolicyControlType.EnumDropdown && attr.EnumItemKeys is not null)
             {
                 foreach (var itemKey in attr.EnumItemKeys)
-                    stringTable.Add(BuildAdmlStringElement(itemKey, rm, culture));
+                    if (addedStringIds.Add(itemKey))
+                        stringTable.Add(BuildAdmlStringElement(itemKey, rm, culture));
             }
 
             if (p.ControlType != AdmxPolicyControlType.Boolean)
