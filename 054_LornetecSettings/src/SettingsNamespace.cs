@@ -169,12 +169,17 @@ namespace Lornetec.Settings {
                         !enumSettings.ContainsKey(key),
                         "Key for string setting has already been used for a different kind of setting.");
 
-            // With persistOnInit the stored default is empty. An unset backend value then reads as
-            // empty, and the real default is written through the setter below, so it is saved to
-            // the backend.
+            // With persistOnInit the stored default is empty when the setting can be written. An
+            // unset backend value then reads as empty, and the real default is written through the
+            // setter below, so it is saved to the backend.
             StringSetting stringSetting = stringSettings.GetOrAdd(
-                key, a => new StringLocalSetting(
-                    backend, keyNamespace, key, persistOnInit ? string.Empty : defaultValue, tierScope));
+                key, a => {
+                    var created = new StringLocalSetting(
+                        backend, keyNamespace, key, persistOnInit ? string.Empty : defaultValue, tierScope);
+                    return persistOnInit && (created.IsReadOnly || !tierScope.IsUserWritable())
+                        ? new StringLocalSetting(backend, keyNamespace, key, defaultValue, tierScope)
+                        : created;
+                });
 
             // This also runs for a setting that already existed, so a stored empty string is
             // replaced with defaultValue.
@@ -183,7 +188,7 @@ namespace Lornetec.Settings {
             }
 
             Assert.That(stringSetting != null, "stringSetting != null");
-            // With persistOnInit the stored default is always empty, so comparing it with
+            // With persistOnInit the stored default may be empty, so comparing it with
             // defaultValue would fail. The check is therefore skipped.
             if (!persistOnInit) {
                 Assert.That(stringSetting.DefaultValue == defaultValue,

@@ -122,6 +122,14 @@ public class SettingsBackendTests : IDisposable
     }
 
     [Fact]
+    public void InMemory_PersistOnInitStringInAScopeTheUserCannotWrite_ReadsItsDefault()
+    {
+        var setting = new InMemorySettingsBackend().Namespace("Ns").LoadString("Name", "dflt", TierScope.AdminManaged, persistOnInit: true);
+
+        Assert.Equal("dflt", setting.Value);
+    }
+
+    [Fact]
     public void InMemory_SharingUserTier_SharesUserValuesButNotPolicies()
     {
         var first = new InMemorySettingsBackend();
