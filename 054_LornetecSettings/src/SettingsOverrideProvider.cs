@@ -113,7 +113,18 @@ public static class SettingsOverrideProvider
         JToken root;
         try
         {
-            root = JToken.Parse(text);
+            using var reader = new JsonTextReader(new StringReader(text))
+            {
+                DateParseHandling = DateParseHandling.None,
+            };
+            root = JToken.ReadFrom(reader);
+            while (reader.Read())
+            {
+                if (reader.TokenType != JsonToken.Comment)
+                    throw new JsonReaderException(
+                        "Additional text found in JSON string after parsing content."
+                    );
+            }
         }
         catch (JsonReaderException ex)
         {

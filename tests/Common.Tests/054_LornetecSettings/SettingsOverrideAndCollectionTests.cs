@@ -46,6 +46,25 @@ public class SettingsOverrideAndCollectionTests
     }
 
     [Fact]
+    public void OverrideFile_KeepsAStringWrittenAsATimestamp()
+    {
+        var file = Path.Combine(Path.GetTempPath(), "lornetec-override-" + Guid.NewGuid().ToString("N") + ".json");
+        File.WriteAllText(file, "{\"Tests\\\\Override\":{\"Since\":\"2024-01-02T03:04:05Z\"}}");
+        try
+        {
+            SettingsOverrideProvider.Load(file);
+
+            Assert.True(SettingsOverrideProvider.TryGetString("Tests\\Override", "Since", out var since));
+            Assert.Equal("2024-01-02T03:04:05Z", since);
+        }
+        finally
+        {
+            SettingsOverrideProvider.ResetForTests();
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
     public void Collection_BlankIsReadable_NewerIsNotEditable_AndGarbageIsUnreadable()
     {
         Assert.Equal(CollectionState.Readable, CollectionContent.Parse(Format, "").State);
