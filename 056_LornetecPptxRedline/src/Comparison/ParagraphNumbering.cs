@@ -34,13 +34,13 @@ internal class ParagraphNumberingCache(IParagraphCollection collection) {
             }
             else {
                 // Numbering restarts at 1 whenever style or depth differs from the paragraph just
-                // before, including a non-numbered one; e.g. 1, 2, symbol bullet, then 1 again.
+                // before, or that paragraph is not numbered; e.g. 1, 2, symbol bullet, then 1 again.
                 var keyCount = previousKey is null || key != previousKey ? 1 : numberedIndices[key] + 1;
                 numberings.Add(new ParagraphNumbering(marker, keyCount));
                 numberedIndices[key] = keyCount;
             }
 
-            previousKey = key;
+            previousKey = format.Bullet.Type == BulletType.Numbered ? key : null;
         }
 
         return numberings;
