@@ -192,7 +192,7 @@ namespace Lornetec.Pptx.Redline.Comparison
             IParagraphEventRegistry registry, Anchor anchor)
         {
             // By convention using the right most run does yield reasonable results.
-            var defaultPortion = right.Portions.OrderByDescending(p => p.Text.Length).First() as Portion;
+            var defaultPortion = right.Portions.OrderByDescending(p => p.Text.Length).FirstOrDefault() as Portion;
             // Its field is removed so that portions copied from it hold plain text and not field
             // content.
             defaultPortion?.RemoveField();
