@@ -7,8 +7,8 @@ using Lornetec.Utilities.NetStandard.Extensions;
 namespace Lornetec.Pptx.Redline.Extensions;
 
 /// <summary>
-/// Joins in this file use a space between items on one line (group shapes, row cells) and "\n"
-/// between stacked items (slide shapes, table rows).
+/// Joins in this file use a space between items on one line (group shapes, row cells), no
+/// separator between runs of one paragraph, and "\n" between stacked items (slide shapes, table rows).
 /// </summary>
 internal static class TextExtensions
 {
@@ -80,7 +80,7 @@ internal static class TextExtensions
     public static string ExtractText(this ICell cell) => cell.TextFrame.Text;
     /// <inheritdoc cref="ExtractText(ISlideComponent)"/>
     public static string ExtractText(this IParagraph paragraph)
-        => paragraph.Portions.Select(ExtractText).StringJoin("\n");
+        => paragraph.Portions.Select(ExtractText).StringJoin(string.Empty);
     /// <inheritdoc cref="ExtractText(ISlideComponent)"/>
     public static string ExtractText(this IPortion portion) => portion.Text;
 
@@ -94,7 +94,7 @@ internal static class TextExtensions
             // category values
             chart.ChartData.DataSourceType == ChartDataSourceType.Workbook
                 ? chart.ChartData.ExternalWorkbookPath
-                : chart.ChartData.Categories.Select(c => c.AsCell.Value.ToString() ?? string.Empty).StringJoin(" "),
+                : chart.ChartData.Categories.Select(c => c.AsCell.Value?.ToString() ?? string.Empty).StringJoin(" "),
            
             // series values
             chart.ChartData.DataSourceType == ChartDataSourceType.Workbook
