@@ -50,10 +50,11 @@ public sealed class PptxComparer
         // Activation runs before any Slides work is done.
         m_activator.Activate();
         
-        // Only a supplied config with GenerateChangeList set gets a real registry; a null config
-        // gets the no-op registry, even though a default config has the flag on.
-        IEventRegistry registry = config?.GenerateChangeList == true
-            ? new EventRegistry(config.MarkupSettings)
+        // A config with GenerateChangeList set gets a real registry; a null config stands for
+        // the default config, whose flag decides the same way.
+        PowerPointRedlineConfig registryConfig = config ?? new PowerPointRedlineConfig();
+        IEventRegistry registry = registryConfig.GenerateChangeList
+            ? new EventRegistry(registryConfig.MarkupSettings)
             : NoOpEventRegistry.Instance;
 
         // The output path is picked in this order: the config's OutputPath, then the injected
@@ -62,9 +63,9 @@ public sealed class PptxComparer
                               ?? m_tempFileFactory?.FromFileName("powerpoint_redline.pptx").FilePath 
                               ?? TempFileFactory.Default.FromFileName("powerpoint_redline.pptx").FilePath; 
 
-        // The default config is filled in only after the registry and path are chosen, so it
-        // affects neither.
-        config ??= new PowerPointRedlineConfig();
+        // The default config is filled in only after the path is chosen, so it does not
+        // affect the path.
+        config ??= registryConfig;
             
         var comparer = new PptxComparerCore(config);
         comparer.Compare(leftPath, rightPath, registry, outputPath, cancellationToken);
