@@ -131,7 +131,12 @@ internal static class GreyscaleUtilities
 
     private static void ConvertTextFormatToGreyscale(ITextFrame? textFrame)
     {
-        // textFrame is dereferenced directly, so a null frame throws here.
+        // A null frame has no text, so there is nothing to convert.
+        if (textFrame == null)
+        {
+            return;
+        }
+
         var portions = textFrame
            .Paragraphs.SelectMany(para => para.Portions);
 
