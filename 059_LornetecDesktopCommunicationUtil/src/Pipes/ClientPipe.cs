@@ -77,9 +77,10 @@ namespace Lornetec.DesktopCommunicationUtils.Pipes
             {
                 // A zero timeout means no waiting: if no server pipe exists, this throws
                 // TimeoutException straight away.
-                _sendPipeStream.Connect(0);
+                if (!_sendPipeStream.IsConnected)
+                    _sendPipeStream.Connect(0);
                 // If the send stream connected but this one fails, the flag stays false and the
-                // next call tries both again.
+                // next call tries this one again.
                 _receivePipeClientStream.Connect(0);
 
                 _connected = true;

@@ -94,6 +94,24 @@ public class DesktopPipeTests
     }
 
     [Fact]
+    public void Client_whose_receive_pipe_was_missing_connects_on_the_next_send()
+    {
+        string toServer = $"Lornetec.Test.{Guid.NewGuid():N}", fromServer = $"Lornetec.Test.{Guid.NewGuid():N}";
+        using var serverIn = new NamedPipeServerStream(toServer, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        using var client = new ClientPipe(fromServer + "," + toServer);
+
+        // The send stream connects, the receive stream finds no server yet.
+        Assert.Throws<LornetecPipeClosedException>(() => client.Send(new Note()));
+
+        using var serverOut = new NamedPipeServerStream(fromServer, PipeDirection.Out, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        client.Send(new Note { Number = 7 });
+        serverIn.WaitForConnection();
+        var length = new byte[4];
+        serverIn.ReadExactly(length);
+        Assert.True(BitConverter.ToInt32(length) > 0);
+    }
+
+    [Fact]
     public void Only_timeouts_with_the_orleans_phrase_and_known_orleans_failures_are_transient()
     {
         Assert.True(OrleansTransientExceptions.IsTransient(new TimeoutException("Response did not arrive on time in 00:00:30")));
