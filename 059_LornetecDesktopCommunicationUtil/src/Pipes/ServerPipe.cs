@@ -33,6 +33,8 @@ namespace Lornetec.DesktopCommunicationUtils.Pipes
 
         private PipeState state = PipeState.Disconnected;
 
+        private readonly object connectionLock = new object();
+
         /// <summary>
         /// Creates a new <see cref="ServerPipe"/>, using random pipe names.
         /// </summary>
@@ -159,6 +161,14 @@ namespace Lornetec.DesktopCommunicationUtils.Pipes
 
         private void WaitForConnection()
         {
+            lock (connectionLock)
+            {
+                WaitForConnectionLocked();
+            }
+        }
+
+        private void WaitForConnectionLocked()
+        {
             // Connected and Failed are terminal, so only the first call from Disconnected blocks;
             // every later send or receive goes straight to the base stream or throws.
             switch (state)
@@ -183,19 +193,20 @@ namespace Lornetec.DesktopCommunicationUtils.Pipes
                 {
                     // On timeout the pending waits are left running and the pipe stays Failed for
                     // good; later calls throw at the state check instead of waiting again.
-                    if (!both.Wait(timeout.Value))
+                    if (Task.WhenAny(both, Task.Delay(timeout.Value)).GetAwaiter().GetResult() != both)
                     {
                         state = PipeState.Failed;
                         throw new TimeoutException($"Timeout of {timeout.Value} reached");
                     }
                     else
                     {
+                        both.GetAwaiter().GetResult();
                         state = PipeState.Connected;
                     }
                 }
                 else
                 {
-                    both.Wait();
+                    both.GetAwaiter().GetResult();
                     state = PipeState.Connected;
                 }
             }
