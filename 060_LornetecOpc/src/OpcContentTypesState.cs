@@ -299,14 +299,14 @@ internal sealed class OpcContentTypesState
     }
 
     /// <summary>
-    /// Takes the text after the last dot of the final segment, e.g. "/a.b/c.tar.xml" gives "xml"; a
-    /// leading dot (".rels") or a trailing dot gives null.
+    /// Takes the text after the last dot of the final segment, e.g. "/a.b/c.tar.xml" gives "xml" and
+    /// ".rels" gives "rels"; a trailing dot gives null.
     /// </summary>
     private static string? LogicalExtension(OpcPartName name)
     {
         var file = name.Value[(name.Value.LastIndexOf('/') + 1)..];
         var dot = file.LastIndexOf('.');
-        return dot > 0 && dot != file.Length - 1 ? file[(dot + 1)..] : null;
+        return dot >= 0 && dot != file.Length - 1 ? file[(dot + 1)..] : null;
     }
 
     private static void ValidateContentType(string contentType)
