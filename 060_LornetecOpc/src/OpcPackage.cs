@@ -711,8 +711,14 @@ public sealed class OpcPackage : IDisposable
         this.PackageBase.AddLease();
         try
         {
-            // Clone runs here without the relationships lock, unlike in Fork.
-            return new OpcPackage(this.PackageBase, this.State.Clone(), this.Observer);
+            OpcPackageState state;
+            // Clone runs here under the relationships lock, as in Fork.
+            using (this.relationshipsLock.EnterScope())
+            {
+                state = this.State.Clone();
+            }
+
+            return new OpcPackage(this.PackageBase, state, this.Observer);
         }
         catch
         {
@@ -723,7 +729,18 @@ public sealed class OpcPackage : IDisposable
 
     /// <summary>Adopt a committed transaction's state. The transaction keeps its container lease and remains usable as an independent handle.</summary>
     internal void AdoptState(OpcPackage transaction)
-        => this.State = transaction.State;
+    {
+        OpcPackageState state;
+        using (transaction.relationshipsLock.EnterScope())
+        {
+            state = transaction.State.Clone();
+        }
+
+        using (this.relationshipsLock.EnterScope())
+        {
+            this.State = state;
+        }
+    }
 
     private void ThrowIfDisposed()
         => ObjectDisposedException.ThrowIf(Volatile.Read(in this.disposed) != 0, this);
