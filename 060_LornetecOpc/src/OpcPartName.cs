@@ -85,7 +85,8 @@ public readonly record struct OpcPartName {
     internal static bool DenotesNonPart(string value)
         => value.Length > 1 && value[0] == '/' && (IsRelationshipsEntry(value[1..])
             // OPC content types describe part-name extensions, but [Content_Types].xml is not a part; packages store it as a ZIP entry.
-            || value.Equals("/[Content_Types].xml", StringComparison.OrdinalIgnoreCase));
+            || value.Equals("/[Content_Types].xml", StringComparison.OrdinalIgnoreCase)
+            || value.Equals("/%5BContent_Types%5D.xml", StringComparison.OrdinalIgnoreCase));
 
     /// <summary>Per-segment <c>xx/_rels/*.rels</c> relationship part names. Case-fold matched because we compare case-insensitively</summary>
     internal static bool IsRelationshipsEntry(string zipName) {
