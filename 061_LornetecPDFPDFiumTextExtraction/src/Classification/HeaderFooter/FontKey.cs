@@ -90,10 +90,9 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
 
         public override int GetHashCode()
         {
-            // Sizes are bucketed by thirds, so similar sizes can still fall into different
-            // buckets, such as 4.4 and 4.6. Prefix-matching family names hash differently, so
-            // similar keys may not collide.
-            return ((int)Math.Round(FontSize / 3, 0)).GetHashCode() * 397 ^ FamilyName.GetHashCode();
+            // Equality is the loose similarity test (prefix family names, tolerant sizes), so no
+            // field can be hashed without separating keys that compare equal; all keys share one hash.
+            return 0;
         }
     }
 }
