@@ -193,7 +193,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
                 {
                     var candidate = remaining.Current;
 
-                    while (candidate.Depth > bottom)
+                    while (state.PageSize.Height - candidate.Depth < top)
                     {
                         // When the line groups run out, this candidate and all later ones have
                         // nothing left to clash with and are kept.
