@@ -19,7 +19,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification
 
         private static readonly Regex WatermarkPattern =
             new Regex(
-                "((^|\\W)(draft|confidential|((do not)|(don't))copy|final)(\\W|$))|((^|\\W)\\d{1,2}[/\\-]\\d{2,4})|((^|W)\\d\\d[/\\-]\\d\\d[/\\-]\\d{2,4}(\\W|$))|((^|\\W)(jan(uary)?|feb(ruary)?|mar(ch)?|apr(il)?|may|june?|july?|aug(ust)?|sep(tember)?|oct(ober)?|nov(ember)?|dec(ember)?)(\\W|$))");
+                "((^|\\W)(draft|confidential|((do not)|(don't)) copy|final)(\\W|$))|((^|\\W)\\d{1,2}[/\\-]\\d{2,4})|((^|W)\\d\\d[/\\-]\\d\\d[/\\-]\\d{2,4}(\\W|$))|((^|\\W)(jan(uary)?|feb(ruary)?|mar(ch)?|apr(il)?|may|june?|july?|aug(ust)?|sep(tember)?|oct(ober)?|nov(ember)?|dec(ember)?)(\\W|$))");
 
         public IEnumerable<PageWatermarkClassification> ClassifyPageFragments(IEnumerable<IEnumerable<Fragment>> allPageFragments)
         {
