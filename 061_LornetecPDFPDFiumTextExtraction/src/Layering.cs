@@ -44,12 +44,12 @@ public static class Layering
             // The inverse is computed once per call and reused for every character.
             var inverse = transform.Inverse;
             var textTransform = AffineTransform.Identity;
-            var outputTransform = AffineTransform.Identity;
+            var outputTransform = inverse;
 
             foreach (var t in textCharacters)
             {
                 // Consecutive characters usually share a transform, so the product is recomputed
-                // only when the transform changes. The starting Identity is also the right output
+                // only when the transform changes. The starting inverse is also the right output
                 // for characters whose transform is Identity.
                 if (textTransform != t.Transform)
                 {
@@ -104,7 +104,7 @@ public static class Layering
         )
         {
             var inputTransform = AffineTransform.Identity;
-            var outputTransform = AffineTransform.Identity;
+            var outputTransform = transform;
 
             foreach (var t in textCharacters)
             {
