@@ -19,6 +19,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction
         public string SideLabel => Side == null ? string.Empty : Side == Lornetec.Utilities.NetStandard.Side.Left ? "left" : "right";
 
         public PageProcessingException(int pageIndex, Side? side, Exception innerException)
+            : base(null, innerException)
         {
             PageIndex = pageIndex;
             Side = side;
