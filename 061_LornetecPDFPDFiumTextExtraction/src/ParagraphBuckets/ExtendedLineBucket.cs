@@ -51,8 +51,8 @@ namespace Lornetec.PDF.PDFiumTextExtraction.ParagraphBuckets
         private bool? _isListItem;
 
         public bool IsAllCapsBold =>
-            CommonFontKeys.All(key => key.font.Contains("bold") || key.font.Contains("bld")) &&
-            TextCharacters.All(tc => char.IsUpper(tc.Character));
+            CommonFontKeys.All(key => key.font.IndexOf("bold", StringComparison.OrdinalIgnoreCase) >= 0 || key.font.IndexOf("bld", StringComparison.OrdinalIgnoreCase) >= 0) &&
+            TextCharacters.All(tc => tc.IsWhitespace() || char.IsUpper(tc.Character));
 
         [MinLength(1)] public IEnumerable<Word> Words { get; }
 
