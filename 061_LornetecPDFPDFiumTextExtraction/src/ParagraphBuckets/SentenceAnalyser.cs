@@ -45,6 +45,7 @@ public static class SentenceAnalyser
                 var fontBoundaries = textChars.Skip(1).Select(tc => tc.FontSettings == mainFont);
                 foreach (var word in AccountForWordSpacing(textChars, fontBoundaries.ToList()))
                     yield return word;
+                yield break;
             }
         }
         
@@ -74,8 +75,8 @@ public static class SentenceAnalyser
         // gaps[0] == A gap between the first item and the second one.
         var wordBoundaries = gaps.Select(gap => gap > magicValue).ToList();
         
-        // This runs even after the superscript split above, so such a line may yield its
-        // characters twice.
+        // This runs only when the superscript split above did not apply, so each character is
+        // yielded once.
         foreach (var word in AccountForWordSpacing(textChars, wordBoundaries))
             yield return word;
     }
