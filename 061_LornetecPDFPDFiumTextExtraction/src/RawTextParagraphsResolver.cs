@@ -67,9 +67,9 @@ public class RawTextParagraphsResolver
                     {
                         // A "\r\n" pair is read as one separator: the '\n' is skipped here and the
                         // next pass sees the following raw character against the same page
-                        // character. rawText must not end on a lone '\r' at this point or the
-                        // lookahead throws.
-                        if (_currentRawChar is '\r' && rawText[rawTextCharacterIndex + 1] is '\n')
+                        // character. A lone '\r' at the end of rawText is read as a single
+                        // separator.
+                        if (_currentRawChar is '\r' && rawTextCharacterIndex + 1 < rawText.Length && rawText[rawTextCharacterIndex + 1] is '\n')
                         {
                             rawTextCharacterIndex++; // Skip '\n'
                 
