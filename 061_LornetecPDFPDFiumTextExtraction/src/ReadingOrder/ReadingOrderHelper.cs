@@ -794,7 +794,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.ReadingOrder
                     break;
 
                 case 3:
-                    n = 3;
+                    n = Math.Min(3, totalOrderableBounds);
                     break;
 
                 case 4:
