@@ -31,9 +31,9 @@ public static class Highlighting
             return avgRotation;
         }
 
-        // Mixed rotations are reduced modulo pi and divided by four, and negative values are
+        // Mixed rotations are reduced modulo a quarter turn (pi/2), and negative values are
         // shifted up by pi/2, giving two alternative representations.
-        var quarterRotations = rotations.ConvertAll(rotation => (rotation % MathF.PI) / 4);
+        var quarterRotations = rotations.ConvertAll(rotation => rotation % (MathF.PI / 2));
         var normedRotations = quarterRotations.ConvertAll(rotation => rotation >= 0 ? rotation : rotation + MathF.PI / 2);
 
         // Each candidate is scored by summing distances to every rotation after scaling by eight,
