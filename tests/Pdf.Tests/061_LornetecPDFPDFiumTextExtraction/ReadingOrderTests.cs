@@ -65,6 +65,17 @@ public class ReadingOrderTests
     }
 
     [Fact]
+    public void LineJustBelowATallBoxStaysInItsBlockAfterAShortBoxInside()
+    {
+        // The short box starts inside the tall one; the last line starts 5 below the tall box's bottom.
+        var boxes = new[] { ("tall", LineBox(50, 100, height: 100)), ("short", LineBox(60, 110, width: 100)), ("next", LineBox(50, 205)) };
+
+        var decomposition = SegmentationTools.FastCoarseXYCut(Page, boxes, b => b.Item2);
+
+        Assert.Single(decomposition.Blocks);
+    }
+
+    [Fact]
     public void NoBoxesGiveNoBlocks()
     {
         var decomposition = SegmentationTools.FastCoarseXYCut(Page, new Rectangle[0], b => b);

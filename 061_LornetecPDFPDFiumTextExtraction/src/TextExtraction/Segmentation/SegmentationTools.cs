@@ -132,10 +132,11 @@ namespace Lornetec.PDF.PDFiumTextExtraction.TextExtraction.Segmentation
 
                         activeCount++;
                         currentColumn.Add(blockIndex);
-                        // bottomBound holds the right edge of the latest box to start, not the
-                        // largest right edge so far, so the gap test compares against that box
-                        // alone.
-                        bottomBound = blockBounds.Right;
+                        // bottomBound holds the largest right edge so far, so the gap test
+                        // compares against every box seen.
+                        bottomBound = Double.IsPositiveInfinity(bottomBound)
+                            ? blockBounds.Right
+                            : Math.Max(bottomBound, blockBounds.Right);
                     }
                     else
                     {
@@ -246,9 +247,10 @@ namespace Lornetec.PDF.PDFiumTextExtraction.TextExtraction.Segmentation
 
                         activeCount++;
                         currentRow.Add(blockIndex);
-                        // Like bottomBound in VerticalCut, this keeps the bottom of the latest box
-                        // to start, not the lowest bottom seen.
-                        rightmostBound = blockBounds.Bottom;
+                        // Like bottomBound in VerticalCut, this keeps the lowest bottom seen.
+                        rightmostBound = Double.IsPositiveInfinity(rightmostBound)
+                            ? blockBounds.Bottom
+                            : Math.Max(rightmostBound, blockBounds.Bottom);
                     }
                     else
                     {
