@@ -27,6 +27,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.TextExtraction.WhitespaceReconstruct
         private readonly TextExtractionConfig _textExtractionConfig;
         private readonly LineBucketsRewriter _lineBucketsRewriter;
 
+        [ThreadStatic]
         private static char _previousChar;
 
         public WhitespaceReconstructor(BlockFragmentsToLineBucketsConverter blockFragmentsToLineBucketsConverter, LineFragmentToCharsExtractorBuilder lineFragmentToCharsExtractorBuilder, 
@@ -140,8 +141,8 @@ namespace Lornetec.PDF.PDFiumTextExtraction.TextExtraction.WhitespaceReconstruct
         {
             // The static field carries the last emitted character from one fragment to the next
             // and into BuildAppendedSpace; resetting it to a space here keeps one line's ending
-            // from leaking into the next. Because it is static, every instance shares it, so two
-            // lines enumerated at the same time would overwrite each other's value.
+            // from leaking into the next. Because it is thread-static, every instance on a thread
+            // shares it, so two lines enumerated interleaved on one thread would overwrite each other's value.
             _previousChar = ' ';
 
             Fragment previousChars = null;
