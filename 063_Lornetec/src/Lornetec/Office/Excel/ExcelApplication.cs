@@ -69,8 +69,11 @@ namespace Lornetec.Office.Excel
         {
             // This releases the current COM instance and may quit it, then starts a fresh hidden
             // instance in the same field. It is used as the recovery step before a retry.
-            PerformDispose(true);
-            _application = CreateApplication();
+            lock (_lock)
+            {
+                PerformDispose(true);
+                _application = CreateApplication();
+            }
         }
 
         /// <summary>
