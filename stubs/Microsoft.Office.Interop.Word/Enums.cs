@@ -13,8 +13,8 @@ namespace Microsoft.Office.Interop.Word
     public enum WdSaveFormat
     {
         wdFormatDocument = 0,
+        wdFormatTemplate = 1,
         wdFormatRTF = 6,
-        wdFormatXMLTemplateMacroEnabled = 15,
         wdFormatDocumentDefault = 16,
         wdFormatOpenDocumentText = 23,
     }

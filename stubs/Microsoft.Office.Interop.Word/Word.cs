@@ -157,6 +157,7 @@ namespace Microsoft.Office.Interop.Word
     public interface Comments : IEnumerable
     {
         int Count { get; }
+        Comment this[int Index] { get; }
     }
 
     [ComImport, Guid("00020994-0000-0000-C000-000000000046")]

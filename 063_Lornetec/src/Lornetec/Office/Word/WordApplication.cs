@@ -316,8 +316,8 @@ internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase
         ((FilePath)destFilePath).Extension switch
         {
             FileExtension.Docx => WdSaveFormat.wdFormatDocumentDefault,
-            FileExtension.Doc => WdSaveFormat.wdFormatXMLTemplateMacroEnabled,
-            FileExtension.Dot => WdSaveFormat.wdFormatDocument,
+            FileExtension.Doc => WdSaveFormat.wdFormatDocument,
+            FileExtension.Dot => WdSaveFormat.wdFormatTemplate,
             FileExtension.Odt => WdSaveFormat.wdFormatOpenDocumentText,
             FileExtension.Rtf => WdSaveFormat.wdFormatRTF,
             _ => throw new ArgumentOutOfRangeException(nameof(destFilePath))
@@ -457,9 +457,9 @@ internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase
                         {
                             // Deleting comments only changes the open copy; it is closed without
                             // saving changes.
-                            foreach (Comment comment in document.Comments)
+                            for (int i = document.Comments.Count; i >= 1; i--)
                             {
-                                comment.Delete();
+                                document.Comments[i].Delete();
                             }
                         }
 
