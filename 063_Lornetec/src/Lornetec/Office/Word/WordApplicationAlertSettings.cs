@@ -36,15 +36,15 @@ internal sealed class WordApplicationAlertSettings : WordApplicationSettingsBase
     }
 
     /// <summary>
-    /// Every prompt turned off; DoNotPromptForConvert is false here too, so all fields are simply
-    /// the opposite of the read defaults.
+    /// Every prompt turned off; DoNotPromptForConvert is inverted, so it is true here while the
+    /// other fields are false.
     /// </summary>
     public static WordApplicationAlertSettings NoAlerts()
     {
         return new WordApplicationAlertSettings {
             DisplayAlerts = Lib.WdAlertLevel.wdAlertsNone,
             AlertIfNotDefault = false,
-            DoNotPromptForConvert = false,
+            DoNotPromptForConvert = true,
             PromptUpdateStyle = false,
             SaveNormalPrompt = false,
             SavePropertiesPrompt = false,
