@@ -18,7 +18,7 @@ namespace Lornetec.HttpListener.Sweeper
 
     /// <summary>
     /// Raised for a reply from the session process that is neither a CONTENT: response nor an ERR:
-    /// string.
+    /// string, or that reports the operation as not recognized.
     /// </summary>
     public class SweeperIpcException : Exception
     {
@@ -137,6 +137,12 @@ namespace Lornetec.HttpListener.Sweeper
             if (!IsError(raw))
             {
                 throw new SweeperIpcException("Unexpected IPC response format: " + raw.Substring(0, Math.Min(raw.Length, 120)));
+            }
+
+            // A reached session process that does not recognize the operation is never retried.
+            if (string.Equals(raw.Trim(), "ERR:operation not recognized", StringComparison.OrdinalIgnoreCase))
+            {
+                throw new SweeperIpcException("Sweeper session process did not recognize operation: " + operation);
             }
 
             log.Warn("[IPC] Could not reach Sweeper session process on first attempt: " + raw);
