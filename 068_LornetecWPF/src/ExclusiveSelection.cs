@@ -185,7 +185,7 @@ namespace Lornetec.WPF
 
             /// <summary>
             ///     Marks this instance as the one corresponding to the selected
-            ///     value, or, when cleared, resets the entire collection to its
+            ///     value, or, when cleared while selected, resets the entire collection to its
             ///     default value.
             /// </summary>
             public bool IsSelected
@@ -193,11 +193,14 @@ namespace Lornetec.WPF
                 get => _collection.Selected.Equals(Value);
                 set
                 {
-                    // Clearing any option, even one that was not selected, resets the whole group
-                    // to the default.
+                    // Clearing the selected option resets the whole group to the default; clearing
+                    // any other option changes nothing.
                     if (!value)
                     {
-                        _collection.SelectDefault();
+                        if (IsSelected)
+                        {
+                            _collection.SelectDefault();
+                        }
                         return;
                     }
 
