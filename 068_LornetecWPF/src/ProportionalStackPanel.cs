@@ -47,6 +47,8 @@ public class ProportionalStackPanel : StackPanel
 
         var height = 0.0;
         var width = 0.0;
+        var totalHeight = 0.0;
+        var totalWidth = 0.0;
 
         // Shares are relative, e.g. proportions 1, 1 and 2 give 25%, 25% and 50% of the stacking
         // axis.
@@ -84,11 +86,15 @@ public class ProportionalStackPanel : StackPanel
             child.Measure(new Size(procentiveWidth, proportiveHeight));
             height = Math.Max(child.DesiredSize.Height, height);
             width = Math.Max(child.DesiredSize.Width, width);
+            totalHeight += child.DesiredSize.Height;
+            totalWidth += child.DesiredSize.Width;
         }
 
         // Takes the whole constraint along the stacking axis and the largest child across it; an
-        // infinite constraint here is returned as infinite.
-        return Orientation == Orientation.Horizontal ? new Size(constraint.Width, height) : new Size(width, constraint.Height);
+        // infinite constraint here is replaced by the sum of the children's desired sizes.
+        return Orientation == Orientation.Horizontal
+            ? new Size(double.IsInfinity(constraint.Width) ? totalWidth : constraint.Width, height)
+            : new Size(width, double.IsInfinity(constraint.Height) ? totalHeight : constraint.Height);
     }
 
     protected override Size ArrangeOverride(Size arrangeSize)
