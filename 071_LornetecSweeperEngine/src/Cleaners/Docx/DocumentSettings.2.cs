@@ -64,9 +64,9 @@ internal class DocumentSettings : IStep
         Action<XElement, MetadataEntry> action
     )
     {
-        var elts = root.Elements();
-        // Removing the current element during this lazy walk can end the loop early, so a
-        // following docId may be skipped.
+        var elts = new List<XElement>(root.Elements());
+        // The elements are copied first, so removing the current element does not end the
+        // walk early.
         foreach (var item in elts)
         {
             if (!_documentIds.TryGetValue(item.Name, out var entryFn)) continue;
