@@ -162,7 +162,7 @@ internal class DocumentSettings : IStep
     private static void ProcessSettings(XElement root, Action<XElement, MetadataEntry> action)
     {
         // Only direct children of the settings root are examined.
-        foreach (var element in root.Elements())
+        foreach (var element in root.Elements().ToList())
         {
             if (IdMetadataTransformations.TryGetValue(element.Name, out var f))
             {
