@@ -132,10 +132,10 @@ internal abstract class OpenXmlCleaner<TDocument> : ICleaner
             return workStream;
         }
 
-        // Plaintext packages come back as the same stream and are cleaned in place; decrypted ones
-        // are copied to a MemoryStream first.
+        // Plaintext packages come back as the same stream and are cleaned in a separate copy, so
+        // workStream keeps the original bytes; decrypted ones are copied to a MemoryStream first.
         var cleaned = package.Stream == workStream
-            ? workStream
+            ? CopyOf(workStream)
             : package.Stream.ToMemoryStream();
 
         var context = report.WithPath(path);
@@ -175,5 +175,14 @@ internal abstract class OpenXmlCleaner<TDocument> : ICleaner
         // Disposal at the end of the using block above saves the edits into the stream before it
         // is re-encrypted.
         return _encryption.Reencrypt(cleaned, package);
+    }
+
+    private static MemoryStream CopyOf(MemoryStream stream)
+    {
+        byte[] bytes = stream.ToArray();
+        var copy = new MemoryStream();
+        copy.Write(bytes, 0, bytes.Length);
+        copy.Position = 0;
+        return copy;
     }
 }

@@ -102,10 +102,11 @@ internal abstract class OpenXmlCleaner<TDocument>(IDispatchingCleaner cleaner) :
 			return memoryStream;
 		}
 
-		// Unencrypted input is edited in place in the copy. Decrypted output is copied into a
-		// memory stream of its own before being opened for editing.
+		// Unencrypted input is edited in a second copy, so a failed step leaves memoryStream with
+		// the original bytes. Decrypted output is copied into a memory stream of its own before
+		// being opened for editing.
 		var workStream = ReferenceEquals(package.Stream, memoryStream)
-			? memoryStream
+			? memoryStream.ToMemoryStream()
 			: package.Stream.ToMemoryStream();
 
 		TDocument document;
