@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text;
 using Lornetec.Sweeper.Engine;
 using Lornetec.Sweeper.Engine.Reports;
 using Lornetec.Utilities.NetStandard.Files;
@@ -48,5 +49,38 @@ public class PdfCleanerTests
         Assert.Equal("Settlement Draft", result.Information.Title);
         Assert.Contains("Confidential", result.GetPage(1).Text);
         Assert.Contains(report.Entries, e => e.Entry is MetadataEntry.Author && e.Action is Engine.Policies.CleaningAction.Remove);
+    }
+
+    [Fact]
+    public void Clean_removes_attachments_from_a_name_tree_whose_kids_loop_back()
+    {
+        // Object n is objects[n - 1]. Node 7's /Kids points back at its parent 6; leaf 8 holds
+        // the one attachment.
+        string[] objects =
+        [
+            "<< /Type /Catalog /Pages 2 0 R /Names << /EmbeddedFiles 6 0 R >> >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Resources << >> >>",
+            "<< /Type /EmbeddedFile /Length 5 >>\nstream\nhello\nendstream",
+            "<< /Type /Filespec /F (notes.txt) /EF << /F 4 0 R >> >>",
+            "<< /Kids [7 0 R 8 0 R] >>",
+            "<< /Kids [6 0 R] >>",
+            "<< /Names [(notes.txt) 5 0 R] >>",
+        ];
+        var pdf = new StringBuilder("%PDF-1.4\n");
+        var xref = new StringBuilder($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+        for (int i = 0; i < objects.Length; i++)
+        {
+            xref.Append($"{pdf.Length:D10} 00000 n \n");
+            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+        }
+
+        pdf.Append($"{xref}trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{pdf.Length}\n%%EOF\n");
+        using var source = new MemoryStream(Encoding.ASCII.GetBytes(pdf.ToString()));
+
+        var (_, report) = CreateEngine().Clean(ConfigWith(Removing(MetadataKind.AttachedFiles)), (FilePath)"looped.pdf", source);
+
+        Assert.Empty(report.Issues);
+        Assert.Contains(report.Entries, e => e.Entry is MetadataEntry.AttachedFiles && e.Action is Engine.Policies.CleaningAction.Remove);
     }
 }

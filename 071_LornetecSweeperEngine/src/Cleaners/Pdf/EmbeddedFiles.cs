@@ -133,9 +133,11 @@ internal class EmbeddedFiles : IStep
 
         // Name trees are rooted trees of dictionaries. Walk them breadth-first and
         // invoke the delegate for every file-specification dictionary encountered.
+        // Wrappers are made afresh on every lookup, so nodes are told apart by object id; only an
+        // indirect node can be reached twice.
         var tree = new Queue<QPdfDict>();
-        var visited = new HashSet<QPdfDict>();
-        visited.Add(efRoot);
+        var visited = new HashSet<QPdfObjectId>();
+        if (efRoot.IsIndirect()) visited.Add(efRoot.GetId());
         tree.Enqueue(efRoot);
 
         while (tree.Count > 0)
@@ -161,7 +163,7 @@ internal class EmbeddedFiles : IStep
                 // Intermediate node: the kids list contains further nodes to descend into.
                 foreach (QPdfDict item in kids.Items.OfType<QPdfDict>())
                 {
-                    if (visited.Add(item))
+                    if (!item.IsIndirect() || visited.Add(item.GetId()))
                     {
                         tree.Enqueue(item);
                     }
@@ -215,6 +217,19 @@ internal class EmbeddedFiles : IStep
     /// <returns>The result of filtering the node's entries or kids.</returns>
     static bool FilterTree(QPdfDict tree, Predicate<QPdfDict> fileSpec)
     {
+        return FilterTree(tree, fileSpec, new HashSet<QPdfObjectId>());
+    }
+
+    private static bool FilterTree(QPdfDict tree, Predicate<QPdfDict> fileSpec, HashSet<QPdfObjectId> visited)
+    {
+        // Wrappers are made afresh on every lookup, so nodes are told apart by object id; only an
+        // indirect node can be reached twice.
+        if (tree.IsIndirect() && !visited.Add(tree.GetId()))
+        {
+            // Node already filtered on this walk; leave it as it is.
+            return true;
+        }
+
         if (tree.TryGetValue("/Names", out QPdfArray? names))
         {
             // Leaf node: name/value pairs alternate name-string / file-specification.
@@ -226,6 +241,6 @@ internal class EmbeddedFiles : IStep
         // Intermediate node: filter the kids recursively.
         QPdfArray? kids = tree.GetKey<QPdfArray>("/Kids");
 
-        return kids.Filter<QPdfDict>(d => FilterTree(d, fileSpec));
+        return kids.Filter<QPdfDict>(d => FilterTree(d, fileSpec, visited));
     }
 }
