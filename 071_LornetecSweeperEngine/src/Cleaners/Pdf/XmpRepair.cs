@@ -76,6 +76,7 @@ namespace Lornetec.Sweeper.Engine.Cleaners.Pdf
                             nsMgr.PushScope();
                             string         tag       = reader.LocalName;
                             int            colonIdx  = tag.IndexOf(':');
+                            var            prefixes  = new List<string>();
 
                             writer.WriteStartElement(tag);
 
@@ -88,15 +89,18 @@ namespace Lornetec.Sweeper.Engine.Cleaners.Pdf
                                     // and no duplicate xmlns attribute gets written.
                                     if (reader.LocalName.StartsWithIgnoringCase("xmlns:"))
                                         nsMgr.AddNamespace(reader.LocalName.Substring(6), reader.Value);
+                                    else if (reader.LocalName.IndexOf(':') > 0)
+                                        prefixes.Add(reader.LocalName.Substring(0, reader.LocalName.IndexOf(':')));
                                     writer.WriteAttributeString(reader.LocalName, reader.Value);
                                 }
                                 reader.MoveToElement();
                             }
 
-                            // After processing attributes, fix up any undeclared element prefix.
+                            // After processing attributes, fix up any undeclared element or attribute prefix.
                             if (colonIdx > 0)
+                                prefixes.Insert(0, tag.Substring(0, colonIdx));
+                            foreach (string prefix in prefixes)
                             {
-                                string prefix = tag.Substring(0, colonIdx);
                                 // A prefix with no in-scope binding gets a URI from
                                 // KnownNamespaces, or a numbered fallback. Example: two unknown
                                 // prefixes become lornetec:xmp:fallback/1/ and
@@ -244,7 +248,7 @@ namespace Lornetec.Sweeper.Engine.Cleaners.Pdf
         /// <remarks>
         /// XML 1.0 allows exactly three whitespace characters: Tab (x09), LF (x0A), CR (x0D) and
         /// the range #x20–#xD7FF plus #xE000–#xFFFD. Anything outside that range — such as stray
-        /// ASCII control bytes like 0x00–0x08, 0x0B, 0x0C, or 0x0E–0x1F, or surrogate code units —
+        /// ASCII control bytes like 0x00–0x08, 0x0B, 0x0C, or 0x0E–0x1F, or unpaired surrogate code units —
         /// is replaced.
         /// </remarks>
         public static string CleanInvalidXmlChars(byte[] bytes)
@@ -254,10 +258,10 @@ namespace Lornetec.Sweeper.Engine.Cleaners.Pdf
             // present, so the result matches the first decode in ParseWithRepair.
             using var reader   = new System.IO.StreamReader(stream);
             string    rawText  = reader.ReadToEnd();
-                // A surrogate pair counts as two UTF-16 code units outside the allowed ranges, so
-                // characters above U+FFFF are replaced too.
+                // A well-formed surrogate pair encodes a character above U+FFFF, which XML 1.0
+                // allows, so only unpaired surrogate code units are replaced.
                 return Regex.Replace(rawText,
-                    @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD]",
+                    @"[\uD800-\uDBFF](?![\uDC00-\uDFFF])|(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]|[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]",
                     "�");
         }
     }
