@@ -93,7 +93,8 @@ internal sealed class HiddenObjects : IStep
 
     /// <summary>
     /// Walks up from the properties element and removes the ancestor whose parent is a shape tree
-    /// or group shape, so the whole shape goes and nothing else in the tree is touched. Returns
+    /// or group shape (skipping a group's own non-visual properties block), so the whole shape
+    /// goes and nothing else in the tree is touched. Returns
     /// false if the root is reached without such a parent.
     /// </summary>
     private static bool RemoveWithAmbientGroup(OpenXmlElement a)
@@ -103,7 +104,7 @@ internal sealed class HiddenObjects : IStep
         {
             var shape = current.Parent;
 
-            if (shape is ShapeTree or GroupShape)
+            if (shape is ShapeTree or GroupShape && current is not NonVisualGroupShapeProperties)
             {
                 current.Remove();
                 return true;
