@@ -89,7 +89,14 @@ internal sealed class OleObjects : IStep
             return;
         }
 
-        part.DeletePart(relationshipId);
+        if (part.TryGetPartById(relationshipId, out _))
+        {
+            part.DeletePart(relationshipId);
+        }
+        else if (part.ExternalRelationships.Any(r => r.Id == relationshipId))
+        {
+            part.DeleteExternalRelationship(relationshipId);
+        }
     }
 
     private sealed record OleObjectInfo(
