@@ -65,8 +65,13 @@ internal sealed class UnusedMasters : IStep
         var usedLayouts = new HashSet<SlideLayoutPart>(
             presentationPart.SlideParts.Select(part => part.SlideLayoutPart).Where(part => part is not null)!);
 
-        return presentationPart.SlideMasterParts
-            .Where(master => !master.SlideLayoutParts.Any(layout => usedLayouts.Contains(layout)));
+        var masters = presentationPart.SlideMasterParts.ToList();
+        var unused = masters
+            .Where(master => !master.SlideLayoutParts.Any(layout => usedLayouts.Contains(layout)))
+            .ToList();
+
+        // A presentation must keep at least one master, so the first one stays when none is used.
+        return unused.Count == masters.Count ? unused.Skip(1) : unused;
     }
 
     private static void RemoveReference(XDocument document, PresentationPart presentationPart, SlideMasterPart master)
