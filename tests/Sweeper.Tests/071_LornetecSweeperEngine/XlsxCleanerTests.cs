@@ -48,4 +48,23 @@ public class XlsxCleanerTests
         Assert.Equal("Data", result.WorkbookPart!.Workbook.Sheets!.Elements<Sheet>().Single().Name!.Value);
         Assert.Empty(report.Issues);
     }
+
+    [Fact]
+    public void Clean_removes_custom_xml_held_by_the_workbook()
+    {
+        using var xlsx = MakeXlsx();
+        using (var doc = SpreadsheetDocument.Open(xlsx, true))
+        {
+            var custom = doc.WorkbookPart!.AddCustomXmlPart(CustomXmlPartType.CustomXml);
+            using var writer = new StreamWriter(custom.GetStream(FileMode.Create));
+            writer.Write("<client>Acme Corp</client>");
+        }
+
+        xlsx.Position = 0;
+        var (sanitized, report) = CreateEngine().Clean(ConfigWith(Removing(MetadataKind.CustomXml)), (FilePath)"budget.xlsx", xlsx);
+
+        using var result = SpreadsheetDocument.Open(new MemoryStream(ReadAll(sanitized)), false);
+        Assert.Empty(result.WorkbookPart!.CustomXmlParts);
+        Assert.Contains(report.Entries, e => e.Entry is MetadataEntry.CustomXml && e.Action is Engine.Policies.CleaningAction.Remove);
+    }
 }

@@ -13,7 +13,8 @@ internal sealed class CustomXml : IStep
 {
     public void Scan(SpreadsheetDocument doc, FileScanBuilder report)
     {
-        if (doc.GetPartsOfType<CustomXmlPart>().Any())
+        if (doc.GetPartsOfType<CustomXmlPart>().Any() ||
+            doc.WorkbookPart?.GetPartsOfType<CustomXmlPart>().Any() == true)
         {
             report.Add(new MetadataEntry.CustomXml());
         }
@@ -23,8 +24,11 @@ internal sealed class CustomXml : IStep
         XlsxCleaningContext ctx)
     {
         var customParts = doc.GetPartsOfType<CustomXmlPart>().ToList();
+        var workbookPart = doc.WorkbookPart;
+        var workbookCustomParts = workbookPart?.GetPartsOfType<CustomXmlPart>().ToList()
+            ?? new System.Collections.Generic.List<CustomXmlPart>();
 
-        if (customParts.Count == 0)
+        if (customParts.Count == 0 && workbookCustomParts.Count == 0)
         {
             return;
         }
@@ -38,6 +42,7 @@ internal sealed class CustomXml : IStep
             // Iterates over the copied list, so deleting parts does not touch the collection being
             // enumerated.
             customParts.ForEach(p => doc.DeletePart(p));
+            workbookCustomParts.ForEach(p => workbookPart.DeletePart(p));
         }
         else if (action is CleaningAction.Preserve)
         {
