@@ -83,7 +83,7 @@ namespace Lornetec.Sweeper.Engine.Cleaners.Xlsx
             {
                 var parent = current.Parent;
 
-                if (parent is WorksheetDrawing or GroupShape)
+                if (parent is WorksheetDrawing || (parent is GroupShape && current is not NonVisualGroupShapeProperties))
                 {
                     // For a shape inside a group only that shape goes; the group and its siblings
                     // remain.
