@@ -67,9 +67,9 @@ internal sealed class InkAnnotations
 	private static bool IsInkAnnotation(
 		OpenXmlPart part)
 	{
-		// Any content type containing "ink", in any letter case, counts as an ink annotation.
+		// Any content type containing "inkml", in any letter case, counts as an ink annotation.
 		return part.ContentType.Contains(
-			"ink",
+			"inkml",
 			StringComparison.OrdinalIgnoreCase);
 	}
 
