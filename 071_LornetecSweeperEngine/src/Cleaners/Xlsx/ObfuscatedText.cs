@@ -141,6 +141,8 @@ internal sealed class ObfuscatedText : IStep
                     break;
 
                 case CleaningAction.Remove:
+                    // A removed formula leaves the calculation chain pointing at a plain cell.
+                    ctx.CalcChainDirty |= cell.CellFormula != null;
                     ClearCellContent(cell);
                     break;
 
@@ -175,6 +177,7 @@ internal sealed class ObfuscatedText : IStep
 
     private static void ClearCellContent(Cell cell)
     {
+        cell.RemoveAllChildren<CellFormula>();
         cell.RemoveAllChildren<CellValue>();
         cell.RemoveAllChildren<InlineString>();
         // Without the content a leftover data type would describe a value that no longer exists.
