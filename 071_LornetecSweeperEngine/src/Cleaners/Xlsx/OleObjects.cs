@@ -115,9 +115,9 @@ internal sealed class OleObjects : IStep
     private static void ClearOleObject(WorksheetPart part, OleObject oleObject)
     {
         // The embedded part is found through the r:id attribute in the relationships namespace.
-        string? embeddedObjectRelId = oleObject.GetAttribute(
-                "id",
-                "http://schemas.openxmlformats.org/officeDocument/2006/relationships")
+        string? embeddedObjectRelId = oleObject.GetAttributes()
+            .FirstOrDefault(a => a.LocalName == "id"
+                && a.NamespaceUri == "http://schemas.openxmlformats.org/officeDocument/2006/relationships")
             .Value;
 
         // With no relationship id there is no part to delete; the markup is still removed by the
