@@ -28,6 +28,7 @@ internal sealed class Pictures : IStep
         // The list is built first because AllPictures reads the drawing lazily, and the loop below
         // removes elements from that drawing.
         var allPictures = AllPictures(doc).ToList();
+        var removedParts = new List<(DrawingsPart DrawingsPart, ImagePart? Part)>();
         foreach (var pictureInfo in allPictures)
         {
             var entry = new MetadataEntry.Picture(pictureInfo.DisplayName);
@@ -44,7 +45,7 @@ internal sealed class Pictures : IStep
                     // no part to delete, but their anchor is still removed.
                     if (pictureInfo.Part != null)
                     {
-                        XmlHelpers.TryDeletePart(pictureInfo.DrawingsPart, pictureInfo.Part);
+                        removedParts.Add((pictureInfo.DrawingsPart, pictureInfo.Part));
                     }
 
                     // This call removes an element itself when it finds an anchor or container
@@ -62,6 +63,16 @@ internal sealed class Pictures : IStep
             // Every picture is recorded, including preserved ones, together with the action the
             // policy chose.
             report.Add(entry, action);
+        }
+
+        // An image part is deleted only when no remaining picture in the same drawing still uses it.
+        var remainingParts = AllPictures(doc).Select(p => (p.DrawingsPart, p.Part)).ToList();
+        foreach (var (drawingsPart, part) in removedParts.Distinct())
+        {
+            if (part != null && !remainingParts.Contains((drawingsPart, part)))
+            {
+                XmlHelpers.TryDeletePart(drawingsPart, part);
+            }
         }
     }
 
