@@ -347,7 +347,18 @@ namespace Lornetec.Sweeper.Engine
             var child = c.WithParent(folderNode);
             var password = passwords.GetPassword(node);
             // The second argument lets the ZipFile close the stream when it is disposed.
-            var zip = new ZipFile(stream, true);
+            ZipFile zip;
+            try
+            {
+                zip = new ZipFile(stream, true);
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Zip open failed for {path}", ex);
+                issues.Add(new IssueItem(node,
+                    new Issue.EngineFailure(ex.Message)));
+                return;
+            }
 
             try
             {
@@ -371,6 +382,14 @@ namespace Lornetec.Sweeper.Engine
                 }
 
                 // An archive whose entries added no pages keeps a bookmark with no target.
+                if (output.PageCount > folderStart)
+                    folderNode.SetTarget(folderStart);
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Zip read failed for {path}", ex);
+                issues.Add(new IssueItem(node,
+                    new Issue.EngineFailure(ex.Message)));
                 if (output.PageCount > folderStart)
                     folderNode.SetTarget(folderStart);
             }
