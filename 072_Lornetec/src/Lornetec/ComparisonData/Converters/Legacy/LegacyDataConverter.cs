@@ -174,7 +174,7 @@ namespace Lornetec.ComparisonData.Converters.Legacy
             var movesById = new Dictionary<string, LegacyMove>();
             // With duplicate MoveId values in the raw moves, the last one wins.
             foreach (var move in rawMoves ?? new List<LegacyMove>())
-                movesById[move.MoveId] = move;
+                if (move.MoveId != null) movesById[move.MoveId] = move;
             lookup.moveDetailsById = new Dictionary<string, MoveOperationDetails>();
             var detailsOrder = new List<string>();
             // A move that throws is skipped; moves already added to the details stay.
