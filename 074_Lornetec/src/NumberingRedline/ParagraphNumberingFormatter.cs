@@ -313,9 +313,9 @@ namespace NumberingRedline
                 .Where(level => level.Level != NumberingLevel.Empty)
                 .Select(level =>
                 {
-                    // InstanceLevel is one-based, and the list of level overrides is zero-based.
-                    // For example, level 1 reads index 0.
-                    int? startOverride = numbering.LevelOverrides[level.Level.InstanceLevel - 1]?.StartOverride;
+                    // Level overrides are looked up by their zero-based InstanceLevel. For
+                    // example, level 0 reads the override for level 0.
+                    int? startOverride = numbering.LevelOverrides[level.Level.InstanceLevel]?.StartOverride;
                     // Any start override from the source list is carried over so the copy restarts
                     // where the original did.
                     return CreateNumberingLevelOverride(level, redlineStyle, startOverride);

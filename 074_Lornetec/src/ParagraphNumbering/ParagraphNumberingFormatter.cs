@@ -299,10 +299,10 @@ namespace ParagraphNumbering
                 .Where(level => level.Level != NumberingLevel.Empty)
                 .Select(level =>
                 {
-                    // InstanceLevel is treated as one-based here. For example, InstanceLevel 1
+                    // InstanceLevel is zero-based here. For example, InstanceLevel 0
                     // reads override slot 0. The original start override is carried over so the
                     // substitute list begins at the same number.
-                    var startOverride = abstractDefinition.LevelOverrides[level.Level.InstanceLevel - 1]?.StartOverride;
+                    var startOverride = abstractDefinition.LevelOverrides[level.Level.InstanceLevel]?.StartOverride;
 
                     return CreateModifiedLevelOverride(level, textStyle, startOverride);
                 });

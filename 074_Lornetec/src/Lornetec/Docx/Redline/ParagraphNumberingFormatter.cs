@@ -275,9 +275,8 @@ internal sealed class ParagraphNumberingFormatter
             .Where((level) => level.Level != NumberingLevel.Empty)
             .Select(level =>
             {
-                // Level overrides are looked up by list position, so the instance level is
-                // one-based here.
-                int? startOverride = source.LevelOverrides[level.Level.InstanceLevel - 1]?.StartOverride;
+                // Level overrides are looked up by their zero-based instance level.
+                int? startOverride = source.LevelOverrides[level.Level.InstanceLevel]?.StartOverride;
                 return FormatOverride(level, style, startOverride);
             });
 
