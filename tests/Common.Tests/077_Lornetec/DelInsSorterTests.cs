@@ -9,7 +9,7 @@ namespace Lornetec.Common.Tests;
 
 public class DelInsSorterTests
 {
-    private static readonly CharacterOptions Options = new(
+    internal static readonly CharacterOptions Options = new(
         AdditionalWordBoundaries: new[] { ',' },
         GrammarAgnosticCharacters: Lornetec.Compare.Common.CharSet.Empty,
         Sentinels: new char[0],

@@ -32,7 +32,7 @@ public sealed class MatchToMoveConverter
         Assert.That(!_pendingGroups.Any(), "MatchToMoveConverter is one-shot");
         // New move ids continue after the largest id already present, so they never clash with
         // existing moves.
-        _lastMoveId = editScript.Values.Max((Operation op) => op is Move move ? move.Id : 0);
+        _lastMoveId = editScript.Values.Select((Operation op) => op is Move move ? move.Id : 0).DefaultIfEmpty(0).Max();
         _result = new EditScript(editScript.Values, true);
         foreach (ISkipListNode<Key, Operation> node in editScript)
         {
