@@ -68,7 +68,7 @@ internal sealed class BrowserSiteDataCleaner(
 
             // Successes count only when the cookie pass settled true. A timeout, a refused visit
             // or an exception in Execute all yield 0, even if some storage clears were confirmed.
-            int cleared = work.SetupSettled.IsCompleted
+            int cleared = work.SetupSettled.IsCompletedSuccessfully
                 && await work.SetupSettled.ConfigureAwait(false)
                 ? work.Tally.Succeeded
                 : 0;
