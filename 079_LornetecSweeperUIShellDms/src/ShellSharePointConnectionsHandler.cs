@@ -118,7 +118,7 @@ internal sealed class ShellSharePointConnectionsHandler : IShellTransportContrib
             return new
             {
                 enabled = SweeperSharePointSettings.Enabled.Value,
-                policyLocked = !SweeperSharePointSettings.Enabled.IsReadOnly,
+                policyLocked = SweeperSharePointSettings.Enabled.IsReadOnly,
                 connected = !string.IsNullOrEmpty(username) || accountCount > 0,
                 username,
                 accountCount,
