@@ -119,6 +119,8 @@ namespace Lornetec.Config
         /// </summary>
         private Dictionary<string, string> GetOrLoadSection(string section)
         {
+            lock (_Cache)
+            {
             if (_Cache.TryGetValue(section, out Dictionary<string, string> sectKvps))
             {
                 return sectKvps;
@@ -136,7 +138,7 @@ namespace Lornetec.Config
             });
 
             return sectKvps;
-            
+            }
         }
     }
 }
