@@ -89,8 +89,8 @@ namespace Lornetec.Config
                 .Select(err => $"[{err}]")
                 .StringJoin(", ");
             var msg = $"Configuration errors found during schema validation: {errsStr}";
-            // Errors throw when the argument is present and are only logged when it is absent.
-            if (SchemaErrorsAsWarns)
+            // Errors are only logged when the argument is present and throw when it is absent.
+            if (!SchemaErrorsAsWarns)
                 throw new ConfigurationErrorsException(msg);
             
             Log.Warn(msg);
