@@ -89,14 +89,14 @@ namespace Lornetec.Config
             if (x is null)
                 return x;
 
-                // The greedy pattern matches from the first "%property{" to the last "}" in the
+                // Each match spans one token, from "%property{" to the next "}" in the
                 // string.
-                var re = Regex.Match(x, @"\%property\{.*\}");
-            if (!re.Success)
+                var re = Regex.Matches(x, @"\%property\{[^}]*\}");
+            if (re.Count == 0)
                 return x;
 
             var res = x;
-            foreach (Group m in re.Groups)
+            foreach (Match m in re)
             {
                 var val = m.Value.Replace("%property{", "").TrimEnd('}');
                 var sub = GlobalContext.Properties[val]?.ToString();
