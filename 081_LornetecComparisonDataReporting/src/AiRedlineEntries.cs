@@ -214,6 +214,9 @@ namespace Lornetec.ComparisonData.Reporting {
         /// <summary>Entry keys already rendered — drain is idempotent.</summary>
         private readonly HashSet<string> emitted = new HashSet<string>();
 
+        /// <summary>Entry keys of every story the detector gave a real id.</summary>
+        private readonly HashSet<string> namedKeys = new HashSet<string>();
+
         /// <summary>Body operations: everything not attributed to a story.</summary>
         public List<ReportOperation> BodyOperations { get; } = new List<ReportOperation>();
 
@@ -231,7 +234,14 @@ namespace Lornetec.ComparisonData.Reporting {
         /// </summary>
         public static AiRedlineEntries Create(IEnumerable<ReportOperation> operations, RenderContext context) {
             var entries = new AiRedlineEntries();
-            foreach (var op in operations) {
+            var ops = operations.ToList();
+            foreach (var op in ops) {
+                if (op?.Part?.Id != null && op.Part.Kind != null &&
+                    KindToMarker.TryGetValue(op.Part.Kind, out var namedMarker)) {
+                    entries.namedKeys.Add(NoteEntryKey(namedMarker, op.Part.Id));
+                }
+            }
+            foreach (var op in ops) {
                 string partKind = op?.Part?.Kind;
                 if (string.IsNullOrEmpty(partKind)) {
                     entries.BodyOperations.Add(op);
@@ -268,7 +278,14 @@ namespace Lornetec.ComparisonData.Reporting {
                     count++;
                 }
             }
-            return (count + 1).ToString(CultureInfo.InvariantCulture);
+            int n = count + 1;
+            string candidate = n.ToString(CultureInfo.InvariantCulture);
+            while (namedKeys.Contains(NoteEntryKey(listKey, candidate)) ||
+                   stories.ContainsKey(NoteEntryKey(listKey, candidate))) {
+                n++;
+                candidate = n.ToString(CultureInfo.InvariantCulture);
+            }
+            return candidate;
         }
 
         /// <summary>
