@@ -150,11 +150,13 @@ namespace Lornetec.ComparisonData.Reporting.Html
             foreach (var p in parts)
             {
                 var t = p.Trim();
-                // A percent sign is only stripped and the number is not scaled, so "50%" as an rgb
-                // channel or alpha is read as 50.
+                // A percent alpha is scaled to 0..1 and a percent rgb channel to 0..255; hsl
+                // saturation and lightness keep their number, as ParseHslFunc scales them.
                 if (t.EndsWith("%", StringComparison.Ordinal))
                 {
-                    vals.Add(double.Parse(t.Substring(0, t.Length - 1), CultureInfo.InvariantCulture));
+                    var n = double.Parse(t.Substring(0, t.Length - 1), CultureInfo.InvariantCulture);
+                    var isRgb = a.TrimStart().StartsWith("rgb", StringComparison.OrdinalIgnoreCase);
+                    vals.Add(vals.Count == 3 ? n / 100.0 : isRgb ? n * 255.0 / 100.0 : n);
                 }
                 else
                 {
