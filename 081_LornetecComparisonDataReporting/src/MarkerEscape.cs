@@ -86,7 +86,7 @@ namespace Lornetec.ComparisonData.Reporting
         /// <summary>
         /// Multiline makes '^' match at every line start, not only at the start of the text.
         /// </summary>
-        private static readonly Regex LinePattern = new Regex(@"^(?:## |---(?:[ \t]|$))", RegexOptions.Compiled | RegexOptions.Multiline, MatchTimeout);
+        private static readonly Regex LinePattern = new Regex(@"^(?:## |---(?:[ \t]|\r?$))", RegexOptions.Compiled | RegexOptions.Multiline, MatchTimeout);
 
         /// <summary>
         /// Inline link spans, from the opening '[' to the closing ')', skipping escaped
