@@ -89,8 +89,9 @@ namespace Lornetec.ComparisonData.Reporting.Rows
 
 			List<TextSegment> segments;
 			// Replacements yield both halves, original then modified, each colored for its own
-			// side.
-			if (highlightAmbiguousDotSequences && isReplacement)
+			// side, unless an inline comparison reads them from the original document only.
+			if (highlightAmbiguousDotSequences && isReplacement
+				&& !(_comparisonContext == "inline" && contentDocumentContext == "original"))
 			{
 				segments = ReplacementSubOperationSegments(sub, highlightAmbiguousDotSequences);
 			}
