@@ -45,6 +45,8 @@ public class LocalInputResourceIdentifierResolver :  IInputResourceIdentifierRes
     /// <inheritdoc />
     public IInputFile Resolve(string resourceIdentifier)
     {
+        if (resourceIdentifier.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+            resourceIdentifier = new Uri(resourceIdentifier).LocalPath;
         return new LocalInputFile(resourceIdentifier);
     }
 }

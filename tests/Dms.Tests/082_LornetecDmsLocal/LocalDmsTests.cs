@@ -138,6 +138,17 @@ public sealed class LocalDmsTests : IDisposable
         File.Delete(result);
     }
 
+    [Fact]
+    public async Task A_file_url_resolves_to_the_file_it_names()
+    {
+        var source = WriteDocument("memo.docx", "v1");
+
+        var input = (LocalInputFile)new LocalInputResourceIdentifierResolver().Resolve(new Uri(source).AbsoluteUri);
+        LocalFile copy = await new LocalInputFileLoader().LoadAsync(input, CancellationToken.None);
+
+        Assert.Equal("v1", File.ReadAllText(copy.FilePath));
+    }
+
     [Theory]
     [InlineData(@"C:\docs\a.docx", true)]
     [InlineData("c:/docs/a.docx", true)]
