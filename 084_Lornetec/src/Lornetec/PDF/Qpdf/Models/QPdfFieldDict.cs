@@ -191,10 +191,10 @@ namespace Lornetec.PDF.Qpdf.Models
         public QPdfObject Value => _dict.GetInheritedOrDefault("/V");
 
         /// <summary>
-        /// Unlike the other two wrappers, this one reads /T through inheritance, so it can return
-        /// an ancestor's /T when its own is missing.
+        /// Like the other two wrappers, this one reads /T from this dict only, because a partial
+        /// name is never inherited.
         /// </summary>
-        public QPdfString PartialName => _dict.GetInheritedOrDefault<QPdfString>("/T");
+        public QPdfString PartialName => _dict.GetValueOrDefault<QPdfString>("/T");
 
         /// <summary>
         /// The interface expects a nullable type, so the non-null value is passed through as a
