@@ -41,7 +41,11 @@ public sealed class QPdfOutlineBuilder
             doc.Root.ReplaceKey("/Outlines", outlinesDict);
         }
 
-        return new QPdfOutlineBuilder(doc, outlinesDict);
+        QPdfOutlineBuilder builder = new QPdfOutlineBuilder(doc, outlinesDict);
+        if (outlinesDict.TryGetValue("/Count", out QPdfInteger existingCount))
+            builder._totalDescendants = (int)existingCount.Value;
+
+        return builder;
     }
 
     public void SetOpenByDefault()
@@ -77,7 +81,9 @@ public sealed class QPdfOutlineBuilder
 
     private void AppendToRoot(QPdfOutlineNode c)
     {
-        if (_firstChild == null)
+        QPdfDict last = _root.GetValueOrDefault<QPdfDict>("/Last");
+
+        if (last == null)
         {
             _root.ReplaceKey("/First", c.Dict);
         }
@@ -85,8 +91,8 @@ public sealed class QPdfOutlineBuilder
         {
             // The new item is linked after the current last one before /Last moves, so the /Prev
             // and /Next chain stays continuous.
-            c.Dict.ReplaceKey("/Prev", _lastChild.Dict);
-            _lastChild.Dict.ReplaceKey("/Next", c.Dict);
+            c.Dict.ReplaceKey("/Prev", last);
+            last.ReplaceKey("/Next", c.Dict);
         }
 
         _root.ReplaceKey("/Last", c.Dict);
@@ -103,7 +109,9 @@ public sealed class QPdfOutlineBuilder
 
     private void InsertAtRootStart(QPdfOutlineNode c)
     {
-        if (_firstChild == null)
+        QPdfDict first = _root.GetValueOrDefault<QPdfDict>("/First");
+
+        if (first == null)
         {
             _root.ReplaceKey("/First", c.Dict);
             _root.ReplaceKey("/Last", c.Dict);
@@ -113,8 +121,8 @@ public sealed class QPdfOutlineBuilder
         {
             // Prepending only rewires the old first item and /First, and /Last stays where it was.
             // When the tree was empty, the new item is both first and last.
-            c.Dict.ReplaceKey("/Next", _firstChild.Dict);
-            _firstChild.Dict.ReplaceKey("/Prev", c.Dict);
+            c.Dict.ReplaceKey("/Next", first);
+            first.ReplaceKey("/Prev", c.Dict);
             _root.ReplaceKey("/First", c.Dict);
         }
 
