@@ -111,7 +111,7 @@ internal partial class QPdfContext : IDisposable
     {
         // The invariant culture keeps a dot as the decimal separator, so 1.5 becomes "1.5" rather
         // than "1,5" under a comma locale.
-        var s = value.ToString(CultureInfo.InvariantCulture);
+        var s = value.ToString("0.###############", CultureInfo.InvariantCulture);
         var handle = API.QPDF_OH_New_Real_From_String(Handle, s);
         return new((QPdfRef)handle, this);
     }
