@@ -49,7 +49,7 @@ namespace Lornetec.Dms.Imanage.Tools
                 actions: "Select@1",
                 types: "document,email,document_shortcut,email_shortcut");
 
-            _log.Info("iManage picker: opening native dialog at " + url);
+            _log.Info("iManage picker: opening native dialog.");
 
             // A 'select' message carries the selection and ends the dialog.
             var messages = ImanageDialogHost.ShowDialog(url, "iManage – Select Document",
