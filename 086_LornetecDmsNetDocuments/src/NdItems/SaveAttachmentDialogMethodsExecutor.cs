@@ -66,11 +66,17 @@ public class SaveAttachmentDialogMethodsExecutor : ExtensibilityExecutorBase
                 Log.Debug($"NetDocuments SendShowSaveAttachmentDialogRequest - Created short-named copy for revised: {revisedFilePath} (length: {revisedFilePath.Length})");
             }
 
-            // The temp copies must outlive this call, so they are deleted only in the finally
-            // block after it returns or throws.
+            // The temp copies must outlive the dialog, so when any exist the result is awaited
+            // before the finally block deletes them.
             ExecuteMethod(() => _saveAttachmentDialog.ShowSaveAttachmentDialog(attachmentType, 
                 originalFilePath, revisedFilePath, supportedExtensions, initialFileName, initialExtension, 
                 initialDescription, dialogTitle, mainButtonCaption, parentWindowHandler, raiseEvent));
+            if (tempInputFiles.Count > 0)
+            {
+                Waiter.For(
+                    () => _saveAttachmentDialog.CheckShowSaveAttachmentOperationResult().ResultReady,
+                    TimeConstants.MAX_WAIT_TIME);
+            }
         }
         finally
         {
