@@ -58,10 +58,22 @@ internal static class DmsDialogWindowHost
             try
             {
                 var window = StartWindow(createWindow, dialogTimeout);
-                // The result is set on the thread pool, so the waiting caller is released without
-                // going through the UI thread.
-                window.Completion.ContinueWith(completion => result.TrySetResult(
-                    new DmsDialogResult(completion.Result, window.TimedOut)), TaskScheduler.Default);
+                // The completion result is set on the thread pool, so the waiting caller is released without
+                // going through the UI thread. A window closed without completing reports Unanswered.
+                window.Closed += (_, _) => result.TrySetResult(window.Completion.IsCompletedSuccessfully
+                    ? new DmsDialogResult(window.Completion.Result, window.TimedOut)
+                    : DmsDialogResult.Unanswered);
+                window.Completion.ContinueWith(completion =>
+                {
+                    if (completion.IsFaulted)
+                    {
+                        Logger.Error($"The {dialogName} dialog failed.", completion.Exception);
+                    }
+
+                    result.TrySetResult(completion.IsCompletedSuccessfully
+                        ? new DmsDialogResult(completion.Result, window.TimedOut)
+                        : DmsDialogResult.Unanswered);
+                }, TaskScheduler.Default);
             }
             catch (Exception exception)
             {
