@@ -62,4 +62,10 @@ public class StringEnumConverterTests
         Assert.Null("{\"Mode\":\"\"}".FromJson<Holder>().Mode);
         Assert.Equal(Mode.FooBar, "{\"Mode\":\"fooBar\"}".FromJson<Holder>().Mode);
     }
+
+    [Fact]
+    public void NullableEnum_NullReadsAsNull()
+    {
+        Assert.Null("{\"Mode\":null}".FromJson<Holder>().Mode);
+    }
 }

@@ -21,8 +21,11 @@ public class CamelCaseStringEnumConverter : JsonConverter
     /// <inheritdoc />
     public override object? ReadJson(JsonReader reader, System.Type objectType, object? existingValue, JsonSerializer serializer)
     {
-        // Only string tokens are accepted, so enums written as numbers are rejected rather than
-        // parsed.
+        if (reader.TokenType == JsonToken.Null && objectType.IsNullableEnum())
+            return null;
+
+        // Apart from null for a nullable enum, only string tokens are accepted, so enums written as
+        // numbers are rejected rather than parsed.
         if (reader.TokenType != JsonToken.String)
             throw new JsonException("expected type string");
 

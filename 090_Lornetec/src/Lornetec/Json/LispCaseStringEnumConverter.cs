@@ -21,7 +21,11 @@ public class LispCaseStringEnumConverter : JsonConverter
     /// <inheritdoc />
     public override object? ReadJson(JsonReader reader, System.Type objectType, object? existingValue, JsonSerializer serializer)
     {
-        // Only string tokens are accepted, so numeric enum values are rejected.
+        if (reader.TokenType == JsonToken.Null && objectType.IsNullableEnum())
+            return null;
+
+        // Apart from null for a nullable enum, only string tokens are accepted, so numeric enum
+        // values are rejected.
         if (reader.TokenType != JsonToken.String)
             throw new JsonException("expected type string");
 
