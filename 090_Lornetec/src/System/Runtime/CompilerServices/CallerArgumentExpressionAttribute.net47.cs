@@ -1,4 +1,4 @@
-#if (NETFRAMEWORK && !NET47_OR_GREATER) || NETSTANDARD2_0
+#if NETFRAMEWORK || NETSTANDARD2_0
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Parameter)]
