@@ -608,7 +608,7 @@ namespace Lornetec.Docx.Processor.AcceptorSteps
           else if (name == W.commentReference && commentRangePaired > 0)
           {
             // A comment reference inside deleted content is held until the next run outside any
-            // deleted content, then placed as that run's first children.
+            // deleted content, then placed at the start of that run's content, after its run properties.
             precedingRunsToExpand.Add(element);
           }
           else if (MarkupClass.CommentReferences.Contains(name) && commentRangePaired > 0)
@@ -620,7 +620,18 @@ namespace Lornetec.Docx.Processor.AcceptorSteps
           else if (name == W.r && commentRangePaired == 0 && precedingRunsToExpand.Count > 0)
           {
             Assert.That(displacedCommentReferences.Count == 0, "displacedRangeMarkers.Count == 0");
-            yield return (es => element.AddFirst(es), precedingRunsToExpand.ToArray());
+            yield return (es =>
+            {
+              var runProps = element.Element(W.rPr);
+              if (runProps != null)
+              {
+                runProps.AddAfterSelf(es);
+              }
+              else
+              {
+                element.AddFirst(es);
+              }
+            }, precedingRunsToExpand.ToArray());
             precedingRunsToExpand.Clear();
           }
 
