@@ -658,7 +658,7 @@ namespace Lornetec.Docx.Processor.AcceptorSteps
         }
 
         /// <summary>
-        /// Keeps the sdt element itself, not a copy.
+        /// Keeps a copy of the sdt element, taken before paragraphs are merged.
         /// </summary>
         private record SdtSnapshot(string UniqueId, string RunIds, XElement SdtElement)
         {
@@ -667,7 +667,7 @@ namespace Lornetec.Docx.Processor.AcceptorSteps
                 return new SdtSnapshot(
                     UniqueId: sdt.Attribute(PT.UniqueId)?.Value,
                     RunIds: sdt.Attribute(PT.RunIds)?.Value,
-                    SdtElement: sdt
+                    SdtElement: new XElement(sdt)
                 );
             }
         }

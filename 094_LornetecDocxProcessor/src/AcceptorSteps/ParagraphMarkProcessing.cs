@@ -150,7 +150,7 @@ internal static class ParagraphMarkProcessing
             return new SdtSnapshot(
                 UniqueId: sdt.Attribute(RevisionAccepterNames.UniqueId)?.Value,
                 RunIds: sdt.Attribute(RevisionAccepterNames.RunIds)?.Value,
-                SdtElement: sdt);
+                SdtElement: new XElement(sdt));
         }
     }
 

@@ -79,6 +79,23 @@ public class DocxProcessorTests
     }
 
     [Fact]
+    public void AcceptRevisionsKeepsTheContentControlOfAMergedParagraph()
+    {
+        var deletedMark = new Paragraph(
+            new DocumentFormat.OpenXml.Wordprocessing.ParagraphProperties(
+                new ParagraphMarkRunProperties(new Deleted { Id = "7", Author = "a" })),
+            new Run(new Text("a")));
+        var control = new SdtBlock(new SdtProperties(new SdtAlias { Val = "cc" }), new SdtContentBlock(deletedMark));
+        using var source = DocxDocument.Open(
+            BuildDocx(new CustomXmlBlock(control) { Element = "x" }, Plain("b")), isEditable: false);
+
+        using var accepted = InPlaceRevisionAcceptor.AcceptRevisions(source, preserveAcceptedComments: false);
+
+        var sdt = Assert.Single(accepted.MainDocxPart.XRoot!.Descendants(XNames.W.sdt));
+        Assert.Equal("a", string.Concat(sdt.Descendants(XNames.W.t).Select(t => t.Value)));
+    }
+
+    [Fact]
     public void SummaryCountsWordsAndWhollyInsertedTables()
     {
         var insertedTable = new Table(new TableRow(Cell("x", inserted: true), Cell("y", inserted: true)));
