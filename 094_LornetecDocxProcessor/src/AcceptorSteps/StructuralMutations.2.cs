@@ -132,7 +132,7 @@ namespace Lornetec.Docx.Processor.AcceptorSteps
                         var targetP = g.Children.FirstOrDefault(c => c.Name == W.p);
                         if (targetP == null)
                             continue;
-                        foreach (var child in g.Children.Skip(1))
+                        foreach (var child in g.Children.Skip(1).Where(c => c != targetP))
                         {
                             if (child.Name == W.p)
                             {
