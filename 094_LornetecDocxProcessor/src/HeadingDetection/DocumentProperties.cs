@@ -32,10 +32,12 @@ namespace Lornetec.Docx.Processor.HeadingDetection
 
             // Mode is weighted by characters, not run count: runs of size 22 totalling 300 chars
             // beat many short runs of size 24 totalling 120.
-            var modeTextSize = paraList.SelectMany(p => p.ChildRunProperties)
+            var runGroups = paraList.SelectMany(p => p.ChildRunProperties)
                 .GroupBy(r => r.TextSize)
-                .ArgMax(g => g.Sum(r => r.TextLength))
-                .Key;
+                .ToList();
+            var modeTextSize = runGroups.Count > 0
+                ? runGroups.ArgMax(g => g.Sum(r => r.TextLength)).Key
+                : default(int);
 
             // Most common paragraph style by total text length; the heuristic treats paragraphs
             // with this style as body text.

@@ -141,4 +141,26 @@ public class DocxProcessorTests
 
         Assert.Empty(HeadingDetector.FindHeadingParagraphs(document));
     }
+
+    [Fact]
+    public void EmptyAutoNumberedHeadingIsAHeading()
+    {
+        using var stream = new MemoryStream();
+        using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+        {
+            var main = doc.AddMainDocumentPart();
+            main.Document = new Document(new Body(
+                new Paragraph(new DocumentFormat.OpenXml.Wordprocessing.ParagraphProperties(new ParagraphStyleId { Val = "Article" }))));
+            main.AddNewPart<NumberingDefinitionsPart>().Numbering = new Numbering(
+                new AbstractNum(new Level(new LevelText { Val = "Article %1" }) { LevelIndex = 0 }) { AbstractNumberId = 0 },
+                new NumberingInstance(new AbstractNumId { Val = 0 }) { NumberID = 1 });
+            main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(
+                new Style(new StyleParagraphProperties(new NumberingProperties(new NumberingId { Val = 1 })))
+                    { Type = StyleValues.Paragraph, StyleId = "Article" });
+        }
+
+        using var document = DocxDocument.Open(stream.ToArray(), isEditable: false);
+
+        Assert.Single(HeadingDetector.FindHeadingParagraphs(document));
+    }
 }
