@@ -87,10 +87,16 @@ public static class PreviewDocumentGenerator
         // First look for rendered page breaks, as they are the most accurate hint at page locations
         if (body.Descendants(XNames.W.lastRenderedPageBreak).Any())
         {
-            // Take(pageCount).Last() picks the pageCount-th rendered break, or the last one when
-            // the document has fewer; a pageCount of zero or less leaves nothing to take and Last
-            // throws.
-            var last = body.Descendants(XNames.W.lastRenderedPageBreak).Take(pageCount).Last();
+            // Take(pageCount).Last() picks the pageCount-th rendered break; when the document has
+            // fewer it already fits and is kept whole; a pageCount of zero or less leaves nothing
+            // to take and Last throws.
+            var breaks = body.Descendants(XNames.W.lastRenderedPageBreak).Take(pageCount).ToList();
+            if (breaks.Count < pageCount)
+            {
+                return body.Elements().Last();
+            }
+
+            var last = breaks.Last();
 
             // The break marker sits inside a run or paragraph, so climb to the direct child of the
             // body; only whole body-level elements can be cut.

@@ -163,4 +163,28 @@ public class DocxProcessorTests
 
         Assert.Single(HeadingDetector.FindHeadingParagraphs(document));
     }
+
+    [Fact]
+    public void PreviewKeepsADocumentWithFewerPagesThanAsked()
+    {
+        var input = Path.Combine(Path.GetTempPath(), $"preview-in-{Guid.NewGuid():N}.docx");
+        var output = Path.Combine(Path.GetTempPath(), $"preview-out-{Guid.NewGuid():N}.docx");
+        File.WriteAllBytes(input, BuildDocx(
+            Plain("first page"),
+            new Paragraph(new Run(new LastRenderedPageBreak(), new Text("second page"))),
+            Plain("still second page"),
+            new SectionProperties()));
+        try
+        {
+            PreviewDocumentGenerator.GeneratePreview(input, output, pageCount: 3);
+
+            using var preview = WordprocessingDocument.Open(output, false);
+            Assert.Contains("still second page", preview.MainDocumentPart!.Document.Body!.InnerText);
+        }
+        finally
+        {
+            File.Delete(input);
+            File.Delete(output);
+        }
+    }
 }
