@@ -63,6 +63,7 @@ public static class RedlineRunFormatter
     {
         return new XElement(
             XNames.W.shd,
+            new XAttribute(XNames.W.val, "clear"),
             new XAttribute(XNames.W.color, "auto"),
             new XAttribute(XNames.W.fill, colour.ToHexRgb(leadingHash: false)));
     }
