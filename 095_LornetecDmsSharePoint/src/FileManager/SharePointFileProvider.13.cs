@@ -340,8 +340,14 @@ namespace Lornetec.Dms.SharePoint.FileManager
 			{
 				await RetryHelper.ExecuteWithRetryAsync<object>(async () =>
 				{
+					allSearchCandidates.Clear();
 					var searchResults = await graphClient.Drives[driveId].SearchWithQ(searchQuery).GetAsync();
 					allSearchCandidates.AddRange(searchResults?.Value ?? new List<DriveItem>());
+					while (!string.IsNullOrEmpty(searchResults?.OdataNextLink))
+					{
+						searchResults = await graphClient.Drives[driveId].SearchWithQ(searchQuery).WithUrl(searchResults.OdataNextLink).GetAsync();
+						allSearchCandidates.AddRange(searchResults?.Value ?? new List<DriveItem>());
+					}
 					// The lambda returns null only so that it fits the generic retry helper.
 					return null;
 				}, maxAttempts: ignoreErrors ? 1 : 2);

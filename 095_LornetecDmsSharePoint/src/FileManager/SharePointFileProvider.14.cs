@@ -26,11 +26,11 @@ namespace Lornetec.Dms.SharePoint.FileManager
 
             try
             {
-                // Results are appended inside the retried delegate, so if a call adds items and a
-                // later attempt runs again, items can appear twice. The list is never cleared
-                // between attempts.
+                // Results are appended inside the retried delegate, so the list is cleared at the
+                // start of each attempt.
                 await RetryHelper.ExecuteWithRetryAsync<object>(async () =>
                 {
+                    results.Clear();
                     var searchResults = await graphClient.Drives[driveId]
                         .Items[folderDriveItemId]
                         .SearchWithQ(q: searchQuery)
@@ -39,6 +39,20 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     if (searchResults?.Value != null)
                     {
                         results.AddRange(searchResults.Value);
+                    }
+
+                    while (!string.IsNullOrEmpty(searchResults?.OdataNextLink))
+                    {
+                        searchResults = await graphClient.Drives[driveId]
+                            .Items[folderDriveItemId]
+                            .SearchWithQ(q: searchQuery)
+                            .WithUrl(searchResults.OdataNextLink)
+                            .GetAsync();
+
+                        if (searchResults?.Value != null)
+                        {
+                            results.AddRange(searchResults.Value);
+                        }
                     }
 
                     return null;

@@ -361,6 +361,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
 
                 await RetryHelper.ExecuteWithRetryAsync<object>(async () =>
                 {
+                    results.Clear();
                     // The search is rooted at the drive's "root" item, so it covers the whole
                     // drive.
                     var searchResults = await graphClient.Drives[driveId].Items["root"]
@@ -380,6 +381,13 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     if (searchResults?.Value != null)
                     {
                         results.AddRange(searchResults.Value);
+                    }
+
+                    while (!string.IsNullOrEmpty(searchResults?.OdataNextLink))
+                    {
+                        searchResults = await graphClient.Drives[driveId].Items["root"]
+                            .SearchWithQ(searchQuery).WithUrl(searchResults.OdataNextLink).GetAsync();
+                        results.AddRange(searchResults?.Value ?? new List<DriveItem>());
                     }
 
                     return null;
@@ -410,6 +418,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 // Search current folder using SearchWithQ
                 await RetryHelper.ExecuteWithRetryAsync<object>(async () =>
                 {
+                    results.Clear();
                     // The search is rooted at the given folder item, not at the drive root.
                     var searchResults = await graphClient.Drives[driveId]
                             .Items[folderDriveItemId]
@@ -423,6 +432,13 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     if (searchResults?.Value != null)
                     {
                         results.AddRange(searchResults.Value);
+                    }
+
+                    while (!string.IsNullOrEmpty(searchResults?.OdataNextLink))
+                    {
+                        searchResults = await graphClient.Drives[driveId].Items[folderDriveItemId]
+                            .SearchWithQ(searchQuery).WithUrl(searchResults.OdataNextLink).GetAsync();
+                        results.AddRange(searchResults?.Value ?? new List<DriveItem>());
                     }
 
                     return null;

@@ -751,7 +751,15 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 };
             }).ConfigureAwait(false);
 
-            return results?.Value;
+            var items = results?.Value;
+            while (items != null && !string.IsNullOrEmpty(results!.OdataNextLink))
+            {
+                results = await graphClient.Drives[driveId].Items["root"].SearchWithQ(searchQuery)
+                    .WithUrl(results.OdataNextLink).GetAsync().ConfigureAwait(false);
+                items.AddRange(results?.Value ?? new List<Microsoft.Graph.Models.DriveItem>());
+            }
+
+            return items;
         }
         
         /// <summary>
