@@ -13,6 +13,27 @@ namespace Lornetec.Dms.SharePoint.FileManager
     public partial class SharePointFileProvider : IFileManagerFileProvider
     {
         /// <summary>
+        /// Searches a drive from its root. Under ignoreErrors a drive that answers 403 or 404 gives
+        /// no results, so one denied library does not fail the batch it is searched with.
+        /// </summary>
+        private static async Task<List<DriveItem>> SearchDriveRootAsync(
+            string driveId,
+            string searchQuery,
+            GraphServiceClient graphClient,
+            bool ignoreErrors)
+        {
+            try
+            {
+                return await SearchWithinFolderAsync("root", driveId, searchQuery, graphClient, ignoreErrors);
+            }
+            catch (ODataError ex) when (ignoreErrors && (ex.ResponseStatusCode == 403 || ex.ResponseStatusCode == 404))
+            {
+                log.Info($"Skipping drive {driveId} ({ex.ResponseStatusCode}): {ex.Message}");
+                return new List<DriveItem>();
+            }
+        }
+
+        /// <summary>
         /// Searches for items within a folder.
         /// </summary>
         private static async Task<List<DriveItem>> SearchWithinFolderAsync(
@@ -104,11 +125,12 @@ namespace Lornetec.Dms.SharePoint.FileManager
 
             var driveItems = new List<DriveItem>();
             // The five-per-batch limit applies to drive searches as well. These use ignoreErrors,
-            // which only lowers the retry count, because folder searches always rethrow.
+            // which only lowers the retry count, because folder searches always rethrow; 403 and
+            // 404 are skipped here.
             for (var index = 0; index < drives.Count; index += 5)
             {
                 var driveResults = await Task.WhenAll(drives.Skip(index).Take(5)
-                    .Select(drive => SearchWithinFolderAsync("root", drive.Id, searchQuery, graphClient, true)));
+                    .Select(drive => SearchDriveRootAsync(drive.Id, searchQuery, graphClient, true)));
                 driveItems.AddRange(driveResults.SelectMany(items => items));
             }
 
@@ -140,12 +162,8 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 {
                     var searchResult = await graphClient.Sites[siteId].Drives.GetAsync();
 
-                    // Drives are filtered by name against the same query used for the file search.
-                    // An empty or whitespace query keeps every drive. A drive whose name lacks the
-                    // query is skipped even if it holds matching files.
+                    // Every drive in the site is searched with the query.
                     var drives = searchResult?.Value?
-                        .Where(d => string.IsNullOrWhiteSpace(searchQuery) ||
-                                    d.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase))
                         .ToList();
 
                     // A null response or a null Value means there is nothing to search. The empty
@@ -156,11 +174,9 @@ namespace Lornetec.Dms.SharePoint.FileManager
                         return null;
                     }
 
-                    // Search within each drive
-                    var driveTasks = drives.Select(async drive =>
-                    {
-                        return await SearchWithinFolderAsync("root", drive.Id, searchQuery, graphClient, ignoreErrors);
-                    });
+                    // Search within each drive; under ignoreErrors a drive that answers 403 or 404 is
+                    // skipped, so one denied library does not drop the whole site's results.
+                    var driveTasks = drives.Select(drive => SearchDriveRootAsync(drive.Id, searchQuery, graphClient, ignoreErrors));
 
                     // Wait for all drive searches to complete
                     var driveResults = await Task.WhenAll(driveTasks);
