@@ -282,10 +282,10 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                 }
                 else
                 {
-                    // When an account is present, the account id is prefixed onto the item id.
+                    // When an account is present, the item id is kept as matched.
                     // Empty account and site groups still yield ACCOUNT| and SITE| elements with
                     // nothing after the bar.
-                    targetItemId = accountId + targetItemId;
+                    targetItemId = match.Groups["targetItemId"].Value;
                 }
 
                 // An empty siteName leaves out the SITE element. The account element is always
