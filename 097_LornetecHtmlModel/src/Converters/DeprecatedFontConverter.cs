@@ -72,14 +72,14 @@ internal static class DeprecatedFontConverter
 
     private static (char? sign, int value) ParseSize(string size)
     {
-        // Both an empty string and text that isn't a number throw from int.Parse.
+        // An empty string or text that isn't a whole number yields 0, which falls back to the default size.
         if (size.Length > 0 && size[0] is '+' or '-')
         {
-            return (size[0], int.Parse(size.AsSpan(1), CultureInfo.InvariantCulture));
+            return (size[0], int.TryParse(size.AsSpan(1), NumberStyles.Integer, CultureInfo.InvariantCulture, out var relative) ? relative : 0);
         }
         else
         {
-            return (null, int.Parse(size, CultureInfo.InvariantCulture));
+            return (null, int.TryParse(size, NumberStyles.Integer, CultureInfo.InvariantCulture, out var absolute) ? absolute : 0);
         }
     }
 }
