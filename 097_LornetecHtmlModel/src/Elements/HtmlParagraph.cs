@@ -61,6 +61,7 @@ public sealed class HtmlParagraph : RevisableContainer, IBlockContent
         // The base copy does not carry list state or the tag override, so each is copied by hand;
         // markers are records and shared by reference.
         var copy = (HtmlParagraph)base.Clone();
+        copy._previousListMarker = _previousListMarker;
         copy.ListMarker = ListMarker;
         copy.ListId = ListId;
         copy.PreviousListId = PreviousListId;
@@ -72,6 +73,7 @@ public sealed class HtmlParagraph : RevisableContainer, IBlockContent
     public override HtmlContainer CloneWithoutChildren()
     {
         var copy = (HtmlParagraph)base.CloneWithoutChildren();
+        copy._previousListMarker = _previousListMarker;
         copy.ListMarker = ListMarker;
         copy.ListId = ListId;
         copy.PreviousListId = PreviousListId;
