@@ -539,9 +539,8 @@ public class Style : IEquatable<Style>
 
     public override int GetHashCode()
     {
-        // The hash is case-sensitive while Equals ignores case, so two styles that differ only in
-        // case can compare equal yet hash differently.
-        return StyleString?.GetHashCode() ?? 0;
+        // The hash ignores case, as Equals does, so two styles that compare equal hash alike.
+        return StyleString is { } s ? StringComparer.OrdinalIgnoreCase.GetHashCode(s) : 0;
     }
 
     private static readonly string[] _decorations = ["underline", "line-through", "overline"];
