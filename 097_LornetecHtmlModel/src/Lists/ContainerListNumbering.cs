@@ -21,14 +21,23 @@ public static class ContainerListNumbering
 
         // Nested tables are not descended into here; their cells are numbered on their own, each
         // starting fresh.
-        foreach (var element in root.Descendants(child => child is not HtmlTable).ToList())
+        var elements = root.Descendants(child => child is not HtmlTable).ToList();
+        if (root is IListContainer)
+        {
+            numbering.AssignMarkers(root, ListContext(root));
+        }
+
+        foreach (var element in elements)
         {
             switch (element)
             {
                 // Only top-level list containers start numbering; nested ones are reached through
                 // the recursion inside AssignMarkers.
                 case HtmlContainer container when container is IListContainer
-                                                  && !container.Ancestors<IListContainer>().Any():
+                                                  && !ReferenceEquals(container, root)
+                                                  && !container.Ancestors<IListContainer>().Any(ancestor =>
+                                                      ReferenceEquals(ancestor, root)
+                                                      || elements.Any(inScope => ReferenceEquals(inScope, ancestor))):
                     numbering.AssignMarkers(container, ListContext(container));
                     break;
                 case HtmlParagraph paragraph when !paragraph.Ancestors<IListContainer>().Any():
