@@ -21,7 +21,7 @@ public class DocumentProcessor
             .. options.EmptyParagraphHandling == EmptyParagraphHandling.Normalise
                 ? new IProcessingStep[] { new EmptyParagraphNormaliser() }
                 : [],
-            .. options.BlockHandling != BlockHandling.Off
+            .. options.BlockHandling != BlockHandling.Maintain
                 ? new IProcessingStep[] { new BlockContainerProcessor() }
                 : [],
             .. options.ListHandling == ListHandling.UnwrapListContainers
