@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Lornetec.Html.Model;
 using Lornetec.Html.Model.Processing;
 using Xunit;
@@ -23,4 +24,12 @@ public class DocumentProcessorTests
         Assert.Contains("small print", html);
     }
 
+    [Fact]
+    public void ConsecutiveListItemsStayInOneList()
+    {
+        var html = Roundtrip(ProcessingOptions.CompareLeftOptions,
+            "<html><body><ol><li>one</li><li>two</li><li>three</li></ol></body></html>");
+
+        Assert.Single(Regex.Matches(html, "<ol[ >]"));
+    }
 }

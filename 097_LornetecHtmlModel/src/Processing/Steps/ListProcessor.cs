@@ -93,6 +93,6 @@ internal class ListProcessor : IProcessingStep
             return result;
         }
 
-        static bool Comparable(ListMarker a, ListMarker b) => a.Level == b.Level && a.Index == b.Index + 1 && a.MarkerFormat == b.MarkerFormat;
+        static bool Comparable(ListMarker a, ListMarker b) => a.Level == b.Level && b.Index == a.Index + 1 && a.MarkerFormat == b.MarkerFormat;
     }
 }
