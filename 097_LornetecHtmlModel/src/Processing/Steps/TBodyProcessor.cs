@@ -20,8 +20,13 @@ internal class TBodyProcessor : IProcessingStep
         // If they don't have a tbody, this converts it into one so our processing logic is easier.
         foreach (HtmlTable table in document.Body.Descendants<HtmlTable>().ToList())
         {
-            // Every child is moved, including an existing tbody, so a table that already had one
-            // ends up with a tbody inside a new tbody.
+            // A table that already has a tbody is left as it is; otherwise every child is moved
+            // into a new tbody.
+            if (table.Elements().OfType<TBody>().Any())
+            {
+                continue;
+            }
+
             List<HtmlElement> children = [.. table.Elements()];
             children.Remove();
             var body = new TBody();
