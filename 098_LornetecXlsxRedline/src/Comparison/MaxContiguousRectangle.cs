@@ -48,7 +48,7 @@ internal static class MaxContiguousRectangle
         public Rect BottomAt(int rowNumber)
         {
             return new(
-                new(rowNumber - Height, StartCol),
+                new(rowNumber - Height + 1, StartCol),
                 new(rowNumber, EndCol));
         }
     }
