@@ -261,12 +261,12 @@ internal class MergedCellAligner
             return false;
         }
 
-        // The end corner takes the smaller of the two bottom-right values, so the combined box
-        // ends where the shorter region ends.
+        // The end corner takes the larger of the two bottom-right values, so the combined box
+        // covers both regions.
         int minRow = Math.Min(lhs.Value.TopLeft.Row, rhs.Value.TopLeft.Row);
         int minColumn = Math.Min(lhs.Value.TopLeft.Col, rhs.Value.TopLeft.Col);
-        int maxRow = Math.Min(lhs.Value.BottomRight.Row, rhs.Value.BottomRight.Row);
-        int maxColumn = Math.Min(lhs.Value.BottomRight.Col, rhs.Value.BottomRight.Col);
+        int maxRow = Math.Max(lhs.Value.BottomRight.Row, rhs.Value.BottomRight.Row);
+        int maxColumn = Math.Max(lhs.Value.BottomRight.Col, rhs.Value.BottomRight.Col);
         result = new CellBox(new CellRef(minRow, minColumn), new CellRef(maxRow, maxColumn));
         return true;
     }
