@@ -86,11 +86,11 @@ namespace Lornetec.Xlsx.Redline.Comparison
 
         private void ComparisonMarkup(IReadOnlyList<MaybePair> rowAlignments, IReadOnlyList<MaybePair> columnAlignments)
         {
-            // The cap applies only when IsExcelMaximumChangesPerSheetEnabled is false; when it is
-            // true the budget is int.MaxValue and the rewrite row is never reached in practice.
+            // The cap applies only when IsExcelMaximumChangesPerSheetEnabled is true; when it is
+            // false the budget is int.MaxValue and the rewrite row is never reached in practice.
             var maxCellEditsPerSheet = settings.IsExcelMaximumChangesPerSheetEnabled
-                ? int.MaxValue
-                : settings.MaximumCellEditsPerSheet;
+                ? settings.MaximumCellEditsPerSheet
+                : int.MaxValue;
             int? rowWhenSpreadsheetMarkedAsRewrite = null;
             
             LogChangedColumns(columnAlignments);

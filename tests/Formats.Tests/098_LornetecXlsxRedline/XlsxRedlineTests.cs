@@ -114,4 +114,19 @@ public sealed class XlsxRedlineTests : IDisposable
         Assert.Equal("25", XlsxTestFiles.ReadText(output, "B2"));
         Assert.Empty(Assert.Single(registry.SheetEvents).Value.Events);
     }
+
+    [Fact]
+    public void CompareCore_EnabledChangeLimitLeavesLaterRowsUnmarked()
+    {
+        var left = XlsxTestFiles.Write(_dir, "left.xlsx", ["Item", "Qty"], ["apple", 10d], ["pear", 4d]);
+        var right = XlsxTestFiles.Write(_dir, "right.xlsx", ["Item", "Qty"], ["apple", 25d], ["pear", 9d]);
+        var output = Path.Combine(_dir, "redline.xlsx");
+        var settings = new ExcelRedlineSettings { IsExcelMaximumChangesPerSheetEnabled = true, MaximumCellEditsPerSheet = 1 };
+
+        new XlsxComparerCore((FilePath)left, (FilePath)right, settings, new EventRegistry(), (FilePath)output).Compare();
+
+        // The one allowed edit is marked; the row after it keeps the revised value unmarked.
+        Assert.Equal("1025", XlsxTestFiles.ReadText(output, "B2"));
+        Assert.Equal("9", XlsxTestFiles.ReadText(output, "B3"));
+    }
 }
