@@ -90,27 +90,34 @@ internal static class FootnotesTransform
             return;
 
         // Enumerate the body nodes in reverse so that the footnotes of a page are
-        // inserted after the last node ending on that page.
+        // inserted after the last node ending on or running across that page.
         foreach (var node in (doc.Sections.Cast<Aw::Section>().SelectMany(s => s.Body.GetChildNodes(Aw::NodeType.Any, false)).ToList()).EnumerateReversed())
         {
             // Nodes inserted during this loop are not in the snapshot list, so they are never
             // looked up in the layout.
             var pageIndex = layoutCollector.GetEndPageIndex(node);
-            if (!pageToFootnoteParagraphs.TryGetValue(pageIndex, out var footnoteParagraphs))
-                continue;
+            var startPageIndex = layoutCollector.GetStartPageIndex(node);
+            var pages = pageToFootnoteParagraphs.Keys
+                .Where(p => p == pageIndex || (startPageIndex > 0 && p > startPageIndex))
+                .OrderBy(p => p)
+                .ToList();
 
             var insertAfterNode = node;
-            foreach (var paragraph in footnoteParagraphs)
+            foreach (var page in pages)
             {
-                // Chaining insertAfterNode keeps several footnote paragraphs in their original
-                // order.
-                node.ParentNode.InsertAfter(paragraph, insertAfterNode);
-                insertAfterNode = paragraph;
+                foreach (var paragraph in pageToFootnoteParagraphs[page])
+                {
+                    // Chaining insertAfterNode keeps several footnote paragraphs in their original
+                    // order.
+                    node.ParentNode.InsertAfter(paragraph, insertAfterNode);
+                    insertAfterNode = paragraph;
+                }
+
+                // Removing the page ensures its footnotes are inserted once, after the last node
+                // ending on or running across it; the loop stops once every page is placed.
+                pageToFootnoteParagraphs.Remove(page);
             }
 
-            // Removing the page ensures its footnotes are inserted once, after the last node
-            // ending there; the loop stops once every page is placed.
-            pageToFootnoteParagraphs.Remove(pageIndex);
             if (pageToFootnoteParagraphs.Count == 0)
                 return;
         }

@@ -58,4 +58,27 @@ public class NotesTransformTests : IDisposable
         Assert.Empty(main.FootnotesPart!.Footnotes!.Elements<W.Footnote>());
         Assert.Empty(main.EndnotesPart!.Endnotes!.Elements<W.Endnote>());
     }
+
+    [Fact]
+    public void FootnoteOnAPageWhereNoParagraphEnds_IsKeptAfterTheParagraph()
+    {
+        // One paragraph on pages 1 to 3 (two page breaks) with its footnote on page 2.
+        string path = Path.Combine(this.dir, "span.docx");
+        using (var doc = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+        {
+            var main = doc.AddMainDocumentPart();
+            main.AddNewPart<FootnotesPart>().Footnotes = new W.Footnotes(new W.Footnote(Note(new W.FootnoteReferenceMark(), " Foot")) { Id = 1 });
+            var p = new W.Paragraph(new W.Run(new W.Text("A")), new W.Run(new W.Break { Type = W.BreakValues.Page }),
+                new W.Run(new W.Text("B")), new W.Run(new W.FootnoteReference { Id = 1 }),
+                new W.Run(new W.Break { Type = W.BreakValues.Page }), new W.Run(new W.Text("C")));
+            main.Document = new W.Document(new W.Body(p, new W.SectionProperties()));
+        }
+
+        var document = new global::Aspose.Words.Document(path);
+        FootnotesTransform.InlineFootnotes(document);
+        string output = Path.Combine(this.dir, "out.docx");
+        document.Save(output);
+
+        Assert.Equal(new[] { "AB1C", "1 Foot" }, BodyTexts(output));
+    }
 }
