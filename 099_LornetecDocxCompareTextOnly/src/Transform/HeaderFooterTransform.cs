@@ -49,9 +49,9 @@ namespace Lornetec.Docx.Compare.TextOnly.Transform
             foreach (var section in doc.Sections.Cast<Section>())
             {
                 var headersFooters = section.HeadersFooters;
-                // A section with no headers or footers adds no pages to either map, so its pages
-                // get nothing inlined.
-                if (headersFooters == null || headersFooters.Count == 0)
+                // A section without a HeadersFooters collection adds no pages to either map, so its
+                // pages get nothing inlined.
+                if (headersFooters == null)
                 {
                     continue;
                 }
@@ -115,11 +115,12 @@ namespace Lornetec.Docx.Compare.TextOnly.Transform
                 if (pageFooters.TryGetValue(pageIndex, out var footers))
                 {
                     var footerToInline = footers.Count >= 2 ? footers[1] : footers[0];
+                    Node insertAfterNode = node;
                     foreach (var paragraph in footerToInline.Paragraphs.Cast<Paragraph>())
                     {
-                        // Each InsertAfter targets the same node, so paragraphs end up in reverse
-                        // order: A, B, C become C, B, A.
-                        node.ParentNode.InsertAfter(paragraph.Clone(true), node);
+                        // Each InsertAfter targets the previously inserted paragraph, so paragraphs
+                        // keep their order: A, B, C stay A, B, C.
+                        insertAfterNode = node.ParentNode.InsertAfter(paragraph.Clone(true), insertAfterNode);
                     }
 
                     pageFooters.Remove(pageIndex);

@@ -80,11 +80,11 @@ public class HeaderFooterTransformTests : IDisposable
     }
 
     [Fact]
-    public void FooterParagraphsAreInlinedInReverseOrder()
+    public void FooterParagraphsAreInlinedInOrder()
     {
         string output = this.Transform(this.BuildDocx(("Head", "Body", new[] { "F1", "F2" })));
 
-        Assert.Equal(new[] { "Head", "Body", "F2", "F1" }, BodyTexts(output));
+        Assert.Equal(new[] { "Head", "Body", "F1", "F2" }, BodyTexts(output));
     }
 
     [Fact]
@@ -93,5 +93,19 @@ public class HeaderFooterTransformTests : IDisposable
         string output = this.Transform(this.BuildDocx(("HeadA", "BodyA", new[] { "FootA" }), ("HeadB", "BodyB", new[] { "FootB" })));
 
         Assert.Equal(new[] { "HeadB", "BodyA", "BodyB", "FootB" }, BodyTexts(output));
+    }
+
+    [Fact]
+    public void SectionWithoutItsOwnHeaderAndFooterInlinesTheInheritedOnes()
+    {
+        string path = this.BuildDocx(("HeadA", "BodyA", new[] { "FootA" }), ("HeadB", "BodyB", new[] { "FootB" }));
+        using (var doc = WordprocessingDocument.Open(path, true))
+        {
+            // The second section starts a new page and keeps no header or footer of its own.
+            var sectPr = doc.MainDocumentPart!.Document.Body!.GetFirstChild<W.SectionProperties>()!;
+            sectPr.RemoveAllChildren();
+        }
+
+        Assert.Equal(new[] { "HeadA", "BodyA", "FootA", "HeadA", "BodyB", "FootA" }, BodyTexts(this.Transform(path)));
     }
 }
