@@ -77,9 +77,12 @@ namespace Lornetec.FrontendBundle.ComparisonViewer
                             if (seenLabels.Add(label))
                             {
                                 var statusTag = new StatusTag(color, label, shortcut);
-                                // No count limit is applied, so every valid, distinct entry is
-                                // returned.
+                                // At most five valid, distinct entries are returned.
                                 statusTags.Add(statusTag);
+                                if (statusTags.Count >= 5)
+                                {
+                                    break;
+                                }
                             }
                         }
                     }
