@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Lornetec.Dms.InputFile;
+using Lornetec.FileManager;
 using log4net;
 
 namespace Lornetec.FrontendBundle.FileManager
@@ -63,63 +65,47 @@ namespace Lornetec.FrontendBundle.FileManager
         /// </summary>
         public async void GetItemDetailsAsync(object callback, string providerId, object item)
         {
-            var itemLocator = ItemLocator.FromObject(item);
+            await AnswerAsync(callback, () =>
+            {
+                var itemLocator = ItemLocator.FromObject(item);
 
-            var result = await fileProvider.GetItemDetails(itemLocator);
-        
-            BundleUtils.ExecuteCallbackWithCorrectSerialization(
-                callback, 
-                new List<object> { 
-                    result
-                } 
-            );
+                return fileProvider.GetItemDetails(itemLocator);
+            });
         }
         
         public async void GetParentLocatorAsync(object callback, string providerId, object item)
         {
-            var itemLocator = ItemLocator.FromObject(item);
+            await AnswerAsync(callback, () =>
+            {
+                var itemLocator = ItemLocator.FromObject(item);
 
-            var result = await fileProvider.GetParentLocator(itemLocator);
-        
-            BundleUtils.ExecuteCallbackWithCorrectSerialization(
-                callback, 
-                new List<object> { 
-                    result
-                } 
-            );
+                return fileProvider.GetParentLocator(itemLocator);
+            });
         }
 
         public async void CreateFolderItemAsync(object callback, string providerId, object destination, object name)
         {
             Log.Info("CreateFolderItemAsync called: " + providerId);
 
-            var destinationLocator = ItemLocator.FromObject(destination);
+            await AnswerAsync(callback, () =>
+            {
+                var destinationLocator = ItemLocator.FromObject(destination);
 
-            // The name comes from script as an object, so a non-string value throws
-            // InvalidCastException here.
-            var result = await fileProvider.CreateFolderItem(destinationLocator, (string) name);
-            
-            BundleUtils.ExecuteCallbackWithCorrectSerialization(
-                callback, 
-                new List<object> { 
-                    result
-                } 
-            );
+                // The name comes from script as an object, so a non-string value throws
+                // InvalidCastException here.
+                return fileProvider.CreateFolderItem(destinationLocator, (string) name);
+            });
         }
 
         public async void DeleteItemAsync(object callback, string providerId, object item)
         {
             Log.Info("DeleteItemAsync called: " + providerId);
-            var itemLocator = ItemLocator.FromObject(item);
+            await AnswerAsync(callback, () =>
+            {
+                var itemLocator = ItemLocator.FromObject(item);
 
-            var result = await fileProvider.DeleteItem(itemLocator);
-        
-            BundleUtils.ExecuteCallbackWithCorrectSerialization(
-                callback, 
-                new List<object> { 
-                    result
-                } 
-            );
+                return fileProvider.DeleteItem(itemLocator);
+            });
         }
         
         public void MoveItemAsync(object callback, string providerId, object source, object destination)
@@ -139,12 +125,33 @@ namespace Lornetec.FrontendBundle.FileManager
         public async void RenameItemAsync(object callback, string providerId, object item, object name)
         {
             Log.Info("RenameItemAsync called: " + providerId);
-            var itemLocator = ItemLocator.FromObject(item);
+            await AnswerAsync(callback, () =>
+            {
+                var itemLocator = ItemLocator.FromObject(item);
 
-            // The same cast rule applies as for folder creation: a name that is not a string
-            // throws before the provider is called.
-            var result = await fileProvider.RenameItem(itemLocator, (string) name);
+                // The same cast rule applies as for folder creation: a name that is not a string
+                // throws before the provider is called.
+                return fileProvider.RenameItem(itemLocator, (string) name);
+            });
+        }
         
+        /// <summary>
+        /// Answers the callback with the provider's result, or with a 500 failure when reading the
+        /// arguments or the provider throws, so no exception escapes the async void handlers and
+        /// the callback is always answered.
+        /// </summary>
+        private static async Task AnswerAsync(object callback, Func<Task<IFileManagerResult>> call)
+        {
+            IFileManagerResult result;
+            try
+            {
+                result = await call();
+            }
+            catch (Exception e)
+            {
+                result = new FailureResult(500, e.Message);
+            }
+
             BundleUtils.ExecuteCallbackWithCorrectSerialization(
                 callback, 
                 new List<object> { 
