@@ -113,9 +113,14 @@ namespace Lornetec.Dms.SharePoint.Adapters
                 };
 
                 var fileSaveResult = AsyncHelpers.RunSync(async () => await _launcher.LaunchAsync(fileManagerConfig, true));
+                if (fileSaveResult == null)
+                {
+                    _log.Info("User cancelled SharePoint file save");
+                    return new ExporterResult(null, "Export cancelled");
+                }
                 if(fileSaveResult!= null)
                     fileSaveResult.Cast<SharePointFileDescriptor>();
-                // Success is reported whatever the launcher returns, including a null result.
+                // Success is reported for any non-null result from the launcher.
                 return new ExporterResult(true, Culture.Messages.Exporter_Save_Successful);
             }
             catch (Exception ex)
