@@ -106,7 +106,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 // The first entry for the item whose expansions cover all requested ones is
                 // returned, so an entry fetched with more expansions also serves narrower
                 // requests.
-                if (keyValue.Key.StartsWith(searchStr) && VerifyCacheExtensions(keyValue.Key, requestExtensions))
+                if ((keyValue.Key == searchStr || keyValue.Key.StartsWith(searchStr + _keyDelimiter)) && VerifyCacheExtensions(keyValue.Key, requestExtensions))
                 {
                     return (DriveItem)keyValue.Value;
                 }
