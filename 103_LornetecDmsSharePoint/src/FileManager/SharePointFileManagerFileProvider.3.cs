@@ -69,7 +69,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
             var itemChildrenResponse = await RetryHelper.ExecuteWithRetryAsync<DriveItemCollectionResponse>(
                 () => graphClient.Drives[driveId].Items[itemId].Children.GetAsync(),
                 maxRetries: 3,
-                initialDelayMs: 1000);
+                initialDelay: 1000);
 
             // Continue fetching while there are more pages
             while (itemChildrenResponse != null)
@@ -91,7 +91,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 itemChildrenResponse = await RetryHelper.ExecuteWithRetryAsync<DriveItemCollectionResponse>(
                     () => graphClient.Drives[driveId].Items[itemId].Children.WithUrl(itemChildrenResponse.OdataNextLink).GetAsync(),
                     maxRetries: 3,
-                    initialDelayMs: 1000);
+                    initialDelay: 1000);
             }
 
             Log.Info($"Retrieved {allChildren.Count} total children across {pageCount} pages for item {itemId}.");
@@ -114,7 +114,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
             var drivesResponse = await RetryHelper.ExecuteWithRetryAsync<DriveCollectionResponse>(
                 () => graphClient.Sites[siteId].Drives.GetAsync(),
                 maxRetries: 3,
-                initialDelayMs: 1000);
+                initialDelay: 1000);
 
             // Continue fetching while there are more pages
             while (drivesResponse != null)
@@ -136,7 +136,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 drivesResponse = await RetryHelper.ExecuteWithRetryAsync<DriveCollectionResponse>(
                     () => graphClient.Sites[siteId].Drives.WithUrl(drivesResponse.OdataNextLink).GetAsync(),
                     maxRetries: 3,
-                    initialDelayMs: 1000);
+                    initialDelay: 1000);
             }
 
             Log.Info($"Retrieved {allDrives.Count} total drives across {pageCount} pages for site {siteId}.");
@@ -155,7 +155,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
             var subSitesResponse = await RetryHelper.ExecuteWithRetryAsync<SiteCollectionResponse>(
                 () => graphClient.Sites[siteId].Sites.GetAsync(),
                 maxRetries: 3,
-                initialDelayMs: 1000);
+                initialDelay: 1000);
 
             // Continue fetching while there are more pages
             while (subSitesResponse != null)
@@ -177,7 +177,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 subSitesResponse = await RetryHelper.ExecuteWithRetryAsync<SiteCollectionResponse>(
                     () => graphClient.Sites[siteId].Sites.WithUrl(subSitesResponse.OdataNextLink).GetAsync(),
                     maxRetries: 3,
-                    initialDelayMs: 1000);
+                    initialDelay: 1000);
             }
 
             Log.Info($"Retrieved {allSubSites.Count} total sub-sites across {pageCount} pages for site {siteId}.");
@@ -248,7 +248,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     rootSites = await RetryHelper.ExecuteWithRetryAsync<SiteCollectionResponse>(
                         () => graphClient.RequestAdapter.SendAsync(requestInfo, SiteCollectionResponse.CreateFromDiscriminatorValue),
                         maxRetries: 3,
-                        initialDelayMs: 1000);
+                        initialDelay: 1000);
 
                     // Log each page retrieved
                     if (rootSites?.Value != null && rootSites.Value.Any())

@@ -77,7 +77,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     var response = await RetryHelper.ExecuteWithRetryAsync(
                         () => graphClient.Search.Query.PostAsync(searchRequest),
                         maxRetries: 3,
-                        baseDelayMs: 1000
+                        initialDelay: 1000
                     );
 
                     // A null or empty response is treated as the end of the results, not as an
@@ -276,7 +276,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                         var response = await RetryHelper.ExecuteWithRetryAsync(
                             () => graphClient.Search.Query.PostAsync(searchRequest),
                             maxRetries: 3,
-                            baseDelayMs: 1000
+                            initialDelay: 1000
                         );
 
                         if (response?.Value == null || !response.Value.Any())
