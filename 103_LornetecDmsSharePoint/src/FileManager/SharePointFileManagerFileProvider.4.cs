@@ -52,7 +52,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
 
                     var recentSites = await GetRecentSitesAsync(graphClient);
 
-                    var items = recentSites.Select(DexTagUtils.SiteUrlToLocator).ToList();
+                    var items = recentSites.Select(siteId => new ItemLocator(new List<string> { "SITE|" + siteId })).ToList();
 
                     return new SuccessResult(new FolderDetails
                     {
