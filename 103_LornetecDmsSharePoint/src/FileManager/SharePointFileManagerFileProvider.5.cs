@@ -53,7 +53,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                         // The text after the first '|' is used as the key; a segment without a '|'
                         // would throw here.
                         string siteKey = itemLocator.Path.FirstOrDefault<string>()?.Split('|')[1];
-                        if (siteKey != null && !foundSites.Contains(siteKey))
+                        if (siteKey != null && !foundSites.Contains(itemLocator.Path.FirstOrDefault<string>()))
                         {
                             collector.Results.Add(itemLocator);
                         }
@@ -74,7 +74,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     foreach (ItemLocator itemLocator in sitesByName)
                     {
                         string siteKey = itemLocator.Path.FirstOrDefault<string>()?.Split('|')[1];
-                        if (siteKey != null && !foundSites.Contains(siteKey))
+                        if (siteKey != null && !foundSites.Contains(itemLocator.Path.FirstOrDefault<string>()))
                         {
                             collector.Results.Add(itemLocator);
                             Log.Info("Added additional site found by name filtering: " + siteKey);
