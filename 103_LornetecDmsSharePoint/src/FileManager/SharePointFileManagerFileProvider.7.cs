@@ -235,6 +235,8 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 // on its own below, with up to 3 retries and a base delay of 1000 ms.
                 await RetryHelper.ExecuteWithRetryAsync<object>(async () =>
                 {
+                    var siteInfo = await graphClient.Sites[siteId].GetAsync(rc => rc.QueryParameters.Select = new[] { "webUrl" });
+                    var siteWebUrl = siteInfo?.WebUrl;
                     int from = 0;
                     // The page size is 20 here as well. The offset advances only after a page's
                     // drive items have been added.
@@ -255,7 +257,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                             },
                             Query = new SearchQuery
                             {
-                                QueryString = $"Title:{searchQuery}*"
+                                QueryString = $"Title:{searchQuery}* path:\"{siteWebUrl}\""
                             },
                             From = from,
                             Size = size,
