@@ -478,8 +478,8 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     if (IsItemASite(itemId))
                     {
                         // The MISSING item is taken as a site entry, so the drive root is listed
-                        // with that element prefixed by SITE.
-                        var result = await GetDriveDetails(graphClient, driveId, "SITE|" + itemId).ConfigureAwait(false);
+                        // with that element's value prefixed by SITE.
+                        var result = await GetDriveDetails(graphClient, driveId, "SITE|" + itemId.Substring("MISSING|".Length)).ConfigureAwait(false);
                         if (result.IsSuccess == false)
                         {
                             return result;
@@ -1030,7 +1030,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                         }
                         else
                         {
-                            var parsedLocator = new ItemLocator(new List<string> { missingPath }, null);
+                            var parsedLocator = new ItemLocator(new List<string> { locator.Path[0] }, null);
                             var list = await GetSearchItemDetailsAsFolder(graphClient, parsedLocator).ConfigureAwait(false);
                             return list;
                         }
