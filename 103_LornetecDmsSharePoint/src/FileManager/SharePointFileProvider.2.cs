@@ -310,7 +310,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     var allResults = await Task.WhenAll(drives.Value.Select(drive => GetDriveItems(
                         graphServiceClient,
                         drive.Id, search,
-                        true, true
+                        incName, incContent
                     )));
 
                     logger.Info("Total drive items retrieved: " + allResults.Length);
@@ -335,7 +335,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 var allResults = await Task.WhenAll(sitesToProcess.Value.Select(site => SearchFilesInSubSite(
                     graphServiceClient,
                     site.Id, search,
-                    true, true
+                    incName, incContent
                 )));
                            
                 var totalCount = 0;
