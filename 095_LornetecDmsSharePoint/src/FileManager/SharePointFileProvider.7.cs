@@ -49,6 +49,10 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 {
                     // Clear cache for the parent as well
                     string parentId = locator.Path[^2];
+                    if (parentId.StartsWith("DRIVE|"))
+                    {
+                        parentId = drivedId;
+                    }
                     driveItemCache.ClearCache(drivedId, parentId);
                 }
                 // Caches are cleared before the delete call, so a failed delete still leaves them

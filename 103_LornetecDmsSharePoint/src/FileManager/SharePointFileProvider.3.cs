@@ -192,6 +192,10 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 if (locator.Path.Count > 2)
                 {
                     string parentId = locator.Path[locator.Path.Count - 2];
+                    if (parentId.StartsWith("DRIVE|"))
+                    {
+                        parentId = driveId;
+                    }
                     ItemCache.ClearCache(driveId, parentId);
                 }
                 ItemCache.ClearCache(driveId, itemId);
