@@ -325,7 +325,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                                                 // added, so a non-matching hit does not block a
                                                 // later matching hit with the same id.
                                                 seenSiteIds.Add(site.Id);
-                                                results.Add(new ItemLocator(new List<string> { "SITE", site.Id }));
+                                                results.Add(new ItemLocator(new List<string> { "SITE|" + site.Id }));
                                             }
                                             else
                                             {
