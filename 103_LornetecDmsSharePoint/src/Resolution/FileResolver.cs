@@ -394,7 +394,7 @@ public sealed partial class FileResolver : IFileResolver
                 FailureFor(ResolutionFailureReason.NotFound, "Local file does not exist", localPath));
         }
         var info = ReadLocalInfo(localPath);
-        // A file still marked offline or as a reparse point has no usable content, so it is
+        // A file still marked as a placeholder has no usable content, so it is
         // reported as Offline rather than returned.
         if (info.SyncState == LocalSyncState.Placeholder)
         {
@@ -682,10 +682,11 @@ public sealed partial class FileResolver : IFileResolver
                 return new LocalSnapshotInfo(string.Empty, DateTimeOffset.MinValue, LocalSyncState.NotSynced);
             }
             var attrs = fi.Attributes;
-            // Either attribute counts as a placeholder, so a hydrated file that is also a reparse
-            // point is still reported as Placeholder.
+            // Offline or recall-on-data-access marks a placeholder; a hydrated file that only
+            // keeps the reparse point, or a symlink, is reported as Hydrated.
+            const FileAttributes RecallOnDataAccess = (FileAttributes)0x00400000;
             var isPlaceholder = attrs.HasFlag(FileAttributes.Offline)
-                             || attrs.HasFlag(FileAttributes.ReparsePoint);
+                             || attrs.HasFlag(RecallOnDataAccess);
             var state = isPlaceholder ? LocalSyncState.Placeholder : LocalSyncState.Hydrated;
             // No native eTag is available for a local path; approximate with size+mtime.
             var eTag = $"\"{fi.Length}-{fi.LastWriteTimeUtc.Ticks}\"";
