@@ -133,8 +133,8 @@ public sealed class OneDriveSyncRootCatalog : IOneDriveSyncRootCatalog
         }
 
         // Slicing by the namespace length relies on the prefix match above having succeeded on the
-        // same AbsoluteUri strings.
-        var rel = Uri.UnescapeDataString(webUrl.AbsoluteUri[bestRoot.UrlNamespace.AbsoluteUri.Length..].TrimStart('/'))
+        // AbsoluteUri strings; query and fragment are left out, as they are not part of the file path.
+        var rel = Uri.UnescapeDataString(webUrl.GetLeftPart(UriPartial.Path)[bestRoot.UrlNamespace.AbsoluteUri.Length..].TrimStart('/'))
             .Replace('/', '\\');
         var local = Path.Combine(bestRoot.MountPoint, rel);
 
