@@ -259,19 +259,20 @@ namespace Lornetec.Aspose.Cells
 
             // Must run after Copy so the copied formulas are replaced by the values already
             // recalculated in the source.
-            PromoteFormulaResultsToValues(destSheet);
+            PromoteFormulaResultsToValues(srcSheet, destSheet);
 
             outputWorkbook.Settings.Password = string.Empty;
             outputWorkbook.Save(outputPath, SaveFormat.Xlsx);
         }
 
-        private static void PromoteFormulaResultsToValues(Worksheet worksheet)
+        private static void PromoteFormulaResultsToValues(Worksheet source, Worksheet destination)
         {
             // ToList takes a snapshot because PromoteCellToValue edits cells while they are being
-            // enumerated.
-            foreach (var cell in worksheet.Cells.Cast<Cell>().Where(cell => !string.IsNullOrEmpty(cell.Formula)).ToList())
+            // enumerated. Each value is read from the source cell at the same position, as the
+            // copied formulas have not been calculated.
+            foreach (var cell in destination.Cells.Cast<Cell>().Where(cell => !string.IsNullOrEmpty(cell.Formula)).ToList())
             {
-                PromoteCellToValue(cell, cell);
+                PromoteCellToValue(source.Cells[cell.Row, cell.Column], cell);
             }
         }
 

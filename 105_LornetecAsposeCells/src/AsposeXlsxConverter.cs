@@ -189,23 +189,23 @@ public class AsposeXlsxConverter : IOfficeFileConverter
 
         // Formulas are replaced by their results after the copy, so the output holds fixed values
         // only.
-        ConvertFormulasToValues(targetWorksheet);
+        ConvertFormulasToValues(sourceWorksheet, targetWorksheet);
 
         newWorkbook.Settings.Password = string.Empty;
         newWorkbook.Save(outputPath, SaveFormat.Xlsx);
     }
 
-    private static void ConvertFormulasToValues(Worksheet worksheet)
+    private static void ConvertFormulasToValues(Worksheet sourceWorksheet, Worksheet targetWorksheet)
     {
         // The list is built with ToList before any cell is changed, so the cell collection is not
         // modified while it is being enumerated.
-        var formulaCells = worksheet.Cells.Cast<Cell>().Where(cell => !string.IsNullOrEmpty(cell.Formula)).ToList();
+        var formulaCells = targetWorksheet.Cells.Cast<Cell>().Where(cell => !string.IsNullOrEmpty(cell.Formula)).ToList();
 
         foreach (var cell in formulaCells)
         {
-            // Source and target are the same cell. This works because the value is read before the
-            // formula is cleared.
-            ConvertCellFormulaToValue(cell, cell);
+            // The value comes from the recalculated source cell at the same position, not from the
+            // copy.
+            ConvertCellFormulaToValue(sourceWorksheet.Cells[cell.Row, cell.Column], cell);
         }
     }
 
