@@ -67,6 +67,12 @@ public static class CellsCore
             return html;
         }
 
+        if (options is HtmlLoadOptions callerHtml)
+        {
+            callerHtml.StreamProvider = bounds;
+            return callerHtml;
+        }
+
         return options;
     }
 
