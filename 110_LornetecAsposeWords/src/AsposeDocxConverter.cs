@@ -88,7 +88,7 @@ namespace Lornetec.Aspose.Words
                     return new OoxmlSaveOptions { Password = null };
 
                 case FileExtension.Docm:
-                    return new OoxmlSaveOptions { Password = null };
+                    return new OoxmlSaveOptions { SaveFormat = SaveFormat.Docm, Password = null };
 
                 case FileExtension.Doc:
                     return new DocSaveOptions { Password = null };
