@@ -118,12 +118,10 @@ public static class SettingsOverrideProvider
                 DateParseHandling = DateParseHandling.None,
             };
             root = JToken.ReadFrom(reader);
+            // Reading on to the end makes the reader refuse any text after the value other than a
+            // comment, as JToken.Parse does.
             while (reader.Read())
             {
-                if (reader.TokenType != JsonToken.Comment)
-                    throw new JsonReaderException(
-                        "Additional text found in JSON string after parsing content."
-                    );
             }
         }
         catch (JsonReaderException ex)

@@ -346,22 +346,12 @@ namespace Lornetec.Sweeper.Engine
             var folderNode = c.AddChild(path.Name.ToString(), pageIndex: null);
             var child = c.WithParent(folderNode);
             var password = passwords.GetPassword(node);
-            // The second argument lets the ZipFile close the stream when it is disposed.
-            ZipFile zip;
+            ZipFile? zip = null;
             try
             {
+                // The second argument lets the ZipFile close the stream when it is disposed.
                 zip = new ZipFile(stream, true);
-            }
-            catch (Exception ex)
-            {
-                Log.Error($"Zip open failed for {path}", ex);
-                issues.Add(new IssueItem(node,
-                    new Issue.EngineFailure(ex.Message)));
-                return;
-            }
 
-            try
-            {
                 // The resolver is asked with this zip's node; the same password applies to all its
                 // entries.
                 if (password is not null) zip.Password = password;
@@ -380,23 +370,23 @@ namespace Lornetec.Sweeper.Engine
                     ProcessInput(child, output, openSources, converter, passwords,
                         node, entryPath, entryStream, issues, depth + 1, maxDepth);
                 }
-
-                // An archive whose entries added no pages keeps a bookmark with no target.
-                if (output.PageCount > folderStart)
-                    folderNode.SetTarget(folderStart);
             }
             catch (Exception ex)
             {
+                // An archive that cannot be opened or read is reported; the pages of entries read
+                // before the failure stay.
                 Log.Error($"Zip read failed for {path}", ex);
                 issues.Add(new IssueItem(node,
                     new Issue.EngineFailure(ex.Message)));
-                if (output.PageCount > folderStart)
-                    folderNode.SetTarget(folderStart);
             }
             finally
             {
                 (zip as IDisposable)?.Dispose();
             }
+
+            // An archive whose entries added no pages keeps a bookmark with no target.
+            if (output.PageCount > folderStart)
+                folderNode.SetTarget(folderStart);
         }
 
         private static void ProcessUnsupportedInput(

@@ -445,35 +445,35 @@ public static class AdmxGenerator
         var presentationTable = new XElement(Ns + "presentationTable");
         // Each id is written once, since several policies may share a resource key.
         var addedStringIds    = new HashSet<string>(StringComparer.Ordinal);
+        void AddString(string key)
+        {
+            if (addedStringIds.Add(key))
+                stringTable.Add(BuildAdmlStringElement(key, rm, culture));
+        }
 
         // Every displayName and explainText reference in the ADMX must have a string here with the
         // same id. The loops below mirror the references written by the ADMX builders.
         foreach (var catDef in a.Categories)
         {
-            if (addedStringIds.Add(catDef.DisplayNameKey))
-                stringTable.Add(BuildAdmlStringElement(catDef.DisplayNameKey, rm, culture));
+            AddString(catDef.DisplayNameKey);
         }
 
         foreach (var entry in a.SupportedOn)
         {
-            if (addedStringIds.Add(entry.DisplayNameKey))
-                stringTable.Add(BuildAdmlStringElement(entry.DisplayNameKey, rm, culture));
+            AddString(entry.DisplayNameKey);
         }
 
         foreach (var p in policies)
         {
             var attr = p.Attribute;
 
-            if (addedStringIds.Add(attr.DisplayNameKey))
-                stringTable.Add(BuildAdmlStringElement(attr.DisplayNameKey, rm, culture));
-            if (addedStringIds.Add(attr.ExplainTextKey))
-                stringTable.Add(BuildAdmlStringElement(attr.ExplainTextKey, rm, culture));
+            AddString(attr.DisplayNameKey);
+            AddString(attr.ExplainTextKey);
 
             if (p.ControlType == AdmxPolicyControlType.EnumDropdown && attr.EnumItemKeys is not null)
             {
                 foreach (var itemKey in attr.EnumItemKeys)
-                    if (addedStringIds.Add(itemKey))
-                        stringTable.Add(BuildAdmlStringElement(itemKey, rm, culture));
+                    AddString(itemKey);
             }
 
             if (p.ControlType != AdmxPolicyControlType.Boolean)

@@ -135,7 +135,7 @@ internal abstract class OpenXmlCleaner<TDocument> : ICleaner
         // Plaintext packages come back as the same stream and are cleaned in a separate copy, so
         // workStream keeps the original bytes; decrypted ones are copied to a MemoryStream first.
         var cleaned = package.Stream == workStream
-            ? CopyOf(workStream)
+            ? workStream.ToMemoryStream()
             : package.Stream.ToMemoryStream();
 
         var context = report.WithPath(path);
@@ -175,14 +175,5 @@ internal abstract class OpenXmlCleaner<TDocument> : ICleaner
         // Disposal at the end of the using block above saves the edits into the stream before it
         // is re-encrypted.
         return _encryption.Reencrypt(cleaned, package);
-    }
-
-    private static MemoryStream CopyOf(MemoryStream stream)
-    {
-        byte[] bytes = stream.ToArray();
-        var copy = new MemoryStream();
-        copy.Write(bytes, 0, bytes.Length);
-        copy.Position = 0;
-        return copy;
     }
 }

@@ -58,11 +58,13 @@ internal static class DmsDialogWindowHost
             try
             {
                 var window = StartWindow(createWindow, dialogTimeout);
-                // The completion result is set on the thread pool, so the waiting caller is released without
-                // going through the UI thread. A window closed without completing reports Unanswered.
-                window.Closed += (_, _) => result.TrySetResult(window.Completion.IsCompletedSuccessfully
+                // A window closed without completing, or whose completion failed, reports Unanswered.
+                void Settle() => result.TrySetResult(window.Completion.IsCompletedSuccessfully
                     ? new DmsDialogResult(window.Completion.Result, window.TimedOut)
                     : DmsDialogResult.Unanswered);
+                window.Closed += (_, _) => Settle();
+                // The completion result is set on the thread pool, so the waiting caller is released without
+                // going through the UI thread.
                 window.Completion.ContinueWith(completion =>
                 {
                     if (completion.IsFaulted)
@@ -70,9 +72,7 @@ internal static class DmsDialogWindowHost
                         Logger.Error($"The {dialogName} dialog failed.", completion.Exception);
                     }
 
-                    result.TrySetResult(completion.IsCompletedSuccessfully
-                        ? new DmsDialogResult(completion.Result, window.TimedOut)
-                        : DmsDialogResult.Unanswered);
+                    Settle();
                 }, TaskScheduler.Default);
             }
             catch (Exception exception)

@@ -341,12 +341,14 @@ namespace Lornetec.Dms.SharePoint.FileManager
 				await RetryHelper.ExecuteWithRetryAsync<object>(async () =>
 				{
 					allSearchCandidates.Clear();
-					var searchResults = await graphClient.Drives[driveId].SearchWithQ(searchQuery).GetAsync();
-					allSearchCandidates.AddRange(searchResults?.Value ?? new List<DriveItem>());
-					while (!string.IsNullOrEmpty(searchResults?.OdataNextLink))
+					var search = graphClient.Drives[driveId].SearchWithQ(searchQuery);
+					// Every result page is read, following each page's next link.
+					await foreach (var item in Graph.PagedAsyncEnumerable.EnumerateAsync(
+									   (nextLink, cancellationToken) => (nextLink == null ? search : search.WithUrl(nextLink)).GetAsync(cancellationToken: cancellationToken),
+									   page => page.Value,
+									   page => page.OdataNextLink))
 					{
-						searchResults = await graphClient.Drives[driveId].SearchWithQ(searchQuery).WithUrl(searchResults.OdataNextLink).GetAsync();
-						allSearchCandidates.AddRange(searchResults?.Value ?? new List<DriveItem>());
+						allSearchCandidates.Add(item);
 					}
 					// The lambda returns null only so that it fits the generic retry helper.
 					return null;

@@ -52,28 +52,17 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 await RetryHelper.ExecuteWithRetryAsync<object>(async () =>
                 {
                     results.Clear();
-                    var searchResults = await graphClient.Drives[driveId]
+                    var search = graphClient.Drives[driveId]
                         .Items[folderDriveItemId]
-                        .SearchWithQ(q: searchQuery)
-                        .GetAsync();
+                        .SearchWithQ(q: searchQuery);
 
-                    if (searchResults?.Value != null)
+                    // Every result page is read, following each page's next link.
+                    await foreach (var item in PagedAsyncEnumerable.EnumerateAsync(
+                                       (nextLink, cancellationToken) => (nextLink == null ? search : search.WithUrl(nextLink)).GetAsync(cancellationToken: cancellationToken),
+                                       page => page.Value,
+                                       page => page.OdataNextLink))
                     {
-                        results.AddRange(searchResults.Value);
-                    }
-
-                    while (!string.IsNullOrEmpty(searchResults?.OdataNextLink))
-                    {
-                        searchResults = await graphClient.Drives[driveId]
-                            .Items[folderDriveItemId]
-                            .SearchWithQ(q: searchQuery)
-                            .WithUrl(searchResults.OdataNextLink)
-                            .GetAsync();
-
-                        if (searchResults?.Value != null)
-                        {
-                            results.AddRange(searchResults.Value);
-                        }
+                        results.Add(item);
                     }
 
                     return null;

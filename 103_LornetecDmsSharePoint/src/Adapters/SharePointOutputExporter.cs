@@ -118,8 +118,7 @@ namespace Lornetec.Dms.SharePoint.Adapters
                     _log.Info("User cancelled SharePoint file save");
                     return new ExporterResult(null, "Export cancelled");
                 }
-                if(fileSaveResult!= null)
-                    fileSaveResult.Cast<SharePointFileDescriptor>();
+                fileSaveResult.Cast<SharePointFileDescriptor>();
                 // Success is reported for any non-null result from the launcher.
                 return new ExporterResult(true, Culture.Messages.Exporter_Save_Successful);
             }

@@ -13,8 +13,6 @@ public sealed class QPdfOutlineBuilder
 {
     private readonly QPdfDoc _doc;
     private readonly QPdfDict _root;
-    private QPdfOutlineNode _firstChild;
-    private QPdfOutlineNode _lastChild;
     private int _totalDescendants;
 
     private QPdfOutlineBuilder(QPdfDoc doc, QPdfDict rootDict)
@@ -58,8 +56,6 @@ public sealed class QPdfOutlineBuilder
         _root.RemoveKey("/First");
         _root.RemoveKey("/Last");
         _root.RemoveKey("/Count");
-        _firstChild = null;
-        _lastChild = null;
         _totalDescendants = 0;
     }
 
@@ -97,10 +93,6 @@ public sealed class QPdfOutlineBuilder
 
         _root.ReplaceKey("/Last", c.Dict);
 
-        if (_firstChild == null)
-            _firstChild = c;
-
-        _lastChild = c;
         _totalDescendants++;
         // The root /Count is the total of all items in the tree, not just the direct children. For
         // example, two root items where one has a single child gives a /Count of 3.
@@ -115,7 +107,6 @@ public sealed class QPdfOutlineBuilder
         {
             _root.ReplaceKey("/First", c.Dict);
             _root.ReplaceKey("/Last", c.Dict);
-            _lastChild = c;
         }
         else
         {
@@ -126,7 +117,6 @@ public sealed class QPdfOutlineBuilder
             _root.ReplaceKey("/First", c.Dict);
         }
 
-        _firstChild = c;
         _totalDescendants++;
         _root.ReplaceKey("/Count", Context.CreateInteger(_totalDescendants));
     }
