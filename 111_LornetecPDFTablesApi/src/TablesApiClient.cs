@@ -55,15 +55,16 @@ namespace Lornetec.PDF.TablesApi
             try
             {
                 var jsonResponse = await CallTablesApi(filePath, url, comparisonId, accountId).ConfigureAwait(true);
+                var result = FromJson(jsonResponse);
                 
                 if (_apiClientConfig.cacheEnabled)
                 {
-                    // The raw JSON is written before it is parsed, so a response that fails to
-                    // parse is still cached and will fail again on every later call.
+                    // The raw JSON is written only after it has parsed, so a response that fails
+                    // to parse is never cached.
                     _cache.WriteCachedText(filePath, jsonResponse);
                 }
 
-                return FromJson(jsonResponse);
+                return result;
             }
             catch (Exception e)
             {
@@ -94,7 +95,7 @@ namespace Lornetec.PDF.TablesApi
             using var comparisonIdentifierContent = new StringContent(comparisonId);
             using var accountIdentifierContent    = new StringContent(accountId);
             // The file stream is owned by the StreamContent and is disposed with it.
-            using var fileStreamContent = new StreamContent(new FileStream(filePath, FileMode.Open));
+            using var fileStreamContent = new StreamContent(new FileStream(filePath, FileMode.Open, FileAccess.Read));
             
             fileStreamContent.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
             // The form field names "pdf", "identifier" and "account_identifier" must match the
