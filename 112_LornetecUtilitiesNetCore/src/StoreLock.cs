@@ -151,9 +151,9 @@ namespace Lornetec.Utilities.NetCore
 			}
 		}
 
-		// Delete-on-close, so the lock file goes away when its holder closes it.
+		// The lock file stays in place after its holder closes it, so every copy locks the same file.
 		private static FileStream OpenRelease(string path) =>
-			new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None, 1, FileOptions.DeleteOnClose);
+			new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None, 1, FileOptions.None);
 
 		/// <summary>
 		/// Short waits at first for the common case of a writer finishing soon, then longer ones,
@@ -163,7 +163,7 @@ namespace Lornetec.Utilities.NetCore
 			TimeSpan.FromMilliseconds(Math.Min(5 * attempt, 50));
 
 		/// <summary>
-		/// Closing the handle releases the lock, and DeleteOnClose removes the lock file with it.
+		/// Closing the handle releases the lock; the lock file itself stays for the next holder.
 		/// </summary>
 		public void Dispose() => m_held.Dispose();
 	}
