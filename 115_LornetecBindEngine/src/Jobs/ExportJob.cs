@@ -37,8 +37,8 @@ internal static class ExportJob
 		CancellationToken ct)
 	{
 		var options = await ready.ConfigureAwait(false);
-		// The same destination and round give the same job id, and so the same working folder.
-		var jobId = $"{inputs.Request.Destination}-{inputs.Round}";
+		// Each run has its own job id, the one its handler issued, and so its own working folder.
+		var jobId = inputs.JobId;
 		var store = new ArtefactStore(options.Root);
 		var workDir = Path.Combine(store.WorkingDir, jobId);
 		var recorded = new List<MatterRecordFile>();
