@@ -469,7 +469,15 @@ internal static partial class FinaliseHandlers
                     Pages = final.PageCount,
                 })
                 .ToList(),
-            Identifiers = [],
+            Identifiers = [.. issued.Select(a => new IdentifierRowDto
+            {
+                SeriesName = final.SeriesNames?.GetValueOrDefault(a.SeriesId) ?? a.SeriesId,
+                Value = a.Value,
+                Sub = a.Sub,
+                Title = view.Doc(a.DocumentId)?.Title ?? "",
+                Status = a.Status,
+                StatusNote = a.StatusNote,
+            })],
             By = actor,
             At = at,
             Note = note,
