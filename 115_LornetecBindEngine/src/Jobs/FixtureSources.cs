@@ -261,7 +261,7 @@ public sealed class FixtureSources(
         // Unsupported files are not counted towards the preview total.
         return new()
         {
-            Total = b.Total - b.Unsupported.Length,
+            Total = Math.Max(0, b.Total - b.Unsupported.Length),
             ByType = [.. b.ByType.Select(t => new SourcePreviewByTypeDto { Type = t.Type, Count = t.Count })],
             Unsupported = [.. b.Unsupported.Select(n => new SourcePreviewUnsupportedDto { Name = n })],
             PasswordProtected = [.. b.PasswordProtected.Select(n => new SourcePreviewPasswordProtectedDto { Name = n })],
