@@ -207,7 +207,7 @@ internal static partial class GenerateJob
     {
         DocumentPreparationStage.Text => PreparationStep.Text,
         DocumentPreparationStage.Encryption => PreparationStep.Encryption,
-        DocumentPreparationStage.Normalise => PreparationStep.Redact,
+        DocumentPreparationStage.Normalise => PreparationStep.Normalise,
         _ => PreparationStep.Normalise,
     };
 
