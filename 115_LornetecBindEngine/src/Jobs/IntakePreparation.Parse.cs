@@ -12,7 +12,7 @@ partial class IntakePreparation {
     /// </summary>
     private static List<(JsonObject doc, int version)> Documents(MatterSession session) {
         System.Func<SnapshotRow, JsonObject> node = SnapshotJson.Node;
-        System.Func<JsonObject, bool> none = document => false;
+        System.Func<JsonObject, bool> none = document => MatterJson.Int(document, "sourceVersion") != null;
         System.Func<JsonObject, string> group = e => MatterJson.Str(e, "documentId");
         System.Func<JsonObject, int> key = e => MatterJson.Int(e, "sourceVersion").Value;
         var nested = session.Snapshot.Rows(SnapshotEntities.Node)
