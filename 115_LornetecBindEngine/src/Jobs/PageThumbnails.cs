@@ -134,7 +134,7 @@ internal sealed partial class PageThumbnails
             // A page whose chunk is already in flight waits for that chunk.
             lock (chunkLock)
             {
-                if (workersByKey.TryGetValue(key, out var scheduled))
+                if (workersByKey.TryGetValue(key, out var scheduled) && !scheduled.Cts.IsCancellationRequested)
                 {
                     // The page is left pending without a cache lookup. The chunk's completion
                     // notifies this document.
@@ -195,7 +195,7 @@ internal sealed partial class PageThumbnails
             lock (chunkLock)
             {
                 // Another poll may have scheduled this same chunk in the gap since our own check.
-                if (workersByKey.TryGetValue((s2.Hash, start), out var scheduledNow))
+                if (workersByKey.TryGetValue((s2.Hash, start), out var scheduledNow) && !scheduledNow.Cts.IsCancellationRequested)
                 {
                     scheduledNow.WaitsFor.Add((documentId, sourceVersion));
                     continue;
@@ -284,7 +284,8 @@ internal sealed partial class PageThumbnails
                 // Removal happens before waiters are notified. A re-query triggered by the
                 // notification then finds no in-flight chunk and reads the freshly remembered
                 // labels instead of joining a finished chunk.
-                workersByKey.Remove((s2.Hash, first));
+                if (workersByKey.TryGetValue((s2.Hash, first), out var current) && current == chunk)
+                    workersByKey.Remove((s2.Hash, first));
                 if (anyMissed) missed.Add((s2.Hash, first));
             }
             // Disposal comes after the chunk has left workersByKey under chunkLock. CancelStale
