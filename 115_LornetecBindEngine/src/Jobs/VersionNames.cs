@@ -144,7 +144,7 @@ internal static partial class VersionNames
 					OfTitle = MatterJson.Str(older, "title"),
 					Adopt = new()
 					{
-						SourceVersion = MatterJson.Objects(older, "versions").Max(v => MatterJson.Int(v, "version") ?? 1) + 1,
+						SourceVersion = MatterJson.Objects(older, "versions").Select(v => MatterJson.Int(v, "version") ?? 1).DefaultIfEmpty(0).Max() + 1,
 						Sha256 = fileSha256,
 						Format = MatterJson.Str(fileOfAdded, "format"),
 						// only carried when the document record has a positive page count
