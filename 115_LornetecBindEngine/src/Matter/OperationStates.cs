@@ -39,8 +39,8 @@ public static class OperationStates
             HistoryTransition.Failed when first.Transition == HistoryTransition.Undone => OperationState.Queued,
 
             HistoryTransition.Queued or HistoryTransition.Conflict or HistoryTransition.Undone => OperationState.Queued,
-            HistoryTransition.Applied or HistoryTransition.Undoing => OperationState.Applied,
-            HistoryTransition.Failed or HistoryTransition.Succeeded => OperationState.Invalid,
+            HistoryTransition.Applied or HistoryTransition.Undoing or HistoryTransition.Succeeded => OperationState.Applied,
+            HistoryTransition.Failed => OperationState.Invalid,
             HistoryTransition.Abandoned => OperationState.Abandoned,
 
             _ => throw new InvalidOperationException($"Unknown history transition '{last}' on {op.Id}")
