@@ -287,7 +287,7 @@ internal static class Audiences
         uses.AddRange(MatterJson.Objects(m, "bundles").Where(b => !ExistingAudience(m, to, MatterJson.Str(b, "audienceId")!)).Select(b => MatterJson.Str(b, "name")!));
         uses.AddRange(PartiesOf(m).Where(p =>
             { var a = MatterJson.Str(p, "audienceId"); return a != null && !ExistingAudience(m, to, a); }).Select(p => MatterJson.Str(p, "name")!));
-        uses.AddRange(MatterJson.Objects(m, "customAudiences").Where(c => !ExistingAudience(m, to, MatterJson.Str(c, "treatAs")!)).Select(c => MatterJson.Str(c, "name")!));
+        uses.AddRange(MatterJson.Objects(m, "customAudiences").Where(c => !ExistingAudience(m, to, MatterJson.Str(c, "treatAs") ?? MatterJson.Str(c, "id")!)).Select(c => MatterJson.Str(c, "name")!));
         // Sets that are neither marked nor referenced by a term are not reported, even when their
         // rule would name no audience.
         uses.AddRange(MatterJson.Objects(m, "redactionSets").Where(s => SetIdsOf(s).Any(id => markedSets.Contains(id!) || termSets.Contains(id)) && Ids(s["hiddenFrom"].AsObject()).Any(x => !ExistingAudience(m, to, x))).Select(s => SetName(m, s)));
@@ -326,7 +326,8 @@ internal static class Audiences
                 p["audienceId"] = TierSubstituted(m, to, a);
 
         foreach (var c in MatterJson.Objects(m, "customAudiences"))
-            c["treatAs"] = ResolvableId(to, MatterJson.Str(c, "treatAs")!);
+            if (MatterJson.Str(c, "treatAs") is { } t)
+                c["treatAs"] = ResolvableId(to, t);
 
         // ToList takes a snapshot. The merge loop below needs it because it removes sets from
         // redactionSets while walking this list.
