@@ -23,9 +23,9 @@ internal sealed partial class CreateBundle : OperationKind<JsonObject>
     private static JsonObject? Block(OperationCheck a, JsonObject b) => SetRulePack.PackFor(a.Engine, a.Matter, MatterJson.Str(b, "rulePackId") ?? "");
 
     /// <summary>
-    /// Matches on the payload's own rulePackId, not on the pack that Normalise attached.
+    /// Matches on the payload's own rulePackId; when the caller named none, on the id of the pack that Normalise attached.
     /// </summary>
-    private static JsonObject? InFolder(JsonObject a, JsonObject b) => MatterJson.Objects(a, "rulePacks").FirstOrDefault(r => MatterJson.Str(r, "id") == MatterJson.Str(b, "rulePackId"));
+    private static JsonObject? InFolder(JsonObject a, JsonObject b) => MatterJson.Objects(a, "rulePacks").FirstOrDefault(r => MatterJson.Str(r, "id") == (string.IsNullOrEmpty(MatterJson.Str(b, "rulePackId")) ? MatterJson.Str(b["rulePack"], "id") : MatterJson.Str(b, "rulePackId")));
 
     /// <summary>
     /// Matches only the whole word, in any case. "Trial Bundle" matches, but "Bundles" does not.
