@@ -84,9 +84,9 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
 
     static void SyncRows(ISnapshotStore store, SnapshotEntity entity, IReadOnlyList<SnapshotRow> stored, Dictionary<(string Scope, string Id), (string Parent, int Idx, string Json)> rows)
     {
-        // Stored rows are keyed by (Parent, Id) and matched against incoming (Scope, Id); a
-        // duplicate stored key makes ToDictionary throw.
-        var existing = stored.ToDictionary(r => (r.Parent, r.Id));
+        // Stored rows are keyed by (Owner, Id), the scope they were put under, and matched against
+        // incoming (Scope, Id); a duplicate stored key makes ToDictionary throw.
+        var existing = stored.ToDictionary(r => (r.Owner, r.Id));
         foreach (var (key, _) in existing.Where(kv => !rows.ContainsKey(kv.Key)))
         {
             store.Remove(entity, key.Item2, key.Item1);
