@@ -157,8 +157,8 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
         /// and after the change still qualify.
         /// </summary>
         internal bool Qualifies(string a)
-            => !Audiences.Hides(Engine.Snapshot, Current, a)
-                || Audiences.Hides(Engine.Snapshot, Proposed, a);
+            => Audiences.Hides(Engine.Snapshot, Current, a)
+                || !Audiences.Hides(Engine.Snapshot, Proposed, a);
     }
 
     private sealed class VisibilityFilter
