@@ -65,7 +65,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
                 spansByPage[page] = new List<PiiSpan>(scanned.Spans.Where(span => span.PageIndex == page.Number)).ToList();
 
         SuggestResult result = SuggestRun.Run(
-            [suggestDocument, .. names.ScannedDocuments().Select(static i => i.Document)],
+            [suggestDocument, .. names.ScannedDocuments().Select(static i => i.Document).Where(d => !ReferenceEquals(d, suggestDocument))],
             new SuggestRequestDto { Find = findRequestDto },
             BuiltIns.Patterns,
             page => spansByPage.TryGetValue(page, out var found) ? found : spans.Where(span => span.PageIndex == page.Number).ToList(),
