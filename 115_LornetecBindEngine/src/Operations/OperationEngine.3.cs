@@ -298,7 +298,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // a select.
         if (was.Count == now.Count && now.All(p => was.TryGetValue(p.Key, out var c) && c == p.Value))
             return "reorder";
-        return now.Keys.All(was.ContainsKey) && was.All(p => now.TryGetValue(p.Key, out var c) && c == p.Value)
+        return now.Keys.All(was.ContainsKey) && was.All(p => now.TryGetValue(p.Key, out var c) && c >= p.Value)
             ? "duplicate"
             : "select";
     }
