@@ -148,7 +148,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             ? Tree.FindSection(root, reach.Str("sectionId") ?? "") ?? root : root;
         // Distinct lists a document placed twice only once, in tree order of its first entry.
         return Tree.EntriesOf(scopeSection).Where(e => e.Str("kind") == "document")
-            .Select(e => e.Str("id")!).Distinct(StringComparer.Ordinal)
+            .Select(e => e.Str("documentId")!).Distinct(StringComparer.Ordinal)
             .SelectMany(id => lib.Where(d => d.Str("id") == id)).ToList();
     }
 
