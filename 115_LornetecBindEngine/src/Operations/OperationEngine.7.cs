@@ -563,7 +563,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             mutationDescriptor["reach"] is not null||
             mutationDescriptor["groupId"] is not null ||
             ops.Count == 0 ||
-            ops.Any(op => op["kind"]?.GetValue< string >() is not null))
+            ops.Any(op => op["kind"]?.GetValue< string >() is null))
             return (
                 Rejected("unknownKind", null), 
                 mutationDescriptor);
