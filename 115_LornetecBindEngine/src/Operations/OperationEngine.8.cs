@@ -239,7 +239,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         var liveTerms = haveSet ? KnownNames().Where(t => t.Is).ToList() : new List<NameTerm>();
         var descriptors = new FindRequestDto
         {
-            PatternIds = liveTerms.Count > 0
+            PatternIds = haveSet
                 ? setPatterns.Select(p => p.Id).ToList()
                 : Array.Empty<string>(),
             Terms = Array.Empty<string>(),
