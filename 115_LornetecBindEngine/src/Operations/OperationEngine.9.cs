@@ -132,11 +132,11 @@ internal sealed partial class OperationEngine : IViewLog, IUndoQuery
         List<(gURw5KfgG4EfnxmIPwGJ Request, List<(int, JsonObject)> Segments)> staging)
     {
         var refused = input.wjtfM1vmJ9r().Select(r => r.XO9WQu4qUa2p).ToHashSet(StringComparer.Ordinal);
-        // For each staged entry, this lists the indexes of the entries that have a rectangle
+        // For each staged entry, this lists the indexes of the other entries that have a rectangle
         // overlapping one of its rectangles on the same page. The cost is quadratic in the staged
         // count.
-        var overlapping = staging.Select(item => Enumerable.Range(0, staging.Count)
-            .Where(l => staging[l].Segments.Any(other => item.Segments.Any(s => s.Item1 == other.Item1 &&
+        var overlapping = staging.Select((item, k) => Enumerable.Range(0, staging.Count)
+            .Where(l => l != k && staging[l].Segments.Any(other => item.Segments.Any(s => s.Item1 == other.Item1 &&
                 s.Item2["rects"]!.AsArray().Any(r => vqdMgJMhKSd((JsonObject)r!, other.Item2["rects"])))))
             .ToList()).ToList();
         var uncoveredBy = staging.Select(_ => new List<string>()).ToList();
