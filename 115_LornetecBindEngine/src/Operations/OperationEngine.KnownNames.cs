@@ -138,8 +138,7 @@ internal sealed partial class OperationEngine
         return WithDecision(d, hit) with { hpRpCBh91u = true };
     }
     private static gURw5KfgG4EfnxmIPwGJ WithDecision(DmisFofMHVcAGpaG2t0c d, FindHit hit) {
-        // This replaces each segment's JSON with a superseded marker, so any other segment fields
-        // are dropped.
+        // This marks each segment's JSON as superseded, keeping its other segment fields.
         hit = MarkSuperseded(hit, d.RqpfMRHBA2l, d.PXffM0J69JD);
         // Only applied or discarded units carry a previous decision. Any other state yields null.
         return d.mbLfMtDLxYB() is "applied" or "discarded" ? new(hit, new PreviousDecisionDto {
@@ -149,12 +148,14 @@ internal sealed partial class OperationEngine
     }
 
     private static FindHit MarkSuperseded(FindHit hit, string? set, string? reason) => hit with {
-        Segments = [.. hit.Segments.Select(s => (s.Item1, new JsonObject {
-            ["state"] = "superseded",
-            ["superseded"] = new JsonObject {
+        Segments = [.. hit.Segments.Select(s => {
+            var o = (JsonObject)s.Item2.DeepClone();
+            o["state"] = "superseded";
+            o["superseded"] = new JsonObject {
                 ["set"] = set,
                 ["reason"] = reason
-            }
-        }))]
+            };
+            return (s.Item1, o);
+        })]
     };
 }
