@@ -335,6 +335,7 @@ internal sealed class PeopleIndex : IDisposable
                 catch (PiiScanException exception)
                 {
                     Logger.Warn($"people index: pii.scan on {document.Id} v{document.AdoptedVersion} failed\n{FailureCause.Of(exception)}");
+                    using (guard.EnterScope()) scanning.Remove(version);
                     continue;
                 }
             }
