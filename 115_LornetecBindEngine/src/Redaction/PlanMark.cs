@@ -29,7 +29,7 @@ internal abstract record PlanMark(string MarkId)
                     return [];
 
                 // Without glyphs, the intent's rects are used in place of the mark's own Rects.
-                return Intent.Rects;
+                return Intent.Rects ?? [];
             }
         }
     }
