@@ -331,13 +331,13 @@ public sealed class BindSettingsStore
                 {
                     var id = (string?)pack["id"];
                     var existing = doc.Items[list].FirstOrDefault(x => (string?)x["id"] == id);
-                    if (existing is not null && JsonNode.DeepEquals(existing, pack))
+                    var incoming = pack.DeepClone().AsObject();
+                    incoming["source"] = OwnName;
+                    if (existing is not null && (JsonNode.DeepEquals(existing, pack) || JsonNode.DeepEquals(existing, incoming)))
                     {
                         continue;
                     }
 
-                    var incoming = pack.DeepClone().AsObject();
-                    incoming["source"] = OwnName;
                     // An id held by an unreadable own item is never overwritten; the incoming item
                     // becomes a renamed copy instead.
                     if (existing is not null || doc.ErrorItems.Any(e => e.List == list && e.Id == id))
@@ -508,7 +508,7 @@ public sealed class BindSettingsStore
         {
             // The name must be a known field, since Single throws otherwise.
             var setting = Fields(_source).Single(f => f.Name == field);
-            return setting.Tier().IsPolicy() ? (string?)setting.Read() : null;
+            return setting.Tier().IsPolicy() && setting.Read() is { } value ? PolicyString(value) : null;
         }
     }
 
@@ -765,7 +765,7 @@ public sealed class BindSettingsStore
             var fields = Fields(_source);
             // Every locked field is checked before anything is written, so a refused request
             // changes nothing.
-            var forbidden = fields.FirstOrDefault(f => f.Locked() && !JsonNode.DeepEquals(settings[f.Name], current[f.Name]));
+            var forbidden = fields.FirstOrDefault(f => f.Locked() && settings[f.Name] is not null && !JsonNode.DeepEquals(settings[f.Name], current[f.Name]));
             if (forbidden is not null)
             {
                 throw new BindQueryException("settingLocked", new Dictionary<string, object?> { ["setting"] = forbidden.Name });
