@@ -268,9 +268,9 @@ internal static class BundleValidation
     public static IReadOnlyList<TextLayerNotSearchableDto> NotSearchableOf(
         ViewMatter view, ViewBundle bundle, ValidationInputs inputs)
     {
-        // Null when the pack turns the OCR text layer off, and true otherwise. When null,
+        // True when the pack turns the OCR text layer off, and null otherwise. When null,
         // recognised pages are judged by the 0.7 confidence threshold alone.
-        var everRecognised = view.PackOf(bundle).OcrTextLayer == TextLayerPolicy.Off ? (bool?)null : true;
+        var everRecognised = view.PackOf(bundle).OcrTextLayer == TextLayerPolicy.Off ? true : (bool?)null;
         return [.. (from o in EntriesWithDocuments(view, bundle)
                     let text = view.VersionOf(o.Entry) is { } v ? inputs.TextOf(o.Doc.Id, v) : null
                     from p in text?.Pages ?? []
