@@ -514,7 +514,7 @@ internal static class ExportViews
     public static string Draft(ViewMatter view, ViewBundle bundle) => "DRAFT " + Num(DraftRound(view, bundle));
 
     public static string Title(ViewMatter view, ViewBundle bundle, ExportRequestDto r) =>
-        $"{view.Name} - {bundle.Name} - {(FinalOf(bundle, r) is { } final ? "Final " + Num(final.Number) : Draft(view, bundle))}";
+        $"{view.Name} - {bundle.Name} - {(r.FinalNumber is > 0 ? "Final " + Num(r.FinalNumber.Value) : Draft(view, bundle))}";
 
     public static IReadOnlyList<ExportFileDto> Files(ViewMatter view, ViewBundle bundle, ExportRequestDto r, NumberingDto numbering, string date, ExportSizes sizes) =>
         Plan(view, bundle, r, numbering, date, sizes).Select(f => f.Dto).ToList();
