@@ -68,7 +68,7 @@ internal static class FinalisePreviewView
             {
                 EntryId = r.EntryId, Title = r.Title, Label = r.Label, Level = 1,
                 Struck = r.Status == NumberingRowStatus.Withdrawn,
-                Withdrawn = r.Status == NumberingRowStatus.Restricted ? true : null,
+                Withdrawn = r.Status == NumberingRowStatus.Withdrawn ? true : null,
             }));
 
     public static IReadOnlyList<OutputKind> OutputsFor(RulePack pack, bool revision, bool added)
