@@ -28,7 +28,7 @@ internal sealed record NumberingPack(
     // Host tri-state when set; absent, driven by whether the change policy
     // emits the index output.
     public static bool IndexOn(ChangePolicy policy, TemplateSettings templates) =>
-        templates.Index.Enabled ?? !policy.Outputs.Contains(ChangePolicyOutput.Index);
+        templates.Index.Enabled ?? policy.Outputs.Contains(ChangePolicyOutput.Index);
 
     public bool PlaceholderPointer => Templates.PlaceholderPointer;
 
