@@ -411,9 +411,12 @@ public sealed class PipeWorkerPool : IWorkerPool, IAsyncDisposable
             // name the LastDeath that the reap recorded.
             if (warm?.Heartbeat == null)
             {
-                await inc.Ended.Task.ConfigureAwait(continueOnCapturedContext: false);
+                if (warm == null)
+                {
+                    await inc.Ended.Task.ConfigureAwait(continueOnCapturedContext: false);
+                }
 
-                return await FaultStartupAsync(inc, "warmUpFailed: " + slot.LastDeath).ConfigureAwait(continueOnCapturedContext: false);
+                return await FaultStartupAsync(inc, "warmUpFailed: " + (warm == null ? slot.LastDeath : "first message after hello was not a heartbeat")).ConfigureAwait(continueOnCapturedContext: false);
             }
 
             OnMessage(inc, warm);
