@@ -55,9 +55,9 @@ namespace Lornetec.Bind.Engine.Workers
 
         /// <summary>
         /// Matches clauses such as "exit -1 (killed)" or "exit 137 (memory-cap)"; the code may be
-        /// negative, and the class may hold only lowercase letters, '-' and '='.
+        /// negative, and the class may hold only lowercase letters, digits, '-' and '='.
         /// </summary>
-        [GeneratedRegex(@"exit -?\d+ \(([a-z=-]+)\)")]
+        [GeneratedRegex(@"exit -?\d+ \(([a-z0-9=-]+)\)")]
         private static partial Regex Clause();
 
         /// <summary>The rendering of an exit-class identifier: the words split on
