@@ -82,10 +82,12 @@ public sealed class CommentCollection : IEnumerable<IComment>, ICloneable
     public void Replace(IComment comment)
     {
         var index = _comments.FindIndex(cmt => cmt.CommentId == comment.CommentId);
-        // The comment must already be present, matched by CommentId; the lookups stay valid
-        // because the id is unchanged.
+        // The comment must already be present, matched by CommentId; the lookups are dropped
+        // so they are rebuilt with the new comment on next use.
         Assert.That(index != -1, "index != -1");
         _comments[index] = comment;
+        _byCommentId = null;
+        _byDurableId = null;
     }
 
     public void Add(IComment comment)
