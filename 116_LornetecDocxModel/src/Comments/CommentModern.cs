@@ -66,7 +66,7 @@ internal record CommentModernCore(
     string DateUtc,
     string Author,
     string Initials,
-    CommentContent Content) : CommentModern(CommentId, ParaId, DurableId, RootId, Status, DateUtc, Author, Initials,
+    CommentContent Content) : CommentModern(CommentId, ParaId, DurableId, RootId, Status, Author, DateUtc, Initials,
     Content)
 {
 }

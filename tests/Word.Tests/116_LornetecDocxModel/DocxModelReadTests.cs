@@ -52,6 +52,57 @@ public class DocxModelReadTests
         }
     }
 
+    private static string WriteDocx(W.Document document, Action<DocumentFormat.OpenXml.Packaging.MainDocumentPart>? addParts = null)
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"docxmodel-{Guid.NewGuid():N}.docx");
+        using (var doc = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+        {
+            var main = doc.AddMainDocumentPart();
+            main.Document = document;
+            addParts?.Invoke(main);
+        }
+        return path;
+    }
+
+    [Fact]
+    public void Open_ReadsModernCommentAuthorAndDate()
+    {
+        const string comments =
+            "<w:comments xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" " +
+            "xmlns:w14=\"http://schemas.microsoft.com/office/word/2010/wordml\">" +
+            "<w:comment w:id=\"0\" w:author=\"Ann\" w:date=\"2024-01-02T03:04:05Z\" w:initials=\"A\">" +
+            "<w:p w14:paraId=\"1A2B3C4D\"><w:r><w:t>Note</w:t></w:r></w:p></w:comment></w:comments>";
+        const string commentIds =
+            "<w16cid:commentsIds xmlns:w16cid=\"http://schemas.microsoft.com/office/word/2016/wordml/cid\">" +
+            "<w16cid:commentId w16cid:paraId=\"1A2B3C4D\" w16cid:durableId=\"5E6F7A8B\"/></w16cid:commentsIds>";
+        var path = WriteDocx(
+            new W.Document(new W.Body(new W.Paragraph(new W.Run(new W.Text("Text"))))),
+            main =>
+            {
+                Feed(main.AddNewPart<WordprocessingCommentsPart>(), comments);
+                Feed(main.AddNewPart<WordprocessingCommentsIdsPart>(), commentIds);
+            });
+        try
+        {
+            using var model = DocxModel.Open(path);
+
+            var comment = model.MainDocumentPart.Comments.Comments.ModernComments.Single();
+            Assert.Equal("Ann", comment.Author);
+            Assert.Equal("2024-01-02T03:04:05Z", comment.DateUtc);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+
+        static void Feed(OpenXmlPart part, string xml)
+        {
+            using var stream = part.GetStream(FileMode.Create);
+            using var writer = new StreamWriter(stream);
+            writer.Write(xml);
+        }
+    }
+
     [Fact]
     public void Open_FileThatIsNotAPackage_Throws()
     {
