@@ -48,7 +48,7 @@ namespace Lornetec.Docx.Model.Content
         {
             yield return new XElement(XNames.W.bookmarkStart,
                     new XAttribute(XNames.W.id, Id),
-                    new XAttribute(XNames.W.name, Name));
+                    new XAttribute(XNames.W.name, Name ?? string.Empty));
         }
 
         #endregion
