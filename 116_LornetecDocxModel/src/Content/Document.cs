@@ -44,9 +44,8 @@ namespace Lornetec.Docx.Model.Content
             {
                 return new Document();
             }
-            // Body is handed over as it is, without cloning, and only Body is carried into the
-            // copy.
-            return new Document(Body, NamespaceDeclarations);
+            // Every top-level child is cloned and carried into the copy.
+            return new Document(Elements().Select(e => e.Clone()), NamespaceDeclarations);
         }
 
         public override DocxContentContainer CloneWithoutChildren()

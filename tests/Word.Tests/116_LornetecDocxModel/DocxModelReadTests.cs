@@ -103,6 +103,40 @@ public class DocxModelReadTests
         }
     }
 
+    private static string SaveAndReadMainXml(string path, Action<DocxModel>? edit = null)
+    {
+        var saved = Path.Combine(Path.GetTempPath(), $"docxmodel-{Guid.NewGuid():N}.docx");
+        try
+        {
+            using (var model = DocxModel.Open(path))
+            {
+                edit?.Invoke(model);
+                model.Save(saved);
+            }
+            using var doc = WordprocessingDocument.Open(saved, false);
+            using var reader = new StreamReader(doc.MainDocumentPart!.GetStream());
+            return reader.ReadToEnd();
+        }
+        finally
+        {
+            File.Delete(path);
+            File.Delete(saved);
+        }
+    }
+
+    [Fact]
+    public void Save_KeepsDocumentBackground()
+    {
+        var path = WriteDocx(new W.Document(
+            new W.DocumentBackground { Color = "FF0000" },
+            new W.Body(new W.Paragraph(new W.Run(new W.Text("Text"))))));
+
+        var xml = SaveAndReadMainXml(path);
+
+        Assert.Contains("<w:background", xml);
+        Assert.Contains("Text", xml);
+    }
+
     [Fact]
     public void Open_FileThatIsNotAPackage_Throws()
     {
