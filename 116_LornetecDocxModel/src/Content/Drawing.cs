@@ -181,11 +181,15 @@ public abstract class Drawing : RevisableDocxContentContainer<Drawing>
         }
         
         // From the DrawingML scheme, each effect style must have exactly one of:
-        lineStyleElement.Elements().Remove();
+        lineStyleElement.Elements().Where(e => e.Name.IsAnyOf(
+            XNames.A.noFill,
+            XNames.A.solidFill,
+            XNames.A.gradFill,
+            XNames.A.pattFill)).Remove();
         
         var fillRgb = fillColour.ToHexRgb().Substring(1);
         var fillElement = new XElement(XNames.A.solidFill, new XElement(XNames.A.srgbClr, new XAttribute("val", fillRgb)));
-        lineStyleElement.Add(fillElement);
+        lineStyleElement.AddFirst(fillElement);
     }
 
     protected XElement ToXElementCore(IModelPartContext? part)
