@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Lornetec.Docx.Schema;
 using Lornetec.Xml;
 
@@ -35,7 +36,7 @@ public class MathElementProperties
         // Moves existing ctrlPr children inside the revision element, so they are wrapped by the
         // tracked change.
         var mRPr = element.GetOrCreateElementInWmlOrder(XNames.M.ctrlPr, null);
-        var children = mRPr.Elements();
+        var children = mRPr.Elements().ToList();
         children.Remove();
         revisionElement.Add(children);
         mRPr.Add(revisionElement);
