@@ -11,7 +11,7 @@ public class MathFunc : StyledMathElement
     /// Single throws if the function does not have exactly one name child.
     /// </summary>
     public MathFuncName FuncName => Elements<MathFuncName>().Single();
-    public MathArgument Argument => Elements<MathArgument>().Single();
+    public MathArgument Argument => Elements<MathArgument>().Single(e => e is not MathFuncName);
 
     public MathFunc(MathFunc other) : base(other)
     {
