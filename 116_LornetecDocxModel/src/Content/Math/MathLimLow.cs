@@ -10,7 +10,7 @@ public class MathLimLow : StyledMathElement
     /// <summary>
     /// Single throws when the argument child is missing or repeated.
     /// </summary>
-    public MathArgument Argument => Elements<MathArgument>().Single();
+    public MathArgument Argument => Elements<MathArgument>().Single(e => e is not MathLim);
     public MathLim Lim => Elements<MathLim>().Single();
 
     public MathLimLow(MathLimLow other) : base(other)
