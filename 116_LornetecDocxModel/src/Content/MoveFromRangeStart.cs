@@ -65,12 +65,12 @@ public class MoveFromRangeStart : DocxContent, IBlockContent
 
     public override IEnumerable<XElement> ToXElement(IModelPartContext part)
     {
-        // Attributes are written as id, author, date, name. Date is left out when it is null, and
+        // Attributes are written as id, author, date, name. Author and date are left out when null, and
         // the id must match the closing moveFromRangeEnd.
         yield return new XElement(
             XNames.W.moveFromRangeStart,
             new XAttribute(XNames.W.id, Id),
-            new XAttribute(XNames.W.author, Author),
+            XNames.W.author.ToAttributeIfNotNull(Author),
             XNames.W.date.ToAttributeIfNotNull(Date),
             new XAttribute(XNames.W.name, Name));
     }
