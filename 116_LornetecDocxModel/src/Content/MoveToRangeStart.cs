@@ -63,12 +63,12 @@ public class MoveToRangeStart : DocxContent, IBlockContent
 
     public override IEnumerable<XElement> ToXElement(IModelPartContext part)
     {
-        // Attributes are written as id, author, date, name. Date is omitted when it is null, and
+        // Attributes are written as id, author, date, name. Author and date are omitted when null, and
         // the id must match the closing moveToRangeEnd.
         yield return new XElement(
             XNames.W.moveToRangeStart,
             new XAttribute(XNames.W.id, Id),
-            new XAttribute(XNames.W.author, Author),
+            XNames.W.author.ToAttributeIfNotNull(Author),
             XNames.W.date.ToAttributeIfNotNull(Date),
             new XAttribute(XNames.W.name, Name));
     }
