@@ -43,11 +43,12 @@ namespace Lornetec.Docx.Model.Content
         {
             var runProperties = GetStyledRun();
             
-            // Enum names are lowercased to form the attribute values, so a member named Margin is
-            // written as "margin"; members must be named to match the schema values.
+            // Enum names are lowercased (the leader only in its first letter, so MiddleDot is written
+            // as "middleDot") to form the attribute values, so a member named Margin is written as
+            // "margin"; members must be named to match the schema values.
             var relativeAttr = new XAttribute(W.relativeTo, RelativeTo.ToString().ToLowerInvariantQuiet());
             var alignmentAttr = new XAttribute(W.alignment, Alignment.ToString().ToLowerInvariantQuiet());
-            var leaderAttr = new XAttribute(W.leader, Leader.ToString().ToLowerInvariantQuiet());
+            var leaderAttr = new XAttribute(W.leader, LowerFirst(Leader.ToString()));
             
             // Attributes are written in the order alignment, relativeTo, leader, whatever order
             // the constructor takes them in.
@@ -57,5 +58,8 @@ namespace Lornetec.Docx.Model.Content
             
             yield return runProperties.Wrap(Revision);
         }
+
+        private static string LowerFirst(string name) =>
+            name.Length == 0 ? name : char.ToLowerInvariant(name[0]) + name.Substring(1);
     }
 }

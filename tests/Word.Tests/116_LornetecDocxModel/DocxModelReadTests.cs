@@ -138,6 +138,22 @@ public class DocxModelReadTests
     }
 
     [Fact]
+    public void Save_WritesMiddleDotPositionalTabLeaderInSchemaCase()
+    {
+        var path = WriteDocx(new W.Document(new W.Body(new W.Paragraph(new W.Run(
+            new W.PositionalTab
+            {
+                Alignment = W.AbsolutePositionTabAlignmentValues.Right,
+                RelativeTo = W.AbsolutePositionTabPositioningBaseValues.Margin,
+                Leader = W.AbsolutePositionTabLeaderCharValues.MiddleDot,
+            })))));
+
+        var xml = SaveAndReadMainXml(path);
+
+        Assert.Contains("w:leader=\"middleDot\"", xml);
+    }
+
+    [Fact]
     public void Open_FileThatIsNotAPackage_Throws()
     {
         var path = Path.Combine(Path.GetTempPath(), $"docxmodel-{Guid.NewGuid():N}.docx");
