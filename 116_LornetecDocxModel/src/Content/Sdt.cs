@@ -32,11 +32,12 @@ namespace Lornetec.Docx.Model.Content
         public override IEnumerable<XElement> ToXElement(IModelPartContext part)
         {
             // Revision selects the output shape. Null writes a bare sdt, while an insert or delete
-            // brackets it in tracked-range markers. Any other Revision subtype falls through and
-            // yields nothing.
+            // brackets it in tracked-range markers. Any other Revision subtype is written as a
+            // bare sdt too.
             switch (Revision)
             {
                 case null:
+                default:
                     // Empty property sets are passed as null, so XElement leaves them out rather
                     // than writing empty sdtPr/sdtEndPr elements.
                     yield return new XElement(XNames.W.sdt,

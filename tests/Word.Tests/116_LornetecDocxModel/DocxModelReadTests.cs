@@ -154,6 +154,19 @@ public class DocxModelReadTests
     }
 
     [Fact]
+    public void Save_KeepsContentControlOfAParagraphMarkedAsMoved()
+    {
+        var path = WriteDocx(new W.Document(new W.Body(
+            new W.Paragraph(new W.SdtRun(new W.SdtContentRun(new W.Run(new W.Text("Moved"))))))));
+
+        var xml = SaveAndReadMainXml(path, model => model.MainDocumentPart.Root.Body.Elements<Paragraph>().Single()
+            .SetRevision(new Revision.MoveFrom("Ann", "2024-01-02T03:04:05Z", null!)));
+
+        Assert.Contains("<w:sdt>", xml);
+        Assert.Contains("Moved", xml);
+    }
+
+    [Fact]
     public void Open_FileThatIsNotAPackage_Throws()
     {
         var path = Path.Combine(Path.GetTempPath(), $"docxmodel-{Guid.NewGuid():N}.docx");
