@@ -46,7 +46,7 @@ public class TableGrid
             null :
             new XElement(
                 XNames.W.tblGridChange,
-                new XAttribute(XNames.W.id, RandomUtils.RandomAscii (5)),
+                new XAttribute(XNames.W.id, new System.Random().Next()),
                 PreviousGrid.ToXElement());
 
         return new XElement(
