@@ -30,14 +30,15 @@ namespace Lornetec.Docx.Model.FieldInstructions
                     (string bookmarkName, var pageSwitches) = ParseSingleArgumentArguments(arguments);
                     return new FieldInstruction.PageRef(bookmarkName, pageSwitches);
                 case FieldCode.Ref:
-                // An unrecognised code goes down the Ref path as well, using whatever followed its
-                // leading letters.
+                // An unrecognised code goes down the Ref path as well, using the whole instruction
+                // so its leading word is kept as the reference name.
                 case null:
                     // Ref or an unknown code with no arguments breaks out here. Neither has an arm
                     // in the switch below, so both become UnknownInstruction.
                     if (!arguments.IsNullOrEmpty())
                     {
-                        (string referenceName, var refSwitches) = ParseSingleArgumentArguments(arguments);
+                        (string referenceName, var refSwitches) =
+                            ParseSingleArgumentArguments(code == null ? instruction : arguments);
                         return new FieldInstruction.Ref(referenceName, refSwitches);
                     }
 
