@@ -32,8 +32,8 @@ public sealed class Counter
     }
 
     /// <summary>
-    /// Before any MoveNext this is 1; after a Reset it reloads the last count, so MoveNext then
-    /// continues from it, not the restart value.
+    /// Before any MoveNext this is 1; after a Reset it shows the last count until the next
+    /// MoveNext, which then restarts.
     /// </summary>
-    public int Current => (position ??= current) ?? 1;
+    public int Current => current ?? 1;
 }
