@@ -131,9 +131,9 @@ public sealed record NumberingLevel(
     #region Computed values
 
     /// <summary>
-    /// Lazily computed Level Text used for rendering purpose.
+    /// Level Text used for rendering purpose, computed from the current values on each read.
     /// </summary>
-    public string FormatString => _lazyFormatString ??= _ComputeFormatString();
+    public string FormatString => _ComputeFormatString();
 
     #endregion
 
@@ -182,11 +182,6 @@ public sealed record NumberingLevel(
 
     #region Helpers
 
-    /// <summary>
-    /// This cache is filled on the first FormatString read. A record with-expression copies this
-    /// field along with the others, so a copy keeps whatever value was cached before the copy.
-    /// </summary>
-    string? _lazyFormatString;
 
     /// <summary>
     /// Computes and returns the <see cref="FormatString"/> of the <see cref="NumberingLevel"/>.
