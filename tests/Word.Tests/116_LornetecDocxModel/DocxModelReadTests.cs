@@ -4,6 +4,7 @@ using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using Lornetec.Docx.Model;
 using Lornetec.Docx.Model.Content;
+using Lornetec.Docx.Model.Numbering.Ordinals;
 using Lornetec.Docx.Model.Styles.Properties;
 using Xunit;
 using W = DocumentFormat.OpenXml.Wordprocessing;
@@ -164,6 +165,12 @@ public class DocxModelReadTests
 
         Assert.Contains("<w:sdt>", xml);
         Assert.Contains("Moved", xml);
+    }
+
+    [Fact]
+    public void CardinalText_ExactHundred_HasNoTail()
+    {
+        Assert.Equal("Three hundred", new CardinalText().At(300));
     }
 
     [Fact]

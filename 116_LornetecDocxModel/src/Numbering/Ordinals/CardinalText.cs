@@ -58,7 +58,7 @@ namespace Lornetec.Docx.Model.Numbering.Ordinals
 			// An exact hundred such as 300 returns without the tail.
 			string th = Ordinals[t] + " hundred";
 
-			if (index != 100)
+			if (n != 0)
 				return th + " " + h.ToLowerInvariantQuiet();
 
 			return th;
