@@ -7,7 +7,7 @@ public class Hebrew2 : Ordinal
     static readonly string[] hebrewOnes =
         { "", "א", "ב", "ג", "ד", "ה", "ו", "ז", "ח", "ט", "י",
                                      "כ", "ל", "מ", "נ", "ס", "ע", "פ", "צ", "ק", "ר", "ש", "ת" };
-    static readonly string[] hebrewTens = { "", "", "כ", "ל", "מ", "נ", "ס", "ע", "פ״", "צ", "ק", "ר", "ש", "ת" };
+    static readonly string[] hebrewTens = { "", "י", "כ", "ל", "מ", "נ", "ס", "ע", "פ״", "צ", "ק", "ר", "ש", "ת" };
     static readonly string[] hebrewHundreds = { "", "ק", "ר", "ש", "ת", "ת״ק", "ת״ר", "ת״ש", "ת״ת", "ת״ת״ק" };
 
     public Hebrew2() : base(OrdinalFormat.Hebrew2) { }
@@ -30,7 +30,7 @@ public class Hebrew2 : Ordinal
             index -= n100 * 100;
         }
 
-        // hebrewTens has empty entries at 0 and 1, so a ten from 10 to 19 leaves only the ones
+        // hebrewTens has an empty entry at 0, so a remainder below 10 leaves only the ones
         // lookup.
         int n10 = index / 10;
         if (n10 != 0)
