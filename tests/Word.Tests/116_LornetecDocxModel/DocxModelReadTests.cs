@@ -174,6 +174,12 @@ public class DocxModelReadTests
     }
 
     [Fact]
+    public void JapaneseCounting_CompoundTens_KeepsTheTenMarker()
+    {
+        Assert.Equal("二十三", new JapaneseCounting().At(23));
+    }
+
+    [Fact]
     public void Open_FileThatIsNotAPackage_Throws()
     {
         var path = Path.Combine(Path.GetTempPath(), $"docxmodel-{Guid.NewGuid():N}.docx");

@@ -34,12 +34,14 @@ public class JapaneseCounting : Ordinal
         }
 
         var ones = index % 10;
-        // A zero ones digit is mapped to '十', e.g. 20 gives '二' then '十'.
-        if (ones == 0)
-        {
-            ones = 10;
-        }
+        // A zero ones digit maps to '\0' and is dropped; tens digits above one are followed by '十',
+        // e.g. 20 gives '二' then '十'.
 
-        return new[] { LookupTable[hundreds], LookupTable[tens], LookupTable[ones] }.Where(c => c != '\0').StringConcat();
+        return new[]
+        {
+            LookupTable[hundreds == 1 ? 0 : hundreds], hundreds > 0 ? '百' : '\0',
+            LookupTable[tens], tens > 1 && tens < 10 ? LookupTable[10] : '\0',
+            LookupTable[ones]
+        }.Where(c => c != '\0').StringConcat();
     }
 }
