@@ -16,12 +16,12 @@ public sealed class OrdinalGenerator : IEnumerator<string>
     {
         this.ordinal = ordinal;
         this.level = level;
-        this.index = this.level.Start;
+        this.index = this.level.Start - 1;
     }
 
     public bool MoveNext()
     {
-        // MoveNext increments before Current is read, so the first value produced is Start + 1.
+        // MoveNext increments before Current is read, so the first value produced is Start.
         this.index += 1;
         // Always returns true; callers must stop on their own.
         return true;
@@ -29,7 +29,7 @@ public sealed class OrdinalGenerator : IEnumerator<string>
 
     public void Reset()
     {
-        this.index = this.level.Start;
+        this.index = this.level.Start - 1;
     }
 
     public string? Current => this.ordinal.At(this.index);
