@@ -22,6 +22,11 @@ public class OrdinalText : Ordinal
         "", "", "Twenty", "Thirty", "Forty", "Fifty", "Sixty", "Seventy", "Eighty", "Ninety"
     };
 
+    static readonly string[] oneDigitCardinals =
+    {
+        "", "One", "Two", "Three", "Four", "Five", "Six", "Seven", "Eight", "Nine"
+    };
+
     public OrdinalText() : base(OrdinalFormat.OrdinalText) { }
 
     public override string? At(int index)
@@ -37,16 +42,16 @@ public class OrdinalText : Ordinal
         }
 
         var hundreds = index / 100;
-        // ZeroToNineteen is reused for the hundreds digit, so 300 gives "Third hundred" + "th",
-        // which is "Third hundredth".
-        var hundredsS = ZeroToNineteen[hundreds] + " hundred";
+        // The hundreds digit takes the cardinal form, so 300 gives "Three hundred" + "th",
+        // which is "Three hundredth".
+        var hundredsS = oneDigitCardinals[hundreds] + " hundred";
         if (index % 100 == 0)
         {
             return hundredsS + "th";
         }
         else
         {
-            // The tail is lower-cased after the hundred, e.g. 342 gives "Third hundred
+            // The tail is lower-cased after the hundred, e.g. 342 gives "Three hundred
             // forty-second".
             return hundredsS + " " + low?.ToLowerInvariantQuiet();
         }
