@@ -23,7 +23,7 @@ public class RepeatingArrayOrdinal : Ordinal
 
 public class ChicagoOrdinal : RepeatingArrayOrdinal
 {
-    static readonly char[] characters = { '*', '\u2020', '\u2021', 'z' };
+    static readonly char[] characters = { '*', '\u2020', '\u2021', '\u00A7' };
 
     public ChicagoOrdinal() : base(OrdinalFormat.Chicago, characters) { }
 }
