@@ -267,7 +267,7 @@ internal class MathElementParser : IParser
         innerElement.Remove();
 
         // find and remove inner children of w:del or w:ins
-        var revisionInnerElements = innerElement.Elements();
+        var revisionInnerElements = innerElement.Elements().ToList();
         revisionInnerElements.Remove();
 
         // add back all the inner element of del, ins
