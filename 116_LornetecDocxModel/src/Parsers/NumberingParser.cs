@@ -128,10 +128,10 @@ internal static class NumberingParser
         // after one hop.
         var visitedAbstractNumIds = new HashSet<AbstractNumId> { abstractNumId };
 
-        // Follows styleLink hops until a style has no numPr or the chain repeats; each hop
+        // Follows numStyleLink hops until a style has no numPr or the chain repeats; each hop
         // replaces the definition whose levels are returned, so the caller gets the levels of the
         // list actually used.
-        while (abstractNumberingDefinition.StyleLink is { } styleLink)
+        while (abstractNumberingDefinition.NumStyleLink is { } styleLink)
         {
             var styleDefinition = stylesPart.GetValueOrDefault(styleLink, null);
             if (styleDefinition is null || !styleDefinition.ParagraphStyle.Properties.TryGet(out NumPr? numPr))
