@@ -81,12 +81,11 @@ internal class RunParser : IParser
                 element.Elements()
             );
         }
-        // Any footnoteReference descendant matches, since Any counts the projected booleans rather
-        // than testing them.
+        // Only a footnoteReference descendant whose customMarkFollows attribute is true matches.
         if (element.Descendants(XNames.W.footnoteReference)
-              .Select(f => f.Attribute(XNames.W.footnoteReference))
+              .Select(f => f.Attribute(XNames.W.customMarkFollows))
               .Select(attr => attr.StOnOffToBool() == true)
-              .Any()
+              .Any(b => b)
            )
         {
             return FootnoteReferenceParser.ParseRunWithCustomMark(element, part, _globalParser);
