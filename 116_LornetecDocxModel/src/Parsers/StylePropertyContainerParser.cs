@@ -531,7 +531,11 @@ internal static class StylePropertyContainerParser
             {
                 runProperties = ParseRunPropertiesCore(child);
             }
-            else if (!SdtTypeFactory.TryCreate(child, out sdtType))
+            else if (SdtTypeFactory.TryCreate(child, out var parsedSdtType))
+            {
+                sdtType = parsedSdtType;
+            }
+            else
             {
                 if (StylePropertyFactory.TryCreateSdtProperty(child, out var sectionProperty))
                 {

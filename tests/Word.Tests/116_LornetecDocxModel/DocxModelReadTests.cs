@@ -5,6 +5,7 @@ using DocumentFormat.OpenXml.Packaging;
 using Lornetec.Docx.Model;
 using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Numbering.Ordinals;
+using Lornetec.Docx.Model.Styles.PropertyContainers;
 using Lornetec.Docx.Model.Styles.Properties;
 using Xunit;
 using W = DocumentFormat.OpenXml.Wordprocessing;
@@ -177,6 +178,26 @@ public class DocxModelReadTests
     public void JapaneseCounting_CompoundTens_KeepsTheTenMarker()
     {
         Assert.Equal("二十三", new JapaneseCounting().At(23));
+    }
+
+    [Fact]
+    public void Open_SdtTypeFollowedByAnotherProperty_KeepsTheType()
+    {
+        var path = WriteDocx(new W.Body(
+            new W.SdtBlock(
+                new W.SdtProperties(new W.SdtContentText(), new W.SdtId { Val = 7 }),
+                new W.SdtContentBlock(new W.Paragraph(new W.Run(new W.Text("x")))))));
+        try
+        {
+            using var model = DocxModel.Open(path);
+
+            var sdt = model.MainDocumentPart.Root.Body.Descendants<Sdt>().Single();
+            Assert.IsType<SdtText>(sdt.Properties.Type);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
     }
 
     [Fact]
