@@ -5,6 +5,7 @@ using DocumentFormat.OpenXml.Packaging;
 using Lornetec.Docx.Model;
 using Lornetec.Docx.Model.Content;
 using Lornetec.Docx.Model.Numbering.Ordinals;
+using Lornetec.Docx.Model.Styles;
 using Lornetec.Docx.Model.Styles.PropertyContainers;
 using Lornetec.Docx.Model.Styles.Properties;
 using Xunit;
@@ -14,13 +15,17 @@ namespace Lornetec.Word.Tests;
 
 public class DocxModelReadTests
 {
-    private static string WriteDocx(W.Body body)
+    private static string WriteDocx(W.Body body, W.Styles? styles = null)
     {
         var path = Path.Combine(Path.GetTempPath(), $"docxmodel-{Guid.NewGuid():N}.docx");
         using (var doc = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
         {
             var main = doc.AddMainDocumentPart();
             main.Document = new W.Document(body);
+            if (styles != null)
+            {
+                main.AddNewPart<StyleDefinitionsPart>().Styles = styles;
+            }
         }
         return path;
     }
@@ -193,6 +198,30 @@ public class DocxModelReadTests
 
             var sdt = model.MainDocumentPart.Root.Body.Descendants<Sdt>().Single();
             Assert.IsType<SdtText>(sdt.Properties.Type);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void EffectiveSpacing_AutospacingOffInStyle_KeepsExplicitSpaceBefore()
+    {
+        var path = WriteDocx(new W.Body(
+                new W.Paragraph(
+                    new W.ParagraphProperties(new W.ParagraphStyleId { Val = "S" }, new W.SpacingBetweenLines { Line = "360" }),
+                    new W.Run(new W.Text("x")))),
+            new W.Styles(new W.Style(
+                new W.StyleParagraphProperties(new W.SpacingBetweenLines { Before = "240", BeforeAutoSpacing = false }))
+            { Type = W.StyleValues.Paragraph, StyleId = "S" }));
+        try
+        {
+            using var model = DocxModel.Open(path);
+
+            var paragraph = model.MainDocumentPart.Root.Body.Elements<Paragraph>().Single();
+            var spacing = EffectiveStyleBuilder.GetEffectiveParagraphProperties(paragraph, model).Get<ParagraphSpacing>();
+            Assert.Equal(240, spacing.Before);
         }
         finally
         {

@@ -57,17 +57,17 @@ public sealed record ParagraphSpacing(
     {
         ParagraphSpacing child = (ParagraphSpacing)other;
         bool? beforeAutospacing = child.BeforeAutospacing ?? this.BeforeAutospacing;
-        // Autospacing set at either level, parent or child, wins over explicit amounts: the line
+        // Autospacing turned on at either level, parent or child, wins over explicit amounts: the line
         // count and the twips value are dropped so only one way of sizing the space before is
         // written.
-        int? beforeLines = beforeAutospacing.HasValue ? null : child.BeforeLines ?? this.BeforeLines;
-        // The twips value survives only when neither autospacing nor a line count is set; a
+        int? beforeLines = beforeAutospacing == true ? null : child.BeforeLines ?? this.BeforeLines;
+        // The twips value survives only when autospacing is not on and no line count is set; a
         // child's BeforeLines therefore hides a parent's Before.
-        int? before = beforeAutospacing.HasValue || beforeLines.HasValue ? null : child.Before ?? this.Before;
+        int? before = beforeAutospacing == true || beforeLines.HasValue ? null : child.Before ?? this.Before;
         bool? afterAutospacing = child.AfterAutospacing ?? this.AfterAutospacing;
         // Same precedence as the space before: autospacing first, then line count, then twips.
-        int? afterLines = afterAutospacing.HasValue ? null : child.AfterLines ?? this.AfterLines;
-        int? after = afterAutospacing.HasValue || afterLines.HasValue ? null : child.After ?? this.After;
+        int? afterLines = afterAutospacing == true ? null : child.AfterLines ?? this.AfterLines;
+        int? after = afterAutospacing == true || afterLines.HasValue ? null : child.After ?? this.After;
         // The rule travels with the line value: when the child sets Line, its own LineRule is
         // used, and a null rule becomes the enum's default rather than the parent's rule.
         LineSpacingRule? lineRule = child.Line.HasValue ? child.LineRule.GetValueOrDefault() : this.LineRule;
