@@ -104,12 +104,12 @@ public sealed record StyleDefinition : StylePropertyContainer
             IsCustom ? new XAttribute(XNames.W.customStyle, "1") : null!,
             new XAttribute(XNames.W.styleId, StyleId),
             this.Select(e => e.ToXElement()).ToArray<object>(),
-            ParagraphStyle.IsEmpty ? null : ParagraphStyle.ToXElement(styleChangesXmlGuid),
-            RunStyle.IsEmpty ? null : RunStyle.ToXElement(styleChangesXmlGuid),
-            TableStyle.IsEmpty ? null : TableStyle.ToXElement(),
-            TableRowStyle.IsEmpty ? null : TableRowStyle.ToXElement(),
-            TableCellStyle.IsEmpty ? null : TableCellStyle.ToXElement(),
-            TableStylePrs.Select(t => t.ToXElement()).ToArray<object>()
+            ParagraphStyle is null || ParagraphStyle.IsEmpty ? null : ParagraphStyle.ToXElement(styleChangesXmlGuid),
+            RunStyle is null || RunStyle.IsEmpty ? null : RunStyle.ToXElement(styleChangesXmlGuid),
+            TableStyle is null || TableStyle.IsEmpty ? null : TableStyle.ToXElement(),
+            TableRowStyle is null || TableRowStyle.IsEmpty ? null : TableRowStyle.ToXElement(),
+            TableCellStyle is null || TableCellStyle.IsEmpty ? null : TableCellStyle.ToXElement(),
+            (TableStylePrs ?? Array.Empty<TableStylePr>()).Select(t => t.ToXElement()).ToArray<object>()
         );
     }
 
