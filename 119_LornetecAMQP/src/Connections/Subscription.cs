@@ -184,7 +184,7 @@ namespace Lornetec.AMQP.Connections
 			_queuedMessages = new ConcurrentQueue<DeliveredMessage>();
 
 			// Blocks the constructor until the queue is declared, bound and consumed, retrying
-			// every 30 seconds with no upper limit.
+			// every 30 seconds with no upper limit while the channel is not disposed.
 			EstablishConnection();
 		}
 
@@ -193,7 +193,7 @@ namespace Lornetec.AMQP.Connections
 			var attempt = 1;
 			var connected = false;
 
-			while (!connected)
+			while (!connected && !_channel.Disposed)
 			{
 				connected = TryEstablishConnection(attempt);
 
@@ -234,8 +234,8 @@ namespace Lornetec.AMQP.Connections
 					}
 				}
 
-				// A disposed channel counts as a failed attempt, so EstablishConnection keeps
-				// retrying.
+				// A disposed channel counts as a failed attempt, and EstablishConnection then
+				// stops retrying.
 				return false;
 			}
 			catch (Exception e)
