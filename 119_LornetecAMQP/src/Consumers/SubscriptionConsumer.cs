@@ -296,7 +296,6 @@ namespace Lornetec.AMQP.Consumers
                 // channel actions are applied to it.
                 lock (channel.DisposeLock)
                 {
-                    responsesFinishedCancellationToken.ThrowIfCancellationRequested();
                     Assert.That(!channel.Disposed, "!channel.Disposed");
                     foreach (ChannelAction channelAction in response.ChannelActionSequence)
                         channelAction.Apply(channel);
