@@ -104,9 +104,8 @@ namespace Lornetec.AMQP.Internal
                 return null;
             else
             {
-                // ASCII turns every byte above 127 into '?', so non-ASCII UTF-8 bodies come back
-                // altered.
-                return Encoding.ASCII.GetString(msg.Body);
+                // The body is decoded as UTF-8, which also covers plain ASCII bodies.
+                return Encoding.UTF8.GetString(msg.Body);
             }
         }
     }

@@ -122,4 +122,12 @@ public class AmqpConsumerRulesTests
         Assert.True(message.Redelivered);
         Assert.Equal("key", message.RoutingInformation.RoutingKey);
     }
+
+    [Fact]
+    public void Delivered_utf8_body_reads_back_unchanged()
+    {
+        var args = new BasicDeliverEventArgs("tag", 1, false, "exchange", "key", new BasicProperties(), Encoding.UTF8.GetBytes("Zürich – 東京"));
+
+        Assert.Equal("Zürich – 東京", args.ToMessage().GetMessageBodyAsString());
+    }
 }
