@@ -113,4 +113,16 @@ public class BipartiteMatchingTests
         for (var current = successors![3]; current != 3; current = successors[current]) path.Add(current);
         Assert.Equal(new[] { 0, 1, 2 }, path);
     }
+
+    [Fact]
+    public void FindOptimalAlignment_ChainsAnEdgeSharingARightToTheEdgeBeforeItsRun()
+    {
+        // (1,1) and (2,1) share Right 1 and left 1 is opaque, so (2,1) cannot follow (1,1), but it
+        // can follow (0,0): the best alignment is (0,0) then (2,1), cost 6.
+        var edges = new[] { new BipartiteEdge(0, 0, 1), new BipartiteEdge(1, 1, 1), new BipartiteEdge(2, 1, 5) };
+
+        var aligned = BlockMatching.FindOptimalAlignment(edges, _ => false, _ => false);
+
+        Assert.Equal(new[] { edges[0], edges[2] }, aligned);
+    }
 }

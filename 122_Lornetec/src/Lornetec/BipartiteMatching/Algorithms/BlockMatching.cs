@@ -136,7 +136,8 @@ namespace Lornetec.BipartiteMatching.Algorithms
 
                 if (next.Left != prev.Left)
                 {
-                    leftIndex = lastLeft = index;
+                    leftIndex = index;
+                    lastLeft  = index + 1;
                 }
                 else if (IsTransparentRange(opaquePrefix: rightPrefix, from: edges[lastLeft].Right, to: next.Right))
                 {
@@ -155,7 +156,8 @@ namespace Lornetec.BipartiteMatching.Algorithms
 
                 if (next.Right != prev.Right)
                 {
-                    rightIndex = lastRight = index;
+                    rightIndex = index;
+                    lastRight  = index + 1;
                 }
                 else if (IsTransparentRange(opaquePrefix: leftPrefix, from: edges[lastRight].Left, to: next.Left))
                 {
