@@ -58,9 +58,13 @@ internal class AlternateContentAligner
             // Legacy w:pict text boxes sit outside mc:AlternateContent, so they are matched on
             // their text and tagged with the pict codec instead of the alternate content codec.
             var leftNonAlternateContentsPictures =
-                leftBody.Descendants(W.pict).SelectMany(p => p.Descendants(W.txbxContent));
+                leftBody.Descendants(W.pict)
+                    .Except(leftAlternateContents.SelectMany(ac => ac.Descendants(W.pict)))
+                    .SelectMany(p => p.Descendants(W.txbxContent));
             var rightNonAlternateContentsPictures =
-                rightBody.Descendants(W.pict).SelectMany(p => p.Descendants(W.txbxContent));
+                rightBody.Descendants(W.pict)
+                    .Except(rightAlternateContents.SelectMany(ac => ac.Descendants(W.pict)))
+                    .SelectMany(p => p.Descendants(W.txbxContent));
             foreach (var match in AlignElements(leftNonAlternateContentsPictures, rightNonAlternateContentsPictures))
             {
                 // Each pair takes its own fresh special character, which is the key it is stored
