@@ -87,9 +87,10 @@ namespace Lornetec.Docx.Compare.Diff
                 return string.Empty;
             }
 
-            // A result of -1 (no delimiter after _index) makes this negative, and the check below
-            // then returns the whole text.
-            var firstWordEndIndex = _combined.IndexOfAny(_wordOrParagraphDelimiters, _index) - _index;
+            // A result of -1 (no delimiter after _index) counts as the end of _combined, and the
+            // check below then returns the whole text.
+            var firstWordEnd = _combined.IndexOfAny(_wordOrParagraphDelimiters, _index);
+            var firstWordEndIndex = (firstWordEnd == -1 ? _combined.Length : firstWordEnd) - _index;
             // Take with a negative or zero count yields nothing, so such a chunk holds no letter
             // and counts as empty.
             if (!_text.Take(firstWordEndIndex).Any(char.IsLetterOrDigit))
