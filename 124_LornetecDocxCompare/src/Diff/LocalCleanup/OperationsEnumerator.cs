@@ -65,7 +65,7 @@ internal class OperationsEnumerator
 
         // Counts only the unbroken run of DelIns starting at the current position, which includes
         // the current operation itself.
-        var dels = _operations.Skip(_index).TakeWhile(op => op is DelIns).ToList();
+        var dels = _operations.Skip(_index).TakeWhile(op => op is DelIns).Cast<DelIns>().ToList();
         // A single edit is not a run, so nothing is merged unless at least two consecutive
         // replacements exist.
         if (dels.Count <= 1) return false;
