@@ -61,16 +61,15 @@ namespace Lornetec.Docx.Compare.DiffElements
       var contents = field.Element(DR.complexFieldContent).AssertNotNull();
       var newContents = new XElement(DR.complexFieldContent, XElementDeleter.DeleteChildren(contents, part, revisionPart, state).ToArray());
 
-      // For deletes, only a w:r child of each marker is taken; a hidden-text marker yields null
-      // and the w:del wrapper is emitted empty.
-      var begin = field.Element(DR.complexFieldBegin).AssertNotNull().Element(W.r);
+      // For deletes, the single child of each marker is taken, whether a run or hidden text.
+      var begin = field.Element(DR.complexFieldBegin).AssertNotNull().Elements().Single();
       var newBegin = new XElement(W.del, state.ConfigHelper.GetRevisionAttributes(), begin);
 
-      var sep = field.Element(DR.complexFieldSeparate).AssertNotNull().Element(W.r);
+      var sep = field.Element(DR.complexFieldSeparate).AssertNotNull().Elements().FirstOrDefault();
       // The separator is optional; a field without one is assembled with a null separator.
       var newSep = sep is null ? null : new XElement(W.del, state.ConfigHelper.GetRevisionAttributes(), sep);
 
-      var end = field.Element(DR.complexFieldEnd).AssertNotNull().Element(W.r);
+      var end = field.Element(DR.complexFieldEnd).AssertNotNull().Elements().Single();
       var newEnd = new XElement(W.del, state.ConfigHelper.GetRevisionAttributes(), end);
 
       // The change type is stamped on the result so later stages can tell how the field was
