@@ -69,7 +69,7 @@ internal sealed class DiffMath : DiffElement
 	private static IEnumerable<XElement> InsertMathContents(IReadOnlyXElement math, ComparisonState state)
 	{
 		Assert.That(math.Name == XNames.M.oMath, "expected an oMath element");
-		var newMath = (XElement)math.Clone();
+		var newMath = DocxUtils.CloneElementAndUpdateRelationships(math, state.PartContext.RightPart, state.PartContext.RevisionPart, true);
 		foreach (var run in newMath.Descendants(XNames.M.r).ToList())
 		{
 			var ins = new XElement(XNames.W.ins, state.ConfigHelper.GetRevisionAttributes());
