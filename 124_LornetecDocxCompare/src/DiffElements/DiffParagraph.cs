@@ -425,6 +425,12 @@ namespace Lornetec.Docx.Compare.DiffElements
                 return Children;
             }
 
+            // Only paragraphs present on both sides whose marker changed are style-only changes.
+            if (GetChangeType() != ChangeType.Match || paragraphMarkerChangeType == ChangeType.Match)
+            {
+                return Children;
+            }
+
             // If this paragraph is only marked as deleted due to a style change, we should not
             // add the deleted tag on the paragraphs contained inside. Otherwise this means that
             // we lose the previous formatting. This doesn't apply to paragraphs marked as complete adds.
