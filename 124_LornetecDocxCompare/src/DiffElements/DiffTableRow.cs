@@ -99,8 +99,10 @@ internal class DiffTableRow : DiffElement
         var newRow = (XElement) LeftParent.AssertNotNull().Clone();
         XElement trPr = newRow.GetOrCreateElementInWmlOrder(W.trPr, W.CT_Row);
         newRow.Elements().Remove();
-        // A deleted row keeps its row properties but gets no row-level revision mark here; only
-        // the cells are marked.
+        // A deleted row keeps its row properties and gets a row-level revision mark, as do its
+        // cells.
+        XElement del = new(W.del, state.ConfigHelper.GetRevisionAttributes());
+        trPr.InsertInWmlOrder(del, W.CT_TrPr);
         newRow.Add(trPr);
 
         foreach (IReadOnlyXElement oldRow in LeftParent.AssertNotNull().Elements())

@@ -70,6 +70,17 @@ internal class DiffRow
         // The left row is cloned so the source document is not mutated; its original cells are
         // replaced by the diff cells below.
         var parent = (XElement)LeftParent.XElement.Clone();
+
+        // A w:del mark in trPr flags the whole row as deleted, as w:ins does for an inserted row.
+        var pr = parent.GetOrCreateElementInWmlOrder(XNames.W.trPr, XNames.W.CT_Row);
+
+        var del = new XElement(
+            XNames.W.del,
+            state.ConfigHelper.GetRevisionAttributes()
+        );
+
+        pr.InsertInWmlOrder(del, XNames.W.CT_TrPr);
+
         NormalizeForDeletedRow(parent);
 
         parent.Elements(XNames.W.tc).Remove();

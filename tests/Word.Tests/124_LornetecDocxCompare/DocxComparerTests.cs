@@ -55,6 +55,32 @@ public sealed class DocxComparerTests : DocxCompareTestBase
         Assert.Contains("Nothing changes here.", body);
     }
 
+    private string WriteTableDocx(string name, params string[] rows)
+    {
+        var path = WriteDocx(name, "Before the table.");
+        using (var doc = WordprocessingDocument.Open(path, true))
+        {
+            var table = new Table(new TableGrid(new GridColumn { Width = "4000" }));
+            table.Append(rows.Select(text => new TableRow(new TableCell(new Paragraph(new Run(new Text(text)))))));
+            doc.MainDocumentPart!.Document.Body!.Append(table);
+        }
+
+        return path;
+    }
+
+    [Fact]
+    public void Compare_RemovedTableRow_MarksTheRowDeleted()
+    {
+        var left = WriteTableDocx("left.docx", "Alpha row", "Bravo row", "Charlie row");
+        var right = WriteTableDocx("right.docx", "Alpha row", "Charlie row");
+
+        var result = Compare(left, right);
+
+        using var doc = WordprocessingDocument.Open(result.RevisionDocxFilePath, false);
+        var row = Assert.Single(doc.MainDocumentPart!.Document.Body!.Descendants<TableRow>(), r => r.InnerText.Contains("Bravo"));
+        Assert.NotNull(row.TableRowProperties?.GetFirstChild<Deleted>());
+    }
+
     [Fact]
     public void Compare_RemovedWord_WritesOnlyADeletion()
     {
