@@ -17,7 +17,7 @@ namespace Lornetec.Docx.Compare.DiffElements
         private readonly RevisionId _moveId;
 
         public ChangeType ChangeType => ChangeType.Match;
-        public IReadOnlyCollection<IDiffElement> Children => null;
+        public IReadOnlyCollection<IDiffElement> Children => new IDiffElement[0];
         public IReadOnlyXElement LeftParent => null;
         public IReadOnlyXElement RightParent => null;
 
