@@ -79,7 +79,7 @@ public class DocxComparer
 
         Log.Debug($"Docx comparison starting. Output will be saved at: [{newFilePath}]");
         var comparer = new DocxComparerCore(_timeService, _docxReporting);
-        var revisionDocument = comparer.Compare(leftPath, rightPath, config, cancellationToken);
+        using var revisionDocument = comparer.Compare(leftPath, rightPath, config, cancellationToken);
         // Tracking, the engine stamp and optional provenance ids are all applied before saving, so
         // they end up in the written file.
         revisionDocument.SetRevisionTracking(config.EnableTrackRevisions);
