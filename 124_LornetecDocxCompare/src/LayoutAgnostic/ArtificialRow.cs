@@ -150,7 +150,7 @@ internal static class ArtificialRow
 			return new[] { unit };
 
 		return columns.SelectWithIndex().Select(item =>
-			WithTableCell(unit, item.Item1, tableKey, rowIndex, item.Item2, columns.Count)).ToList();
+			WithTableCell(unit, item.Item1, tableKey, rowIndex, item.Item2, columnCount)).ToList();
 	}
 
 	/// <summary>A copy of <paramref name="source"/> carrying the given atoms and table cell location.</summary>
