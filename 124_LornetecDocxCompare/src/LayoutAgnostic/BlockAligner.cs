@@ -154,7 +154,10 @@ internal static class BlockAligner
                     carrierLeft.Count - result[i].Left.Count);
                 result[i] = new ParagraphGroup(
                     carrierLeft,
-                    footerRight);
+                    footerRight)
+                {
+                    Recovered = result[i].Recovered,
+                };
             }
         }
 
