@@ -74,8 +74,8 @@ internal static class ContentRowFlowCoalescer {
       }
 
       var (tableKey, rowIndex) = cellKeys[0];
-      // The group's own rows seed the chain; neighbour rows are appended after them, and Flatten
-      // reorders everything by cell index.
+      // The group's own rows seed the chain; earlier neighbour rows go before them and later ones after, and
+      // Flatten reorders everything by cell index.
       var duplicates = new List<ParagraphUnit>(rows);
       foreach (var unit in rows) {
         borrowed.Add(unit);
@@ -156,7 +156,11 @@ internal static class ContentRowFlowCoalescer {
           // from taking the same row twice.
           borrowed.Add(unit);
         }
-        duplicates.AddRange(chainRows);
+        if (gap < 0) {
+          duplicates.InsertRange(0, chainRows);
+        } else {
+          duplicates.AddRange(chainRows);
+        }
         neighbour += gap;
       }
     }
@@ -167,8 +171,8 @@ internal static class ContentRowFlowCoalescer {
   /// cells and its first cell as the source of the section and width properties.
   /// </summary>
   private static ParagraphUnit Flatten(ParagraphUnit anchor, IReadOnlyList<ParagraphUnit> rows) {
-    // OrderBy is stable, so rows that share a cell index keep their chain order: own rows first,
-    // then backward, then forward.
+    // OrderBy is stable, so rows that share a cell index keep their chain order: backward rows first,
+    // then own, then forward.
     var cells = rows
       .OrderBy(cell => cell.TableCell!.CellIndex)
       .ToList();
