@@ -63,9 +63,9 @@ internal sealed class ImageSentinelAllocator
 
 		PerceptualImageHash? perceptualHash = null;
 		byte[]? imageBytes = null;
-		// Perceptual matching runs only for external relationships that still resolve to a part;
+		// Perceptual matching runs only for embedded relationships that resolve to a part;
 		// everything else relies on the exact hash alone.
-		if (_usePerceptualMatching && isExternal && part.TryGetPartById(relationshipId, out var relPart))
+		if (_usePerceptualMatching && !isExternal && part.TryGetPartById(relationshipId, out var relPart))
 		{
 			imageBytes = ReadAllBytes(relPart);
 			if (PerceptualImageHash.TryCompute(imageBytes, _background, out perceptualHash) &&
