@@ -343,14 +343,14 @@ internal sealed class InsertedTableProjector
         // break would stay ahead of the inserted tables and split them into a different section.
         var break0 = SectionBreakRelocator.TakeBreak(anchorBeforeTable);
 
-        // Tables with the same text are imported only once.
-        var visitedTableTexts = new HashSet<string>();
+        // Each source table is imported only once.
+        var visitedTables = new HashSet<XElement>();
         XElement? newTable = null;
         foreach (var sourceTable in sourceTables)
         {
-            // Two source tables with identical normalized text are imported once; the second is
-            // skipped, even when it is a distinct table.
-            if (!visitedTableTexts.Add(GetNormalizedText(sourceTable)))
+            // Distinct source tables are each imported, even when their normalized text is
+            // identical.
+            if (!visitedTables.Add(sourceTable))
             {
                 continue;
             }

@@ -42,6 +42,49 @@ public sealed class DocxComparerTests : DocxCompareTestBase
         Assert.DoesNotContain("quick", inserted + deleted);
     }
 
+    private string WriteBody(string name, params OpenXmlElement[] blocks)
+    {
+        var path = WriteDocx(name, "x");
+        using var doc = WordprocessingDocument.Open(path, true);
+        var body = doc.MainDocumentPart!.Document.Body!;
+        body.RemoveAllChildren();
+        body.Append(blocks);
+        return path;
+    }
+
+    private static Table SameCellTable() => new(
+        new TableGrid(new GridColumn { Width = "2000" }),
+        new TableRow(new TableCell(new Paragraph(new Run(new Text("Same"))))));
+
+    [Fact]
+    public void Compare_BookmarkEndRepeated_StillWritesTheRevision()
+    {
+        var left = WriteBody("left.docx", new Paragraph(new BookmarkStart { Id = "1", Name = "bm" },
+            new Run(new Text("Some text here.")), new BookmarkEnd { Id = "1" }, new BookmarkEnd { Id = "1" }));
+        var right = WriteDocx("right.docx", "Some other text here.");
+
+        var (inserted, _, _) = ReadRevisions(Compare(left, right).RevisionDocxFilePath);
+        Assert.Contains("other", inserted);
+    }
+
+    [Fact]
+    public void Compare_LayoutAgnostic_TwoInsertedTablesWithTheSameText_AreBothInserted()
+    {
+        var left = WriteDocx("left.docx", "Intro paragraph here.", "Closing paragraph here.");
+        var right = WriteBody("right.docx", new Paragraph(new Run(new Text("Intro paragraph here."))), SameCellTable(),
+            new Paragraph(), SameCellTable(), new Paragraph(new Run(new Text("Closing paragraph here."))));
+
+        var result = NewComparer().Compare(left, right, new DocxCompareConfig
+        {
+            Output = NewOutputOptions(),
+            DocxCompareCompatibilityMode = DocxCompareCompatibilityMode.LayoutAgnosticFromPdf,
+            LayoutAgnosticStructureSide = Lornetec.Utilities.NetStandard.Side.Left,
+        });
+
+        using var doc = WordprocessingDocument.Open(result.RevisionDocxFilePath, false);
+        Assert.Equal(2, doc.MainDocumentPart!.Document.Body!.Descendants<Table>().Count());
+    }
+
     [Fact]
     public void Compare_IdenticalDocuments_WritesNoRevisions()
     {
