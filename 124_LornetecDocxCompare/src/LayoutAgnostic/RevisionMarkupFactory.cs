@@ -422,7 +422,7 @@ internal sealed class RevisionMarkupFactory
                 }
                 return CreateRuns(group, XNames.W.t, false);
             }
-            return CreateEquation(math.Equation, math.GroupId, false);
+            return group.OfType<MathAtom>().SelectMany(m => CreateEquation(m.Equation, m.GroupId, false));
         }
     }
 
@@ -688,6 +688,10 @@ internal sealed class RevisionMarkupFactory
             {
                 item.Name = XNames.W.delText;
             }
+            foreach (var item in xElements.SelectMany(element => element.DescendantsAndSelf(XNames.W.instrText)).ToArray())
+            {
+                item.Name = XNames.W.delInstrText;
+            }
         }
 
         xElements.Remove();
@@ -775,7 +779,7 @@ internal sealed class RevisionMarkupFactory
                     ? [WrapContentRuns(CreateRuns(group, _contentKind.TextName, true, inheritedFontRPr))]
                     : CreateMoveContent(group, _contentMoveName, _contentKind, true, inheritedFontRPr);
             }
-            return CreateEquation(math.Equation, math.GroupId, true);
+            return group.OfType<MathAtom>().SelectMany(m => CreateEquation(m.Equation, m.GroupId, true));
         }
     }
 
@@ -873,8 +877,8 @@ internal sealed class RevisionMarkupFactory
         }
 
         // Properties are copied from both sides and then sorted into schema order; when both carry
-        // the same property, both copies are kept.
-        return new XElement(XNames.W.rPr, leftFontRPr?.Elements().Select(e => new XElement(e)), rightToggleRPr?.Elements().Select(e => new XElement(e))).SortElementsInWmlOrder(XNames.W.CT_RPr);
+        // the same property, only the left copy is kept.
+        return new XElement(XNames.W.rPr, leftFontRPr?.Elements().Select(e => new XElement(e)), rightToggleRPr?.Elements().Where(e => leftFontRPr?.Element(e.Name) is null).Select(e => new XElement(e))).SortElementsInWmlOrder(XNames.W.CT_RPr);
     }
 
     /// <summary>
