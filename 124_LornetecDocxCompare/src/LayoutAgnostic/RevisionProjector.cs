@@ -548,9 +548,10 @@ internal sealed class RevisionProjector
     /// <summary>A row whose markable content is deleted text only.</summary>
     private static bool IsDeleteOnlyStructureMark(XElement row)
     {
-        // Inserted text does not stop a row counting as delete-only; only unmarked content does.
-        var (hasDelText, _, hasOtherContent) = ClassifyStructureRowMarks(row);
-        return hasDelText && !hasOtherContent;
+        // A row with both inserted and deleted text is not delete-only and keeps its run-level
+        // markup.
+        var (hasDelText, hasInsText, hasOtherContent) = ClassifyStructureRowMarks(row);
+        return hasDelText && !hasInsText && !hasOtherContent;
     }
 
     /// <summary>A row whose markable content is inserted text only.</summary>
