@@ -113,8 +113,8 @@ internal static class OMathComparer {
                         var rev = new Insert(attrs.Author, attrs.Date);
                         var atom = new MathText(op.Ins.ToString())
                             .SetRevision(rev)
-                            .SetStyle(leftText.Style)
-                            .SetMathStyle(leftText.MathStyle);
+                            .SetStyle(rightText.Style)
+                            .SetMathStyle(rightText.MathStyle);
                         yield return atom;
                     }
 
