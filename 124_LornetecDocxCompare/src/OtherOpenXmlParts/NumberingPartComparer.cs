@@ -312,9 +312,11 @@ internal static class NumberingPartComparer
             case NumPicBulletType.Pict:
             {
                 Assert.That(bulletContent.Name == XNames.W.pict);
-                // For pict bullets the first child id attribute stands in for the image identity,
-                // and First throws when no child has one.
+                // For pict bullets the id attribute of the first child that is not a shapetype stands
+                // in for the image identity (a shapetype id only when no other child has one), and
+                // First throws when no child has one.
                 var imageHash = bulletContent.AssertNotNull().Elements()
+                    .OrderBy(x => x.Name == XNames.VML.shapetype)
                     .Select(x => x.Attribute(XNames.VMLUnprefixed.id)?.Value).WhereNotNull().First();
 
                 return (numPicBulletType, imageHash);
