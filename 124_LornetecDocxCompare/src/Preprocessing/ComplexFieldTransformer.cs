@@ -101,9 +101,9 @@ namespace Lornetec.Docx.Compare.Preprocessing
 		{
 			Assert.That(complexField.Name == DR.complexField, "complexField.Name == DR.complexField");
 			var elements = complexField.Element(DR.complexFieldInstructions).AssertNotNull().Descendants(W.instrText);
-			// Each instrText is trimmed before joining, so spaces at the edges of pieces are lost;
-			// " PAGEREF " and "x " give "PAGEREFx".
-			return string.Join("", elements.Select(instr => instr.Value.Trim()));
+			// The pieces are joined as is and only the whole is trimmed, so spaces between pieces
+			// are kept; " PAGEREF " and "x " give "PAGEREF x".
+			return string.Join("", elements.Select(instr => instr.Value)).Trim();
 		}
 
 		public static bool IsPageReference(IReadOnlyXElement complexField, out string? anchor)
@@ -575,9 +575,14 @@ namespace Lornetec.Docx.Compare.Preprocessing
 			}
 
 
-			// The host paragraph's own marker goes to the last content paragraph; if the field has
-			// no content paragraphs it is dropped.
-			if (x1 != null) {
+			// The host paragraph's own marker goes to the last content paragraph, or, when there is
+			// a single content paragraph, to the last instruction paragraph (the host itself when
+			// that is also the first, whose children join the host); if the field has no content
+			// paragraphs it is dropped.
+			if (x1 != null && field.Element(DR.complexFieldContent).AssertNotNull().Elements().Count() == 1) {
+				var x1Paragraph = ReferenceEquals(endParagraph, separateParagraph) ? beginParagraph : endParagraph;
+				x1Paragraph.GetOrCreateElementInWmlOrder(W.pPr, W.CT_P).InsertInWmlOrder(x1, W.CT_PPr);
+			} else if (x1 != null) {
 				if (contentLastParagraphProperties == null) {
 					contentLastParagraphProperties = contentLastparagraph?.GetOrCreateElementInWmlOrder(W.pPr, W.CT_P);
 				}
@@ -614,8 +619,8 @@ namespace Lornetec.Docx.Compare.Preprocessing
 
 		static bool AreInstructionsSame(IReadOnlyXElement a, IReadOnlyXElement b)
 		{
-			// Instructions are compared word by word, ignoring repeated spaces, after the trimmed
-			// pieces are joined.
+			// Instructions are compared word by word, ignoring repeated spaces, after the pieces
+			// are joined.
 			var aCodeSegments = GetInstructionText(a).Split(InstructionSeparators, StringSplitOptions.RemoveEmptyEntries);
 			var bCodeSegments = GetInstructionText(b).Split(InstructionSeparators, StringSplitOptions.RemoveEmptyEntries);
 			return aCodeSegments.SequenceEqual(bCodeSegments);
