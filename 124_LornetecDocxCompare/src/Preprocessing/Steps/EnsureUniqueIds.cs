@@ -236,10 +236,10 @@ internal class EnsureUniqueIds(PreprocessingContext context)
             {
                 Assert.That(element.Name == XNames.W.bookmarkEnd);
                 // An end with no id, or with no stack for its id, gets a fresh id from the else
-                // branch. An end whose stack is already empty makes Pop throw.
-                if (BookmarkId.TryFrom(element, out var oldId) && bookmarkIdDict.TryGetValue(oldId, out var stack))
+                // branch. An end whose stack is already empty also gets a fresh id.
+                if (BookmarkId.TryFrom(element, out var oldId) && bookmarkIdDict.TryGetValue(oldId, out var stack) && stack.TryPop(out var newId))
                 {
-                    element.Attribute(XNames.W.id).AssertNotNull().SetValue(stack.Pop());
+                    element.Attribute(XNames.W.id).AssertNotNull().SetValue(newId);
                 }
                 else
                 {
