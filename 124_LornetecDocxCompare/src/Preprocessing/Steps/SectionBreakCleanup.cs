@@ -81,7 +81,10 @@ internal static class SectionBreakCleanup
 
 		// The paragraph holding the break counts toward the "before" side, together with the block
 		// before it.
-		bool enoughBefore = IsLikelyPageFalsePositive(suspect.PrevBlock, suspect.Para) || EndsWithMatchedText(suspect.PrevBlock, suspect.Para);
+		IReadOnlyXElement[] before = suspect.PrevBlock is { } prev
+			? new IReadOnlyXElement[] { prev, suspect.Para }
+			: new IReadOnlyXElement[] { suspect.Para };
+		bool enoughBefore = IsLikelyPageFalsePositive(before) || EndsWithMatchedText(before);
 		bool enoughAfter = IsLikelyPageFalsePositive(next) || StartsWithMatchedText(next);
 		return enoughBefore && enoughAfter;
 	}
