@@ -52,8 +52,8 @@ internal class SectionBreaksState
             }
             else
             {
-                // A section properties element with no type child counts as a continuous break.
-                result = ContinuousSectionBreakType;
+                // A section properties element with no type child counts as a next page break.
+                result = NextPageSectionBreakType;
             }
             return result;
         });
