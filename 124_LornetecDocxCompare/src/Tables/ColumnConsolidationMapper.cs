@@ -71,6 +71,6 @@ namespace Lornetec.Docx.Compare.Tables
 
         public int NumColumns() { return _Mapping[_Mapping.Length - 1]; }
 
-        public bool IsTrivial() { return NumColumns() >= _Mapping.Length; }
+        public bool IsTrivial() { return NumColumns() >= _Mapping.Length - 1; }
     }
 }
