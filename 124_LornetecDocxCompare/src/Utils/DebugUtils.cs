@@ -12,9 +12,9 @@ public static class DebugUtils
 	public static void SaveMainDocumentPartToTxt(string file)
 	{
 		using var document = Format.DocxDocument.Open(file);
-		// Writes next to the input, replacing ".docx" with "-doc.txt" in the path, so a path
-		// without ".docx" overwrites its own file.
-		System.IO.File.WriteAllText(file.Replace(".docx", "-doc.txt"), document.MainDocxPart.XRoot.ToFormattedXml());
+		// Writes next to the input, replacing the file's extension with "-doc.txt" in the path, so a path
+		// without an extension gets "-doc.txt" appended.
+		System.IO.File.WriteAllText(System.IO.Path.ChangeExtension(file, null) + "-doc.txt", document.MainDocxPart.XRoot.ToFormattedXml());
 	}
 
 	public static void AcceptRevisions(string file)
