@@ -43,7 +43,7 @@ public static class WatchdogPipe
         );
 
         // Relay the length-prefixed payload in the background once the child connects.
-        // Not awaited (fire-and-forget); failures are swallowed.
+        // Not awaited (fire-and-forget); failures close the pipe.
         _ = RelayInitialPayloadAsync(server, initialPayload);
         return (name, server);
     }
@@ -73,7 +73,9 @@ public static class WatchdogPipe
         }
         catch
         {
-            // Child went away or the pipe was disposed before receiving payload; nothing to do.
+            // Child went away, the pipe was disposed, or the payload failed; close the pipe so the
+            // child observes EOF instead of waiting for a payload.
+            server.Dispose();
         }
     }
 }

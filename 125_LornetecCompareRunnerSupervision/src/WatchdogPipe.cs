@@ -33,8 +33,8 @@ namespace Lornetec.CompareRunner.Supervision
                 PipeTransmissionMode.Byte,
                 SecureOptions);
 
-            // Not awaited: the write waits for the client to connect. Failures here are swallowed,
-            // and the reader sees them as an early end of stream instead.
+            // Not awaited: the write waits for the client to connect. Failures close the pipe, and
+            // the reader sees them as an early end of stream instead.
             _ = WriteInitialPayloadAsync(server, initialPayload);
             return (name, server);
         }
@@ -123,8 +123,9 @@ namespace Lornetec.CompareRunner.Supervision
             }
             catch
             {
-                // Watchdog connection or payload errors already raise in the
-                // awaiting path.
+                // Child went away, the pipe was disposed, or the payload failed; close the pipe so
+                // the child observes EOF instead of waiting for a payload.
+                server.Dispose();
             }
         }
 

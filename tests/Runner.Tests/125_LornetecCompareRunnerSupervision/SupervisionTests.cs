@@ -37,6 +37,18 @@ public class SupervisionTests
     }
 
     [Fact]
+    public async Task Child_is_not_left_waiting_when_the_payload_fails()
+    {
+        using IChildSupervisor supervisor = ChildSupervisor.Create(ulong.MaxValue);
+        string token = supervisor.ReserveWatchdog(Task.FromException<ReadOnlyMemory<byte>>(new InvalidOperationException("no payload")));
+
+        Task receive = WatchdogPipe.ReceiveInitialPayloadAsync(token, TimeSpan.FromSeconds(2), 1024);
+
+        await Task.WhenAny(receive, Task.Delay(TimeSpan.FromSeconds(10)));
+        Assert.True(receive.IsFaulted);
+    }
+
+    [Fact]
     public void Start_needs_a_reserved_token_and_each_token_starts_one_child()
     {
         using IChildSupervisor supervisor = ChildSupervisor.Create(ulong.MaxValue);
