@@ -438,7 +438,7 @@ internal static class DotNetRegexTranslator
 					if (value <= m_Names.Count)
 					{
 						m_Index += reference.Length;
-						m_Result.Append(BackReference(value));
+						m_Result.Append(m_IgnoreCase ? $"(?i:{BackReference(value)})" : BackReference(value));
 						return;
 					}
 					// Not a backreference: a legacy octal escape up to \377, else the digit itself.
@@ -464,7 +464,7 @@ internal static class DotNetRegexTranslator
 							if (group >= 0)
 							{
 								m_Index = closer + 1;
-								m_Result.Append(BackReference(group + 1));
+								m_Result.Append(m_IgnoreCase ? $"(?i:{BackReference(group + 1)})" : BackReference(group + 1));
 								return;
 							}
 						}

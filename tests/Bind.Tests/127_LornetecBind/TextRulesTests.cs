@@ -38,6 +38,14 @@ public class TextRulesTests
     }
 
     [Fact]
+    public void Translation_BackreferenceIgnoresCaseWhenThePatternDoes()
+    {
+        var net = QueryCompiler.ToNet(new CompiledPattern(@"(ab)\1", false, null))!;
+
+        Assert.True(Finds(net, "abAB"));
+    }
+
+    [Fact]
     public void CaseFolding_UnitRelationKeepsKelvinApart_UnicodeRelationJoinsIt()
     {
         // A catalogue pattern is read by UTF-16 unit: 'k' and the Kelvin sign are different.
