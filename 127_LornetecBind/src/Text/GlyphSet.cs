@@ -75,8 +75,8 @@ public static class GlyphSet {
                     || (long)end - start > MaxArithmetic)
                     return null;
             }
-            for (var k = start; k <= end; k++)
-                glyphs.Add(new GlyphId(frame, op, k));
+            for (long k = start; k <= end; k++)
+                glyphs.Add(new GlyphId(frame, op, (int)k));
         }
         return glyphs;
     }
