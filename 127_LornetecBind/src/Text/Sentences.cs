@@ -37,10 +37,9 @@ public static class Sentences
         if (after < s.Length && char.IsLower(s[after])) return false;   // A sentence cannot begin with one
         if (at == 0) return true;
         char before = s[at - 1];
-        // "3." is a number. "J. Smith" and the second letter of "U.S." are initials.
-        if (char.IsDigit(before) ||
-            (char.IsUpper(before) && (at < 2 || s[at - 2] == '.' || char.IsWhiteSpace(s[at - 2]))))
-            return false;   // A decimal point; an initial, whether or not its letters are dotted up
+        // "J. Smith" and the second letter of "U.S." are initials.
+        if (char.IsUpper(before) && (at < 2 || s[at - 2] == '.' || char.IsWhiteSpace(s[at - 2])))
+            return false;   // An initial, whether or not its letters are dotted up
         int wordAt = at;
         while (wordAt > 0 && !char.IsWhiteSpace(s[wordAt - 1])) wordAt--;
         // Opening brackets and quotes are stripped, so "(e.g." is found as "e.g".
