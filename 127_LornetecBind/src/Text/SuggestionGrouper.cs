@@ -84,8 +84,10 @@ public static class SuggestionGrouper
                 Alias: string.IsNullOrEmpty(aliasText) ? null : aliasText,
                 Demoted: !folded
                     ? (combined ? SuppressionReason.Combined : all[0].Demoted)
-                    : null);
-            suggestion.Variants = new z<string>(Enumerable.ToList(variants));
+                    : null)
+            {
+                Variants = new z<string>(Enumerable.ToList(variants)),
+            };
             // Suggestions are gathered under the address part of their text.
             var addressKey = AddressKey(value);
             // Address keys are matched ignoring case, so "12/Main St" and "main st, Apt 4" share
