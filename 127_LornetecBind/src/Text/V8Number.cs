@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Numerics;
 
 namespace Lornetec.Bind.Text;
 
@@ -12,6 +13,6 @@ internal static partial class v8
     /// </summary>
     public static string Format(double v) =>
         double.IsNaN(v) ? "NaN"
-            : v == Math.Floor(v) && Math.Abs(v) < 1e21 ? ((long)v).ToString(CultureInfo.InvariantCulture)
+            : v == Math.Floor(v) && Math.Abs(v) < 1e21 ? new BigInteger(v).ToString(CultureInfo.InvariantCulture)
             : v.ToString("R", CultureInfo.InvariantCulture);
 }
