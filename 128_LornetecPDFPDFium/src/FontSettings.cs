@@ -91,7 +91,7 @@ namespace Lornetec.PDF.PDFium
             // descriptor, so they hash the same.
             return (((Descriptor?.FontId ?? 0)*397) ^
                    FontSize.GetHashCode())*397 ^
-                   Color.GetHashCode();
+                   Color.ToArgb();
         }
 
         public static bool operator ==(FontSettings left, FontSettings right)
