@@ -145,7 +145,15 @@ namespace Lornetec.PDF.PDFium.Helpers
             // The caller owns and must dispose the returned document.
             PDFiumDocument document = LoadPdFiumDocument(pdfContentSource);
 
-            Highlight(document, cancellationToken);
+            try
+            {
+                Highlight(document, cancellationToken);
+            }
+            catch
+            {
+                document.Dispose();
+                throw;
+            }
 
             return document;
         }
