@@ -458,8 +458,10 @@ namespace Lornetec.PDF.PDFium
                     {
                         return;
                     }
-                    API.FPDFPage_GenerateContent(_hfpdfPage);
-                    _generateContentToBePerformed = false;
+                    using (PreventDispose())
+                    {
+                        GenerateContentIfNeeded(_hfpdfPage);
+                    }
                 }
             }
 
@@ -562,7 +564,7 @@ namespace Lornetec.PDF.PDFium
                         {
                             // An index past the page count means the page is gone, and reading its
                             // size would query an unrelated index or none at all.
-                            if (_pageIndex > _pageManagerCollection.Count)
+                            if (_pageIndex >= _pageManagerCollection.Count)
                             {
                                 throw new ObjectDisposedException("PageManager", "The page has been deleted.");
                             }
