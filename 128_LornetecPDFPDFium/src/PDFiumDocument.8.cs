@@ -179,10 +179,9 @@ public partial class PDFiumDocument : LockableDisposableBase
                         break;
 
                     case HFPDFPageObject.Image image:
-                        // An image inside a form gets only the accumulated form transform, with
-                        // its own image matrix left out. Paths and text always include their own
-                        // matrix.
-                        var matrix = formMatrix == null ? GetImageMatrix(image, pageTransform) : Primitives.AffineTransform.Identity;
+                        // An image inside a form gets the accumulated form transform followed by
+                        // its own image matrix, the same as paths and text.
+                        var matrix = GetImageMatrix(image, pageTransform);
                         images.Add(new X6eUSveq4Fa1W4FrpNBB(page, image, GetBounds(image, pageTransform), transform * matrix, FPDFPageObj_GetBlendMode(image)));
                         break;
 
