@@ -101,7 +101,12 @@ namespace Lornetec.PDF.PDFium
                         isOpened = false;
                     }
 
-                    currPoint = convertedPoint;
+                    // Intermediate Bezier control points are not drawn-to points, so they do not
+                    // move currPoint.
+                    if (fPDFPoint.FPDF_SEGMENT_TYPE != PathSegmentType.FPDF_SEGMENT_BEZIERTO || convertedPoints.Count == 0)
+                    {
+                        currPoint = convertedPoint;
+                    }
                 }
 
                 // An unclosed subpath at the end of the points is still yielded, marked open.
