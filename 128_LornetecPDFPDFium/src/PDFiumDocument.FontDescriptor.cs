@@ -246,9 +246,9 @@ namespace Lornetec.PDF.PDFium
 
 				// "superior" family is always the one before the style separator
 				var superiorFamily = new string(name.TakeWhile(c => !c.IsAnyOf(',', '-', '_')).ToArray());
-				// Comparing the string with itself ignoring case is always true, so all later
-				// suffix checks run case-insensitive.
-				var isUppercased = superiorFamily.Equals(superiorFamily, StringComparison.OrdinalIgnoreCase);
+				// Later suffix checks run case-insensitive only when the family is written in
+				// uppercase.
+				var isUppercased = superiorFamily.Equals(superiorFamily.ToUpperInvariant(), StringComparison.Ordinal);
 				superiorFamily = superiorFamily[..SubstringWithoutSubSetSuffix(superiorFamily, isUppercased)].Trim();
 				int lastIndex;
 				// Strips style suffixes one after another until none is left, so "ArialBoldItalic"
