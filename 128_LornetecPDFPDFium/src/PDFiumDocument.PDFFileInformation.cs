@@ -14,10 +14,10 @@ namespace Lornetec.PDF.PDFium
             private uint PermissionsFlags { get; }
 
             /// <summary>
-            /// Only an all-ones permission value counts as protected; any other value, including
-            /// zero, reads as not protected.
+            /// Only an all-ones permission value counts as not protected; any other value, including
+            /// zero, reads as protected.
             /// </summary>
-            public bool IsProtected => PermissionsFlags == uint.MaxValue;
+            public bool IsProtected => PermissionsFlags != uint.MaxValue;
 
             public PDFFileInformation(PDFVersion? version, uint permissionsFlags)
             {

@@ -36,6 +36,14 @@ namespace Lornetec.Pdf.Tests
             Assert.Equal(400, document.PageSizes[1].Height, 3);
         }
 
+        [Fact]
+        public void FileInformation_AnUnencryptedPdfIsNotProtected()
+        {
+            using var document = PDFiumDocument.Load(TwoPagePdf("Hello"));
+
+            Assert.False(document.FileInformation.IsProtected);
+        }
+
         // Text goes through FPDFText_GetCharInfo, an export of the product's own PDFium build (the
         // stand-in in stubs/PDFium).
         [Fact]
