@@ -136,6 +136,11 @@ public partial class PDFiumDocument
 
             try
             {
+                // The library-wide lock is held over both the managed and the native delete so
+                // those of one call cannot interleave with those of another. It is released before
+                // the page is disposed, since that waits for other threads that use the page.
+                using var __ = ThreadUnsafeLibraries.Instance.Lock.Write.Acquire();
+
                 using ( oV4eHK69Eqv.WtNeWwcxSed()
                                 .jTjeH7dhR8C()
                                 .Write.And( hhDeHNciRXI().PageList.Write )
@@ -199,21 +204,20 @@ public partial class PDFiumDocument
                         );
                     }
                 }
+
+                // The native page is deleted after the managed list is updated, under the
+                // library-wide lock and in the same lock order as GetEnumerator.
+                using ( oV4eHK69Eqv.WtNeWwcxSed()
+                                .jTjeH7dhR8C()
+                                .Write.And( oV4eHK69Eqv.WtNeWwcxSed()
+                                                       .Bl8eHkcu3B2()
+                                                       .Write )
+                                .Acquire() )
+                {
+                    API.FPDFPage_Delete( oV4eHK69Eqv.E2XeWtpTybe, index );
+                }
             }
             finally { dispose_trigger?.Dispose(); }
-
-            // The native page is deleted after the managed list is updated, under the library-wide
-            // lock and in the same lock order as GetEnumerator.
-            using ( ThreadUnsafeLibraries.Instance.Lock.Write.Acquire() )
-            using ( oV4eHK69Eqv.WtNeWwcxSed()
-                            .jTjeH7dhR8C()
-                            .Write.And( oV4eHK69Eqv.WtNeWwcxSed()
-                                                   .Bl8eHkcu3B2()
-                                                   .Write )
-                            .Acquire() )
-            {
-                API.FPDFPage_Delete( oV4eHK69Eqv.E2XeWtpTybe, index );
-            }
         }
 
         public IEnumerator<TFPsaeeH19vPaG3CUdUC> GetEnumerator()
