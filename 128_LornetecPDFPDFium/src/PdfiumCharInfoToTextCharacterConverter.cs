@@ -137,8 +137,8 @@ namespace Lornetec.PDF.PDFium
         private static PDFiumDocument.FontDescriptor[] PrepareFontDescriptors(FPDF_EXT_CHARINFO[] charInfos,
             HFPDFTextPage hFpdfTextPage)
         {
-            // Initial capacity. The array doubles when a larger FontId appears, growing by only
-            // one doubling per record.
+            // Initial capacity. The array doubles when a larger FontId appears, until that FontId
+            // fits.
             int maxNumberOfFontIds = 20;
             var cache = new Dictionary<PDFiumDocument.FontDescriptor, int>(maxNumberOfFontIds);
             var fontDescriptors = new PDFiumDocument.FontDescriptor[maxNumberOfFontIds];
@@ -154,7 +154,7 @@ namespace Lornetec.PDF.PDFium
                     continue;
                 }
 
-                if (fontId >= maxNumberOfFontIds)
+                while (fontId >= maxNumberOfFontIds)
                 {
                     maxNumberOfFontIds *= 2;
                     Array.Resize(ref fontDescriptors, maxNumberOfFontIds);
@@ -206,7 +206,7 @@ namespace Lornetec.PDF.PDFium
             {
                 ref FPDF_EXT_CHARINFO ch = ref charInfos[i];
                 int matId = ch.MatrixId;
-                if (matId >= maxMatId)
+                while (matId >= maxMatId)
                 {
                     maxMatId *= 2;
                     Array.Resize(ref transformationInfos, maxMatId);
