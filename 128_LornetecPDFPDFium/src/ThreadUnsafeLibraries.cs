@@ -9,18 +9,20 @@ namespace Lornetec.PDF.PDFium
         }
 
         private static ThreadUnsafeLibraries _instance;
+        private static readonly object _instanceSync = new object();
 
         /// <summary>
-        /// Created lazily without a lock; threads racing on the first call may each create an
+        /// Created lazily under a lock, so threads racing on the first call share one
         /// instance.
         /// </summary>
-        public static ThreadUnsafeLibraries Instance => _instance ?? (_instance = new ThreadUnsafeLibraries());
+        public static ThreadUnsafeLibraries Instance { get { lock (_instanceSync) { return _instance ?? (_instance = new ThreadUnsafeLibraries()); } } }
 
         private Resource _lock;
+        private readonly object _lockSync = new object();
         /// <summary>
         /// A single resource registered on first use; callers hold it around calls into libraries
         /// that are not thread-safe.
         /// </summary>
-        public Resource Lock => _lock ?? (_lock = RegisterResource());
+        public Resource Lock { get { lock (_lockSync) { return _lock ?? (_lock = RegisterResource()); } } }
     }
 }
