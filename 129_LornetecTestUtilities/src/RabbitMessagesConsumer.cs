@@ -48,7 +48,7 @@ namespace Lornetec.TestUtilities
         {
             // Deliveries can begin as soon as this call runs, which is why messages is created in
             // the constructor first.
-            channel.BasicConsume(queue, autoAck, consumer);
+            consumerTag = channel.BasicConsume(queue, autoAck, consumer);
         }
 
         /// <summary>
@@ -75,13 +75,15 @@ namespace Lornetec.TestUtilities
             if (disposed) return;
             disposed = true;
 
-            // Unhooks the handler before disposing the subject, so no delivery reaches a disposed
-            // subject.
+            // Cancels the broker consumer and unhooks the handler before disposing the subject, so no
+            // delivery reaches a disposed subject.
+            if (consumerTag != null && channel.IsOpen) channel.BasicCancel(consumerTag);
             consumer.Received -= OnMessageReceived;
             messages.Dispose();
             GC.SuppressFinalize(this);
         }
 
         private bool disposed;
+        private string consumerTag;
     }
 }
