@@ -61,7 +61,7 @@ public class EnforcedCleaningRulesStore
             if (dto == null) { Log.Warn("Skipping null enforced rule: " + item.ToString(Formatting.None)); continue; }
 
             if (TryBuildRule(dto, registry, out var rule, out var reason)) rules.Add(rule!);
-            else Log.Warn($"Skipping invalid enforced rule (kind='{dto.Kind}', action='{dto.Action.Action}'): {reason}");
+            else Log.Warn($"Skipping invalid enforced rule (kind='{dto.Kind}', action='{dto.Action?.Action}'): {reason}");
         }
 
         // One rule per metadata kind. When kinds repeat, the last valid entry overwrites earlier
