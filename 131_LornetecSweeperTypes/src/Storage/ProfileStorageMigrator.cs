@@ -73,8 +73,8 @@ internal static class ProfileStorageMigrator
             {
                 // Id falls back to "" and Name may stay null, so a profile that failed before
                 // conversion can still be listed.
-                var rawId = rawJObject["id"]?.Value<string>() ?? "";
-                var rawName = rawJObject["name"]?.Value<string>();
+                var rawId = (rawJObject["id"] as JValue)?.Value<string>() ?? "";
+                var rawName = (rawJObject["name"] as JValue)?.Value<string>();
 
                 errorProfiles.Add(new ErrorProfile
                 {
