@@ -103,7 +103,7 @@ namespace Lornetec.HttpListener.HttpListener.V2
                     return Content(HttpStatusCode.BadRequest, errorResponse);
                 }
 
-                var decodedPath = HttpUtility.UrlDecode(path);
+                var decodedPath = path;
                 var result = await _queryService.CheckDmsAsync(decodedPath);
 
                 var jsonMap = new
