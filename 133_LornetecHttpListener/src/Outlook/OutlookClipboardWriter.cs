@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Runtime.Versioning;
 using System.Threading;
 using System.Windows;
@@ -40,18 +41,17 @@ namespace Lornetec.HttpListener.Outlook
 			// between them.
 			finalBuffer.Append("\n" + "</head><body>\n<!--StartFragment-->\n");
 
-			// Offsets are counted in UTF-16 chars of the builder, not in the UTF-8 bytes written
-			// to the clipboard, so any non-ASCII text before a marker shifts where the offset
-			// points.
-			int startFragIdx = finalBuffer.Length;
+			// Offsets are counted in the UTF-8 bytes written to the clipboard, not in UTF-16 chars
+			// of the builder, so non-ASCII text before a marker is counted by its encoded length.
+			int startFragIdx = System.Text.Encoding.UTF8.GetByteCount(finalBuffer.ToString());
 
 			finalBuffer.Append(bodyContent);
 
-			int endFragIdx = finalBuffer.Length;
+			int endFragIdx = System.Text.Encoding.UTF8.GetByteCount(finalBuffer.ToString());
 
 			finalBuffer.Append("\n<!--EndFragment-->\n</body>\n</html>");
 
-			int endHtmlIdx = finalBuffer.Length;
+			int endHtmlIdx = System.Text.Encoding.UTF8.GetByteCount(finalBuffer.ToString());
 
 			// The issue is the calculation to and from UTF-8 and UTF-16. 
 			// UTF-8 to UTF-16 will occur during StringBuilder::ToString() and then UTF-16 to UTF-8 in DataObject.SetData
@@ -73,16 +73,28 @@ namespace Lornetec.HttpListener.Outlook
 			var html = finalBuffer.ToString();
 			// The clipboard needs an STA thread, so a dedicated one is started and joined,
 			// whatever the caller's apartment is.
+			Exception error = null;
 			var thread = new Thread(() =>
 			{
-				var result = new DataObject();
-				result.SetData(DataFormats.Html, html, false);
-				// Passing true keeps the data on the clipboard after this thread exits.
-				Clipboard.SetDataObject(result, true);
+				try
+				{
+					var result = new DataObject();
+					result.SetData(DataFormats.Html, html, false);
+					// Passing true keeps the data on the clipboard after this thread exits.
+					Clipboard.SetDataObject(result, true);
+				}
+				catch (Exception ex)
+				{
+					error = ex;
+				}
 			});
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
 			thread.Join();
+			if (error != null)
+			{
+				ExceptionDispatchInfo.Capture(error).Throw();
+			}
 		}
 
 		/// <summary>
