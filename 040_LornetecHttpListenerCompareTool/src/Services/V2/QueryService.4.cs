@@ -1430,7 +1430,7 @@ namespace Lornetec.HttpListener.CompareTool.Services.V2
         /// </summary>
         /// <param name="token">The session token to resolve</param>
         /// <returns>Tuple of (base64Data, originalFileName)</returns>
-        /// <exception cref="ArgumentException">Thrown when token is invalid or expired</exception>
+        /// <exception cref="TokenExpiredException">Thrown when token is invalid or expired</exception>
         private async Task<(string base64Data, string fileName)> ResolveTokenToBase64(string token)
         {
             if (_fileTokenService == null)
@@ -1444,7 +1444,7 @@ namespace Lornetec.HttpListener.CompareTool.Services.V2
             if (result == null)
             {
                 Log.Error($"[ResolveTokenToBase64] Invalid or expired token: {LogSanitizer.SanitizeToken(token)}");
-                throw new ArgumentException($"Invalid or expired token: {token}");
+                throw new TokenExpiredException($"Invalid or expired token: {token}", token);
             }
             
             var (fileBytes, fileName) = result.Value;
