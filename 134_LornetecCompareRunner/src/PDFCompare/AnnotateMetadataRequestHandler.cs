@@ -184,10 +184,14 @@ namespace Lornetec.CompareRunner.PDFCompare
                 "relationship to custom.xml part already exists");
             var relsRoot = relsDocument.Root;
 
-            // The count covers every descendant node, so with four relationships the new id is
-            // "rId5". Ids in a .rels part only need to be unique, and existing ones are not
-            // checked against this value.
+            // The count covers every descendant node, so with four relationships the new id starts
+            // at "rId5". Ids in a .rels part only need to be unique, so the value is increased
+            // until no existing relationship uses it.
             var numRels = relsRoot.DescendantNodes().Count();
+            while (relsRoot.Elements().Any(e => e.Attribute("Id")?.Value == $"rId{numRels + 1}"))
+            {
+                numRels++;
+            }
             var elementToAdd = new XElement(XNames.PR.Relationship,
                 new XAttribute(XNames.PR.Type,
                     "http://schemas.openxmlformats.org/officeDocument/2006/relationships/custom-properties"),
