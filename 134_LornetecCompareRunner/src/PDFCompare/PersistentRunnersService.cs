@@ -182,12 +182,13 @@ public class PersistentRunnersService : DisposableBase, IRunnersService
         // own source and queue, a Reload stops only the old workers.
         while (!stopSignal.IsCancellationRequested)
         {
+            PendingRequest? pending = null;
             try
             {
                 // With a -1 timeout the call blocks until an item arrives or the token is
                 // cancelled. Cancellation throws OperationCanceledException, which the outer catch
                 // swallows, and then the loop condition ends the worker.
-                if (!requestQueue.Tasks.TryTake(out var pending, -1, stopSignal.Token))
+                if (!requestQueue.Tasks.TryTake(out pending, -1, stopSignal.Token))
                 {
                     continue;
                 }
@@ -231,9 +232,9 @@ public class PersistentRunnersService : DisposableBase, IRunnersService
                 if (requestQueue.Interrupts.TryRemove(pending.Request.Id, out var interrupt))
                     interrupt.Dispose();
             }
-            // ReSharper disable once EmptyGeneralCatchClause
-            catch
+            catch (Exception e)
             {
+                pending?.Response.TrySetException(e);
             }
         }
 
