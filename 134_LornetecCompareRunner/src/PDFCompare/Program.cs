@@ -351,6 +351,10 @@ namespace Lornetec.CompareRunner.PDFCompare
                     {
                         sendTimedOut = true;
                     }
+                    else
+                    {
+                        await sendTask.ConfigureAwait(false);
+                    }
                 }
                 catch (Exception e) when (e.HasException<TimeoutException>())
                 {
