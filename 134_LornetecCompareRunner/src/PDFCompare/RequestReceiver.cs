@@ -36,7 +36,7 @@ namespace Lornetec.CompareRunner.PDFCompare
         /// it's nice to be able to push the next item straight away, so we'll use a bounded
         /// queue with a max count of 1.
         /// </summary>
-        private sealed record class QueueItem(RequestBase Request, CancellationTokenSource Cts);
+        private sealed record class QueueItem(RequestBase Request, CancellationTokenSource Cts, UnknownRequestException? ReadError = null);
 
         public RequestReceiver(IocContainer container)
         {
@@ -56,12 +56,12 @@ namespace Lornetec.CompareRunner.PDFCompare
                 ReadClientPipe(pipe, queue,
                     cts =>
                     {
-                        // Only the most recently read request's source is kept, so a cancellation
-                        // always targets the newest request, which may still be waiting in the
-                        // queue rather than running.
+                        // A newly read request's source is kept only while nothing is running, so a
+                        // cancellation targets the running request rather than one waiting in the
+                        // queue.
                         lock (activeLock)
                         {
-                            latestCts = cts;
+                            latestCts ??= cts;
                         }
                     },
                     () =>
@@ -95,8 +95,18 @@ namespace Lornetec.CompareRunner.PDFCompare
                     // that case.
                     using (item.Cts)
                     {
+                        lock (activeLock)
+                        {
+                            latestCts = item.Cts;
+                        }
+
                         try
                         {
+                            if (item.ReadError != null)
+                            {
+                                throw item.ReadError;
+                            }
+
                             ResponseBase response = HandleRequest(item.Request, item.Cts.Token);
 
                             Log.Info(
@@ -106,11 +116,27 @@ namespace Lornetec.CompareRunner.PDFCompare
                         }
                         catch (Exception ex)
                         {
-                            // Any failure from handling or sending ends the loop, so later queued
-                            // requests are never answered; only UnknownRequestException is turned
-                            // into a response inside HandleRequest.
-                            Log.Error("Failed to send response; aborting receive loop.", ex);
-                            break;
+                            // A failure from handling is answered with an exception response and the
+                            // loop moves on; only a failure to send that response ends the loop.
+                            Log.Error("Failed to handle request or send response.", ex);
+                            try
+                            {
+                                pipe.Send(new ExceptionResponse("unknownId", (ContextId)ComparisonId.Null)
+                                {
+                                    Exception = ExceptionDto.FromException(ex),
+                                    FriendlyErrorMessage = "RequestReceiver failed to handle the request",
+                                });
+                            }
+                            catch (Exception sendEx)
+                            {
+                                Log.Error("Failed to send response; aborting receive loop.", sendEx);
+                                break;
+                            }
+                        }
+
+                        lock (activeLock)
+                        {
+                            latestCts = null;
                         }
                     }
                 }
@@ -218,6 +244,14 @@ namespace Lornetec.CompareRunner.PDFCompare
                         // Normal shutdown: parent closed the request pipe.
                         Log.Info("Request pipe closed by parent; reader exiting.");
                         return;
+                    }
+                    catch (UnknownRequestException ex)
+                    {
+                        // The consumer answers an unknown type label with an exception response,
+                        // so the reader keeps going.
+                        Log.Error("Reader received an unknown request type.", ex);
+                        queue.Add(new QueueItem(null!, new CancellationTokenSource(), ex));
+                        continue;
                     }
                     catch (Exception ex)
                     {
