@@ -32,6 +32,7 @@ public class RunnerConfig
         ComparisonLaunchTimeout = launchTimeout;
         ComparisonTimeout = comparisonTimeout;
         FilesLoadTimeout = loadTimeout;
+        RunnerProcessMax = runnerProcessMax;
         WordInteropInstancePolicy = wordInteropInstancePolicy;
         DocxToPdfConversionEngine = DocxToPdfConversionEngine.Office;
     }
