@@ -73,9 +73,20 @@ public sealed class RunnerPool : DisposableBase
             TryExpand(claimed);
 
             // A reserve token starts a runner on this thread, so the caller waits for its launch.
-            Runner runner = token.Runner is null
-                ? CreateRunner()
-                : await token.Runner.ConfigureAwait(false);
+            Runner runner;
+            try
+            {
+                runner = token.Runner is null
+                    ? CreateRunner()
+                    : await token.Runner.ConfigureAwait(false);
+            }
+            catch
+            {
+                // No runner exists, so its slot is handed back and the claim is released.
+                OnDispose();
+                ResetReturned();
+                throw;
+            }
             runner.Claim();
             return runner;
         }
