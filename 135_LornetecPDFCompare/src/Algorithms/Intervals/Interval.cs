@@ -193,10 +193,16 @@ internal readonly struct Interval : IComparable<Interval>
             }
             else
             {
-                // With nothing to emit, both starts jump to the shared end, so at least one
-                // current interval becomes empty and gets replaced below.
-                firstStart = sharedEnd;
-                secondStart = sharedEnd;
+                // When both starts meet, the overlap up to the shared end is emitted. Each start
+                // then moves up to the shared end, so at least one current interval becomes empty
+                // and gets replaced below.
+                if (lower < sharedEnd)
+                {
+                    yield return new(lower, sharedEnd);
+                }
+
+                firstStart = Math.Max(firstStart, sharedEnd);
+                secondStart = Math.Max(secondStart, sharedEnd);
             }
 
             // An interval whose start has reached its end counts as consumed, so a single-point
