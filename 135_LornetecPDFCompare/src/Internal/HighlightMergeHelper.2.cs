@@ -89,7 +89,7 @@ namespace Lornetec.PDF.Compare.Internal
                     Assert.That(!firstLineIsComplete && !lastLineIsComplete,
                         "!firstLineIsComplete && !lastLineIsComplete");
                     initialLineHighlights = lineGroup.First();
-                    finalLineHighlights = lineGroup.Last();
+                    finalLineHighlights = lineGroup.Count > 1 ? lineGroup.Last() : null;
                     middleLinesHighlights = lineGroup.Skip(1).Take(lineGroup.Count - 2);
                 }
 
@@ -112,9 +112,9 @@ namespace Lornetec.PDF.Compare.Internal
                 return naiveAverageRotation;
             }
 
-            // Rotations are folded modulo pi/4 so that boxes rotated by quarter turns relative to
+            // Rotations are folded modulo pi/2 so that boxes rotated by quarter turns relative to
             // each other vote for the same base angle.
-            var halfPiRotations = highlightRotations.ConvertAll(rotation => (rotation*8).CanonicalizeAngle()/8);
+            var halfPiRotations = highlightRotations.ConvertAll(rotation => (rotation*4).CanonicalizeAngle()/4);
             var mirroredHalfPiRotations = halfPiRotations.ConvertAll(rotation => rotation >= 0 ? rotation : rotation + Math.PI/2);
             var halfPiCandidate = new[]
             {
@@ -122,7 +122,7 @@ namespace Lornetec.PDF.Compare.Internal
                 mirroredHalfPiRotations.MiddleHalf(2).Average(),
                 halfPiRotations.Median(),
                 mirroredHalfPiRotations.Median()
-            }.ArgMin(candidate => highlightRotations.Sum(rotation => Math.Abs(((rotation - candidate) * 8).CanonicalizeAngle())));
+            }.ArgMin(candidate => highlightRotations.Sum(rotation => Math.Abs(((rotation - candidate) * 4).CanonicalizeAngle())));
 
             // The base angle is then lifted back to whichever quarter-turn variant lies nearest
             // the original rotations in total.
