@@ -27,9 +27,9 @@ namespace Lornetec.PDF.Compare.ScrollAlignment
         double _alignmentLeftDocumentLength;
         double _alignmentRightDocumentLength;
         /// <summary>
-        /// Page starts are running sums of page height plus spacing, one per page. Two pages 800
-        /// and 600 high with 8 spacing give starts 808 and 1416, and a length of 1416 - 8 = 1408.
-        /// The first page's start is therefore its bottom, not 0.
+        /// Page starts are running sums of page height plus spacing, seeded with 0, so there is one
+        /// per page plus one past the last. Two pages 800 and 600 high with 8 spacing give starts 0,
+        /// 808 and 1416, and a length of 1416 - 8 = 1408. The first page's start is therefore 0.
         /// </summary>
         private void ComputeAlignment(double leftPageSpacingPoints, double rightPageSpacingPoints)
         {
@@ -531,6 +531,8 @@ namespace Lornetec.PDF.Compare.ScrollAlignment
                 fittingSegments.Add(leftAlignedSegment);
                 leftAlignedSegment = rightAlignedSegment;
             }
+
+            fittingSegments.Add(leftAlignedSegment);
 
             // Discard the scraps left over from the stitching.
             var fittingSegmentsWithUnitV = fittingSegments.Where(segment => segment.Length.U > 6).ToList();

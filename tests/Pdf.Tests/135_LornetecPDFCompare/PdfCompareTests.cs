@@ -152,6 +152,22 @@ public class PdfCompareTests
     }
 
     [Fact]
+    public void ScrollMapAlignsTheLastEqualParagraph()
+    {
+        var left = MakePage("same words");
+        var right = MakePage("same words");
+        var (leftEdits, rightEdits) = EditWithLabeledTextElements.GetLeftAndRightEdits(
+            new Operation[] { new Equal(TextOf(left.BodyText.LabeledTextElements)) },
+            left.BodyText.LabeledTextElements, right.BodyText.LabeledTextElements);
+
+        // The right page is twice as tall, so only the equal line's region keeps it level (top 100).
+        var scrollMap = ScrollMapGenerator.GetScrollMap(new Change[0],
+            new[] { left.PageSize }, leftEdits, new[] { new Size(612, 1584) }, rightEdits);
+
+        Assert.Contains(scrollMap.AlignmentPoints, p => System.Math.Abs(p[0] - 100) < 1 && System.Math.Abs(p[1] - 100) < 1);
+    }
+
+    [Fact]
     public void OverlappingRectanglesGiveOneOutline()
     {
         var outlines = RectangleToOutlineConverter.FindOutlineFromUnionOfRectangle(
