@@ -128,9 +128,14 @@ namespace Lornetec.PDF.Compare
                         if (!leftTextElements.MoveNext(out var isFirstElementInBlock))
                         {
                             // The two Equal streams are expected to end together. The left side
-                            // running out ends the sequence, and any group still pending is never
-                            // emitted.
+                            // running out ends the sequence, and the group still pending is
+                            // emitted as the last region.
                             Assert.That(rightElement == null && !rightTextElements.MoveNext(out _), "Reached end of left edits, but there are still unmatched equal right edits.");
+                            if (leftWordsGroup.Any() && rightWordsGroup.Any())
+                            {
+                                yield return new EqualRegion(leftWordsGroupPageIndex.Value, Rectangle.BoundingRectangle(leftWordsGroup.Select(word => word.HighlightRegion.Region.Bounds)),
+                                    rightWordsGroupPageIndex.Value, Rectangle.BoundingRectangle(rightWordsGroup.Select(word => word.HighlightRegion.Region.Bounds)));
+                            }
                             yield break;
                         }
                         leftElement = leftTextElements.Current;
@@ -171,6 +176,7 @@ namespace Lornetec.PDF.Compare
                     // previous one.
                     if (completeWordsGroup)
                     {
+                        completeWordsGroup = false;
                         if (leftWordsGroup.Any())
                         {
                             Assert.That(rightWordsGroup.Any(), "We have a group of 'equal' words on the left with none matching on the right.");
