@@ -62,9 +62,9 @@ namespace Lornetec.PDF.Compare.StylesDiff
             var outlineLeft = RectangleToOutlineConverter.FindOutlineFromUnionOfRectangle(rectsLeft, 100)
                 .Select(PathInformation.FromPoints).ToArray();
 
-            // The paragraph comes from the first element of the whole page list, not of the
-            // filtered one.
-            int? paragraphIndex = teLeft.FirstOrDefault()?.Paragraph?.Index;
+            // The paragraph comes from the first element of the filtered list, not of the
+            // whole page one.
+            int? paragraphIndex = teLeftFiltered.FirstOrDefault()?.Paragraph?.Index;
 
             var regionLeft = new RegionInformation(
                 pageIndex,
