@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Web;
 using Amazon.S3;
 using Amazon.S3.Model;
+using Lornetec.CompareMessaging.FileAccessUtils.Exceptions;
 using Lornetec.Utilities.NetStandard.Extensions;
 using log4net;
 using S3Object = Amazon.S3.Model.S3Object;
@@ -236,6 +237,10 @@ namespace Lornetec.CompareMessaging.FileAccessUtils.S3
                    
                     try
                 {
+
+                    if (fileSizeLimit.HasValue && response.ContentLength > fileSizeLimit.Value)
+                        throw new FileSizeLimitExceededException(fileSizeLimit.Value, response.ContentLength,
+                            new S3FileSizeLimitExceededException(bucketName, key, fileSizeLimit.Value));
 
                     return await response.ResponseStream.AssertNotNull().ReadFullyAsync(cancellationToken);
                 }
