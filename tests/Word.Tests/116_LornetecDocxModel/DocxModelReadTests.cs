@@ -15,20 +15,7 @@ namespace Lornetec.Word.Tests;
 
 public class DocxModelReadTests
 {
-    private static string WriteDocx(W.Body body, W.Styles? styles = null)
-    {
-        var path = Path.Combine(Path.GetTempPath(), $"docxmodel-{Guid.NewGuid():N}.docx");
-        using (var doc = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
-        {
-            var main = doc.AddMainDocumentPart();
-            main.Document = new W.Document(body);
-            if (styles != null)
-            {
-                main.AddNewPart<StyleDefinitionsPart>().Styles = styles;
-            }
-        }
-        return path;
-    }
+    private static string WriteDocx(W.Body body) => WriteDocx(new W.Document(body));
 
     [Fact]
     public void Open_ReadsParagraphsRunsAndText()
@@ -208,11 +195,11 @@ public class DocxModelReadTests
     [Fact]
     public void EffectiveSpacing_AutospacingOffInStyle_KeepsExplicitSpaceBefore()
     {
-        var path = WriteDocx(new W.Body(
+        var path = WriteDocx(new W.Document(new W.Body(
                 new W.Paragraph(
                     new W.ParagraphProperties(new W.ParagraphStyleId { Val = "S" }, new W.SpacingBetweenLines { Line = "360" }),
-                    new W.Run(new W.Text("x")))),
-            new W.Styles(new W.Style(
+                    new W.Run(new W.Text("x"))))),
+            main => main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(new W.Style(
                 new W.StyleParagraphProperties(new W.SpacingBetweenLines { Before = "240", BeforeAutoSpacing = false }))
             { Type = W.StyleValues.Paragraph, StyleId = "S" }));
         try

@@ -100,15 +100,9 @@ public sealed class DocxComparerTests : DocxCompareTestBase
 
     private string WriteTableDocx(string name, params string[] rows)
     {
-        var path = WriteDocx(name, "Before the table.");
-        using (var doc = WordprocessingDocument.Open(path, true))
-        {
-            var table = new Table(new TableGrid(new GridColumn { Width = "4000" }));
-            table.Append(rows.Select(text => new TableRow(new TableCell(new Paragraph(new Run(new Text(text)))))));
-            doc.MainDocumentPart!.Document.Body!.Append(table);
-        }
-
-        return path;
+        var table = new Table(new TableGrid(new GridColumn { Width = "4000" }));
+        table.Append(rows.Select(text => new TableRow(new TableCell(new Paragraph(new Run(new Text(text)))))));
+        return WriteBody(name, new Paragraph(new Run(new Text("Before the table."))), table);
     }
 
     [Fact]
