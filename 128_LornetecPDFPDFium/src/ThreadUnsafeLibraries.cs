@@ -1,3 +1,4 @@
+using System.Threading;
 using Lornetec.Utilities.NetStandard.Concurrency;
 
 namespace Lornetec.PDF.PDFium
@@ -9,20 +10,21 @@ namespace Lornetec.PDF.PDFium
         }
 
         private static ThreadUnsafeLibraries _instance;
-        private static readonly object _instanceSync = new object();
+        private static object _instanceSync;
 
         /// <summary>
-        /// Created lazily under a lock, so threads racing on the first call share one
-        /// instance.
+        /// Created lazily under a lock taken only while it is still missing, so threads racing on
+        /// the first call share one instance.
         /// </summary>
-        public static ThreadUnsafeLibraries Instance { get { lock (_instanceSync) { return _instance ?? (_instance = new ThreadUnsafeLibraries()); } } }
+        public static ThreadUnsafeLibraries Instance =>
+            LazyInitializer.EnsureInitialized(ref _instance, ref _instanceSync, () => new ThreadUnsafeLibraries());
 
         private Resource _lock;
-        private readonly object _lockSync = new object();
+        private object _lockSync;
         /// <summary>
         /// A single resource registered on first use; callers hold it around calls into libraries
         /// that are not thread-safe.
         /// </summary>
-        public Resource Lock { get { lock (_lockSync) { return _lock ?? (_lock = RegisterResource()); } } }
+        public Resource Lock => LazyInitializer.EnsureInitialized(ref _lock, ref _lockSync, () => RegisterResource());
     }
 }

@@ -72,14 +72,7 @@ internal class DiffRow
         var parent = (XElement)LeftParent.XElement.Clone();
 
         // A w:del mark in trPr flags the whole row as deleted, as w:ins does for an inserted row.
-        var pr = parent.GetOrCreateElementInWmlOrder(XNames.W.trPr, XNames.W.CT_Row);
-
-        var del = new XElement(
-            XNames.W.del,
-            state.ConfigHelper.GetRevisionAttributes()
-        );
-
-        pr.InsertInWmlOrder(del, XNames.W.CT_TrPr);
+        MarkRow(parent, XNames.W.del, state);
 
         NormalizeForDeletedRow(parent);
 
@@ -97,14 +90,7 @@ internal class DiffRow
         // whole row as inserted.
         var parent = (XElement)RightParent.XElement.Clone();
 
-        var pr = parent.GetOrCreateElementInWmlOrder(XNames.W.trPr, XNames.W.CT_Row);
-
-        var ins = new XElement(
-            XNames.W.ins,
-            state.ConfigHelper.GetRevisionAttributes()
-        );
-
-        pr.InsertInWmlOrder(ins, XNames.W.CT_TrPr);
+        MarkRow(parent, XNames.W.ins, state);
 
         // Leading grid offsets are removed for every operation, so rows start at the first grid
         // column of the rebuilt grid.
@@ -116,6 +102,13 @@ internal class DiffRow
         );
 
         return parent;
+    }
+
+    /// <summary>Adds a w:ins or w:del revision mark to the row's trPr, flagging the whole row.</summary>
+    private static void MarkRow(XElement row, XName mark, ComparisonState state)
+    {
+        var pr = row.GetOrCreateElementInWmlOrder(XNames.W.trPr, XNames.W.CT_Row);
+        pr.InsertInWmlOrder(new XElement(mark, state.ConfigHelper.GetRevisionAttributes()), XNames.W.CT_TrPr);
     }
 
     /// <summary>

@@ -47,11 +47,12 @@ namespace Lornetec.HttpListener.Outlook
 
 			finalBuffer.Append(bodyContent);
 
-			int endFragIdx = System.Text.Encoding.UTF8.GetByteCount(finalBuffer.ToString());
+			int endFragIdx = startFragIdx + System.Text.Encoding.UTF8.GetByteCount(bodyContent);
 
-			finalBuffer.Append("\n<!--EndFragment-->\n</body>\n</html>");
+			const string htmlEnd = "\n<!--EndFragment-->\n</body>\n</html>";
+			finalBuffer.Append(htmlEnd);
 
-			int endHtmlIdx = System.Text.Encoding.UTF8.GetByteCount(finalBuffer.ToString());
+			int endHtmlIdx = endFragIdx + System.Text.Encoding.UTF8.GetByteCount(htmlEnd);
 
 			// The issue is the calculation to and from UTF-8 and UTF-16. 
 			// UTF-8 to UTF-16 will occur during StringBuilder::ToString() and then UTF-16 to UTF-8 in DataObject.SetData

@@ -5,7 +5,7 @@ namespace Lornetec.Docx.Model.Numbering.Ordinals
 {
 	public class CardinalText : Ordinal
 	{
-		static readonly string[] Ordinals = new string[] {
+		internal static readonly string[] Ordinals = new string[] {
 			"Zero",
 			"One",
 			"Two",

@@ -22,11 +22,6 @@ public class OrdinalText : Ordinal
         "", "", "Twenty", "Thirty", "Forty", "Fifty", "Sixty", "Seventy", "Eighty", "Ninety"
     };
 
-    static readonly string[] oneDigitCardinals =
-    {
-        "", "One", "Two", "Three", "Four", "Five", "Six", "Seven", "Eight", "Nine"
-    };
-
     public OrdinalText() : base(OrdinalFormat.OrdinalText) { }
 
     public override string? At(int index)
@@ -44,7 +39,7 @@ public class OrdinalText : Ordinal
         var hundreds = index / 100;
         // The hundreds digit takes the cardinal form, so 300 gives "Three hundred" + "th",
         // which is "Three hundredth".
-        var hundredsS = oneDigitCardinals[hundreds] + " hundred";
+        var hundredsS = CardinalText.Ordinals[hundreds] + " hundred";
         if (index % 100 == 0)
         {
             return hundredsS + "th";

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
-using System.Web;
 using System.Web.Http;
 using System.Web.Http.Cors;
 using Lornetec.CompareTool.Ipc.NamedPipe;
@@ -103,8 +102,7 @@ namespace Lornetec.HttpListener.HttpListener.V2
                     return Content(HttpStatusCode.BadRequest, errorResponse);
                 }
 
-                var decodedPath = path;
-                var result = await _queryService.CheckDmsAsync(decodedPath);
+                var result = await _queryService.CheckDmsAsync(path);
 
                 var jsonMap = new
                 {
