@@ -56,7 +56,7 @@ namespace Lornetec.SentryClient {
                 // Missing track data becomes empty collections, so the merge and tag steps never
                 // see null.
                 var properties = trackData?.Properties ?? new Dictionary<string, string>();
-                var extras = (IDictionary<string, object>)trackData?.Extra ?? new Dictionary<string, object>();
+                var extras = trackData?.Extra ?? new Dictionary<string, object>();
                 var metrics = trackData?.Metrics ?? new Dictionary<string, double>();
 
                 // The threshold is checked inside the try block, so a bad threshold value is
@@ -187,7 +187,7 @@ namespace Lornetec.SentryClient {
             TrackMetadata metadata = null)
         {
             var properties = trackData?.Properties ?? new Dictionary<string, string>();
-            var extras = (IDictionary<string, object>)trackData?.Extra ?? new Dictionary<string, object>();
+            var extras = trackData?.Extra ?? new Dictionary<string, object>();
             var metrics = trackData?.Metrics ?? new Dictionary<string, double>();
             
             // Exceptions are always treated as Error severity for the threshold. This check runs
