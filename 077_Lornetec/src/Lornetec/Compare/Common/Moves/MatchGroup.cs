@@ -32,7 +32,7 @@ internal class MatchGroup
     public void Merge(MatchGroup other)
     {
         Nodes.AddRange(
-            (IEnumerable<ISkipListNode<Key, Operation>>) other.Nodes);
+            other.Nodes);
         Length += other.Length;
     }
 
