@@ -148,14 +148,12 @@ public static partial class EnumerableExtensions
     public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> enumerable)
     {
         // Cast is needed because Where alone keeps the nullable element type.
-        var cast = enumerable.Where(t => t != null).Cast<T>();
-        return cast;
+        return enumerable.Where(t => t != null).Cast<T>();
     }
 
     public static IEnumerable<T> WhereHasValue<T>(this IEnumerable<T?> enumerable) where T : struct
     {
-        var cast = enumerable.Where(t => t.HasValue).Select(t => t!.Value);
-        return cast;
+        return enumerable.Where(t => t.HasValue).Select(t => t!.Value);
     }
 
     /// <summary>

@@ -218,10 +218,9 @@ namespace Lornetec.Utilities.NetStandard.Files
         /// </summary>
         private static string MakeNewSessionId(FileName fileName)
         {
-            var first8 = Prefix(fileName);
+            var prefix = Prefix(fileName);
             var id = GuidExtensions.Identifier(6);
-            var sessionId = first8 + "-" + id;
-            return sessionId;
+            return prefix + "-" + id;
         }
 
         /// <summary>
