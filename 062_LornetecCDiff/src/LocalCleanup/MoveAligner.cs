@@ -139,7 +139,7 @@ internal static class MoveAligner
         {
             // Only the end whose first sentence is cut off is widened, and only when that end is
             // longer than 150 characters.
-            if (paste.Length > 150)
+            if (paste.Length > sentenceBoundary)
             {
                 // The preceding context is parsed with the piece as its following text, so its
                 // last sentence is judged against what actually follows it.
@@ -153,7 +153,7 @@ internal static class MoveAligner
         }
         else if (pasteInfo.FirstSentenceIsComplete && !cutInfo.FirstSentenceIsComplete)
         {
-            if (cut.Length > 150)
+            if (cut.Length > sentenceBoundary)
             {
                 TypographicInfo beforeCutInfo = TypographicInfo.From(jeBeforeCut, string.Empty, cutText);
                 int leftExpansionSignedLength = FirstSentenceIsMiss(cutInfo, beforeCutInfo);
@@ -173,7 +173,7 @@ internal static class MoveAligner
             // Both ends grow leftward only when both find a miss and both are longer than 150.
             // Otherwise both drop their partial first sentence, so the two ends stay treated
             // alike.
-            if (cutLeftExpansionSignedLength > 0 && cut.Length > 150 && pasteLeftExpansionSignedLength > 0 && paste.Length > 150)
+            if (cutLeftExpansionSignedLength > 0 && cut.Length > sentenceBoundary && pasteLeftExpansionSignedLength > 0 && paste.Length > sentenceBoundary)
             {
                 cut = cut.ExpandLeft(cutLeftExpansionSignedLength);
                 paste = paste.ExpandLeft(pasteLeftExpansionSignedLength);
@@ -200,7 +200,7 @@ internal static class MoveAligner
         // This mirrors the left-edge logic for the last sentence, using the text after each piece.
         if (cutInfo.LastSentenceIsComplete && !pasteInfo.LastSentenceIsComplete)
         {
-            if (paste.Length > 150)
+            if (paste.Length > sentenceBoundary)
             {
                 TypographicInfo afterPasteInfo = TypographicInfo.From(afterPaste, pasteText, string.Empty);
                 int rightExpansionSignedLength = LastSentenceIsMiss(pasteInfo, afterPasteInfo);
@@ -212,7 +212,7 @@ internal static class MoveAligner
         }
         else if (pasteInfo.LastSentenceIsComplete && !cutInfo.LastSentenceIsComplete)
         {
-            if (cut.Length > 150)
+            if (cut.Length > sentenceBoundary)
             {
                 TypographicInfo afterCutInfo = TypographicInfo.From(jeAfterCut, cutText, string.Empty);
                 int rightExpansionSignedLength = LastSentenceIsMiss(cutInfo, afterCutInfo);
@@ -228,7 +228,7 @@ internal static class MoveAligner
             int cutRightExpansionSignedLength = LastSentenceIsMiss(cutInfo, jeAfterCutInfo);
             TypographicInfo afterPasteInfo = TypographicInfo.From(afterPaste, pasteText, string.Empty);
             int pasteRightExpansionSignedLength = LastSentenceIsMiss(pasteInfo, afterPasteInfo);
-            if (cutRightExpansionSignedLength > 0 && cut.Length > 150 && pasteRightExpansionSignedLength > 0 && paste.Length > 150)
+            if (cutRightExpansionSignedLength > 0 && cut.Length > sentenceBoundary && pasteRightExpansionSignedLength > 0 && paste.Length > sentenceBoundary)
             {
                 cut = cut.ExpandRight(cutRightExpansionSignedLength);
                 paste = paste.ExpandRight(pasteRightExpansionSignedLength);
