@@ -112,12 +112,12 @@ internal static class MoveAligner
 
         const int sentenceBoundary = 150;
 
-        string jeBeforeCut = diff.GetTextBeforePoint(Side.Left, cut.LeftPos, leftContextSize);
-        string jeAfterCut = diff.GetTextAfterPoint(Side.Left, cut.LeftPos + cut.Length, leftContextSize);
+        string beforeCut = diff.GetTextBeforePoint(Side.Left, cut.LeftPos, leftContextSize);
+        string afterCut = diff.GetTextAfterPoint(Side.Left, cut.LeftPos + cut.Length, leftContextSize);
         string beforePaste = diff.GetTextBeforePoint(Side.Right, paste.RightPos, rightContextSize);
         string afterPaste = diff.GetTextAfterPoint(Side.Right, paste.RightPos + paste.Length, rightContextSize);
 
-        TypographicInfo cutInfo = TypographicInfo.From(cutText, jeBeforeCut, jeAfterCut);
+        TypographicInfo cutInfo = TypographicInfo.From(cutText, beforeCut, afterCut);
         TypographicInfo pasteInfo = TypographicInfo.From(pasteText, beforePaste, afterPaste);
         // When both ends already start and end on sentence boundaries, the pair is returned
         // unchanged.
@@ -143,8 +143,8 @@ internal static class MoveAligner
             {
                 // The preceding context is parsed with the piece as its following text, so its
                 // last sentence is judged against what actually follows it.
-                TypographicInfo beforeCutInfo = TypographicInfo.From(beforePaste, string.Empty, pasteText);
-                int leftExpansionSignedLength = FirstSentenceIsMiss(pasteInfo, beforeCutInfo);
+                TypographicInfo beforePasteInfo = TypographicInfo.From(beforePaste, string.Empty, pasteText);
+                int leftExpansionSignedLength = FirstSentenceIsMiss(pasteInfo, beforePasteInfo);
                 if (leftExpansionSignedLength > 0)
                 {
                     paste = paste.ExpandLeft(leftExpansionSignedLength);
@@ -155,7 +155,7 @@ internal static class MoveAligner
         {
             if (cut.Length > sentenceBoundary)
             {
-                TypographicInfo beforeCutInfo = TypographicInfo.From(jeBeforeCut, string.Empty, cutText);
+                TypographicInfo beforeCutInfo = TypographicInfo.From(beforeCut, string.Empty, cutText);
                 int leftExpansionSignedLength = FirstSentenceIsMiss(cutInfo, beforeCutInfo);
                 if (leftExpansionSignedLength > 0)
                 {
@@ -165,10 +165,10 @@ internal static class MoveAligner
         }
         else if (!(cutInfo.FirstSentenceIsComplete || pasteInfo.FirstSentenceIsComplete))
         {
-            TypographicInfo beforeCutInfo = TypographicInfo.From(beforePaste, string.Empty, pasteText);
-            int pasteLeftExpansionSignedLength = FirstSentenceIsMiss(pasteInfo, beforeCutInfo);
-            TypographicInfo jeBeforeCutInfo = TypographicInfo.From(jeBeforeCut, string.Empty, cutText);
-            int cutLeftExpansionSignedLength = FirstSentenceIsMiss(cutInfo, jeBeforeCutInfo);
+            TypographicInfo beforePasteInfo = TypographicInfo.From(beforePaste, string.Empty, pasteText);
+            int pasteLeftExpansionSignedLength = FirstSentenceIsMiss(pasteInfo, beforePasteInfo);
+            TypographicInfo beforeCutInfo = TypographicInfo.From(beforeCut, string.Empty, cutText);
+            int cutLeftExpansionSignedLength = FirstSentenceIsMiss(cutInfo, beforeCutInfo);
 
             // Both ends grow leftward only when both find a miss and both are longer than 150.
             // Otherwise both drop their partial first sentence, so the two ends stay treated
@@ -214,7 +214,7 @@ internal static class MoveAligner
         {
             if (cut.Length > sentenceBoundary)
             {
-                TypographicInfo afterCutInfo = TypographicInfo.From(jeAfterCut, cutText, string.Empty);
+                TypographicInfo afterCutInfo = TypographicInfo.From(afterCut, cutText, string.Empty);
                 int rightExpansionSignedLength = LastSentenceIsMiss(cutInfo, afterCutInfo);
                 if (rightExpansionSignedLength > 0)
                 {
@@ -224,8 +224,8 @@ internal static class MoveAligner
         }
         else if (!(cutInfo.LastSentenceIsComplete || pasteInfo.LastSentenceIsComplete))
         {
-            TypographicInfo jeAfterCutInfo = TypographicInfo.From(jeAfterCut, cutText, string.Empty);
-            int cutRightExpansionSignedLength = LastSentenceIsMiss(cutInfo, jeAfterCutInfo);
+            TypographicInfo afterCutInfo = TypographicInfo.From(afterCut, cutText, string.Empty);
+            int cutRightExpansionSignedLength = LastSentenceIsMiss(cutInfo, afterCutInfo);
             TypographicInfo afterPasteInfo = TypographicInfo.From(afterPaste, pasteText, string.Empty);
             int pasteRightExpansionSignedLength = LastSentenceIsMiss(pasteInfo, afterPasteInfo);
             if (cutRightExpansionSignedLength > 0 && cut.Length > sentenceBoundary && pasteRightExpansionSignedLength > 0 && paste.Length > sentenceBoundary)
