@@ -70,8 +70,8 @@ namespace Lornetec.CDiff.LocalCleanup
 								// Move text between the two nodes does not count towards the gap.
 								xLenDiff -= (appendedLeft - yAppendedLeft);
 								yLenDiff -= (appendedRight - yAppendedRight);
-								var tmp_ = Math.Max(xLenDiff, yLenDiff);
-								if (tmp_ == 0)
+								var maxLenDiff = Math.Max(xLenDiff, yLenDiff);
+								if (maxLenDiff == 0)
 								{
 									continue;
 								}
@@ -86,7 +86,7 @@ namespace Lornetec.CDiff.LocalCleanup
 								}
 
 								var minXyComplexity = Math.Min(Math.Max(yLen_, xLen_), size);
-								if (tmp_ > f(minXyComplexity))
+								if (maxLenDiff > f(minXyComplexity))
 								{
 									continue;
 								}
