@@ -109,9 +109,7 @@ internal class GrammarInfo
 
 		// With no break in the text, the whole text lies inside one sentence, minus both word
 		// chunks.
-		var s0 = FirstWordChunk.Length;
-		var s1 = LastWordChunk.Length;
-		return _text[s0..^s1];
+		return _text[FirstWordChunk.Length..^LastWordChunk.Length];
 	}
 
 	public string FirstParagraphChunk => _firstParagraphChunk ??= FindFirstParagraphChunk();
