@@ -61,7 +61,6 @@ public class LispCaseStringEnumConverter : JsonConverter
     public static string ToLispCase(string s) {
         // A dash goes before each capital that follows a letter: "FooBar" becomes "foo-bar" and
         // "HTTP" becomes "h-t-t-p". A capital after a digit gets no dash.
-        var lisp_case_enum = Regex.Replace(s, @"([A-Z](?<=[A-Za-z][A-Z]))" , @"-$1");
-        return lisp_case_enum.ToLowerInvariant();
+        return Regex.Replace(s, @"([A-Z](?<=[A-Za-z][A-Z]))" , @"-$1").ToLowerInvariant();
     }
 }
