@@ -14,17 +14,17 @@ public enum ClauseType
     None = 0,
 
     /// <summary>
-    /// Inline formatted text (ΔBR 12.6.2).
+    /// Inline formatted text.
     /// </summary>
     Text = 1 << 0,
 
     /// <summary>
-    /// Section header with cross-reference link (ΔBR 12.6.1).
+    /// Section header with cross-reference link.
     /// </summary>
     SectionHeader = 1 << 1,
 
     /// <summary>
-    /// Main-section anchor — a top-level heading (ΔBR 12.6.3).
+    /// Main-section anchor — a top-level heading.
     /// </summary>
     MainSection = 1 << 2,
 }

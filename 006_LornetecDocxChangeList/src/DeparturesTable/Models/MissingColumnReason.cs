@@ -6,7 +6,7 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Models;
 /// </summary>
 public enum MissingColumnReason
 {
-    /// <summary>Table fits the import standard; the reference column is not yet appended (ΔBR 12.4 case 1).</summary>
+    /// <summary>Table fits the import standard; the reference column is not yet appended.</summary>
     NotYetAdded = 0,
 
     /// <summary>Column had a landmark but it no longer matches the template's current header.</summary>

@@ -2,7 +2,7 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Rendering;
 
 /// <summary>
 /// Stable ids for the six departure-record fields. Used by the per-class field manifest
-/// (ΔBR §22.3) and by consumers that want to refer to a specific field by role rather than
+/// and by consumers that want to refer to a specific field by role rather than
 /// by value (e.g. "the Departure Detail cell wants a custom header", "this class folds Page
 /// because it's a single-page run").
 /// </summary>
