@@ -9,8 +9,8 @@ using Lornetec.Xml;
 namespace Lornetec.Docx.RedlineSideBySide;
 
 /// <summary>
-/// Builds the runner document: each copy (§4.2, revised) in its own header/footer part with a private relationship table, and the stamp
-/// references (§4.3, revised) on every section, replacing the authored running content.
+/// Builds the runner document: each copy in its own header/footer part with a private relationship table, and the stamp
+/// references on every section, replacing the authored running content.
 /// </summary>
 internal static class RunnerSplitter
 {
@@ -20,7 +20,7 @@ internal static class RunnerSplitter
 		var body = document.MainDocxPart;
 		var sections = RunnerRouting.BodySections(body).ToArray();
 		
-		// §4.2: the copies: each in its own part, each with a private relationship table.
+		// The copies: each in its own part, each with a private relationship table.
 		var idByUri = sections
 			.SelectMany(s => s.Elements())
 			.Where(e => e.Name == XNames.W.headerReference || e.Name == XNames.W.footerReference)
@@ -59,7 +59,7 @@ internal static class RunnerSplitter
 			copyIds[(copy.SourcePart, copy.Copy)] = partId;
 		}
 
-		// §4.3: the stamps replace the authored running content, so the split file has exactly one reference of each kind and type.
+		// The stamps replace the authored running content, so the split file has exactly one reference of each kind and type.
 		foreach (var assignment in split.Assignments)
 		{
 			var section = sections[assignment.Section];

@@ -9,8 +9,7 @@ using Lornetec.Xml;
 namespace Lornetec.Docx.RedlineSideBySide;
 
 /// <summary>
-/// Shades the partner's spans: the comparison-highlight fill for the whole-document view (§4.5), the review-highlight fill for the original view
-/// (§5.1).
+/// Shades the partner's spans: the comparison-highlight fill for the whole-document view, the review-highlight fill for the original view.
 /// </summary>
 internal static class SpanShader
 {
@@ -48,7 +47,7 @@ internal static class SpanShader
 		document.SaveAs(outputPath);
 	}
 
-	/// <summary>Shades the whole paragraph, <c>w:pPr/w:shd</c>, in CT_PPr's order (§4.5).</summary>
+	/// <summary>Shades the whole paragraph, <c>w:pPr/w:shd</c>, in CT_PPr's order.</summary>
 	private static void ShadeParagraphMark(XElement paragraph, string fill)
 	{
 		var properties = paragraph.Element(XNames.W.pPr);
@@ -76,7 +75,7 @@ internal static class SpanShader
 				shade[i] = color;
 			}
 		}
-		// §4.4: a shaded object-replacement atom shades the object element itself, which no run's partitioning reaches. See `ObjectShader`.
+		// A shaded object-replacement atom shades the object element itself, which no run's partitioning reaches. See `ObjectShader`.
 		for (var i = 0; i < atoms.Count; i++)
 		{
 			if (shade[i] is { } color && atoms[i].Value == '\uFFFC')
