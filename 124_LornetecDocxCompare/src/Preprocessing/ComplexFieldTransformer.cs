@@ -533,45 +533,45 @@ namespace Lornetec.Docx.Compare.Preprocessing
 			var beginParagraphProperties = beginParagraph.Element(W.pPr);
 			// Revision markers on paragraph marks are relocated, because wrapping moved each
 			// paragraph's mark to a different spot; del is taken before ins when both exist.
-			var x1 = beginParagraphProperties?.Element(W.del) ?? beginParagraphProperties?.Element(W.ins);
+			var beginMarkRevision = beginParagraphProperties?.Element(W.del) ?? beginParagraphProperties?.Element(W.ins);
 
-			x1?.Remove();
+			beginMarkRevision?.Remove();
 
 			var separateParagraph = field.Element(DR.complexFieldInstructions).AssertNotNull().Elements().First();
 			var separateParagraphParagraphProperties = separateParagraph.Element(W.pPr);
 			separateParagraphParagraphProperties?.Remove();
 
-			var x2 = separateParagraphParagraphProperties?.Element(W.del) ?? separateParagraphParagraphProperties?.Element(W.ins);
-			x2?.Remove();
+			var separateMarkRevision = separateParagraphParagraphProperties?.Element(W.del) ?? separateParagraphParagraphProperties?.Element(W.ins);
+			separateMarkRevision?.Remove();
 
 			var endParagraph = field.Element(DR.complexFieldInstructions).AssertNotNull().Elements().Last();
 			var endParagraphProperties = endParagraph.Element(W.pPr);
-			var x3 = endParagraphProperties?.Element(W.del) ?? endParagraphProperties?.Element(W.ins);
-			x3?.Remove();
+			var endMarkRevision = endParagraphProperties?.Element(W.del) ?? endParagraphProperties?.Element(W.ins);
+			endMarkRevision?.Remove();
 
-			var contentFirstparagraph = field.Element(DR.complexFieldContent).AssertNotNull().Elements().FirstOrDefault()?.Element(W.pPr);
-			contentFirstparagraph?.Remove();
+			var contentFirstParagraphProperties = field.Element(DR.complexFieldContent).AssertNotNull().Elements().FirstOrDefault()?.Element(W.pPr);
+			contentFirstParagraphProperties?.Remove();
 
-			var z1 = contentFirstparagraph?.Element(W.del) ?? contentFirstparagraph?.Element(W.ins);
-			z1?.Remove();
+			var contentFirstMarkRevision = contentFirstParagraphProperties?.Element(W.del) ?? contentFirstParagraphProperties?.Element(W.ins);
+			contentFirstMarkRevision?.Remove();
 
 			var contentLastparagraph = field.Element(DR.complexFieldContent).AssertNotNull().Elements().LastOrDefault();
 			var contentLastParagraphProperties = contentLastparagraph?.Element(W.pPr);
-			var z2 = contentLastParagraphProperties?.Element(W.del) ?? contentLastParagraphProperties?.Element(W.ins);
-			z2?.Remove();
+			var contentLastMarkRevision = contentLastParagraphProperties?.Element(W.del) ?? contentLastParagraphProperties?.Element(W.ins);
+			contentLastMarkRevision?.Remove();
 
 			// The marker from the first instruction paragraph goes to the host paragraph that
 			// contains the begin run.
-			if (x2 != null) {
+			if (separateMarkRevision != null) {
 				beginParagraphProperties = beginParagraph.GetOrCreateElementInWmlOrder(W.pPr, W.CT_P);
-				beginParagraphProperties.InsertInWmlOrder(x2, W.CT_PPr);
+				beginParagraphProperties.InsertInWmlOrder(separateMarkRevision, W.CT_PPr);
 			}
 
 			// The marker from the first content paragraph goes to the last instruction paragraph,
 			// whose mark comes just before the separate run.
-			if (z1 != null) {
+			if (contentFirstMarkRevision != null) {
 				endParagraphProperties = endParagraph.GetOrCreateElementInWmlOrder(W.pPr, W.CT_P);
-				endParagraphProperties.InsertInWmlOrder(z1, W.CT_PPr);
+				endParagraphProperties.InsertInWmlOrder(contentFirstMarkRevision, W.CT_PPr);
 			}
 
 
@@ -579,14 +579,14 @@ namespace Lornetec.Docx.Compare.Preprocessing
 			// a single content paragraph, to the last instruction paragraph (the host itself when
 			// that is also the first, whose children join the host); if the field has no content
 			// paragraphs it is dropped.
-			if (x1 != null && field.Element(DR.complexFieldContent).AssertNotNull().Elements().Count() == 1) {
-				var x1Paragraph = ReferenceEquals(endParagraph, separateParagraph) ? beginParagraph : endParagraph;
-				x1Paragraph.GetOrCreateElementInWmlOrder(W.pPr, W.CT_P).InsertInWmlOrder(x1, W.CT_PPr);
-			} else if (x1 != null) {
+			if (beginMarkRevision != null && field.Element(DR.complexFieldContent).AssertNotNull().Elements().Count() == 1) {
+				var beginMarkRevisionParagraph = ReferenceEquals(endParagraph, separateParagraph) ? beginParagraph : endParagraph;
+				beginMarkRevisionParagraph.GetOrCreateElementInWmlOrder(W.pPr, W.CT_P).InsertInWmlOrder(beginMarkRevision, W.CT_PPr);
+			} else if (beginMarkRevision != null) {
 				if (contentLastParagraphProperties == null) {
 					contentLastParagraphProperties = contentLastparagraph?.GetOrCreateElementInWmlOrder(W.pPr, W.CT_P);
 				}
-				contentLastParagraphProperties?.InsertInWmlOrder(x1, W.CT_PPr);
+				contentLastParagraphProperties?.InsertInWmlOrder(beginMarkRevision, W.CT_PPr);
 			}
 		}
 
