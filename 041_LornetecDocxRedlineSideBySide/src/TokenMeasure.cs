@@ -77,7 +77,7 @@ internal sealed class TokenMeasure
                 // precedence over a right-side duplicate.
                 _groupByOrigin.TryAdd(span.Origin, span.Group);
                 if (regionsBySpan.TryGetValue(span, out var regions))
-                    GetList((side, span.Origin)).Add(new SpanGeometry(span, regions.ToArray()));
+                    GetSpansByOrigin((side, span.Origin)).Add(new SpanGeometry(span, regions.ToArray()));
             }
             foreach (var table in projection.TableRegions)
             {
@@ -85,29 +85,29 @@ internal sealed class TokenMeasure
                 // paragraphs gain an empty entry.
                 if (!geometry.SpanRegions.TryGetValue(table.Span, out var regions) || regions.Count == 0) continue;
                 var geo = new SpanGeometry(table.Span, regions.ToArray());
-                GetList2((side, table.Span.Group)).Add(geo);
+                GetTableSpansByGroup((side, table.Span.Group)).Add(geo);
                 // One table's spans are shared by every cell paragraph, so all cells fall back to
                 // the same outline.
                 foreach (var id in table.CellParaIds)
-                    GetList3((side, id)).Add(geo);
+                    GetTableSpansByCellPara((side, id)).Add(geo);
             }
         }
 
-        List<SpanGeometry> GetList((Side, string) key)
+        List<SpanGeometry> GetSpansByOrigin((Side, string) key)
         {
             if (!_spansByOrigin.TryGetValue(key, out var list))
                 _spansByOrigin[key] = list = new List<SpanGeometry>();
             return list;
         }
 
-        List<SpanGeometry> GetList2((Side, int) key)
+        List<SpanGeometry> GetTableSpansByGroup((Side, int) key)
         {
             if (!_tableSpansByGroup.TryGetValue(key, out var list))
                 _tableSpansByGroup[key] = list = new List<SpanGeometry>();
             return list;
         }
 
-        List<SpanGeometry> GetList3((Side, string) key)
+        List<SpanGeometry> GetTableSpansByCellPara((Side, string) key)
         {
             if (!_tableSpansByCellPara.TryGetValue(key, out var list))
                 _tableSpansByCellPara[key] = list = new List<SpanGeometry>();
