@@ -274,23 +274,23 @@ namespace Lornetec.ComparisonData.Reporting
             {
                 return token.Id;
             }
-            if (_frameKeyCache.TryGetValue(token.Id, out var value))
+            if (_frameKeyCache.TryGetValue(token.Id, out var cachedKey))
             {
-                return value;
+                return cachedKey;
             }
-            string text = token.Id;
+            string frameKey = token.Id;
             List<string> childTokenIds = token.ChildTokenIds;
             string key = (childTokenIds != null && childTokenIds.Count > 0) ? childTokenIds[0] : null;
-            if (!string.IsNullOrEmpty(key) && ParentMap.TryGetValue(key, out var value2))
+            if (!string.IsNullOrEmpty(key) && ParentMap.TryGetValue(key, out var parentId))
             {
-                ReportToken reportToken = Resolve(value2);
-                if (reportToken != null && AiRedlineTokenMarkers.IsInlineFrameContainer(reportToken))
+                ReportToken parent = Resolve(parentId);
+                if (parent != null && AiRedlineTokenMarkers.IsInlineFrameContainer(parent))
                 {
-                    text = value2;
+                    frameKey = parentId;
                 }
             }
-            _frameKeyCache[token.Id] = text;
-            return text;
+            _frameKeyCache[token.Id] = frameKey;
+            return frameKey;
         }
 
         public int CommentNumber(string commentId)
@@ -423,21 +423,21 @@ namespace Lornetec.ComparisonData.Reporting
         /// </summary>
         private bool ComputeReflectsHeadingEdit(string paragraphId)
         {
-            Dictionary<string, string> dictionary = EditSignaturesByParagraph();
-            if (!dictionary.TryGetValue(paragraphId, out var value) || value.Length == 0)
+            Dictionary<string, string> signaturesByParagraph = EditSignaturesByParagraph();
+            if (!signaturesByParagraph.TryGetValue(paragraphId, out var signature) || signature.Length == 0)
             {
                 return false;
             }
-            string text = FindInternalLinkTarget(paragraphId);
-            if (text == null || !BookmarksByLabel().TryGetValue(NormalizeBookmarkName(text), out var value2))
+            string linkTarget = FindInternalLinkTarget(paragraphId);
+            if (linkTarget == null || !BookmarksByLabel().TryGetValue(NormalizeBookmarkName(linkTarget), out var bookmark))
             {
                 return false;
             }
-            string text2 = ParagraphIdOf(value2);
+            string bookmarkParagraphId = ParagraphIdOf(bookmark);
             // A link that points back into the same paragraph never counts.
-            if (text2 != null && text2 != paragraphId && dictionary.TryGetValue(text2, out var value3))
+            if (bookmarkParagraphId != null && bookmarkParagraphId != paragraphId && signaturesByParagraph.TryGetValue(bookmarkParagraphId, out var bookmarkSignature))
             {
-                return value3 == value;
+                return bookmarkSignature == signature;
             }
             return false;
         }
