@@ -887,21 +887,21 @@ internal sealed class RevisionMarkupFactory
     /// </summary>
     private static XElement? AdjacentFontProperties(IReadOnlyList<ParagraphAtom> atoms, int position)
     {
-        var xElement = FindRunProperties(atoms, position - 1, -1) ?? FindRunProperties(atoms, position, 1);
-        if (xElement is null)
+        var runProperties = FindRunProperties(atoms, position - 1, -1) ?? FindRunProperties(atoms, position, 1);
+        if (runProperties is null)
         {
             return null;
         }
 
-        var xElement2 = new XElement(XNames.W.rPr, xElement.Elements().Where(element => element.Name.IsAnyOf(XNames.W.rFonts, XNames.W.sz, XNames.W.szCs)));
+        var fontProperties = new XElement(XNames.W.rPr, runProperties.Elements().Where(element => element.Name.IsAnyOf(XNames.W.rFonts, XNames.W.sz, XNames.W.szCs)));
         // Returns null rather than an empty w:rPr when the neighbouring run has no font or size
         // properties.
-        if (!xElement2.HasElements)
+        if (!fontProperties.HasElements)
         {
             return null;
         }
 
-        return CloneWithoutUuid(xElement2);
+        return CloneWithoutUuid(fontProperties);
     }
 
     private static XElement? FindRunProperties(IReadOnlyList<ParagraphAtom> atoms, int start, int step)
