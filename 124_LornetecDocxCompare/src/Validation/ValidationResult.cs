@@ -33,20 +33,19 @@ namespace Lornetec.Docx.Compare.Validation
     private static readonly List<ValidationErrorExclusion> sErrorExclusions =
       new List<ValidationErrorExclusion>() {
         
-        // MB-1444 [../w:spacing/@w:line] 
+        // [../w:spacing/@w:line] 
         // The MinInclusive constraint failed. The value must be greater than or equal to 1.
         new ValidationErrorExclusion(
           "The MinInclusive constraint failed. The value must be greater than or equal to 1.", // Description
           ".*", // XPath
           ".*"), // PartUri
 
-        // MB-814
         new ValidationErrorExclusion(
           @"^Element 'w:footnote' referenced.*does not exist in part '/word/footnotes\.xml'",
           ".*",
           "/word/glossary/footnotes"),
 
-        // MB-1055 For some reason the glpyhDB.xml isn't found
+        // For some reason the glpyhDB.xml isn't found
         // [ ../v:wkit/a:blip/@r:embed] The relationship '...' referenced by attribute '...' does not exist.
         new ValidationErrorExclusion(
           // description
@@ -56,7 +55,7 @@ namespace Lornetec.Docx.Compare.Validation
           // partUri
           ".*"),
 
-        // MB-658 [www:glossary/w:fldChar]
+        // [www:glossary/w:fldChar]
         // [ .../m:oMath/m:r/w:del/w:r/w:fldChar] The element has invalid child element 'http://schemas.openxmlformats.org/wordprocessingml/2006/main:del'.
         new ValidationErrorExclusion (
           // description - look for del as the invalid parent
