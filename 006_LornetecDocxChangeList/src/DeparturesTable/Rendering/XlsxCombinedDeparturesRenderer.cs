@@ -354,7 +354,7 @@ public class XlsxCombinedDeparturesRenderer
     /// Write a rich cell by assigning its whole text and then formatting by character range.
     ///
     /// Aspose's <c>PutValue(string)</c> renders \n as a tofu glyph in a cell previously parsed
-    /// as empty (aspose-cells-python#56). Appending rich text instead needs an existing SST
+    /// as empty. Appending rich text instead needs an existing SST
     /// entry to splice into — which a fresh workbook does not have. Assigning the full string
     /// works from an empty cell, and then the style runs are applied by character range via
     /// FontSetting.
