@@ -47,10 +47,9 @@ public class DeparturesExporter(DeparturesExportParameters parameters)
     {
         var context = ExtendedClauseInfoBuilder.BuildContext(_parameters.ExtractionParameters);
         var departureExtractor = new DepartureExtractor(_parameters.ExtractionParameters, context); 
-        var depatures = departureExtractor.Extract(DepartureExtractionMode.Standard, _parameters.DeparturesExportScope);
+        var departures = departureExtractor.Extract(DepartureExtractionMode.Standard, _parameters.DeparturesExportScope);
         var departureFactory = new DocxDepartureFactory(_parameters.ExtractionParameters, context);
-        var docxDepartures = departureFactory.Build(depatures);
-        return docxDepartures;
+        return departureFactory.Build(departures);
     }
 
     /// <summary>

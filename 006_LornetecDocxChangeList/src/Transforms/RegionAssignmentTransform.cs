@@ -169,8 +169,7 @@ namespace Lornetec.Docx.ChangeList.Transforms
             }
 
             // lastly, if there's nothing, we just dummy this thing up
-            var dummy_replace = _lastRegion.CreateDummyTrailingRegion();
-            return dummy_replace;
+            return _lastRegion.CreateDummyTrailingRegion();
         }
 
         /// <summary>
