@@ -106,12 +106,11 @@ internal class MoveDetector
     {
         // Each atom contributes its single encoding character, so the text length equals the atom
         // count.
-        var sb = new string(atoms
+        var text = new string(atoms
             .Select(at => at.Encoding)
             .ToArray());
 
-        var newElement = new HtmlTextElement {Attributes = element.Attributes, Value = sb, ChangeType = changeType};
-        return newElement;
+        return new HtmlTextElement {Attributes = element.Attributes, Value = text, ChangeType = changeType};
     }
 
     private bool PredicateFunctionFor(ProjectedMove a, ProjectedMove b)
