@@ -376,8 +376,7 @@ namespace Lornetec.Office.Outlook
                 // writing the temp file and reading it back, so both paths produce the same HTML.
                 using var tempFile = MakeCompleteHtml(message).AsDisposable();
 
-                var htmlMessageContent = File.ReadAllText((string)tempFile.FilePath);
-                return htmlMessageContent;
+                return File.ReadAllText((string)tempFile.FilePath);
             }
             else
             {
