@@ -89,8 +89,7 @@ namespace Lornetec.Docx.Compare.Codecs
                 {
                     if (!_config.CompareWatermarks || !WatermarkUtils.IsWatermarkPict(element, part))
                     {
-                        IEnumerable<Atom> atoms = _defaultCodec.Encode(codecCore, element, ancestors, part);
-                        return atoms;
+                        return _defaultCodec.Encode(codecCore, element, ancestors, part);
                     }
                 }
             }
