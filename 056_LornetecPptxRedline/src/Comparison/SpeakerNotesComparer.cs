@@ -59,8 +59,7 @@ namespace Lornetec.Pptx.Redline.Comparison
 
             // A notes slide that had no text frame was removed just above, so this adds a fresh
             // one in its place.
-            ITextFrame forLeft = (b.NotesSlide ?? b.AddNotesSlide()).NotesTextFrame;
-            return forLeft;
+            return (b.NotesSlide ?? b.AddNotesSlide()).NotesTextFrame;
         }
     }
 }
