@@ -23,8 +23,7 @@ namespace Lornetec.Html.Model.Elements
         public override HtmlElement Clone()
         {
             // The clone keeps the same Id so that it still pairs with its end marker.
-            HtmlBlockContainerStart clone = new HtmlBlockContainerStart(Attributes.Clone(), Id, TagName);
-            return clone;
+            return new HtmlBlockContainerStart(Attributes.Clone(), Id, TagName);
         }
     }
 }
