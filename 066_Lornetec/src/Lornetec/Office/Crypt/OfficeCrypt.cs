@@ -24,8 +24,8 @@ public class OfficeCrypt
 	{
 		using DisposableTempFile tempIn = CreateTempFile(source, "encrypted.docx");
 		using DisposableTempFile tempOut = tempFiles.FromFileName("decrypted.docx").AsDisposable();
-		int num = NativeMsoc.MsocNative.Decrypt((string)tempOut.FilePath, (string)tempIn.FilePath, password);
-		MsocErrorCode msocErrorCode = (MsocErrorCode)num;
+		int result = NativeMsoc.MsocNative.Decrypt((string)tempOut.FilePath, (string)tempIn.FilePath, password);
+		MsocErrorCode msocErrorCode = (MsocErrorCode)result;
 		if (msocErrorCode == MsocErrorCode.MSOC_NOERR) {
 			return ReadFileToStream(tempOut.FilePath);
 		}
@@ -38,31 +38,31 @@ public class OfficeCrypt
 			memoryStream.Position = 0L;
 			return memoryStream;
 		}
-		string text = NativeMsoc.MsocNative.GetErrorMessage(num);
+		string errorMessage = NativeMsoc.MsocNative.GetErrorMessage(result);
 		// A wrong or missing password is an expected case, logged at Info so prompting the user
 		// does not look like a failure.
 		if (msocErrorCode == MsocErrorCode.MSOC_ERR_BAD_PASSWORD) {
-			Log.Info((object)$"msoffice-crypt: file is password-protected ({msocErrorCode}) — surfacing password prompt");
+			Log.Info($"msoffice-crypt: file is password-protected ({msocErrorCode}) — surfacing password prompt");
 		} else {
-			Log.Warn((object)$"msoffice-crypt decrypt failed: {msocErrorCode} — {text}");
+			Log.Warn($"msoffice-crypt decrypt failed: {msocErrorCode} — {errorMessage}");
 		}
 		// Every other code, including unknown values outside the enum, is thrown with the native
 		// message.
-		throw new MsocException(msocErrorCode, text);
+		throw new MsocException(msocErrorCode, errorMessage);
 	}
 
 	public MemoryStream Encrypt(Stream source, string password)
 	{
 		using DisposableTempFile tempIn = CreateTempFile(source, "decrypted.docx");
 		using DisposableTempFile tempOut = tempFiles.FromFileName("encrypted.docx").AsDisposable();
-		int num = NativeMsoc.MsocNative.Encrypt((string)tempOut.FilePath, (string)tempIn.FilePath, password);
-		MsocErrorCode msocErrorCode = (MsocErrorCode)num;
+		int result = NativeMsoc.MsocNative.Encrypt((string)tempOut.FilePath, (string)tempIn.FilePath, password);
+		MsocErrorCode msocErrorCode = (MsocErrorCode)result;
 		if (msocErrorCode == MsocErrorCode.MSOC_NOERR) {
 			return ReadFileToStream(tempOut.FilePath);
 		}
-		string text = NativeMsoc.MsocNative.GetErrorMessage(num);
-		Log.Error((object)$"msoffice-crypt encrypt failed: {msocErrorCode} — {text}");
-		throw new MsocException(msocErrorCode, text);
+		string errorMessage = NativeMsoc.MsocNative.GetErrorMessage(result);
+		Log.Error($"msoffice-crypt encrypt failed: {msocErrorCode} — {errorMessage}");
+		throw new MsocException(msocErrorCode, errorMessage);
 	}
 
 	/// <summary>
