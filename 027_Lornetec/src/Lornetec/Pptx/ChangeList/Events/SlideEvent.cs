@@ -116,15 +116,15 @@ public abstract record SlideEvent : EditEvent {
 
 	/// <inheritdoc />
 	public override int GetHashCode() {
-		var num = base.GetHashCode();
-		// Each field is folded in as num * -1521134295 + hash, starting from the base record's
+		var hash = base.GetHashCode();
+		// Each field is folded in as hash * -1521134295 + the field's hash, starting from the base record's
 		// hash. Under C#'s default unchecked arithmetic the multiplication wraps on overflow
 		// instead of throwing. Derived records extend this chain in the same way, so every field
 		// that takes part in Equals should appear here too.
-		num = ((num * -1521134295) + EqualityComparer<Revision>.Default.GetHashCode(this.change));
-		num = ((num * -1521134295) + EqualityComparer<Point?>.Default.GetHashCode(this.Origin));
-		num = ((num * -1521134295) + EqualityComparer<Rectangle?>.Default.GetHashCode(this.Rect));
-		return num;
+		hash = ((hash * -1521134295) + EqualityComparer<Revision>.Default.GetHashCode(this.change));
+		hash = ((hash * -1521134295) + EqualityComparer<Point?>.Default.GetHashCode(this.Origin));
+		hash = ((hash * -1521134295) + EqualityComparer<Rectangle?>.Default.GetHashCode(this.Rect));
+		return hash;
 	}
 
 	/// <inheritdoc />
@@ -360,10 +360,10 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<PortionRef>.Default.GetHashCode(this.del));
-			num = ((num * -1521134295) + EqualityComparer<PortionRef>.Default.GetHashCode(this.ins));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<PortionRef>.Default.GetHashCode(this.del));
+			hash = ((hash * -1521134295) + EqualityComparer<PortionRef>.Default.GetHashCode(this.ins));
+			return hash;
 		}
 
 		/// <inheritdoc />
@@ -527,10 +527,10 @@ public abstract record SlideEvent : EditEvent {
 
 			/// <inheritdoc />
 			public override int GetHashCode() {
-				var num = base.GetHashCode();
-				num = ((num * -1521134295) + EqualityComparer<string>.Default.GetHashCode(this.marker));
-				num = ((num * -1521134295) + EqualityComparer<IParagraph>.Default.GetHashCode(this.paragraph));
-				return num;
+				var hash = base.GetHashCode();
+				hash = ((hash * -1521134295) + EqualityComparer<string>.Default.GetHashCode(this.marker));
+				hash = ((hash * -1521134295) + EqualityComparer<IParagraph>.Default.GetHashCode(this.paragraph));
+				return hash;
 			}
 			
 			/// <inheritdoc />
@@ -599,9 +599,9 @@ public abstract record SlideEvent : EditEvent {
 
 			/// <inheritdoc />
 			public override int GetHashCode() {
-				var num = base.GetHashCode();
-				num = (((num * -1521134295) + EqualityComparer<IPortion>.Default.GetHashCode(this.portion)));
-				return num;
+				var hash = base.GetHashCode();
+				hash = (((hash * -1521134295) + EqualityComparer<IPortion>.Default.GetHashCode(this.portion)));
+				return hash;
 			}
 
 			/// <inheritdoc />
@@ -681,10 +681,10 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<Anchor>.Default.GetHashCode(this.anchor));
-			num = ((num * -1521134295) + EqualityComparer<ListMarker>.Default.GetHashCode(this.marker));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<Anchor>.Default.GetHashCode(this.anchor));
+			hash = ((hash * -1521134295) + EqualityComparer<ListMarker>.Default.GetHashCode(this.marker));
+			return hash;
 		}
 
 		/// <inheritdoc />
@@ -781,11 +781,11 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<Anchor>.Default.GetHashCode(this.anchor));
-			num = ((num * -1521134295) + EqualityComparer<ListMarker>.Default.GetHashCode(this.del));
-			num = ((num * -1521134295) + EqualityComparer<ListMarker>.Default.GetHashCode(this.ins));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<Anchor>.Default.GetHashCode(this.anchor));
+			hash = ((hash * -1521134295) + EqualityComparer<ListMarker>.Default.GetHashCode(this.del));
+			hash = ((hash * -1521134295) + EqualityComparer<ListMarker>.Default.GetHashCode(this.ins));
+			return hash;
 		}
 
 		/// <inheritdoc />
@@ -903,11 +903,11 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<Anchor>.Default.GetHashCode(this.anchor));
-			num = ((num * -1521134295) + EqualityComparer<string?>.Default.GetHashCode(this.marker));
-			num = ((num * -1521134295) + EqualityComparer<IParagraph>.Default.GetHashCode(this.paragraph));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<Anchor>.Default.GetHashCode(this.anchor));
+			hash = ((hash * -1521134295) + EqualityComparer<string?>.Default.GetHashCode(this.marker));
+			hash = ((hash * -1521134295) + EqualityComparer<IParagraph>.Default.GetHashCode(this.paragraph));
+			return hash;
 		}
 		
 		/// <inheritdoc />
@@ -1010,11 +1010,11 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<ITable>.Default.GetHashCode(this.table));
-			num = ((num * -1521134295) + EqualityComparer<CellRef>.Default.GetHashCode(this.topLeft));
-			num = ((num * -1521134295) + EqualityComparer<CellRef>.Default.GetHashCode(this.bottomRight));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<ITable>.Default.GetHashCode(this.table));
+			hash = ((hash * -1521134295) + EqualityComparer<CellRef>.Default.GetHashCode(this.topLeft));
+			hash = ((hash * -1521134295) + EqualityComparer<CellRef>.Default.GetHashCode(this.bottomRight));
+			return hash;
 		}
 
 		/// <inheritdoc />
@@ -1106,10 +1106,10 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<ITable>.Default.GetHashCode(this.table));
-			num = ((num * -1521134295) + EqualityComparer<int>.Default.GetHashCode(this.row));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<ITable>.Default.GetHashCode(this.table));
+			hash = ((hash * -1521134295) + EqualityComparer<int>.Default.GetHashCode(this.row));
+			return hash;
 		}
 		/// <inheritdoc />
 		public bool Equals(RowChange? other)
@@ -1197,10 +1197,10 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<ITable>.Default.GetHashCode(this.table));
-			num = ((num * -1521134295) + EqualityComparer<int>.Default.GetHashCode(this.col));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<ITable>.Default.GetHashCode(this.table));
+			hash = ((hash * -1521134295) + EqualityComparer<int>.Default.GetHashCode(this.col));
+			return hash;
 		}
 
 		/// <inheritdoc />
@@ -1279,9 +1279,9 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<ITable>.Default.GetHashCode(this.table));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<ITable>.Default.GetHashCode(this.table));
+			return hash;
 		}
 
 		/// <inheritdoc />
@@ -1348,9 +1348,9 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<IChart>.Default.GetHashCode(this.chart));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<IChart>.Default.GetHashCode(this.chart));
+			return hash;
 		}
 		
 		/// <inheritdoc />
@@ -1420,9 +1420,9 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<IShape>.Default.GetHashCode(this.shape));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<IShape>.Default.GetHashCode(this.shape));
+			return hash;
 		}
 		
 		/// <inheritdoc />
@@ -1569,11 +1569,11 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<int>.Default.GetHashCode(moveId));
-			num = ((num * -1521134295) + EqualityComparer<IShape>.Default.GetHashCode(relativeAnchor));
-			num = ((num * -1521134295) + EqualityComparer<Rectangle>.Default.GetHashCode(prev));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<int>.Default.GetHashCode(moveId));
+			hash = ((hash * -1521134295) + EqualityComparer<IShape>.Default.GetHashCode(relativeAnchor));
+			hash = ((hash * -1521134295) + EqualityComparer<Rectangle>.Default.GetHashCode(prev));
+			return hash;
 		}
 		
 		/// <inheritdoc />
@@ -1663,10 +1663,10 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public override int GetHashCode() {
-			var num = base.GetHashCode();
-			num = ((num * -1521134295) + EqualityComparer<int>.Default.GetHashCode(moveId));
-			num = ((num * -1521134295) + EqualityComparer<IShape>.Default.GetHashCode(curr));
-			return num;
+			var hash = base.GetHashCode();
+			hash = ((hash * -1521134295) + EqualityComparer<int>.Default.GetHashCode(moveId));
+			hash = ((hash * -1521134295) + EqualityComparer<IShape>.Default.GetHashCode(curr));
+			return hash;
 		}
 		
 		/// <inheritdoc />
