@@ -92,7 +92,7 @@ namespace Lornetec.ComparisonData.Reporting
         public static RenderContext Create(ReportComparisonData data, string comparisonContext, List<ReportOperation> operations, AiRedlineOptions options)
         {
             List<ReportToken> inlineTokens = data.DocumentTokens.Inline;
-            Dictionary<string, ReportMoveOperationDetails> dictionary = new Dictionary<string, ReportMoveOperationDetails>();
+            Dictionary<string, ReportMoveOperationDetails> moveDetails = new Dictionary<string, ReportMoveOperationDetails>();
             // Move details and comments are taken from the side-by-side lists only when the
             // context is exactly "sideBySide"; any other value falls back to the inline lists.
             foreach (ReportMoveOperationDetails item in ((comparisonContext == "sideBySide") ? data.MoveOperationDetails.SideBySide : data.MoveOperationDetails.Inline))
@@ -101,12 +101,12 @@ namespace Lornetec.ComparisonData.Reporting
                 {
                     // Entries without an id are dropped, and a repeated id keeps the last one
                     // seen.
-                    dictionary[item.Id] = item;
+                    moveDetails[item.Id] = item;
                 }
             }
             // When IncludeAll is set the visible set is passed as null, which IsFiltered reads as
             // "show everything", and the scope becomes "all".
-            return new RenderContext(inlineTokens, operations, BuildTokenMap(inlineTokens), BuildReadingOrder(inlineTokens), BuildParentMap(inlineTokens), dictionary, (comparisonContext == "sideBySide") ? data.CommentDetails.SideBySide : data.CommentDetails.Inline, CollectOperationTokenIds(operations, dictionary), options.IncludeAll ? null : options.VisibleOperationIds, options.Title, options.IncludeAll ? "all" : "filtered");
+            return new RenderContext(inlineTokens, operations, BuildTokenMap(inlineTokens), BuildReadingOrder(inlineTokens), BuildParentMap(inlineTokens), moveDetails, (comparisonContext == "sideBySide") ? data.CommentDetails.SideBySide : data.CommentDetails.Inline, CollectOperationTokenIds(operations, moveDetails), options.IncludeAll ? null : options.VisibleOperationIds, options.Title, options.IncludeAll ? "all" : "filtered");
         }
 
         /// <summary>
@@ -115,24 +115,24 @@ namespace Lornetec.ComparisonData.Reporting
         /// </summary>
         private static ISet<string> CollectOperationTokenIds(List<ReportOperation> operations, Dictionary<string, ReportMoveOperationDetails> moveDetails)
         {
-            HashSet<string> hashSet = new HashSet<string>();
-            foreach (ReportOperation item in operations)
+            HashSet<string> tokenIds = new HashSet<string>();
+            foreach (ReportOperation operation in operations)
             {
                 // Null operations in the list are tolerated and contribute nothing.
-                AddTokenIds(hashSet, item?.TokenId);
+                AddTokenIds(tokenIds, operation?.TokenId);
             }
-            foreach (ReportMoveOperationDetails value in moveDetails.Values)
+            foreach (ReportMoveOperationDetails details in moveDetails.Values)
             {
-                foreach (ReportMovePart part in value.Parts)
+                foreach (ReportMovePart part in details.Parts)
                 {
-                    AddTokenIds(hashSet, part.TokenId);
+                    AddTokenIds(tokenIds, part.TokenId);
                     foreach (ReportSubOperation subOperation in part.SubOperations)
                     {
-                        AddTokenIds(hashSet, subOperation.TokenId);
+                        AddTokenIds(tokenIds, subOperation.TokenId);
                     }
                 }
             }
-            return hashSet;
+            return tokenIds;
         }
 
         /// <summary>
@@ -160,25 +160,25 @@ namespace Lornetec.ComparisonData.Reporting
 
         private static Dictionary<string, ReportToken> BuildTokenMap(List<ReportToken> tokens)
         {
-            Dictionary<string, ReportToken> dictionary = new Dictionary<string, ReportToken>();
-            foreach (ReportToken item in tokens)
+            Dictionary<string, ReportToken> tokenMap = new Dictionary<string, ReportToken>();
+            foreach (ReportToken token in tokens)
             {
                 // A duplicate token id keeps the later token, while BuildReadingOrder also keeps
                 // the later index, so both maps agree.
-                dictionary[item.Id] = item;
+                tokenMap[token.Id] = token;
             }
-            return dictionary;
+            return tokenMap;
         }
 
         private static Dictionary<string, int> BuildReadingOrder(List<ReportToken> tokens)
         {
-            Dictionary<string, int> dictionary = new Dictionary<string, int>();
+            Dictionary<string, int> readingOrder = new Dictionary<string, int>();
             for (int i = 0; i < tokens.Count; i++)
             {
                 // The value is the position in the inline list, e.g. the third token maps to 2.
-                dictionary[tokens[i].Id] = i;
+                readingOrder[tokens[i].Id] = i;
             }
-            return dictionary;
+            return readingOrder;
         }
 
         /// <summary>
@@ -187,36 +187,36 @@ namespace Lornetec.ComparisonData.Reporting
         /// </summary>
         private static Dictionary<string, string> BuildParentMap(List<ReportToken> tokens)
         {
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            foreach (ReportToken item in tokens)
+            Dictionary<string, string> parentMap = new Dictionary<string, string>();
+            foreach (ReportToken parent in tokens)
             {
-                if (item.ChildTokenIds == null || item.Kind == "comment-anchor")
+                if (parent.ChildTokenIds == null || parent.Kind == "comment-anchor")
                 {
                     continue;
                 }
-                foreach (string childTokenId in item.ChildTokenIds)
+                foreach (string childTokenId in parent.ChildTokenIds)
                 {
-                    if (!string.IsNullOrEmpty(childTokenId) && !dictionary.ContainsKey(childTokenId))
+                    if (!string.IsNullOrEmpty(childTokenId) && !parentMap.ContainsKey(childTokenId))
                     {
-                        dictionary[childTokenId] = item.Id;
+                        parentMap[childTokenId] = parent.Id;
                     }
                 }
             }
             // A comment anchor with no parent of its own borrows the parent of its last non-empty
             // child, which places it in the container where the commented range ends.
-            foreach (ReportToken item2 in tokens)
+            foreach (ReportToken anchor in tokens)
             {
-                if (item2.Kind != "comment-anchor" || dictionary.ContainsKey(item2.Id))
+                if (anchor.Kind != "comment-anchor" || parentMap.ContainsKey(anchor.Id))
                 {
                     continue;
                 }
-                string key = LastChildId(item2);
-                if (key != null && dictionary.TryGetValue(key, out var value))
+                string key = LastChildId(anchor);
+                if (key != null && parentMap.TryGetValue(key, out var parentId))
                 {
-                    dictionary[item2.Id] = value;
+                    parentMap[anchor.Id] = parentId;
                 }
             }
-            return dictionary;
+            return parentMap;
         }
 
         /// <summary>
@@ -295,62 +295,62 @@ namespace Lornetec.ComparisonData.Reporting
 
         public int CommentNumber(string commentId)
         {
-            if (!_commentNumbers.TryGetValue(commentId, out var value))
+            if (!_commentNumbers.TryGetValue(commentId, out var number))
             {
                 // Numbers start at 1 and follow the order comments are first asked for, not
                 // document order. For example, asking for ids c7 and then c2 gives 1 and 2.
-                value = _commentNumbers.Count + 1;
-                _commentNumbers[commentId] = value;
+                number = _commentNumbers.Count + 1;
+                _commentNumbers[commentId] = number;
             }
-            return value;
+            return number;
         }
 
         public ReportToken Resolve(string id)
         {
-            if (id == null || !TokenMap.TryGetValue(id, out var value))
+            if (id == null || !TokenMap.TryGetValue(id, out var token))
             {
                 return null;
             }
-            return value;
+            return token;
         }
 
         private ReportToken ParentOf(ReportToken token)
         {
-            if (!ParentMap.TryGetValue(token.Id, out var value))
+            if (!ParentMap.TryGetValue(token.Id, out var parentId))
             {
                 return null;
             }
-            return Resolve(value);
+            return Resolve(parentId);
         }
 
         public IReadOnlyList<ReportToken> ContainerPath(ReportToken token, bool includeSelf)
         {
             // With includeSelf false the walk starts at the parent, so the token itself is never
             // part of the path.
-            ReportToken reportToken = ((token == null || includeSelf) ? token : ParentOf(token));
-            if (reportToken == null)
+            ReportToken container = ((token == null || includeSelf) ? token : ParentOf(token));
+            if (container == null)
             {
                 return AiRedlineTokenMarkers.EmptyContainerPath;
             }
-            List<ReportToken> list = new List<ReportToken>();
+            List<ReportToken> path = new List<ReportToken>();
             // The walk is capped at 64 steps so a cyclic or very deep parent chain cannot loop
             // forever.
-            for (int i = 0; reportToken != null && i < 64; reportToken = ParentOf(reportToken), i++)
+            for (int i = 0; container != null && i < 64; container = ParentOf(container), i++)
             {
-                if (AiRedlineTokenMarkers.IsStackContainer(reportToken))
+                if (AiRedlineTokenMarkers.IsStackContainer(container))
                 {
-                    list.Add(reportToken);
+                    path.Add(container);
                 }
             }
             // A path counts only if its outermost stack container is a root one; otherwise the
             // empty path is returned rather than a partial one.
-            if (list.Count == 0 || !AiRedlineTokenMarkers.IsRootStackContainer(list[list.Count - 1]))
+            if (path.Count == 0 || !AiRedlineTokenMarkers.IsRootStackContainer(path[path.Count - 1]))
             {
                 return AiRedlineTokenMarkers.EmptyContainerPath;
             }
             // Collected innermost first, so reversing yields root-to-innermost order.
-            list.Reverse();
-            return list;
+            path.Reverse();
+            return path;
         }
 
         /// <summary>
@@ -360,15 +360,15 @@ namespace Lornetec.ComparisonData.Reporting
         /// </summary>
         public string ParagraphIdOf(ReportToken token)
         {
-            ReportToken reportToken = token;
+            ReportToken current = token;
             string result = null;
-            for (int i = 0; reportToken != null && i < 64; reportToken = ParentOf(reportToken), i++)
+            for (int i = 0; current != null && i < 64; current = ParentOf(current), i++)
             {
-                if (result == null && reportToken.Kind == "paragraph")
+                if (result == null && current.Kind == "paragraph")
                 {
-                    result = reportToken.Id;
+                    result = current.Id;
                 }
-                else if (AiRedlineTokenMarkers.IsCrossReferenceField(reportToken))
+                else if (AiRedlineTokenMarkers.IsCrossReferenceField(current))
                 {
                     result = null;
                 }
@@ -384,11 +384,11 @@ namespace Lornetec.ComparisonData.Reporting
             }
             // Labels match case-insensitively, and the first bookmark with a given label wins.
             _bookmarksByLabel = new Dictionary<string, ReportToken>(StringComparer.OrdinalIgnoreCase);
-            foreach (ReportToken item in _inlineTokens)
+            foreach (ReportToken token in _inlineTokens)
             {
-                if (item.Kind == "bookmark" && !string.IsNullOrEmpty(item.Label) && !_bookmarksByLabel.ContainsKey(item.Label))
+                if (token.Kind == "bookmark" && !string.IsNullOrEmpty(token.Label) && !_bookmarksByLabel.ContainsKey(token.Label))
                 {
-                    _bookmarksByLabel[item.Label] = item;
+                    _bookmarksByLabel[token.Label] = token;
                 }
             }
             return _bookmarksByLabel;
@@ -396,10 +396,10 @@ namespace Lornetec.ComparisonData.Reporting
 
         public bool IsBrokenTarget(string target)
         {
-            Dictionary<string, ReportToken> dictionary = BookmarksByLabel();
+            Dictionary<string, ReportToken> bookmarksByLabel = BookmarksByLabel();
             // With no bookmarks at all nothing is reported broken, since no target could be
             // checked.
-            return dictionary.Count > 0 && !string.IsNullOrEmpty(target) && !dictionary.ContainsKey(NormalizeBookmarkName(target));
+            return bookmarksByLabel.Count > 0 && !string.IsNullOrEmpty(target) && !bookmarksByLabel.ContainsKey(NormalizeBookmarkName(target));
         }
 
         public bool ReflectsHeadingEdit(string entryParagraphId)
@@ -408,12 +408,12 @@ namespace Lornetec.ComparisonData.Reporting
             {
                 return false;
             }
-            if (!_headingEditCache.TryGetValue(entryParagraphId, out var value))
+            if (!_headingEditCache.TryGetValue(entryParagraphId, out var reflects))
             {
-                value = ComputeReflectsHeadingEdit(entryParagraphId);
-                _headingEditCache[entryParagraphId] = value;
+                reflects = ComputeReflectsHeadingEdit(entryParagraphId);
+                _headingEditCache[entryParagraphId] = reflects;
             }
-            return value;
+            return reflects;
         }
 
         /// <summary>
@@ -448,25 +448,25 @@ namespace Lornetec.ComparisonData.Reporting
         /// </summary>
         private string FindInternalLinkTarget(string rootId)
         {
-            HashSet<string> hashSet = new HashSet<string>();
+            HashSet<string> visited = new HashSet<string>();
             Stack<string> stack = new Stack<string>();
             stack.Push(rootId);
             while (stack.Count > 0)
             {
-                ReportToken reportToken = Resolve(stack.Pop());
-                if (reportToken == null || !hashSet.Add(reportToken.Id))
+                ReportToken token = Resolve(stack.Pop());
+                if (token == null || !visited.Add(token.Id))
                 {
                     continue;
                 }
-                if ((reportToken.Kind == "hyperlink-internal" || reportToken.Kind == "page-reference") && !string.IsNullOrEmpty(reportToken.Link))
+                if ((token.Kind == "hyperlink-internal" || token.Kind == "page-reference") && !string.IsNullOrEmpty(token.Link))
                 {
-                    return reportToken.Link;
+                    return token.Link;
                 }
-                if (reportToken.ChildTokenIds != null)
+                if (token.ChildTokenIds != null)
                 {
-                    for (int num = reportToken.ChildTokenIds.Count - 1; num >= 0; num--)
+                    for (int i = token.ChildTokenIds.Count - 1; i >= 0; i--)
                     {
-                        stack.Push(reportToken.ChildTokenIds[num]);
+                        stack.Push(token.ChildTokenIds[i]);
                     }
                 }
             }
@@ -481,38 +481,38 @@ namespace Lornetec.ComparisonData.Reporting
             }
             // Concatenates the signatures of every operation per paragraph in operation order, so
             // two paragraphs match only if they carry the same edits in the same order.
-            Dictionary<string, StringBuilder> dictionary = new Dictionary<string, StringBuilder>();
-            foreach (ReportOperation item2 in _operations)
+            Dictionary<string, StringBuilder> builders = new Dictionary<string, StringBuilder>();
+            foreach (ReportOperation operation in _operations)
             {
-                string item = EditSignature(item2);
-                if (item == null)
+                string signature = EditSignature(operation);
+                if (signature == null)
                 {
                     continue;
                 }
                 // The modified-side token is preferred, and the original side is the fallback for
                 // deletions.
-                ReportToken reportToken = Resolve(item2.TokenId?.Modified) ?? Resolve(item2.TokenId?.Original);
+                ReportToken token = Resolve(operation.TokenId?.Modified) ?? Resolve(operation.TokenId?.Original);
                 // Edits inside page number, page count or page reference fields are skipped,
                 // because those values change with layout rather than content.
-                if (IsInPageField(reportToken))
+                if (IsInPageField(token))
                 {
                     continue;
                 }
-                string text = ParagraphIdOf(reportToken);
-                if (text != null)
+                string paragraphId = ParagraphIdOf(token);
+                if (paragraphId != null)
                 {
-                    if (!dictionary.TryGetValue(text, out var value))
+                    if (!builders.TryGetValue(paragraphId, out var builder))
                     {
-                        value = new StringBuilder();
-                        dictionary[text] = value;
+                        builder = new StringBuilder();
+                        builders[paragraphId] = builder;
                     }
-                    value.Append(item);
+                    builder.Append(signature);
                 }
             }
             _editSignaturesByParagraph = new Dictionary<string, string>();
-            foreach (KeyValuePair<string, StringBuilder> item3 in dictionary)
+            foreach (KeyValuePair<string, StringBuilder> entry in builders)
             {
-                _editSignaturesByParagraph[item3.Key] = item3.Value.ToString();
+                _editSignaturesByParagraph[entry.Key] = entry.Value.ToString();
             }
             return _editSignaturesByParagraph;
         }
@@ -527,10 +527,10 @@ namespace Lornetec.ComparisonData.Reporting
             {
                 return true;
             }
-            ReportToken reportToken = ParentOf(token);
-            for (int i = 0; reportToken != null && i < 64; reportToken = ParentOf(reportToken), i++)
+            ReportToken ancestor = ParentOf(token);
+            for (int i = 0; ancestor != null && i < 64; ancestor = ParentOf(ancestor), i++)
             {
-                if (reportToken.Kind == "page-number" || reportToken.Kind == "page-count" || reportToken.Kind == "page-reference")
+                if (ancestor.Kind == "page-number" || ancestor.Kind == "page-count" || ancestor.Kind == "page-reference")
                 {
                     return true;
                 }
@@ -560,14 +560,14 @@ namespace Lornetec.ComparisonData.Reporting
 
         private static string NormalizeBookmarkName(string name)
         {
-            string text = name.Trim();
+            string trimmed = name.Trim();
             // Strips one pair of surrounding double quotes after trimming, so "\"Intro\"" and
             // "Intro" name the same bookmark.
-            if (text.Length < 2 || text[0] != '"' || text[text.Length - 1] != '"')
+            if (trimmed.Length < 2 || trimmed[0] != '"' || trimmed[trimmed.Length - 1] != '"')
             {
-                return text;
+                return trimmed;
             }
-            return text.Substring(1, text.Length - 2);
+            return trimmed.Substring(1, trimmed.Length - 2);
         }
     }
 
