@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Lornetec.Pdf.Tests
 {
-    /// <summary>The QPdfPage / QPdfOutlineCopier members Lornetec.Bind.Pdf calls (QPdfPage.037.cs, QPdfOutlineCopier.037.cs).</summary>
+    /// <summary>The QPdfPage / QPdfOutlineCopier members Lornetec.Bind.Pdf calls (QPdfPage.ResourcesAndContents.cs, QPdfOutlineCopier.DestinationResolution.cs).</summary>
     public class QPdf037MembersTests
     {
         private static byte[] MakePdf(int pages)
