@@ -1,4 +1,4 @@
-namespace qHScBxeGb3EDgbxDlaTl
+namespace Lornetec.PDF.PDFiumTextExtraction
 {
     /// <summary>
     /// Holds an index and a score together with a result object; all fields are read-only once
