@@ -22,7 +22,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction
 		/// </summary>
 		private static IEnumerable<LineBucket> ConvertToLineBuckets(IEnumerable<Fragment> lineFragments) =>
 			lineFragments
-				.Split((a, b) => a.IsFannedText || b.IsFannedText // EECT-1078: Forcing FannedText into its own Paragraph. 
+				.Split((a, b) => a.IsFannedText || b.IsFannedText // Forcing FannedText into its own Paragraph. 
 					   || OverlapTooLittleVertically(a, b))
 				.Select(fragments => new LineBucket(fragments));
 
