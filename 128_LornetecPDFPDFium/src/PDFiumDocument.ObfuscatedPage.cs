@@ -20,7 +20,7 @@ namespace Lornetec.PDF.PDFium
 {
 	public partial class PDFiumDocument
 	{
-		private partial class TFPsaeeH19vPaG3CUdUC : LockableDisposableBase
+		private partial class ManagedPage : LockableDisposableBase
 		{
 			private const int AnnotationSubtypeStamp = 13;
 
@@ -30,7 +30,7 @@ namespace Lornetec.PDF.PDFium
 			{
 				using (PreventDispose())
 				{
-					var page = zX7eXO356bp();
+					var page = GetHfpdfPage();
 
 					API.HFPDFTextPage hFPDFTextPage = null;
 					try
@@ -39,10 +39,10 @@ namespace Lornetec.PDF.PDFium
 						// and the text page is only loaded while both are held; the character data
 						// is read after the locks are released.
 						using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
-						using (pZ6eXbc2H08().WtNeWwcxSed().Bl8eHkcu3B2().Write
-							.And(pZ6eXbc2H08().WtNeWwcxSed().jTjeH7dhR8C().Read,
-								vR7eXvMBOca().Resource4.Read,
-								vR7eXvMBOca().Resource5.Write)
+						using (GetOwningDocument().GetPdfiumResources().Bl8eHkcu3B2().Write
+							.And(GetOwningDocument().GetPdfiumResources().jTjeH7dhR8C().Read,
+								GetInternalPageResources().Resource4.Read,
+								GetInternalPageResources().Resource5.Write)
 							.Acquire())
 						{
 							hFPDFTextPage = API.FPDFText_LoadPage(page);
@@ -52,7 +52,7 @@ namespace Lornetec.PDF.PDFium
 						// reported by the text page.
 						var array = API.FPDFText_GetCharInfo(hFPDFTextPage, 0, API.FPDFText_CountChars(hFPDFTextPage));
 						return new PdfiumCharInfoToTextCharacterConverter().TextCharactersFromCharInfo(array,
-							hFPDFTextPage, GetPageTransform(), kAbeXpitT9l());
+							hFPDFTextPage, GetPageTransform(), GetRotation());
 					}
 					finally
 					{
@@ -67,7 +67,7 @@ namespace Lornetec.PDF.PDFium
 			{
 				get
 				{
-					var readOnlyCollection = QdhechAQ7IF.Value;
+					var readOnlyCollection = _characterList.Value;
 					if (readOnlyCollection != null)
 					{
 						return readOnlyCollection;
@@ -75,15 +75,15 @@ namespace Lornetec.PDF.PDFium
 					// Double-checked initialization: the unlocked read above avoids the lock once
 					// the collection is cached, and this second read under the lock keeps two
 					// threads from both loading the text page.
-					lock (F19eclNLO9I)
+					lock (_characterListLock)
 					{
-						readOnlyCollection = QdhechAQ7IF.Value;
+						readOnlyCollection = _characterList.Value;
 						if (readOnlyCollection != null)
 						{
 							return readOnlyCollection;
 						}
 						readOnlyCollection = LoadTextCharacters();
-						QdhechAQ7IF.Value = readOnlyCollection;
+						_characterList.Value = readOnlyCollection;
 						return readOnlyCollection;
 					}
 				}
@@ -99,16 +99,16 @@ namespace Lornetec.PDF.PDFium
 
 				using (PreventDispose())
 				{
-					var page = zX7eXO356bp();
+					var page = GetHfpdfPage();
 
 					API.HFPDFTextPage hFPDFTextPage = null;
 					try
 					{
 						using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
-						using (pZ6eXbc2H08().WtNeWwcxSed().Bl8eHkcu3B2().Write
-							.And(pZ6eXbc2H08().WtNeWwcxSed().jTjeH7dhR8C().Read,
-								vR7eXvMBOca().Resource4.Read,
-								vR7eXvMBOca().Resource5.Write)
+						using (GetOwningDocument().GetPdfiumResources().Bl8eHkcu3B2().Write
+							.And(GetOwningDocument().GetPdfiumResources().jTjeH7dhR8C().Read,
+								GetInternalPageResources().Resource4.Read,
+								GetInternalPageResources().Resource5.Write)
 							.Acquire())
 						{
 							hFPDFTextPage = API.FPDFText_LoadPage(page);
@@ -183,7 +183,7 @@ namespace Lornetec.PDF.PDFium
 			internal PageObjectsCollection GetPageObjects()
 			{
 				// The page objects collection is built lazily on first use and then reused.
-				return oo3ecTptPJ7 ?? (oo3ecTptPJ7 = YFABDmeqYMi5a1pDZoo5.elUe3jvPteD(this));
+				return _pageObjects ?? (_pageObjects = PdfiumPageObjectsCollection.Load(this));
 			}
 
 			public class PublicPageResources : ResourceManager
@@ -196,7 +196,7 @@ namespace Lornetec.PDF.PDFium
 				/// </summary>
 				public Resource Content => content ?? (content = RegisterResource());
 
-				public PublicPageResources(kawroQeHU6tsLMbyV94p.PageCollectionResources pageCollectionResources) : base(pageCollectionResources)
+				public PublicPageResources(PageManager.PageCollectionResources pageCollectionResources) : base(pageCollectionResources)
 				{
 					zwnCJLDPHqinkAnYF6.oaXo9jMS3t5bkEowhR.NMOeN5iIe2W();
 				}
@@ -232,15 +232,15 @@ namespace Lornetec.PDF.PDFium
 				// white background, and 255 gives opaque white.
 				API.FPDFBitmap_FillRect(bitmap, 0, 0, width, height,
 					API.FPDF_ARGB(transparent ? (byte)0 : byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue));
-				var page = zX7eXO356bp();
+				var page = GetHfpdfPage();
 				// Rendering holds the same global write lock plus the page resource locks as text
 				// loading, so rendering and text loading on this page never overlap.
 				using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
-				using (ResourceManager.Acquire(pZ6eXbc2H08().WtNeWwcxSed().Bl8eHkcu3B2().Write,
-					fpyeXBS3gp5().Content.Read, vR7eXvMBOca().Resource4.Read, vR7eXvMBOca().Resource5.Write))
+				using (ResourceManager.Acquire(GetOwningDocument().GetPdfiumResources().Bl8eHkcu3B2().Write,
+					fpyeXBS3gp5().Content.Read, GetInternalPageResources().Resource4.Read, GetInternalPageResources().Resource5.Write))
 				{
-					API.FPDF_RenderPageBitmap(bitmap, page, 0, 0, width, height, q8keW5Rom2d(rotation),
-						u7WeWTRqXlp(flags));
+					API.FPDF_RenderPageBitmap(bitmap, page, 0, 0, width, height, ToApiPageRotation(rotation),
+						ToApiRenderingFlags(flags));
 				}
 			}
 
@@ -248,8 +248,8 @@ namespace Lornetec.PDF.PDFium
 			{
 				// The field is cleared before disposing, so a repeated dispose sees null and
 				// returns without releasing the page twice.
-				var page = wHLeXSo2dgq;
-				wHLeXSo2dgq = null;
+				var page = _hfpdfPage;
+				_hfpdfPage = null;
 				if (page == null)
 				{
 					return;
@@ -261,8 +261,8 @@ namespace Lornetec.PDF.PDFium
 					// releases the page without touching other managed objects.
 					if (disposing)
 					{
-						using (pZ6eXbc2H08().WtNeWwcxSed().jTjeH7dhR8C().Write
-							.And(pZ6eXbc2H08().WtNeWwcxSed().Bl8eHkcu3B2().Write)
+						using (GetOwningDocument().GetPdfiumResources().jTjeH7dhR8C().Write
+							.And(GetOwningDocument().GetPdfiumResources().Bl8eHkcu3B2().Write)
 							.Acquire())
 						{
 							page.Dispose(true);
@@ -282,7 +282,7 @@ namespace Lornetec.PDF.PDFium
 			{
 				// The annotation count is cached after the first call, so annotations added later
 				// through this class are not reflected in the returned value.
-				return (int)(THCec5Gp9Et ?? (THCec5Gp9Et = API.FPDFPage_GetAnnotCount(zX7eXO356bp())));
+				return (int)(_annotationCount ?? (_annotationCount = API.FPDFPage_GetAnnotCount(GetHfpdfPage())));
 			}
 
 			private class OtherPageObject : PageObject
@@ -349,7 +349,7 @@ namespace Lornetec.PDF.PDFium
 
 			private class PdfiumImageObject : ImageObject
 			{
-				private readonly TFPsaeeH19vPaG3CUdUC page;
+				private readonly ManagedPage page;
 
 				private readonly API.HFPDFPageObject.Image image;
 
@@ -365,7 +365,7 @@ namespace Lornetec.PDF.PDFium
 
 				public override BlendMode BlendMode => blendMode;
 
-				public PdfiumImageObject(TFPsaeeH19vPaG3CUdUC page, API.HFPDFPageObject.Image image,
+				public PdfiumImageObject(ManagedPage page, API.HFPDFPageObject.Image image,
 					Rectangle bounds, AffineTransform transform, BlendMode blendMode)
 				{
 					zwnCJLDPHqinkAnYF6.oaXo9jMS3t5bkEowhR.NMOeN5iIe2W();
@@ -381,8 +381,8 @@ namespace Lornetec.PDF.PDFium
 					using (page.PreventDispose())
 					{
 						using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
-						using (page.vR7eXvMBOca().Resource5.Write
-							.And(page.vR7eXvMBOca().Resource4.Read)
+						using (page.GetInternalPageResources().Resource5.Write
+							.And(page.GetInternalPageResources().Resource4.Read)
 							.Acquire())
 						{
 							return API.FPDFImageObj_GetBitmap(image);
@@ -502,9 +502,9 @@ namespace Lornetec.PDF.PDFium
 				}
 			}
 
-			private partial class YFABDmeqYMi5a1pDZoo5 : PageObjectsCollection
+			private partial class PdfiumPageObjectsCollection : PageObjectsCollection
 			{
-				private readonly TFPsaeeH19vPaG3CUdUC page;
+				private readonly ManagedPage page;
 
 				private readonly List<PdfiumPathObject> pathObjects;
 
@@ -540,7 +540,7 @@ namespace Lornetec.PDF.PDFium
 				fpdf_RECTF.Right = rectangle.Right;
 				fpdf_RECTF.Top = rectangle.Top;
 				fpdf_RECTF.Bottom = rectangle.Bottom;
-				API.HFPDFAnnotation hFPDFAnnotation = API.FPDFPage_CreateAnnot(wHLeXSo2dgq, AnnotationSubtypeStamp);
+				API.HFPDFAnnotation hFPDFAnnotation = API.FPDFPage_CreateAnnot(_hfpdfPage, AnnotationSubtypeStamp);
 				if (!text.IsNullOrEmpty())
 				{
 					API.FPDFAnnot_SetStringValue(hFPDFAnnotation, "Contents", text);
@@ -574,8 +574,8 @@ namespace Lornetec.PDF.PDFium
 
 			public AffineTransform GetPageTransform()
 			{
-				return Lornetec.PDF.PDFium.Utilities.LinAlg.GetChangeOfBasisTransform(kAbeXpitT9l(),
-					f21eXHEWwrc());
+				return Lornetec.PDF.PDFium.Utilities.LinAlg.GetChangeOfBasisTransform(GetRotation(),
+					GetRawCropBox());
 			}
 
 			private AffineTransform GetInversePageTransform()
@@ -595,7 +595,7 @@ namespace Lornetec.PDF.PDFium
 			{
 				int strokeWidth = lineWidth;
 				Point point = GetInversePageTransform() * position;
-				API.HFPDFAnnotation hFPDFAnnotation = API.FPDFPage_CreateAnnot(wHLeXSo2dgq, AnnotationSubtypeStamp);
+				API.HFPDFAnnotation hFPDFAnnotation = API.FPDFPage_CreateAnnot(_hfpdfPage, AnnotationSubtypeStamp);
 				API.FPDFAnnot_SetFlags(hFPDFAnnotation, AnnotationFlagPrint);
 				if (!text.IsNullOrEmpty())
 				{
@@ -650,7 +650,7 @@ namespace Lornetec.PDF.PDFium
 			/// </summary>
 			public void IsolateGraphicState()
 			{
-				var result = API.FPDFPage_IsolateGraphicState(wHLeXSo2dgq);
+				var result = API.FPDFPage_IsolateGraphicState(_hfpdfPage);
 				// A non-zero result is treated as failure and raised as an exception.
 				if (result != 0)
 				{
@@ -667,17 +667,17 @@ namespace Lornetec.PDF.PDFium
 			{
 				// Rendering to graphics always uses no rotation.
 				PageRotation rotation = PageRotation.NoRotation;
-				var page = zX7eXO356bp();
+				var page = GetHfpdfPage();
 				using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
-				using (pZ6eXbc2H08().WtNeWwcxSed().Bl8eHkcu3B2().Write
-					.And(vR7eXvMBOca().Resource4.Read,
-						vR7eXvMBOca().Resource5.Write,
+				using (GetOwningDocument().GetPdfiumResources().Bl8eHkcu3B2().Write
+					.And(GetInternalPageResources().Resource4.Read,
+						GetInternalPageResources().Resource5.Write,
 						fpyeXBS3gp5().Content.Read)
 					.Acquire())
 				{
 					API.FPDF_RenderPage(renderingParams.HDC, page, renderingParams.StartX, renderingParams.StartY,
 						renderingParams.WidthPixels, renderingParams.HeightPixels,
-						q8keW5Rom2d(rotation), u7WeWTRqXlp(renderingParams.RenderingFlags));
+						ToApiPageRotation(rotation), ToApiRenderingFlags(renderingParams.RenderingFlags));
 				}
 			}
 

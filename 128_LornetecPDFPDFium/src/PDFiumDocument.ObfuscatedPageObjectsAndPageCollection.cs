@@ -26,17 +26,17 @@ namespace Lornetec.PDF.PDFium;
 /// </summary>
 public partial class PDFiumDocument : LockableDisposableBase
 {
-    private partial class TFPsaeeH19vPaG3CUdUC : LockableDisposableBase
+    private partial class ManagedPage : LockableDisposableBase
     {
-        private partial class YFABDmeqYMi5a1pDZoo5 : PageObjectsCollection
+        private partial class PdfiumPageObjectsCollection : PageObjectsCollection
         {
-            private YFABDmeqYMi5a1pDZoo5(TFPsaeeH19vPaG3CUdUC page, List<A51Lu6eq3P28oxEt0jlk> paths, List<X6eUSveq4Fa1W4FrpNBB> images, List<jvuDpkeqf3XfroGHhXEb> texts, List<W3HguueqcOrALGKxIWDP> others)
+            private PdfiumPageObjectsCollection(ManagedPage page, List<PdfiumPathObject> paths, List<PdfiumImageObject> images, List<PdfiumTextElement> texts, List<OtherPageObject> others)
             {
-                CmWe3L0GKC8 = page;
-                eqke378nrN5 = paths;
-                tGue39r1MqU = images;
-                zOZe3eZVw9K = texts;
-                Kjje3hcO1oa = others;
+                _page = page;
+                _paths = paths;
+                _images = images;
+                _texts = texts;
+                _others = others;
             }
 
 
@@ -69,22 +69,22 @@ public partial class PDFiumDocument : LockableDisposableBase
 
             public override PathObjectCollection PathObjects
             {
-                get { return RAse3lUEynM ??= new PagePathObjectCollection(this); }
+                get { return _pathObjects ??= new PagePathObjectCollection(this); }
             }
 
             public override ImageObjectCollection ImageObjects
             {
-                get { return yVMe3TiU6Mh ??= new PageImageObjectCollection(this); }
+                get { return _imageObjects ??= new PageImageObjectCollection(this); }
             }
 
             public override TextElementCollection TextElements
             {
-                get { return l4ie35nb0mO ??= new PageTextElementCollection(this); }
+                get { return _textElements ??= new PageTextElementCollection(this); }
             }
 
             public override OtherPageObjectsCollection OtherPageObjects
             {
-                get { return neQe3y4UkFk ??= new PageOtherObjectsCollection(this); }
+                get { return _otherPageObjects ??= new PageOtherObjectsCollection(this); }
             }
 
 
@@ -93,29 +93,29 @@ public partial class PDFiumDocument : LockableDisposableBase
             /// and other items. Objects inside form objects are flattened into the same lists, so
             /// the counts can exceed FPDFPage_CountObjects.
             /// </summary>
-            public static YFABDmeqYMi5a1pDZoo5 elUe3jvPteD(TFPsaeeH19vPaG3CUdUC page)
+            public static PdfiumPageObjectsCollection Load(ManagedPage page)
             {
                 // Keeps the page from being disposed while its native handle and transform are in
                 // use below.
                 using (page.PreventDispose())
                 {
-                    var pdfPage = page.zX7eXO356bp();
+                    var pdfPage = page.GetHfpdfPage();
                     var pageTransform = page.gLgeXPulGWi();
 
                     // The library-wide write lock is taken before the page-level locks. Every
                     // method here that touches PDFium keeps that order.
                     using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
                     {
-                        using (page.pZ6eXbc2H08()
-                                   .WtNeWwcxSed()
+                        using (page.GetOwningDocument()
+                                   .GetPdfiumResources()
                                    .Bl8eHkcu3B2()
-                                   .Write.And(page.vR7eXvMBOca().z2deqHUWweW.Read, page.vR7eXvMBOca().nggeqXP0PCk.Write)
+                                   .Write.And(page.GetInternalPageResources().z2deqHUWweW.Read, page.GetInternalPageResources().nggeqXP0PCk.Write)
                                    .Acquire())
                         {
-                            var paths = new List<A51Lu6eq3P28oxEt0jlk>();
-                            var images = new List<X6eUSveq4Fa1W4FrpNBB>();
-                            var texts = new List<jvuDpkeqf3XfroGHhXEb>();
-                            var others = new List<W3HguueqcOrALGKxIWDP>();
+                            var paths = new List<PdfiumPathObject>();
+                            var images = new List<PdfiumImageObject>();
+                            var texts = new List<PdfiumTextElement>();
+                            var others = new List<OtherPageObject>();
                             // Only top-level objects are counted here. Form contents are reached
                             // through the recursion in CollectPageObject.
                             int count = FPDFPage_CountObjects(pdfPage);
@@ -128,7 +128,7 @@ public partial class PDFiumDocument : LockableDisposableBase
 
                             // The lists are handed over as they are, not copied. Later additions
                             // through PathObjects go into this same path list.
-                            return new YFABDmeqYMi5a1pDZoo5(page, paths, images, texts, others);
+                            return new PdfiumPageObjectsCollection(page, paths, images, texts, others);
                         }
                     }
                 }
@@ -140,7 +140,7 @@ public partial class PDFiumDocument : LockableDisposableBase
             /// baseTransform is passed unchanged to every level. formMatrix is the product of the
             /// matrices of all enclosing forms, or null at top level.
             /// </summary>
-            private static void CollectPageObject(HFPDFPageObject pageObject, TFPsaeeH19vPaG3CUdUC page, ICollection<A51Lu6eq3P28oxEt0jlk> paths, ICollection<X6eUSveq4Fa1W4FrpNBB> images, ICollection<jvuDpkeqf3XfroGHhXEb> texts, ICollection<W3HguueqcOrALGKxIWDP> others, Primitives.AffineTransform pageTransform, Primitives.AffineTransform? baseTransform = null, Primitives.AffineTransform? formMatrix = null)
+            private static void CollectPageObject(HFPDFPageObject pageObject, ManagedPage page, ICollection<PdfiumPathObject> paths, ICollection<PdfiumImageObject> images, ICollection<PdfiumTextElement> texts, ICollection<OtherPageObject> others, Primitives.AffineTransform pageTransform, Primitives.AffineTransform? baseTransform = null, Primitives.AffineTransform? formMatrix = null)
             {
                 var baseMatrix = baseTransform ?? Primitives.AffineTransform.Identity;
                 // This is the transform of the enclosing forms, applied in front of each object's
@@ -153,7 +153,7 @@ public partial class PDFiumDocument : LockableDisposableBase
                     case HFPDFPageObject.Form:
                         // The form is recorded as an "other" item with its own bounds, as well as
                         // having its children collected.
-                        others.Add(new W3HguueqcOrALGKxIWDP(GetBounds(pageObject, pageTransform)));
+                        others.Add(new OtherPageObject(GetBounds(pageObject, pageTransform)));
 
                         int count = FPDFFormObj_CountObjects(pageObject);
                         // A top-level form starts from identity. Its matrix is then multiplied on,
@@ -175,23 +175,23 @@ public partial class PDFiumDocument : LockableDisposableBase
                         break;
 
                     case HFPDFPageObject.Path path:
-                        paths.Add(new A51Lu6eq3P28oxEt0jlk(GetBounds(path, pageTransform), FPDFPath_GetPath(path, pageTransform), transform * GetPathMatrix(path, pageTransform)));
+                        paths.Add(new PdfiumPathObject(GetBounds(path, pageTransform), FPDFPath_GetPath(path, pageTransform), transform * GetPathMatrix(path, pageTransform)));
                         break;
 
                     case HFPDFPageObject.Image image:
                         // An image inside a form gets the accumulated form transform followed by
                         // its own image matrix, the same as paths and text.
                         var matrix = GetImageMatrix(image, pageTransform);
-                        images.Add(new X6eUSveq4Fa1W4FrpNBB(page, image, GetBounds(image, pageTransform), transform * matrix, FPDFPageObj_GetBlendMode(image)));
+                        images.Add(new PdfiumImageObject(page, image, GetBounds(image, pageTransform), transform * matrix, FPDFPageObj_GetBlendMode(image)));
                         break;
 
                     case HFPDFPageObject.Text text:
-                        texts.Add(new jvuDpkeqf3XfroGHhXEb(GetBounds(pageObject, pageTransform), transform * GetTextMatrix(text, pageTransform), FPDFPageObj_GetBlendMode(text)));
+                        texts.Add(new PdfiumTextElement(GetBounds(pageObject, pageTransform), transform * GetTextMatrix(text, pageTransform), FPDFPageObj_GetBlendMode(text)));
                         break;
 
                     // Anything that is not a form, path, image or text keeps only its bounds.
                     default:
-                        others.Add(new W3HguueqcOrALGKxIWDP(GetBounds(pageObject, pageTransform)));
+                        others.Add(new OtherPageObject(GetBounds(pageObject, pageTransform)));
                         break;
                 }
             }
@@ -199,10 +199,10 @@ public partial class PDFiumDocument : LockableDisposableBase
 
             private class PagePathObjectCollection : PathObjectCollection
             {
-                private readonly YFABDmeqYMi5a1pDZoo5 _pageObjects;
+                private readonly PdfiumPageObjectsCollection _pageObjects;
 
 
-                public PagePathObjectCollection(YFABDmeqYMi5a1pDZoo5 pageObjects)
+                public PagePathObjectCollection(PdfiumPageObjectsCollection pageObjects)
                 {
                     _pageObjects = pageObjects;
                 }
@@ -210,12 +210,12 @@ public partial class PDFiumDocument : LockableDisposableBase
 
                 public override int Count
                 {
-                    get { return _pageObjects.eqke378nrN5.Count; }
+                    get { return _pageObjects._paths.Count; }
                 }
 
                 public override Content.PathObject this[int index]
                 {
-                    get { return _pageObjects.eqke378nrN5[index]; }
+                    get { return _pageObjects._paths[index]; }
                 }
 
 
@@ -228,9 +228,9 @@ public partial class PDFiumDocument : LockableDisposableBase
                 {
                     int index = 0;
 
-                    while (index < _pageObjects.eqke378nrN5.Count)
+                    while (index < _pageObjects._paths.Count)
                     {
-                        yield return _pageObjects.eqke378nrN5[index];
+                        yield return _pageObjects._paths[index];
                         index++;
                     }
                 }
@@ -241,25 +241,25 @@ public partial class PDFiumDocument : LockableDisposableBase
                 /// </summary>
                 public override Content.PathObject Add(Common.Drawing.Path path, Primitives.AffineTransform? transform = null)
                 {
-                    using (_pageObjects.CmWe3L0GKC8.PreventDispose())
+                    using (_pageObjects._page.PreventDispose())
                     {
-                        var pdfPage = _pageObjects.CmWe3L0GKC8.zX7eXO356bp();
+                        var pdfPage = _pageObjects._page.GetHfpdfPage();
                         // This transform comes from a different accessor than the one used when
                         // the page was read. It is used both to insert the path and to measure its
                         // bounds.
-                        var pageTransform = _pageObjects.CmWe3L0GKC8.oxQeXIkSJ9B();
+                        var pageTransform = _pageObjects._page.oxQeXIkSJ9B();
 
                         using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
                         {
                             // Only the lock on the page content is taken here, unlike the wider
                             // lock set used when reading.
-                            using (_pageObjects.CmWe3L0GKC8.vR7eXvMBOca().z2deqHUWweW.Write.Acquire())
+                            using (_pageObjects._page.GetInternalPageResources().z2deqHUWweW.Write.Acquire())
                             {
-                                var pathObject = new A51Lu6eq3P28oxEt0jlk(GetBounds(FPDFPage_InsertPath(pdfPage, path, transform, pageTransform), pageTransform), path, transform ?? Primitives.AffineTransform.Identity);
+                                var pathObject = new PdfiumPathObject(GetBounds(FPDFPage_InsertPath(pdfPage, path, transform, pageTransform), pageTransform), path, transform ?? Primitives.AffineTransform.Identity);
 
-                                _pageObjects.eqke378nrN5.Add(pathObject);
+                                _pageObjects._paths.Add(pathObject);
                                 // Called after every insert, before the new object is returned.
-                                _pageObjects.CmWe3L0GKC8.QKEeHSmeDwo();
+                                _pageObjects._page.QKEeHSmeDwo();
 
                                 return pathObject;
                             }
@@ -280,23 +280,23 @@ public partial class PDFiumDocument : LockableDisposableBase
                 /// </summary>
                 public override IEnumerable<Content.PathObject> Add(IEnumerable<Content.PathAndTransform> pathsAndTransforms)
                 {
-                    using (_pageObjects.CmWe3L0GKC8.PreventDispose())
+                    using (_pageObjects._page.PreventDispose())
                     {
-                        var pdfPage = _pageObjects.CmWe3L0GKC8.zX7eXO356bp();
-                        var pageTransform = _pageObjects.CmWe3L0GKC8.oxQeXIkSJ9B();
-                        var added = new List<A51Lu6eq3P28oxEt0jlk>();
+                        var pdfPage = _pageObjects._page.GetHfpdfPage();
+                        var pageTransform = _pageObjects._page.oxQeXIkSJ9B();
+                        var added = new List<PdfiumPathObject>();
 
                         try
                         {
                             using (ThreadUnsafeLibraries.Instance.Lock.Write.Acquire())
                             {
-                                using (_pageObjects.CmWe3L0GKC8.vR7eXvMBOca().z2deqHUWweW.Write.Acquire())
+                                using (_pageObjects._page.GetInternalPageResources().z2deqHUWweW.Write.Acquire())
                                 {
                                     // The sequence is enumerated while the locks are held, so a
                                     // lazy source runs its code under the library-wide write lock.
                                     foreach (var item in pathsAndTransforms)
                                     {
-                                        var pathObject = new A51Lu6eq3P28oxEt0jlk(GetBounds(FPDFPage_InsertPath(pdfPage, item.Path, item.Transform, pageTransform), pageTransform), item.Path, item.Transform ?? Primitives.AffineTransform.Identity);
+                                        var pathObject = new PdfiumPathObject(GetBounds(FPDFPage_InsertPath(pdfPage, item.Path, item.Transform, pageTransform), pageTransform), item.Path, item.Transform ?? Primitives.AffineTransform.Identity);
                                         added.Add(pathObject);
                                     }
                                 }
@@ -307,8 +307,8 @@ public partial class PDFiumDocument : LockableDisposableBase
                             // Runs even when an insert throws part way. Paths already placed on
                             // the page are then still added to the cached list, and the page
                             // notification still fires, before the exception propagates.
-                            _pageObjects.eqke378nrN5.AddRange(added);
-                            _pageObjects.CmWe3L0GKC8.QKEeHSmeDwo();
+                            _pageObjects._paths.AddRange(added);
+                            _pageObjects._page.QKEeHSmeDwo();
                         }
 
                         // Only the paths that were actually inserted are returned.
@@ -320,10 +320,10 @@ public partial class PDFiumDocument : LockableDisposableBase
 
             private class PageImageObjectCollection : ImageObjectCollection
             {
-                private readonly YFABDmeqYMi5a1pDZoo5 _pageObjects;
+                private readonly PdfiumPageObjectsCollection _pageObjects;
 
 
-                public PageImageObjectCollection(YFABDmeqYMi5a1pDZoo5 pageObjects)
+                public PageImageObjectCollection(PdfiumPageObjectsCollection pageObjects)
                 {
                     _pageObjects = pageObjects;
                 }
@@ -331,12 +331,12 @@ public partial class PDFiumDocument : LockableDisposableBase
 
                 public override int Count
                 {
-                    get { return _pageObjects.tGue39r1MqU.Count; }
+                    get { return _pageObjects._images.Count; }
                 }
 
                 public override Content.ImageObject this[int index]
                 {
-                    get { return _pageObjects.tGue39r1MqU[index]; }
+                    get { return _pageObjects._images[index]; }
                 }
 
 
@@ -344,17 +344,17 @@ public partial class PDFiumDocument : LockableDisposableBase
                 {
                     // Unlike path enumeration, this uses the list enumerator, so changing the list
                     // while enumerating throws.
-                    return _pageObjects.tGue39r1MqU.GetEnumerator();
+                    return _pageObjects._images.GetEnumerator();
                 }
             }
 
 
             private class PageTextElementCollection : TextElementCollection
             {
-                private readonly YFABDmeqYMi5a1pDZoo5 _pageObjects;
+                private readonly PdfiumPageObjectsCollection _pageObjects;
 
 
-                public PageTextElementCollection(YFABDmeqYMi5a1pDZoo5 pageObjects)
+                public PageTextElementCollection(PdfiumPageObjectsCollection pageObjects)
                 {
                     _pageObjects = pageObjects;
                 }
@@ -362,28 +362,28 @@ public partial class PDFiumDocument : LockableDisposableBase
 
                 public override int Count
                 {
-                    get { return _pageObjects.zOZe3eZVw9K.Count; }
+                    get { return _pageObjects._texts.Count; }
                 }
 
                 public override Content.TextElement this[int index]
                 {
-                    get { return _pageObjects.zOZe3eZVw9K[index]; }
+                    get { return _pageObjects._texts[index]; }
                 }
 
 
                 public override IEnumerator<Content.TextElement> GetEnumerator()
                 {
-                    return _pageObjects.zOZe3eZVw9K.GetEnumerator();
+                    return _pageObjects._texts.GetEnumerator();
                 }
             }
 
 
             private class PageOtherObjectsCollection : OtherPageObjectsCollection
             {
-                private readonly YFABDmeqYMi5a1pDZoo5 _pageObjects;
+                private readonly PdfiumPageObjectsCollection _pageObjects;
 
 
-                public PageOtherObjectsCollection(YFABDmeqYMi5a1pDZoo5 pageObjects)
+                public PageOtherObjectsCollection(PdfiumPageObjectsCollection pageObjects)
                 {
                     _pageObjects = pageObjects;
                 }
@@ -391,28 +391,28 @@ public partial class PDFiumDocument : LockableDisposableBase
 
                 public override int Count
                 {
-                    get { return _pageObjects.Kjje3hcO1oa.Count; }
+                    get { return _pageObjects._others.Count; }
                 }
 
                 public override Content.PageObject this[int index]
                 {
-                    get { return _pageObjects.Kjje3hcO1oa[index]; }
+                    get { return _pageObjects._others[index]; }
                 }
 
 
                 public override IEnumerator<Content.PageObject> GetEnumerator()
                 {
-                    return _pageObjects.Kjje3hcO1oa.GetEnumerator();
+                    return _pageObjects._others.GetEnumerator();
                 }
             }
         }
     }
 
-    private partial class al0BAwecy2TQtpdWY94e : PageCollection
+    private partial class PageCollectionReference : PageCollection
     {
         private readonly PDFiumDocument _document;
 
-        public al0BAwecy2TQtpdWY94e(PDFiumDocument document)
+        public PageCollectionReference(PDFiumDocument document)
         {
             _document = document;
         }
@@ -421,14 +421,14 @@ public partial class PDFiumDocument : LockableDisposableBase
         public override int Count
         {
             // Counts come from the document's page list on each call. Nothing is cached here.
-            get { return _document.eQZeWQ2qv49().Count; }
+            get { return _document.GetPageManager().Count; }
         }
 
         public override Page this[int index]
         {
             // Each indexer call creates a new wrapper around the page at that index, so two reads
             // of the same index give different objects.
-            get { return new TQnsLjecwJUTaEb3PLJd(_document.eQZeWQ2qv49()[index]); }
+            get { return new PageImpl(_document.GetPageManager()[index]); }
         }
 
 
@@ -440,7 +440,7 @@ public partial class PDFiumDocument : LockableDisposableBase
         {
             try
             {
-                return new oySvfVe3BQRIEXOcetsd(_document.eQZeWQ2qv49().OWZeHWD93v3(size));
+                return new AddedPageInformationImpl(_document.GetPageManager().InsertBlankPageAtEnd(size));
             }
             catch (PDFiumMethodFailedException e)
             {
@@ -452,7 +452,7 @@ public partial class PDFiumDocument : LockableDisposableBase
         {
             try
             {
-                return new oySvfVe3BQRIEXOcetsd(_document.eQZeWQ2qv49().CopyAtEnd(page));
+                return new AddedPageInformationImpl(_document.GetPageManager().CopyAtEnd(page));
             }
             catch (PDFiumMethodFailedException e)
             {
@@ -466,7 +466,7 @@ public partial class PDFiumDocument : LockableDisposableBase
             {
                 // Only the call to CopyAtEnd runs inside the try. The Select that wraps each
                 // result is deferred until the caller enumerates it.
-                return _document.eQZeWQ2qv49().CopyAtEnd(pages).Select(added => new oySvfVe3BQRIEXOcetsd(added));
+                return _document.GetPageManager().CopyAtEnd(pages).Select(added => new AddedPageInformationImpl(added));
             }
             catch (PDFiumMethodFailedException e)
             {
@@ -480,7 +480,7 @@ public partial class PDFiumDocument : LockableDisposableBase
             {
                 // Appends the pages of another document, with failures mapped the same way as for
                 // page copies.
-                return _document.eQZeWQ2qv49().TI8eHcM8qlm(document).Select(added => new oySvfVe3BQRIEXOcetsd(added));
+                return _document.GetPageManager().CopyAllAtEnd(document).Select(added => new AddedPageInformationImpl(added));
             }
             catch (PDFiumMethodFailedException e)
             {
@@ -495,7 +495,7 @@ public partial class PDFiumDocument : LockableDisposableBase
         {
             try
             {
-                return new oySvfVe3BQRIEXOcetsd(_document.eQZeWQ2qv49().G37eHCAiCM9(index, size));
+                return new AddedPageInformationImpl(_document.GetPageManager().InsertBlankPageAt(index, size));
             }
             catch (PDFiumMethodFailedException e)
             {
@@ -507,7 +507,7 @@ public partial class PDFiumDocument : LockableDisposableBase
         {
             try
             {
-                return new oySvfVe3BQRIEXOcetsd(_document.eQZeWQ2qv49().CopyAt(index, page));
+                return new AddedPageInformationImpl(_document.GetPageManager().CopyAt(index, page));
             }
             catch (PDFiumMethodFailedException e)
             {
@@ -519,7 +519,7 @@ public partial class PDFiumDocument : LockableDisposableBase
         {
             try
             {
-                return _document.eQZeWQ2qv49().CopyAt(index, pages).Select(added => new oySvfVe3BQRIEXOcetsd(added));
+                return _document.GetPageManager().CopyAt(index, pages).Select(added => new AddedPageInformationImpl(added));
             }
             catch (PDFiumMethodFailedException e)
             {

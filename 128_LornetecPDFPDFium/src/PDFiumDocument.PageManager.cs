@@ -14,7 +14,7 @@ namespace Lornetec.PDF.PDFium;
 
 public partial class PDFiumDocument
 {
-    private partial class PageManager : IReadOnlyList<TFPsaeeH19vPaG3CUdUC>
+    private partial class PageManager : IReadOnlyList<ManagedPage>
     {
         /// <summary>
         /// Registers the page-list resource with the document's resource manager so its lock can be
@@ -22,7 +22,7 @@ public partial class PDFiumDocument
         /// </summary>
         public class PageCollectionResources : ResourceManager
         {
-            public PageCollectionResources(aLyfUKeHjdDMGegNjUI1 documentResources) : base(
+            public PageCollectionResources(ConcurrencyResourceSet documentResources) : base(
                 documentResources
             )
             {
@@ -36,7 +36,7 @@ public partial class PDFiumDocument
             private Resource? _pageList;
         }
 
-        public IEnumerable<TFPsaeeH19vPaG3CUdUC> CopyAt(
+        public IEnumerable<ManagedPage> CopyAt(
             int insertIndex,
             IEnumerable<Page> pagesToCopy
         )
@@ -55,16 +55,16 @@ public partial class PDFiumDocument
             // An empty input returns at once without taking any lock.
             if (source_document_page_groups.Count == 0)
             {
-                return Enumerable.Empty<TFPsaeeH19vPaG3CUdUC>();
+                return Enumerable.Empty<ManagedPage>();
             }
 
             // Every document involved, including this one, is listed once and sorted by
-            // brNeWlO2b1K so their access locks are always taken in the same global order; taking
+            // CompareHandles so their access locks are always taken in the same global order; taking
             // them in input order could deadlock two copies running in opposite directions.
             var affected_documents = source_document_page_groups.Select( documentPageGroup => documentPageGroup.Key )
-                                                                .Concat( new[] { oV4eHK69Eqv } )
+                                                                .Concat( new[] { _document } )
                                                                 .Distinct()
-                                                                .OrderBy( x => x, Comparer<PDFiumDocument>.Create( ( left, right ) => left.brNeWlO2b1K(right) ) )
+                                                                .OrderBy( x => x, Comparer<PDFiumDocument>.Create( ( left, right ) => left.CompareHandles(right) ) )
                                                                 .ToList();
 
             // The process-wide lock for the rendering library is taken before any per-document
@@ -78,21 +78,21 @@ public partial class PDFiumDocument
             {
                 disposable_locks.Add(document.PreventDispose() );
 
-                if (ReferenceEquals(document, oV4eHK69Eqv))
+                if (ReferenceEquals(document, _document))
                 {
                     access_locks.Add(
-                        oV4eHK69Eqv.WtNeWwcxSed()
+                        _document.GetPdfiumResources()
                                   .jTjeH7dhR8C()
-                                  .Write.And(hhDeHNciRXI().PageList.Write)
+                                  .Write.And(GetResources().PageList.Write)
                                   .Acquire()
                     );
                 }
                 else
                 {
                     access_locks.Add(
-                        document.WtNeWwcxSed()
+                        document.GetPdfiumResources()
                                 .jTjeH7dhR8C()
-                                .Read.And(document.eQZeWQ2qv49().hhDeHNciRXI().PageList.Read)
+                                .Read.And(document.GetPageManager().GetResources().PageList.Read)
                                 .Acquire()
                     );
                 }
@@ -100,7 +100,7 @@ public partial class PDFiumDocument
 
             // Collects the new pages from every group in input order; the list is fully built
             // while the locks are held.
-            var newly_constructed_pages = new List<TFPsaeeH19vPaG3CUdUC>();
+            var newly_constructed_pages = new List<ManagedPage>();
 
             foreach (var document_page_group in source_document_page_groups)
             {
@@ -130,7 +130,7 @@ public partial class PDFiumDocument
 
         public void RemoveAt(int index)
         {
-            using var _ = oV4eHK69Eqv.PreventDispose();
+            using var _ = _document.PreventDispose();
 
             LockableDisposableBase.DisposeTrigger? dispose_trigger = null;
 
@@ -141,14 +141,14 @@ public partial class PDFiumDocument
                 // the page is disposed, since that waits for other threads that use the page.
                 using var __ = ThreadUnsafeLibraries.Instance.Lock.Write.Acquire();
 
-                using ( oV4eHK69Eqv.WtNeWwcxSed()
+                using ( _document.GetPdfiumResources()
                                 .jTjeH7dhR8C()
-                                .Write.And( hhDeHNciRXI().PageList.Write )
+                                .Write.And( GetResources().PageList.Write )
                                 .Acquire() )
                 {
                     // Checked under the write lock so the count cannot change between the check
                     // and the removal.
-                    if ( index < 0 || index >= bEieHgbXCJ6 )
+                    if ( index < 0 || index >= _pageCount )
                     {
                         throw new ArgumentOutOfRangeException( nameof(index), index, "`index` must be in the range [0, Count)." );
                     }
@@ -158,18 +158,18 @@ public partial class PDFiumDocument
                         // The flag is cleared only when a page before the last one is removed,
                         // since only then do later entries move; the finally below always sets it
                         // back.
-                        if (index < bEieHgbXCJ6 - 1)
+                        if (index < _pageCount - 1)
                         {
                             Volatile.Write(
-                                ref DABeHfj4giE,
+                                ref _pageIndicesReady,
                                 false
                             );
                         }
 
-                        var page_manager = zsreHGsR3Py[index];
+                        var page_manager = _pages[index];
                         // The slot is cleared before the dispose is triggered, so nothing can
                         // reach a page that is being disposed through the list.
-                        zsreHGsR3Py[index] = null!;
+                        _pages[index] = null!;
 
                         if (page_manager != null)
                         {
@@ -179,19 +179,19 @@ public partial class PDFiumDocument
                             dispose_trigger = page_manager.TriggerDispose();
                         }
 
-                        bEieHgbXCJ6--;
+                        _pageCount--;
 
-                        // Removing the last page shifts nothing; otherwise G9neH0iTVvO renumbers
+                        // Removing the last page shifts nothing; otherwise Renumber renumbers
                         // the pages from index on so their stored indices stay equal to their
                         // positions.
-                        if (index == bEieHgbXCJ6)
+                        if (index == _pageCount)
                         {
-                            zsreHGsR3Py.RemoveAt(index);
+                            _pages.RemoveAt(index);
                         }
                         else
                         {
-                            zsreHGsR3Py.RemoveAt(index);
-                            G9neH0iTVvO(
+                            _pages.RemoveAt(index);
+                            Renumber(
                                 index
                             );
                         }
@@ -199,7 +199,7 @@ public partial class PDFiumDocument
                     finally
                     {
                         Volatile.Write(
-                            ref DABeHfj4giE,
+                            ref _pageIndicesReady,
                             true
                         );
                     }
@@ -207,68 +207,68 @@ public partial class PDFiumDocument
 
                 // The native page is deleted after the managed list is updated, under the
                 // library-wide lock and in the same lock order as GetEnumerator.
-                using ( oV4eHK69Eqv.WtNeWwcxSed()
+                using ( _document.GetPdfiumResources()
                                 .jTjeH7dhR8C()
-                                .Write.And( oV4eHK69Eqv.WtNeWwcxSed()
+                                .Write.And( _document.GetPdfiumResources()
                                                        .Bl8eHkcu3B2()
                                                        .Write )
                                 .Acquire() )
                 {
-                    API.FPDFPage_Delete( oV4eHK69Eqv.E2XeWtpTybe, index );
+                    API.FPDFPage_Delete( _document.Handle, index );
                 }
             }
             finally { dispose_trigger?.Dispose(); }
         }
 
-        public IEnumerator<TFPsaeeH19vPaG3CUdUC> GetEnumerator()
+        public IEnumerator<ManagedPage> GetEnumerator()
         {
-            using var __1 = oV4eHK69Eqv.PreventDispose();
+            using var __1 = _document.PreventDispose();
 
             using ( ThreadUnsafeLibraries.Instance.Lock.Write.Acquire() )
-            using ( oV4eHK69Eqv.WtNeWwcxSed()
+            using ( _document.GetPdfiumResources()
                             .jTjeH7dhR8C()
-                            .Write.And( oV4eHK69Eqv.WtNeWwcxSed()
+                            .Write.And( _document.GetPdfiumResources()
                                                    .Bl8eHkcu3B2()
                                                    .Write )
                             .Acquire() )
-            using ( oV4eHK69Eqv.WtNeWwcxSed()
+            using ( _document.GetPdfiumResources()
                             .jTjeH7dhR8C()
-                            .Read.And( oV4eHK69Eqv.WtNeWwcxSed()
+                            .Read.And( _document.GetPdfiumResources()
                                                   .Bl8eHkcu3B2()
                                                   .Read )
                             .Acquire() )
             {
-                var stack = new Stack<TFPsaeeH19vPaG3CUdUC>();
+                var stack = new Stack<ManagedPage>();
 
-                for (var i = 0; i < bEieHgbXCJ6; i++)
+                for (var i = 0; i < _pageCount; i++)
                 {
-                    // The per-page locks are skipped while DABeHfj4giE is true; RemoveAt clears it
+                    // The per-page locks are skipped while _pageIndicesReady is true; RemoveAt clears it
                     // while page entries are shifting and sets it again when done.
-                    using (DABeHfj4giE
+                    using (_pageIndicesReady
                                    ? default
-                                   : oV4eHK69Eqv.WtNeWwcxSed()
+                                   : _document.GetPdfiumResources()
                                                  .Bl8eHkcu3B2()
                                                  .DjteHnR7gsM()
                                                  .jTjeH7dhR8C()
                                                  .Read.And(
-                                                           oV4eHK69Eqv.WtNeWwcxSed()
+                                                           _document.GetPdfiumResources()
                                                                      .Dc4eHwNajrV()
                                                                      .Read
                                                           )
                                                  .Acquire() )
                     {
-                        TFPsaeeH19vPaG3CUdUC? managed_page;
+                        ManagedPage? managed_page;
 
                         try
                         {
-                            managed_page = zsreHGsR3Py[i];
+                            managed_page = _pages[i];
 
                             if (managed_page == null)
                             {
                                 managed_page = FANeHrq8D3F(
-                                    oV4eHK69Eqv,
-                                    oV4eHK69Eqv.WtNeWwcxSed().Bl8eHkcu3B2().DjteHnR7gsM(),
-                                    oV4eHK69Eqv.WtNeWwcxSed()
+                                    _document,
+                                    _document.GetPdfiumResources().Bl8eHkcu3B2().DjteHnR7gsM(),
+                                    _document.GetPdfiumResources()
                                               .Dc4eHwNajrV()
                                               .UL2ebntHGOY()
                                               .fpyeXBS3gp5(),
@@ -281,8 +281,8 @@ public partial class PDFiumDocument
                                 // mismatch means an earlier removal did not reindex the following
                                 // pages.
                                 Assert.That(
-                                            managed_page.HpLeHDnoKeo() == i,
-                                            $"PDF page manager has stale index `{managed_page.HpLeHDnoKeo()}` that should be `{i}`."
+                                            managed_page.GetPageIndex() == i,
+                                            $"PDF page manager has stale index `{managed_page.GetPageIndex()}` that should be `{i}`."
                                            );
                             }
 
@@ -292,10 +292,10 @@ public partial class PDFiumDocument
                         {
                             // Runs even if building the page throws, so the check against
                             // Dc4eHwNajrV happens for every index visited.
-                            if ( oV4eHK69Eqv.WtNeWwcxSed().Bl8eHkcu3B2().biXeHg5U84n() ==
-                                oV4eHK69Eqv.WtNeWwcxSed().Dc4eHwNajrV() )
+                            if ( _document.GetPdfiumResources().Bl8eHkcu3B2().biXeHg5U84n() ==
+                                _document.GetPdfiumResources().Dc4eHwNajrV() )
                             {
-                                oV4eHK69Eqv.nXZeHDBR5mq();
+                                _document.nXZeHDBR5mq();
                             }
                         }
                     }
@@ -316,7 +316,7 @@ public partial class PDFiumDocument
             return GetEnumerator();
         }
 
-        public IEnumerable<TFPsaeeH19vPaG3CUdUC> CopyAllAt(int insertIndex, PDFiumDocument sourceDocument)
+        public IEnumerable<ManagedPage> CopyAllAt(int insertIndex, PDFiumDocument sourceDocument)
         {
             // A negative index is clamped to 0, as in CopyAt.
             if (insertIndex < 0)
@@ -328,22 +328,22 @@ public partial class PDFiumDocument
             // same document as well would conflict with it.
             if ( ReferenceEquals(
                     sourceDocument,
-                    oV4eHK69Eqv
+                    _document
                 ) )
             {
-                using var disposable_lock = oV4eHK69Eqv.PreventDispose();
+                using var disposable_lock = _document.PreventDispose();
 
                 using var _ = ThreadUnsafeLibraries.Instance.Lock.Write.Acquire();
-                using var access_lock = oV4eHK69Eqv.WtNeWwcxSed()
+                using var access_lock = _document.GetPdfiumResources()
                                                   .jTjeH7dhR8C()
-                                                  .Write.And( hhDeHNciRXI().PageList.Write )
+                                                  .Write.And( GetResources().PageList.Write )
                                                   .Acquire();
 
                 // The index range is built from Count while the write lock is held, so the copied
                 // pages are exactly the pages that existed before the copy began.
                 return FANeHrq8D3F(
                                     insertIndex,
-                                    oV4eHK69Eqv,
+                                    _document,
                                     Enumerable.Range(
                                                      0,
                                                      Count
@@ -352,18 +352,18 @@ public partial class PDFiumDocument
                                    );
             }
 
-            using var disposable_lock1 = oV4eHK69Eqv.PreventDispose();
+            using var disposable_lock1 = _document.PreventDispose();
             using var _0 = sourceDocument.PreventDispose();
 
 
-            var access_lock_1 = oV4eHK69Eqv.WtNeWwcxSed()
+            var access_lock_1 = _document.GetPdfiumResources()
                                           .jTjeH7dhR8C()
-                                          .Write.And( hhDeHNciRXI().PageList.Write );
-            var access_lock_2 = sourceDocument.WtNeWwcxSed()
+                                          .Write.And( GetResources().PageList.Write );
+            var access_lock_2 = sourceDocument.GetPdfiumResources()
                                 .jTjeH7dhR8C()
                                 .Read.And(
-                                          sourceDocument.eQZeWQ2qv49()
-                                           .hhDeHNciRXI()
+                                          sourceDocument.GetPageManager()
+                                           .GetResources()
                                            .PageList
                                            .Read
                                          );
@@ -371,10 +371,10 @@ public partial class PDFiumDocument
             var access_lock_a = access_lock_1;
             var access_lock_b = access_lock_2;
 
-            // The two access locks are swapped so they are acquired in the order brNeWlO2b1K
+            // The two access locks are swapped so they are acquired in the order CompareHandles
             // gives, the same order CopyAt uses for its sorted list; without the swap, copying A
             // into B while B is copied into A could deadlock.
-            if (oV4eHK69Eqv.brNeWlO2b1K(sourceDocument) < 0)
+            if (_document.CompareHandles(sourceDocument) < 0)
             {
                 (access_lock_a, access_lock_b) = (access_lock_b, access_lock_a);
             }
@@ -389,33 +389,33 @@ public partial class PDFiumDocument
                                 sourceDocument,
                                 Enumerable.Range(
                                                  0,
-                                                 sourceDocument.eQZeWQ2qv49()
+                                                 sourceDocument.GetPageManager()
                                                   .Count
                                                 )
                                          .ToList()
                                );
         }
 
-        public IEnumerable<TFPsaeeH19vPaG3CUdUC> CopyAllAtEnd(PDFiumDocument sourceDocument)
+        public IEnumerable<ManagedPage> CopyAllAtEnd(PDFiumDocument sourceDocument)
         {
             if ( ReferenceEquals(
                     sourceDocument,
-                    oV4eHK69Eqv
+                    _document
                 ) )
             {
-                using var disposable_lock = oV4eHK69Eqv.PreventDispose();
+                using var disposable_lock = _document.PreventDispose();
 
                 using var _ = ThreadUnsafeLibraries.Instance.Lock.Write.Acquire();
-                using var access_lock = oV4eHK69Eqv.WtNeWwcxSed()
+                using var access_lock = _document.GetPdfiumResources()
                                                   .jTjeH7dhR8C()
-                                                  .Write.And( hhDeHNciRXI().PageList.Write )
+                                                  .Write.And( GetResources().PageList.Write )
                                                   .Acquire();
 
-                // Inserting at bEieHgbXCJ6 appends; the source range is fixed before any page is
+                // Inserting at _pageCount appends; the source range is fixed before any page is
                 // added.
                 return FANeHrq8D3F(
-                                    bEieHgbXCJ6,
-                                    oV4eHK69Eqv,
+                                    _pageCount,
+                                    _document,
                                     Enumerable.Range(
                                                      0,
                                                      Count
@@ -424,17 +424,17 @@ public partial class PDFiumDocument
                                    );
             }
 
-            using var disposable_lock1 = oV4eHK69Eqv.PreventDispose();
+            using var disposable_lock1 = _document.PreventDispose();
             using var _0 = sourceDocument.PreventDispose();
 
-            var access_lock_1 = oV4eHK69Eqv.WtNeWwcxSed()
+            var access_lock_1 = _document.GetPdfiumResources()
                                           .jTjeH7dhR8C()
-                                          .Write.And( hhDeHNciRXI().PageList.Write );
-            var access_lock_2 = sourceDocument.WtNeWwcxSed()
+                                          .Write.And( GetResources().PageList.Write );
+            var access_lock_2 = sourceDocument.GetPdfiumResources()
                                 .jTjeH7dhR8C()
                                 .Read.And(
-                                          sourceDocument.eQZeWQ2qv49()
-                                           .hhDeHNciRXI()
+                                          sourceDocument.GetPageManager()
+                                           .GetResources()
                                            .PageList
                                            .Read
                                          );
@@ -443,7 +443,7 @@ public partial class PDFiumDocument
             var access_lock_b = access_lock_2;
 
             // Same ordering rule as in CopyAllAt: acquire the lower-ordered document's lock first.
-            if (oV4eHK69Eqv.brNeWlO2b1K(sourceDocument) < 0)
+            if (_document.CompareHandles(sourceDocument) < 0)
             {
                 (access_lock_a, access_lock_b) = (access_lock_b, access_lock_a);
             }
@@ -454,48 +454,48 @@ public partial class PDFiumDocument
             using var access_lock_2_1 = access_lock_b.Acquire();
 
             return FANeHrq8D3F(
-                                bEieHgbXCJ6,
+                                _pageCount,
                                 sourceDocument,
                                 Enumerable.Range(
                                                  0,
-                                                 sourceDocument.eQZeWQ2qv49()
+                                                 sourceDocument.GetPageManager()
                                                   .Count
                                                 )
                                          .ToList()
                                );
         }
 
-        public TFPsaeeH19vPaG3CUdUC CopyAtEnd(Page pageToCopy)
+        public ManagedPage CopyAtEnd(Page pageToCopy)
         {
             if ( ReferenceEquals(
                     pageToCopy.Document,
-                    oV4eHK69Eqv
+                    _document
                 ) )
             {
-                using var disposable_lock = oV4eHK69Eqv.PreventDispose();
+                using var disposable_lock = _document.PreventDispose();
 
                 using var _ = ThreadUnsafeLibraries.Instance.Lock.Write.Acquire();
-                using var access_lock = oV4eHK69Eqv.WtNeWwcxSed()
+                using var access_lock = _document.GetPdfiumResources()
                                                   .jTjeH7dhR8C()
-                                                  .Write.And( hhDeHNciRXI().PageList.Write )
+                                                  .Write.And( GetResources().PageList.Write )
                                                   .Acquire();
 
-                return p6MeHH73uK7(bEieHgbXCJ6, oV4eHK69Eqv, pageToCopy.PageIndex);
+                return p6MeHH73uK7(_pageCount, _document, pageToCopy.PageIndex);
             }
 
             var source_page_document = pageToCopy.Document;
 
-            using var disposable_lock1 = oV4eHK69Eqv.PreventDispose();
+            using var disposable_lock1 = _document.PreventDispose();
             using var _1 = source_page_document.PreventDispose();
 
-            var access_lock_1 = oV4eHK69Eqv.WtNeWwcxSed()
+            var access_lock_1 = _document.GetPdfiumResources()
                                           .jTjeH7dhR8C()
-                                          .Write.And( hhDeHNciRXI().PageList.Write );
-            var access_lock_2 = source_page_document.WtNeWwcxSed()
+                                          .Write.And( GetResources().PageList.Write );
+            var access_lock_2 = source_page_document.GetPdfiumResources()
                                                     .jTjeH7dhR8C()
                                                     .Read.And(
-                                                              source_page_document.eQZeWQ2qv49()
-                                                                                 .hhDeHNciRXI()
+                                                              source_page_document.GetPageManager()
+                                                                                 .GetResources()
                                                                                  .PageList
                                                                                  .Read
                                                              );
@@ -504,7 +504,7 @@ public partial class PDFiumDocument
             var access_lock_b = access_lock_2;
 
             // Same ordering rule as in CopyAllAt: acquire the lower-ordered document's lock first.
-            if (oV4eHK69Eqv.brNeWlO2b1K(source_page_document) < 0)
+            if (_document.CompareHandles(source_page_document) < 0)
             {
                 (access_lock_a, access_lock_b) = (access_lock_b, access_lock_a);
             }
@@ -515,14 +515,14 @@ public partial class PDFiumDocument
             using var access_lock_2_1 = access_lock_b.Acquire();
 
             return p6MeHH73uK7(
-                                bEieHgbXCJ6,
+                                _pageCount,
                                 source_page_document,
                                 pageToCopy.PageIndex
                                );
         }
 
         [SuppressMessage("ReSharper", "UseCollectionExpression")]
-        public IEnumerable<TFPsaeeH19vPaG3CUdUC> CopyAtEnd(
+        public IEnumerable<ManagedPage> CopyAtEnd(
             IEnumerable<Page> pagesToCopy
         )
         {
@@ -531,13 +531,13 @@ public partial class PDFiumDocument
 
             if (source_document_page_groups.Count == 0)
             {
-                return Enumerable.Empty<TFPsaeeH19vPaG3CUdUC>();
+                return Enumerable.Empty<ManagedPage>();
             }
 
             var affected_documents = source_document_page_groups.Select( documentPageGroup => documentPageGroup.Key )
-                                                                .Concat( new[] { oV4eHK69Eqv } )
+                                                                .Concat( new[] { _document } )
                                                                 .Distinct()
-                                                                .OrderBy( x => x, Comparer<PDFiumDocument>.Create( ( left, right ) => left.brNeWlO2b1K(right) ) )
+                                                                .OrderBy( x => x, Comparer<PDFiumDocument>.Create( ( left, right ) => left.CompareHandles(right) ) )
                                                                 .ToList();
 
             using var _ = ThreadUnsafeLibraries.Instance.Lock.Write.Acquire();
@@ -548,27 +548,27 @@ public partial class PDFiumDocument
             {
                 disposable_locks.Add(document.PreventDispose() );
 
-                if (ReferenceEquals(document, oV4eHK69Eqv))
+                if (ReferenceEquals(document, _document))
                 {
                     access_locks.Add(
-                        oV4eHK69Eqv.WtNeWwcxSed()
+                        _document.GetPdfiumResources()
                                   .jTjeH7dhR8C()
-                                  .Write.And(hhDeHNciRXI().PageList.Write)
+                                  .Write.And(GetResources().PageList.Write)
                                   .Acquire()
                     );
                 }
                 else
                 {
                     access_locks.Add(
-                        document.WtNeWwcxSed()
+                        document.GetPdfiumResources()
                                 .jTjeH7dhR8C()
-                                .Read.And(document.eQZeWQ2qv49().hhDeHNciRXI().PageList.Read)
+                                .Read.And(document.GetPageManager().GetResources().PageList.Read)
                                 .Acquire()
                     );
                 }
             }
 
-            var newly_constructed_pages = new List<TFPsaeeH19vPaG3CUdUC>();
+            var newly_constructed_pages = new List<ManagedPage>();
 
             foreach (var document_page_group in source_document_page_groups)
             {
@@ -578,7 +578,7 @@ public partial class PDFiumDocument
                 // input order is kept.
                 newly_constructed_pages.AddRange(
                     FANeHrq8D3F(
-                                bEieHgbXCJ6,
+                                _pageCount,
                                 source_page_document,
                                 document_page_group
                                .Select( page => page.PageIndex )
@@ -599,14 +599,14 @@ public partial class PDFiumDocument
             Assert.That(
                          Enumerable.Range(
                                            0,
-                                           bEieHgbXCJ6
+                                           _pageCount
                                           )
                                   .All(
                                         pageIndex =>
-                                            zsreHGsR3Py[pageIndex]
+                                            _pages[pageIndex]
                                          == null
-                                         || zsreHGsR3Py[pageIndex]!
-                                           .HpLeHDnoKeo()
+                                         || _pages[pageIndex]!
+                                           .GetPageIndex()
                                          == pageIndex
                                        )
             );

@@ -54,19 +54,19 @@ namespace Lornetec.PDF.PDFium
             TransparentBackground          = 0x400
         }
 
-        private partial class TQnsLjecwJUTaEb3PLJd : Page
+        private partial class PageImpl : Page
         {
-            private partial class Q3J9Yxe3ONxPfXIe6tGq : Content
+            private partial class ContentImpl : Content
             {
                 /// <summary>
                 /// Native failures surface to callers as UnknownErrorException so PDFium-specific
                 /// exceptions never leave the page content layer.
                 /// </summary>
-                private ImageObjectCollection PxHe3xG8gsQ()
+                private ImageObjectCollection CreateImageObjects()
                 {
                     try
                     {
-                        return new ImageObjectCollectionImpl(g92e3uLFyCw.PrVecCROyB5.c0weXNs2WiV().ImageObjects);
+                        return new ImageObjectCollectionImpl(page.managedPage.GetPageObjects().ImageObjects);
                     }
                     catch (PDFiumMethodFailedException ex)
                     {
@@ -78,7 +78,7 @@ namespace Lornetec.PDF.PDFium
                 {
                     try
                     {
-                        return new TextElementCollectionImpl(g92e3uLFyCw.PrVecCROyB5.c0weXNs2WiV().TextElements);
+                        return new TextElementCollectionImpl(page.managedPage.GetPageObjects().TextElements);
                     }
                     catch (PDFiumMethodFailedException ex)
                     {
@@ -91,13 +91,13 @@ namespace Lornetec.PDF.PDFium
                 /// synchronized, so concurrent first reads may each build a wrapper and the last
                 /// one wins.
                 /// </summary>
-                public override TextElementCollection TextElements => v3oe3mK3Ksg ?? (v3oe3mK3Ksg = CreateTextElements());
+                public override TextElementCollection TextElements => textElements ?? (textElements = CreateTextElements());
 
                 private OtherPageObjectsCollection CreateOtherPageObjects()
                 {
                     try
                     {
-                        return new OtherPageObjectsCollectionImpl(g92e3uLFyCw.PrVecCROyB5.c0weXNs2WiV().OtherPageObjects);
+                        return new OtherPageObjectsCollectionImpl(page.managedPage.GetPageObjects().OtherPageObjects);
                     }
                     catch (PDFiumMethodFailedException ex)
                     {
@@ -105,19 +105,19 @@ namespace Lornetec.PDF.PDFium
                     }
                 }
 
-                public override OtherPageObjectsCollection OtherPageObjects => NKwe3017iZf ?? (NKwe3017iZf = CreateOtherPageObjects());
+                public override OtherPageObjectsCollection OtherPageObjects => otherPageObjects ?? (otherPageObjects = CreateOtherPageObjects());
 
                 /// <summary>
                 /// Paths already on the page come first by index, then paths queued by Add that
                 /// Flush has not yet written.
                 /// </summary>
-                private class o1ToWfe3oupOb2XrtaKU : PathObjectCollection
+                private class PathObjectCollectionImpl : PathObjectCollection
                 {
-                    private readonly TQnsLjecwJUTaEb3PLJd page;
+                    private readonly PageImpl page;
 
-                    private readonly TFPsaeeH19vPaG3CUdUC.PageObjectsCollection.PathObjectCollection _underlyingCollection;
+                    private readonly ManagedPage.PageObjectsCollection.PathObjectCollection _underlyingCollection;
 
-                    public o1ToWfe3oupOb2XrtaKU(TQnsLjecwJUTaEb3PLJd page, TFPsaeeH19vPaG3CUdUC.PageObjectsCollection.PathObjectCollection underlyingCollection)
+                    public PathObjectCollectionImpl(PageImpl page, ManagedPage.PageObjectsCollection.PathObjectCollection underlyingCollection)
                     {
                         this.page = page;
                         _underlyingCollection = underlyingCollection;
@@ -142,7 +142,7 @@ namespace Lornetec.PDF.PDFium
                     /// </summary>
                     public override int Count => effectiveCount ?? _underlyingCollection.Count + _pendingNewPathObjects.Count;
 
-                    public void grge3aRCbrO()
+                    public void InvalidateWhenFlushed()
                     {
                         // Drops every queued path without writing it; the underlying collection is
                         // left unchanged.
@@ -180,7 +180,7 @@ namespace Lornetec.PDF.PDFium
                         }
                     }
 
-                    public bool h72e34DlcoA()
+                    public bool IsCustomized()
                     {
                         return _pendingNewPathObjects.Count > 0;
                     }
@@ -334,9 +334,9 @@ namespace Lornetec.PDF.PDFium
 
                 private class ImageObjectCollectionImpl : ImageObjectCollection
                 {
-                    private readonly TFPsaeeH19vPaG3CUdUC.PageObjectsCollection.ImageObjectCollection _underlyingCollection;
+                    private readonly ManagedPage.PageObjectsCollection.ImageObjectCollection _underlyingCollection;
 
-                    public ImageObjectCollectionImpl(TFPsaeeH19vPaG3CUdUC.PageObjectsCollection.ImageObjectCollection underlyingCollection)
+                    public ImageObjectCollectionImpl(ManagedPage.PageObjectsCollection.ImageObjectCollection underlyingCollection)
                     {
                         _underlyingCollection = underlyingCollection;
                     }
@@ -348,9 +348,9 @@ namespace Lornetec.PDF.PDFium
 
                 private class TextElementCollectionImpl : TextElementCollection
                 {
-                    private readonly TFPsaeeH19vPaG3CUdUC.PageObjectsCollection.TextElementCollection _underlyingCollection;
+                    private readonly ManagedPage.PageObjectsCollection.TextElementCollection _underlyingCollection;
 
-                    public TextElementCollectionImpl(TFPsaeeH19vPaG3CUdUC.PageObjectsCollection.TextElementCollection textElements)
+                    public TextElementCollectionImpl(ManagedPage.PageObjectsCollection.TextElementCollection textElements)
                     {
                         _underlyingCollection = textElements;
                     }
@@ -364,9 +364,9 @@ namespace Lornetec.PDF.PDFium
 
                 private class OtherPageObjectsCollectionImpl : OtherPageObjectsCollection
                 {
-                    private readonly TFPsaeeH19vPaG3CUdUC.PageObjectsCollection.OtherPageObjectsCollection _underlyingCollection;
+                    private readonly ManagedPage.PageObjectsCollection.OtherPageObjectsCollection _underlyingCollection;
 
-                    public OtherPageObjectsCollectionImpl(TFPsaeeH19vPaG3CUdUC.PageObjectsCollection.OtherPageObjectsCollection underlyingCollection)
+                    public OtherPageObjectsCollectionImpl(ManagedPage.PageObjectsCollection.OtherPageObjectsCollection underlyingCollection)
                     {
                         _underlyingCollection = underlyingCollection;
                     }
