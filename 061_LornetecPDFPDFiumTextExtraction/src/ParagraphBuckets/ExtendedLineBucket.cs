@@ -215,14 +215,14 @@ namespace Lornetec.PDF.PDFiumTextExtraction.ParagraphBuckets
                 }
                 else
                 {
-                    var temp = analyser.GetWhiteSpaceCutoff(textCharacter);
+                    var characterGapCutOff = analyser.GetWhiteSpaceCutoff(textCharacter);
                     // The gap between two characters is judged against the smaller cutoff of the
                     // pair. Either cutoff alone is used when the other is null, and no split
                     // happens when both are null.
-                    var newGapCutOff = temp != null && gapCutOff != null ? Math.Min(temp.Value, gapCutOff.Value) : temp ?? gapCutOff;
+                    var newGapCutOff = characterGapCutOff != null && gapCutOff != null ? Math.Min(characterGapCutOff.Value, gapCutOff.Value) : characterGapCutOff ?? gapCutOff;
                     // Only the current character's own cutoff is carried forward, not the minimum,
                     // so each pair is judged on its two characters.
-                    gapCutOff = temp;
+                    gapCutOff = characterGapCutOff;
                     var diff = textCharacter.UntransformedRectangle.Left - prev!.UntransformedRectangle.Right;
                     prev = textCharacter;
 

@@ -271,9 +271,9 @@ namespace Lornetec.PDF.PDFiumTextExtraction.ParagraphBuckets
 
             // Gives the gap as a multiple of the last line's height beyond the tight fit; a ratio
             // of 1.05 or less counts as single spacing and returns 1.
-            var test = 1.0f + ((baselineGap - (h2 - h1)) / lastLine.MaxLineHeight);
+            var gapMultiple = 1.0f + ((baselineGap - (h2 - h1)) / lastLine.MaxLineHeight);
 
-            return test > 1.05 ? test : 1f;
+            return gapMultiple > 1.05 ? gapMultiple : 1f;
         }
         
         private static int processLine(

@@ -17,36 +17,36 @@ internal static class TextHashing
         Lornetec.Utilities.NetStandard.Diagnostics.Assert.That(rightHashes.Ordered<int>().SequenceEqual(rightHashes), "rightHashes.Ordered().SequenceEqual(rightHashes)");
         // Dividing by the longer count keeps the score in 0..1, e.g. 3 matches against lengths 4
         // and 6 gives 0.5.
-        int c = Math.Max(leftHashes.Count, rightHashes.Count);
-        if (c == 0)
+        int longerCount = Math.Max(leftHashes.Count, rightHashes.Count);
+        if (longerCount == 0)
             return 0.0f;
         // count the number of items in both lists: sum over both sets: O(n + m)
-        int d1 = 0;
-        int d2 = 0;
-        int d3 = 0;
-        while (d2 < leftHashes.Count && d3 < rightHashes.Count)
+        int matchCount = 0;
+        int leftIndex = 0;
+        int rightIndex = 0;
+        while (leftIndex < leftHashes.Count && rightIndex < rightHashes.Count)
         {
-            int num1 = leftHashes[d2];
-            int num2 = rightHashes[d3];
-            if (num1 == num2)
+            int leftHash = leftHashes[leftIndex];
+            int rightHash = rightHashes[rightIndex];
+            if (leftHash == rightHash)
             {
                 // Each match consumes one entry from each side, so duplicated hashes only pair up
                 // as often as both lists hold them.
-                ++d1;
-                ++d2;
-                ++d3;
+                ++matchCount;
+                ++leftIndex;
+                ++rightIndex;
             }
-            else if (num1 < num2)
+            else if (leftHash < rightHash)
             {
-                ++d2;
+                ++leftIndex;
             }
             else
             {
-                ++d3;
+                ++rightIndex;
             }
         }
         // normalise the count as in 1 = same and 0 = different
-        return d1 / (float)c;
+        return matchCount / (float)longerCount;
     }
 
     /// <summary>
@@ -55,29 +55,29 @@ internal static class TextHashing
     /// </summary>
     public static IEnumerable<int> ComputeTripletHashes(string text)
     {
-        List<int> list = NormalizeCharacters(text).Select(ch => ch.GetHashCode()).ToList<int>(text.Length + 2);
-        List<int> ints = new List<int>(list.Count + 2);
+        List<int> characterHashes = NormalizeCharacters(text).Select(ch => ch.GetHashCode()).ToList<int>(text.Length + 2);
+        List<int> hashes = new List<int>(characterHashes.Count + 2);
         // The first two and last two single-character hashes are added so the text edges weigh as
         // much as the middle.
-        if (list.Count > 0)
-            ints.Add(list[0]);
-        if (list.Count > 1)
-            ints.Add(list[1]);
+        if (characterHashes.Count > 0)
+            hashes.Add(characterHashes[0]);
+        if (characterHashes.Count > 1)
+            hashes.Add(characterHashes[1]);
         // We consider triplets and compute a hash of those 3 characters, this way we
         // just need to worry about integer hashes rather than strings.
-        foreach ((int num1, int num2, int num3) in list.SelectTriplewise<int>())
+        foreach ((int first, int second, int third) in characterHashes.SelectTriplewise<int>())
         {
             // Multiplying by 397 before xor makes the triplet hash depend on character order;
             // overflow just wraps.
-            int num4 = (num1 * 397 ^ num2) * 397 ^ num3;
-            ints.Add(num4);
+            int tripletHash = (first * 397 ^ second) * 397 ^ third;
+            hashes.Add(tripletHash);
         }
-        if (list.Count > 2)
-            ints.Add(list[list.Count - 2]);
-        if (list.Count > 1)
-            ints.Add(list[list.Count - 1]);
-        ints.Capacity = ints.Count;
-        return ints.Ordered<int>();
+        if (characterHashes.Count > 2)
+            hashes.Add(characterHashes[characterHashes.Count - 2]);
+        if (characterHashes.Count > 1)
+            hashes.Add(characterHashes[characterHashes.Count - 1]);
+        hashes.Capacity = hashes.Count;
+        return hashes.Ordered<int>();
     }
 
     /// <summary>
@@ -87,11 +87,11 @@ internal static class TextHashing
     private static string RemoveContinuationMarker(string text)
     {
         string lower = text.ToLowerInvariantQuiet();
-        int num1 = lower.IndexOf("cont", StringComparison.InvariantCulture);
-        if (num1 == -1)
+        int markerIndex = lower.IndexOf("cont", StringComparison.InvariantCulture);
+        if (markerIndex == -1)
             return lower;
-        bool flag = num1 > 0 && text[num1 - 1] == '(';
-        string str = lower.Substring(num1 + 4);
+        bool isBracketed = markerIndex > 0 && text[markerIndex - 1] == '(';
+        string afterMarker = lower.Substring(markerIndex + 4);
         foreach (string matchingCase in new string[4]
         {
             "inued",
@@ -100,20 +100,20 @@ internal static class TextHashing
             "'"
         })
         {
-            if (str.StartsWithMatchingCase(matchingCase))
+            if (afterMarker.StartsWithMatchingCase(matchingCase))
             {
-                int index = matchingCase.Length;
-                if (flag)
+                int suffixLength = matchingCase.Length;
+                if (isBracketed)
                 {
                     // A bracketed marker is removed only when its closing bracket follows
                     // directly; otherwise the next suffix is tried.
-                    if (index >= str.Length || str[index] != ')')
+                    if (suffixLength >= afterMarker.Length || afterMarker[suffixLength] != ')')
                         continue;
-                    --num1;
-                    index += 2;
+                    --markerIndex;
+                    suffixLength += 2;
                 }
-                int num2 = num1 + 4 + index;
-                return $"{MemoryExtensions.AsSpan(lower, 0, num1)}{MemoryExtensions.AsSpan(lower, num2)}";
+                int markerEnd = markerIndex + 4 + suffixLength;
+                return $"{MemoryExtensions.AsSpan(lower, 0, markerIndex)}{MemoryExtensions.AsSpan(lower, markerEnd)}";
             }
         }
         return lower;
@@ -129,34 +129,34 @@ internal static class TextHashing
         using CharEnumerator enumerator = RemoveContinuationMarker(text).GetEnumerator();
         while (enumerator.MoveNext())
         {
-            char ch2 = enumerator.Current;
-            int num1 = 0;
-            while (char.IsDigit(ch2))
+            char ch = enumerator.Current;
+            int digitCount = 0;
+            while (char.IsDigit(ch))
             {
-                ++num1;
+                ++digitCount;
                 if (enumerator.MoveNext())
                 {
-                    ch2 = enumerator.Current;
+                    ch = enumerator.Current;
                 }
                 else
                 {
                     // MinValue marks the end of input after a trailing digit run, so nothing
                     // further is emitted.
-                    ch2 = char.MinValue;
+                    ch = char.MinValue;
                     break;
                 }
             }
-            if (num1 > 0)
+            if (digitCount > 0)
             {
-                for (int index = 0; index < Math.Max(3, num1); ++index)
+                for (int index = 0; index < Math.Max(3, digitCount); ++index)
                     yield return '0';
             }
-            if (ch2 == char.MinValue || char.IsWhiteSpace(ch2))
+            if (ch == char.MinValue || char.IsWhiteSpace(ch))
             {
                 continue;
             }
 
-            yield return ch2;
+            yield return ch;
         }
     }
 }
