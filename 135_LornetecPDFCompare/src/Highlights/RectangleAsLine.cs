@@ -37,23 +37,21 @@ internal readonly struct RectangleAsLine
     public static IEnumerable<RectangleAsLine> FromRectangles(ICollection<Rectangle<int>> rectangles)
     {
         List<RectangleAsLine> list = new List<RectangleAsLine>(rectangles.Count);
-        foreach (var (num, num2, num3, num4) in rectangles)
+        foreach (var (rawLeft, right, rawTop, bottom) in rectangles)
         {
-            int item = num;
-            int num5 = num2;
-            int item2 = num3;
-            int num6 = num4;
+            int left = rawLeft;
+            int top = rawTop;
 
             // Negative starts are clamped to zero before the emptiness test, so a rectangle lying
             // wholly left of or above zero is dropped, and one crossing zero is cut at zero.
-            item = Math.Max(item, 0);
-            item2 = Math.Max(item2, 0);
+            left = Math.Max(left, 0);
+            top = Math.Max(top, 0);
             // Empty or inverted rectangles yield no edges; e.g. (5, 5, 0, 10) has zero width and
             // is skipped.
-            if (item < num5 && item2 < num6)
+            if (left < right && top < bottom)
             {
-                list.Add(new RectangleAsLine(EdgeSide.Left, item, item2, num6));
-                list.Add(new RectangleAsLine(EdgeSide.Right, num5, item2, num6));
+                list.Add(new RectangleAsLine(EdgeSide.Left, left, top, bottom));
+                list.Add(new RectangleAsLine(EdgeSide.Right, right, top, bottom));
             }
         }
 
