@@ -241,7 +241,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction
             var filteredPageFragments = watermarkClassification.Select(pageFragmentClassification =>
             {
                 pageFragments.Add(pageFragmentClassification.FloatingFragments);
-                return (IReadOnlyList<Fragment>)pageFragmentClassification.BodyFragments;
+                return pageFragmentClassification.BodyFragments;
             }).ToArray();
 
             var body = new List<IReadOnlyList<Fragment>>(capacity: PageCount);
@@ -415,7 +415,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction
 
         private Page PageLineFragmentsSkewed(ICollection<Fragment> fragments, int pageIndex)
         {
-            var chars = fragments!.Select(frag => (IReadOnlyList<PDFiumDocument.TextCharacter>)frag.TextCharacters);
+            var chars = fragments!.Select(frag => frag.TextCharacters);
             // Each line's top is the smallest character top, and its bottom is the largest
             // character bottom, taken per fragment.
             var tops = fragments!.Select(lf => lf.TextCharacters.Min(tc => tc.Rectangle.Top));
