@@ -82,7 +82,7 @@ internal static class SharedSecretConnectionAuth
 		ConnectionRole                  role,
 		CancellationToken               ct)
 	{
-		var   ownNonce = RandomNumberGenerator.GetBytes(32);
+		var   ownNonce = RandomNumberGenerator.GetBytes(NONCE_LEN);
 
 		await writeHello(transport.Output, ownNonce, ct).ConfigureAwait(false);
 
