@@ -328,7 +328,7 @@ namespace Lornetec.PDF.UI.PDFViewer
         {
             // Compare in pixels instead:
             if (PagesScrollViewer.ExtentHeight > 0
-                ? Math.Abs(_ScrollOffsetFraction - offsetFraction) * PagesScrollViewer.ExtentHeight < 0.1
+                ? Math.Abs(_ScrollOffsetFraction - offsetFraction) * PagesScrollViewer.ExtentHeight < WiggleRoomDueToRounding
                 : _ScrollOffsetFraction == offsetFraction)
             {
                 // No change was necessary - make the call idempotent.
