@@ -226,9 +226,7 @@ namespace Lornetec.PDF.PDFium
                                 var elem = _pendingNewPathObjects[index];
                                 // Queued paths get a new wrapper on each read, so two reads of the
                                 // same index give different objects.
-                                var rv = PathObjectImpl.FromPathAndTransform(elem);
-
-                                return rv;
+                                return PathObjectImpl.FromPathAndTransform(elem);
                             }
                         }
                     }

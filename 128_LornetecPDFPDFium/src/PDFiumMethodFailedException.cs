@@ -36,8 +36,7 @@ namespace Lornetec.PDF.PDFium
         {
             try
             {
-                var rv = _pendingStreamReadError.Value;
-                return rv;
+                return _pendingStreamReadError.Value;
             }
             finally
             {
