@@ -386,8 +386,7 @@ public class PageState
                 .SelectMany(g => g.FontKeys)
                 .ToHashSet();
 
-        Candidate candidate = new Candidate(ClassType.Header, distance, null, false, fontKeys, 0, 0);
-        return candidate;
+        return new Candidate(ClassType.Header, distance, null, false, fontKeys, 0, 0);
     }
 
     public Candidate InitialFooterCandidateFromNeighbourMatching()
@@ -409,8 +408,7 @@ public class PageState
                 .SelectMany(g => g.FontKeys)
                 .ToHashSet();
 
-        Candidate candidate = new Candidate(ClassType.Footer, distance, null, false, fontKeys, 0, 0);
-        return candidate;
+        return new Candidate(ClassType.Footer, distance, null, false, fontKeys, 0, 0);
     }
 
     public Candidate FinalHeaderCandidate()
