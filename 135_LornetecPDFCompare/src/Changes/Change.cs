@@ -340,8 +340,7 @@ namespace Lornetec.PDF.Compare.Changes
         /// </summary>
         public override string ToString()
         {
-            string s = JsonConvert.SerializeObject(this);
-            return s;
+            return JsonConvert.SerializeObject(this);
         }
     }
 }
