@@ -44,8 +44,7 @@ namespace Lornetec.CompareRunner.Telemetry
                 // The event name is fixed, so every record from this context is grouped under
                 // UploadedFilesMetadataExtracted.
                 var message = GetLoggerMessage(comparisonId, StatisticsEventName.UploadedFilesMetadataExtracted.ToString(), status, timeSpan);
-                var logDto = new Log4NetDto(StatisticsEventName.UploadedFilesMetadataExtracted.ToString(), properties, metrics, message);
-                return logDto;
+                return new Log4NetDto(StatisticsEventName.UploadedFilesMetadataExtracted.ToString(), properties, metrics, message);
             }
         }
 
@@ -75,8 +74,7 @@ namespace Lornetec.CompareRunner.Telemetry
                 };
 
                 var message = GetLoggerMessage(comparisonId, eventName.ToString(), status, timeSpan);
-                var logDto = new Log4NetDto(eventName.ToString(), properties, metrics, message);
-                return logDto;
+                return new Log4NetDto(eventName.ToString(), properties, metrics, message);
             }
         }
 
@@ -125,8 +123,7 @@ namespace Lornetec.CompareRunner.Telemetry
                 var message = GetLoggerMessage
                     (launchContext.Id, launchContext.OutputType.ToString(), status, timeSpan);
 
-                var logDto = new Log4NetDto(StatisticsEventName.CompareQueueJobStarted.ToString(), properties, metrics, message);
-                return logDto;
+                return new Log4NetDto(StatisticsEventName.CompareQueueJobStarted.ToString(), properties, metrics, message);
             }
         }
 
@@ -158,8 +155,7 @@ namespace Lornetec.CompareRunner.Telemetry
                 };
 
                 var message = GetLoggerMessage(launchContext.Id, eventName.ToString(), status, timeSpan);
-                var logDto = new Log4NetDto(eventName.ToString(), properties, metrics, message);
-                return logDto;
+                return new Log4NetDto(eventName.ToString(), properties, metrics, message);
             }
         }
 
