@@ -37,8 +37,7 @@ public class SideBySideExportGenerator
     private byte[] GenerateCoverPageAndReturnBytes(FileName leftDocName, FileName rightDocName, Directory? workingDir)
     {
         var coverPage = _coverPageGenerator.GenerateCoverPage(leftDocName, rightDocName, workingDir);
-        var output = PDFiumDocument.LoadBytes(coverPage);
-        return output;
+        return PDFiumDocument.LoadBytes(coverPage);
     }
 
     private string GenerateExportAndReturnPath(bool includeFirstPage, byte[] coverPage, byte[] oldDoc,
