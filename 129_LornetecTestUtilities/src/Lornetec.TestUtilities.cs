@@ -113,10 +113,10 @@ namespace Lornetec.TestUtilities
             List<string> problems = new List<string>();
             foreach (Type type in assembly.GetTypes())
             {
-                Type? type2 = ContractOf(type);
-                if (type2 != null)
+                Type? contract = ContractOf(type);
+                if (contract != null)
                 {
-                    CompareObject(type, type2, type.Name, wireName, problems, new HashSet<(Type, Type)>());
+                    CompareObject(type, contract, type.Name, wireName, problems, new HashSet<(Type, Type)>());
                 }
             }
             return problems;
@@ -145,32 +145,32 @@ namespace Lornetec.TestUtilities
             NullabilityInfoContext nullabilityInfoContext = new NullabilityInfoContext();
             // ToDictionary throws when two properties share a wire name. TypeScript-side
             // properties are never filtered by JsonIgnore.
-            Dictionary<string, PropertyInfo> dictionary = typeScript.GetProperties().ToDictionary(JsonName, StringComparer.Ordinal);
-            Dictionary<string, PropertyInfo> dictionary2 = (from property in csharp.GetProperties(BindingFlags.Instance | BindingFlags.Public)
+            Dictionary<string, PropertyInfo> typeScriptProperties = typeScript.GetProperties().ToDictionary(JsonName, StringComparer.Ordinal);
+            Dictionary<string, PropertyInfo> csharpProperties = (from property in csharp.GetProperties(BindingFlags.Instance | BindingFlags.Public)
                                                             where property.GetIndexParameters().Length == 0 && !IsIgnored(property)
                                                             select property).ToDictionary(wireName, StringComparer.Ordinal);
             // The name lists are sorted so the output is stable across runs.
-            foreach (string item in dictionary.Keys.Except(dictionary2.Keys).OrderBy((string name) => name, StringComparer.Ordinal))
+            foreach (string typeScriptOnlyName in typeScriptProperties.Keys.Except(csharpProperties.Keys).OrderBy((string name) => name, StringComparer.Ordinal))
             {
-                problems.Add($"{path}: TypeScript has '{item}' ({typeScript.Name}), C# has no such property.");
+                problems.Add($"{path}: TypeScript has '{typeScriptOnlyName}' ({typeScript.Name}), C# has no such property.");
             }
-            foreach (string item2 in dictionary2.Keys.Except(dictionary.Keys).OrderBy((string name) => name, StringComparer.Ordinal))
+            foreach (string csharpOnlyName in csharpProperties.Keys.Except(typeScriptProperties.Keys).OrderBy((string name) => name, StringComparer.Ordinal))
             {
-                problems.Add($"{path}: C# sends '{item2}', which {typeScript.Name} does not declare.");
+                problems.Add($"{path}: C# sends '{csharpOnlyName}', which {typeScript.Name} does not declare.");
             }
-            foreach (var (key, propertyInfo) in dictionary)
+            foreach (var (key, typeScriptProperty) in typeScriptProperties)
             {
-                if (!dictionary2.TryGetValue(key, out var value))
+                if (!csharpProperties.TryGetValue(key, out var csharpProperty))
                 {
                     continue;
                 }
                 // Only one direction is reported. A nullable TypeScript property backed by a
                 // non-null C# one is accepted.
-                if (!IsNullable(nullabilityInfoContext.Create(propertyInfo)) && IsNullable(nullabilityInfoContext.Create(value)))
+                if (!IsNullable(nullabilityInfoContext.Create(typeScriptProperty)) && IsNullable(nullabilityInfoContext.Create(csharpProperty)))
                 {
                     problems.Add(path + "." + key + ": TypeScript says it is always there; C# can send null.");
                 }
-                CompareType(value.PropertyType, propertyInfo.PropertyType, path + "." + key, wireName, problems, seen);
+                CompareType(csharpProperty.PropertyType, typeScriptProperty.PropertyType, path + "." + key, wireName, problems, seen);
             }
         }
 
@@ -228,13 +228,13 @@ namespace Lornetec.TestUtilities
             }
             // Dictionaries are tested before lists because they also implement IEnumerable of
             // key/value pairs. Only string-keyed dictionaries qualify on either side.
-            Type? type = DictionaryValueType(typeScript);
-            if (type != null)
+            Type? typeScriptValueType = DictionaryValueType(typeScript);
+            if (typeScriptValueType != null)
             {
-                Type? type2 = DictionaryValueType(csharp);
-                if (type2 != null)
+                Type? csharpValueType = DictionaryValueType(csharp);
+                if (csharpValueType != null)
                 {
-                    CompareType(type2, type, path + "[]", wireName, problems, seen);
+                    CompareType(csharpValueType, typeScriptValueType, path + "[]", wireName, problems, seen);
                 }
                 else
                 {
@@ -242,13 +242,13 @@ namespace Lornetec.TestUtilities
                 }
                 return;
             }
-            Type? type3 = ElementType(typeScript);
-            if (type3 != null)
+            Type? typeScriptElementType = ElementType(typeScript);
+            if (typeScriptElementType != null)
             {
-                Type? type4 = ElementType(csharp);
-                if (type4 != null)
+                Type? csharpElementType = ElementType(csharp);
+                if (csharpElementType != null)
                 {
-                    CompareType(type4, type3, path + "[]", wireName, problems, seen);
+                    CompareType(csharpElementType, typeScriptElementType, path + "[]", wireName, problems, seen);
                 }
                 else
                 {
