@@ -144,15 +144,15 @@ namespace Lornetec.PDF.Compare.Highlights
         /// </summary>
         private static IEnumerable<PdfHighlightPath> GroupedPath(IEnumerable<PdfHighlightPath> paths)
         {
-            IEnumerable<IGrouping<int, PdfHighlightPath>> group1 = paths.GroupBy((PdfHighlightPath x) => x.PageIndex);
-            foreach (IGrouping<int, PdfHighlightPath> item in group1)
+            IEnumerable<IGrouping<int, PdfHighlightPath>> pageGroups = paths.GroupBy((PdfHighlightPath x) => x.PageIndex);
+            foreach (IGrouping<int, PdfHighlightPath> pageGroup in pageGroups)
             {
-                IEnumerable<IGrouping<FillSettings, PdfHighlightPath>> group2 = item.GroupBy((PdfHighlightPath p) => p.Path.Fill);
-                foreach (IGrouping<FillSettings, PdfHighlightPath> item2 in group2)
+                IEnumerable<IGrouping<FillSettings, PdfHighlightPath>> fillGroups = pageGroup.GroupBy((PdfHighlightPath p) => p.Path.Fill);
+                foreach (IGrouping<FillSettings, PdfHighlightPath> fillGroup in fillGroups)
                 {
-                    Path path2 = item2.First().Path;
-                    Path path = Path.New(path2.Fill, path2.Stroke, path2.BlendMode).Add(item2.SelectMany((PdfHighlightPath p) => p.Path.Subpaths));
-                    yield return new PdfHighlightPath(item.Key, path);
+                    Path firstPath = fillGroup.First().Path;
+                    Path mergedPath = Path.New(firstPath.Fill, firstPath.Stroke, firstPath.BlendMode).Add(fillGroup.SelectMany((PdfHighlightPath p) => p.Path.Subpaths));
+                    yield return new PdfHighlightPath(pageGroup.Key, mergedPath);
                 }
             }
         }
