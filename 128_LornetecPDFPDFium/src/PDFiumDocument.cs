@@ -320,8 +320,8 @@ namespace Lornetec.PDF.PDFium
 					// becomes "+" unless a '-' is already present, so the offset keeps its sign.
 					if (pdfDateTimeString.Contains('Z'))
 					{
-						string str = pdfDateTimeString.Contains('-') ? "" : "+";
-						pdfDateTimeString = pdfDateTimeString.Replace("Z", str);
+						string offsetSign = pdfDateTimeString.Contains('-') ? "" : "+";
+						pdfDateTimeString = pdfDateTimeString.Replace("Z", offsetSign);
 						return new DateTime?(pdfDateTimeString.StrToDatetime("yyyyMMddHHmmsszzz"));
 					}
 				}
