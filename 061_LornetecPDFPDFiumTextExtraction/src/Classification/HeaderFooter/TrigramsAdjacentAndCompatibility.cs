@@ -44,26 +44,26 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
         public static bool TwoPageNeighboursConsistent(this IList<PageState> pageStates, ClassType type)
         {
             var count = pageStates.Count;
-            var (num, first) = (0, 0);
+            var (matchCount, first) = (0, 0);
 
             foreach (var (pageState, i) in pageStates.SelectWithIndex())
             {
                 if (Math.Abs(pageState.StrongestNeighbourOffset(type)) == 2)
                 {
-                    num = 1;
+                    matchCount = 1;
                     first = i;
                     break;
                 }
             }
 
-            if (num == 0) return false;
+            if (matchCount == 0) return false;
 
             var end = 0;
             foreach (var pageState in pageStates.Skip(first + 1))
             {
                 if (Math.Abs(pageState.StrongestNeighbourOffset(type)) == 2)
                 {
-                    num += 1;
+                    matchCount += 1;
                     end = 0;
                 }
                 else
@@ -74,7 +74,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.Classification.HeaderFooter
 
             // Needs more than 3 pages, more than half the span and more than 30% of all pages.
             // E.g. 20 pages, first 2, end 4: threshold max(3, 7, 6) = 7.
-            return num > MathExtensions.Max(new[] { 3f, 0.5f * (count - first - end), 0.3f * count });
+            return matchCount > MathExtensions.Max(new[] { 3f, 0.5f * (count - first - end), 0.3f * count });
         }
 
         /// <summary>
