@@ -26,7 +26,7 @@ namespace Lornetec.HttpListener.Sweeper
     }
 
     /// <summary>
-    /// Configuration for the service's isolated Sweeper pipe (WS-20 E2/E3), replacing the desktop's
+    /// Configuration for the service's isolated Sweeper pipe, replacing the desktop's
     /// <c>CompareToolPipeConfig</c>. Distinct base name / token / mutex / event prefixes keep the service pipe fully
     /// decoupled from every desktop pipe (host, license, job, messaging, semaphore).
     /// </summary>
@@ -45,7 +45,7 @@ namespace Lornetec.HttpListener.Sweeper
 
     /// <summary>
     /// Forwards Sweeper operations to the per-user <c>zalderex-sweeper</c> session IPC server over the isolated
-    /// service pipe, preserving the existing response contract (WS-20 E2/E3). Uses <see cref="SweeperServicePipeConfig"/>
+    /// service pipe, preserving the existing response contract. Uses <see cref="SweeperServicePipeConfig"/>
     /// constants directly so it does not depend on the product's license-aware config classes, and handles the three
     /// service responses explicitly: <c>CONTENT:&lt;status&gt;:&lt;json&gt;</c> (relayed verbatim), <c>ERR:operation not
     /// recognized</c> (rethrown as <see cref="SweeperIpcException"/>), and other <c>ERR:</c> / transport failures – with a
