@@ -49,8 +49,7 @@ public class MetadataController : SweeperControllerBase
 
         // The raw body string is serialized again, so the pipe receives it as a quoted JSON string
         // literal, not as the object it may contain.
-        var result = await ForwardRequest("SIMPLE_SCAN", JsonConvert.SerializeObject(requestRaw));
-        return result;
+        return await ForwardRequest("SIMPLE_SCAN", JsonConvert.SerializeObject(requestRaw));
     }
 
     [HttpPost("scan")]
@@ -63,8 +62,7 @@ public class MetadataController : SweeperControllerBase
             return BadRequest("Request body is required");
         }
 
-        var result = await ForwardRequest("SCAN", JsonConvert.SerializeObject(request));
-        return result;
+        return await ForwardRequest("SCAN", JsonConvert.SerializeObject(request));
     }
 
     [HttpPost("clean")]
@@ -82,8 +80,7 @@ public class MetadataController : SweeperControllerBase
 
         // Only clean passes the request's cancellation token, so a client abort can stop the
         // forwarded call; scan and resolve run to completion.
-        var result = await ForwardRequest("CLEAN", JsonConvert.SerializeObject(request), cancellationToken: cancellationToken);
-        return result;
+        return await ForwardRequest("CLEAN", JsonConvert.SerializeObject(request), cancellationToken: cancellationToken);
     }
 }
 

@@ -24,8 +24,7 @@ public class ProfilesController : SweeperControllerBase
         Log.Info("Profiles list requested");
 
         // The profile list needs no input, so an empty payload is sent.
-        var result = await ForwardRequest("PROFILES", "");
-        return result;
+        return await ForwardRequest("PROFILES", "");
     }
 
     [HttpPost("resolve")]
@@ -40,8 +39,7 @@ public class ProfilesController : SweeperControllerBase
             return BadRequest("Request body is required");
         }
 
-        var result = await ForwardRequest("RESOLVE_PROFILE", JsonConvert.SerializeObject(request));
-        return result;
+        return await ForwardRequest("RESOLVE_PROFILE", JsonConvert.SerializeObject(request));
     }
 }
 
