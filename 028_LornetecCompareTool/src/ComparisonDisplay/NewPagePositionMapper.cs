@@ -49,8 +49,7 @@ namespace Lornetec.CompareTool.ComparisonDisplay
         {
             // No match, including a null or differently cased string, yields a default pair, so
             // the result is the enum's zero value. Matching is exact and case-sensitive.
-            var result = s_newPagePosition.FirstOrDefault(x => x.Value == position).Key;
-            return result;
+            return s_newPagePosition.FirstOrDefault(x => x.Value == position).Key;
         }
 
     }

@@ -188,8 +188,7 @@ namespace Lornetec.CompareTool.Exporters.FileGeneration
                      sourceFormat == FileExtension.Pptx) &&
                     targetFormat == FileExtension.Pdf)
                 {
-                    var result = await ConvertToPdfAsync(sourceFile, request).ConfigureAwait(false);
-                    return result;
+                    return await ConvertToPdfAsync(sourceFile, request).ConfigureAwait(false);
                 }
 
                 // Convert PDF to Office formats
@@ -198,8 +197,7 @@ namespace Lornetec.CompareTool.Exporters.FileGeneration
                      targetFormat == FileExtension.Pptx ||
                      targetFormat == FileExtension.Xlsx))
                 {
-                    var result = await ConvertToOfficeFormatAsync(sourceFile, targetFormat, request).ConfigureAwait(false);
-                    return result;
+                    return await ConvertToOfficeFormatAsync(sourceFile, targetFormat, request).ConfigureAwait(false);
                 }
 
                 // For other unsupported conversions, return the original file
