@@ -45,9 +45,9 @@ public class TermsAndConditionsDialogService : ITermsAndConditionsDialogService
             // Both files are read on the calling thread; a missing file throws out of Launch with
             // the flag already set, so later calls return early.
             string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "T&C.md");
-            string filePath2 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "T&C.html");
+            string htmlFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "T&C.html");
             string markDownString = File.ReadAllText(filePath);
-            string html = File.ReadAllText(filePath2);
+            string html = File.ReadAllText(htmlFilePath);
             string htmlContent = Markdown.ToHtml(markDownString);
             // The HTML file acts as a template: every "{0}" in it is replaced with the Markdown
             // rendered as HTML.

@@ -1037,13 +1037,13 @@ public class MultipleComparisonProgressViewModel : LornetecViewModelBase, ICompa
 
                 // The request is rebuilt for each option because the format can differ per option.
                 // A null request ends the whole handoff with nothing exported.
-                var request2 = await BuildCombinedDeparturesTableRequest(format, request.Annotations);
-                if (request2 == null)
+                var tableRequest = await BuildCombinedDeparturesTableRequest(format, request.Annotations);
+                if (tableRequest == null)
                 {
                     return;
                 }
 
-                var response = await _runnersService.RunAsync<CombinedDeparturesTableResponse>(request2);
+                var response = await _runnersService.RunAsync<CombinedDeparturesTableResponse>(tableRequest);
                 var name = index < request.OptionFileNames.Count && !string.IsNullOrWhiteSpace(request.OptionFileNames[index])
                     ? request.OptionFileNames[index]
                     : "Combined Departures";

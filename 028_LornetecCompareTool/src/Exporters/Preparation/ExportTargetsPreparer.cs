@@ -608,13 +608,13 @@ public class ExportTargetsPreparer : IExportTargetsPreparer
         // Only the name passed to the composer is trimmed to 255 characters. The returned target
         // keeps the untrimmed name for the user-facing file.
         var trimmedFileName = fileName.TrimToLengthWithBalancedTrimming(255, true);
-        var temp = await mAdditionalPagesComposer.RunAsync(
+        var composedFile = await mAdditionalPagesComposer.RunAsync(
                 target,
                 trimmedFileName,
                 ct,
                 summary)
             .ConfigureAwait(false);
-        return new ExportTarget(temp.FilePath, fileName);
+        return new ExportTarget(composedFile.FilePath, fileName);
     }
 
     private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(ExportTargetsPreparer));
