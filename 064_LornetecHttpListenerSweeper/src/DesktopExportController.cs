@@ -94,7 +94,7 @@ namespace Lornetec.HttpListener.Sweeper
             if (!ttlSeconds.HasValue || ttlSeconds.Value <= 0)
                 return null;
             // Positive values are capped at one hour; 7200 becomes 3600 seconds.
-            return TimeSpan.FromSeconds((long)Math.Min(ttlSeconds.Value, 3600));
+            return TimeSpan.FromSeconds(Math.Min(ttlSeconds.Value, 3600));
         }
 
         [HttpGet("pending")]
