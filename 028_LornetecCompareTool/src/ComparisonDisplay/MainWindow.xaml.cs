@@ -489,8 +489,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             mmi.ptMaxSize.y = screenWorkingAreaPixelSize.Bottom - screenWorkingAreaPixelSize.Top;
             // The minimum track size is DIPs scaled to physical pixels. For example, 700 x 400 at
             // 150 % becomes 1050 x 600.
-            mmi.ptMinTrackSize.x = (int)(700 * dpiInfo.DpiScaleX); // Min width
-            mmi.ptMinTrackSize.y = (int)(400 * dpiInfo.DpiScaleY); // Min height
+            mmi.ptMinTrackSize.x = (int)(MinTrackWidthDip * dpiInfo.DpiScaleX); // Min width
+            mmi.ptMinTrackSize.y = (int)(MinTrackHeightDip * dpiInfo.DpiScaleY); // Min height
             Marshal.StructureToPtr(mmi, lParam, true); // Marshal the updated structure back to the IntPtr
             return IntPtr.Zero;
         }
