@@ -64,7 +64,7 @@ namespace Lornetec.HttpListener.CompareTool
                         var uintAddr = BitConverter.ToUInt32(clientIp.GetAddressBytes(), 0);
 
                         var conn = ListV4TcpConnections()
-                            .FirstOrDefault(conn => conn.LocalAddress == uintAddr && conn.LocalPort == portInNetworkOrder ? true : false);
+                            .FirstOrDefault(conn => conn.LocalAddress == uintAddr && conn.LocalPort == portInNetworkOrder);
 
                         // When nothing matches, FirstOrDefault returns a zeroed struct, so a pid
                         // of 0 means not found.
@@ -82,7 +82,7 @@ namespace Lornetec.HttpListener.CompareTool
                         // Address bytes are compared by content. Scope id is not compared, so
                         // link-local addresses on different interfaces may match.
                         var conn = ListV6TcpConnections()
-                            .FirstOrDefault(conn => conn.LocalAddress.SequenceEqual(bytes) && conn.LocalPort == portInNetworkOrder ? true : false);
+                            .FirstOrDefault(conn => conn.LocalAddress.SequenceEqual(bytes) && conn.LocalPort == portInNetworkOrder);
 
                         if (conn.OwningPid != 0)
                         {
@@ -359,7 +359,7 @@ namespace Lornetec.HttpListener.CompareTool
             {
                 builder.Append("LocalAddr = ");
                 // Appends the array type name, not the address bytes.
-                builder.Append((object)LocalAddress);
+                builder.Append(LocalAddress);
                 builder.Append(", LocalPort = ");
                 builder.Append(LocalPort.ToString());
                 builder.Append(", OwningPid = ");
