@@ -34,7 +34,7 @@ namespace Lornetec.CompareTool.Activation
             _notificationManager.ShowBalloonMessage(Messages.Activation_Balloon_Content, 
                 Messages.Activation_Balloon_Title, NotificationType.Info);
             // Null parameters open the main window without a comparison.
-            _mainUiLauncher.Launch((IComparisonLauncherParams)null, SessionLaunchSource.Default);
+            _mainUiLauncher.Launch(null, SessionLaunchSource.Default);
         }
     }
 }

@@ -573,7 +573,7 @@ public sealed class CompareSelectorViewModel
 
         // The wizard's next step reads these four keys by name. The descriptor was set by Compare
         // before this transition.
-        var sharedContext = (Dictionary<string, object>)transitionContext.SharedContext;
+        var sharedContext = transitionContext.SharedContext;
         sharedContext["launcherSettings"] = settings;
         sharedContext["inputContext"] = inputContext;
         sharedContext["descriptor"] = descriptor!;

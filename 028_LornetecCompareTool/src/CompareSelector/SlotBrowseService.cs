@@ -91,7 +91,7 @@ public class SlotBrowseService
                : features.QuaritraEnabled ? SideBrowseType.Quaritra
                : features.RenvobexEnabled ? SideBrowseType.Renvobex
                : features.SharePointEnabled ? SideBrowseType.SharePoint
-               : (SideBrowseType?)null;
+               : null;
     }
 
     private void OpenFileSelector<T>(Action<List<IInputFile>> onFilesSelected)

@@ -659,7 +659,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
     {
         // Wait for the UI to settle before sampling system state so that
         // window positioning and DPI are final.
-        Dispatcher.BeginInvoke((Action)LogInitialWindowState, DispatcherPriority.ApplicationIdle);
+        Dispatcher.BeginInvoke(LogInitialWindowState, DispatcherPriority.ApplicationIdle);
     }
 
     private void LogInitialWindowState()

@@ -84,8 +84,8 @@ public static class WindowGeometryHelper
         var dpi = VisualTreeHelper.GetDpi(window);
 
         var (leftPx, topPx) = ComputeRestoredPositionPx(
-            (workingArea.Left, workingArea.Top, (double)workingArea.Width, (double)workingArea.Height),
-            (virtualScreen.Left, virtualScreen.Top, (double)virtualScreen.Width, (double)virtualScreen.Height),
+            (workingArea.Left, workingArea.Top, workingArea.Width, workingArea.Height),
+            (virtualScreen.Left, virtualScreen.Top, virtualScreen.Width, virtualScreen.Height),
             restoredWidth, restoredHeight, dpi.DpiScaleX, dpi.DpiScaleY);
 
         PlaceAtPhysical(window, leftPx, topPx);
@@ -300,47 +300,47 @@ public static class WindowGeometryHelper
     public static bool HasSavedCompareSelectorWindowGeometry() =>
             HasSavedGeometry(
                 () => FeatureConfigurationRegistry.CompareSelectorWindowState.Value,
-                () => ((IntegerSetting)FeatureConfigurationRegistry.CompareSelectorWindowWidth).Value,
-                () => ((IntegerSetting)FeatureConfigurationRegistry.CompareSelectorWindowHeight).Value);
+                () => FeatureConfigurationRegistry.CompareSelectorWindowWidth.Value,
+                () => FeatureConfigurationRegistry.CompareSelectorWindowHeight.Value);
 
     public static void ApplyCompareSelectorWindowGeometry(Window window) =>
             ApplySavedGeometry(window,
                 () => FeatureConfigurationRegistry.CompareSelectorWindowRememberMaximized.Value,
                 () => FeatureConfigurationRegistry.CompareSelectorWindowState.Value,
-                () => ((IntegerSetting)FeatureConfigurationRegistry.CompareSelectorWindowWidth).Value,
-                () => ((IntegerSetting)FeatureConfigurationRegistry.CompareSelectorWindowHeight).Value);
+                () => FeatureConfigurationRegistry.CompareSelectorWindowWidth.Value,
+                () => FeatureConfigurationRegistry.CompareSelectorWindowHeight.Value);
 
     public static void SaveCompareSelectorWindowGeometry(Window window) =>
             SaveGeometry(window,
                 v => FeatureConfigurationRegistry.CompareSelectorWindowState.Value = v,
-                v => ((IntegerSetting)FeatureConfigurationRegistry.CompareSelectorWindowWidth).Value = v,
-                v => ((IntegerSetting)FeatureConfigurationRegistry.CompareSelectorWindowHeight).Value = v);
+                v => FeatureConfigurationRegistry.CompareSelectorWindowWidth.Value = v,
+                v => FeatureConfigurationRegistry.CompareSelectorWindowHeight.Value = v);
 
     public static bool HasSavedMainWindowGeometry() =>
             HasSavedGeometry(
                 () => FeatureConfigurationRegistry.MainWindowState.Value,
-                () => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value,
-                () => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value);
+                () => FeatureConfigurationRegistry.MainWindowWidth.Value,
+                () => FeatureConfigurationRegistry.MainWindowHeight.Value);
 
     public static void ApplyMainWindowGeometry(Window window) =>
             ApplySavedGeometry(window,
                 () => FeatureConfigurationRegistry.MainWindowRememberMaximized.Value,
                 () => FeatureConfigurationRegistry.MainWindowState.Value,
-                () => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value,
-                () => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value);
+                () => FeatureConfigurationRegistry.MainWindowWidth.Value,
+                () => FeatureConfigurationRegistry.MainWindowHeight.Value);
 
     public static void SaveMainWindowGeometry(Window window) =>
             SaveGeometry(window,
                 v => FeatureConfigurationRegistry.MainWindowState.Value = v,
-                v => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value = v,
-                v => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value = v);
+                v => FeatureConfigurationRegistry.MainWindowWidth.Value = v,
+                v => FeatureConfigurationRegistry.MainWindowHeight.Value = v);
 
     /// <summary>
     /// The stored normal-state size of the main window in DIU; 0 when none is stored.
     /// </summary>
     public static (double width, double height) ReadSavedMainWindowSize() =>
-            (((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value,
-             ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value);
+            (FeatureConfigurationRegistry.MainWindowWidth.Value,
+             FeatureConfigurationRegistry.MainWindowHeight.Value);
 
     /// <summary>
     /// Sizes and places the window as for restored geometry; a size of 0 takes the default size.

@@ -68,7 +68,7 @@ namespace Lornetec.CompareTool.Exporters
             Action<string, FilePath, FilePath> onFileConverted = null,
             bool includeChangedPagesFirstPage = false)
         {
-            Log.Info((object)$"Preparing export: type={exportType}, fileName={targetFileName}");
+            Log.Info($"Preparing export: type={exportType}, fileName={targetFileName}");
             try
             {
                 // Checked inside the try so these argument errors are logged by the catch below as
@@ -85,13 +85,13 @@ namespace Lornetec.CompareTool.Exporters
 
                 // Each missing input file is logged as "NULL" rather than throwing, since a given
                 // export may not need all of them.
-                Log.Debug((object)$"Export input validation - AvailableFiles: OriginalFile={availableFiles.OriginalFile?.Name?.ToString() ?? "NULL"}, RevisedFile={availableFiles.RevisedFile?.Name?.ToString() ?? "NULL"}, RedlinePdf={availableFiles.RedlinePdf?.Name?.ToString() ?? "NULL"}, RedlineDocx={availableFiles.RedlineDocx?.Name?.ToString() ?? "NULL"}, TrackChanges={availableFiles.TrackChanges?.Name?.ToString() ?? "NULL"}");
+                Log.Debug($"Export input validation - AvailableFiles: OriginalFile={availableFiles.OriginalFile?.Name?.ToString() ?? "NULL"}, RevisedFile={availableFiles.RevisedFile?.Name?.ToString() ?? "NULL"}, RedlinePdf={availableFiles.RedlinePdf?.Name?.ToString() ?? "NULL"}, RedlineDocx={availableFiles.RedlineDocx?.Name?.ToString() ?? "NULL"}, TrackChanges={availableFiles.TrackChanges?.Name?.ToString() ?? "NULL"}");
 
                 var artifactIdentifier = ExportConstants.ExportTypeMapping.GetExportId(exportType);
-                Log.Info((object)$"===== EXPORT GENERATION DEBUG =====");
-                Log.Info((object)$"Export Type: {exportType}");
-                Log.Info((object)$"Mapped to File Type: {artifactIdentifier}");
-                Log.Info((object)$"Target File Name: {targetFileName}");
+                Log.Info($"===== EXPORT GENERATION DEBUG =====");
+                Log.Info($"Export Type: {exportType}");
+                Log.Info($"Mapped to File Type: {artifactIdentifier}");
+                Log.Info($"Target File Name: {targetFileName}");
                 var request = new FileGenerationRequest
                 {
                     RequestedFileType = artifactIdentifier,
@@ -103,25 +103,25 @@ namespace Lornetec.CompareTool.Exporters
                     OnFileConverted = onFileConverted
                 };
 
-                Log.Debug((object)$"Created FileGenerationRequest - RequestedFileType: {request.RequestedFileType}, TargetFormat: {request.TargetFormat}");
-                Log.Debug((object)$"Calling FileGenerationService.GenerateFileAsync for {exportType}");
+                Log.Debug($"Created FileGenerationRequest - RequestedFileType: {request.RequestedFileType}, TargetFormat: {request.TargetFormat}");
+                Log.Debug($"Calling FileGenerationService.GenerateFileAsync for {exportType}");
                 var result = await fileGenerationService.GenerateFileAsync(request);
                 // A null result is turned into an exception so composition and finalization never
                 // run on a missing file.
                 if (result == null)
                 {
-                    Log.Error((object)$"FileGenerationService.GenerateFileAsync returned null for {exportType}");
+                    Log.Error($"FileGenerationService.GenerateFileAsync returned null for {exportType}");
                     throw new InvalidOperationException($"Failed to generate {exportType} file - FileGenerationService returned null");
                 }
 
-                Log.Info((object)$"FileGenerationService completed successfully, result: {result}");
+                Log.Info($"FileGenerationService completed successfully, result: {result}");
 
                 // The step is chosen from the execution context, and it composes only the export
                 // types it accepts; other types go straight to finalization unchanged.
                 var compositionStep = compositionStepSelector.SelectStep(executionContext);
                 if (compositionStep.CanCompose(exportType))
                 {
-                    Log.Debug((object)$"Calling composition step for {exportType} in {executionContext} context");
+                    Log.Debug($"Calling composition step for {exportType} in {executionContext} context");
                     // Composition gets the same page positions and contents used to build the
                     // generation options, so both stages place summary and change-report pages
                     // alike.
@@ -135,25 +135,25 @@ namespace Lornetec.CompareTool.Exporters
                         changesReportPosition,
                         changesReportContents,
                         CancellationToken.None);
-                    Log.Debug((object)$"Composition completed, result: {result}");
+                    Log.Debug($"Composition completed, result: {result}");
                 }
 
-                Log.Debug((object)$"Calling ExportFileFinalizer.Finalize with resultPath: {result}, targetFileName: {targetFileName}");
+                Log.Debug($"Calling ExportFileFinalizer.Finalize with resultPath: {result}, targetFileName: {targetFileName}");
                 // The finalizer receives the requested name, and the path it returns, not the
                 // intermediate one, is what the caller gets.
                 result = await exportFileFinalizer.FinalizeAsync(result, targetFileName, comparisonMetadata, availableFiles);
                 if (result == null)
                 {
-                    Log.Error((object)$"PostProcessExportFile returned null for {exportType}");
+                    Log.Error($"PostProcessExportFile returned null for {exportType}");
                     throw new InvalidOperationException($"PostProcessExportFile returned null for {exportType}");
                 }
 
-                Log.Info((object)$"Successfully generated export: {result}");
+                Log.Info($"Successfully generated export: {result}");
                 return result;
             }
             catch (Exception ex)
             {
-                Log.Error((object)$"Failed to generate export {exportType}: {ex.Message}", ex);
+                Log.Error($"Failed to generate export {exportType}: {ex.Message}", ex);
                 throw;
             }
         }

@@ -224,7 +224,7 @@ public class CompareToolModule : BaseIocModule
 		// Resolving fails with an InvalidCastException if the object CreateAuthCoordinator returns
 		// does not implement that interface.
 		container.RegisterSingleton<MipInteractiveSignIn>(ctx =>
-			new MipInteractiveSignIn((IInteractiveSignInController)ctx.ResolveNamed<IAuthCoordinator>(MipAuthCoordinatorName)));
+			new MipInteractiveSignIn(ctx.ResolveNamed<IAuthCoordinator>(MipAuthCoordinatorName)));
 
 		// Unlike the coordinator, this reads MipClientId once, when the singleton is first built;
 		// a later change to the setting does not reach the decrypt service. The data directory is
@@ -325,7 +325,7 @@ public class CompareToolModule : BaseIocModule
 		container.RegisterSingleton<IDispatcherWrapper, DispatcherWrapper>();
 		container.RegisterSingleton<GlobalCefSetup>();
 
-		container.RegisterSingleton(ctx => new BundleSchemeHandlerFactory((IBundleResourceProvider)BundleResources.Default));
+		container.RegisterSingleton(ctx => new BundleSchemeHandlerFactory(BundleResources.Default));
 
 		container.RegisterSingleton<IPrintService, PrintService>();
 

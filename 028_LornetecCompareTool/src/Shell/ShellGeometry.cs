@@ -31,8 +31,8 @@ namespace Lornetec.CompareTool.Shell
                 window.ClientSize.Width,
                 window.ClientSize.Height,
                 v => FeatureConfigurationRegistry.MainWindowState.Value = v,
-                v => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value = v,
-                v => ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value = v);
+                v => FeatureConfigurationRegistry.MainWindowWidth.Value = v,
+                v => FeatureConfigurationRegistry.MainWindowHeight.Value = v);
         }
 
         /// <summary>
@@ -40,8 +40,8 @@ namespace Lornetec.CompareTool.Shell
         /// </summary>
         public static Size? ReadSavedSize()
         {
-            int width = ((IntegerSetting)FeatureConfigurationRegistry.MainWindowWidth).Value;
-            int height = ((IntegerSetting)FeatureConfigurationRegistry.MainWindowHeight).Value;
+            int width = FeatureConfigurationRegistry.MainWindowWidth.Value;
+            int height = FeatureConfigurationRegistry.MainWindowHeight.Value;
             return width > 0 && height > 0 ? new Size(width, height) : null;
         }
 

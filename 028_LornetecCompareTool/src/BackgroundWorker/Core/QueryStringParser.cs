@@ -156,7 +156,7 @@ namespace Lornetec.CompareTool.BackgroundWorker.Core
                             BackgroundComparisonType.SideBySide => "Lornetec:OpenComparison",
                             BackgroundComparisonType.Redline => "Redline:OpenComparison",
                             BackgroundComparisonType.TrackChanges => "TrackChangesWord:OpenComparison",
-                            _ => (string?)null
+                            _ => null
                         };
 
                         if (descriptor != null)

@@ -127,7 +127,7 @@ internal class ExtractSelectionStep(
                 targetFile,
                 password ?? string.Empty);
 
-            return (FilePath)targetFile;
+            return targetFile;
         });
     }
 
@@ -149,7 +149,7 @@ internal class ExtractSelectionStep(
                 targetFile,
                 password ?? string.Empty);
 
-            return (FilePath)targetFile;
+            return targetFile;
         });
     }
 
@@ -171,7 +171,7 @@ internal class ExtractSelectionStep(
                 targetFile,
                 password);
 
-            return (FilePath)targetFile;
+            return targetFile;
         });
     }
 }

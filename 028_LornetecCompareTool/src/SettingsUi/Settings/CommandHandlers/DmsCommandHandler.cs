@@ -438,7 +438,7 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
             // A missing or null "enabled" value reads as false, so a malformed payload disables
             // the integration.
             bool enabled = payload?["enabled"]?.Value<bool>() ?? false;
-            ((Lornetec.Settings.BooleanSetting)FeatureConfigurationRegistry.IsImanageEnabled).Value = enabled;
+            FeatureConfigurationRegistry.IsImanageEnabled.Value = enabled;
             PushDmsAndQuickCompareSetting("dms.imanage.status");
         }
 

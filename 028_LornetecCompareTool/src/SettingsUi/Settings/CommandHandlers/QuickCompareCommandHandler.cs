@@ -66,7 +66,7 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
         {
             // The folder dialog must open on the UI thread; BeginInvoke queues it without blocking
             // the transport caller.
-            Application.Current?.Dispatcher.BeginInvoke((Action)(() =>
+            Application.Current?.Dispatcher.BeginInvoke(() =>
             {
                 try
                 {
@@ -89,12 +89,12 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
                 {
                     Log.Error("Failed to select save location", ex);
                 }
-            }));
+            });
         }
 
         private void HandleExport(JToken _)
         {
-            Application.Current?.Dispatcher.BeginInvoke((Action)(() =>
+            Application.Current?.Dispatcher.BeginInvoke(() =>
             {
                 try
                 {
@@ -113,7 +113,7 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
                 {
                     Log.Error("Failed to export quick compare", ex);
                 }
-            }));
+            });
         }
     }
 }

@@ -297,7 +297,7 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
                 return;
             }
 
-            Application.Current?.Dispatcher.BeginInvoke((Action)(() =>
+            Application.Current?.Dispatcher.BeginInvoke(() =>
             {
                 try
                 {
@@ -348,7 +348,7 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
                 {
                     Log.Error("Import profile failed", ex);
                 }
-            }));
+            });
         }
 
         private void HandleExportProfile(JToken id)
@@ -365,7 +365,7 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
                 return;
             }
 
-            Application.Current?.Dispatcher.BeginInvoke((Action)(() =>
+            Application.Current?.Dispatcher.BeginInvoke(() =>
             {
                 try
                 {
@@ -386,7 +386,7 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
                 {
                     Log.Error("Export profile failed", ex);
                 }
-            }));
+            });
         }
     }
 }

@@ -41,7 +41,7 @@ public class ShellExtensionCommandHandler(
         PushStatus = (stateKey, status) => transport.PushState(stateKey, status),
         RemoveClassicMenu = RemoveClassicContextMenu,
         IsDefaultMachineManaged = () => ContextMenuState.ResolveDefaultRowState() == ContextMenuState.ContextMenuRowState.ManagedByMachine,
-        SetUserRemovedDefault = value => ((BooleanSetting)ConfigurationSettings.UserRemovedDefaultContextMenu).Value = value
+        SetUserRemovedDefault = value => ConfigurationSettings.UserRemovedDefaultContextMenu.Value = value
     });
 
     public override void Register()
@@ -137,7 +137,7 @@ public class ShellExtensionCommandHandler(
                 // Once the classic menu is in place, the Windows 11 shell extension is removed and
                 // the user-removed flag is cleared.
                 _orchestrator.RemoveShellExtCore();
-                ((BooleanSetting)ConfigurationSettings.UserRemovedDefaultContextMenu).Value = false;
+                ConfigurationSettings.UserRemovedDefaultContextMenu.Value = false;
             }
             PushClassicMenuStatus(success ? "installed" : "failed");
             PublishContextMenuStates();
@@ -160,7 +160,7 @@ public class ShellExtensionCommandHandler(
             // unchanged.
             if (success)
             {
-                ((BooleanSetting)ConfigurationSettings.UserRemovedDefaultContextMenu).Value = true;
+                ConfigurationSettings.UserRemovedDefaultContextMenu.Value = true;
             }
             PushClassicMenuStatus(success ? "removed" : "failed");
             PublishContextMenuStates();

@@ -36,7 +36,7 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings
             // ever registered as another setting type.
             yield return new ReadOnlySetting(
                 stateKey: "preview.taskRunnerTypeEditable",
-                getValue: () => !((EnumSetting)FeatureConfigurationRegistry.TaskRunnerType).IsReadOnly);
+                getValue: () => !FeatureConfigurationRegistry.TaskRunnerType.IsReadOnly);
 
             // Always reports false; the getter reads no state.
             yield return new ReadOnlySetting(

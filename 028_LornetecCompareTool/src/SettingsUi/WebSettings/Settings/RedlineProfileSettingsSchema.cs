@@ -213,7 +213,7 @@ public static class RedlineProfileSettingsSchema
     {
         // A read-only profile locks every mapped setting, not only the ones listed in Enforced.
         var enforced = profile.ReadOnly
-            ? (IEnumerable<string>)s_boolSettingProps.Keys
+            ? s_boolSettingProps.Keys
             : profile.Enforced;
         // Enforced names without an entry in s_boolSettingProps add nothing, so every enforced
         // property needs an entry in the map to lock its controls. One entry can expand to several

@@ -66,7 +66,7 @@ public static class ViewerSettingsSchema
     /// </summary>
     public static readonly ISetting SummaryBarStateEditable = new ReadOnlySetting<bool>(
         stateKey: "display.summaryBarStateEditable",
-        getValue: () => !((Lornetec.Settings.EnumSetting)CompareTool.Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy).IsReadOnly);
+        getValue: () => !CompareTool.Configuration.FeatureConfigurationRegistry.CompareWindowSummaryPolicy.IsReadOnly);
 
     /// <summary>
     /// Change list visibility: `"show"` / `"hide"` / `"remember"`.
