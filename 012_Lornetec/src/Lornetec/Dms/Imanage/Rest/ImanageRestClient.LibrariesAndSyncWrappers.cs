@@ -31,7 +31,7 @@ namespace Lornetec.Dms.Imanage.Rest
 
 			// The top-level keys are logged so a reply whose shape differs can be told apart from
 			// a JSON error body.
-			Nwjkn9EFLq7.Warn($"{operation}: HTTP {(int)response.StatusCode} with no data list; top-level keys [{string.Join(", ", TopLevelKeysOf(body))}].");
+			Log.Warn($"{operation}: HTTP {(int)response.StatusCode} with no data list; top-level keys [{string.Join(", ", TopLevelKeysOf(body))}].");
 			return new ImanageFailure<T[]>
 			{
 				ErrorMessage = "iManage answered in a form Lornetec does not read",
@@ -67,7 +67,7 @@ namespace Lornetec.Dms.Imanage.Rest
 				FailureFrom<T>($"{description} (HTTP {(int)response.StatusCode})", response, body);
 
 			// Logged here rather than by the caller so every caller records the same code.
-			Nwjkn9EFLq7.Warn($"{operation} failed: HTTP {(int)response.StatusCode}, iManage code {failure.ErrorCode ?? "none"} - {Snippet(body)}");
+			Log.Warn($"{operation} failed: HTTP {(int)response.StatusCode}, iManage code {failure.ErrorCode ?? "none"} - {Snippet(body)}");
 
 			return new ImanageFailure<T>
 			{
@@ -131,7 +131,7 @@ namespace Lornetec.Dms.Imanage.Rest
 			// exception.
 			if (response.StatusCode != HttpStatusCode.OK)
 			{
-				Nwjkn9EFLq7.Warn($"GetUserInfo failed: HTTP {(int)response.StatusCode}, iManage code {ErrorCodeOf(body) ?? "none"} - {Snippet(body)}");
+				Log.Warn($"GetUserInfo failed: HTTP {(int)response.StatusCode}, iManage code {ErrorCodeOf(body) ?? "none"} - {Snippet(body)}");
 				return (string.Empty, string.Empty);
 			}
 
@@ -165,7 +165,7 @@ namespace Lornetec.Dms.Imanage.Rest
 
 					if (!string.IsNullOrEmpty(libraryId))
 					{
-						Nwjkn9EFLq7.Info($"Found preferred library from user profile: {libraryId}");
+						Log.Info($"Found preferred library from user profile: {libraryId}");
 
 						// Check if this library is operational
 						string? operationalLibrary = await GetOperationalLibraryIfExistsAsync(libraryId, accessToken, endpointUrl, ct).ConfigureAwait(false);
@@ -180,12 +180,12 @@ namespace Lornetec.Dms.Imanage.Rest
 				}
 				else
 				{
-					Nwjkn9EFLq7.Warn($"GetUserPreferredLibrary failed: HTTP {(int)response.StatusCode}, iManage code {ErrorCodeOf(body) ?? "none"} - {Snippet(body)}");
+					Log.Warn($"GetUserPreferredLibrary failed: HTTP {(int)response.StatusCode}, iManage code {ErrorCodeOf(body) ?? "none"} - {Snippet(body)}");
 				}
 			}
 
 			// If no preferred library found or it's not operational, get all libraries and find an operational one
-			Nwjkn9EFLq7.Info("Looking for operational libraries from available libraries");
+			Log.Info("Looking for operational libraries from available libraries");
 
 			string librariesUrl = $"{endpointUrl}/libraries?fields=id,status";
 			using (HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, librariesUrl))
@@ -212,7 +212,7 @@ namespace Lornetec.Dms.Imanage.Rest
 				foreach (LibraryInfo lib in libraries)
 				{
 					// Log every returned library, not just the operational ones, so an empty match is diagnosable.
-					Nwjkn9EFLq7.Debug($"Library returned: id={lib.Id}, status={lib.Status}.");
+					Log.Debug($"Library returned: id={lib.Id}, status={lib.Status}.");
 				}
 
 				// The original order is kept, so the first operational library as the service
@@ -222,11 +222,11 @@ namespace Lornetec.Dms.Imanage.Rest
 				if (operationalLibraries.Length > 0)
 				{
 					string selectedLibrary = operationalLibraries[0].Id;
-					Nwjkn9EFLq7.Info($"Selected first operational library: {selectedLibrary}");
+					Log.Info($"Selected first operational library: {selectedLibrary}");
 					return selectedLibrary;
 				}
 
-				Nwjkn9EFLq7.Warn($"No operational library among {libraries.Length}: {string.Join(", ", libraries.Select(l => l.Id + "(status=" + l.Status + ")"))}");
+				Log.Warn($"No operational library among {libraries.Length}: {string.Join(", ", libraries.Select(l => l.Id + "(status=" + l.Status + ")"))}");
 			}
 
 			return string.Empty; // No operational library found
@@ -261,7 +261,7 @@ namespace Lornetec.Dms.Imanage.Rest
 			// failure object, so callers must treat an empty string as a failure.
 			if (response.StatusCode != HttpStatusCode.OK)
 			{
-				Nwjkn9EFLq7.Warn($"GetDialogToken failed: HTTP {(int)response.StatusCode}, iManage code {ErrorCodeOf(body) ?? "none"} - {Snippet(body)}");
+				Log.Warn($"GetDialogToken failed: HTTP {(int)response.StatusCode}, iManage code {ErrorCodeOf(body) ?? "none"} - {Snippet(body)}");
 				return string.Empty;
 			}
 
@@ -288,7 +288,7 @@ namespace Lornetec.Dms.Imanage.Rest
 			// has two "?".
 			string visibilityUrl = endpointUrl.TrimEnd('/').EndsWith("/api/v2", StringComparison.OrdinalIgnoreCase) ? versionPath : versionPath + $"?library_id={libraryId}";
 
-			Nwjkn9EFLq7.Info($"Upload: put_version -> {visibilityUrl}");
+			Log.Info($"Upload: put_version -> {visibilityUrl}");
 
 			http ??= DownloadService.GetHttpClient();
 			using FileStream fileStream = File.OpenRead(localFilePath);
@@ -329,7 +329,7 @@ namespace Lornetec.Dms.Imanage.Rest
 
 				if (!accepted)
 				{
-					Nwjkn9EFLq7.Warn($"PutVersion failed: HTTP {(int)response.StatusCode}, iManage code {ErrorCodeOf(uploadResult) ?? "none"} - {Snippet(uploadResult)}");
+					Log.Warn($"PutVersion failed: HTTP {(int)response.StatusCode}, iManage code {ErrorCodeOf(uploadResult) ?? "none"} - {Snippet(uploadResult)}");
 					return FailureFrom<ImanageSimplifiedDocument>($"Failed to create version ({(int)response.StatusCode})", response, uploadResult);
 				}
 
@@ -507,7 +507,7 @@ namespace Lornetec.Dms.Imanage.Rest
 				}
 				catch (JsonReaderException)
 				{
-					Nwjkn9EFLq7.Warn("PostFileWithProfile: success response body was not valid JSON.");
+					Log.Warn("PostFileWithProfile: success response body was not valid JSON.");
 				}
 			}
 
@@ -543,7 +543,7 @@ namespace Lornetec.Dms.Imanage.Rest
 			}
 			catch (UriFormatException)
 			{
-				Nwjkn9EFLq7.Warn($"PostFileWithProfile: invalid request URL '{requestUrl}'.");
+				Log.Warn($"PostFileWithProfile: invalid request URL '{requestUrl}'.");
 			}
 
 			// Null means none of the three sources gave an id; the caller turns that into a

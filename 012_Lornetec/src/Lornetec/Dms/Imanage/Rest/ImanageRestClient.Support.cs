@@ -22,7 +22,7 @@ namespace Lornetec.Dms.Imanage.Rest
     /// </summary>
     public sealed partial class ImanageRestClient
     {
-        private static readonly ILog Nwjkn9EFLq7 = LogManager.GetLogger(typeof(ImanageRestClient));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(ImanageRestClient));
 
         /// <summary>
         /// Sends the request once, or up to the retry limit when <paramref name="retryable"/>. A
@@ -61,7 +61,7 @@ namespace Lornetec.Dms.Imanage.Rest
                 if (!message.IsSuccessStatusCode)
                 {
                     string body = await message.Content.ReadAsStringAsync(ct).ConfigureAwait(false);
-                    Nwjkn9EFLq7.Warn($"{operation} failed: HTTP {(int)message.StatusCode}, iManage code {ErrorCodeOf(body) ?? "none"} - {Snippet(body)}");
+                    Log.Warn($"{operation} failed: HTTP {(int)message.StatusCode}, iManage code {ErrorCodeOf(body) ?? "none"} - {Snippet(body)}");
                     ImanageFailure failure = new()
                     {
                         ErrorMessage = $"{operation.Describe()} failed (HTTP {(int)message.StatusCode})",
@@ -275,7 +275,7 @@ namespace Lornetec.Dms.Imanage.Rest
 
             if (!response.IsSuccessStatusCode)
             {
-                Nwjkn9EFLq7.Warn($"GetLibrary {libraryId} failed: HTTP {(int)response.StatusCode} - {Snippet(body)}");
+                Log.Warn($"GetLibrary {libraryId} failed: HTTP {(int)response.StatusCode} - {Snippet(body)}");
                 return null;
             }
 
