@@ -7,9 +7,9 @@ using System.Linq;
 using System.Text;
 using log4net;
 
-namespace FvBX9LbupnJu7gej4LJq
+namespace Lornetec.Dms.NetDocuments
 {
-    internal class y94Q4JbuCtTUlrsFlqv1
+    internal class NetDocsComWrapper
     {
         object authorizationContext;
         object documentOpenDialog;
@@ -20,69 +20,69 @@ namespace FvBX9LbupnJu7gej4LJq
         object echoingDataService;
         object connectionModeChanged;
 
-        static readonly y94Q4JbuCtTUlrsFlqv1 instance = new y94Q4JbuCtTUlrsFlqv1();
+        static readonly NetDocsComWrapper instance = new NetDocsComWrapper();
         static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        public static y94Q4JbuCtTUlrsFlqv1 DGibuUSbJYd() { return instance; }
+        public static NetDocsComWrapper GetInstance() { return instance; }
 
         BaseAuthorizationContextMethodExecutor authorizationContextMethodExecutor;
-        internal BaseAuthorizationContextMethodExecutor z7sbu9LJw6T() { return authorizationContextMethodExecutor; }
+        internal BaseAuthorizationContextMethodExecutor GetAuthorizationContextMethodExecutor() { return authorizationContextMethodExecutor; }
         void SetAuthorizationContextMethodExecutor(BaseAuthorizationContextMethodExecutor a) { authorizationContextMethodExecutor = a; }
 
         AuthorizationContextEventsSubscriber authorizationContextEventsSubscriber;
-        internal AuthorizationContextEventsSubscriber wI7bunCPtPV() { return authorizationContextEventsSubscriber; }
+        internal AuthorizationContextEventsSubscriber GetAuthorizationContextEventsSubscriber() { return authorizationContextEventsSubscriber; }
         void SetAuthorizationContextEventsSubscriber(AuthorizationContextEventsSubscriber a) { authorizationContextEventsSubscriber = a; }
 
         DocumentOpenDialogMethodsExecutor documentOpenDialogMethodsExecutor;
-        internal DocumentOpenDialogMethodsExecutor PrabuYOx6Y6() { return documentOpenDialogMethodsExecutor; }
+        internal DocumentOpenDialogMethodsExecutor GetDocumentOpenDialogMethodsExecutor() { return documentOpenDialogMethodsExecutor; }
         void SetDocumentOpenDialogMethodsExecutor(DocumentOpenDialogMethodsExecutor a) { documentOpenDialogMethodsExecutor = a; }
 
         DocumentOpenDialogEventsSubscriber documentOpenDialogEventsSubscriber;
-        internal DocumentOpenDialogEventsSubscriber TWxbu7RkrAm() { return documentOpenDialogEventsSubscriber; }
+        internal DocumentOpenDialogEventsSubscriber GetDocumentOpenDialogEventsSubscriber() { return documentOpenDialogEventsSubscriber; }
         void SetDocumentOpenDialogEventsSubscriber(DocumentOpenDialogEventsSubscriber a) { documentOpenDialogEventsSubscriber = a; }
 
         DocumentSaveDialogMethodsExcecutor documentSaveDialogMethodsExecutor;
-        internal DocumentSaveDialogMethodsExcecutor ByibuKPV6QJ() { return documentSaveDialogMethodsExecutor; }
+        internal DocumentSaveDialogMethodsExcecutor GetDocumentSaveDialogMethodsExecutor() { return documentSaveDialogMethodsExecutor; }
         void SetDocumentSaveDialogMethodsExecutor(DocumentSaveDialogMethodsExcecutor a) { documentSaveDialogMethodsExecutor = a; }
 
         ExtensibilityService6MethodsExecutor extensibilityService6MethodsExecutor;
-        internal ExtensibilityService6MethodsExecutor dmhbujq0Ot3() { return extensibilityService6MethodsExecutor; }
+        internal ExtensibilityService6MethodsExecutor GetExtensibilityService6MethodsExecutor() { return extensibilityService6MethodsExecutor; }
         void SetExtensibilityService6MethodsExecutor(ExtensibilityService6MethodsExecutor a) { extensibilityService6MethodsExecutor = a; }
 
         ExtensibilityService6EventsSubscriber extensibilityService6EventsSubscriber;
-        internal ExtensibilityService6EventsSubscriber g3gbvvp2wib() { return extensibilityService6EventsSubscriber; }
+        internal ExtensibilityService6EventsSubscriber GetExtensibilityService6EventsSubscriber() { return extensibilityService6EventsSubscriber; }
         void SetExtensibilityService6EventsSubscriber(ExtensibilityService6EventsSubscriber a) { extensibilityService6EventsSubscriber = a; }
 
         EchoingDataServiceMethodsExecutor echoingDataServiceMethodsExecutor;
-        internal EchoingDataServiceMethodsExecutor Rf2bvfALnGc() { return echoingDataServiceMethodsExecutor; }
+        internal EchoingDataServiceMethodsExecutor GetEchoingDataServiceMethodsExecutor() { return echoingDataServiceMethodsExecutor; }
         void SetEchoingDataServiceMethodsExecutor(EchoingDataServiceMethodsExecutor a) { echoingDataServiceMethodsExecutor = a; }
 
         SaveAttachmentDialogEventsSubscriber saveAttachmentDialogEventsSubscriber;
-        internal SaveAttachmentDialogEventsSubscriber bR2bvsgyGgT() { return saveAttachmentDialogEventsSubscriber; }
+        internal SaveAttachmentDialogEventsSubscriber GetSaveAttachmentDialogEventsSubscriber() { return saveAttachmentDialogEventsSubscriber; }
         void SetSaveAttachmentDialogEventsSubscriber(SaveAttachmentDialogEventsSubscriber a) { saveAttachmentDialogEventsSubscriber = a; }
 
         SaveAttachmentDialogMethodsExecutor saveAttachmentDialogMethodsExecutor;
-        internal SaveAttachmentDialogMethodsExecutor w18bvIPrk9B() { return saveAttachmentDialogMethodsExecutor; }
+        internal SaveAttachmentDialogMethodsExecutor GetSaveAttachmentDialogMethodsExecutor() { return saveAttachmentDialogMethodsExecutor; }
         void SetSaveAttachmentDialogMethodsExecutor(SaveAttachmentDialogMethodsExecutor a) { saveAttachmentDialogMethodsExecutor = a; }
         
-        cxX4aUbbVgPOJpR02313.Ft6wNObbopuII0smQTj4 connectionModeEventsSubscriber;
-        internal cxX4aUbbVgPOJpR02313.Ft6wNObbopuII0smQTj4 B6xbvxGK0Xl() { return connectionModeEventsSubscriber; }
-        void SetConnectionModeEventsSubscriber(cxX4aUbbVgPOJpR02313.Ft6wNObbopuII0smQTj4 a) { connectionModeEventsSubscriber = a; }
+        NdItems.OfflineModeEventSubscriber connectionModeEventsSubscriber;
+        internal NdItems.OfflineModeEventSubscriber GetConnectionModeEventsSubscriber() { return connectionModeEventsSubscriber; }
+        void SetConnectionModeEventsSubscriber(NdItems.OfflineModeEventSubscriber a) { connectionModeEventsSubscriber = a; }
 
-        tLrNYPbb9CnVsyAX3VTT.br0G5pbbNsk9R818dwjY connectionModeMethodsExecutor;
-        internal tLrNYPbb9CnVsyAX3VTT.br0G5pbbNsk9R818dwjY AM5bv6hMsap() { return connectionModeMethodsExecutor; }
-        void SetConnectionModeMethodsExecutor(tLrNYPbb9CnVsyAX3VTT.br0G5pbbNsk9R818dwjY a) { connectionModeMethodsExecutor = a; }
+        NdItems.OfflineModeMethodExecutor connectionModeMethodsExecutor;
+        internal NdItems.OfflineModeMethodExecutor GetConnectionModeMethodsExecutor() { return connectionModeMethodsExecutor; }
+        void SetConnectionModeMethodsExecutor(NdItems.OfflineModeMethodExecutor a) { connectionModeMethodsExecutor = a; }
 
         Dictionary<String, Func<object, object>> instanceAssigners;
         List<object> instances;
         bool initialized = false;
 
-        public void LUebuALTQv4()
+        public void Initialize()
         {
 
             // Does nothing when the guard check fails or after a previous run, so repeated calls
             // never create a second set of components or attach event handlers twice.
-            if (!gNRro9bvW2YxtUiStFlS.lUQpQ6bv3eOuPXnFFF1R.R5JbbvVC02A() || initialized)
+            if (!NetDocuments.NetDocsService.IsNetDocInstalled() || initialized)
                 return;
             instances = new List<object>();
             // Each ProgID maps to a callback that keeps the created object in its field. The two
@@ -105,15 +105,15 @@ namespace FvBX9LbupnJu7gej4LJq
             SetDocumentOpenDialogEventsSubscriber(new DocumentOpenDialogEventsSubscriber((dynamic)documentOpenDialog));
             // Open dialog, extensibility service, connection mode and authorization context events
             // all go to the same debug log handler.
-            TWxbu7RkrAm().EventAreaDataChanged += OnAreaDataChanged;
+            GetDocumentOpenDialogEventsSubscriber().EventAreaDataChanged += OnAreaDataChanged;
             SetDocumentSaveDialogMethodsExecutor(new DocumentSaveDialogMethodsExcecutor((dynamic)documentSaveDialog));
             SetSaveAttachmentDialogMethodsExecutor(new SaveAttachmentDialogMethodsExecutor((dynamic)saveAttachmentDialog));
             SetExtensibilityService6MethodsExecutor(new ExtensibilityService6MethodsExecutor((dynamic)extensibilityService6));
             SetExtensibilityService6EventsSubscriber(new ExtensibilityService6EventsSubscriber((dynamic)extensibilityService6));
-            g3gbvvp2wib().EventAreaDataChanged += OnAreaDataChanged;
-            SetConnectionModeEventsSubscriber(new cxX4aUbbVgPOJpR02313.Ft6wNObbopuII0smQTj4((dynamic)connectionModeChanged));
-            B6xbvxGK0Xl().EventAreaDataChanged += OnAreaDataChanged;
-            SetConnectionModeMethodsExecutor(new tLrNYPbb9CnVsyAX3VTT.br0G5pbbNsk9R818dwjY((dynamic)connectionModeChanged));
+            GetExtensibilityService6EventsSubscriber().EventAreaDataChanged += OnAreaDataChanged;
+            SetConnectionModeEventsSubscriber(new NdItems.OfflineModeEventSubscriber((dynamic)connectionModeChanged));
+            GetConnectionModeEventsSubscriber().EventAreaDataChanged += OnAreaDataChanged;
+            SetConnectionModeMethodsExecutor(new NdItems.OfflineModeMethodExecutor((dynamic)connectionModeChanged));
             SetEchoingDataServiceMethodsExecutor(new EchoingDataServiceMethodsExecutor((dynamic)echoingDataService));
             // Set only at the end, so an exception partway through leaves initialized false and
             // the next call starts over with fresh lists.
@@ -130,10 +130,10 @@ namespace FvBX9LbupnJu7gej4LJq
             // the guard.
             if (instanceAssigners.Values.All(c => c != default(Func<object, object>)))
             {
-                PrabuYOx6Y6().SendSetAuthorizationContext(wI7bunCPtPV().AuthorizationContext);
-                ByibuKPV6QJ().SendSetAuthorizationContext(wI7bunCPtPV().AuthorizationContext);
-                dmhbujq0Ot3().SendSetAuthorizationContext(wI7bunCPtPV().AuthorizationContext);
-                w18bvIPrk9B().SendSetAuthorizationContext(wI7bunCPtPV().AuthorizationContext);
+                GetDocumentOpenDialogMethodsExecutor().SendSetAuthorizationContext(GetAuthorizationContextEventsSubscriber().AuthorizationContext);
+                GetDocumentSaveDialogMethodsExecutor().SendSetAuthorizationContext(GetAuthorizationContextEventsSubscriber().AuthorizationContext);
+                GetExtensibilityService6MethodsExecutor().SendSetAuthorizationContext(GetAuthorizationContextEventsSubscriber().AuthorizationContext);
+                GetSaveAttachmentDialogMethodsExecutor().SendSetAuthorizationContext(GetAuthorizationContextEventsSubscriber().AuthorizationContext);
             }
         }
         /// <summary>
@@ -145,10 +145,10 @@ namespace FvBX9LbupnJu7gej4LJq
             CreateInstance("NetDocuments.AuthorizationContext", AssignAuthorizationContext);
             SetAuthorizationContextMethodExecutor(new AuthorizationContextMethodExecutor((dynamic)authorizationContext));
             SetAuthorizationContextEventsSubscriber(new AuthorizationContextEventsSubscriber((dynamic)authorizationContext));
-            wI7bunCPtPV().EventAreaDataChanged += OnAreaDataChanged;
+            GetAuthorizationContextEventsSubscriber().EventAreaDataChanged += OnAreaDataChanged;
             // Every state change of the authorization context pushes the context out to the
             // dialogs again.
-            wI7bunCPtPV().ObjectStateChange += SendAuthorizationContext;
+            GetAuthorizationContextEventsSubscriber().ObjectStateChange += SendAuthorizationContext;
         }
 
         /// <summary>
@@ -187,11 +187,11 @@ namespace FvBX9LbupnJu7gej4LJq
         /// Needs a successful run of the initializer first, otherwise the executor accessor returns
         /// null and the call throws.
         /// </summary>
-        public void oKkbu0i8Xfi(string username, string password, int diteca)
+        public void SendLoginRequest(string username, string password, int parentWindowHandle)
         {
-            // The repository number is always wrapped as a non-null int, and the final flag is
+            // The parent window handle is always wrapped as a non-null int, and the final flag is
             // always false.
-            z7sbu9LJw6T().SendLoginRequest("Lornetec", username, password, new Nullable<int>(diteca), false);
+            GetAuthorizationContextMethodExecutor().SendLoginRequest("Lornetec", username, password, new Nullable<int>(parentWindowHandle), false);
             // Sends the context right away rather than waiting for a state change event, so the
             // dialogs get whatever context exists when the sign-in call returns.
             SendAuthorizationContext();
