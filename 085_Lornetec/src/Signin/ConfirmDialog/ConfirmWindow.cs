@@ -7,7 +7,7 @@ using System.Windows.Media;
 using Lornetec.Dms.Imanage.Auth;
 using C = Lornetec.Culture;
 
-namespace N7xs7lbhAJRHi2LNuMJs;
+namespace Signin.ConfirmDialog;
 
 /// <summary>
 /// Native WPF modal shown before handing the sign-in off to the user's system browser. Owned by the
