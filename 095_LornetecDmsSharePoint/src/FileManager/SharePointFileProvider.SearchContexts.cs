@@ -6,7 +6,7 @@ namespace Lornetec.Dms.SharePoint.FileManager {
 
     public partial class SharePointFileProvider : IFileManagerFileProvider
     {
-        // repeat of the per-drive search lambda in QueryForFolders (SharePointFileProvider.4.cs), the copy built;
+        // repeat of the per-drive search lambda in QueryForFolders (SharePointFileProvider.GraphQueries.cs), the copy built;
         // this closure form reads its captured Throttle and Searcher, which are declared nowhere
 #if REPEAT_OF_QUERYFORFOLDERS_DRIVE_SEARCH
         private sealed partial class ChildrenLoader

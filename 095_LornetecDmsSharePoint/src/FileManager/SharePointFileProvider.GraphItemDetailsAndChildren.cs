@@ -141,7 +141,7 @@ namespace Lornetec.Dms.SharePoint.FileManager
                 // Drive-item hits from the site, drive or folder branches are appended after any
                 // site or library entries, each with a locator that holds the item's own drive id,
                 // since a site-wide search spans several drives.
-                // SearchContext.AddSearchHit (SharePointFileProvider.5.cs) is the copy built of this step: it
+                // SearchContext.AddSearchHit (SharePointFileProvider.SearchContexts.cs) is the copy built of this step: it
                 // gives each hit the ACCOUNT/SITE/DRIVE/MISSING/item locator the rest of the provider reads.
                 var hits = new SearchContext { Locator = locator, Items = allResults, Placeholders = resultChildrenPreview };
                 searchResults.ForEach(hits.AddSearchHit);

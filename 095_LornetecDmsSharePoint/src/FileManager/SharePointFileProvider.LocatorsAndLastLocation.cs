@@ -162,7 +162,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         return null;
     }
 
-    // another version of CreateFolderItem (SharePointFileProvider.6.cs), RenameItem (.13.cs) and DeleteItem (.7.cs),
+    // another version of CreateFolderItem (SharePointFileProvider.RootFolderAndCreateFolder.cs), RenameItem (.RenameResolveAndSiteSearch.cs) and DeleteItem (.DeleteAndSiteEnumeration.cs),
     // the copies built: these act on the signed-in user's own drive through AcquireDefaultTokenAsync,
     // FileManagerResult and ProcessParentReference, which are declared nowhere
 #if OTHER_VERSION_OF_SHAREPOINTFILEPROVIDER_ITEM_COMMANDS
@@ -237,9 +237,9 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         return new SuccessResult(null);
     }
 
-    // repeat of ResolveMissingElementsOfLocatorPath in SharePointFileProvider.13.cs (the copy built: it
+    // repeat of ResolveMissingElementsOfLocatorPath in SharePointFileProvider.RenameResolveAndSiteSearch.cs (the copy built: it
     // walks the parent chain through the drive-item cache; this one calls service members declared nowhere)
-#if REPEAT_OF_SHAREPOINTFILEPROVIDER_13
+#if REPEAT_OF_RESOLVE_MISSING_ELEMENTS_OF_LOCATOR_PATH
     public async Task<IItemLocator?> ResolveMissingElementsOfLocatorPath(IItemLocator locator)
     {
         ItemLocator itemLocator = (ItemLocator)locator!;
