@@ -5,9 +5,7 @@ namespace Lornetec.Dms.SharePoint.Resolution;
 
 /// <summary>
 /// Encapsulates the Graph /shares/{shareToken}/driveItem fallback seam.
-/// This is the click-single-file "hydrate" path per
-/// topic-001-architecture-spec.md §10.5 dispatch table and §10.2
-/// pseudocode.
+/// This is the click-single-file "hydrate" path.
 /// </summary>
 public interface IGraphShareResolver
 {

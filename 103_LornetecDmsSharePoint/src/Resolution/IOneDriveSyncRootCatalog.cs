@@ -2,7 +2,7 @@ namespace Lornetec.Dms.SharePoint.Resolution;
 
 /// <summary>
 /// Bidirectional local ↔ web URL mapping derived from registry mounts.
-/// Read every time the picker opens (per topic-001 spec §6.5).
+/// Read every time the picker opens.
 /// </summary>
 public interface IOneDriveSyncRootCatalog
 {

@@ -1,8 +1,7 @@
 namespace Lornetec.Dms.SharePoint.Resolution;
 
 /// <summary>
-/// The kind of OneDrive sync root, parsed from the registry key shape in
-/// topic-001-architecture-spec.md §6.1 and §6.6 step 2.
+/// The kind of OneDrive sync root, parsed from the registry key shape.
 /// </summary>
 public enum SyncRootKind
 {

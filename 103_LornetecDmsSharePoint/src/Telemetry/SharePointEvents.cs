@@ -31,8 +31,7 @@ public static class SharePointEvents
 	/// <summary>
 	/// Raised when the browser window (browser/brokered interactive) fails to construct in
 	/// the current calling context — e.g. the host lacks a message loop or
-	/// minimum STA — so the device-code fallback fires. Per
-	/// topic-012-spec-brokered-auth-discrepancies.md. Distinct from
+	/// minimum STA — so the device-code fallback fires. Distinct from
 	/// <see cref="AuthAcquireFailedInteractive"/>, which means a window opened but authentication
 	/// failed on its content (bad credentials, MFA denial, brokered UI error).
 	/// </summary>
@@ -42,8 +41,7 @@ public static class SharePointEvents
 	/// Raised once when a Graph request carried a 401 with a
 	/// <c>WWW-Authenticate: … error="insufficient_claims"</c> challenge — the token was otherwise
 	/// valid (not expired, broker intact) but its Continuous-Access-Evaluation claims no
-	/// longer satisfied the tenant. Per topic-012-spec-brokered-auth-discrepancies.md;
-	/// raised by the Graph module's CAE retry handler.
+	/// longer satisfied the tenant. Raised by the Graph module's CAE retry handler.
 	/// </summary>
 	public const string AuthClaimsChallengeReceived = "sharepoint.auth.cae.challenge_received";
 
