@@ -20,7 +20,6 @@ namespace Lornetec.Dms.Imanage.Auth
     /// <see cref="ControlCenterOAuthClient.AuthenticateAsync"/> can do the
     /// surrounding orchestration (cancel-prior, generation counter,
     /// catch-with-classification) without inlining the listener loop.
-    /// See issue #226 for the architecture rationale.
     /// </summary>
     internal static class ImanageLoopbackCallback
     {
@@ -32,7 +31,7 @@ namespace Lornetec.Dms.Imanage.Auth
         /// reading the assigned port, and immediately releasing the
         /// socket. There is a small race window between this binder
         /// socket closing and <see cref="HttpListener.Start"/> re-binding —
-        /// <see cref="BindLoopbackListener"/> retries on collision (#225).
+        /// <see cref="BindLoopbackListener"/> retries on collision.
         /// </summary>
         public static int PickFreePort()
         {
@@ -57,8 +56,8 @@ namespace Lornetec.Dms.Imanage.Auth
 
         /// <summary>
         /// Binds an <see cref="HttpListener"/> to a fresh ephemeral port,
-        /// retrying on collision up to <paramref name="maxAttempts"/> times
-        /// (#225). The pick-then-bind window is a real race: between
+        /// retrying on collision up to <paramref name="maxAttempts"/> times.
+        /// The pick-then-bind window is a real race: between
         /// <see cref="PickFreePort"/>'s short-lived <see cref="TcpListener"/>
         /// closing and <see cref="HttpListener.Start"/> re-binding, any
         /// other process could claim the port. <see cref="HttpListenerException"/>
@@ -200,11 +199,10 @@ namespace Lornetec.Dms.Imanage.Auth
 
         /// <summary>
         /// Owns one bound <see cref="HttpListener"/> for the duration of one
-        /// in-browser sign-in attempt (#325). Created via <see cref="Bind"/>
+        /// in-browser sign-in attempt. Created via <see cref="Bind"/>
         /// — which is NOT async, so a socket-exhaustion failure surfaces
         /// synchronously at the caller's <c>try/catch</c> with no orphan
-        /// <c>Task</c> complication (per the issue #325 backwards-compat /
-        /// error-handling assessment).
+        /// <c>Task</c> complication.
         /// </summary>
         /// <remarks>
         /// Steps the caller through the lifecycle:
@@ -333,18 +331,18 @@ namespace Lornetec.Dms.Imanage.Auth
         /// Renders a small HTML page to the user's browser after the loopback
         /// callback, with an auto-close <c>setTimeout</c>. The dialog can't
         /// pop in front of the IdP login page (third-party origin), so the
-        /// browser can't be silently raised after the fact (#226); the
+        /// browser can't be silently raised after the fact; the
         /// auto-close hides that limitation by closing the IdP tab a beat
         /// after the callback returns. Failures writing the page are
         /// swallowed — a render failure shouldn't mask a successful
         /// token exchange. Strings come from
-        /// <see cref="Culture.Messages"/> (#237), escaped with
+        /// <see cref="Culture.Messages"/>, escaped with
         /// <see cref="HttpUtility.HtmlEncode"/> before injection.
         /// </summary>
         private static async Task RenderResultPageAsync(HttpListenerResponse resp, CodeResult result, string endpointDisplay)
         {
             // Pick the title + body by outcome. Endpoint substitution mirrors
-            // the legacy top-level "{0}" formatting (#76).
+            // the legacy top-level "{0}" formatting.
             var title = result.Error == null
                 ? Lornetec.Culture.Messages.Imanage_SystemBrowserSignin_Success_Title
                 : Lornetec.Culture.Messages.Imanage_SystemBrowserSignin_Failure_Title;

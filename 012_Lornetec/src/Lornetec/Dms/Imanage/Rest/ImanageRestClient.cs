@@ -182,7 +182,7 @@ namespace Lornetec.Dms.Imanage.Rest
         {
             string url = $"{ApiRoot(endpointUrl)}documents/{library}/{documentId}";
 
-            // [v24.19.2] No retry — a DELETE that succeeded but whose response was lost isn't safe to re-send.
+            // No retry — a DELETE that succeeded but whose response was lost isn't safe to re-send.
             return await Http.SendApiNoRetryAsync(
                 url,
                 requestFactory: t => new HttpRequestMessage(HttpMethod.Delete, url)
@@ -384,7 +384,7 @@ namespace Lornetec.Dms.Imanage.Rest
 
             string url = $"{ApiRoot(endpointUrl)}search/workspaces?libraries={library}&q={Uri.EscapeDataString(query)}";
 
-            // [v24.19.2] No retry on purpose — see SendApiNoRetryAsync.
+            // No retry on purpose — see SendApiNoRetryAsync.
             return await Http.SendApiNoRetryAsync(
                 url,
                 t => Get(url, t),
@@ -418,7 +418,7 @@ namespace Lornetec.Dms.Imanage.Rest
             string url =
                 $"{ApiRoot(endpointUrl)}search/workspaces?libraries={library}&q={Uri.EscapeDataString(query)}";
 
-            // [v24.19.2] No retry on purpose — see SendApiNoRetryAsync.
+            // No retry on purpose — see SendApiNoRetryAsync.
             return await Http.SendApiNoRetryAsync(
                 url,
                 t => Get(url, t),
@@ -443,7 +443,7 @@ namespace Lornetec.Dms.Imanage.Rest
         {
             string url = $"{ApiRoot(endpointUrl)}libraries/{library}/workspaces/{workspaceId}";
 
-            // [v24.19.2] No retry on purpose — see SendApiNoRetryAsync.
+            // No retry on purpose — see SendApiNoRetryAsync.
             return await Http.SendApiNoRetryAsync(
                 url,
                 t => Get(url, t),
@@ -486,7 +486,7 @@ namespace Lornetec.Dms.Imanage.Rest
         {
             string url = $"{ApiRoot(endpointUrl)}display/{library}/locales/{locale}";
 
-            // [v24.19.2] No retry on purpose — see SendApiNoRetryAsync.
+            // No retry on purpose — see SendApiNoRetryAsync.
             return await Http.SendApiNoRetryAsync(
                 url,
                 t => Get(url, t),
@@ -530,7 +530,7 @@ namespace Lornetec.Dms.Imanage.Rest
             // The children listing is capped at 500 items per call.
             string url = $"{ApiRoot(endpointUrl)}libraries/{library}/workspaces/{workspaceId}/children?item_limit=500&fields={ImanageWorkspaceChildInfo.SubFolderFields}";
 
-            // [v24.19.2] No retry on purpose — see SendApiNoRetryAsync.
+            // No retry on purpose — see SendApiNoRetryAsync.
             return await Http.SendApiNoRetryAsync(
                 url,
                 t => Get(url, t),
@@ -657,7 +657,7 @@ namespace Lornetec.Dms.Imanage.Rest
         {
             string url = ApiRoot(endpointUrl) + path;
 
-            // [v24.19.2] No retry on purpose — see SendApiNoRetryAsync.
+            // No retry on purpose — see SendApiNoRetryAsync.
             return await Http.SendApiNoRetryAsync(
                 url,
                 t => Get(url, t),
@@ -715,7 +715,7 @@ namespace Lornetec.Dms.Imanage.Rest
                 $"{ApiRoot(endpointUrl)}libraries/{library}/folders/{folderId}/children?item_limit=500" +
                 $"&fields={ImanageWorkspaceChildInfo.DocumentFields}";
 
-            // [v24.19.2] No retry on purpose — see SendApiNoRetryAsync.
+            // No retry on purpose — see SendApiNoRetryAsync.
             return await Http.SendApiNoRetryAsync(
                 url,
                 t => Get(url, t),
@@ -752,7 +752,7 @@ namespace Lornetec.Dms.Imanage.Rest
         {
             string url = $"{ApiRoot(endpointUrl)}search/matters?libraries={library}&q=pilot_open_matters:{userId}&field=all";
 
-            // [v24.19.2] No retry on purpose — see SendApiNoRetryAsync.
+            // No retry on purpose — see SendApiNoRetryAsync.
             return await Http.SendApiNoRetryAsync(
                 url,
                 t => Get(url, t),
