@@ -125,31 +125,31 @@ namespace Lornetec.Dms.SharePoint.FileManager {
 
             internal void AddSearchHit(Microsoft.Graph.Models.DriveItem item)
             {
-                string text = ((Microsoft.Graph.Models.BaseItem)item).ParentReference?.SiteId;
-                string text2 = ((Microsoft.Graph.Models.BaseItem)item).ParentReference?.DriveId;
+                string siteId = item.ParentReference?.SiteId;
+                string driveId = item.ParentReference?.DriveId;
                 // A hit needs a site id, a drive id and its own id to build a locator; any hit
                 // missing one is logged and skipped, so Items can hold fewer entries than the
                 // search returned.
-                if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(text2) || string.IsNullOrEmpty(((Microsoft.Graph.Models.Entity)item).Id))
+                if (string.IsNullOrEmpty(siteId) || string.IsNullOrEmpty(driveId) || string.IsNullOrEmpty(item.Id))
                 {
-                    global::Lornetec.Dms.SharePoint.FileManager.SharePointFileProvider.log.Debug((object)("Search hit dropped: missing ParentReference (item.Id=" + (((Microsoft.Graph.Models.Entity)item).Id ?? "null") + ")"));
+                    global::Lornetec.Dms.SharePoint.FileManager.SharePointFileProvider.log.Debug("Search hit dropped: missing ParentReference (item.Id=" + (item.Id ?? "null") + ")");
                     return;
                 }
-                string text3 = SharePointFileProvider.ResolveAccountFromLocator(Locator);
-                System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+                string account = SharePointFileProvider.ResolveAccountFromLocator(Locator);
+                System.Collections.Generic.List<string> path = new System.Collections.Generic.List<string>();
                 // The account tag goes first and only when the locator resolves to an account;
                 // otherwise the path starts at the site.
-                if (text3 != null)
+                if (account != null)
                 {
-                    list.Add(global::Lornetec.Dms.SharePoint.FileManager.SharePointFileProvider.AccountTagPrefix + text3);
+                    path.Add(global::Lornetec.Dms.SharePoint.FileManager.SharePointFileProvider.AccountTagPrefix + account);
                 }
-                list.Add("SITE|" + text);
-                list.Add("DRIVE|" + text2);
+                path.Add("SITE|" + siteId);
+                path.Add("DRIVE|" + driveId);
                 // The path order is account (optional), site, drive, "MISSING", then the item id,
                 // for example "SITE|s1", "DRIVE|d1", "MISSING", "abc".
-                list.Add("MISSING");
-                list.Add(((Microsoft.Graph.Models.Entity)item).Id);
-                Items.Add(new Lornetec.FileManager.ItemLocator(list, null, null));
+                path.Add("MISSING");
+                path.Add(item.Id);
+                Items.Add(new Lornetec.FileManager.ItemLocator(path, null, null));
                 // A null placeholder is added for every locator, so Placeholders stays
                 // index-aligned with Items.
                 Placeholders.Add(null);
