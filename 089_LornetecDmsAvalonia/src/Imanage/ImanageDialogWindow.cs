@@ -249,11 +249,11 @@ internal sealed class ImanageDialogWindow : Window, IDmsDialogWindow, IDisposabl
 
 	private static void LogDialogMessage(JObject message)
 	{
-		JObject text = message["data"] as JObject;
+		JObject data = message["data"] as JObject;
 		// The type inside data is preferred; the top-level type is the fallback.
-		string text2 = text?["type"]?.Value<string>() ?? message["type"]?.Value<string>();
+		string type = data?["type"]?.Value<string>() ?? message["type"]?.Value<string>();
 		string value = message["data"]?.ToString();
-		Log.Info("iManage dialog message type=\"" + text2 + "\"" + (string.IsNullOrEmpty(value) ? "" : " data=" + TruncateForLog(value, 500)));
+		Log.Info("iManage dialog message type=\"" + type + "\"" + (string.IsNullOrEmpty(value) ? "" : " data=" + TruncateForLog(value, 500)));
 	}
 
 	private static string TruncateForLog(string value, int max)
