@@ -164,7 +164,7 @@ namespace Lornetec.Dms.SharePoint.FileManager {
             /// </summary>
             internal bool IsNotExcluded(Microsoft.Graph.Models.DriveItem item)
             {
-                return ((Microsoft.Graph.Models.Entity)item).Id != ExcludedIdentity.Item2;
+                return item.Id != ExcludedIdentity.Item2;
             }
         }
     }
