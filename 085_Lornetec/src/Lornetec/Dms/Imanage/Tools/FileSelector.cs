@@ -52,7 +52,7 @@ namespace Lornetec.Dms.Imanage.Tools
       }
       catch (Exception ex)
       {
-        FileSelector.Logger.Error((object) "iManage picker: failed to show native dialog.", ex);
+        FileSelector.Logger.Error("iManage picker: failed to show native dialog.", ex);
         return ImanageResponse.Failure<ImanageFileDescriptor>("Failed to show file picker: " + ex.Message);
       }
     }
@@ -89,7 +89,7 @@ namespace Lornetec.Dms.Imanage.Tools
         // A null list and an empty list are both treated as a cancelled selection.
         if (source != null && source.Count > 0)
         {
-          FileSelector.Logger.Info((object) string.Format("iManage picker: {0} file(s) selected.", (object) source.Count));
+          FileSelector.Logger.Info(string.Format("iManage picker: {0} file(s) selected.", (object) source.Count));
           return ImanageResponse.Success<IEnumerable<ImanageFileDescriptor>>((IEnumerable<ImanageFileDescriptor>) source);
         }
         return ImanageResponse.Failure<IEnumerable<ImanageFileDescriptor>>("File selection was cancelled.");
@@ -98,7 +98,7 @@ namespace Lornetec.Dms.Imanage.Tools
       {
         // Exceptions are logged with their stack and turned into a Failure, so no exception
         // reaches the caller.
-        FileSelector.Logger.Error((object) "iManage picker: failed to show native dialog.", ex);
+        FileSelector.Logger.Error("iManage picker: failed to show native dialog.", ex);
         return ImanageResponse.Failure<IEnumerable<ImanageFileDescriptor>>("Failed to show file picker: " + ex.Message);
       }
     }
