@@ -246,10 +246,10 @@ namespace Lornetec.Dms.Imanage.Rest
 			string urlhost = "Lornetec";
 			// The slash is added only when it is missing, so the URL never holds "//" before
 			// auth/dialogtoken.
-			string listSlash = endpointUrl.EndsWith("/") ? string.Empty : "/";
+			string slash = endpointUrl.EndsWith("/") ? string.Empty : "/";
 			// The query values are inserted without URL-encoding, so they must not contain '&',
 			// '=' or spaces.
-			string dialogtokenUrl = $"{endpointUrl}{listSlash}auth/dialogtoken?info={info}&urlhost={urlhost}&appid={devServiceKey}";
+			string dialogtokenUrl = $"{endpointUrl}{slash}auth/dialogtoken?info={info}&urlhost={urlhost}&appid={devServiceKey}";
 
 			using HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, dialogtokenUrl);
 			req.Headers.Add("X-Auth-Token", accessToken);
@@ -286,29 +286,29 @@ namespace Lornetec.Dms.Imanage.Rest
 			// On v2 the library is part of the URL path already. Any other endpoint gets
 			// library_id in the query, so url must not already carry a query string or the result
 			// has two "?".
-			string visibilityUrl = endpointUrl.TrimEnd('/').EndsWith("/api/v2", StringComparison.OrdinalIgnoreCase) ? versionPath : versionPath + $"?library_id={libraryId}";
+			string versionUrl = endpointUrl.TrimEnd('/').EndsWith("/api/v2", StringComparison.OrdinalIgnoreCase) ? versionPath : versionPath + $"?library_id={libraryId}";
 
-			Log.Info($"Upload: put_version -> {visibilityUrl}");
+			Log.Info($"Upload: put_version -> {versionUrl}");
 
 			http ??= DownloadService.GetHttpClient();
 			using FileStream fileStream = File.OpenRead(localFilePath);
-			// The stream content is not in its own using. Disposing content2 disposes the parts it
+			// The stream content is not in its own using. Disposing multipartContent disposes the parts it
 			// holds, and fileStream is disposed separately when the method exits.
 			StreamContent content = new StreamContent(fileStream);
 
 			// A multipart body with the JSON profile first and the octet-stream part last.
-			using MultipartContent content2 = new MultipartContent("mixed", "--fooboundary");
+			using MultipartContent multipartContent = new MultipartContent("mixed", "--fooboundary");
 			// The content type is replaced after construction, so the body goes out as
 			// multipart/form-data rather than multipart/mixed. The boundary here must match the
 			// one given to the constructor, or the parts cannot be split.
-			content2.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data; boundary=--fooboundary");
+			multipartContent.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data; boundary=--fooboundary");
 			// Order matters: the JSON profile is added before the file, so it is the first part
 			// and the octet-stream part is last.
-			content2.Add(new StringContent(jsonProfile, Encoding.UTF8, "application/json"));
-			content2.Add(content);
+			multipartContent.Add(new StringContent(jsonProfile, Encoding.UTF8, "application/json"));
+			multipartContent.Add(content);
 			content.Headers.TryAddWithoutValidation("Content-Type", "application/octet-stream");
 
-			using (HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Put, new Uri(visibilityUrl)))
+			using (HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Put, new Uri(versionUrl)))
 			{
 				req.Headers.Add("X-Auth-Token", accessToken);
 				// With 100-continue the server can reject the request on its headers, such as a
@@ -316,7 +316,7 @@ namespace Lornetec.Dms.Imanage.Rest
 				req.Headers.Add("Expect", "100-continue");
 				req.Headers.Add("Accept", "application/json");
 				// Keep the body and surface the service's explanation in the returned failure.
-				req.Content = content2;
+				req.Content = multipartContent;
 
 				using HttpResponseMessage response = await http.SendAsync(req, ct).ConfigureAwait(false);
 				string uploadResult = await response.Content.ReadAsStringAsync(ct).ConfigureAwait(false);
@@ -333,7 +333,7 @@ namespace Lornetec.Dms.Imanage.Rest
 					return FailureFrom<ImanageSimplifiedDocument>($"Failed to create version ({(int)response.StatusCode})", response, uploadResult);
 				}
 
-				string? newDocumentId = NewDocumentId(uploadResult, visibilityUrl, response);
+				string? newDocumentId = NewDocumentId(uploadResult, versionUrl, response);
 				if (string.IsNullOrWhiteSpace(newDocumentId))
 				{
 					return FailureFrom<ImanageSimplifiedDocument>("Failed to confirm the new version", response, uploadResult);
