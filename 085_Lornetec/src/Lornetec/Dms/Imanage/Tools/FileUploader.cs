@@ -110,14 +110,14 @@ internal sealed class FileUploader
 
         s_log.Info(string.Concat("iManage upload: save dialog response: ", data));
 
-        // Only library, folder and name are kept; docType and ext2 are read but not carried into
+        // Only library, folder and name are kept; docType and savedExt are read but not carried into
         // the selection.
-        var (libraryId, folderId, docName2, docType, ext2) = GetSavedLocation(data, docName, ext);
+        var (libraryId, folderId, savedDocName, docType, savedExt) = GetSavedLocation(data, docName, ext);
 
         if (string.IsNullOrEmpty(libraryId) || string.IsNullOrEmpty(folderId))
             return ImanageResponse.Failure<SaveDialogSelection>("Could not determine target folder from save dialog.");
 
-        var selection = new SaveDialogSelection(data, libraryId, folderId, docName2);
+        var selection = new SaveDialogSelection(data, libraryId, folderId, savedDocName);
         return ImanageResponse.Success(selection);
     }
 
@@ -268,15 +268,15 @@ internal sealed class FileUploader
         if (newVersionMsg == null)
             return ImanageResponse.Cancel<ImanageSimplifiedDocument>();
 
-        var data2 = newVersionMsg["data"];
-        if (data2 == null)
+        var newVersionData = newVersionMsg["data"];
+        if (newVersionData == null)
             return ImanageResponse.Failure<ImanageSimplifiedDocument>(
                 "No data received from new-version dialog.");
 
         // The version keeps the local file's base name and extension, not any name typed in the
         // dialog profile.
         var docName = Path.GetFileNameWithoutExtension(localFilePath);
-        var metadataJson = BuildDocumentProfile(data2, localFilePath, docName, ext);
+        var metadataJson = BuildDocumentProfile(newVersionData, localFilePath, docName, ext);
 
         s_log.Info(string.Concat("iManage version upload: uploading new version to library=", libraryId, ", doc=", docId));
         return _restClient.PostVersion(_accessToken, _endpointUrl, libraryId, docId, metadataJson, localFilePath);
