@@ -82,8 +82,7 @@ public class ImanageInputFileLoader : IInputFileLoader<ImanageFileDescriptor>
             throw new WorkerCommunicationException(downloadFailure.ErrorMessage);
         }
 
-        var localFile = new LocalFile(tempFile.FilePath);
-        return localFile;
+        return new LocalFile(tempFile.FilePath);
     }
 
 }
