@@ -122,8 +122,7 @@ namespace Lornetec.Dms.Renvobex {
             int maybePadding = (length > 4 && length % 4 != 0) ? 2 : 0;
             byte[] data = reader.ReadBytes(byteLength + maybePadding);
 
-            string text = Encoding.Unicode.GetString(data, 0, byteLength);
-            return text;
+            return Encoding.Unicode.GetString(data, 0, byteLength);
         }
 
         private static string ExtractTextViaItemKeysClipboardFormat(IDataObject d) {
