@@ -58,8 +58,7 @@ namespace Lornetec.Dms.NetDocuments.Api
 
                     // Returns null for a body that deserializes to nothing, such as the JSON
                     // literal null.
-                    var result = JsonConvert.DeserializeObject<DocumentAncestorsResponse>(content);
-                    return result;
+                    return JsonConvert.DeserializeObject<DocumentAncestorsResponse>(content);
                 }
             }
             catch (HttpRequestException e)
