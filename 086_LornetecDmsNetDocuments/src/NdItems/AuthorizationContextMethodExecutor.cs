@@ -37,7 +37,7 @@ public class AuthorizationContextMethodExecutor : BaseAuthorizationContextMethod
     {
         // Polls ResultReady every 50 ms for up to 60000 ms (about 1200 checks) and fails with
         // "Timeout exceeded." if it never becomes ready.
-        Waiter.For(() => m_authorizationContext.CheckResult().ResultReady, 60000,
+        Waiter.For(() => m_authorizationContext.CheckResult().ResultReady, TimeConstants.MAX_WAIT_TIME,
             "Timeout exceeded.", 50);
 
         // CheckResult is called again to take the result after readiness; the value seen by the

@@ -52,7 +52,7 @@ public class ContainerSelectionDialogMethodsExecutor(dynamic comObject) : Extens
     {
         // Polls every 50 ms for up to 3,600,000 ms (one hour) until the dialog reports
         // ResultReady; the result must not be read before then.
-        Waiter.For(this.MethodInvocationFinished, 3600000L, "Timeout exceeded.", 50);
+        Waiter.For(this.MethodInvocationFinished, TimeConstants.DIALOG_WAIT_TIME, "Timeout exceeded.", 50);
 
         var selectionResult = this.iContainersDialog2.CheckExtendedContainerSelectionDialogResult();
 

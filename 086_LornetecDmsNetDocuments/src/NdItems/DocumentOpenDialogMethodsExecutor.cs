@@ -86,7 +86,7 @@ namespace Lornetec.Dms.NetDocuments.NdItems
         {
             // Polls every 50 ms for up to 3600000 ms (one hour, 72000 polls at most) until the
             // dialog reports results; past that, Waiter raises "Timeout exceeded.".
-            Waiter.For(() => documentOpenCom.CheckResult().ResultsReady, 3600000L, "Timeout exceeded.", 50);
+            Waiter.For(() => documentOpenCom.CheckResult().ResultsReady, TimeConstants.DIALOG_WAIT_TIME, "Timeout exceeded.", 50);
 
             // CheckResult is called again rather than reused, so the items returned are those read
             // after readiness, not the snapshot used for polling.
@@ -147,7 +147,7 @@ namespace Lornetec.Dms.NetDocuments.NdItems
         {
             // Same one-hour limit and 50 ms interval as the open wait; note the select result
             // exposes ResultReady, not ResultsReady.
-            Waiter.For(() => documentOpenCom.CheckSelectResult().ResultReady, 3600000L, "Timeout exceeded.", 50);
+            Waiter.For(() => documentOpenCom.CheckSelectResult().ResultReady, TimeConstants.DIALOG_WAIT_TIME, "Timeout exceeded.", 50);
 
             // Re-read after the wait so the result object reflects the finished dialog state.
             ISelectResult result = documentOpenCom.CheckSelectResult();

@@ -65,7 +65,7 @@ namespace Lornetec.Dms.NetDocuments.NdItems
         {
             // Polls every 50 ms for up to 3600000 ms (one hour); the wait covers the user's time
             // in the dialog, not just the COM call.
-            Waiter.For(() => _documentSaveDialogCom.CheckResult().ResultReady, 3600000L, "Timeout exceeded.", 50);
+            Waiter.For(() => _documentSaveDialogCom.CheckResult().ResultReady, TimeConstants.DIALOG_WAIT_TIME, "Timeout exceeded.", 50);
 
             // The result is read again once ready rather than reusing the polled value.
             var result = _documentSaveDialogCom.CheckResult();

@@ -161,7 +161,7 @@ public class DocumentSaveDialogMethodsExecutor : ExtensibilityExecutorBase
     private string CheckSaveResult()
     {
         // Wait for user response
-        Waiter.For(() => _documentDialog.CheckResult().ResultReady, 3600000L, "Timeout exceeded.", 50);
+        Waiter.For(() => _documentDialog.CheckResult().ResultReady, TimeConstants.DIALOG_WAIT_TIME, "Timeout exceeded.", 50);
 
         // Cache the result
         var result = _documentDialog.CheckResult();

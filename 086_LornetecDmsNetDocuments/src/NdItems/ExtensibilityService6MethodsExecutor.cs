@@ -146,7 +146,7 @@ namespace Lornetec.Dms.NetDocuments.NdItems
 
                         // The completion event can outrace its own per-item callbacks; give them a moment to land.
                         NetDocsImportOutcomes.WaitForAllResults(outcomes, items.Count,
-                            TimeSpan.FromMilliseconds(5000));
+                            TimeSpan.FromMilliseconds(TimeConstants.IMPORT_RESULTS_GRACE_TIME));
 
                         return NetDocsImportOutcomes.Reconcile(items, outcomes);
                     }
