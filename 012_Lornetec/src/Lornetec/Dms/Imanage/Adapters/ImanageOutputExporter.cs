@@ -135,5 +135,5 @@ public class ImanageOutputExporter : IOutputExporter
     public string ActionLabel => Shared.Upload;
 
     /// <summary>Gets an integer detailing the character limit of the file path that integrations will use.</summary>
-    public int FilePathMaxCharacterLimit => 254;
+    public int FilePathMaxCharacterLimit => ImanageConstants.FilenameCharacterLimit;
 }
