@@ -98,6 +98,6 @@ namespace Lornetec.Dms.NetDocuments.Adapters
 
         public string ActionLabel => Shared.Upload;
 
-        public int FilePathMaxCharacterLimit => 1000;
+        public int FilePathMaxCharacterLimit => NetDocumentsConstants.FilenameCharacterLimit;
     }
 }
