@@ -3,7 +3,7 @@ using Lornetec.Tabs.Avalonia.Platform;
 namespace Lornetec.Tabs.Avalonia.Reorder;
 
 /// <summary>
-/// Puts a cancelled drag back where it began (FR-013): the tab sits in its original slot and the
+/// Puts a cancelled drag back where it began: the tab sits in its original slot and the
 /// window it left is shown again. Its own unit precisely because cancel can arrive after the origin
 /// closed — the one path that must not apply a restoration that cannot land.
 /// </summary>
@@ -14,7 +14,7 @@ internal static class DragOriginRestore
     public static RestoreOutcome Restore(DragSession session, ITabDragPlatform platform)
     {
         // Drop the target's live preview: the tab is headed straight back, so it must not linger in the
-        // target’s strip meanwhile (FR-013).
+        // target’s strip meanwhile.
         session.Target?.EndDropPreview();
         // A target other than the origin had its selection moved by the adopt; the origin's own
         // selection is restored further down instead.
@@ -23,7 +23,7 @@ internal static class DragOriginRestore
             target.SelectedItem = session.TargetPriorSelection;
         }
 
-        // The origin is gone and said so by disposing (AGENTS.md API rules §4): applying a
+        // The origin is gone and said so by disposing: applying a
         // restoration now would target a window that no longer exists, so the drag is completed
         // rather than left in limbo.
         if (session.OriginClosed)

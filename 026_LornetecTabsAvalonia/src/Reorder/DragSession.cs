@@ -14,11 +14,11 @@ internal sealed class DragSession
     public int InsertIndex { get; set; } = -1;
 
     /// <summary>Begins a drag of <paramref name="item"/> grabbed at <paramref name="originIndex"/> in <paramref name="origin"/>.</summary>
-    /// <param name="origin">Where the drag began; retained until the drop resolves (FR-013).</param>
+    /// <param name="origin">Where the drag began; retained until the drop resolves.</param>
     /// <param name="originWindow">The window grabbed, or <c>null</c> when the origin is not hosted.</param>
     /// <param name="item">The tab being dragged.</param>
     /// <param name="originIndex">The tab's index when the drag began.</param>
-    /// <param name="originSelection">The origin's selection when the drag began, restored on cancel (FR-013).</param>
+    /// <param name="originSelection">The origin's selection when the drag began, restored on cancel.</param>
     public DragSession(TabsControl origin, AvaloniaWindow? originWindow, object? item, int originIndex,
         object? originSelection)
     {
@@ -31,7 +31,7 @@ internal sealed class DragSession
         OriginSelection = originSelection;
     }
 
-    /// <summary>Where the drag began; retained until the drop resolves (FR-013).</summary>
+    /// <summary>Where the drag began; retained until the drop resolves.</summary>
     public TabsControl Origin { get; }
 
     /// <summary>The window the tab was grabbed from, or <c>null</c> when the origin is not hosted.</summary>
@@ -43,13 +43,13 @@ internal sealed class DragSession
     /// <summary>The tab's index in the origin when the drag began.</summary>
     public int OriginIndex { get; }
 
-    /// <summary>The origin's selection when the drag began (FR-013 restores it on cancel).</summary>
+    /// <summary>The origin's selection when the drag began (restored on cancel).</summary>
     public object? OriginSelection { get; }
 
     /// <summary><c>true</c> once the origin's last tab has left and the origin reported closing.</summary>
     public bool OriginClosed { get; set; }
 
-    /// <summary>The tab sits in no list — detached mid-drive and not yet landed (research, 2026-08-19).</summary>
+    /// <summary>The tab sits in no list — detached mid-drive and not yet landed.</summary>
     public bool InLimbo { get; set; }
 
     // The carrier — a carrier window, or the origin window itself when the origin fills its window.
@@ -57,7 +57,7 @@ internal sealed class DragSession
     /// <summary>The window carrying the tab, or <c>null</c> while it never left its place.</summary>
     public AvaloniaWindow? CarrierWindow { get; set; }
 
-    /// <summary><c>true</c> while the carrier window is withheld from display (off-screen or held for the ghost) — FR-012.</summary>
+    /// <summary><c>true</c> while the carrier window is withheld from display (off-screen or held for the ghost).</summary>
     public bool CarrierHidden { get; set; }
 
     /// <summary>The <see cref="TabsControl"/> the carrier actually mounted into — <see cref="Origin"/> when the origin fills its window.</summary>
@@ -67,29 +67,29 @@ internal sealed class DragSession
     public bool CarrierIsOrigin { get; set; }
 
     /// <summary>
-    /// Where on the carrier the drag had grabbed it when the carrier came into being (FR-009).
+    /// Where on the carrier the drag had grabbed it when the carrier came into being.
     /// </summary>
     public Point GrabOffset { get; set; }
 
     /// <summary>
-    /// Where on the tab the drag had grabbed it (FR-007/FR-013): restoration
+    /// Where on the tab the drag had grabbed it: restoration
     /// returns the tab to its own strip, so what is grabbed is located against its slot.
     /// </summary>
     public Point TabGrabOffset { get; set; }
 
-    /// <summary>The origin window's position when the drag began (FR-013 restoration).</summary>
+    /// <summary>The origin window's position when the drag began (for restoration).</summary>
     public PixelPoint? OriginWindowPosition { get; set; }
 
-    /// <summary>The origin window's state when the drag began (FR-013 restoration).</summary>
+    /// <summary>The origin window's state when the drag began (for restoration).</summary>
     public AvaloniaWindowState OriginWindowState { get; set; }
 
     /// <summary>
-    /// The screen point the carrier is presented at — moved straight to FR-011 while one is shown,
-    /// held as a mere FR-012 placement while it is not.
+    /// The screen point the carrier is presented at — moved straight to the arranged release while one is shown,
+    /// held as a mere placement while it is not.
     /// </summary>
     public PixelPoint? ScreenPoint { get; set; }
 
-    // The target — the strip the pointer is over, at most one (FR-014).
+    // The target — the strip the pointer is over, at most one.
 
     /// <summary>The strip the pointer is over, or <c>null</c> while it is over none.</summary>
     public TabsControl? Target { get; set; }
@@ -97,14 +97,14 @@ internal sealed class DragSession
     /// <summary>The window of <see cref="Target"/>, or <c>null</c> for a window-less strip.</summary>
     public AvaloniaWindow? TargetWindow { get; set; }
 
-    /// <summary>The target strip's selection before the current adopt — restored if the drag is cancelled (FR-013).</summary>
+    /// <summary>The target strip's selection before the current adopt — restored if the drag is cancelled.</summary>
     public object? TargetPriorSelection { get; set; }
 
-    // Live ordering (research, 2026-08-19).
+    // Live ordering.
 
     /// <summary>The dragged tab's index at the strip the carrier most recently bound to.</summary>
     public int DragIndex { get; set; }
 
-    /// <summary>The target slot of the reorder (FR-010).</summary>
+    /// <summary>The target slot of the reorder.</summary>
     public int ReorderTargetIndex { get; set; }
 }

@@ -1,7 +1,7 @@
 namespace Lornetec.Tabs.Avalonia.Reorder;
 
 /// <summary>
-/// The drag state machine (FR-019): a transition table from the current phase and a trigger to the
+/// The drag state machine: a transition table from the current phase and a trigger to the
 /// next phase. Ending triggers return any active phase to <see cref="DragPhase.None"/>.
 /// </summary>
 internal sealed class DragStateMachine

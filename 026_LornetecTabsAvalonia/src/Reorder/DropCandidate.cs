@@ -1,8 +1,8 @@
 namespace Lornetec.Tabs.Avalonia.Reorder;
 
 /// <summary>
-/// One resolved-control bounds (AGENTS.md API rules §6), read at a reorder event and fed
-/// straight on — never accumulated (research, 2026-08-13). Bounds plus window depth: that is everything
+/// One resolved-control bounds, read at a reorder event and fed
+/// straight on — never accumulated. Bounds plus window depth: that is everything
 /// drop resolution reads, so nothing resolves a control there and no control type crosses this boundary.
 /// </summary>
 internal readonly record struct DropCandidate(
@@ -15,11 +15,11 @@ internal readonly record struct DropCandidate(
     /// <summary>Panel-space height.</summary>
     double H,
     /// <summary>Activation recency of the containing window — higher is more recent — so the topmost
-    /// window wins overlaps (FR-003, research 2026-08-13).</summary>
+    /// window wins overlaps.</summary>
     long ActivationOrder);
 
 /// <summary>
-/// Resolves the drop target among the host windows' tab strips (FR-003). Candidates are pure
+/// Resolves the drop target among the host windows' tab strips. Candidates are pure
 /// data (<see cref="DropCandidate"/>): the caller resolves controls once and hands over bounds
 /// plus window depth.
 /// </summary>
@@ -27,7 +27,7 @@ internal static class DropTargetResolver
 {
     /// <summary>
     /// Among the candidates whose bounds contain the point, returns the index of the one whose
-    /// window was activated most recently — the topmost window wins overlaps (FR-003, research 2026-08-13).
+    /// window was activated most recently — the topmost window wins overlaps.
     /// <c>-1</c> when the point lies over no candidate (transient).
     /// </summary>
     /// <param name="px">Point x, panel space of the candidates.</param>

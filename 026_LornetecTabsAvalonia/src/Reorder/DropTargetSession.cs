@@ -5,7 +5,7 @@ using Avalonia.Controls.Templates;
 namespace Lornetec.Tabs.Avalonia.Reorder
 {
     /// <summary>
-    /// Outcome of force-committing a restore-in-flight (primitive §9.1.1).
+    /// Outcome of force-committing a restore-in-flight.
     /// </summary>
     internal enum RestoreOutcome
     {
@@ -19,7 +19,7 @@ namespace Lornetec.Tabs.Avalonia.Reorder
 
     /// <summary>
     /// Host-side contract a drop target implements so the controller can drive
-    /// a nascent-window preview (per-tab reorder-class packing, Phase 5b).
+    /// a nascent-window preview (per-tab reorder-class packing).
     /// Unlike the old synthetic overlay headers, every tab here is real model
     /// data: <see cref="BeginPreview"/> inserts a placeholder at
     /// <c>incoming</c> (the model is afterwards exact initially-built state),

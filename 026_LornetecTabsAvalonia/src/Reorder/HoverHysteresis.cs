@@ -5,7 +5,7 @@ namespace Lornetec.Tabs.Avalonia.Reorder;
 /// Only the proposal of a new target and the loss of the current one are held.
 /// <para>
 /// Deliberately not used for the reorder surface: there the target is exactly where the cursor
-/// is (research, 2026-08-19), so a straddle-hold would silently move the drop to a slot the user
+/// is, so a straddle-hold would silently move the drop to a slot the user
 /// is in the middle of crossing.
 /// </para>
 /// </summary>

@@ -1,12 +1,12 @@
 namespace Lornetec.Tabs.Avalonia.Reorder;
 
 /// <summary>
-/// A scalar that eases toward its target (research 2026-08-19): Avalonia's Animation package is
+/// A scalar that eases toward its target: Avalonia's Animation package is
 /// not referenced, so every live-order strip animates hand-rolled. The per-frame motor is the
 /// reorder presenter's render loop (see <c>TabsControl.LiveReorder.cs</c>): it calls Tick every
 /// frame, reads Current to drive the shifting, and keeps ticking until IsSettled.
 /// </summary>
-/// <remarks>Double, not float — approved additional cost (AGENTS.md C# conventions).</remarks>
+/// <remarks>Double, not float — approved additional cost.</remarks>
 internal struct EasedDouble
 {
     private double _from;
@@ -112,7 +112,7 @@ internal struct EasedDouble
 /// Eased x/width pairs for the strip slots — two scalars per slot. The render loop ticks the
 /// animator and reads each slot's Current to offset its container while it travels.
 /// </summary>
-/// <remarks>Double, not float — approved additional cost (AGENTS.md C# conventions).</remarks>
+/// <remarks>Double, not float — approved additional cost.</remarks>
 internal sealed class SlotAnimator
 {
     /// <summary>
@@ -203,7 +203,7 @@ internal sealed class SlotAnimator
     public void Add(TabSlot value) => _slots.Add((new(value.X), new(value.Width)));
 
     /// <summary>
-    /// Reindexes in lockstep with a committed move (research, 2026-08-19): slot i then continues
+    /// Reindexes in lockstep with a committed move: slot i then continues
     /// the tween of the source it landed on instead of restarting from a snapped value, so live
     /// order changes read as one motion.
     /// </summary>

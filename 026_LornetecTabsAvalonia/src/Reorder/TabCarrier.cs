@@ -4,26 +4,26 @@ using AvaloniaWindow = Avalonia.Controls.Window;
 
 namespace Lornetec.Tabs.Avalonia.Reorder;
 
-/// <summary>The carrier a drag created: its strip, its window and where in it the drag grabbed (FR-009).</summary>
+/// <summary>The carrier a drag created: its strip, its window and where in it the drag grabbed.</summary>
 internal sealed record CarrierHandle(TabsControl Tabs, AvaloniaWindow Window, Point GrabOffset);
 
 /// <summary>
 /// Creating, announcing and dissolving the carrier — its own unit beside <see cref="TabDetach"/>, which
-/// owns limbo (AGENTS.md AX-003).
+/// owns limbo.
 /// </summary>
 internal static class TabCarrier
 {
     /// <summary>
-    /// The fallback carrier (research, 2026-08-20 correction): a new window with a fresh recipe —
+    /// The fallback carrier: a new window with a fresh recipe —
     /// exactly like a tear-off, so the window is a real host and a drag onto its desktop has somewhere
-    /// to land — following the pointer with the tab grabbed at its grab offset (FR-009).
+    /// to land — following the pointer with the tab grabbed at its grab offset.
     /// </summary>
     /// <param name="source">The origin of the drag.</param>
     /// <param name="sourceWindow">The window the tab left.</param>
     /// <param name="item">The tab being carried.</param>
     /// <param name="presenter">The platform seam showing the carrier window.</param>
     /// <param name="placement">The source's declared carrier placement, or <c>null</c> for the controller's centered/cascaded fallback.</param>
-    /// <returns>the fresh recipe — its <see cref="TabsControl"/>, its window — and the grab offset within it (FR-009); null when the source has no window factory or the new strip has no list.</returns>
+    /// <returns>the fresh recipe — its <see cref="TabsControl"/>, its window — and the grab offset within it; null when the source has no window factory or the new strip has no list.</returns>
     public static CarrierHandle? Create(TabsControl source, AvaloniaWindow? sourceWindow, object item,
         IFollowWindowPresenter presenter, CarrierPlacement? placement)
     {
@@ -52,7 +52,7 @@ internal static class TabCarrier
     }
 
     /// <summary>
-    /// FR-007's accessory (research, 2026-08-20 correction): only the immediate tear-off path calls
+    /// Only the immediate tear-off path calls
     /// this, once the factory-fresh carrier is actually shown.
     /// </summary>
     public static void AnnounceTornOff(TabsControl source, AvaloniaWindow? sourceWindow, object item,
@@ -61,7 +61,7 @@ internal static class TabCarrier
 
     /// <summary>
     /// Dissolves the carrier: the tab is removed from the carrier's strip and the carrier window is
-    /// released quietly (FR-004, FR-009, AGENTS.md API rules §4).
+    /// released quietly.
     /// </summary>
     /// <param name="presenter">The platform seam closing the carrier.</param>
     /// <param name="tabs">The dissolving carrier's strip, or <c>null</c> once its window is gone.</param>

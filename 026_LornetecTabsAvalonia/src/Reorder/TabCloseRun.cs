@@ -2,7 +2,7 @@ namespace Lornetec.Tabs.Avalonia.Reorder;
 
 // The arrange run holds the available width fixed while a run of consecutive closes plays (closing the rightmost
 // releases the width immediately); DetachCompensation prices a closing middle tab's width out of the reflow.
-/// <summary>Fixes the available width across a run of consecutive closes and prices the lone close's width out of the reflow (AGENTS.md AX-004).</summary>
+/// <summary>Fixes the available width across a run of consecutive closes and prices the lone close's width out of the reflow.</summary>
 internal struct TabCloseRun
 {
     /// <summary>

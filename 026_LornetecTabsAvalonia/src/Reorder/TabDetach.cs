@@ -4,17 +4,17 @@ using AvaloniaWindow = Avalonia.Controls.Window;
 namespace Lornetec.Tabs.Avalonia.Reorder;
 
 /// <summary>
-/// Limbo: the dragged tab lives in no observable list between detach and landing (research,
-/// 2026-08-19). Detaching from a bound source and attaching back are the same model-layer ritual as
+/// Limbo: the dragged tab lives in no observable list between detach and landing.
+/// Detaching from a bound source and attaching back are the same model-layer ritual as
 /// the live move — one rule (<see cref="TabTransfer"/>) serves all three paths.
 /// </summary>
 internal static class TabDetach
 {
     /// <summary>
     /// Detaches the grabbed tab, so the dragged tab sits in no observable list between detach and
-    /// landing (research, 2026-08-19). When the detached tab was selected, the source selects its
-    /// neighbour (FR-013/FR-016). Returns the selection the origin had right now, so a cancel can
-    /// restore it exactly — whether to do so is the caller's to decide (FR-013).
+    /// landing. When the detached tab was selected, the source selects its
+    /// neighbour. Returns the selection the origin had right now, so a cancel can
+    /// restore it exactly — whether to do so is the caller's to decide.
     /// </summary>
     /// <param name="source">The origin the tab leaves.</param>
     /// <param name="item">The tab to detach.</param>
@@ -44,8 +44,8 @@ internal static class TabDetach
     }
 
     /// <summary>
-    /// Returns the limbo tab to its origin (FR-013): the origin's selection is restored by the
-    /// caller afterwards, so nothing is retargeted here (research, 2026-08-19). The index is
+    /// Returns the limbo tab to its origin: the origin's selection is restored by the
+    /// caller afterwards, so nothing is retargeted here. The index is
     /// clamped because the origin list may have changed while the tab was away.
     /// </summary>
     /// <param name="origin">The origin's list, mounted through its host's <see cref="TabsControl"/>.</param>
@@ -65,7 +65,7 @@ internal static class TabDetach
 
     /// <summary>
     /// When the origin's list has been emptied, asks its window factory what to do and closes the
-    /// window if the answer is to close it (AGENTS.md API rules §4). Returns true once the window
+    /// window if the answer is to close it. Returns true once the window
     /// was closed.
     /// </summary>
     /// <param name="source">The detached source.</param>

@@ -7,11 +7,11 @@ namespace Lornetec.Tabs.Avalonia.Reorder
 {
     /// <summary>
     /// All tunable drag policy thresholds in one place. Geometry facts belong to
-    /// the slot-layout; timing policy belongs here (primitive §9.3, §9.4).
+    /// the slot-layout; timing policy belongs here.
     /// </summary>
     internal static class TabDragTuning
     {
-        // §9.3 activation and detach --------------------------------
+        // Activation and detach --------------------------------
 
         /// <summary>Pixel distance from press position that moves from Pending to Reorder.</summary>
         public const double ActivationThreshold = 5.0;
@@ -20,7 +20,7 @@ namespace Lornetec.Tabs.Avalonia.Reorder
         /// <summary>Extra physical-edge travel before the slots mark the clamp (speed independent).</summary>
         public const double ClampOvershootSlack = 8.0;
 
-        // §9.3.1 motion timings --------------------------------------
+        // Motion timings --------------------------------------
 
         public const double SlideMs = 180;
         public const double WidthTransitionMs = 180;
@@ -37,7 +37,7 @@ namespace Lornetec.Tabs.Avalonia.Reorder
         public const double ScrollTransitionMs = 180;
         public const double ScrollIntoViewPadding = 8.0;
         /// <summary>Pointer band from the fixed strip edges where a reordering drag
-        /// advances the pursuit target toward the overflow in that direction (§9.3.2).</summary>
+        /// advances the pursuit target toward the overflow in that direction.</summary>
         public const double EdgeAutoScrollMargin = 24.0;
         /// <summary>Fastest reachable speed at full margin depth, in DIPs per
         /// scheduled frame — a rate, not a teleport, so clock-loss handling and
