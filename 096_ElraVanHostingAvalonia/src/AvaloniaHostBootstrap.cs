@@ -6,7 +6,7 @@ namespace ElraVan.Hosting.Avalonia;
 
 /// <summary>
 /// Host-side bootstrap for the Avalonia Win32 island path. Configures the standard Avalonia
-/// desktop lifetime, forces the non-composed rendering pipeline (per <c>.agent/native-island-lifecycle.md</c>),
+/// desktop lifetime, forces the non-composed rendering pipeline,
 /// and runs <see cref="AppBuilder.SetupWithoutStarting"/> so components initialize before the host spins up
 /// its own message loop.
 /// </summary>
@@ -31,8 +31,8 @@ public static class AvaloniaHostBootstrap
 			.UsePlatformDetect()
 			.With(new Win32PlatformOptions
 			{
-				// Matches the rendering pipeline used by the surviving cslist preview setup — see
-				// .agent/native-island-lifecycle.md. Composition / ANGLE modes stay disabled because GPU
+				// Matches the rendering pipeline used by the surviving cslist preview setup.
+				// Composition / ANGLE modes stay disabled because GPU
 				// paths race modal dialogs in the host process.
 				CompositionMode =
 				[

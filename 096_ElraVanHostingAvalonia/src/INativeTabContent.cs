@@ -49,8 +49,8 @@ public interface INativeTabContent : IDisposable
 
 	/// <summary>
 	/// Called (via <c>DispatcherTimer</c>) after a warm host becomes visible, when the content should repaint
-	/// (e.g. WebView2's <c>Invalidate</c> after a vertical-position change). Per <c>.agent/native-island-lifecycle.md</c>
-	/// the retry runs once find put the control at its target rect.
+	/// (e.g. WebView2's <c>Invalidate</c> after a vertical-position change).
+	/// The retry runs once find put the control at its target rect.
 	/// </summary>
 	void OnBecameVisible()
 	{
@@ -74,7 +74,7 @@ public interface INativeTabContent : IDisposable
 	/// appearance reported for the content browsers. The host applies the window's opacity/offscreen hide and
 	/// calls <see cref="OnFrameOnScreen"/>, which normally waits for the content to report loaded and then re-tiles its
 	/// content <c>HWND</c> so the browser cannot be frozen mid-page; adopted controls carry their own
-	/// readiness guard there. See <c>.agent/native-island-lifecycle.md</c>.
+	/// readiness guard there.
 	/// </summary>
 	bool DefersFirstShow => false;
 
