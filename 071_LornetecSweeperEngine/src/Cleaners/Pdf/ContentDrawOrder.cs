@@ -15,7 +15,7 @@ using UglyToad.PdfPig.Tokens;
 namespace Lornetec.Sweeper.Engine.Cleaners.Pdf
 {
     // Maps each vector path on a PDF page back to its position in the page's
-    // content stream. #242's invisibility detection works in layout space and
+    // content stream. The invisibility detection works in layout space and
     // needs this to ask "did text get painted before this path" instead of
     // guessing a z-order from box dimensions.
     //
