@@ -3,8 +3,7 @@ namespace Lornetec.Sweeper.Types.Storage;
 /// <summary>
 /// Static constants identifying the always-available, from-code-only Skip Cleaning profile.
 /// This profile is never loaded from profiles.json and is always listed by every admin/user
-/// enumeration path (which all consume <c>ProfileStore.Profiles</c>); see
-/// Docs/SkipCleaningProfile.md for the contract.
+/// enumeration path (which all consume <c>ProfileStore.Profiles</c>).
 ///
 /// String-literal duplicates of these constants exist in
 /// <c>Sweeper.App/SettingsWindow.xaml.cs</c> and <c>Sweeper.App/ThisAddIn.cs</c>
