@@ -41,7 +41,7 @@ namespace Lornetec.Sweeper.UI.Shell.Windows;
 /// Windows shell platform module.
 ///
 /// Overrides shell-specific Autofac bindings that need WebView / CEF — all MetaClean IPC (including pipe),
-/// singleton-instance gate, registry-based installation/registration shims, and <c>.eml</c> export (DW.1.x §3.2).
+/// singleton-instance gate, registry-based installation/registration shims, and <c>.eml</c> export.
 /// </summary>
 [SupportedOSPlatform("windows")]
 public sealed class WindowsPlatformModule : Module
@@ -98,9 +98,9 @@ public sealed class WindowsPlatformModule : Module
     }
 
     /// <summary>
-    /// Registration for #1 MIP IPC slice W5–W6 (see MipOutlook/doc/02-implementation-plan.md):
-    /// · W5 – auth coordinator + decrypt service,
-    /// · W6 – MipDocumentGate, per-buffer lifetime (MipBytesGate), 041-strip visibility (MipStrippedOutputs).
+    /// Registration for MIP IPC:
+    /// · auth coordinator + decrypt service,
+    /// · MipDocumentGate, per-buffer lifetime (MipBytesGate), 041-strip visibility (MipStrippedOutputs).
     /// </summary>
     private static void RegisterMip(ContainerBuilder a)
     {
@@ -173,7 +173,7 @@ public sealed class WindowsPlatformModule : Module
             .As<IUiDispatcher>()
             .SingleInstance();
 
-        // ICleanFileResolver bindings for the file-based sources (ADR-0009). `Resolver/CleanFileResolverFactory` reads these via Autofac.Features.Indexed.
+        // ICleanFileResolver bindings for the file-based sources. `Resolver/CleanFileResolverFactory` reads these via Autofac.Features.Indexed.
         a.RegisterType<LocalPathResolver>()
             .Keyed<ICleanFileResolver>(CleanSource.Local)
             .SingleInstance();
@@ -241,7 +241,7 @@ public sealed class WindowsPlatformModule : Module
     }
 
     /// <summary>
-    /// Localhost HTTP listener surface (spec §3.4): the port provider, the export↔sync bookkeeping joint (<see cref="CleanOriginStore" />,
+    /// Localhost HTTP listener surface: the port provider, the export↔sync bookkeeping joint (<see cref="CleanOriginStore" />,
     /// <see cref="RecipientProfileResolver" />, <see cref="IAddinDmsUploader" />), the GET/POST dispatch singleton, the export announcer, and the background services. Nothing here 
     /// composes until it is Autofac-registered and resolved (CONTRIBUTING: no new code lands without composition).
     /// </summary>

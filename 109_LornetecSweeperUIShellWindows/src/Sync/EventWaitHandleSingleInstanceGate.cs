@@ -11,9 +11,9 @@ using log4net;
 namespace Lornetec.Sweeper.UI.Shell.Windows.Sync;
 
 /// <summary>
-/// Windows singleton-instance enforcement via a named Mutex (openspec-idea.md §13.R §13.R.4).
+/// Windows singleton-instance enforcement via a named Mutex.
 ///
-/// Secondary Sweeper.exe invocations (windows-shell-extension.md §8.5) find the mutex held, open
+/// Secondary Sweeper.exe invocations find the mutex held, open
 /// the existing <see cref="EventWaitHandle"/>, forward argv over the MetaClean pipe, then exit.
 ///
 /// Mutex naming convention follows the upstream:
