@@ -51,11 +51,11 @@ internal sealed class AlternativeText : IStep
         }
     }
 
-    private static IEnumerable<OpenXmlElement> GetElements(PresentationDocument a)
+    private static IEnumerable<OpenXmlElement> GetElements(PresentationDocument doc)
     {
         // A document with no presentation part, or slide parts without a loaded slide, gives no
         // elements instead of failing.
-        var slides = a.PresentationPart?.SlideParts
+        var slides = doc.PresentationPart?.SlideParts
             .Select(slide => slide.Slide)
             .Where(slide => slide != null)
             .ToList() ?? [];

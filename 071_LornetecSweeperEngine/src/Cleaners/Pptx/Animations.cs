@@ -56,21 +56,21 @@ internal sealed class Animations : IStep
         }
     }
 
-    private static IEnumerable<SlidePart> GetSlides(PresentationDocument a)
+    private static IEnumerable<SlidePart> GetSlides(PresentationDocument doc)
     {
-        return a.PresentationPart?.SlideParts ?? [];
+        return doc.PresentationPart?.SlideParts ?? [];
     }
 
-    private static bool HasAnimations(SlidePart a)
+    private static bool HasAnimations(SlidePart slide)
     {
-        return a.Slide?.Timing != null;
+        return slide.Slide?.Timing != null;
     }
 
     /// <summary>
     /// The part URI names the slide in entries; it can be null, and then the entry carries no path.
     /// </summary>
-    private static string? GetPath(SlidePart a)
+    private static string? GetPath(SlidePart slide)
     {
-        return a.Uri?.ToString();
+        return slide.Uri?.ToString();
     }
 }

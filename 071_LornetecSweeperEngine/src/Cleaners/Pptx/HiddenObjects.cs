@@ -55,9 +55,9 @@ internal sealed class HiddenObjects : IStep
     /// Collects both the presentation-namespace and drawing-namespace property elements, since
     /// hidden objects can carry either kind; an absent Hidden attribute counts as visible.
     /// </summary>
-    private static IEnumerable<OpenXmlElement> GetProperties(PresentationDocument a)
+    private static IEnumerable<OpenXmlElement> GetProperties(PresentationDocument doc)
     {
-        var slides = (a.PresentationPart?.SlideParts ?? Enumerable.Empty<SlidePart>())
+        var slides = (doc.PresentationPart?.SlideParts ?? Enumerable.Empty<SlidePart>())
             .Select(slide => slide.Slide)
             .Where(slide => slide is not null)
             .ToList();
@@ -70,17 +70,17 @@ internal sealed class HiddenObjects : IStep
         ];
     }
 
-    private static string? GetObjectName(OpenXmlElement a) =>
-        a switch
+    private static string? GetObjectName(OpenXmlElement element) =>
+        element switch
         {
             NonVisualDrawingProperties p => p.Name?.Value,
             DocumentFormat.OpenXml.Drawing.NonVisualDrawingProperties p => p.Name?.Value,
             _ => null,
         };
 
-    private static void RemoveHiddenFlag(OpenXmlElement a)
+    private static void RemoveHiddenFlag(OpenXmlElement element)
     {
-        switch (a)
+        switch (element)
         {
             case NonVisualDrawingProperties p:
                 p.Hidden = null;
@@ -97,9 +97,9 @@ internal sealed class HiddenObjects : IStep
     /// goes and nothing else in the tree is touched. Returns
     /// false if the root is reached without such a parent.
     /// </summary>
-    private static bool RemoveWithAmbientGroup(OpenXmlElement a)
+    private static bool RemoveWithAmbientGroup(OpenXmlElement element)
     {
-        var current = a;
+        var current = element;
         while (current.Parent is not null)
         {
             var shape = current.Parent;

@@ -165,9 +165,9 @@ internal sealed class HiddenSlides : IStep
             : id;
     }
 
-    private static string? GetHiddenSlidesMetadata(PresentationDocument a)
+    private static string? GetHiddenSlidesMetadata(PresentationDocument doc)
     {
-        var xml = XmlHelpers.Load(a.ExtendedFilePropertiesPart);
+        var xml = XmlHelpers.Load(doc.ExtendedFilePropertiesPart);
 
         if (xml?.Root is null)
             return null;

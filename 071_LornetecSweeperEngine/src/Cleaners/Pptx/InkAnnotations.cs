@@ -48,11 +48,11 @@ internal sealed class InkAnnotations : IStep
         }
     }
     
-    static bool IsInk(OpenXmlPart a)
+    static bool IsInk(OpenXmlPart part)
     {
         // Any content type containing "ink" in any letter case counts, so the match is by
         // substring, not by an exact type name.
-        return a.ContentType.Contains("ink", System.StringComparison.OrdinalIgnoreCase);
+        return part.ContentType.Contains("ink", System.StringComparison.OrdinalIgnoreCase);
     }
 
     private static IEnumerable<(OpenXmlPartContainer, IdPartPair)> Descendants(OpenXmlPartContainer container)
