@@ -102,35 +102,35 @@ public sealed class WindowsPlatformModule : Module
     /// · auth coordinator + decrypt service,
     /// · MipDocumentGate, per-buffer lifetime (MipBytesGate), 041-strip visibility (MipStrippedOutputs).
     /// </summary>
-    private static void RegisterMip(ContainerBuilder a)
+    private static void RegisterMip(ContainerBuilder builder)
     {
         // Client ID and authority are read through delegates, so a settings change after startup
         // is picked up when the coordinator asks, not frozen at registration.
-        a.Register(_ => MipComposition.CreateAuthCoordinator(() => CleanMipSettings.MipClientId.Value, () => CleanMipSettings.MipAuthority.Value))
+        builder.Register(_ => MipComposition.CreateAuthCoordinator(() => CleanMipSettings.MipClientId.Value, () => CleanMipSettings.MipAuthority.Value))
             .Named<IAuthCoordinator>("mip")
             .SingleInstance();
 
         // Named "mip" so this coordinator stays separate from any other IAuthCoordinator; the
         // decrypt service and sign-in below must resolve the same name to share one instance.
-        a.Register(ctx => MipComposition.CreateDecryptService(
+        builder.Register(ctx => MipComposition.CreateDecryptService(
                 ctx.ResolveNamed<IAuthCoordinator>("mip"),
                 CleanMipSettings.MipClientId.Value,
                 Directories.ZaldeRexAppData.Child("mip")))
             .As<IMipDecryptService>()
             .SingleInstance();
 
-        a.RegisterSingleton<UsedTempFilesSink>();
+        builder.RegisterSingleton<UsedTempFilesSink>();
 
         // Takes a Func of the decrypt service, so the service is built only when a protected file
         // actually needs it; MipEnabled is re-read on each call.
-        a.Register(ctx => new MipDocumentGate(
+        builder.Register(ctx => new MipDocumentGate(
                 ctx.Resolve<Func<Lornetec.Office.Mip.IMipDecryptService>>(),
                 () => CleanMipSettings.MipEnabled.Value,
                 ctx.Resolve<UsedTempFilesSink>()))
             .AsSelf()
             .SingleInstance();
 
-        a.Register(ctx => new MipBytesGate(
+        builder.Register(ctx => new MipBytesGate(
                 ctx.Resolve<MipDocumentGate>(),
                 () => CleanMipSettings.MipSaveBehavior.Value))
             .AsSelf()
@@ -138,7 +138,7 @@ public sealed class WindowsPlatformModule : Module
 
         // Telemetry is taken as Lazy so building this singleton never forces the telemetry sink to
         // exist; it is resolved the first time a protection removal is reported.
-        a.Register(ctx =>
+        builder.Register(ctx =>
             {
                 var lazyTelemetry = ctx.Resolve<Lazy<IShellTelemetrySink>>();
 
@@ -152,92 +152,92 @@ public sealed class WindowsPlatformModule : Module
 
         // The cast assumes the "mip" coordinator also implements IInteractiveSignInController; if
         // it does not, resolving this throws InvalidCastException.
-        a.Register(ctx => new MipInteractiveSignIn(
+        builder.Register(ctx => new MipInteractiveSignIn(
                 (IInteractiveSignInController)ctx.ResolveNamed<IAuthCoordinator>("mip")))
             .AsSelf()
             .SingleInstance();
 
-        a.RegisterType<MipFileNotices>()
+        builder.RegisterType<MipFileNotices>()
             .AsSelf()
             .As<IMipFileNotices>()
             .SingleInstance();
 
-        a.RegisterSingleton<IShellTransportContributor, MipTransportContributor>();
+        builder.RegisterSingleton<IShellTransportContributor, MipTransportContributor>();
 
-        a.RegisterSingleton<IMipPrologue, WindowsMipPrologue>();
+        builder.RegisterSingleton<IMipPrologue, WindowsMipPrologue>();
     }
 
-    private static void RegisterIpc(ContainerBuilder a)
+    private static void RegisterIpc(ContainerBuilder builder)
     {
-        a.RegisterType<AvaloniaUiDispatcher>()
+        builder.RegisterType<AvaloniaUiDispatcher>()
             .As<IUiDispatcher>()
             .SingleInstance();
 
         // ICleanFileResolver bindings for the file-based sources. `Resolver/CleanFileResolverFactory` reads these via Autofac.Features.Indexed.
-        a.RegisterType<LocalPathResolver>()
+        builder.RegisterType<LocalPathResolver>()
             .Keyed<ICleanFileResolver>(CleanSource.Local)
             .SingleInstance();
 
-        a.RegisterType<ImanageFileDownloader>()
+        builder.RegisterType<ImanageFileDownloader>()
             .As<IImanageFileDownloader>()
             .SingleInstance();
 
-        a.RegisterType<ImanageFileResolver>()
+        builder.RegisterType<ImanageFileResolver>()
             .Keyed<ICleanFileResolver>(CleanSource.Imanage)
             .SingleInstance();
 
-        a.RegisterType<NetdocsFileDownloader>()
+        builder.RegisterType<NetdocsFileDownloader>()
             .As<INetdocsFileDownloader>()
             .SingleInstance();
 
-        a.RegisterType<NetdocsFileResolver>()
+        builder.RegisterType<NetdocsFileResolver>()
             .Keyed<ICleanFileResolver>(CleanSource.NetDocs)
             .SingleInstance();
 
         // Lookup by source returns null for a CleanSource with no keyed resolver instead of
         // throwing, so callers must handle null for unregistered sources.
-        a.Register(ctx =>
+        builder.Register(ctx =>
             {
                 var resolvers = ctx.Resolve<Autofac.Features.Indexed.IIndex<CleanSource, ICleanFileResolver>>();
                 return new Func<CleanSource, ICleanFileResolver>(source => resolvers.TryGetValue(source, out var resolver) ? resolver : null);
             })
             .SingleInstance();
 
-        a.RegisterType<ShellMainWindowActivator>()
+        builder.RegisterType<ShellMainWindowActivator>()
             .As<IMainWindowActivator>()
             .SingleInstance();
 
-        a.RegisterType<ShellMetadataFileSink>()
+        builder.RegisterType<ShellMetadataFileSink>()
             .As<IMetadataFileSink>()
             .SingleInstance();
 
-        a.RegisterType<DmsReadyGate>()
+        builder.RegisterType<DmsReadyGate>()
             .As<IDmsReadyGate>()
             .SingleInstance();
 
-        a.RegisterType<ShellDmsStartupInitializer>()
+        builder.RegisterType<ShellDmsStartupInitializer>()
             .AsSelf()
             .SingleInstance();
 
-        a.RegisterType<CleanRequestHandler>()
+        builder.RegisterType<CleanRequestHandler>()
             .AsSelf()
             .SingleInstance();
 
         // Registered against the CompareTool pipe handler interface, the contract the pipe server
         // dispatches through.
-        _ = a.RegisterType<IpcMessageRouter>()
+        _ = builder.RegisterType<IpcMessageRouter>()
             .As<Lornetec.CompareTool.Ipc.NamedPipe.IIpcMessageHandler>()
             .SingleInstance();
 
-        a.RegisterType<MetaCleanPipeShellServer>()
+        builder.RegisterType<MetaCleanPipeShellServer>()
             .As<IShellPipeServer>()
             .SingleInstance();
 
-        a.RegisterType<MetaCleanPipeShellClient>()
+        builder.RegisterType<MetaCleanPipeShellClient>()
             .As<IShellPipeClient>()
             .SingleInstance();
 
-        RegisterHttpListener(a);
+        RegisterHttpListener(builder);
     }
 
     /// <summary>
@@ -245,21 +245,21 @@ public sealed class WindowsPlatformModule : Module
     /// <see cref="RecipientProfileResolver" />, <see cref="IAddinDmsUploader" />), the GET/POST dispatch singleton, the export announcer, and the background services. Nothing here 
     /// composes until it is Autofac-registered and resolved (CONTRIBUTING: no new code lands without composition).
     /// </summary>
-    private static void RegisterHttpListener(ContainerBuilder a)
+    private static void RegisterHttpListener(ContainerBuilder builder)
     {
-        a.RegisterType<RecipientProfileResolver>().AsSelf().SingleInstance();
-        a.Register(_ => new CleanOriginStore(() => DateTime.UtcNow)).AsSelf().SingleInstance();
-        a.RegisterType<AddinDmsUploader>().As<IAddinDmsUploader>().SingleInstance();
+        builder.RegisterType<RecipientProfileResolver>().AsSelf().SingleInstance();
+        builder.Register(_ => new CleanOriginStore(() => DateTime.UtcNow)).AsSelf().SingleInstance();
+        builder.RegisterType<AddinDmsUploader>().As<IAddinDmsUploader>().SingleInstance();
 
-        a.RegisterType<SweeperServiceIpcMessageHandler>().AsSelf().SingleInstance();
-        a.RegisterType<ShellDesktopPortProvider>().As<IPortProvider>().SingleInstance();
-        a.RegisterType<DesktopExportAnnouncer>().As<IDesktopExportAnnouncer>().SingleInstance();
+        builder.RegisterType<SweeperServiceIpcMessageHandler>().AsSelf().SingleInstance();
+        builder.RegisterType<ShellDesktopPortProvider>().As<IPortProvider>().SingleInstance();
+        builder.RegisterType<DesktopExportAnnouncer>().As<IDesktopExportAnnouncer>().SingleInstance();
 
-        a.RegisterType<SweeperDmsUploadTargetsProvider>().As<IDmsUploadTargetsProvider>().SingleInstance();
+        builder.RegisterType<SweeperDmsUploadTargetsProvider>().As<IDmsUploadTargetsProvider>().SingleInstance();
 
         // Both services are registered under the same interface, so consumers resolving
         // IEnumerable of it get both; resolving a single one returns the last registered.
-        _ = a.RegisterType<SweeperServicePipeShellServer>().As<IShellBackgroundService>().SingleInstance();
-        _ = a.RegisterType<ShellHttpListenerHost>().As<IShellBackgroundService>().SingleInstance();
+        _ = builder.RegisterType<SweeperServicePipeShellServer>().As<IShellBackgroundService>().SingleInstance();
+        _ = builder.RegisterType<ShellHttpListenerHost>().As<IShellBackgroundService>().SingleInstance();
     }
 }
