@@ -532,9 +532,7 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Dms
 		public string GetClientId(NetDocumentApiRegionCode region)
 		{
 			var key = GetClientIdKey(GetRegionKey(region));
-
-			var fetchedValue = ConfigurationManager.AppSettings[key] ?? string.Empty;
-			return fetchedValue;
+			return ConfigurationManager.AppSettings[key] ?? string.Empty;
 		}
 
 		private static string GetClientIdKey(string regionKey)
