@@ -57,7 +57,7 @@ internal sealed class FollowWindowPresenter : IFollowWindowPresenter
 
         // No first tab container: the predicted offset alone, in the
         // window's DIP space.
-        var firstTabContainer = carrierTabs?.FirstTabContainer as Control;
+        var firstTabContainer = carrierTabs?.FirstTabContainer;
         if (firstTabContainer is null)
         {
             // Predicted offsets are converted through device pixels so the value returned is in
