@@ -27,7 +27,7 @@ internal static class BackgroundScan
 	{
 		var resolver = passwords == null
 			? NullPasswordResolver.Instance
-			: (IPasswordResolver)passwords.ToPasswordResolver();
+			: passwords.ToPasswordResolver();
 		var config = new Engine.Policies.Config(DefaultPolicy.Remove, resolver, CultureInfo.CurrentCulture, TimeZoneInfo.Local);
 
 		return Task.Run(() =>

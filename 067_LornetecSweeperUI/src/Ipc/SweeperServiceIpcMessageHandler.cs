@@ -307,7 +307,7 @@ internal sealed class SweeperServiceIpcMessageHandler : IIpcMessageHandler
 		// receives a non-null resolver.
 		var password = request.Passwords == null
 			? null
-			: (IPasswordResolver?)request.Passwords.ToPasswordResolver();
+			: request.Passwords.ToPasswordResolver();
 		password ??= NullPasswordResolver.Instance;
 
 		try
