@@ -25,7 +25,7 @@ namespace Lornetec.WPF.Converters
 				? (bool)condition!
 					? TrueMapper?.Convert(value, targetType, parameter, culture)
 					: FalseMapper?.Convert(value, targetType, parameter, culture)
-				: (object?)null;
+				: null;
 		}
 
 		public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
