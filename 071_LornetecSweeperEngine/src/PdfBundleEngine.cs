@@ -297,7 +297,7 @@ namespace Lornetec.Sweeper.Engine
                 // Same password mapping as MapLoadError: no password means required, a rejected
                 // one means invalid.
                 Issue issue = ex is Docx.Common.InvalidPasswordException
-                    ? (password == null ? (Issue)new Issue.PasswordRequired() : new Issue.PasswordInvalid())
+                    ? (password == null ? new Issue.PasswordRequired() : new Issue.PasswordInvalid())
                     : new Issue.EngineFailure(ex.Message);
                 issues.Add(new IssueItem(node, issue));
                 return;
@@ -443,7 +443,7 @@ namespace Lornetec.Sweeper.Engine
         {
             Docx.Common.InvalidPasswordException =>
                 password == null
-                    ? (Issue)new Issue.PasswordRequired()
+                    ? new Issue.PasswordRequired()
                     : new Issue.PasswordInvalid(),
             QPdfException =>
                 new Issue.LoadFailure(ex.Message),

@@ -107,7 +107,7 @@ internal sealed class PrinterSettings : IStep
                 ?? string.Empty;
 
             foreach (
-                var part in (ws as OpenXmlPartContainer).Parts.Where(p =>
+                var part in ws.Parts.Where(p =>
                     IsPrinterSettings(p.OpenXmlPart)
                 )
             )
