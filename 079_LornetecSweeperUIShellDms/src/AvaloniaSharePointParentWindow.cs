@@ -64,6 +64,6 @@ namespace Lornetec.Sweeper.UI.Shell.Dms
         /// the ?? chain.
         /// </summary>
         private static IntPtr? TryGetWindowHandle(Window? window)
-            => window?.TryGetPlatformHandle() is { } handle ? handle.Handle : (IntPtr?)null;
+            => window?.TryGetPlatformHandle() is { } handle ? handle.Handle : null;
     }
 }
