@@ -165,7 +165,7 @@ internal static class BundleIndexRenderer
             const double margin = 72;
             var rightMargin = pageWidth - margin;
             var header = pageHeight - 42;
-            var firstBaseline = pageHeight - 72;
+            var firstBaseline = pageHeight - margin;
             // Rows fit between the first baseline and the bottom margin; at least one row per page
             // even on a very short page.
             var rowsPerPage = Math.Max(1, (int)((firstBaseline - margin) / 22));
