@@ -736,7 +736,7 @@ public sealed partial class TabMenuView : UserControl
         var chevronHost = new Panel { Width = 26, Margin = new Thickness(0, 0, 12, 0) };
         chevronHost.Children.Add(chevron);
 
-        var label2 = new StackPanel
+        var labelRow = new StackPanel
         {
             Orientation = Orientation.Horizontal,
             Margin = new Thickness(14, 0, 0, 0),
@@ -745,9 +745,9 @@ public sealed partial class TabMenuView : UserControl
         };
 
         var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
-        Grid.SetColumn(label2, 0);
+        Grid.SetColumn(labelRow, 0);
         Grid.SetColumn(chevronHost, 1);
-        grid.Children.Add(label2);
+        grid.Children.Add(labelRow);
         grid.Children.Add(chevronHost);
 
         var header = new Border
