@@ -200,11 +200,11 @@ namespace Lornetec.Sweeper.Engine.Cleaners.Pdf
             var inner = element.Element(RDF.Alt) ?? element.Element(RDF.Seq) ?? element.Element(RDF.Bag);
             if (inner != null)
             {
-              var inner2 = inner.Elements(RDF.li).ToList();
-              if (inner2.Count > 0)
+              var listItems = inner.Elements(RDF.li).ToList();
+              if (listItems.Count > 0)
               {
-                inner2[0].SetValue(rep.Value);
-                inner2.Skip(1).Remove();
+                listItems[0].SetValue(rep.Value);
+                listItems.Skip(1).Remove();
               }
             }
             else
