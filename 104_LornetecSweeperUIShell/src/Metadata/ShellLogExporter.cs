@@ -293,11 +293,11 @@ internal static class ShellLogExporter
             if ( settingsJson is not null )
             {
                 // Added only when serialisation worked; a null leaves settings.json out.
-                using var stream1 = archive
-                                   .CreateEntry( "settings.json" )
-                                   .Open();
+                using var entryStream = archive
+                                       .CreateEntry( "settings.json" )
+                                       .Open();
 
-                stream1.Write( settingsJson, 0, settingsJson.Length );
+                entryStream.Write( settingsJson, 0, settingsJson.Length );
             }
 
             // Null Files is treated as empty; entries with empty content are skipped.
@@ -314,10 +314,10 @@ internal static class ShellLogExporter
                 {
                     var fileBytes = Convert.FromBase64String( file.Content );
 
-                    using var stream1 = archive.CreateEntry( BareFileName( file.Path ) )
-                                               .Open();
+                    using var entryStream = archive.CreateEntry( BareFileName( file.Path ) )
+                                                   .Open();
                     
-                    stream1.Write( fileBytes, 0, fileBytes.Length );
+                    entryStream.Write( fileBytes, 0, fileBytes.Length );
                 }
                 catch ( Exception e )
                 {
