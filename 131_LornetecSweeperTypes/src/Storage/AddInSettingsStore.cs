@@ -73,16 +73,16 @@ public class AddInSettingsStore
             }
 
             // Uses camelCase names, so the blob must match the casing written by Save.
-            var settings2 = JsonConvert.DeserializeObject<AddInSettings>(settingsJson, ContentJsonSettings);
+            var blobSettings = JsonConvert.DeserializeObject<AddInSettings>(settingsJson, ContentJsonSettings);
 
-            if (settings2 == null)
+            if (blobSettings == null)
             {
                 Log.Warn("Add-in settings parse returned null, returning defaults");
                 return ApplyPolicyPresence(new AddInSettings());
             }
 
             Log.Info("Loaded add-in settings from registry (JSON blob)");
-            return ApplyPolicyPresence(settings2);
+            return ApplyPolicyPresence(blobSettings);
         }
         catch (Exception ex)
         {
