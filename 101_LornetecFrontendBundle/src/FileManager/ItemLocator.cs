@@ -28,9 +28,7 @@ namespace Lornetec.FrontendBundle.FileManager
 
       // Round-trips through JSON with camel-case names, so any object whose members match path,
       // versionIdentifier and searchQuery maps onto a typed locator; a null input gives null.
-      var itemLocator = JsonConvert.DeserializeObject<ItemLocator>(JsonConvert.SerializeObject(obj, settings));
-
-      return itemLocator;
+      return JsonConvert.DeserializeObject<ItemLocator>(JsonConvert.SerializeObject(obj, settings));
     }
 
     public static List<ItemLocator> FromListObject(object obj)
@@ -41,9 +39,7 @@ namespace Lornetec.FrontendBundle.FileManager
       };
 
       // Same round trip for a list; each element becomes an ItemLocator.
-      var itemLocators = JsonConvert.DeserializeObject<List<ItemLocator>>(JsonConvert.SerializeObject(obj, settings));
-
-      return itemLocators;
+      return JsonConvert.DeserializeObject<List<ItemLocator>>(JsonConvert.SerializeObject(obj, settings));
     }
   }
 }
