@@ -548,9 +548,7 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Dms
 		private static string GetRegionKey(NetDocumentApiRegionCode region)
 		{
 			var regionAsString = region.ToString();
-			var regionConfigKey = $"NetDocs{regionAsString}";
-
-			return regionConfigKey;
+			return $"NetDocs{regionAsString}";
 		}
 	}
 
