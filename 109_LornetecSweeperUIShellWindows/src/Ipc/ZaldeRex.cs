@@ -34,7 +34,7 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 
 		public bool TrySendMessage(string message)
 		{
-			bool flag;
+			bool sent;
 			try
 			{
 				// Waits up to 10 seconds for the running copy to report ready, then up to 10 more
@@ -42,35 +42,35 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 				if (!this._gate.AppReady.WaitOne(MetaCleanPipeShellClient.IpcReadyTimeout))
 				{
 					MetaCleanPipeShellClient.log.Warn(string.Format("[IPC] Running instance did not report ready within {0:0}s; dropping '{1}'.", MetaCleanPipeShellClient.IpcReadyTimeout.TotalSeconds, LinkRedaction.ForLog(message)));
-					flag = false;
+					sent = false;
 				}
 				else if (!MetaCleanPipeShellClient.IsServerChannelAvailable(message))
 				{
-					flag = false;
+					sent = false;
 				}
 				else
 				{
 					MetaCleanPipeConfig instance = MetaCleanPipeConfig.Instance;
-					string str = new NamedPipeClient(new EnvironmentPipeNameProvider(instance), instance).PushMessage(message);
+					string reply = new NamedPipeClient(new EnvironmentPipeNameProvider(instance), instance).PushMessage(message);
 					// A reply beginning with "ERR:" means the running copy received the message
 					// but refused it; any other reply counts as delivered.
-					if (str.StartsWith("ERR:", StringComparison.Ordinal))
+					if (reply.StartsWith("ERR:", StringComparison.Ordinal))
 					{
-						MetaCleanPipeShellClient.log.Warn("[IPC] Running instance rejected '" + LinkRedaction.ForLog(message) + "': " + str);
-						flag = false;
+						MetaCleanPipeShellClient.log.Warn("[IPC] Running instance rejected '" + LinkRedaction.ForLog(message) + "': " + reply);
+						sent = false;
 					}
 					else
 					{
-						flag = true;
+						sent = true;
 					}
 				}
 			}
 			catch (Exception exception)
 			{
 				MetaCleanPipeShellClient.log.Error("[IPC] Failed to push '" + LinkRedaction.ForLog(message) + "' to the running instance: " + exception.Message, exception);
-				flag = false;
+				sent = false;
 			}
-			return flag;
+			return sent;
 		}
 
 		/// <summary>
@@ -80,7 +80,7 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 		private static bool IsServerChannelAvailable(string message)
 		{
 			EventWaitHandle eventWaitHandle;
-			bool flag;
+			bool available;
 			try
 			{
 				eventWaitHandle = EventWaitHandle.OpenExisting(MetaCleanPipeConfig.Instance.ServerReadyEventName);
@@ -88,22 +88,22 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 			catch (WaitHandleCannotBeOpenedException)
 			{
 				MetaCleanPipeShellClient.log.Warn("[IPC] Running instance has no MetaClean pipe server; dropping '" + LinkRedaction.ForLog(message) + "'.");
-				flag = false;
-				return flag;
+				available = false;
+				return available;
 			}
 			using (eventWaitHandle)
 			{
 				if (!eventWaitHandle.WaitOne(MetaCleanPipeShellClient.IpcReadyTimeout))
 				{
 					MetaCleanPipeShellClient.log.Warn(string.Format("[IPC] MetaClean pipe server not accepting connections within {0:0}s; dropping '{1}'.", MetaCleanPipeShellClient.IpcReadyTimeout.TotalSeconds, LinkRedaction.ForLog(message)));
-					flag = false;
+					available = false;
 				}
 				else
 				{
-					flag = true;
+					available = true;
 				}
 			}
-			return flag;
+			return available;
 		}
 	}
 
@@ -126,9 +126,9 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 
 		public void Start()
 		{
-			bool flag;
-			flag = _server != null;
-			if (flag)
+			bool alreadyRunning;
+			alreadyRunning = _server != null;
+			if (alreadyRunning)
 			{
 				MetaCleanPipeShellServer.log.Info("[IPC] MetaClean pipe server already running; skipping start");
 			}
@@ -191,9 +191,9 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 
 		public void Start()
 		{
-			bool flag;
-			flag = this._started;
-			if (flag)
+			bool alreadyStarted;
+			alreadyStarted = this._started;
+			if (alreadyStarted)
 			{
 				return;
 			}
@@ -207,16 +207,16 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 
 		private void StartImanageInitialization()
 		{
-			bool flag;
-			flag = !SweeperImanageSettings.Enabled.Value;
-			if (flag)
+			bool skip;
+			skip = !SweeperImanageSettings.Enabled.Value;
+			if (skip)
 			{
 				ShellDmsStartupInitializer.Log.Info("[DMS init] iManage disabled by policy; skipping init.");
 			}
 			else
 			{
-				flag = !SweeperImanageSettings.AutoLoginEnabled.Value;
-				if (flag)
+				skip = !SweeperImanageSettings.AutoLoginEnabled.Value;
+				if (skip)
 				{
 					ShellDmsStartupInitializer.Log.Info("[DMS init] iManage auto-login disabled by policy; skipping silent connect.");
 				}
@@ -229,14 +229,14 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 
 		private void StartNetDocsInitialization()
 		{
-			bool flag;
+			bool disabled;
 			// When the setting is read-only it is used as given; otherwise NetDocs is enabled only
 			// if ndOffice is installed.
 			if (SweeperNetDocsSettings.Enabled.IsReadOnly ? SweeperNetDocsSettings.Enabled.Value : NetDocsService.IsNetDocInstalled())
-				flag = false;
+				disabled = false;
 			else
-				flag = true;
-			if (flag)
+				disabled = true;
+			if (disabled)
 			{
 				ShellDmsStartupInitializer.Log.Info("[DMS init] NetDocs disabled by policy or ndOffice not installed; skipping init.");
 			}
@@ -322,9 +322,9 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 
 		public void Start()
 		{
-			bool flag;
-			flag = _server != null;
-			if (flag)
+			bool alreadyRunning;
+			alreadyRunning = _server != null;
+			if (alreadyRunning)
 			{
 				SweeperServicePipeShellServer.log.Info("[IPC-Svc] Sweeper service pipe server already running; skipping start");
 			}
