@@ -5,19 +5,19 @@ namespace Lornetec.Bind.Text;
 
 public static partial class EntityResolver
 {
-    private static (List<FZR6kJHgW5LBAIiX1Bpg> PairwiseClusters, Dictionary<string, FZR6kJHgW5LBAIiX1Bpg> Exemplars) BuildPairwiseClusters(
-        IReadOnlyList<SuggestPage> pages, List<eevMBMHg5jO914PrkUdo> mentions, M6hlwXHgjjvsP21Nup9x nickPolicy)
+    private static (List<PairwiseCluster> PairwiseClusters, Dictionary<string, PairwiseCluster> Exemplars) BuildPairwiseClusters(
+        IReadOnlyList<SuggestPage> pages, List<Mention> mentions, NicknamePolicy nickPolicy)
     {
         var corroborationByName = new Dictionary<string, (string[] Tokens, int Corroborators, int QualifiedCorroborators)>(StringComparer.Ordinal);
 
         for (var i = 0; i < mentions.Count; i++)
         {
-            if (EndsWithFirmOrQualifier(pages[mentions[i].bIFHgolUFPw()].Page.Text, mentions[i].oZbHgmYya2L()))
+            if (EndsWithFirmOrQualifier(pages[mentions[i].PageIndex()].Page.Text, mentions[i].Toks()))
             {
                 continue;
             }
 
-            var tokens = KMPfzFpLWhF(mentions[i].oZbHgmYya2L(), nickPolicy);
+            var tokens = KeyTokens(mentions[i].Toks(), nickPolicy);
             var key = string.Join(' ', tokens);
 
             if (tokens.Length < 2)
@@ -35,8 +35,8 @@ public static partial class EntityResolver
         // Only names seen at least twice are kept, ordered by first appearance; cluster ids p1, p2
         // and so on follow this order.
         var rankedNames = corroborationByName.Where(static entry => entry.Value.Corroborators >= 2).OrderBy(static entry => entry.Value.QualifiedCorroborators).ToList();
-        List<FZR6kJHgW5LBAIiX1Bpg> pairwiseClusters = [];
-        Dictionary<string, FZR6kJHgW5LBAIiX1Bpg> exemplarByForm = new(StringComparer.Ordinal);
+        List<PairwiseCluster> pairwiseClusters = [];
+        Dictionary<string, PairwiseCluster> exemplarByForm = new(StringComparer.Ordinal);
 
         foreach (var (form, (tokens, corroborators, _)) in rankedNames)
         {
@@ -44,7 +44,7 @@ public static partial class EntityResolver
             // cluster here only when another repeated name also contains all of its tokens.
             if (rankedNames.Where(name => CanSegment(tokens, name.Value.Tokens.ToHashSet())).Count() != 1)
             {
-                FZR6kJHgW5LBAIiX1Bpg cluster = new($"p{pairwiseClusters.Count + 1}", tokens, corroborators);
+                PairwiseCluster cluster = new($"p{pairwiseClusters.Count + 1}", tokens, corroborators);
                 pairwiseClusters.Add(cluster);
                 exemplarByForm[form] = cluster;
             }
@@ -54,7 +54,7 @@ public static partial class EntityResolver
         {
             // Otherwise the name joins the first cluster whose tokens occur as a shorter,
             // contiguous run inside it.
-            FZR6kJHgW5LBAIiX1Bpg cluster = pairwiseClusters.FirstOrDefault(candidate => RemoveRun(tokens, candidate.Ayxg6rHuj0luVCvNVyPD) is not null) ?? NICfzqpGIMO(new FZR6kJHgW5LBAIiX1Bpg($"p{pairwiseClusters.Count + 1}", tokens, corroborators));
+            PairwiseCluster cluster = pairwiseClusters.FirstOrDefault(candidate => RemoveRun(tokens, candidate.Tokens) is not null) ?? NICfzqpGIMO(new PairwiseCluster($"p{pairwiseClusters.Count + 1}", tokens, corroborators));
 
             exemplarByForm[form] = cluster;
         }
@@ -124,7 +124,7 @@ public static partial class EntityResolver
     private static bool EndsWithFirmOrQualifier(string text, List<Tok> parties)
     {
         // This throws on an empty list, so callers must pass at least one token.
-        if (parties[^1].Kind == WfskY7Htn24jnoXuL75f.Firm)
+        if (parties[^1].Kind == EntityKind.Firm)
         {
             return true;
         }
@@ -148,12 +148,12 @@ public static partial class EntityResolver
         }
 
         // Trailing dots are trimmed before matching, so "Jr." is tested as "Jr".
-        return k > i && SuggestionGrouper.V1pHfKJ9AdY.IsMatch(text[i..k].TrimEnd('.'));
+        return k > i && SuggestionGrouper.QualifierPattern.IsMatch(text[i..k].TrimEnd('.'));
     }
 
     private static int CountOrganisations(List<Tok> toks)
     {
-        return toks.Count(static t => t.Kind is WfskY7Htn24jnoXuL75f.Firm or WfskY7Htn24jnoXuL75f.GovernmentEntity);
+        return toks.Count(static t => t.Kind is EntityKind.Firm or EntityKind.GovernmentEntity);
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ public static partial class EntityResolver
 
     private static string PersonKey(IEnumerable<Tok> toks)
     {
-        return string.Join(' ', toks.Where(iWQfzbhqGOW).Select(static t => t.Fold));
+        return string.Join(' ', toks.Where(IsNameToken).Select(static t => t.Fold));
     }
 
     /// <summary>
@@ -185,12 +185,12 @@ public static partial class EntityResolver
     /// </summary>
     private static (int Start, int End) AnchorOf(int bi, List<Tok> toks)
     {
-        return (bi, toks.First(iWQfzbhqGOW).Start);
+        return (bi, toks.First(IsNameToken).Start);
     }
 
     private static bool IsQualifiedPersonRun(string text, List<Tok> toks)
     {
-        return toks.Any(static t => t.Kind == WfskY7Htn24jnoXuL75f.Person) && toks.All(t => IsFollowedByQualifier(text, t.End));
+        return toks.Any(static t => t.Kind == EntityKind.Person) && toks.All(t => IsFollowedByQualifier(text, t.End));
     }
 
     private static (List<Tok> NicknameToks, bool Bracketed)? MatchNickname(string pageText, List<Tok> earlierToks, List<Tok> laterToks)
@@ -202,27 +202,27 @@ public static partial class EntityResolver
         }
 
         // A leading prefix token is dropped only when at least one token remains after it.
-        var niseePrefix = laterToks.Count > 1 && Ho8HGkyq82V.IsMatch(laterToks[0].Fold);
+        var neePrefix = laterToks.Count > 1 && NeePrefix.IsMatch(laterToks[0].Fold);
 
-        var nicknameToks = niseePrefix ? laterToks[1..] : laterToks;
+        var nicknameToks = neePrefix ? laterToks[1..] : laterToks;
 
-        var tail = LjhHGJZm5eV.Match(pageText[earlierToks[^1].End..laterToks[0].Start]);
+        var tail = NicknameGap.Match(pageText[earlierToks[^1].End..laterToks[0].Start]);
 
-        if (!tail.Success || !o2aHGTHeODi.IsMatch(pageText[nicknameToks[^1].End..]) || !IsQualifiedPersonRun(pageText, earlierToks) || !IsQualifiedPersonRun(pageText, nicknameToks))
+        if (!tail.Success || !NicknameEnd.IsMatch(pageText[nicknameToks[^1].End..]) || !IsQualifiedPersonRun(pageText, earlierToks) || !IsQualifiedPersonRun(pageText, nicknameToks))
         {
             return null;
         }
 
-        return (nicknameToks, niseePrefix || tail.Groups[1].Success);
+        return (nicknameToks, neePrefix || tail.Groups[1].Success);
     }
 
-    private static VyxtShHglbZmo0Cg6tOW ReconcileNicknames(
+    private static NicknameReconciliation ReconcileNicknames(
         IReadOnlyList<SuggestPage> pages,
-        List<eevMBMHg5jO914PrkUdo> mentions,
-        List<FZR6kJHgW5LBAIiX1Bpg> clusters,
-        Dictionary<string, FZR6kJHgW5LBAIiX1Bpg> exemplars)
+        List<Mention> mentions,
+        List<PairwiseCluster> clusters,
+        Dictionary<string, PairwiseCluster> exemplars)
     {
-        VyxtShHglbZmo0Cg6tOW reconciliation = new([], [], []);
+        NicknameReconciliation reconciliation = new([], [], []);
 
         // Only neighbouring mentions on the same page are compared.
         for (var i = 1; i < mentions.Count; ++i)
@@ -230,19 +230,19 @@ public static partial class EntityResolver
             var earlier = mentions[i - 1];
             var later = mentions[i];
 
-            if (earlier.bIFHgolUFPw() != later.bIFHgolUFPw())
+            if (earlier.PageIndex() != later.PageIndex())
             {
                 continue;
             }
 
-            var nickname = MatchNickname(pages[later.bIFHgolUFPw()].Page.Text, earlier.oZbHgmYya2L(), later.oZbHgmYya2L());
+            var nickname = MatchNickname(pages[later.PageIndex()].Page.Text, earlier.Toks(), later.Toks());
 
             if (nickname is not { } resolvedNickname)
             {
                 continue;
             }
 
-            var earlierKey = PersonKey(earlier.oZbHgmYya2L());
+            var earlierKey = PersonKey(earlier.Toks());
             var laterKey = PersonKey(resolvedNickname.NicknameToks);
 
             var earlierCluster = exemplars.GetValueOrDefault(earlierKey);
@@ -250,14 +250,14 @@ public static partial class EntityResolver
 
             if (earlierCluster is not null && laterCluster is not null)
             {
-                var earlierRoot = reconciliation.OeVHgzaLIoh(earlierCluster);
-                var laterRoot = reconciliation.OeVHgzaLIoh(laterCluster);
+                var earlierRoot = reconciliation.Root(earlierCluster);
+                var laterRoot = reconciliation.Root(laterCluster);
                 // The cluster earlier in the list stays the root.
                 var (parent, child) = clusters.IndexOf(earlierRoot) < clusters.IndexOf(laterRoot) ? (earlierRoot, laterRoot) : (laterRoot, earlierRoot);
 
                 if (parent != child)
                 {
-                    reconciliation.kSWHwTYQ2IN()[child.avOHgQZUPr9()] = parent;
+                    reconciliation.Parents()[child.Id()] = parent;
                 }
 
                 continue;
@@ -268,16 +268,16 @@ public static partial class EntityResolver
             if (cluster is not null)
             {
                 // The anchor is taken from whichever side had no cluster.
-                var referenceToks = earlierCluster is not null ? resolvedNickname.NicknameToks : earlier.oZbHgmYya2L();
+                var referenceToks = earlierCluster is not null ? resolvedNickname.NicknameToks : earlier.Toks();
 
-                reconciliation.RVlHwMfpf0c[AnchorOf(later.bIFHgolUFPw(), referenceToks)] = cluster;
+                reconciliation.ByAnchor[AnchorOf(later.PageIndex(), referenceToks)] = cluster;
 
                 if (!resolvedNickname.Bracketed)
                 {
                     var textKey = PersonKey(referenceToks);
                     // A key claimed by two different clusters becomes null and then stays null,
                     // which marks it as ambiguous.
-                    reconciliation.OSKHwwSCbJr[textKey] = reconciliation.OSKHwwSCbJr.TryGetValue(textKey, out var existing) && existing != cluster ? null : cluster;
+                    reconciliation.ByText[textKey] = reconciliation.ByText.TryGetValue(textKey, out var existing) && existing != cluster ? null : cluster;
                 }
             }
         }
@@ -285,5 +285,5 @@ public static partial class EntityResolver
         return reconciliation;
     }
 
-    private sealed partial record Tok(int Start, int End, string Fold, WfskY7Htn24jnoXuL75f Kind, bool SoftBefore, bool Lower);
+    private sealed partial record Tok(int Start, int End, string Fold, EntityKind Kind, bool SoftBefore, bool Lower);
 }

@@ -17,8 +17,8 @@ public static partial class EntityResolver
             // under its own text.
             string PathOf(Occurrence occurrence) => coverage.CoveredBy(occurrence.Text) ?? occurrence.Text;
 
-            JOQHwAJ9HDs();
-            var entries = BtFHwVpPaDE
+            ResolvePending();
+            var entries = Emitted
                 .Select((e, n) => (Order: Rank(e.Item1, n), Trigger: e.Item2, Defined: e.Item3,
                                    Covered: coverage.CoveredBy(e.Item1.Occurrence.Text) != null,
                                    Verdict: e.Item1.Verdict, Occurrence: e.Item1.Occurrence))
@@ -64,7 +64,7 @@ public static partial class EntityResolver
                     if (hideCoveredGroups && !string.IsNullOrEmpty(identity)) continue;
 
                     variants.Add(new(
-                        SuggestionGrouper.A6vHfcl2AjU(ids, (reason == null ? "s" : "x") + "-" + SuggestionGrouper.wkQHfMWk3xF(forms)),
+                        SuggestionGrouper.UniqueId(ids, (reason == null ? "s" : "x") + "-" + SuggestionGrouper.GroupKey(forms)),
                         forms, phrases.Count,
                         byPath.Select(r => r.Occurrence.Snippet).Distinct().Count(),
                         byPath.First().Occurrence.Snippet, string.IsNullOrEmpty(identity) ? null : identity, reason)
@@ -80,7 +80,7 @@ public static partial class EntityResolver
                     ? CompleteLabel(rows.Select(r => r.Occurrence.Text))
                     : Mode(rows.Select(r => r.Occurrence.Text));
 
-                var person = SuggestionGrouper.A6vHfcl2AjU(ids, "sg-person-" + SuggestionGrouper.wkQHfMWk3xF(label));
+                var person = SuggestionGrouper.UniqueId(ids, "sg-person-" + SuggestionGrouper.GroupKey(label));
                 groups.Add((
                     pending.Count > 0 ? rows.First(r => pending.Contains(PathOf(r.Occurrence))).Order : int.MaxValue, rows[0].Order,
                     new SuggestionGroup(person, SuggestionCategory.Person, GroupForm(label), [.. variants.OrderBy(v => v.Offset).ThenByDescending(v => v.Occurrences)])
@@ -99,7 +99,7 @@ public static partial class EntityResolver
         /// <summary>
         /// The index breaks ties only while it stays below 1,000,000, e.g. 2 and 15 give 2000015.
         /// </summary>
-        private static int Rank(eevMBMHg5jO914PrkUdo entity, int index) => entity.bIFHgolUFPw() * 1000000 + index;
+        private static int Rank(Mention entity, int index) => entity.PageIndex() * 1000000 + index;
 
         private static SuppressionReason? FirstBindingVerdict(IEnumerable<RuleVerdict> verdicts)
         {
@@ -126,20 +126,20 @@ public static partial class EntityResolver
             .ThenBy(g => g.First().Index)
             .First().Key;
 
-        static List<bimm6kHtFfZDkk0NMTJ3> Surnames(string[] words) => IvHfzQyPPT1(
+        static List<NameToken> Surnames(string[] words) => NameTokens(
             words.Select(s => s.TrimEnd('.', ',')));
 
         static string GroupForm(string label)
         {
             var words = label.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var tokens = Surnames(words);
-            var form = string.Join(' ', words.Where((w, n) => n >= tokens.Count || !iWQfzbhqGOW(tokens[n])));
+            var form = string.Join(' ', words.Where((w, n) => n >= tokens.Count || !IsNameToken(tokens[n])));
             // If every word was dropped, the whole label is kept.
             return form.Length > 0 ? form : label;
         }
 
         static int GivenNames(string text) => Surnames(text.Split(' ', StringSplitOptions.RemoveEmptyEntries))
-            .Count(iWQfzbhqGOW);
+            .Count(IsNameToken);
 
         // Readings that carry a given name win over bare ones; among them, the most frequent.
         static string CompleteLabel(IEnumerable<string> labels)
