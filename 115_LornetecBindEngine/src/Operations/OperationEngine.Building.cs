@@ -15,10 +15,10 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     void Append(Op op, string id, long tx, string? txKind, JsonObject? extra)
     {
         // Math.Max keeps the largest tx seen, so appending an older tx never lowers it.
-        ICSRINpPGr = Math.Max(ICSRINpPGr, tx);
+        LastAppendedTx = Math.Max(LastAppendedTx, tx);
         op.History.Add(new Rec(id, this.Options.Actor, MatterJson.IsoNow(this.Options.Clock.UtcNow), tx,
             txKind, extra));
-        hmdRyNGDCR.Add(op);
+        DirtyOps.Add(op);
     }
 
     /// <summary>The request with only its enabled patterns and terms, the patterns unaliased;
@@ -60,20 +60,20 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             Criteria = MatterJson.Read<BulkCriteria>(payload), TxId = (int)tx
         };
 
-        for (int i = 0; i < JnEBTSpklT.Count; i++)
+        for (int i = 0; i < _findRuns.Count; i++)
         {
-            if (Matches(JnEBTSpklT[i].Request))
+            if (Matches(_findRuns[i].Request))
             {
                 // The withdrawal is appended to earlier ones, so a run withdrawn twice holds two
                 // entries.
-                JnEBTSpklT[i] = JnEBTSpklT[i] with
+                _findRuns[i] = _findRuns[i] with
                 {
-                    Withdrawn = [.. JnEBTSpklT[i].Withdrawn ?? Array.Empty<FindRunWithdrawalDto>(), run]
+                    Withdrawn = [.. _findRuns[i].Withdrawn ?? Array.Empty<FindRunWithdrawalDto>(), run]
                 };
             }
         }
 
-        var gone = wMaRv5RsWj.Where(o => o.Kind == "redactRects" && MatterJson.Str(o.Payload, "runTx") == tx.ToString())
+        var gone = _log.Where(o => o.Kind == "redactRects" && MatterJson.Str(o.Payload, "runTx") == tx.ToString())
                              .ToList();
 
         foreach (var op in gone)
@@ -142,7 +142,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// <summary>
     /// An unknown op id gives an empty list, not null.
     /// </summary>
-    public IReadOnlyList<string> Created(string opId) => WVNRuHVSig.GetValueOrDefault(opId)?.Made ?? [];
+    public IReadOnlyList<string> Created(string opId) => _opsById.GetValueOrDefault(opId)?.Made ?? [];
 
     // the view
 
@@ -150,7 +150,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     {
         // One cache is shared by every op in this call.
         var cache = new Dictionary<string, HistoryRecord>(StringComparer.Ordinal);
-        return [.. wMaRv5RsWj.Select(op => View(op, cache))];
+        return [.. _log.Select(op => View(op, cache))];
     }
 
     static ViewOp View(Op op, Dictionary<string, HistoryRecord> cache)
@@ -219,7 +219,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         }
 
         // A group id must name a known op that is a group.
-        if (MatterJson.Str(op, "groupId") is { } groupId && WVNRuHVSig.GetValueOrDefault(groupId)?.IsGroup != true)
+        if (MatterJson.Str(op, "groupId") is { } groupId && _opsById.GetValueOrDefault(groupId)?.IsGroup != true)
         {
             return (Refusal("notFound"), op);
         }
@@ -441,8 +441,8 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // The first op in list order wins. An op stored under the normaliser itself matches by
         // reference; otherwise a set must agree on normaliser, document, source version and page,
         // and a null normaliser matches only sets whose normaliser is also null.
-        return wMaRv5RsWj.FirstOrDefault(
-            o => ReferenceEquals(o, normaliser is not null ? WVNRuHVSig.GetValueOrDefault(normaliser!) : null)
+        return _log.FirstOrDefault(
+            o => ReferenceEquals(o, normaliser is not null ? _opsById.GetValueOrDefault(normaliser!) : null)
                  || (o.RedactionSet is { } set
                      && set.Normaliser == normaliser && o.DocumentId == MatterJson.Str(target, "documentId")
                      && o.SourceVersion == source && o.Page == MatterJson.Int(target, "page")));

@@ -38,8 +38,8 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             }
             var prepared = Prepare(owed.DocumentId, owed.From, owed.To).xjKfMpTr0LU();
             prepared.FXJftcgxOJU(owed.Carry);
-            Options.Background(rCbAPDbbLp(prepared, null,
-                liCAyV77ac(text, Options.Aligner, prepared).AsTask(), true, false));
+            Options.Background(PlaceWhenDone(prepared, null,
+                CompileWithCarry(text, Options.Aligner, prepared).AsTask(), true, false));
         }
     }
 
@@ -47,10 +47,10 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// Render a prepared run's decisions. A run whose regions are still deriving is recorded as owed
     /// once; a run that no longer derives closes its debt and takes what that debt restated with it.
     /// </summary>
-    private List<Op> RenderRun(SwetkMfMYBR7bnKou9Zf prepared, string? groupId, Q8dYX8f5yVvfhKQAAygJ run,
+    private List<Op> RenderRun(PreparedCarry prepared, string? groupId, CarryRun run,
         long at, bool onlyOwed = false, bool skipOwed = false)
     {
-        prepared = run.tcSf5PVlGbe();
+        prepared = run.Prepared();
         // This is the cached list that CommitOwed writes back, so adding or removing here changes
         // the stored debt.
         var owed = DerivedCarry();
@@ -61,7 +61,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             return new List<Op>();
         }
         // Still deriving: owed once, and nothing is proposed again while it stays owed.
-        if (run.FNuf5jiSoYN())
+        if (run.StillDeriving())
         {
             if (!skipOwed)
             {
@@ -73,26 +73,26 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
                 }
                 owed.Add(carried);
                 // Marks the debt as changed so CommitOwed writes it.
-                dtMBwjDOIp = true;
+                OwedChanged = true;
             }
-            return nnwArDiYNG(prepared, groupId ?? hNEAkP0QQQ("op"), run.Qilf5NIYaJA(), at,
+            return RenderDecisions(prepared, groupId ?? NewId("op"), run.Decisions(), at,
                 new HashSet<string>());
         }
 
         // A run that was never owed renders plainly, with nothing excluded.
         if (!owed.Remove(carried))
         {
-            return nnwArDiYNG(prepared, groupId ?? hNEAkP0QQQ("op"), run.Qilf5NIYaJA(), at,
+            return RenderDecisions(prepared, groupId ?? NewId("op"), run.Decisions(), at,
                 new HashSet<string>());
         }
         // The debt closes: what it restated falls away with it.
-        dtMBwjDOIp = true;
+        OwedChanged = true;
         var close = RestatedBy(prepared);
-        rbHBtO6ykj.AddRange(close);
+        RemovedOps.AddRange(close);
         // Hits whose MarkId equals the Id of a closing op are dropped.
-        JnEBTSpklT.RemoveAll(hit => close.Any(c => c.Id == hit.MarkId));
+        _findRuns.RemoveAll(hit => close.Any(c => c.Id == hit.MarkId));
         // The closing ops' ids are passed as the set to exclude when the run is rendered again.
-        var reattached = nnwArDiYNG(prepared, groupId ?? hNEAkP0QQQ("op"), run.Qilf5NIYaJA(), at,
+        var reattached = RenderDecisions(prepared, groupId ?? NewId("op"), run.Decisions(), at,
             new HashSet<string>(close.Select(op => op.Id)));
         // Closing ops come first, then the re-rendered ones.
         return [.. close, .. reattached];
@@ -102,20 +102,20 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// The restatements a change of the run's state holds, and the change itself when every one of its
     /// entries is such a restatement.
     /// </summary>
-    private List<Op> RestatedBy(SwetkMfMYBR7bnKou9Zf prepared)
+    private List<Op> RestatedBy(PreparedCarry prepared)
     {
         var restated = new List<Op>();
-        foreach (var entry in wMaRv5RsWj
+        foreach (var entry in _log
             .Where(op => op.Transition == "change" && State(op) == State(prepared)).ToList())
         {
-            var hit = W9ds9dMUDI(entry.Id);
+            var hit = SubOps(entry.Id);
             // A mark counts only when every hit on it belongs to an op carrying a "rederived"
             // payload; one unrederived hit keeps the whole mark out.
             var held = hit
-                .Where(op => op.MarkId is not null && WVNRuHVSig!.GetValueOrDefault(op.MarkId!) is not null)
+                .Where(op => op.MarkId is not null && _opsById!.GetValueOrDefault(op.MarkId!) is not null)
                 .GroupBy(op => op.MarkId!)
                 .Where(group => group.All(op =>
-                    WVNRuHVSig!.GetValueOrDefault(op.MarkId!)?.Payload["rederived"] is not null))
+                    _opsById!.GetValueOrDefault(op.MarkId!)?.Payload["rederived"] is not null))
                 .SelectMany(group => group)
                 .ToList();
             restated.AddRange(held);
@@ -127,7 +127,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     }
 
     /// <summary>The current stored debt, read once.</summary>
-    private List<Owed> DerivedCarry() => N5YBgrgcml ??= ReadOwed();
+    private List<Owed> DerivedCarry() => OwedCache ??= ReadOwed();
 
     /// <summary>
     /// The document versions a run could not yet rebase, together with every reference a running
@@ -138,13 +138,13 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         var out_ = new List<DocumentVersionRef>();
         // The two sources are concatenated without removing duplicates.
         out_.AddRange(ReadOwed().Select(o => new DocumentVersionRef(o.DocumentId, o.To)));
-        out_.AddRange(RP5BMQvTqm.Values);
+        out_.AddRange(RederivingRefs.Values);
         return new ag<DocumentVersionRef>(out_);
     }
 
     private List<Owed> ReadOwed()
     {
-        var json = kW3RVKtaUD.Unrevised("rederiveOwed");
+        var json = _session.Unrevised("rederiveOwed");
         // A missing record and a JSON null both read as an empty debt.
         return json is null
             ? new List<Owed>()
@@ -154,10 +154,10 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// <summary>Commit the recorded carry debt, as its own unrevised record; writes only when a replay changed it.</summary>
     private void CommitOwed()
     {
-        if (dtMBwjDOIp && N5YBgrgcml is not null) kW3RVKtaUD.WriteUnrevised("rederiveOwed",
-            JsonSerializer.Serialize(N5YBgrgcml, SnapshotJson.Options));
+        if (OwedChanged && OwedCache is not null) _session.WriteUnrevised("rederiveOwed",
+            JsonSerializer.Serialize(OwedCache, SnapshotJson.Options));
         // The flag is cleared even when nothing was cached and so nothing was written.
-        dtMBwjDOIp = false;
+        OwedChanged = false;
     }
 
     /// <summary>A document's content hash at one version, for the availability check; null when the version is not recorded.</summary>
@@ -173,24 +173,24 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// A document's marks between a rendered and a target version, together with the searches to run:
     /// the requests of the runs they came from, and one for the matter's terms and default set.
     /// </summary>
-    private SwetkMfMYBR7bnKou9Zf Prepare(string documentId, int rendered, int target)
+    private PreparedCarry Prepare(string documentId, int rendered, int target)
     {
-        var search = new List<DmisFofMHVcAGpaG2t0c>();
+        var search = new List<CarriedUnit>();
         // The requests of the runs the walked changes came from, each run once.
         var dispatched = new Dictionary<string, FindRequestDto>(StringComparer.Ordinal);
-        var usageByMark = gFgA6OfLNa();
+        var usageByMark = MarkUsage();
         var tried = new Dictionary<string, bool>(StringComparer.Ordinal);
-        foreach (var change in sayAax5EeI(documentId, rendered))
+        foreach (var change in ChangesOf(documentId, rendered))
         {
-            var matchOp = change.GroupId is null ? null : WVNRuHVSig!.GetValueOrDefault(change.GroupId);
+            var matchOp = change.GroupId is null ? null : _opsById!.GetValueOrDefault(change.GroupId);
             // A change rederived from this same target is skipped so that its carry is not applied
             // twice.
             var cordoned = (int?)matchOp?.Payload["rederived"]?["from"] == target;
             // An edit that was rederived against the target, or last withdrawn, settles nothing here.
             if (cordoned || change.History is { Count: >= 1 } history && history[^1]?.Transition == "withdrawn") continue;
             var recordedAnchors = LyNARFCFH3(change);
-            var restate = d5iRjatfvp!.GetValueOrDefault(change.MarkId).TwYf5ohrq4d()!;
-            var (criterionText, nameOf) = ISRsrUYQSv(restate);
+            var restate = MarkEntriesById!.GetValueOrDefault(change.MarkId).Body()!;
+            var (criterionText, nameOf) = CriterionOf(restate);
             var stateOf = State(change);
             // Without a stored hitKey the change's own id keys the hit.
             var hitKey = MatterJson.Str(change.Payload, "hitKey") ?? change.Id;
@@ -206,16 +206,16 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             {
                 // Covers merges the restatement's own entries with the mark's recorded usage, each
                 // value once, compared ordinally.
-                Covers = Hu9Am6KSGL(restate)
+                Covers = Covers(restate)
                     .Concat(usageByMark.GetValueOrDefault(change.MarkId) ?? [])
                     .Distinct(StringComparer.Ordinal)
                     .ToList(),
                 Position = MatterJson.Str(restate, "position") is { } p
                     ? ViewJson.Enum<HitPosition>(p) : default,
                 Text = MatterJson.Str(restate, "text") ?? "",
-                Group = pFqAh1gmZX(restate),
+                Group = GroupOf(restate),
             };
-            search.Add(new DmisFofMHVcAGpaG2t0c(
+            search.Add(new CarriedUnit(
                 hit, stateOf, recordedAnchors.Where(anchor => State(anchor) == stateOf)
                     .Select(anchor => anchor.Start).ToList(),
                 matchOp?.Payload["run"] is not null || matchOp?.Payload["rederived"] is not null,
@@ -226,7 +226,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         }
         // Runs that no walked change reached still add their request, so every stored run is
         // searched.
-        foreach (var op in wMaRv5RsWj.Where(Undispatched)) Dispatch(op);
+        foreach (var op in _log.Where(Undispatched)) Dispatch(op);
         var terms = MatterJson.Objects(Snapshot, "terms")
             .Where(t => MatterJson.Bool(t, "hit") == true).ToList();
         var customTerms = terms.Where(t => MatterJson.Bool(t, "built-in") != true)
@@ -249,7 +249,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
                 .Where(criterion => !ScannerTerms(criterion).Any()).ToList(),
             Reach = new ReachDocuments { DocumentIds = new[] { documentId } },
             RedactionSetId = matterDefault,
-            ReasonCode = search.FirstOrDefault()?.PXffM0J69JD ?? BuiltIns.ReasonCodes[0].Id,
+            ReasonCode = search.FirstOrDefault()?.ReasonCode ?? BuiltIns.ReasonCodes[0].Id,
         };
         var verdicts = terms
             .Where(t => MatterJson.Str(t, "id") is not null)
@@ -267,14 +267,14 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             .Select(request => (request, QueryCompiler.Compile(request, patterns, customTerms, liveTerms))));
         // The matter-wide request always comes last.
         requests.Add((descriptors, QueryCompiler.Compile(descriptors, patterns, customTerms, liveTerms)));
-        var prepared = new SwetkMfMYBR7bnKou9Zf(
+        var prepared = new PreparedCarry(
             baseRef, targetRef, requests, descriptors, verdicts,
             search, CurrentHashOf(documentId, rendered), CurrentHashOf(documentId, target));
         // Name suggestions are scanned only with a default set, a scanner, and suggestions switched on.
         if (haveSet && Options.Pii is { } scannerOf && ScansSuggestions(documentId))
         {
             var doc = MatterJson.Doc(Snapshot, documentId);
-            prepared.p5fftH83D7n = new(
+            prepared.NameScan = new(
                 scannerOf,
                 TermPatterns(),
                 liveTerms,
@@ -289,7 +289,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         }
         else
         {
-            prepared.p5fftH83D7n = null;
+            prepared.NameScan = null;
         }
         return prepared;
 

@@ -20,40 +20,40 @@ namespace Lornetec.Bind.Engine.Operations;
 
 sealed partial class OperationEngine : IUndoQuery, IViewLog
 {
-    public MarkInfo? InfoOf(string markId) => WLgR8Min2D.GetValueOrDefault(markId);
+    public MarkInfo? InfoOf(string markId) => _liveMarkInfo.GetValueOrDefault(markId);
 
     MatterChangedDto FinishCommit(List<Op> ops)
     {
-        try { kW3RVKtaUD.Transact(HjjRLxBbVb); }
-        catch { lbRR9WHxrA = -1;
+        try { _session.Transact(Flush); }
+        catch { AppliedRevision = -1;
             throw; }
-        lbRR9WHxrA = rbHBtO6ykj.Count > 0 ? -1 : kW3RVKtaUD.Revision;
+        AppliedRevision = RemovedOps.Count > 0 ? -1 : _session.Revision;
         if (Options.Aligner != null)
-            JdBs5FlTw4(ops.Where(o => State(o) is not ("rejected" or "expired")));
+            QueueCarryAlignments(ops.Where(o => State(o) is not ("rejected" or "expired")));
         // Queued work is started only after the transaction succeeds. Each queue is cleared so a
         // later commit cannot submit it twice.
-        foreach (var request in sQJRbA6U6x)
-            Options.Background(johsGvviCa(Options.Aligner!, request));
-        sQJRbA6U6x.Clear();
-        foreach (var (key, bundleId, task) in LRSB5abs5Z)
-            Options.Background(rCbAPDbbLp(key, bundleId, task, false, true));
-        LRSB5abs5Z.Clear();
+        foreach (var request in _alignRequests)
+            Options.Background(AlignCarryAsync(Options.Aligner!, request));
+        _alignRequests.Clear();
+        foreach (var (key, bundleId, task) in PendingTextTasks)
+            Options.Background(PlaceWhenDone(key, bundleId, task, false, true));
+        PendingTextTasks.Clear();
         foreach (var change in ops.Where(static o => o.A5lRJ57dU9e() is ("lockIfUnchangedFor" or "lockAt")))
         {
             var matter = MatterJson.Doc(Snapshot, change.DocumentId);
             // If the document or the version is missing from the snapshot, no unlock notification
             // is sent.
-            var version = matter == null ? null : MatterJson.Objects(matter, "versions").FirstOrDefault(v => v["versionId"]?.GetValue<string>() == change.H8PUeDi0Bi7());
+            var version = matter == null ? null : MatterJson.Objects(matter, "versions").FirstOrDefault(v => v["versionId"]?.GetValue<string>() == change.VersionId());
             if (version != null)
-                Options.UnlockChanged?.Invoke(kW3RVKtaUD, change.DocumentId, matter!, version);
+                Options.UnlockChanged?.Invoke(_session, change.DocumentId, matter!, version);
         }
-        var result = Views.MatterChanges.Of((int) kW3RVKtaUD.Revision, ops.Select(aIARdKHAWl).ToList());
+        var result = Views.MatterChanges.Of((int) _session.Revision, ops.Select(ChangeOf).ToList());
         // Listeners are called after the background work has been queued.
-        Options.Changed?.Invoke(kW3RVKtaUD, result);
+        Options.Changed?.Invoke(_session, result);
         return result;
     }
 
-    public long RunStart => OrMB7uMj2m;
+    public long RunStart => WithdrawalStamp;
 
     public (OperationResultDto Dto, IReadOnlySet<string> Settled) SubmitFindGroup(FindRunDto run, string origin, JsonObject? reach, IReadOnlyList<DocumentVersionRef> searched, IReadOnlyList<FindHit> hits)
     {
@@ -74,7 +74,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
         });
     }
 
-    public IReadOnlyList<FindRunDto> FindRuns() => JnEBTSpklT;
+    public IReadOnlyList<FindRunDto> FindRuns() => _findRuns;
 
     /// <summary>
     /// A criterion is held only if none of its hits is new. One unmatched hit releases the whole
@@ -89,13 +89,13 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     List<FindHit> NewHits(IReadOnlyList<FindHit> hits, out Dictionary<string, List<string>> claimed)
     {
         var versions = hits.Select(static h => (h.DocumentId, h.SourceVersion)).ToHashSet();
-        var candidates = wMaRv5RsWj.Where(o => o.SourceVersion is { } version && versions.Contains((o.DocumentId, version)))
+        var candidates = _log.Where(o => o.SourceVersion is { } version && versions.Contains((o.DocumentId, version)))
             .Select(static o => (Op: o, Hit: o.Payload["hit"] as JsonObject))
             .Where(static p => p.Hit != null)
-            .Select(static p => new Y2vUIFf5sQFhRPHr39CH(p.Op, p.Hit!, (int?) p.Hit!["segment"], p.Hit!["rects"] ?? new JsonArray()))
+            .Select(static p => new HitCandidate(p.Op, p.Hit!, (int?) p.Hit!["segment"], p.Hit!["rects"] ?? new JsonArray()))
             .ToList();
-        var live = candidates.Where(static c => !LE3skIwHNr(c.cQTf5d6kY0Z())).ToList();
-        var pool = live.Where(c => c.epyf5YQOpIb() != null).Concat(candidates.Where(static c => c.epyf5YQOpIb() == null)).ToList();
+        var live = candidates.Where(static c => !WasAmended(c.Op())).ToList();
+        var pool = live.Where(c => c.Segment() != null).Concat(candidates.Where(static c => c.Segment() == null)).ToList();
         var covers = ActiveCovers();
         var marks = new Dictionary<string, List<string>>(StringComparer.Ordinal);
         claimed = marks;
@@ -110,26 +110,26 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
         }).ToList();
     }
 
-    static bool SameMark(FindHit hit, int segment, Y2vUIFf5sQFhRPHr39CH candidate)
+    static bool SameMark(FindHit hit, int segment, HitCandidate candidate)
     {
-        if (candidate.cQTf5d6kY0Z().DocumentId != hit.DocumentId || candidate.cQTf5d6kY0Z().SourceVersion != hit.SourceVersion
-            || candidate.epyf5YQOpIb() != segment || MatterJson.Str(candidate.vPcf53IEqqK(), "criterion") != hit.Criterion
-            || MatterJson.Str(candidate.cQTf5d6kY0Z().Payload, "hitKey") != hit.HitKey)
+        if (candidate.Op().DocumentId != hit.DocumentId || candidate.Op().SourceVersion != hit.SourceVersion
+            || candidate.Segment() != segment || MatterJson.Str(candidate.Hit(), "criterion") != hit.Criterion
+            || MatterJson.Str(candidate.Op().Payload, "hitKey") != hit.HitKey)
             return false;
-        var text = MatterJson.Str(candidate.vPcf53IEqqK(), "text");
+        var text = MatterJson.Str(candidate.Hit(), "text");
         // A mark with empty or missing text matches any hit text.
         if (!string.IsNullOrEmpty(text) && text != hit.Text) return false;
-        if (LE3skIwHNr(candidate.cQTf5d6kY0Z())) return false;
+        if (WasAmended(candidate.Op())) return false;
         // Rects are compared by their serialized JSON, so the same boxes written in a different
         // order or number format do not match.
-        return candidate.p67f5DHm8ZA().ToJsonString() == candidate.cQTf5d6kY0Z().Payload["rects"]?.ToJsonString();
+        return candidate.Rects().ToJsonString() == candidate.Op().Payload["rects"]?.ToJsonString();
     }
 
     /// <summary>
     /// Returns null as soon as one segment has no matching mark. A hit with no segments yields an
     /// empty, non-null list, so it is never treated as new.
     /// </summary>
-    List<JsonObject>? MatchSegments(FindHit hit, IReadOnlyList<Y2vUIFf5sQFhRPHr39CH> candidates)
+    List<JsonObject>? MatchSegments(FindHit hit, IReadOnlyList<HitCandidate> candidates)
     {
         var matched = new List<JsonObject>();
         foreach (var (segment, json) in hit.Segments)
@@ -138,10 +138,10 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
             var reasonCode = MatterJson.Str(json, "reasonCode");
             var rects = Rects(json["rects"]);
             var found = candidates.Where(c => SameMark(hit, segment, c)
-                    && MatterJson.Str(c.vPcf53IEqqK(), "reasonCode") == reasonCode
-                    && SameAudiences(MatterJson.Str(c.vPcf53IEqqK(), "redactionSetId"), redactionSetId)
-                    && Rects(c.p67f5DHm8ZA()).All(r => rects.Any(o => RectWithin(r, o))))
-                .Select(static c => c.cQTf5d6kY0Z().Payload).ToList();
+                    && MatterJson.Str(c.Hit(), "reasonCode") == reasonCode
+                    && SameAudiences(MatterJson.Str(c.Hit(), "redactionSetId"), redactionSetId)
+                    && Rects(c.Rects()).All(r => rects.Any(o => RectWithin(r, o))))
+                .Select(static c => c.Op().Payload).ToList();
             if (found.Count == 0)
                 return null;
             matched.AddRange(found);
@@ -184,7 +184,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     Dictionary<string, List<string>> ActiveCovers()
     {
         var covers = new Dictionary<string, List<string>>(StringComparer.Ordinal);
-        foreach (var op in wMaRv5RsWj.Where(static o => o.Payload["covers"] is JsonObject))
+        foreach (var op in _log.Where(static o => o.Payload["covers"] is JsonObject))
         {
             // Only pending or applied operations contribute. Ids are appended, so duplicates are
             // kept.
@@ -217,9 +217,9 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     {
         // All names withdrawn in one call share a single stamp. It is incremented first, so it is
         // always greater than any RunStart value read before the call.
-        var stamp = ++OrMB7uMj2m;
+        var stamp = ++WithdrawalStamp;
         foreach (var name in names)
-            kXvBcntr1S[(name, bundleId)] = stamp;
+            WithdrawnAt[(name, bundleId)] = stamp;
     }
 
     public (FindRequestDto Request, IReadOnlyList<FindHit> Hits) LessWithdrawnSince(long since, FindRequestDto request, IReadOnlyList<FindHit> hits)
@@ -228,7 +228,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
         var scopeId = request.Reach is ReachBundle bundle ? bundle.BundleId : (request.Reach as ReachSection)?.BundleId;
         // Only withdrawals stamped after the given start count. Example: start 5, stamp 6 is
         // removed and stamp 5 is kept.
-        var held = kXvBcntr1S.Where(e => e.Value > since && StringComparer.Ordinal.Equals(e.Key.BundleId, scopeId)).Select(static e => e.Key.Name).ToHashSet(StringComparer.Ordinal);
+        var held = WithdrawnAt.Where(e => e.Value > since && StringComparer.Ordinal.Equals(e.Key.BundleId, scopeId)).Select(static e => e.Key.Name).ToHashSet(StringComparer.Ordinal);
         // With nothing withdrawn, the same request and hit list are returned.
         if (held.Count == 0) return (request, hits);
         // Pattern ids are unaliased before filtering, and all other request fields are copied

@@ -31,7 +31,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         {
             if (of.GroupId is { } g)
             {
-                var head = WVNRuHVSig.GetValueOrDefault(g);
+                var head = _opsById.GetValueOrDefault(g);
 
                 if (head != null && head.Reach == null &&
                     MatterJson.Str(head.Payload, "of") == of.Kind)
@@ -57,8 +57,8 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // The lookup for a group is built on first use and reused by later calls for that group.
         // It keys redactRects operations by hitKey with ordinal comparison, and each key holds its
         // operations in ascending page order.
-        if (!V7oBSyIPhn.TryGetValue(group, out var lookup))
-            V7oBSyIPhn[group] = lookup = GroupOpsRaw(group)
+        if (!GroupOpsCache.TryGetValue(group, out var lookup))
+            GroupOpsCache[group] = lookup = GroupOpsRaw(group)
                 .Where(op => op.Kind == "redactRects")
                 .OrderBy(op => op.Page)
                 .ToLookup(op => MatterJson.Str(op.Payload, "hitKey"), StringComparer.Ordinal);
@@ -87,7 +87,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// <summary>
     /// An operation counts as followed when its Seq is at or below FollowedThrough.
     /// </summary>
-    internal bool WhileEntriesFollowed(Op op) => op.Seq <= kW3RVKtaUD.FollowedThrough;
+    internal bool WhileEntriesFollowed(Op op) => op.Seq <= _session.FollowedThrough;
 
     /// <summary>
     /// Folds the operations not yet in the fold onto <see cref="Snapshot"/>, or folds
@@ -95,15 +95,15 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// </summary>
     private void Fold()
     {
-        // The closed sets in sJMR20S6Xb only enter the snapshot in FoldFromBase, so while any
-        // exist, or while yF4Rzwgfe6 is set, an in-place fold is never attempted.
-        if (yF4Rzwgfe6 || sJMR20S6Xb.Count > 0)
+        // The closed sets in NewRedactionSets only enter the snapshot in FoldFromBase, so while any
+        // exist, or while RefoldNeeded is set, an in-place fold is never attempted.
+        if (RefoldNeeded || NewRedactionSets.Count > 0)
         {
             FoldFully();
             return;
         }
 
-        var fresh = hmdRyNGDCR
+        var fresh = DirtyOps
             .Where(Unfolded)
             .OrderBy(op => op.Seq)
             .ToList();
@@ -111,77 +111,77 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             return;
 
         // A group operation, or a fresh operation whose Seq is at or below the last folded Seq in
-        // nEnBG66V7s, can't be laid onto the current Snapshot in order, so the whole matter is
+        // FoldedThroughSeq, can't be laid onto the current Snapshot in order, so the whole matter is
         // folded again. For example, if the fold is through 40 and the fresh operations start at
         // 38, the matter is refolded from its base.
-        if (fresh.Any(op => op.IsGroup) || fresh[0].Seq <= nEnBG66V7s)
+        if (fresh.Any(op => op.IsGroup) || fresh[0].Seq <= FoldedThroughSeq)
         {
             FoldFully();
             return;
         }
 
-        // A new set starts only when LopBfm4xE7 is false. Otherwise the existing set is kept and
+        // A new set starts only when SnapshotDirty is false. Otherwise the existing set is kept and
         // extended, even when it is null.
-        if (!LopBfm4xE7)
-            LCrBHFUggE = new HashSet<string>();
-        LopBfm4xE7 = true;
+        if (!SnapshotDirty)
+            DirtyBundles = new HashSet<string>();
+        SnapshotDirty = true;
 
         foreach (var op in fresh)
         {
             Project(Snapshot, op);
             op.InFold = true;
 
-            // LCrBHFUggE collects bundle ids only while every fresh operation is a bundle-scoped
+            // DirtyBundles collects bundle ids only while every fresh operation is a bundle-scoped
             // edit other than the rule-pack kinds. One other operation sets it to null, and the
             // null-conditional Add keeps it null for the rest of the loop.
             var touchesBundle = op.Scope == "bundle" && op.BundleId != null &&
                                 op.Kind is not ("setRulePack" or "customiseRulePack");
             if (touchesBundle)
-                LCrBHFUggE?.Add(op.BundleId);
+                DirtyBundles?.Add(op.BundleId);
             else
-                LCrBHFUggE = null;
+                DirtyBundles = null;
         }
 
-        nEnBG66V7s = fresh[^1].Seq;
+        FoldedThroughSeq = fresh[^1].Seq;
         // If a bundle was pruned, the set of touched bundles no longer covers every change, so it
         // is dropped.
         if (BundleRefers(Snapshot) > 0)
-            LCrBHFUggE = null;
+            DirtyBundles = null;
     }
 
     /// <summary>Folds the whole matter again from its base.</summary>
     private void FoldFully()
     {
         Snapshot = FoldFromBase();
-        nEnBG66V7s = 0L;
-        // After this loop nEnBG66V7s holds the Seq of the last projected operation in wMaRv5RsWj's
+        FoldedThroughSeq = 0L;
+        // After this loop FoldedThroughSeq holds the Seq of the last projected operation in _log's
         // order, or 0 if no operation is projected.
-        foreach (var op in wMaRv5RsWj)
+        foreach (var op in _log)
         {
             op.InFold = Projected(op);
             if (op.InFold)
-                nEnBG66V7s = op.Seq;
+                FoldedThroughSeq = op.Seq;
         }
 
-        yF4Rzwgfe6 = false;
-        LopBfm4xE7 = true;
-        LCrBHFUggE = null;
+        RefoldNeeded = false;
+        SnapshotDirty = true;
+        DirtyBundles = null;
     }
 
     /// <summary>The matter's base with the closed sets and every projected operation on it.</summary>
     internal JsonObject FoldFromBase()
     {
-        if (kW3RVKtaUD.Snapshot.BaseRows(SnapshotEntities.Matter).Count == 0)
+        if (_session.Snapshot.BaseRows(SnapshotEntities.Matter).Count == 0)
             throw new InvalidOperationException(
-                "matter " + kW3RVKtaUD.MatterId +
+                "matter " + _session.MatterId +
                 " has no base to fold from: a new matter is made by MatterStore.CreateAsync, " +
                 "and an edit that isn't an operation goes through ISnapshotStore.Bake");
 
-        var snapshot = DumpLoad.Assemble(entity => kW3RVKtaUD.Snapshot.BaseRows(entity));
-        foreach (var folded in sJMR20S6Xb)
+        var snapshot = DumpLoad.Assemble(entity => _session.Snapshot.BaseRows(entity));
+        foreach (var folded in NewRedactionSets)
             MatterJson.Items(snapshot, "redactionSets").Add(folded.DeepClone());
 
-        foreach (var one in wMaRv5RsWj)
+        foreach (var one in _log)
         {
             if (Projected(one))
                 Project(snapshot, one);
@@ -210,9 +210,9 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// The matter's fold, when this one is it and it is still current.
     /// </summary>
     internal static OperationEngine Folded(MatterSession session) =>
-        zYTRYf52QB.TryGetValue(session, out var one) &&
-        one.lbRR9WHxrA == session.Revision &&
-        !one.yF4Rzwgfe6
+        Registry.TryGetValue(session, out var one) &&
+        one.AppliedRevision == session.Revision &&
+        !one.RefoldNeeded
             ? one
             : null;
 
@@ -220,7 +220,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// Every operation's ids, in the order the fold holds them.
     /// </summary>
     internal IReadOnlyList<string[]> MadeIds() =>
-        wMaRv5RsWj.Select(op => new[] { op.Id, op.Id }).ToList();
+        _log.Select(op => new[] { op.Id, op.Id }).ToList();
 
     /// <summary>
     /// Removes the bundles no live record carries and returns how many went.
@@ -229,7 +229,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     {
         // A bundle survives only if a record in the applied, reviewing or finalised state names it
         // by groupId. With no such records, every bundle is removed.
-        var have = Rc9Rasi9wZ
+        var have = RecordPayloads
             .Where(k => MatterJson.Str(k, "state") is
                 "applied" or "reviewing" or "finalised")
             .Select(k => MatterJson.Str(k, "groupId"))
@@ -254,12 +254,12 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     internal JsonObject FoldAt(long txId)
     {
         // FoldAt rebinds the engine's live state to the past one. Each value saved here is put
-        // back in the finally block, including the contents of hmdRyNGDCR.
-        var ops = wMaRv5RsWj;
-        var byId = WVNRuHVSig;
+        // back in the finally block, including the contents of DirtyOps.
+        var ops = _log;
+        var byId = _opsById;
         var snapshot = Snapshot;
-        var folds = hmdRyNGDCR.ToList();
-        var nextOp = S9FRn5kCJE;
+        var folds = DirtyOps.ToList();
+        var nextOp = IdCounter;
         try
         {
             var upTo = ops.Select(op => OpAt(op, txId)).OfType<Op>().ToList();
@@ -269,8 +269,8 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
                 .ToHashSet();
             // Operations whose group didn't yet exist at txId are dropped along with the missing
             // group.
-            wMaRv5RsWj = upTo.Where(op => op.GroupId is null || groups.Contains(op.GroupId)).ToList();
-            WVNRuHVSig = wMaRv5RsWj.ToDictionary(op => op.Id, StringComparer.Ordinal);
+            _log = upTo.Where(op => op.GroupId is null || groups.Contains(op.GroupId)).ToList();
+            _opsById = _log.ToDictionary(op => op.Id, StringComparer.Ordinal);
 
             Snapshot = DumpLoad.Assemble(entity => BaseRowsAt(entity, txId));
             Snapshot = FoldFromBase();
@@ -281,12 +281,12 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         }
         finally
         {
-            wMaRv5RsWj = ops;
-            WVNRuHVSig = byId;
+            _log = ops;
+            _opsById = byId;
             Snapshot = snapshot;
-            S9FRn5kCJE = nextOp;
-            hmdRyNGDCR.Clear();
-            hmdRyNGDCR.UnionWith(folds);
+            IdCounter = nextOp;
+            DirtyOps.Clear();
+            DirtyOps.UnionWith(folds);
         }
     }
 
@@ -368,9 +368,9 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         }
         finally
         {
-            // The operation is taken out of hmdRyNGDCR even when the projection throws, so a
+            // The operation is taken out of DirtyOps even when the projection throws, so a
             // hypothetical operation is never left tracked.
-            hmdRyNGDCR.Remove(op);
+            DirtyOps.Remove(op);
         }
     }
 
@@ -452,7 +452,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // The range strips the prefix and the trailing "@1", so "unhashed:m1/d2@1" gives "d2".
         var documentId = key[prefix.Length..^2];
         
-        return wMaRv5RsWj
+        return _log
                 .Where(op => op.Payload != null)
                 .SelectMany(op => MatterJson.SourceShas(op.Payload))
                 .Select(json => JsonNode.Parse(json).AsObject())
@@ -466,7 +466,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     {
         var key =  KeyAfterSha(documentId);
         
-        return wMaRv5RsWj.Any(match);
+        return _log.Any(match);
 
         bool match(Op op)
             => op.Payload is not null &&
@@ -634,15 +634,15 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         var row = JsonSerializer.Serialize(record, BindJson.Options);
         // The row is written inside the transaction before the in-memory lists change, so a failed
         // write leaves them untouched.
-        kW3RVKtaUD.Transact(() =>
-            kW3RVKtaUD.Records.Add(new MatterRecordRow(kW3RVKtaUD.MatterId, record.Id, row)));
+        _session.Transact(() =>
+            _session.Records.Add(new MatterRecordRow(_session.MatterId, record.Id, row)));
 
-        Rc9Rasi9wZ.Add(JsonNode.Parse(row).AsObject());
-        N8jRrEpBTb.Add(record.Id);
-        // lbRR9WHxrA takes kW3RVKtaUD's revision after the write.
-        lbRR9WHxrA = kW3RVKtaUD.Revision;
+        RecordPayloads.Add(JsonNode.Parse(row).AsObject());
+        RecordIds.Add(record.Id);
+        // AppliedRevision takes _session's revision after the write.
+        AppliedRevision = _session.Revision;
         
-        Options.Changed?.Invoke(kW3RVKtaUD, MatterChanges.Of((int)kW3RVKtaUD.Revision, [],
+        Options.Changed?.Invoke(_session, MatterChanges.Of((int)_session.Revision, [],
             [MatterChangeKind.RedactionSetProjected], [record.Id]));
         
         return record;
@@ -651,9 +651,9 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     // -- Shared -------------------------------------------------------------
     private List<Op> NewShortTaskAsync(string documentId, int sourceVersion, int page, string replaces, long at, bool crop)
     {
-        // Document ids with source version 0 are collected in ri9BKiD5Vk.
+        // Document ids with source version 0 are collected in UnversionedDocumentIds.
         if (sourceVersion == 0)
-            ri9BKiD5Vk.Add(documentId);
+            UnversionedDocumentIds.Add(documentId);
 
         var mutationShortTask = MutationShortTask(
             documentId, sourceVersion, page) with { Crop = crop };
@@ -672,16 +672,16 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         var owed = OwedTasks();
         var shortTask = Owed.Of(mutationShortTask);
 
-        // OwedTasks holds each task only once, and dtMBwjDOIp is set only when a new one is added.
+        // OwedTasks holds each task only once, and OwedChanged is set only when a new one is added.
         if (!owed.Contains(shortTask))
         {
             owed.Add(shortTask);
-            dtMBwjDOIp = true;
+            OwedChanged = true;
         }
 
         // The pending task is queued even when it was already owed. The empty result means nothing
         // was placed yet.
-        LRSB5abs5Z.Add((mutationShortTask, replaces, valueTask.AsTask()));
+        PendingTextTasks.Add((mutationShortTask, replaces, valueTask.AsTask()));
         return [];
     }
 }

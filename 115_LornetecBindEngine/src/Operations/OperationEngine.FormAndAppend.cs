@@ -14,23 +14,23 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         int, IReadOnlyDictionary<string, MarkInfo>) SessionState(MatterSession session, long now)
     {
         // A session with no engine reports no batches, a count of zero and no marks.
-        if (!zYTRYf52QB.TryGetValue(session, out var e))
+        if (!Registry.TryGetValue(session, out var e))
             return ([], 0, new Dictionary<string, MarkInfo>());
         // Only batches idle for less than BatchIdleMs are reported. The ordinal sort keeps the
         // output stable whatever the dictionary order.
-        return ([.. e.NmLRQyrjCl.Where(p => now - p.Value.LastAt < BatchIdleMs)
+        return ([.. e.OpenBatches.Where(p => now - p.Value.LastAt < BatchIdleMs)
                 .OrderBy(p => p.Key, StringComparer.Ordinal)
                 .Select(p => (p.Key, p.Value.Id, p.Value.Kind, (string?)p.Value.Target, p.Value.LastAt))],
-            e.S9FRn5kCJE - e.WymAH5SkEr(), e.WLgR8Min2D);
+            e.IdCounter - e.WymAH5SkEr(), e._liveMarkInfo);
     }
 
     // ---- append (operations-contract §7, §10) ------------------------------------------
 
     private Types.OperationResultDto FormAndAppend(JsonObject o)
     {
-        var (refusal, a) = A3ispaKP5Q(o);
+        var (refusal, a) = CheckFormation(o);
         if (refusal is not null)
-            return QSqA7GPxH4(refusal, null);
+            return Refused(refusal, null);
         var kind = MatterJson.Str(a!, "kind")!;
         var scope = MatterJson.Str(a!, "scope")!;
         var origin = MatterJson.Str(a!, "origin")!;
@@ -41,7 +41,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // bytes one appends to — sees it, so the same command appends the same bytes under
         // either spelling and a replay's chain is host-independent.
         if (kind == "adoptVersion" && MatterJson.Str(payload, "sha256") is { } given &&
-            ecNAxQ7IHK(given) is { } pinned)
+            PinnedSha256(given) is { } pinned)
             payload["sha256"] = pinned;
 
         var target = a!["target"] as JsonObject ?? new JsonObject();
@@ -63,13 +63,13 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
                 ["payload"] = new JsonObject { ["nodeId"] = nodeId },
                 ["origin"] = origin,
             };
-            if (A3ispaKP5Q(sub).Item1 is { } r)
-                return QSqA7GPxH4(r, null);
+            if (CheckFormation(sub).Item1 is { } r)
+                return Refused(r, null);
         }
 
         // The retry check comes after the refusals and before changedAt moves, so a repeated
         // command appends nothing and advances no counter.
-        if (hyFsQv7KDS(a!) is { } again)
+        if (RepeatOf(a!) is { } again)
             return new OperationResultDto
             {
                 Ok = true,
@@ -77,11 +77,11 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
                 MarkId = again.MarkId,
                 // The committed change this retry repeats — the commit the client lost the
                 // response to — so the write that saved it saves the other sessions the copy.
-                Changed = JsRAcNyE1e(),
+                Changed = LastChange(),
             };
 
         // changedAt advances only for a command that actually appends.
-        var changedAt = ++sH3RqWVxSe;
+        var changedAt = ++LastTx;
         var chainBundle = scope == "bundle" ? MatterJson.Str(target, "bundleId") : null;
         var chainDoc = scope is "page" or "document" ? MatterJson.Str(target, "documentId") : null;
         // §19.8.8.4: a `redactObject` is singular (P28 — `page` is mandatory, no baseline
@@ -117,11 +117,11 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             // One user act at one reach: the parcel holding all of it — the affected bundles'
             // removals and the mutation — is one operation. It has no effect of its own; each
             // part is a child (§19.8.1.1, P66).
-            var group = NeZfg8t7TZD("group", new JsonObject { ["of"] = kind }, ChainKey.Matter, "matter", null, reach);
+            var group = NewOp("group", new JsonObject { ["of"] = kind }, ChainKey.Matter, "matter", null, reach);
             ops.Add(group);
             // Closes any batch open under "matter" so the group cannot be batched with an earlier
             // one.
-            NmLRQyrjCl.Remove("matter");
+            OpenBatches.Remove("matter");
             // addEntries becomes one child per documentId, each pinned to the snapshot's
             // adoptedVersion. Each listed document is expected in the snapshot with that field.
             var changes = kind == "addEntries"
@@ -137,17 +137,17 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             // bundle with no document.
             foreach (var (bundleId, nodeId) in removedFromBundles ?? [])
             {
-                var child = NeZfg8t7TZD("removeNode", new JsonObject { ["nodeId"] = nodeId },
+                var child = NewOp("removeNode", new JsonObject { ["nodeId"] = nodeId },
                     chainKey with { Bundle = bundleId, Document = null }, "bundle", group.Id, null);
                 // Each child closes any open batch at its own chain, so a grouped change never
                 // joins or extends a batch.
-                NmLRQyrjCl.Remove(child.ChainKey);
+                OpenBatches.Remove(child.ChainKey);
                 ops.Add(child);
             }
             foreach (var c in changes)
             {
-                var child = NeZfg8t7TZD(kind, c, chainKey, scope, group.Id, null);
-                NmLRQyrjCl.Remove(child.ChainKey);
+                var child = NewOp(kind, c, chainKey, scope, group.Id, null);
+                OpenBatches.Remove(child.ChainKey);
                 ops.Add(child);
             }
         }
@@ -156,26 +156,26 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             // A composition's members each carry their own chain (§19.8.3.2): the journal is
             // enriched to the per-member shape.
             foreach (var v in MatterJson.Items(payload, "ops").OfType<JsonObject>())
-                ops.Add(NeZfg8t7TZD(MatterJson.Str(v, "kind")!, v["payload"]!.DeepClone().AsObject(), chainKey, scope, null, null));
+                ops.Add(NewOp(MatterJson.Str(v, "kind")!, v["payload"]!.DeepClone().AsObject(), chainKey, scope, null, null));
             // The batch key is the batch's own key (§10.5.3) — see
             // <see cref="BatchContentOp"/>.
-            NmLRQyrjCl.Remove(ops[0].ChainKey);
+            OpenBatches.Remove(ops[0].ChainKey);
         }
         // A change to a mark that shares its group with other marks is one parcel: one child
         // per mark, each at its own version and page.
         else if (MarkGroupFor(kind, payload) is { } chunks)
         {
-            var group = NeZfg8t7TZD("group", new JsonObject { ["of"] = kind }, ChainKey.Matter, "matter", null, null);
+            var group = NewOp("group", new JsonObject { ["of"] = kind }, ChainKey.Matter, "matter", null, null);
             ops.Add(group);
-            NmLRQyrjCl.Remove("matter");
+            OpenBatches.Remove("matter");
             foreach (var c in chunks)
             {
                 // A fresh clone per mark, so rewriting markId leaves the original payload and the
                 // other children untouched.
                 var pp = payload.DeepClone().AsObject();
                 pp["markId"] = c.MarkId;
-                var v = NeZfg8t7TZD(kind, pp, chainKey with { Version = c.SourceVersion, Page = c.Page }, scope, group.Id, null);
-                NmLRQyrjCl.Remove(v.ChainKey);
+                var v = NewOp(kind, pp, chainKey with { Version = c.SourceVersion, Page = c.Page }, scope, group.Id, null);
+                OpenBatches.Remove(v.ChainKey);
                 ops.Add(v);
             }
         }
@@ -183,14 +183,14 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         {
             // An op the client already grouped does not batch; it only closes the batch at its
             // chain.
-            var op = NeZfg8t7TZD(kind, payload.DeepClone().AsObject(), chainKey, scope, MatterJson.Str(a, "groupId"), null);
+            var op = NewOp(kind, payload.DeepClone().AsObject(), chainKey, scope, MatterJson.Str(a, "groupId"), null);
             ops.Add(op);
             // P23 backstop: a content mutation that landed un-grouped still batches when
             // it edits an existing mark at its own chain (≤ 60 s since its last op).
             if (op.GroupId is null)
                 BatchContentOp(op);
             else
-                NmLRQyrjCl.Remove(op.ChainKey);
+                OpenBatches.Remove(op.ChainKey);
             // One discard can finish several unmarked changes (P53): each is the child of
             // the discard it settled (P71).
             if (op.Kind == "discardRevision")
@@ -208,7 +208,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         var first = ops[0];
         // The whole parcel answers with its first op's id and mark, which is the group op when
         // there is one.
-        return new OperationResultDto { Ok = true, OperationId = first.Id, MarkId = first.MarkId, Changed = yV1A51XADk(ops) };
+        return new OperationResultDto { Ok = true, OperationId = first.Id, MarkId = first.MarkId, Changed = FinishCommit(ops) };
     }
 
     /// <summary>
@@ -218,7 +218,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // `setRedactionSet`/`setReason` on a mark that shares its group with other marks reach
         // every mark of the group; a single mark is the singular op it is.
         kind is "setRedactionSet" or "setReason" &&
-        MatterJson.Str(payload, "markId") is { } m && CWoROTBDpJ.GetValueOrDefault(m) is { } named &&
+        MatterJson.Str(payload, "markId") is { } m && RedactionOpByMark.GetValueOrDefault(m) is { } named &&
         LyNARFCFH3(named) is { Count: > 1 } group
             ? group : null;
 
@@ -236,24 +236,24 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // closed.
         if (target is null)
         {
-            NmLRQyrjCl.Remove(key);
+            OpenBatches.Remove(key);
             return;
         }
         // P23: edits batch while *adjacent* at the mark and within the idle window.
-        if (NmLRQyrjCl.TryGetValue(key, out var b) &&
+        if (OpenBatches.TryGetValue(key, out var b) &&
             b.Kind == op.Kind && b.Target == target && now - b.LastAt < BatchIdleMs)
         {
             op.BatchId = b.Id;
             // Joining pushes LastAt forward, so the idle window runs from the last edit, not the
             // first. With a 60 s window, edits 40 s apart keep one batch open indefinitely, while
             // a 70 s gap starts a new one.
-            NmLRQyrjCl[key] = b with { LastAt = now };
+            OpenBatches[key] = b with { LastAt = now };
         }
         else
         {
             // A new batch takes the op's own id as its batch id.
             op.BatchId = op.Id;
-            NmLRQyrjCl[key] = new(op.Id, op.Kind, target, now);
+            OpenBatches[key] = new(op.Id, op.Kind, target, now);
         }
     }
 
@@ -291,8 +291,8 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// </summary>
     internal static string SequenceEdit(IReadOnlyList<int> prev, IReadOnlyList<int> next)
     {
-        var was = dld(prev);
-        var now = dld(next);
+        var was = PageCounts(prev);
+        var now = PageCounts(next);
         // The same pages with the same counts in any order, including the identical list, are a
         // reorder. For example, [1,2,3] against [3,1,2] is a reorder, and [1,2] against [1,2,3] is
         // a select.
@@ -324,15 +324,15 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             op.Summary = snip;
         // Seq is one past the last logged op, starting at 1. RevisionOps relies on it rising along
         // the log when it keeps ops with Seq > since.
-        op.Seq = wMaRv5RsWj.Count != 0 ? wMaRv5RsWj[^1].Seq + 1 : 1;
-        wMaRv5RsWj.Add(op);
-        WVNRuHVSig[op.Id] = op;
-        hmdRyNGDCR.Add(op);
+        op.Seq = _log.Count != 0 ? _log[^1].Seq + 1 : 1;
+        _log.Add(op);
+        _opsById[op.Id] = op;
+        DirtyOps.Add(op);
         if (op.Note is { } note)
             (extra ??= new JsonObject())["note"] = note;
         // The journal entry is written before the mark is recorded, so MarkId is not yet set at
         // this point.
-        AWbsU27Jly(op, origin, time, extra, null);
+        Journal(op, origin, time, extra, null);
         if (OperationRegistry.RedactionKinds.Contains(op.Kind))
             AddRedactionMark(op);
         // Indexing follows AddRedactionMark because the mark index reads the MarkId that
@@ -346,16 +346,16 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     {
         if (op.GroupId is { } gid)
         {
-            dle(qm9RZRTLKt, gid, op);
-            // An op joining a group removes that group id from V7oBSyIPhn.
-            V7oBSyIPhn.Remove(gid);
+            AddToIndex(OpsByGroup, gid, op);
+            // An op joining a group removes that group id from GroupOpsCache.
+            GroupOpsCache.Remove(gid);
         }
-        dle(CAHRPXQ27f, op.ChainKey, op);
+        AddToIndex(OpsByChain, op.ChainKey, op);
         // TryAdd keeps the first op recorded for a mark id.
-        if (op.MarkId is { } m && OperationRegistry.RedactionKinds.Contains(op.Kind)) CWoROTBDpJ.TryAdd(m, op);
+        if (op.MarkId is { } m && OperationRegistry.RedactionKinds.Contains(op.Kind)) RedactionOpByMark.TryAdd(m, op);
         if (op.Kind is "setReason" or "setRedactionSet" or "setMarkRects" &&
             MatterJson.Str(op.Payload, "markId") is { } mm)
-            dle(ORERl7YdRK, mm, op);
+            AddToIndex(OpsByMark, mm, op);
     }
 
     /// <summary>§18.5.6: records the mark a redaction op places.</summary>
@@ -372,7 +372,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
                 ? MatterJson.Int(doc, "adoptedVersion")
                 : null)) is not { } v)
             return;
-        op.MarkId = hNEAkP0QQQ("mk");
+        op.MarkId = NewId("mk");
         JsonObject rm = new()
         {
             ["id"] = op.MarkId,
@@ -390,22 +390,22 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         MatterJson.Put(rm, "object", obj?.DeepClone());
         if (op.Kind == "redactRects")
             MatterJson.Put(rm, "text", op.Payload["text"]?.DeepClone());
-        // The count taken before the Add is the new mark's position in Wh4RhMjhLW.
-        Vm3REXXXGY.Add(Wh4RhMjhLW.Count);
-        Wh4RhMjhLW.Add(new(op.MarkId!, rm));
-        d5iRjatfvp.TryAdd(op.MarkId!, Wh4RhMjhLW[^1]);
+        // The count taken before the Add is the new mark's position in MarkEntries.
+        ChangedMarkIndexes.Add(MarkEntries.Count);
+        MarkEntries.Add(new(op.MarkId!, rm));
+        MarkEntriesById.TryAdd(op.MarkId!, MarkEntries[^1]);
     }
 
     public (long, IReadOnlyList<Op>)? RevisionOps(string? bundleId)
     {
         // The changes since the last discard of the bundle.
-        var discard = wMaRv5RsWj.LastOrDefault(o =>
+        var discard = _log.LastOrDefault(o =>
             o.Kind == "discardRevision" && o.BundleId == bundleId && o.Mark != "no");
         // With no earlier discard there is no revision, and SettleDiscarded settles nothing.
         if (discard is null)
             return null;
-        var since = Cvbs1WX6h0(discard);
-        return (since, wMaRv5RsWj.Where(o => o.Seq > since).ToList());
+        var since = LastTxId(discard);
+        return (since, _log.Where(o => o.Seq > since).ToList());
     }
 
     /// <summary>P70: a discard settles the changes it undoes; each is journaled as undone and
@@ -415,7 +415,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // The discard itself is excluded, so it is never journaled as its own effect.
         var effected = RevisionOps(discard.BundleId)?.Item2.Where(r => r != discard).ToList() ?? [];
         foreach (var c in effected)
-            AWbsU27Jly(c, "undone", time, null, "effect");
+            Journal(c, "undone", time, null, "effect");
         return effected;
     }
 

@@ -8,9 +8,9 @@ namespace Lornetec.Bind.Engine.Operations;
 
 sealed partial class OperationEngine : IUndoQuery, IViewLog
 {
-    private sealed partial class yg
+    private sealed partial class NewHitScope
     {
-        internal bool zmMfKd6pX2B(FindHit h)
+        internal bool IsNew(FindHit h)
         {
             var check = new HitCheck { Scope = this, Hit = h };
             var dupes = V6IfKCefdm3.gmhAwh1fhs(check.Hit, GqcfK3BqGgs);
@@ -26,15 +26,15 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
                 // Known criteria combine the duplicate's own entries with both per-id maps,
                 // compared ordinally. IsNewCriterion adds to this set, so a criterion listed twice
                 // in Covers is recorded once.
-                note.Seen = Hu9Am6KSGL(note.Duplicate)
+                note.Seen = Covers(note.Duplicate)
                     .Concat(IL5fKWOUmEP.GetValueOrDefault(id) ?? new List<string>())
-                    .Concat(BAhfKYH1wdg.GetValueOrDefault(id) ?? new List<string>())
+                    .Concat(Claimed.GetValueOrDefault(id) ?? new List<string>())
                     .ToHashSet(StringComparer.Ordinal);
                 // The hit's own criterion is checked first, then its Covers. The duplicate's own
                 // criterion is never recorded.
                 foreach (var c in new[] { check.Hit.Criterion }.Concat(check.Hit.Covers)
                                                     .Where(note.NewCriterion ?? (note.NewCriterion = note.IsNewCriterion)))
-                    (BAhfKYH1wdg.TryGetValue(id, out var l) ? l : BAhfKYH1wdg[id] = new()).Add(c);
+                    (Claimed.TryGetValue(id, out var l) ? l : Claimed[id] = new()).Add(c);
             }
             return false;
         }
@@ -43,7 +43,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     private sealed class HitCheck
     {
         public FindHit Hit;
-        public yg Scope;
+        public NewHitScope Scope;
 
         internal bool IsSegmentCovered(ValueTuple<int, JsonObject> s)
         {
@@ -52,7 +52,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
                 Owner = this,
                 Segment = s,
             };
-            return Scope.DC6fKxMXF2k.Any(check.CoversSegment);
+            return Scope.Pool.Any(check.CoversSegment);
         }
     }
 
@@ -62,16 +62,16 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
         public HitCheck Owner;
 
         /// <summary>
-        /// Without j35AgNw5ci, a line covers the segment only if document, page and criterion match
+        /// Without SameMark, a line covers the segment only if document, page and criterion match
         /// and its rects serialize to exactly the same JSON text. A segment with no "rects" never
         /// matches on this branch.
         /// </summary>
-        internal bool CoversSegment(OperationEngine.Y2vUIFf5sQFhRPHr39CH l)
-            => j35AgNw5ci(Owner.Hit, Segment.Item1, l)
-                || (l.cQTf5d6kY0Z().DocumentId == Owner.Hit.DocumentId
-                    && l.epyf5YQOpIb() == Segment.Item1
-                    && MatterJson.Str(l.vPcf53IEqqK(), "criterion") == Owner.Hit.Criterion
-                    && l.p67f5DHm8ZA().ToJsonString() == Segment.Item2["rects"]?.ToJsonString());
+        internal bool CoversSegment(OperationEngine.HitCandidate l)
+            => SameMark(Owner.Hit, Segment.Item1, l)
+                || (l.Op().DocumentId == Owner.Hit.DocumentId
+                    && l.Segment() == Segment.Item1
+                    && MatterJson.Str(l.Hit(), "criterion") == Owner.Hit.Criterion
+                    && l.Rects().ToJsonString() == Segment.Item2["rects"]?.ToJsonString());
     }
 
     private sealed class DuplicateNote
@@ -98,7 +98,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
         public List<(double, double, double, double)> Rects;
         public HitContext Context;
 
-        internal bool Matches(OperationEngine.Y2vUIFf5sQFhRPHr39CH l)
+        internal bool Matches(OperationEngine.HitCandidate l)
         {
             var line = new LineRects
             {
@@ -106,18 +106,18 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
             };
             // Every hit rect must overlap at least one of the line's rects. An empty Rects list
             // passes this part of the check.
-            return line.Line.cQTf5d6kY0Z().DocumentId == Context.Hit.DocumentId
-                            && line.Line.epyf5YQOpIb() == Page
+            return line.Line.Op().DocumentId == Context.Hit.DocumentId
+                            && line.Line.Segment() == Page
                             && line.Line.DJpf5nL9e5p.Item2 == Label
-                            && Context.Engine.nAIAKFGBeX(line.Line.DJpf5nL9e5p.Item1, Text)
-                            && (j35AgNw5ci(Context.Hit, Page, line.Line)
+                            && Context.Engine.SameText(line.Line.DJpf5nL9e5p.Item1, Text)
+                            && (SameMark(Context.Hit, Page, line.Line)
                                 || Rects.All(line.Overlaps));
         }
     }
 
     private sealed class LineRects
     {
-        public OperationEngine.Y2vUIFf5sQFhRPHr39CH Line;
+        public OperationEngine.HitCandidate Line;
 
         internal bool Overlaps(ValueTuple<double, double, double, double> r)
         {
@@ -125,7 +125,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
             {
                 Rect = r,
             };
-            return NeEA4UI8fW(Line.p67f5DHm8ZA()).Any(probe.Overlaps);
+            return Rects(Line.Rects()).Any(probe.Overlaps);
         }
     }
 
@@ -134,7 +134,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
         public ValueTuple<double, double, double, double> Rect;
 
         internal bool Overlaps(ValueTuple<double, double, double, double> o)
-            => OperationEngine.AoXAoctyHw(Rect, o);
+            => OperationEngine.RectsOverlap(Rect, o);
     }
 
     private sealed class AudienceChange
@@ -216,7 +216,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
         internal Op Rewind(Op o) => o.Until(Step);
 
         internal IReadOnlyList<SnapshotRow> BaseRows(SnapshotEntity e)
-            => Engine.kW3RVKtaUD.Snapshot.BaseRows(e);
+            => Engine._session.Snapshot.BaseRows(e);
     }
 
     private sealed class GroupFilter
@@ -258,7 +258,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
                 Addition = this,
             };
             if (Place != null) Engine.CheckPlace(Place);
-            state.Step = ++Engine.sH3RqWVxSe;
+            state.Step = ++Engine.LastTx;
             state.Ops = [];
             state.Group = null;
             state.Documents = [];
@@ -279,7 +279,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
                 else
                 {
                     rows.State.Record("addSource", rows.Source.Payload.DeepClone().AsObject(), "matter", null, rows.State.GroupId(), rows.Rows);
-                    Engine.NmLRQyrjCl.Remove("matter");
+                    Engine.OpenBatches.Remove("matter");
                 }
             }
 
@@ -292,11 +292,11 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
                 MatterJson.Put(payload, "parentId", Place.ParentId);
                 MatterJson.Put(payload, "index", Place.Index);
                 Op entries = state.Record("addEntries", payload, "bundle", Place.BundleId, state.GroupId());
-                Engine.NmLRQyrjCl.Remove(entries.ChainKey);
+                Engine.OpenBatches.Remove(entries.ChainKey);
             }
 
             if (state.Ops.Count > 0)
-                Engine.yV1A51XADk(state.Ops);
+                Engine.FinishCommit(state.Ops);
             // Only documents created by this addition get structure ops, at a second step after
             // the addition's step.
             if (state.Created.Count > 0)
@@ -306,8 +306,8 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
                     State = state,
                 };
                 // one step to structure a whole addition, whatever its size
-                structure.Step = ++Engine.sH3RqWVxSe;
-                Engine.yV1A51XADk(structure.State.Created.SelectMany(structure.OpsFor).ToList());
+                structure.Step = ++Engine.LastTx;
+                Engine.FinishCommit(structure.State.Created.SelectMany(structure.OpsFor).ToList());
             }
 
             // Returns the group id when grouped, otherwise the first op's id. Returns "" when
@@ -340,7 +340,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
         {
             var op = new Op
             {
-                Id = Addition.Engine.hNEAkP0QQQ("op"),
+                Id = Addition.Engine.NewId("op"),
                 Scope = scope,
                 BundleId = bundleId,
                 Kind = kind,
@@ -350,7 +350,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
             };
             // Made runs after the id is assigned, so rows can derive ids from the op's own id.
             op.Made = made?.Invoke(op.Id);
-            Addition.Engine.t6Tsv0RtYh(op, Step, "applied", null);
+            Addition.Engine.RecordTransition(op, Step, "applied", null);
             Ops.Add(op);
             return op;
         }
@@ -403,25 +403,25 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
             OperationEngine engine = State.Addition.Engine;
             // When the document is absent or has no adoptedVersion, version 1 is used.
             int? adopted = MatterJson.Doc(engine.Snapshot, id) is { } doc ? MatterJson.Int(doc, "adoptedVersion") : null;
-            return engine.LJdAe3ejuh(id, 0, adopted ?? 1, engine.hNEAkP0QQQ("op"), Step, false);
+            return engine.CarryOps(id, 0, adopted ?? 1, engine.NewId("op"), Step, false);
         }
     }
 
-    private sealed partial class yz
+    private sealed partial class PageCountUpdate
     {
-        public OperationEngine DKkfohh56PX;
-        public string YFUfoaujYiZ;
-        public int t2efoyOWh1H;
-        public int UlwfoEqDxvV;
-        public Func<Op, bool>? VuIfo2MHVVU;
+        public OperationEngine Engine;
+        public string DocumentId;
+        public int Version;
+        public int PageCount;
+        public Func<Op, bool>? Affects;
 
-        internal MatterChangedDto? AtNfov1Iovj()
+        internal MatterChangedDto? SetPageCount()
         {
             // Ops picked by the predicate get the new page count in their payload unconditionally.
-            var affected = DKkfohh56PX.wMaRv5RsWj.Where(VuIfo2MHVVU ?? (VuIfo2MHVVU = ncvfoup2Uua)).ToList();
+            var affected = Engine._log.Where(Affects ?? (Affects = IsAffected)).ToList();
             foreach (var o in affected)
-                o.Payload["pageCount"] = UlwfoEqDxvV;
-            foreach (var o in DKkfohh56PX.wMaRv5RsWj.Where(xa.dlp.dwh))
+                o.Payload["pageCount"] = PageCount;
+            foreach (var o in Engine._log.Where(xa.dlp.dwh))
             {
                 // Index 0 holds the source id, as Rows builds it, so document rows start at 1.
                 for (int i = 1; i < o.Made!.Length; i++)
@@ -429,10 +429,10 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
                     var row = JsonNode.Parse(o.Made[i])!.AsObject();
                     // A row is rewritten only for the matching document, only when its count
                     // differs, and only when its first version is the targeted one.
-                    if (MatterJson.Str(row, "id") != YFUfoaujYiZ || MatterJson.Int(row, "pageCount") == UlwfoEqDxvV) continue;
+                    if (MatterJson.Str(row, "id") != DocumentId || MatterJson.Int(row, "pageCount") == PageCount) continue;
                     if (MatterJson.Objects(row, "versions").FirstOrDefault() is not { } version
-                        || MatterJson.Int(version, "version") != t2efoyOWh1H) continue;
-                    row["pageCount"] = UlwfoEqDxvV;
+                        || MatterJson.Int(version, "version") != Version) continue;
+                    row["pageCount"] = PageCount;
                     // Made is replaced with a new array rather than edited in place.
                     o.Made = [.. o.Made[..i], row.ToJsonString(SnapshotJson.Options), .. o.Made[(i + 1)..]];
                     affected.Add(o);
@@ -440,9 +440,9 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
             }
             // Returns null when no recorded op needed a change.
             if (affected.Count == 0) return null;
-            DKkfohh56PX.hmdRyNGDCR.UnionWith(affected);
-            DKkfohh56PX.yF4Rzwgfe6 = true;
-            return DKkfohh56PX.yV1A51XADk(affected);
+            Engine.DirtyOps.UnionWith(affected);
+            Engine.RefoldNeeded = true;
+            return Engine.FinishCommit(affected);
         }
     }
 }

@@ -136,12 +136,12 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
       case "undo":
         {
           if (state != "applied") return [];
-          var lastLive = transition(op, wlaRe5RUYg);
+          var lastLive = transition(op, LiveTransitions);
           recordTx(op, "undone", tx);
-          // Undoing a discardRevision redoes each op in wMaRv5RsWj whose latest undone tx equals
+          // Undoing a discardRevision redoes each op in _log whose latest undone tx equals
           // this op's lastLive tx.
           var revert = op.Kind == "discardRevision"
-                         ? wMaRv5RsWj.Where(r => transition(r, ["undone"]) == lastLive).ToList()
+                         ? _log.Where(r => transition(r, ["undone"]) == lastLive).ToList()
                          : [];
           foreach (var rv in revert) recordTx(rv, "redone", tx);
           var cascaded = DiscardRevisionCascade([op], tx);
@@ -159,10 +159,10 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
           if (!OpStates.IsUndone(op)) return [];
           var lastUndone = transition(op, ["undone"]);
           recordTx(op, "redone", tx);
-          // Redoing a discardRevision undoes again each op in wMaRv5RsWj whose latest redone tx
+          // Redoing a discardRevision undoes again each op in _log whose latest redone tx
           // matches this op's latest undone tx.
           var undone = op.Kind == "discardRevision"
-                         ? wMaRv5RsWj.Where(r => transition(r, ["redone"]) == lastUndone).ToList()
+                         ? _log.Where(r => transition(r, ["redone"]) == lastUndone).ToList()
                          : [];
           foreach (var rv in undone) recordTx(rv, "undone", tx);
           if (!PersistsOnApply(op)) return [op, .. undone];
@@ -204,7 +204,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         || (page != null && (rects == null || page < 1
                              || page > (Doc(Snapshot, op.DocumentId) is { } doc ? Pages(doc, op.SourceVersion) : 0))))
       return [];
-    JsonObject mark = op.MarkId == null ? null : d5iRjatfvp.GetValueOrDefault(op.MarkId)?.Run();
+    JsonObject mark = op.MarkId == null ? null : MarkEntriesById.GetValueOrDefault(op.MarkId)?.Run();
     var (redactionSetId, reason) = mark != null ? SetAndReason(mark) : default;
     string moveToSetId = outcome ?? redactionSetId;
     if (notFor is not null)
@@ -252,7 +252,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     sources["hiddenFrom"] = audience.DeepClone();
     MatterJson.Put(sources, "preset", preset is not null ? Str(preset, "id") : null);
     // The snapshot gets its own copy, so later edits to one do not reach the other.
-    sJMR20S6Xb.Add(sources);
+    NewRedactionSets.Add(sources);
     Items(Snapshot, "redactionSets").Add(sources.DeepClone());
     return Str(sources, "id");
   }
@@ -267,16 +267,16 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
   private void recordTx(Op op, string transition, long tx, JsonObject extra = null, string txKind = null)
   {
     // The tx high mark rises even for a group, which writes no record.
-    ICSRINpPGr = Math.Max(ICSRINpPGr, tx);
+    LastAppendedTx = Math.Max(LastAppendedTx, tx);
     if (op.IsGroup) return;
-    txKind ??= UEYRN1QM4h.GetValueOrDefault(tx) ?? (fpwR1htnom.Contains(tx) ? "reversal" : null);
+    txKind ??= UndoRedoTxKinds.GetValueOrDefault(tx) ?? (ReversalTxIds.Contains(tx) ? "reversal" : null);
     op.History.Add(new Rec(transition,
                            Options.Actor,
                            IsoNow(Options.Clock.UtcNow),
                            tx,
                            txKind,
                            extra is { Count: > 0 } ? extra : null));
-    hmdRyNGDCR.Add(op);
+    DirtyOps.Add(op);
   }
 
   /// <summary>The tx of op's latest history record whose transition is one of foldsIn;
@@ -303,16 +303,16 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     long @out = -1;
     foreach (var record in op.History)
       if (record.Transition == "applied" ||
-          (record.Transition == "redone" && UEYRN1QM4h.GetValueOrDefault(record.TxId) != "undo"))
+          (record.Transition == "redone" && UndoRedoTxKinds.GetValueOrDefault(record.TxId) != "undo"))
         @out = record.TxId;
     return @out;
   }
 
   /// <summary>A group's member ops.</summary>
   private IReadOnlyList<Op> SubOps(string op)
-    => qm9RZRTLKt.GetValueOrDefault(op) ?? [];
+    => OpsByGroup.GetValueOrDefault(op) ?? [];
   private IReadOnlyList<Op> ScopeOps(ScopeRefDto s)
-    => CAHRPXQ27f.GetValueOrDefault(OpChains.Key(s)) ?? [];
+    => OpsByChain.GetValueOrDefault(OpChains.Key(s)) ?? [];
 
   /// <summary>One op's state. A group reads its members together: the first state in
   /// priority order that any member holds, else "discarded"; an empty group that carries
@@ -325,6 +325,6 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     // Without members, only the covers payload makes a group applied; otherwise it falls to
     // "discarded".
     if (states.Count == 0 && op.Payload["covers"] != null) return "applied";
-    return REcRD5RLZR.FirstOrDefault(states.Contains) ?? "discarded";
+    return StatePriority.FirstOrDefault(states.Contains) ?? "discarded";
   }
 }

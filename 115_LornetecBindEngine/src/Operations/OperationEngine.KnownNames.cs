@@ -11,11 +11,11 @@ namespace Lornetec.Bind.Engine.Operations;
 internal sealed partial class OperationEngine
 {
     internal IReadOnlyList<NameTerm> KnownNames() {
-        var discarded = m0bAvGRYxF();
+        var discarded = DiscardedNameKeys();
         var values = new List<NameTerm>();
         // DistinctBy keeps the first name per key. Projected ops resolve their template through
         // the store first.
-        values.AddRange(wMaRv5RsWj.Where(op => (op is ConfirmOp or ManualMatchOp { Kind: MatchKind.Confirmed }) &&
+        values.AddRange(_log.Where(op => (op is ConfirmOp or ManualMatchOp { Kind: MatchKind.Confirmed }) &&
                 !discarded.Contains(NameKey(op.UniTemplate()))).Select(
                 op => op.Version == ResultVersionKind.Projected ? _store(op.SourceTemplate()).StringNode() : op.SourceTemplate().StringNode()).Where(
                 name => name is not null && name["id"] is not null).Select(name => new NameTerm {
@@ -34,8 +34,8 @@ internal sealed partial class OperationEngine
         return group is null ? null : MatterJson.Read<NameGroupRef>(group);
     }
 
-    private IEnumerable<Op> Same(string key, int ix) => wMaRv5RsWj.Where(o => o.Key == key && o.Index == ix);
-    private static async ValueTask<Q8dYX8f5yVvfhKQAAygJ> CompileWithCarry(IPageTextSource text, ICarryAligner aligner, SwetkMfMYBR7bnKou9Zf input) {
+    private IEnumerable<Op> Same(string key, int ix) => _log.Where(o => o.Key == key && o.Index == ix);
+    private static async ValueTask<CarryRun> CompileWithCarry(IPageTextSource text, ICarryAligner aligner, PreparedCarry input) {
         var pages = await Pages(text, input.f7_, input.H_);
         // OldPages runs after this first compile because it reads f7_ and H_ from the compiled
         // input, not the one passed in.
@@ -44,9 +44,9 @@ internal sealed partial class OperationEngine
         var carry = await Align(aligner, input, oldPages, pages);
         return new(await Compile(text, input, carry, pages), pages);
     }
-    private static async ValueTask<SwetkMfMYBR7bnKou9Zf> CompileFresh(IPageTextSource text, SwetkMfMYBR7bnKou9Zf input, IReadOnlyList<PageText> pages)
+    private static async ValueTask<PreparedCarry> CompileFresh(IPageTextSource text, PreparedCarry input, IReadOnlyList<PageText> pages)
         => await Compile(text, input, null, pages);
-    private static async ValueTask<SwetkMfMYBR7bnKou9Zf> CompileFromPrevious(IPageTextSource text, SwetkMfMYBR7bnKou9Zf input, n1pI9BftseBOrMVC3AC2 n, IReadOnlyList<PageText> pages) {
+    private static async ValueTask<PreparedCarry> CompileFromPrevious(IPageTextSource text, PreparedCarry input, n1pI9BftseBOrMVC3AC2 n, IReadOnlyList<PageText> pages) {
         var oldPages = await OldPages(text, n.GPefFU37jyd, n.Record.SourceSha256);
         return await Compile(text, input, await Align(FxAVjBwFIrqENzyg5xv6.Default, input, oldPages, pages), pages);
     }
@@ -54,9 +54,9 @@ internal sealed partial class OperationEngine
         => await text.Pages(version, sha256);
     private static async ValueTask<IReadOnlyList<PageText>> OldPages(IPageTextSource text, DocumentVersionRef version, string sha256)
         => await text.Pages(version, sha256);
-    private static List<(TextHit a, FindHit b)> Searched(SwetkMfMYBR7bnKou9Zf input, IReadOnlyList<PageText> pages)
-        => input.YHGfMy6dDBX.SelectMany(x => new ia9rtCH9FHuuxD7l4b2(pages, x).PageTextHits(x.Item2)).ToList();
-    private static List<gURw5KfgG4EfnxmIPwGJ> MatchHits(SwetkMfMYBR7bnKou9Zf input, List<(TextHit a, FindHit b)> found, IReadOnlyList<PageText>? oldPages, Carry? carry) {
+    private static List<(TextHit a, FindHit b)> Searched(PreparedCarry input, IReadOnlyList<PageText> pages)
+        => input.Requests.SelectMany(x => new PageTextFinder(pages, x).PageTextHits(x.Item2)).ToList();
+    private static List<HitDecision> MatchHits(PreparedCarry input, List<(TextHit a, FindHit b)> found, IReadOnlyList<PageText>? oldPages, Carry? carry) {
         // An entry of -1 means the hit has no earlier unit and is returned as new.
         var ancestors = new int[found.Count];
         var locals = new bool[found.Count];
@@ -67,13 +67,13 @@ internal sealed partial class OperationEngine
             var latest = new Dictionary<string, int>(StringComparer.Ordinal);
             // Keeps the first unit for each key, but a later applied unit replaces a kept one that
             // is not applied. So when a key has an applied unit, the first applied one wins.
-            for(var i = 0; i < input.wjtfM1vmJ9r().Count; i++)
-                if(!latest.TryGetValue(dlh(input.wjtfM1vmJ9r()[i].jNTfMSXrBLI()), out var prev) ||
-                        input.wjtfM1vmJ9r()[i].mbLfMtDLxYB() == "applied" && input.wjtfM1vmJ9r()[prev].mbLfMtDLxYB() != "applied")
-                    latest[dlh(input.wjtfM1vmJ9r()[i].jNTfMSXrBLI())] = i;
-            var old = input.YHGfMy6dDBX.SelectMany(x => new ia9rtCH9FHuuxD7l4b2(oldPages, x).PageTextHits(x.Item2)).ToList();
+            for(var i = 0; i < input.Units().Count; i++)
+                if(!latest.TryGetValue(HitKey(input.Units()[i].Hit()), out var prev) ||
+                        input.Units()[i].State() == "applied" && input.Units()[prev].State() != "applied")
+                    latest[HitKey(input.Units()[i].Hit())] = i;
+            var old = input.Requests.SelectMany(x => new PageTextFinder(oldPages, x).PageTextHits(x.Item2)).ToList();
             var mapped = Lornetec.Bind.Text.CarryPlanner.Hints(carry, old.Select(x => x.Item1).ToList(), found.Select(x => x.Item1).ToList());
-            var local = old.Select(x => latest.TryGetValue(dlh(x.b), out var index) ? index : -1).ToArray();
+            var local = old.Select(x => latest.TryGetValue(HitKey(x.b), out var index) ? index : -1).ToArray();
             // Only indices inside OldOffsets are translated. A -1 or an out-of-range index passes
             // through unchanged.
             var map = local.Select(x => x < 0 || x >= carry.OldOffsets.Count ? x : carry.OldOffsets[x]).ToArray();
@@ -101,24 +101,24 @@ internal sealed partial class OperationEngine
                 // and whose text matches. A discarded unit must also match word for word.
                 boundary[i] = !reused && !locals[i] &&
                         ancestors[i] >= 0 && input.Ym7ft7u9bce() &&
-                        input.wjtfM1vmJ9r()[ancestors[i]] is { } unit && unit.mbLfMtDLxYB() is "applied" or "discarded" &&
-                        unit.IQcfMKcsyfG().Count == unit.jNTfMSXrBLI().Segments.Count &&
+                        input.Units()[ancestors[i]] is { } unit && unit.State() is "applied" or "discarded" &&
+                        unit.Anchors().Count == unit.Hit().Segments.Count &&
                         CarryPlanner.SameText(carry, old[l].Item1, found[i].Item1) &&
-                        (unit.mbLfMtDLxYB() == "applied" || CarryPlanner.SameWords(carry, old[l].Item1, found[i].Item1));
+                        (unit.State() == "applied" || CarryPlanner.SameWords(carry, old[l].Item1, found[i].Item1));
             }
         }
-        var criteria = input.YHGfMy6dDBX.SelectMany(x => x.Item1.YHGfMy6dDBX).Select(x => x.KZLfWh33bn_).ToHashSet(StringComparer.Ordinal);
+        var criteria = input.Requests.SelectMany(x => x.Item1.Requests).Select(x => x.KZLfWh33bn_).ToHashSet(StringComparer.Ordinal);
 
         // Units not claimed as an ancestor but still searched for are kept as remaining results.
         // OrderBy is stable, so a found hit sorts ahead of a unit with the same number.
-        IEnumerable<(int, gURw5KfgG4EfnxmIPwGJ?)> exact = input.wjtfM1vmJ9r().Select((d, i) => (i, Array.IndexOf(ancestors, i) < 0 && criteria.Contains(dlh(d.jNTfMSXrBLI())) ? Remaining(d) : null)).Where(p => p.Item2 is not null);
-        return found.Select((hit, i) => (i, (gURw5KfgG4EfnxmIPwGJ?)(ancestors[i] >= 0
-                ? WithDecision(input.wjtfM1vmJ9r()[ancestors[i]], boundary[i] ? hit.Item2 with {
+        IEnumerable<(int, HitDecision?)> exact = input.Units().Select((d, i) => (i, Array.IndexOf(ancestors, i) < 0 && criteria.Contains(HitKey(d.Hit())) ? Remaining(d) : null)).Where(p => p.Item2 is not null);
+        return found.Select((hit, i) => (i, (HitDecision?)(ancestors[i] >= 0
+                ? WithDecision(input.Units()[ancestors[i]], boundary[i] ? hit.Item2 with {
                     Segments = [.. hit.Item2.Segments.Where(s => Lornetec.Bind.Text.CarryPlanner.Covers(
-                        carry!, s.Item1, hit.Item2.j1NfTtDRdLA,
-                        hit.Item2.j1NfTtDRdLA + hit.Item2.djDfT7RdNbA))]
-                } : hit.Item2) with { DFjMoWCrXe3 = locals[i] }
-                : new gURw5KfgG4EfnxmIPwGJ(hit.Item2, null, false, false))))
+                        carry!, s.Item1, hit.Item2.Start,
+                        hit.Item2.Start + hit.Item2.Length))]
+                } : hit.Item2) with { FromFallback = locals[i] }
+                : new HitDecision(hit.Item2, null, false, false))))
             .Concat(exact)
             .OrderBy(p => p.Item1)
                                 .Select(p => p.Item2!)
@@ -127,23 +127,23 @@ internal sealed partial class OperationEngine
     /// <summary>
     /// Returns null when there are no old pages, so matching skips carry-over.
     /// </summary>
-    private static async ValueTask<Lornetec.Bind.Text.Carry?> Align(ICarryAligner aligner, SwetkMfMYBR7bnKou9Zf input, IReadOnlyList<PageText>? oldPages, IReadOnlyList<PageText> pages)
+    private static async ValueTask<Lornetec.Bind.Text.Carry?> Align(ICarryAligner aligner, PreparedCarry input, IReadOnlyList<PageText>? oldPages, IReadOnlyList<PageText> pages)
         => oldPages is null ? null : await aligner.Align(new AlignmentInput(oldPages, pages, EY2AVbYBfI_iSTWSmTB_.YBxjXotNTcP), input.Bu7p5ToO9ro);
-    private static gURw5KfgG4EfnxmIPwGJ Remaining(DmisFofMHVcAGpaG2t0c d) {
+    private static HitDecision Remaining(CarriedUnit d) {
         // Segments already superseded are removed before the rest are re-marked. The result may
         // have no segments left.
-        var hit = d.jNTfMSXrBLI() with {
-            Segments = [.. d.jNTfMSXrBLI().Segments.Where(s => s.Item2["state"]?.GetValue<string>() != "superseded")]
+        var hit = d.Hit() with {
+            Segments = [.. d.Hit().Segments.Where(s => s.Item2["state"]?.GetValue<string>() != "superseded")]
         };
-        return WithDecision(d, hit) with { hpRpCBh91u = true };
+        return WithDecision(d, hit) with { IsRemaining = true };
     }
-    private static gURw5KfgG4EfnxmIPwGJ WithDecision(DmisFofMHVcAGpaG2t0c d, FindHit hit) {
+    private static HitDecision WithDecision(CarriedUnit d, FindHit hit) {
         // This marks each segment's JSON as superseded, keeping its other segment fields.
-        hit = MarkSuperseded(hit, d.RqpfMRHBA2l, d.PXffM0J69JD);
+        hit = MarkSuperseded(hit, d.RedactionSetId, d.ReasonCode);
         // Only applied or discarded units carry a previous decision. Any other state yields null.
-        return d.mbLfMtDLxYB() is "applied" or "discarded" ? new(hit, new PreviousDecisionDto {
-            State = d.mbLfMtDLxYB() == "applied" ? PreviousDecision.Applied : PreviousDecision.Discarded,
-            SourceVersion = d.jNTfMSXrBLI().SourceVersion
+        return d.State() is "applied" or "discarded" ? new(hit, new PreviousDecisionDto {
+            State = d.State() == "applied" ? PreviousDecision.Applied : PreviousDecision.Discarded,
+            SourceVersion = d.Hit().SourceVersion
         }, false, false) : new(hit, null, false, false);
     }
 

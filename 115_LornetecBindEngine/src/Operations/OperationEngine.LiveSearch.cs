@@ -7,7 +7,7 @@ using Lornetec.Bind.Types;
 namespace Lornetec.Bind.Engine.Operations;
 
 internal sealed partial class OperationEngine : IUndoQuery, IViewLog {
-  sealed partial class aca {
+  sealed partial class BulkScope {
     /// <summary>
     /// Whether an operation falls inside the bulk transition's scope and criteria.
     /// </summary>
@@ -15,15 +15,15 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog {
       // Looks the mark up again on every call. Yields null when the operation has no mark id or
       // the mark is gone.
       JsonObject? Mark() =>
-          o.MarkId is null ? null : YM6fAQoXobY.marks.GetValueOrDefault(o.MarkId)?.Body();
+          o.MarkId is null ? null : Engine.marks.GetValueOrDefault(o.MarkId)?.Body();
 
-      // Group operations never match. The operation's state must equal f7qfAb2q4WU exactly.
-      if (o.IsGroup || YM6fAQoXobY.State(o) != f7qfAb2q4WU)
+      // Group operations never match. The operation's state must equal FromState exactly.
+      if (o.IsGroup || Engine.State(o) != FromState)
         return false;
-      if (PhTfAnSrYZy is not null && !PhTfAnSrYZy.Contains(o.Id))
+      if (OpIds is not null && !OpIds.Contains(o.Id))
         return false;
 
-      var scope = xSWfAFLkCCC;
+      var scope = Scope;
       if (MatterJson.Str(scope, "groupId") is { } gid && o.GroupId != gid)
         return false;
       if (MatterJson.Str(scope, "patternId") is { } pid) {
@@ -42,12 +42,12 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog {
         var it = Mark();
         // A missing mark compares as a null set id, so it never equals a given setId and the
         // operation is excluded.
-        if (!((it is null ? null : YM6fAQoXobY.RdSet(it).Item1) == sid))
+        if (!((it is null ? null : Engine.RdSet(it).Item1) == sid))
           return false;
       }
       // When a previous-decision criterion is set, operations without a mark never match.
-      if (emWfAuCDXxk.Criteria.Previous is { } pv
-        && (o.MarkId is null || Repeatable(YM6fAQoXobY.InfoOf(o.MarkId)?.Previous)?.State != pv))
+      if (Request.Criteria.Previous is { } pv
+        && (o.MarkId is null || Repeatable(Engine.InfoOf(o.MarkId)?.Previous)?.State != pv))
         return false;
       // The mark's page wins; the operation's own page is used only when there is no mark.
       if (MatterJson.Int(scope, "page") is { } page
@@ -59,11 +59,11 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog {
       if (MatterJson.Str(scope, "text") is { } txt
         && HitText.Key(MatterJson.Str(Mark(), "text") ?? "") != HitText.Key(txt))
         return false;
-      if (emWfAuCDXxk.Criteria.Undecided == true && IsDecided(o))
+      if (Request.Criteria.Undecided == true && IsDecided(o))
         return false;
       // A missing position maps to the enum's default value, so it matches only when that default
       // is listed.
-      if (emWfAuCDXxk.Criteria.Positions is { } ps
+      if (Request.Criteria.Positions is { } ps
         && !ps.Contains(MatterJson.Str(Mark(), "position") is { } pos
                           ? ViewJson.Enum<HitPosition>(pos)
                           : default)) {
@@ -74,9 +74,9 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog {
       if (tPcfAaq4arR is not null && !tPcfAaq4arR.Contains(o.DocumentId))
         return false;
       // Keys have the form "document@version", e.g. "d1@3".
-      if (UHFfAyi3xDw is not null && !UHFfAyi3xDw.Contains($"{o.DocumentId}@{o.SourceVersion}"))
+      if (DocumentVersionKeys is not null && !DocumentVersionKeys.Contains($"{o.DocumentId}@{o.SourceVersion}"))
         return false;
-      if (emWfAuCDXxk.Criteria.Group is { } cgroup) {
+      if (Request.Criteria.Group is { } cgroup) {
         var t = Mark();
         var gp = t?["group"];
         if (DecisionGroups.Of(o.Origin, MatterJson.Str(t, "criterion"),
@@ -90,7 +90,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog {
     /// <summary>Whether any search key of the operation's mark still runs.</summary>
     internal bool HasLiveSearch(Op o) =>
         o.MarkId is not null
-        && YM6fAQoXobY.marks.TryGetValue(o.MarkId, out var held)
+        && Engine.marks.TryGetValue(o.MarkId, out var held)
         && SearchKeys(held.Body(), JG8fAvVeAgs).Any(IsLive);
 
     /// <summary>
@@ -98,11 +98,11 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog {
     /// calls reuse the cached answer.
     /// </summary>
     internal bool IsLive(string k) {
-      if (qOmfAEk82cN.Contains(k))
+      if (ExcludedKeys.Contains(k))
         return false;
-      return VqtfA2r3P3w.TryGetValue(k, out var live)
+      return LiveByKey.TryGetValue(k, out var live)
           ? live
-          : (VqtfA2r3P3w[k] = YM6fAQoXobY.StillSearched(k));
+          : (LiveByKey[k] = Engine.StillSearched(k));
     }
 
     /// <summary>
@@ -111,11 +111,11 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog {
     internal JsonObject? PreviousIntent(Op o) {
       // When the earlier decision is not carried, the fixed intent is returned as is, even when it
       // is null.
-      if (!XlKfAqLrltA)
-        return NhdfAI35m47;
+      if (!RepeatPrevious)
+        return FixedIntent;
       var previous = o.MarkId is null
           ? null
-          : Repeatable(YM6fAQoXobY.InfoOf(o.MarkId)?.Previous)?.State;
+          : Repeatable(Engine.InfoOf(o.MarkId)?.Previous)?.State;
       // Only applied and discarded carry over; any other state yields no intent.
       return previous switch {
         PreviousDecision.Applied => Intent("apply"),
@@ -129,47 +129,47 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog {
     /// current set does not hide it already.
     /// </summary>
     internal void Rehide(Op o) {
-      var audience = MMnfAUSel9n is null ? null : MatterJson.Str(MMnfAUSel9n, "audienceId");
+      var audience = Audience is null ? null : MatterJson.Str(Audience, "audienceId");
       // Acts only on pending, unlocked operations with a mark. Without an audience it does
       // nothing.
-      if (audience is null || YM6fAQoXobY.State(o) != "pending"
-        || YM6fAQoXobY.IsLocked(o) || o.MarkId is null)
+      if (audience is null || Engine.State(o) != "pending"
+        || Engine.IsLocked(o) || o.MarkId is null)
         return;
-      if (YM6fAQoXobY.marks.GetValueOrDefault(o.MarkId)?.Body() is not { } mark)
+      if (Engine.marks.GetValueOrDefault(o.MarkId)?.Body() is not { } mark)
         return;
 
-      var setId = YM6fAQoXobY.RdSet(mark).Item1;
+      var setId = Engine.RdSet(mark).Item1;
       // A set with no hiddenFrom falls back to the second tier of the audience list. The fallback
       // is null when there are fewer than two tiers.
-      var hidden = Audiences.SetOf(YM6fAQoXobY.Snapshot, setId)?["hiddenFrom"] as JsonObject
+      var hidden = Audiences.SetOf(Engine.Snapshot, setId)?["hiddenFrom"] as JsonObject
         ?? new JsonObject {
-          ["from"] = MatterJson.Objects(YM6fAQoXobY.Snapshot["audienceList"], "tiers")
+          ["from"] = MatterJson.Objects(Engine.Snapshot["audienceList"], "tiers")
                        .ElementAtOrDefault(1) is { } tier
                        ? MatterJson.Str(tier, "id")
                        : null
         };
       // Only an existing set can already hide the redaction; without a set the redaction is always
       // moved.
-      if (setId is not null && Audiences.Hides(YM6fAQoXobY.Snapshot, hidden, audience))
+      if (setId is not null && Audiences.Hides(Engine.Snapshot, hidden, audience))
         return;
 
       // The rule lookup uses the set's own hiddenFrom, or an empty object, and not the tier
       // fallback.
       var rule = Audiences.HidingRuleFor(
-          YM6fAQoXobY.Snapshot, audience,
-          Audiences.SetOf(YM6fAQoXobY.Snapshot, setId)?["hiddenFrom"] as JsonObject ?? new JsonObject());
+          Engine.Snapshot, audience,
+          Audiences.SetOf(Engine.Snapshot, setId)?["hiddenFrom"] as JsonObject ?? new JsonObject());
       if (rule is null)
         return;
-      tyTfANfhh3t.AddRange(YM6fAQoXobY.Apply(o, new JsonObject {
+      AppliedOps.AddRange(Engine.Apply(o, new JsonObject {
         ["kind"] = "amend",
-        ["redactionSetId"] = YM6fAQoXobY.SetIdOf(rule)
+        ["redactionSetId"] = Engine.SetIdOf(rule)
       }, ON6fA12N2im, YPyfA91oINJ));
     }
 
     /// <summary>
-    /// With InAfAj4f9ck set, an operation whose mark still has a live search is left out.
+    /// With SkipLive set, an operation whose mark still has a live search is left out.
     /// </summary>
-    internal bool Selects(Op o) => Matches(o) && (!InAfAj4f9ck || !HasLiveSearch(o));
+    internal bool Selects(Op o) => Matches(o) && (!SkipLive || !HasLiveSearch(o));
   }
 
   /// <summary>Remembers, per search key, whether that search still runs.</summary>

@@ -18,13 +18,13 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
 
     /// <summary>The visible live marks, each with its op.</summary>
     public List<(Nodes::JsonObject mark, Op? op)> LiveMarks()
-        => [.. Wh4RhMjhLW.Select(PHURisQp9C).Where(UnsRmuhLld).Select(t => (t.Item1.Mark, t.Item2))];
+        => [.. MarkEntries.Select(WithLiveOp).Where(IsVisible).Select(t => (t.Item1.Mark, t.Item2))];
 
     internal HashSet<string> MarkedSetIds()
-        => Wh4RhMjhLW.Select(DraR65t4HF).OfType<string>()
+        => MarkEntries.Select(MarkSetId).OfType<string>()
             .ToHashSet(StringComparer.Ordinal);
     internal IEnumerable<string> LiveMarkedSetIds()
-        => LiveMarks().Select(H8JRsZAP4g);
+        => LiveMarks().Select(LiveMarkSetId);
 
     /// <summary>A live mark's set + reason, replaying EVERY honored edit (applied `setReason` / `setRedactionSet` ops and amends) over the stamped values.</summary>
     private (string? SetId, string? Reason) LiveMarkMeta(Nodes::JsonObject a)
@@ -33,7 +33,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         var reason = a.Str("reasonCode");
         // Amends apply in history order and the last one wins. An `after` without a field resets
         // that field to null.
-        foreach (var r in CWoROTBDpJ.GetValueOrDefault(a.Str("id"))?.History ?? [])
+        foreach (var r in RedactionOpByMark.GetValueOrDefault(a.Str("id"))?.History ?? [])
             if (r.Amended?["after"] is Nodes::JsonObject b)
             {
                 setId = b.Str("redactionSetId");
@@ -41,7 +41,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             }
         // Applied `setReason`/`setRedactionSet` ops are replayed after amends, so they override
         // them.
-        var marked = ORERl7YdRK.GetValueOrDefault(a.Str("id"));
+        var marked = OpsByMark.GetValueOrDefault(a.Str("id"));
         foreach (var o in marked ?? [])
             if (o.Kind is "setReason" or "setRedactionSet" && State(o) == "applied")
             {
@@ -58,7 +58,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     internal static int? PageOf(Nodes::JsonObject mark, Op? op)
     {
         // Only the latest record with no transaction kind supplies a moved page.
-        if (LE3skIwHNr(op)
+        if (WasAmended(op)
             && op!.History.LastOrDefault(r => r.TxKind is null)?.Amended["after"]["page"]
                 is Nodes::JsonNode moved)
             return (int)moved;
@@ -69,11 +69,11 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// else the live op's amended `after`, else a drawn rect redaction's own; null when there is none.</summary>
     private Nodes::JsonNode? EffectiveIntentFor(Nodes::JsonObject a, Op live)
     {
-        var pres = ORERl7YdRK.GetValueOrDefault(a.Str("id"));
+        var pres = OpsByMark.GetValueOrDefault(a.Str("id"));
         // The latest matching op wins over any amend on the live op.
-        var ran = pres?.LastOrDefault(NehRAUlFl9);
+        var ran = pres?.LastOrDefault(IsIntentEdit);
         if (ran is not null) return ran.Payload["intent"]?.DeepClone();
-        if (LE3skIwHNr(live) && live.History.LastOrDefault(r => r.TxKind is null) is { } amended)
+        if (WasAmended(live) && live.History.LastOrDefault(r => r.TxKind is null) is { } amended)
             return amended.Amended["after"]["intent"]?.DeepClone();
         // Drawn rect redaction: the effective intent is the rect band.
         return live.Kind == "redactRects" ? live.Payload["intent"]?.DeepClone() : null;
@@ -86,11 +86,11 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// amended `after`; empty for an object mark, the whole page for a page redaction.</summary>
     private Nodes::JsonNode EffectiveRectsFor(Nodes::JsonObject a, Op live)
     {
-        var pres = ORERl7YdRK.GetValueOrDefault(a.Str("id"));
-        var ran = pres?.LastOrDefault(w6XRRiEqv8);
+        var pres = OpsByMark.GetValueOrDefault(a.Str("id"));
+        var ran = pres?.LastOrDefault(IsRectsEdit);
         if (ran is not null) return ran.Payload["rects"].DeepClone();
         Nodes::JsonNode? current = null;
-        if (LE3skIwHNr(live))
+        if (WasAmended(live))
             current = live.History.LastOrDefault(r => r.TxKind is null)?.Amended["after"]["rects"];
         if (current is not null) return current.DeepClone();
         // A missing shape counts as "band". A page redaction covers one fixed rectangle at the
@@ -123,7 +123,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         var scopeSection = b.Str("kind") == "section"
             ? Tree.FindSection(root, b.Str("sectionId") ?? "") ?? root : root;
         return Tree.EntriesOf(scopeSection).Where(e => e.Str("kind") == "document")
-            .Select(BqCRBAAJEO).ToHashSet(StringComparer.Ordinal);
+            .Select(EntryDocumentId).ToHashSet(StringComparer.Ordinal);
     }
 
     /// <summary>The library documents a reach covers: the whole library, a listed set, or the
@@ -196,13 +196,13 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         if (ids is not null) return ids;
         op.Made = make();
         // ApplyState clears this collection, so it holds only ops minted since the last rebuild.
-        hmdRyNGDCR.Add(op);
+        DirtyOps.Add(op);
         return op.Made;
     }
 
     /// <summary>The ids the ops of a kind, in a bundle, made.</summary>
     internal IEnumerable<string> MadeBy(string kind, string bundleId)
-        => wMaRv5RsWj.Where(o => o.Kind == kind && o.BundleId == bundleId)
+        => _log.Where(o => o.Kind == kind && o.BundleId == bundleId)
               .SelectMany(o => o.Made ?? []);
 
     /// <summary>
@@ -214,9 +214,9 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
 
     /// <summary>The highest number among the ids in use — ops, marks, records and redaction sets.</summary>
     private int MaxIdNumber()
-        => WVNRuHVSig.Keys
-            .Concat(Wh4RhMjhLW.Select(m => m.nqPf5wD557k()))
-            .Concat(Rc9Rasi9wZ.Select(r => r.Str("id")!))
+        => _opsById.Keys
+            .Concat(MarkEntries.Select(m => m.Key()))
+            .Concat(RecordPayloads.Select(r => r.Str("id")!))
             .Concat(Snapshot.Objects("redactionSets").Select(s => s.Str("id")!))
             .Select(id => IdNumber().Match(id ?? "") is { Success: true } m
                 && int.TryParse(m.Groups[1].Value, out var n) ? n : 0)
@@ -228,8 +228,8 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         string id;
         // Pre-increment: with the counter at 7 the first try is "op-8". If that id is taken by an
         // op, a record or a mark, the loop moves on to "op-9".
-        do id = $"{prefix}-{++S9FRn5kCJE}";
-        while (WVNRuHVSig.ContainsKey(id) || N8jRrEpBTb.Contains(id) || d5iRjatfvp.ContainsKey(id));
+        do id = $"{prefix}-{++IdCounter}";
+        while (_opsById.ContainsKey(id) || RecordIds.Contains(id) || MarkEntriesById.ContainsKey(id));
         return id;
     }
 
@@ -246,7 +246,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         => new() { Ok = false, OperationId = operationId, Refused = refusal, Changed = Unchanged() };
 
     private MatterChangedDto Unchanged()
-        => MatterChanges.Unchanged((int)kW3RVKtaUD.Revision);
+        => MatterChanges.Unchanged((int)_session.Revision);
 
     // ── Core ────────────────────────────────────────────────────────────────────
 
@@ -256,49 +256,49 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // Everything below is rebuilt from the log and snapshot, so it runs only when the revision
         // has moved. The revision is stored last, so a rebuild that throws is tried again next
         // time.
-        if (lbRR9WHxrA == kW3RVKtaUD.Revision) return;
-        var log = kW3RVKtaUD.Log;
+        if (AppliedRevision == _session.Revision) return;
+        var log = _session.Log;
         var historyRows = log.History().ToLookup(r => r.OpId);
         // An op with no history rows gets an empty history, because the lookup yields empty for a
         // missing key.
-        wMaRv5RsWj = log.Ops()
+        _log = log.Ops()
             .Select(r => new Op(r) { History = [.. historyRows[r.Id].Select(h => new Rec(h))] })
             .ToList();
         // ToDictionary throws if two ops share an id.
-        WVNRuHVSig = wMaRv5RsWj.ToDictionary(o => o.Id, StringComparer.Ordinal);
-        var snapshot = kW3RVKtaUD.Snapshot;
-        Wh4RhMjhLW = snapshot.Ids(SnapshotEntities.Mark)
-            .Select(id => new fMyhpZf5gKehiu6w2ZHg(snapshot, id)).ToList();
-        Rc9Rasi9wZ = [.. log.MatterRecords().Select(m => m.Payload)];
-        hmdRyNGDCR.Clear();
-        Vm3REXXXGY.Clear();
-        sJMR20S6Xb.Clear();
-        d5iRjatfvp.Clear();
-        foreach (var mark in Wh4RhMjhLW)
-            d5iRjatfvp.TryAdd(mark.nqPf5wD557k(), mark);
-        N8jRrEpBTb.Clear();
-        N8jRrEpBTb.UnionWith(Rc9Rasi9wZ.Select(o => o.Str("id")!));
-        qm9RZRTLKt.Clear();
-        V7oBSyIPhn.Clear();
-        CAHRPXQ27f.Clear();
-        CWoROTBDpJ.Clear();
-        ORERl7YdRK.Clear();
-        foreach (var op in wMaRv5RsWj)
-            PiHsuIH8oh(op);
-        yF4Rzwgfe6 = true;
-        LopBfm4xE7 = false;
-        var records = wMaRv5RsWj.SelectMany(o => o.History).ToList();
+        _opsById = _log.ToDictionary(o => o.Id, StringComparer.Ordinal);
+        var snapshot = _session.Snapshot;
+        MarkEntries = snapshot.Ids(SnapshotEntities.Mark)
+            .Select(id => new MarkEntry(snapshot, id)).ToList();
+        RecordPayloads = [.. log.MatterRecords().Select(m => m.Payload)];
+        DirtyOps.Clear();
+        ChangedMarkIndexes.Clear();
+        NewRedactionSets.Clear();
+        MarkEntriesById.Clear();
+        foreach (var mark in MarkEntries)
+            MarkEntriesById.TryAdd(mark.Key(), mark);
+        RecordIds.Clear();
+        RecordIds.UnionWith(RecordPayloads.Select(o => o.Str("id")!));
+        OpsByGroup.Clear();
+        GroupOpsCache.Clear();
+        OpsByChain.Clear();
+        RedactionOpByMark.Clear();
+        OpsByMark.Clear();
+        foreach (var op in _log)
+            IndexOp(op);
+        RefoldNeeded = true;
+        SnapshotDirty = false;
+        var records = _log.SelectMany(o => o.History).ToList();
         // Prepend(0L) keeps Max from throwing when there are no history records.
-        sH3RqWVxSe = records.Select(r => r.TxId).Prepend(0L).Max();
-        UEYRN1QM4h = new();
-        fpwR1htnom = new();
+        LastTx = records.Select(r => r.TxId).Prepend(0L).Max();
+        UndoRedoTxKinds = new();
+        ReversalTxIds = new();
         foreach (var r in records)
         {
             // A kind given on the record is checked first. Only a plain record whose transition is
             // "undone" counts as an undo by inference.
-            if (r.TxKind is "undo" or "redo") UEYRN1QM4h[r.TxId] = r.TxKind;
-            else if (r.TxKind == "reversal") fpwR1htnom.Add(r.TxId);
-            else if (r.Transition == "undone" && r.TxKind is null) UEYRN1QM4h[r.TxId] = "undo";
+            if (r.TxKind is "undo" or "redo") UndoRedoTxKinds[r.TxId] = r.TxKind;
+            else if (r.TxKind == "reversal") ReversalTxIds.Add(r.TxId);
+            else if (r.Transition == "undone" && r.TxKind is null) UndoRedoTxKinds[r.TxId] = "undo";
         }
         // With no matter rows, the snapshot is assembled from empty rows.
         Snapshot = snapshot.Rows(SnapshotEntities.Matter).Count > 0
@@ -306,16 +306,16 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             : DumpLoad.Assemble(_ => []);
         // The counter never moves backwards. It takes the larger of its own value and the highest
         // id number now in use, so NewId does not reissue a number even after ids leave the log.
-        S9FRn5kCJE = Math.Max(S9FRn5kCJE, MaxIdNumber());
+        IdCounter = Math.Max(IdCounter, MaxIdNumber());
         // The transaction high-water mark also covers the txIds stamped on bundle entries and op
         // payloads, so a later transaction never reuses one.
-        sH3RqWVxSe = Math.Max(sH3RqWVxSe, Snapshot.Objects("bundles")
+        LastTx = Math.Max(LastTx, Snapshot.Objects("bundles")
             .SelectMany(b => Tree.EntriesOf(b["root"].AsObject()))
             .Select(e => (long?)e["txId"] ?? 0L).Prepend(0L).Max());
-        sH3RqWVxSe = Math.Max(sH3RqWVxSe, wMaRv5RsWj
+        LastTx = Math.Max(LastTx, _log
             .Where(o => o.Payload["txId"] is not null)
             .Select(o => (long)o.Payload["txId"]!).Prepend(0L).Max());
-        ICSRINpPGr = sH3RqWVxSe;
-        lbRR9WHxrA = kW3RVKtaUD.Revision;
+        LastAppendedTx = LastTx;
+        AppliedRevision = _session.Revision;
     }
 }

@@ -18,7 +18,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     {
         // Each op is followed by the members whose GroupId is its Id, so a group's children face
         // the same checks as the op itself.
-        List<Op> affected = [.. ops.SelectMany(op => wMaRv5RsWj.Where(member => member.GroupId == op.Id).Prepend(op))];
+        List<Op> affected = [.. ops.SelectMany(op => _log.Where(member => member.GroupId == op.Id).Prepend(op))];
         if (affected.Any(op => direction == "undo" && IsBeforeFinal(op))) {
             return Refuse("beforeFinal", null);
         }
@@ -40,7 +40,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // changed in a later transaction.
         if (direction == "undo" && grouped != null) {
             long since = LastTxId(grouped);
-            List<string> groups = [.. wMaRv5RsWj.Where(op => op.GroupId == grouped.GroupId && LastTxId(op) > since).Select(op => op.GroupId!).Distinct()];
+            List<string> groups = [.. _log.Where(op => op.GroupId == grouped.GroupId && LastTxId(op) > since).Select(op => op.GroupId!).Distinct()];
             if (groups.Count > 0) {
                 return Refuse("groupChildrenSince", new Dictionary<string, object> { ["groups"] = string.Join(", ", groups) });
             }
@@ -73,11 +73,11 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         if (bundles.Count == 0) {
             return null;
         }
-        SnapshotRow? baseRow = kW3RVKtaUD.Snapshot.BaseRows(SnapshotEntities.Document).FirstOrDefault(row => row.Id == MatterJson.Str(op.Payload, "documentId"));
+        SnapshotRow? baseRow = _session.Snapshot.BaseRows(SnapshotEntities.Document).FirstOrDefault(row => row.Id == MatterJson.Str(op.Payload, "documentId"));
         // Undoing the adoption is still allowed when the document's base row keeps the source
         // version, or when another applied adoption holds the same document and version.
         if (HasSourceVersion(baseRow is not null ? JsonNode.Parse(baseRow.Json)!.AsObject() : null)
-            || wMaRv5RsWj.Any(other => other != op && other.Kind == "adoptVersion" && State(other) == "applied" && MatterJson.Str(other.Payload, "documentId") == MatterJson.Str(op.Payload, "documentId") && MatterJson.Int(other.Payload, "sourceVersion") == sourceVersion)) {
+            || _log.Any(other => other != op && other.Kind == "adoptVersion" && State(other) == "applied" && MatterJson.Str(other.Payload, "documentId") == MatterJson.Str(op.Payload, "documentId") && MatterJson.Int(other.Payload, "sourceVersion") == sourceVersion)) {
             return null;
         }
         return Refuse("versionInUse", new Dictionary<string, object> { ["version"] = sourceVersion!, ["bundles"] = string.Join(", ", bundles) });
@@ -147,21 +147,21 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// <summary>Writes what changed since the last flush: new redaction sets, changed Ops with their new History records and transactions, changed marks, the rewritten snapshot, and removed Ops with their marks.</summary>
     private int Flush()
     {
-        IOpLog log = kW3RVKtaUD.Log;
-        ISnapshotStore store = kW3RVKtaUD.Snapshot;
-        foreach (JsonObject set in sJMR20S6Xb) {
+        IOpLog log = _session.Log;
+        ISnapshotStore store = _session.Snapshot;
+        foreach (JsonObject set in NewRedactionSets) {
             // The current base row count is the position, so each new set goes after the existing
             // ones.
             store.PutBase(SnapshotEntities.RedactionSet, MatterJson.Str(set, "id"), null, store.BaseRows(SnapshotEntities.RedactionSet).Count, set.ToJsonString(SnapshotJson.Options), "");
         }
         // Set before Clear, since the count is lost afterwards.
-        yF4Rzwgfe6 |= sJMR20S6Xb.Count > 0;
-        sJMR20S6Xb.Clear();
+        RefoldNeeded |= NewRedactionSets.Count > 0;
+        NewRedactionSets.Clear();
         FlushFolds();
         // Group parents of dirty children are rewritten too. Ordering by Seq keeps the log writes
         // in sequence order.
-        IOrderedEnumerable<Op> dirty = hmdRyNGDCR
-            .Concat(hmdRyNGDCR.Where(op => op.GroupId != null).Select(op => WVNRuHVSig[op.GroupId!]))
+        IOrderedEnumerable<Op> dirty = DirtyOps
+            .Concat(DirtyOps.Where(op => op.GroupId != null).Select(op => _opsById[op.GroupId!]))
             .Distinct()
             .OrderBy(op => op.Seq);
         Dictionary<long, string> txTimes = [];
@@ -189,25 +189,25 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         foreach ((long tx, string at) in txTimes) {
             // A tx gets its mapped label, else "reversal" when it is in the reversal set, else no
             // label.
-            log.PutTx(tx, UEYRN1QM4h.GetValueOrDefault(tx) ?? (fpwR1htnom.Contains(tx) ? "reversal" : null), at);
+            log.PutTx(tx, UndoRedoTxKinds.GetValueOrDefault(tx) ?? (ReversalTxIds.Contains(tx) ? "reversal" : null), at);
         }
-        hmdRyNGDCR.Clear();
-        foreach (int index in Vm3REXXXGY) {
-            store.Put(SnapshotEntities.Mark, Wh4RhMjhLW[index].Key(), null, index, Wh4RhMjhLW[index].ToJson().ToJsonString(SnapshotJson.Options), "");
+        DirtyOps.Clear();
+        foreach (int index in ChangedMarkIndexes) {
+            store.Put(SnapshotEntities.Mark, MarkEntries[index].Key(), null, index, MarkEntries[index].ToJson().ToJsonString(SnapshotJson.Options), "");
         }
-        Vm3REXXXGY.Clear();
+        ChangedMarkIndexes.Clear();
         // With a bundle list only those bundles are rewritten, otherwise the whole snapshot is.
-        if (LopBfm4xE7 && LCrBHFUggE is { } bundles) {
+        if (SnapshotDirty && DirtyBundles is { } bundles) {
             foreach (string bundleId in bundles) {
                 WriteBundle(store, Snapshot, bundleId);
             }
-        } else if (LopBfm4xE7) {
+        } else if (SnapshotDirty) {
             WriteSnapshot(store, Snapshot);
         }
-        LopBfm4xE7 = false;
+        SnapshotDirty = false;
         FlushMarkers();
         HashSet<string> removedMarks = new(StringComparer.Ordinal);
-        foreach (Op op in rbHBtO6ykj) {
+        foreach (Op op in RemovedOps) {
             log.RemoveOp(op.Id);
             if (op.MarkId != null && store.Remove(SnapshotEntities.Mark, op.MarkId, "")) {
                 removedMarks.Add(op.MarkId);
@@ -217,8 +217,8 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             // FindIndex gives -1 when no listed entry has a removed key, so the clamp starts the
             // rewrite at 0. Positions shift after a removal: with marks A, B, C, D and B removed,
             // from is 1 and C and D are rewritten at 1 and 2.
-            int from = Math.Max(0, Wh4RhMjhLW.FindIndex(entry => removedMarks.Contains(entry.Key())));
-            List<MarkEntry> kept = [.. Wh4RhMjhLW.Where(entry => !removedMarks.Contains(entry.Key()))];
+            int from = Math.Max(0, MarkEntries.FindIndex(entry => removedMarks.Contains(entry.Key())));
+            List<MarkEntry> kept = [.. MarkEntries.Where(entry => !removedMarks.Contains(entry.Key()))];
             for (int index = from; index < kept.Count; index++) {
                 store.Put(SnapshotEntities.Mark, kept[index].Key(), null, index, kept[index].ToJson().ToJsonString(SnapshotJson.Options), "");
             }

@@ -109,12 +109,12 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     {
         // Highest seq per source. Checks sharing that top seq all count as latest, so any passing
         // one among them is enough.
-        var latest = wMaRv5RsWj
+        var latest = _log
             .Where(o => o.Kind == OperationKind.ImportCheck)
             .GroupBy(o => o.SourceId!)
             .ToDictionary(g => g.Key, g => g.Max(o => o.Seq), StringComparer.Ordinal);
         // A source whose latest check failed is left out even if an earlier check passed.
-        return wMaRv5RsWj
+        return _log
             .Where(o => o.Kind == OperationKind.ImportCheck && o.Payload["check"]?["errorKey"] == null)
             .Where(o => latest.TryGetValue(o.SourceId!, out var seq) && seq == o.Seq)
             .Select(o => o.SourceId!)
@@ -127,7 +127,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     public IReadOnlyList<SourceCheck> SourceChecksOf(string sourceId)
     {
         var checks = new List<SourceCheck>();
-        checks.AddRange(wMaRv5RsWj.Where(o => o.Kind == OperationKind.ImportCheck && o.SourceId == sourceId).Select(OperationJson.ParseCheck));
+        checks.AddRange(_log.Where(o => o.Kind == OperationKind.ImportCheck && o.SourceId == sourceId).Select(OperationJson.ParseCheck));
         return checks;
     }
 
@@ -137,18 +137,18 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
             var drafts = new JsonObject();
             foreach (var check in checks)
             {
-                skAodMhmYU(drafts, new Op(boB9DFXqpR(), sH3RqWVxSe + 1, OperationKind.ImportCheck, null, check.SourceId, DateTime.UtcNow, new JsonObject { ["check"] = SourceCheckJson.Encode(check) }));
+                AddDraft(drafts, new Op(NewOpId(), LastTx + 1, OperationKind.ImportCheck, null, check.SourceId, DateTime.UtcNow, new JsonObject { ["check"] = SourceCheckJson.Encode(check) }));
             }
 
-            return yV1A51XADk(drafts);
+            return FinishCommit(drafts);
         });
 
     public MatterChangedDto RecordUnlock(string documentId, string sourceHash, string contentHash) =>
         lI8sgiqEg0(() =>
         {
             var drafts = new JsonObject();
-            skAodMhmYU(drafts, new Op(boB9DFXqpR(), sH3RqWVxSe + 1, OperationKind.Unlock, null, documentId, DateTime.UtcNow, new JsonObject { ["sourceHash"] = sourceHash, ["contentHash"] = contentHash }));
-            return yV1A51XADk(drafts);
+            AddDraft(drafts, new Op(NewOpId(), LastTx + 1, OperationKind.Unlock, null, documentId, DateTime.UtcNow, new JsonObject { ["sourceHash"] = sourceHash, ["contentHash"] = contentHash }));
+            return FinishCommit(drafts);
         });
 
     /// <summary>
@@ -185,14 +185,14 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     {
         // Done before any early return, so the entry is dropped even when the undo is refused or
         // there is nothing to undo.
-        NmLRQyrjCl.Remove(OpChains.Key(chain));
-        var last = PsORgPhPVf(chain);
+        OpenBatches.Remove(OpChains.Key(chain));
+        var last = UndoTarget(chain);
         // Runs before the null check: with no ungrouped top, any grouped op in the chain refuses
         // the undo.
         var newer = NewerGroupChildRefusal(chain, last?.Item1);
         if (newer != null)
         {
-            return QSqA7GPxH4(newer, null);
+            return Refused(newer, null);
         }
 
         if (last is not (var top, var group))
@@ -200,56 +200,56 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
             return null;
         }
 
-        var refusal = A3oRMdxAfm(group, "undo");
+        var refusal = CheckReversal(group, "undo");
         if (refusal != null)
         {
-            return QSqA7GPxH4(refusal, top.Id);
+            return Refused(refusal, top.Id);
         }
 
         // The seq is taken only after every refusal has passed, so a refused attempt uses no
         // number.
-        long seq = sH3RqWVxSe + 1;
-        sH3RqWVxSe = seq;
-        UEYRN1QM4h[seq] = "undo";
+        long seq = LastTx + 1;
+        LastTx = seq;
+        UndoRedoTxKinds[seq] = "undo";
         // Undo walks newest first; redo at 228 walks oldest first, so each replays in reverse of
         // the other.
-        var order = group.OrderByDescending(Cvbs1WX6h0).ToList().SelectMany(o => qZnAdB6gWG(o, seq)).ToList();
+        var order = group.OrderByDescending(LastTxId).ToList().SelectMany(o => UndoSteps(o, seq)).ToList();
         foreach (var o in order)
         {
-            NmLRQyrjCl.Remove(o.ChainKey);
+            OpenBatches.Remove(o.ChainKey);
         }
 
         // Count is the number of ops in the group, not the number of expanded steps in order.
-        return new OperationResultDto { Ok = true, OperationId = top.Id, Count = group.Count, Changed = yV1A51XADk(order) };
+        return new OperationResultDto { Ok = true, OperationId = top.Id, Count = group.Count, Changed = FinishCommit(order) };
     }
 
     OperationResultDto RedoNext(ScopeRefDto chain)
     {
-        NmLRQyrjCl.Remove(OpChains.Key(chain));
-        var group = tigRwyZ1yg(chain);
+        OpenBatches.Remove(OpChains.Key(chain));
+        var group = RedoTarget(chain);
         if (group == null)
         {
             return null;
         }
 
-        var refusal = A3oRMdxAfm(group, "redo");
+        var refusal = CheckReversal(group, "redo");
         if (refusal != null)
         {
-            return QSqA7GPxH4(refusal, null);
+            return Refused(refusal, null);
         }
 
-        long seq = sH3RqWVxSe + 1;
-        sH3RqWVxSe = seq;
-        UEYRN1QM4h[seq] = "redo";
-        var ordered = group.OrderBy(Cvbs1WX6h0).ToList();
-        var order = ordered.SelectMany(o => fqNAzUgfCo(o, seq)).ToList();
+        long seq = LastTx + 1;
+        LastTx = seq;
+        UndoRedoTxKinds[seq] = "redo";
+        var ordered = group.OrderBy(LastTxId).ToList();
+        var order = ordered.SelectMany(o => RedoSteps(o, seq)).ToList();
         foreach (var o in order)
         {
-            NmLRQyrjCl.Remove(o.ChainKey);
+            OpenBatches.Remove(o.ChainKey);
         }
 
         // Reports the oldest op of the group, whereas undo reports the top.
-        return new OperationResultDto { Ok = true, OperationId = ordered[0].Id, Count = group.Count, Changed = yV1A51XADk(order) };
+        return new OperationResultDto { Ok = true, OperationId = ordered[0].Id, Count = group.Count, Changed = FinishCommit(order) };
     }
 
     /// <summary>
@@ -258,7 +258,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// </summary>
     public bool CanUndo(string opId)
     {
-        if (!WVNRuHVSig.TryGetValue(opId, out var op))
+        if (!_opsById.TryGetValue(opId, out var op))
         {
             return false;
         }
@@ -271,7 +271,7 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// </summary>
     public bool CanRedo(string opId)
     {
-        if (!WVNRuHVSig.TryGetValue(opId, out var op))
+        if (!_opsById.TryGetValue(opId, out var op))
         {
             return false;
         }
@@ -283,40 +283,40 @@ sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// &amp;&amp; binds tighter than ||, so a group counts only if every child is itself
     /// self-contained, checked recursively.
     /// </summary>
-    bool IsSelfContained(Op op) => !op.Baked || OperationRegistry.PageKinds.Contains(op.Kind) || op.IsGroup && W9ds9dMUDI(op.Id).All(IsSelfContained);
+    bool IsSelfContained(Op op) => !op.Baked || OperationRegistry.PageKinds.Contains(op.Kind) || op.IsGroup && SubOps(op.Id).All(IsSelfContained);
 
     bool HasTransition(Op op, string direction) =>
-        op.IsGroup ? W9ds9dMUDI(op.Id).Any(o => OperationRegistry.Supports(o.Kind, direction)) : OperationRegistry.Supports(op.Kind, direction);
+        op.IsGroup ? SubOps(op.Id).Any(o => OperationRegistry.Supports(o.Kind, direction)) : OperationRegistry.Supports(op.Kind, direction);
 
     RefusalDto TransitionRefusal(Op op, string direction)
     {
         // An ungrouped op is judged with the whole group at the chain's undo or redo end and must
         // belong to it.
         var group = op.GroupId == null
-            ? (direction == "undo" ? PsORgPhPVf(op.Chain)?.Item2 : tigRwyZ1yg(op.Chain))
+            ? (direction == "undo" ? UndoTarget(op.Chain)?.Item2 : RedoTarget(op.Chain))
             : null;
         if (op.GroupId == null && group?.Contains(op) != true)
         {
-            return c51AJdulCd("invalidTransition", null);
+            return Refusal("invalidTransition", null);
         }
 
         // A grouped op can be redone only if the seq that undid it was recorded as an undo.
-        if (op.GroupId != null && direction == "redo" && UEYRN1QM4h.GetValueOrDefault(zE2sNnppvd(op, "undone")) != "undo")
+        if (op.GroupId != null && direction == "redo" && UndoRedoTxKinds.GetValueOrDefault(LastTxIfTransition(op, "undone")) != "undo")
         {
-            return c51AJdulCd("invalidTransition", null);
+            return Refusal("invalidTransition", null);
         }
 
-        return A3oRMdxAfm(group ?? [op], direction);
+        return CheckReversal(group ?? [op], direction);
     }
 
     RefusalDto NewerGroupChildRefusal(ScopeRefDto chain, Op top)
     {
-        var newer = KhVsjCV80e(chain).Where(o => o.GroupId != null).MaxBy(Cvbs1WX6h0);
+        var newer = ScopeOps(chain).Where(o => o.GroupId != null).MaxBy(LastTxId);
         // A newest grouped op at the same position as the top does not refuse.
-        return newer == null || top != null && Cvbs1WX6h0(newer) <= Cvbs1WX6h0(top)
+        return newer == null || top != null && LastTxId(newer) <= LastTxId(top)
             ? null
-            : c51AJdulCd("groupChildNewer", new Dictionary<string, object> { ["groupId"] = newer.GroupId! });
+            : Refusal("groupChildNewer", new Dictionary<string, object> { ["groupId"] = newer.GroupId! });
     }
 
-    List<Op> GroupOpsIn(ScopeRefDto chain, string groupId) => KhVsjCV80e(chain).Where(o => o.GroupId == groupId).ToList();
+    List<Op> GroupOpsIn(ScopeRefDto chain, string groupId) => ScopeOps(chain).Where(o => o.GroupId == groupId).ToList();
 }
