@@ -14,14 +14,14 @@ namespace Lornetec.Bind.Pdf;
 internal static class EmbeddedMetadata
 {
 	// JP2 / JPX top-level box types that are kept; any other top-level box is metadata.
-	static readonly HashSet<string> sJp2Noise = new()
+	static readonly HashSet<string> sJp2Kept = new()
 	{
 		"jP  ", "ftyp", "rreq", // file-level header boxes
 		"jp2h", "jp2c", "jpch", "jplh", // container boxes
 	};
 
 	// jp2h sub-box types that are kept; any other sub-box is metadata.
-	static readonly HashSet<string> sJp2hNoise = new()
+	static readonly HashSet<string> sJp2hKept = new()
 	{
 		"ihdr", "bpcc", "colr", "pclr", "cmap", "cdef", "res ",
 	};
@@ -182,7 +182,7 @@ internal static class EmbeddedMetadata
 					return (data, ["truncated"]);
 				}
 
-				List<(string Name, int Start, int Payload, int End)> kept = subs.Where(s => sJp2hNoise.Contains(s.Name)).ToList();
+				List<(string Name, int Start, int Payload, int End)> kept = subs.Where(s => sJp2hKept.Contains(s.Name)).ToList();
 				boxTruncated |= kept.Count < subs.Count;
 
 				byte[] header = new byte[8];
@@ -200,7 +200,7 @@ internal static class EmbeddedMetadata
 				continue;
 			}
 
-			if (sJp2Noise.Contains(name))
+			if (sJp2Kept.Contains(name))
 			{
 				stream.Write(data, start, end - start);
 			}
@@ -375,11 +375,11 @@ internal static class EmbeddedMetadata
 			{
 				parts.AddRange(BoxParts(data, payload, end)
 				       .Select(b => new Part("jp2h/" + b.Name.Trim(), b.Start, b.End,
-					       !sJp2hNoise.Contains(b.Name))));
+					       !sJp2hKept.Contains(b.Name))));
 			}
 			else
 			{
-				parts.Add(new Part(name.Trim() + " box", start, end, !sJp2Noise.Contains(name)));
+				parts.Add(new Part(name.Trim() + " box", start, end, !sJp2Kept.Contains(name)));
 			}
 		}
 
