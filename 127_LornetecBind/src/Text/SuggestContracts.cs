@@ -20,7 +20,7 @@ namespace Lornetec.Bind.Text
     /// <param name="Occurrence">The occurrence: where it is, what it looks like now, and
     /// which surface forms describe it.</param>
     /// <param name="GroupId">Which target entity this occurrence is about.</param>
-    /// <param name="Staged">False when the scanner's candidates were thin, and one of the §11
+    /// <param name="Staged">False when the scanner's candidates were thin, and one of the
     /// dictionaries raised recall — the occurrence still rests on scanner evidence.</param>
     /// <param name="Recovered">True when the entity had no scanner candidate on this page and
     /// the range was recovered from a dictionary (a firm roster, or the person table) as an
@@ -38,11 +38,11 @@ namespace Lornetec.Bind.Text
         /// <c>firm:</c>, <c>org:</c> or <c>surname:</c> key.</summary>
         public string GroupKey { get; init; } = "";
 
-        /// <summary>True when the occurrence was grouped by an organization key (§4.2 firm
+        /// <summary>True when the occurrence was grouped by an organization key (firm
         /// sharing applies).</summary>
         public bool OfFirm => GroupKey.StartsWith("firm:", StringComparison.Ordinal);
 
-        /// <summary>True when the occurrence was grouped by a surname key (§4.3 applies).</summary>
+        /// <summary>True when the occurrence was grouped by a surname key.</summary>
         public bool OfSurname => GroupKey.StartsWith("surname:", StringComparison.Ordinal);
     }
 

@@ -7,7 +7,7 @@ namespace Lornetec.Bind.Text;
 /// <summary>
 /// What one failing <c>document:find</c> already matches - the existing patterns' terms
 /// plus the private terms this session has named - so that <c>/bind suggest</c> neither
-/// nominates a term that is already covered nor a combination of covered terms (Spec 17 FR8).
+/// nominates a term that is already covered nor a combination of covered terms.
 /// </summary>
 public sealed record SuggestCoverage(
     IReadOnlyList<string> Terms,
@@ -60,8 +60,7 @@ public sealed record SuggestCoverage(
 
     /// <summary>
     /// The system pattern ids in <paramref name="ids"/>, each alias replaced by the
-    /// system patterns it stands for, first occurrence order with duplicates removed
-    /// (Spec&#160;17 US4 FR7, FR18; <c>data-model.md</c>).
+    /// system patterns it stands for, first occurrence order with duplicates removed.
     /// </summary>
     public static IReadOnlyList<string> Unalias(IEnumerable<string> ids) =>
         new List<string>(ids.SelectMany<string, string>(id =>
@@ -70,8 +69,7 @@ public sealed record SuggestCoverage(
 
     /// <summary>
     /// The held stages a new term of pattern <paramref name="kind"/> lands in, or
-    /// <c>null</c> for none: a private term in <c>matter-terms</c>
-    /// (<c>diff-threshold.contracts.md</c> #4; <c>data-model.md</c>).
+    /// <c>null</c> for none: a private term in <c>matter-terms</c>.
     /// </summary>
     public static NameGroupRefType? Stages(PatternKind? kind) => kind switch
     {
@@ -87,7 +85,7 @@ public sealed record SuggestCoverage(
     /// Whether <paramref name="text"/> combines already-covered terms, so adding it adds
     /// nothing: it has at least two words, and every word of it that is not a
     /// conjunction lies inside a match of one of <paramref name="others"/> (every other
-    /// candidate) found in it (Spec&#160;17 FR8).
+    /// candidate) found in it.
     /// </summary>
     public bool Combines(string text, IEnumerable<string> others)
     {
@@ -123,8 +121,7 @@ public sealed record SuggestCoverage(
 
     /// <summary>
     /// The configured term <paramref name="text"/> matches whole (the configuration's
-    /// matching case), quoted, or <c>null</c> - the mirror of <c>termCoveredBy()</c>
-    /// (Spec&#160;17 US4 FR7).
+    /// matching case), quoted, or <c>null</c> - the mirror of <c>termCoveredBy()</c>.
     /// </summary>
     public string? CoveredBy(string text)
     {
@@ -142,16 +139,14 @@ public sealed record SuggestCoverage(
 
     /// <summary>
     /// A word: a run starting and ending with a letter or digit, with no whitespace
-    /// inside, so a hyphenated compound such as <c>coverage-only</c> is one word
-    /// (Spec&#160;17 US8 FR8).
+    /// inside, so a hyphenated compound such as <c>coverage-only</c> is one word.
     /// </summary>
     private static readonly Regex Hyphenated = new(
         @"[\p{L}\p{N}](?:\S*[\p{L}\p{N}])?",
         RegexOptions.CultureInvariant);
 
     /// <summary>
-    /// The single-word conjunctions, for <see cref="Combines"/> - the
-    /// <c>provenance.contracts.md</c> #8 statement list.
+    /// The single-word conjunctions, for <see cref="Combines"/>.
     /// </summary>
     private static readonly Regex Conjunction = new(
         @"^(?:and|per)\z",

@@ -4,9 +4,7 @@ namespace Lornetec.Bind.Text;
 
 /// <summary>
 /// One <c>/bind suggest</c> nomination - the term, named with its corpus counts, a
-/// snippet, the configured term that already covers it and the reason it was demoted
-/// (<c>data-model.md</c> Suggestion and SuggestionSet; Spec&#160;17; refined by Spec&#160;27;
-/// <c>provenance.contracts.md</c> #8).
+/// snippet, the configured term that already covers it and the reason it was demoted.
 /// </summary>
 public sealed record Suggestion(
     string Id,
@@ -19,8 +17,7 @@ public sealed record Suggestion(
 {
     /// <summary>
     /// The distinct shapes the term takes across the corpus (<c>Baxter</c>,
-    /// <c>Baxter’s</c>), empty for the single-shaped term
-    /// (<c>analyze.contracts.md</c> #8).
+    /// <c>Baxter’s</c>), empty for the single-shaped term.
     /// </summary>
     public IReadOnlyList<string> Variants { get; init; } = [];
 

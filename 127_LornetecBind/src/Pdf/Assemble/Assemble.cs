@@ -18,7 +18,7 @@ public sealed record LinkWarning(string EntryId, int SourcePage, string Target, 
 /// <summary>
 /// Pixel-measured front matter for a document: a rendered cover page (per the template's
 /// <c>cellMargins.leftPx</c>) and a real index (replacing the legacy 5/95/99 hardcoded
-/// proportions). Structured request (§8.6.6).
+/// proportions). Structured request.
 /// </summary>
 /// <param name="Cover">Title / NamedAs / Version / JobId, from the <c>.bindpkg</c> side-channel.</param>
 /// <param name="Index">Ordered GoToIndex entries (version-2/4 payloads) to list on the index page.</param>
@@ -29,10 +29,10 @@ public sealed record FrontMatterRequest(
     /// <summary>Document font; drives width measurement + rendering metric tuning.</summary>
     public TemplateFont Font { get; init; }
 
-    /// <summary>Cover title size in points. Default 14 (T0317).</summary>
+    /// <summary>Cover title size in points. Default 14.</summary>
     public double HeadingSizePt { get; init; } = 14d;
 
-    /// <summary>Cover metadata / index body size in points. Default 11 (T0317).</summary>
+    /// <summary>Cover metadata / index body size in points. Default 11.</summary>
     public double BodySizePt { get; init; } = 11d;
 
     /// <summary>
@@ -42,7 +42,7 @@ public sealed record FrontMatterRequest(
     public FrontMatterLabels? Labels { get; init; } = new FrontMatterLabels();
 
     /// <summary>
-    /// Optional Word cover template (T0318 Phase 4). When set, the cover is read from the
+    /// Optional Word cover template. When set, the cover is read from the
     /// <c>.docx</c> bytes at <c>{slug}/source/{sha256}</c> and rendered via
     /// <see cref="WordFrontMatterRenderer"/>. Absent → built-in layout. The
     /// <see cref="CoverLayout"/> field is ignored when <see cref="Template"/> is set.

@@ -5,20 +5,20 @@ using System.Collections.Immutable;
 namespace Lornetec.Bind.Pdf.Assemble;
 
 /// <summary>
-/// What an <see cref="Entry"/> fills. A closed set: FILE1 §15 makes an Index a
+/// What an <see cref="Entry"/> fills. A closed set: an Index is a
 /// list of blocks, and every block kind is one of these. Termination holds
-/// because every non-source variant appends exactly one page (REUSE §10) and
+/// because every non-source variant appends exactly one page and
 /// the Index - the one variant that reads the rendering - is not a renderable
 /// block itself.
 /// </summary>
 public abstract record EntryContent
 {
     /// <summary>
-    /// The source document's pages, in the entry's page numbers
-    /// (FILE1 §12.1.1, ADR 0026). <see cref="Pages"/> is a *sequence*, 1-based:
+    /// The source document's pages, in the entry's page numbers.
+    /// <see cref="Pages"/> is a *sequence*, 1-based:
     /// <c>null</c> means all of them once, in order; a longer list repeats a
     /// page; a shorter one omits. Redactions and Links are keyed by page
-    /// number, which is what anchors them to a page (ADR 0025) and what keeps
+    /// number, which is what anchors them to a page and what keeps
     /// them attached through duplication, omission and reordering.
     /// </summary>
     public sealed record Prepared(
@@ -35,7 +35,7 @@ public abstract record EntryContent
         public static Prepared Whole(string path) => new(path, null, new Dictionary<int, SourceRedaction>());
 
         /// <summary>
-        /// Caller-supplied link marks (<c>docs/EXPORT-GAP-LIST.md</c> §2.5; Bind
+        /// Caller-supplied link marks (Bind
         /// has no links concept). Each lands on its entry's rendered pages with
         /// <see cref="LinkMark.Page"/> counted inside the entry, exactly as
         /// redactions are. Appended after the entry's own links, so they sit
@@ -45,10 +45,9 @@ public abstract record EntryContent
     }
 
     /// <summary>
-    /// One inline placeholder page (FILE1 §15): Phase 3 records empty
-    /// placeholders, Phase 5 records their text. <see cref="PageOf"/> carries
-    /// the page-of-pages marker the renderer resolves once the document exists
-    /// (ADR: Phase 5).
+    /// One inline placeholder page, empty or with its text.
+    /// <see cref="PageOf"/> carries
+    /// the page-of-pages marker the renderer resolves once the document exists.
     /// </summary>
     public sealed record Placeholder(string Text) : EntryContent
     {
@@ -61,16 +60,14 @@ public abstract record EntryContent
     }
 
     /// <summary>
-    /// A slip sheet standing in for a file of the given page count (REUSE §17;
-    /// ADR 0014: template-driven, 2 default). <see cref="Text"/> is the one
+    /// A slip sheet standing in for a file of the given page count
+    /// (template-driven, 2 default). <see cref="Text"/> is the one
     /// stated extension - a designed sheet may carry a caption.
     /// </summary>
     public sealed record SlipSheet(int Pages, string Text) : EntryContent;
 
     /// <summary>
-    /// An excerpt whose rest was struck out (REUSE §8.5; ADR 0063, and the
-    /// marking model that creates these - <c>ASSEMBLY-MARKING-STRIKEOUTS.md</c>
-    /// §3). It is Bind's removed-disposition piece, spelled for a page count
+    /// An excerpt whose rest was struck out. It is Bind's removed-disposition piece, spelled for a page count
     /// rather than a page number: nobody writes "pages 8-11" about one excerpt
     /// in several spans. <see cref="Text"/> is the strike-out mark; empty
     /// yields a blank page, the struck-out analogue of <see cref="SlipSheet"/>.
@@ -85,9 +82,9 @@ public abstract record EntryContent
 
     /// <summary>
     /// A page where a file was once, now removed ("Withdrawn, pages to
-    /// follow") - FILE1 §17.4. A page rather than mere text because the
+    /// follow"). A page rather than mere text because the
     /// original file was default-redacted at curation and the placeholder must
-    /// not exceed it (REUSE §15.2). <c>Text</c> is a renderer knob, not part
+    /// not exceed it. <c>Text</c> is a renderer knob, not part
     /// of the assembly.
     /// </summary>
     public sealed record Withdrawn : EntryContent;

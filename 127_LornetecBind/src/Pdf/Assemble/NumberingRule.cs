@@ -1,7 +1,7 @@
 namespace Lornetec.Bind.Pdf.Assemble;
 
 /// <summary>
-/// How sections are numbered in the Index (FILE1 §15).
+/// How sections are numbered in the Index.
 /// </summary>
 public sealed record NumberingRule(NumberingStart Start, IndexPagesColumn IndexShows = IndexPagesColumn.PageNumbers)
 {
