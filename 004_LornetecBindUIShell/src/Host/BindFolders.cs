@@ -4,31 +4,31 @@ using System.IO;
 namespace Lornetec.Bind.UI.Shell.Host;
 
 /// <summary>
-/// The folders the shell hands the host (AD-BIND-007).
+/// The folders the shell hands the host.
 /// </summary>
 /// <param name="AppData">
 /// Bind's data folder.
 /// </param>
 /// <param name="Matters">
-/// The matters parent: one ordinary folder per matter, holding its Export (REQ-BIND-020).
+/// The matters parent: one ordinary folder per matter, holding its Export.
 /// </param>
 /// <param name="Store">
-/// The matter-store root (REQ-BIND-037); the iManage tokens live under it.
+/// The matter-store root; the iManage tokens live under it.
 /// </param>
 /// <param name="Exports">
-/// The fresh bundle's default = the user's Documents (REQ-BIND-031).
+/// The fresh bundle's default = the user's Documents.
 /// </param>
 /// <param name="Confined">
 /// Set when the launch was redirected through <c>Lornetec:InstallRoot</c>
-/// (<see cref="BindShellOptions.StoreRoot"/>; REQ-BIND-057). Then <see cref="AppData"/> and
-/// <see cref="ImanageTokens"/> live inside the redirected Store (SD-BIND-012-G).
+/// (<see cref="BindShellOptions.StoreRoot"/>). Then <see cref="AppData"/> and
+/// <see cref="ImanageTokens"/> live inside the redirected Store.
 /// </param>
 public sealed record BindFolders(
     string AppData, string Matters, string Store, string Exports, bool Confined = false)
 {
     /// <summary>
     /// The per-user locations every normal launch gets: roaming AppData, Documents\Bind, the matter
-    /// store's default root, and Documents for the fresh bundle export (REQ-BIND-031).
+    /// store's default root, and Documents for the fresh bundle export.
     /// </summary>
     public static BindFolders ForUser() => new(
         Path.Combine(
@@ -41,7 +41,7 @@ public sealed record BindFolders(
         Confined: false);
 
     /// <summary>
-    /// Resolves <see cref="ForUser"/> or the redirected layout (REQ-BIND-057) from the shell options.
+    /// Resolves <see cref="ForUser"/> or the redirected layout from the shell options.
     /// Install redirect: AppData, Store and its iManage token cache live under the store root; Matters
     /// and Exports sit at DocumentsDir, or the store's Documents folder. A partial redirect with only
     /// DocumentsDir keeps the default Store but places Matters and Exports at DocumentsDir. Its AppData
@@ -83,8 +83,8 @@ public sealed record BindFolders(
         Confined ? [Store, Matters] : null;
 
     /// <summary>
-    /// The roots <c>MatterService.ClassifyTransient</c> asks about
-    /// (REQ-BIND-057, AD-BIND-013): the temp folder and the browser and Outlook attachment caches.
+    /// The roots <c>MatterService.ClassifyTransient</c> asks about:
+    /// the temp folder and the browser and Outlook attachment caches.
     /// Null under confinement, which leaves the feature off.
     /// </summary>
     public System.Collections.Generic.IReadOnlyList<string>? TransientRoots =>
@@ -101,6 +101,6 @@ public sealed record BindFolders(
     private static string LocalAppData =>
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
-    /// <summary>Where the iManage tokens are written (REQ-BIND-UI-003).</summary>
+    /// <summary>Where the iManage tokens are written.</summary>
     public string ImanageTokens => Path.Combine(Store, "iManageTokens");
 }

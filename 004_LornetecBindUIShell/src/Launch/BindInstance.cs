@@ -8,14 +8,14 @@ using Lornetec.Utilities.NetStandard.Logging;
 namespace Lornetec.Bind.UI.Shell.Launch;
 
 /// <summary>
-/// The one running Bind's cross-instance presence (REQ-BIND-002). A launch that finds an instance
+/// The one running Bind's cross-instance presence. A launch that finds an instance
 /// already running does not open a second; it hands the launch's arguments to the running one, which
 /// takes them the same way a normal launch does and runs them in the presiding matter. The lock is
-/// the lifetime; the channel only carries the arguments (AD-BIND-009).
+/// the lifetime; the channel only carries the arguments.
 /// </summary>
 internal static class BindInstance
 {
-    /// <summary>The lock every Bind instance contends for, any desktop session (AD-BIND-009 P1).</summary>
+    /// <summary>The lock every Bind instance contends for, any desktop session.</summary>
     public const string LockName = "Lornetec.Bind.SingleInstance";
 
     /// <summary>The lock an Admin Editor instance contends for.</summary>
@@ -29,13 +29,13 @@ internal static class BindInstance
     private static readonly TimeSpan HandOffTimeout = TimeSpan.FromSeconds(15);
 
     /// <summary>
-    /// How long each retry waits for the lock between tries of the channel, REQ-BIND-002-F.
+    /// How long each retry waits for the lock between tries of the channel.
     /// </summary>
     private static readonly TimeSpan RetryInterval = TimeSpan.FromMilliseconds(250);
 
     /// <summary>
     /// How long a launch already past the test-and-exit seam waits for the lock before an instance that
-    /// was already there, REQ-BIND-002-F. Not <see cref="HandOffTimeout"/>, and shorter, because the two
+    /// was already there. Not <see cref="HandOffTimeout"/>, and shorter, because the two
     /// are not the same situation: HandOffTimeout is a fresh launch waiting behind a dead running
     /// instance, where this one is a second instance already committed to running and waiting to become
     /// the running one.
@@ -50,7 +50,7 @@ internal static class BindInstance
     /// that is. Returns an exit code: 0 whenever this launch's part is over by a hand-off, since a
     /// declined second launch is accepted work, not a failure to report.
     /// </summary>
-    /// <param name="files">This launch's arguments, classified (AD-BIND-006).</param>
+    /// <param name="files">This launch's arguments, classified.</param>
     /// <param name="channel">The launch hand-off, client or server.</param>
     /// <param name="inbox">
     /// The running instance's arrivals, posted into before <paramref name="runPrimary"/> so a launch
@@ -59,7 +59,7 @@ internal static class BindInstance
     /// </param>
     /// <param name="runPrimary">The shell itself, run once this instance holds the lock.</param>
     /// <param name="restartWait">
-    /// True when this launch passes its updater's restart test and exit (REQ-BIND-002-F) rather than
+    /// True when this launch passes its updater's restart test and exit rather than
     /// being a fresh one. The lock's acquire is then given <see cref="RestartWait"/> instead of the
     /// instant it gets otherwise: a sibling instance of this product that was already running at the
     /// instant this second one was committed to run still holds the lock and is shutting itself down,
@@ -147,10 +147,10 @@ internal static class BindInstance
 }
 
 /// <summary>
-/// What a running instance does with launches arriving after its own start, REQ-BIND-002-B: each one
+/// What a running instance does with launches arriving after its own start: each one
 /// is opened in the presiding matter, exactly as the running instance's own arguments are, and the
 /// running instance is brought forward. The channel only carries the arguments this takes on the
-/// channel's single consumer thread; the open itself runs on the Avalonia dispatcher (AD-BIND-009),
+/// channel's single consumer thread; the open itself runs on the Avalonia dispatcher,
 /// the same hand-off a launch's own arguments use.
 /// </summary>
 /// <remarks>
