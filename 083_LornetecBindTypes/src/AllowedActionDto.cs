@@ -8,9 +8,9 @@ namespace Lornetec.Bind.Types;
 /// Self-describing: <see cref="OperationKind"/> implies its own natural verb, so the pair alone is
 /// unambiguous. <c>as</c> is OPTIONAL and present only to disambiguate a NON-NATURAL pairing — at
 /// minimum <c>create-portal-identifier as select-portal</c> reuses the existing open-portal UI
-/// posture (§8.5.3) because no dedicated create-and-open surface is introduced. <c>kind</c> is the
+/// posture because no dedicated create-and-open surface is introduced. <c>kind</c> is the
 /// authoritative field; if a client does not look at <c>as</c> it still works, it just loses that one
-/// distinction. There is no client command bundle to hand this map of (ADR-036 retired it): the
+/// distinction. There is no client command bundle to hand this map of: the
 /// service evaluates each kind from the shipped <c>binds.v1</c> catalog and server state.
 /// </remarks>
 public sealed record AllowedActionDto

@@ -2,11 +2,11 @@ using System.Text.Json.Serialization;
 
 namespace Lornetec.Bind.Types;
 
-/// <summary>One assigned family identifier or history entry (ADR-013).</summary>
+/// <summary>One assigned family identifier or history entry.</summary>
 /// <remarks>
 /// The same shape is used for current assignments and historical entries; <see cref="Status"/>
 /// distinguishes them. <see cref="VersionSuffix"/> is only ever non-null on a family DISPLAY value —
-/// the pre-send snapshot's identifiers are always plain base values (ADR-013 §3.6).
+/// the pre-send snapshot's identifiers are always plain base values.
 /// </remarks>
 public sealed record AssignedIdentifier
 {
@@ -35,7 +35,7 @@ public sealed record AssignedIdentifier
     [JsonPropertyName("sourceVersion")]
     public required int SourceVersion { get; init; }
 
-    /// <summary>Downstream bundle id recorded at assignment (<c>"active"</c> under ADR-019).</summary>
+    /// <summary>Downstream bundle id recorded at assignment (<c>"active"</c>).</summary>
     [JsonPropertyName("bundleId")]
     public required string BundleId { get; init; }
 
@@ -52,7 +52,7 @@ public sealed record AssignedIdentifier
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public string? StatusNote { get; init; }
 
-    /// <summary>SERVER-COMPOSED display suffix — ONLY ever meaningful on a family display value (ADR-036); null pre-send.</summary>
+    /// <summary>SERVER-COMPOSED display suffix — ONLY ever meaningful on a family display value; null pre-send.</summary>
     [JsonPropertyName("versionSuffix")]
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public string? VersionSuffix { get; init; }

@@ -34,7 +34,7 @@ public sealed record AuditTargetFinaliseDto : AuditTargetDto
 
     /// <summary>
     /// Final chain number assigned to the bundle by the finalise call (root =
-    /// <c>1</c>, descendants per §4.3 / <see
+    /// <c>1</c>, descendants per <see
     /// cref="Lornetec.Bind.Core.FinaliseFinalNumber"/> for the formula). Mirrors
     /// the in-chain <c>FinaliseTargetJson.finalNumber</c> field.
     /// </summary>

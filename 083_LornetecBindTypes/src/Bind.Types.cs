@@ -14,17 +14,17 @@ namespace Lornetec.Bind.Types
     /// Roster status for the admin Library tab.
     /// </summary>
     /// <param name="Location">
-    /// The exact directory the daemon scans for bundles (BINDSPEC §4.8.3).
+    /// The exact directory the daemon scans for bundles.
     /// The Admin Library tab renders it verbatim so an operator can see where the daemon is
     /// looking, instead of being told only "loaded 0" after a run resolved the location
     /// differently than assumed.
     /// </param>
     /// <param name="Version">
-    /// Select-bundle version every roster bundle was imported against (BINDSPEC §4.2.3).
+    /// Select-bundle version every roster bundle was imported against.
     /// `null` before the first import — the Admin Library tab renders that as `n/a`.
     /// </param>
     /// <param name="PublishedAt">
-    /// ISO `yyyy-mm-dd` date the Select bundle was published (BINDSPEC §4.8.3) —
+    /// ISO `yyyy-mm-dd` date the Select bundle was published —
     /// exposed so the Admin Library tab can surface the "newer Select release available"
     /// prompt without a second round-trip. `null` for a bundle whose certificate has no
     /// `published_at` — the prompt is then simply not shown for it. Omitted when not loaded,
@@ -33,24 +33,24 @@ namespace Lornetec.Bind.Types
     /// <param name="LastSynced">
     /// ISO `yyyy-mm-dd` date of the last library-sync rebuild attempt, by the embedder's own
     /// clock, recorded the moment the engine applied the rebuild — a success or a refused
-    /// rebuild alike (BINDSPEC §11.5). `null` before any attempt.
+    /// rebuild alike. `null` before any attempt.
     ///
     /// This is an *attempted*‑sync marker, not a *last‑success* one: a refused rebuild rewrites it,
     /// so the UI must keep `diagnostics` and the served version distinct from it.
     /// </param>
     /// <param name="Withdrawn">
     /// Library bundles on disk that did not load — the daemon moved each under
-    /// `library/withdrawn/` (BINDSPEC §4.8.3), by its work id with a `.lornetec` extension
+    /// `library/withdrawn/`, by its work id with a `.lornetec` extension
     /// appended (the same key as `roster`). The Admin Library tab reports this count instead of
     /// treating it as an unexplained 0‑loaded "Library missing".
     /// </param>
     /// <param name="Diagnostics">
     /// Why the last library rebuild refused, one entry per adverse event. Not the loaded
     /// bundles (roster) and not the outcome of a single calculation (Diagnostic): it is stored
-    /// by the engine and speaks for *every* run until the next rebuild (BINDSPEC §10.6.2).
+    /// by the engine and speaks for *every* run until the next rebuild.
     /// A UI that ignored it would leave an operator believing the library was refreshed, every run
     /// replying `ApplicationIsNotCompatibleWithThisLibrary` with nothing saying why. Empty on the
-    /// common, healthy path; a declined prompt (BINDSPEC §11.8) appends an entry beginning
+    /// common, healthy path; a declined prompt appends an entry beginning
     /// `LORNETEC_LIBRARY_UPDATE_DECLINED`.
     /// </param>
     public sealed record LibraryStatusDto

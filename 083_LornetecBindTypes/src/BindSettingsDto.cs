@@ -28,8 +28,7 @@ public sealed record BindSettingsDto
     /// <summary>
     /// Fields whose <c>_bind*Source</c> marker is non-null — the source
     /// bundle declared the value via <c>USER_SET</c> (or a BJ run-setup
-    /// override), and downstream tools (BJ, Inspector UI) leave it alone
-    /// per §J.2 / §J.3 contract.
+    /// override), and downstream tools (BJ, Inspector UI) leave it alone.
     /// </summary>
     [JsonPropertyName("locked")]
     public required IReadOnlyList<BindSettingKey> Locked { get; init; }
@@ -53,7 +52,7 @@ public sealed record BindSettingsDto
 
     /// <summary>
     /// RulePack bodies parsed from the rule-pack settings
-    /// collections. Sourced from <c>SourceContext.RulePacks</c> per §J.2.10.
+    /// collections. Sourced from <c>SourceContext.RulePacks</c>.
     /// </summary>
     [JsonPropertyName("rulePacks")]
     public required IReadOnlyList<RulePack> RulePacks { get; init; }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Lornetec.Bind.Types;
 
 /// <summary>Typed request/response of one query (`api.*`) — the drift tests' shape, and the
-/// router-conformance build check (bind.md §5.4): a null side means a bare call on that end.</summary>
+/// router-conformance build check: a null side means a bare call on that end.</summary>
 public sealed record BindQueryShape(Type? Request, Type? Response);
 
 /// <summary>The `api.*` command-name surface — one authoritative commands-bridge. The App WebView2,
@@ -19,7 +19,7 @@ public static class BindBridgeTable
     /// <c>redaction.find{Request→RedactionFindResponse}</c> — the one-shot panel/palette read-only
     /// title find: the request mirrors <c>FindBridge.FindTitle</c>'s parameters, the
     /// response is the matching <c>RedactionFindResponse</c> (the host-side find engine's result verbatim).
-    /// <c>redaction.search{Request→TermSearchResultDto}</c> — SP1b2 term search across one
+    /// <c>redaction.search{Request→TermSearchResultDto}</c> — term search across one
     /// or every open document; picks are transactions, picks reconcile.</summary>
     public static IReadOnlyDictionary<string, BindQueryShape> Queries { get; } =
         new Dictionary<string, BindQueryShape>
@@ -28,7 +28,7 @@ public static class BindBridgeTable
             ["matter.create"] = new(null, typeof(MatterOpenResult)),
             ["matter.createFrom"] = new(typeof(MatterCreateFromRequest), typeof(MatterOpenResult)),
             ["matter.setName"] = new(typeof(MatterSetNameRequest), null),
-            // SP2-7: recoverable intent + autosave plumbing (`MatterSession.Recovery`): the
+            // Recoverable intent + autosave plumbing (`MatterSession.Recovery`): the
             // debounced dirty.changed nudge → the silent write; the explicit `api.matter.save`
             // routes through Recovery.ManualSave (cancel pending, clear draft).
             ["matter.save"] = new(null, typeof(SaveResultDto)),
@@ -37,24 +37,24 @@ public static class BindBridgeTable
             ["matter.drafts"] = new(null, typeof(IReadOnlyList<MatterDraftDto>)),
             ["matter.recent"] = new(null, typeof(IReadOnlyList<RecentMatterDto>)),
             ["matter.setPlace"] = new(typeof(MatterPlaceDto), null),
-            // Slice 13.1: right-view per-row star + remove + reveal, shared filesystem work.
-            // Slice 13.3: pick-location + store-exe (friendly path display); the packed
+            // Right-view per-row star + remove + reveal, shared filesystem work.
+            // Pick-location + store-exe (friendly path display); the packed
             // artefact opener reuses the existing `shell.openExternal` with an https vanity URL.
             ["matter.pin"] = new(typeof(MatterPinRequest), null),
             ["matter.removeRecent"] = new(typeof(MatterRemoveRecentRequest), null),
             ["matter.reveal"] = new(typeof(MatterRevealRequest), null),
             ["matter.pickLocation"] = new(typeof(MatterPickLocationRequest),
                 typeof(MatterLocationDto)),
-            // Slice 9.11.1/9.11.2: the pack family — read-only preview (viewer toggle, save-as
+            // The pack family — read-only preview (viewer toggle, save-as
             // default, conflict) then save-as-only (prepare-then-act through the host's dialog;
             // a cancelled save leaves the matter unpacked). No Finalise — pack never locks.
             ["matter.packPreview"] = new(typeof(PackOptionsDto), typeof(PackPreviewDto)),
             ["matter.pack"] = new(typeof(PackOptionsDto), typeof(FinaliseCommitDto)),
-            // SP7-5a: old-Bind-style typed-name delete — preview (consequences) then
+            // Old-Bind-style typed-name delete — preview (consequences) then
             // close + Recycle + clean Save confirmation; Bind never auto-deletes.
             ["matter.deletePreview"] = new(null, typeof(DeletePreviewDto)),
             ["matter.delete"] = new(null, null),
-            // SP3: the undo log — one operation family (SP3d gate: bulk is one reversible
+            // The undo log — one operation family (bulk is one reversible
             // bundle; undo/redo are independent of both). Every response is an OperationResultDto
             // {revision, changed, changes} — the transaction result doubles as the refresh signal.
             ["op.submit"] = new(typeof(OperationRequestDto), typeof(OperationResultDto)),
@@ -63,26 +63,26 @@ public static class BindBridgeTable
             ["op.undo"] = new(typeof(OpUndoRequest), typeof(OperationResultDto)),
             ["op.redo"] = new(typeof(OpRedoRequest), typeof(OperationResultDto)),
             ["op.canApply"] = new(typeof(OperationRequestDto), typeof(PolicyCheckDto)),
-            // SP4: the query + export-prep seam — paginated honesty record, output-file audit,
-            // input-tree validation; SP4-5/6 write the report and consume the prepared session.
-            // SP4-6 history search: `query` filters on the paged rows, other fields ignored.
+            // The query + export-prep seam — paginated honesty record, output-file audit,
+            // input-tree validation; the audit entries write the report and consume the prepared session.
+            // History search: `query` filters on the paged rows, other fields ignored.
             ["history.list"] = new(typeof(HistoryQueryDto), typeof(Page<HistoryEntryDto>)),
-            // SP4-5: on-demand output-file audit — a fresh hash pass against the prepared
+            // On-demand output-file audit — a fresh hash pass against the prepared
             // manifest (`AuditTargetDto` picks published or revision); old history never implies this.
             ["audit.get"] = new(typeof(AuditTargetDto), typeof(OutputAuditDto)),
-            // SP4-5: "Save audit report": save-as dialog default `<packed>.txt`, overwrite
+            // "Save audit report": save-as dialog default `<packed>.txt`, overwrite
             // prompt on an existing .txt; writes clean prose off the prepared session + latest
             // audit .pdf links; Surface toasts success or shows the failure.
             ["audit.saveReport"] = new(typeof(AuditSaveReportRequest),
                 typeof(AuditSaveReportResponse)),
-            // SP4-6: honesty sweep — the truthful cross-matter report (`LibraryDocumentDto`
+            // Honesty sweep — the truthful cross-matter report (`LibraryDocumentDto`
             // doubles as the row shape: it already carries path + activity + state; an open
             // matter's row enables where no reopen is needed), and the cheap sidebar-switch
-            // existence recheck the SP7-8 index-gone nudge pins back to honest (matter.open
-            // stays the full recheck + Deferred-sample switch, reference_matters.md model).
+            // existence recheck the index-gone nudge pins back to honest (matter.open
+            // stays the full recheck + Deferred-sample switch).
             ["library.list"] = new(typeof(LibraryQueryDto), typeof(Page<LibraryDocumentDto>)),
             ["library.document"] = new(typeof(LibraryDocumentRequest), typeof(DocumentDetailDto)),
-            // SP4-6 correctness: direct unlock for a NOT foreign-locked document is idempotent-success
+            // Direct unlock for a NOT foreign-locked document is idempotent-success
             // (cleared + owning matter reconciled/refreshed). Foreign/unclear locks are NEVER removed:
             // the host REFUSES and returns {unlocked:false, foreignLock:true} for the surface to show the honest
             // 'Locked by' gate verbatim. Open-matter path delegates to the normal
@@ -103,28 +103,28 @@ public static class BindBridgeTable
             ["bundle.compare"] = new(typeof(BundleCompareRequest), typeof(ChangesDto)),
             ["bundle.details"] = new(typeof(BundleDetailsRequest), typeof(BundleDetailsViewDto)),
             ["bundle.checkDetails"] = new(typeof(BundleCheckDetailsRequest), typeof(DetailsCheckDto)),
-            // Bundle 6.6 — the rule pack for this matter (office Numbered/Authored radios + the
+            // The rule pack for this matter (office Numbered/Authored radios + the
             // Bundle-settings page): preview a switch before confirming; a change re-renders the
             // front matter from the KEPT source when one exists; the front-matter preview
             // renders the result for one tree position (null source when there's nothing
             // attached to render). (Matter.create's initial choice rides `MatterCreateFromRequest.RulePack`.)
             ["rulePack.switchPreview"] = new(typeof(RulePackSwitchPreviewRequest),
                 typeof(RulePackSwitchPreviewDto)),
-            // Bundle 8.4a — the same preview shape for the open matter's CUSTOMISED rule pack
-            // (nothing assigned) — the app's customise-switch flow (8.4b), when where it showed
+            // The same preview shape for the open matter's CUSTOMISED rule pack
+            // (nothing assigned) — the app's customise-switch flow, when where it showed
             // one carried stale items. Same DTO, same UI path as switchPreview.
             ["rulePack.customisePreview"] = new(typeof(RulePackCustomisePreviewRequest),
                 typeof(RulePackSwitchPreviewDto)),
             ["bundle.frontMatterPreview"] = new(typeof(BundleFrontMatterPreviewRequest),
                 typeof(FrontMatterPreviewDto)),
-            // SP6 (6.1): first-class rule packs × audiences. The list's optional doc+version
+            // First-class rule packs × audiences. The list's optional doc+version
             // pair adds the per-pack copied coversheet state (the front-matter preview's flags).
             ["rulePacks.list"] = new(typeof(RulePacksListRequest), typeof(IReadOnlyList<RulePackDto>)),
             ["rulePacks.pickCover"] = new(null, typeof(RulePacksPickCoverResponse)),
             ["rulePacks.attachCover"] = new(typeof(RulePacksAttachCoverRequest),
                 typeof(CoverAttachResultDto)),
-            // Live pack-manager preview (Section 3.2) + per-item policy examples (review item 2
-            // drift test) + the shared neutral bundle sample (settings pages / Matter ▸ Organise).
+            // Live pack-manager preview + per-item policy examples (drift test)
+            // + the shared neutral bundle sample (settings pages / Matter ▸ Organise).
             ["rulePacks.frontMatterPreview"] = new(typeof(RulePacksFrontMatterPreviewRequest),
                 typeof(FrontMatterPreviewDto)),
             ["rulePacks.policyExamples"] = new(typeof(RulePacksPolicyExamplesRequest),
@@ -144,7 +144,7 @@ public static class BindBridgeTable
             ["settings.libraryHistory"] = new(typeof(SettingsLibraryHistoryRequest),
                 typeof(LibraryHistoryDto)),
             // "Open DMS profiles folder": a picked .json is the one shared -ProfilePath value
-            // (open = republish as bind_profiles.json; import = copy in). NOTE the slice-6.6
+            // (open = republish as bind_profiles.json; import = copy in). NOTE the
             // launcher args.json import was dropped for that least-privilege decision.
             ["settings.publishLibrary"] = new(typeof(LibraryPublishRequest),
                 typeof(LibraryPublishResultDto)),
@@ -153,18 +153,18 @@ public static class BindBridgeTable
             ["telemetry.set"] = new(typeof(TelemetrySetRequest), typeof(TelemetryStatusDto)),
             ["terms.get"] = new(null, typeof(TermsDto)),
             ["terms.accept"] = new(typeof(TermsAcceptRequest), null),
-            // The shared consent-gated web-telemetry channel (Bind 12b; telemetry.md
-            // §14.9): handball's `/page`/`/error` exit points relay `track()` / window errors
+            // The shared consent-gated web-telemetry channel:
+            // handball's `/page`/`/error` exit points relay `track()` / window errors
             // through these, anonymous-first regardless of the legacy consent switch.
             // trackFromPage takes the EXACT wire shape (event name + optional step + 3-path) —
             // the original relay recipe forwarded it, so a future extra field still lands
-            // via `properties` instead of being silently dropped. pageError is 12b.2 (legacy's
-            // guarded error payload: message/type/url/line/column).
+            // via `properties` instead of being silently dropped. pageError carries legacy's
+            // guarded error payload (message/type/url/line/column).
             ["telemetry.trackFromPage"] = new(typeof(TelemetryTrackFromPageRequest), null),
             ["telemetry.pageError"] = new(typeof(TelemetryPageErrorRequest), null),
-            // Slice 7.3 — logs + support: the caller resolves the host (shell.host.info → "win"
+            // Logs + support: the caller resolves the host (shell.host.info → "win"
             // or "linux") and the path branches the same way both hosts shape product logs under
-            // `%ProgramData%\lornetec\logs` / `$LORNETEC_DATA_DIR/logs` (telemetry.md §15); the
+            // `%ProgramData%\lornetec\logs` / `$LORNETEC_DATA_DIR/logs`; the
             // app-host facts the panel needs to run setDetailedLogging echo back. saveLogs is
             // the "Save pro logs to a zip" button: the all-logs archive = those logs + app window
             // snapshot + a 2nd engine snapshot (two consumers, each their own boundary —
@@ -173,7 +173,7 @@ public static class BindBridgeTable
             ["support.setDetailedLogging"] = new(typeof(SupportSetDetailedLoggingRequest),
                 typeof(SupportStatusDto)),
             ["support.saveLogs"] = new(typeof(SupportSaveLogsRequest), typeof(SupportLogsDto)),
-            // ── DMS session + activation (godo slice 7.3) ──────────────────────────────────
+            // ── DMS session + activation ─────────────────────────────────────────────────────
             // The authority is `set-mode?server=`, SHARED with unmodified `build.ps1 -Viewer`
             // (a live feed change must not force a rebuild/immutability break) — no launcher/IPC
             // switch, hence the two-step contract. signIn/signOut are static-argument launchers,
@@ -185,10 +185,10 @@ public static class BindBridgeTable
             ["dms.signOut"] = new(null, typeof(DmsStatusDto)),
             ["dms.setServer"] = new(typeof(DmsSetServerRequest), typeof(DmsStatusDto)),
             ["update.status"] = new(null, typeof(UpdateStatusDto)),
-            // Bind 12.4.2-restart-apply (Windows-viability §2A rules 1–6, web-init.md §4.22): the
+            // Restart-apply: the
             // Download Now step on every host. WebView2 hosts strict-gate the empty rebuild on
-            // `KeepsInstall + .aegis` (rule 2); winappsdk additionally spawns `WinAgents\Win2Sign.exe
-            // windows-restart /channel /build` (rule 6); both call `App.ApplyUpdateAndRestart` (rule 4) which
+            // `KeepsInstall + .aegis`; winappsdk additionally spawns `WinAgents\Win2Sign.exe
+            // windows-restart /channel /build`; both call `App.ApplyUpdateAndRestart` which
             // stages out-of-band and then closes the window. On Linux (no host method) declared without
             // shifting IDs. Response `{ }` is an empty acknowledgement.
             ["update.restart"] = new(null, null),
@@ -207,31 +207,31 @@ public static class BindBridgeTable
             // the persisted HKCU keys (the ONE encoding's exit) — then re-announces so the
             // surface returns to demo/activate (protect-data reauthority freed for THIS install).
             ["licence.deactivate"] = new(null, typeof(LicenceStatusDto)),
-            // The stage-1 surface's ONE outbound link (Bind 12.2): a vanity https URL
+            // The stage-1 surface's ONE outbound link: a vanity https URL
             // (`contact`/`website`) from the authored basket; anything else is rejected (never
             // a general browser). The app host fills the rebuild's Branding basket.
             ["shell.openExternal"] = new(typeof(ShellOpenExternalRequest), null),
-            // Profile "Delete" (branding.md + the consolidated plan A5): removes one client
+            // Profile "Delete": removes one client
             // URL from the product-owned list; the surface reloads its list after.
             ["audienceLists.delete"] = new(typeof(AudienceListsDeleteRequest), null),
-            // Redaction 11B — page=null (or any out-of-range) = the current page: whole rendered
+            // page=null (or any out-of-range) = the current page: whole rendered
             // text + the redaction word geometry. Marks ride the same bridge as the server-side
-            // hit scanner (Section 11B.2/11B.4): the surface keeps the text and asks candidate or
+            // hit scanner: the surface keeps the text and asks candidate or
             // Find-visible mark boxes for the visible pages only.
             ["page.text"] = new(typeof(PageTextRequest), typeof(PageTextDto)),
             ["page.marks"] = new(typeof(PageMarksRequest), typeof(PageMarksDto)),
             // PDF page thumbnails (Bind surface: the viewer panel's Thumbnails tab). PNG bytes in
-            // a data-URL; only the visible rendition's pages, memoised (reference_surface.md).
+            // a data-URL; only the visible rendition's pages, memoised.
             ["page.thumbnails"] = new(typeof(PageThumbnailsRequest), typeof(PageThumbnailsDto)),
             ["redaction.patterns"] = new(null, typeof(IReadOnlyList<PatternDto>)),
-            // Slice 12.3 — syndration parity: the app's default global pattern set for restore-
+            // Syndration parity: the app's default global pattern set for restore-
             // defaults. Bind.app IPC echoes its `DefaultPatterns`; takes a partial pointer snapshot.
             ["patterns.defaults"] = new(null, typeof(DefaultPatternsDto)),
-            // Slice 12.2 — syndration parity: create/update the app's global numbering style
+            // Syndration parity: create/update the app's global numbering style
             // (`SaveStyle` has no app-side delete). Same `PatternsSaveRequest` snapshot (presentation-
             // only pointer fields); echo returns shipped `PackNumbering.Style.Id`.
             ["numberingStyles.save"] = new(typeof(NumberingStylesSaveRequest), typeof(NumberingStyleDto)),
-            // Slice 12.3 — app-side remove (archive) for a reference numbering style.
+            // App-side remove (archive) for a reference numbering style.
             ["numberingStyles.delete"] = new(typeof(NumberingStylesDeleteRequest), null),
             // App-side delete (scan/track only) — syndration row + Check-now. Takes a presentation
             // snapshot; returns `{deleted: true}` (caller refreshes `pattern.list`).
@@ -239,84 +239,84 @@ public static class BindBridgeTable
             // App-side save (create/update) with pointer echo for focus restore. Unchanged key
             // → spreadsheet-style `removeBlankSubformIndent: "1"` rename to shipped Id.
             ["patterns.save"] = new(typeof(PatternsSaveRequest), typeof(PatternDto)),
-            // The term list (8.7; shipped shape — Phase 5 makes it a redactable-attribute queue).
+            // The term list (shipped shape; it is to become a redactable-attribute queue).
             ["matterTerms.list"] = new(null, typeof(IReadOnlyList<MatterTermDto>)),
-            // The People subform (Phase 5.3): the canonical keyed register (no derived
-            // truncation) + live title→fields completion (112.4.2) from the register.
+            // The People subform: the canonical keyed register (no derived
+            // truncation) + live title→fields completion from the register.
             ["people.list"] = new(null, typeof(PeopleListDto)),
             // The shared-logic find: off-screen / whole-document / partially-rendered matches
             // the viewer has no text of (the one in-document find math, `Bind.FindEngine`);
             // split continuous hits stay viewer-only until the inactive layer is probed.
             ["redaction.find"] = new(typeof(FindRequestDto), typeof(RedactionFindResponse)),
-            // SP1b2: one term search across one open document (`spot` intent) or every open
-            // one (`all` intent); the host's scanner is the only match enumerator (SP1
-            // reconciliations). Picks are library transactions that reconcile (SP1 ledger).
+            // One term search across one open document (`spot` intent) or every open
+            // one (`all` intent); the host's scanner is the only match enumerator.
+            // Picks are library transactions that reconcile.
             ["redaction.search"] = new(typeof(TermSearchRequestDto), typeof(TermSearchResultDto)),
-            // SP1a: the hit inventory over the host view (sparse — review-needed/review only)
+            // The hit inventory over the host view (sparse — review-needed/review only)
             ["redaction.hits"] = new(typeof(HitsQueryDto), typeof(HitsPageDto)),
             ["redaction.groups"] = new(typeof(DecisionGroupsQueryDto),
                 typeof(IReadOnlyList<DecisionGroupDto>)),
             ["redaction.trail"] = new(typeof(RedactionTrailRequest), typeof(MarkTrailDto)),
-            // SP3d: undo ONE decision group — intent (ByOccurrence/ByFingerprint = baked),
+            // Undo ONE decision group — intent (ByOccurrence/ByFingerprint = baked),
             // not a path; invalidation is in-transaction
             ["redaction.undoDecision"] = new(typeof(RedactionUndoDecisionRequest),
                 typeof(OperationResultDto)),
-            // 7.3: the saved marking sets (loaded once per matter; source/add/remove card)
+            // The saved marking sets (loaded once per matter; source/add/remove card)
             ["redaction.sets"] = new(null, typeof(IReadOnlyList<RedactionSetDto>)),
             ["redaction.audiences"] = new(null, typeof(AudienceListDto)),
             ["redaction.reasonCodes"] = new(null, typeof(IReadOnlyList<ReasonCodeDto>)),
             // The detail view's honesty panel (one authority, two consumers: here + what-we-did):
             // the document's active marks sorted by first position, with per-mark trail info and
-            // group membership — click a row → its start. Mark object identity (SP1 convention).
+            // group membership — click a row → its start. Mark object identity.
             ["document.marks"] = new(typeof(DocumentMarksRequest), typeof(DocumentMarksDto)),
-            // Bundle 6.3 — two-pass commit: preview now generates the FULL intermediate (minus
-            // the coversheet, sp 6.3) and returns the wait-then-open prompt; Generate only
+            // Two-pass commit: preview now generates the FULL intermediate (minus
+            // the coversheet) and returns the wait-then-open prompt; Generate only
             // resolves the prompt once it trusts the pdf. generatedSample is dead: preview IS
             // the generation pass.
             ["generate.preview"] = new(typeof(GeneratePreviewRequest), typeof(GeneratePreviewResponse)),
-            // The output-file workflow (Decision 8, one shared math, consumed in-proc): the user is
+            // The output-file workflow (one shared math, consumed in-proc): the user is
             // marking a title (and now whole pages), then asks what generate would hit — the surface's dialog shows
             // the staleness question and the outputPolicy the user chooses from. Per-request
             // policy (Lornetec 2.0 default Auto), nothing persisted; the finalise entry-prompt answers
-            // echo here too (the intentional Decision-8 break); Generate turns a confirmed
+            // echo here too (an intentional break); Generate turns a confirmed
             // answer into the generateAllowed proof below.
             ["finalise.preview"] = new(typeof(FinalisePreviewRequest), typeof(FinalisePreviewDto)),
-            // SP1c: file shapes for both workflows: submitting `userOverride` answers Ask
+            // File shapes for both workflows: submitting `userOverride` answers Ask
             // (receipt-binding checked in the generator)
             ["finalise.commit"] = new(typeof(FinaliseCommitRequest), typeof(FinaliseCommitDto)),
-            // SP5: RevisionDocument
+            // RevisionDocument
             // start/discard previews; the committing bridges land with the UI's revision entry
             ["revision.startPreview"] = new(typeof(RevisionStartPreviewRequest),
                 typeof(StartRevisionPreviewDto)),
             ["revision.discardPreview"] = new(typeof(RevisionDiscardPreviewRequest),
                 typeof(DiscardPreviewDto)),
-            // Export family (RS-1a): preview is intent-true (no artefact), run writes the
+            // Export family: preview is intent-true (no artefact), run writes the
             // live marked doc at the chosen path via `surface.export`'s workflow.
             ["export.preview"] = new(typeof(ExportRequestDto), typeof(ExportPreviewDto)),
             ["export.run"] = new(typeof(ExportRequestDto), typeof(ExportRunResultDto)),
-            // The neutral content/folder fallback (Section 11.2): opens an absolute on-disk path
+            // The neutral content/folder fallback: opens an absolute on-disk path
             // in the OS file explorer (file selected) / default app (inbox pull). Validation at
             // the bridge edge (absolute, resolved, exists) is load-bearing in its own right.
             ["content.open"] = new(typeof(ContentOpenRequest), null),
-            // SP7-3: one manual retry of a failed background job — the library office
+            // One manual retry of a failed background job — the library office
             // keeps one JobRetryResponse shape; the matter/redaction retries arrive as their
-            // workflows land (P-B, P-C)
+            // workflows land
             ["job.retry"] = new(typeof(JobRetryRequest), typeof(JobRetryResponse)),
-            // SP7-3a-P-G: the shared prepare retry — one "Retry prepare" button body for
-            // review + Documents (5.3), optionally foregrounded into the matter's jobs sequence
+            // The shared prepare retry — one "Retry prepare" button body for
+            // review + Documents, optionally foregrounded into the matter's jobs sequence
             ["prepare.retry"] = new(typeof(PrepareRetryRequest), typeof(PrepareRetryResponse)),
-            // SP7-5a / Phase 12.1–12.3 (method-gap map): the host snapshot the surface reads per
-            // restore (idle/unload/visible handlers are host-side — the §4.9 wrapper — so the
+            // The host snapshot the surface reads per
+            // restore (idle/unload/visible handlers are host-side — the wrapper — so the
             // surface only calls this, the shipped surface only); WebView2 hosts answer with the shared shape
             ["host.info"] = new(null, typeof(HostInfoDto)),
-            // Host-owned output save picker (Bind 12.4.2): `IFileSave.Show` via the platform `HostFilePicker`;
+            // Host-owned output save picker: `IFileSave.Show` via the platform `HostFilePicker`;
             // the bridge's `finalise.save` / `export.save` fallbacks route here through a single `picker.save`
             // call. Parent window = the actual bound window handle on every host (Windows HWND /
             // Linux GtkWindow / UWP CoreWindow).
             ["host.pickOutputLocation"] = new(typeof(HostPickOutputLocationRequest), typeof(OutputLocationDto)),
         };
 
-    // window.toggleMaximize is live on Windows, Linux AND Android now (12.4.4c-real; `toggleTabletMaximize` is the Android-host
+    // window.toggleMaximize is live on Windows, Linux AND Android now (`toggleTabletMaximize` is the Android-host
     // method the bridge answers it with); window.requestClose
     // is live on Android and Linux now.
     // Genuinely stubbed on every host: the host-WebView surface-navigation guard (this is the native-chrome command equivalent).
@@ -332,16 +332,16 @@ public static class BindBridgeTable
             ["window.closeReceived"] = null, // surface confirmed its async close commit → host closes
             ["window.minimize"] = null, // the title-bar Minimize button's namespaced player at the native host
             ["window.toggleMaximize"] = null, // the title-bar Maximize/Restore button (Windows maximise / Linux wm_maximized)
-            // LIVE on Android/Linux (window.md): the native frame re-exposes the drawer-bound menu-rail item
+            // LIVE on Android/Linux: the native frame re-exposes the drawer-bound menu-rail item
             // (family-uniform app-level menu left of Library) — the bind bridge-guard is the
             // namespaced player on these hosts (empty body, rides the generic JSON-template).
             ["window.requestClose"] = null,
-            ["job.cancel"] = typeof(JobCancelCommand), // SP7-3: 3a.4's Cancel button (bind.md §5.4)
-            // RetryRequested — push only, namespaced player (P-D, bind.md §5.4): the jobs
+            ["job.cancel"] = typeof(JobCancelCommand), // the jobs sequence's Cancel button
+            // RetryRequested — push only, namespaced player: the jobs
             // sequence's failed-row nudge, host raise the instant a job dies honestly
-            // ("Retry prepare"); the native clients' redaction-retry callouts (SP2-6).
-            // op.closeBatch (12.4.4c): unload-race safety net. A native-frame namespaced player,
-            // "the same ~2 lines in each host"; relays the document's backing workflow-close (§9.1),
+            // ("Retry prepare"); the native clients' redaction-retry callouts.
+            // op.closeBatch: unload-race safety net. A native-frame namespaced player,
+            // "the same ~2 lines in each host"; relays the document's backing workflow-close,
             // takes only a document bare portable token (never a path).
             ["op.closeBatch"] = null,
         };

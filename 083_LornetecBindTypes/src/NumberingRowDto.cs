@@ -22,7 +22,7 @@ public sealed record NumberingRowDto
     /// <summary>
     /// The numbering scheme the entry belongs to (e.g. <c>"Body Level Roman Numerals"</c>) —
     /// deliberately vendor-specific, consistent with the BLR-specific envelope schema and the
-    /// CLI that lands in Phase P1. Intentionally the snake_case REST wire value of
+    /// CLI. Intentionally the snake_case REST wire value of
     /// <c>ShapeCategory.BlrNumberingItem</c> with <c>blr_</c>→<c>body_level_</c>; no automated
     /// guard mirrors that switch, so a category rename must update this comment by hand
     /// rather than break a build.

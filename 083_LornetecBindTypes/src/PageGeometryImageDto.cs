@@ -3,15 +3,13 @@ using System.Text.Json.Serialization;
 namespace Lornetec.Bind.Types;
 
 /// <summary>
-/// A pixel-radio-free content image on a page, geometry only
-/// (<c>omni-library/pdf-contentsurface.md:241-258</c>). The Mind renders the
+/// A pixel-radio-free content image on a page, geometry only. The Mind renders the
 /// page, so it indexes these by origin native <c>imageRef</c> against the
 /// quads it already reads from <c>pdf.document.page.geometry</c> and turns the
 /// valid concordance into <c>ImageFill</c> candidates. The bound fetches no
 /// bytes and <c>imageRef</c> fills under the bound principal's visibility
-/// grammar (<c>pdf-contentsurface.md:258-268</c>); the authority disclaims
-/// deployment-principal visibility
-/// (<c>pdf-contentsurface.md:260-262</c>). Distinct from the
+/// grammar; the authority disclaims
+/// deployment-principal visibility. Distinct from the
 /// <c>ImageCandidate</c> inside <c>HtmlBoundProjection</c> and the
 /// <c>ImageFillCandidate*Dto</c> family.
 /// </summary>

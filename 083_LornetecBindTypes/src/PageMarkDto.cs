@@ -4,14 +4,12 @@ using System.Text.Json.Serialization;
 namespace Lornetec.Bind.Types;
 
 /// <summary>
-/// One Mind-owned page mark projected by the bind, de-facultized to PDF units
-/// (<c>omni-library/pdf-contentsurface.md:744-752</c>). Marks
+/// One Mind-owned page mark projected by the bind, de-facultized to PDF units. Marks
 /// travels in wire DTOs but remains Mind state: it is never stored in the bind
 /// and the highlight lifecycle writes none of this. Tools-namespace
 /// <c>PdfHighlightStateV1</c> is adapted to this by
 /// <see cref="ToolPdfStateAdapter"/>; the adapter is toward the tool only and
-/// must not be wired toward Mind acceptance
-/// (<c>pdf-contentsurface.md:778-782</c>).
+/// must not be wired toward Mind acceptance.
 /// </summary>
 public sealed record PageMarkDto
 {
@@ -50,15 +48,14 @@ public sealed record PageMarkDto
     public string? ReasonCode { get; init; }
 
     /// <summary>
-    /// Carry outcome for a mark surviving a replayed operation
-    /// (<c>pdf-contentsurface.md:448-461</c>); absent on a fresh
+    /// Carry outcome for a mark surviving a replayed operation; absent on a fresh
     /// proposal.
     /// </summary>
     [JsonPropertyName("carried")]
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public MarkCarry? Carried { get; init; }
 
-    /// <summary>Bundle-specific redaction convenience; absent unless in-bundle (<c>pdf-contentsurface.md:119-124</c>).</summary>
+    /// <summary>Bundle-specific redaction convenience; absent unless in-bundle.</summary>
     [JsonPropertyName("appliedInBundle")]
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public bool? AppliedInBundle { get; init; }

@@ -4,10 +4,9 @@ using System.Text.Json.Serialization;
 namespace Lornetec.Bind.Types;
 
 /// <summary>
-/// <c>mind.canonical.bound.marks.v1</c>: Mind cursor for one page
-/// (<c>omni-library/pdf-contentsurface.md:775-782</c>). Rect le on a
+/// <c>mind.canonical.bound.marks.v1</c>: Mind cursor for one page. Rect le on a
 /// content-layout page; geometry is omitted and a consumer falls back to the
-/// page-provenance route rather than retry (<c>pdf-contentsurface.md:611-615</c>).
+/// page-provenance route rather than retry.
 /// Response to <c>mind.canonical.bound.marks.request.v1</c>:
 /// <c>marks.request.schema.json:background</c> describes
 /// <c>geometry</c> as recorded and not re-proved on later viewport or
