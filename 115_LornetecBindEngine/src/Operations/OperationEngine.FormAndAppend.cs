@@ -24,7 +24,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             e.IdCounter - e.WymAH5SkEr(), e._liveMarkInfo);
     }
 
-    // ---- append (operations-contract §7, §10) ------------------------------------------
+    // ---- append ---------------------------------------------------------------------------
 
     private Types.OperationResultDto FormAndAppend(JsonObject o)
     {
@@ -36,7 +36,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         var origin = MatterJson.Str(a!, "origin")!;
         var payload = a!["payload"]!.AsObject();
 
-        // §19.8.4.2: the base is pinned at formation. Retire a client's spelling for the same
+        // The base is pinned at formation. Retire a client's spelling for the same
         // base (`namedPrior ri-3-b`) before the journal — and so the view's numbering and the
         // bytes one appends to — sees it, so the same command appends the same bytes under
         // either spelling and a replay's chain is host-independent.
@@ -46,7 +46,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
 
         var target = a!["target"] as JsonObject ?? new JsonObject();
 
-        // §11.4.5.2/§19.8.5.2: removing an entry from library entirely propagates to the bundles
+        // Removing an entry from library entirely propagates to the bundles
         // that use it, as their own ops — any one of which may refuse.
         var removedFromBundles = kind == "removeFromLibrary" && MatterJson.Bool(payload, "fromBundles")
             ? EntriesUsing(MatterJson.Str(target, "documentId") ?? "")
@@ -84,9 +84,9 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         var changedAt = ++LastTx;
         var chainBundle = scope == "bundle" ? MatterJson.Str(target, "bundleId") : null;
         var chainDoc = scope is "page" or "document" ? MatterJson.Str(target, "documentId") : null;
-        // §19.8.8.4: a `redactObject` is singular (P28 — `page` is mandatory, no baseline
+        // A `redactObject` is singular (`page` is mandatory, no baseline
         // carries `sourceVersion`), so the chain is `(document, version, page, object)` and
-        // the page travels as the target's own P33/P65 `page`.
+        // the page travels as the target's own `page`.
         var chainVersion = scope switch
         {
             "page" => MatterJson.Int(target, "sourceVersion")
@@ -103,7 +103,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         // Any origin other than "manual" is staged whatever `stage` says.
         var staged = MatterJson.Bool(a, "stage") || origin != "manual";
 
-        // Record convention (content-contract §18.5.3): a mutation's reach accompanies it. A
+        // Record convention: a mutation's reach accompanies it. A
         // mutation of the library record has no `write.reach`, and one applied to a bundle's own
         // entry does not carry its own (the bundle is the reach).
         var ops = new List<Op>();
@@ -116,7 +116,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         {
             // One user act at one reach: the parcel holding all of it — the affected bundles'
             // removals and the mutation — is one operation. It has no effect of its own; each
-            // part is a child (§19.8.1.1, P66).
+            // part is a child.
             var group = NewOp("group", new JsonObject { ["of"] = kind }, ChainKey.Matter, "matter", null, reach);
             ops.Add(group);
             // Closes any batch open under "matter" so the group cannot be batched with an earlier
@@ -127,8 +127,8 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             var changes = kind == "addEntries"
                 ? MatterJson.Items(payload, "documentIds").Select(i => new JsonObject
                 {
-                    // `adoptedVersion` is pinned at the write (§11.4.5.2): the library record
-                    // keeps a specific version being adopted (§11.3.2).
+                    // `adoptedVersion` is pinned at the write: the library record
+                    // keeps a specific version being adopted.
                     ["documentId"] = (string)i!,
                     ["version"] = MatterJson.Doc(Snapshot, (string)i!)!["adoptedVersion"]!.GetValue<int>(),
                 }).ToList()
@@ -153,11 +153,11 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         }
         else if (kind == "many")
         {
-            // A composition's members each carry their own chain (§19.8.3.2): the journal is
+            // A composition's members each carry their own chain: the journal is
             // enriched to the per-member shape.
             foreach (var v in MatterJson.Items(payload, "ops").OfType<JsonObject>())
                 ops.Add(NewOp(MatterJson.Str(v, "kind")!, v["payload"]!.DeepClone().AsObject(), chainKey, scope, null, null));
-            // The batch key is the batch's own key (§10.5.3) — see
+            // The batch key is the batch's own key — see
             // <see cref="BatchContentOp"/>.
             OpenBatches.Remove(ops[0].ChainKey);
         }
@@ -185,14 +185,14 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             // chain.
             var op = NewOp(kind, payload.DeepClone().AsObject(), chainKey, scope, MatterJson.Str(a, "groupId"), null);
             ops.Add(op);
-            // P23 backstop: a content mutation that landed un-grouped still batches when
+            // Backstop: a content mutation that landed un-grouped still batches when
             // it edits an existing mark at its own chain (≤ 60 s since its last op).
             if (op.GroupId is null)
                 BatchContentOp(op);
             else
                 OpenBatches.Remove(op.ChainKey);
-            // One discard can finish several unmarked changes (P53): each is the child of
-            // the discard it settled (P71).
+            // One discard can finish several unmarked changes: each is the child of
+            // the discard it settled.
             if (op.Kind == "discardRevision")
                 ops.AddRange(SettleDiscarded(op, changedAt));
         }
@@ -222,13 +222,13 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         LyNARFCFH3(named) is { Count: > 1 } group
             ? group : null;
 
-    /// <summary>§10.5.3: batch a per-mark content op whose batch key is still open.</summary>
+    /// <summary>Batch a per-mark content op whose batch key is still open.</summary>
     private void BatchContentOp(Op op)
     {
-        // P66: the batch key is the op's own *chain key* — the version/page/bundle it edits
+        // The batch key is the op's own *chain key* — the version/page/bundle it edits
         // at — plus the kind and target.
         var key = op.ChainKey;
-        // P60: the engine asks one small registry for its one per-kind question; a kind not in
+        // The engine asks one small registry for its one per-kind question; a kind not in
         // it is not batched.
         var target = OperationRegistry.Find(op.Kind)?.BatchTarget(this, op);
         var now = Options.Clock.UtcNow.ToUnixTimeMilliseconds();
@@ -239,7 +239,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             OpenBatches.Remove(key);
             return;
         }
-        // P23: edits batch while *adjacent* at the mark and within the idle window.
+        // Edits batch while *adjacent* at the mark and within the idle window.
         if (OpenBatches.TryGetValue(key, out var b) &&
             b.Kind == op.Kind && b.Target == target && now - b.LastAt < BatchIdleMs)
         {
@@ -258,7 +258,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     }
 
 
-    // ---- SequenceEdit (set-of-selections-pagination §6.6.1.6) --------------------------
+    // ---- SequenceEdit ----------------------------------------------------------------
 
     /// <summary>Classifies the given pages against the entry's own baseline.</summary>
     public string SequenceEditOf(string bundleId, string entryId, IReadOnlyList<int>? pages)
@@ -286,7 +286,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             : 0;
 
     /// <summary>
-    /// Spec §6.6.1.6: the same pages, the other order — <c>reorder</c>; one of each, some
+    /// The same pages, the other order — <c>reorder</c>; one of each, some
     /// twice — <c>duplicate</c>; anything else — <c>select</c>.
     /// </summary>
     internal static string SequenceEdit(IReadOnlyList<int> prev, IReadOnlyList<int> next)
@@ -309,7 +309,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
     /// redaction also records its mark.</summary>
     private void AppendToLog(Op op, long time, string origin, JsonObject? extra = null)
     {
-        // A bundle op's summary names what it moved (P9): a section's title, or an entry's own
+        // A bundle op's summary names what it moved: a section's title, or an entry's own
         // title, else its document's.
         if (op.Scope == "bundle" && op.Summary.Length == 0 &&
             new[] { MatterJson.Str(op.Payload, "entryId"), MatterJson.Str(op.Payload, "nodeId"), MatterJson.Str(op.Payload, "sectionId") }
@@ -318,7 +318,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             op.Summary = !Tree.IsSection(node)
                 ? MatterJson.Str(node, "title") ?? MatterJson.Str(MatterJson.Doc(Snapshot, MatterJson.Str(node, "documentId")), "title") ?? ""
                 : MatterJson.Str(node, "title") ?? "";
-        // C3 (§18.2.2.4/D907): a mark's own summary is its block's own `snippet`,
+        // A mark's own summary is its block's own `snippet`,
         // unless a client spelled one.
         if (op.Kind == "redactRects" && op.Summary.Length == 0 && MatterJson.Str(op.Payload, "snippet") is { } snip)
             op.Summary = snip;
@@ -358,13 +358,13 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             AddToIndex(OpsByMark, mm, op);
     }
 
-    /// <summary>§18.5.6: records the mark a redaction op places.</summary>
+    /// <summary>Records the mark a redaction op places.</summary>
     private void AddRedactionMark(Op op)
     {
         // An op with no document places no mark.
         if (op.DocumentId is null)
             return;
-        // §17.3.5.3: a `redactObject` seal names the object it hides.
+        // A `redactObject` seal names the object it hides.
         var obj = op.Kind == "redactObject" ? op.Payload["object"] as JsonObject : null;
         // The version is the op's own, else the snapshot's adoptedVersion. With neither, no mark
         // is recorded and no MarkId is minted.
@@ -408,8 +408,8 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         return (since, _log.Where(o => o.Seq > since).ToList());
     }
 
-    /// <summary>P70: a discard settles the changes it undoes; each is journaled as undone and
-    /// becomes a child of the discard (P71).</summary>
+    /// <summary>A discard settles the changes it undoes; each is journaled as undone and
+    /// becomes a child of the discard.</summary>
     private List<Op> SettleDiscarded(Op discard, long time)
     {
         // The discard itself is excluded, so it is never journaled as its own effect.

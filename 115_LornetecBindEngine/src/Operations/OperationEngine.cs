@@ -15,7 +15,7 @@ namespace Lornetec.Bind.Engine.Operations;
 internal sealed partial class OperationEngine : IUndoQuery, IViewLog
 {
     private static readonly ILog Log = LogManager.GetLogger(typeof(OperationEngine));
-    public const long BatchIdleMs = 60_000;   // CONFIGURATION.md#editing — 1 minute
+    public const long BatchIdleMs = 60_000;   // 1 minute
     private static readonly ConditionalWeakTable<MatterSession, OperationEngine> Registry = new();
     private static readonly string[] KnownTransitions;
     private static readonly string[] RevisitTransitions;

@@ -6,7 +6,7 @@ using Lornetec.Bind.Types;
 namespace Lornetec.Bind.Engine.Operations;
 
 /// <summary>
-/// Registers the operation handlers on the router (D9 §6.4). Each handler runs the
+/// Registers the operation handlers on the router. Each handler runs the
 /// <see cref="OperationEngine"/> against the addressed matter.
 /// </summary>
 internal static class OperationHandlers

@@ -1,7 +1,7 @@
 namespace Lornetec.Bind.Engine.Operations;
 
 /// <summary>
-/// Resolves operation kinds by stable name (D9 §4.4). Name → kind is a closed static map.
+/// Resolves operation kinds by stable name. Name → kind is a closed static map.
 /// </summary>
 internal static partial class OperationRegistry
 {
@@ -28,7 +28,7 @@ internal static partial class OperationRegistry
         new Kinds.AddSource(), new Kinds.SourceChangeNewDocument(), new SourceVerified(),
     }.ToDictionary(k => k.Name, StringComparer.Ordinal);
 
-    /// <summary>Page-targeted kinds (D9 §4.8).</summary>
+    /// <summary>Page-targeted kinds.</summary>
     public static readonly IReadOnlySet<string> PageKinds = new HashSet<string>
     {
         "rotate", "keepOriginalSize", "redactRects", "redactImage", "redactPage", "redactPageAsImage",

@@ -8,10 +8,10 @@ namespace Lornetec.Bind.Engine.Redaction;
 
 /// <summary>
 /// Where each bundle redaction mark lands on the burned bytes. The mark travels as data; we resolve
-/// it with the same geometry the UI highlighted (NORMATIVE §7.17), order-free and idempotent
-/// (NORMATIVE §7.16). "Rasterise the page as image" is a whole-page mark (NORMATIVE §7.10/§7.16).
+/// it with the same geometry the UI highlighted, order-free and idempotent.
+/// "Rasterise the page as image" is a whole-page mark.
 /// The expected set is every bundle-mark redaction the burn applies that is live, current-version,
-/// and in the bundle's audience; the set selects (NORMATIVE §7.13).
+/// and in the bundle's audience; the set selects.
 /// </summary>
 internal static class BundleMarks
 {
@@ -31,7 +31,7 @@ internal static class BundleMarks
             string reason = null;
             var plan = op.Kind switch
             {
-// A box/quad redaction resolves on its own geometry — the PDF path (NORMATIVE §7.10/§7.16).
+// A box/quad redaction resolves on its own geometry — the PDF path.
                 "redactRects" when ViewMatter.PageOf(mark, op) is int rectsPage =>
                     Area(mark, rectsPage, Quads(view.RectsOf(mark, op)), view.IntentOf(mark, op)) is { } area
                         ? (IEnumerable<PlanMark>)new[] { area } : Array.Empty<PlanMark>(),
@@ -41,7 +41,7 @@ internal static class BundleMarks
                     op.PayloadString("imageRef") is { } imageRef
                         ? (IEnumerable<PlanMark>)targets.Image(mark, imageRef, out reason).Select(i => (PlanMark)new PlanMark.WholeImage(mark.Id, imagePage, i)).ToList()
                         : Array.Empty<PlanMark>(),
-// An object mark resolves to the objects its targets burn (NORMATIVE §7.15).
+// An object mark resolves to the objects its targets burn.
                 "redactObject" when mark.Object is { } target =>
                     targets.Object(mark, target, out reason) is { } objects
                         ? (IEnumerable<PlanMark>)new[] { new PlanMark.Object(mark.Id, objects) } : Array.Empty<PlanMark>(),
@@ -80,7 +80,7 @@ internal static class BundleMarks
     /// <summary>
     /// Every mark the burn should apply: applied, current-version redactions whose final redaction
     /// set — the latest amendment, then the latest set-selecting op — is in the audience, plus the
-    /// applied rasterise decisions (NORMATIVE §7.13). An applied redaction without a mark is an error.
+    /// applied rasterise decisions. An applied redaction without a mark is an error.
     /// </summary>
     public static IReadOnlySet<string> Expected(ViewMatter view, string audienceId, string documentId, int version)
     {
@@ -113,7 +113,7 @@ internal static class BundleMarks
 
     /// <summary>
     /// Applied rotations as the burn bakes them: one net turn per page, relative to the burned
-    /// version's upright frame (NORMATIVE §7.11).
+    /// version's upright frame.
     /// </summary>
     public static PageOpsPlan PageOps(ViewMatter view, string documentId, int version)
     {
@@ -127,9 +127,9 @@ internal static class BundleMarks
     }
 
     /// <summary>
-    /// The terms exemption geometry for one document (NORMATIVE §7.31): the rects and objects of
+    /// The terms exemption geometry for one document: the rects and objects of
     /// current-version marks the burn does not apply — staged, withdrawn, or applied outside the
-    /// audience's set — so a term they shield stays shielded (NORMATIVE §6.5, §7.14).
+    /// audience's set — so a term they shield stays shielded.
     /// </summary>
     public static TermExemptions Exempt(ViewMatter view, string audienceId, string documentId, int version, IMarkTargets targets)
     {
@@ -168,7 +168,7 @@ internal static class BundleMarks
         };
 
     /// <summary>
-    /// The glyph span covering a mark's rects on its page in the burned text (NORMATIVE §6.10):
+    /// The glyph span covering a mark's rects on its page in the burned text:
     /// the bounding range of the visible glyphs whose boxes lie in the rects; null when nothing
     /// there carries text coordinates.
     /// </summary>
@@ -186,8 +186,8 @@ internal static class BundleMarks
     }
 
     /// <summary>
-    /// The indices of the glyphs under one redact op's rects on a page of a burned text
-    /// (NORMATIVE §6.11). A dehyphenation hyphen has no text of its own, so it counts when it is
+    /// The indices of the glyphs under one redact op's rects on a page of a burned text.
+    /// A dehyphenation hyphen has no text of its own, so it counts when it is
     /// hit or when its line's last glyph was hit, and it leaves that line state unchanged.
     /// </summary>
     public static IReadOnlyList<int> Under(PageText text, IReadOnlyList<Quad> rects)
@@ -212,7 +212,7 @@ internal static class BundleMarks
     }
 
     /// <summary>
-    /// The text under a redact op's rects on its page, read from the burned text (NORMATIVE §6.10)
+    /// The text under a redact op's rects on its page, read from the burned text
     /// with soft hyphens dropped and whitespace collapsed; null when nothing there carries text.
     /// </summary>
     public static string? HitText(ViewMatter view, Mark mark, ViewOp op, DocumentText text)

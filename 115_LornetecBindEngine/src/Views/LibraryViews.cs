@@ -125,8 +125,8 @@ internal static class LibraryViews
     }
 
     /// <summary>
-    /// A document's applied page rotations, collapsed to one entry per source version and page
-    /// (§8.3): a rotation recorded twice adds up, and one no longer applied leaves nothing.
+    /// A document's applied page rotations, collapsed to one entry per source version and page:
+    /// a rotation recorded twice adds up, and one no longer applied leaves nothing.
     /// </summary>
     private static IReadOnlyList<DocumentDetailPageOpDto> PageOps(ViewMatter m, string documentId)
     {

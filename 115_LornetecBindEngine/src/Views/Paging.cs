@@ -4,7 +4,7 @@ using Lornetec.Bind.Types;
 namespace Lornetec.Bind.Engine.Views;
 
 /// <summary>
-/// Offset paging over a snapshot's ordered list (§13.2): the cursor an answer hands out is the
+/// Offset paging over a snapshot's ordered list: the cursor an answer hands out is the
 /// offset of the next page, and the total tells a caller when it has everything.
 /// </summary>
 internal static class Paging

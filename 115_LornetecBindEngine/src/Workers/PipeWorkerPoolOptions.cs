@@ -32,7 +32,7 @@ public sealed class PipeWorkerPoolOptions
     /// <summary>
     /// The exact <c>Lornetec.Bind.Worker.Contracts</c> version this
     /// engine build speaks — a mismatched handshake is what the
-    /// BINDSYNC-class lockstep-release rule (§11.9a) is guarding
+    /// BINDSYNC-class lockstep-release rule is guarding
     /// against. Defaults to the referenced contracts assembly's own
     /// version (wired to this same rule, via
     /// <see cref="WorkerVersion"/>), so a routine spawn never hits a
@@ -78,13 +78,13 @@ public sealed class PipeWorkerPoolOptions
     public TimeSpan CancelGrace { get; init; } = TimeSpan.FromSeconds(10);
 
     /// <summary>
-    /// Scheduled-recycle policy — §8.1's own mitigation for the
+    /// Scheduled-recycle policy — the mitigation for the
     /// lead-validated WASIP1-SDK heap leak (~300 KB net retained per
     /// persistent <c>BundleAsync</c> call, ~11 MB/100 runs, linear into
     /// exhaustion). Recycling the whole worker process, not just the
     /// affected heap, is the only reliable reset; 200 tasks is the Cedar
     /// baseline until this port's own leak-profile measurement says
-    /// otherwise (§12.13).
+    /// otherwise.
     /// </summary>
     public int RecycleAfterTasks { get; init; } = 200;
 

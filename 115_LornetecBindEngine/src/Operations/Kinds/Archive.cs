@@ -5,7 +5,7 @@ using Lornetec.Bind.Types;
 namespace Lornetec.Bind.Engine.Operations.Kinds;
 
 /// <summary>
-/// Archive (catalog-and-ingestion-operations.md §5.7 C1-C3):
+/// Archive:
 /// a draft or finalised bundle is retired; never destroyed
 /// (the flag is a value).
 /// </summary>

@@ -26,7 +26,7 @@ internal sealed class CustomiseRulePack : OperationKind<JsonObject>
     /// </summary>
     private static readonly object Empty = new();
 
-    // Template document text is not customisable in v1 (DS1/§11.3):
+    // Template document text is not customisable in v1:
     // the bundled package text is the contract.
     private static readonly Dictionary<string, object?> Allowed =
         new(StringComparer.Ordinal)

@@ -5,7 +5,7 @@ using Lornetec.Bind.Types;
 namespace Lornetec.Bind.Engine.Operations.Kinds;
 
 /// <summary>
-/// Revise (§12.1): only a finalised bundle can be reopened.
+/// Revise: only a finalised bundle can be reopened.
 /// When the bundle's pack sets changePolicy.continuations to
 /// newSeriesOnly, a continuation is refused: the run must be a
 /// fresh one.
@@ -55,7 +55,7 @@ internal sealed class StartRevision : OperationKind<OperationPayloadsStartRevisi
 }
 
 /// <summary>
-/// Discard revision (§3.4.2 I41-I45): a revising bundle returns
+/// Discard revision: a revising bundle returns
 /// to finalised and its revision kind is dropped.
 /// </summary>
 internal sealed class DiscardRevision

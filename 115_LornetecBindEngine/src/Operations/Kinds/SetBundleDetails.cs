@@ -6,7 +6,7 @@ using Lornetec.Bind.Types;
 namespace Lornetec.Bind.Engine.Operations.Kinds;
 
 /// <summary>
-/// Setup: the bundle's details and party set (§8 I2). Party
+/// Setup: the bundle's details and party set. Party
 /// overrides are checked against the matter; overrides merge key
 /// by key, and keys listed in <c>useMatter</c> are dropped so the
 /// matter's value applies again.

@@ -4,7 +4,7 @@ using Lornetec.Bind.Types;
 
 namespace Lornetec.Bind.Engine.Operations.Kinds;
 
-/// <summary>Set rule pack (`10-rule packs`): spec at `10-rule packs.md`.
+/// <summary>Set rule pack.
 /// The pack in force for a matter is its snapshot — named by the bundle's
 /// `rulePackId`, looked up among the matter's own packs then the catalogue.
 /// Switching snapshots the chosen pack's current version into the matter, so a
@@ -61,7 +61,7 @@ internal sealed class SetRulePack : OperationKind<JsonObject>
 
     /// <summary>Plans the top-level sections after switching packs: the pack's
     /// own sections first, reusing existing ones by title, and the entries of
-    /// the sections not reused as unsectioned (<c>02-sections.md</c>, "Pack structure").</summary>
+    /// the sections not reused as unsectioned.</summary>
     internal static JsonObject SectionMovesFor(JsonObject root, JsonObject pack)
     {
         var existing = Tree.Children(root).OfType<JsonObject>().Where(Tree.IsSection).ToList();
@@ -110,8 +110,7 @@ internal sealed class SetRulePack : OperationKind<JsonObject>
         return new JsonObject { ["sections"] = sections, ["unsectioned"] = unsectioned };
     }
 
-    /// <summary>Carries the switch's section moves. (<c>02-sections.md</c>,
-    /// "Pack structure".)</summary>
+    /// <summary>Carries the switch's section moves.</summary>
     private static void ApplySectionMoves(JsonObject root, JsonObject move)
     {
         var children = Tree.Children(root);
