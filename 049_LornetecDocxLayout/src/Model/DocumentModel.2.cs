@@ -1,1 +1,0 @@
-namespace Lornetec.Docx.Layout.Model;
