@@ -16,8 +16,8 @@ internal sealed partial class EmfPlayer : IDisposable
     {
         // The canvas state is brought up to date before the early return, so a record with no
         // bitmap still moves the pending state on, just as other drawing records do.
-        mIhx9nrJ1iw();
-        XGLx9ipItAl();
+        AbandonXorBracket();
+        FlushPendingBlt();
         EmfDib source = blt.Source;
         if (!source.IsPresent)
         {
@@ -25,20 +25,20 @@ internal sealed partial class EmfPlayer : IDisposable
         }
         // The cache key is the record offset plus slot 4. A null image is stored as well, so a
         // record that fails to decode is not decoded again on later plays.
-        if (!jykxAOWxLpv.TryGet(@record.Offset, 4, out SKImage image))
+        if (!imageCache.TryGet(@record.Offset, 4, out SKImage image))
         {
             MetafileLimits limits = RemainingDecodeLimits();
-            using SKImage decoded = limits != null ? DibDecoder.Decode(source.Info, source.Bits, source.Usage, U5nxgchwZvr.Palette, limits, DibAlphaMode.Opaque, null) : null;
+            using SKImage decoded = limits != null ? DibDecoder.Decode(source.Info, source.Bits, source.Usage, State.Palette, limits, DibAlphaMode.Opaque, null) : null;
             image = decoded == null ? null : KeyOutColour(decoded, blt.Operation);
-            jykxAOWxLpv.Set(@record.Offset, 4, image, default);
+            imageCache.Set(@record.Offset, 4, image, default);
         }
         if (image == null)
         {
-            PdcxACutHeM.Note("dib-undecodable");
+            result.Note("dib-undecodable");
             return;
         }
-        SKRect sourceRect = UdSx98DnYQj(blt.SrcTransform, blt.XSrc, blt.YSrc, blt.CxSrc, blt.CySrc);
-        DrawImageRect(image, sourceRect, UoOx9HcAhiw(source, image), blt.XDest, blt.YDest, blt.CxDest, blt.CyDest, SKBlendMode.SrcOver, 255);
+        SKRect sourceRect = SourceRect(blt.SrcTransform, blt.XSrc, blt.YSrc, blt.CxSrc, blt.CySrc);
+        DrawImageRect(image, sourceRect, DibSize(source, image), blt.XDest, blt.YDest, blt.CxDest, blt.CyDest, SKBlendMode.SrcOver, 255);
     }
 
     /// <summary>
@@ -73,25 +73,25 @@ internal sealed partial class EmfPlayer : IDisposable
 
     private void PlayDibits(EmfDibitsRecord dibits, in MetafileRecord @record)
     {
-        if (gwKxgMiewre)
+        if (inPathBracket)
         {
             return;
         }
         // A stretch record with no bitmap, or one whose raster operation does not read the source,
         // falls back to a destination-only fill. A non-stretch record with no bitmap draws
         // nothing.
-        if (!dibits.Source.IsPresent || dibits.IsStretch && xP7x9Y819Pa(dibits.Rop))
+        if (!dibits.Source.IsPresent || dibits.IsStretch && RopIgnoresSource(dibits.Rop))
         {
             if (dibits.IsStretch)
             {
-                cnDx9y9NLjj(dibits.Rop, dibits.XDest, dibits.YDest, dibits.CxDest, dibits.CyDest);
+                PatBlt(dibits.Rop, dibits.XDest, dibits.YDest, dibits.CxDest, dibits.CyDest);
             }
             return;
         }
         // A non-stretch record always copies its source, so the raster operation is fixed at
         // 13369376 (0x00CC0020).
         uint rop = (dibits.IsStretch ? dibits.Rop : 13369376u);
-        if (rop == 8913094 && rr9xAu5X8dE() && jSCx9dulEUV(dibits.Source, in @record, dibits.XDest, dibits.YDest, dibits.CxDest, dibits.CyDest))
+        if (rop == 8913094 && InXorBracket() && TryDeferSourceMask(dibits.Source, in @record, dibits.XDest, dibits.YDest, dibits.CxDest, dibits.CyDest))
         {
             return;
         }
@@ -105,13 +105,13 @@ internal sealed partial class EmfPlayer : IDisposable
             {
                 return;
             }
-            XGLx9ipItAl();
-            sJnxA6g5cr7 = new X2mRtQwPXaDaZSrY2pLY(ggqxgZ22siT, rop, dibits.XDest, dibits.YDest, dibits.CxDest, dibits.CyDest, WorldToDevice);
+            FlushPendingBlt();
+            pendingBlt = new PendingBlt(recordIndex, rop, dibits.XDest, dibits.YDest, dibits.CxDest, dibits.CyDest, WorldToDevice);
             return;
         }
-        mIhx9nrJ1iw();
-        XGLx9ipItAl();
-        DrawDibits(dibits, in @record, Yyex9UlVhgU(rop));
+        AbandonXorBracket();
+        FlushPendingBlt();
+        DrawDibits(dibits, in @record, BlendModeForRop(rop));
     }
 
     private void DrawDibits(EmfDibitsRecord dibits, in MetafileRecord @record, SKBlendMode blendMode)
@@ -121,7 +121,7 @@ internal sealed partial class EmfPlayer : IDisposable
         // It is decoded as its own shorter image, because decoding it against the full-height
         // header would misplace its rows.
         if (!dibits.IsStretch
-            && DibHeader.Validate(source.Info, source.Bits.Length, source.Usage, rblxA5MullT.Limits, out DibInfo info, (int)Math.Min(dibits.ScanCount, int.MaxValue)) == null
+            && DibHeader.Validate(source.Info, source.Bits.Length, source.Usage, options.Limits, out DibInfo info, (int)Math.Min(dibits.ScanCount, int.MaxValue)) == null
             && (dibits.StartScan != 0 || dibits.ScanCount < info.Height))
         {
             DrawDibitsBand(source, @record.Offset, in info, dibits.StartScan, dibits.ScanCount, dibits.XSrc, dibits.YSrc, dibits.CxSrc, dibits.CySrc, dibits.XDest, dibits.YDest, blendMode);
@@ -130,7 +130,7 @@ internal sealed partial class EmfPlayer : IDisposable
         SKImage image = DecodeCachedDib(source.Info, source.Bits, source.Usage, @record.Offset, 0, DibAlphaMode.Opaque);
         if (image == null)
         {
-            PdcxACutHeM.Note("dib-undecodable");
+            result.Note("dib-undecodable");
             return;
         }
         var (sourceRect, sourceSize) = DibSourceRect(source, dibits.XSrc, dibits.YSrc, dibits.CxSrc, dibits.CySrc, image);
@@ -143,13 +143,13 @@ internal sealed partial class EmfPlayer : IDisposable
         // case is noted and skipped.
         if (full.TopDown || full.IsEncoded || scanCount == 0 || startScan >= (uint)full.Height)
         {
-            PdcxACutHeM.Note("setdibitstodevice-banded");
+            result.Note("setdibitstodevice-banded");
             return;
         }
         // The count is clamped to the rows that remain. For example, with Height 100, StartScan 90
         // and ScanCount 50, rows is 10.
         int rows = (int)Math.Min(scanCount, (uint)full.Height - startScan);
-        if (!jykxAOWxLpv.TryGet(offset, 5, out SKImage image))
+        if (!imageCache.TryGet(offset, 5, out SKImage image))
         {
             byte[] header = source.Info.ToArray();
             // A 12-byte header is the core header, which stores height as a 16-bit value at offset
@@ -164,12 +164,12 @@ internal sealed partial class EmfPlayer : IDisposable
                 BitConverter.TryWriteBytes(header.AsSpan(8, 4), rows);
             }
             MetafileLimits limits = RemainingDecodeLimits();
-            image = limits != null ? DibDecoder.Decode((ReadOnlySpan<byte>)header, source.Bits, source.Usage, U5nxgchwZvr.Palette, limits, DibAlphaMode.Opaque, null) : null;
-            jykxAOWxLpv.Set(offset, 5, image, default);
+            image = limits != null ? DibDecoder.Decode((ReadOnlySpan<byte>)header, source.Bits, source.Usage, State.Palette, limits, DibAlphaMode.Opaque, null) : null;
+            imageCache.Set(offset, 5, image, default);
         }
         if (image == null)
         {
-            PdcxACutHeM.Note("dib-undecodable");
+            result.Note("dib-undecodable");
             return;
         }
         // In bottom-up scan numbering, the band covers scans startScan up to startScan+rows. Top
@@ -183,7 +183,7 @@ internal sealed partial class EmfPlayer : IDisposable
 
     private (SKRect, SKSize) DibSourceRect(EmfDib source, int xSrc, int ySrc, int cxSrc, int cySrc, SKImage image)
     {
-        if (DibHeader.Validate(source.Info, source.Bits.Length, source.Usage, rblxA5MullT.Limits, out DibInfo info, -1) != null)
+        if (DibHeader.Validate(source.Info, source.Bits.Length, source.Usage, options.Limits, out DibInfo info, -1) != null)
         {
             return (SKRect.Create(xSrc, ySrc, cxSrc, cySrc), new SKSize(image.Width, image.Height));
         }
@@ -200,24 +200,24 @@ internal sealed partial class EmfPlayer : IDisposable
 
     private SKImage DecodeCachedDib(ReadOnlySpan<byte> info, ReadOnlySpan<byte> bits, DibColorUsage usage, int offset, int slot, DibAlphaMode alphaMode)
     {
-        if (!jykxAOWxLpv.TryGet(offset, slot, out SKImage image))
+        if (!imageCache.TryGet(offset, slot, out SKImage image))
         {
             MetafileLimits limits = RemainingDecodeLimits();
-            image = ((limits == null) ? null : DibDecoder.Decode(info, bits, usage, U5nxgchwZvr.Palette, limits, alphaMode, null));
-            jykxAOWxLpv.Set(offset, slot, image, default);
+            image = ((limits == null) ? null : DibDecoder.Decode(info, bits, usage, State.Palette, limits, alphaMode, null));
+            imageCache.Set(offset, slot, image, default);
         }
         return image;
     }
 
     private MetafileLimits RemainingDecodeLimits()
     {
-        MetafileLimits limits = rblxA5MullT.Limits;
+        MetafileLimits limits = options.Limits;
         // The decode budget is shared across the whole cache. Each decode may use only what cached
         // images are not already holding, so the total stays within AggregateDecodePixelBudget.
-        long remaining = limits.AggregateDecodePixelBudget - jykxAOWxLpv.Ledger.Held;
+        long remaining = limits.AggregateDecodePixelBudget - imageCache.Ledger.Held;
         if (remaining <= 0)
         {
-            PdcxACutHeM.Note("decode-budget");
+            result.Note("decode-budget");
             return null;
         }
         if (remaining >= limits.DecodePixelBudget)
@@ -251,21 +251,21 @@ internal sealed partial class EmfPlayer : IDisposable
         // The placement maps pixelRect onto the destination rectangle. A negative cxDest or cyDest
         // becomes a mirroring scale.
         SKMatrix placement = SKMatrix.CreateScaleTranslation(scaleX, scaleY, xDest - pixelRect.Left * scaleX, yDest - pixelRect.Top * scaleY);
-        akSx6bc9Vo1(EWsxAqjlv5Q().PreConcat(placement));
-        AL5xglKTQkQ.Reset();
-        AL5xglKTQkQ.IsAntialias = true;
-        AL5xglKTQkQ.BlendMode = blendMode;
+        SetCanvasMatrix(EWsxAqjlv5Q().PreConcat(placement));
+        fillPaint.Reset();
+        fillPaint.IsAntialias = true;
+        fillPaint.BlendMode = blendMode;
         // The paint colour only carries the alpha. The image itself supplies the RGB.
-        AL5xglKTQkQ.Color = new SKColor(0, 0, 0, alpha);
+        fillPaint.Color = new SKColor(0, 0, 0, alpha);
         // Halftone stretch mode (4), or any downscale, uses the smoother sampling. Upscaling
         // otherwise uses nearest sampling, so pixels stay crisp.
-        SKSamplingOptions sampling = ((U5nxgchwZvr.StretchMode == 4u || Math.Abs(scaleX) < 1f || Math.Abs(scaleY) < 1f) ? rblxA5MullT.HalftoneSampling : new SKSamplingOptions(SKFilterMode.Nearest));
-        if (rblxA5MullT.ColorTransform != null)
+        SKSamplingOptions sampling = ((State.StretchMode == 4u || Math.Abs(scaleX) < 1f || Math.Abs(scaleY) < 1f) ? options.HalftoneSampling : new SKSamplingOptions(SKFilterMode.Nearest));
+        if (options.ColorTransform != null)
         {
-            PdcxACutHeM.Note("color-transform-on-bitmap");
+            result.Note("color-transform-on-bitmap");
         }
-        xdZxAg7C6WS.DrawImage(image, pixelRect, pixelRect, sampling, AL5xglKTQkQ);
-        PdcxACutHeM.ImagesDrawn++;
+        canvas.DrawImage(image, pixelRect, pixelRect, sampling, fillPaint);
+        result.ImagesDrawn++;
     }
 
     private static bool ClipSourceSpan(float start, float extent, float limit, ref float destStart, ref float destExtent, out float clippedStart, out float clippedEnd)
@@ -322,23 +322,23 @@ internal sealed partial class EmfPlayer : IDisposable
         // Both halves must use opposite operations, and the destination and world-to-device
         // transform must match exactly. Otherwise, the pending record is left for its own fallback
         // path.
-        if (sJnxA6g5cr7 is not { } pending
-            || pending.eKrwPqgBH71() == rop
+        if (pendingBlt is not { } pending
+            || pending.Rop() == rop
             || pending.X != xDest
-            || pending.bEEwP9Ku9WZ() != yDest
-            || pending.ExpwPgVMyJ2() != cxDest
-            || pending.c4NwPOkol5J() != cyDest
-            || pending.afQwPGyT7ft() != WorldToDevice)
+            || pending.Y() != yDest
+            || pending.Cx() != cxDest
+            || pending.Cy() != cyDest
+            || pending.Transform() != WorldToDevice)
         {
             return false;
         }
-        bool opaqueWhereDark = pending.eKrwPqgBH71() == 8913094u;
+        bool opaqueWhereDark = pending.Rop() == 8913094u;
         // Slot 3 caches the merge result under the second record. A rejected pair returns before
         // Set, so a failed merge is tried again each time it is played.
-        if (!jykxAOWxLpv.TryGet(secondRecord.Offset, 3, out SKImage merged))
+        if (!imageCache.TryGet(secondRecord.Offset, 3, out SKImage merged))
         {
-            MetafileRecord firstRecord = kJhxAA6Yy8r.Records[pending.yo9wPNDoPNg()];
-            ReadOnlySpan<byte> data = kJhxAA6Yy8r.Data.Span;
+            MetafileRecord firstRecord = document.Records[pending.RecordIndex()];
+            ReadOnlySpan<byte> data = document.Data.Span;
             using SKImage mask = DecodeRecordSource(in firstRecord, data);
             using SKImage paint = DecodeRecordSource(in secondRecord, data);
             string reject;
@@ -356,10 +356,10 @@ internal sealed partial class EmfPlayer : IDisposable
             }
             if (merged == null)
             {
-                PdcxACutHeM.Note("mask-pair-rejected:" + reject);
+                result.Note("mask-pair-rejected:" + reject);
                 return false;
             }
-            jykxAOWxLpv.Set(secondRecord.Offset, 3, merged, default);
+            imageCache.Set(secondRecord.Offset, 3, merged, default);
         }
         if (merged == null)
         {
@@ -367,10 +367,10 @@ internal sealed partial class EmfPlayer : IDisposable
         }
         // Once the pair is consumed, the pending half is cleared, so it is never drawn on its own
         // as well.
-        sJnxA6g5cr7 = null;
+        pendingBlt = null;
         var (sourceRect, sourceSize) = RecordSourceRect(in secondRecord, merged);
         DrawImageRect(merged, sourceRect, sourceSize, xDest, yDest, cxDest, cyDest, SKBlendMode.SrcOver, 255);
-        PdcxACutHeM.MaskPairs++;
+        result.MaskPairs++;
         return true;
     }
 
@@ -378,7 +378,7 @@ internal sealed partial class EmfPlayer : IDisposable
     {
         if (@record.Family == RecordFamily.Wmf)
         {
-            return Jv3xAXArdJw(in @record, data);
+            return DecodeWmfDibImage(in @record, data);
         }
         ReadOnlySpan<byte> body = @record.Slice(data);
         EmfRecordType type = (EmfRecordType)@record.Type;
@@ -392,16 +392,16 @@ internal sealed partial class EmfPlayer : IDisposable
         {
             return null;
         }
-        return DibDecoder.Decode(source.Info, source.Bits, source.Usage, U5nxgchwZvr.Palette, limits, DibAlphaMode.Opaque, null);
+        return DibDecoder.Decode(source.Info, source.Bits, source.Usage, State.Palette, limits, DibAlphaMode.Opaque, null);
     }
 
     private (SKRect, SKSize) RecordSourceRect(in MetafileRecord @record, SKImage image)
     {
         if (@record.Family == RecordFamily.Wmf)
         {
-            return OC9xA2T0XrK(in @record, image);
+            return FitWmfDibMask(in @record, image);
         }
-        ReadOnlySpan<byte> body = @record.Slice(kJhxAA6Yy8r.Data.Span);
+        ReadOnlySpan<byte> body = @record.Slice(document.Data.Span);
         EmfRecordType type = (EmfRecordType)@record.Type;
         if (type == EmfRecordType.StretchDIBits)
         {
@@ -409,7 +409,7 @@ internal sealed partial class EmfPlayer : IDisposable
             return DibSourceRect(dibits.Source, dibits.XSrc, dibits.YSrc, dibits.CxSrc, dibits.CySrc, image);
         }
         EmfBltRecord blt = new EmfBltRecord(body, type);
-        return (UdSx98DnYQj(blt.SrcTransform, blt.XSrc, blt.YSrc, blt.CxSrc, blt.CySrc), UoOx9HcAhiw(blt.Source, image));
+        return (SourceRect(blt.SrcTransform, blt.XSrc, blt.YSrc, blt.CxSrc, blt.CySrc), DibSize(blt.Source, image));
     }
 
     internal static SKImage MergeMask(SKImage mask, SKImage paint, bool opaqueWhereDark, out string? reject)
@@ -456,17 +456,17 @@ internal sealed partial class EmfPlayer : IDisposable
     public EmfPlayer(MetafileDocument doc, SKCanvas canvas, SKRect frameDestination, SKRect contentClip, IMetafileFonts fonts, MetafilePlayOptions options, MetafileImageCache images)
     {
         gAdxA97fGhq = new(ReferenceEqualityComparer.Instance);
-        PdcxACutHeM = new MetafilePlayResult();
-        ocoxgEDvcYe = SKMatrix.Identity;
-        U5nxgchwZvr = new DcState();
-        ncoxg39YkUf = new();
-        lJmxgVMvrKO = true;
-        SWxxg0NDDi5 = SKMatrix.Identity;
+        result = new MetafilePlayResult();
+        resolutionCorrection = SKMatrix.Identity;
+        State = new DcState();
+        saved = new();
+        transformDirty = true;
+        cachedTransform = SKMatrix.Identity;
         kBmxg16VR0I = true;
         LEmxgYtjZwm = true;
-        p25xgJ8o92u = new SKPathBuilder();
-        AL5xglKTQkQ = new SKPaint { IsAntialias = true, Style = SKPaintStyle.Fill };
-        uyjxgQylVYf = new SKPaint { IsAntialias = true, Style = SKPaintStyle.Stroke };
+        scratchPathBuilder = new SKPathBuilder();
+        fillPaint = new SKPaint { IsAntialias = true, Style = SKPaintStyle.Fill };
+        strokePaint = new SKPaint { IsAntialias = true, Style = SKPaintStyle.Stroke };
         JAMxg7vGkla = new();
         ml7xgRrpkgG = new();
         hgwxgo9L5Tb = 64;
@@ -475,47 +475,47 @@ internal sealed partial class EmfPlayer : IDisposable
         QaJxgSbDvOr = new(ReferenceEqualityComparer.Instance);
         dfQxgvHwmDr = new();
         A3exgapvAfN = new(ReferenceEqualityComparer.Instance);
-        KhoxgK5X28C = new cHTIM7wECiTtoB2ePiAL();
-        kJhxAA6Yy8r = doc;
-        xdZxAg7C6WS = canvas;
-        yQrxAhI9Qaw = fonts;
-        rblxA5MullT = options;
-        jykxAOWxLpv = images;
-        aCnxAIJMS5h = contentClip;
+        clipMaskSpans = new cHTIM7wECiTtoB2ePiAL();
+        document = doc;
+        this.canvas = canvas;
+        fontProvider = fonts;
+        this.options = options;
+        imageCache = images;
+        this.contentClip = contentClip;
         SKRect frame;
         SKMatrix m;
         if (doc.IsWmf)
         {
             WmfFrame value = WmfFrame.Of(doc).Value;
-            VnxxAzJbCLQ = value.DevicePx;
+            deviceSize = value.DevicePx;
             // The WMF physical size assumes 96 pixels per inch, so 96 px is 25.4 mm.
-            FIwxgWqIHD4 = new SKSize(value.DevicePx.Width * 25.4f / 96f, value.DevicePx.Height * 25.4f / 96f);
+            frameSize = new SKSize(value.DevicePx.Width * 25.4f / 96f, value.DevicePx.Height * 25.4f / 96f);
             // The handle table has at least one slot and is capped by MaxObjectHandles, so a
             // header with zero or a huge count stays usable.
-            xBUxgxO6CEv = new GdiObject[Math.Clamp(doc.WmfHeader?.NumberOfObjects ?? 0, 1, options.Limits.MaxObjectHandles)];
+            objects = new GdiObject[Math.Clamp(doc.WmfHeader?.NumberOfObjects ?? 0, 1, options.Limits.MaxObjectHandles)];
             frame = new SKRect(0f, 0f, value.DevicePx.Width, value.DevicePx.Height);
-            iVpxgP5h3dx = 0.18666667f;
-            CMZxA1Vc5pM(value);
+            deviceScale = 0.18666667f;
+            SetWmfMapping(value);
         }
         else
         {
             EmfHeader header = doc.EmfFileHeader.Value;
-            VnxxAzJbCLQ = new SKSize(header.Device.Cx, header.Device.Cy);
-            FIwxgWqIHD4 = new SKSize(header.Millimeters.Cx, header.Millimeters.Cy);
-            xBUxgxO6CEv = new GdiObject[Math.Clamp((int)header.Handles, 1, options.Limits.MaxObjectHandles)];
+            deviceSize = new SKSize(header.Device.Cx, header.Device.Cy);
+            frameSize = new SKSize(header.Millimeters.Cx, header.Millimeters.Cy);
+            objects = new GdiObject[Math.Clamp((int)header.Handles, 1, options.Limits.MaxObjectHandles)];
             frame = MetafilePlayer.DeviceFrame(doc);
             var (pixelsPerMmX, pixelsPerMmY) = MetafilePlayer.PixelsPerMm(header);
             float pixelsPerMm = MathF.Sqrt(pixelsPerMmX * pixelsPerMmY);
-            iVpxgP5h3dx = 0.04938889f * pixelsPerMm;
+            deviceScale = 0.04938889f * pixelsPerMm;
             // When the horizontal and vertical device resolutions differ, a correction scale makes
             // both axes use their geometric-mean resolution.
             if (pixelsPerMmX != pixelsPerMmY)
             {
-                ocoxgEDvcYe = SKMatrix.CreateScale(pixelsPerMm / pixelsPerMmX, pixelsPerMm / pixelsPerMmY);
+                resolutionCorrection = SKMatrix.CreateScale(pixelsPerMm / pixelsPerMmX, pixelsPerMm / pixelsPerMmY);
             }
         }
         m = SKMatrix.CreateScaleTranslation(frameDestination.Width / frame.Width, frameDestination.Height / frame.Height, frameDestination.Left - frame.Left * frameDestination.Width / frame.Width, frameDestination.Top - frame.Top * frameDestination.Height / frame.Height);
-        sI2xAGPbhQC = canvas.TotalMatrix.PreConcat(m);
+        deviceMatrix = canvas.TotalMatrix.PreConcat(m);
     }
 
     private SKMatrix WorldToDevice
@@ -524,76 +524,76 @@ internal sealed partial class EmfPlayer : IDisposable
         {
             // The world-to-device matrix is cached until it is marked dirty. A non-finite result
             // keeps the last good matrix.
-            if (lJmxgVMvrKO)
+            if (transformDirty)
             {
-                SKMatrix matrix = U5nxgchwZvr.PageTransform(VnxxAzJbCLQ, FIwxgWqIHD4).PreConcat(U5nxgchwZvr.World);
-                if (PHbx9GfK2jU(matrix))
+                SKMatrix matrix = State.PageTransform(deviceSize, frameSize).PreConcat(State.World);
+                if (IsFiniteMatrix(matrix))
                 {
-                    SWxxg0NDDi5 = matrix;
+                    cachedTransform = matrix;
                 }
                 else
                 {
-                    PdcxACutHeM.Note("transform-non-finite");
+                    result.Note("transform-non-finite");
                 }
-                lJmxgVMvrKO = false;
+                transformDirty = false;
             }
-            return SWxxg0NDDi5;
+            return cachedTransform;
         }
     }
 
     public MetafilePlayResult Play()
     {
-        i4MxgB6L8fN = xdZxAg7C6WS.Save();
+        fullMetaSave = canvas.Save();
         try
         {
             // Playback is clipped to the content clip. The outer save in the finally block
             // restores the canvas even if playback throws.
-            xdZxAg7C6WS.ClipRect(aCnxAIJMS5h, SKClipOperation.Intersect, doAntialias: true);
-            dxWxgrK64Jw = xdZxAg7C6WS.Save();
-            ReadOnlySpan<byte> span = kJhxAA6Yy8r.Data.Span;
-            ReadOnlySpan<MetafileRecord> records = kJhxAA6Yy8r.Records;
-            for (ggqxgZ22siT = 0; ggqxgZ22siT < records.Length; ggqxgZ22siT++)
+            canvas.ClipRect(contentClip, SKClipOperation.Intersect, doAntialias: true);
+            bodyClipSave = canvas.Save();
+            ReadOnlySpan<byte> span = document.Data.Span;
+            ReadOnlySpan<MetafileRecord> records = document.Records;
+            for (recordIndex = 0; recordIndex < records.Length; recordIndex++)
             {
-                MetafileRecord record = records[ggqxgZ22siT];
+                MetafileRecord record = records[recordIndex];
                 if (record.Family != RecordFamily.Emf)
                 {
                     if (record.Family == RecordFamily.Wmf)
                     {
-                        LXFxAM8jg2E(in record, span);
+                        PlayRecord(in record, span);
                     }
                     continue;
                 }
                 if (!record.IsValid)
                 {
-                    PdcxACutHeM.Note((record.Status == RecordStatus.Unknown) ? "unknown-record" : ("malformed:" + EmfRecordTypes.Name(record.Type)));
+                    result.Note((record.Status == RecordStatus.Unknown) ? "unknown-record" : ("malformed:" + EmfRecordTypes.Name(record.Type)));
                     continue;
                 }
                 // Nested saved states are capped at hgwxgo9L5Tb (64). The oldest is flushed before
                 // the stack grows further.
                 if (ml7xgRrpkgG.Count >= hgwxgo9L5Tb)
                 {
-                    VYix6JgSuti();
+                    CollapseToSolidInk();
                 }
                 ReadOnlySpan<byte> body = record.Slice(span);
                 EmfRecordType type = (EmfRecordType)record.Type;
-                aKWx9STqCGP(type, in record);
+                BeforeRecord(type, in record);
                 try
                 {
-                    RGYx9ASgQXc(type, body, in record);
+                    Dispatch(type, body, in record);
                 }
                 catch (Exception ex) when (!(ex is OutOfMemoryException))
                 {
-                    PdcxACutHeM.Note("player-error:" + EmfRecordTypes.Name(record.Type) + ":" + ex.GetType().Name);
+                    result.Note("player-error:" + EmfRecordTypes.Name(record.Type) + ":" + ex.GetType().Name);
                 }
-                PdcxACutHeM.RecordsPlayed++;
+                result.RecordsPlayed++;
             }
-            ADnx9Kq6rjX();
-            PdcxACutHeM.Played = true;
-            return PdcxACutHeM;
+            FlushAll();
+            result.Played = true;
+            return result;
         }
         finally
         {
-            xdZxAg7C6WS.RestoreToCount(i4MxgB6L8fN);
+            canvas.RestoreToCount(fullMetaSave);
         }
     }
 }

@@ -37,31 +37,31 @@ internal sealed partial class EmfPlayer : IDisposable
             {
                 uint m = new EmfValueRecord(b).Value;
                 // Only map modes 1 to 8 are applied. Any other value leaves the mode and the
-                // lJmxgVMvrKO flag untouched.
-                if (m is >= 1 and <= 8) { U5nxgchwZvr.SetMapMode((MapMode)m, VnxxAzJbCLQ, FIwxgWqIHD4); lJmxgVMvrKO = true; }
+                // transformDirty flag untouched.
+                if (m is >= 1 and <= 8) { State.SetMapMode((MapMode)m, deviceSize, frameSize); transformDirty = true; }
                 break;
             }
             case EmfRecordType.SetWindowExtEx:
             {
                 var p = new EmfPairRecord(b);
-                U5nxgchwZvr.SetExtent(viewport: false, p.X, p.Y, VnxxAzJbCLQ, FIwxgWqIHD4);
-                lJmxgVMvrKO = true;
+                State.SetExtent(viewport: false, p.X, p.Y, deviceSize, frameSize);
+                transformDirty = true;
                 break;
             }
             case EmfRecordType.SetWindowOrgEx:
-                U5nxgchwZvr.WindowOrg = new SKPoint(new EmfPairRecord(b).X, new EmfPairRecord(b).Y);
-                lJmxgVMvrKO = true;
+                State.WindowOrg = new SKPoint(new EmfPairRecord(b).X, new EmfPairRecord(b).Y);
+                transformDirty = true;
                 break;
             case EmfRecordType.SetViewportExtEx:
             {
                 var p = new EmfPairRecord(b);
-                U5nxgchwZvr.SetExtent(viewport: true, p.X, p.Y, VnxxAzJbCLQ, FIwxgWqIHD4);
-                lJmxgVMvrKO = true;
+                State.SetExtent(viewport: true, p.X, p.Y, deviceSize, frameSize);
+                transformDirty = true;
                 break;
             }
             case EmfRecordType.SetViewportOrgEx:
-                U5nxgchwZvr.ViewportOrg = new SKPoint(new EmfPairRecord(b).X, new EmfPairRecord(b).Y);
-                lJmxgVMvrKO = true;
+                State.ViewportOrg = new SKPoint(new EmfPairRecord(b).X, new EmfPairRecord(b).Y);
+                transformDirty = true;
                 break;
             case EmfRecordType.ScaleViewportExtEx or EmfRecordType.ScaleWindowExtEx:
                 HandleScaleExt(t, new EmfScaleExtRecord(b));
@@ -70,10 +70,10 @@ internal sealed partial class EmfPlayer : IDisposable
             {
                 // The flag is raised before the validity check, so even a rejected transform
                 // enables a later MWT_SET.
-                O3nxgwKguQ2 = true;
+                worldTransformActive = true;
                 var m = new EmfXFormRecord(b).Transform;
                 if (IsFiniteXForm(m)) SetWorld(ToMatrix(m));
-                else PdcxACutHeM.Note("transform-non-finite");
+                else result.Note("transform-non-finite");
                 break;
             }
             case EmfRecordType.ModifyWorldTransform:
@@ -81,25 +81,25 @@ internal sealed partial class EmfPlayer : IDisposable
                 break;
 
             case EmfRecordType.SetBkMode:
-                U5nxgchwZvr.BkMode = new EmfValueRecord(b).Value;
+                State.BkMode = new EmfValueRecord(b).Value;
                 break;
             case EmfRecordType.SetBkColor:
-                U5nxgchwZvr.BkColor = ResolveColor(new EmfValueRecord(b).Color);
+                State.BkColor = ResolveColor(new EmfValueRecord(b).Color);
                 break;
             case EmfRecordType.SetTextColor:
-                U5nxgchwZvr.TextColor = ResolveColor(new EmfValueRecord(b).Color);
+                State.TextColor = ResolveColor(new EmfValueRecord(b).Color);
                 break;
             case EmfRecordType.SetTextAlign:
-                U5nxgchwZvr.TextAlign = new EmfValueRecord(b).Value;
+                State.TextAlign = new EmfValueRecord(b).Value;
                 break;
             case EmfRecordType.SetPolyFillMode:
-                U5nxgchwZvr.PolyFillMode = new EmfValueRecord(b).Value;
+                State.PolyFillMode = new EmfValueRecord(b).Value;
                 break;
             case EmfRecordType.SetRop2:
-                U5nxgchwZvr.Rop2 = new EmfValueRecord(b).Value;
+                State.Rop2 = new EmfValueRecord(b).Value;
                 break;
             case EmfRecordType.SetStretchBltMode:
-                U5nxgchwZvr.StretchMode = new EmfValueRecord(b).Value;
+                State.StretchMode = new EmfValueRecord(b).Value;
                 break;
             case EmfRecordType.SetMiterLimit:
             {
@@ -108,21 +108,21 @@ internal sealed partial class EmfPlayer : IDisposable
                 // A small integer (1 to 999) is taken as the limit itself. Otherwise the same bits
                 // are read as a float, so raw 10 gives 10, and bits that decode to 5.0 give 5.
                 // Zero, negative or non-finite values fall back to 10.
-                U5nxgchwZvr.MiterLimit = raw is > 0 and < 1000 ? raw
+                State.MiterLimit = raw is > 0 and < 1000 ? raw
                     : float.IsFinite(asFloat) && asFloat > 0 ? asFloat : 10f;
                 break;
             }
             case EmfRecordType.SetArcDirection:
-                U5nxgchwZvr.ArcClockwise = new EmfValueRecord(b).Value == 2;
+                State.ArcClockwise = new EmfValueRecord(b).Value == 2;
                 break;
             case EmfRecordType.SetBrushOrgEx:
-                U5nxgchwZvr.BrushOrigin = new EmfPairRecord(b).Point;
+                State.BrushOrigin = new EmfPairRecord(b).Point;
                 break;
             case EmfRecordType.SetLayout:
-                if ((new EmfValueRecord(b).Value & 1) != 0) PdcxACutHeM.Note("layout-rtl");
+                if ((new EmfValueRecord(b).Value & 1) != 0) result.Note("layout-rtl");
                 break;
             case EmfRecordType.SetTextJustification:
-                if (new EmfPairRecord(b).X != 0) PdcxACutHeM.Note("text-justification");
+                if (new EmfPairRecord(b).X != 0) result.Note("text-justification");
                 break;
 
             // ── state stack ────────────────────────────────────────────────
@@ -151,19 +151,19 @@ internal sealed partial class EmfPlayer : IDisposable
                 break;   // no-op by design
             case EmfRecordType.SelectObject: SelectObject(new EmfValueRecord(b).Value); break;
             case EmfRecordType.SelectPalette:
-                if (ResolveHandle(new EmfValueRecord(b).Value) is GdiPalette pal) U5nxgchwZvr.Palette = pal;
+                if (ResolveHandle(new EmfValueRecord(b).Value) is GdiPalette pal) State.Palette = pal;
                 break;
             case EmfRecordType.DeleteObject:
             {
                 uint h = new EmfValueRecord(b).Value;
                 // Handles with the high bit set resolve to stock objects and are never cleared.
                 // Slots past the table are ignored, so deleting an unknown handle is a no-op.
-                if ((h & 0x8000_0000) == 0 && h < (uint)xBUxgxO6CEv.Length)
+                if ((h & 0x8000_0000) == 0 && h < (uint)objects.Length)
                 {
                     // Pens and brushes are purged from the current and saved states before the
                     // slot is cleared.
-                    ObjectRemoved(xBUxgxO6CEv[h]);
-                    xBUxgxO6CEv[h] = null!;
+                    ObjectRemoved(objects[h]);
+                    objects[h] = null!;
                 }
                 break;
             }
@@ -190,16 +190,16 @@ internal sealed partial class EmfPlayer : IDisposable
 
             // ── outline paths ──────────────────────────────────────────────
             case EmfRecordType.BeginPath: BeginPath(); break;
-            case EmfRecordType.EndPath: gwKxgMiewre = false; break;
+            case EmfRecordType.EndPath: inPathBracket = false; break;
             case EmfRecordType.CloseFigure:
                 // The figure is closed only while a path bracket is open, a path exists and
                 // kBmxg16VR0I is false. LEmxgYtjZwm records that a close happened.
-                if (gwKxgMiewre && if1xgD611XT is not null && !kBmxg16VR0I) { if1xgD611XT.Close(); LEmxgYtjZwm = true; }
+                if (inPathBracket && pathBuilder is not null && !kBmxg16VR0I) { pathBuilder.Close(); LEmxgYtjZwm = true; }
                 break;
             case EmfRecordType.AbortPath:
                 // Aborting disposes the path and ends the bracket, so later path records find no
                 // path.
-                if1xgD611XT?.Dispose(); if1xgD611XT = null; gwKxgMiewre = false; break;
+                pathBuilder?.Dispose(); pathBuilder = null; inPathBracket = false; break;
             case EmfRecordType.FillPath: OutlinePath(fill: true, stroke: false); break;
             case EmfRecordType.StrokePath: OutlinePath(fill: false, stroke: true); break;
             case EmfRecordType.StrokeAndFillPath: OutlinePath(fill: true, stroke: true); break;
@@ -257,16 +257,16 @@ internal sealed partial class EmfPlayer : IDisposable
             case EmfRecordType.ExtTextOutA or EmfRecordType.ExtTextOutW:
             {
                 var x = new EmfExtTextOutRecord(b, t == EmfRecordType.ExtTextOutW);
-                // Graphics mode 2 on any text record latches O3nxgwKguQ2, and it never resets
+                // Graphics mode 2 on any text record latches worldTransformActive, and it never resets
                 // here.
-                O3nxgwKguQ2 |= x.GraphicsMode == 2;
+                worldTransformActive |= x.GraphicsMode == 2;
                 ExtTextOut(x.Text, x.GraphicsMode);
                 break;
             }
             case EmfRecordType.PolyTextOutA or EmfRecordType.PolyTextOutW:
             {
                 var x = new EmfPolyTextOutRecord(b, t == EmfRecordType.PolyTextOutW);
-                O3nxgwKguQ2 |= x.GraphicsMode == 2;
+                worldTransformActive |= x.GraphicsMode == 2;
                 // Each string is drawn separately, in record order, with the record's graphics
                 // mode.
                 for (int i = 0; i < x.Count; i++) ExtTextOut(x[i], x.GraphicsMode);
@@ -275,7 +275,7 @@ internal sealed partial class EmfPlayer : IDisposable
 
             // ── anything else is noted ─────────────────────────────────────
             default:
-                PdcxACutHeM.Note("record:" + EmfRecordTypes.Name((uint)t));
+                result.Note("record:" + EmfRecordTypes.Name((uint)t));
                 break;
         }
     }
@@ -287,21 +287,21 @@ internal sealed partial class EmfPlayer : IDisposable
         if (obj is not (GdiBrush or GdiPen)) return;
         // Purge every DC (current and saved) so a RestoreDC can never
         // resurrect the handle.
-        PurgeFromDc(U5nxgchwZvr, obj);
-        foreach (var saved in ncoxg39YkUf) PurgeFromDc(saved, obj);
+        PurgeFromDc(State, obj);
+        foreach (var saved in this.saved) PurgeFromDc(saved, obj);
     }
 
     private void PushSave()
     {
         // Saves beyond MaxSaveDepth are noted and dropped. A later RestoreDC then counts against
         // the shorter stack.
-        if (ncoxg39YkUf.Count >= rblxA5MullT.Limits.MaxSaveDepth)
+        if (saved.Count >= options.Limits.MaxSaveDepth)
         {
-            PdcxACutHeM.Note("savedc-depth");
+            result.Note("savedc-depth");
             return;
         }
         // A clone is pushed, so later changes to the current state never reach the saved copy.
-        ncoxg39YkUf.Add(U5nxgchwZvr.Clone());
+        saved.Add(State.Clone());
     }
 
     private void RestoreTo(int n)
@@ -309,59 +309,59 @@ internal sealed partial class EmfPlayer : IDisposable
         // A negative n counts back from the newest save, and a positive n is a 1-based absolute
         // slot. With 3 saves, -1 gives index 2 and 1 gives index 0. An n of 0, or anything past
         // either end, is noted and ignored.
-        int index = n < 0 ? ncoxg39YkUf.Count + n : n - 1;
-        if (index < 0 || index >= ncoxg39YkUf.Count)
+        int index = n < 0 ? saved.Count + n : n - 1;
+        if (index < 0 || index >= saved.Count)
         {
-            PdcxACutHeM.Note("restoredc-out-of-range");
+            result.Note("restoredc-out-of-range");
             return;
         }
-        var target = ncoxg39YkUf[index];
+        var target = saved[index];
         // The chosen entry and every newer one are dropped, so after restoring to index 1 only one
         // save remains.
-        ncoxg39YkUf.RemoveRange(index, ncoxg39YkUf.Count - index);
-        // Clips are compared by reference, so ruUxge0bSbg is raised only when the restored state
+        saved.RemoveRange(index, saved.Count - index);
+        // Clips are compared by reference, so clipDirty is raised only when the restored state
         // carries a different clip or meta-clip object.
-        if (!ReferenceEquals(target.Clip, U5nxgchwZvr.Clip) || !ReferenceEquals(target.MetaClip, U5nxgchwZvr.MetaClip))
+        if (!ReferenceEquals(target.Clip, State.Clip) || !ReferenceEquals(target.MetaClip, State.MetaClip))
         {
-            ruUxge0bSbg = true;
+            clipDirty = true;
         }
-        U5nxgchwZvr = target;
-        lJmxgVMvrKO = true;
+        State = target;
+        transformDirty = true;
     }
 
     private void HandleScaleExt(EmfRecordType t, EmfScaleExtRecord e)
     {
-        bool ok = U5nxgchwZvr.ScaleExtent(t == EmfRecordType.ScaleViewportExtEx,
-            e.XNum, e.XDenom, e.YNum, e.YDenom, VnxxAzJbCLQ, FIwxgWqIHD4);
-        if (!ok) PdcxACutHeM.Note("extent-overflow");
-        // lJmxgVMvrKO is raised even when scaling fails, alongside the note.
-        lJmxgVMvrKO = true;
+        bool ok = State.ScaleExtent(t == EmfRecordType.ScaleViewportExtEx,
+            e.XNum, e.XDenom, e.YNum, e.YDenom, deviceSize, frameSize);
+        if (!ok) result.Note("extent-overflow");
+        // transformDirty is raised even when scaling fails, alongside the note.
+        transformDirty = true;
     }
 
     private void HandleModifyWorld(EmfXFormRecord e)
     {
-        // MWT_SET is honoured only after O3nxgwKguQ2 has been raised by SetWorldTransform or by a
+        // MWT_SET is honoured only after worldTransformActive has been raised by SetWorldTransform or by a
         // text record with graphics mode 2.
-        if (e.Mode == 4 && !O3nxgwKguQ2)
+        if (e.Mode == 4 && !worldTransformActive)
         {
-            PdcxACutHeM.Note("mwt-set-compatible-ignored");
+            result.Note("mwt-set-compatible-ignored");
             return;
         }
         // Identity ignores the record's matrix, so a non-finite one is rejected only for the other
         // modes.
         if (e.Mode != 1 && !IsFiniteXForm(e.Transform))
         {
-            PdcxACutHeM.Note("transform-non-finite");
+            result.Note("transform-non-finite");
             return;
         }
         var m = ToMatrix(e.Transform);
         var next = e.Mode switch
         {
             1 => SKMatrix.Identity,                           // MWT_IDENTITY
-            2 => U5nxgchwZvr.World.PreConcat(m),                   // MWT_LEFTMULTIPLY
-            3 => U5nxgchwZvr.World.PostConcat(m),              // MWT_RIGHTMULTIPLY
+            2 => State.World.PreConcat(m),                   // MWT_LEFTMULTIPLY
+            3 => State.World.PostConcat(m),              // MWT_RIGHTMULTIPLY
             4 => m,                     // MWT_SET
-            _ => U5nxgchwZvr.World
+            _ => State.World
         };
         // Every mode goes through SetWorld, so the combined page-and-world check also applies to
         // identity and multiply results.
@@ -372,13 +372,13 @@ internal sealed partial class EmfPlayer : IDisposable
     {
         // Reject a transform that is not finite, alone or combined with the
         // page transform: keep the previous one and note it.
-        if (!IsFiniteMatrix(m) || !IsFiniteMatrix(U5nxgchwZvr.PageTransform(VnxxAzJbCLQ, FIwxgWqIHD4).PreConcat(m)))
+        if (!IsFiniteMatrix(m) || !IsFiniteMatrix(State.PageTransform(deviceSize, frameSize).PreConcat(m)))
         {
-            PdcxACutHeM.Note("transform-non-finite");
+            result.Note("transform-non-finite");
             return;
         }
-        U5nxgchwZvr.World = m;
-        lJmxgVMvrKO = true;
+        State.World = m;
+        transformDirty = true;
     }
 
     private static bool IsFiniteMatrix(SKMatrix m) =>
@@ -402,7 +402,7 @@ internal sealed partial class EmfPlayer : IDisposable
         SKColor rgb;
         if (c.Flags == 1)
         {
-            var entries = U5nxgchwZvr.Palette.Entries;
+            var entries = State.Palette.Entries;
             // Only the low 16 bits select the entry, and the index wraps by the palette size. For
             // example, index 300 in a 256-entry palette gives entry 44. An empty palette yields
             // black.
@@ -419,7 +419,7 @@ internal sealed partial class EmfPlayer : IDisposable
     }
 
     private SKColor ApplyColorTransform(SKColor c) =>
-        rblxA5MullT.ColorTransform is { } ct ? ct(c) : c;
+        options.ColorTransform is { } ct ? ct(c) : c;
 
     /// <summary>
     /// The high bit selects the stock table. An ordinary handle past the table end resolves to null
@@ -428,26 +428,26 @@ internal sealed partial class EmfPlayer : IDisposable
     private GdiObject? ResolveHandle(uint h) =>
         (h & 0x8000_0000) != 0
             ? StockObjects.Get(h)
-            : (h < xBUxgxO6CEv.Length ? xBUxgxO6CEv[h] : null);
+            : (h < objects.Length ? objects[h] : null);
 
     private void StoreObject(uint handle, GdiObject obj)
     {
         // Handle 0 is never stored, and handles at or above MaxObjectHandles are noted and
         // skipped.
-        if (handle == 0 || handle >= rblxA5MullT.Limits.MaxObjectHandles)
+        if (handle == 0 || handle >= options.Limits.MaxObjectHandles)
         {
-            PdcxACutHeM.Note("object-handle-out-of-range");
+            result.Note("object-handle-out-of-range");
             return;
         }
-        if (handle >= xBUxgxO6CEv.Length)
+        if (handle >= objects.Length)
         {
             // The table grows to twice the handle, capped at MaxObjectHandles. Handle 40 grows it
             // to 80. The long product cannot overflow, and since the handle is below the cap, the
             // new length always covers it.
-            Array.Resize(ref xBUxgxO6CEv, (int)Math.Min((long)handle * 2, rblxA5MullT.Limits.MaxObjectHandles));
+            Array.Resize(ref objects, (int)Math.Min((long)handle * 2, options.Limits.MaxObjectHandles));
         }
         // A later create with the same handle replaces the earlier object without a DeleteObject.
-        xBUxgxO6CEv[handle] = obj;
+        objects[handle] = obj;
     }
 
     private void SelectObject(uint h)
@@ -457,11 +457,11 @@ internal sealed partial class EmfPlayer : IDisposable
         // noted.
         switch (obj)
         {
-            case GdiPen p: U5nxgchwZvr.Pen = p; break;
-            case GdiBrush b: U5nxgchwZvr.Brush = b; break;
-            case GdiFont f: U5nxgchwZvr.Font = f; break;
-            case GdiPalette p: U5nxgchwZvr.Palette = p; break;
-            case null: PdcxACutHeM.Note("select-missing-object"); break;
+            case GdiPen p: State.Pen = p; break;
+            case GdiBrush b: State.Brush = b; break;
+            case GdiFont f: State.Font = f; break;
+            case GdiPalette p: State.Palette = p; break;
+            case null: result.Note("select-missing-object"); break;
         }
     }
 
@@ -526,7 +526,7 @@ internal sealed partial class EmfPlayer : IDisposable
         if (style > 2)
         {
             // Styles beyond hatched fall back to solid.
-            PdcxACutHeM.Note($"brush-style:{style}");
+            result.Note($"brush-style:{style}");
             style = 0;
         }
         return new GdiBrush { Style = style, Color = ResolveColor(color), Hatch = hatch };
@@ -543,22 +543,22 @@ internal sealed partial class EmfPlayer : IDisposable
             // Mono and colour decodes of the same record offset are cached under separate keys, so
             // a record is decoded at most once for each flavour.
             int flavour = mono ? 1 : 0;
-            if (!jykxAOWxLpv.TryGet(offset, flavour, out pattern))
+            if (!imageCache.TryGet(offset, flavour, out pattern))
             {
                 var limits = ComputeLimits();
                 // When ComputeLimits returns null, no decode is attempted and the brush falls
                 // through to the undecodable path.
                 pattern = limits is null ? null : mono
-                    ? DibDecoder.Decode(dib.Info, dib.Bits, dib.Usage, U5nxgchwZvr.Palette, limits,
+                    ? DibDecoder.Decode(dib.Info, dib.Bits, dib.Usage, State.Palette, limits,
                         DibAlphaMode.Opaque, (SKColors.Black, SKColors.White))
-                    : DibDecoder.Decode(dib.Info, dib.Bits, dib.Usage, U5nxgchwZvr.Palette, limits);
+                    : DibDecoder.Decode(dib.Info, dib.Bits, dib.Usage, State.Palette, limits);
                 // A null result is cached too, so a failing pattern is not decoded again.
-                jykxAOWxLpv.Set(offset, flavour, pattern, default);
+                imageCache.Set(offset, flavour, pattern, default);
             }
         }
         if (pattern is null)
         {
-            PdcxACutHeM.Note("dib-brush-undecodable");
+            result.Note("dib-brush-undecodable");
         }
         StoreObject(e.Handle, new GdiBrush
         {

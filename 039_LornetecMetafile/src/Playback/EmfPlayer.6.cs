@@ -24,7 +24,7 @@ internal sealed partial class EmfPlayer : IDisposable
 
         if (!record.IsValid)
         {
-            PdcxACutHeM.Note(record.Status == RecordStatus.Unknown ? "unknown-record" : "malformed:" + typeName);
+            result.Note(record.Status == RecordStatus.Unknown ? "unknown-record" : "malformed:" + typeName);
 
             return;
         }
@@ -37,7 +37,7 @@ internal sealed partial class EmfPlayer : IDisposable
         var type = (WmfRecordType)(ushort)record.Type;
 
         // A pending exclusion mask is applied before any record other than a further ExcludeClipRect.
-        if (Da7xgiM2dfQ is not null && type is not WmfRecordType.ExcludeClipRect)
+        if (clipMask is not null && type is not WmfRecordType.ExcludeClipRect)
             FlushClipMask();
 
         var resetsDraw = type is WmfRecordType.RestoreDC or WmfRecordType.SelectClipRegion or WmfRecordType.OffsetClipRgn
@@ -61,10 +61,10 @@ internal sealed partial class EmfPlayer : IDisposable
         catch (Exception exception) when (exception is not OutOfMemoryException)
         {
             // A failing record is noted and playback continues with the next one.
-            PdcxACutHeM.Note("player-error:" + typeName + ":" + exception.GetType().Name);
+            result.Note("player-error:" + typeName + ":" + exception.GetType().Name);
         }
 
-        PdcxACutHeM.RecordsPlayed++;
+        result.RecordsPlayed++;
     }
 
     /// <summary>
@@ -100,95 +100,95 @@ internal sealed partial class EmfPlayer : IDisposable
                 // Only map modes 1 to 8 are applied. Any other value leaves the mapping unchanged.
                 if (requestedMode is >= 1 and <= 8)
                 {
-                    U5nxgchwZvr.SetMapMode((MapMode)requestedMode, VnxxAzJbCLQ, FIwxgWqIHD4);
-                    lJmxgVMvrKO = true;
+                    State.SetMapMode((MapMode)requestedMode, deviceSize, frameSize);
+                    transformDirty = true;
                 }
 
                 break;
 
             case WmfRecordType.SetWindowOrg:
-                U5nxgchwZvr.WindowOrg = Point(p, 0);
-                lJmxgVMvrKO = true;
+                State.WindowOrg = Point(p, 0);
+                transformDirty = true;
 
                 break;
 
             case WmfRecordType.SetWindowExt:
-                U5nxgchwZvr.SetExtent(false, Le.I16(p, 2), Le.I16(p, 0), VnxxAzJbCLQ, FIwxgWqIHD4);
-                lJmxgVMvrKO = true;
+                State.SetExtent(false, Le.I16(p, 2), Le.I16(p, 0), deviceSize, frameSize);
+                transformDirty = true;
 
                 break;
 
             case WmfRecordType.SetViewportOrg:
-                U5nxgchwZvr.ViewportOrg = Point(p, 0);
-                lJmxgVMvrKO = true;
+                State.ViewportOrg = Point(p, 0);
+                transformDirty = true;
 
                 break;
 
             case WmfRecordType.SetViewportExt:
-                U5nxgchwZvr.SetExtent(true, Le.I16(p, 2), Le.I16(p, 0), VnxxAzJbCLQ, FIwxgWqIHD4);
-                lJmxgVMvrKO = true;
+                State.SetExtent(true, Le.I16(p, 2), Le.I16(p, 0), deviceSize, frameSize);
+                transformDirty = true;
 
                 break;
 
             case WmfRecordType.OffsetWindowOrg:
-                U5nxgchwZvr.WindowOrg += Point(p, 0);
-                lJmxgVMvrKO = true;
+                State.WindowOrg += Point(p, 0);
+                transformDirty = true;
 
                 break;
 
             case WmfRecordType.OffsetViewportOrg:
-                U5nxgchwZvr.ViewportOrg += Point(p, 0);
-                lJmxgVMvrKO = true;
+                State.ViewportOrg += Point(p, 0);
+                transformDirty = true;
 
                 break;
 
             case WmfRecordType.ScaleWindowExt:
             case WmfRecordType.ScaleViewportExt:
-                if (!U5nxgchwZvr.ScaleExtent(type == WmfRecordType.ScaleViewportExt,
-                    Le.I16(p, 6), Le.I16(p, 4), Le.I16(p, 2), Le.I16(p, 0), VnxxAzJbCLQ, FIwxgWqIHD4))
-                    PdcxACutHeM.Note("extent-overflow");
+                if (!State.ScaleExtent(type == WmfRecordType.ScaleViewportExt,
+                    Le.I16(p, 6), Le.I16(p, 4), Le.I16(p, 2), Le.I16(p, 0), deviceSize, frameSize))
+                    result.Note("extent-overflow");
 
-                lJmxgVMvrKO = true;
+                transformDirty = true;
 
                 break;
 
             case WmfRecordType.SetBkMode:
-                U5nxgchwZvr.BkMode = Le.U16(p, 0);
+                State.BkMode = Le.U16(p, 0);
 
                 break;
 
             case WmfRecordType.SetBkColor:
-                U5nxgchwZvr.BkColor = CachedColor(new ColorRef(Le.U32(p, 0)));
+                State.BkColor = CachedColor(new ColorRef(Le.U32(p, 0)));
 
                 break;
 
             case WmfRecordType.SetTextColor:
-                U5nxgchwZvr.TextColor = CachedColor(new ColorRef(Le.U32(p, 0)));
+                State.TextColor = CachedColor(new ColorRef(Le.U32(p, 0)));
 
                 break;
 
             case WmfRecordType.SetTextAlign:
-                U5nxgchwZvr.TextAlign = Le.U16(p, 0);
+                State.TextAlign = Le.U16(p, 0);
 
                 break;
 
             case WmfRecordType.SetPolyFillMode:
-                U5nxgchwZvr.PolyFillMode = Le.U16(p, 0);
+                State.PolyFillMode = Le.U16(p, 0);
 
                 break;
 
             case WmfRecordType.SetRop2:
-                U5nxgchwZvr.Rop2 = Le.U16(p, 0);
+                State.Rop2 = Le.U16(p, 0);
 
                 break;
 
             case WmfRecordType.SetStretchBltMode:
-                U5nxgchwZvr.StretchMode = Le.U16(p, 0);
+                State.StretchMode = Le.U16(p, 0);
 
                 break;
 
             case WmfRecordType.SetTextCharExtra:
-                U5nxgchwZvr.CharExtra = Le.I16(p, 0);
+                State.CharExtra = Le.I16(p, 0);
 
                 break;
 
@@ -197,14 +197,14 @@ internal sealed partial class EmfPlayer : IDisposable
                 // The extra break spacing is spread evenly over the breaks. For example, 10 units
                 // over 4 breaks gives 2.5 per break. A zero or negative count gives 0 and avoids a
                 // division by zero.
-                U5nxgchwZvr.BreakExtra = breakCount > 0 ? Le.I16(p, 2) / (float)breakCount : 0;
+                State.BreakExtra = breakCount > 0 ? Le.I16(p, 2) / (float)breakCount : 0;
 
                 break;
 
             case WmfRecordType.SetLayout:
                 // An RTL layout is noted rather than applied.
                 if ((Le.U16(p, 0) & 1) != 0)
-                    PdcxACutHeM.Note("layout-rtl");
+                    result.Note("layout-rtl");
 
                 break;
 
@@ -252,7 +252,7 @@ internal sealed partial class EmfPlayer : IDisposable
 
             case WmfRecordType.CreatePatternBrush:
                 // Not supported; a black solid brush keeps the object table aligned.
-                PdcxACutHeM.Note("record:CREATEPATTERNBRUSH");
+                result.Note("record:CREATEPATTERNBRUSH");
                 // Inserting a placeholder even when unsupported keeps every later handle pointing
                 // at the right slot.
                 Insert(GdiBrush.Solid(SKColors.Black));
@@ -270,7 +270,7 @@ internal sealed partial class EmfPlayer : IDisposable
                 // A region cannot be selected as a drawing object, so it is treated like a missing
                 // handle.
                 if (selected is null or GdiRegion)
-                    PdcxACutHeM.Note("select-missing-object");
+                    result.Note("select-missing-object");
                 else
                     ApplySelectedObject(selected);
 
@@ -278,7 +278,7 @@ internal sealed partial class EmfPlayer : IDisposable
 
             case WmfRecordType.SelectPalette:
                 if (GetObject(Le.U16(p, 0)) is GdiPalette selectedPalette)
-                    U5nxgchwZvr.Palette = selectedPalette;
+                    State.Palette = selectedPalette;
 
                 break;
 
@@ -286,10 +286,10 @@ internal sealed partial class EmfPlayer : IDisposable
                 ushort handle = Le.U16(p, 0);
 
                 // Handles outside the table are ignored, not treated as errors.
-                if (handle < xBUxgxO6CEv.Length)
+                if (handle < objects.Length)
                 {
-                    ReleaseObject(xBUxgxO6CEv[handle]);
-                    xBUxgxO6CEv[handle] = null;
+                    ReleaseObject(objects[handle]);
+                    objects[handle] = null;
                 }
 
                 break;
@@ -385,7 +385,7 @@ internal sealed partial class EmfPlayer : IDisposable
                 break;
 
             case WmfRecordType.PaintRegion:
-                FillRegion(Le.U16(p, 0), U5nxgchwZvr.Brush);
+                FillRegion(Le.U16(p, 0), State.Brush);
 
                 break;
 
@@ -415,36 +415,36 @@ internal sealed partial class EmfPlayer : IDisposable
                 break;
 
             case WmfRecordType.SetDibToDev:
-                PdcxACutHeM.Note("setdibtodev-skipped");
+                result.Note("setdibtodev-skipped");
 
                 break;
 
             default:
-                PdcxACutHeM.Note("record:" + WmfRecordTypes.Name((ushort)type));
+                result.Note("record:" + WmfRecordTypes.Name((ushort)type));
 
                 break;
         }
     }
 
     // ---- objects ----
-    private GdiObject? GetObject(ushort handle) => handle < xBUxgxO6CEv.Length ? xBUxgxO6CEv[handle] : null;
+    private GdiObject? GetObject(ushort handle) => handle < objects.Length ? objects[handle] : null;
 
     private void Insert(GdiObject value)
     {
         // The first free slot takes the new object, so handles follow creation order and reuse
         // slots freed by DeleteObject. Records that refer to handles depend on this order.
-        var slot = Array.IndexOf(xBUxgxO6CEv, null);
+        var slot = Array.IndexOf(objects, null);
 
         // With no free slot the object is dropped. Later handles then refer to whatever the table
         // already holds.
         if (slot < 0)
         {
-            PdcxACutHeM.Note("object-table-full");
+            result.Note("object-table-full");
 
             return;
         }
 
-        xBUxgxO6CEv[slot] = value;
+        objects[slot] = value;
     }
 
     private void ReleaseObject(GdiObject? value)
@@ -456,15 +456,15 @@ internal sealed partial class EmfPlayer : IDisposable
 
         // A saved DC is a snapshot: restoring one resurrects its brush/pen. Only if NO saved state
         // anywhere holds the object, and the live state does, does the live reference become black/null.
-        foreach (var saved in ncoxg39YkUf)
+        foreach (var saved in this.saved)
             if (ReferenceEquals(saved.Brush, value) || ReferenceEquals(saved.Pen, value))
                 return;
 
-        if (ReferenceEquals(U5nxgchwZvr.Brush, value))
-            U5nxgchwZvr.Brush = GdiBrush.NullBrush;
+        if (ReferenceEquals(State.Brush, value))
+            State.Brush = GdiBrush.NullBrush;
 
-        if (ReferenceEquals(U5nxgchwZvr.Pen, value))
-            U5nxgchwZvr.Pen = GdiPen.Stock(SKColors.Black);
+        if (ReferenceEquals(State.Pen, value))
+            State.Pen = GdiPen.Stock(SKColors.Black);
     }
 
     private void ApplySelectedObject(GdiObject value)
@@ -472,22 +472,22 @@ internal sealed partial class EmfPlayer : IDisposable
         switch (value)
         {
             case GdiPen pen:
-                U5nxgchwZvr.Pen = pen;
+                State.Pen = pen;
 
                 break;
 
             case GdiBrush brush:
-                U5nxgchwZvr.Brush = brush;
+                State.Brush = brush;
 
                 break;
 
             case GdiFont font:
-                U5nxgchwZvr.Font = font;
+                State.Font = font;
 
                 break;
 
             case GdiPalette palette:
-                U5nxgchwZvr.Palette = palette;
+                State.Palette = palette;
 
                 break;
         }
@@ -533,7 +533,7 @@ internal sealed partial class EmfPlayer : IDisposable
     private void UpdatePaletteEntries(ReadOnlySpan<byte> p)
     {
         // The shared default palette is never changed by entry updates.
-        if (U5nxgchwZvr.Palette == GdiPalette.Default)
+        if (State.Palette == GdiPalette.Default)
             return;
 
         int start = Le.U16(p, 0);
@@ -542,14 +542,14 @@ internal sealed partial class EmfPlayer : IDisposable
         // 10 entries on a 256-entry palette resizes it to 260.
         int needed = start + replacement.Length;
 
-        if (needed > U5nxgchwZvr.Palette.Entries.Length)
+        if (needed > State.Palette.Entries.Length)
         {
-            var entries = U5nxgchwZvr.Palette.Entries;
+            var entries = State.Palette.Entries;
             Array.Resize(ref entries, needed);
-            U5nxgchwZvr.Palette.Entries = entries;
+            State.Palette.Entries = entries;
         }
 
-        replacement.CopyTo(U5nxgchwZvr.Palette.Entries, start);
+        replacement.CopyTo(State.Palette.Entries, start);
     }
 
     private GdiBrush PatternBrush(ReadOnlySpan<byte> p, int recordStart)
@@ -557,7 +557,7 @@ internal sealed partial class EmfPlayer : IDisposable
         // Style 3 (BS_PATTERN) is not decoded and falls back to black.
         if (Le.U16(p, 0) == 3)
         {
-            PdcxACutHeM.Note("record:DIBCREATEPATTERNBRUSH(BS_PATTERN)");
+            result.Note("record:DIBCREATEPATTERNBRUSH(BS_PATTERN)");
 
             return GdiBrush.Solid(SKColors.Black);
         }
@@ -570,7 +570,7 @@ internal sealed partial class EmfPlayer : IDisposable
 
         if (image is null)
         {
-            PdcxACutHeM.Note("dib-brush-undecodable");
+            result.Note("dib-brush-undecodable");
 
             return GdiBrush.Solid(SKColors.Black);
         }
@@ -597,7 +597,7 @@ internal sealed partial class EmfPlayer : IDisposable
 
             if (pos + 6 + rows * 4 > p.Length)
             {
-                PdcxACutHeM.Note("region-truncated");
+                result.Note("region-truncated");
 
                 break;
             }
@@ -623,11 +623,11 @@ internal sealed partial class EmfPlayer : IDisposable
     // Consecutive excluded rectangles accumulate in one region that is applied as a whole.
     private void ExcludeClipMask(SKRectI rect)
     {
-        (Da7xgiM2dfQ ?? (Da7xgiM2dfQ = new())).Op(rect, SKRegionOperation.Union);
+        (clipMask ?? (clipMask = new())).Op(rect, SKRegionOperation.Union);
 
         // A long run of excluded rectangles is flushed early once their span cost passes 512, so
         // the pending mask stays bounded in size.
-        if (KhoxgK5X28C.SpanCost(rect.Top, rect.Bottom) > 512)
+        if (clipMaskSpans.SpanCost(rect.Top, rect.Bottom) > 512)
             FlushClipMask();
     }
 
@@ -635,9 +635,9 @@ internal sealed partial class EmfPlayer : IDisposable
     {
         // The pending mask is detached and its span costs are cleared before drawing. Any early
         // return below then leaves no mask pending, and the using block still disposes it.
-        var mask = Da7xgiM2dfQ;
-        Da7xgiM2dfQ = null;
-        KhoxgK5X28C.Clear();
+        var mask = clipMask;
+        clipMask = null;
+        clipMaskSpans.Clear();
 
         using (mask)
         {
@@ -645,12 +645,12 @@ internal sealed partial class EmfPlayer : IDisposable
             // one.
             Flush();
 
-            var existing = U5nxgchwZvr.Clip;
+            var existing = State.Clip;
 
-            if (existing is not null && ReferenceEquals(existing, fJIxgjSN2t1))
+            if (existing is not null && ReferenceEquals(existing, fallbackClip))
             {
                 // A clip already reduced to its bounded fallback is kept as it is.
-                PdcxACutHeM.Note("clip-complexity");
+                result.Note("clip-complexity");
 
                 return;
             }
@@ -661,8 +661,8 @@ internal sealed partial class EmfPlayer : IDisposable
             // remembered as the fallback, so later exclusions keep it as it is.
             if (cover.PointCount + (existing?.PointCount ?? 0) > 0x2000)
             {
-                PdcxACutHeM.Note("clip-complexity");
-                fJIxgjSN2t1 = existing;
+                result.Note("clip-complexity");
+                fallbackClip = existing;
 
                 return;
             }
@@ -672,8 +672,8 @@ internal sealed partial class EmfPlayer : IDisposable
 
             // When SetClipPath leaves the live clip as the same object, that object becomes the
             // fallback, and later exclusions skip it.
-            if (existing is not null && ReferenceEquals(U5nxgchwZvr.Clip, existing))
-                fJIxgjSN2t1 = existing;
+            if (existing is not null && ReferenceEquals(State.Clip, existing))
+                fallbackClip = existing;
         }
     }
 
@@ -686,8 +686,8 @@ internal sealed partial class EmfPlayer : IDisposable
         if (region is null)
         {
             // A handle that is missing or not a region clears the clip instead of being an error.
-            U5nxgchwZvr.Clip = null; // No region resets the clip to the device surface.
-            ruUxge0bSbg = true;
+            State.Clip = null; // No region resets the clip to the device surface.
+            clipDirty = true;
 
             return;
         }
@@ -699,8 +699,8 @@ internal sealed partial class EmfPlayer : IDisposable
 
         var clip = FlattenRegion(path.Detach());
         SetClipPath(clip, Bounds());
-        U5nxgchwZvr.Clip = clip;
-        ruUxge0bSbg = true;
+        State.Clip = clip;
+        clipDirty = true;
     }
 
     private void FillRegion(ushort handle, GdiBrush? fill)
@@ -710,19 +710,19 @@ internal sealed partial class EmfPlayer : IDisposable
         if (region is null || fill is null)
             return;
 
-        p25xgJ8o92u.Reset();
+        scratchPathBuilder.Reset();
 
         foreach (var r in region.Rects)
-            p25xgJ8o92u.AddRect(r);
+            scratchPathBuilder.AddRect(r);
 
         // The current brush and pen are swapped out only for this fill and then put back, so the
         // region fill leaves the selected objects unchanged.
-        var saveBrush = U5nxgchwZvr.Brush;
-        var savePen = U5nxgchwZvr.Pen;
-        U5nxgchwZvr.Brush = fill;
-        U5nxgchwZvr.Pen = GdiPen.NullPen;
+        var saveBrush = State.Brush;
+        var savePen = State.Pen;
+        State.Brush = fill;
+        State.Pen = GdiPen.NullPen;
         PaintPath(fill: true, stroke: false);
-        U5nxgchwZvr.Brush = saveBrush;
-        U5nxgchwZvr.Pen = savePen;
+        State.Brush = saveBrush;
+        State.Pen = savePen;
     }
 }

@@ -21,14 +21,14 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
 
     static EmfPlayer()
     {
-        ttpxgdexdCG = new ConcurrentDictionary<int, Encoding>();
+        encodings = new ConcurrentDictionary<int, Encoding>();
     }
 
     // Decodes a byte-string text record and hands it to the text pipeline together with
     // its per-character advances.
     private void PlayByteText(int x, int y, ushort options, bool haveOpaqueRect, RectL textRect, ReadOnlySpan<byte> bytes, ReadOnlySpan<short> dx)
     {
-        GdiFont font = U5nxgchwZvr.Font;
+        GdiFont font = State.Font;
         bool fOptions = (options & 0x0010) != 0;
         bool isSymbol = font.Charset == SCharset.Symbol || SymbolEncoding.IsSymbolByteFace(font.Face)
             || (bytes.Length > 0 && FaceMetrics.Of(ResolveFaceName(font)).IsSymbolEncoded);
@@ -55,8 +55,8 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
                 Chars = chars.AsSpan(0, written),
                 Dx = dx.Length <= 0 ? Span<int>.Empty : advances.AsSpan(0, twoDx ? written * 2 : written),
                 Symbol = isSymbol && !fOptions,
-                CharExtra = U5nxgchwZvr.CharExtra,
-                BreakExtra = U5nxgchwZvr.BreakExtra,
+                CharExtra = State.CharExtra,
+                BreakExtra = State.BreakExtra,
             };
             CommitText(in pendingText, 1u);
         }
@@ -140,7 +140,7 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
     /// <summary>
     /// The code page of a font charset; unrecognised charsets decode Windows-1252.
     /// </summary>
-    internal static Encoding CodePage(SCharset charset) => ttpxgdexdCG.GetOrAdd(
+    internal static Encoding CodePage(SCharset charset) => encodings.GetOrAdd(
         (byte)charset switch
         {
             0x80 => 932, 0x81 => 949, 0x82 => 1361, 0x86 => 936, 0x88 => 950,
@@ -250,7 +250,7 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
     {
         // Any validation error yields a default, non-present DIB, which callers test through
         // IsPresent.
-        return DibHeader.ValidatePacked(bits, usage, rblxA5MullT.Limits, out DibInfo info, scanLines) is not null
+        return DibHeader.ValidatePacked(bits, usage, options.Limits, out DibInfo info, scanLines) is not null
             ? default
             : new(bits[..info.InfoBytes], bits[info.InfoBytes..], usage);
     }
@@ -260,7 +260,7 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
         DibMeta meta = ResolveWmfDibRecord(function, parameters, record.Length);
         if (meta.IsDegenerate())
         {
-            PdcxACutHeM.Note($"record:{WmfRecordTypes.Name((ushort)function)}");
+            result.Note($"record:{WmfRecordTypes.Name((ushort)function)}");
             return;
         }
 
@@ -274,7 +274,7 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
 
         if (!meta.Dib.IsPresent)
         {
-            PdcxACutHeM.Note("dib-undecodable");
+            result.Note("dib-undecodable");
             return;
         }
 
@@ -301,7 +301,7 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
                 FlushPendingAnd();
                 // The current logical-to-device matrix is stored with the held mask, so a later
                 // match compares device space even if the mapping has changed since.
-                sJnxA6g5cr7 = new PendingAnd(ggqxgZ22siT, rop, meta.DestX, meta.DestY, meta.DestWidth, meta.DestHeight, CurrentLogicalToDevice());
+                pendingBlt = new PendingAnd(recordIndex, rop, meta.DestX, meta.DestY, meta.DestWidth, meta.DestHeight, CurrentLogicalToDevice());
                 return;
             default:
                 // Any other raster operation first flushes the held draw and the held mask, which
@@ -317,7 +317,7 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
     {
         // The WMF record header is six bytes long: a four-byte size followed by a two-byte
         // function.
-        DibMeta meta = ResolveWmfDibRecord((WmfRecordType)(ushort)record.Type, record.Slice(kJhxAA6Yy8r.Data.Span).Slice(6), record.Length);
+        DibMeta meta = ResolveWmfDibRecord((WmfRecordType)(ushort)record.Type, record.Slice(document.Data.Span).Slice(6), record.Length);
         EmfDib dib = meta.Dib;
         if (!dib.IsPresent)
         {
@@ -325,7 +325,7 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
         }
 
         if (meta.IsSetDibToDev
-            && DibHeader.Validate(dib.Info, dib.Bits.Length, dib.Usage, rblxA5MullT.Limits, out DibInfo info, (int)meta.ScanCount) == null
+            && DibHeader.Validate(dib.Info, dib.Bits.Length, dib.Usage, options.Limits, out DibInfo info, (int)meta.ScanCount) == null
             && (meta.StartScan != 0u || meta.ScanCount < info.Height))
         {
             EmitDibScanLines(dib, record.Offset, in info, meta.StartScan, meta.ScanCount,
@@ -337,7 +337,7 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
         SKImage? image = DecodeDibImage(dib.Info, dib.Bits, dib.Usage, record.Offset, 0, DibAlphaMode.Opaque);
         if (image is null)
         {
-            PdcxACutHeM.Note("dib-undecodable");
+            result.Note("dib-undecodable");
             return;
         }
 
@@ -370,13 +370,13 @@ internal sealed unsafe partial class EmfPlayer : IDisposable
         }
 
         EmfDib dib = meta.Dib;
-        return DibDecoder.Decode(dib.Info, dib.Bits, dib.Usage, U5nxgchwZvr.Palette, limits);
+        return DibDecoder.Decode(dib.Info, dib.Bits, dib.Usage, State.Palette, limits);
     }
 
     private (SKRect, SKSize) FitWmfDibMask(in MetafileRecord record, SKImage image)
     {
         ushort type = (ushort)record.Type;
-        DibMeta meta = ResolveWmfDibRecord((WmfRecordType)type, record.Slice(kJhxAA6Yy8r.Data.Span).Slice(6), record.Length);
+        DibMeta meta = ResolveWmfDibRecord((WmfRecordType)type, record.Slice(document.Data.Span).Slice(6), record.Length);
         return FitDibMask(in meta, image);
     }
 
