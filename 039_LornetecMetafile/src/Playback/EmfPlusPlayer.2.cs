@@ -232,20 +232,20 @@ internal sealed partial class EmfPlusPlayer : IDisposable
         // Everything done to the canvas during playback, including the frame clip and offset
         // saves, is undone in the finally block. This holds even when playback throws out of the
         // loop.
-        var saved = iU6xCcpnskO.Save();
+        var saved = _canvas.Save();
 
         try
 
         {
 
             // All drawing is confined to the frame rectangle, antialiased at its edges.
-            iU6xCcpnskO.ClipRect(kwDxCBdtRQE, SKClipOperation.Intersect, antialias: true);
+            _canvas.ClipRect(_clipRect, SKClipOperation.Intersect, antialias: true);
 
 
 
-            var data = EnTxCEQvTvr.Data.Span;
+            var data = _doc.Data.Span;
 
-            var records = EnTxCEQvTvr.Records;
+            var records = _doc.Records;
 
             bool inSection = false;
 
@@ -263,9 +263,9 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
                     // EMF records draw only inside an interleaved section.
 
-                    if (inSection && sJfxClFo1Hy is not null && record.Type != (uint)EmfRecordType.GdiComment)
+                    if (inSection && _inherited is not null && record.Type != (uint)EmfRecordType.GdiComment)
 
-                        sJfxClFo1Hy.PlayInterleaved(i);
+                        _inherited.PlayInterleaved(i);
 
                     continue;
 
@@ -278,7 +278,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
                 // new one.
                 if (inSection)
 
-                    sJfxClFo1Hy?.EndSection();
+                    _inherited?.EndSection();
 
                 // An invalid GetDC does not open a section, so the EMF records after it are
                 // skipped.
@@ -296,7 +296,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
                 {
 
-                    aGfxCVWA2P6.Note(record.Status == RecordStatus.Unknown
+                    _result.Note(record.Status == RecordStatus.Unknown
 
                         ? "record:" + EmfPlusRecordTypes.Name((ushort)record.Type)
 
@@ -322,24 +322,24 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
                 {
 
-                    aGfxCVWA2P6.Note("player-error:" + EmfPlusRecordTypes.Name((ushort)record.Type) + ":" + ex.GetType().Name);
+                    _result.Note("player-error:" + EmfPlusRecordTypes.Name((ushort)record.Type) + ":" + ex.GetType().Name);
 
                 }
 
-                aGfxCVWA2P6.RecordsPlayed++;
+                _result.RecordsPlayed++;
 
             }
 
 
 
             // Notes and counts from interleaved EMF playback are folded into this player's result.
-            if (sJfxClFo1Hy is not null)
+            if (_inherited is not null)
 
-                aGfxCVWA2P6.Merge(sJfxClFo1Hy.InterleavedResult);
+                _result.Merge(_inherited.InterleavedResult);
 
-            aGfxCVWA2P6.Played = true;
+            _result.Played = true;
 
-            return aGfxCVWA2P6;
+            return _result;
 
         }
 
@@ -347,7 +347,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         {
 
-            iU6xCcpnskO.RestoreToCount(saved);
+            _canvas.RestoreToCount(saved);
 
         }
 
@@ -368,23 +368,23 @@ internal sealed partial class EmfPlusPlayer : IDisposable
     {
 
         // A value of -1 means no offset save is open. Restoring to the stored count drops it.
-        if (JP6xCnoaBvp >= 0)
+        if (_bypassSave >= 0)
 
         {
 
-            iU6xCcpnskO.RestoreToCount(JP6xCnoaBvp);
+            _canvas.RestoreToCount(_bypassSave);
 
-            JP6xCnoaBvp = -1;
+            _bypassSave = -1;
 
             // The canvas state was just unwound, so the clip is marked for reapplying before the
             // next drawing.
-            S3LxCZHekZf = true;
+            _boundaryChanged = true;
 
         }
 
 
 
-        iU6xCcpnskO.SetMatrix(RY3xCr75mgH);
+        _canvas.SetMatrix(_surfaceMatrix);
 
     }
 
@@ -406,12 +406,12 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
                     // A DPI of 0, a negative DPI or a DPI of 100000 or more falls back to 96. This
                     // keeps the page-unit scales finite and non-zero.
-                    YLHxC7BNbUx = header.LogicalDpiX is > 0 and < 100_000 ? header.LogicalDpiX : 96;
+                    _vx = header.LogicalDpiX is > 0 and < 100_000 ? header.LogicalDpiX : 96;
 
-                    GylxCRl8nV5 = header.LogicalDpiY is > 0 and < 100_000 ? header.LogicalDpiY : 96;
+                    _vy = header.LogicalDpiY is > 0 and < 100_000 ? header.LogicalDpiY : 96;
 
                     // Header flag bit 0 decides the display-unit meaning in PageUnitScale.
-                    chsxCoGZGyQ = (header.EmfPlusFlagsField & 1) != 0;
+                    _recordedForDisplay = (header.EmfPlusFlagsField & 1) != 0;
 
                     return;
 
@@ -431,7 +431,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
                     {
 
-                        aGfxCVWA2P6.Note("page-transform-invalid");
+                        _result.Note("page-transform-invalid");
 
                         return;
 
@@ -440,7 +440,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
 
                     // The page unit is the low byte of the record flags.
-                    hkOxCQuOXth = hkOxCQuOXth with { PageUnit = (byte)flags, PageScale = scale };
+                    _state = _state with { PageUnit = (byte)flags, PageScale = scale };
 
                     break;
 
@@ -456,7 +456,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
             case EmfPlusRecordType.ResetWorldTransform:
 
-                hkOxCQuOXth = hkOxCQuOXth with { WorldTransform = SKMatrix.Identity };
+                _state = _state with { WorldTransform = SKMatrix.Identity };
 
                 break;
 
@@ -532,19 +532,19 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
                 // Only the low byte of the flags is read. A value of 1 sets CompositingMode; any
                 // other value clears it.
-                hkOxCQuOXth = hkOxCQuOXth with { CompositingMode = (flags & 0xFF) == 1 };
+                _state = _state with { CompositingMode = (flags & 0xFF) == 1 };
 
                 return;
 
             case EmfPlusRecordType.SetPixelOffsetMode:
 
-                hkOxCQuOXth = hkOxCQuOXth with { PixelOffset = (byte)flags };
+                _state = _state with { PixelOffset = (byte)flags };
 
                 return;
 
             case EmfPlusRecordType.SetInterpolationMode:
 
-                hkOxCQuOXth = hkOxCQuOXth with { Interpolation = (byte)flags };
+                _state = _state with { Interpolation = (byte)flags };
 
                 return;
 
@@ -714,7 +714,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         {
 
-            aGfxCVWA2P6.Note("world-transform-invalid");
+            _result.Note("world-transform-invalid");
 
             return;
 
@@ -722,7 +722,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
 
 
-        hkOxCQuOXth = hkOxCQuOXth with { WorldTransform = value };
+        _state = _state with { WorldTransform = value };
 
     }
 
@@ -738,9 +738,9 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         SetWorldTransform((flags & 0x2000) != 0
 
-            ? hkOxCQuOXth.WorldTransform.PostConcat(value)
+            ? _state.WorldTransform.PostConcat(value)
 
-            : hkOxCQuOXth.WorldTransform.PreConcat(value));
+            : _state.WorldTransform.PreConcat(value));
 
     }
 
@@ -760,11 +760,11 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         // The stack depth is capped by the host limits. A push over the cap is noted and nothing
         // is stored.
-        if (cORxCMEuiXO.Count >= GmZxCxnoKQO.Limits.MaxSaveDepth)
+        if (_stack.Count >= _options.Limits.MaxSaveDepth)
 
         {
 
-            aGfxCVWA2P6.Note("save-depth");
+            _result.Note("save-depth");
 
             return false;
 
@@ -772,7 +772,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
 
 
-        cORxCMEuiXO.Add((index, isContainer, hkOxCQuOXth));
+        _stack.Add((index, isContainer, _state));
 
         return true;
 
@@ -792,27 +792,27 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         // The search starts at the top, so a reused index matches its most recent entry. Saves and
         // containers are matched separately, so a Restore never ends a container.
-        for (int i = cORxCMEuiXO.Count - 1; i >= 0; i--)
+        for (int i = _stack.Count - 1; i >= 0; i--)
 
         {
 
-            if (cORxCMEuiXO[i].Item1 == index && cORxCMEuiXO[i].Item2 == isContainer)
+            if (_stack[i].Item1 == index && _stack[i].Item2 == isContainer)
 
             {
 
-                var before = hkOxCQuOXth.Clip;
+                var before = _state.Clip;
 
-                hkOxCQuOXth = cORxCMEuiXO[i].Item3;
+                _state = _stack[i].Item3;
 
                 // Entries above the match are dropped with it, so closing an outer save also
                 // closes any saves nested inside it.
-                cORxCMEuiXO.RemoveRange(i, cORxCMEuiXO.Count - i);
+                _stack.RemoveRange(i, _stack.Count - i);
 
                 // The clip is compared by reference. Any different clip object marks the canvas
                 // clip for reapplying.
-                if (!ReferenceEquals(before, hkOxCQuOXth.Clip))
+                if (!ReferenceEquals(before, _state.Clip))
 
-                    S3LxCZHekZf = true;
+                    _boundaryChanged = true;
 
                 return;
 
@@ -824,7 +824,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         // An index with no matching entry is recorded rather than ignored silently.
 
-        aGfxCVWA2P6.Note(isContainer ? "endcontainer-unknown" : "restore-unknown-state");
+        _result.Note(isContainer ? "endcontainer-unknown" : "restore-unknown-state");
 
     }
 
@@ -868,14 +868,14 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
             var (unitDpiX, unitDpiY) = PageUnitScale((byte)flags);
 
-            var (canvasDpiX, canvasDpiY) = PageUnitScale(hkOxCQuOXth.PageUnit);
+            var (canvasDpiX, canvasDpiY) = PageUnitScale(_state.PageUnit);
 
             // The scale converts the container's unit, taken from the flags, into the current page
             // units. Worked example: flags pixel (1) with a current page unit of inch at 96 DPI
             // and scale 1 gives 1/96.
-            float scaleX = unitDpiX / (canvasDpiX * hkOxCQuOXth.PageScale);
+            float scaleX = unitDpiX / (canvasDpiX * _state.PageScale);
 
-            float scaleY = unitDpiY / (canvasDpiY * hkOxCQuOXth.PageScale);
+            float scaleY = unitDpiY / (canvasDpiY * _state.PageScale);
 
             view = SKMatrix.CreateScaleTranslation(
 
@@ -913,9 +913,9 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
     {
 
-        var pageScale = PageScaleMatrix(in hkOxCQuOXth);
+        var pageScale = PageScaleMatrix(in _state);
 
-        var container = hkOxCQuOXth.ContainerTransform;
+        var container = _state.ContainerTransform;
 
         // A page scale that cannot be inverted leaves the container transform as it was. The world
         // transform and page settings are still reset below.
@@ -925,7 +925,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
             var combined = container.PreConcat(pageScale);
 
-            combined = combined.PreConcat(hkOxCQuOXth.WorldTransform);
+            combined = combined.PreConcat(_state.WorldTransform);
 
             combined = combined.PreConcat(view);
 
@@ -943,15 +943,15 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         {
 
-            aGfxCVWA2P6.Note("transform-overflow");
+            _result.Note("transform-overflow");
 
-            container = hkOxCQuOXth.ContainerTransform;
+            container = _state.ContainerTransform;
 
         }
 
 
 
-        hkOxCQuOXth = hkOxCQuOXth with
+        _state = _state with
 
         {
 
@@ -963,7 +963,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
             PageScale = PlusState.Default.PageScale,
 
-            BaseClip = hkOxCQuOXth.Clip,
+            BaseClip = _state.Clip,
 
             Clip = null,
 
@@ -1007,15 +1007,15 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         2 => (1, 1), // pixel
 
-        1 => chsxCoGZGyQ ? (1, 1) : (YLHxC7BNbUx / 100, GylxCRl8nV5 / 100), // display
+        1 => _recordedForDisplay ? (1, 1) : (_vx / 100, _vy / 100), // display
 
-        3 => (YLHxC7BNbUx / 72, GylxCRl8nV5 / 72), // point
+        3 => (_vx / 72, _vy / 72), // point
 
-        4 => (YLHxC7BNbUx, GylxCRl8nV5), // inch
+        4 => (_vx, _vy), // inch
 
-        5 => (YLHxC7BNbUx / 300, GylxCRl8nV5 / 300), // document
+        5 => (_vx / 300, _vy / 300), // document
 
-        6 => (YLHxC7BNbUx / 25.4f, GylxCRl8nV5 / 25.4f), // millimetre
+        6 => (_vx / 25.4f, _vy / 25.4f), // millimetre
 
         _ => (1, 1),
 
@@ -1039,13 +1039,13 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         {
 
-            var matrix = hkOxCQuOXth.ContainerTransform;
+            var matrix = _state.ContainerTransform;
 
             // The order matters: a point maps through world first, then page scale, then
             // container.
-            matrix = matrix.PreConcat(PageScaleMatrix(in hkOxCQuOXth));
+            matrix = matrix.PreConcat(PageScaleMatrix(in _state));
 
-            return matrix.PreConcat(hkOxCQuOXth.WorldTransform);
+            return matrix.PreConcat(_state.WorldTransform);
 
         }
 
@@ -1077,7 +1077,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
     {
 
-        var transform = GmZxCxnoKQO.ColorTransform;
+        var transform = _options.ColorTransform;
 
         // The host transform's alpha is discarded, so transparency always comes from the source
         // colour.
@@ -1097,7 +1097,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
     {
 
-        uR8xCJiXhTd.Add(disposable);
+        _disposables.Add(disposable);
 
         return disposable;
 
@@ -1125,15 +1125,15 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         // Clear ignores the world, page and container transforms and fills the whole frame
         // rectangle in base coordinates.
-        iU6xCcpnskO.SetMatrix(RY3xCr75mgH);
+        _canvas.SetMatrix(_surfaceMatrix);
 
-        zcXxCYoKNU9.Reset();
+        _fillPaint.Reset();
 
-        zcXxCYoKNU9.IsAntialias = true;
+        _fillPaint.IsAntialias = true;
 
-        zcXxCYoKNU9.Color = color;
+        _fillPaint.Color = color;
 
-        iU6xCcpnskO.DrawRect(kmlxC0RUI2y, zcXxCYoKNU9);
+        _canvas.DrawRect(_fullDevice, _fillPaint);
 
     }
 
@@ -1150,7 +1150,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         {
 
-            aGfxCVWA2P6.Note("object-id-out-of-range");
+            _result.Note("object-id-out-of-range");
 
             return;
 
@@ -1162,7 +1162,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         // The continued map is keyed by record index. The record that completes an object
         // therefore builds it, and earlier continued pieces return without storing anything.
-        if (BwPxCDT4R8n.TryGetValue(recordIndex, out var continued))
+        if (_continuedByLast.TryGetValue(recordIndex, out var continued))
 
         {
 
@@ -1194,10 +1194,10 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         if (value is PlusBrokenObject broken)
 
-            aGfxCVWA2P6.Note(broken.Reason);
+            _result.Note(broken.Reason);
 
         // A new object always overwrites the slot, including with a broken object.
-        oDHxC1pMcIg[(int)object_.ObjectId] = value;
+        _objects[(int)object_.ObjectId] = value;
 
     }
 
@@ -1229,7 +1229,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         byte[] assembled = new byte[(int)continued.TotalSize];
 
-        int length = EnTxCEQvTvr.AssembleContinuedObject(in continued, assembled);
+        int length = _doc.AssembleContinuedObject(in continued, assembled);
 
         return BuildObjectCore(type, continued.FirstRecord, continued,
 
@@ -1251,9 +1251,9 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
     {
 
-        var record = EnTxCEQvTvr.Records[continued.FirstRecord];
+        var record = _doc.Records[continued.FirstRecord];
 
-        return new EmfPlusObjectRecord(PayloadOf(record, EnTxCEQvTvr.Data.Span), record.Flags).Chunk;
+        return new EmfPlusObjectRecord(PayloadOf(record, _doc.Data.Span), record.Flags).Chunk;
 
     }
 
@@ -1263,7 +1263,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
     {
 
-        var limits = GmZxCxnoKQO.Limits;
+        var limits = _options.Limits;
 
         string? reason = null;
 

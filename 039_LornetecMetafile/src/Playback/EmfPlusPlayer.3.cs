@@ -17,19 +17,19 @@ internal sealed partial class EmfPlusPlayer : IDisposable
     {
         // Ownership: this player disposes every object it owns and every path it took over, then
         // the nested image caches. So nothing it hands out may still be in use after Dispose.
-        foreach (var owned in uR8xCJiXhTd) owned.Dispose();
+        foreach (var owned in _disposables) owned.Dispose();
 
-        foreach (var path in O8LxOzXqPKV) path.Dispose();
+        foreach (var path in _clipPaths) path.Dispose();
 
         // Release the counted claims held by the nested image caches.
-        foreach (var (_, cache) in WRPxCb6rmxF.Values) cache.ReleaseAll();
+        foreach (var (_, cache) in _nestedMetafiles.Values) cache.ReleaseAll();
 
         // The reservation is set to 0 after release so a second Dispose releases nothing more from
         // the ledger.
-        u4oxCwQahJh.Ledger.Release(lHlxCKeqNUN);
-        lHlxCKeqNUN = 0;
-        zcXxCYoKNU9.Dispose();
-        sJfxClFo1Hy?.Dispose();
+        _images.Ledger.Release(_gradientScratchBytes);
+        _gradientScratchBytes = 0;
+        _fillPaint.Dispose();
+        _inherited?.Dispose();
     }
 
     // Walks the region tree with an explicit Stack so a deeply nested region can't overflow the call stack,
@@ -56,17 +56,17 @@ internal sealed partial class EmfPlusPlayer : IDisposable
     {
         // The object table has 64 slots; a slot of 64 or more is always reported as missing, never
         // broken.
-        if (slot < 64 && oDHxC1pMcIg[slot] is T t) return t;
+        if (slot < 64 && _objects[slot] is T t) return t;
 
-        if (slot < 64 && oDHxC1pMcIg[slot] is PlusBrokenObject) aGfxCVWA2P6.Note(name + "-broken");
-        else aGfxCVWA2P6.Note(name + "-missing");
+        if (slot < 64 && _objects[slot] is PlusBrokenObject) _result.Note(name + "-broken");
+        else _result.Note(name + "-missing");
 
         return null;
     }
 
     // Nearest-neighbour sampling when the graphics state asks for it, the configured halftone sampling otherwise.
     private SKSamplingOptions CompositingOptions() =>
-        hkOxCQuOXth.UsesNearestNeighbor() ? new SKSamplingOptions(SKFilterMode.Nearest) : GmZxCxnoKQO.HalftoneSampling;
+        _state.UsesNearestNeighbor() ? new SKSamplingOptions(SKFilterMode.Nearest) : _options.HalftoneSampling;
 
     private void DrawDestAt(EmfPlusDrawImageRecord record)
     {
@@ -83,7 +83,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
     {
         // Only the 3-point form is accepted; any other point count is noted and the record is
         // skipped.
-        if (Le.U32(body, 24) != 3) { aGfxCVWA2P6.Note("drawimagepoints-form"); return; }
+        if (Le.U32(body, 24) != 3) { _result.Note("drawimagepoints-form"); return; }
 
         Span<SKPoint> points = stackalloc SKPoint[3];
 
@@ -93,7 +93,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
         // are set.
         if (!EmfPlusObjectReader.TryReadPoints(body, 28, (flags & 0x4000) != 0 && !relative, relative, points, out _))
         {
-            aGfxCVWA2P6.Note("malformed:DrawImagePoints"); return;
+            _result.Note("malformed:DrawImagePoints"); return;
         }
 
         var src = new SKRect(Le.F32(body, 8), Le.F32(body, 12), Le.F32(body, 8) + Le.F32(body, 16), Le.F32(body, 12) + Le.F32(body, 20));
@@ -106,22 +106,22 @@ internal sealed partial class EmfPlusPlayer : IDisposable
     private void DrawImage(byte objectId, uint attributesId, int srcUnit, SKRect src, SKPoint destUL, SKPoint destUR, SKPoint destLL)
     {
         if (objectId >= 64
-            || oDHxC1pMcIg[objectId] is not PlusImage image)
+            || _objects[objectId] is not PlusImage image)
         {
-            aGfxCVWA2P6.Note(objectId < 64 && oDHxC1pMcIg[objectId] is PlusBrokenObject ? "image-broken" : "drawimage-missing-image");
+            _result.Note(objectId < 64 && _objects[objectId] is PlusBrokenObject ? "image-broken" : "drawimage-missing-image");
 
             return;
         }
 
         // Source units other than pixels (UnitTypePixel = 2) are noted.
         if (srcUnit != 2)
-            aGfxCVWA2P6.Note($"drawimage-src-unit:{srcUnit}");
+            _result.Note($"drawimage-src-unit:{srcUnit}");
 
         // A non-finite or empty source rect is rejected here, before its width and height become
         // divisors below.
         if (!float.IsFinite(src.Left) || !float.IsFinite(src.Top) || !float.IsFinite(src.Right) || !float.IsFinite(src.Bottom) || src.Width <= 0 || src.Height <= 0)
         {
-            aGfxCVWA2P6.Note("drawimage-src-rect");
+            _result.Note("drawimage-src-rect");
 
             return;
         }
@@ -143,7 +143,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
         // Non-finite or huge matrices are dropped here rather than passed to the canvas.
         if (!SaneMatrix(in combined))
         {
-            aGfxCVWA2P6.Note("transform-overflow"); return;
+            _result.Note("transform-overflow"); return;
         }
 
         PrepareCanvas();
@@ -169,23 +169,23 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         if (!SaneMatrix(in sampleMap))
         {
-            aGfxCVWA2P6.Note("transform-overflow"); return;
+            _result.Note("transform-overflow"); return;
         }
 
         var imageBounds = new SKRect(0, 0, pictureImage.Width, pictureImage.Height);
-        float pad = hkOxCQuOXth.PixelOffset();
+        float pad = _state.PixelOffset();
         // The source rect moves into decoded-pixel space, shifted by the pixel offset. The
         // translation on the next line cancels that shift, so only the sampled area moves, not
         // where it lands.
         var padded = new SKRect((src.Left + pad) * sx, (src.Top + pad) * sy, (src.Right + pad) * sx, (src.Bottom + pad) * sy);
         sampleMap = sampleMap.PreConcat(SKMatrix.CreateTranslation(-pad * sx, -pad * sy));
-        iU6xCcpnskO.SetMatrix(sampleMap);
+        _canvas.SetMatrix(sampleMap);
 
         // The shared paint is reset so state from an earlier draw can't leak into this one.
-        zcXxCYoKNU9.Reset();
-        zcXxCYoKNU9.IsAntialias = true;
+        _fillPaint.Reset();
+        _fillPaint.IsAntialias = true;
 
-        PlusImageAttributes? attributes = attributesId < 64 ? oDHxC1pMcIg[attributesId] as PlusImageAttributes : null;
+        PlusImageAttributes? attributes = attributesId < 64 ? _objects[attributesId] as PlusImageAttributes : null;
         // The 0.001 slack lets float rounding at the bitmap's edge still count as inside.
         bool insideImage = padded.Left >= -0.001f && padded.Top >= -0.001f
             && padded.Right <= pictureImage.Width + 0.001f && padded.Bottom <= pictureImage.Height + 0.001f;
@@ -202,14 +202,14 @@ internal sealed partial class EmfPlusPlayer : IDisposable
             padded.Intersect(imageBounds);
             // The source and destination are the same rect because the sample mapping is already
             // on the canvas matrix.
-            iU6xCcpnskO.DrawImage(pictureImage, padded, padded, CompositingOptions(), zcXxCYoKNU9);
+            _canvas.DrawImage(pictureImage, padded, padded, CompositingOptions(), _fillPaint);
         }
         else
         {
             DrawImageWithWrapMode(pictureImage, imageBounds, padded, attributes);
         }
 
-        aGfxCVWA2P6.ImagesDrawn++;
+        _result.ImagesDrawn++;
     }
 
     // DrawImage through the image attributes' WrapMode when the mapped source leaves the bitmap.
@@ -220,7 +220,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
         {
             // Clamp color is painted on the ring of the destination that lies outside the bitmap,
             // then the bitmap part on top.
-            zcXxCYoKNU9.Color = ToSkColor(attributes.ClampColor);
+            _fillPaint.Color = ToSkColor(attributes.ClampColor);
 
             using var clampPath = new SKPathBuilder();
 
@@ -230,11 +230,11 @@ internal sealed partial class EmfPlusPlayer : IDisposable
             clampPath.FillType = SKPathFillType.EvenOdd;
 
             using var clampRing = clampPath.Detach();
-            int save = iU6xCcpnskO.Save();
+            int save = _canvas.Save();
             // The clip keeps the ring from spilling past the destination edge.
-            iU6xCcpnskO.ClipRect(destination, SKClipOperation.Intersect, true);
-            iU6xCcpnskO.DrawPath(clampRing, zcXxCYoKNU9);
-            iU6xCcpnskO.RestoreToCount(save);
+            _canvas.ClipRect(destination, SKClipOperation.Intersect, true);
+            _canvas.DrawPath(clampRing, _fillPaint);
+            _canvas.RestoreToCount(save);
 
             var intersection = destination;
 
@@ -243,9 +243,9 @@ internal sealed partial class EmfPlusPlayer : IDisposable
                 intersection.Intersect(bounds);
                 // The paint still carries the clamp color; it is reset before the image is
                 // sampled.
-                zcXxCYoKNU9.Reset();
-                zcXxCYoKNU9.IsAntialias = true;
-                iU6xCcpnskO.DrawImage(image, intersection, intersection, CompositingOptions(), zcXxCYoKNU9);
+                _fillPaint.Reset();
+                _fillPaint.IsAntialias = true;
+                _canvas.DrawImage(image, intersection, intersection, CompositingOptions(), _fillPaint);
             }
 
             return;
@@ -260,20 +260,20 @@ internal sealed partial class EmfPlusPlayer : IDisposable
         };
 
         using var imageShader = SKShader.CreateImage(image, tileX, tileY, CompositingOptions());
-        zcXxCYoKNU9.Shader = imageShader;
-        iU6xCcpnskO.DrawRect(destination, zcXxCYoKNU9);
+        _fillPaint.Shader = imageShader;
+        _canvas.DrawRect(destination, _fillPaint);
         // The shader is detached before it is disposed, so the shared paint never holds a disposed
         // shader.
-        zcXxCYoKNU9.Shader = null;
+        _fillPaint.Shader = null;
     }
 
     // The decoded bitmap for an image object, cached per record offset.
     private SKImage? GetMaterializedImage(PlusImage image, out SKSizeI size)
     {
-        var record = EnTxCEQvTvr.Records[image.RecordIndex];
+        var record = _doc.Records[image.RecordIndex];
 
         // A cached null is returned as a hit too, so a failed or declined decode is never retried.
-        if (u4oxCwQahJh.TryGet(record.Offset, 43, out var cached, out size)) return cached;
+        if (_images.TryGet(record.Offset, 43, out var cached, out size)) return cached;
 
         byte[]? rented = null;
 
@@ -300,29 +300,29 @@ internal sealed partial class EmfPlusPlayer : IDisposable
             // The rented array may be longer than the assembled object; only the returned length
             // is valid.
             rented = ArrayPool<byte>.Shared.Rent((int)continued.TotalSize);
-            int length = EnTxCEQvTvr.AssembleContinuedObject(in continued, rented);
+            int length = _doc.AssembleContinuedObject(in continued, rented);
             return rented.AsSpan(0, length);
         }
 
-        var record = EnTxCEQvTvr.Records[slot.RecordIndex];
-        return new EmfPlusObjectRecord(RecordData(record, EnTxCEQvTvr.Data.Span), record.Flags).Chunk;
+        var record = _doc.Records[slot.RecordIndex];
+        return new EmfPlusObjectRecord(RecordData(record, _doc.Data.Span), record.Flags).Chunk;
     }
 
     // Decodes a raw image payload at `recordOffset` against the shared decode-pixel ledger and caches the
     // result; a declined reservation caches and returns nothing.
     private SKImage? DecodeAndCache(int recordOffset, ReadOnlySpan<byte> payload, out SKSizeI size)
     {
-        var limits = GmZxCxnoKQO.Limits;
+        var limits = _options.Limits;
         // A result of 0 or less means the shared ledger has no room left for this image.
-        long aggregate = u4oxCwQahJh.Ledger.Reserve(limits.DecodePixelBudget, limits.AggregateDecodePixelBudget);
+        long aggregate = _images.Ledger.Reserve(limits.DecodePixelBudget, limits.AggregateDecodePixelBudget);
         size = default;
 
         if (aggregate <= 0)
         {
-            aGfxCVWA2P6.Note("image-aggregate-budget");
+            _result.Note("image-aggregate-budget");
 
             // The decline is cached so later draws of this image don't reserve or note again.
-            u4oxCwQahJh.Set(recordOffset, 43, null, default);
+            _images.Set(recordOffset, 43, null, default);
 
             return null;
         }
@@ -337,13 +337,13 @@ internal sealed partial class EmfPlusPlayer : IDisposable
         finally
         {
             // The reservation lasts only while decoding and is released even on an exception.
-            u4oxCwQahJh.Ledger.Release(aggregate);
+            _images.Ledger.Release(aggregate);
         }
 
-        if (rejection is not null) aGfxCVWA2P6.Note(rejection);
-        else if (image is not null && aggregate < limits.DecodePixelBudget && (long)image.Width * image.Height < Math.Min((long)size.Width * size.Height, limits.DecodePixelBudget)) aGfxCVWA2P6.Note("image-aggregate-downsampled");
+        if (rejection is not null) _result.Note(rejection);
+        else if (image is not null && aggregate < limits.DecodePixelBudget && (long)image.Width * image.Height < Math.Min((long)size.Width * size.Height, limits.DecodePixelBudget)) _result.Note("image-aggregate-downsampled");
 
-        u4oxCwQahJh.Set(recordOffset, 43, image, size);
+        _images.Set(recordOffset, 43, image, size);
 
         return image;
     }
@@ -352,12 +352,12 @@ internal sealed partial class EmfPlusPlayer : IDisposable
     // payloads) are cached per record offset; nested plays share the outer play's record budget.
     private void PlayNestedMetafile(PlusImage image, SKRect picture, SKMatrix placement)
     {
-        var record = EnTxCEQvTvr.Records[image.RecordIndex];
+        var record = _doc.Records[image.RecordIndex];
 
-        if (!WRPxCb6rmxF.TryGetValue(record.Offset, out var cached))
+        if (!_nestedMetafiles.TryGetValue(record.Offset, out var cached))
         {
-            cached = (LoadNestedMetafile(image), new MetafileImageCache(u4oxCwQahJh.Ledger));
-            WRPxCb6rmxF[record.Offset] = cached; // failures cache too (null doc)
+            cached = (LoadNestedMetafile(image), new MetafileImageCache(_images.Ledger));
+            _nestedMetafiles[record.Offset] = cached; // failures cache too (null doc)
         }
 
         var (doc, documentCache) = cached;
@@ -366,11 +366,11 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         // One budget is created lazily and shared with every nested play. The whole record count
         // is spent up front, so an oversized nested document is skipped entirely.
-        var budget = GB1xCSiGKDj ??= GmZxCxnoKQO.Budget ?? new PlayBudget(GmZxCxnoKQO.Limits.MaxRecords);
+        var budget = _budget ??= _options.Budget ?? new PlayBudget(_options.Limits.MaxRecords);
 
         if (!budget.TrySpend(doc.Records.Length))
         {
-            aGfxCVWA2P6.Note("nested-metafile-budget"); return;
+            _result.Note("nested-metafile-budget"); return;
         }
 
         // EMF documents use their own device frame; other metafiles use the source rect as their
@@ -379,29 +379,29 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         // The save/restore pair keeps the placement matrix and any child canvas state from leaking
         // into later records.
-        int save = iU6xCcpnskO.Save();
+        int save = _canvas.Save();
 
         try
         {
-            iU6xCcpnskO.SetMatrix(placement);
+            _canvas.SetMatrix(placement);
 
-            var childOptions = GmZxCxnoKQO with
+            var childOptions = _options with
             {
                 Budget = budget,
-                NestingDepth = GmZxCxnoKQO.NestingDepth + 1
+                NestingDepth = _options.NestingDepth + 1
             };
 
-            var child = MetafilePlayer.Play(doc, iU6xCcpnskO, bounds, picture, qf8xC3kKThJ, childOptions, documentCache);
+            var child = MetafilePlayer.Play(doc, _canvas, bounds, picture, _fonts, childOptions, documentCache);
 
             // A child that did not play is neither merged nor counted as a drawn image.
-            if (!child.Played) { aGfxCVWA2P6.Note("nested-metafile:" + child.NotPlayedReason); return; }
+            if (!child.Played) { _result.Note("nested-metafile:" + child.NotPlayedReason); return; }
 
-            aGfxCVWA2P6.Merge(child);
-            aGfxCVWA2P6.ImagesDrawn++;
+            _result.Merge(child);
+            _result.ImagesDrawn++;
         }
         finally
         {
-            iU6xCcpnskO.RestoreToCount(save);
+            _canvas.RestoreToCount(save);
         }
     }
 
@@ -444,9 +444,9 @@ internal sealed partial class EmfPlusPlayer : IDisposable
         {
             // The depth passed on is one deeper than this player's, the same depth the child play
             // is given.
-            if (!TryParseNestedMetafile(bytes, GmZxCxnoKQO.Limits, GmZxCxnoKQO.NestingDepth + 1, out var doc, out var rejection))
+            if (!TryParseNestedMetafile(bytes, _options.Limits, _options.NestingDepth + 1, out var doc, out var rejection))
             {
-                aGfxCVWA2P6.Note(rejection == "nested-metafile-malformed" ? rejection : "nested-metafile:" + rejection);
+                _result.Note(rejection == "nested-metafile-malformed" ? rejection : "nested-metafile:" + rejection);
                 return null;
             }
 
@@ -657,7 +657,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         if (!PointCountFits(body, pointsOffset, count, compressed, integerPoints))
         {
-            aGfxCVWA2P6.Note("malformed-points");
+            _result.Note("malformed-points");
 
             return false;
         }
@@ -669,7 +669,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
         {
             if (!EmfPlusObjectReader.TryReadPoints(body, pointsOffset, compressed && !integerPoints, integerPoints, points.AsSpan(0, count), out _))
             {
-                aGfxCVWA2P6.Note("malformed-points");
+                _result.Note("malformed-points");
 
                 return false;
             }
@@ -697,7 +697,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
 
         if (!PointCountFits(body, 4, count, compressed, integerPoints))
         {
-            aGfxCVWA2P6.Note("malformed-points");
+            _result.Note("malformed-points");
 
             return false;
         }
@@ -708,7 +708,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
         {
             if (!EmfPlusObjectReader.TryReadPoints(body, 4, compressed && !integerPoints, integerPoints, points.AsSpan(0, count), out _))
             {
-                aGfxCVWA2P6.Note("malformed-points");
+                _result.Note("malformed-points");
 
                 return false;
             }

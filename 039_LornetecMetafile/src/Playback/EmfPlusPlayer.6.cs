@@ -14,30 +14,30 @@ namespace Lornetec.Metafile.Playback;
 internal sealed partial class EmfPlusPlayer : IDisposable
 {
     // Graphics-state snapshot, compared field by field.
-    private readonly partial struct hMaVmYw3Yxn7Ok0q7l2T : IEquatable<hMaVmYw3Yxn7Ok0q7l2T>
+    private readonly partial struct GraphicsStateSnapshot : IEquatable<GraphicsStateSnapshot>
     {
-        public bool Equals(hMaVmYw3Yxn7Ok0q7l2T other) =>
-            EqualityComparer<byte>.Default.Equals(bB9w3go1qg1, other.bB9w3go1qg1) && EqualityComparer<float>.Default.Equals(jBGw3hL0XvS, other.jBGw3hL0XvS) && EqualityComparer<SKMatrix>.Default.Equals(KLXw35sCZQN, other.KLXw35sCZQN) && EqualityComparer<SKPath?>.Default.Equals(SJrw3OdvZP8, other.SJrw3OdvZP8) && EqualityComparer<SKPath?>.Default.Equals(PS5w3CTqodE, other.PS5w3CTqodE) && EqualityComparer<bool>.Default.Equals(Ppyw3I63p3o, other.Ppyw3I63p3o) && EqualityComparer<byte>.Default.Equals(m2ww3GdakX7, other.m2ww3GdakX7) && EqualityComparer<byte>.Default.Equals(X0nw3zDCkpY, other.X0nw3zDCkpY) && EqualityComparer<SKMatrix>.Default.Equals(zLWwxW29YCQ, other.zLWwxW29YCQ) && EqualityComparer<SKPath?>.Default.Equals(gJNwxPxipcq, other.gJNwxPxipcq);
+        public bool Equals(GraphicsStateSnapshot other) =>
+            EqualityComparer<byte>.Default.Equals(regionState, other.regionState) && EqualityComparer<float>.Default.Equals(alpha, other.alpha) && EqualityComparer<SKMatrix>.Default.Equals(clipRegionMatrix, other.clipRegionMatrix) && EqualityComparer<SKPath?>.Default.Equals(clipPath, other.clipPath) && EqualityComparer<SKPath?>.Default.Equals(clipRegion, other.clipRegion) && EqualityComparer<bool>.Default.Equals(hasClip, other.hasClip) && EqualityComparer<byte>.Default.Equals(compositingMode, other.compositingMode) && EqualityComparer<byte>.Default.Equals(smoothingMode, other.smoothingMode) && EqualityComparer<SKMatrix>.Default.Equals(transform, other.transform) && EqualityComparer<SKPath?>.Default.Equals(layeredPath, other.layeredPath);
 
         public void Deconstruct(out byte regionState, out float alpha, out SKMatrix clipRegionMatrix, out SKPath? clipPath, out SKPath? clipRegion, out bool hasClip, out byte compositingMode, out byte smoothingMode, out SKMatrix transform, out SKPath? layeredPath)
         {
-            regionState = EAPw3QJul35();
-            alpha = zIMw3oUO446();
-            clipRegionMatrix = x21w3pfdIHA();
-            clipPath = q8Fw3vY1qRZ();
-            clipRegion = rFZw3KR2Nxo();
-            hasClip = rlsw3UFM5uc();
-            compositingMode = ymyw34mY4PQ();
-            smoothingMode = QZKw3skeKnB();
-            transform = fsZw3ufTbZy();
-            layeredPath = LJHw3m9Nq8d();
+            regionState = RegionState();
+            alpha = Alpha();
+            clipRegionMatrix = ClipRegionMatrix();
+            clipPath = ClipPath();
+            clipRegion = ClipRegion();
+            hasClip = HasClip();
+            compositingMode = CompositingMode();
+            smoothingMode = SmoothingMode();
+            transform = Transform();
+            layeredPath = LayeredPath();
         }
 
-        static hMaVmYw3Yxn7Ok0q7l2T()
+        static GraphicsStateSnapshot()
         {
             // Default state: region state 1, alpha 1, identity matrices, no clip paths, no clip
             // flag, both modes 0 and no layered path.
-            c72wxEKXZMW = new hMaVmYw3Yxn7Ok0q7l2T(1, 1f, SKMatrix.Identity, null, null, false, 0, 0, SKMatrix.Identity, null);
+            Default = new GraphicsStateSnapshot(1, 1f, SKMatrix.Identity, null, null, false, 0, 0, SKMatrix.Identity, null);
         }
     }
 
@@ -231,7 +231,7 @@ internal sealed partial class EmfPlusPlayer : IDisposable
             else
             {
                 MetafileRecord record = doc.Records[slot.RecordIndex];
-                chunk = new EmfPlusObjectRecord(LDbx5HXRFJS(record, doc.Data.Span), record.Flags).Chunk;
+                chunk = new EmfPlusObjectRecord(PayloadOf(record, doc.Data.Span), record.Flags).Chunk;
             }
 
             if (slot.Type == EmfPlusObjectType.Pen)
