@@ -6,11 +6,11 @@ namespace Lornetec.Docx.Layout.Engine;
 
 internal static partial class ParagraphFrameBuilder
 {
-    private sealed partial class jJ5Ft77uBNmdu3vwDLX
+    private sealed partial class LineBuilder
     {
-        private double S9l7igeE5E(double objectHeight)
+        private double VerticalAlignShift(double objectHeight)
         {
-            if (!lNRtaKvGZg())
+            if (!HasVerticalAlignment())
             {
                 return 0;
             }
@@ -18,7 +18,7 @@ internal static partial class ParagraphFrameBuilder
             double lineAscent = mKHGAU0rPa;
             double descent = S6oGuHV1h8.Descent;
             double shift;
-            switch (TXUGq0T9c5)
+            switch (_verticalAlignment)
             {
                 case global::Lornetec.Docx.Layout.Model.VerticalTextAlignment.Top:
                     shift = lineAscent - objectHeight;
@@ -34,13 +34,13 @@ internal static partial class ParagraphFrameBuilder
             return shift;
         }
 
-        private (double Ascent, double Depth) z027COhmMq()
+        private (double Ascent, double Depth) AlignedObjectExtent()
         {
             double ascent = 0;
             double depth = 0;
-            foreach ((double height, double offset, double descent) in rojGKk588N ?? new System.Collections.Generic.List<(double, double, double)>())
+            foreach ((double height, double offset, double descent) in _alignedObjects ?? new System.Collections.Generic.List<(double, double, double)>())
             {
-                double bottom = offset + S9l7igeE5E(height);
+                double bottom = offset + VerticalAlignShift(height);
                 ascent = System.Math.Max(ascent, System.Math.Max(0, height + bottom));
                 depth = System.Math.Max(depth, System.Math.Max(descent, -bottom));
             }
@@ -48,16 +48,16 @@ internal static partial class ParagraphFrameBuilder
             return (ascent, depth);
         }
 
-        private jJ5Ft77uBNmdu3vwDLX.ooZiqV1lHcYU6Nr1EOnl JO277mCHCA(jJ5Ft77uBNmdu3vwDLX.ooZiqV1lHcYU6Nr1EOnl item)
+        private LineBuilder.Portion WithVerticalAlignShift(LineBuilder.Portion item)
         {
-            if (!lNRtaKvGZg())
+            if (!HasVerticalAlignment())
             {
                 return item;
             }
 
-            if (item is jJ5Ft77uBNmdu3vwDLX.kS1XhX1lEfPwiMEPawPo imageItem)
+            if (item is LineBuilder.ImagePortion imageItem)
             {
-                ImageLayout image = imageItem.rBJ1lWv5khT();
+                ImageLayout image = imageItem.Image();
                 if (image.Image.IsNumberingLabel)
                 {
                     return item;
@@ -66,32 +66,32 @@ internal static partial class ParagraphFrameBuilder
                 ImageLayout shiftedImage = image;
                 // Effect extents count toward the height, so the shift uses the picture's full
                 // visual extent.
-                shiftedImage.AlignShift = S9l7igeE5E(image.Height + image.Image.EffectExtentTopPoints + image.Image.EffectExtentBottomPoints);
-                return new jJ5Ft77uBNmdu3vwDLX.kS1XhX1lEfPwiMEPawPo(shiftedImage);
+                shiftedImage.AlignShift = VerticalAlignShift(image.Height + image.Image.EffectExtentTopPoints + image.Image.EffectExtentBottomPoints);
+                return new LineBuilder.ImagePortion(shiftedImage);
             }
 
-            if (item is jJ5Ft77uBNmdu3vwDLX.EGk26c1lj9jdKUn8EamG textBoxItem)
+            if (item is LineBuilder.TextBoxPortion textBoxItem)
             {
-                TextBoxLayout textBox = textBoxItem.FU01lrJRJBP();
+                TextBoxLayout textBox = textBoxItem.TextBox();
                 TextBoxLayout shiftedTextBox = textBox;
-                shiftedTextBox.AlignShift = S9l7igeE5E(textBox.Height);
-                return new jJ5Ft77uBNmdu3vwDLX.EGk26c1lj9jdKUn8EamG(shiftedTextBox);
+                shiftedTextBox.AlignShift = VerticalAlignShift(textBox.Height);
+                return new LineBuilder.TextBoxPortion(shiftedTextBox);
             }
 
-            if (item is jJ5Ft77uBNmdu3vwDLX.r1ig5H1l6k4K6ldol5rr shapeItem)
+            if (item is LineBuilder.ShapePortion shapeItem)
             {
-                ShapeLayout shape = shapeItem.r6m1lPJrHLc();
+                ShapeLayout shape = shapeItem.Shape();
                 ShapeLayout shiftedShape = shape;
-                shiftedShape.AlignShift = S9l7igeE5E(shape.Height);
-                return new jJ5Ft77uBNmdu3vwDLX.r1ig5H1l6k4K6ldol5rr(shiftedShape);
+                shiftedShape.AlignShift = VerticalAlignShift(shape.Height);
+                return new LineBuilder.ShapePortion(shiftedShape);
             }
 
             return item;
         }
 
-        public void zru7toWxcx(global::Lornetec.Docx.Layout.Model.HorizontalRuleModel rule)
+        public void AddRule(global::Lornetec.Docx.Layout.Model.HorizontalRuleModel rule)
         {
-            double availableWidth = NMjt9qHSgo();
+            double availableWidth = LineWidth();
             double width;
             double offset;
             double left;
@@ -129,39 +129,39 @@ internal static partial class ParagraphFrameBuilder
             }, width, rule.ThicknessPoints);
             ruleShape.Style = rule.Style;
             shape = ruleShape;
-            bMpGHChHZM.Add(new jJ5Ft77uBNmdu3vwDLX.r1ig5H1l6k4K6ldol5rr(new global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.ShapeLayout(shape, left, width, rule.ThicknessPoints)));
-            jJ37TvVFV9(rule.ThicknessPoints, rule.Style);
-            HUY7dDdRSs(rule.Style);
-            V06G6NNyCe = System.Math.Max(V06G6NNyCe, left + width);
+            _portions.Add(new LineBuilder.ShapePortion(new global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.ShapeLayout(shape, left, width, rule.ThicknessPoints)));
+            RegisterObject(rule.ThicknessPoints, rule.Style);
+            CombineObjectLineMetrics(rule.Style);
+            _pen = System.Math.Max(_pen, left + width);
         }
 
-        public void xT97G7dtt6(global::Lornetec.Docx.Layout.Engine.MathLayout.MathFragment fragment, double width, global::Lornetec.Docx.Layout.Model.RunProperties? style)
+        public void AddMath(global::Lornetec.Docx.Layout.Engine.MathLayout.MathFragment fragment, double width, global::Lornetec.Docx.Layout.Model.RunProperties? style)
         {
             // The math zone starts at the current pen, so it is added before the pen advances by
             // width at the end.
-            bMpGHChHZM.Add(new jJ5Ft77uBNmdu3vwDLX.LRgiiK1lv96bWhLT5AHA(new global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.MathZoneLayout(fragment, V06G6NNyCe, width, style)));
+            _portions.Add(new LineBuilder.MathPortion(new global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.MathZoneLayout(fragment, _pen, width, style)));
             FontMetrics metrics = new FontMetrics(fragment.Ascent, fragment.Descent);
             if (style is not null)
             {
-                metrics = Ig57cByqgV(metrics, ParagraphFrameBuilder.Qsd86VP69E(style, CaKGbRtPGM));
+                metrics = Combine(metrics, ParagraphFrameBuilder.Qsd86VP69E(style, _ctx));
             }
 
-            IpdGJdLMc1 = Ig57cByqgV(IpdGJdLMc1, metrics);
-            S6oGuHV1h8 = Ig57cByqgV(S6oGuHV1h8, metrics);
+            IpdGJdLMc1 = Combine(IpdGJdLMc1, metrics);
+            S6oGuHV1h8 = Combine(S6oGuHV1h8, metrics);
             ohiGhbgrcT = true;
-            Dg4GOMqZZx = true;
-            KGrGVENRVr = System.Math.Max(KGrGVENRVr, fragment.Ascent + fragment.Descent);
-            V06G6NNyCe += width;
+            _hasText = true;
+            _minHeight = System.Math.Max(_minHeight, fragment.Ascent + fragment.Descent);
+            _pen += width;
         }
 
-        private void HUY7dDdRSs(global::Lornetec.Docx.Layout.Model.RunProperties? style)
+        private void CombineObjectLineMetrics(global::Lornetec.Docx.Layout.Model.RunProperties? style)
         {
             FontMetrics resolved;
-            if (CaKGbRtPGM.Compatibility.ObjectLineUsesRunFont && style is not null)
+            if (_ctx.Compatibility.ObjectLineUsesRunFont && style is not null)
             {
                 Lornetec.Docx.Layout.Model.RunProperties unshifted = style.zx();
                 unshifted.VerticalPositionPoints = 0;
-                resolved = Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.Qsd86VP69E(unshifted, CaKGbRtPGM);
+                resolved = Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.Qsd86VP69E(unshifted, _ctx);
             }
             else
             {
@@ -169,13 +169,13 @@ internal static partial class ParagraphFrameBuilder
             }
 
             global::Lornetec.Docx.Layout.Fonts.FontMetrics metrics = resolved;
-            hjYGStevcJ = Ig57cByqgV(hjYGStevcJ, metrics);
+            hjYGStevcJ = Combine(hjYGStevcJ, metrics);
         }
 
         private global::Lornetec.Docx.Layout.Fonts.FontMetrics gI2ti62JFU()
-            => ohiGhbgrcT ? S6oGuHV1h8 : ((IotGfwRaKC >= 0 || (KGrGVENRVr <= 0 && !vLuGp04nDe)) ? IpdGJdLMc1 : Ig57cByqgV(IpdGJdLMc1, hjYGStevcJ));
+            => ohiGhbgrcT ? S6oGuHV1h8 : ((_currentRunIndex >= 0 || (_minHeight <= 0 && !vLuGp04nDe)) ? IpdGJdLMc1 : Combine(IpdGJdLMc1, hjYGStevcJ));
 
-        private (global::Lornetec.Docx.Layout.Fonts.FontMetrics VerticalMetrics, double? LineHeight) Vjmtt3eaIl
+        private (global::Lornetec.Docx.Layout.Fonts.FontMetrics VerticalMetrics, double? LineHeight) LineMetrics
         {
             get
             {
@@ -195,9 +195,9 @@ internal static partial class ParagraphFrameBuilder
                 }
 
                 double descent = metrics.Descent;
-                if (lNRtaKvGZg())
+                if (HasVerticalAlignment())
                 {
-                    (double objectAscent, double objectDepth) = z027COhmMq();
+                    (double objectAscent, double objectDepth) = AlignedObjectExtent();
                     ascent = System.Math.Max(ascent, objectAscent);
                     descent = System.Math.Max(descent, objectDepth);
                 }
@@ -209,7 +209,7 @@ internal static partial class ParagraphFrameBuilder
 
                 if (metrics.Height <= 0)
                 {
-                    return CdkG9j2i3A ? (Ig57cByqgV(metrics, PTJGkg7L1o), null) : (metrics, null);
+                    return CdkG9j2i3A ? (Combine(metrics, PTJGkg7L1o), null) : (metrics, null);
                 }
 
                 return ascent <= textAscent + 0.01 && descent <= metrics.Descent + 0.01 ? (metrics, null) : (new global::Lornetec.Docx.Layout.Fonts.FontMetrics(ascent, descent), metrics.Height);
@@ -223,7 +223,7 @@ internal static partial class ParagraphFrameBuilder
                 FontMetrics metrics = gI2ti62JFU();
                 if (metrics.Height <= 0)
                 {
-                    metrics = Ig57cByqgV(IpdGJdLMc1, hjYGStevcJ);
+                    metrics = Combine(IpdGJdLMc1, hjYGStevcJ);
                 }
 
                 double ascent = yUfG8QgJHO;
@@ -239,22 +239,22 @@ internal static partial class ParagraphFrameBuilder
             }
         }
 
-        public void Xma7yY6ySq(global::Lornetec.Docx.Layout.Model.AnchoredObject anchoredObject)
+        public void AddFloat(global::Lornetec.Docx.Layout.Model.AnchoredObject anchoredObject)
         {
-            bMpGHChHZM.Add(new jJ5Ft77uBNmdu3vwDLX.XDiSm01lkWsadlBO6XQ9(new global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.PlacedFloat(anchoredObject, V06G6NNyCe)));
+            _portions.Add(new LineBuilder.FloatPortion(new global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.PlacedFloat(anchoredObject, _pen)));
         }
 
-        public void ske7oewoUe(System.Collections.Generic.IReadOnlyList<global::Lornetec.Docx.Layout.Model.TabStop> tabStops, double defaultTabStop, global::Lornetec.Docx.Layout.Model.RunProperties? runStyle = null, global::Lornetec.Docx.Layout.Fonts.ResolvedFont? font = null)
+        public void AddTab(System.Collections.Generic.IReadOnlyList<global::Lornetec.Docx.Layout.Model.TabStop> tabStops, double defaultTabStop, global::Lornetec.Docx.Layout.Model.RunProperties? runStyle = null, global::Lornetec.Docx.Layout.Fonts.ResolvedFont? font = null)
         {
             // Any pending aligned tab is resolved first so that the offset is taken from the final
             // pen position.
-            j0ltlG4hxt();
-            double origin = UswGLgRHLa ?? X;
-            double offset = V06G6NNyCe - origin;
+            ResolvePendingTab();
+            double origin = _marginX ?? X;
+            double offset = _pen - origin;
             // The line limit is measured from X but offsets are measured from the tab origin, so
             // the difference between the two is added.
-            double? lineLimit = RjtGBIV5Y5 is { } limit ? limit + (X - origin) : null;
-            (double? Position, TabStop? StopForLeader) next = snKt5ypg12(offset, tabStops, defaultTabStop, lineLimit);
+            double? lineLimit = _hangingTab is { } limit ? limit + (X - origin) : null;
+            (double? Position, TabStop? StopForLeader) next = NextTabStop(offset, tabStops, defaultTabStop, lineLimit);
             double? position = next.Position;
             TabStop? stop = next.StopForLeader;
             if (!position.HasValue)
@@ -263,20 +263,20 @@ internal static partial class ParagraphFrameBuilder
             }
 
             double distance = position.GetValueOrDefault();
-            Llttxdo9uv(origin + distance, (!stop.HasValue) ? Lornetec.Docx.Layout.Model.TabAlignment.Left : stop.GetValueOrDefault().Alignment, stop?.Leader ?? TabLeader.None, runStyle, font, stop.HasValue);
+            PlaceTabStop(origin + distance, (!stop.HasValue) ? Lornetec.Docx.Layout.Model.TabAlignment.Left : stop.GetValueOrDefault().Alignment, stop?.Leader ?? TabLeader.None, runStyle, font, stop.HasValue);
         }
 
-        public bool uoO7z18eQM(System.Collections.Generic.IReadOnlyList<global::Lornetec.Docx.Layout.Model.TabStop> tabStops, double defaultTabStop, double trailingWidth = 0)
+        public bool TabOverflows(System.Collections.Generic.IReadOnlyList<global::Lornetec.Docx.Layout.Model.TabStop> tabStops, double defaultTabStop, double trailingWidth = 0)
         {
-            if (p0BGelBgw4 is not null)
+            if (_pendingTab is not null)
             {
                 return false;
             }
 
-            double origin = UswGLgRHLa ?? X;
-            double offset = V06G6NNyCe - origin;
-            double? lineLimit = (RjtGBIV5Y5 is double limit) ? (limit + (X - origin)) : null;
-            (double? Position, TabStop? StopForLeader) next = snKt5ypg12(offset, tabStops, defaultTabStop, lineLimit);
+            double origin = _marginX ?? X;
+            double offset = _pen - origin;
+            double? lineLimit = (_hangingTab is double limit) ? (limit + (X - origin)) : null;
+            (double? Position, TabStop? StopForLeader) next = NextTabStop(offset, tabStops, defaultTabStop, lineLimit);
             double? position = next.Position;
             TabStop? stop = next.StopForLeader;
             if (!position.HasValue)
@@ -290,64 +290,64 @@ internal static partial class ParagraphFrameBuilder
                 return false;
             }
 
-            if (Xdft0wwj3o(origin + distance, stop.HasValue))
+            if (BeyondMargin(origin + distance, stop.HasValue))
             {
                 return false;
             }
 
-            return origin + distance + trailingWidth > LfBtwal4DZ() + 0.01;
+            return origin + distance + trailingWidth > RightLimit() + 0.01;
         }
 
-        private bool Xdft0wwj3o(double position, bool fromTabStop)
-            => fromTabStop && bVktedLb9v() && !xneGUlFSRh && CaKGbRtPGM.Compatibility.TabStopsExtendPastMargin
-                && position >= X + NMjt9qHSgo() - 0.01;
+        private bool BeyondMargin(double position, bool fromTabStop)
+            => fromTabStop && bVktedLb9v() && !xneGUlFSRh && _ctx.Compatibility.TabStopsExtendPastMargin
+                && position >= X + LineWidth() - 0.01;
 
-        public void IyVt14bPBS(global::Lornetec.Docx.Layout.Model.PositionalTabBase tabBase, global::Lornetec.Docx.Layout.Model.TabAlignment alignment, global::Lornetec.Docx.Layout.Model.TabLeader leader, global::Lornetec.Docx.Layout.Model.RunProperties? runStyle = null, global::Lornetec.Docx.Layout.Fonts.ResolvedFont? font = null)
+        public void AddPositionalTab(global::Lornetec.Docx.Layout.Model.PositionalTabBase tabBase, global::Lornetec.Docx.Layout.Model.TabAlignment alignment, global::Lornetec.Docx.Layout.Model.TabLeader leader, global::Lornetec.Docx.Layout.Model.RunProperties? runStyle = null, global::Lornetec.Docx.Layout.Fonts.ResolvedFont? font = null)
         {
-            j0ltlG4hxt();
-            double position = du0tfAxBmu(tabBase, alignment);
+            ResolvePendingTab();
+            double position = PositionalTabX(tabBase, alignment);
             // A positional tab at or behind the pen by no more than 0.01 sets the flag and ends
             // without moving the pen.
-            lqWtov0Xpt(position <= V06G6NNyCe + 0.01);
-            if (RUXtyB7geY())
+            SetPositionalTabSatisfied(position <= _pen + 0.01);
+            if (PositionalTabSatisfied())
             {
                 oTnGvMSaJo = true;
                 return;
             }
 
-            Llttxdo9uv(position, alignment, leader, runStyle, font);
+            PlaceTabStop(position, alignment, leader, runStyle, font);
         }
 
-        public bool RUXtyB7geY()
-            => gcDG4an1fx;
+        public bool PositionalTabSatisfied()
+            => _positionalTabSatisfied;
 
-        private void lqWtov0Xpt(bool value)
-            => gcDG4an1fx = value;
+        private void SetPositionalTabSatisfied(bool value)
+            => _positionalTabSatisfied = value;
 
-        public global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.sCFCWX7J1wdsXioqWrA Hq0tHZ1oAE(global::Lornetec.Docx.Layout.Model.PositionalTabBase tabBase, global::Lornetec.Docx.Layout.Model.TabAlignment alignment)
+        public global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.PositionalTabFit FitPositionalTab(global::Lornetec.Docx.Layout.Model.PositionalTabBase tabBase, global::Lornetec.Docx.Layout.Model.TabAlignment alignment)
         {
-            j0ltlG4hxt();
-            double position = du0tfAxBmu(tabBase, alignment);
-            return position < V06G6NNyCe - 0.01
-                ? global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.sCFCWX7J1wdsXioqWrA.BackwardOrPending
-                : (position <= V06G6NNyCe + 0.01
-                    ? global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.sCFCWX7J1wdsXioqWrA.Satisfied
-                    : global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.sCFCWX7J1wdsXioqWrA.ForwardUnsatisfied);
+            ResolvePendingTab();
+            double position = PositionalTabX(tabBase, alignment);
+            return position < _pen - 0.01
+                ? global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.PositionalTabFit.BackwardOrPending
+                : (position <= _pen + 0.01
+                    ? global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.PositionalTabFit.Satisfied
+                    : global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.PositionalTabFit.ForwardUnsatisfied);
         }
 
-        private double du0tfAxBmu(global::Lornetec.Docx.Layout.Model.PositionalTabBase tabBase, global::Lornetec.Docx.Layout.Model.TabAlignment alignment)
+        private double PositionalTabX(global::Lornetec.Docx.Layout.Model.PositionalTabBase tabBase, global::Lornetec.Docx.Layout.Model.TabAlignment alignment)
         {
             double start;
             double width;
             if (tabBase == global::Lornetec.Docx.Layout.Model.PositionalTabBase.Indent)
             {
                 start = X;
-                width = NMjt9qHSgo();
+                width = LineWidth();
             }
             else
             {
-                start = UswGLgRHLa ?? X;
-                width = bZiGjhFFFi ?? NMjt9qHSgo();
+                start = _marginX ?? X;
+                width = _marginWidth ?? LineWidth();
             }
 
             return alignment switch
@@ -358,12 +358,12 @@ internal static partial class ParagraphFrameBuilder
             };
         }
 
-        private void Llttxdo9uv(double position, global::Lornetec.Docx.Layout.Model.TabAlignment alignment, global::Lornetec.Docx.Layout.Model.TabLeader leader, global::Lornetec.Docx.Layout.Model.RunProperties? runStyle = null, global::Lornetec.Docx.Layout.Fonts.ResolvedFont? font = null, bool fromTabStop = false)
+        private void PlaceTabStop(double position, global::Lornetec.Docx.Layout.Model.TabAlignment alignment, global::Lornetec.Docx.Layout.Model.TabLeader leader, global::Lornetec.Docx.Layout.Model.RunProperties? runStyle = null, global::Lornetec.Docx.Layout.Fonts.ResolvedFont? font = null, bool fromTabStop = false)
         {
-            double startX = V06G6NNyCe;
+            double startX = _pen;
             bool previousState = oTnGvMSaJo;
-            bool beyondMargin = Xdft0wwj3o(position, fromTabStop);
-            bool stopsExtendPastMargin = fromTabStop && !xneGUlFSRh && CaKGbRtPGM.Compatibility.TabStopsExtendPastMargin;
+            bool beyondMargin = BeyondMargin(position, fromTabStop);
+            bool stopsExtendPastMargin = fromTabStop && !xneGUlFSRh && _ctx.Compatibility.TabStopsExtendPastMargin;
             bool clamped = false;
             int leaderIndex;
             int decorationIndex;
@@ -382,11 +382,11 @@ internal static partial class ParagraphFrameBuilder
 
             if (aligned && !stopsExtendPastMargin)
             {
-                rightEdge = (UswGLgRHLa ?? X) + (bZiGjhFFFi ?? NMjt9qHSgo());
+                rightEdge = (_marginX ?? X) + (_marginWidth ?? LineWidth());
                 if (!xneGUlFSRh)
                 {
-                    limit = System.Math.Max(rightEdge, X + NMjt9qHSgo());
-                    clampedPosition = X + NMjt9qHSgo();
+                    limit = System.Math.Max(rightEdge, X + LineWidth());
+                    clampedPosition = X + LineWidth();
                 }
                 else
                 {
@@ -405,20 +405,20 @@ internal static partial class ParagraphFrameBuilder
             {
                 // A left tab past the margin lets the line run to 1584 points beyond the tab
                 // origin. Max keeps a larger limit already set.
-                b7VGrVxVoH = System.Math.Max(b7VGrVxVoH ?? double.MinValue, (UswGLgRHLa ?? X) + 1584);
+                _extendedRightLimit = System.Math.Max(_extendedRightLimit ?? double.MinValue, (_marginX ?? X) + 1584);
                 oTnGvMSaJo = true;
             }
 
             if (position > startX + 0.01)
             {
-                si5Gn4SdeR = 0;
+                _trailingSpace = 0;
             }
 
-            V06G6NNyCe = position;
+            _pen = position;
             leaderIndex = -1;
             // Leaders and decorations are only added when the tab advances the pen by more than
             // 0.01. Their item indexes are kept so a later alignment can resize them.
-            if (leader != Lornetec.Docx.Layout.Model.TabLeader.None && V06G6NNyCe > startX + 0.01)
+            if (leader != Lornetec.Docx.Layout.Model.TabLeader.None && _pen > startX + 0.01)
             {
                 global::Lornetec.Docx.Layout.Model.RunProperties leaderStyle;
                 global::Lornetec.Docx.Layout.Fonts.ResolvedFont leaderFont;
@@ -429,13 +429,13 @@ internal static partial class ParagraphFrameBuilder
                 }
                 else
                 {
-                    (global::Lornetec.Docx.Layout.Model.RunProperties Item1, global::Lornetec.Docx.Layout.Fonts.ResolvedFont Item2) current = RM1tRjoVSu();
+                    (global::Lornetec.Docx.Layout.Model.RunProperties Item1, global::Lornetec.Docx.Layout.Fonts.ResolvedFont Item2) current = CurrentRunStyle();
                     leaderStyle = current.Item1;
                     leaderFont = current.Item2;
                 }
 
-                leaderIndex = bMpGHChHZM.Count;
-                bMpGHChHZM.Add(new jJ5Ft77uBNmdu3vwDLX.byuBMA1lqu1USDeE6oaN(new global::Lornetec.Docx.Layout.Engine.LeaderFill(startX, V06G6NNyCe, leader, leaderStyle, leaderFont, V06G6NNyCe)));
+                leaderIndex = _portions.Count;
+                _portions.Add(new LineBuilder.LeaderPortion(new global::Lornetec.Docx.Layout.Engine.LeaderFill(startX, _pen, leader, leaderStyle, leaderFont, _pen)));
                 if (!clamped)
                 {
                     oTnGvMSaJo = true;
@@ -451,10 +451,10 @@ internal static partial class ParagraphFrameBuilder
                     global::Lornetec.Docx.Layout.Fonts.ResolvedFont decorationFont = font;
                     if (decorationStyle.HasUnderline || decorationStyle.Strikethrough || decorationStyle.DoubleStrikethrough)
                     {
-                        if (V06G6NNyCe > startX + 0.01)
+                        if (_pen > startX + 0.01)
                         {
-                            decorationIndex = bMpGHChHZM.Count;
-                            bMpGHChHZM.Add(new jJ5Ft77uBNmdu3vwDLX.eenqD61lY6jZxuHMwcH2(new global::Lornetec.Docx.Layout.Engine.TabDecorationFill(startX, V06G6NNyCe, decorationStyle, decorationFont)));
+                            decorationIndex = _portions.Count;
+                            _portions.Add(new LineBuilder.DecorationPortion(new global::Lornetec.Docx.Layout.Engine.TabDecorationFill(startX, _pen, decorationStyle, decorationFont)));
                         }
                     }
                 }
@@ -476,25 +476,25 @@ internal static partial class ParagraphFrameBuilder
                     oTnGvMSaJo = true;
                 }
 
-                p0BGelBgw4 = new jJ5Ft77uBNmdu3vwDLX.bBuIDu1lFuVSCNfo9QnO(alignment, V06G6NNyCe, startX, bMpGHChHZM.Count, leaderIndex, decorationIndex, clamped, previousState);
+                _pendingTab = new LineBuilder.PendingTabStop(alignment, _pen, startX, _portions.Count, leaderIndex, decorationIndex, clamped, previousState);
                 return;
             }
 
-            if (V06G6NNyCe > cA1Gg7eWZ4 + 0.01)
+            if (_pen > _justifyStartX + 0.01)
             {
-                oZZGPko2v6 = 0;
-                dKTG3N66LE = 0;
-                WQOG5YTicq = 0;
-                Dg4GOMqZZx = false;
+                _justifiableSpace = 0;
+                _leadingSpaceWidth = 0;
+                _leadingSpaceCount = 0;
+                _hasText = false;
             }
 
-            cA1Gg7eWZ4 = System.Math.Max(cA1Gg7eWZ4, V06G6NNyCe);
+            _justifyStartX = System.Math.Max(_justifyStartX, _pen);
         }
 
-        private void j0ltlG4hxt(bool collapse = false)
+        private void ResolvePendingTab(bool collapse = false)
         {
-            jJ5Ft77uBNmdu3vwDLX.bBuIDu1lFuVSCNfo9QnO pending;
-            if (p0BGelBgw4 is jJ5Ft77uBNmdu3vwDLX.bBuIDu1lFuVSCNfo9QnO value)
+            LineBuilder.PendingTabStop pending;
+            if (_pendingTab is LineBuilder.PendingTabStop value)
             {
                 pending = value;
             }
@@ -503,10 +503,10 @@ internal static partial class ParagraphFrameBuilder
                 return;
             }
 
-            p0BGelBgw4 = null;
-            bool revert = pending.DYf12RWEPe2() && collapse;
-            double contentWidth = V06G6NNyCe - pending.gut1lt9yEFO();
-            Lornetec.Docx.Layout.Model.TabAlignment alignment = pending.El91liwaI6r();
+            _pendingTab = null;
+            bool revert = pending.Clamped() && collapse;
+            double contentWidth = _pen - pending.StopX();
+            Lornetec.Docx.Layout.Model.TabAlignment alignment = pending.Alignment();
             bool trimsTrailing;
             if (alignment == Lornetec.Docx.Layout.Model.TabAlignment.Right || alignment == Lornetec.Docx.Layout.Model.TabAlignment.Decimal)
             {
@@ -517,10 +517,10 @@ internal static partial class ParagraphFrameBuilder
                 trimsTrailing = false;
             }
 
-            // Right and decimal tabs leave a trailing run of width si5Gn4SdeR out of the aligned
+            // Right and decimal tabs leave a trailing run of width _trailingSpace out of the aligned
             // width, clamped to the range 0 to contentWidth. Example: content 50 wide with 6
             // trailing gives 44, so the right tab places the content 44 to the left of the stop.
-            double alignedWidth = trimsTrailing ? contentWidth - System.Math.Min(System.Math.Max(0, si5Gn4SdeR), System.Math.Max(0, contentWidth)) : contentWidth;
+            double alignedWidth = trimsTrailing ? contentWidth - System.Math.Min(System.Math.Max(0, _trailingSpace), System.Math.Max(0, contentWidth)) : contentWidth;
 
             // With no content after the tab nothing moves. On collapse, a clamped tab also shrinks
             // its leader and decoration to zero width and returns the pen to the tab's start.
@@ -528,111 +528,111 @@ internal static partial class ParagraphFrameBuilder
             {
                 if (revert)
                 {
-                    MFAt2obf9f(pending);
-                    V06G6NNyCe = pending.owr1lysXMRQ();
+                    CollapseTabFills(pending);
+                    _pen = pending.StartX();
                 }
 
                 return;
             }
 
             double target;
-            if (pending.El91liwaI6r() == Lornetec.Docx.Layout.Model.TabAlignment.Decimal && UactXTLV7e(pending.rsm120NQXHV()) is { } decimalX)
+            if (pending.Alignment() == Lornetec.Docx.Layout.Model.TabAlignment.Decimal && DecimalPointX(pending.PortionStart()) is { } decimalX)
             {
                 // Decimal alignment moves the content by the distance from the stop to the found
                 // dot. Example: a stop at 200 and a dot found at 230 give a target of 170, a shift
                 // of -30, which puts the dot on 200.
-                target = pending.gut1lt9yEFO() + (pending.gut1lt9yEFO() - decimalX);
+                target = pending.StopX() + (pending.StopX() - decimalX);
             }
             else
             {
-                target = pending.El91liwaI6r() == Lornetec.Docx.Layout.Model.TabAlignment.Center ? pending.gut1lt9yEFO() - (alignedWidth / 2) : (pending.gut1lt9yEFO() - alignedWidth);
+                target = pending.Alignment() == Lornetec.Docx.Layout.Model.TabAlignment.Center ? pending.StopX() - (alignedWidth / 2) : (pending.StopX() - alignedWidth);
             }
 
             if (revert)
             {
-                target = pending.owr1lysXMRQ();
+                target = pending.StartX();
             }
-            else if (target < pending.owr1lysXMRQ() - 0.01)
+            else if (target < pending.StartX() - 0.01)
             {
-                target = pending.gut1lt9yEFO();
+                target = pending.StopX();
             }
-            else if (pending.DYf12RWEPe2())
+            else if (pending.Clamped())
             {
                 oTnGvMSaJo = true;
             }
 
-            double shift = target - pending.gut1lt9yEFO();
+            double shift = target - pending.StopX();
             if (shift < -0.01 || shift > 0.01)
             {
-                for (int index = pending.rsm120NQXHV(); index < bMpGHChHZM.Count; index++)
+                for (int index = pending.PortionStart(); index < _portions.Count; index++)
                 {
-                    bMpGHChHZM[index] = bMpGHChHZM[index].ShiftedBy(shift);
+                    _portions[index] = _portions[index].ShiftedBy(shift);
                 }
 
-                V06G6NNyCe += shift;
+                _pen += shift;
             }
 
-            if (pending.bV012fbUxdO() >= 0)
+            if (pending.LeaderIndex() >= 0)
             {
-                LeaderFill leaderFill = ((jJ5Ft77uBNmdu3vwDLX.byuBMA1lqu1USDeE6oaN)bMpGHChHZM[pending.bV012fbUxdO()]).upx1lKSSBpM();
-                System.Collections.Generic.List<jJ5Ft77uBNmdu3vwDLX.ooZiqV1lHcYU6Nr1EOnl> items = bMpGHChHZM;
-                int leaderIndex = pending.bV012fbUxdO();
+                LeaderFill leaderFill = ((LineBuilder.LeaderPortion)_portions[pending.LeaderIndex()]).Fill();
+                System.Collections.Generic.List<LineBuilder.Portion> items = _portions;
+                int leaderIndex = pending.LeaderIndex();
                 // The leader never ends before its own start, so a target left of the start gives
                 // a zero-width leader and never a negative one.
                 LeaderFill resizedLeader = leaderFill.age();
                 resizedLeader.EndX = System.Math.Max(target, leaderFill.StartX);
-                items[leaderIndex] = new jJ5Ft77uBNmdu3vwDLX.byuBMA1lqu1USDeE6oaN(resizedLeader);
+                items[leaderIndex] = new LineBuilder.LeaderPortion(resizedLeader);
             }
 
-            if (pending.C77122yCfre() >= 0)
+            if (pending.DecorationIndex() >= 0)
             {
-                TabDecorationFill decorationFill = ((jJ5Ft77uBNmdu3vwDLX.eenqD61lY6jZxuHMwcH2)bMpGHChHZM[pending.C77122yCfre()]).ssp1l4kxqmC();
-                System.Collections.Generic.List<jJ5Ft77uBNmdu3vwDLX.ooZiqV1lHcYU6Nr1EOnl> items = bMpGHChHZM;
-                int decorationIndex = pending.C77122yCfre();
+                TabDecorationFill decorationFill = ((LineBuilder.DecorationPortion)_portions[pending.DecorationIndex()]).Fill();
+                System.Collections.Generic.List<LineBuilder.Portion> items = _portions;
+                int decorationIndex = pending.DecorationIndex();
                 TabDecorationFill resizedDecoration = decorationFill.agf();
                 resizedDecoration.EndX = System.Math.Max(target, decorationFill.StartX);
-                items[decorationIndex] = new jJ5Ft77uBNmdu3vwDLX.eenqD61lY6jZxuHMwcH2(resizedDecoration);
+                items[decorationIndex] = new LineBuilder.DecorationPortion(resizedDecoration);
             }
         }
 
-        private void MFAt2obf9f(jJ5Ft77uBNmdu3vwDLX.bBuIDu1lFuVSCNfo9QnO pending)
+        private void CollapseTabFills(LineBuilder.PendingTabStop pending)
         {
-            if (pending.bV012fbUxdO() >= 0)
+            if (pending.LeaderIndex() >= 0)
             {
-                LeaderFill leaderFill = ((jJ5Ft77uBNmdu3vwDLX.byuBMA1lqu1USDeE6oaN)bMpGHChHZM[pending.bV012fbUxdO()]).upx1lKSSBpM();
-                System.Collections.Generic.List<jJ5Ft77uBNmdu3vwDLX.ooZiqV1lHcYU6Nr1EOnl> items = bMpGHChHZM;
-                int leaderIndex = pending.bV012fbUxdO();
+                LeaderFill leaderFill = ((LineBuilder.LeaderPortion)_portions[pending.LeaderIndex()]).Fill();
+                System.Collections.Generic.List<LineBuilder.Portion> items = _portions;
+                int leaderIndex = pending.LeaderIndex();
                 LeaderFill emptyLeader = leaderFill.age();
                 emptyLeader.EndX = leaderFill.StartX;
-                items[leaderIndex] = new jJ5Ft77uBNmdu3vwDLX.byuBMA1lqu1USDeE6oaN(emptyLeader);
+                items[leaderIndex] = new LineBuilder.LeaderPortion(emptyLeader);
             }
 
-            if (pending.C77122yCfre() >= 0)
+            if (pending.DecorationIndex() >= 0)
             {
-                TabDecorationFill decorationFill = ((jJ5Ft77uBNmdu3vwDLX.eenqD61lY6jZxuHMwcH2)bMpGHChHZM[pending.C77122yCfre()]).ssp1l4kxqmC();
-                System.Collections.Generic.List<jJ5Ft77uBNmdu3vwDLX.ooZiqV1lHcYU6Nr1EOnl> items = bMpGHChHZM;
-                int decorationIndex = pending.C77122yCfre();
+                TabDecorationFill decorationFill = ((LineBuilder.DecorationPortion)_portions[pending.DecorationIndex()]).Fill();
+                System.Collections.Generic.List<LineBuilder.Portion> items = _portions;
+                int decorationIndex = pending.DecorationIndex();
                 TabDecorationFill emptyDecoration = decorationFill.agf();
                 emptyDecoration.EndX = decorationFill.StartX;
-                items[decorationIndex] = new jJ5Ft77uBNmdu3vwDLX.eenqD61lY6jZxuHMwcH2(emptyDecoration);
+                items[decorationIndex] = new LineBuilder.DecorationPortion(emptyDecoration);
             }
         }
 
-        private double? UactXTLV7e(int startIndex)
+        private double? DecimalPointX(int startIndex)
         {
-            for (int index = startIndex; index < bMpGHChHZM.Count; index++)
+            for (int index = startIndex; index < _portions.Count; index++)
             {
                 global::Lornetec.Docx.Layout.Engine.ParagraphFrameBuilder.RunLayout run;
                 int dotIndex;
                 string beforeDot;
-                if (bMpGHChHZM[index] is jJ5Ft77uBNmdu3vwDLX.HB8F1y1lfcRVnbp4KsKD value)
+                if (_portions[index] is LineBuilder.RunPortion value)
                 {
                     run = value.Run;
                     dotIndex = run.Text.IndexOf('.');
                     if (dotIndex >= 0)
                     {
                         beforeDot = run.Text.Substring(0, dotIndex);
-                        return run.X + (beforeDot.Length == 0 ? 0 : CaKGbRtPGM.MeasureText(beforeDot, run.Style, run.Font, run.Level));
+                        return run.X + (beforeDot.Length == 0 ? 0 : _ctx.MeasureText(beforeDot, run.Style, run.Font, run.Level));
                     }
                 }
             }
@@ -640,13 +640,13 @@ internal static partial class ParagraphFrameBuilder
             return null;
         }
 
-        private System.Collections.Generic.IReadOnlyList<double> jw5tEcRwn0()
+        private System.Collections.Generic.IReadOnlyList<double> BarRulePositions()
         {
             System.Collections.Generic.IReadOnlyList<double> result;
-            if (oi4Gm2TuFu.Count != 0)
+            if (_barTabPositions.Count != 0)
             {
                 System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
-                values.AddRange(System.Linq.Enumerable.Select<double, double>(oi4Gm2TuFu, VektgGbkit));
+                values.AddRange(System.Linq.Enumerable.Select<double, double>(_barTabPositions, AbsoluteX));
                 result = new q<double>(values);
             }
             else

@@ -8,33 +8,33 @@ namespace Lornetec.Docx.Layout.Engine
 {
     internal static partial class ParagraphFrameBuilder
     {
-        private sealed partial class jJ5Ft77uBNmdu3vwDLX
+        private sealed partial class LineBuilder
         {
-            private RunLayout pQxG1UYKrL
+            private RunLayout CurrentRun
             {
                 get
                 {
                     // A negative index means the line has no current text run yet.
-                    if (IotGfwRaKC < 0)
+                    if (_currentRunIndex < 0)
                     {
                         return null;
                     }
-                    return ((HB8F1y1lfcRVnbp4KsKD)bMpGHChHZM[IotGfwRaKC]).Run;
+                    return ((RunPortion)_portions[_currentRunIndex]).Run;
                 }
             }
 
             /// <summary>
             /// When the laid-out size differs from NominalFontSize, the style is taken from zx and
             /// its FontSize is reset to the nominal value. The returned style therefore always
-            /// reports the nominal size. With no current run, the defaults Wu4GRVK6no/Cr6GWdTxmg
+            /// reports the nominal size. With no current run, the defaults _defaultStyle/_defaultFont
             /// are used.
             /// </summary>
-            private (RunProperties RunStyle, ResolvedFont RunFont) RM1tRjoVSu()
+            private (RunProperties RunStyle, ResolvedFont RunFont) CurrentRunStyle()
             {
-                RunLayout runLayout = pQxG1UYKrL;
+                RunLayout runLayout = CurrentRun;
                 if (runLayout == null)
                 {
-                    return (Wu4GRVK6no, Cr6GWdTxmg);
+                    return (_defaultStyle, _defaultFont);
                 }
                 
                 RunProperties runStyle;
@@ -51,12 +51,12 @@ namespace Lornetec.Docx.Layout.Engine
                 return (runStyle, runLayout.Font);
             }
 
-            private bool lYmtWq3IpG()
+            private bool ReorderBidiRuns()
             {
                 byte b = 0;
-                foreach (ooZiqV1lHcYU6Nr1EOnl runPart in bMpGHChHZM)
+                foreach (Portion runPart in _portions)
                 {
-                    if (!(runPart is HB8F1y1lfcRVnbp4KsKD run))
+                    if (!(runPart is RunPortion run))
                     {
                         // Any part that is not a text run cancels reordering for the whole line,
                         // so mixed lines keep their logical order.
@@ -73,13 +73,13 @@ namespace Lornetec.Docx.Layout.Engine
                     return false;
                 }
                 
-                int count = bMpGHChHZM.Count;
+                int count = _portions.Count;
                 byte[] array = new byte[count];
                 byte b2 = byte.MaxValue;
                 
                 for (int i = 0; i < count; i++)
                 {
-                    byte level = ((HB8F1y1lfcRVnbp4KsKD)bMpGHChHZM[i]).Run.Level;
+                    byte level = ((RunPortion)_portions[i]).Run.Level;
                     array[i] = level;
                     
                     if ((level & 1) == 1 && level < b2)
@@ -125,45 +125,45 @@ namespace Lornetec.Docx.Layout.Engine
                     }
                 }
                 
-                List<ooZiqV1lHcYU6Nr1EOnl> list = new List<ooZiqV1lHcYU6Nr1EOnl>(count);
+                List<Portion> list = new List<Portion>(count);
                 // X values are rebuilt left to right from X, using each run's width in the new
                 // visual order. Shifted copies are made instead of moving the existing runs.
                 double num3 = X;
                 
                 foreach (int index in array2)
                 {
-                    RunLayout run2 = ((HB8F1y1lfcRVnbp4KsKD)bMpGHChHZM[index]).Run;
+                    RunLayout run2 = ((RunPortion)_portions[index]).Run;
                     RunLayout item = run2.ahh();
                     item.X = num3;
-                    list.Add(new HB8F1y1lfcRVnbp4KsKD(item));
+                    list.Add(new RunPortion(item));
                     num3 += run2.Width;
                 }
                 
-                bMpGHChHZM.Clear();
-                bMpGHChHZM.AddRange(list);
+                _portions.Clear();
+                _portions.AddRange(list);
                 // After reordering, the last part is a text run, so the current-run index points
                 // at the final element.
-                IotGfwRaKC = count - 1;
+                _currentRunIndex = count - 1;
                 return true;
             }
 
-            public LineLayout EL0tbjCbLI(bool a = false, bool b = false)
+            public LineLayout Finish(bool a = false, bool b = false)
             {
-                j0ltlG4hxt(b);
+                ResolvePendingTab(b);
                 
-                bool flag = lYmtWq3IpG();
+                bool flag = ReorderBidiRuns();
                 
-                bool flag2 = bMpGHChHZM.Any(part => part is HB8F1y1lfcRVnbp4KsKD);
-                bool flag3 = bMpGHChHZM.Any(part => part is kS1XhX1lEfPwiMEPawPo);
-                bool flag4 = IotGfwRaKC >= 0 | flag2 | flag3;
-                bool flag5 = bMpGHChHZM.Any(part => part is EGk26c1lj9jdKUn8EamG);
+                bool flag2 = _portions.Any(part => part is RunPortion);
+                bool flag3 = _portions.Any(part => part is ImagePortion);
+                bool flag4 = _currentRunIndex >= 0 | flag2 | flag3;
+                bool flag5 = _portions.Any(part => part is TextBoxPortion);
                 
                 // Shrinking is tried before any other justification, and only when the line is not
                 // bidi-reordered and is not flagged by oTnGvMSaJo. If neither shrink path fits,
                 // the line falls through to normal alignment.
-                if (!flag && o3YGlf8S8J == TextAlignment.Justify && flag4 && !oTnGvMSaJo)
+                if (!flag && _alignment == TextAlignment.Justify && flag4 && !oTnGvMSaJo)
                 {
-                    if (C65tjtg1ev(out LineLayout item))
+                    if (TryShrink(out LineLayout item))
                     {
                         return item;
                     }
@@ -174,9 +174,9 @@ namespace Lornetec.Docx.Layout.Engine
                 }
                 
                 // Stretching happens only when the caller passes a, and never on a line holding a
-                // text box. An overflowing line is never stretched, because KKctLuUjg1 needs
+                // text box. An overflowing line is never stretched, because TryStretch needs
                 // positive free space.
-                if (!flag && a && o3YGlf8S8J == TextAlignment.Justify && flag4 && !oTnGvMSaJo && !flag5 && KKctLuUjg1(out LineLayout item3))
+                if (!flag && a && _alignment == TextAlignment.Justify && flag4 && !oTnGvMSaJo && !flag5 && TryStretch(out LineLayout item3))
                 {
                     return item3;
                 }
@@ -184,23 +184,23 @@ namespace Lornetec.Docx.Layout.Engine
                 // A line with no current run, text run or image gets no alignment offset.
                 if (!flag4)
                 {
-                    return zdqtBYNTpW(0.0);
+                    return BuildLine(0.0);
                 }
                 
-                if (o3YGlf8S8J == TextAlignment.Center)
+                if (_alignment == TextAlignment.Center)
                 {
                     // The offset is clamped at zero so that an overflowing centred line is never
                     // shifted left of X.
-                    return zdqtBYNTpW(Math.Max(0.0, (NMjt9qHSgo() - nvpt3GAJF3()) / 2.0));
+                    return BuildLine(Math.Max(0.0, (LineWidth() - ContentWidth()) / 2.0));
                 }
                 
                 bool flag6;
-                // When DSpG2iIrgq is set, Start and Justify push the line to the far edge, as End
+                // When _bidi is set, Start and Justify push the line to the far edge, as End
                 // does otherwise. Justify reaches this point only when no justification path
                 // succeeded.
-                if (DSpG2iIrgq)
+                if (_bidi)
                 {
-                    TextAlignment tbv = o3YGlf8S8J;
+                    TextAlignment tbv = _alignment;
                     bool flag7;
                     if (tbv == TextAlignment.Start || tbv == TextAlignment.Justify)
                     {
@@ -214,36 +214,36 @@ namespace Lornetec.Docx.Layout.Engine
                 }
                 else
                 {
-                    flag6 = o3YGlf8S8J == TextAlignment.End;
+                    flag6 = _alignment == TextAlignment.End;
                 }
                 
                 if (!flag6)
                 {
-                    return zdqtBYNTpW(0.0);
+                    return BuildLine(0.0);
                 }
                 
-                return zdqtBYNTpW(Math.Max(0.0, NMjt9qHSgo() - nvpt3GAJF3()));
+                return BuildLine(Math.Max(0.0, LineWidth() - ContentWidth()));
             }
             
-            private LineLayout zdqtBYNTpW(double a)
+            private LineLayout BuildLine(double a)
             {
                 // An offset of zero reuses the parts list as is. Otherwise every part is replaced
                 // by its shifted copy.
-                IReadOnlyList<ooZiqV1lHcYU6Nr1EOnl> runs = (a == 0.0) ? bMpGHChHZM : bMpGHChHZM.Select(part => part.caT1237jKwT(a)).ToList();
+                IReadOnlyList<Portion> runs = (a == 0.0) ? _portions : _portions.Select(part => part.ShiftedBy(a)).ToList();
                 
-                if (lNRtaKvGZg())
+                if (HasVerticalAlignment())
                 {
-                    var list = new List<ooZiqV1lHcYU6Nr1EOnl>();
-                    list.AddRange(runs.Select(JO277mCHCA));
-                    runs = new q<ooZiqV1lHcYU6Nr1EOnl>(list);
+                    var list = new List<Portion>();
+                    list.AddRange(runs.Select(WithVerticalAlignShift));
+                    runs = new q<Portion>(list);
                 }
                 
-                var (fontMetrics, num) = Vjmtt3eaIl;
+                var (fontMetrics, num) = LineMetrics;
                 double x = X;
-                double metricsOnLine = NMjt9qHSgo();
+                double metricsOnLine = LineWidth();
                 
                 var list2 = new List<RunLayout>();
-                list2.AddRange(runs.OfType<HB8F1y1lfcRVnbp4KsKD>().Select<HB8F1y1lfcRVnbp4KsKD, RunLayout>((run) => run.Run));
+                list2.AddRange(runs.OfType<RunPortion>().Select<RunPortion, RunLayout>((run) => run.Run));
                 
                 var lineLayout = new LineLayout(x, metricsOnLine, new q<RunLayout>(list2), fontMetrics) 
                 { 
@@ -251,83 +251,83 @@ namespace Lornetec.Docx.Layout.Engine
                 };
                 
                 var list3 = new List<ImageLayout>();
-                list3.AddRange(runs.OfType<kS1XhX1lEfPwiMEPawPo>().Select<kS1XhX1lEfPwiMEPawPo, ImageLayout>((img) => img.Image));
+                list3.AddRange(runs.OfType<ImagePortion>().Select<ImagePortion, ImageLayout>((img) => img.Image));
                 lineLayout.Images = new q<ImageLayout>(list3);
                 
                 var list4 = new List<TextBoxLayout>();
-                list4.AddRange(runs.OfType<EGk26c1lj9jdKUn8EamG>().Select<EGk26c1lj9jdKUn8EamG, TextBoxLayout>((tb) => tb.TextBox));
+                list4.AddRange(runs.OfType<TextBoxPortion>().Select<TextBoxPortion, TextBoxLayout>((tb) => tb.TextBox));
                 lineLayout.TextBoxes = new q<TextBoxLayout>(list4);
                 
                 var list5 = new List<ShapeLayout>();
-                list5.AddRange(runs.OfType<r1ig5H1l6k4K6ldol5rr>().Select<r1ig5H1l6k4K6ldol5rr, ShapeLayout>((s) => s.Shape));
+                list5.AddRange(runs.OfType<ShapePortion>().Select<ShapePortion, ShapeLayout>((s) => s.Shape));
                 lineLayout.Shapes = new q<ShapeLayout>(list5);
                 
                 var list6 = new List<MathZoneLayout>();
-                list6.AddRange(runs.OfType<LRgiiK1lv96bWhLT5AHA>().Select<LRgiiK1lv96bWhLT5AHA, MathZoneLayout>((m) => m.Math));
+                list6.AddRange(runs.OfType<MathPortion>().Select<MathPortion, MathZoneLayout>((m) => m.Math));
                 lineLayout.MathZones = new q<MathZoneLayout>(list6);
                 
                 var list7 = new List<PlacedFloat>();
-                list7.AddRange(runs.OfType<XDiSm01lkWsadlBO6XQ9>().Select<XDiSm01lkWsadlBO6XQ9, PlacedFloat>((f) => f.Float));
+                list7.AddRange(runs.OfType<FloatPortion>().Select<FloatPortion, PlacedFloat>((f) => f.Float));
                 lineLayout.Floats = new q<PlacedFloat>(list7);
                 
                 var list8 = new List<LeaderFill>();
-                list8.AddRange(runs.OfType<byuBMA1lqu1USDeE6oaN>().Select<byuBMA1lqu1USDeE6oaN, LeaderFill>((l) => l.Fill));
+                list8.AddRange(runs.OfType<LeaderPortion>().Select<LeaderPortion, LeaderFill>((l) => l.Fill));
                 lineLayout.LeaderFills = new q<LeaderFill>(list8);
                 
                 var list9 = new List<TabDecorationFill>();
-                list9.AddRange(runs.OfType<eenqD61lY6jZxuHMwcH2>().Select<eenqD61lY6jZxuHMwcH2, TabDecorationFill>((d) => d.Fill));
+                list9.AddRange(runs.OfType<DecorationPortion>().Select<DecorationPortion, TabDecorationFill>((d) => d.Fill));
                 lineLayout.TabDecorations = new q<TabDecorationFill>(list9);
                 
-                lineLayout.BarRules = jw5tEcRwn0();
-                lineLayout.MinHeight = KGrGVENRVr;
+                lineLayout.BarRules = BarRulePositions();
+                lineLayout.MinHeight = _minHeight;
                 
                 return lineLayout;
             }
             
-            private bool KKctLuUjg1(out LineLayout a)
+            private bool TryStretch(out LineLayout a)
             {
                 a = null;
                 // Free space of 0.01 or less is treated as an already full line.
-                double num = NMjt9qHSgo() - nvpt3GAJF3();
+                double num = LineWidth() - ContentWidth();
                 if (num <= 0.01)
                 {
                     return false;
                 }
-                return f1MtZKdVlv(num, out a);
+                return TryBuildJustifiedLine(num, out a);
             }
 
-            private bool C65tjtg1ev(out LineLayout a)
+            private bool TryShrink(out LineLayout a)
             {
                 a = null;
                 // The overflow is content width minus available width. Shrinking is attempted only
                 // when the overflow is more than 0.01 and no more than the allowed compression.
                 // The 0.01 tolerance absorbs rounding.
-                double num = nvpt3GAJF3() - NMjt9qHSgo();
+                double num = ContentWidth() - LineWidth();
                 if (num <= 0.01)
                 {
                     return false;
                 }
-                if (num > vcBtUqR0NW() + 0.01)
+                if (num > MaxCompression() + 0.01)
                 {
                     return false;
                 }
-                return f1MtZKdVlv(-num, out a);
+                return TryBuildJustifiedLine(-num, out a);
             }
 
-            private double vcBtUqR0NW()
+            private double MaxCompression()
             {
                 // The compressible amount is tnXthodYY0() times the non-negative difference
-                // oZZGPko2v6 - si5Gn4SdeR.
-                double num = Math.Max(0.0, oZZGPko2v6 - si5Gn4SdeR);
+                // _justifiableSpace - _trailingSpace.
+                double num = Math.Max(0.0, _justifiableSpace - _trailingSpace);
                 double num2 = tnXthodYY0() * num;
-                if (!CaKGbRtPGM.Compatibility.FitToExpandedWidthJustification)
+                if (!_ctx.Compatibility.FitToExpandedWidthJustification)
                 {
                     return num2;
                 }
                 
                 // Under FitToExpandedWidthJustification, the limit is at least 0.0390277… of the
                 // available width. For example, 468 gives about 18.27.
-                return Math.Max(num2, NMjt9qHSgo() * 0.03902777777777778);
+                return Math.Max(num2, LineWidth() * 0.03902777777777778);
             }
 
             private bool woBtrNsx4X(out LineLayout a)
@@ -341,20 +341,20 @@ namespace Lornetec.Docx.Layout.Engine
                     return false;
                 }
                 
-                double num2 = nvpt3GAJF3() - NMjt9qHSgo();
+                double num2 = ContentWidth() - LineWidth();
                 if (num2 <= 0.01)
                 {
                     return false;
                 }
                 
                 double num3 = Math.Max(0.0, num2 - num);
-                if (num3 > vcBtUqR0NW() + 0.01)
+                if (num3 > MaxCompression() + 0.01)
                 {
                     return false;
                 }
                 
                 // Only the remaining overflow is passed as a negative adjustment.
-                return f1MtZKdVlv(-num3, out a);
+                return TryBuildJustifiedLine(-num3, out a);
             }
         }
     }

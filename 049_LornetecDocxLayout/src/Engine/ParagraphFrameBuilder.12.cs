@@ -5,7 +5,7 @@ namespace Lornetec.Docx.Layout.Engine;
 
 internal static partial class ParagraphFrameBuilder
 {
-    private sealed partial class jJ5Ft77uBNmdu3vwDLX
+    private sealed partial class LineBuilder
     {
         /// <summary>
         /// Builds the line with <paramref name="extraWidth"/> spread evenly over
@@ -16,9 +16,9 @@ internal static partial class ParagraphFrameBuilder
         private bool TryBuildJustifiedLine(double extraWidth, out LineLayout? line)
         {
             line = null;
-            // Starts negative so trailing whitespace and the WQOG5YTicq leading characters are
+            // Starts negative so trailing whitespace and the _leadingSpaceCount leading characters are
             // excluded from the total that the justified runs then add up.
-            int expandable = -TrailingExpandableCount() - WQOG5YTicq;
+            int expandable = -TrailingExpandableCount() - _leadingSpaceCount;
             foreach (RunLayout run in Runs())
             {
                 if (IsJustified(run.X))
@@ -41,10 +41,10 @@ internal static partial class ParagraphFrameBuilder
             int expanded = 0;
             // leadingToSkip and leadingWidth start as the line's full leading count and width.
             // Each run consumed here uses up part of that budget.
-            int leadingToSkip = WQOG5YTicq;
-            double leadingWidth = dKTG3N66LE;
-            var portions = new List<Portion>(bMpGHChHZM.Count);
-            foreach (Portion portion in bMpGHChHZM)
+            int leadingToSkip = _leadingSpaceCount;
+            double leadingWidth = _leadingSpaceWidth;
+            var portions = new List<Portion>(_portions.Count);
+            foreach (Portion portion in _portions)
             {
                 if (portion is RunPortion { Run: var run })
                 {
@@ -107,7 +107,7 @@ internal static partial class ParagraphFrameBuilder
 
                 // Inline images, text boxes, shapes and math zones keep their width but move right
                 // by the expansion that lies before them.
-                if (portion is kS1XhX1lEfPwiMEPawPo or EGk26c1lj9jdKUn8EamG or r1ig5H1l6k4K6ldol5rr or LRgiiK1lv96bWhLT5AHA
+                if (portion is ImagePortion or TextBoxPortion or ShapePortion or MathPortion
                     && IsJustified(PortionX(portion)))
                 {
                     // Only portions inside the justified region move. PortionX returns negative
@@ -118,26 +118,26 @@ internal static partial class ParagraphFrameBuilder
                 portions.Add(portion);
             }
 
-            // JO277mCHCA is applied only after every position has been fixed, so it sees the final
+            // WithVerticalAlignShift is applied only after every position has been fixed, so it sees the final
             // expanded coordinates.
-            if (lNRtaKvGZg())
+            if (HasVerticalAlignment())
             {
-                portions = portions.Select(JO277mCHCA).ToList();
+                portions = portions.Select(WithVerticalAlignShift).ToList();
             }
 
-            var (metrics, spacingBasisHeight) = Vjmtt3eaIl;
-            line = new LineLayout(X, NMjt9qHSgo(), [.. portions.OfType<RunPortion>().Select(p => p.Run)], metrics)
+            var (metrics, spacingBasisHeight) = LineMetrics;
+            line = new LineLayout(X, LineWidth(), [.. portions.OfType<RunPortion>().Select(p => p.Run)], metrics)
             {
                 SpacingBasisHeight = spacingBasisHeight,
-                Images = [.. portions.OfType<kS1XhX1lEfPwiMEPawPo>().Select(p => p.Image)],
-                TextBoxes = [.. portions.OfType<EGk26c1lj9jdKUn8EamG>().Select(p => p.TextBox)],
-                Shapes = [.. portions.OfType<r1ig5H1l6k4K6ldol5rr>().Select(p => p.Shape)],
-                MathZones = [.. portions.OfType<LRgiiK1lv96bWhLT5AHA>().Select(p => p.Zone)],
-                Floats = [.. portions.OfType<XDiSm01lkWsadlBO6XQ9>().Select(p => p.Float)],
-                LeaderFills = [.. portions.OfType<byuBMA1lqu1USDeE6oaN>().Select(p => p.Leader)],
-                TabDecorations = [.. portions.OfType<eenqD61lY6jZxuHMwcH2>().Select(p => p.Decoration)],
-                BarRules = jw5tEcRwn0(),
-                MinHeight = KGrGVENRVr
+                Images = [.. portions.OfType<ImagePortion>().Select(p => p.Image)],
+                TextBoxes = [.. portions.OfType<TextBoxPortion>().Select(p => p.TextBox)],
+                Shapes = [.. portions.OfType<ShapePortion>().Select(p => p.Shape)],
+                MathZones = [.. portions.OfType<MathPortion>().Select(p => p.Zone)],
+                Floats = [.. portions.OfType<FloatPortion>().Select(p => p.Float)],
+                LeaderFills = [.. portions.OfType<LeaderPortion>().Select(p => p.Leader)],
+                TabDecorations = [.. portions.OfType<DecorationPortion>().Select(p => p.Decoration)],
+                BarRules = BarRulePositions(),
+                MinHeight = _minHeight
             };
             return true;
         }
@@ -169,7 +169,7 @@ internal static partial class ParagraphFrameBuilder
         }
 
         private IEnumerable<RunLayout> Runs() =>
-            bMpGHChHZM.OfType<RunPortion>().Select(p => p.Run);
+            _portions.OfType<RunPortion>().Select(p => p.Run);
 
         /// <summary>The number of expandable characters closing the line's text.</summary>
         private int TrailingExpandableCount()
@@ -177,9 +177,9 @@ internal static partial class ParagraphFrameBuilder
             int count = 0;
             // Walks the portions backwards and counts whitespace across run boundaries. Non-run
             // portions are passed over and do not end the count.
-            for (int i = bMpGHChHZM.Count - 1; i >= 0; i--)
+            for (int i = _portions.Count - 1; i >= 0; i--)
             {
-                if (bMpGHChHZM[i] is RunPortion runPortion)
+                if (_portions[i] is RunPortion runPortion)
                 {
                     string text = runPortion.Run.Text;
                     for (int j = text.Length - 1; j >= 0; j--)
@@ -196,7 +196,7 @@ internal static partial class ParagraphFrameBuilder
         }
 
         private double RemainingWidth() =>
-            Math.Max(0d, V06G6NNyCe - X - si5Gn4SdeR);
+            Math.Max(0d, _pen - X - _trailingSpace);
 
         /// <summary>
         /// The next tab position after <paramref name="position"/>, where a
@@ -293,17 +293,17 @@ internal static partial class ParagraphFrameBuilder
             };
 
         private double AbsoluteX(double offset) =>
-            (UswGLgRHLa ?? X) + offset;
+            (_marginX ?? X) + offset;
 
         private bool IsJustified(double x) =>
-            x >= cA1Gg7eWZ4 - 0.01;
+            x >= _justifyStartX - 0.01;
 
         private static double PortionX(Portion portion) => portion switch
         {
-            kS1XhX1lEfPwiMEPawPo image => image.Image.X,
-            EGk26c1lj9jdKUn8EamG textBox => textBox.TextBox.X,
-            r1ig5H1l6k4K6ldol5rr shape => shape.Shape.X,
-            LRgiiK1lv96bWhLT5AHA mathZone => mathZone.Zone.X,
+            ImagePortion image => image.Image.X,
+            TextBoxPortion textBox => textBox.TextBox.X,
+            ShapePortion shape => shape.Shape.X,
+            MathPortion mathZone => mathZone.Zone.X,
             _ => double.NegativeInfinity
         };
 
