@@ -302,9 +302,9 @@ internal static partial class ParagraphFrameBuilder
         {
             // Whitespace, zero-advance atoms and tab stops are skipped. Only inline content found
             // before any other atom counts.
-            for (int i = from; i < BHG72tLj3V.Count; i++)
+            for (int i = from; i < _atoms.Count; i++)
             {
-                switch (BHG72tLj3V[i].Class)
+                switch (_atoms[i].Class)
                 {
                     case AtomClass.ZeroAdvance:
                     case AtomClass.Whitespace:
@@ -323,9 +323,9 @@ internal static partial class ParagraphFrameBuilder
         {
             // Unlike the inline-content scan, whitespace counts as text here, while tabs and
             // zero-advance atoms are skipped.
-            for (int i = from; i < BHG72tLj3V.Count; i++)
+            for (int i = from; i < _atoms.Count; i++)
             {
-                switch (BHG72tLj3V[i].Class)
+                switch (_atoms[i].Class)
                 {
                     case AtomClass.ZeroAdvance:
                     case AtomClass.TabStop:
@@ -345,9 +345,9 @@ internal static partial class ParagraphFrameBuilder
         /// </summary>
         private bool HasInlineContentAfter(int index, ref ParagraphLineState state)
         {
-            for (int i = index + 1; i < BHG72tLj3V.Count; i++)
+            for (int i = index + 1; i < _atoms.Count; i++)
             {
-                var cls = BHG72tLj3V[i].Class;
+                var cls = _atoms[i].Class;
                 if (cls is AtomClass.ZeroAdvance or AtomClass.Whitespace) continue;
                 return cls == AtomClass.InlineContent;
             }
@@ -358,8 +358,8 @@ internal static partial class ParagraphFrameBuilder
         {
             // This applies only when the previous atom is a glyph with a font and the pen is still
             // at the start of the line.
-            if (LPp7n4Q3Oc.Compatibility.AtPenPositionalTabTakesNullGlyphAdvance && index > 0
-                && BHG72tLj3V[index - 1] is InlineGlyph glyph
+            if (_ctx.Compatibility.AtPenPositionalTabTakesNullGlyphAdvance && index > 0
+                && _atoms[index - 1] is InlineGlyph glyph
                 && glyph.Font is { } font
                 && state.Line.IsAtPenStart())
                 return FontCoverage.NullGlyphHasAdvance(font.Typeface);
@@ -369,7 +369,7 @@ internal static partial class ParagraphFrameBuilder
         private double NextWordWidth(int index, ref ParagraphLineState state)
         {
             // Zero is returned when the next atom is not a non-whitespace text piece.
-            if (index + 1 < BHG72tLj3V.Count && BHG72tLj3V[index + 1] is TextPiece next && !next.IsWhitespace)
+            if (index + 1 < _atoms.Count && _atoms[index + 1] is TextPiece next && !next.IsWhitespace)
                 return MeasureWordFrom(index + 1).Item1;
             return 0d;
         }
@@ -392,10 +392,10 @@ internal static partial class ParagraphFrameBuilder
                 // placed, and the finished line is returned together with any fallback lines.
                 if (HasPendingContent(ref state))
                 {
-                    F257OFsEPH = atom;
-                    A2w73SsC4R++;
-                    wrH7P4aiFo = 0;
-                    tTC7gbDhxS = true;
+                    _carry = atom;
+                    _pos++;
+                    _consecutiveHyphenatedLines = 0;
+                    _afterWrap = true;
                     return FinishLine(state.Line.Finish(true, true), ref state);
                 }
                 // On a constrained band with nothing pending, an overflow line is returned and the
@@ -407,13 +407,13 @@ internal static partial class ParagraphFrameBuilder
             // An atom that does not fit is still placed when the line is empty. This way an
             // over-wide atom cannot wrap forever.
             PlaceAtom(state.Line, atom);
-            A2w73SsC4R++;
+            _pos++;
             // A rule followed by inline content (with only whitespace, tabs or zero-advance atoms
             // between) ends its own line.
-            if (isRule && HasInlineContentAhead(A2w73SsC4R, ref state))
+            if (isRule && HasInlineContentAhead(_pos, ref state))
             {
-                wrH7P4aiFo = 0;
-                tTC7gbDhxS = true;
+                _consecutiveHyphenatedLines = 0;
+                _afterWrap = true;
                 return FinishLine(state.Line.Finish(true, true), ref state);
             }
             return null;

@@ -27,20 +27,20 @@ internal static partial class ParagraphFrameBuilder
 
             // A limit of zero means unlimited; otherwise the split is refused once that many
             // consecutive lines already end in a hyphen.
-            if (GGT76sZBiE.ConsecutiveHyphenLimit > 0 && wrH7P4aiFo >= GGT76sZBiE.ConsecutiveHyphenLimit)
+            if (_hyphenation.ConsecutiveHyphenLimit > 0 && _consecutiveHyphenatedLines >= _hyphenation.ConsecutiveHyphenLimit)
                 return false;
 
             var props = split.StyleProps();
             var wordText = split.WordText();
 
-            if (GGT76sZBiE.DoNotHyphenateCaps && IsAllCaps(wordText, props))
+            if (_hyphenation.DoNotHyphenateCaps && IsAllCaps(wordText, props))
                 return false;
             // The split is refused when the space left on the line, less any trailing glyph, lies
             // within the hyphenation zone.
-            if (lineAcc.RemainingWidth() - lineAcc.CurrentTrailingGlyphWidth() <= GGT76sZBiE.HyphenationZone)
+            if (lineAcc.RemainingWidth() - lineAcc.CurrentTrailingGlyphWidth() <= _hyphenation.HyphenationZone)
                 return false;
 
-            var points = qVQ7Syqb4D.Hyphenate(wordText);
+            var points = _hyphenator.Hyphenate(wordText);
             if (points.Count == 0)
                 return false;
 
@@ -57,7 +57,7 @@ internal static partial class ParagraphFrameBuilder
                 // Each point is an index into the word, so the prefix keeps the characters before
                 // it and gets a visible hyphen added for measuring.
                 var candidate = wordText[..points[p]] + "-";
-                double pw = LPp7n4Q3Oc.MeasureText(candidate, props, resolvedFont, split.BidiLevel());
+                double pw = _ctx.MeasureText(candidate, props, resolvedFont, split.BidiLevel());
                 if (!lineAcc.WouldFit(pw, out var fits, out var remainder))
                     continue;
                 // A candidate can be accepted by WouldFit without fitting outright; the split only
@@ -83,7 +83,7 @@ internal static partial class ParagraphFrameBuilder
             // The suffix starts at the same index and has no hyphen, so prefix without its hyphen
             // plus suffix gives back the whole word.
             suffix = wordText[points[bestIdx]..];
-            suffixW = LPp7n4Q3Oc.MeasureText(suffix, props, resolvedFont, split.BidiLevel());
+            suffixW = _ctx.MeasureText(suffix, props, resolvedFont, split.BidiLevel());
             return true;
         }
 
