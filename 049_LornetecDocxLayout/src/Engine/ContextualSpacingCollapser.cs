@@ -41,53 +41,49 @@ internal static class ContextualSpacingCollapser
 		for (int j = 0; j < blocks.Count; j++)
 		{
 			// Non-paragraph blocks are copied through unchanged; only paragraphs are rewritten.
-			if (!(blocks[j] is ParagraphModel paragraphModel2))
+			if (!(blocks[j] is ParagraphModel paragraph))
 			{
 				array[j] = blocks[j];
 				continue;
 			}
-			ParagraphProperties properties2 = paragraphModel2.Properties;
-			if (properties2 == null)
+			ParagraphProperties properties = paragraph.Properties;
+			if (properties == null)
 			{
-				array[j] = paragraphModel2;
+				array[j] = paragraph;
 				continue;
 			}
-			if (properties2.ContextualSpacing)
+			if (properties.ContextualSpacing)
 			{
-				if (j > 0 && SameStyle(blocks[j - 1], paragraphModel2))
+				if (j > 0 && SameStyle(blocks[j - 1], paragraph))
 				{
 					// Properties are cloned before editing so the input blocks are never mutated;
 					// a paragraph is replaced only when a clone was made.
-					ParagraphProperties paragraphProperties = properties2 with { SpacingBefore = 0.0, BeforeAutospacing = false };
-					properties2 = paragraphProperties;
+					properties = properties with { SpacingBefore = 0.0, BeforeAutospacing = false };
 				}
 				// A following table counts as the same style when its first cell starts with a
 				// paragraph of that style.
-				if (j + 1 < blocks.Count && SameStyleAsNext(blocks[j + 1], paragraphModel2))
+				if (j + 1 < blocks.Count && SameStyleAsNext(blocks[j + 1], paragraph))
 				{
-					ParagraphProperties paragraphProperties2 = properties2 with { SpacingAfter = 0.0, AfterAutospacing = false };
-					properties2 = paragraphProperties2;
+					properties = properties with { SpacingAfter = 0.0, AfterAutospacing = false };
 				}
 			}
 			// Autospacing between items of one list collapses even without contextual spacing, but
 			// only the side flagged as autospaced.
-			if (htmlParagraphAutoSpacing && properties2.Numbering.HasValue)
+			if (htmlParagraphAutoSpacing && properties.Numbering.HasValue)
 			{
-				if (properties2.BeforeAutospacing && j > 0 && SameNumbering(blocks[j - 1], paragraphModel2, numbering))
+				if (properties.BeforeAutospacing && j > 0 && SameNumbering(blocks[j - 1], paragraph, numbering))
 				{
-					ParagraphProperties paragraphProperties3 = properties2 with { SpacingBefore = 0.0, BeforeAutospacing = false };
-					properties2 = paragraphProperties3;
+					properties = properties with { SpacingBefore = 0.0, BeforeAutospacing = false };
 				}
-				if (properties2.AfterAutospacing && j + 1 < blocks.Count && SameNumbering(blocks[j + 1], paragraphModel2, numbering))
+				if (properties.AfterAutospacing && j + 1 < blocks.Count && SameNumbering(blocks[j + 1], paragraph, numbering))
 				{
-					ParagraphProperties paragraphProperties4 = properties2 with { SpacingAfter = 0.0, AfterAutospacing = false };
-					properties2 = paragraphProperties4;
+					properties = properties with { SpacingAfter = 0.0, AfterAutospacing = false };
 				}
 			}
-			array[j] = ((properties2 != paragraphModel2.Properties) ? (paragraphModel2 with
+			array[j] = ((properties != paragraph.Properties) ? (paragraph with
 			{
-				Properties = properties2
-			}) : paragraphModel2);
+				Properties = properties
+			}) : paragraph);
 		}
 		return array;
 	}
@@ -136,17 +132,17 @@ internal static class ContextualSpacingCollapser
 		NumberingReference? numbering2 = paragraph.Properties.Numbering;
 		if (numbering2.HasValue)
 		{
-			NumberingReference valueOrDefault = numbering2.GetValueOrDefault();
+			NumberingReference ownReference = numbering2.GetValueOrDefault();
 			if (sibling is ParagraphModel paragraphModel && paragraphModel.Properties != null)
 			{
 				numbering2 = paragraphModel.Properties.Numbering;
 				if (numbering2.HasValue)
 				{
-					NumberingReference valueOrDefault2 = numbering2.GetValueOrDefault();
+					NumberingReference siblingReference = numbering2.GetValueOrDefault();
 					// Two numbering ids that resolve to the same abstract definition count as one
 					// list; unresolved ids compare by raw id, and the Dangling flag keeps them
 					// from matching a resolved abstract id of equal value.
-					return KeyFor(valueOrDefault.NumId, numbering) == KeyFor(valueOrDefault2.NumId, numbering);
+					return KeyFor(ownReference.NumId, numbering) == KeyFor(siblingReference.NumId, numbering);
 				}
 			}
 		}
