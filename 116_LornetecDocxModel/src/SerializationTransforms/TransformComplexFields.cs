@@ -60,16 +60,16 @@ internal class TransformComplexFields: IDocxContentTransform {
         // end and the result list stays empty.
         separate ??= end;
 
-        List<IDocxContent> list = begin.Parent.ChildrenBetweenExclusive(null, begin).ToList();
-        List<IDocxContent> list2 = ExtractParagraphsBetween(begin, separate).ToList();
-        List<IDocxContent> list3 = ExtractParagraphsBetween(separate, end).ToList();
-        List<IDocxContent> list4 = end.Parent.ChildrenBetweenExclusive(end, null).ToList();
+        List<IDocxContent> contentBeforeBegin = begin.Parent.ChildrenBetweenExclusive(null, begin).ToList();
+        List<IDocxContent> instructions = ExtractParagraphsBetween(begin, separate).ToList();
+        List<IDocxContent> content = ExtractParagraphsBetween(separate, end).ToList();
+        List<IDocxContent> contentAfterEnd = end.Parent.ChildrenBetweenExclusive(end, null).ToList();
 
         // a begin element and its corresponding end element must have the same type of revision mark,
         // since properties of the resulting complex field are only taken from begin.
         Assert.That(begin.Revision?.GetType() == end.Revision?.GetType(), "begin.Revision?.GetType() == end.Revision?.GetType()");
 
-        ComplexField complexField = new ComplexField(list2, list3, begin.Lock, begin.Dirty, begin.FldData) {
+        ComplexField complexField = new ComplexField(instructions, content, begin.Lock, begin.Dirty, begin.FldData) {
             Revision = begin.Revision,
             RunStyle = begin.Style,
             RedlineHidden = begin.RedlineHidden,
@@ -78,19 +78,19 @@ internal class TransformComplexFields: IDocxContentTransform {
         DocxContentContainer docxContentContainer = begin.Parent.CloneWithoutChildren();
         // The merged paragraph reuses begin's paragraph properties but ends where end's paragraph
         // ended, so its paragraph mark takes end's revision info.
-        if (docxContentContainer is Paragraph paragraph && end.Parent is Paragraph paragraph2) {
+        if (docxContentContainer is Paragraph paragraph && end.Parent is Paragraph endParagraph) {
             // propagate paragraph marker revision info of the paragraph holding the end element
             // to the cloned paragraph.
-            paragraph.SetParagraphMarkerRevision(paragraph2.ParagraphMarkerRevision);
+            paragraph.SetParagraphMarkerRevision(endParagraph.ParagraphMarkerRevision);
             // Falls back to end's own revision para id when no mark-specific id is set.
-            paragraph.MarkRevisionParaId = paragraph2.MarkRevisionParaId ?? paragraph2.RevisionParaId;
+            paragraph.MarkRevisionParaId = endParagraph.MarkRevisionParaId ?? endParagraph.RevisionParaId;
         }
 
-        list.Remove();
-        docxContentContainer.Add(list);
+        contentBeforeBegin.Remove();
+        docxContentContainer.Add(contentBeforeBegin);
         docxContentContainer.Add(complexField);
-        list4.Remove();
-        docxContentContainer.Add(list4);
+        contentAfterEnd.Remove();
+        docxContentContainer.Add(contentAfterEnd);
         begin.Parent.AddBeforeSelf(docxContentContainer);
         // The old range from begin's container through end's container is dropped only after the
         // merged clone is inserted before it, so begin.Parent is still attached when it is read
@@ -163,35 +163,35 @@ internal class TransformComplexFields: IDocxContentTransform {
 
     private static void UnwrapInnerSdts(FldChar begin, FldChar? separate, FldChar end) {
         IDocxContent docxContent = FindLca(begin, separate, end);
-        List<List<IDocxContent>> list = new IDocxContent?[3] { begin, separate, end }.WhereNotNull().Select(fc => AncestorsBelow(fc, docxContent).ToList()).ToList();
+        List<List<IDocxContent>> ancestorChains = new IDocxContent?[3] { begin, separate, end }.WhereNotNull().Select(fc => AncestorsBelow(fc, docxContent).ToList()).ToList();
         // Counting only non-Sdt ancestors gives the effective depth; a begin inside a content
         // control and an end outside it still match once the wrapper is unwrapped, but a begin in
         // a table cell and an end in a body paragraph do not.
-        if (list.Select((List<IDocxContent> s) => s.Count((IDocxContent c) => c is not Sdt)).Distinct().Count() > 1) {
+        if (ancestorChains.Select((List<IDocxContent> s) => s.Count((IDocxContent c) => c is not Sdt)).Distinct().Count() > 1) {
             throw new DocxModelException("cannot transform complex field: fldChar elements are at different (effective) depths");
         }
 
-        List<Sdt> list2 = list.SelectMany((List<IDocxContent> s) => s).OfType<Sdt>().Distinct().ToList();
-        if (list2.Count == 0) {
+        List<Sdt> sdts = ancestorChains.SelectMany((List<IDocxContent> s) => s).OfType<Sdt>().Distinct().ToList();
+        if (sdts.Count == 0) {
             return;
         }
 
-        if (!list2.All(IsDroppableSdt)) {
+        if (!sdts.All(IsDroppableSdt)) {
             throw new DocxModelException("cannot transform complex field: sdt with type or data binding cannot be dropped");
         }
 
-        foreach (Sdt item in list2) {
+        foreach (Sdt sdt in sdts) {
             // The control's revision is pushed down to children that can carry one, so removing
             // the wrapper keeps the tracked change on its content.
-            if (item.Revision is not null) {
-                foreach (IRevisionPropagator item2 in item.Elements<IRevisionPropagator>()) {
-                    item2.SetRevision(item.Revision);
+            if (sdt.Revision is not null) {
+                foreach (IRevisionPropagator propagator in sdt.Elements<IRevisionPropagator>()) {
+                    propagator.SetRevision(sdt.Revision);
                 }
             }
 
-            List<IDocxContent> list3 = item.Elements().ToList();
-            list3.Remove();
-            item.ReplaceWith(list3);
+            List<IDocxContent> children = sdt.Elements().ToList();
+            children.Remove();
+            sdt.ReplaceWith(children);
         }
     }
 
@@ -205,7 +205,7 @@ internal class TransformComplexFields: IDocxContentTransform {
     /// Expands a complex field back into begin/(separate)/end fldChar elements.
     /// </summary>
     private static void TransformToFldChars(ComplexField a) {
-        FldChar begin2 = new FldChar(
+        FldChar begin = new FldChar(
             FldCharType.Begin,
             a.Lock,
             a.Dirty,
@@ -215,18 +215,18 @@ internal class TransformComplexFields: IDocxContentTransform {
             Style = a.RunStyle,
             RedlineHidden = a.RedlineHidden,
         };
-        FldChar separate2 = new FldChar(FldCharType.Separate) {
+        FldChar separate = new FldChar(FldCharType.Separate) {
             Revision = a.Revision,
         };
-        FldChar end2 = new FldChar(FldCharType.End) {
+        FldChar end = new FldChar(FldCharType.End) {
             Revision = a.Revision,
         };
-        List<IDocxContent> list = new List<IDocxContent> { a.Parent.CloneWithoutChildren() };
-        IDocxContent[] array = (a.Parent.ChildrenBetweenExclusive(null, a)).ToArray();
-        array.Remove();
-        DocxContentContainer docxContentContainer = list.OfType<DocxContentContainer>().Last();
-        docxContentContainer.Add(array);
-        docxContentContainer.Add(begin2);
+        List<IDocxContent> paragraphs = new List<IDocxContent> { a.Parent.CloneWithoutChildren() };
+        IDocxContent[] contentBeforeField = (a.Parent.ChildrenBetweenExclusive(null, a)).ToArray();
+        contentBeforeField.Remove();
+        DocxContentContainer docxContentContainer = paragraphs.OfType<DocxContentContainer>().Last();
+        docxContentContainer.Add(contentBeforeField);
+        docxContentContainer.Add(begin);
         DocxContentContainer instructions = a.Instructions;
         // Instruction runs are given the field's run style because on save only begin carries a
         // style.
@@ -235,51 +235,51 @@ internal class TransformComplexFields: IDocxContentTransform {
         });
         if (instructions.Elements().Any()) {
             // The first instruction paragraph is unwrapped into the paragraph holding begin so the
-            // field starts inline; later instruction paragraphs become separate paragraphs in
-            // list.
-            IDocxContent[] array2 = ((DocxContentContainer)a.Instructions.FirstChild).Elements().ToArray();
-            array2.Remove();
-            docxContentContainer.Add(array2);
-            IDocxContent[] array3 = a.Instructions.Elements().Skip(1).ToArray();
-            array3.Remove();
-            list.AddRange(array3);
+            // field starts inline; later instruction paragraphs become separate entries of
+            // paragraphs.
+            IDocxContent[] firstInstructions = ((DocxContentContainer)a.Instructions.FirstChild).Elements().ToArray();
+            firstInstructions.Remove();
+            docxContentContainer.Add(firstInstructions);
+            IDocxContent[] laterInstructions = a.Instructions.Elements().Skip(1).ToArray();
+            laterInstructions.Remove();
+            paragraphs.AddRange(laterInstructions);
         }
 
         // Re-fetched because instruction paragraphs appended above make a later paragraph the
         // insertion target.
-        docxContentContainer = list.OfType<DocxContentContainer>().Last();
-        IDocxContent[] array4 = a.Content.ToArray();
-        array4.Remove();
-        IDocxContent[] array5 = a.Parent.ChildrenBetweenExclusive(a, null).ToArray();
-        array5.Remove();
+        docxContentContainer = paragraphs.OfType<DocxContentContainer>().Last();
+        IDocxContent[] content = a.Content.ToArray();
+        content.Remove();
+        IDocxContent[] contentAfterField = a.Parent.ChildrenBetweenExclusive(a, null).ToArray();
+        contentAfterField.Remove();
         // An empty result means the original had no separator, so none is written and end directly
         // follows the instructions.
-        if (!array4.Any()) {
-            docxContentContainer.Add(end2);
-            docxContentContainer.Add(array5);
+        if (!content.Any()) {
+            docxContentContainer.Add(end);
+            docxContentContainer.Add(contentAfterField);
         }
         else {
-            docxContentContainer.Add(separate2);
+            docxContentContainer.Add(separate);
             // As with instructions, the first result paragraph is merged inline after the
             // separator and the rest follow as paragraphs.
-            IDocxContent[] array6 = ((DocxContentContainer)array4.First()).Elements().ToArray();
-            array6.Remove();
-            docxContentContainer.Add(array6);
-            list.AddRange(array4.Skip(1));
-            docxContentContainer = list.OfType<DocxContentContainer>().Last();
-            docxContentContainer.Add(end2);
-            docxContentContainer.Add(array5);
+            IDocxContent[] firstContent = ((DocxContentContainer)content.First()).Elements().ToArray();
+            firstContent.Remove();
+            docxContentContainer.Add(firstContent);
+            paragraphs.AddRange(content.Skip(1));
+            docxContentContainer = paragraphs.OfType<DocxContentContainer>().Last();
+            docxContentContainer.Add(end);
+            docxContentContainer.Add(contentAfterField);
         }
 
         // When the field spanned several paragraphs, the first one ends where the first
         // instruction paragraph ended, so it takes that paragraph's mark revision.
-        if (list.Count != 1 && list[0] is Paragraph paragraph && a.Instructions.FirstChild is Paragraph source) {
+        if (paragraphs.Count != 1 && paragraphs[0] is Paragraph paragraph && a.Instructions.FirstChild is Paragraph source) {
             // propagate paragraph marker revision info of the first instruction paragraph
             // to the first resulting paragraph.
             paragraph.SetParagraphMarkerRevision(source.ParagraphMarkerRevision);
         }
 
-        a.Parent.ReplaceWith(list);
+        a.Parent.ReplaceWith(paragraphs);
     }
 
     private static Paragraph CreateUnnumberedParagraphFrom(Paragraph a) {
