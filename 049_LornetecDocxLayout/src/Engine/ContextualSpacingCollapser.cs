@@ -6,7 +6,7 @@ internal static class ContextualSpacingCollapser
 {
 	public static IReadOnlyList<DocumentBlock> Collapse(IReadOnlyList<DocumentBlock> blocks, NumberingDefinitions? numbering = null, bool htmlParagraphAutoSpacing = true)
 	{
-		bool flag = false;
+		bool anyCollapsible = false;
 		for (int i = 0; i < blocks.Count; i++)
 		{
 			ParagraphModel paragraphModel = blocks[i] as ParagraphModel;
@@ -30,10 +30,10 @@ internal static class ContextualSpacingCollapser
 					continue;
 				}
 			}
-			flag = true;
+			anyCollapsible = true;
 			break;
 		}
-		if (!flag)
+		if (!anyCollapsible)
 		{
 			return blocks;
 		}

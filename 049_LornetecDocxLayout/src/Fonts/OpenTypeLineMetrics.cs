@@ -64,7 +64,7 @@ internal static class OpenTypeLineMetrics
 
     internal static double? GdiDescentFraction(ReadOnlySpan<byte> head, ReadOnlySpan<byte> os2)
     {
-        double? num = null;
+        double? os2Fraction = null;
         // The OS/2 path needs 96 bytes, enough to read fsSelection at 62, version at 0,
         // usWinDescent at 76 and the word at 78.
         if (os2.Length >= 96)
@@ -72,11 +72,11 @@ internal static class OpenTypeLineMetrics
             int num2 = BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(78));
             // The Win descent is used only when both bits 7 and 8 (384) are set in the word at
             // offset 78 and the OS/2 version is at least 4.
-            num = (((num2 & 384) == 384 && BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(0)) >= 4) ? Fraction(BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(76)), BinaryPrimitives.ReadUInt16BigEndian(head.Slice(18))) : null);
+            os2Fraction = (((num2 & 384) == 384 && BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(0)) >= 4) ? Fraction(BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(76)), BinaryPrimitives.ReadUInt16BigEndian(head.Slice(18))) : null);
         }
         // Falls back to head offset 16 over head unitsPerEm at 18, but needs a head of at least 18
         // bytes while reading bytes 18..19.
-        return num ?? ((head.Length < 18) ? null : Fraction(BinaryPrimitives.ReadUInt16BigEndian(head.Slice(16)), BinaryPrimitives.ReadUInt16BigEndian(head.Slice(18))));
+        return os2Fraction ?? ((head.Length < 18) ? null : Fraction(BinaryPrimitives.ReadUInt16BigEndian(head.Slice(16)), BinaryPrimitives.ReadUInt16BigEndian(head.Slice(18))));
     }
 
     private static double? Fraction(int descent, int upem)
@@ -110,24 +110,24 @@ internal static class OpenTypeLineMetrics
         {
             return null;
         }
-        int upem = (int)BinaryPrimitives.ReadUInt16BigEndian(head.Slice(18));
-        int win = 0;
-        int win2 = 0;
+        int upem = BinaryPrimitives.ReadUInt16BigEndian(head.Slice(18));
+        int winAscent = 0;
+        int winDescent = 0;
         // OS/2 must reach usWinDescent at offset 76; otherwise both Win values stay 0 and the hhea
         // values are used.
-        bool flag = os2.Length >= 78;
-        if (flag)
+        bool hasWinMetrics = os2.Length >= 78;
+        if (hasWinMetrics)
         {
-            win = (int)BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(74));
-            win2 = (int)BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(76));
+            winAscent = BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(74));
+            winDescent = BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(76));
         }
         return new DesignMetrics
         {
             UnitsPerEm = upem,
-            Ascent = ((win > 0) ? win : BinaryPrimitives.ReadInt16BigEndian(hhea.Slice(4))),
-            Descent = ((win2 > 0) ? win2 : (-BinaryPrimitives.ReadInt16BigEndian(hhea.Slice(6)))),
+            Ascent = ((winAscent > 0) ? winAscent : BinaryPrimitives.ReadInt16BigEndian(hhea.Slice(4))),
+            Descent = ((winDescent > 0) ? winDescent : (-BinaryPrimitives.ReadInt16BigEndian(hhea.Slice(6)))),
             LineGap = BinaryPrimitives.ReadInt16BigEndian(hhea.Slice(8)),
-            WinDescent = (flag ? BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(76)) : 0)
+            WinDescent = (hasWinMetrics ? BinaryPrimitives.ReadUInt16BigEndian(os2.Slice(76)) : 0)
         };
     }
 
