@@ -11,7 +11,7 @@ using System.Linq;
 /// <c>nextColumn</c> / <c>evenPage</c> / <c>oddPage</c> break or an out-of-flow page
 /// flush splits the region). Word balances the columns of that last page by re-flowing
 /// the page's tail at a reduced column height cap — binary-searching the smallest cap
-/// that keeps the page's content on the page (spec/features/columns.md). Without the
+/// that keeps the page's content on the page. Without the
 /// balance the last page fills sequentially and runs short, or — when a group
 /// terminated this way exactly fills the page — is followed by a wholly empty page for
 /// the next region, shifting every later section one page out of step with Word.

@@ -4,8 +4,7 @@ using System;
 
 /// <summary>
 /// The binary search that finds the smallest column height cap a balanced multi-column
-/// re-flow of a group tail fits under, and the column height Word settles on for it
-/// (spec/features/columns.md · Last-page overflow in multi-column regions).
+/// re-flow of a group tail fits under, and the column height Word settles on for it.
 /// </summary>
 /// <remarks>
 /// Cap feasibility is monotone in practice — a taller cap packs more content per column

@@ -46,8 +46,8 @@ internal static class ColumnBandBuilder
         return bands;
     }
 
-    // Footnote paragraphs lay out in <w:footnotePr>'s footnote-specific column count
-    // (spec/features/notes.md). Extra columns split the container at Word's standalone default 36 pt gap
+    // Footnote paragraphs lay out in <w:footnotePr>'s footnote-specific column count.
+    // Extra columns split the container at Word's standalone default 36 pt gap
     // under even auto widths; the continuation separator spans this same full container,
     // not one of the narrowed columns.
     internal const double FootnoteColumnGap = 36;

@@ -6,38 +6,37 @@ using Lornetec.Docx.Layout.Model;
 namespace Lornetec.Docx.Layout.Engine;
 
 /// <summary>
-/// Models one anchored comment (§4.3.8.2): a run-level vertical bracket at the main-column edge spanning the anchored text, study 21 of
-/// plan-comment-rendering.md. The connector is studies 12-13.
+/// Models one anchored comment: a run-level vertical bracket at the main-column edge spanning the anchored text.
 /// </summary>
-/// <param name="CommentId">The comment's id, echoed from <see cref="Lornetec.Docx.Layout.Model.CommentRangeStart" /> (§4.3.9.4).</param>
+/// <param name="CommentId">The comment's id, echoed from <see cref="Lornetec.Docx.Layout.Model.CommentRangeStart" />.</param>
 /// <param name="X">The bracket's x, in page points.</param>
 /// <param name="Top">The top edge, in page points, the first fragment of the first <see cref="Lornetec.Docx.Layout.Model.CommentRangeStart" />.</param>
 /// <param name="Bottom">The bottom edge, the last fragment of the last <see cref="Lornetec.Docx.Layout.Model.CommentRangeStart" />.</param>
 /// <param name="Opening"><see langword="true" /> for <c>{</c>, <see langword="false" /> for <c>}</c>.</param>
-/// <param name="Color">The author's INK, <c>0 0 0</c> when unknown. <c>[Compat]</c> decoded: the stroke is the author's color (study 21); BUNDLED came from the rendered PDF alone.</param>
-/// <param name="ThicknessPoints">The stroke width, <c>[Compat]</c>, 0.5 pt (bundled: 0.48, study 21).</param>
+/// <param name="Color">The author's INK, <c>0 0 0</c> when unknown. <c>[Compat]</c> decoded: the stroke is the author's color; BUNDLED came from the rendered PDF alone.</param>
+/// <param name="ThicknessPoints">The stroke width, <c>[Compat]</c>, 0.5 pt (bundled: 0.48).</param>
 public sealed record CommentRangeBracket(string CommentId, double X, double Top, double Bottom, bool Opening, ColorRgb Color, double ThicknessPoints);
 
 /// <summary>
-/// Models one anchored comment's connector (§4.3.8.3), the dashed line from its bracket to the left balloon, or <see langword="null" />
+/// Models one anchored comment's connector, the dashed line from its bracket to the left balloon, or <see langword="null" />
 /// when the balloon was not shown (a panel-deleted comment, a resolved one with <see cref="CommentMarkupOptions.IncludeResolved" /> off)
-/// and no balloon when its box is empty. Studies 12-13, v41.04: ACROBAT holds a dashed straight line at the bracket's top, around the
+/// and no balloon when its box is empty. ACROBAT holds a dashed straight line at the bracket's top, around the
 /// balloon's edge. WORD holds one angular lead from the same source, its most comments into the panel, around the balloon's edge. The
-/// nearest page edge cannot locate the panel: the gutter widens with the longest balloon (study 14 wrp10).
+/// nearest page edge cannot locate the panel: the gutter widens with the longest balloon.
 /// </summary>
 /// <param name="CommentId">The comment's id.</param>
 /// <param name="Points">The connector's points, source first, balloon last.</param>
 /// <param name="Color">The comment line's color, <c>[Compat]</c> as <see cref="CommentRangeBracket.Color" /> (the bundled pair bracket studies: <c>0.55</c> to <c>0.57</c> gray).</param>
 /// <param name="ThicknessPoints">The comment line's width, <c>[Compat]</c> 0.5 pt as <see cref="CommentRangeBracket.ThicknessPoints" />.</param>
-/// <param name="DashLength">The length of a dash in a dash/space repeat, <c>[Compat]</c> 4.6 pt: measured 4.33 pt on the bundled fixtures (study 13, v39.02/v40.01).</param>
+/// <param name="DashLength">The length of a dash in a dash/space repeat, <c>[Compat]</c> 4.6 pt: measured 4.33 pt on the bundled fixtures.</param>
 public sealed record CommentConnector(string CommentId, IReadOnlyList<LayoutPoint> Points, ColorRgb Color, double ThicknessPoints, double DashLength);
 
 /// <summary>
 /// The markup policy's options, reconstructed <c>[Compat]</c> against the bundled studies: panel width from the balloons' typed spans
 /// (81.85 x on pair-19, 84.6 on pair-20, 80.7 on the no-marker colour studies, stable after its longest phrase enters the band; out of
-/// range text wraps in a narrower panel), disabling the connector (study 13), or resolved comments entirely (study 16). <i>[Compat]:</i>
+/// range text wraps in a narrower panel), disabling the connector, or resolved comments entirely. <i>[Compat]:</i>
 /// Word's own panel files the author's <c>w15:person</c> as a second band, before the date; the bundled fixtures have none, so the base
-/// band is inferred from what rendering showed (§4.3.8.4).
+/// band is inferred from what rendering showed.
 /// </summary>
 public sealed record CommentMarkupOptions
 {
@@ -53,7 +52,7 @@ public sealed record CommentMarkupOptions
 	/// <summary>Whether connectors are drawn from the brackets to their balloons.</summary>
 	public bool ConnectingLines { get; init; } = true;
 
-	/// <summary>WORD keeps a resolved comment (pair-21), and Acrobat's sidecar is the same (study 20.03).</summary>
+	/// <summary>WORD keeps a resolved comment (pair-21), and Acrobat's sidecar is the same.</summary>
 	public bool IncludeResolved { get; init; } = true;
 
 	/// <summary>The property band and formatting balloons. Off: no formatting balloons and no property band.</summary>

@@ -18,7 +18,7 @@ namespace Lornetec.Docx.Layout.Engine;
 /// <c>&lt;w:tblW&gt;</c> override; its bounds <c>Size</c> is therefore the declared
 /// <c>tblW</c> when the table carries one, the summed grid otherwise. We pass
 /// <c>rectX - ContainerX</c> so a left/inside/outside-anchored table with no
-/// <c>tblpX</c> (DRM-c0a3a515, 9dc5b4f9), or a column width past BandX + availableWidth,
+/// <c>tblpX</c>, or a column width past BandX + availableWidth,
 /// never resolves out-of-band.
 /// </para>
 /// <para>
@@ -29,8 +29,8 @@ namespace Lornetec.Docx.Layout.Engine;
 /// through.
 /// </para>
 /// <para>
-/// <b>Top edge — the bare-y overlap that stacked two landing shapes
-/// (DRM-31a08bfb).</b> The bare-<c>tblpY</c> landing is
+/// <b>Top edge — the bare-y overlap that stacked two landing shapes.</b>
+/// The bare-<c>tblpY</c> landing is
 /// <see cref="FloatingTableAnchoring.LandingY"/> = the entry (or column entry) plus
 /// <c>tblpY</c> — a page-above entry is out-of-band and normal; a column-bounded cell's
 /// is the caller's clamped cell top. A <c>tblpY</c>-less table lands in the advancing
@@ -43,23 +43,23 @@ namespace Lornetec.Docx.Layout.Engine;
 /// form skips any extent already past the declared landing; through
 /// <c>IBlockFlow.TryReserveTable</c>'s ordinal distinctness, only exact duplicates fire.
 /// On a fire, the landing blocks in <c>forward</c> order (bare anchor paragraph
-/// leads, DRM-1215f524 excepted) until this page's flow clears the landing
+/// leads) until this page's flow clears the landing
 /// plus the table's height — measured by <see cref="FloatingTableBox.FlowClearBottom"/>
 /// for a border/shade whose band carries it, else the table's outer
 /// <see cref="WrapBounds"/>; the measured height can overstate the grown band
 /// (a mid-row split in the column), which errs as the clear rule always has — toward
 /// clearing. Wordlike's <see cref="WordCompatibilityMode.Word2010"/>
-/// gate keeps the row-arithmetic its histories passed (the <c>CellWraps*</c> ids,
-/// DRM-0a8ec2b9), with one carve-out: a landing pushed clear of a placed float in a
+/// gate keeps the row-arithmetic its histories passed (the <c>CellWraps*</c> ids),
+/// with one carve-out: a landing pushed clear of a placed float in a
 /// <c>pBdr</c>/<c>shd</c> band keeps running, since it is reserving a place for
 /// its own text rather than overlapping another shape. The clear truthful-fails when no
 /// full-width gap exists this page
-/// (<see cref="FloatDeferral.NextPage"/>/<see cref="FloatDeferral.NextColumn"/>, DRM-d6aa408b),
+/// (<see cref="FloatDeferral.NextPage"/>/<see cref="FloatDeferral.NextColumn"/>),
 /// before any row laying — so a deferred table leaves the flow, the counter and the float
 /// stack untouched.
 /// </para>
 /// <para>
-/// <b>Exclusion — the aside vs above-and-below tower (DRM-dcb2b62c).</b>
+/// <b>Exclusion — the aside vs above-and-below tower.</b>
 /// <see cref="FloatingTableExclusion.ForFragment"/>. The split is proved in OOXML Part 1
 /// §20.4.2.13 (<c>WrapTextInWord2010TowerInMSWord</c> ⟺
 /// <c>WrapTextNeverInMSWord</c>): a table wraps to the aside zone only when its
@@ -70,7 +70,7 @@ namespace Lornetec.Docx.Layout.Engine;
 /// (§17.3.1.24/§17.3.1.31) is a family-wide full-width reserve
 /// <see cref="FloatingTableExclusion.ReservesFullSideBand"/> — by construction a box around
 /// a table spans the column, so narrowing that box's text to its wider side strands it in
-/// the table's shadow (DRM-420653e3). The bottom interval reaches the first row break landed
+/// the table's shadow. The bottom interval reaches the first row break landed
 /// past the top (or the whole table, unbroken); where this fragment fills the rest of the
 /// page, the interval's top yields to <see cref="TablePageFitting.DefaultNeedsFreshPage"/>.
 /// These land after the gate + carve-out above (the clear rule), so they
@@ -85,7 +85,7 @@ internal static class FloatingTablePlacer
     /// Where the flow bottom moved when a float deferred a clip — surfaced by
     /// <see cref="PageBlockSequence.RunColumn"/> in the <c>WorldAdvanced</c>
     /// post-body trace: <c>nextColumn</c> the remainder clears in the next column of this
-    /// page, <c>nextPage</c> this page's column flow ran out (DRM-d6aa408b).
+    /// page, <c>nextPage</c> this page's column flow ran out.
     /// </summary>
     internal enum FloatDeferral
     {
@@ -200,7 +200,7 @@ internal static class FloatingTablePlacer
         // land at a slightly different x under different modes.
         var (anchorBoxX, gridBoxWidth) = box.GridBox(ctx.Compatibility);
 
-        // Left edge: the unified bucket-exhaustive two-axis resolve (DRM-e8847f81) against
+        // Left edge: the unified bucket-exhaustive two-axis resolve against
         // the BODY page - tblpX < offset, then tblpXSpec < spec bucket. body-level path, so the
         // cell parameters are null and bucket 2 (CellContentLeft) is unreachable. The resolved
         // grid border-box origin minus anchorBoxX is this fragment's origin: the anchored box's
@@ -227,7 +227,7 @@ internal static class FloatingTablePlacer
         // test measures.
         var rightDistance = fragmentOriginX + measuredWidth + pos.FromText.Right;
 
-        // The paragraph-flow yield first (DRM-2bb296a1) reads the landing's bare y, so
+        // The paragraph-flow yield first reads the landing's bare y, so
         // the top resolves before anything projects.
         var needsFreshPage = FloatResolver.UsableSideRemnant(
                 leftDistance, rightDistance, FloatingWrapSide.Both,
@@ -254,7 +254,7 @@ internal static class FloatingTablePlacer
         var topY = tentativeTopY;
 
         // The band has to open on a page with a body (below) and the landing below the
-        // current flow, else it defers and re-measures next page (DRM-31a08bfb).
+        // current flow, else it defers and re-measures next page.
         var floatingAnchor = new FloatingTableAnchorPage(pos, state, box, needsFreshPage);
         // The three deferral checks run in this order and each returns before any row is laid out
         // or any resolve diagnostic is kept, so a deferred table leaves the diagnostics, the flow
@@ -291,22 +291,21 @@ internal static class FloatingTablePlacer
 
         // A whole table taller than what remains splits at row boundaries onto the
         // following pages (After output, LibreOffice, Google Docs; selection by intent
-        // DRM-cdddfc88 — the Seams invariant): fragment 1 keeps the landing, each
+        // — the Seams invariant): fragment 1 keeps the landing, each
         // continuation re-anchors at the page's top below the invariant body
         // band. The bare-anchor landing - LandingY = 0 - is kept page-relative
         // rather than dragged to the next column's top - the clear rule's own
-        // test; an offset landing fragments too (DRM-ef8e31d0 — the zero clause
+        // test; an offset landing fragments too (the zero clause
         // kept pagination.text.track's table2, which Google Docs left whole, on one
         // page). A full-width landing with no full-width gap is the paragraph
         // reserve's job — this path can fragment whenever tblpX/left/right keeps
-        // a side zone, and that side zone is not this landing's gap
-        // (DRM-648920de); fragments reflow to the narrowed width through
+        // a side zone, and that side zone is not this landing's gap;
+        // fragments reflow to the narrowed width through
         // TablePageFitting.FragmentWidthParameters. A positive-LandingY block
         // pulls the landing down to the next column (its own needsFreshPage defer
         // above), then fragments there — reflowing to the landing's own width
-        // through that same helper (DRM-125e8521). A MSWord dimmed case keeps the single bottom-clamped
-        // paint until its renders pin the pivot (ResearchPlan
-        // msword-renders.md § Splits).
+        // through that same helper. A MSWord dimmed case keeps the single bottom-clamped
+        // paint until its renders pin the pivot.
         TableBlockLayout? continuation = null;
         var fragmentBudget = floatingAnchor.FragmentBudget(topY);
         // A split happens only for a full-width landing or a narrow-fragmenting position, never
@@ -402,7 +401,7 @@ internal static class FloatingTablePlacer
     }
 
     /// <summary>
-    /// Places a floating table anchored inside a cell story (DRM-79f29ac2): the story's own
+    /// Places a floating table anchored inside a cell story: the story's own
     /// column — band left edge and text width — clamps the table's position and width, and
     /// <paramref name="cursorY"/> is the story paragraph's left cursor (painting is down-only,
     /// like a million-point table's out-of-flow frame). Returns the table
@@ -411,7 +410,7 @@ internal static class FloatingTablePlacer
     /// <remarks>
     /// Differs from <see cref="TryPlace"/> only in the containing box: a margin/column
     /// anchor resolves to the story column, a page anchor passes through. Total on any
-    /// xAnchor — the cell DSL's closed Section bucket (DRM-c2e3da7b) reserves a
+    /// xAnchor — the cell DSL's closed Section bucket reserves a
     /// table float's own band the same way.
     /// </remarks>
     public static (TableFrame Frame, IReadOnlyList<AnchorPlacement> Forward) PlaceInStory(
@@ -428,18 +427,18 @@ internal static class FloatingTablePlacer
         StoryFloatingTablePlacer.Place(original, pos, page, containerX, contentWidth, cursorY, options, flow, ctx, cell);
 
     /// <summary>
-    /// Reports whether a floating table anchors to the cell's right page edge (DRM-7739d278).
+    /// Reports whether a floating table anchors to the cell's right page edge.
     /// </summary>
     internal static bool IsCellStoryFloat(TablePosition pos) => FloatingTableAnchoring.IsCellStoryFloat(pos);
 
     /// <summary>
-    /// Pairs a cell-story float's landing x-frame with its width (DRM-7739d278).
+    /// Pairs a cell-story float's landing x-frame with its width.
     /// </summary>
     internal static CellContainerFrames CellStoryFrames(double x, double width, double y)
         => StoryFloatingTablePlacer.CellStoryFrames(x, width, y);
 
     /// <summary>
-    /// Sizes and places a cell-story float (DRM-7739d278).
+    /// Sizes and places a cell-story float.
     /// </summary>
     internal static double ResolveCellFloatOriginX(
         TableModel table, TablePosition pos, PageSetup page,
@@ -448,18 +447,18 @@ internal static class FloatingTablePlacer
         => StoryFloatingTablePlacer.ResolveCellFloatOriginX(table, pos, page, bandX, bandWidth, y, width, diagnostics);
 
     /// <summary>
-    /// Detects an offset whose vertical position is not <c>text</c>/<c>margin</c>/<c>line</c>/<c>default</c> (DRM-7739d278).
+    /// Detects an offset whose vertical position is not <c>text</c>/<c>margin</c>/<c>line</c>/<c>default</c>.
     /// </summary>
     internal static bool IsOffsetBelowTextAnchor(TablePosition pos) => FloatingTableAnchoring.IsOffsetBelowTextAnchor(pos);
 
     /// <summary>
-    /// Reports whether a float's resolved vertical position departs from its landing's axis (DRM-7739d278).
+    /// Reports whether a float's resolved vertical position departs from its landing's axis.
     /// </summary>
     internal static bool IsVerticallyDisplaced(TablePosition pos) => FloatingTableAnchoring.IsVerticallyDisplaced(pos);
 
     /// <summary>
     /// Classifies when a float-floor escape of a trailing empty paragraph is surfaced
-    /// (DRM-7739d278: div-wrapping walk).
+    /// (div-wrapping walk).
     /// </summary>
     internal static bool EmptyParagraphEscapesFloatFloor(
         DocumentBlock block, double columnX, double columnWidth, double naturalY,

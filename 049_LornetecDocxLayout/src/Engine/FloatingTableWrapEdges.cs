@@ -16,7 +16,7 @@ namespace Lornetec.Docx.Layout.Engine;
 internal readonly record struct FloatingTableWrapEdges(double Left, double Right)
 {
 	/// <summary>
-	/// Derived: one frame line centered on its location reaches 0.375 pt past an edge (Acrobat reads 0.3755, study 42 v56.02). The pair's 0.38032 and 0.377598 shapes all measure 0.375 and 0.3755 in Acrobat; whether the pair's level descends two bit steps across their full extent then (0.3768 against 0.37759998) reads no further than 0.0008 pt here.
+	/// Derived: one frame line centered on its location reaches 0.375 pt past an edge (Acrobat reads 0.3755). The pair's 0.38032 and 0.377598 shapes all measure 0.375 and 0.3755 in Acrobat; whether the pair's level descends two bit steps across their full extent then (0.3768 against 0.37759998) reads no further than 0.0008 pt here.
 	/// </summary>
 	public const double UnborderedEdgePadPoints = 0.375;
 

@@ -2,7 +2,7 @@ using Lornetec.Docx.Layout.Model;
 
 namespace Lornetec.Docx.Layout.Engine;
 
-// Page-scoped floating-object exclusions (exclusions.md E2): the per-page registry collecting floating text
+// Page-scoped floating-object exclusions: the per-page registry collecting floating text
 // boxes' bottom edges as paragraph floors, floating tables' wrap bands, the ORIGINAL wrap rectangles of
 // side-wrapped floating tables (fully covering the row slice the wrap pushed below the float), and banded
 // paragraphs' wrap-zone rectangles, plus the snapshot/restore pair the page pass uses to undo every registry
@@ -84,7 +84,7 @@ internal sealed class PageFloatExclusions
     }
 
     // A floating table's wrap zone: the reservation rectangle plus its ORIGINAL side-wrap rectangle and
-    // documented paddings (5.2 pt horizontal / 2.8 pt vertical, table-float-reservation.md) - the zone quantity
+    // documented paddings (5.2 pt horizontal / 2.8 pt vertical) - the zone quantity
     // replacing the historical parallel Rect/BeltZone/ConventionalReserve/Original arrays; a fragment reads the
     // whole set each line (and its block-progress march reads the SAME set).
     internal void AddZone(WrapZone zone) => _wrapZones.Add(zone);
@@ -232,7 +232,7 @@ internal sealed class PageFloatExclusions
 
     // The band wrap staging: the combined block record of the floor and band lists the rolled-back-pass
     // floors-and-bands restore needed (captured next to the float-size footnote stability snapshot). Band
-    // REMOVAL on restore is justified in exclusions.md E2: a discarded cached band's miss-vs-hit is
+    // REMOVAL on restore is justified: a discarded cached band's miss-vs-hit is
     // deliberately compared by the assert-only stability probe (the caches are NOT cleared under that
     // contract), so removal follows that exact contract; the shared record view is _wrapZones.
     internal Snapshot Capture() => new(_floatFloors.Count, _floatBands.Count, _wrapZones.Count);

@@ -2,7 +2,7 @@
 namespace Lornetec.Docx.Layout.Model;
 
 /// <summary>
-/// The format-neutral document tree (SPEC §6.1). This is the seam between the WordprocessingML reader
+/// The format-neutral document tree. This is the seam between the WordprocessingML reader
 /// and the layout engine: the reader produces it from XML; the engine consumes it and never sees XML.
 /// </summary>
 public sealed record DocumentModel
@@ -26,7 +26,7 @@ public sealed record DocumentModel
         // and is kept as it is.
         SourceName = sourceName;
         // A document with no sections would have nothing to draw; the engine treats that as a
-        // malformed model, so an empty list is replaced with one default section (SPEC §6.1).
+        // malformed model, so an empty list is replaced with one default section.
         Sections = sections.Count == 0 ? [new SectionModel(PageSetup.DefaultPage, [])] : sections;
         // Null means "no diagnostics" and is equivalent to an empty list.
         Diagnostics = diagnostics ?? [];
@@ -39,7 +39,7 @@ public sealed record DocumentModel
     public string SourceName { get; init; }
 
     /// <summary>
-    /// The document split at section-property boundaries, in document order (SPEC §4.4): each section
+    /// The document split at section-property boundaries, in document order: each section
     /// holds its own blocks and its own <see cref="SectionModel.PageSetup"/>. The constructor replaces an
     /// empty list with one default section.
     /// </summary>
@@ -52,27 +52,27 @@ public sealed record DocumentModel
     public IReadOnlyList<Diagnostic> Diagnostics { get; init; }
 
     /// <summary>
-    /// The resolved numbering for the document's list marks (SPEC §4.2.2), parsed from
+    /// The resolved numbering for the document's list marks, parsed from
     /// word/numbering.xml. A document without a numbering part keeps <see cref="NumberingDefinitions.Empty"/>.
     /// </summary>
     public NumberingDefinitions Numbering { get; init; } = NumberingDefinitions.Empty;
 
     /// <summary>
     /// The document default run, resolved from <c>styles.xml</c> doc defaults plus the normal character
-    /// style (SPEC §4.1 default rPr cascade). This is the root of the <c>w:rPr</c> cascade every run
+    /// style (default rPr cascade). This is the root of the <c>w:rPr</c> cascade every run
     /// inherits from; a document without <c>styles.xml</c> keeps <see cref="RunProperties.Default"/>.
     /// </summary>
     public RunProperties DefaultRun { get; init; } = RunProperties.Default;
 
     /// <summary>
-    /// The run the body line-number counters are formatted with (<c>w:lnNumType</c>, SPEC §4.2.2).
+    /// The run the body line-number counters are formatted with (<c>w:lnNumType</c>).
     /// Defaults to <see cref="RunProperties.Default"/>.
     /// </summary>
     public RunProperties? LineNumberRun { get; init; } = RunProperties.Default;
 
     /// <summary>
     /// The document default tab interval in points, resolved from <c>word/settings.xml</c>'s
-    /// <c>w:defaultTabStop</c> (SPEC §4.2.2), defaulting to 36 pt (0.5 in).
+    /// <c>w:defaultTabStop</c>, defaulting to 36 pt (0.5 in).
     /// </summary>
     public double DefaultTabStop { get; init; } = 36.0;
 
@@ -85,8 +85,7 @@ public sealed record DocumentModel
 
     /// <summary>
     /// The Word major version in effect for layout: <see cref="CompatibilityMode"/> resolved by
-    /// <see cref="ResolveCompatibilityMode"/>, mode 12 (Word 2007) when it is absent or unparsable
-    /// (SPEC §10.2).
+    /// <see cref="ResolveCompatibilityMode"/>, mode 12 (Word 2007) when it is absent or unparsable.
     /// </summary>
     public int EffectiveCompatibilityMode => ResolveCompatibilityMode(CompatibilityMode);
 
@@ -121,7 +120,7 @@ public sealed record DocumentModel
         enableOpenTypeFeatures ?? effectiveMode >= 15;
 
     /// <summary>
-    /// The document <c>w:font</c> table's <c>w:altName</c> groups (SPEC §4.1 (s)): canonical
+    /// The document <c>w:font</c> table's <c>w:altName</c> groups: canonical
     /// family name to its group's alternate names in document order (the canonical name itself
     /// excluded). Empty when the part or the attribute is absent.
     /// </summary>
@@ -129,23 +128,23 @@ public sealed record DocumentModel
         System.Collections.ObjectModel.ReadOnlyDictionary<string, IReadOnlyList<string>>.Empty;
 
     /// <summary>
-    /// The document's <c>word/fontTable.xml</c> font descriptors (SPEC §4.1 (s)), keyed by font name.
+    /// The document's <c>word/fontTable.xml</c> font descriptors, keyed by font name.
     /// Empty when the part or the table is absent.
     /// </summary>
     internal IReadOnlyDictionary<string, FontDescriptor> FontDescriptors { get; init; } =
         System.Collections.ObjectModel.ReadOnlyDictionary<string, FontDescriptor>.Empty;
 
     /// <summary>
-    /// The document's embedded <c>w:embedRegular/Bold/Italic/BoldItalic</c> font parts
-    /// (SPEC §4.1 (s)), one role tuple per embedded font name. Empty when the package carries
+    /// The document's embedded <c>w:embedRegular/Bold/Italic/BoldItalic</c> font parts,
+    /// one role tuple per embedded font name. Empty when the package carries
     /// no embedded fonts.
     /// </summary>
     internal IReadOnlyDictionary<string, EmbeddedFontFaces> EmbeddedFonts { get; init; } =
         System.Collections.ObjectModel.ReadOnlyDictionary<string, EmbeddedFontFaces>.Empty;
 
     /// <summary>
-    /// The document's regular <c>word/footnotes.xml</c> entries keyed by their <c>w:id</c>
-    /// (SPEC §4.2.2). Separator and continuation-separator entries are excluded. Empty when the
+    /// The document's regular <c>word/footnotes.xml</c> entries keyed by their <c>w:id</c>.
+    /// Separator and continuation-separator entries are excluded. Empty when the
     /// part is absent or carries only separators.
     /// </summary>
     public IReadOnlyDictionary<int, NoteModel> Footnotes { get; init; } =
@@ -154,14 +153,14 @@ public sealed record DocumentModel
     /// <summary>The footnote separator (<c>w:type="separator"</c>) blocks.</summary>
     public IReadOnlyList<DocumentBlock> FootnoteSeparator { get; init; }
 
-    /// <summary>The document-level footnote properties (<c>w:footnotePr</c>, SPEC §4.2.2).</summary>
+    /// <summary>The document-level footnote properties (<c>w:footnotePr</c>).</summary>
     public NoteProperties FootnoteProperties { get; init; } = NoteProperties.Default;
 
     // The default body paragraph state; null on a minimal model.
     internal ParagraphModel? DefaultBodyParagraph { get; init; }
 
     /// <summary>
-    /// The document's regular <c>word/endnotes.xml</c> entries keyed by <c>w:id</c> (SPEC §4.2.2).
+    /// The document's regular <c>word/endnotes.xml</c> entries keyed by <c>w:id</c>.
     /// </summary>
     public IReadOnlyDictionary<int, NoteModel> Endnotes { get; init; } =
         System.Collections.ObjectModel.ReadOnlyDictionary<int, NoteModel>.Empty;
@@ -176,7 +175,7 @@ public sealed record DocumentModel
     internal bool EndnoteSeparatorSplicedIntoBody { get; init; }
 
     /// <summary>
-    /// The document-level endnote properties (<c>w:endnotePr</c>, SPEC §4.2.2); by default placed
+    /// The document-level endnote properties (<c>w:endnotePr</c>); by default placed
     /// at the document end and numbered in lower-case roman numerals.
     /// </summary>
     public NoteProperties EndnoteProperties { get; init; } = NoteProperties.Default with
@@ -187,7 +186,7 @@ public sealed record DocumentModel
 
     /// <summary>
     /// True when the document uses distinct headers and footers on even and odd pages
-    /// (<c>w:evenAndOddHeaders</c>, SPEC §4.1).
+    /// (<c>w:evenAndOddHeaders</c>).
     /// </summary>
     public bool EvenAndOddHeaders { get; init; }
 
@@ -202,46 +201,46 @@ public sealed record DocumentModel
     public bool BordersDoNotSurroundFooter { get; init; }
 
     /// <summary>
-    /// The document hyphenation switches (SPEC §4.2.2, §4.4 step 4).
+    /// The document hyphenation switches.
     /// <see cref="HyphenationOptions.Disabled"/> turns automatic hyphenation off.
     /// </summary>
     public HyphenationOptions Hyphenation { get; init; } = HyphenationOptions.Disabled;
 
     /// <summary>
-    /// Document-level <c>w:doNotUseHTMLParagraphAutoSpacing</c> (SPEC §4.2.2): suppresses the
+    /// Document-level <c>w:doNotUseHTMLParagraphAutoSpacing</c>: suppresses the
     /// web-authored paragraph auto spacing.
     /// </summary>
     public bool DoNotUseHtmlParagraphAutoSpacing { get; init; }
 
     /// <summary>
-    /// Document-level <c>w:doNotExpandShiftReturn</c> (SPEC §4.2.2): a justified line ending in a
+    /// Document-level <c>w:doNotExpandShiftReturn</c>: a justified line ending in a
     /// manual line break is not expanded.
     /// </summary>
     public bool DoNotExpandShiftReturn { get; init; }
 
     /// <summary>
-    /// Document-level WordPerfect justification compatibility setting (SPEC §4.2.2).
+    /// Document-level WordPerfect justification compatibility setting.
     /// </summary>
     public bool WordPerfectJustification { get; init; }
 
     /// <summary>
-    /// Document-level East Asian layout compatibility setting (SPEC §4.2.2).
+    /// Document-level East Asian layout compatibility setting.
     /// </summary>
     public bool UseEastAsianLayout { get; init; }
 
     /// <summary>
-    /// Document-level <c>w:balanceSingleByteDoubleByteWidth</c> (SPEC §4.2.2).
+    /// Document-level <c>w:balanceSingleByteDoubleByteWidth</c>.
     /// </summary>
     public bool BalanceSingleByteDoubleByteWidth { get; init; }
 
     /// <summary>
-    /// Document-level <c>w:noColumnBalance</c> (SPEC §4.2.2): suppresses column-height
+    /// Document-level <c>w:noColumnBalance</c>: suppresses column-height
     /// equalization for multi-column sections.
     /// </summary>
     public bool NoColumnBalance { get; init; }
 
     /// <summary>
-    /// Document-level <c>w:adjustLineHeightInTable</c> (SPEC §4.2.2).
+    /// Document-level <c>w:adjustLineHeightInTable</c>.
     /// </summary>
     public bool AdjustLineHeightInTable { get; init; }
 
@@ -261,14 +260,14 @@ public sealed record DocumentModel
     public TableCompatibilityOptions TableCompat { get; init; } = TableCompatibilityOptions.None;
 
     /// <summary>
-    /// The document-scope math properties (<c>w:mathPr</c> in settings.xml, SPEC §4.1 (dd)).
+    /// The document-scope math properties (<c>w:mathPr</c> in settings.xml).
     /// </summary>
     internal MathProperties Math { get; init; } = MathProperties.Default;
 
     /// <summary>
     /// The <c>w:background/@w:color</c> fill the document paints before any body content, as RGB.
     /// <see langword="null"/> when the package carries no background — the engine draws no
-    /// background then (SPEC §4.1).
+    /// background then.
     /// </summary>
     public ColorRgb? PageBackground { get; init; }
 

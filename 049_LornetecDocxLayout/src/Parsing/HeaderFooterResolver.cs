@@ -6,7 +6,7 @@ using DocumentFormat.OpenXml.Wordprocessing;
 namespace Lornetec.Docx.Layout.Parsing;
 
 /// <summary>
-/// Resolves the six header/footer stories (OOXML_MODEL §5.4) and attaches them to the section
+/// Resolves the six header/footer stories and attaches them to the section
 /// walker's <see cref="SectionModel"/>s. A reference that does not resolve to a header or footer
 /// part is reported as <c>header-footer-part-missing</c>, and that slot keeps the inherited story.
 /// </summary>

@@ -8,7 +8,7 @@ using System.Text;
 namespace Lornetec.Docx.Layout.Text;
 
 /// <summary>
-/// Knuth–Liang automatic hyphenation (spec/features/hyphenation.md). Patterns
+/// Knuth–Liang automatic hyphenation. Patterns
 /// (<c>hyph-en-us</c>) mix each letter with small inter-letter digits; a legal break falls after every
 /// odd-valued digit subject to the leftmost/rightmost letter floors, unless an exception-dictionary
 /// word overrides it. The dictionary and patterns are ported data embedded in this assembly.
