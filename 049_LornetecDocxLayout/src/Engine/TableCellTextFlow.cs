@@ -2,8 +2,8 @@ using Lornetec.Docx.Layout.Model;
 
 namespace Lornetec.Docx.Layout.Engine;
 
-/// Places vertical-writing cells: single-line perpendicular rotation (#92), stacked multi-line
-/// flow (#93), vertical content alignment in both modes, and clips lines to the cell.
+/// Places vertical-writing cells: single-line perpendicular rotation, stacked multi-line
+/// flow, vertical content alignment in both modes, and clips lines to the cell.
 internal static class TableCellTextFlow
 {
     /// <summary>Measure width for multi-line vertical cells (final layout width = cell content height).</summary>

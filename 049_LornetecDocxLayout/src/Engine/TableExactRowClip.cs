@@ -3,9 +3,9 @@ using Lornetec.Docx.Layout.Model;
 namespace Lornetec.Docx.Layout.Engine;
 
 /// <summary>
-/// Exact-height rows clip their text (#94, Word behaviour): content that doesn't fit the fixed
+/// Exact-height rows clip their text (Word behaviour): content that doesn't fit the fixed
 /// row height is cut at the row edge rather than overflowing into the next row or bottom
-/// border — the reverse of the grow rule (#91).
+/// border — the reverse of the grow rule.
 /// </summary>
 internal static class TableExactRowClip
 {

@@ -61,7 +61,7 @@ internal sealed class TableFragmentProgress
 
     /// <summary>
     /// The whole row, re-measured once when a vertical merge the row takes part in runs taller
-    /// than the measured extent (#91); rows that need no growth are returned as first built.
+    /// than the measured extent; rows that need no growth are returned as first built.
     /// </summary>
     internal (RowFrame Frame, double MeasuredHeight, double UsedHeight, double LeadingBorderReserve,
         IReadOnlyList<AnchorPlacement> RowAnchors) MeasureWholeRow(

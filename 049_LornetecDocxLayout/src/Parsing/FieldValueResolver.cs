@@ -35,7 +35,7 @@ internal sealed class FieldValueResolver
     /// <summary>
     /// Resolves instruction text against the document metadata, with the cached
     /// closing-run result as the fallback everywhere else. <paramref name="cachedResult"/>
-    /// is a delegate because only some paths consult the cache (ADR-124) — an
+    /// is a delegate because only some paths consult the cache — an
     /// unconditional parameter would recompute the flatten walks per field.
     /// </summary>
     public FieldValue Resolve(string instruction, Func<CachedFieldResult> cachedResult, FieldFlags flags = default)
@@ -77,7 +77,7 @@ internal sealed class FieldValueResolver
             }
         }
 
-        // Metadata substitution (ADR-004) applies when the field would be
+        // Metadata substitution applies when the field would be
         // refreshed anyway — the story-level layout knob, update-on-open in the
         // settings, or a dirty field — unless the field is locked; an
         // unreliable cache also yields to the metadata. Otherwise the cached
@@ -115,8 +115,8 @@ internal sealed class FieldValueResolver
 
     // The editable path evaluates the same instruction against the same live
     // metadata the generic path does: a DOCPROPERTY/DOCVARIABLE simple field's
-    // Text is its cache, frequently stale once metadata moves, and ADR-102
-    // exemption 3 and the pre-crediting rule would otherwise diverge from the
+    // Text is its cache, frequently stale once metadata moves, and the
+    // exemption rule and the pre-crediting rule would otherwise diverge from the
     // displayed run, re-attributing a bare caret onto the unchanged
     // predecessor.
     public string SimpleFieldValue(SimpleField field, string instruction) =>
@@ -126,7 +126,7 @@ internal sealed class FieldValueResolver
     /// The value-with-step form for a <see cref="SimpleField"/>
     /// (<c>fldSimple</c>): <see cref="Resolve"/> over the raw instruction with
     /// the field's flattened text (<see cref="FlattenText"/>) as the cached
-    /// result, given the field's lock/dirty flags (ADR-124). Sites holding a
+    /// result, given the field's lock/dirty flags. Sites holding a
     /// <see cref="SimpleField"/> take this; raw-instruction call sites keep
     /// <see cref="EvaluateNestedField"/> / <see cref="Resolve"/>.
     /// </summary>

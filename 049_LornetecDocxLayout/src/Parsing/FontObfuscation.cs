@@ -2,7 +2,7 @@ namespace Lornetec.Docx.Layout.Parsing;
 
 /// <summary>
 /// The obfuscation OOXML mandates for embedded fonts: the first 32 bytes are
-/// XORed with the 16-byte font GUID key, reversed, cycling. (ADR-078)
+/// XORed with the 16-byte font GUID key, reversed, cycling.
 /// </summary>
 internal static class FontObfuscation
 {

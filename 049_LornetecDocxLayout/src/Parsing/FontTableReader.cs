@@ -10,12 +10,12 @@ using Fonts = DocumentFormat.OpenXml.Wordprocessing.Fonts;
 /// <summary>
 /// Reads the <c>w:fonts</c> part's per-font metadata blocks: the declared
 /// alternate names, the family class, pitch, PANOSE-1 classification, charset
-/// and Unicode subset signature that rank fallback candidates (ADR-050), and
-/// the <c>w:embed*</c> relationship ids for embedded fonts (ADR-078).
+/// and Unicode subset signature that rank fallback candidates, and
+/// the <c>w:embed*</c> relationship ids for embedded fonts.
 /// </summary>
 internal static class FontTableReader
 {
-    // Alternate names (ADR-044): a font's w:altName may list several,
+    // Alternate names: a font's w:altName may list several,
     // comma-separated; the first declaration of a base name wins.
     public static IReadOnlyDictionary<string, IReadOnlyList<string>> ReadAltNames(Fonts? fonts)
     {
@@ -63,14 +63,14 @@ internal static class FontTableReader
                 Panose = ParsePanose(font.GetFirstChild<Panose1Number>()?.Val?.Value),
                 NotTrueType = font.GetFirstChild<NotTrueType>() is not null,
                 Charset = font.GetFirstChild<FontCharSet>()?.Val?.Value ?? string.Empty,
-                // The first Unicode subset word of the FontSignature (ADR-069).
+                // The first Unicode subset word of the FontSignature.
                 UnicodeSubsetRange0 = ParseUnicodeSubsetRange0(font.GetFirstChild<FontSignature>()?.UnicodeSignature0?.Value),
             };
         }
         return descriptors.Count > 0 ? descriptors : ReadOnlyDictionary<string, FontDescriptor>.Empty;
     }
 
-    // Embedded-font references (ADR-078): `w:embedRegular` / `w:embedBold` /
+    // Embedded-font references: `w:embedRegular` / `w:embedBold` /
     // `w:embedItalic` / `w:embedBoldItalic` carrying the `r:id` the font part is embedded
     // at, the `w:fontKey` GUID that deobfuscates it, and the `w:subsetted` flag.
     public static IReadOnlyDictionary<string, IReadOnlyDictionary<FontFaceStyle, EmbeddedFontRef>> ReadEmbeddedFontRefs(Fonts? fonts)
@@ -138,7 +138,7 @@ internal static class FontTableReader
     }
 
     // Exactly eight hex digits; anything else is "not declared" and the face has no
-    // subset-range evidence (ADR-069).
+    // subset-range evidence.
     private static uint? ParseUnicodeSubsetRange0(string? value)
     {
         if (value is not { Length: 8 })
@@ -174,5 +174,5 @@ internal static class FontTableReader
 }
 
 /// <summary>One <c>w:embed*</c> slot: the package relationship that reaches the
-/// font part, plus the obfuscation key and subsetting hint (ADR-078).</summary>
+/// font part, plus the obfuscation key and subsetting hint.</summary>
 internal readonly record struct EmbeddedFontRef(string RelationshipId, string FontKey, bool Subsetted);
