@@ -115,16 +115,16 @@ static class StructuralMutations
                         first.AddFirst(last.Elements(W.pPr));
                     }
 
-                    foreach (var para2 in paragraph.Elements2.Skip(1))
+                    foreach (var mergedParagraph in paragraph.Elements2.Skip(1))
                     {
                         // Snapshot the children before moving them. The pPr of each merged
                         // paragraph is dropped, and only its content is appended to the first.
-                        foreach (var item2 in para2.Elements().Where(e => e.Name != W.pPr).ToList())
+                        foreach (var child in mergedParagraph.Elements().Where(e => e.Name != W.pPr).ToList())
                         {
-                            item2.Remove();
-                            first.Add(item2);
+                            child.Remove();
+                            first.Add(child);
                         }
-                        para2.Remove();
+                        mergedParagraph.Remove();
                     }
                 }
             }
