@@ -25,7 +25,7 @@ static class StructuralMutations
     class ElementRun
     {
         public ItemType       Kind;
-        public List<XElement> Elements2 = new ();
+        public List<XElement> Elements = new ();
     }
 
     enum ItemType { Intermediary = 0, Processed = 1, }
@@ -91,21 +91,21 @@ static class StructuralMutations
             if (runGroups.Count == 1 && runGroups[0].Kind == ItemType.Intermediary)
                 continue;
 
-            foreach (var paragraph in runGroups)
+            foreach (var group in runGroups)
             {
                 XElement first = null, last = null;
 
                 // Merging needs at least two paragraphs.
-                if (paragraph.Kind == ItemType.Processed && paragraph.Elements2.Count >= 2)
+                if (group.Kind == ItemType.Processed && group.Elements.Count >= 2)
                 {
-                    first = paragraph.Elements2.First();
-                    last  = paragraph.Elements2.Last();
+                    first = group.Elements.First();
+                    last  = group.Elements.Last();
                     // If the last paragraph's mark was not moved away, its properties and section
                     // properties survive. Otherwise the first paragraph keeps its own.
                     bool lastMarkKept = !HasMovedFromParagraphMark(last);
                     XElement root = lastMarkKept ? last : first;
                     ParagraphMarkProcessing.MoveHeaderFooterReferencesToNextSection(
-                        paragraph.Elements2.Where(e => !ReferenceEquals(e, root)).Elements(W.pPr).Elements(W.sectPr),
+                        group.Elements.Where(e => !ReferenceEquals(e, root)).Elements(W.pPr).Elements(W.sectPr),
                         lastMarkKept ? last.Elements(W.pPr).Elements(W.sectPr).FirstOrDefault() : null,
                         last);
 
@@ -115,7 +115,7 @@ static class StructuralMutations
                         first.AddFirst(last.Elements(W.pPr));
                     }
 
-                    foreach (var mergedParagraph in paragraph.Elements2.Skip(1))
+                    foreach (var mergedParagraph in group.Elements.Skip(1))
                     {
                         // Snapshot the children before moving them. The pPr of each merged
                         // paragraph is dropped, and only its content is appended to the first.
@@ -160,7 +160,7 @@ static class StructuralMutations
                 groups.Add(current);
             }
 
-            current.Elements2.Add(element);
+            current.Elements.Add(element);
             previousStartsMove = startsMove;
         }
 
