@@ -129,16 +129,16 @@ internal static class ContextualSpacingCollapser
 
 	private static bool SameNumbering(DocumentBlock sibling, ParagraphModel paragraph, NumberingDefinitions? numbering)
 	{
-		NumberingReference? numbering2 = paragraph.Properties.Numbering;
-		if (numbering2.HasValue)
+		NumberingReference? reference = paragraph.Properties.Numbering;
+		if (reference.HasValue)
 		{
-			NumberingReference ownReference = numbering2.GetValueOrDefault();
+			NumberingReference ownReference = reference.GetValueOrDefault();
 			if (sibling is ParagraphModel paragraphModel && paragraphModel.Properties != null)
 			{
-				numbering2 = paragraphModel.Properties.Numbering;
-				if (numbering2.HasValue)
+				reference = paragraphModel.Properties.Numbering;
+				if (reference.HasValue)
 				{
-					NumberingReference siblingReference = numbering2.GetValueOrDefault();
+					NumberingReference siblingReference = reference.GetValueOrDefault();
 					// Two numbering ids that resolve to the same abstract definition count as one
 					// list; unresolved ids compare by raw id, and the Dangling flag keeps them
 					// from matching a resolved abstract id of equal value.
@@ -151,12 +151,12 @@ internal static class ContextualSpacingCollapser
 
 	private static ListIdentityKey KeyFor(int numId, NumberingDefinitions? numbering)
 	{
-		int? num = numbering?.GetAbstractNumId(numId);
-		if (!num.HasValue)
+		int? abstractNumId = numbering?.GetAbstractNumId(numId);
+		if (!abstractNumId.HasValue)
 		{
 			return new ListIdentityKey(Dangling: true, numId);
 		}
-		return new ListIdentityKey(Dangling: false, num.Value);
+		return new ListIdentityKey(Dangling: false, abstractNumId.Value);
 	}
 
 	private readonly record struct ListIdentityKey(bool Dangling, int Id);
