@@ -289,7 +289,7 @@ internal static class OpcPackageWriter
         entry.CompressionMethod = CompressionMethod.Deflated;
         // Passthrough entries must carry the source's CRC and both sizes, since the stream writes
         // the payload without inspecting it.
-        entry.Crc = (long)raw.Crc;
+        entry.Crc = raw.Crc;
         entry.Size = raw.UncompressedSize;
         entry.CompressedSize = raw.CompressedSize;
 
@@ -321,8 +321,7 @@ internal static class OpcPackageWriter
 
         var entry = base_entry(entryName, timestamp);
         entry.CompressionMethod = CompressionMethod.Deflated;
-        // checked guards the conversion of the CRC into the signed entry field.
-        entry.Crc = checked((long)crc.Value);
+        entry.Crc = crc.Value;
         entry.Size = bytes.Length;
         entry.CompressedSize = compressedBytes.Length;
 
@@ -343,7 +342,7 @@ internal static class OpcPackageWriter
 
         var entry = base_entry(entryName, timestamp);
         entry.CompressionMethod = CompressionMethod.Stored;
-        entry.Crc = checked((long)crc.Value);
+        entry.Crc = crc.Value;
         entry.Size = content.Length;
 
         // Stored entries go through PutNextEntry and CloseEntry so the stream writes the header
