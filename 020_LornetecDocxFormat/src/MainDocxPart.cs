@@ -330,7 +330,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
         // The caller's element is cloned so it is not moved into this tree. The dictionary then
         // points at the copy that sits in the part, so a later RemoveFootnote detaches the right
         // node.
-        var newFootnote = (XElement)footnote.Clone();
+        var newFootnote = footnote.Clone();
         var footnoteId = FootnoteId.From(newFootnote);
 
         FootnotesPart.XRoot!.Add(newFootnote);
@@ -387,7 +387,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
 
         // The element is cloned so the caller's tree is left as it is. The dictionary holds the
         // copy that was added to the part.
-        var newEndnote = (XElement)endnote.Clone();
+        var newEndnote = endnote.Clone();
         var endnoteId = EndnoteId.From(newEndnote);
 
         EndnotesPart.XRoot!.Add(newEndnote);
@@ -430,7 +430,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
             numberingDefinitionsPart = GetPartById(partId);
         }
 
-        numberingDefinitionsPart.XRoot = (XElement)root.Clone();
+        numberingDefinitionsPart.XRoot = root.Clone();
 
         // Both numbering views are derived from the numbering part, so both are reset. They are
         // rebuilt lazily on their next read.
@@ -509,7 +509,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
             stylesPart = GetPartById(partId);
         }
 
-        stylesPart.XRoot = (XElement)root.Clone();
+        stylesPart.XRoot = root.Clone();
 
         _styleDefinitions = null;
         // The old cache holds styles resolved from the previous styles part, so it is rebuilt
@@ -547,7 +547,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
         AssertEditable(nameof(ReplaceCommentsPart));
         Assert.That(root.Name == Schema.XNames.W.comments, "root.Name == W.comments");
 
-        ((DocxPart)CommentsPart.AssertNotNull()).AssertNotNull().XRoot = (XElement)root.Clone();
+        ((DocxPart)CommentsPart.AssertNotNull()).AssertNotNull().XRoot = root.Clone();
         // CommentsDict is built from the comments part, so it is reset and rebuilt on its next
         // read.
         _commentsDict = null;
@@ -577,7 +577,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
             commentsExtendedPart = GetPartById(partId);
         }
 
-        commentsExtendedPart.XRoot = (XElement)root.Clone();
+        commentsExtendedPart.XRoot = root.Clone();
     }
 
     public void AddOrReplaceCommentIdsPart(IReadOnlyXElement root)
@@ -604,7 +604,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
             commentIdsPart = GetPartById(partId);
         }
 
-        commentIdsPart.XRoot = (XElement)root.Clone();
+        commentIdsPart.XRoot = root.Clone();
     }
 
     public void AddOrReplaceCommentsExtensiblePart(IReadOnlyXElement root)
@@ -632,7 +632,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
             commentsExtensiblePart = GetPartById(partId);
         }
 
-        commentsExtensiblePart.XRoot = (XElement)root.Clone();
+        commentsExtensiblePart.XRoot = root.Clone();
     }
 
     /// <summary>
@@ -667,7 +667,7 @@ public sealed class MainDocxPart : DocxPart, IReadOnlyMainDocxPart
             using var doc = DocxDocument.Open(ms.ToArray(), isEditable: false);
             // The root is cloned so the result stays usable after the embedded document is
             // disposed at the end of this block.
-            return (IReadOnlyXElement)doc.MainDocxPart.XRoot.Clone();
+            return doc.MainDocxPart.XRoot.Clone();
         }
         catch (Exception ex)
             when (ex is OpcPackageException or DocxDocumentException or InvalidDataException
