@@ -49,7 +49,7 @@ namespace Lornetec.Docx.Schema
             // begin at end of stream.
             stream.Seek(0, global::System.IO.SeekOrigin.Begin);
             using var schemaReader = global::System.Xml.XmlReader.Create(stream);
-            this.schema = global::System.Xml.Schema.XmlSchema.Read(schemaReader, (global::System.Xml.Schema.ValidationEventHandler?)null);
+            this.schema = global::System.Xml.Schema.XmlSchema.Read(schemaReader, null);
         }
 
         public global::System.Collections.Generic.Dictionary<global::Lornetec.Xml.XName, global::System.Collections.Generic.List<global::Lornetec.Docx.Schema.ComplexTypeReference>> ElementTypes
