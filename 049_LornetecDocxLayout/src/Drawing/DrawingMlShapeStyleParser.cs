@@ -86,7 +86,7 @@ internal static class DrawingMlShapeStyleParser
 				"quadBezTo" => (ShapePathVerb.QuadraticBezierTo, 2),
 				"cubicBezTo" => (ShapePathVerb.CubicBezierTo, 3),
 				"close" => (ShapePathVerb.Close, 0),
-				_ => ((ShapePathVerb?)null, 0)
+				_ => (null, 0)
 			};
 			// An element that is not a known path command drops the whole custom geometry, rather
 			// than drawing a partial path.

@@ -57,7 +57,7 @@ internal static class AutofitPreferredWidthResolver
             pctBaseWidth,
             out var targetWidth)
             ? targetWidth
-            : (double?)null;
+            : null;
 
         for (var rowIndex = 0; rowIndex < grid.Rows.Count; rowIndex++)
         {

@@ -437,10 +437,10 @@ internal sealed class PageFlowState
         }
         CloseColumnSeparators();
         double offset = VerticalAlignmentOffset(_blocks, overflow);
-        var blocks = PageVerticalAligner.TranslateY((IReadOnlyList<BlockFrame>)_blocks, offset);
-        var floats = PageVerticalAligner.TranslateY((IReadOnlyList<FloatingObjectFrame>)_floats, offset);
-        var floatingTables = PageVerticalAligner.TranslateY((IReadOnlyList<FloatingTableFrame>)_floatingTables, offset);
-        var separators = PageVerticalAligner.TranslateY((IReadOnlyList<ColumnSeparator>)_columnSeparators.ToArray(), offset);
+        var blocks = PageVerticalAligner.TranslateY(_blocks, offset);
+        var floats = PageVerticalAligner.TranslateY(_floats, offset);
+        var floatingTables = PageVerticalAligner.TranslateY(_floatingTables, offset);
+        var separators = PageVerticalAligner.TranslateY(_columnSeparators.ToArray(), offset);
         var numbering = _geom.Section.PageSetup.PageNumbering;
         int pageNumber = _numbering.TakePublishedPageNumber();
         if (_continuousSeamBlockCount is { } seamBlockCount)

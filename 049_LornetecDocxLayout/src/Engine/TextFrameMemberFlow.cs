@@ -93,7 +93,7 @@ internal static class TextFrameMemberFlow
 
             // The frame is rebuilt around the original member so later stages see the paragraph's
             // real TextFrame and alignment, not the in-frame copy.
-            frames.Add((BlockFrame)new ParagraphFrame(member, text.Bounds, text.ParagraphLines)
+            frames.Add(new ParagraphFrame(member, text.Bounds, text.ParagraphLines)
             {
                 FlowBand = text.FlowBand,
                 ShadingSpaceAfter = text.ShadingSpaceAfter,

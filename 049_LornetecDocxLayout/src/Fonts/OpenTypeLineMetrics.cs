@@ -87,7 +87,7 @@ internal static class OpenTypeLineMetrics
         {
             return null;
         }
-        return (double)descent / (double)upem;
+        return descent / (double)upem;
     }
 
     private static DesignMetrics? Read(SKTypeface typeface)

@@ -115,7 +115,7 @@ internal static class AdjacentTableJoin
         }
 
         // The continuation may hold only table structure and contentless markers.
-        if (((OpenXmlElement)b).ChildElements.Any(NotOuterJoinSeparator))
+        if (b.ChildElements.Any(NotOuterJoinSeparator))
         {
             return false;
         }

@@ -21,7 +21,7 @@ internal static class NumberingLabelBuilder
         {
             LabelRevision.Inserted => MarkRevision(style, segment, RevisionKind.Insert),
             LabelRevision.Deleted => MarkRevision(style, segment, RevisionKind.Delete),
-            _ => (style, (RevisionMarker?)null),
+            _ => (style, null),
         };
 
     private static (RunProperties Style, RevisionMarker? Marker) MarkRevision(

@@ -14,6 +14,6 @@ internal static class SurrogateScalar
         // as its own code unit value with a span of one.
         return char.IsHighSurrogate(text[index]) && index + 1 < limit && char.IsLowSurrogate(text[index + 1])
             ? (char.ConvertToUtf32(text, index), 2)
-            : ((int)text[index], 1);
+            : (text[index], 1);
     }
 }

@@ -278,7 +278,7 @@ internal sealed class MathStacker
             case 3: // exactly, in twips
                 // Exact spacing is in twips, 20 to the point, so 240 twips gives 12 pt. The cast
                 // truncates any fractional twips.
-                skipSize = UnitConversions.TwipsToPoints((long)(spacing?.Value ?? 0));
+                skipSize = UnitConversions.TwipsToPoints(spacing?.Value ?? 0);
                 break;
             case 4: // multiple, in half lines
                 // The value counts half lines. A value of 3 with a 14 pt pitch gives 21 pt.
