@@ -140,7 +140,7 @@ public static class PreviewDocumentGenerator
                 if (nRowsInTable > linesAtTop)
                 {
                     var lineBreakThreshold = Math.Max(10, (pageCount * 66) - (currentCount / 240));
-                    var description2 = (XElement)description.Clone();
+                    var description2 = description.Clone();
                     // ElementAt throws if the threshold exceeds the row count, which the outer
                     // check only guards when both use the same formula.
                     var breakable =

@@ -181,7 +181,7 @@ namespace Lornetec.Docx.Processor.HeadingDetection
             // run outweighs many short ones.
             var modeTextSize = runProps.GroupBy(r => r.TextSize).ArgMax(g => g.Sum(x => x.TextLength)).Key;
 
-            var indent = ((StylePropertiesContainer)document.MainDocxPart.EffectiveStyleDefinitionsCache.GetEffectiveParagraphProperties(paragraph))
+            var indent = document.MainDocxPart.EffectiveStyleDefinitionsCache.GetEffectiveParagraphProperties(paragraph)
                 .GetValueOrDefault<Indent>();
             // A paragraph with no effective indent counts as 0 pt.
             var indentation = indent != null ? Conversions.GetIndentInPts(indent) : 0;

@@ -50,7 +50,7 @@ public static class ComparisonSummaryStatisticsPageGenerator
         {
             // Works on a clone and swaps the whole styles part in at the end, so a failure
             // part-way leaves the template's original styles untouched.
-            var styleRoot = (Xml.XElement)document.MainDocxPart.StylesPart.XRoot.Clone();
+            var styleRoot = document.MainDocxPart.StylesPart.XRoot.Clone();
             // A style without a styleId is skipped; a duplicate styleId makes ToDictionary throw,
             // and that is caught and logged below.
             var docxStyles = styleRoot
