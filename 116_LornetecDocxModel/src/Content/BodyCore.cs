@@ -25,7 +25,7 @@ namespace Lornetec.Docx.Model.Content
 
             // The cast selects the IDocxContent overload of Add; block content is stored like any
             // other content.
-            this.Add((IEnumerable<IDocxContent>)content);
+            this.Add(content);
         }
 
         /// <summary>

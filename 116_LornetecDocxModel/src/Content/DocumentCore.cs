@@ -20,7 +20,7 @@ namespace Lornetec.Docx.Model.Content
 
             // The cast selects the IDocxContent overload of Add, so the body is appended as a
             // single child.
-            this.Add((IDocxContent)body);
+            this.Add(body);
         }
 
 

@@ -76,7 +76,7 @@ public abstract class Drawing : RevisableDocxContentContainer<Drawing>
     {
         // Each setter edits a clone and hands it to WithDrawing, so this instance's element is
         // never changed and every call returns a new Drawing.
-        var clonedDrawing = (XElement)DrawingElement.Clone();
+        var clonedDrawing = DrawingElement.Clone();
         foreach (var blip in clonedDrawing.Descendants(XNames.A.blip))
         {
             var blipAlphaModFixAttribute = new XAttribute("amt", alpha.ToString(System.Globalization.CultureInfo.InvariantCulture));
@@ -90,7 +90,7 @@ public abstract class Drawing : RevisableDocxContentContainer<Drawing>
 
     public Drawing SetBackgroundShading(Color fillColour, float? alpha = null)
     {
-        var clonedDrawing = (XElement)DrawingElement.Clone();
+        var clonedDrawing = DrawingElement.Clone();
         // Only pic and wsp shapes get a fill; a drawing with neither is returned unchanged apart
         // from the copy.
         foreach (var shapeProperties in FindShapeProperties(clonedDrawing))
@@ -102,7 +102,7 @@ public abstract class Drawing : RevisableDocxContentContainer<Drawing>
 
     public Drawing SetBorder(Color fillColour, int? weight = null)
     {
-        var clonedDrawing = (XElement)DrawingElement.Clone();
+        var clonedDrawing = DrawingElement.Clone();
         foreach (var shapeProperties in FindShapeProperties(clonedDrawing))
         {
             SetShapeBorder(shapeProperties, fillColour, weight);
@@ -112,7 +112,7 @@ public abstract class Drawing : RevisableDocxContentContainer<Drawing>
 
     public Drawing FilterExtensions(Predicate<IReadOnlyXElement> filter)
     {
-        var clonedDrawing = (XElement)DrawingElement.Clone();
+        var clonedDrawing = DrawingElement.Clone();
         // Only a:ext elements for which the predicate returns true are removed; the rest stay.
         clonedDrawing.Descendants(XNames.A.ext).Where(filter.Invoke).Remove();
 
@@ -194,7 +194,7 @@ public abstract class Drawing : RevisableDocxContentContainer<Drawing>
 
     protected XElement ToXElementCore(IModelPartContext? part)
     {
-        var drawingElement = (XElement)DrawingElement.Clone();
+        var drawingElement = DrawingElement.Clone();
         // Without a part context the relationship ids stay as read, which only holds if the
         // drawing is written back to the part it came from.
         if (part is not null) 

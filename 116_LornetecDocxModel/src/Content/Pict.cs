@@ -61,7 +61,7 @@ namespace Lornetec.Docx.Model.Content
         {
             // Edits go to a clone so this instance and any copies sharing Obj keep the old markup;
             // the result is a new Pict.
-            var obj = (XElement) Obj.Clone();
+            var obj = Obj.Clone();
             edit(obj);
             return WithObj(obj);
         }
@@ -127,7 +127,7 @@ namespace Lornetec.Docx.Model.Content
         protected XElement ToXElementCore(IModelPartContext part)
         {
             // The output is a clone, so rewriting relationship ids never touches Obj.
-            var xml = (XElement)Obj.Clone();
+            var xml = Obj.Clone();
 
             // With no part context the relationship ids are written unchanged.
             if (part != null)

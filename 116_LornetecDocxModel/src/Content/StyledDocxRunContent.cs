@@ -65,7 +65,7 @@ public abstract class StyledDocxRunContent<T>: RevisableDocxContent<T>, IStyledR
     /// get the run back for chaining.
     /// </summary>
     IStyledRunContent IStyledRunContent.SetStyle(Style<RunProperties> style)
-        => (IStyledRunContent)SetStyle(style);
+        => SetStyle(style);
 
     /// <summary>
     /// Sets the style for this run.
@@ -120,7 +120,7 @@ public abstract class StyledDocxRunContent<T>: RevisableDocxContent<T>, IStyledR
     /// Explicit interface form that forwards to SetMathStyle for chaining through the interface.
     /// </summary>
     IStyledMathRunContent IStyledMathRunContent.SetMathStyle(MathElementProperties? style)
-        => (IStyledMathRunContent)SetMathStyle(style);
+        => SetMathStyle(style);
 
     /// <summary>
     /// Sets the style for this run.

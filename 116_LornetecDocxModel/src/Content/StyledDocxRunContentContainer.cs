@@ -55,7 +55,7 @@ public abstract class StyledDocxRunContentContainer<T>: RevisableDocxContentCont
     /// Explicit interface form that forwards to SetStyle, so interface callers can chain.
     /// </summary>
     IStyledRunContent IStyledRunContent.SetStyle(Style<RunProperties> style)
-        => (IStyledRunContent)SetStyle(style);
+        => SetStyle(style);
 
     /// <summary>
     /// Sets the style for this run.

@@ -44,7 +44,7 @@ namespace Lornetec.Docx.Model.Content
             var run = GetStyledRun();
             // The character code is written in lowercase hex without padding. For example, 'A'
             // (65) becomes "41" and 0xF020 becomes "f020".
-            var character = Convert.ToString((int)Character, 16);
+            var character = Convert.ToString(Character, 16);
             var characterAttribute = new XAttribute(XNames.W.@char, character);
             var fontAttribute = Conversions.ToAttributeIfNotNull(XNames.W.font, Font);
             // The sym element is added to the styled run, and the run is then wrapped according to

@@ -54,7 +54,7 @@ namespace Lornetec.Docx.Model.Content
         {
             // The element is cloned before wrapping, so the shared source is never changed by
             // output.
-            yield return ((XElement) Xml.Clone()).Wrap(Revision);
+            yield return Xml.Clone().Wrap(Revision);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace Lornetec.Docx.Model.Content
 
         public override IEnumerable<XElement> ToXElement(IModelPartContext part)
         {
-            yield return (XElement) Xml.Clone();
+            yield return Xml.Clone();
         }
     }
 }

@@ -41,7 +41,7 @@ namespace Lornetec.Docx.Model.Content
             // The unknown element becomes a child of a styled run, then the whole run is wrapped
             // in the revision.
             var run = GetStyledRun();
-            run.Add((XElement) Xml.Clone());
+            run.Add(Xml.Clone());
             yield return run.Wrap(Revision);
         }
     }

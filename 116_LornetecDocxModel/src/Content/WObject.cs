@@ -62,7 +62,7 @@ namespace Lornetec.Docx.Model.Content
         /// </summary>
         public WObject WithXml(Action<XElement> edit)
         {
-            var xElement = (XElement) obj.Clone();
+            var xElement = obj.Clone();
             edit(xElement);
             return new(this, xElement);
         }
@@ -73,7 +73,7 @@ namespace Lornetec.Docx.Model.Content
 
         public override IEnumerable<XElement> ToXElement(IModelPartContext part)
         {
-            var clone = (XElement) obj.Clone();
+            var clone = obj.Clone();
             // Ids are rewritten on the copy only; with no part context they are left as they are.
             part?.RewriteRelationshipIds(clone, relatedParts);
 

@@ -26,7 +26,7 @@ internal static class XElementExtensions
 		if (revision is null)
 		{
 			foreach (var element in elements)
-				yield return (XElement)element.Clone();
+				yield return element.Clone();
 
 			yield break;
 		}
@@ -40,7 +40,7 @@ internal static class XElementExtensions
 
 	public static string ToFormattedWml(this IReadOnlyXElement element)
 	{
-		var clone = (XElement)element.Clone();
+		var clone = element.Clone();
 		var wmlNamespaceDeclaration = XNames.W.GetDeclaration();
 		// The w namespace declaration is added only when the clone has no prefix for it, so
 		// formatted output never repeats the declaration.

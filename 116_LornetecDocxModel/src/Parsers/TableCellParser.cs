@@ -62,7 +62,7 @@ namespace Lornetec.Docx.Model.Parsers
 				return (tcPr, null);
 			// Cloning keeps the source tree intact; only the first revision element is removed, so
 			// any further ones stay in the style copy.
-			var clone = (XElement)tcPr.Clone();
+			var clone = tcPr.Clone();
 			var revEl = clone.Elements().First(e => e.Name.IsAnyOf(MarkupClass.CellRevisionElements));
 			revEl.Remove();
 			return (clone, revisionFactory.ParseRevision(revEl));

@@ -57,7 +57,7 @@ namespace Lornetec.Docx.Model.Parsers
 			// made.
 			if (!trPr.Elements().Any(e => e.Name.IsAnyOf(XNames.W.del, XNames.W.ins)))
 				return (trPr, null);
-			var clone = (XElement)trPr.Clone();
+			var clone = trPr.Clone();
 			// Only the first ins or del is turned into the revision; if both appear, the second
 			// stays in the copied style element.
 			var revEl = clone.Elements().First(e => e.Name.IsAnyOf(XNames.W.del, XNames.W.ins));

@@ -126,7 +126,7 @@ public static class EffectiveStyleBuilder
                     // A style that sets NumId without ILvl and inherits no ILvl gets level 0; with
                     // neither NumId nor an inherited ILvl the level stays null. Example: parent
                     // has NumId 3, ILvl 2; child sets NumId 5 only, giving NumId 5, ILvl 2.
-                    int? effectiveILvl = propNumPr.ILvl ?? prev?.numPr?.ILvl ?? (propNumPr.NumId is not null ? 0 : (int?)null);
+                    int? effectiveILvl = propNumPr.ILvl ?? prev?.numPr?.ILvl ?? (propNumPr.NumId is not null ? 0 : null);
 
                     // The resolved NumPr is written back into the style copy so the numbering
                     // lookup and the merge below both see the inherited values, not the partial
@@ -183,7 +183,7 @@ public static class EffectiveStyleBuilder
     {
         // Run content is expected to sit inside a paragraph; First throws if it has no Paragraph
         // ancestor.
-        Paragraph paragraph = ((IDocxContent)runContent).Ancestors<Paragraph>().First();
+        Paragraph paragraph = runContent.Ancestors<Paragraph>().First();
 
         // Order matters: table style first, then paragraph style, then character style, each
         // overriding the previous.

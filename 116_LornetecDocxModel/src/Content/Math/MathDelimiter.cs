@@ -27,7 +27,7 @@ public class MathDelimiter : StyledMathElement
     public MathDelimiter(IEnumerable<MathArgument> arguments, MathElementProperties properties)
         : base(XNames.M.d, properties)
     {
-        Add((IEnumerable<IDocxContent>)arguments);
+        Add(arguments);
     }
 
     /// <summary>

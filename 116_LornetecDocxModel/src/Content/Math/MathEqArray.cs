@@ -24,7 +24,7 @@ public class MathEqArray : StyledMathElement
     public MathEqArray(IEnumerable<MathArgument> arguments, MathElementProperties properties)
         : base(XNames.M.eqArr, properties)
     {
-        Add((IEnumerable<IDocxContent>)arguments);
+        Add(arguments);
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ namespace Lornetec.Docx.Model.Content.Math
         /// <summary>
         /// The cast picks the base constructor overload that takes a MathArgument.
         /// </summary>
-        public MathFuncNameCore(MathFuncName other) : base((MathArgument)other)
+        public MathFuncNameCore(MathFuncName other) : base(other)
         {
         }
 

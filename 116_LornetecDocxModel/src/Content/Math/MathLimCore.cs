@@ -16,7 +16,7 @@ namespace Lornetec.Docx.Model.Content.Math
         /// <summary>
         /// The cast selects the base constructor overload that takes a MathArgument.
         /// </summary>
-        public MathLimCore(MathLim other) : base((MathArgument)other)
+        public MathLimCore(MathLim other) : base(other)
         {
         }
 

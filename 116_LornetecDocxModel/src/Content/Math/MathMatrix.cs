@@ -23,7 +23,7 @@ public class MathMatrix : StyledMathElement
     public MathMatrix(IEnumerable<MathMatrixRow> rows, MathElementProperties properties)
         : base(XNames.M.m, properties)
     {
-        Add((IEnumerable<IDocxContent>)rows);
+        Add(rows);
     }
 
     /// <summary>

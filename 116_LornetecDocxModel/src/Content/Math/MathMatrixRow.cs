@@ -28,7 +28,7 @@ public class MathMatrixRow : MathElement
     public MathMatrixRow(IEnumerable<MathArgument> values)
         : base(XNames.M.mr)
     {
-        Add((IEnumerable<IDocxContent>)values);
+        Add(values);
     }
 
     /// <summary>

@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Content.Math
 		public MathNumeratorCore(System.Collections.Generic.IEnumerable<Lornetec.Docx.Model.Content.IDocxContent> content) : base(content)
 		{}
 
-		public MathNumeratorCore(MathNumerator other) : base((MathArgument)other)
+		public MathNumeratorCore(MathNumerator other) : base(other)
 		{}
 
 		/// <summary>

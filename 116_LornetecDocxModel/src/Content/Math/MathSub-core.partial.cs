@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Content.Math
 		public MathSubCore(System.Collections.Generic.IEnumerable<Lornetec.Docx.Model.Content.IDocxContent> content) : base(content)
 		{}
 
-		public MathSubCore(MathSub other) : base((MathArgument)other)
+		public MathSubCore(MathSub other) : base(other)
 		{}
 
 		/// <summary>

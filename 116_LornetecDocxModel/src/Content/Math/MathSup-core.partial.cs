@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Model.Content.Math
 		public MathSupCore(System.Collections.Generic.IEnumerable<Lornetec.Docx.Model.Content.IDocxContent> content) : base(content)
 		{}
 
-		public MathSupCore(MathSup other) : base((MathArgument)other)
+		public MathSupCore(MathSup other) : base(other)
 		{}
 
 		/// <summary>

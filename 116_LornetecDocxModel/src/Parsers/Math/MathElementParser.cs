@@ -259,7 +259,7 @@ internal class MathElementParser : IParser
         }
 
         // Clone the element and remove ctrlPr.
-        var clone = (XElement)elementP.Clone();
+        var clone = elementP.Clone();
         var ctrl = clone.Element(XNames.M.ctrlPr).AssertNotNull();
 
         // ctrlPr has exactly one child, we need to remove it

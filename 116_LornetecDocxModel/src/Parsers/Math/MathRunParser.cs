@@ -84,7 +84,7 @@ internal class MathRunParser : IParser
     /// </summary>
     private static XElement GetFirstChildOfFirstChild(IReadOnlyXElement element)
     {
-        var clone = (XElement)element.Clone();
+        var clone = element.Clone();
         var child = clone.Elements().Single();
         child.Remove();
         // in case of having "del" or "ins" element, 

@@ -54,7 +54,7 @@ public sealed partial record GridSpan : DecimalReplacementProperty, IEquatable<G
         => base.GetHashCode();
 
     public bool Equals(GridSpan? other)
-        => (object)this == other || base.Equals((DecimalReplacementProperty?)other);
+        => (object)this == other || base.Equals(other);
 
     private GridSpan(GridSpan original) : base(original)
     {

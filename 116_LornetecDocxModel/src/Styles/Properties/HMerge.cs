@@ -86,7 +86,7 @@ public sealed partial record HMerge : ReplacementProperty, IEquatable<HMerge>
         => base.GetHashCode() * -1521134295 + EqualityComparer<CellMergeType?>.Default.GetHashCode(Value);
 
     public bool Equals(HMerge? other)
-        => (object)this == other || base.Equals((ReplacementProperty?)other)
+        => (object)this == other || base.Equals(other)
                                  && EqualityComparer<CellMergeType?>.Default.Equals(Value, other.Value);
 
     private HMerge(HMerge original)

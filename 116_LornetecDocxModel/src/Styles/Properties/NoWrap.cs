@@ -57,7 +57,7 @@ public sealed partial record NoWrap : OnOffReplacementProperty, IEquatable<NoWra
         => base.GetHashCode();
 
     public bool Equals(NoWrap? other)
-        => (object)this == other || base.Equals((OnOffReplacementProperty?)other);
+        => (object)this == other || base.Equals(other);
 
     private NoWrap(NoWrap original)
         : base(original)

@@ -49,7 +49,7 @@ public abstract record LazyHack(XName XName, IReadOnlyXElement Element) : Replac
   {
     // The stored element is cloned so that callers who modify or reparent the returned element
     // cannot change the element held by this property.
-    return (XElement)Element.Clone();
+    return Element.Clone();
   }
 
   public virtual bool Equals(LazyHack? other)

@@ -61,8 +61,8 @@ public sealed record Bdr(
         Conversions.ToAttributeIfNotNull(XNames.W.themeColor, ThemeColor),
         Conversions.ToAttributeIfNotNull(XNames.W.themeTint, ThemeTint),
         Conversions.ToAttributeIfNotNull(XNames.W.themeShade, ThemeShade),
-        Conversions.ToAttributeIfNotNull(XNames.W.sz, (object?)Size),
-        Conversions.ToAttributeIfNotNull(XNames.W.space, (object?)Space),
+        Conversions.ToAttributeIfNotNull(XNames.W.sz, Size),
+        Conversions.ToAttributeIfNotNull(XNames.W.space, Space),
         Conversions.ToStOnOff(XNames.W.shadow, Shadow),
         Conversions.ToStOnOff(XNames.W.frame, Frame)
     );
@@ -116,8 +116,8 @@ public sealed record Border(
         name,
         Conversions.ToAttributeIfNotNull(XNames.W.val, Value),
 
-        Conversions.ToAttributeIfNotNull(XNames.W.sz, (object?)Size),
-        Conversions.ToAttributeIfNotNull(XNames.W.space, (object?)Space),
+        Conversions.ToAttributeIfNotNull(XNames.W.sz, Size),
+        Conversions.ToAttributeIfNotNull(XNames.W.space, Space),
 
         Conversions.ToAttributeIfNotNull(XNames.W.color, Color),
         Conversions.ToAttributeIfNotNull(XNames.W.themeColor, ThemeColor),

@@ -19,7 +19,7 @@ public abstract record StyleProperty(XName XName)
         System.Runtime.CompilerServices.RuntimeHelpers
             .EnsureSufficientExecutionStack();
         builder.Append("XName = ");
-        builder.Append((object?)this.XName);
+        builder.Append(this.XName);
         return true;
     }
 }

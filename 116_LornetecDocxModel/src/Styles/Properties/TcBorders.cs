@@ -255,7 +255,7 @@ public sealed partial record TcBorders
     /// differs from one with an explicit top border.
     /// </summary>
     public bool Equals(TcBorders? other)
-        => (object)this == other || base.Equals((ReplacementProperty?)other)
+        => (object)this == other || base.Equals(other)
                                  && EqualityComparer<Border?>.Default.Equals(Top, other.Top)
                                  && EqualityComparer<Border?>.Default.Equals(Start, other.Start)
                                  && EqualityComparer<Border?>.Default.Equals(Left, other.Left)

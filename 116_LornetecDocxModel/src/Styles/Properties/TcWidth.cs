@@ -53,7 +53,7 @@ public sealed partial record TcWidth : TableWidthReplacementProperty, IEquatable
         => base.GetHashCode();
 
     public bool Equals(TcWidth? other)
-        => (object)this == other || base.Equals((TableWidthReplacementProperty?)other);
+        => (object)this == other || base.Equals(other);
 
     private TcWidth(TcWidth original) : base(original)
     {

@@ -86,7 +86,7 @@ public sealed partial record VMerge : ReplacementProperty, IEquatable<VMerge>
         => base.GetHashCode() * -1521134295 + EqualityComparer<CellMergeType?>.Default.GetHashCode(Value);
 
     public bool Equals(VMerge? other)
-        => (object)this == other || base.Equals((ReplacementProperty?)other)
+        => (object)this == other || base.Equals(other)
                                  && EqualityComparer<CellMergeType?>.Default.Equals(Value, other.Value);
 
     private VMerge(VMerge original)

@@ -52,7 +52,7 @@ public sealed partial record VertAlign : StringReplacementProperty, IEquatable<V
     /// reference check only short-circuits the same instance.
     /// </summary>
     public bool Equals(VertAlign? other)
-        => (object)this == other || base.Equals((StringReplacementProperty?)other);
+        => (object)this == other || base.Equals(other);
 
     private VertAlign(VertAlign original)
         : base(original)

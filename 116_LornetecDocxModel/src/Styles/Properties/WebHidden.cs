@@ -59,7 +59,7 @@ public sealed partial record WebHidden
     /// flag are equal regardless of instance.
     /// </summary>
     public bool Equals(WebHidden? other)
-        => (object)this == other || base.Equals((OnOffReplacementProperty?)other);
+        => (object)this == other || base.Equals(other);
 
     private WebHidden(WebHidden original)
         : base(original)

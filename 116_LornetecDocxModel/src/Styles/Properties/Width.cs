@@ -77,7 +77,7 @@ public sealed partial record Width
         => base.GetHashCode() * -1521134295 + EqualityComparer<IMeasureOrPercent>.Default.GetHashCode(Value);
 
     public bool Equals(Width? other)
-        => (object)this == other || base.Equals((ReplacementProperty?)other)
+        => (object)this == other || base.Equals(other)
                                  && EqualityComparer<IMeasureOrPercent>.Default.Equals(Value, other.Value);
 
     private Width(Width original)
