@@ -37,19 +37,19 @@ internal static class ContextualSpacingCollapser
 		{
 			return blocks;
 		}
-		DocumentBlock[] array = new DocumentBlock[blocks.Count];
+		DocumentBlock[] collapsed = new DocumentBlock[blocks.Count];
 		for (int j = 0; j < blocks.Count; j++)
 		{
 			// Non-paragraph blocks are copied through unchanged; only paragraphs are rewritten.
 			if (!(blocks[j] is ParagraphModel paragraph))
 			{
-				array[j] = blocks[j];
+				collapsed[j] = blocks[j];
 				continue;
 			}
 			ParagraphProperties properties = paragraph.Properties;
 			if (properties == null)
 			{
-				array[j] = paragraph;
+				collapsed[j] = paragraph;
 				continue;
 			}
 			if (properties.ContextualSpacing)
@@ -80,12 +80,12 @@ internal static class ContextualSpacingCollapser
 					properties = properties with { SpacingAfter = 0.0, AfterAutospacing = false };
 				}
 			}
-			array[j] = ((properties != paragraph.Properties) ? (paragraph with
+			collapsed[j] = ((properties != paragraph.Properties) ? (paragraph with
 			{
 				Properties = properties
 			}) : paragraph);
 		}
-		return array;
+		return collapsed;
 	}
 
 	private static bool SameStyle(DocumentBlock neighbour, ParagraphModel paragraph)

@@ -109,12 +109,12 @@ internal sealed class DocumentProperties
 
     private static bool ReadUpdateFieldsOnOpen(MainDocumentPart main)
     {
-        DocumentFormat.OpenXml.Wordprocessing.UpdateFieldsOnOpen flag = main?.DocumentSettingsPart?.Settings?.GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.UpdateFieldsOnOpen>();
-        if (flag != null)
+        DocumentFormat.OpenXml.Wordprocessing.UpdateFieldsOnOpen updateFields = main?.DocumentSettingsPart?.Settings?.GetFirstChild<DocumentFormat.OpenXml.Wordprocessing.UpdateFieldsOnOpen>();
+        if (updateFields != null)
         {
             // A flag with no readable value counts as on, so a bare element turns refresh on; only
             // an explicit off value turns it off.
-            return OoxmlToken.OnOff(flag.Val).GetValueOrDefault(true);
+            return OoxmlToken.OnOff(updateFields.Val).GetValueOrDefault(true);
         }
         return false;
     }

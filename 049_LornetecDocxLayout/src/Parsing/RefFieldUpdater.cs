@@ -118,30 +118,30 @@ internal static class RefFieldUpdater
 		{
 			return false;
 		}
-		IReadOnlyList<string> readOnlyList = OtherwiseSwitchSplitter.TokenisePreservingQuotes(instruction);
-		if (readOnlyList.Count < 2 || !string.Equals(readOnlyList[0], "REF", System.StringComparison.OrdinalIgnoreCase))
+		IReadOnlyList<string> tokens = OtherwiseSwitchSplitter.TokenisePreservingQuotes(instruction);
+		if (tokens.Count < 2 || !string.Equals(tokens[0], "REF", System.StringComparison.OrdinalIgnoreCase))
 		{
 			return false;
 		}
-		string text = readOnlyList[1];
+		string bookmark = tokens[1];
 		// A quoted second token or one that starts a switch is not a bare bookmark name, so it
 		// cannot be a target.
-		if (string.IsNullOrEmpty(text) || text[0] == '"' || text[0] == '\\')
+		if (string.IsNullOrEmpty(bookmark) || bookmark[0] == '"' || bookmark[0] == '\\')
 		{
 			return false;
 		}
 		// Starts at 2 because token 0 is REF and token 1 is the bookmark name.
-		for (int i = 2; i < readOnlyList.Count; i++)
+		for (int i = 2; i < tokens.Count; i++)
 		{
-			string text2 = readOnlyList[i];
-			if (TextNeutralSwitches.Contains(text2))
+			string token = tokens[i];
+			if (TextNeutralSwitches.Contains(token))
 			{
 				continue;
 			}
 			// A \* followed by MERGEFORMAT or CHARFORMAT consumes both tokens, so the format word
 			// is not examined again as a switch. For example, REF Fig1 \h \* MERGEFORMAT passes
 			// with target Fig1.
-			if (text2.Equals("\\*", System.StringComparison.OrdinalIgnoreCase) && i + 1 < readOnlyList.Count && TextNeutralFormats.Contains(readOnlyList[i + 1]))
+			if (token.Equals("\\*", System.StringComparison.OrdinalIgnoreCase) && i + 1 < tokens.Count && TextNeutralFormats.Contains(tokens[i + 1]))
 			{
 				i++;
 			}
@@ -149,19 +149,19 @@ internal static class RefFieldUpdater
 			{
 				// A trailing \* with nothing after it, or \* followed by any other format word
 				// such as Upper, changes the shown text and rejects the field.
-				if (!text2.Equals("\\*", System.StringComparison.OrdinalIgnoreCase) || i + 1 >= readOnlyList.Count)
+				if (!token.Equals("\\*", System.StringComparison.OrdinalIgnoreCase) || i + 1 >= tokens.Count)
 				{
 					return false;
 				}
-				string text3 = readOnlyList[i + 1];
-				if (!string.Equals(text3, "CHARFORMAT", System.StringComparison.OrdinalIgnoreCase))
+				string format = tokens[i + 1];
+				if (!string.Equals(format, "CHARFORMAT", System.StringComparison.OrdinalIgnoreCase))
 				{
 					return false;
 				}
 				i++;
 			}
 		}
-		target = text;
+		target = bookmark;
 		return true;
 	}
 
