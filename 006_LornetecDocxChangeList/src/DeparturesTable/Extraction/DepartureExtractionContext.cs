@@ -65,9 +65,9 @@ namespace Lornetec.Docx.ChangeList.DeparturesTable.Extraction
             builder.Append("ExtendedClauses = ");
             // Appends the collections' own ToString output, usually just their type names, not the
             // elements.
-            builder.Append((object)ExtendedClauses);
+            builder.Append(ExtendedClauses);
             builder.Append(", TokenInfosById = ");
-            builder.Append((object)TokenInfosById);
+            builder.Append(TokenInfosById);
             return true;
         }
 

@@ -312,9 +312,9 @@ public class DocxCombinedDeparturesRenderer
     {
         return width switch
         {
-            MeasureOrPercent.Decimal value => (double)value.Value,
+            MeasureOrPercent.Decimal value => value.Value,
             MeasureOrPercent.Percent percent => percent.Value * 50d,
-            MeasureOrPercent.Measure measure => (double)((UniversalMeasure)measure).ToTwips(),
+            MeasureOrPercent.Measure measure => measure.ToTwips(),
             _ => null
         };
     }

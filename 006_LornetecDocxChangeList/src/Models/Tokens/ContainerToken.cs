@@ -52,7 +52,7 @@ namespace Lornetec.Docx.ChangeList.Models.Tokens
                     // Children are pushed in reverse so the first child is popped first, giving
                     // document (pre-order) order. For children A, B the order is A, A's
                     // descendants, then B.
-                    foreach (var child in ((IEnumerable<Token>)containerToken.ChildTokens).Reverse())
+                    foreach (var child in containerToken.ChildTokens.Reverse())
                     {
                         // Each child is one level below its parent, so direct children are level
                         // 1.
