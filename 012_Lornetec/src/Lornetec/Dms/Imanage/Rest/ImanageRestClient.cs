@@ -145,7 +145,7 @@ namespace Lornetec.Dms.Imanage.Rest
                 bool? canUpload =
                     (root["data"]?["limits"]?["can_create_version"] as JValue)?.Value is bool value
                         ? value
-                        : (bool?)null;
+                        : null;
 
                 ImanageResponse<ImanageVersionInfo[]> response =
                     ImanageResponse.Success(infos);
