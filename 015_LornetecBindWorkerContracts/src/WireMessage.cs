@@ -66,14 +66,14 @@ public sealed record WireMessage
         // low, instead of overflowing it.
         System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
         // Members print in declaration order; a null member appends nothing after its label.
-        sb.Append("Hello = "); sb.Append((object?)Hello);
+        sb.Append("Hello = "); sb.Append(Hello);
         sb.Append(", Auth = "); sb.Append((object?)Auth);
-        sb.Append(", Submit = "); sb.Append((object?)Submit);
+        sb.Append(", Submit = "); sb.Append(Submit);
         sb.Append(", Cancel = "); sb.Append((object?)Cancel);
-        sb.Append(", Progress = "); sb.Append((object?)Progress);
-        sb.Append(", Heartbeat = "); sb.Append((object?)Heartbeat);
-        sb.Append(", Completed = "); sb.Append((object?)Completed);
-        sb.Append(", Failed = "); sb.Append((object?)Failed);
+        sb.Append(", Progress = "); sb.Append(Progress);
+        sb.Append(", Heartbeat = "); sb.Append(Heartbeat);
+        sb.Append(", Completed = "); sb.Append(Completed);
+        sb.Append(", Failed = "); sb.Append(Failed);
         sb.Append(", Drain = "); sb.Append(Drain.ToString());
         sb.Append(", Shutdown = "); sb.Append(Shutdown.ToString());
         return true;
