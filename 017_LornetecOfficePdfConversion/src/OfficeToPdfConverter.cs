@@ -79,7 +79,7 @@ namespace Lornetec.OfficePdfConversion
         /// </summary>
         private IOfficeFileConverter GetConverter(string filePath) =>
             filePath.IsPowerPointPresentation()
-                ? (IOfficeFileConverter)asposePptxConverter
+                ? asposePptxConverter
                 : GetConverter((FilePath)filePath);
     }
 }
