@@ -127,7 +127,7 @@ internal sealed class MipSdkEngineOperations : IMipEngineOperations, IDisposable
 
             var engineSettings = new FileEngineSettings(
                 account.Username,
-                (IAuthDelegate)engineAuthDelegate,
+                engineAuthDelegate,
                 string.Empty,
                 "en-US")
             {
