@@ -63,7 +63,7 @@ internal sealed class Win32WindowMoveLoop : IWindowMoveLoop
         {
             // The loop takes the pointer from whoever holds it.
             ReleaseCapture();
-            SendMessage(hwnd, WmSysCommand, (IntPtr)(ScMove | HtCaption), PackPoint(start));
+            SendMessage(hwnd, WmSysCommand, ScMove | HtCaption, PackPoint(start));
         }
         catch (Exception)
         {
@@ -123,7 +123,7 @@ internal sealed class Win32WindowMoveLoop : IWindowMoveLoop
     private static bool IsLeftButtonDown() => (GetAsyncKeyState(VkLButton) & 0x8000) != 0;
 
     private static IntPtr PackPoint(NativePoint point) =>
-        (IntPtr)(((point.Y & 0xFFFF) << 16) | (point.X & 0xFFFF));
+        ((point.Y & 0xFFFF) << 16) | (point.X & 0xFFFF);
 
     [StructLayout(LayoutKind.Sequential)]
     private struct NativePoint
