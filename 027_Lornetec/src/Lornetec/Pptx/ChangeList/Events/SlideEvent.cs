@@ -133,7 +133,7 @@ public abstract record SlideEvent : EditEvent {
 		// both computed values must all match.
 		return ReferenceEquals(this, other) || 
 			(
-				base.Equals((EditEvent?)other) &&
+				base.Equals(other) &&
 				EqualityComparer<Revision>.Default.Equals(this.change, other.change) &&
 				EqualityComparer<Point?>.Default.Equals(this.Origin, other.Origin) &&
 				EqualityComparer<Rectangle?>.Default.Equals(this.Rect, other.Rect)
@@ -182,7 +182,7 @@ public abstract record SlideEvent : EditEvent {
 		
 		/// <inheritdoc />
 		public virtual bool Equals(ParagraphEvent? other)
-			=> ReferenceEquals(this, other) || base.Equals((SlideEvent?)other);
+			=> ReferenceEquals(this, other) || base.Equals(other);
 
 		/// <inheritdoc />
 		protected ParagraphEvent(ParagraphEvent original) : base(original) { }
@@ -220,7 +220,7 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public virtual bool Equals(TextEvent? other)
-			=> ReferenceEquals(this, other) || base.Equals((SlideEvent?)other);
+			=> ReferenceEquals(this, other) || base.Equals(other);
 
 		/// <inheritdoc />
 		protected TextEvent(TextEvent original) : base(original) { }
@@ -1470,7 +1470,7 @@ public abstract record SlideEvent : EditEvent {
 
 		/// <inheritdoc />
 		public virtual bool Equals(MoveEvent? other)
-			=> ReferenceEquals(this, other) || base.Equals((SlideEvent?)other);
+			=> ReferenceEquals(this, other) || base.Equals(other);
 
 		/// <inheritdoc />
 		protected MoveEvent(MoveEvent original) : base(original) { }
