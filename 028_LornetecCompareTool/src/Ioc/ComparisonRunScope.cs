@@ -130,7 +130,7 @@ public sealed class ComparisonRunScope : IDisposable
 		{
 			// Disposed already through another path.
 		}
-		((LockableDisposableBase)scope).Dispose();
+        scope.Dispose();
 		cancellation.Dispose();
 	}
 
