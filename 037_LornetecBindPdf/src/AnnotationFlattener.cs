@@ -49,8 +49,8 @@ static class AnnotationFlattener
                 }
                 // Only indirectly referenced annotations that leave the array
                 // are unreferenced afterwards; links stay referenced.
-                if (((QPdfObject)annot).IsIndirect())
-                    consumed.Add(((QPdfObject)annot).GetId());
+                if (annot.IsIndirect())
+                    consumed.Add(annot.GetId());
                 // By this point the annotation is already out of the kept array, so hidden, popup
                 // and appearance-less annotations are removed without being drawn.
                 var form = KeepForm(annot);
@@ -174,7 +174,7 @@ static class AnnotationFlattener
         var resources = page.CopyResourcesForEdit();
         var existing = resources.GetValueOrDefault<QPdfDict>("/XObject");
         var copy = existing != null ? existing.Clone() : null;
-        var names = copy ?? (QPdfDict)doc.CreateDict();
+        var names = copy ?? doc.CreateDict();
         resources.ReplaceKey("/XObject", names);
         return names;
     }

@@ -68,7 +68,7 @@ internal static class DocumentCleaner
 
 		// Maps each page object's id to its 1-based page number, e.g. the third page to 3.
 		var pageIndexById = doc.EnumeratePages()
-			.Select((p, i) => (Id: ((QPdfObject)p.GetHandle()!).GetId(), PageNumber: i + 1))
+			.Select((p, i) => (Id: p.GetHandle()!.GetId(), PageNumber: i + 1))
 			.ToDictionary(x => x.Id, x => x.PageNumber);
 		QPdfObjectId rootId = doc.Root.GetId();
 

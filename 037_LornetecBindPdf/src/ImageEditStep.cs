@@ -156,9 +156,9 @@ public sealed class ImageEditStep : IPageEditStep
             return false;
         }
         // Fonts are matched by object number only, not by generation.
-        var imagedRefs = fonts.Where(static f => ((QPdfObject)f).IsIndirect())
-            .Select(static f => ((QPdfObject)f).GetId().Id).ToHashSet();
-        var anyDirect = fonts.Any(static f => !((QPdfObject)f).IsIndirect());
+        var imagedRefs = fonts.Where(static f => f.IsIndirect())
+            .Select(static f => f.GetId().Id).ToHashSet();
+        var anyDirect = fonts.Any(static f => !f.IsIndirect());
         // All letters on the page are checked. A letter whose indirect font is outside this set
         // never counts.
         var textUnderRect = context.Source.GetPage(context.Redaction.Page).Letters.Any(l =>

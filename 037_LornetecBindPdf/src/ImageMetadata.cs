@@ -67,7 +67,7 @@ internal static partial class ImageMetadata
             // handled only by the ExifTool rewrite below.
             if (!IsDct(image))
             {
-                EmbeddedImages.Clean(cleanImages, Cleaning, new[] { image }, cleaning.WithPath((ResourcePath)Output));
+                EmbeddedImages.Clean(cleanImages, Cleaning, new[] { image }, cleaning.WithPath(Output));
             }
             var report = cleaning.BuildReport();
             var (clearedJpeg, kept) = RewriteJpeg(image, temps);
@@ -328,7 +328,7 @@ internal static partial class ImageMetadata
             // An engine exception becomes an EngineFailure issue, which marks the image as failed,
             // and the original stream is returned.
             try { return cleaner.Clean(config, report, node, stream); }
-            catch (Exception e) when (e is not OutOfMemoryException) { report.Add((ResourcePath)node, new Issue.EngineFailure(e.Message)); return stream; }
+            catch (Exception e) when (e is not OutOfMemoryException) { report.Add(node, new Issue.EngineFailure(e.Message)); return stream; }
         }
     }
 }

@@ -283,8 +283,8 @@ public sealed class MarkedContentEditStep : IPageEditStep
         var page = doc.GetPage(context.Redaction.Page - 1).GetHandle();
         var handle = PropertyHandles(page, name).FirstOrDefault();
         if (handle == null) return false;
-        var own = ((QPdfObject)page).GetId();
-        if (doc.EnumeratePages().Select(p => p.GetHandle()).Where(p => ((QPdfObject)p).GetId() != own).Any(p =>
+        var own = page.GetId();
+        if (doc.EnumeratePages().Select(p => p.GetHandle()).Where(p => p.GetId() != own).Any(p =>
             p.GetInheritedOrDefault<QPdfDict>("/Resources")?.GetValueOrDefault<QPdfDict>("/Properties") is { } props
             && props.GetKeys().Any(k => PropertyHandles(p, k).Contains(handle))))
             return true;
@@ -325,10 +325,10 @@ public sealed class MarkedContentEditStep : IPageEditStep
             || pageResources.GetValueOrDefault<QPdfDict>("/Properties") is not { } pageProperties
             || pageProperties.GetValueOrDefault<QPdfDict>(key) is not { } entry) return handles;
         foreach (var item in new QPdfObject[] { entry, pageProperties, pageResources })
-            if (item.IsIndirect()) handles.Add(((QPdfObject)item).GetId());
+            if (item.IsIndirect()) handles.Add(item.GetId());
         // An inherited /Resources is shared through its ancestor, so the ancestor counts as a
         // handle too.
-        if (((QPdfObject)holder).GetId() != ((QPdfObject)page).GetId()) handles.Add(((QPdfObject)holder).GetId());
+        if (holder.GetId() != page.GetId()) handles.Add(holder.GetId());
         return handles;
     }
 

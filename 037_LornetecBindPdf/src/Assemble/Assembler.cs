@@ -166,7 +166,7 @@ public static class Assembler
                 step("boxes");
                 drawOverlays(assembled, overlays, request.Watermark);
                 step("overlay");
-                var entryForPage = numbering.Entries.Where(e => e.IndexLabel is not null).ToDictionary(e => ((AssemblyNode)e.Flat.Entry).Id, e => e.FirstPage!.Value);
+                var entryForPage = numbering.Entries.Where(e => e.IndexLabel is not null).ToDictionary(e => e.Flat.Entry.Id, e => e.FirstPage!.Value);
                 // Where an overlay shrank a page, link rectangles go through the same shrink in
                 // user space so they still cover their targets.
                 IReadOnlyList<IndexLink> indexLinks = frontMatter is null ? [] : Navigation.AddIndexLinks(assembled, frontMatter, entryForPage, page => {
@@ -186,7 +186,7 @@ public static class Assembler
                 using (var assembledFile = File.Create(merged))
                     assembled.Save(assembledFile, true, new QpdfSaveEncryption.Decrypt(), true);
                 step("save");
-                var placements = numbering.Entries.Select(e => new EntryPlacement(((AssemblyNode)e.Flat.Entry).Id,
+                var placements = numbering.Entries.Select(e => new EntryPlacement(e.Flat.Entry.Id,
                                                                                   e.FirstPage is { } first ? first + 1 : null,
                                                                                   e.Flat.PageCount,
                                                                                   e.IndexLabel)).ToList();
@@ -197,7 +197,7 @@ public static class Assembler
                     if (p.Entry?.Entry.Content is EntryContent.Prepared)
                     {
                         var (sourcePath, sourceIndex, _) = sourcePage(p);
-                        return new PageSource(p.Index + 1, ((AssemblyNode)p.Entry.Entry).Id, sourcePath, sourceIndex, p.Label, cm);
+                        return new PageSource(p.Index + 1, p.Entry.Entry.Id, sourcePath, sourceIndex, p.Label, cm);
                     }
                     return new PageSource(p.Index + 1, p.Entry?.Entry.Id, null, null, p.Label, cm);
                 }).ToList();

@@ -85,7 +85,7 @@ internal static partial class FrontMatterRenderer
         // A built-in cover gives no text font, so the index builds without one even when
         // IndexWidths is set.
         var (coverBytes, textFont) = template is null
-            ? (BuiltInCovers.Dressed(request, paper), (TemplateNormalFont?)null)
+            ? (BuiltInCovers.Dressed(request, paper), null)
             : TemplateCover.Checked(template, paper, workDir);
         var coverPdf = TemplateCover.Cover(coverBytes, cover, request.Labels, request.Placeholders);
         // Cover pack for the label-fit check: the same cover with its details blanked and its labels kept.
