@@ -168,7 +168,7 @@ internal readonly record struct EmfHeader : IEquatable<EmfHeader> {
         // Any non-zero value counts as true, not only 1.
         var openGl = hasOpenGl && Le.U32(data, 96) != 0;
         SizeL? micrometers = !hasMicro
-            ? (SizeL?)null
+            ? null
             : SizeL.Read(data, 100);
 
         // The cast cannot go negative, because declared was already shown to be no larger than

@@ -288,7 +288,7 @@ internal static class DibDecoder
             // Each iteration reads 16 bytes to convert four pixels. The tail scalar covers
             // the final partial sixteen-byte source load without reading beyond the array.
             var index = System.Runtime.Intrinsics.Vector128.Create(
-                (byte)0, 1, 2, 128, 3, 4, 5, 128, 6, 7, 8, 128, 9, 10, 11, 128);
+                0, 1, 2, 128, 3, 4, 5, 128, 6, 7, 8, 128, 9, 10, 11, 128);
             var opaqueAlpha = System.Runtime.Intrinsics.Vector128.AsByte(
                 System.Runtime.Intrinsics.Vector128.Create(0xFF000000u));
             var dst = MemoryMarshal.AsBytes<uint>(dest);

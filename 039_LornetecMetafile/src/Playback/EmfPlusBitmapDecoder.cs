@@ -267,7 +267,7 @@ internal static class EmfPlusBitmapDecoder
     /// bit.
     /// </summary>
     private static uint Rgb555ToArgb(ushort value, bool forceOpaque) =>
-        (uint)(forceOpaque || (value & 0x8000) != 0 ? 0xFF000000 : 0)
+        (forceOpaque || (value & 0x8000) != 0 ? 0xFF000000 : 0)
         | Expand5((uint)(value >> 10 & 31)) << 16 | Expand5((uint)(value >> 5 & 31)) << 8 | Expand5(value & 31u);
 
     /// <summary>5-bit/6-bit → 8-bit for Rgb565: blue/red use the 5-bit path, the 6-bit

@@ -72,7 +72,7 @@ internal static class EmfPlusObjectReader
         {
             var o = at + i * width;
             dest[i] = compressed
-                ? new SKPoint((short)Le.I16(d, o), (short)Le.I16(d, o + 2))
+                ? new SKPoint(Le.I16(d, o), Le.I16(d, o + 2))
                 : new SKPoint(Le.F32(d, o), Le.F32(d, o + 4));
         }
         // The end position is only set on success. On failure it stays at the start or at the last

@@ -182,7 +182,7 @@ internal static class TiffDecoder
     {
         int size = type switch { 1 => 1, 3 => 2, 4 => 4, _ => 0 };
         if (size == 0 || count == 0 || count > 1 << 24) return null;
-        long bytes = (long)size * count;
+        long bytes = size * count;
         long start = bytes <= 4 ? at : U32(b, at, big);
         if (start + bytes > b.Length) return null;
         var values = new uint[count];
