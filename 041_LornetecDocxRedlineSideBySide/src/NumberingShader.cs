@@ -19,7 +19,7 @@ internal static class NumberingShader
         {
             // Edits go to a clone because the document is opened read-only. The clone then
             // replaces the numbering part in the saved copy.
-            XElement clone = (XElement)numbering.Clone();
+            XElement clone = numbering.Clone();
             foreach (XElement lvl in clone.Descendants(XNames.W.lvl))
             {
                 XElement rPr = lvl.GetOrCreateElementInWmlOrder(

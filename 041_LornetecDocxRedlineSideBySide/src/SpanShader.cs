@@ -165,10 +165,10 @@ internal static class SpanShader
 		{
 			// An unshaded piece keeps a copy of the original properties, or none if the run had
 			// none.
-			return properties?.Clone() as XElement;
+			return properties?.Clone();
 		}
 		// The fill replaces the run's highlight and any shading, and is inserted in CT_RPr's order.
-		var result = properties?.Clone() as XElement ?? new XElement(XNames.W.rPr);
+		var result = properties?.Clone() ?? new XElement(XNames.W.rPr);
 		// Highlight is removed because it would paint over the shading fill.
 		result.Element(XNames.W.highlight)?.Remove();
 		result.InsertOrReplaceInWmlOrder(Shading(fill), XNames.W.CT_RPr);
