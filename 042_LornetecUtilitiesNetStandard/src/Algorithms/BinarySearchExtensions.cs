@@ -56,7 +56,7 @@ public static class BinarySearchExtensions
         list.BinarySearchForRange(item => item, start, end);
 
     public static IReadOnlyList<T> BinarySearchForRange<T>(this List<T> list, T start, T end) =>
-        ((IReadOnlyList<T>)list).BinarySearchForRange(item => item, start, end);
+        list.BinarySearchForRange(item => item, start, end);
 
     /// <summary>
     /// Index of the last item whose key is not above value (the greatest lower bound), or null
@@ -91,5 +91,5 @@ public static class BinarySearchExtensions
         list.BinarySearchForSupremum(value, item => item);
 
     public static int? BinarySearchForSupremum<T>(this List<T> list, T value) =>
-        ((IReadOnlyList<T>)list).BinarySearchForSupremum(value, item => item);
+        list.BinarySearchForSupremum(value, item => item);
 }

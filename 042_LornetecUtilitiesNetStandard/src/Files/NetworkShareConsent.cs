@@ -133,7 +133,7 @@ namespace Lornetec.Utilities.NetStandard.Files
             // An acceptance never expires, while a refusal counts only while younger than
             // RefusalCooldown. A refusal at 10:00:00 answers false until 10:00:59.999 and then
             // reads as unknown.
-            return entry.accepted || this.utcNow() - entry.when < RefusalCooldown ? entry.accepted : (bool?)null;
+            return entry.accepted || this.utcNow() - entry.when < RefusalCooldown ? entry.accepted : null;
         }
     }
 }

@@ -37,7 +37,7 @@ public static class LornetecIpcUri
         files.Select(file => ("files", (string?)file));
 
     private static IEnumerable<(string, string?)> Run(bool run) =>
-        run ? new[] { ("run", (string?)"true") } : Array.Empty<(string, string?)>();
+        run ? new[] { ("run", "true") } : Array.Empty<(string, string?)>();
 
     private static Uri Build(string kind, params (string Name, string? Value)[] parameters)
     {
