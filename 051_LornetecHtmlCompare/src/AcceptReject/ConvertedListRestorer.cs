@@ -395,7 +395,7 @@ internal sealed class ConvertedListRestorer
         // A null marker, used for unclaimed intermediate containers, gives an unordered list until
         // an item retypes it.
         return marker is OrderedListMarker
-            ? (HtmlContainer)new HtmlOrderedList()
+            ? new HtmlOrderedList()
             : new HtmlUnorderedList();
     }
 

@@ -56,7 +56,7 @@ namespace Lornetec.Html.Compare.AcceptReject
                 {
                     ChangeType.Inserted or ChangeType.RemovedAfterInsert => ChangeType.Inserted,
                     ChangeType.Removed or ChangeType.InsertedAfterRemove => ChangeType.Removed,
-                    _ => (ChangeType?)null
+                    _ => null
                 };
                 if (paragraphChange.HasValue)
                 {
@@ -205,7 +205,7 @@ namespace Lornetec.Html.Compare.AcceptReject
             }
             // data-list-before is written only when the paragraph type changed; "none" means there
             // was no list before.
-            if ((previous as ListMarker).ToParagraphType() != (current as ListMarker).ToParagraphType())
+            if (previous.ToParagraphType() != current.ToParagraphType())
             {
                 paragraph.Attributes["data-list-before"] = previous is NullListMarker ? "none" : ListStyleToken(previous);
             }

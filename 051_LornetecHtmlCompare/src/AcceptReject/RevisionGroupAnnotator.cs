@@ -35,7 +35,7 @@ namespace Lornetec.Html.Compare.AcceptReject
 
         public void AnnotateRevisionGroups(HtmlDocument document)
         {
-            var revisableElements = ((HtmlContainer)document.Body)
+            var revisableElements = document.Body
                 .Descendants<IRevisable>()
                 .Where(r => !(r is IRunContent))
                 .Cast<HtmlContainer>();
@@ -223,7 +223,7 @@ namespace Lornetec.Html.Compare.AcceptReject
 
         public static HtmlContainer FindRevisionGroup(HtmlDocument document, string revisionId)
         {
-            return ((HtmlContainer) document.Body)
+            return document.Body
                 .Descendants<HtmlContainer>()
                 .FirstOrDefault(e => e.Attributes[RevisionIdKey] == revisionId);
         }

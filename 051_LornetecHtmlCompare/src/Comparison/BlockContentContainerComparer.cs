@@ -53,7 +53,7 @@ namespace Lornetec.Html.Compare.Comparison
 
             // Output is built on a childless clone of the right container, so attributes of the
             // newer version win.
-            var result = ((IHtmlContainer) right).CloneWithoutChildren();
+            var result = right.CloneWithoutChildren();
 
             // With exactly one child of the same type on each side, alignment is skipped and the
             // pair is compared directly.
@@ -119,7 +119,7 @@ namespace Lornetec.Html.Compare.Comparison
         //NOTE: any BlockContentContainer, not just the container inheriting HtmlContainer
         private static IEnumerable<IBlockContent> ConvertContainerToChildren(IBlockContentContainer container)
         {
-            foreach (var element in ((IHtmlContainer)container).Elements())
+            foreach (var element in container.Elements())
             {
                 switch (element)
                 {

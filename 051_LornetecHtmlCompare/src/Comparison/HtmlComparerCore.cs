@@ -45,13 +45,13 @@ namespace Lornetec.Html.Compare.Comparison
             switch (left, right)
             {
                 case (HtmlParagraph leftParagraph, HtmlParagraph rightParagraph):
-                    return (T)(HtmlContainer)_paragraphComparer.Compare(leftParagraph, rightParagraph);
+                    return (T)_paragraphComparer.Compare(leftParagraph, rightParagraph);
 
                 case (HtmlTable leftTable, HtmlTable rightTable):
-                    return (T)(HtmlContainer)_tableComparer.Compare(leftTable, rightTable);
+                    return (T)_tableComparer.Compare(leftTable, rightTable);
 
                 case (IBlockContentContainer leftContainer, IBlockContentContainer rightContainer):
-                    return (T)(HtmlContainer)_containerComparer.Compare(leftContainer, rightContainer);
+                    return (T)_containerComparer.Compare(leftContainer, rightContainer);
 
                 // Both sides must be the same kind; a mixed pair falls through and throws.
                 case (IIndivisibleRunContent leftElements, IIndivisibleRunContent rightElements):

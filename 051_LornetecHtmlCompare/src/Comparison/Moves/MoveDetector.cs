@@ -58,7 +58,7 @@ internal class MoveDetector
                 .GroupAdjacent(PredicateFunctionFor)
                 .Select(g => RebuildRunElement(g[0].ChangeType, g.Select(p => p.Atom)));
 
-            ((IHtmlElement)leaf.Element).ReplaceWith(elements);
+            leaf.Element.ReplaceWith(elements);
         }
 
         foreach (LeafElement leaf in right.Leaves)
@@ -71,7 +71,7 @@ internal class MoveDetector
                 .GroupAdjacent(PredicateFunctionFor)
                 .Select(g => RebuildRunElement(g[0].ChangeType, g.Select(p => p.Atom)));
 
-            ((IHtmlElement)leaf.Element).ReplaceWith(elements);
+            leaf.Element.ReplaceWith(elements);
         }
     }
 
@@ -86,7 +86,7 @@ internal class MoveDetector
             case IndivisibleAtom indivisibleAtom:
                 // Holds because indivisible atoms are never grouped with a neighbour.
                 Assert.That(atoms.Count() == 1, "atoms.Count() == 1");
-                return (HtmlElement)((IIndivisibleRunContent)indivisibleAtom.Element).AsChangeType(
+                return (HtmlElement)indivisibleAtom.Element.AsChangeType(
                     changeType);
 
             case TextAtom textAtom:
