@@ -78,7 +78,7 @@ internal sealed class WorkerHost : IDisposable
                 crash.Options.GetValueOrDefault("mode") == "pipe")
             {
                 // Test hook: drop the pipe and hang, as a wedged worker would.
-                ((DisposableBase)_pipe).Dispose();
+                _pipe.Dispose();
                 await Task.Delay(Timeout.Infinite).ConfigureAwait(false);
             }
 
