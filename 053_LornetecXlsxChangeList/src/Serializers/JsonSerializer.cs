@@ -104,10 +104,10 @@ namespace Lornetec.Xlsx.ChangeList.Serializers
             public PrimitiveEditDto DelIns(string? original, string? modified)
             {
                 var originalIndex = original.IsNullOrEmpty()
-                    ? (string?)null
+                    ? null
                     : InsDel(original).IntToStr();
                 var modifiedIndex = modified.IsNullOrEmpty()
-                    ? (string?)null
+                    ? null
                     : InsDel(modified).IntToStr();
 
                 var kind = (originalIndex, modifiedIndex) switch
@@ -287,7 +287,7 @@ namespace Lornetec.Xlsx.ChangeList.Serializers
             // ContentToken also covers FormulaToken. Text tokens get no address, only text.
             var (kind, address) = token switch
             {
-                TextToken => (TokenKind.TextMeta, (RegionDto?)null),
+                TextToken => (TokenKind.TextMeta, null),
                 RenameToken rename =>
                     rename.SheetId.RegionFor(TokenKind.WorksheetLabel),
                 WorkbookToken book => book.SheetId.RegionFor(),
