@@ -53,8 +53,8 @@ public sealed class CollectionContent
 		root["version"] = _format.Version;
 		foreach (var list in _format.Lists)
 			root[list] = new JsonArray(
-					Items[list].Select(i => (JsonNode?)i.DeepClone())
-						.Concat(_errorItems.Where(e => e.List == list).Select(e => (JsonNode?)e.Raw?.DeepClone()))
+					Items[list].Select(i => i.DeepClone())
+						.Concat(_errorItems.Where(e => e.List == list).Select(e => (e.Raw?.DeepClone())))
 						.ToArray());
 		return root;
 	}
