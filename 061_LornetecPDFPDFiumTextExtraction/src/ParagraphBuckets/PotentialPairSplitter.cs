@@ -23,7 +23,7 @@ namespace Lornetec.PDF.PDFiumTextExtraction.ParagraphBuckets
                 if (openIntervals.Value.Select(horizontalObstacleIdx => horizontalObstacles[horizontalObstacleIdx])
                     .Any(obstacle => TextSplitsPair(start, end, obstacle)))
                 {
-                    potentialPairs.Remove((int)openIntervals.Key);
+                    potentialPairs.Remove(openIntervals.Key);
                 }
             }
         }
