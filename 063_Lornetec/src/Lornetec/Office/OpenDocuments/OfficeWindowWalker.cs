@@ -154,7 +154,7 @@ namespace Lornetec.Office.OpenDocuments
                 {
                     using (process)
                     {
-                        if (process.SessionId != current.SessionId || instances.Any(instance => (long)instance.ProcessId == process.Id))
+                        if (process.SessionId != current.SessionId || instances.Any(instance => instance.ProcessId == process.Id))
                         {
                             continue;
                         }

@@ -321,7 +321,7 @@ internal class PowerPointApplication : DisposableBase, IOfficeInteropConverter
 
 				if(v != null)
 				{
-					NativeMethods.GetWindowThreadProcessId((IntPtr) v.HWND, out var otherPid);
+					NativeMethods.GetWindowThreadProcessId(v.HWND, out var otherPid);
 
 					if(otherPid == thisProcessId) currentWindowsPresentation = v.Presentation;
 				}
@@ -336,7 +336,7 @@ internal class PowerPointApplication : DisposableBase, IOfficeInteropConverter
 
 				if(v != null)
 				{
-					NativeMethods.GetWindowThreadProcessId((IntPtr) v.HWND, out var otherPid);
+					NativeMethods.GetWindowThreadProcessId(v.HWND, out var otherPid);
 
 					if(otherPid == thisProcessId) currentWindowsPresentation = v.Presentation;
 				}
@@ -353,7 +353,7 @@ internal class PowerPointApplication : DisposableBase, IOfficeInteropConverter
 
 				if(documentWindow != null)
 				{
-					NativeMethods.GetWindowThreadProcessId((IntPtr) documentWindow.HWND, out var otherPid);
+					NativeMethods.GetWindowThreadProcessId(documentWindow.HWND, out var otherPid);
 
 					// Sandboxed windows run in a child process, so the parent process id is
 					// compared instead.

@@ -196,7 +196,7 @@ internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase
             if (!_leak)
             {
                 s_log.Debug("Quitting Word application.");
-                ((_Application)_application).Quit();
+                _application.Quit();
                 s_log.Debug("Word application exited.");
             }
             // The COM reference is released on both paths, including a leaked instance. The field
@@ -365,7 +365,7 @@ internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase
                         FileName: inputFilePath,
                         ConfirmConversions: false,
                         ReadOnly: true,
-                        Encoding: inputFilePath.IsHtml() ? (object)MsoEncoding.msoEncodingUTF8 : null,
+                        Encoding: inputFilePath.IsHtml() ? MsoEncoding.msoEncodingUTF8 : null,
                         NoEncodingDialog: true);
                 }
 
