@@ -73,6 +73,6 @@ internal sealed class MetaCleanIpcServerManager : IDisposable
         // Cancellation comes first, so the server is signalled to stop before the pipe server is
         // disposed.
         StopTask();
-        ((LockableDisposableBase)pipeServer).Dispose();
+        pipeServer.Dispose();
     }
 }

@@ -104,18 +104,18 @@ public sealed class MipDocumentGate(
         var (issue, reason) = failed switch
         {
             { Kind: MipFailureKind.AccessDenied, Cause: MipAccessDeniedException denied } =>
-                ((Failure)new MipAccessDenied(denied.Owner),
+                (new MipAccessDenied(denied.Owner),
                     $"Insufficient rights (owner: {denied.Owner}, missing: {denied.MissingRight}, can view: {denied.CanView})"),
             { Kind: MipFailureKind.SignInRequired } =>
-                ((Failure)new MipSignInRequired(), "Sign-in required to decrypt"),
+                (new MipSignInRequired(), "Sign-in required to decrypt"),
             { Kind: MipFailureKind.ConsentRequired } =>
-                ((Failure)new MipConsentRequired(), "Tenant has not consented to Azure Rights Management"),
+                (new MipConsentRequired(), "Tenant has not consented to Azure Rights Management"),
             { Kind: MipFailureKind.Unsupported } =>
-                ((Failure)new MipUnsupported(), "The Purview SDK declined the file"),
+                (new MipUnsupported(), "The Purview SDK declined the file"),
             { Kind: MipFailureKind.Staging } =>
-                ((Failure)new EngineFailure($"Could not write the decrypted copy: {failed.Cause.Message}"), "Could not stage a decrypt target"),
+                (new EngineFailure($"Could not write the decrypted copy: {failed.Cause.Message}"), "Could not stage a decrypt target"),
             { Kind: MipFailureKind.Transient } =>
-                ((Failure)new MipTransient(), "Protection service unreachable"),
+                (new MipTransient(), "Protection service unreachable"),
             _ => ((Failure)new MipTransient(), "Unclassified protection failure"),
         };
         // The exception message is logged here but surfaced to the user only for staging failures.
