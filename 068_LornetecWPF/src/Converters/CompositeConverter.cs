@@ -10,7 +10,7 @@ namespace Lornetec.WPF.Converters
 {
 	public class CompositeConverter : List<IValueConverter>, IValueConverter, IMultiValueConverter
 	{
-		[DefaultValue((string?)null)]
+		[DefaultValue(null)]
 		public IMultiValueConverter? PreprocessMultiConverter { get; set; }
 
 		public object? Convert(object value, Type targetType, object? parameter, CultureInfo culture)
