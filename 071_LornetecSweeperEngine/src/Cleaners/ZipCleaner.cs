@@ -138,7 +138,7 @@ namespace Lornetec.Sweeper.Engine.Cleaners {
       archive.IsStreamOwner = false;
       archive.SetLevel(5); // Equivalent to the default level in 7-zip.
 
-      using ZipFile inputArchive = new(source, true, (StringCodec?)null);
+      using ZipFile inputArchive = new(source, true, null);
 
       // An empty password is still applied here, unlike in CheckAccess and Scan, which skip null
       // and empty.
