@@ -175,7 +175,7 @@ internal static class RawTokenConverter
                     token.Label = rawToken.SubType ?? string.Empty;
                     token.IsContentControl = true;
                     // Only an explicit true is kept; false and missing both become null.
-                    token.IsPlaceholder = rawToken.IsPlaceholder is true ? true : (bool?)null;
+                    token.IsPlaceholder = rawToken.IsPlaceholder is true ? true : null;
                     token.ChildTokenIds = rawToken.ChildTokenIds;
                     return token;
                 }

@@ -55,7 +55,7 @@ static class CommentMapper
             TokenId = t.TokenId,
             SubOperations = subs,
             ThreadRootId = t.ThreadRootId,
-            Resolved = t.Resolved == true ? true : (bool?) null,
+            Resolved = t.Resolved == true ? true : null,
         };
     }
 

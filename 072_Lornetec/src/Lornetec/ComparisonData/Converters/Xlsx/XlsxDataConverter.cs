@@ -109,7 +109,7 @@ public static class XlsxDataConverter
         // Handle Elastic Cells
         var kind = t.TryGetProperty("kind", out var kindProp) && kindProp.ValueKind == JsonValueKind.String
             ? kindProp.GetString()
-            : (string?)null;
+            : null;
         // A single-cell elastic range is reduced to its start cell. Any other elastic range falls
         // through and is serialized unchanged.
         if (kind == "elastic-cell-range" && t.TryGetProperty("address", out var addr))
@@ -206,7 +206,7 @@ public static class XlsxDataConverter
     {
         var kind = op.TryGetProperty("kind", out var kindProp) && kindProp.ValueKind == JsonValueKind.String
             ? kindProp.GetString()
-            : (string?)null;
+            : null;
         var jsonOp = new JsonObject
         {
             ["id"] = id,
