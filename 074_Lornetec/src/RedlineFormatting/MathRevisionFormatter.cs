@@ -22,12 +22,12 @@ namespace RedlineFormatting
   }
   public void FormatRevision(Lornetec.Docx.Model.Content.Math.StyledMathElement element)
   {
-    if ((object)((Lornetec.Docx.Model.Content.Math.MathElement)element).Revision == null)
+    if ((object)element.Revision == null)
       return;
     Lornetec.Docx.Common.Settings.RedlineTextStyle style;
     Lornetec.Xml.XElement properties;
     Lornetec.Docx.Model.Styles.PropertyContainers.StylePropertyContainer runProperties;
-    Lornetec.Docx.Model.Content.Revision revision = ((Lornetec.Docx.Model.Content.Math.MathElement)element).Revision;
+    Lornetec.Docx.Model.Content.Revision revision = element.Revision;
     // Only deletions and insertions are styled; any other revision type throws.
     if (revision is Lornetec.Docx.Model.Content.Revision.Delete)
       style = settings.TextDeletion;
@@ -41,20 +41,20 @@ namespace RedlineFormatting
     element.Properties.Name);
     // The control properties and their run properties are created if absent, placed in schema
     // order, so an existing rPr keeps its other settings.
-    Lornetec.Xml.XElement runPropertiesElement = 
-    ((Lornetec.Xml.XElement)properties.GetOrCreateElementInWmlOrder(
-    Lornetec.Docx.Schema.XNames.M.ctrlPr, null)).
+    Lornetec.Xml.XElement runPropertiesElement =
+    properties.GetOrCreateElementInWmlOrder(
+    Lornetec.Docx.Schema.XNames.M.ctrlPr, null).
     GetOrCreateElementInWmlOrder(Lornetec.Docx.Schema.XNames.W.rPr,
      null);
     // The style's run properties are merged over the existing ones, then underline is dropped even
     // if the style sets it.
     runProperties = ((Lornetec.Docx.Model.Styles.PropertyContainers.StylePropertyContainer)Lornetec.Docx.Model.DocxModelInternals.ParseRunProperties(
-    ((Lornetec.Xml.IReadOnlyXElement)runPropertiesElement)))
+    runPropertiesElement))
         .WithProperties(RunPropertyMapper.TextStyleConverter.ToRunProperties(style))
         .WithoutProperty<Lornetec.Docx.Model.Styles.Properties.Underline>();
-    ((Lornetec.Xml.XNode)runPropertiesElement).ReplaceWith((object)runProperties.ToXElement());
+            runPropertiesElement.ReplaceWith(runProperties.ToXElement());
     element.Properties = new Lornetec.Docx.Model.Content.Math.MathElementProperties(
-    ((Lornetec.Xml.IReadOnlyXElement)properties), properties.
+    properties, properties.
     Name);
   }
 }
