@@ -120,7 +120,7 @@ internal static class DmsDialogWindowHost
         }
         catch
         {
-            ((IDisposable)window).Dispose();
+            window.Dispose();
             throw;
         }
 
