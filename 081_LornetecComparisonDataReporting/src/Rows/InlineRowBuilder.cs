@@ -112,7 +112,7 @@ namespace Lornetec.ComparisonData.Reporting.Rows
 
             if (firstToken.HasRegions)
             {
-                var pageIndex = firstToken.Regions.Count > 0 ? firstToken.Regions[0].PageIndex : (int?)null;
+                var pageIndex = firstToken.Regions.Count > 0 ? firstToken.Regions[0].PageIndex : null;
                 // Pages are shown 1-based; a token with regions but no first page reads as page 1.
                 return ((pageIndex ?? 0) + 1).ToString(CultureInfo.InvariantCulture);
             }

@@ -123,11 +123,11 @@ namespace Lornetec.ComparisonData.Reporting.Rows
 
 			var page1 = original?.HasRegions == true && original.Regions.Count > 0
 				? original.Regions[0].PageIndex
-				: (int?)null;
+				: null;
 
 			var page2 = modified?.HasRegions == true && modified.Regions.Count > 0
 				? modified.Regions[0].PageIndex
-				: (int?)null;
+				: null;
 
 			if (!page1.HasValue && !page2.HasValue)
 			{
