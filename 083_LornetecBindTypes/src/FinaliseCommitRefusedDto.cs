@@ -55,7 +55,7 @@ public sealed record FinaliseCommitRefusedDto : FinaliseCommitDto, global::Syste
         builder.Append("Refused = ");
         // Append(object) calls the list's own ToString. For List<T> that prints the type name, not
         // the refusals.
-        builder.Append((object) this.Refused);
+        builder.Append(Refused);
         return true;
     }
 

@@ -88,7 +88,7 @@ public sealed class FinaliseCommitRequest : global::System.IEquatable<FinaliseCo
         builder.Append(", Note = ");
         builder.Append((object) this.Note);
         builder.Append(", Acknowledged = ");
-        builder.Append((object) this.Acknowledged);
+        builder.Append(Acknowledged);
         return true;
     }
 

@@ -58,15 +58,15 @@ public sealed class HitsPageDto : System.IEquatable<HitsPageDto>
         builder.Append("Counts = ");
         // Lists print through their own ToString, which for arrays and List<T> is the type name,
         // not the elements. Previous prints in full.
-        builder.Append((object)Counts);
+        builder.Append(Counts);
         builder.Append(", Blocking = ");
-        builder.Append((object?)Blocking);
+        builder.Append(Blocking);
         builder.Append(", Previous = ");
-        builder.Append((object?)Previous);
+        builder.Append(Previous);
         builder.Append(", Runs = ");
-        builder.Append((object)Runs);
+        builder.Append(Runs);
         builder.Append(", Items = ");
-        builder.Append((object)Items);
+        builder.Append(Items);
         builder.Append(", Total = ");
         builder.Append(Total.ToString());
         builder.Append(", Next = ");
@@ -74,7 +74,7 @@ public sealed class HitsPageDto : System.IEquatable<HitsPageDto>
         builder.Append(", Revision = ");
         builder.Append(Revision.ToString());
         builder.Append(", RemovedIds = ");
-        builder.Append((object?)RemovedIds);
+        builder.Append(RemovedIds);
         return true;
     }
 

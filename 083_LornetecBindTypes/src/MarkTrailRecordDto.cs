@@ -109,7 +109,7 @@ public sealed class MarkTrailRecordDto : global::System.IEquatable<MarkTrailReco
         builder.Append(", Note = ");
         builder.Append((object?)Note);
         builder.Append(", Carried = ");
-        builder.Append((object?)Carried);
+        builder.Append(Carried);
         builder.Append(", OperationId = ");
         builder.Append((object?)OperationId);
         builder.Append(", OpKind = ");

@@ -68,7 +68,7 @@ public sealed class MarkValues : global::System.IEquatable<MarkValues>
         builder.Append(", ReasonCode = ");
         builder.Append((object?)ReasonCode);
         builder.Append(", Rects = ");
-        builder.Append((object?)Rects);
+        builder.Append(Rects);
         builder.Append(", Page = ");
         // ToString on a null int? returns an empty string, so a missing page needs no null check.
         builder.Append(this.Page.ToString());

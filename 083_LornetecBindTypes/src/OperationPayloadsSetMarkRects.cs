@@ -41,7 +41,7 @@ public sealed record OperationPayloadsSetMarkRects {
         // them.
         sb.Append((object?)Rects);
         sb.Append(", Intent = ");
-        sb.Append((object?)Intent);
+        sb.Append(Intent);
         return true;
     }
 }

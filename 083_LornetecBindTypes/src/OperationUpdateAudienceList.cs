@@ -67,7 +67,7 @@ public sealed record OperationUpdateAudienceList : Operation, IEquatable<Operati
     /// </summary>
     public bool Equals(OperationUpdateAudienceList? other)
         => ReferenceEquals(this, other) || (
-            base.Equals((Operation?)other)
+            base.Equals(other)
             && EqualityComparer<OperationPayloadsUpdateAudienceList>.Default.Equals(this.Payload, other!.Payload)
         );
 

@@ -119,7 +119,7 @@ public sealed class RulePackPatchTemplates : IEquatable<RulePackPatchTemplates>
         builder.Append(", Cover = ");
         builder.Append((object?)this.Cover);
         builder.Append(", Labels = ");
-        builder.Append((object?)this.Labels);
+        builder.Append(Labels);
         builder.Append(", PlaceholderPointer = ");
         // Nullable values print an empty string when unset, e.g. "PlaceholderPointer = , Font".
         builder.Append(this.PlaceholderPointer.ToString());

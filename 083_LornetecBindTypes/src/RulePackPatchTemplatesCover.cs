@@ -86,7 +86,7 @@ public sealed class RulePackPatchTemplatesCover : IEquatable<RulePackPatchTempla
         builder.Append(", Fields = ");
         // Prints the list's own ToString. For List<T> and arrays that is the type name, not the
         // items.
-        builder.Append((object?)this.Fields);
+        builder.Append(Fields);
         builder.Append(", Crest = ");
         builder.Append(this.Crest.ToString());
         return true;
