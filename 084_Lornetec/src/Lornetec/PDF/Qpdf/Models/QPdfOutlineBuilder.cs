@@ -41,7 +41,7 @@ public sealed class QPdfOutlineBuilder
 
         QPdfOutlineBuilder builder = new QPdfOutlineBuilder(doc, outlinesDict);
         if (outlinesDict.TryGetValue("/Count", out QPdfInteger existingCount))
-            builder._totalDescendants = (int)existingCount.Value;
+            builder._totalDescendants = existingCount.Value;
 
         return builder;
     }
@@ -485,7 +485,7 @@ public static partial class QPdfOutlineCopier
 
         return !sourcePageIdToOutputPageIndex.TryGetValue(pageRef.GetId(), out int idx)
                    ? null
-                   : (int?)idx;
+                   : idx;
     }
 
     // Keep the destination kind and any decimal args (top, left, zoom, fit limits) the source
