@@ -48,7 +48,7 @@ namespace Lornetec.Dms.Imanage.Tools
         // Extra picks are ignored and only the first descriptor is returned. When nothing is
         // picked the response itself is null, so callers must check for null as well as for
         // Failure.
-        return source != null && source.Count > 0 ? ImanageResponse.Success<ImanageFileDescriptor>(source[0]) : (ImanageResponse<ImanageFileDescriptor>) null;
+        return source != null && source.Count > 0 ? ImanageResponse.Success<ImanageFileDescriptor>(source[0]) : null;
       }
       catch (Exception ex)
       {
@@ -89,8 +89,8 @@ namespace Lornetec.Dms.Imanage.Tools
         // A null list and an empty list are both treated as a cancelled selection.
         if (source != null && source.Count > 0)
         {
-          FileSelector.Logger.Info(string.Format("iManage picker: {0} file(s) selected.", (object) source.Count));
-          return ImanageResponse.Success<IEnumerable<ImanageFileDescriptor>>((IEnumerable<ImanageFileDescriptor>) source);
+          FileSelector.Logger.Info(string.Format("iManage picker: {0} file(s) selected.", source.Count));
+          return ImanageResponse.Success<IEnumerable<ImanageFileDescriptor>>(source);
         }
         return ImanageResponse.Failure<IEnumerable<ImanageFileDescriptor>>("File selection was cancelled.");
       }
