@@ -151,7 +151,7 @@ internal static class DmsDialogWindowHost
         catch
         {
             // A window that could not be shown is disposed rather than left behind.
-            ((IDisposable)dialogWindow).Dispose();
+            dialogWindow.Dispose();
             // If createWindow itself throws, there is no window to dispose, and the exception
             // simply propagates.
             throw;
