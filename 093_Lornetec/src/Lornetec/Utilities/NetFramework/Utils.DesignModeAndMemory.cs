@@ -38,7 +38,7 @@ namespace Lornetec.Utilities.NetFramework
                 return null;
             }
             var status = new MemoryStatusEx { dwLength = (uint)Marshal.SizeOf<MemoryStatusEx>() };
-            return GlobalMemoryStatusEx(ref status) ? status.ullAvailVirtual : (ulong?)null;
+            return GlobalMemoryStatusEx(ref status) ? status.ullAvailVirtual : null;
         }
 
         [StructLayout(LayoutKind.Sequential)]
