@@ -90,7 +90,7 @@ internal class NodeConverter : INodeConverter
     this.HeadConverter = new(
       nodeConverter: this,
       normaliseBlockContent: true,
-      factory: attrs => new HtmlHead(attrs) as HtmlContainer
+      factory: attrs => new HtmlHead(attrs)
     );
     // Body content counts as correctly positioned only when direct body content is set to be
     // normalised.

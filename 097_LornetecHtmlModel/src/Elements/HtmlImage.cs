@@ -26,7 +26,7 @@ namespace Lornetec.Html.Model.Elements
                 var width = Attributes["width"];
                 return width != null && int.TryParse(width, out var result)
                     ? result
-                    : (int?)null;
+                    : null;
             }
             // Setting null passes null through to the attribute.
             set => Attributes["width"] = value?.ToString(CultureInfo.InvariantCulture);
@@ -42,7 +42,7 @@ namespace Lornetec.Html.Model.Elements
                 var height = Attributes["height"];
                 return height != null && int.TryParse(height, out var result)
                     ? result
-                    : (int?)null;
+                    : null;
             }
             set => Attributes["height"] = value?.ToString(CultureInfo.InvariantCulture);
         }
