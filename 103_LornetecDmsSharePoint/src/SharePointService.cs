@@ -255,8 +255,8 @@ namespace Lornetec.Dms.SharePoint
 			// endpoint instead of by drive and item.
 			ISharePointFileLocator locator =
 				string.IsNullOrEmpty(value.DriveId) || string.IsNullOrEmpty(value.ItemId)
-				? (ISharePointFileLocator)new UrlLocator(value.WebUrl.AbsoluteUri)
-				: new DriveLocator(value.DriveId, value.ItemId);
+				? new UrlLocator(value.WebUrl.AbsoluteUri)
+                : new DriveLocator(value.DriveId, value.ItemId);
 
 			// An explicitly requested version wins over the one found during resolution. The same
 			// applies to the owning account.
