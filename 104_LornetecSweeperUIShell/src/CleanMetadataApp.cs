@@ -493,11 +493,11 @@ internal sealed class CleanMetadataApp : IDisposable
     public void Dispose()
     {
         // Only release the global hooks if they still point at THIS instance.
-        if (ShellServices.PushFilesHandler == (Action<IReadOnlyList<string>>)PushFiles)
+        if (ShellServices.PushFilesHandler == PushFiles)
         {
             ShellServices.PushFilesHandler = null;
         }
-        if (ShellServices.AddFilesHandler == (Action<IReadOnlyList<StagedFileDto>>)AddFiles)
+        if (ShellServices.AddFilesHandler == AddFiles)
         {
             ShellServices.AddFilesHandler = null;
         }
