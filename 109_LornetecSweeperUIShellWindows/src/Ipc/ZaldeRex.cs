@@ -260,7 +260,7 @@ namespace Lornetec.Sweeper.UI.Shell.Windows.Ipc
 				ImanageFailure imanageFailure;
 				// TryConnectSilent signals failure by returning an ImanageFailure, not by
 				// throwing; any other result is logged as success.
-				obj = this._imanage.TryConnectSilent((Uri)null);
+				obj = this._imanage.TryConnectSilent(null);
 				imanageFailure = (obj as ImanageFailure);
 				if (imanageFailure != null)
 				{
