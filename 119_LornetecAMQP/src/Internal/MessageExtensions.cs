@@ -26,10 +26,10 @@ namespace Lornetec.AMQP.Internal
             PublicationAddress? replyTo = amqpMessageProperties.IsReplyToPresent() ? (amqpMessageProperties.ReplyToAddress ?? new PublicationAddress("direct", "", amqpMessageProperties.ReplyTo)) : null;
             // Persistent has no presence flag; a missing delivery mode reads as non-persistent.
             bool isPersistent = amqpMessageProperties.Persistent;
-            byte? priority = amqpMessageProperties.IsPriorityPresent() ? amqpMessageProperties.Priority : (byte?) null;
+            byte? priority = amqpMessageProperties.IsPriorityPresent() ? amqpMessageProperties.Priority : null;
             // AMQP timestamps are whole seconds since the Unix epoch, so sub-second precision is
             // lost on the way in and out.
-            System.DateTime? timestamp = amqpMessageProperties.IsTimestampPresent() ? TimeUtils.UnixTimeToDotnet(amqpMessageProperties.Timestamp.UnixTime) : (System.DateTime?) null;
+            System.DateTime? timestamp = amqpMessageProperties.IsTimestampPresent() ? TimeUtils.UnixTimeToDotnet(amqpMessageProperties.Timestamp.UnixTime) : null;
             string? expiration = amqpMessageProperties.IsExpirationPresent() ? amqpMessageProperties.Expiration : null;
             // The client's header dictionary is cast, not copied, so changes to the result reach
             // the original properties.
