@@ -30,8 +30,8 @@ internal class DrawingCodec : IXElementCodec
         this.defaultCodec = defaultCodec;
         // When image comparison is off, images fall back to the default codec and are compared as
         // whole drawings.
-        this.imageCodec = (!config.CompareImages) ? ((IXElementCodec)defaultCodec) : ((IXElementCodec)new ImageCodec(characterManager));
-        this.textBoxCodec = (!config.CompareTextBoxes) ? ((IXElementCodec)defaultCodec) : ((IXElementCodec)new TextBoxCodec(characterManager));
+        this.imageCodec = (!config.CompareImages) ? defaultCodec : new ImageCodec(characterManager);
+        this.textBoxCodec = (!config.CompareTextBoxes) ? defaultCodec : new TextBoxCodec(characterManager);
     }
 
     public IEnumerable<Atom> Encode(XElementCodecCore codecCore, IReadOnlyXElement element, Stack<IReadOnlyXElement> ancestors, IReadOnlyDocxPart part)

@@ -133,7 +133,7 @@ namespace Lornetec.Docx.Compare.Codecs
 
             // Descendants under the OLE object are not walked, so its contents do not enter the
             // key.
-            var normalisedMarkup = element.Descendants((XName?)null, e => e.Name != XNames.O.OLEObject)
+            var normalisedMarkup = element.Descendants(null, e => e.Name != XNames.O.OLEObject)
                 .Where(d => !markupToIgnore.Contains(d.Name))
                 .Select(d =>
                 {

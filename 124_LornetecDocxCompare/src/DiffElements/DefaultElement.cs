@@ -52,7 +52,7 @@ namespace Lornetec.Docx.Compare.DiffElements
         {
             if (RightParent != null)
             {
-                yield return (XElement)RightParent.Clone();
+                yield return RightParent.Clone();
             }
         }
     }

@@ -71,7 +71,7 @@ namespace Lornetec.Docx.Compare.DiffElements
                         // The clone keeps the right-hand tree out of the output document.
                         var ac = RightParent.AssertNotNull();
                         return new []{
-                                 (XElement)ac.Clone()
+                                 ac.Clone()
                         };
                     }
 

@@ -45,7 +45,7 @@ namespace Lornetec.Docx.Compare.DiffElements
         case ChangeType.DeleteAsMatch:
           // Delete, Cut and DeleteAsMatch exist only on the original side, so the left element is
           // copied; a null left parent fails the assertion.
-          yield return (XElement)LeftParent.AssertNotNull().Clone();
+          yield return LeftParent.AssertNotNull().Clone();
           break;
 
         case ChangeType.Match:
@@ -54,7 +54,7 @@ namespace Lornetec.Docx.Compare.DiffElements
         case ChangeType.InsertAsMatch:
           // Match takes the revised copy, so an unchanged tag carries the revised document's
           // attributes.
-          yield return (XElement)RightParent.AssertNotNull().Clone();
+          yield return RightParent.AssertNotNull().Clone();
           break;
 
         // DeleteAsNull yields nothing, leaving the tag out of the output entirely.

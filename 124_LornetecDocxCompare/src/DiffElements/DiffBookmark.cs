@@ -42,8 +42,8 @@ namespace Lornetec.Docx.Compare.DiffElements
       return
         new List<XElement?>()
         {
-          LeftParent?.Clone() as XElement,
-          RightParent?.Clone() as XElement,
+          LeftParent?.Clone(),
+          RightParent?.Clone(),
         }
         .WhereNotNull();
     }

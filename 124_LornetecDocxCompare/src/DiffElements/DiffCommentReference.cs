@@ -41,7 +41,7 @@ namespace Lornetec.Docx.Compare.DiffElements
     public override System.Collections.Generic.IEnumerable<XElement> ToXElements(ComparisonState state)
     {
       // Whichever single side is present is copied unchanged, with no revision markup added.
-      yield return (XElement)(LeftParent ?? RightParent).AssertNotNull().Clone();
+      yield return (LeftParent ?? RightParent).AssertNotNull().Clone();
     }
   }
 }

@@ -126,7 +126,7 @@ namespace Lornetec.Docx.Compare.DiffElements
 
       // The revised field is cloned as the base, so a changed instruction shows its new value with
       // no revision marks.
-      var newComplexField = (XElement)right.Clone();
+      var newComplexField = right.Clone();
       // The content element is known to exist because it was asserted on the revised side above.
       newComplexField.Element(DR.complexFieldContent)!.ReplaceWith(combined);
 

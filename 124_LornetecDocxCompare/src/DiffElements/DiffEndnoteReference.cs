@@ -42,7 +42,7 @@ namespace Lornetec.Docx.Compare.DiffElements
 					// right element is the one written out.
 					state.EndnotesState.MatchingReferences.Add((left, right));
 
-					return (XElement)(RightParent.AssertNotNull()).Clone();
+					return (RightParent.AssertNotNull()).Clone();
 
 				case ChangeType.Delete:
 
@@ -50,13 +50,13 @@ namespace Lornetec.Docx.Compare.DiffElements
 					// Each deleted or inserted id is recorded once per reference emitted, and the
 					// element from that side is cloned so its source tree is left unchanged.
 					state.EndnotesState.DeletedReferences.Add(deletedId);
-					return (XElement)LeftParent.AssertNotNull().Clone();
+					return LeftParent.AssertNotNull().Clone();
 				case ChangeType.Insert:
 
 					var inserted = EndnoteId.From(RightParent.AssertNotNull());
 					state.EndnotesState.InsertedReferences.Add(inserted);
 
-					return (XElement)RightParent.AssertNotNull().Clone();
+					return RightParent.AssertNotNull().Clone();
 
 				default:
 					throw new InvalidCaseException(ChangeType);

@@ -47,7 +47,7 @@ internal class DiffInlineNumbering : DiffElement
     /// </summary>
     private XElement WithAttributes(IReadOnlyXElement element, string side)
     {
-        var clone = (XElement)element.Clone();
+        var clone = element.Clone();
         clone.SetAttributeValue(DR.side, side);
         // The change type is written as its enum name, so renaming an enum member changes the
         // output.

@@ -26,7 +26,7 @@ internal class DiffInstrText : DiffElement
 	{
 		return ChangeType switch
 		{
-			ChangeType.Match or ChangeType.Insert => (XElement)RightParent.AssertNotNull().Clone(),
+			ChangeType.Match or ChangeType.Insert => RightParent.AssertNotNull().Clone(),
 			ChangeType.Delete => new XElement(XNames.W.delInstrText, XNames.XML.PreserveWhitespaceAttr(), LeftParent.AssertNotNull().Value),
 			_ => throw new InvalidCaseException(ChangeType),
 		};

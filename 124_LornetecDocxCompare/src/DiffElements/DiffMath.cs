@@ -82,6 +82,6 @@ internal sealed class DiffMath : DiffElement
 
 	private static IEnumerable<XElement> Match(IReadOnlyXElement rightMath)
 	{
-		yield return (XElement)rightMath.Clone();
+		yield return rightMath.Clone();
 	}
 }

@@ -47,7 +47,7 @@ internal sealed class DiffMathParagraph : DiffElement
 	private static IEnumerable<XElement> DeleteMathParagraphContents(IReadOnlyXElement mathParagraph, ComparisonState state)
 	{
 		Assert.That(mathParagraph.Name == XNames.M.oMathPara, "expected a math paragraph element");
-		var newMath = (XElement)mathParagraph.Clone();
+		var newMath = mathParagraph.Clone();
 		// ToList snapshots the runs before wrapping, because the loop moves each run out of its
 		// parent.
 		foreach (var run in newMath.Descendants(XNames.M.r).ToList())
@@ -63,7 +63,7 @@ internal sealed class DiffMathParagraph : DiffElement
 	private static IEnumerable<XElement> InsertMathParagraphContents(IReadOnlyXElement mathParagraph, ComparisonState state)
 	{
 		Assert.That(mathParagraph.Name == XNames.M.oMathPara, "expected a math paragraph element");
-		var newMath = (XElement)mathParagraph.Clone();
+		var newMath = mathParagraph.Clone();
 		foreach (var run in newMath.Descendants(XNames.M.r).ToList())
 		{
 			var ins = new XElement(XNames.W.ins, state.ConfigHelper.GetRevisionAttributes());

@@ -31,7 +31,7 @@ namespace Lornetec.Docx.Compare.DiffElements
                 case ChangeType.Match:
                 case ChangeType.Insert:
                     // Matched and inserted objects take the right document's version unchanged.
-                    return (XElement)RightParent.AssertNotNull().Clone();
+                    return RightParent.AssertNotNull().Clone();
                 case ChangeType.Delete:
                     // The deleted object comes from the left part, so its relationships are copied
                     // into the revision part to keep references resolving.

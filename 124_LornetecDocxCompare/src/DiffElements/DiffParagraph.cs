@@ -169,8 +169,8 @@ namespace Lornetec.Docx.Compare.DiffElements
                 return (null, null, null);
             }
 
-            XElement newProps = (rightProps?.Clone() as XElement) ?? new XElement(W.pPr);
-            XElement originalProps = (leftProps?.Clone() as XElement) ?? new XElement(W.pPr);
+            XElement newProps = (rightProps?.Clone()) ?? new XElement(W.pPr);
+            XElement originalProps = (leftProps?.Clone()) ?? new XElement(W.pPr);
 
             if (!paragraphStartSide.HasFlag(ParagraphSide.Left))
             {
@@ -279,7 +279,7 @@ namespace Lornetec.Docx.Compare.DiffElements
 
                 //If we are comparing headers and footers we drop the section type to
                 //ephemeral changes depending on which section has been removed/added.
-                XElement newSectPrCopy = right?.Clone() as XElement ?? original?.Clone() as XElement;
+                XElement newSectPrCopy = right?.Clone() ?? original?.Clone();
 
                 // We will assign the header and footer tags after sorting so that they are put in the correct order
                 newSectPrCopy?.Elements(W.headerReference).Remove();
@@ -379,7 +379,7 @@ namespace Lornetec.Docx.Compare.DiffElements
             // Records which sides had a section type that starts a new page (next, even or odd
             // page), as flags; for example, a left nextPage with a right continuous gives Left
             // only.
-            sectPr.SetAttributeValue(Schema.DR.sourcePageBreaks, (ParagraphSide)((HasSectionTypeWithPageBreak(types.Left) ? ParagraphSide.Left : ParagraphSide.None) | (HasSectionTypeWithPageBreak(types.Right) ? ParagraphSide.Right : ParagraphSide.None)));
+            sectPr.SetAttributeValue(Schema.DR.sourcePageBreaks, (HasSectionTypeWithPageBreak(types.Left) ? ParagraphSide.Left : ParagraphSide.None) | (HasSectionTypeWithPageBreak(types.Right) ? ParagraphSide.Right : ParagraphSide.None));
         }
 
         private static bool HasSectionTypeWithPageBreak(SectionType a)

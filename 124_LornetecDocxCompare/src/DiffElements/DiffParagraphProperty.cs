@@ -26,7 +26,7 @@ internal class DiffParagraphProperty : DiffElement
     {
         // Start from a copy of the right paragraph's own pPr so the output keeps the new
         // formatting. When the right paragraph has no pPr, an empty one is used.
-        XElement result = (RightParent?.Element(W.pPr)?.Clone() as XElement) ?? new XElement(W.pPr);
+        XElement result = (RightParent?.Element(W.pPr)?.Clone()) ?? new XElement(W.pPr);
 
         var rightParagraphProperties = RightParent == null
             ? Format.Styles.ParagraphProperties.Empty

@@ -28,7 +28,7 @@ namespace Lornetec.Docx.Compare.DiffElements
         protected override XElement ToXElement(ComparisonState state)
         {
             // Cloned so the added change record never alters the right document's tree.
-            XElement result = RightParent?.Element(XNames.W.rPr)?.Clone() as XElement ?? new XElement(XNames.W.rPr); 
+            XElement result = RightParent?.Element(XNames.W.rPr)?.Clone() ?? new XElement(XNames.W.rPr); 
 
             // A missing side counts as empty formatting, so a run present on only one side
             // compares against no properties.

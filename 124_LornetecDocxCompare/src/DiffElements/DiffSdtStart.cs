@@ -39,7 +39,7 @@ namespace Lornetec.Docx.Compare.DiffElements
             {
                 // Cloned before removing data binding so the source document keeps its own binding
                 // element.
-                sdtPr = (XElement)sdtPr.Clone();
+                sdtPr = sdtPr.Clone();
                 ((XElement)sdtPr).Element(XNames.W.dataBinding)?.Remove();
             }
 

@@ -40,7 +40,7 @@ namespace Lornetec.Docx.Compare.DiffElements
             if (RightParent != null)
             {
                 // Cloned so the output never shares nodes with the right document.
-                yield return (XElement)RightParent.Clone();
+                yield return RightParent.Clone();
             }
         }
     }

@@ -53,7 +53,7 @@ namespace Lornetec.Docx.Compare.DiffElements
                 // output.
                 return RightParent == null 
                     ? Enumerable.Empty<XElement>() 
-                    : ((XElement)RightParent.Clone()).ToEnumerable();
+                    : RightParent.Clone().ToEnumerable();
             }
 
             switch (ChangeType)
@@ -156,7 +156,7 @@ namespace Lornetec.Docx.Compare.DiffElements
             {
                 // Removal happens on a clone so the caller's tables stay untouched; bookmarks and
                 // comment markers differ between versions without changing table content.
-                var clone = (XElement)table.Clone();
+                var clone = table.Clone();
                 clone
                     .Descendants()
                     .Where(d => d.Name.IsAnyOf(toRemove))
@@ -181,7 +181,7 @@ namespace Lornetec.Docx.Compare.DiffElements
         {
             // Despite its name this holds a clone of the right table; the result always follows
             // the right document's content and gains tracking attributes from the left.
-            var leftTable = (XElement)right.Clone();
+            var leftTable = right.Clone();
             var leftParagraphs = left.Descendants(XNames.W.p).ToArray();
             var rightParagraphs = leftTable.Descendants(XNames.W.p).ToArray();
 

@@ -45,7 +45,7 @@ internal sealed class DiffTableOfContents : DiffElement
         // With the option off, only the right side's children are cloned, so a deleted table of
         // contents (no right parent) yields nothing at all.
         if (!state.Config.CompareTablesOfContents)
-            return RightParent is null ? System.Linq.Enumerable.Empty<XElement>() : RightParent.Elements().Select(e => (XElement) e.Clone());
+            return RightParent is null ? System.Linq.Enumerable.Empty<XElement>() : RightParent.Elements().Select(e => e.Clone());
 
         return ChangeType switch
         {

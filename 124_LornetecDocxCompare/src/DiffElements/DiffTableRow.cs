@@ -47,7 +47,7 @@ internal class DiffTableRow : DiffElement
 
     private XElement InsertRow(ComparisonState state)
     {
-        var newRow = (XElement) RightParent.AssertNotNull().Clone();
+        var newRow = RightParent.AssertNotNull().Clone();
         // The row properties are taken (or created) before the children are removed, so existing
         // row settings survive into the rebuilt row.
         XElement trPr = newRow.GetOrCreateElementInWmlOrder(W.trPr, W.CT_Row);
@@ -96,7 +96,7 @@ internal class DiffTableRow : DiffElement
 
     private XElement DeleteRow(ComparisonState state)
     {
-        var newRow = (XElement) LeftParent.AssertNotNull().Clone();
+        var newRow = LeftParent.AssertNotNull().Clone();
         XElement trPr = newRow.GetOrCreateElementInWmlOrder(W.trPr, W.CT_Row);
         newRow.Elements().Remove();
         // A deleted row keeps its row properties and gets a row-level revision mark, as do its

@@ -133,7 +133,7 @@ namespace Lornetec.Docx.Compare.DiffElements
             // Edits below go to this copy, so the right-hand source element never changes. Its
             // txbxContent descendants line up one-to-one with rightContent because they come from
             // the same tree.
-            var result = (XElement)rightTextBox.Clone();
+            var result = rightTextBox.Clone();
             // The Clone.Descendants("txbxContent") here and the lines with the tuple "diff" are crucial for the program to work as expected
             // If clone is not used, we are modifying the orginal right Drawing Textbox
             var newTextBoxes = result.Descendants(XNames.W.txbxContent).ToArray();

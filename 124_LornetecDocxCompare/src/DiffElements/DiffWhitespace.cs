@@ -99,7 +99,7 @@ namespace Lornetec.Docx.Compare.DiffElements
         {
             // The left children are cloned first so that the w:t replacement below only touches
             // the copies and never the left document.
-            List<XElement> children = leftParent.Elements().Select(c => (XElement) c.Clone()).ToList();
+            List<XElement> children = leftParent.Elements().Select(c => c.Clone()).ToList();
             // Each w:t is replaced while the descendant sequence is being walked. BufferOne keeps
             // that walk from being broken by the element it is currently replacing.
             foreach (var child in children.SelectMany(c => c.Descendants(XNames.W.t)).BufferOne())

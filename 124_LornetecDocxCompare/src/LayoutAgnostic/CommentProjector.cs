@@ -161,7 +161,7 @@ internal sealed class CommentProjector
     /// </summary>
     private static XElement WithMark(XElement element, XName? mark, DocxCompareConfigHelper configHelper, ContentStyleMap styleMap)
     {
-        var clone = (XElement)element.Clone();
+        var clone = element.Clone();
         clone.DescendantsAndSelf().Attributes(DR.uuid).ToArray().Remove();
         styleMap.Rewrite(clone);
 
@@ -261,7 +261,7 @@ internal sealed class CommentProjector
             var authorAssignedId = comment.Attribute(XNames.W.id)?.Value;
             // Ids are formatted with the invariant culture to stay plain decimal digits.
             var newId = (maxId++).ToString(System.Globalization.CultureInfo.InvariantCulture);
-            var clone = (XElement)comment.Clone();
+            var clone = comment.Clone();
             clone.DescendantsAndSelf().Attributes(DR.uuid).ToArray().Remove();
             styleMap.Rewrite(clone);
             clone.SetAttributeValue(XNames.W.id, newId);

@@ -149,7 +149,7 @@ internal sealed class ContentStyleMap {
       if (jc is not null) {
         // The nearest style in the chain that sets w:jc wins, and a copy is returned so the
         // content styles are never changed.
-        var clone = (XElement)jc.Clone();
+        var clone = jc.Clone();
         clone.DescendantsAndSelf().Attributes(DR.uuid).ToArray().Remove();
         return clone;
       }

@@ -17,13 +17,13 @@ internal static class ImageEmbeds
     {
         // The search does not descend into text boxes, so images inside a text box are not counted
         // as the element's own.
-        return element.Descendants((XName?)null, child => child.Name != XNames.W.txbxContent)
+        return element.Descendants(null, child => child.Name != XNames.W.txbxContent)
             .Any(descendant => descendant.Name == XNames.A.blip || descendant.Name == XNames.VML.imagedata);
     }
 
     public static (string relationship, bool isEmbed)? ImageRelationship(IReadOnlyXElement embed)
     {
-        var relationshipRefs = embed.Descendants((XName?)null, child => child.Name != XNames.W.txbxContent).ToList();
+        var relationshipRefs = embed.Descendants(null, child => child.Name != XNames.W.txbxContent).ToList();
         // A DrawingML blip takes precedence over VML imagedata when both are present.
         var embedded = relationshipRefs.FirstOrDefault(descendant => descendant.Name == XNames.A.blip);
         if (embedded != null)

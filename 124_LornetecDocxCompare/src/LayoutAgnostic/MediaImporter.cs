@@ -41,7 +41,7 @@ internal sealed class MediaImporter
 
 	public static XElement CloneStructure(IReadOnlyXElement embed)
 	{
-		var clone = (XElement)embed.Clone();
+		var clone = embed.Clone();
 		// Internal uuid attributes are stripped so copies are not taken for the source nodes;
 		// ToArray is needed before Remove while enumerating.
 		clone.DescendantsAndSelf().Attributes(DR.uuid).ToArray().Remove();

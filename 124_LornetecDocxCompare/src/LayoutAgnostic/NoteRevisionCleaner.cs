@@ -252,7 +252,7 @@ internal static class NoteRevisionCleaner
             }
 
             // Flag a copy of the content and hand it back through Replace.
-            var content = (XElement)comment.Content.Clone();
+            var content = comment.Content.Clone();
             // A comment with no annotation reference is left unchanged and is not written back.
             var references = content.Descendants(XNames.W.annotationRef).ToArray();
             if (references.Length == 0)

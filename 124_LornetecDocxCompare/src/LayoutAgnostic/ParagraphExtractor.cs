@@ -509,15 +509,15 @@ internal sealed class ParagraphExtractor
                 if (rEl.Name == XNames.W.fldChar)
                 {
                     var fieldCharType = rEl.Attribute(XNames.W.fldCharType)?.Value;
-                    if (fieldCharType == (string)FldCharType.Begin)
+                    if (fieldCharType == FldCharType.Begin)
                     {
                         fieldStack.Push(new FieldState());
                     }
-                    else if (fieldCharType == (string)FldCharType.Separate && fieldStack.Count > 0)
+                    else if (fieldCharType == FldCharType.Separate && fieldStack.Count > 0)
                     {
                         fieldStack.Peek().MarkSeparator();
                     }
-                    else if (fieldCharType == (string)FldCharType.End && fieldStack.Count > 0)
+                    else if (fieldCharType == FldCharType.End && fieldStack.Count > 0)
                     {
                         // Popping at End closes the innermost field, so a field nested in a PAGE
                         // result is handled before its outer field.
@@ -727,7 +727,7 @@ internal sealed class ParagraphExtractor
         // Without textboxes the element itself is returned; otherwise a clone is altered, so the
         // source document is never modified.
         if (!drawingOrPict.Descendants(XNames.W.txbxContent).Any()) return drawingOrPict;
-        var clone = (XElement)drawingOrPict.Clone();
+        var clone = drawingOrPict.Clone();
         foreach (var txbx in clone.DescendantsAndSelf(XNames.W.txbxContent).ToArray())
         {
             // Each textbox keeps one empty paragraph, so the textbox element remains but its text

@@ -808,11 +808,11 @@ internal sealed class RevisionMarkupFactory
         // Inside a deletion the field instruction must use w:delInstrText, matching the w:delText
         // used for the result.
         var xName = textName == XNames.W.delText ? XNames.W.delInstrText : XNames.W.instrText;
-        yield return CreateFieldCharRun((string)FldCharType.Begin);
+        yield return CreateFieldCharRun(FldCharType.Begin);
         yield return new XElement(XNames.W.r, new XElement(xName, XNames.XML.PreserveWhitespaceAttr(), field.Instruction));
-        yield return CreateFieldCharRun((string)FldCharType.Separate);
+        yield return CreateFieldCharRun(FldCharType.Separate);
         yield return new XElement(XNames.W.r, CloneWithoutUuid(rPr), CreateText(textName, field.CachedResult));
-        yield return CreateFieldCharRun((string)FldCharType.End);
+        yield return CreateFieldCharRun(FldCharType.End);
     }
 
     /// <summary>

@@ -57,11 +57,11 @@ internal static class TocHyperlinkStripper
                                 continue;
                         }
                         var fldCharType = instructionNode.Attribute(XNames.W.fldCharType)?.Value;
-                        if (fldCharType == (string)FldCharType.Begin)
+                        if (fldCharType == FldCharType.Begin)
                         {
                                 fieldStack.Push(new FieldScope());
                         }
-                        else if (fldCharType == (string)FldCharType.Separate && fieldStack.Count > 0)
+                        else if (fldCharType == FldCharType.Separate && fieldStack.Count > 0)
                         {
                                 var scope = fieldStack.Peek();
                                 // Only the innermost open field is classified, so a nested field
@@ -70,7 +70,7 @@ internal static class TocHyperlinkStripper
                                 scope.SeparateSeen = true;
                                 changed |= scope.IsTocResult;
                         }
-                        else if (fldCharType == (string)FldCharType.End && fieldStack.Count > 0)
+                        else if (fldCharType == FldCharType.End && fieldStack.Count > 0)
                         {
                                 // The paragraph holding the closing field character of a TOC still
                                 // gets stripped, even though the result ends there.

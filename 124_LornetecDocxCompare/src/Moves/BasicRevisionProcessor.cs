@@ -44,7 +44,7 @@ internal static class BasicRevisionProcessor
         {
             // Cloned because style revisions are stripped next and the caller's element must stay
             // untouched.
-            XElement insClone = (XElement)element.Clone();
+            XElement insClone = element.Clone();
             RemoveStyleRevisions(insClone);
 
             return insClone.Elements();
@@ -54,7 +54,7 @@ internal static class BasicRevisionProcessor
             "!element.Descendants().Any(d => d.Name.IsAnyOf(ExcludedMarkup))");
 
         // Anything that is neither w:ins nor w:del is returned unchanged as a single clone.
-        return [(XElement)element.Clone()];
+        return [(element.Clone())];
     }
 
     public static IEnumerable<XElement> RejectRevision(IReadOnlyXElement element)
@@ -71,7 +71,7 @@ internal static class BasicRevisionProcessor
         if (element.Name == XNames.W.del)
         {
             // We need to make a clone, as we will be mutating the element
-            XElement delClone = (XElement)element.Clone();
+            XElement delClone = element.Clone();
             ReplaceWRsWithDelText(delClone);
             // Runs after the text swap; each property change is rolled back to its recorded
             // earlier properties.
@@ -83,7 +83,7 @@ internal static class BasicRevisionProcessor
         Assert.That(!element.Descendants().Any(d => d.Name.IsAnyOf(ExcludedMarkup)),
             "!element.Descendants().Any(d => d.Name.IsAnyOf(ExcludedMarkup))");
 
-        return [(XElement)element.Clone()];
+        return [(element.Clone())];
     }
 
     private static void RemoveStyleRevisions(XElement element) 

@@ -99,7 +99,7 @@ internal static class NotesComparer
 
             // The right note is cloned so the right document's tree is left untouched while its
             // children are rewritten.
-            var newFootnote = (Xml.XElement)right.Clone();
+            var newFootnote = right.Clone();
             var children = XElementInserter.InsertChildren(
                 newFootnote,
                 state.RightDocument.MainDocxPart.FootnotesPart,
@@ -232,7 +232,7 @@ internal static class NotesComparer
                 "right and left document have conflicting endnote ids!"
             );
 
-            var newEndnote = (Xml.XElement)right.Clone();
+            var newEndnote = right.Clone();
 
             var children = XElementInserter.InsertChildren(
                 newEndnote,

@@ -44,7 +44,7 @@ internal static class NumberingPartComparer
             // over.
             Assert.That(revisionPart is null, "revisionPart is null");
             var numberingPartId = revisionDocument.MainDocxPart.AddDefaultNumberingDefinitionsPart();
-            revisionPart = ((DocxPart)revisionDocument.MainDocxPart).GetPartById(numberingPartId);
+            revisionPart = revisionDocument.MainDocxPart.GetPartById(numberingPartId);
 
             var newRoot = DocxUtils.CloneElementAndUpdateRelationships(
                 leftPart.XRoot.AssertNotNull(),
@@ -102,15 +102,15 @@ internal static class NumberingPartComparer
 
         // Children are added in the order picture bullets, abstract numberings, nums, matching the
         // order the numbering schema requires.
-        newRightRootNumbering.Add((object)numPicBullets);
+        newRightRootNumbering.Add(numPicBullets);
         newRightRootNumbering.Add(
             abstractNumberingDefinitions
-                .Select(num => ((SequenceElement)num).ToXElement())
+                .Select(num => num.ToXElement())
                 .ToArray<object>()
         );
         newRightRootNumbering.Add(
             numberingDefinitions
-                .Select(num => ((SequenceElement)num).ToXElement())
+                .Select(num => num.ToXElement())
                 .ToArray<object>()
         );
         // numIdMacAtCleanup is taken from the right part only and is added last, after every num
@@ -418,7 +418,7 @@ internal static class NumberingPartComparer
     {
         // Each update step works on a clone and then replaces the whole part, so the part is never
         // left half rewritten while it is being enumerated.
-        var root = (XElement)document.MainDocxPart.NumberingDefinitionsPart.XRoot.Clone();
+        var root = document.MainDocxPart.NumberingDefinitionsPart.XRoot.Clone();
 
         foreach (var numPicBullet in root.Elements(XNames.W.numPicBullet))
         {
@@ -452,7 +452,7 @@ internal static class NumberingPartComparer
         DocxDocument document,
         Dictionary<string, (string newAbstractNumIdAndNSID, string newNSID)> map)
     {
-        var root = (XElement)document.MainDocxPart.NumberingDefinitionsPart.XRoot.Clone();
+        var root = document.MainDocxPart.NumberingDefinitionsPart.XRoot.Clone();
 
         foreach (var abstractNumId in root.Elements(XNames.W.abstractNum))
         {
@@ -494,7 +494,7 @@ internal static class NumberingPartComparer
 
     private static void UpdateNumIds(DocxDocument document, Dictionary<string, string> map)
     {
-        var root = (XElement)document.MainDocxPart.NumberingDefinitionsPart.XRoot.Clone();
+        var root = document.MainDocxPart.NumberingDefinitionsPart.XRoot.Clone();
 
         foreach (var numberingDefinition in root.Elements(XNames.W.num))
         {
@@ -510,7 +510,7 @@ internal static class NumberingPartComparer
 
         // Styles and content parts hold numId references too; each one found in the map is
         // rewritten so that paragraphs keep the list they had before the merge.
-        var styles = (XElement?) document.MainDocxPart.StylesPart?.XRoot.Clone();
+        var styles = document.MainDocxPart.StylesPart?.XRoot.Clone();
 
         if (styles is not null)
         {

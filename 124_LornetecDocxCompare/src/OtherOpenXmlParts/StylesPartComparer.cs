@@ -38,7 +38,7 @@ internal static class StylesPartComparer
     {
         // The new version's styles are the base; only old styles whose id the new version lacks
         // are appended.
-        var result = (XElement)right.Clone();
+        var result = right.Clone();
 
         // Styles without an id are skipped, and for a duplicated id only the first occurrence
         // counts.

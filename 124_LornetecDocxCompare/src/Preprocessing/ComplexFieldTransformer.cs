@@ -378,7 +378,7 @@ namespace Lornetec.Docx.Compare.Preprocessing
 			// Only content paragraphs get a copy of the start paragraph's properties, with
 			// numbering turned off through numId 0, so a numbered paragraph does not add an extra
 			// list item inside the field.
-			var ppr = addPpr ? start.Parent!.Element(W.pPr)?.Clone() as XElement : null;
+			var ppr = addPpr ? start.Parent!.Element(W.pPr)?.Clone() : null;
 			ppr?.InsertOrReplaceInWmlOrder(new XElement(W.numPr, new XElement(W.numId, new XAttribute(W.val, "0"))), W.CT_PPr);
 
 			// Same paragraph: one paragraph holds the runs strictly between start and end.

@@ -90,7 +90,7 @@ namespace Lornetec.Docx.Compare.Preprocessing
         {
             // Only the main part is flattened. Distinct keeps an outer run with several inner runs
             // from being flattened twice; ToList snapshots before edits.
-            foreach (var element in ((DocxPart) document.MainDocxPart).XRoot
+            foreach (var element in document.MainDocxPart.XRoot
                 .Descendants(XNames.W.r)
                 .Where(r => Equals(r.Parent?.Name, XNames.W.r))
                 .Select(r => r.Parent!)

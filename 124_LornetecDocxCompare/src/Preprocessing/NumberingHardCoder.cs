@@ -61,7 +61,7 @@ namespace Lornetec.Docx.Compare.Preprocessing
 
             // The styles root is cloned and then replaced as a whole part instead of being edited
             // in place.
-            var cloned = (XElement) element.Clone();
+            var cloned = element.Clone();
             cloned.Descendants(XNames.W.numPr).Remove();
 
             document.MainDocxPart.AddOrReplaceStylePart(cloned);

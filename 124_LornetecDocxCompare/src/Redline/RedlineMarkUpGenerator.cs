@@ -17,7 +17,7 @@ internal sealed class RedlineMarkUpGenerator
     public XElement ConvertToRedline(IReadOnlyXElement element)
     {
         // Works on a clone so the source element is left unchanged.
-        XElement redlineElement = (XElement)element.Clone();
+        XElement redlineElement = element.Clone();
         // Deletions are handled before insertions, and each pass collects its elements before
         // changing the tree.
         _delInsFormatter.FormatDeletes(redlineElement);

@@ -107,7 +107,7 @@ namespace Lornetec.Docx.Compare.Tables
             XElementCodec codec,
             IReadOnlyDocxPart part)
         {
-            var toCompare = (XElement) cell.Clone();
+            var toCompare = cell.Clone();
             toCompare.Element(W.tcPr)?.Remove();
             return codec.Encode(toCompare, part).Select(a => a.Value).StringConcat();
         }

@@ -66,11 +66,11 @@ internal record DiffCell(Cell? LeftParent, Cell? RightParent, CellOperation Oper
         var leftCell = LeftParent.AssertNotNull().XElement.AssertNotNull();
         // Both property sets are cloned so that moving them into the result leaves the source
         // cells untouched; a missing tcPr becomes an empty one.
-        var leftCellProperties = leftCell.Element(XNames.W.tcPr)?.Clone() as XElement ??
+        var leftCellProperties = leftCell.Element(XNames.W.tcPr)?.Clone() ??
                                  new XElement(XNames.W.tcPr);
 
         var rightCell = RightParent.AssertNotNull().XElement.AssertNotNull();
-        var rightCellProperties = rightCell.Element(XNames.W.tcPr)?.Clone() as XElement ??
+        var rightCellProperties = rightCell.Element(XNames.W.tcPr)?.Clone() ??
                                   new XElement(XNames.W.tcPr);
 
         var result = XElementComparer.Compare(leftCell, rightCell,

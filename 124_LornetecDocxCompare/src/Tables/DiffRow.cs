@@ -69,7 +69,7 @@ internal class DiffRow
     {
         // The left row is cloned so the source document is not mutated; its original cells are
         // replaced by the diff cells below.
-        var parent = (XElement)LeftParent.XElement.Clone();
+        var parent = LeftParent.XElement.Clone();
 
         // A w:del mark in trPr flags the whole row as deleted, as w:ins does for an inserted row.
         MarkRow(parent, XNames.W.del, state);
@@ -88,7 +88,7 @@ internal class DiffRow
     {
         // The right row supplies the base for an inserted row, and a w:ins mark in trPr flags the
         // whole row as inserted.
-        var parent = (XElement)RightParent.XElement.Clone();
+        var parent = RightParent.XElement.Clone();
 
         MarkRow(parent, XNames.W.ins, state);
 
@@ -120,7 +120,7 @@ internal class DiffRow
         Assert.That(LeftParent != null, "LeftParent != null");
         Assert.That(RightParent != null, "RightParent != null");
 
-        var parent = (XElement)RightParent.XElement.Clone();
+        var parent = RightParent.XElement.Clone();
 
         TableComparer.AddStyleChange(
             LeftParent.XElement,

@@ -62,7 +62,7 @@ internal class DiffTable
     {
         // The right table is cloned, so style changes and row replacement never touch the source
         // element.
-        var table = (XElement)RightParent.XElement.Clone();
+        var table = RightParent.XElement.Clone();
 
         if (TableStyleSource != null)
         {

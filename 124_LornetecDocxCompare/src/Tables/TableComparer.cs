@@ -44,7 +44,7 @@ internal static class TableComparer
 
         var blankChar = state.SpecialCharacterManager.GetSpecialCharactersForType<TableEndOfCellCodec>().Single();
 
-        var result = Lornetec.TableDiff.TableComparer.CompareTables(left, right, (char)blankChar);
+        var result = Lornetec.TableDiff.TableComparer.CompareTables(left, right, blankChar);
 
         if (!ShouldCompareTables(result, left, right))
             return null;
@@ -74,7 +74,7 @@ internal static class TableComparer
         var leftView = CompositeTableView.From(left, state.XElementCodec, leftPart);
         var blankChar = state.SpecialCharacterManager.GetSpecialCharactersForType<TableEndOfCellCodec>().Single();
 
-        var result = Lornetec.TableDiff.TableComparer.CompareTables(leftView, right, (char)blankChar);
+        var result = Lornetec.TableDiff.TableComparer.CompareTables(leftView, right, blankChar);
         // Without column insertions or deletions, each cell keeps the right side's colspan. When
         // columns change, the smaller of the two spans is used so the cells still line up with the
         // grid.
@@ -233,7 +233,7 @@ internal static class TableComparer
             if (revisedColWidths.Any(width => width is null or <= 0)) return null;
         }
 
-        var revisedGridElement = (XElement)rightTable.TblGrid.XElement.Clone();
+        var revisedGridElement = rightTable.TblGrid.XElement.Clone();
         revisedGridElement.ReplaceAll(revisedColWidths.Select(CreateGridCol));
         var revisedGrid = TableGrid.From(revisedGridElement);
 
@@ -336,7 +336,7 @@ internal static class TableComparer
         // column was deleted.
         if (rightGrid is null || diffTableResult.DeletedColIndices.Any()) return null;
 
-        return (XElement)rightGrid.XElement.Clone();
+        return rightGrid.XElement.Clone();
     }
 
     private static bool HasColumnChanges(DiffTableResult result)

@@ -25,8 +25,8 @@ namespace Lornetec.Docx.Compare.Utils
             Assert.That(tocRight.Name == DR.tableOfContents, nameof(tocRight.Name) + " == " + nameof(DR.tableOfContents));
 
             // Clone before aligning the links
-            var clonedLeft = (XElement)tocLeft.Clone();
-            var clonedRight = (XElement)tocRight.Clone();
+            var clonedLeft = tocLeft.Clone();
+            var clonedRight = tocRight.Clone();
 
             XElement? cfLeft = clonedLeft.Descendants(DR.complexField).FirstOrDefault();
             XElement? cfRight = clonedRight.Descendants(DR.complexField).FirstOrDefault();

@@ -26,7 +26,7 @@ internal static class DocxUtils
     /// </remarks>
     public static XElement CloneElementAndUpdateRelationships(this IReadOnlyXElement element, IReadOnlyDocxPart srcPart, DocxPart destPart, bool failSilently = true)
     {
-        var cloned = (XElement)element.Clone();
+        var cloned = element.Clone();
         // Attributes are collected once from the whole subtree, so each relationship attribute is
         // visited and rewritten exactly once.
         var attrs = cloned.DescendantsAndSelf().SelectMany(e => e.Attributes()); // To avoid double counting

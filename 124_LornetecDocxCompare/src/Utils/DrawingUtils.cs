@@ -61,7 +61,7 @@ namespace Lornetec.Docx.Compare.Utils
         /// </summary>
         public static XElement DeleteTextboxContent(ComparisonState state, IReadOnlyXElement textboxElement)
         {
-            XElement textboxClone = (XElement)textboxElement.Clone();
+            XElement textboxClone = textboxElement.Clone();
 
             // Swap each textbox content for a placeholder so that only the textbox itself
             // is copied with its relationships; the contents are redlined separately.
@@ -110,7 +110,7 @@ namespace Lornetec.Docx.Compare.Utils
         /// </summary>
         public static XElement InsertTextboxContent(ComparisonState state, IReadOnlyXElement textboxElement)
         {
-            XElement content = (XElement)textboxElement.Clone();
+            XElement content = textboxElement.Clone();
 
             foreach (XElement txbxContent in content.Descendants(XNames.W.txbxContent))
             {
@@ -133,7 +133,7 @@ namespace Lornetec.Docx.Compare.Utils
         /// </summary>
         public static XElement CompareTextboxContent(ComparisonState state, IReadOnlyXElement element)
         {
-            XElement content = (XElement)element.Clone();
+            XElement content = element.Clone();
 
             // Take all the our pre-aligned elements that are inside text boxes...
             IEnumerable<XElement> nestedMovedElements = content.Descendants(null, e => !state.PreAlignedElements.Contains(e)).Where(state.PreAlignedElements.Contains);

@@ -74,7 +74,7 @@ namespace Lornetec.Docx.Compare.Utils
         {
             Assert.That(drawing.Name == XNames.W.drawing, "drawing.Name == W.drawing");
 
-            XElement ret = (XElement)drawing.Clone();
+            XElement ret = drawing.Clone();
 
             var docPr = ret.Descendants(XNames.WP.docPr).FirstOrDefault();
             if (docPr != null)

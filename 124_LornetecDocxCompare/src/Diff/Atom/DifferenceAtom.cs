@@ -20,7 +20,7 @@ namespace Lornetec.Docx.Compare.Diff.Atom
         /// </summary>
         private IReadOnlyList<IReadOnlyXElement> Ancestors => (ChangeType switch
         {
-            ChangeType.Match => (Atom)RightAtom,
+            ChangeType.Match => RightAtom,
             ChangeType.Insert => RightAtom,
             ChangeType.InsertAsMatch => RightAtom,
             ChangeType.Delete => LeftAtom,

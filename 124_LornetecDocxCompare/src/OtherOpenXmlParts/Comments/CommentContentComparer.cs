@@ -82,7 +82,7 @@ internal class CommentContentComparer
 
         if (left is null)
         {
-            var leftUnwrapped = ((IReadOnlyXElement?)right.AssertNotNull()).Clone();
+            var leftUnwrapped = right.AssertNotNull().Clone();
             // Content is cloned before UUIDs are added so the source comment is not changed.
             leftUnwrapped.AddUuidsToMarkupInElement();
 
@@ -102,7 +102,7 @@ internal class CommentContentComparer
 
         if (right is null)
         {
-            var leftUnwrapped = ((IReadOnlyXElement?)left).Clone();
+            var leftUnwrapped = left.Clone();
             leftUnwrapped.AddUuidsToMarkupInElement();
 
             var resultA = left.CloneWithoutChildren();
@@ -120,10 +120,10 @@ internal class CommentContentComparer
 
         // Both left and right are not null
 
-        var leftClone = ((IReadOnlyXElement?)left).Clone();
+        var leftClone = left.Clone();
         leftClone.AddUuidsToMarkupInElement();
 
-        var rightClone = ((IReadOnlyXElement?)right).Clone();
+        var rightClone = right.Clone();
         rightClone.AddUuidsToMarkupInElement();
 
         return XElementComparer.Compare(

@@ -28,7 +28,7 @@ internal static class CommentsPreprocessor
         var oldToNewCommentIdMap = new Dictionary<CommentId, CommentId>();
 
         // The part is cloned, edited and then swapped in whole, instead of being changed in place.
-        var commentsPartElement = ((IReadOnlyXElement)commentsPart.XRoot).AssertNotNull().Clone();
+        var commentsPartElement = commentsPart.XRoot.AssertNotNull().Clone();
 
         foreach (var comment in commentsPartElement.Elements(XNames.W.comment))
         {

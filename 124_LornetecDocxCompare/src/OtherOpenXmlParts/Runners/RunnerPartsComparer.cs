@@ -61,7 +61,7 @@ internal static class RunnerPartsComparer
         if (rightId is not null)
         {
             var rightRunner = state.RightDocument.MainDocxPart.GetPartById(rightId);
-            revisionRunner.XRoot = rightRunner.XRoot!.AssertNotNull().Clone() as XElement;
+            revisionRunner.XRoot = rightRunner.XRoot!.AssertNotNull().Clone();
         }
     }
 
@@ -148,7 +148,7 @@ internal static class RunnerPartsComparer
     {
         // The work is done on a clone so that removing the paragraph leaves the source part
         // intact.
-        var cloned = (XElement)root.Clone();
+        var cloned = root.Clone();
         var lastElement = cloned.Elements().LastOrDefault();
 
 

@@ -41,7 +41,7 @@ internal class AddFootnoteReferenceNumbering : IProcessingStep
 
     public void Postprocess(DocxDocument document)
     {
-        List<XElement> footnoteElements = ((XContainer) document.MainDocxPart.XRoot).Descendants(XNames.W.footnoteReference).ToList();
+        List<XElement> footnoteElements = document.MainDocxPart.XRoot.Descendants(XNames.W.footnoteReference).ToList();
 
         // The mode must match the one used in Preprocess, since each branch reads the attributes
         // the other mode wrote.
@@ -55,7 +55,7 @@ internal class AddFootnoteReferenceNumbering : IProcessingStep
             XElement? footnotesRoot = document.MainDocxPart.FootnotesPart?.XRoot;
             if (footnotesRoot != null)
             {
-                foreach (XElement fnRef in ((XContainer) footnotesRoot).Descendants(XNames.W.footnoteRef).ToList())
+                foreach (XElement fnRef in footnotesRoot.Descendants(XNames.W.footnoteRef).ToList())
                 {
                     ReplaceFootnoteRefWithText(fnRef);
                 }
@@ -73,7 +73,7 @@ internal class AddFootnoteReferenceNumbering : IProcessingStep
     private static void ExtractCustomMarks(DocxPart part, DocxDocument document)
     {
         // ToList is required because matching text siblings are removed while iterating.
-        foreach (XElement fn in ((XContainer) part.XRoot.AssertNotNull()).Descendants(XNames.W.footnoteReference).ToList())
+        foreach (XElement fn in part.XRoot.AssertNotNull().Descendants(XNames.W.footnoteReference).ToList())
         {
             XAttribute? customMarkFollows = fn.Attribute(XNames.W.customMarkFollows);
             if (customMarkFollows != null && Conversions.StOnOffToBool(customMarkFollows))
@@ -220,7 +220,7 @@ internal class AddFootnoteReferenceNumbering : IProcessingStep
             new XElement(
                 XNames.W.r,
                 style,
-                ((XAttribute[]) runAttributes).ToEnumerable(),
+                runAttributes.ToEnumerable(),
                 content));
     }
 
@@ -232,7 +232,7 @@ internal class AddFootnoteReferenceNumbering : IProcessingStep
             new XElement(
                 XNames.W.r,
                 style,
-                ((XAttribute[]) runAttributes).ToEnumerable(),
+                runAttributes.ToEnumerable(),
                 content));
     }
 

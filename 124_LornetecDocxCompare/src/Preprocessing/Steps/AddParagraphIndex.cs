@@ -12,7 +12,7 @@ internal class AddParagraphIndex : IProcessingStep
     public void Preprocess(DocxDocument document)
     {
         int paraIndex = 0;
-        foreach (XElement? paraElem in ((XContainer) document.MainDocxPart.XRoot).Descendants(XNames.W.p))
+        foreach (XElement? paraElem in document.MainDocxPart.XRoot.Descendants(XNames.W.p))
         {
             // Add throws on a paragraph that already has this attribute, so this step runs once
             // per document.

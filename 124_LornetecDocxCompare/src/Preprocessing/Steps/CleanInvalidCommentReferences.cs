@@ -107,7 +107,7 @@ internal class CleanInvalidCommentReferences : IProcessingStep
         {
             // Works on a copy and swaps the whole comments part in, so the part is replaced rather
             // than edited in place.
-            var clone = (XElement)root.Clone();
+            var clone = root.Clone();
 
             clone.Descendants(W.comment)
                 .Select(comment => new { comment, idVal = comment.AttributeValue(W.id) })

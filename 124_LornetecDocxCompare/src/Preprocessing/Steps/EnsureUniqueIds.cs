@@ -109,7 +109,7 @@ internal class EnsureUniqueIds(PreprocessingContext context)
         Dictionary<CommentId, CommentId> idMappings = [];
 
         // The renumbering is done on a clone, and the part is then replaced as a whole.
-        var commentsXRoot = (XElement)comments.XRoot.AssertNotNull().Clone();
+        var commentsXRoot = comments.XRoot.AssertNotNull().Clone();
         foreach (var comment in commentsXRoot.Elements(XNames.W.comment))
         {
             var originalId = CommentId.From(comment);
@@ -140,21 +140,21 @@ internal class EnsureUniqueIds(PreprocessingContext context)
 
     private static void EnsureUniqueCommentParaIds(DocxDocument document, UniqueIdManager idManager)
     {
-        var commentParts = document.MainDocxPart.CommentsPart?.XRoot?.Clone() as XElement;
+        var commentParts = document.MainDocxPart.CommentsPart?.XRoot?.Clone();
         if (commentParts is null)
         {
             return;
         }
         // The comment-id and extended-comment parts are optional; when present they are cloned and
         // rewritten with the same mapping.
-        var commentIds = document.MainDocxPart.CommentIdsPart?.XRoot?.Clone() as XElement;
-        var commentExtendedPart = document.MainDocxPart.CommentsExtendedPart?.XRoot?.Clone() as XElement;
+        var commentIds = document.MainDocxPart.CommentIdsPart?.XRoot?.Clone();
+        var commentExtendedPart = document.MainDocxPart.CommentsExtendedPart?.XRoot?.Clone();
 
         // Only the last paragraph of each comment gets a new paraId, since this is the paragraph
         // the w16cid and w15 entries point to.
         var paras = commentParts.Descendants(XNames.W.comment)
             .Select(static comment => comment.Descendants(XNames.W.p).LastOrDefault())
-            .Select(static para => (para, paraId: (ParaId)ParaId.FromW14(para)!))
+            .Select(static para => (para, paraId: ParaId.FromW14(para)!))
             .Where((p) => p.paraId is not null)
             .ToList();
 

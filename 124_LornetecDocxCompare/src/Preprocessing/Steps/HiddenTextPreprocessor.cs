@@ -182,7 +182,7 @@ namespace Lornetec.Docx.Compare.Preprocessing.Steps
 			var stylesPart = document.MainDocxPart.StylesPart;
 			if (stylesPart is null) return;
 
-			var styleRoot = (XElement)stylesPart.XRoot.Clone();
+			var styleRoot = stylesPart.XRoot.Clone();
 			styleRoot.Descendants(W.vanish).Remove();
 
 			document.MainDocxPart.AddOrReplaceStylePart(styleRoot);

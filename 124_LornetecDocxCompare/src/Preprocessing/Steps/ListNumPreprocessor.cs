@@ -79,8 +79,8 @@ internal class ListNumPreprocessor : IProcessingStep
     {
         return document
             .ContentParts
-            .SelectMany(part => (IEnumerable<XElement>?)part.XRoot
-                ?.Descendants(DR.complexField) ?? Enumerable.Empty<XElement>()
+            .SelectMany(part => (part.XRoot
+                ?.Descendants(DR.complexField)) ?? Enumerable.Empty<XElement>()
             )
             .Where(field => IsListNum(field))
             .Select(field => new { field, rawInstr = ComplexFieldTransformer.GetInstructionText(field) })
@@ -313,7 +313,7 @@ internal class ListNumPreprocessor : IProcessingStep
                 if (paragraphNumPr is not null || restOfParagraph.Any())
                 {
                     var restOfParagraphParagraphProperties =
-                        (XElement)paragraphProperties.Clone();
+                        paragraphProperties.Clone();
 
                     if (paragraphNumPr is not null)
                     {
@@ -359,7 +359,7 @@ internal class ListNumPreprocessor : IProcessingStep
         {
             // The remaining content after the last field always becomes a paragraph, even when it
             // is empty, so the field's numbering still shows.
-            var lastParagraphProperties = (XElement)paragraphProperties.Clone();
+            var lastParagraphProperties = paragraphProperties.Clone();
 
             if (paragraphNumPr is not null)
             {

@@ -156,7 +156,7 @@ internal class ImplicitNumberingDefinitions
         }
 
         // The changes go into a copy of the root, and the whole part is replaced at the end.
-        var numberingPartXRoot = (XElement)numberingPart.XRoot.AssertNotNull().Clone();
+        var numberingPartXRoot = numberingPart.XRoot.AssertNotNull().Clone();
         // The schema puts abstractNum elements before num elements in the numbering part.
         numberingPartXRoot.AddFirst(_abstractNumElement);
         numberingPartXRoot.Add(_numNumberingElement);

@@ -441,9 +441,9 @@ internal partial class ListNumTransform : IProcessingStep
         return ComplexFieldTransformer.AssembleComplexField(
             new XElement(DR.complexFieldInstructions, new XElement(XNames.W.p, instrText)),
             new XElement(DR.complexFieldContent, new XElement(XNames.W.p, resultRun is null ? null : WrapRevision(resultRun, revision))),
-            WrapRevision(ComplexFieldTransformer.FldCharRun((string)FldCharType.Begin), revision),
-            WrapRevision(ComplexFieldTransformer.FldCharRun((string)FldCharType.Separate), revision),
-            WrapRevision(ComplexFieldTransformer.FldCharRun((string)FldCharType.End), revision),
+            WrapRevision(ComplexFieldTransformer.FldCharRun(FldCharType.Begin), revision),
+            WrapRevision(ComplexFieldTransformer.FldCharRun(FldCharType.Separate), revision),
+            WrapRevision(ComplexFieldTransformer.FldCharRun(FldCharType.End), revision),
             null
         );
     }

@@ -254,7 +254,7 @@ internal class PreprocessVml : IProcessingStep
             {
                 // A clone is inserted so the shape type elsewhere stays in place; the copy gets
                 // its own id and the shape is pointed at it.
-                var newShapeTypeElem = (XElement)shapeTypeElem.Clone();
+                var newShapeTypeElem = shapeTypeElem.Clone();
                 var newId = NewId();
                 newShapeTypeElem
                     .Attribute(VMLUnprefixed.id)

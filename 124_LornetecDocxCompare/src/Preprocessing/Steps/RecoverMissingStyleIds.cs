@@ -16,7 +16,7 @@ internal class RecoverMissingStyleIds : IProcessingStep
     {
         // We work on a clone of the style part as DocxPart.StylesPart.XRoot 
         // does not create a clone.
-        var styles = document.MainDocxPart.StylesPart?.XRoot?.Clone() as XElement;
+        var styles = document.MainDocxPart.StylesPart?.XRoot?.Clone();
         if (styles == null)
         {
             return;

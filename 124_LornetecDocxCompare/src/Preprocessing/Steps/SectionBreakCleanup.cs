@@ -59,7 +59,7 @@ internal static class SectionBreakCleanup
 			{
 				// Kept as a clone so each insertion adds a separate copy and the surviving section
 				// keeps its own element.
-				pending = p.Element(XNames.W.cols)?.Clone() as XElement;
+				pending = p.Element(XNames.W.cols)?.Clone();
 			}
 		}
 	}

@@ -168,7 +168,7 @@ internal static class LeftTableGrouper
         // ReplaceWith puts the wrapper where the table was, so the right document keeps its
         // position and both sides share the same composite shape.
         var element = table.Table.ReplaceWith(tbl => new XElement(DR.compositeTable, UuidUtils.GenerateUuid(), tbl));
-        return (XElement) element;
+        return element;
     }
     
     /// <summary>

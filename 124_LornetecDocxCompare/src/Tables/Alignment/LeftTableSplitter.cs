@@ -76,7 +76,7 @@ internal static class LeftTableSplitter
             parentTable
                 .Elements()
                 .Where(child => child.Name != XNames.W.tr)
-                .Select(child => (XElement)child.Clone()));
+                .Select(child => child.Clone()));
 
         // The parent must carry this attribute; the clone inherits it and it is overwritten with
         // the new id.

@@ -19,7 +19,7 @@ internal static class TableSplitBoundaryFinder
         // Table ids must be unique, because ToDictionary throws on a duplicate key.
         return new SplitBoundaries(
             tables.ToDictionary(
-                table => (string)table.Id,
+                table => table.Id,
                 table => FindTableBoundaries(table.Table)));
     }
 

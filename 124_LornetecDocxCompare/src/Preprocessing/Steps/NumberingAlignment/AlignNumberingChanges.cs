@@ -174,7 +174,7 @@ internal class AlignNumberingChanges : IProcessingStep
             return;
 
         // Edits go to a clone, which then replaces the whole numbering part in one step.
-        var numbering = (XElement)numberingPart.XRoot.Clone();
+        var numbering = numberingPart.XRoot.Clone();
 
         // align references from unique <w:num> elements
         foreach (var numElem in numbering.Descendants(W.num).ToArray())
