@@ -1220,7 +1220,7 @@ namespace Lornetec.PDF.PDFium
                 // Raw pointers are passed, so the managed page handles give no lifetime protection
                 // during the call by themselves.
                 var success = FPDFImageObj_SetBitmap(
-                    pages: loadedPages.Select(x => (nint)x.DangerousGetHandle()).ToArray(),
+                    pages: loadedPages.Select(x => x.DangerousGetHandle()).ToArray(),
                     count: loadedPages.Length,
                     imageObject: hFPDFPageObjectImage,
                     bitmap: hFPDFBitmap

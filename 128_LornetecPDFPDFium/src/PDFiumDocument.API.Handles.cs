@@ -158,7 +158,7 @@ namespace Lornetec.PDF.PDFium
                         // The IDs count up from 1 and are shared across threads through
                         // Interlocked. The loop keeps taking a fresh ID until TryAdd succeeds,
                         // which covers a wrapped counter hitting an ID still in use.
-                        resourceID = (IntPtr)Interlocked.Increment(ref nextResourceID);
+                        resourceID = Interlocked.Increment(ref nextResourceID);
                     } while (_idToResourceStream.TryAdd(resourceID, resourceStream) == false);
 
                     return resourceID;
@@ -257,7 +257,7 @@ namespace Lornetec.PDF.PDFium
                         // Same scheme as the resource IDs, but with its own counter, so a
                         // write-stream ID may equal a resource-stream ID. The two maps must not be
                         // mixed.
-                        writeStreamID = (IntPtr)Interlocked.Increment(ref nextResourceID);
+                        writeStreamID = Interlocked.Increment(ref nextResourceID);
                     } while (_idToWriteStream.TryAdd(writeStreamID, writeStream) == false);
 
                     return writeStreamID;

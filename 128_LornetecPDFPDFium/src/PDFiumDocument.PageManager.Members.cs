@@ -283,9 +283,9 @@ namespace Lornetec.PDF.PDFium
                         var bounds = Rectangle.FromEdges(left.X, left.X + width, left.Y - height, left.Y);
                         SetAnnotationBasics(annotation, API.FPDF_RECTF.FromRectangle(bounds, toPdf), colorToFill, annotationName);
 
-                        var triangle = API.FPDFPageObj_CreateNewPath((float)baseLeft.X, (float)baseLeft.Y);
-                        API.FPDFPath_LineTo(triangle, (float)baseRight.X, (float)baseRight.Y);
-                        API.FPDFPath_LineTo(triangle, (float)apex.X, (float)apex.Y);
+                        var triangle = API.FPDFPageObj_CreateNewPath(baseLeft.X, baseLeft.Y);
+                        API.FPDFPath_LineTo(triangle, baseRight.X, baseRight.Y);
+                        API.FPDFPath_LineTo(triangle, apex.X, apex.Y);
                         API.FPDFPath_Close(triangle);
                         API.FPDFPageObj_SetFillColor(triangle, colorToFill);
                         API.FPDFPath_SetDrawMode(triangle, API.PathConstants.FillMode.Winding, false);

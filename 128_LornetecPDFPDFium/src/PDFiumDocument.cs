@@ -134,7 +134,7 @@ namespace Lornetec.PDF.PDFium
 			// Rejected before any native call, so an unreadable stream is reported as an argument
 			// error rather than as a loader failure.
 			if (!pdfContentStream.CanRead)
-				throw new ArgumentOutOfRangeException(nameof (pdfContentStream), (object) pdfContentStream,
+				throw new ArgumentOutOfRangeException(nameof (pdfContentStream), pdfContentStream,
 					"The Stream is unreadable.");
 			try
 			{
@@ -239,7 +239,7 @@ namespace Lornetec.PDF.PDFium
 		{
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
-				Save((Stream) memoryStream);
+				Save(memoryStream);
 				return memoryStream.ToArray();
 			}
 		}
@@ -405,7 +405,7 @@ namespace Lornetec.PDF.PDFium
 			this.handle = hFPDFDocument;
 			// The handle's finalizer is suppressed, so releasing it relies on PerformDispose; a
 			// document that is never disposed keeps its native handle.
-			GC.SuppressFinalize((object) this.handle);
+			GC.SuppressFinalize(handle);
 			// The page count is read once at construction and never refreshed, so it does not
 			// reflect pages that are added later.
 			this.numPages = PDFiumDocument.API.FPDF_GetPageCount(this.handle);
@@ -548,7 +548,7 @@ namespace Lornetec.PDF.PDFium
 				case PageRotation.Clockwise270Degrees:
 					return PDFiumDocument.API.PageRotation.Clockwise270Degrees;
 				default:
-					throw new ArgumentOutOfRangeException(nameof(pageRotation), (object)pageRotation, (string)null);
+					throw new ArgumentOutOfRangeException(nameof(pageRotation), pageRotation, null);
 			}
 		}
 
@@ -584,7 +584,7 @@ namespace Lornetec.PDF.PDFium
 			PDFiumDocument.PDFFileInformation.PDFVersion? versionOverride = null)
 		{
 			if (!outputStream.CanWrite)
-				throw new ArgumentOutOfRangeException(nameof(outputStream), (object)outputStream,
+				throw new ArgumentOutOfRangeException(nameof(outputStream), outputStream,
 					"The Stream is unwriteable.");
 			using (PreventDispose())
 			{
@@ -624,18 +624,18 @@ namespace Lornetec.PDF.PDFium
 								switch (ex.PdfiumError)
 								{
 									case PdfiumErrorKind.FileAccessError:
-										throw new PDFiumDocument.IOFailureException((Exception)ex);
+										throw new PDFiumDocument.IOFailureException(ex);
 									case PdfiumErrorKind.PDFFormatError:
 									case PdfiumErrorKind.UnsupportedEncryptionError:
 									case PdfiumErrorKind.PageReadError:
-										throw new PDFiumDocument.ContentUnreadableException((Exception)ex);
+										throw new PDFiumDocument.ContentUnreadableException(ex);
 									default:
-										throw new PDFiumDocument.UnknownErrorException((Exception)ex);
+										throw new PDFiumDocument.UnknownErrorException(ex);
 								}
 							}
 							catch (IOException ex)
 							{
-								throw new PDFiumDocument.IOFailureException((Exception)ex);
+								throw new PDFiumDocument.IOFailureException(ex);
 							}
 						}
 					}

@@ -5,7 +5,7 @@ namespace Lornetec.PDF.PDFium
 {
     public class ThreadUnsafeLibraries : ResourceManager
     {
-        private ThreadUnsafeLibraries() : base((ResourceManager)null)
+        private ThreadUnsafeLibraries() : base(null)
         {
         }
 
