@@ -56,22 +56,22 @@ namespace Lornetec.TestUtilities
     {
         public static void AssertBasicMessageMetadata(this string msg, string comparisonId, string accountId)
         {
-            Dictionary<string, object> dictionary = msg.AssertNotNull((string?)null, "AssertBasicMessageMetadata", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 18).FromJson<Dictionary<string, object>>();
-            ((IDictionary<string, object>)dictionary).Should<string, object>().Contain(new KeyValuePair<string, object>("task", "api.tasks.receive_completed_comparison"));
-            ((IDictionary<string, object>)dictionary).Should<string, object>().ContainKey("args", "");
-            ((IEnumerable<string>)dictionary["args"].ToString().AssertNotNull((string?)null, "AssertBasicMessageMetadata", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 23).FromJson<string[]>()).Should().BeEquivalentTo(new string[2] { accountId, comparisonId });
+            Dictionary<string, object> dictionary = msg.AssertNotNull(null, "AssertBasicMessageMetadata", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 18).FromJson<Dictionary<string, object>>();
+            dictionary.Should<string, object>().Contain(new KeyValuePair<string, object>("task", "api.tasks.receive_completed_comparison"));
+            dictionary.Should<string, object>().ContainKey("args", "");
+            dictionary["args"].ToString().AssertNotNull(null, "AssertBasicMessageMetadata", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 23).FromJson<string[]>().Should().BeEquivalentTo(new string[2] { accountId, comparisonId });
         }
 
         public static void AssertErrorMessage(this string msg, string expectedErrorKind, params string[] expectedErrorDetails)
         {
-            JToken jToken = msg.AssertNotNull((string?)null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 31).FromJson<JObject>().SelectToken("kwargs").AssertNotNull((string?)null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 32);
-            jToken.SelectToken("failed").AssertNotNull((string?)null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 34).Value<bool>()
+            JToken jToken = msg.AssertNotNull(null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 31).FromJson<JObject>().SelectToken("kwargs").AssertNotNull(null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 32);
+            jToken.SelectToken("failed").AssertNotNull(null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 34).Value<bool>()
                 .Should()
                 .BeTrue();
-            jToken.SelectToken("error_kind").AssertNotNull((string?)null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 35).Value<string>()
+            jToken.SelectToken("error_kind").AssertNotNull(null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 35).Value<string>()
                 .Should()
                 .Be(expectedErrorKind);
-            string text = jToken.SelectToken("error_details").AssertNotNull((string?)null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 38).Value<string>();
+            string text = jToken.SelectToken("error_details").AssertNotNull(null, "AssertErrorMessage", "C:\\BuildAgent\\work\\5580cabdef57633d\\dotnet\\src\\Lornetec.TestUtilities\\AssertionExtensions.cs", 38).Value<string>();
             // Each expected detail need only be a substring of error_details. With none passed,
             // only failed and error_kind are checked.
             foreach (string expected in expectedErrorDetails)
