@@ -80,7 +80,7 @@ namespace Lornetec.CompareRunner.Messages
             builder.Append("RedlineBaseFilePath = ");
             builder.Append((object?)RedlineBaseFilePath);
             builder.Append(", RedlineSettings = ");
-            builder.Append((object?)RedlineSettings);
+            builder.Append(RedlineSettings);
             builder.Append(", Author = ");
             builder.Append((object?)Author);
             builder.Append(", IgnoreRunnersInChangedPagesOutput = ");

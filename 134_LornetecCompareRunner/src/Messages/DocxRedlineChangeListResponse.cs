@@ -79,7 +79,7 @@ namespace Lornetec.CompareRunner.Messages
             builder.Append(", ChangedPageIndices = ");
             // Unless the concrete list overrides ToString, this shows the list's type name, not
             // its values.
-            builder.Append((object?)ChangedPageIndices);
+            builder.Append(ChangedPageIndices);
             builder.Append(", ClausesPath = ");
             builder.Append((object?)ClausesPath);
             builder.Append(", TokenProvenancePath = ");

@@ -62,7 +62,7 @@ namespace Lornetec.CompareRunner.Messages
             builder.Append("RedlineFilePath = ");
             builder.Append((object?)RedlineFilePath);
             builder.Append(", RedlineSettings = ");
-            builder.Append((object?)RedlineSettings);
+            builder.Append(RedlineSettings);
             return true;
         }
 

@@ -65,7 +65,7 @@ namespace Lornetec.CompareRunner.Messages
             builder.Append("ChangedPagesList = ");
             // Unless the concrete collection overrides ToString, this prints the collection's type
             // name, not the page numbers.
-            builder.Append((object?)ChangedPagesList);
+            builder.Append(ChangedPagesList);
             return true;
         }
 

@@ -55,7 +55,7 @@ namespace Lornetec.CompareRunner.Messages
             builder.Append("DocxRedlineBase = ");
             builder.Append((object?)DocxRedlineBase);
             builder.Append(", RedlineSettings = ");
-            builder.Append((object?)RedlineSettings);
+            builder.Append(RedlineSettings);
             return true;
         }
 

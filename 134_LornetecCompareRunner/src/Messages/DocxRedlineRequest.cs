@@ -60,7 +60,7 @@ namespace Lornetec.CompareRunner.Messages
             builder.Append("DocxRevisionFilePath = ");
             builder.Append((object?)DocxRevisionFilePath);
             builder.Append(", RedlineSettings = ");
-            builder.Append((object?)RedlineSettings);
+            builder.Append(RedlineSettings);
             return true;
         }
 

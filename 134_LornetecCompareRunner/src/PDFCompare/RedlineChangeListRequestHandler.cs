@@ -93,7 +93,7 @@ namespace Lornetec.CompareRunner.PDFCompare
             // documentTokens throws on lookup; a token with null regions adds no pages.
             var tokens = documentTokens.ToDictionary(
                 t => t.Token.Id,
-                t => (ImmutableList<Region>?)t.Regions);
+                t => t.Regions);
 
             return operations
                 .Where(op =>

@@ -367,7 +367,7 @@ namespace Lornetec.CompareRunner.PDFCompare
                     // When content checking is off, isLikelyImage is null, and null.ToString() on
                     // a nullable bool gives an empty string for this key.
                     metadata[MetadataKey.IsLikelyImage] = isLikelyImage.ToString();
-                    return new PdfValidationAndMetadataResponse(request) { Result = PdfLoadResult.Success, PdfFileCopy = (FilePath)tempFilePath, Metadata = metadata };
+                    return new PdfValidationAndMetadataResponse(request) { Result = PdfLoadResult.Success, PdfFileCopy = tempFilePath, Metadata = metadata };
                 }
             }
             catch (PDFiumDocument.InvalidPasswordException)
