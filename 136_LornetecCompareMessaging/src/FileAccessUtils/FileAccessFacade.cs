@@ -94,7 +94,7 @@ namespace Lornetec.CompareMessaging.FileAccessUtils
 
         private static Stream GetStreamFromSaveParams(FileSaveParams saveParams) =>
             saveParams.SourceData != null
-                ? (Stream) new MemoryStream(saveParams.SourceData)
+                ? new MemoryStream(saveParams.SourceData)
                 : new FileStream(saveParams.SourceFilePath, FileMode.Open);
 
         /// <summary>
