@@ -53,7 +53,7 @@ namespace Lornetec.Dms.Imanage.Adapters {
 			// Only a typed success carries the uploaded document, so the link can only be opened
 			// here; any other response still falls through to success.
 			if (result is ImanageSuccess<ImanageSimplifiedDocument> success) {
-				// Open the document if requested BAU-53063
+				// Open the document if requested
 				if (_imanageUserSettings.OpenDocumentAfterExport) {
 					// UseShellExecute hands the HTTP link to the system's default handler,
 					// normally the browser.

@@ -45,7 +45,7 @@ namespace Lornetec.Dms.Imanage.Adapters {
 			// Any response that is not a typed success still reports success below, just without
 			// opening the document.
 			if (response is ImanageSuccess<ImanageSimplifiedDocument> success) {
-				// Open the document if requested BAU-53063
+				// Open the document if requested
 				if (_imanageUserSettings.OpenDocumentAfterExport) {
 					// UseShellExecute lets the system open the HTTP link in the default browser.
 					new Process() {
