@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Lornetec.Bind.Pdf;
 
-/// <summary>The outcome of rewriting one PDF. Never per-glyph data (NFR-6).</summary>
+/// <summary>The outcome of rewriting one PDF. Never per-glyph data.</summary>
 public sealed record RewriteReport(
     IReadOnlyList<PageOutcome> Pages,
     IReadOnlyList<RemovedItem> Removed,
@@ -26,7 +26,7 @@ public abstract record PageOutcome(int Page)
     public sealed record Unchanged(int Page) : PageOutcome(Page);
 }
 
-/// <summary>Counts of what was removed. No text/glyph values (NFR-6).</summary>
+/// <summary>Counts of what was removed. No text/glyph values.</summary>
 public readonly record struct RewriteStats(int Glyphs, int Images, int PathSegments, int Objects)
 {
     /// <summary>
