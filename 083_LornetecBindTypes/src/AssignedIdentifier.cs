@@ -43,7 +43,7 @@ public sealed record AssignedIdentifier
     [JsonPropertyName("finalNumber")]
     public required int FinalNumber { get; init; }
 
-    /// <summary>Assigned / returned / superseded / cancelled — source authority, NEVER inferred from file presence (INV-014.4).</summary>
+    /// <summary>Assigned / returned / superseded / cancelled — source authority, NEVER inferred from file presence.</summary>
     [JsonPropertyName("status")]
     public required IdentifierStatus Status { get; init; }
 

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace Lornetec.Bind.Types;
 
-/// <summary>The lazily-materialized INITIAL contiguous block of an identifier series, chosen atomically with the first successful send that actually consumes an identifier (INV-019.1).</summary>
+/// <summary>The lazily-materialized INITIAL contiguous block of an identifier series, chosen atomically with the first successful send that actually consumes an identifier.</summary>
 /// <remarks>
 /// Planning a send leaves this absent; the range lands together with the entity update
 /// (Range + LastAssigned + Next all advance) and exactly one <c>Assigned</c> record for the chosen

@@ -4,7 +4,7 @@ using System.Text.Json.Serialization;
 namespace Lornetec.Bind.Types;
 
 /// <summary>One window-level OS drag session began (first enter) over the app window.
-/// #105: surfaces create vocabulary immediately so a cross-input drag (external →
+/// Surfaces create vocabulary immediately so a cross-input drag (external →
 /// right-input) gets drop-style feedback the instant it starts, like matter-open drops.</summary>
 public sealed record WindowFilesDraggingEvent
 {
@@ -13,7 +13,7 @@ public sealed record WindowFilesDraggingEvent
     [JsonPropertyName("sources")] public required IReadOnlyList<NewSourceDto> Sources { get; init; }
 }
 
-/// <summary>One window-level OS file drop landed on the app window (#105): the surface
+/// <summary>One window-level OS file drop landed on the app window: the surface
 /// navigates exactly like an app-drag `bind:source-drop`. Pairs with (completes) the
 /// `window.files.dragging` drag-start event.</summary>
 public sealed record WindowFilesDroppedEvent
