@@ -4,7 +4,7 @@ namespace Lornetec.Dms.SharePoint.Connections;
 
 /// <summary>
 /// One row in the Settings → SharePoint accounts grid. Carries everything the
-/// extension needs to render the row AND support Reconnect (SDS-429) without
+/// extension needs to render the row AND support Reconnect without
 /// an extra MSAL disk read: <see cref="HomeAccountId" /> + <see cref="Username" />
 /// feed <c>PowerPointConnect.ReconnectAccountAsync</c> via the snapshot's
 /// <c>FindAccount</c>, and <see cref="TenantId" /> is the cross-check that the

@@ -3,7 +3,7 @@ namespace Lornetec.Dms.SharePoint.Connections;
 /// <summary>
 /// Process-wide holder for the last error message the SharePoint Connect flow
 /// surfaced. Replaces the per-host <c>SPPickSiteViewModel.SPSiteStatus</c>
-/// binding from the pre-SDS-328 code path: the stateless connect flow has no
+/// binding from the earlier code path: the stateless connect flow has no
 /// host-view-model to write into, so errors are surfaced via a single-slot
 /// store that the host UI binds to. <c>string.Empty</c> means "no error to
 /// show" (matches the <c>Grid.GridError</c> attached-property convention).

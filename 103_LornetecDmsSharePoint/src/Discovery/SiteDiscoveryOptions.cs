@@ -2,7 +2,7 @@ namespace Lornetec.Dms.SharePoint.Discovery;
 
 /// <summary>
 /// Tunable knobs for <see cref="CommunicationSitesDiscoverer" />'s no-enumeration
-/// metadata discovery path (SDS-366). The defaults are conservative — bounded
+/// metadata discovery path. The defaults are conservative — bounded
 /// per-source breadth — so an unattended run can never silently drink all of
 /// OneDrive's quota budget.
 /// Callers building an interactive picker can bump these via flags.
@@ -21,7 +21,7 @@ public sealed record SiteDiscoveryOptions
 
 	/// <summary>
 	/// Whether the metadata search should also match <c>SharePointEmbeddedCommunicationSite</c>
-	/// (SDS-448). <c>true</c> (default) preserves the historical ingest behavior of
+	/// <c>true</c> (default) preserves the historical ingest behavior of
 	/// discovering every site the user can be enumerated as: classic Communication
 	/// sites, Team-connected Communication sites, AND embedded SPE Communication
 	/// sites. The per-site picker (<c>DocumentPickerUi</c>) passes <c>false</c>

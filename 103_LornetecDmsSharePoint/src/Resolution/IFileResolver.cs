@@ -15,7 +15,7 @@ namespace Lornetec.Dms.SharePoint.Resolution;
 /// </summary>
 public interface IFileResolver
 {
-	/// Implements FR-018: when the input is ambiguous (multiple signals), the
+	/// When the input is ambiguous (multiple signals), the
 	/// resolver must be explicit about what it chose and why, and surface that
 	/// in the UI rather than silently guessing.
 	Task<Result<ResolvedFile, ResolutionFailureReason>> ResolveAsync(
