@@ -6,7 +6,7 @@ namespace Lornetec.Bind.Engine.Jobs;
 
 /// <summary>Everything <see cref="ExportJobRunner"/> needs to run one export job: the identity, the request,
 /// the resolved bundle, the rendered files, the destination partition, the registered context that drives the
-/// draft inserts (#167), and the <see cref="ExportSource"/> — how the export sources its files and actuals.</summary>
+/// draft inserts, and the <see cref="ExportSource"/> — how the export sources its files and actuals.</summary>
 /// <param name="Retry">the <em>proposal</em> retry key (<see cref="Lornetec.Bind.Agents.Replan.AgentLoop.PreparedReplanKey"/>).</param>
 internal sealed record ExportInputs(
     string JobId,

@@ -5,7 +5,7 @@ using Lornetec.Bind.Types;
 
 namespace Lornetec.Bind.Engine.Jobs;
 
-/// <summary>What the export sources its files and its actuals from — #170. A file given on
+/// <summary>What the export sources its files and its actuals from. A file given on
 /// <see cref="ExportRequestDto.Attachments"/> is <see cref="Verified"/>'s; absent one, <see cref="Generate"/> drafts them.</summary>
 internal abstract record ExportSource
 {
@@ -22,10 +22,10 @@ internal abstract record ExportSource
     /// gates. <paramref name="Renumber"/> / <paramref name="Replan"/> are the closures <see cref="ExportDiagnostics"/> binds
     /// once per export and hands over fresh per attempt's inputs (the diagnostics stay runner-internal — see
     /// <c>ExportDiagnostics.cs</c>). They are plain awaits: the caller invokes them, whatever repair they do already marks
-    /// its attempt's cache (<see cref="GenerateInputs.AttemptCache"/>, #164) and states the attempt's disposition itself,
-    /// with the history note (<see cref="Agents.Replan.AgentLoop.RunAndHandleAsync"/>, #169 — a single place where repair is
+    /// its attempt's cache (<see cref="GenerateInputs.AttemptCache"/>) and states the attempt's disposition itself,
+    /// with the history note (<see cref="Agents.Replan.AgentLoop.RunAndHandleAsync"/> — a single place where repair is
     /// decided and who gets paged), not buried up here in the export's control flow. The runner sets the generate half of
-    /// the input digest from these files at once (<see cref="Cache.ExportLedger.SetRenderedDigest"/>, #167).</summary>
+    /// the input digest from these files at once (<see cref="Cache.ExportLedger.SetRenderedDigest"/>).</summary>
     public sealed record Generate(
         GenerateInputs Inputs,
         Func<MeasuredFrontMatter, Task<GenerateInputs>>? Renumber = null,

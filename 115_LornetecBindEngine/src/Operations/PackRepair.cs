@@ -9,17 +9,17 @@ namespace Lornetec.Bind.Engine.Operations;
 /// Restores the rule packs a crashed op left off. <see cref="BundleBuilder"/>
 /// registers a bundle's pack on its snapshot before logging the op, in one
 /// transaction; the two are separate transactions, so a crash between them
-/// drops the pack from the snapshot while the op still names it (#327/#331).
+/// drops the pack from the snapshot while the op still names it.
 ///
 /// The registry already counts a bundle that names an unregisterable pack as a
 /// comparison failure, so nothing was wedged — but the only route back was the
 /// log, and every doing-route after the crash answers through the snapshot:
 /// cached compares read it, the OPC result tree's on-miss walk answered from
 /// the log and sent the full rows to the snapshot's full cell, and the PDF
-/// rendering under the same key fails instead (#397). <see cref="Put"/> is the
+/// rendering under the same key fails instead. <see cref="Put"/> is the
 /// write side: <see cref="BundleBuilder"/> rebakes through it, so the matter's
 /// last word on a version is the latest write and a crashed write leaves
-/// nothing for an open to reconcile (#400). <see cref="Restore"/> is the
+/// nothing for an open to reconcile. <see cref="Restore"/> is the
 /// matter-load half, for matters that crashed before that write existed.
 ///
 /// Derived state only: the pack is present in full in every covering op's
@@ -36,10 +36,9 @@ internal static class PackRepair
     /// `BakeIncludingUnrevised` rebaking a row missing from the snapshot undoes:
     /// a rebake appends a write only when the row differs, so re-putting an
     /// unchanged customised version over a registration that never reached the
-    /// cell took no effect and left the log naming it (#397). Read-modify-write
+    /// cell took no effect and left the log naming it. Read-modify-write
     /// where the revising one is a replacement: the rest of the version's rows
-    /// are the order pack beside it and the input documents padding the order
-    /// (#400).
+    /// are the order pack beside it and the input documents padding the order.
     /// </summary>
     public static void Put(JsonObject m, JsonObject pack)
     {
@@ -69,7 +68,7 @@ internal static class PackRepair
 
         // Both referrers: a crashed *re*version leaves the bundle holding a pack
         // its batch never registered — which vanishes with a bundle made under
-        // it, so the log can say nothing about it (#396).
+        // it, so the log can say nothing about it.
         var missing = snapshot
             .Rows(SnapshotEntities.Bundle)
             .Select(r => (Row: r, Known: registered))
@@ -129,7 +128,7 @@ internal static class PackRepair
     // snapshot (ReviseBundle copies the order's rulePacks), so no fork is logged
     // for it — but its fork ops are, and `CustomiseRulePack` writes the fork's
     // source pack from the base snapshot it forked, which holds the stock pack
-    // it superseded (#403). Mirrors `putPackName`'s resolution.
+    // it superseded. Mirrors `putPackName`'s resolution.
     private static JsonObject? LoggedPack(IOpLog log, JsonObject bundle)
     {
         var id = bundle.Str("id")!;
