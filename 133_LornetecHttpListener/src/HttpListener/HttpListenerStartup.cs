@@ -3,6 +3,7 @@ using System.Web.Http;
 using Autofac;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.Dms.Imanage.Config;
+using Lornetec.HttpListener.Common;
 using Lornetec.HttpListener.HttpListener.V2;
 using Lornetec.HttpListener.Services;
 using Newtonsoft.Json.Serialization;
@@ -49,7 +50,7 @@ namespace Lornetec.HttpListener.HttpListener
             httpConfiguration.Formatters.JsonFormatter.SerializerSettings.ContractResolver =
                 new DefaultContractResolver { NamingStrategy = new SnakeCaseNamingStrategy() };
 
-            var cors = new System.Web.Http.Cors.EnableCorsAttribute("*", "*", "*");
+            var cors = new PrivateNetworkAccessCorsPolicyProvider();
             httpConfiguration.EnableCors(cors);
 
             app.UseWebApi(httpConfiguration);
