@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using System.Net;
 using System.Net.Http;
 using Lornetec.CompareTool.Ipc.NamedPipe;
@@ -15,7 +14,6 @@ using Lornetec.HttpListener.Services.V2;
 
 namespace Lornetec.HttpListener.HttpListener.V2
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     [RoutePrefix("v2/files")]
     public class FilesController : ApiController
     {
