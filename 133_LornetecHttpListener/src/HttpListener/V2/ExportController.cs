@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Newtonsoft.Json;
 
@@ -64,7 +63,6 @@ namespace Lornetec.HttpListener.HttpListener.V2
     }
 
     [RoutePrefix("v2/dms")]
-    [EnableCors("*","*","*")]
     public class DmsController : ApiController
     {
 
