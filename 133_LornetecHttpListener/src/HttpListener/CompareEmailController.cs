@@ -14,7 +14,6 @@ using log4net;
 namespace Lornetec.HttpListener.HttpListener;
 
 [RoutePrefix("email")]
-[System.Web.Http.Cors.EnableCors("*", "*", "*")]
 public class CompareEmailController : ApiController
 {
     private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);

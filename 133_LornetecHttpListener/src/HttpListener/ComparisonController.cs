@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using System.Net;
 using log4net;
 using Lornetec.HttpListener.Models;
@@ -13,7 +12,6 @@ using Lornetec.CompareTool.Ipc.NamedPipe;
 namespace Lornetec.HttpListener.HttpListener;
 
 [RoutePrefix("comparison")]
-[EnableCors("*", "*", "*")]
 public class ComparisonController : ApiController
 {
     private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);

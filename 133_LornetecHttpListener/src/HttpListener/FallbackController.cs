@@ -2,11 +2,9 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Web.Http;
-using System.Web.Http.Cors;
 
 namespace Lornetec.HttpListener.HttpListener;
 
-[EnableCors("*", "*", "*")]
 public class FallbackController : ApiController
 {
   [HttpGet] [HttpPut] [HttpPost] [HttpOptions] [HttpPatch] [HttpDelete]

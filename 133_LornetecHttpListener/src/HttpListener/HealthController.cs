@@ -1,12 +1,10 @@
 using System;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 
 
 namespace Lornetec.HttpListener.HttpListener
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     [RoutePrefix("health")]
     public class HealthController : ApiController
     {

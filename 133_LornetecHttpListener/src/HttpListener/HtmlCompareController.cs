@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using System.Web.Http.Results;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.HttpListener.Outlook;
@@ -18,7 +17,6 @@ using Newtonsoft.Json.Serialization;
 namespace Lornetec.HttpListener.HttpListener;
 
 [RoutePrefix("html")]
-[EnableCors("*", "*", "*")]
 public class HtmlCompareController : ApiController
 {
   private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);

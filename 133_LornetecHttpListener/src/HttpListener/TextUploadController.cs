@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.HttpListener.Services;
 using Lornetec.HttpListener.Services.V2;
@@ -13,7 +12,6 @@ namespace Lornetec.HttpListener.HttpListener
     /// <summary>
     /// V1 Text upload controller - delegates to V2 logic
     /// </summary>
-    [EnableCors("*", "*", "*")]
     [RoutePrefix("text")]
     public class TextUploadController : ApiController
     {

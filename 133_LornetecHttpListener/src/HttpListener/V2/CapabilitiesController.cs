@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.HttpListener.Models;
 using Lornetec.HttpListener.Services;
@@ -10,7 +9,6 @@ using Lornetec.HttpListener.Services.V2;
 
 namespace Lornetec.HttpListener.HttpListener.V2
 {
-    [EnableCors("*", "*", "*")]
     [RoutePrefix("v2/capabilities")]
     public class CapabilitiesController : ApiController
     {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using Lornetec.HttpListener.Configuration;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Newtonsoft.Json;
@@ -18,7 +17,6 @@ using Lornetec.HttpListener.Services.V2;
 namespace Lornetec.HttpListener.HttpListener.V2
 {
     [RoutePrefix("v2/compare")]
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class CompareController : ApiController
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Net;
 using System.Reflection;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.HttpListener.Models;
 using Lornetec.HttpListener.Services;
@@ -16,7 +15,6 @@ namespace Lornetec.HttpListener.HttpListener.V2
     /// V2 Health controller with fast namedpipe ping-based responses
     /// </summary>
     [RoutePrefix("v2/health")]
-    [EnableCors("*", "*", "*")]
     public class HealthController : ApiController
     {
         private readonly QueryService _queryService;

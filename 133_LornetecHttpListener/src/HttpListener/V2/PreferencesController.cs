@@ -6,7 +6,6 @@ using System.Net;
 using System.Reflection;
 using System.Text.Json;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using Lornetec.CompareTool.Ipc.NamedPipe;
 using Lornetec.HttpListener.Models;
 using log4net;
@@ -18,7 +17,6 @@ namespace Lornetec.HttpListener.HttpListener.V2
     /// V2 Preferences controller for managing Office Add-in preferences via IPC
     /// </summary>
     [RoutePrefix("v2/preferences")]
-    [EnableCors("*", "*", "*")]
     public class PreferencesController : ApiController
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
