@@ -136,9 +136,9 @@ namespace Lornetec.HttpListener.Common
             if (request.Headers.Contains("Access-Control-Request-Private-Network"))
             {
                 mLog.Debug("CORS: Private Network Access preflight request detected");
-                // Allows the client to send the Access-Control-Allow-Private-Network header name
-                // in the request.
-                policy.Headers.Add("Access-Control-Allow-Private-Network");
+                // CorsPolicy has no member for this response header, so it is written on the OWIN
+                // response, which keeps it when the preflight response is sent.
+                request.GetOwinContext()?.Response.Headers.Append("Access-Control-Allow-Private-Network", "true");
             }
 
             // Expose the PNA response headers for JavaScript to read
