@@ -266,5 +266,17 @@ internal static class ColourDefinitionResolver
 
             return new(Hue, Sat, l, Alpha);
         }
+
+        public HslColour WithSat(double sat)
+        {
+            var s = sat switch
+            {
+                < 0 => 0,
+                > 1 => 1,
+                _ => sat
+            };
+
+            return new(Hue, s, Lum, Alpha);
+        }
     }
 }

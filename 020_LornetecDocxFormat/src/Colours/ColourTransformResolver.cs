@@ -115,6 +115,39 @@ namespace Lornetec.Docx.Format.Colours
 
 			} },
 
+			{ XNames.A.sat, (source, element) => {
+				if(!(element.Attribute(XNames.DMLUnprefixed.val)?.Value.TryParsePercentage(out var value) ?? false))
+				{
+					return source;
+				}
+
+				return HslColour.From(source)
+					.WithSat(value)
+					.ToSrgb();
+			} },
+
+			{ XNames.A.satMod, (source, element) => {
+				if(!(element.Attribute(XNames.DMLUnprefixed.val)?.Value.TryParsePercentage(out var value) ?? false))
+				{
+					return source;
+				}
+
+				var hsl = HslColour.From(source);
+				return hsl.WithSat(hsl.Sat * value)
+					.ToSrgb();
+			} },
+
+			{ XNames.A.satOff, (source, element) => {
+				if(!(element.Attribute(XNames.DMLUnprefixed.val)?.Value.TryParsePercentage(out var value) ?? false))
+				{
+					return source;
+				}
+
+				var hsl = HslColour.From(source);
+				return hsl.WithSat(hsl.Sat + value)
+					.ToSrgb();
+			} },
+
 			{ XNames.A.gamma, (source, element) => source.Gamma() },
 			{ XNames.A.comp, (source, element) => source.Complement() },
 			{ XNames.A.inv, (source, element) => source.Inverse() },

@@ -216,4 +216,27 @@ public class DocxFormatTests
         Assert.True(grey.Gamma().R > grey.R);
         Assert.Equal(grey.ToArgb(), grey.Gamma().InverseGamma().ToArgb());
     }
+
+    [Fact]
+    public void ThemeColourWithSaturationModulationIsDesaturated()
+    {
+        using var stream = new MemoryStream();
+        using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+        {
+            var main = doc.AddMainDocumentPart();
+            main.Document = new Document(new Body(new W.Paragraph(new W.Run(new W.Text("themed")))));
+            using var theme = main.AddNewPart<ThemePart>().GetStream(FileMode.Create);
+            using var writer = new StreamWriter(theme);
+            writer.Write("""
+                <a:theme xmlns:a="http://schemas.openxmlformats.org/drawingml/2006/main" name="T"><a:themeElements>
+                <a:clrScheme name="T"><a:accent1><a:srgbClr val="FF0000"><a:satMod val="50%"/></a:srgbClr></a:accent1></a:clrScheme>
+                </a:themeElements></a:theme>
+                """);
+        }
+        using var document = DocxDocument.Open(stream.ToArray(), isEditable: false);
+
+        Assert.True(Lornetec.Docx.Format.Colours.ThemeCache.From(document).TryGetValue("accent1", out var accent));
+
+        Assert.Equal(System.Drawing.Color.FromArgb(191, 64, 64).ToArgb(), accent.ToArgb());
+    }
 }
