@@ -247,7 +247,7 @@ internal static class ColourDefinitionResolver
         {
             var h = hue switch
             {
-                < 0 => 0,
+                < 0 => hue % 360 + 360,
                 > 360 => hue % 360,
                 _ => hue
             };

@@ -68,15 +68,15 @@ namespace Lornetec.Docx.Format.Colours
 			} },
 
 			{ XNames.A.hueOff, (source, element) => {
-				if(!(element.Attribute(XNames.DMLUnprefixed.val)?.Value.TryParsePercentage(out var value) ?? false))
+				if(!int.TryParse(element.Attribute(XNames.DMLUnprefixed.val)?.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var value))
 				{
 					return source;
 				}
 
 				var hsl = HslColour.From(source);
 
-				// The offset is a fraction of a full turn: 0.25 adds 90 degrees.
-				return hsl.WithHue(hsl.Hue + 360 * value).ToSrgb();
+				// The offset is an angle in 60000ths of a degree, like hue: 5400000 adds 90 degrees.
+				return hsl.WithHue(hsl.Hue + value / 60000d).ToSrgb();
 			} },
 
 			{ XNames.A.lum, (source, element) => {

@@ -217,8 +217,7 @@ public class DocxFormatTests
         Assert.Equal(grey.ToArgb(), grey.Gamma().InverseGamma().ToArgb());
     }
 
-    [Fact]
-    public void ThemeColourWithSaturationModulationIsDesaturated()
+    private static System.Drawing.Color ThemeAccent1(string colour)
     {
         using var stream = new MemoryStream();
         using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
@@ -227,16 +226,31 @@ public class DocxFormatTests
             main.Document = new Document(new Body(new W.Paragraph(new W.Run(new W.Text("themed")))));
             using var theme = main.AddNewPart<ThemePart>().GetStream(FileMode.Create);
             using var writer = new StreamWriter(theme);
-            writer.Write("""
+            writer.Write($"""
                 <a:theme xmlns:a="http://schemas.openxmlformats.org/drawingml/2006/main" name="T"><a:themeElements>
-                <a:clrScheme name="T"><a:accent1><a:srgbClr val="FF0000"><a:satMod val="50%"/></a:srgbClr></a:accent1></a:clrScheme>
+                <a:clrScheme name="T"><a:accent1>{colour}</a:accent1></a:clrScheme>
                 </a:themeElements></a:theme>
                 """);
         }
         using var document = DocxDocument.Open(stream.ToArray(), isEditable: false);
 
         Assert.True(Lornetec.Docx.Format.Colours.ThemeCache.From(document).TryGetValue("accent1", out var accent));
+        return accent;
+    }
+
+    [Fact]
+    public void ThemeColourWithSaturationModulationIsDesaturated()
+    {
+        var accent = ThemeAccent1("""<a:srgbClr val="FF0000"><a:satMod val="50%"/></a:srgbClr>""");
 
         Assert.Equal(System.Drawing.Color.FromArgb(191, 64, 64).ToArgb(), accent.ToArgb());
+    }
+
+    [Fact]
+    public void ThemeColourWithHueOffsetTurnsByTheAngle()
+    {
+        var accent = ThemeAccent1("""<a:srgbClr val="FF0000"><a:hueOff val="-7200000"/></a:srgbClr>""");
+
+        Assert.Equal(System.Drawing.Color.FromArgb(0, 0, 255).ToArgb(), accent.ToArgb());
     }
 }
