@@ -50,7 +50,7 @@ public class ImanageOutputExporter : IOutputExporter
         // Without input files the folder stays null and the upload runs with no initial folder;
         // the remembered folder is left as it was.
         if (options?.InputFiles != null)
-            exportFolder = _defaultExportFolder = GetInitialExportFolder(options.ExportInitialDirectoryPolicy, options.InputFiles.Value);
+            exportFolder = GetInitialExportFolder(options.ExportInitialDirectoryPolicy, options.InputFiles.Value);
 
         var response = _imanageService.UploadFile(file.Source, file.ExportName, exportFolder);
         switch (response)
@@ -63,6 +63,15 @@ public class ImanageOutputExporter : IOutputExporter
                 return new ExporterResult(null, Messages.Exporter_Imanage_Cancelled);
 
             case ImanageSuccess<ImanageSimplifiedDocument> {Result: var imanageDocument}:
+                // The folder the document was uploaded to ("library!containerId") is remembered
+                // for the previous-location policy; ids read "library!number.version".
+                if (long.TryParse(imanageDocument.Id?.Split('!').Last().Split('.')[0], out var documentNumber)
+                    && _imanageService.GetContainerId(imanageDocument.Library, documentNumber)
+                    is ImanageSuccess<int> {Result: var uploadContainerId})
+                {
+                    _defaultExportFolder = $"{imanageDocument.Library}!{uploadContainerId}";
+                }
+
                 // The link is opened through the shell, so the default handler for it chooses
                 // which program runs.
                 if (_imanageUserSettings.OpenDocumentAfterExport)
@@ -113,8 +122,7 @@ public class ImanageOutputExporter : IOutputExporter
                 break;
 
             case ExportInitialDirectoryPolicy.PreviousLocation:
-                // Reads the field before the caller assigns the new result, so it yields the
-                // folder from the previous export, or null on the first export.
+                // Yields the folder of the last successful upload, or null before the first one.
                 return _defaultExportFolder;
 
             case ExportInitialDirectoryPolicy.None:
