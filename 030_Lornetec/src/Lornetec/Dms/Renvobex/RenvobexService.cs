@@ -153,8 +153,8 @@ namespace Lornetec.Dms.Renvobex
                 previousLocation = GetFolderUrl(previousLocation); 
             }
 
-            // if all files are versions of the same document, sort by version
-            if (files.Select(d => d.DocumentId).Distinct().Count() == 1)
+            // if all files are versions of the same document (same URL), sort by version
+            if (files.Select(d => d.Url).Distinct().Count() == 1)
             {
                 return files.OrderBy(d => d.Version, new DottedVersionComparer());
             }
