@@ -39,7 +39,7 @@ namespace Lornetec.Dms.Renvobex
             try
             {
                 // A null policy and any policy other than Primary or Secondary reuse
-                // previousLocation, which is null until a file has been selected or downloaded.
+                // previousLocation, which is null until a file has been selected, downloaded or saved.
                 initialFolder = policy switch
                 {
                     ExportInitialDirectoryPolicy.Older => optionsInputFiles.HasValue ? GetInitialFolderUrl(optionsInputFiles.Value.documentOne) : null,
@@ -96,6 +96,7 @@ namespace Lornetec.Dms.Renvobex
                     // contentType is always null here, and the properties dialog is shown so the
                     // user can complete metadata during the save.
                     integration.SaveBinary(stream, location.URL, location.SiteURL, contentType, result.FileSaveMethod, result.CheckInComment, null, ShowPropertiesDialogType.pdsaShow);
+                previousLocation = GetFolderUrl(location.URL);
             }
         }
 
