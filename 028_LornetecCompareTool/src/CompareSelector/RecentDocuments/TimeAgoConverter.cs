@@ -27,14 +27,14 @@ namespace Lornetec.CompareTool.CompareSelector.RecentDocuments
             CultureInfo culture = CultureInfo.CurrentCulture;
             TimeSpan delta = now - dateTime;
 
-            // Ordering matters: the minute and two-hour checks run before the calendar-date
-            // checks, so a time ninety minutes ago that crosses midnight still reads as within the
-            // last hour.
+            // Ordering matters: the minute and hour checks run before the calendar-date checks,
+            // so a time forty minutes ago that crosses midnight still reads as within the last
+            // hour.
             if (delta <= TimeSpan.FromSeconds(60))
             {
                 return Lornetec.Culture.CompareSelector.TimeAgo_WithinLastMinute;
             }
-            if (delta < TimeSpan.FromHours(2))
+            if (delta < TimeSpan.FromHours(1))
             {
                 return Lornetec.Culture.CompareSelector.TimeAgo_WithinLastHour;
             }
