@@ -84,7 +84,7 @@ namespace Lornetec.CompareTool.CompareSelector
             (ESideBySideColorPaletteKey.Red, TextColorPalette.DarkRed.ToColor()),
             (ESideBySideColorPaletteKey.Purple, TextColorPalette.PastelIndigo.ToColor()),
             (ESideBySideColorPaletteKey.Blue, TextColorPalette.Blue.ToColor()),
-            (ESideBySideColorPaletteKey.Green, TextColorPalette.DarkYellow.ToColor()),
+            (ESideBySideColorPaletteKey.Green, TextColorPalette.Green.ToColor()),
             (ESideBySideColorPaletteKey.Purple, TextColorPalette.Violet.ToColor()),
         };
     }
