@@ -59,9 +59,8 @@ namespace Lornetec.CompareTool.DotLornetec
         }
 
         /// <summary>
-        /// Returns false on every path, including success, because the post-processor run is the
-        /// visible outcome; callers cannot tell a shown comparison from a failure by the result
-        /// alone.
+        /// Returns true once the post-processor for a side-by-side or redline project has run;
+        /// false for other output types or when opening fails.
         /// </summary>
         public bool OpenProjectFile(string sourceFilePath, Directory? workingDir = null)
         {
@@ -94,6 +93,8 @@ namespace Lornetec.CompareTool.DotLornetec
                     default:
                         return false;
                 }
+
+                return true;
             }
             catch (Exception e)
             {
