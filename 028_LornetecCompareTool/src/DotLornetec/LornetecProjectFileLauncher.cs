@@ -10,6 +10,7 @@ using Lornetec.CompareTool.ComparisonExecution.Tasks;
 using Lornetec.CompareTool.ComparisonPostProcessors;
 using Lornetec.CompareTool.ComparisonProgress.ComparisonResults;
 using Lornetec.CompareTool.Configuration;
+using Lornetec.CompareTool.DocumentPreparation;
 using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.SettingsUi.QuickCompareSettings;
 using Lornetec.CompareTool.Profiles;
@@ -123,7 +124,9 @@ namespace Lornetec.CompareTool.DotLornetec
             var originalRight = workingDir / EntryPath(workingDir, index.NewOriginalFile);
             TempFile.From(originalRight);
             var rightInput = new LocalInputFile((string)originalRight);
-            ICompareFile? passwordFile = null;
+            // The right side carries the extracted prepared copy, since the context reads the
+            // right file's metadata for the profile's default author.
+            ICompareFile? passwordFile = new ValidatedFileWithMetadata(workingDir / EntryPath(workingDir, index.NewFile), new());
 
             // The session id gets a fresh "open-" identifier so a reopened project does not
             // collide with live sessions.
