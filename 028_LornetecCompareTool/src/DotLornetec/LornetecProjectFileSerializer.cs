@@ -7,6 +7,7 @@ using Lornetec.CompareTool.CompareSelector;
 using Lornetec.CompareTool.ComparisonDisplay;
 using Lornetec.CompareTool.Configuration;
 using Lornetec.CompareTool.DocumentPreparation;
+using Lornetec.CompareTool.InputFile;
 using Lornetec.Json;
 using Lornetec.Utilities.NetStandard;
 using Lornetec.Utilities.NetStandard.Extensions;
@@ -101,13 +102,13 @@ namespace Lornetec.CompareTool.DotLornetec
         }
 
         /// <summary>
-        /// The "original" entries come from empty paths, so opening those entries depends on how
-        /// FilePath and File.Open treat an empty name.
+        /// The "original" entries hold the local copies of the compared inputs (the input itself
+        /// for a local file, the cached copy for a DMS file), which the launcher reopens as inputs.
         /// </summary>
         private void SaveRedlineProject(string savePath)
         {
-            FilePath leftOriginalInput = new FilePath(String.Empty);
-            FilePath rightOriginalInput = new FilePath(String.Empty);
+            FilePath leftOriginalInput = new FilePath(ExportInputLocalPathResolver.Resolve(_comparisonWindowContext.Context.LeftInput, _comparisonWindowContext.Context.Left)!);
+            FilePath rightOriginalInput = new FilePath(ExportInputLocalPathResolver.Resolve(_comparisonWindowContext.Context.RightInput, _comparisonWindowContext.Context.Right)!);
 
             var tempFilesSet = _comparisonWindowContext.RedlineTempFilesSet.AssertNotNull();
             var leftInput = _comparisonWindowContext.Context.Left;
