@@ -17,7 +17,7 @@ namespace Lornetec.CompareTool.Profiles
 
         public string DefaultProfileName
         {
-            // A fallback picked by the merge takes precedence over the stored name until the
+            // The profile name picked by the merge takes precedence over the stored name until the
             // setter clears it.
             get => _cachedDefaultName ?? RedlineProfileRepository.DefaultProfileName;
             set
@@ -109,8 +109,9 @@ namespace Lornetec.CompareTool.Profiles
 
         /// <summary>
         /// Falls back from the configured default to "Basic", then to the first profile, then to an
-        /// inserted built-in default, so the list is never empty. Only a fallback sets the cached
-        /// default name; the stored setting is left unchanged.
+        /// inserted built-in default, so the list is never empty. The cached default name is set to
+        /// the picked profile's own name (a stored name may differ from it in letter case); the
+        /// stored setting is left unchanged.
         /// </summary>
         private IList<RedlineProfileSettings> EnsureDefaultProfile(IList<RedlineProfileSettings> profiles)
         {
@@ -133,8 +134,8 @@ namespace Lornetec.CompareTool.Profiles
                         profiles.Insert(0, configuredDefault);
                     }
                 }   
-                _cachedDefaultName = configuredDefault.Name;
             }
+            _cachedDefaultName = configuredDefault.Name;
             
             return profiles;
         }
