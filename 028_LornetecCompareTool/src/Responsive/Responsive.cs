@@ -329,7 +329,7 @@ public static class Responsive
     }
 
     /// <summary>
-    /// Reclassifies the scope and pushes the new class to every live subscriber.
+    /// Reclassifies the scope and every live subscriber.
     /// </summary>
     private static void Notify(FrameworkElement scope)
     {
@@ -349,13 +349,12 @@ public static class Responsive
 
         var sizeClass = ComputeScopeSizeClass(scope);
         var last = ScopeRegistry.LastClass(scope);
-        // Subscribers are only touched when the scope's class actually changes. Resizes within the
-        // same class cost nothing beyond classification.
-        if (last == sizeClass) return;
-        ScopeRegistry.SetLastClass(scope, sizeClass);
+        // Every subscriber is reclassified by its own breakpoints, which may be crossed while the
+        // scope's class stays the same; Apply rewrites nothing for an element whose class is unchanged.
+        if (last != sizeClass) ScopeRegistry.SetLastClass(scope, sizeClass);
 
         foreach (var sub in ScopeRegistry.AliveSubscribers(scope))
-            Apply(sub, scope, sizeClass);
+            Apply(sub, scope);
     }
 
     private static void OnScopeSizeChanged(object sender, SizeChangedEventArgs e)
@@ -390,11 +389,10 @@ public static class Responsive
         var sizeClass = ComputeScopeSizeClass(scope);
 
         var last = ScopeRegistry.LastClass(scope);
-        if (last == sizeClass) return;
-        ScopeRegistry.SetLastClass(scope, sizeClass);
+        if (last != sizeClass) ScopeRegistry.SetLastClass(scope, sizeClass);
 
         foreach (var sub in ScopeRegistry.AliveSubscribers(scope))
-            Apply(sub, scope, sizeClass);
+            Apply(sub, scope);
     }
 
     private static SizeClass ComputeScopeSizeClass(FrameworkElement scope)
@@ -558,15 +556,14 @@ public static class Responsive
         // Small 상태에서는 Responsive를 적용하지 않음(모든 Margin, FontSize 관련 자원들을 무시)
         if (IsSmallScope(scope))
         {
-            // Clearing the last class makes the next real size differ from it. That forces Notify
-            // and Debounced to push a class to every subscriber again.
+            // Clearing the last class records that the scope has no class while it is collapsed;
+            // Notify and Debounced push a class to every subscriber again at the next real size.
             ScopeRegistry.SetLastClass(scope, null);
             return;
         }
 
-        // A precomputed class comes from Notify or Debounced, which classify with the global
-        // breakpoints only. Per-element Breakpoint values are honoured only when Apply computes
-        // the class itself.
+        // A precomputed class is taken as given; without one the element's own Breakpoint values
+        // (falling back to the globals) decide its class.
         var sizeClass = precomputed ?? ComputeSizeClass(scope, fe);
 
         // Returns early only when the class is unchanged and the element has no margin, size or
