@@ -529,7 +529,7 @@ internal static class OfficeVsto
         Log.Debug($"Registering VSTO add-in for {officeApp} (Scope: {scope}) ...");
 
         var root = SetupShared.GetRootRegistryKey(scope);
-        var keyPath = GetAddInKeyPath(officeApp, addinId);
+        var keyPath = GetAddInKeyPath(officeApp, addinId, root);
         // The root comes from the scope: the current user or the whole machine.
         if (!root.TryOpenOrCreateSubKey(keyPath, out var key))
         {
@@ -590,7 +590,7 @@ internal static class OfficeVsto
         VstoOfficeApp officeApp,
         string addinId)
     {
-        var registryKeyPath = GetAddInKeyPath(officeApp, addinId);
+        var registryKeyPath = GetAddInKeyPath(officeApp, addinId, SetupShared.GetRootRegistryKey(scope));
 
         Log.Debug($"Unregistering VSTO add-in for {officeApp} (Scope: {scope}) ...");
 
@@ -763,7 +763,7 @@ internal static class OfficeVsto
         out string? path)
     {
         path = null;
-        var registryKeyPath = GetAddInKeyPath(app, addinId);
+        var registryKeyPath = GetAddInKeyPath(app, addinId, SetupShared.GetRootRegistryKey(scope));
         var success = SetupShared
             .GetRootRegistryKey(scope)
             .TryGetSubKeyStringValue(registryKeyPath, "Manifest", out var manifestPath);
@@ -901,7 +901,7 @@ internal static class OfficeVsto
         // This writes to the current user's hive even for machine-scope installs, so it affects
         // only this user.
         var root = Registry.CurrentUser;
-        var registryKeyPath = GetAddInKeyPath(officeApp, addinId);
+        var registryKeyPath = GetAddInKeyPath(officeApp, addinId, root);
         if (!root.TryOpenOrCreateSubKey(registryKeyPath, out var key))
         {
             Log.Error($"Failed to open or create the VSTO add-in registry key: " +
@@ -939,11 +939,14 @@ internal static class OfficeVsto
         }
     }
 
-    public static string GetAddInKeyPath(VstoOfficeApp officeApp, string addinId)
+    public static string GetAddInKeyPath(VstoOfficeApp officeApp, string addinId, RegistryKey root)
     {
-        // The key path depends on both the OS bitness and the Office architecture. Every read,
-        // write and delete in this class uses this method, so they all use the same path.
-        var addInPath = Environment.Is64BitOperatingSystem && OfficeInstallationInfo.InstallArch == OfficeInstallArch.x64
+        // The key path depends on the OS bitness, the Office architecture and the hive. 32-bit
+        // Office on 64-bit Windows reads the machine key through WOW64 redirection, which this
+        // 64-bit process reaches under Wow6432Node; HKCU\Software is shared by both views. Every
+        // read, write and delete in this class uses this method, so they all use the same path.
+        var addInPath = Environment.Is64BitOperatingSystem && OfficeInstallationInfo.InstallArch == OfficeInstallArch.x86
+                        && root.Name == Registry.LocalMachine.Name
             ? $@"Software\Wow6432Node\Microsoft\Office\{officeApp}\Addins\{addinId}"
             : $@"Software\Microsoft\Office\{officeApp}\Addins\{addinId}";
 
@@ -960,9 +963,9 @@ internal static class OfficeVsto
     /// <returns>True if installed in either registry CurrentUser or LocalMachine, false if neither (or if error occurred).</returns>
     public static bool IsAddInInstalled(VstoOfficeApp officeApp, string addinId)
     {
-        // The same path is probed under both hives, so the check does not depend on the install
-        // scope.
-        var keyPath = GetAddInKeyPath(officeApp, addinId);
+        // Each hive is probed at the path Office reads there, so the check does not depend on the
+        // install scope.
+        var keyPath = GetAddInKeyPath(officeApp, addinId, Registry.CurrentUser);
 
         try
         {
@@ -982,7 +985,7 @@ internal static class OfficeVsto
         try
         {
             using var machineRoot = Registry.LocalMachine;
-            using var machineKey = machineRoot.OpenSubKey(keyPath, writable: false);
+            using var machineKey = machineRoot.OpenSubKey(GetAddInKeyPath(officeApp, addinId, machineRoot), writable: false);
             if (machineKey != null)
             {
                 Log.Info($"Found {addinId} in {machineRoot.Name}");
