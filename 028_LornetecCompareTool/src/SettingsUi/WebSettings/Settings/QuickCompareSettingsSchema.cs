@@ -176,8 +176,6 @@ public static class QuickCompareSettingsSchema
         {
             var l = features?.Invoke();
             // Each Value is the lower-first enum name that the comparisonType setter parses back.
-            // The exception is "departuresTable", whose enum member is DeparturesList and would
-            // fail Enum.TryParse.
             var comparisonTypes = new[]
             {
                 (Value: "lornetec", Label: "Lornetec (side-by-side)", Type: CompareRunner.ComparisonOutput.Lornetec),
