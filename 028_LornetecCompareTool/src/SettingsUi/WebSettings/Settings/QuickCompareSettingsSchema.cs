@@ -9,7 +9,8 @@ namespace Lornetec.CompareTool.SettingsUi.WebSettings.Settings;
 /// quickCompare.comparisonType: Compare type. Persisted via FeatureConfigurationRegistry.QuickCompare
 ///     (the same backing used by the right-click menu Quick Compare). Valid values:
 ///     lornetec, redline, redlineDocx, trackChangesWord, changedPages, departuresTable.
-/// quickCompare.action: Action type (view, openFile, saveFile, email, clipboard).
+/// quickCompare.action: Action type, the lower-first ExporterId name (none to view, external,
+///     save, quickSave, print, email, copyToClipboard, or an integration exporter's id).
 ///     Persisted as the Action of the QuickCompare descriptor.
 /// quickCompare.selectedFiles: Selected file types for Original/Modified comparisons (string[]).
 ///     Persisted as the Files of the QuickCompare descriptor.
@@ -200,13 +201,13 @@ public static class QuickCompareSettingsSchema
             var l = features?.Invoke();
             var coreActions = new[]
             {
-                new { Value = "openComparison", Label = "View with Lornetec" },
-                new { Value = "openFile", Label = "Open output file" },
-                new { Value = "saveFile", Label = "Save as..." },
-                new { Value = "quickSaveFile", Label = "Save to folder" },
-                new { Value = "printFile", Label = "Print" },
+                new { Value = "none", Label = "View with Lornetec" },
+                new { Value = "external", Label = "Open output file" },
+                new { Value = "save", Label = "Save as..." },
+                new { Value = "quickSave", Label = "Save to folder" },
+                new { Value = "print", Label = "Print" },
                 new { Value = "email", Label = "Email" },
-                new { Value = "clipboard", Label = "Copy to clipboard" }
+                new { Value = "copyToClipboard", Label = "Copy to clipboard" }
             };
 
             // Without a license object or exporter list, only the core actions are offered.
