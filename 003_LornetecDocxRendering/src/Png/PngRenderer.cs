@@ -48,10 +48,17 @@ public sealed partial class PngRenderer
         RenderingDiagnosticsLog.Diagnostics = diagnostics ?? new RenderDiagnostics(MetafileRouting.UnrecognizedRendererSetting);
 
         // The canvas is sized from the page extent plus the overflow band; a run the layout placed past the page
-        // is drawn in that band.
-        RenderingDiagnosticsLog.Diagnostics.NoteOffPageFallback(
-            $"one or more runs lay out outside the {page.PageWidth.ToDouble():0}pt page; each escapes into the "
-                + "overflow band the output canvas gains");
+        // is drawn in that band, and only then is the fallback noted.
+        if (page.AllBlocks.SelectMany(static block => block.Lines).SelectMany(static line => line.Runs).Any(run =>
+                run.Bounds.X < 0 || run.Bounds.Y < 0
+                || run.Bounds.X + run.Bounds.Width > page.PageWidth.ToDouble()
+                || run.Bounds.Y + run.Bounds.Height > page.PageHeight.ToDouble()))
+        {
+            RenderingDiagnosticsLog.Diagnostics.NoteOffPageFallback(
+                $"one or more runs lay out outside the {page.PageWidth.ToDouble():0}pt page; each escapes into the "
+                    + "overflow band the output canvas gains");
+        }
+
 #pragma warning disable CA1416
         // The height adds the trailing overflow band below the page so runs placed past the page
         // edge still land on the canvas. Math.Max keeps each side at least one pixel when a
