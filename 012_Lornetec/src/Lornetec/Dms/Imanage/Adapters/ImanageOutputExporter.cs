@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Lornetec.Dms.Imanage.Models;
+using Lornetec.Dms.Imanage.Tools;
 
 namespace Lornetec.Dms.Imanage.Adapters;
 
@@ -65,7 +66,7 @@ public class ImanageOutputExporter : IOutputExporter
             case ImanageSuccess<ImanageSimplifiedDocument> {Result: var imanageDocument}:
                 // The folder the document was uploaded to ("library!containerId") is remembered
                 // for the previous-location policy; ids read "library!number.version".
-                if (long.TryParse(imanageDocument.Id?.Split('!').Last().Split('.')[0], out var documentNumber)
+                if (ImanageSelectionParser.ParseResourceId(imanageDocument.Id ?? string.Empty) is (_, long documentNumber, _)
                     && _imanageService.GetContainerId(imanageDocument.Library, documentNumber)
                     is ImanageSuccess<int> {Result: var uploadContainerId})
                 {
