@@ -348,10 +348,9 @@ public static class Responsive
         }
 
         var sizeClass = ComputeScopeSizeClass(scope);
-        var last = ScopeRegistry.LastClass(scope);
         // Every subscriber is reclassified by its own breakpoints, which may be crossed while the
-        // scope's class stays the same; Apply rewrites nothing for an element whose class is unchanged.
-        if (last != sizeClass) ScopeRegistry.SetLastClass(scope, sizeClass);
+        // scope's class stays the same.
+        ScopeRegistry.SetLastClass(scope, sizeClass);
 
         foreach (var sub in ScopeRegistry.AliveSubscribers(scope))
             Apply(sub, scope);
@@ -388,8 +387,7 @@ public static class Responsive
 
         var sizeClass = ComputeScopeSizeClass(scope);
 
-        var last = ScopeRegistry.LastClass(scope);
-        if (last != sizeClass) ScopeRegistry.SetLastClass(scope, sizeClass);
+        ScopeRegistry.SetLastClass(scope, sizeClass);
 
         foreach (var sub in ScopeRegistry.AliveSubscribers(scope))
             Apply(sub, scope);
@@ -532,10 +530,9 @@ public static class Responsive
     }
 
     /// <summary>
-    /// The scope is resolved when not given. The class comes from precomputed when supplied,
-    /// otherwise from the element's own breakpoints.
+    /// The scope is resolved when not given. The class comes from the element's own breakpoints.
     /// </summary>
-    private static void Apply(FrameworkElement fe, FrameworkElement scope = null, SizeClass? precomputed = null)
+    private static void Apply(FrameworkElement fe, FrameworkElement scope = null)
     {
         if (scope == null)
         {
@@ -544,8 +541,7 @@ public static class Responsive
 
         if (scope == null) return;
 
-        // Same deferral as in Notify. The retry drops any precomputed class and recomputes it per
-        // element once the scope is laid out.
+        // Same deferral as in Notify. The retry classifies the element once the scope is laid out.
         if (scope.ActualWidth <= 0 || scope.ActualHeight <= 0)
         {
             scope.Dispatcher.BeginInvoke(new Action(() => { Apply(fe, scope); }),
@@ -562,9 +558,8 @@ public static class Responsive
             return;
         }
 
-        // A precomputed class is taken as given; without one the element's own Breakpoint values
-        // (falling back to the globals) decide its class.
-        var sizeClass = precomputed ?? ComputeSizeClass(scope, fe);
+        // The element's own Breakpoint values (falling back to the globals) decide its class.
+        var sizeClass = ComputeSizeClass(scope, fe);
 
         // Returns early only when the class is unchanged and the element has no margin, size or
         // font targets. An element with any such target is reapplied on every call.
