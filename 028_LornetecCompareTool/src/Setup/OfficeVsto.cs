@@ -590,11 +590,11 @@ internal static class OfficeVsto
         VstoOfficeApp officeApp,
         string addinId)
     {
-        var registryKeyPath = GetAddInKeyPath(officeApp, addinId, SetupShared.GetRootRegistryKey(scope));
+        var root = SetupShared.GetRootRegistryKey(scope);
+        var registryKeyPath = GetAddInKeyPath(officeApp, addinId, root);
 
         Log.Debug($"Unregistering VSTO add-in for {officeApp} (Scope: {scope}) ...");
 
-        var root = SetupShared.GetRootRegistryKey(scope);
         try
         {
             // If the key is missing, that is not an error, so removal can be repeated.
@@ -763,10 +763,9 @@ internal static class OfficeVsto
         out string? path)
     {
         path = null;
-        var registryKeyPath = GetAddInKeyPath(app, addinId, SetupShared.GetRootRegistryKey(scope));
-        var success = SetupShared
-            .GetRootRegistryKey(scope)
-            .TryGetSubKeyStringValue(registryKeyPath, "Manifest", out var manifestPath);
+        var root = SetupShared.GetRootRegistryKey(scope);
+        var registryKeyPath = GetAddInKeyPath(app, addinId, root);
+        var success = root.TryGetSubKeyStringValue(registryKeyPath, "Manifest", out var manifestPath);
         if (!success)
         {
             return false;
