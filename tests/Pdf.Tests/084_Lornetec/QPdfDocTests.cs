@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Lornetec.PDF.Qpdf;
+using Lornetec.PDF.Qpdf.Models;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
@@ -126,6 +127,30 @@ namespace Lornetec.Pdf.Tests
         public void LibraryVersion_IsReported()
         {
             Assert.Matches(@"^\d+\.\d+", QPdfDoc.LibraryVersion);
+        }
+
+        [Fact]
+        public void AnnotationName_IsTheNmTextString()
+        {
+            using var doc = QPdfDoc.CreateEmpty();
+            var annot = doc.CreateDict();
+            annot.ReplaceKey("/Subtype", doc.CreateName("/Text"));
+            annot.ReplaceKey("/NM", doc.CreateString("note-1"));
+
+            Assert.Equal("note-1", Assert.IsType<QPdfString>(QPdfAnnotationDict.FromHandle(annot).Name).Value);
+        }
+
+        [Fact]
+        public void MergedFieldAndWidgetName_IsTheNmTextString()
+        {
+            using var doc = QPdfDoc.CreateEmpty();
+            var widget = doc.CreateDict();
+            widget.ReplaceKey("/Subtype", doc.CreateName("/Widget"));
+            widget.ReplaceKey("/T", doc.CreateString("field"));
+            widget.ReplaceKey("/NM", doc.CreateString("widget-1"));
+
+            var annot = Assert.IsAssignableFrom<IQPdfAnnotationDict>(QPdfFieldDictFactory.FromHandle(widget));
+            Assert.Equal("widget-1", Assert.IsType<QPdfString>(annot.Name).Value);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Lornetec.PDF.Qpdf.Models
     /// <summary>
     /// Gets the optional annotation name (<c>/NM</c>), uniquely identifying it within the page.
     /// </summary>
-    QPdfDict? Name { get; }
+    QPdfString? Name { get; }
 
     /// <summary>
     /// Gets the page that contains this annotation, if known.

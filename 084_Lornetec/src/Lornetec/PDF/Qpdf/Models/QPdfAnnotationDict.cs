@@ -17,7 +17,7 @@ public sealed class QPdfAnnotationDict : IQPdfAnnotationDict
             : null;
 
     /// <inheritdoc />
-    public QPdfDict? Name => _dict.TryGetValue<QPdfDict>("/NM", out var nm) ? nm : null;
+    public QPdfString? Name => _dict.TryGetValue<QPdfString>("/NM", out var nm) ? nm : null;
 
     private QPdfAnnotationDict(QPdfDict dict)
     {

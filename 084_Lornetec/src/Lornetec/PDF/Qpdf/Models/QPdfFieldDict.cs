@@ -153,7 +153,7 @@ namespace Lornetec.PDF.Qpdf.Models
             }
         }
 
-        public QPdfDict Name => _dict.GetValueOrDefault<QPdfDict>("/NM");
+        public QPdfString Name => _dict.GetValueOrDefault<QPdfString>("/NM");
 
         public QPdfPage Page
         {
