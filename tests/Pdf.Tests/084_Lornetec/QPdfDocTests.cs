@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Lornetec.PDF.Qpdf;
@@ -151,6 +153,69 @@ namespace Lornetec.Pdf.Tests
 
             var annot = Assert.IsAssignableFrom<IQPdfAnnotationDict>(QPdfFieldDictFactory.FromHandle(widget));
             Assert.Equal("widget-1", Assert.IsType<QPdfString>(annot.Name).Value);
+        }
+
+        /// <summary>
+        /// LZW as the PDF spec writes it (EarlyChange 1): 9-bit codes, MSB first, a clear code first,
+        /// and the first 10-, 11- and 12-bit codes are the ones after table entries 511, 1023, 2047.
+        /// </summary>
+        private static byte[] SpecLzwEncode(byte[] data)
+        {
+            var output = new List<byte>();
+            var table = new Dictionary<string, int>();
+            for (var i = 0; i < 256; i++)
+                table[((char)i).ToString()] = i;
+            int width = 9, nextCode = 258, bitCount = 0;
+            long bits = 0;
+            void Emit(int code)
+            {
+                bits = bits << width | (long)code;
+                bitCount += width;
+                for (; bitCount >= 8; bitCount -= 8)
+                    output.Add((byte)(bits >> bitCount - 8));
+            }
+            void Added()
+            {
+                if (++nextCode is 512 or 1024 or 2048)
+                    width++;
+            }
+
+            Emit(256);
+            var w = ((char)data[0]).ToString();
+            foreach (var b in data.Skip(1))
+            {
+                var wc = w + (char)b;
+                if (table.ContainsKey(wc))
+                {
+                    w = wc;
+                    continue;
+                }
+                Emit(table[w]);
+                table[wc] = nextCode;
+                Added();
+                w = ((char)b).ToString();
+            }
+            Emit(table[w]);
+            Added();
+            Emit(257);
+            if (bitCount > 0)
+                output.Add((byte)(bits << 8 - bitCount));
+            return output.ToArray();
+        }
+
+        private static byte[] RandomBytes(int count)
+        {
+            var data = new byte[count];
+            new Random(1).NextBytes(data);
+            return data;
+        }
+
+        [Fact]
+        public void LzwDecode_StreamPastTheTenBitSwitch_GivesTheDataBack()
+        {
+            var data = RandomBytes(3000);
+
+            Assert.Equal(data, PdfFilters.Decode(SpecLzwEncode(data), new[] { "/LZWDecode" }));
         }
     }
 }

@@ -492,7 +492,7 @@ public static class PdfFilters
 
             // Dictionary growth: the new entry is prev + first byte of the
             // current value, and the code widens once dict.Count reaches
-            // (1 << codeLen) - 2, capped at 12 bits (4096 dictionary entries).
+            // (1 << codeLen) - 1, capped at 12 bits (4096 dictionary entries).
             if (prev is not null && dict.Count < 4096)
             {
                 var entry = new byte[prev.Length + 1];
@@ -500,9 +500,9 @@ public static class PdfFilters
                 entry[prev.Length] = value[0];
                 dict.Add(entry);
 
-                // With 9-bit codes the width becomes 10 once the dictionary holds 510 entries. The
-                // encoder's test uses -1 because of the one-entry lag.
-                if (dict.Count == (1 << codeLen) - 2 && codeLen < 12)
+                // With 9-bit codes the width becomes 10 once the dictionary holds 511 entries. The
+                // encoder's test has no -1 because of the one-entry lag.
+                if (dict.Count == (1 << codeLen) - 1 && codeLen < 12)
                     codeLen++;
             }
 
