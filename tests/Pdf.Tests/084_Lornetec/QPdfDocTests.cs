@@ -217,5 +217,17 @@ namespace Lornetec.Pdf.Tests
 
             Assert.Equal(data, PdfFilters.Decode(SpecLzwEncode(data), new[] { "/LZWDecode" }));
         }
+
+        [Fact]
+        public void LzwEncode_StreamPastTheTenBitSwitch_IsReadByQpdf()
+        {
+            var data = RandomBytes(3000);
+            using var doc = QPdfDoc.CreateEmpty();
+            var stream = doc.CreateStream(new byte[0]);
+
+            stream.ReplaceRawData(PdfFilters.Encode(data, new[] { "/LZWDecode" }), "/LZWDecode");
+
+            Assert.Equal(data, stream.GetData());
+        }
     }
 }

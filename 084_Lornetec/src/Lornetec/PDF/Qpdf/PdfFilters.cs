@@ -517,7 +517,7 @@ public static class PdfFilters
     ///     <see cref="DecodeLzw" />). Each emitted code is followed by one new
     ///     dictionary entry, mirroring the decoder's growth rule, so encode and
     ///     decode agree bit-for-bit. Codes start at 9 bits and widen when the
-    ///     next code reaches (1 &lt;&lt; codeLen) - 1, capped at 12 bits;
+    ///     next code reaches (1 &lt;&lt; codeLen), capped at 12 bits;
     ///     when the dictionary is full, a CLEAR-TABLE code (256) resets the
     ///     dictionary and encoding continues. The stream is closed with the EOD
     ///     code (257) and a final zero-padded byte.
@@ -586,7 +586,7 @@ public static class PdfFilters
 
                 // The decoder's rule, inverted: the next symbol is emitted at
                 // the width the decoder has by then adopted.
-                if (nextCode == (1 << state.CodeLen) - 1 && state.CodeLen < 12)
+                if (nextCode == (1 << state.CodeLen) && state.CodeLen < 12)
                     state.CodeLen++;
             }
             else
@@ -617,7 +617,7 @@ public static class PdfFilters
         if (nextCode < 4096)
         {
             nextCode++;
-            if (nextCode == (1 << state.CodeLen) - 1 && state.CodeLen < 12)
+            if (nextCode == (1 << state.CodeLen) && state.CodeLen < 12)
                 state.CodeLen++;
         }
 
