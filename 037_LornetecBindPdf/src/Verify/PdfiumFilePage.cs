@@ -40,12 +40,8 @@ internal sealed class PdfiumFilePage : IDisposable
                 // Zero-width or inverted boxes give no usable quad.
                 if (r <= l || t <= b) continue;
 
-                // The box corners are mapped through the character's matrix.
-                if (Pdfium.FPDFText_GetMatrix(textPage, i, out var m) == 0) continue;
-                // For example, A=D=1, B=C=0, E=10, F=0 maps (5, 5) to (15, 5).
-                static PdfPoint W(double x, double y, Pdfium.FsMatrix m) => new(
-                    (float)(m.A * x + m.C * y + m.E),
-                    (float)(m.B * x + m.D * y + m.F));
+                // The box is already in page space, so its corners are taken as they are.
+                static PdfPoint W(double x, double y) => new((float)x, (float)y);
 
                 uint code = Pdfium.FPDFText_GetUnicode(textPage, i);
                 // char.ConvertFromUtf32 throws on 0 is not in this set but on surrogates and above
@@ -57,7 +53,7 @@ internal sealed class PdfiumFilePage : IDisposable
                         : "\uFFFD";
                 // The corners go bottom-left, bottom-right, top-right, top-left.
                 result.Add((text, new Quad(
-                    W(l, b, m), W(r, b, m), W(r, t, m), W(l, t, m))));
+                    W(l, b), W(r, b), W(r, t), W(l, t))));
             }
         }
         finally

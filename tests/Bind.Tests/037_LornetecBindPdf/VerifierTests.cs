@@ -76,9 +76,18 @@ namespace Lornetec.Bind.Tests
         {
             var results = Verify(_ => Pdf(("Hello secret world", 72)));
 
-            Assert.Equal("secret", string.Concat(results["glyphs"].Where(f => f.Kind == "glyph")
+            Assert.Equal("secret", string.Concat(results["glyphs"].Where(f => f.Kind == "glyph" && f.Detail.StartsWith("PdfPig "))
                 .Select(f => f.Detail.Split('\'')[1])).Trim());
             Assert.Empty(results["pixels"]);
+        }
+
+        [Fact]
+        public void TextLeftUnderTheRemovedArea_IsFoundByPdfiumToo()
+        {
+            var results = Verify(_ => Pdf(("Hello secret world", 72)));
+
+            Assert.Equal("secret", string.Concat(results["glyphs"].Where(f => f.Detail.StartsWith("PDFium "))
+                .Select(f => f.Detail.Split('\'')[1])).Trim());
         }
 
         [Fact]
