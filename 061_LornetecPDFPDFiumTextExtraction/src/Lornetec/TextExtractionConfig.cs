@@ -47,6 +47,7 @@ namespace Lornetec
                 /// enum's zero value, which need not be BlockFragments.
                 /// </summary>
                 private readonly ReadingOrderBound.NodeType _mReadingOrderNodeType;
+                private readonly List<List<Rectangle>> _mTextHeaderBoundingBoxesByPage;
 
                 public bool IncludeTextCharacters { get { return _mIncludeTextCharacters; } }
                 public bool IncludeLineFragments { get { return _mIncludeLineFragments; } }
@@ -79,6 +80,7 @@ namespace Lornetec
                 public bool CompressBlockFragments { get { return BlockCompressionMaxBlocksCount != null; } }
                 
                 public ReadingOrderBound.NodeType ReadingOrderNodeType { get { return _mReadingOrderNodeType; } }
+                public List<List<Rectangle>> TextHeaderBoundingBoxesByPage { get { return _mTextHeaderBoundingBoxesByPage; } }
 
                 /// <summary>
                 /// Every flag is false, compression is null and the node type is the enum's zero
@@ -120,7 +122,8 @@ namespace Lornetec
                     bool includeWordsX,
                     bool saveLastResult,
                     bool debugHeadersAndFooters,
-                    ReadingOrderBound.NodeType readingOrderNodeType = ReadingOrderBound.NodeType.BlockFragments
+                    ReadingOrderBound.NodeType readingOrderNodeType = ReadingOrderBound.NodeType.BlockFragments,
+                    List<List<Rectangle>> textHeaderBoundingBoxesByPage = null
                 )
                 {
                     _mIncludeBoundsAndSizes = includeBoundsAndSizes;
@@ -147,6 +150,7 @@ namespace Lornetec
                     _mSaveLastResult = saveLastResult;
                     _mReadingOrderNodeType = readingOrderNodeType;
                     _mDebugHeadersAndFooters = debugHeadersAndFooters;
+                    _mTextHeaderBoundingBoxesByPage = textHeaderBoundingBoxesByPage;
                 }
             }
 
@@ -334,7 +338,8 @@ namespace Lornetec
                         IncludeWordsX,
                         SaveLastResult,
                         DebugHeadersAndFooters,
-                        _mReadingOrderNodeType
+                        _mReadingOrderNodeType,
+                        _headerBounds
                         );
                 }
             }

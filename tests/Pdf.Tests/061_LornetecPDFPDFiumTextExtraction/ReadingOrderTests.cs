@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using Lornetec.PDF.Common.Primitives;
+using Lornetec.PDF.PDFiumTextExtraction;
 using Lornetec.PDF.PDFiumTextExtraction.TextExtraction.Segmentation;
 using Xunit;
 
@@ -94,5 +96,15 @@ public class ReadingOrderTests
         points.Sort((a, b) => -1 * a.CompareTo(b));
 
         Assert.Equal(new[] { new Point(50, 40), new Point(300, 40), new Point(50, 700), new Point(300, 700) }, points);
+    }
+
+    [Fact]
+    public void HeaderBoundsGivenToTheBuilderReachTheBuiltConfig()
+    {
+        var bounds = new List<List<Rectangle>> { new() { LineBox(50, 20) }, new() };
+
+        var config = new TextExtractionConfigBuilder().WithTextHeaderBounds(bounds).Build();
+
+        Assert.Same(bounds, config.TextHeaderBoundingBoxesByPage);
     }
 }
