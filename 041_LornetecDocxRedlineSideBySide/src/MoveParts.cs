@@ -212,18 +212,12 @@ internal static class MoveParts
                     break;
 
                 default:
-                    if (part.Kind == SpanKind.Delete)
-                    {
-                        toMove.Add(atom);
-                        toMoveInGroup.TryAdd(part.Group, key);
-                    }
-
                     // Every non-Insert fragment of moveTo is in tbl, so this lookup never misses.
                     // Unmatched fragments map to -1, which always falls below the cursor.
                     int index = corresponding[atom];
                     // A move-from fragment already passed by the cursor cannot be paired again
                     // without reordering. A move-to fragment then stands alone, and a deleted
-                    // fragment adds nothing, although it is still queued for removal above.
+                    // fragment stays where it is, in its own group.
                     if (index < cursor)
                     {
                         if (part.Kind == SpanKind.MoveTo)
@@ -233,6 +227,12 @@ internal static class MoveParts
                         }
 
                         break;
+                    }
+
+                    if (part.Kind == SpanKind.Delete)
+                    {
+                        toMove.Add(atom);
+                        toMoveInGroup.TryAdd(part.Group, key);
                     }
 
                     FlushFrom(index);

@@ -103,6 +103,34 @@ public sealed class RedlineSideBySideProjectorTests : DocxCompareTestBase
     }
 
     [Fact]
+    public void MoveParts_DeletionInMoveToRangeNotAlignedWithMoveFrom_IsKept()
+    {
+        const string w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+        var body = Lornetec.Xml.XDocument.Parse(
+            $"<w:body xmlns:w=\"{w}\">" +
+            "<w:p><w:moveFromRangeStart w:id=\"1\" w:name=\"move1\"/><w:moveFrom w:id=\"2\"><w:r><w:t>Alpha</w:t></w:r></w:moveFrom><w:moveFromRangeEnd w:id=\"1\"/></w:p>" +
+            "<w:p><w:moveToRangeStart w:id=\"3\" w:name=\"move1\"/><w:moveTo w:id=\"4\"><w:r><w:t>Alpha</w:t></w:r></w:moveTo>" +
+            "<w:del w:id=\"5\"><w:r><w:delText>Zeta</w:delText></w:r></w:del><w:moveToRangeEnd w:id=\"3\"/></w:p>" +
+            "</w:body>").Root!;
+        var paragraphs = body.Elements(Lornetec.Xml.XNamespace.Get(w) + "p").Select(p => ("part", p)).ToArray();
+        var moveNames = body.Descendants()
+            .Where(e => e.Name.LocalName is "moveFrom" or "moveTo")
+            .ToDictionary(e => e, _ => "move1");
+        var groups = new System.Collections.Generic.Dictionary<int, ChangeGroup>();
+        var weave = paragraphs.ToDictionary(p => p.p, p => ParagraphAtoms.Read(p.p).Select(atom =>
+        {
+            var group = 1 + (int)atom.Kind;
+            groups[group] = new ChangeGroup(group, "part", null, null, null);
+            return atom with { Group = group };
+        }).ToList());
+
+        MoveParts.Apply(paragraphs, weave, groups, moveNames);
+
+        var moveTo = weave[paragraphs[1].p];
+        Assert.Equal("Zeta", new string(moveTo.Where(a => a.Kind == SpanKind.Delete).Select(a => a.Value).ToArray()));
+    }
+
+    [Fact]
     public void CompareFromStampedSources_FromPdfMode_IsRefused()
     {
         var left = WriteDocx("left.docx", "Alpha.");
