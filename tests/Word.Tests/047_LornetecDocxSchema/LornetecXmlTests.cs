@@ -19,6 +19,22 @@ public class LornetecXmlTests
     }
 
     [Fact]
+    public void CorePropertyDatesAreFoundByTheirDcNames()
+    {
+        var core = XDocument.Parse(
+            "<cp:coreProperties xmlns:cp=\"http://schemas.openxmlformats.org/package/2006/metadata/core-properties\" " +
+            "xmlns:dc=\"http://purl.org/dc/elements/1.1/\" xmlns:dcterms=\"http://purl.org/dc/terms/\">" +
+            "<dc:creator>Ann</dc:creator>" +
+            "<dcterms:created>2024-01-02T03:04:05Z</dcterms:created>" +
+            "<dcterms:modified>2024-02-03T04:05:06Z</dcterms:modified>" +
+            "</cp:coreProperties>").Root!;
+
+        Assert.Equal("Ann", core.Element(Lornetec.Docx.Schema.XNames.DC.creator)?.Value);
+        Assert.Equal("2024-01-02T03:04:05Z", core.Element(Lornetec.Docx.Schema.XNames.DC.created)?.Value);
+        Assert.Equal("2024-02-03T04:05:06Z", core.Element(Lornetec.Docx.Schema.XNames.DC.modified)?.Value);
+    }
+
+    [Fact]
     public void NamesAreInternedSoEqualNamesAreTheSameObject()
     {
         Assert.Same(XName.Get("{" + WordNs + "}p"), W + "p");
