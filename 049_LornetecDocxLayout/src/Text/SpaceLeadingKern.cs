@@ -37,8 +37,8 @@ internal static class SpaceLeadingKern
             glyphs[i] = IsSpaceBeforeGlyph(kerned.Glyphs, text, i) && i < pristine.Glyphs.Count
                 ? pristine.Glyphs[i] with { Clusters = kerned.Glyphs[i].Clusters }
                 : kerned.Glyphs[i];
-        // The run's advance stays the kerned total even when glyphs are swapped.
-        return new([.. glyphs], kerned.Advance, text, kerned.Decorations);
+        // The run's advance is the sum of its glyphs, swapped ones included.
+        return new([.. glyphs], glyphs.Sum(g => g.XAdvancePoints), text, kerned.Decorations);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
