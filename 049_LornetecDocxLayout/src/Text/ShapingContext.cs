@@ -104,7 +104,7 @@ internal static class ShapingContext
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static ShapedRun Slice(ShapedRun shaped, int lo, int hi) => new(
-        [.. shaped.Glyphs.Skip(lo).Take(hi - lo)], shaped.Advance,
+        [.. shaped.Glyphs.Skip(lo).Take(hi - lo)], shaped.Glyphs.Skip(lo).Take(hi - lo).Sum(g => g.XAdvancePoints),
         shaped.Text[lo..hi], shaped.Decorations);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
