@@ -24,10 +24,6 @@ namespace Lornetec.Pptx.Redline.Extensions {
         return;
       }
 
-      // SetShading always turns the fill solid, so by the next check a non-picture shape no longer
-      // has a picture fill and falls through to the final branch.
-      shape.FillFormat?.SetShading(c);
-
       if (shape is IPictureFrame pictureFrame) {
         // Pictures are made half transparent and keep their image rather than being covered by a
         // solid fill.

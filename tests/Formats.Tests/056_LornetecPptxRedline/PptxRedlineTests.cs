@@ -8,6 +8,7 @@ using Lornetec.Utilities.NetCore;
 using Lornetec.Utilities.NetStandard.Files;
 using Xunit;
 using A = DocumentFormat.OpenXml.Drawing;
+using P = DocumentFormat.OpenXml.Presentation;
 
 namespace Lornetec.Formats.Tests;
 
@@ -97,5 +98,46 @@ public sealed class PptxRedlineTests : IDisposable
         var runs = Runs(output);
         Assert.Equal("Quarterly results", string.Concat(runs.Select(r => r.Text)));
         Assert.DoesNotContain(runs, r => r.Struck || r.Underlined);
+    }
+
+    [Fact]
+    public void CompareCore_InsertedShapeKeepsItsPictureFill()
+    {
+        var left = Write("left.pptx", "Quarterly results");
+        var right = Path.Combine(_dir, "right.pptx");
+        using (var pptx = PptxChangeListTests.MakePptx(
+                   ("Body", 40, 40, 600, 80, ["Quarterly results"]),
+                   ("Added", 40, 300, 600, 80, ["A brand new box"])))
+        using (var file = File.Create(right))
+        {
+            pptx.CopyTo(file);
+        }
+
+        // The added shape is filled with a one-pixel picture.
+        using (var doc = PresentationDocument.Open(right, true))
+        {
+            var slidePart = doc.PresentationPart!.SlideParts.Single();
+            var image = slidePart.AddImagePart(ImagePartType.Png);
+            using (var png = new MemoryStream(Convert.FromBase64String(
+                       "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==")))
+            {
+                image.FeedData(png);
+            }
+
+            slidePart.Slide.Descendants<P.Shape>().Single(s => s.InnerText.Contains("brand new")).ShapeProperties!
+                .AppendChild(new A.BlipFill(new A.Blip { Embed = slidePart.GetIdOfPart(image) }, new A.Stretch(new A.FillRectangle())));
+        }
+
+        var output = Path.Combine(_dir, "redline.pptx");
+        var registry = new EventRegistry(new PowerPointRedlineConfig().MarkupSettings);
+
+        new PptxComparerCore(new PowerPointRedlineConfig())
+            .Compare((FilePath)left, (FilePath)right, registry, (FilePath)output);
+
+        using var result = PresentationDocument.Open(output, false);
+        var added = result.PresentationPart!.SlideParts.Single().Slide
+            .Descendants<P.Shape>().Single(s => s.InnerText.Contains("brand new"));
+        Assert.Null(added.ShapeProperties!.GetFirstChild<A.SolidFill>());
+        Assert.NotNull(added.ShapeProperties!.GetFirstChild<A.BlipFill>()?.Blip?.GetFirstChild<A.AlphaModulationFixed>());
     }
 }
