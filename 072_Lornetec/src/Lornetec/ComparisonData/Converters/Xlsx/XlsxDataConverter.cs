@@ -257,7 +257,6 @@ public static class XlsxDataConverter
     private static JsonObject ConvertMarkupScheme(RawXlsxInlineMarkupScheme scheme)
     {
         var cellModified = new JsonObject();
-        AddIfNotNull(cellModified, "textColor", scheme.ChangedCellValueColour);
         AddIfNotNull(cellModified, "highlightColor", scheme.ChangedCellValueColour);
 
         var data = new JsonObject();
