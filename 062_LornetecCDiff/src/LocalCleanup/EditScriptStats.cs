@@ -58,10 +58,10 @@ namespace Lornetec.CDiff.LocalCleanup
         public EditScriptStats(EditScript diff)
         {
             var eq = new List<int>();
-            // Every node that is not DelIns is counted as Eq, and that includes Move nodes.
+            // Move nodes carry a cut and a paste, so they are counted with the DelIns nodes.
             foreach (var n in diff.Select(node => node.Value))
             {
-                if (n.Op == Op.DelIns)
+                if (n.Op != Op.Eq)
                 {
                     delLength += n.Del.Length;
                     insLength += n.Ins.Length;

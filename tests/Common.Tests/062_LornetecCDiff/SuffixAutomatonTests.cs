@@ -1,5 +1,6 @@
 using System.Linq;
 using Lornetec.CDiff;
+using Lornetec.CDiff.LocalCleanup;
 using Lornetec.Collections;
 using Lornetec.Utilities.NetCore;
 using Xunit;
@@ -72,4 +73,23 @@ public class SuffixAutomatonTests
         Assert.Contains("Beta paragraph follows with different", cut.LeftText);
         Assert.Equal(cut.LeftText, paste.RightText);
     }
+
+    [Fact]
+    public void EditScriptStats_CountsMovesAsDeletesAndInserts()
+    {
+        var script = new EditScript();
+        script.AppendEqual("The ");
+        script.AppendMove("moved text ", "", 1, null);
+        script.AppendEqual("stays");
+        script.AppendMove("", "moved text ", 1, null);
+
+        var stats = new EditScriptStats(script);
+
+        Assert.Equal(9, stats.EqLength);
+        Assert.Equal(11, stats.DelLength);
+        Assert.Equal(11, stats.InsLength);
+        Assert.Equal(1, stats.DelCount);
+        Assert.Equal(1, stats.InsCount);
+    }
+
 }
