@@ -61,9 +61,9 @@ namespace Lornetec.CDiff.LocalCleanup
             var eq = new List<int>();
             foreach (var n in diff.Select(node => node.Value))
             {
-                // Every node that is not DelIns falls to the Eq branch below, the same way as in
-                // EditScriptStats.
-                if (n.Op == Op.DelIns)
+                // Move nodes carry a cut and a paste, so they are counted with the DelIns nodes, the
+                // same way as in EditScriptStats.
+                if (n.Op != Op.Eq)
                 {
                     // The local name shadows the field of the same name, which is why the field is
                     // written through this.delCount.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Lornetec.CDiff;
 using Lornetec.CDiff.LocalCleanup;
@@ -92,4 +93,21 @@ public class SuffixAutomatonTests
         Assert.Equal(1, stats.InsCount);
     }
 
+    [Fact]
+    public void ExtendedEditScriptStats_CountsMovesAsDeletesAndInserts()
+    {
+        var script = new EditScript();
+        script.AppendEqual("The ");
+        script.AppendMove("moved text ", "", 1, null);
+        script.AppendEqual("stays");
+        script.AppendMove("", "moved text ", 1, null);
+
+        var stats = new ExtendedEditScriptStats(script, new HashSet<char> { ' ' });
+
+        Assert.Equal(8, stats.EqLength);
+        Assert.Equal(9, stats.DelLength);
+        Assert.Equal(9, stats.InsLength);
+        Assert.Equal(1, stats.DelCount);
+        Assert.Equal(1, stats.InsCount);
+    }
 }
