@@ -366,16 +366,16 @@ public static class SuffixAutomaton
 
 		var editScript = BasicDiff2(leftCompressed, rightCompressed);
 
+		// Decompression happens before the anchors are taken, so that the anchors, the move search
+		// over the original texts and MoveAligner all use positions in the original texts.
+		editScript = TocCleaner.Decompress(editScript, leftTocs, rightTocs);
+
 		// Only equal runs of at least 20 characters are offered to the native move finder as
-		// anchors. Their positions come from the compressed script.
+		// anchors.
 		var moves = editScript.Where(c => c.Value is Equal && c.Value.Eq.Length >= 20).Select(c =>
 			new Change(ChangeType.Match, c.Key.Left, c.Key.Right, c.Value.Eq.Length)).ToArray();
 
 		var cuttedPairs = FindMoves(leftText, rightText, movesThreshold, moves).ToList();
-
-		// Decompression happens after the move search and before alignment, so that MoveAligner
-		// sees positions in the original texts.
-		editScript = TocCleaner.Decompress(editScript, leftTocs, rightTocs);
 
 		// remove matches that conflict with matched moves or delete them accordingly
 		cuttedPairs = LocalCleanup.MoveAligner

@@ -76,6 +76,28 @@ public class SuffixAutomatonTests
     }
 
     [Fact]
+    public void DiffWithAdvancedMoves_DetectsMovedSentenceAfterLongDotLeader()
+    {
+        var contents = "Contents" + new string('.', 100) + " 1\n";
+        const string opening = "Alpha paragraph opens the agreement here. It has two sentences in it. ";
+        const string clause = "The moved clause states payment is due within thirty days. Late payment bears interest at five percent. ";
+        const string moved = "Beta paragraph follows with different words. It also talks about other matters entirely. ";
+        const string closing = "Gamma paragraph closes everything at the end. Nothing more is said after this.";
+        var left = contents + opening + clause + moved + closing;
+        var right = contents + opening + moved + clause + closing;
+
+        var script = SuffixAutomaton.DiffWithAdvancedMoves(left, right, 20);
+
+        Assert.Equal(left, script.LeftText());
+        Assert.Equal(right, script.RightText());
+        var cut = Assert.Single(script.Values.OfType<Move>(), m => m.Del.Length > 0);
+        var paste = Assert.Single(script.Values.OfType<Move>(), m => m.Ins.Length > 0);
+        Assert.Equal(cut.Id, paste.Id);
+        Assert.Contains("Beta paragraph follows with different", cut.LeftText);
+        Assert.Equal(cut.LeftText, paste.RightText);
+    }
+
+    [Fact]
     public void EditScriptStats_CountsMovesAsDeletesAndInserts()
     {
         var script = new EditScript();
