@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using Lornetec.AppInsights;
 using Lornetec.Monitoring;
 using Microsoft.ApplicationInsights.DataContracts;
@@ -77,6 +80,44 @@ public class AppInsightsMonitoringProcessorTests
         var request = Assert.IsType<RequestTelemetry>(channel.Items[1]);
         Assert.Equal("Error", request.Properties["Level"]);
         Assert.False(request.Success);
+    }
+
+    [Fact]
+    public async Task ConcurrentCaptures_EachRecordKeepsItsOwnCallersMetadata()
+    {
+        var (processor, channel) = Create("Info");
+        var properties = new BlockingProperties { ["Identifier"] = "cmp-a" };
+
+        // The request stops while its properties are read, after its metadata has been applied.
+        var request = Task.Run(() => processor.CaptureRequest(
+            new RequestData("compare", DateTimeOffset.UtcNow, TimeSpan.FromSeconds(1), "200", true),
+            new TrackData(properties), new TrackMetadata("session-a", "op-a", "user-a")));
+        Assert.True(properties.Entered.Wait(TimeSpan.FromSeconds(10)));
+        var message = Task.Run(() => processor.CaptureMessage("other", MonitoringMsgLevel.Info, null,
+            new TrackMetadata("session-b", "op-b", "user-b")));
+        await Task.WhenAny(message, Task.Delay(500));
+        properties.Release.Set();
+        await Task.WhenAll(request, message);
+
+        var sentRequest = Assert.Single(channel.Items.OfType<RequestTelemetry>());
+        Assert.Equal("session-a", sentRequest.Context.Session.Id);
+        Assert.Equal("op-a", sentRequest.Context.Operation.Id);
+        Assert.Equal("user-a", sentRequest.Context.User.Id);
+        var sentEvent = Assert.Single(channel.Items.OfType<EventTelemetry>());
+        Assert.Equal("session-b", sentEvent.Context.Session.Id);
+    }
+
+    private sealed class BlockingProperties : Dictionary<string, string>, IEnumerable<KeyValuePair<string, string>>
+    {
+        public ManualResetEventSlim Entered { get; } = new();
+        public ManualResetEventSlim Release { get; } = new();
+
+        IEnumerator<KeyValuePair<string, string>> IEnumerable<KeyValuePair<string, string>>.GetEnumerator()
+        {
+            Entered.Set();
+            Release.Wait(TimeSpan.FromSeconds(10));
+            return GetEnumerator();
+        }
     }
 
     [Fact]
