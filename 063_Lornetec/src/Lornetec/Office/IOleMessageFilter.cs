@@ -25,7 +25,7 @@ internal interface IOleMessageFilter
         [In] [MarshalAs(UnmanagedType.I4)] NativeMethods.CALLTYPE dwCallType,
         [In] uint htaskCaller,
         [In] uint dwTickCount,
-        [In] nint? lpInterfaceInfo);
+        [In] nint lpInterfaceInfo);
 
     /// <summary>
     ///     <see href="http://msdn.microsoft.com/en-us/library/ms678450(v=vs.85).aspx">IOleMessageFilter.RetryRejectedCall method</see>

@@ -42,7 +42,7 @@ public sealed class MessageFilter : IOleMessageFilter
         NativeMethods.CALLTYPE dwCallType,
         uint htaskCaller,
         uint dwTickCount,
-        IntPtr? lpInterfaceInfo
+        IntPtr lpInterfaceInfo
     )
     {
         // Every incoming call is accepted.
