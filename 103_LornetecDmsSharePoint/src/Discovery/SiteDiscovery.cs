@@ -54,10 +54,17 @@ namespace Lornetec.Dms.SharePoint.Discovery
             IdentityAuthContext authContext, [EnumeratorCancellation] CancellationToken ct)
         {
             // Uses default options, so the Search source must still pass IsApplicable with them or
-            // the stream is empty.
+            // the stream is empty. Only sites whose name or address path contains the query, in
+            // any case, are passed on.
             await foreach (var site in StreamSitesAsync(new SiteDiscoveryOptions(), authContext, ct,
                                s => s.Source == DiscoverySource.Search))
             {
+                if (!site.DisplayName.Contains(query, StringComparison.OrdinalIgnoreCase)
+                    && !site.WebUrl.AbsolutePath.Contains(query, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
                 yield return site;
             }
         }
