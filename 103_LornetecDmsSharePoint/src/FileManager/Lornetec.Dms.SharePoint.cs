@@ -151,10 +151,11 @@ namespace Lornetec.Dms.SharePoint.FileManager
                     allLocators.Add(
                         new ItemLocator
                         {
-                            Path =
-                            [
-                                $"{(result.Folder != null ? SITE_Identifier : FILE_Identifier)}{DELIMITER}{result.Id}"
-                            ]
+                            // A folder is placed under its site and drive, as [SITE|s, DRIVE|d, f],
+                            // so opening it reads its own id as an item of that drive.
+                            Path = result.Folder != null
+                                ? [$"{SITE_Identifier}{DELIMITER}{result.ParentReference?.SiteId}", $"{DRIVE_Identifier}{DELIMITER}{result.ParentReference?.DriveId}", result.Id]
+                                : [$"{FILE_Identifier}{DELIMITER}{result.Id}"]
                         });
                 });
 
