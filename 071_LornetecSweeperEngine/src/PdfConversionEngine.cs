@@ -97,16 +97,41 @@ namespace Lornetec.Sweeper.Engine
                         return (memory, path.Name);
                     }
 
-                    return ConvertZip(
-                        converter,
-                        passwords,
-                        progress,
-                        resource,
-                        path,
-                        memory,
-                        entries,
-                        depth
-                    );
+                    try
+                    {
+                        return ConvertZip(
+                            converter,
+                            passwords,
+                            progress,
+                            resource,
+                            path,
+                            memory,
+                            entries,
+                            depth
+                        );
+                    }
+                    catch (Exception e)
+                    {
+                        log.Error($"Archive conversion failed for {path}", e);
+
+                        // SharpZipLib reports password failures only through the message.
+                        Issue issue = e switch
+                        {
+                            ZipException when e.Message.StartsWithIgnoringCase("No password available")
+                                => new Issue.PasswordRequired(),
+                            ZipException when e.Message.StartsWithIgnoringCase("Invalid password")
+                                => new Issue.PasswordInvalid(),
+                            _
+                                => new Issue.EngineFailure(e.Message),
+                        };
+
+                        entries.Add(new IssueItem(resource, issue));
+
+                        // A corrupt or unreadable archive keeps its original bytes and name.
+                        memory.Position = 0;
+
+                        return (memory, path.Name);
+                    }
                 default:
                     // Files with unsupported extensions keep their original bytes and name.
                     if (converter.IsSupported(path.Extension))

@@ -42,6 +42,28 @@ public class PdfBundleEngineTests
         Assert.Equal(2, issues.Count(i => i.Issue is Engine.Reports.Issue.EngineFailure));
     }
 
+    [Fact]
+    public void Convert_records_an_issue_for_a_truncated_zip_and_returns_its_original_bytes()
+    {
+        var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, leaveOpen: true))
+        using (var entry = archive.CreateEntry("a.txt").Open())
+        {
+            entry.Write(new byte[100]);
+        }
+
+        // Cutting the archive in half drops its central directory.
+        var truncated = zip.ToArray()[..(int)(zip.Length / 2)];
+
+        var (result, name, issues) = PdfConversionEngine.Convert(
+            new NoConverter(), NullPasswordResolver.Instance, null, (FilePath)"truncated.zip",
+            new MemoryStream(truncated));
+
+        Assert.Equal("truncated.zip", name.ToString());
+        Assert.Equal(truncated, ((MemoryStream)result).ToArray());
+        Assert.IsType<Engine.Reports.Issue.EngineFailure>(Assert.Single(issues).Issue);
+    }
+
     private sealed class NoConverter : IDocumentToPdfConverter
     {
         public bool IsSupported(FileExtension ext) => false;
