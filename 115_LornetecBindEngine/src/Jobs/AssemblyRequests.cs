@@ -10,7 +10,7 @@ namespace Lornetec.Bind.Engine.Jobs;
 /// <summary>bundle in state to the assembler's request</summary>
 static class AssemblyRequests
 {
-    private static readonly IdentifierSeriesKind[] PerPageKinds;
+    private static readonly IdentifierSeriesKind[] PerPageKinds = {IdentifierSeriesKind.Bates, IdentifierSeriesKind.AppendixPage};
 
     /// <summary>
     /// The "{page}" token marks text as pointing. WithoutDanglingPointers replaces such text when
