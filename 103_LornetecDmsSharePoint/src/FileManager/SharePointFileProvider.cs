@@ -154,9 +154,9 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         SharePointFileDescriptor sharePointFile = (SharePointFileDescriptor)inputFile;
         (string? siteName, string driveName, string itemName) = _sharePointService.GetDriveItemPathDetails(sharePointFile).ConfigureAwait(false).GetAwaiter().GetResult();
         
-        // The locator is built from display names rather than IDs, and a literal "MISSING" segment
-        // sits between drive and item. The result is therefore not shaped like the locators that
-        // GetDriveIdAndItemId expects.
+        // The service returns the site, drive and item IDs. A bare "MISSING" segment stands for the
+        // folders between drive and item, which ResolveMissingElementsOfLocatorPath fills in;
+        // GetDriveIdAndItemId reads the drive and item IDs from this form as it is.
         List<string> locatorParts = new List<string>();
         if (siteName != null)
         {
