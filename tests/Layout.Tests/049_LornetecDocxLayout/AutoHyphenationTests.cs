@@ -50,7 +50,7 @@ public class AutoHyphenationTests : IDisposable
         main.AddNewPart<DocumentSettingsPart>().Settings = new Settings(new AutoHyphenation());
     }
 
-    private sealed class NoOtherInputs : IDocxToPdfConverter
+    internal sealed class NoOtherInputs : IDocxToPdfConverter
     {
         public void Validate(string originalFilePath, string outputFilePath, string password, CancellationToken? cancellationToken = null) =>
             throw new InvalidOperationException("not a docx: " + originalFilePath);

@@ -1,7 +1,5 @@
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using Lornetec.Docx.Common;
-using Lornetec.Docx.Common.Settings;
 using Lornetec.DocxLayoutWrapper;
 using Lornetec.Utilities.NetStandard.Files;
 using UglyToad.PdfPig;
@@ -25,7 +23,7 @@ public class TableConditionalFormattingTests : IDisposable
         string pdf = Path.Combine(_folder, "corner.pdf");
         WriteStyledTableDocx(docx);
 
-        new DocxLayoutDocxToPdfConverter(new NoOtherInputs(), new CustomTempFileFactory(new Directory(_folder)))
+        new DocxLayoutDocxToPdfConverter(new AutoHyphenationTests.NoOtherInputs(), new CustomTempFileFactory(new Directory(_folder)))
             .ConvertFileToPdf(docx, pdf);
 
         using var document = PdfDocument.Open(pdf);
@@ -68,19 +66,5 @@ public class TableConditionalFormattingTests : IDisposable
             new SectionProperties(
                 new PageSize { Width = 12240U, Height = 15840U },
                 new PageMargin { Top = 1440, Right = 1440U, Bottom = 1440, Left = 1440U, Header = 720U, Footer = 720U })));
-    }
-
-    private sealed class NoOtherInputs : IDocxToPdfConverter
-    {
-        public void Validate(string originalFilePath, string outputFilePath, string password, CancellationToken? cancellationToken = null) =>
-            throw new InvalidOperationException("not a docx: " + originalFilePath);
-
-        public void ConvertFileToPdf(string originalFilePath, string outputPdfFilePath, string password = "") =>
-            throw new InvalidOperationException("not a docx: " + originalFilePath);
-
-        public void ConvertFileToPdf(string originalFilePath, string outputPdfFilePath, RedlineSettings redlineSettings,
-            bool showComments = true, int pagesCount = 0, CancellationToken? cancellationToken = null,
-            PdfCommentDisplayHint commentDisplayHint = PdfCommentDisplayHint.Default) =>
-            throw new InvalidOperationException("not a docx: " + originalFilePath);
     }
 }
