@@ -114,16 +114,11 @@ namespace Lornetec.Sweeper.Engine
                     {
                         log.Error($"Archive conversion failed for {path}", e);
 
-                        // SharpZipLib reports password failures only through the message.
-                        Issue issue = e switch
-                        {
-                            ZipException when e.Message.StartsWithIgnoringCase("No password available")
-                                => new Issue.PasswordRequired(),
-                            ZipException when e.Message.StartsWithIgnoringCase("Invalid password")
-                                => new Issue.PasswordInvalid(),
-                            _
-                                => new Issue.EngineFailure(e.Message),
-                        };
+                        // Password failures are mapped as the zip cleaner maps them; any other
+                        // failure is an engine failure.
+                        Issue issue = e is ZipException zipException && ZipCleaner.TryMapZipException(zipException, out var passwordIssue)
+                            ? passwordIssue
+                            : new Issue.EngineFailure(e.Message);
 
                         entries.Add(new IssueItem(resource, issue));
 

@@ -216,7 +216,7 @@ namespace Lornetec.Sweeper.Engine.Cleaners {
     /// Maps SharpZipLib password failures by message prefix, and returns false for any other
     /// ZipException so it propagates.
     /// </summary>
-    private static bool TryMapZipException(
+    internal static bool TryMapZipException(
         ZipException ex, [NotNullWhen(true)] out Issue? issue) {
       issue = null;
 
