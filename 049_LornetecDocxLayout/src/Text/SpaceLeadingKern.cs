@@ -31,8 +31,8 @@ internal static class SpaceLeadingKern
             return kerned;
         var pristine = unkerned();
         var glyphs = new ShapedGlyph[kerned.Glyphs.Count];
-        // Glyph i is matched to text char i, so this assumes one glyph per char; glyphs past the
-        // unkerned result's count keep their kerned form.
+        // Glyph i is matched to the text char its cluster starts at, so ligatures and surrogate
+        // pairs keep the match; glyphs past the unkerned result's count keep their kerned form.
         for (var i = 0; i < glyphs.Length; i++)
             glyphs[i] = IsSpaceBeforeGlyph(kerned.Glyphs, text, i) && i < pristine.Glyphs.Count
                 ? pristine.Glyphs[i] with { Clusters = kerned.Glyphs[i].Clusters }
@@ -53,7 +53,7 @@ internal static class SpaceLeadingKern
     /// <summary>Glyph <paramref name="i"/> is a nonspace that directly follows a space.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     static bool IsSpaceBeforeGlyph(IReadOnlyList<ShapedGlyph> glyphs, string text, int i)
-        => i > 0 && i < glyphs.Count && i < text.Length
-           && char.IsWhiteSpace(text[i - 1])
-           && !char.IsWhiteSpace(text[i]);
+        => i < glyphs.Count && glyphs[i].Clusters is var c && c > 0 && c < text.Length
+           && char.IsWhiteSpace(text[c - 1])
+           && !char.IsWhiteSpace(text[c]);
 }
