@@ -154,9 +154,9 @@ public static class PreviewDocumentGenerator
                     return description2;
                 }
 
-                // Each table row counts as two units here, unlike paragraphs, which are measured
-                // in twips.
-                currentCount += nRowsInTable * 2;
+                // Each table row counts as one line of 240 twips, the same unit as paragraphs and
+                // the line budget above.
+                currentCount += nRowsInTable * 240;
             }
             else if (description.Name == XNames.W.sdt)
             {
@@ -165,10 +165,10 @@ public static class PreviewDocumentGenerator
                     description.Descendants(XNames.W.p).Sum(p => EstimateParagraphHeight(p, document)));
             }
 
-            // The page size attribute is read as the page height in twips; 15840 twips is 11
-            // inches when it is absent.
+            // The page size's height is read in twips; 15840 twips is 11 inches when it is
+            // absent.
             var docXSize = float.Parse(
-                sectionProperties.Attribute(XNames.W.pgSz)?.Value ?? "15840",
+                sectionProperties.Element(XNames.W.pgSz)?.Attribute(XNames.W.h)?.Value ?? "15840",
                 CultureInfo.InvariantCulture);
             // Page fraction: with 15840 per page and 31680 accumulated on page 0, this reaches 2,
             // so a request for two pages cuts here.

@@ -187,4 +187,49 @@ public class DocxProcessorTests
             File.Delete(output);
         }
     }
+
+    [Fact]
+    public void PreviewCountsTableRowsTowardsThePages()
+    {
+        var input = Path.Combine(Path.GetTempPath(), $"preview-in-{Guid.NewGuid():N}.docx");
+        var output = Path.Combine(Path.GetTempPath(), $"preview-out-{Guid.NewGuid():N}.docx");
+        var rows = Enumerable.Range(0, 80).Select(i => new TableRow(Cell($"row {i}", inserted: false)));
+        File.WriteAllBytes(input, BuildDocx(new Table(rows), Plain("after the table"), new SectionProperties()));
+        try
+        {
+            PreviewDocumentGenerator.GeneratePreview(input, output, pageCount: 1);
+
+            using var preview = WordprocessingDocument.Open(output, false);
+            var text = preview.MainDocumentPart!.Document.Body!.InnerText;
+            Assert.Contains("row 79", text);
+            Assert.DoesNotContain("after the table", text);
+        }
+        finally
+        {
+            File.Delete(input);
+            File.Delete(output);
+        }
+    }
+
+    [Fact]
+    public void PreviewMeasuresPagesByTheSectionsPageHeight()
+    {
+        var input = Path.Combine(Path.GetTempPath(), $"preview-in-{Guid.NewGuid():N}.docx");
+        var output = Path.Combine(Path.GetTempPath(), $"preview-out-{Guid.NewGuid():N}.docx");
+        var landscape = new SectionProperties(new PageSize { Width = 15840, Height = 12240, Orient = PageOrientationValues.Landscape });
+        var paragraphs = Enumerable.Range(0, 60).Select(i => (OpenXmlElement)Plain($"line {i}"));
+        File.WriteAllBytes(input, BuildDocx(paragraphs.Append(landscape).ToArray()));
+        try
+        {
+            PreviewDocumentGenerator.GeneratePreview(input, output, pageCount: 1);
+
+            using var preview = WordprocessingDocument.Open(output, false);
+            Assert.DoesNotContain("line 59", preview.MainDocumentPart!.Document.Body!.InnerText);
+        }
+        finally
+        {
+            File.Delete(input);
+            File.Delete(output);
+        }
+    }
 }
