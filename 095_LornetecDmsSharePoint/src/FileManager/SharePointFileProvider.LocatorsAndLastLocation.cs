@@ -270,10 +270,11 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
                 {
                     string pdriveName = match.Groups["driveName"].Value;
                     string torn = pdriveName;
-                    // The drive name loses its leading run of capitals, digits and underscores
-                    // only when at least 10 characters remain. For example "AB1Documents2024"
-                    // becomes "Documents2024", while "ABshort" keeps its name.
-                    Regex allCapsSuffix = new Regex(@"^(?<prefix>[A-Z0-9_]+)(?<real>.+)$");
+                    // The drive name loses a leading run of capitals, digits and underscores that
+                    // comes before a capitalised word, only when at least 10 characters remain.
+                    // For example "AB1Documents2024" becomes "Documents2024", while "ABshort" and
+                    // "Documents2024" keep their names.
+                    Regex allCapsSuffix = new Regex(@"^(?<prefix>[A-Z0-9_]+)(?<real>[A-Z][a-z].*)$");
                     Match suffix = allCapsSuffix.Match(torn);
                     if (suffix.Success && suffix.Groups["real"].Value.Length >= 10)
                     {
