@@ -59,11 +59,13 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
         {
             Criteria = MatterJson.Read<BulkCriteria>(payload), TxId = (int)tx
         };
+        var runs = new HashSet<string?>();
 
         for (int i = 0; i < _findRuns.Count; i++)
         {
             if (Matches(_findRuns[i].Request))
             {
+                runs.Add(_findRuns[i].Tx.ToString());
                 // The withdrawal is appended to earlier ones, so a run withdrawn twice holds two
                 // entries.
                 _findRuns[i] = _findRuns[i] with
@@ -73,7 +75,7 @@ internal sealed partial class OperationEngine : IUndoQuery, IViewLog
             }
         }
 
-        var gone = _log.Where(o => o.Kind == "redactRects" && MatterJson.Str(o.Payload, "runTx") == tx.ToString())
+        var gone = _log.Where(o => o.Kind == "redactRects" && runs.Contains(MatterJson.Str(o.Payload, "runTx")))
                              .ToList();
 
         foreach (var op in gone)
