@@ -42,9 +42,9 @@ public class EffectiveStyleCache
 
     public ParagraphProperties GetEffectiveParagraphProperties(Paragraph paragraph)
     {
-        // A paragraph with no direct properties and no revision gets the empty set, without
-        // consulting styles or numbering.
-        if (paragraph.Style.IsEmpty)
+        // A paragraph with no direct properties and no revision in a document without styles gets
+        // the empty set, as no default or table style can give it any.
+        if (paragraph.Style.IsEmpty && _stylesPart is null)
             return ParagraphProperties.Empty;
 
         var key = EffectiveParagraphPropertiesKey.FromParagraph(paragraph);

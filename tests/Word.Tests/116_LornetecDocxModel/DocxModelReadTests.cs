@@ -217,6 +217,27 @@ public class DocxModelReadTests
     }
 
     [Fact]
+    public void EffectiveStyleCache_ParagraphWithoutDirectFormatting_TakesDefaultParagraphStyle()
+    {
+        var path = WriteDocx(new W.Document(new W.Body(new W.Paragraph(new W.Run(new W.Text("x"))))),
+            main => main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(new W.Style(
+                new W.StyleParagraphProperties(new W.SpacingBetweenLines { Before = "240" }))
+            { Type = W.StyleValues.Paragraph, StyleId = "Normal", Default = true }));
+        try
+        {
+            using var model = DocxModel.Open(path);
+
+            var paragraph = model.MainDocumentPart.Root.Body.Elements<Paragraph>().Single();
+            var properties = model.MainDocumentPart.EffectiveStyleCache.GetEffectiveParagraphProperties(paragraph);
+            Assert.Equal(240, properties.Get<ParagraphSpacing>().Before);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
     public void Open_FileThatIsNotAPackage_Throws()
     {
         var path = Path.Combine(Path.GetTempPath(), $"docxmodel-{Guid.NewGuid():N}.docx");
