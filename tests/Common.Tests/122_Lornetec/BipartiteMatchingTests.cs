@@ -1,8 +1,13 @@
 using System.Collections.Generic;
+using System.Reflection;
+using Autofac;
+using Lornetec.CDiff;
+using Lornetec.Ioc;
 using Lornetec.BipartiteMatching;
 using Lornetec.BipartiteMatching.Algorithms;
 using Lornetec.BipartiteMatching.Graph;
 using Lornetec.Utilities.NetCore;
+using Lornetec.Utilities.NetStandard.NativeLibraries;
 using Xunit;
 
 namespace Lornetec.Common.Tests;
@@ -124,5 +129,23 @@ public class BipartiteMatchingTests
         var aligned = BlockMatching.FindOptimalAlignment(edges, _ => false, _ => false);
 
         Assert.Equal(new[] { edges[0], edges[2] }, aligned);
+    }
+
+    private sealed class RecordingLoader : INativeLibraryLoader
+    {
+        public readonly List<Assembly?> Initialized = [];
+        public void Initialize(Assembly? assembly = null) => Initialized.Add(assembly);
+    }
+
+    [Fact]
+    public void Module_OnContainerStart_InitializesTheDiffAndMatchingAssemblies()
+    {
+        var loader = new RecordingLoader();
+        var container = new IocContainer();
+        container.Builder.RegisterInstance<INativeLibraryLoader>(loader);
+
+        container.LoadAndStart(new BipartiteMatchingModule());
+
+        Assert.Equal(new[] { typeof(SuffixAutomaton).Assembly, typeof(Hungarian).Assembly }, loader.Initialized);
     }
 }

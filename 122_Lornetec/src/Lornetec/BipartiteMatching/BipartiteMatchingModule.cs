@@ -6,7 +6,7 @@ namespace Lornetec.BipartiteMatching
 {
     public sealed class BipartiteMatchingModule : BaseIocModule
     {
-        readonly IReadOnlyCollection<BaseIocModule> dependencies;
+        readonly IReadOnlyCollection<BaseIocModule> dependencies = [];
         public override IReadOnlyCollection<BaseIocModule> Dependencies => dependencies;
         public override void Register(IocContainer container)
         {
@@ -14,8 +14,9 @@ namespace Lornetec.BipartiteMatching
             // the matching component.
             container.RegisterBuilderCallback(scope =>
             {
-                // Initializing the loader pulls the native libraries into the process.
-                scope.Resolve<INativeLibraryLoader>().Initialize();
+                // Initializing the loader for the diff and matching assemblies pulls their native
+                // libraries into the process.
+                CompareNativeLibraries.Initialize(scope.Resolve<INativeLibraryLoader>());
             });
         }
     }
