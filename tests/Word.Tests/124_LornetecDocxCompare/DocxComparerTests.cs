@@ -131,4 +131,27 @@ public sealed class DocxComparerTests : DocxCompareTestBase
         Assert.Contains("beta", deleted);
         Assert.DoesNotContain("alpha", deleted);
     }
+
+    private static Table NestedPercentTable() => new(
+        new TableGrid(new GridColumn { Width = "3000" }, new GridColumn { Width = "6000" }),
+        new TableRow(new TableCell(new Paragraph(new Run(new Text("Outer")))), new TableCell(
+            new Table(new TableProperties(new TableWidth { Width = "5000", Type = TableWidthUnitValues.Pct }),
+                new TableGrid(new GridColumn { Width = "3000" }, new GridColumn { Width = "3000" }),
+                new TableRow(
+                    new TableCell(new TableCellProperties(new TableCellWidth { Width = "2500", Type = TableWidthUnitValues.Pct }),
+                        new Paragraph(new Run(new Text("Inner one")))),
+                    new TableCell(new TableCellProperties(new TableCellWidth { Width = "2500", Type = TableWidthUnitValues.Pct }),
+                        new Paragraph(new Run(new Text("Inner two")))))),
+            new Paragraph())));
+
+    [Fact]
+    public void Compare_NestedPercentTable_ResolvesCellWidthsAgainstTheContainingCell()
+    {
+        var left = WriteBody("left.docx", new Paragraph(new Run(new Text("Old intro."))), NestedPercentTable());
+        var right = WriteBody("right.docx", new Paragraph(new Run(new Text("New intro."))), NestedPercentTable());
+
+        using var doc = WordprocessingDocument.Open(Compare(left, right).RevisionDocxFilePath, false);
+        var innerCell = doc.MainDocumentPart!.Document.Body!.Descendants<TableCell>().First(c => c.InnerText == "Inner one");
+        Assert.Equal("3000", innerCell.TableCellProperties!.TableCellWidth!.Width!.Value);
+    }
 }

@@ -11,7 +11,7 @@ namespace Lornetec.Docx.Compare.Diff.LocalCleanup
     {
         /// <summary>
         /// Passes through Equal operations and one-sided edits unchanged. A paired edit is split
-        /// only when either side holds more than one paragraph delimiter.
+        /// only when either side holds a paragraph delimiter.
         /// </summary>
         public static IEnumerable<Operation> AlignDelInsToParagraphs(IEnumerable<Operation> edits,
             ComparisonState state)
@@ -32,10 +32,10 @@ namespace Lornetec.Docx.Compare.Diff.LocalCleanup
                 var delValue = orig.Del.ToString();
                 var insValue = orig.Ins.ToString();
 
-                // With at most one delimiter per side there is only one paragraph boundary, so the
-                // pair cannot join content from two different paragraphs.
-                if (delValue.Count(ch => ch.IsAnyOf(paragraphDelimiters)) > 1
-                    || insValue.Count(ch => ch.IsAnyOf(paragraphDelimiters)) > 1)
+                // With no delimiter on either side the pair lies within one paragraph; a single
+                // delimiter is already a boundary that can join content from two paragraphs.
+                if (delValue.Count(ch => ch.IsAnyOf(paragraphDelimiters)) > 0
+                    || insValue.Count(ch => ch.IsAnyOf(paragraphDelimiters)) > 0)
                 {
                     // Split the del/in pair at the more semantically correct paragraph boundaries, otherwise we may incorrectly match two different paragraphs together during postprocessing
                     foreach (var split in SplitViaModifiedDiffMatch(delValue, insValue, paragraphDelimiters))

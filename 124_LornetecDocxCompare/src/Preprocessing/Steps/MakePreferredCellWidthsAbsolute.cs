@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Lornetec.Docx.Compare.Tables;
 using Lornetec.Docx.Format;
 using Lornetec.Docx.Model.Parsers;
 using Lornetec.Docx.Schema;
@@ -16,7 +17,8 @@ namespace Lornetec.Docx.Compare.Preprocessing.Steps;
 /// Every table that doesn't nest inside another table or a text box is stamped with the width of
 /// the text band of the section it lives in (<c>textBandTwips</c>). For each table whose primary
 /// preferred width (<c>tblW</c>) resolves to an absolute width, the cells' <c>tcW</c> preferences
-/// given as a percentage are converted to twips against that width. Tables with an
+/// given as a percentage are converted to twips against that width. A table nested in a cell
+/// resolves its percentage against the width of that cell's grid columns. Tables with an
 /// <c>auto</c>, missing, unparseable or zero <c>tblW</c> leave their cells alone.
 /// </summary>
 internal class MakePreferredCellWidthsAbsolute : IProcessingStep
@@ -62,7 +64,8 @@ internal class MakePreferredCellWidthsAbsolute : IProcessingStep
                 if (!descendant.Ancestors().Any(e => e.Name.IsAnyOf(XNames.W.tbl, XNames.W.txbxContent)))
                     descendant.SetAttributeValue(DR.textBandTwips, textBandTwips);
 
-                if (TryParseTblWidthTwips(descendant, textBandTwips, out var tableWidthTwips))
+                // A nested table's percentage is of the cell holding it, not of the text band.
+                if (TryParseTblWidthTwips(descendant, ContainingCellWidthTwips(descendant) ?? textBandTwips, out var tableWidthTwips))
                     MakeCellsWithPreferredWidthsAbsolute(descendant, tableWidthTwips);
             }
         }
@@ -134,8 +137,25 @@ internal class MakePreferredCellWidthsAbsolute : IProcessingStep
     }
 
     /// <summary>
+    /// The width of the outer grid columns spanned by the cell that holds <paramref name="table"/>,
+    /// or <see langword="null"/> for a table that is not nested directly in a cell's row or whose
+    /// outer table has no grid widths.
+    /// </summary>
+    private static int? ContainingCellWidthTwips(XElement table)
+    {
+        if (table.Ancestors().FirstOrDefault(e => e.Name.IsAnyOf(XNames.W.tc, XNames.W.txbxContent)) is not { } cell
+            || cell.Name != XNames.W.tc || cell.Parent is not { } row || row.Name != XNames.W.tr
+            || TableGrid.From(row.Parent?.Element(XNames.W.tblGrid)) is not { TableWidthTwips: > 0 } grid)
+            return null;
+
+        var (left, right) = CellUtils.GetRowCellSpans(row).ElementAt(row.Elements(XNames.W.tc).ToList().IndexOf(cell));
+        return grid.ColumnWidthsInTwips.Skip(left).Take(right - left).Sum();
+    }
+
+    /// <summary>
     /// The table's primary preferred width, resolved to absolute twips against
-    /// <paramref name="textBandTwips"/> (a <c>pct</c> is fiftieths of a percent of the text band).
+    /// <paramref name="textBandTwips"/>, the text band or the holding cell's width (a <c>pct</c> is
+    /// fiftieths of a percent of it).
     /// A missing <c>tblW</c>, a width that is missing, unparseable or <c>0</c>, and an
     /// <c>auto</c> width give <see langword="false"/>.
     /// </summary>
