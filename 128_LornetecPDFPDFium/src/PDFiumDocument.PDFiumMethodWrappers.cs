@@ -667,13 +667,13 @@ namespace Lornetec.PDF.PDFium
                 int insertIndex)
             {
                 PDFiumMethodFailedExceptionTools.PrepareForMethodCall();
-                // The indices are joined into a comma-separated string, the form the native range
-                // parameter takes. For example, { 0, 2, 5 } becomes "0,2,5". An empty sequence
-                // gives an empty string, not null.
+                // The zero-based indices are joined into a comma-separated string of one-based page
+                // numbers, the form the native range parameter takes. For example, { 0, 2, 5 }
+                // becomes "1,3,6". An empty sequence gives an empty string, not null.
                 if (FPDF_ImportPages(
                         destinationHFPDFDocument,
                         sourceHFPDFDocument,
-                        String.Join(",", sourcePageIndices.Select(i => i)),
+                        String.Join(",", sourcePageIndices.Select(i => i + 1)),
                         insertIndex) != true)
                 {
                     throw PDFiumMethodFailedExceptionTools.ForThisMethod();

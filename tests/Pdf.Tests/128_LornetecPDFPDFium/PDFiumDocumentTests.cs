@@ -89,6 +89,18 @@ namespace Lornetec.Pdf.Tests
         }
 
         [Fact]
+        public void Pages_AddPageOfAnotherDocument_CopiesThatPage()
+        {
+            using var document = PDFiumDocument.Load(TwoPagePdf("One"));
+            using var source = PDFiumDocument.Load(TwoPagePdf("Two"));
+
+            document.Pages.Add(source.Pages[1]);
+
+            Assert.Equal(3, document.Pages.Count);
+            Assert.Equal(300, document.PageSizes[2].Width, 3);
+        }
+
+        [Fact]
         public void Save_WritesAPdfThatLoadsAgain()
         {
             byte[] saved;
