@@ -10,8 +10,10 @@ namespace Lornetec.CompareRunner
                     return "Always";
                 case OcrUiOption.No:
                     return "Never";
+                case OcrUiOption.Ask:
+                    return "Customize per comparison";
                 case OcrUiOption.Auto:
-                // Any value outside the three named members, such as a cast integer, also shows
+                // Any value outside the four named members, such as a cast integer, also shows
                 // the automatic wording, so every input yields a label.
                 default:
                     return "Automatic (only use OCR when text data is missing)";
@@ -26,6 +28,8 @@ namespace Lornetec.CompareRunner
                     return OcrUiOption.Yes;
                 case "Never":
                     return OcrUiOption.No;
+                case "Customize per comparison":
+                    return OcrUiOption.Ask;
                 // Matching is exact and case-sensitive; null, empty or the automatic label itself
                 // all map to Auto.
                 default:
