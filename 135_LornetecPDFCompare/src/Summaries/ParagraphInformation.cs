@@ -42,13 +42,13 @@ namespace Lornetec.PDF.Compare.Summaries
             // count can be smaller than the element count.
             var words = textExtractionParagraph
                 .Lines
-                .SelectMany(l => l.TextElements)
-                .OfType<Word>()
+                .SelectMany(l => l.TextElements.OfType<Word>()
+                    .Select(w => WordInformation.FromTextExtractionWord(w, l.ParagraphLineIndex)))
                 .ToArray();
 
             return new ParagraphInformation(
                 words.Length,
-                words.Select(WordInformation.FromTextExtractionWord)
+                words
             );
         }
     }

@@ -32,12 +32,12 @@ namespace Lornetec.PDF.Compare.Summaries
             return this.ToJson().AssertNotNull();
         }
 
-        public static WordInformation FromTextExtractionWord(Word textExtractionWord)
+        public static WordInformation FromTextExtractionWord(Word textExtractionWord, int lineIndex)
         {
             return new WordInformation(
                 textExtractionWord.Text,
                 RectangleInformation.From(textExtractionWord.HighlightRegion.UnrotatedRectangle),
-                -1
+                lineIndex
             );
         }
     }

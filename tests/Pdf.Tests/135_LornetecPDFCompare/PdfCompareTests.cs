@@ -9,6 +9,7 @@ using Lornetec.PDF.Compare.Changes;
 using Lornetec.PDF.Compare.Highlights;
 using Lornetec.PDF.Compare.ScrollAlignment;
 using Lornetec.PDF.Compare.StylesDiff;
+using Lornetec.PDF.Compare.Summaries;
 using Lornetec.PDF.PDFium;
 using Lornetec.PDF.PDFiumTextExtraction;
 using Xunit;
@@ -165,6 +166,17 @@ public class PdfCompareTests
             new[] { left.PageSize }, leftEdits, new[] { new Size(612, 1584) }, rightEdits);
 
         Assert.Contains(scrollMap.AlignmentPoints, p => System.Math.Abs(p[0] - 100) < 1 && System.Math.Abs(p[1] - 100) < 1);
+    }
+
+    [Fact]
+    public void ParagraphSummaryGivesEachWordTheIndexOfItsLine()
+    {
+        var lines = MakePage("one two", "three").BodyText.Paragraphs
+            .Select((p, i) => new Line(i, p.Lines[0].TextElements.ToArray(), 0, 0)).ToArray();
+
+        var words = ParagraphInformation.FromTextExtractionParagraph(new Paragraph(lines, 0)).Words;
+
+        Assert.Equal(new[] { 0, 0, 1 }, words.Select(w => w.LineIndex));
     }
 
     [Fact]
