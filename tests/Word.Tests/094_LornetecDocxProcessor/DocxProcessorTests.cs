@@ -167,64 +167,47 @@ public class DocxProcessorTests
     [Fact]
     public void PreviewKeepsADocumentWithFewerPagesThanAsked()
     {
-        var input = Path.Combine(Path.GetTempPath(), $"preview-in-{Guid.NewGuid():N}.docx");
-        var output = Path.Combine(Path.GetTempPath(), $"preview-out-{Guid.NewGuid():N}.docx");
-        File.WriteAllBytes(input, BuildDocx(
+        var text = PreviewText(3,
             Plain("first page"),
             new Paragraph(new Run(new LastRenderedPageBreak(), new Text("second page"))),
             Plain("still second page"),
-            new SectionProperties()));
-        try
-        {
-            PreviewDocumentGenerator.GeneratePreview(input, output, pageCount: 3);
+            new SectionProperties());
 
-            using var preview = WordprocessingDocument.Open(output, false);
-            Assert.Contains("still second page", preview.MainDocumentPart!.Document.Body!.InnerText);
-        }
-        finally
-        {
-            File.Delete(input);
-            File.Delete(output);
-        }
+        Assert.Contains("still second page", text);
     }
 
     [Fact]
     public void PreviewCountsTableRowsTowardsThePages()
     {
-        var input = Path.Combine(Path.GetTempPath(), $"preview-in-{Guid.NewGuid():N}.docx");
-        var output = Path.Combine(Path.GetTempPath(), $"preview-out-{Guid.NewGuid():N}.docx");
         var rows = Enumerable.Range(0, 80).Select(i => new TableRow(Cell($"row {i}", inserted: false)));
-        File.WriteAllBytes(input, BuildDocx(new Table(rows), Plain("after the table"), new SectionProperties()));
-        try
-        {
-            PreviewDocumentGenerator.GeneratePreview(input, output, pageCount: 1);
 
-            using var preview = WordprocessingDocument.Open(output, false);
-            var text = preview.MainDocumentPart!.Document.Body!.InnerText;
-            Assert.Contains("row 79", text);
-            Assert.DoesNotContain("after the table", text);
-        }
-        finally
-        {
-            File.Delete(input);
-            File.Delete(output);
-        }
+        var text = PreviewText(1, new Table(rows), Plain("after the table"), new SectionProperties());
+
+        Assert.Contains("row 79", text);
+        Assert.DoesNotContain("after the table", text);
     }
 
     [Fact]
     public void PreviewMeasuresPagesByTheSectionsPageHeight()
     {
-        var input = Path.Combine(Path.GetTempPath(), $"preview-in-{Guid.NewGuid():N}.docx");
-        var output = Path.Combine(Path.GetTempPath(), $"preview-out-{Guid.NewGuid():N}.docx");
         var landscape = new SectionProperties(new PageSize { Width = 15840, Height = 12240, Orient = PageOrientationValues.Landscape });
         var paragraphs = Enumerable.Range(0, 60).Select(i => (OpenXmlElement)Plain($"line {i}"));
-        File.WriteAllBytes(input, BuildDocx(paragraphs.Append(landscape).ToArray()));
+
+        Assert.DoesNotContain("line 59", PreviewText(1, paragraphs.Append(landscape).ToArray()));
+    }
+
+    /// <summary>The body text of the preview of a document holding <paramref name="body"/>.</summary>
+    static string PreviewText(int pageCount, params OpenXmlElement[] body)
+    {
+        var input = Path.Combine(Path.GetTempPath(), $"preview-in-{Guid.NewGuid():N}.docx");
+        var output = Path.Combine(Path.GetTempPath(), $"preview-out-{Guid.NewGuid():N}.docx");
+        File.WriteAllBytes(input, BuildDocx(body));
         try
         {
-            PreviewDocumentGenerator.GeneratePreview(input, output, pageCount: 1);
+            PreviewDocumentGenerator.GeneratePreview(input, output, pageCount);
 
             using var preview = WordprocessingDocument.Open(output, false);
-            Assert.DoesNotContain("line 59", preview.MainDocumentPart!.Document.Body!.InnerText);
+            return preview.MainDocumentPart!.Document.Body!.InnerText;
         }
         finally
         {
