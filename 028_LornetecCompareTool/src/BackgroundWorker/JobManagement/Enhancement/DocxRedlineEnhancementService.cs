@@ -1,6 +1,7 @@
 namespace Lornetec.CompareTool.BackgroundWorker.JobManagement.Enhancement;
 
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Lornetec.CompareRunner.Messages;
@@ -505,12 +506,19 @@ public class DocxRedlineEnhancementService : IComparisonEnhancementService
         BackgroundComparisonJob job,
         CancellationToken cancellationToken)
     {
-        // Check if viewer PDF already exists in job results
-        job.ResultFiles.TryGetValue(ArtifactIdentifiers.RedlinePdf, out var existingViewerPdfPath);
-        // The viewer PDF is stored under the RedlinePdf key. Any file already recorded there,
-        // including an export redline PDF, satisfies this check and stops generation.
+        // Check if viewer PDF already exists for the job
+        viewerPdfPaths.TryGetValue(job, out var existingViewerPdfPath);
+        // The viewer PDF is kept in viewerPdfPaths, apart from job.ResultFiles, so the export
+        // lookups never take it for the redline PDF. Without one, an export redline PDF recorded
+        // under RedlinePdf satisfies this check, stops generation and becomes the viewer PDF.
+        if (string.IsNullOrEmpty(existingViewerPdfPath) || !System.IO.File.Exists(existingViewerPdfPath))
+        {
+            job.ResultFiles.TryGetValue(ArtifactIdentifiers.RedlinePdf, out existingViewerPdfPath);
+        }
+
         if (!string.IsNullOrEmpty(existingViewerPdfPath) && System.IO.File.Exists(existingViewerPdfPath))
         {
+            viewerPdfPaths.AddOrUpdate(job, existingViewerPdfPath);
             Log.Debug($"Viewer PDF already exists for job {job.JobId}: {existingViewerPdfPath}");
             return;
         }
@@ -558,8 +566,8 @@ public class DocxRedlineEnhancementService : IComparisonEnhancementService
 
             var viewerPdfPath = viewerResponse.ViewerPdfFilePath.AssertNotNull().ToString();
             
-            // Add the generated viewer PDF to job results
-            job.ResultFiles[ArtifactIdentifiers.RedlinePdf] = viewerPdfPath;
+            // Record the generated viewer PDF for the job
+            viewerPdfPaths.AddOrUpdate(job, viewerPdfPath);
             
             Log.Info($"Successfully generated viewer PDF for job {job.JobId}: {viewerPdfPath}");
         }
@@ -581,6 +589,12 @@ public class DocxRedlineEnhancementService : IComparisonEnhancementService
     /// One static logger is shared by all instances and named after this type.
     /// </summary>
     private static readonly ILog Log = LogManager.GetLogger(typeof(DocxRedlineEnhancementService));
+
+    /// <summary>
+    /// The viewer PDF of each job. It is rendered without comments and change-list filtering, so
+    /// it is kept out of job.ResultFiles, whose RedlinePdf entry the exports take as they find it.
+    /// </summary>
+    internal static readonly ConditionalWeakTable<BackgroundComparisonJob, string> viewerPdfPaths = new();
 
     private readonly DocxViewerPdfTask.Factory docxViewerPdfTaskFactory;
     private readonly DocxRedlineFromBaseTask.Factory docxRedlineFromBaseTaskFactory;
