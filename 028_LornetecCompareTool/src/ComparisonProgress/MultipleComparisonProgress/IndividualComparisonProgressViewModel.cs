@@ -296,20 +296,22 @@ public class IndividualComparisonProgressViewModel : ObservableObject
     }
 
     /// <summary>
-    /// async void: exceptions escaping before the try block are not caught here. Assumes a result
-    /// exists; IsOpenEnabled is only true in the Ready state, which requires one.
+    /// async void: post-processing and opening both run inside the try block, so their failures
+    /// are caught here. Assumes a result exists; IsOpenEnabled is only true in the Ready state,
+    /// which requires one.
     /// </summary>
     private async void Open(string[]? selectOperationIds = null)
     {
         // Copied to a local so the background lambda uses the value captured at click time.
         IComparisonResult comparisonResult = _comparisonResult!;
-        // Post-processing runs off the UI thread; Apply and shell calls resume on the caller's
-        // context.
-        IPostProcessorResult? result = await Task.Run(() =>
-            _comparisonCompletedHandler.HandleResult(comparisonResult));
 
         try
         {
+            // Post-processing runs off the UI thread; Apply and shell calls resume on the caller's
+            // context.
+            IPostProcessorResult? result = await Task.Run(() =>
+                _comparisonCompletedHandler.HandleResult(comparisonResult));
+
             // A null result means no post-processor output; nothing is opened.
             switch (result)
             {
