@@ -212,7 +212,9 @@ namespace Lornetec.CompareTool.Profiles
         {
             var nonReadOnlyProfiles = GetProfiles().ToList();
             int index = nonReadOnlyProfiles.FindIndex(x => x.Name == oldName);
-            if (index < 0) return false;
+            // A name another profile already has is refused, as the merge on reload would keep
+            // only one of the two.
+            if (index < 0 || nonReadOnlyProfiles.Exists(x => x.Name == newName)) return false;
             
             // Update the name of the profile to new name
             nonReadOnlyProfiles[index].Name = newName;

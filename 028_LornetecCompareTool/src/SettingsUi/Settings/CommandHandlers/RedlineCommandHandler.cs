@@ -253,12 +253,12 @@ namespace Lornetec.CompareTool.SettingsUi.Settings.CommandHandlers
             string newName = request?["newName"]?.ToString();
             if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(newName))
             {
-                _redlineProfilesService.RenameProfile(id, newName);
+                bool renamed = _redlineProfilesService.RenameProfile(id, newName);
 
                 // The active profile is tracked by the same value as the id here, so renaming the
                 // active profile must also update the context or it would point at a name that no
-                // longer exists.
-                if (_redlineContext?.ActiveProfileName == id)
+                // longer exists. A refused rename keeps the active profile.
+                if (renamed && _redlineContext?.ActiveProfileName == id)
                 {
                     _redlineContext.ActiveProfileName = newName;
                 }
