@@ -196,6 +196,12 @@ internal static class OfficeVsto
         {
             return VstoAddinInstallResult.InvalidAddinArchive;
         }
+        // As in the bulk Install, the application manifest must be trusted before registration.
+        // Otherwise Office would find the add-in registered but would not load it.
+        if (!WindowsCrypt.Install(scope, (FilePath)GetLatestSignedVstoManifest(app)))
+        {
+            return VstoAddinInstallResult.RegistrationFailed;
+        }
         // This calls the private per-app Install overload, not the bulk Install that loops over
         // every app.
         return Install(scope, app);
