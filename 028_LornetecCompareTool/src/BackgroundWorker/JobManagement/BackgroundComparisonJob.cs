@@ -90,6 +90,12 @@ public class BackgroundComparisonJob
     /// Path to the scroll map JSON file
     /// </summary>
     public string? ScrollMapJsonPath { get; set; }
+
+    /// <summary>
+    /// Path to the viewer PDF. It is rendered without comments and change-list filtering, so it is
+    /// kept out of ResultFiles, whose RedlinePdf entry the exports take as they find it.
+    /// </summary>
+    public string? ViewerPdfPath { get; set; }
     
     /// <summary>
     /// Comparison result of the job

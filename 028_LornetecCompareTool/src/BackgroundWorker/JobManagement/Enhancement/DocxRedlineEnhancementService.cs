@@ -1,7 +1,6 @@
 namespace Lornetec.CompareTool.BackgroundWorker.JobManagement.Enhancement;
 
 using System;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Lornetec.CompareRunner.Messages;
@@ -507,8 +506,8 @@ public class DocxRedlineEnhancementService : IComparisonEnhancementService
         CancellationToken cancellationToken)
     {
         // Check if viewer PDF already exists for the job
-        viewerPdfPaths.TryGetValue(job, out var existingViewerPdfPath);
-        // The viewer PDF is kept in viewerPdfPaths, apart from job.ResultFiles, so the export
+        var existingViewerPdfPath = job.ViewerPdfPath;
+        // The viewer PDF is kept in job.ViewerPdfPath, apart from job.ResultFiles, so the export
         // lookups never take it for the redline PDF. Without one, an export redline PDF recorded
         // under RedlinePdf satisfies this check, stops generation and becomes the viewer PDF.
         if (string.IsNullOrEmpty(existingViewerPdfPath) || !System.IO.File.Exists(existingViewerPdfPath))
@@ -518,7 +517,7 @@ public class DocxRedlineEnhancementService : IComparisonEnhancementService
 
         if (!string.IsNullOrEmpty(existingViewerPdfPath) && System.IO.File.Exists(existingViewerPdfPath))
         {
-            viewerPdfPaths.AddOrUpdate(job, existingViewerPdfPath);
+            job.ViewerPdfPath = existingViewerPdfPath;
             Log.Debug($"Viewer PDF already exists for job {job.JobId}: {existingViewerPdfPath}");
             return;
         }
@@ -567,7 +566,7 @@ public class DocxRedlineEnhancementService : IComparisonEnhancementService
             var viewerPdfPath = viewerResponse.ViewerPdfFilePath.AssertNotNull().ToString();
             
             // Record the generated viewer PDF for the job
-            viewerPdfPaths.AddOrUpdate(job, viewerPdfPath);
+            job.ViewerPdfPath = viewerPdfPath;
             
             Log.Info($"Successfully generated viewer PDF for job {job.JobId}: {viewerPdfPath}");
         }
@@ -589,12 +588,6 @@ public class DocxRedlineEnhancementService : IComparisonEnhancementService
     /// One static logger is shared by all instances and named after this type.
     /// </summary>
     private static readonly ILog Log = LogManager.GetLogger(typeof(DocxRedlineEnhancementService));
-
-    /// <summary>
-    /// The viewer PDF of each job. It is rendered without comments and change-list filtering, so
-    /// it is kept out of job.ResultFiles, whose RedlinePdf entry the exports take as they find it.
-    /// </summary>
-    internal static readonly ConditionalWeakTable<BackgroundComparisonJob, string> viewerPdfPaths = new();
 
     private readonly DocxViewerPdfTask.Factory docxViewerPdfTaskFactory;
     private readonly DocxRedlineFromBaseTask.Factory docxRedlineFromBaseTaskFactory;
