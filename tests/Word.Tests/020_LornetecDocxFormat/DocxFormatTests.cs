@@ -201,6 +201,12 @@ public class DocxFormatTests
     }
 
     [Fact]
+    public void TableLetterOrdinalsGiveNothingForAZeroStart()
+    {
+        Assert.Equal(string.Empty, new RussianLower().At(0));
+    }
+
+    [Fact]
     public void DrawingMlColourTransformsFollowTheSpecification()
     {
         var red = System.Drawing.Color.FromArgb(255, 0, 0);

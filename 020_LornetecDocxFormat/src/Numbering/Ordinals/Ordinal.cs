@@ -555,8 +555,12 @@ public class RepeatingArrayOrdinal : Ordinal
 
     public override String At(int index)
     {
-        // Same doubling scheme but using an explicit table; index 0 or below gives a negative
-        // offset and would index out of range.
+        if (index <= 0)
+        {
+            return String.Empty;
+        }
+
+        // Same doubling scheme but using an explicit table.
         var repeats = 1 + Math.DivRem(index - 1, _characters.Length, out var offset);
         return new String(this._characters[offset], repeats);
     }
