@@ -207,6 +207,14 @@ public class DocxFormatTests
     }
 
     [Fact]
+    public void ArabicAbjadFollowsAbjadOrderAndRepeats()
+    {
+        Assert.Equal("ج", new ArabicAbjad().At(3));
+        Assert.Equal("غ", new ArabicAbjad().At(28));
+        Assert.Equal("اا", new ArabicAbjad().At(29));
+    }
+
+    [Fact]
     public void DrawingMlColourTransformsFollowTheSpecification()
     {
         var red = System.Drawing.Color.FromArgb(255, 0, 0);

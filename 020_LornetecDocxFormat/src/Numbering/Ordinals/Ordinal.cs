@@ -536,9 +536,16 @@ public class UpperLetter : RepeatingAlphabetOrdinal
     }
 }
 
-public class ArabicAbjad : RepeatingAlphabetOrdinal
+public class ArabicAbjad : RepeatingArrayOrdinal
 {
-    public ArabicAbjad() : base(OrdinalFormat.ArabicAbjad, 'ا', 28)
+    // The 28 letters in abjad order; they are not consecutive code points.
+    private static readonly char[] _characters = new char[]
+    {
+        'ا', 'ب', 'ج', 'د', 'ه', 'و', 'ز', 'ح', 'ط', 'ي', 'ك', 'ل', 'م', 'ن',
+        'س', 'ع', 'ف', 'ص', 'ق', 'ر', 'ش', 'ت', 'ث', 'خ', 'ذ', 'ض', 'ظ', 'غ',
+    };
+
+    public ArabicAbjad() : base(OrdinalFormat.ArabicAbjad, _characters)
     {
     }
 }
