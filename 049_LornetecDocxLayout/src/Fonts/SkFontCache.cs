@@ -27,6 +27,6 @@ internal static class SkFontCache
 
         // The size key is the float the font is built with, so doubles that round to the same
         // float share one font; Lazy stops two racing adders from each building a font.
-        return bySize.GetOrAdd((float)sizePoints, static (size, face) => new Lazy<SKFont>(() => new SKFont(face, size, 1f, 0f)), typeface).Value;
+        return bySize.GetOrAdd((float)sizePoints, static (size, face) => new Lazy<SKFont>(() => SkFontFactory.Create(face, size)), typeface).Value;
     }
 }
