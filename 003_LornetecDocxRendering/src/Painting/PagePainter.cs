@@ -1,4 +1,5 @@
 using Lornetec.Docx.Layout.Engine;
+using Lornetec.Docx.Layout.Fonts;
 using Lornetec.Docx.Layout.Model;
 using SkiaSharp;
 
@@ -71,11 +72,8 @@ public sealed class PagePainter
         }
 
         var style = run.Style;
-        using var font = new SKFont(run.Font.Typeface, (float)style.FontSize)
-        {
-            Embolden = run.Font.SynthesizeBold,
-            Subpixel = true,
-        };
+        using var font = SkFontFactory.Create(run.Font.Typeface, (float)style.FontSize);
+        font.Embolden = run.Font.SynthesizeBold;
         using var paint = new SKPaint
         {
             Color = new SKColor(style.Color.R, style.Color.G, style.Color.B),
