@@ -387,7 +387,7 @@ namespace Lornetec.Office.Outlook
         }
 
         /// <summary>Late-bound fallback (PIA broken): create/fill/display via IDispatch.</summary>
-        private static Microsoft.Office.Interop.Outlook.MailItem PrepareMail_LateBound(
+        private static dynamic PrepareMail_LateBound(
             string emailSubject, string message, bool messageIsHtml, string emailTo)
         {
             var outlookType = Type.GetTypeFromProgID("Outlook.Application")
@@ -420,7 +420,7 @@ namespace Lornetec.Office.Outlook
             }
             catch
             {
-                // If strong cast fails (very unusual), fall back to an implicit conversion.
+                // If strong cast fails (very unusual), return the late-bound item as it is.
                 return mail;
             }
         }
@@ -459,8 +459,8 @@ namespace Lornetec.Office.Outlook
         /// <summary>
         /// PIA-based path inserting the message above the signature, with HTMLBody and late-bound fallbacks.
         /// </summary>
-        private Microsoft.Office.Interop.Outlook.MailItem PrepareMail(string emailSubject, string message, bool messageIsHtml,
-                                                                      string emailTo)
+        private dynamic PrepareMail(string emailSubject, string message, bool messageIsHtml,
+                                    string emailTo)
         {
             Logger.Info($"[Outlook] PrepareMail: start | subject='{emailSubject}', to='{emailTo}', html={messageIsHtml}");
 
