@@ -187,12 +187,12 @@ internal class WordApplication : Utilities.NetStandard.Disposable.DisposableBase
 
         Validate(_application != null, "Unable to close Word.", "WordApplication was null.");
 
-        // Marks Normal.dotm as saved so that Quit does not prompt to save the global template,
-        // which would hang a hidden Word.
-        _application!.NormalTemplate.Saved = true;
-
         try
         {
+            // Marks Normal.dotm as saved so that Quit does not prompt to save the global template,
+            // which would hang a hidden Word.
+            _application!.NormalTemplate.Saved = true;
+
             if (!_leak)
             {
                 s_log.Debug("Quitting Word application.");
