@@ -170,15 +170,15 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
     {
         log.Info($"Creating folder item '{name}' at destination folder: {destinationFolder}");
         GraphServiceClient client = (await sharePointService.AcquireDefaultTokenAsync()).graphServiceClient;
-        // The folder is always created under the root of the signed-in user's own drive.
-        // destinationFolder is not used.
-        Drive? drive = await client.Me.Drive.GetAsync();
+        // The folder is created in the destination's drive, under its item or, when the destination
+        // is the drive itself, under the drive root.
+        (string driveId, string parentItemId) = GetDriveAndItemIds(destinationFolder!);
         var requestBody = new DriveItem
         {
             Name = name,
             Folder = new Folder()
         };
-        var createdFolder = await client.Drives[drive?.Id].Items["root"].Children.PostAsync(requestBody);
+        var createdFolder = await client.Drives[driveId].Items[driveId == parentItemId ? "root" : parentItemId].Children.PostAsync(requestBody);
         if (createdFolder == null)
         {
             return FileManagerResult.Failure("Hodnota createdFolder je null, složku se nepodařilo aktualizovat return Locator for new folder");
