@@ -198,10 +198,9 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
         log.Info($"Renaming item at locator: {locator} to new name '{name}'");
         ItemLocator itemLocator = (ItemLocator)locator!;
         GraphServiceClient client = (await sharePointService.AcquireDefaultTokenAsync()).graphServiceClient;
-        Drive? drive = await client.Me.Drive.GetAsync();
-        // The last path element is treated as the item id within the user's own drive, so locators
-        // pointing at other drives target that same id in the user's drive.
-        DriveItem? pr = await client.Drives[drive?.Id].Items[itemLocator.Path.Last()].PatchAsync(new DriveItem { Name = name });
+        // The item is addressed in the drive named by the locator's DRIVE element.
+        (string driveId, string itemId) = GetDriveAndItemIds(itemLocator);
+        DriveItem? pr = await client.Drives[driveId].Items[itemId].PatchAsync(new DriveItem { Name = name });
         if (pr != null)
         {
             return FileManagerResult.Success();
