@@ -163,7 +163,7 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
     }
 
     // another version of CreateFolderItem (SharePointFileProvider.RootFolderAndCreateFolder.cs), RenameItem (.RenameResolveAndSiteSearch.cs) and DeleteItem (.DeleteAndSiteEnumeration.cs),
-    // the copies built: these act on the signed-in user's own drive through AcquireDefaultTokenAsync,
+    // the copies built: these act on the locator's drive through AcquireDefaultTokenAsync,
     // FileManagerResult and ProcessParentReference, which are declared nowhere
 #if OTHER_VERSION_OF_SHAREPOINTFILEPROVIDER_ITEM_COMMANDS
     public async Task<IFileManagerResult> CreateFolderItem(IItemLocator? destinationFolder, string name)
@@ -212,11 +212,10 @@ public partial class SharePointFileProvider : IFileManagerFileProvider
     {
         log.Info($"Deleting item at locator: {locator}");
         GraphServiceClient client = (await sharePointService.AcquireDefaultTokenAsync()).graphServiceClient;
-        Drive? drive = await client.Me.Drive.GetAsync();
-        string itemId = ((ItemLocator)locator!).Path.Last();
+        (string driveId, string itemId) = GetDriveAndItemIds((ItemLocator)locator!);
         // A failed delete surfaces as an exception from the Graph call. Success is returned only
         // after it completes.
-        await client.Drives[drive?.Id].Items[itemId].DeleteAsync();
+        await client.Drives[driveId].Items[itemId].DeleteAsync();
         return FileManagerResult.Success();
     }
 #endif
