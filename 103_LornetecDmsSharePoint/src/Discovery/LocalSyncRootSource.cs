@@ -109,10 +109,10 @@ public sealed class LocalSyncRootSource : ISiteDiscoverySource
     private static Uri ToSiteRootOrUrl(Uri urlNamespace)
     {
         var absolutePath = urlNamespace.AbsolutePath;
-        // Prefer the "/Shared Documents" library segment and fall back to "/Documents" only when
-        // it is absent. LastIndexOf picks the deepest match, so "/sites/Team/Documents/Sub" trims
-        // to "/sites/Team".
-        var shared = absolutePath.LastIndexOf("/Shared Documents", StringComparison.OrdinalIgnoreCase);
+        // AbsolutePath is percent-encoded, so the "/Shared Documents" library segment is matched as
+        // "/Shared%20Documents"; fall back to "/Documents" only when it is absent. LastIndexOf picks
+        // the deepest match, so "/sites/Team/Documents/Sub" trims to "/sites/Team".
+        var shared = absolutePath.LastIndexOf("/Shared%20Documents", StringComparison.OrdinalIgnoreCase);
         if (shared < 0)
             shared = absolutePath.LastIndexOf("/Documents", StringComparison.OrdinalIgnoreCase);
 
