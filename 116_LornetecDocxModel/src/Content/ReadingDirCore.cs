@@ -25,6 +25,13 @@ namespace Lornetec.Docx.Model.Content
 
         #endregion
 
+        /// <summary>
+        /// Both clones stay ReadingDirCore, so they keep the read-only interface.
+        /// </summary>
+        public override DocxContent Clone() => new ReadingDirCore(this);
+
+        public override DocxContentContainer CloneWithoutChildren() => new ReadingDirCore(Name, Direction, new IParagraphContent[0]);
+
         #region IReadOnlyDocxContent Public implementation
 
         /// <summary>
